@@ -1,0 +1,11 @@
+namespace Medieval.Entities.Components.Grid;
+
+/// <summary>
+/// The kind of grid edit being applied.
+/// </summary>
+public enum ActionType
+{
+    Add,
+    Remove,
+    Replace,
+}

@@ -1,0 +1,35 @@
+using Medieval.Definitions.Quests.Actions;
+using Medieval.ObjectBuilders.Components.Quests.Actions;
+using Sandbox.Game.Gui;
+
+namespace Medieval.Entities.Components.Quests.Actions;
+
+[MyQuestActionType(typeof(MyObjectBuilder_QuestActionSetSuccessConditionEnabled))]
+public class MyQuestActionSetSuccessConditionEnabled : MyQuestActionBase
+{
+    public override void Init(MyQuestActionBaseDefinition definition)
+    {
+        base.Init(definition);
+        _ = m_definition;
+    }
+
+    public override void PerformAction(MyQuestEntityComponent owner, MyQuest quest)
+    {
+        // This reuses the fail-condition definition type for its subtype and flag, and only the
+        // method it calls differs.
+        MyQuestActionSetFailConditionEnabledDefinition myQuestActionSetFailConditionEnabledDefinition = m_definition as MyQuestActionSetFailConditionEnabledDefinition;
+        if (myQuestActionSetFailConditionEnabledDefinition.QuestSubtypeId != VRage.Utils.MyStringHash.NullOrEmpty)
+        {
+            MyQuest activeQuest = owner.GetActiveQuest(myQuestActionSetFailConditionEnabledDefinition.QuestSubtypeId);
+            // Named quests that are not currently active are skipped without error.
+            if (activeQuest != null)
+            {
+                activeQuest.SetSuccessConditionsEnabled(myQuestActionSetFailConditionEnabledDefinition.Enabled);
+            }
+        }
+        else
+        {
+            quest.SetSuccessConditionsEnabled(myQuestActionSetFailConditionEnabledDefinition.Enabled);
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using ProtoBuf;
+using VRage.Game.Components;
+
+namespace VRage.ObjectBuilders.Components.Character
+{
+    /// <summary>
+    /// Empty builder, so the quick equip component saves no state of its own and its behaviour
+    /// comes only from its definition.
+    /// </summary>
+    [MyComponentBuilder]
+    [ProtoContract]
+    public class MyObjectBuilder_QuickEquipComponent : MyObjectBuilder_EntityComponent
+    {
+    }
+}
