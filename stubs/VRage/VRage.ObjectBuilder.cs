@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.ObjectBuilder: MyObjectBuilderType, an object builder's System.Type found by its name among the loaded assemblies.
+// Stand-in for the engine's VRage.ObjectBuilder: MyObjectBuilderType, an object builder's System.Type found by its name among the loaded assemblies; a list builders serialise.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -132,6 +132,21 @@ namespace VRage.ObjectBuilder
         {
             public bool Equals(MyObjectBuilderType x, MyObjectBuilderType y) => x.m_type == y.m_type;
             public int GetHashCode(MyObjectBuilderType obj) => obj.GetHashCode();
+        }
+    }
+
+    public class MySerializableList<T> : List<T>
+    {
+        public MySerializableList()
+        {
+        }
+
+        public MySerializableList(int capacity) : base(capacity)
+        {
+        }
+
+        public MySerializableList(IEnumerable<T> collection) : base(collection)
+        {
         }
     }
 }
