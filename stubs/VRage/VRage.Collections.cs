@@ -16,11 +16,8 @@ namespace VRage.Collections
 
         public static implicit operator ListReader<T>(List<T> list) => new ListReader<T>(list);
 
-        public bool IsValid => m_list != null;
         public int Count => m_list?.Count ?? 0;
         public T this[int index] => m_list[index];
-        public T ItemAt(int index) => m_list[index];
-        public int IndexOf(T item) => m_list?.IndexOf(item) ?? -1;
         public bool Contains(T item) => m_list != null && m_list.Contains(item);
 
         public List<T>.Enumerator GetEnumerator() => (m_list ?? Empty.m_list).GetEnumerator();
@@ -38,7 +35,6 @@ namespace VRage.Collections
 
         public static implicit operator HashSetReader<T>(HashSet<T> set) => new HashSetReader<T>(set);
 
-        public bool IsValid => m_set != null;
         public int Count => m_set?.Count ?? 0;
         public bool Contains(T item) => m_set != null && m_set.Contains(item);
         public bool Overlaps(IEnumerable<T> other) => m_set != null && m_set.Overlaps(other);
@@ -60,14 +56,12 @@ namespace VRage.Collections
 
         private Dictionary<TKey, TValue> Dictionary => m_dictionary ?? EmptyDictionary;
 
-        public bool IsValid => m_dictionary != null;
         public int Count => Dictionary.Count;
         public TValue this[TKey key] => Dictionary[key];
         public Dictionary<TKey, TValue>.KeyCollection Keys => Dictionary.Keys;
         public Dictionary<TKey, TValue>.ValueCollection Values => Dictionary.Values;
         public bool ContainsKey(TKey key) => Dictionary.ContainsKey(key);
         public bool TryGetValue(TKey key, out TValue value) => Dictionary.TryGetValue(key, out value);
-        public TValue GetValueOrDefault(TKey key, TValue defaultValue = default) => Dictionary.TryGetValue(key, out var value) ? value : defaultValue;
 
         IEnumerable<TKey> IReadOnlyDictionary<TKey, TValue>.Keys => Keys;
         IEnumerable<TValue> IReadOnlyDictionary<TKey, TValue>.Values => Values;
@@ -87,7 +81,6 @@ namespace VRage.Collections
         public static implicit operator CollectionReader<T>(List<T> collection) => new CollectionReader<T>(collection);
         public static implicit operator CollectionReader<T>(T[] collection) => new CollectionReader<T>(collection);
 
-        public bool IsValid => m_collection != null;
         public int Count => m_collection?.Count ?? 0;
         public bool Contains(T item) => m_collection != null && m_collection.Contains(item);
 

@@ -35,8 +35,6 @@ namespace VRage.Factory
             return instance;
         }
 
-        public IEnumerable<TAttribute> Attributes => m_byObjectBuilderType.Values;
-
         public void RegisterFromAssembly(Assembly assembly)
         {
             lock (this)
@@ -91,10 +89,6 @@ namespace VRage.Factory
             }
             return (TCreatedObjectBase)Activator.CreateInstance(type, true);
         }
-
-        public T CreateInstance<T>(MyObjectBuilderType objectBuilderType) where T : class, TCreatedObjectBase => CreateInstance(objectBuilderType) as T;
-
-        public T CreateInstance<T>() where T : class, TCreatedObjectBase, new() => new T();
 
         public TObjectBuilder CreateObjectBuilder<TObjectBuilder>(TCreatedObjectBase instance) where TObjectBuilder : MyObjectBuilder_Base
         {

@@ -27,20 +27,7 @@ namespace VRage.Library.Collections
 
         public bool Remove(TKey key) => m_dictionary.Remove(key);
 
-        public bool Remove(TKey key, TValue value)
-        {
-            if (!m_dictionary.TryGetValue(key, out var list) || !list.Remove(value))
-                return false;
-            if (list.Count == 0)
-                m_dictionary.Remove(key);
-            return true;
-        }
-
         public bool TryGet(TKey key, out List<TValue> list) => m_dictionary.TryGetValue(key, out list);
-
-        public List<TValue> GetOrDefault(TKey key) => m_dictionary.TryGetValue(key, out var list) ? list : null;
-
-        public bool ContainsKey(TKey key) => m_dictionary.ContainsKey(key);
 
         public void Clear() => m_dictionary.Clear();
 

@@ -62,8 +62,6 @@ namespace VRage.ObjectBuilder
             }
         }
 
-        public static bool IsValidTypeName(string value) => TryParse(value, out _);
-
         public static IReadOnlyList<Type> GetAllTypes()
         {
             lock (Lock)

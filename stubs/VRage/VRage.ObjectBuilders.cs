@@ -95,6 +95,7 @@ namespace VRage.ObjectBuilders
     {
         private static readonly Dictionary<Type, XmlSerializer> Serializers = new Dictionary<Type, XmlSerializer>();
         private static Type[] s_extraTypes;
+        private static Type[] s_serializableExtraTypes;
         private static int s_extraTypesCount = -1;
 
         public static T CreateNewObject<T>() where T : MyObjectBuilder_Base, new() => new T();
@@ -135,11 +136,12 @@ namespace VRage.ObjectBuilders
                     return serializer;
                 try
                 {
-                    serializer = new XmlSerializer(type, extra.Where(t => t != type).ToArray());
+                    serializer = new XmlSerializer(type, (s_serializableExtraTypes ?? extra).Where(t => t != type).ToArray());
                 }
-                catch (InvalidOperationException)
+                catch (Exception)
                 {
-                    serializer = new XmlSerializer(type, extra.Where(t => t != type && CanSerialize(t)).ToArray());
+                    s_serializableExtraTypes ??= extra.Where(CanSerialize).ToArray();
+                    serializer = new XmlSerializer(type, s_serializableExtraTypes.Where(t => t != type).ToArray());
                 }
                 Serializers[type] = serializer;
                 return serializer;
@@ -154,6 +156,7 @@ namespace VRage.ObjectBuilders
                 var names = new HashSet<string>();
                 s_extraTypes = all.Where(t => (t.IsPublic || t.IsNestedPublic) && !t.ContainsGenericParameters && names.Add(t.Name)).ToArray();
                 s_extraTypesCount = all.Count;
+                s_serializableExtraTypes = null;
                 Serializers.Clear();
             }
             return s_extraTypes;
@@ -163,10 +166,10 @@ namespace VRage.ObjectBuilders
         {
             try
             {
-                new XmlSerializer(type);
+                new XmlSerializer(type, Type.EmptyTypes);
                 return true;
             }
-            catch (InvalidOperationException e)
+            catch (Exception e)
             {
                 MyLog.Default.Warning("Object builder {0} cannot be serialised as XML: {1}", type.Name, e.InnerException?.Message ?? e.Message);
                 return false;

@@ -3,7 +3,7 @@ using System;
 
 namespace VRage.Serialization
 {
-    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property | AttributeTargets.Parameter)]
     public class NullableAttribute : Attribute
     {
     }

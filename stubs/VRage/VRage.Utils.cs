@@ -67,8 +67,6 @@ namespace VRage.Utils
             return found;
         }
 
-        public static MyStringId TryGet(string str) => TryGet(str, out var id) ? id : NullOrEmpty;
-
         public bool Equals(MyStringId other) => m_id == other.m_id;
         public override bool Equals(object obj) => obj is MyStringId other && Equals(other);
         public override int GetHashCode() => m_id;

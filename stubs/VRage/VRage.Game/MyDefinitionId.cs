@@ -26,8 +26,6 @@ namespace VRage.Game
 
         public string SubtypeName => SubtypeId.String;
 
-        public bool IsNull => TypeId.IsNull;
-
         public static implicit operator MyDefinitionId(SerializableDefinitionId id) => new MyDefinitionId(id.TypeId, id.SubtypeName);
         public static implicit operator SerializableDefinitionId(MyDefinitionId id) => new SerializableDefinitionId(id.TypeId, id.SubtypeName);
 
