@@ -18,7 +18,6 @@ using VRage.ObjectBuilders.Block;
 using VRage.Serialization;
 using VRage.Core;
 using VRage.Session;
-using VRageMath.Spatial;
 
 namespace Medieval.Inventory
 {

@@ -1,6 +1,7 @@
 // Stand-in for the engine's VRageMath: single-precision axis-aligned bounding box with real math.
 using System;
 using System.Collections.Generic;
+using System.Xml.Serialization;
 
 namespace VRageMath
 {
@@ -104,6 +105,7 @@ namespace VRageMath
         public float Distance(Vector3 point) => (float)Math.Sqrt(DistanceSquared(point));
         public float DistanceSquared(Vector3 point) => Vector3.DistanceSquared(Vector3.Clamp(point, Min, Max), point);
 
+        [XmlIgnore] public Vector3[] Corners => GetCorners();
         public Vector3[] GetCorners() { var c = new Vector3[8]; GetCorners(c); return c; }
 
         public void GetCorners(Vector3[] corners)

@@ -1,6 +1,7 @@
 // Stand-in for the engine's VRageMath: double-precision axis-aligned bounding box with real math.
 using System;
 using System.Collections.Generic;
+using System.Xml.Serialization;
 
 namespace VRageMath
 {
@@ -104,6 +105,7 @@ namespace VRageMath
         public double Distance(Vector3D point) => Math.Sqrt(DistanceSquared(point));
         public double DistanceSquared(Vector3D point) => Vector3D.DistanceSquared(Vector3D.Clamp(point, Min, Max), point);
 
+        [XmlIgnore] public Vector3D[] Corners => GetCorners();
         public Vector3D[] GetCorners() { var c = new Vector3D[8]; GetCorners(c); return c; }
 
         public void GetCorners(Vector3D[] corners)

@@ -36,6 +36,7 @@ namespace VRageMath
         public BoundingBoxI Translate(Vector3I offset) { Min += offset; Max += offset; return this; }
         public BoundingBoxI Intersect(BoundingBoxI box) => new BoundingBoxI(Vector3I.Max(Min, box.Min), Vector3I.Min(Max, box.Max));
 
+        public void IntersectWith(ref BoundingBoxI box) { Min = Vector3I.Max(Min, box.Min); Max = Vector3I.Min(Max, box.Max); }
         public bool Intersects(BoundingBoxI box) => Min.X <= box.Max.X && Max.X >= box.Min.X && Min.Y <= box.Max.Y && Max.Y >= box.Min.Y && Min.Z <= box.Max.Z && Max.Z >= box.Min.Z;
         public bool Intersects(ref BoundingBoxI box) => Intersects(box);
 

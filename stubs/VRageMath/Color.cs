@@ -35,7 +35,7 @@ namespace VRageMath
 
         public Vector3 ToVector3() => new Vector3(R / 255f, G / 255f, B / 255f);
         public Vector4 ToVector4() => new Vector4(R / 255f, G / 255f, B / 255f, A / 255f);
-        public Color Alpha(float a) => new Color(R, G, B, ToByte(a * A / 255f));
+        public Color MultiplyAlpha(float a) => new Color(R, G, B, ToByte(a * A / 255f));
 
         public static Color Lerp(Color a, Color b, float t) => new Color(
             (int)Math.Round(a.R + (b.R - a.R) * t), (int)Math.Round(a.G + (b.G - a.G) * t),
@@ -53,6 +53,9 @@ namespace VRageMath
         private static int ToScaled(byte v, float s) => (int)Math.Round(v * s);
 
         public static implicit operator Vector4(Color c) => c.ToVector4();
+        public static explicit operator Vector3(Color c) => c.ToVector3();
+        public static explicit operator Color(Vector3 v) => new Color(v);
+        public static explicit operator Color(Vector4 v) => new Color(v);
 
         public bool Equals(Color other) => this == other;
         public override bool Equals(object obj) => obj is Color c && this == c;

@@ -57,6 +57,7 @@ namespace VRageMath
 
         public RayD(Vector3D position, Vector3D direction) { Position = position; Direction = direction; }
 
+        public Vector3D Evaluate(double distance) => Position + Direction * distance;
         public double? Intersects(BoundingBoxD box) => box.Intersects(this);
 
         public double? Intersects(BoundingSphereD sphere)

@@ -71,6 +71,7 @@ namespace VRageMath
         public static Vector3D Cross(Vector3D a, Vector3D b) => new Vector3D(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
         public static void Cross(ref Vector3D a, ref Vector3D b, out Vector3D result) => result = Cross(a, b);
         public static double Distance(Vector3D a, Vector3D b) => (a - b).Length();
+        public static double Distance(ref Vector3D a, ref Vector3D b) => (a - b).Length();
         public static void Distance(ref Vector3D a, ref Vector3D b, out double result) => result = (a - b).Length();
         public static double DistanceSquared(Vector3D a, Vector3D b) => (a - b).LengthSquared();
         public static void DistanceSquared(ref Vector3D a, ref Vector3D b, out double result) => result = (a - b).LengthSquared();
@@ -123,6 +124,8 @@ namespace VRageMath
 
         public static Vector3D Transform(Vector3D v, MatrixD m) { Transform(ref v, ref m, out var r); return r; }
         public static Vector3D Transform(Vector3D v, ref MatrixD m) { Transform(ref v, ref m, out var r); return r; }
+        public static Vector3D Transform(ref Vector3D v, ref MatrixD m) { Transform(ref v, ref m, out var r); return r; }
+        public static Vector3D Transform(ref Vector3D v, ref Matrix m) { Transform(ref v, ref m, out var r); return r; }
 
         public static void Transform(ref Vector3D v, ref MatrixD m, out Vector3D result)
         {

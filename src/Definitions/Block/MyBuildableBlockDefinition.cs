@@ -16,7 +16,6 @@ using VRage.Game.Definitions.SessionComponents;
 using VRage.Game.Models;
 using VRage.Game.ObjectBuilders;
 using VRage.Logging;
-using VRage.Math;
 using VRage.ObjectBuilders.Definitions.Grid;
 using VRage.Utils;
 using VRageMath;

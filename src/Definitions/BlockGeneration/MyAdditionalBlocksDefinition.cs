@@ -6,7 +6,6 @@ using VRage.Definitions.Block;
 using VRage.Game;
 using VRage.Game.Definitions;
 using VRage.Logging;
-using VRage.Math;
 using VRage.Utils;
 using VRageMath;
 

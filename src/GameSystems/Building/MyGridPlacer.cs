@@ -53,7 +53,6 @@ using VRage.ObjectBuilder;
 using VRage.Session;
 using VRage.Utils;
 using VRageMath;
-using VRageMath.Spatial;
 using VRageRender;
 using VRageRender.Import;
 using MyInput = VRage.Input.MyInput;

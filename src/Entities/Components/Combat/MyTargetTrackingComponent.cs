@@ -50,7 +50,6 @@ using VRage.Game.Entities.EquipmentMonitor;
 using VRage.Components.Entity.CubeGrid;
 using VRage;
 using VRage.Game.Entities;
-using VRageMath.PackedVector;
 
 namespace Medieval.Entities.Components.Combat
 {

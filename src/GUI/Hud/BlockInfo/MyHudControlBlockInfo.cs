@@ -19,7 +19,7 @@ using VRage.Game;
 using VRage.Game.Definitions;
 using VRage.Game.Entity;
 using VRage.Library.Collections;
-using VRage.Math;
+using VRageMath;
 using VRage.Scene;
 using VRage.Utils;
 

@@ -18,7 +18,7 @@ using System.Collections.Generic;
 using VRage;
 using VRage.Game.Entity;
 using VRage.Input;
-using VRage.Math;
+using VRageMath;
 using VRage.Library;
 using VRage.Library.Exceptions;
 using VRage.Library.Utils;

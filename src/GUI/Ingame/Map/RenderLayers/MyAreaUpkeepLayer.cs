@@ -20,7 +20,7 @@ using VRage.Input;
 using VRage.Library;
 using VRage.Library.Exceptions;
 using VRage.Library.Utils;
-using VRage.Math;
+using VRageMath;
 using VRage.Session;
 using VRage.Utils;
 using VRageRender;
