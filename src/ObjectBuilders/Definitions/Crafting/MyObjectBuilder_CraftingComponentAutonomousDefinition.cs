@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+using System.Xml.Serialization;
+using VRage.ObjectBuilders;
+using VRage.ObjectBuilders.Definitions.Inventory;
+
+namespace Medieval.ObjectBuilders.Definitions.Crafting
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  public class MyObjectBuilder_CraftingComponentAutonomousDefinition : MyObjectBuilder_CraftingComponentBaseDefinition
+  {
+    [XmlElement("AcceptedToolhead")]
+    public List<DefinitionTagId> AcceptedToolheads;
+    public string ToolheadInventory;
+  }
+}

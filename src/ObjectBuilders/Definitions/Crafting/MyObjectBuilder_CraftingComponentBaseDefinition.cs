@@ -1,0 +1,28 @@
+using System.Xml.Serialization;
+using VRage.Game;
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Definitions.Crafting
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  public class MyObjectBuilder_CraftingComponentBaseDefinition : MyObjectBuilder_EntityComponentDefinition
+  {
+    public string CraftingInventory;
+    public string InputInventory;
+    public string OutputInventory;
+    public float? CraftingSpeedMultiplier;
+    public bool? ConstrainInventory;
+    public bool? ReturnPrerequisitesOnCancel;
+    public MyPowerProviderRequired? PowerRequired;
+    public string CraftString;
+    public string CraftingString;
+
+    public enum MyPowerProviderRequired
+    {
+      None = 0,
+      Any = 1,
+      All = 2,
+    }
+  }
+}

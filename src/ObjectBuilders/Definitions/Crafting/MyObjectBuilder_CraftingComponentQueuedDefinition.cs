@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using System.Xml.Serialization;
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Definitions.Crafting
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  public class MyObjectBuilder_CraftingComponentQueuedDefinition : MyObjectBuilder_CraftingComponentBaseDefinition
+  {
+    public int? ProductionQueueSize;
+    [XmlElement("CraftingCategory")]
+    public List<string> CraftingCategories;
+  }
+}
