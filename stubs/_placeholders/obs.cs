@@ -12,11 +12,19 @@ namespace VRage.Utils
 namespace VRage.ObjectBuilders
 {
   public abstract class MyObjectBuilder_Base { }
-  public struct SerializableDefinitionId { }
+  public struct SerializableDefinitionId
+  {
+    public bool IsNull() => true;
+  }
   public class MyObjectBuilderDefinitionAttribute : Attribute
   {
     public MyObjectBuilderDefinitionAttribute(string obsolete = null) { }
   }
+}
+
+namespace VRage.ObjectBuilder
+{
+  public class MySerializableList<T> : System.Collections.Generic.List<T> { }
 }
 
 namespace VRage.ObjectBuilders.Definitions

@@ -1,0 +1,11 @@
+using System.Xml.Serialization;
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Components.Quests.Actions
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  public class MyObjectBuilder_QuestActionUnlockResearch : MyObjectBuilder_QuestActionBase
+  {
+  }
+}

@@ -1,0 +1,13 @@
+using System.Xml.Serialization;
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Definitions.Quests.Actions
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  public class MyObjectBuilder_QuestActionBaseDefinition : MyObjectBuilder_Base
+  {
+    [XmlAttribute]
+    public float Weight;
+  }
+}

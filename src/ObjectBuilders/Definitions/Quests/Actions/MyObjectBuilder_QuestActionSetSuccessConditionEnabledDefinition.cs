@@ -1,0 +1,14 @@
+using System.Xml.Serialization;
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Definitions.Quests.Actions
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  [XmlType("Quest.Actions.SetSuccessConditionEnabled")]
+  public class MyObjectBuilder_QuestActionSetSuccessConditionEnabledDefinition : MyObjectBuilder_QuestActionBaseDefinition
+  {
+    public string QuestSubtypeId;
+    public bool Enabled;
+  }
+}

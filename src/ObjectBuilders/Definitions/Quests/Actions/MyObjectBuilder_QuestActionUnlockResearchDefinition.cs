@@ -1,0 +1,15 @@
+using System.Xml.Serialization;
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Definitions.Quests.Actions
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  [XmlType("Quest.Actions.UnlockResearch")]
+  public class MyObjectBuilder_QuestActionUnlockResearchDefinition : MyObjectBuilder_QuestActionBaseDefinition
+  {
+    public SerializableDefinitionId DefinitionId;
+
+    public bool IsEmpty => DefinitionId.IsNull();
+  }
+}

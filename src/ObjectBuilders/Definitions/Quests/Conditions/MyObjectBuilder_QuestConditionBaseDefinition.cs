@@ -1,0 +1,13 @@
+using System.Xml.Serialization;
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Definitions.Quests.Conditions
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  public class MyObjectBuilder_QuestConditionBaseDefinition : MyObjectBuilder_Base
+  {
+    [XmlAttribute]
+    public bool IsHidden;
+  }
+}

@@ -1,0 +1,12 @@
+using System.Xml.Serialization;
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Definitions.Quests.Conditions
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  [XmlType("Quest.Conditions.ClaimBed")]
+  public class MyObjectBuilder_QuestConditionClaimBedDefinition : MyObjectBuilder_QuestConditionBaseDefinition
+  {
+  }
+}

@@ -1,0 +1,17 @@
+using System.Xml.Serialization;
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Definitions.Quests.Conditions
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  [XmlType("Quest.Conditions.Composite")]
+  public class MyObjectBuilder_QuestConditionCompositeDefinition : MyObjectBuilder_QuestConditionBaseDefinition
+  {
+    public string ActiveDescription;
+    public string CompletedDescription;
+    public QuestConditionCompositeOperator Operator;
+    [XmlElement("Condition")]
+    public MyObjectBuilder_QuestConditionBaseDefinition[] Children;
+  }
+}

@@ -1,0 +1,16 @@
+using System.Xml.Serialization;
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Definitions.Quests.Conditions
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  [XmlType("Quest.Conditions.Consume")]
+  public class MyObjectBuilder_QuestConditionConsumeDefinition : MyObjectBuilder_QuestConditionBaseDefinition
+  {
+    public SerializableDefinitionId DefinitionId;
+    public int Amount;
+
+    public bool IsEmpty => DefinitionId.IsNull();
+  }
+}

@@ -1,0 +1,16 @@
+using System.Xml.Serialization;
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Definitions.Quests.Conditions
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  [XmlType("Quest.Conditions.Craft")]
+  public class MyObjectBuilder_QuestConditionCraftDefinition : MyObjectBuilder_QuestConditionBaseDefinition
+  {
+    public SerializableDefinitionId DefinitionId;
+    public int Amount;
+
+    public bool IsEmpty => DefinitionId.IsNull();
+  }
+}

@@ -1,0 +1,15 @@
+using System.Xml.Serialization;
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Definitions.Quests.Conditions
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  [XmlType("Quest.Conditions.EntityInteraction")]
+  public class MyObjectBuilder_QuestConditionEntityInteractionDefinition : MyObjectBuilder_QuestConditionBaseDefinition
+  {
+    public SerializableDefinitionId DefinitionId;
+
+    public bool IsEmpty => DefinitionId.IsNull();
+  }
+}

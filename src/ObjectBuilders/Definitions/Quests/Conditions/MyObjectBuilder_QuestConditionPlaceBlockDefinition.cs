@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+using System.Xml.Serialization;
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Definitions.Quests.Conditions
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  [XmlType("Quest.Conditions.PlaceBlock")]
+  public class MyObjectBuilder_QuestConditionPlaceBlockDefinition : MyObjectBuilder_QuestConditionBaseDefinition
+  {
+    public SerializableDefinitionId DefinitionId;
+    [XmlElement("AllowedBlock")]
+    public List<SerializableDefinitionId> AllowedBlocks;
+    public int Amount;
+
+    public bool IsEmpty => DefinitionId.IsNull();
+  }
+}

@@ -1,0 +1,8 @@
+namespace Medieval.ObjectBuilders.Definitions.Quests.Conditions
+{
+  public enum QuestConditionCompositeOperator
+  {
+    And,
+    Or,
+  }
+}
