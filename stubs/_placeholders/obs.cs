@@ -9,6 +9,32 @@ namespace VRage.Utils
   }
 }
 
+namespace VRage
+{
+  public struct SerializableVector3 { }
+  public struct MyAnimationCollisionBoneDesc { }
+}
+
+namespace VRage.Components
+{
+  public enum MyValueEventThreshold { }
+}
+
+namespace VRage.Library.Utils
+{
+  public enum InterpolationMethod { }
+}
+
+namespace VRage.Game.Entity.UseObject
+{
+  public enum UseActionEnum { }
+}
+
+namespace VRage.ObjectBuilder
+{
+  public class MySerializableList<T> : System.Collections.Generic.List<T> { }
+}
+
 namespace VRage.ObjectBuilders
 {
   public abstract class MyObjectBuilder_Base { }
@@ -22,11 +48,6 @@ namespace VRage.ObjectBuilders
   }
 }
 
-namespace VRage.ObjectBuilder
-{
-  public class MySerializableList<T> : System.Collections.Generic.List<T> { }
-}
-
 namespace VRage.ObjectBuilders.Definitions
 {
   public struct TimeDefinition { }
@@ -37,6 +58,22 @@ namespace VRage.ObjectBuilders.Definitions.Inventory
   public struct DefinitionTagId { }
 }
 
+namespace VRage.ObjectBuilders.Definitions.Grid
+{
+  public enum MyRotationMode { }
+  public enum MyMountpointRule { }
+  public enum BlockSideEnum { }
+  public struct PlacementSettings { }
+}
+
+namespace VRage.ObjectBuilders.Components.Entity.Stats.Definitions
+{
+  public class MultiplierValue { }
+  public class ActionCostDefinition { }
+  public class EffectOperationDefinition { }
+  public class WeaponEffectDefinition { }
+}
+
 namespace VRage.Game
 {
   public class MyObjectBuilder_DefinitionBase : VRage.ObjectBuilders.MyObjectBuilder_Base { }
@@ -44,7 +81,10 @@ namespace VRage.Game
   public class MyObjectBuilder_EntityComponentDefinition : MyObjectBuilder_DefinitionBase { }
   public class MyObjectBuilder_MultiComponentDefinition : MyObjectBuilder_EntityComponentDefinition { }
   public class MyObjectBuilder_SessionComponentDefinition : MyObjectBuilder_DefinitionBase { }
-  public class MyObjectBuilder_ToolBehaviorDefinition : MyObjectBuilder_DefinitionBase { }
+  public class MyObjectBuilder_ToolBehaviorDefinition : MyObjectBuilder_DefinitionBase
+  {
+    public class ActionDefinition { }
+  }
   public class MyObjectBuilder_HandItemBehaviorDefinition : MyObjectBuilder_DefinitionBase { }
   public class MyObjectBuilder_InventoryItemDefinition : MyObjectBuilder_DefinitionBase { }
   public class MyObjectBuilder_DurableItemDefinition : MyObjectBuilder_InventoryItemDefinition { }
@@ -59,9 +99,13 @@ namespace VRage.Game
 
 namespace VRageMath
 {
-  public struct Vector2 { }
+  public struct Vector2
+  {
+    public Vector2(float x, float y) { }
+  }
   public struct Vector3 { }
   public struct Vector3D { }
   public struct Vector3I { }
   public struct Color { }
+  public struct Rectangle { }
 }

@@ -7,7 +7,6 @@ using VRageMath;
 using VRage.Utils;
 
 using ObjectBuilders.Definitions.GUI;
-using ObjectBuilders.Common.Graphics.GUI;
 
 namespace Medieval.Definitions.GUI
 {

@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using System.Xml.Serialization;
+using VRage.Game;
+using VRage.ObjectBuilders;
+using VRage.ObjectBuilders.Components.Entity.Stats.Definitions;
+
+namespace Medieval.ObjectBuilders.Combat
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  public class MyObjectBuilder_ShieldBehaviorDefinition : MyObjectBuilder_HandItemBehaviorDefinition
+  {
+    public float? RaiseTime;
+    public string RaiseAnimation;
+    public string LowerAnimation;
+    public ShieldSwing? LeftSwing;
+    public ShieldSwing? RightSwing;
+    public ShieldSwing? ForwardSwing;
+    public SerializableDefinitionId? BlockEffect;
+    [XmlArrayItem("Cost")]
+    public List<ActionCostDefinition> BlockCost;
+    [XmlArrayItem("Cost")]
+    public List<ActionCostDefinition> ProjectileBlockCost;
+    [XmlArrayItem("Effect")]
+    public List<EffectOperationDefinition> BlockCounterEffects;
+
+    public struct ShieldSwing
+    {
+      [XmlArrayItem("Region")]
+      public string[] ShieldCoverage;
+    }
+  }
+}

@@ -1,0 +1,8 @@
+namespace Medieval.ObjectBuilders.Components.Mechanical
+{
+  public enum Winding
+  {
+    Clockwise,
+    CounterClockwise,
+  }
+}

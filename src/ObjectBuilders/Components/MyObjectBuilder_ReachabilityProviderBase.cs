@@ -1,0 +1,11 @@
+using System.Xml.Serialization;
+using VRage.ObjectBuilders;
+
+namespace ObjectBuilders.Components
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  public class MyObjectBuilder_ReachabilityProviderBase : MyObjectBuilder_Base
+  {
+  }
+}

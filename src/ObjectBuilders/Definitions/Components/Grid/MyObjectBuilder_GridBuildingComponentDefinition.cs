@@ -1,0 +1,19 @@
+using System.Xml.Serialization;
+using VRage.Game;
+using VRage.ObjectBuilders;
+using VRage.ObjectBuilders.Definitions.Grid;
+
+namespace Medieval.ObjectBuilders.Definitions.Components.Grid
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  public class MyObjectBuilder_GridBuildingComponentDefinition : MyObjectBuilder_EntityComponentDefinition
+  {
+    public MyRotationMode? Rotation;
+    public bool? MergeWhenDynamic;
+    public bool? CreatesLCS;
+    public bool? ShouldSnap;
+    public PlacementSettings VoxelPlacement;
+    public string ConstructionParticleEffect;
+  }
+}

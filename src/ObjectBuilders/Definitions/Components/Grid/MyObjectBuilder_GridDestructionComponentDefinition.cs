@@ -1,0 +1,18 @@
+using System.Xml.Serialization;
+using VRage.Game;
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Definitions.Components.Grid
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  public class MyObjectBuilder_GridDestructionComponentDefinition : MyObjectBuilder_EntityComponentDefinition
+  {
+    public float? DamagePropagationDistance;
+    public float? DamagePropagationExponent;
+    public float? LinearImpulseMulti;
+    public float? AngularImpulseMulti;
+    public int? FPCountSoftLimit;
+    public bool? IncludeGenBlocksInFPLimit;
+  }
+}

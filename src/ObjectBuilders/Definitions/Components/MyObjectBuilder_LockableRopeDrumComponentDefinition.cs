@@ -1,0 +1,11 @@
+using System.Xml.Serialization;
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Definitions.Components
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  public class MyObjectBuilder_LockableRopeDrumComponentDefinition : MyObjectBuilder_RopeDrumComponentDefinition
+  {
+  }
+}

@@ -1,0 +1,17 @@
+using System.Xml.Serialization;
+using Medieval.Definitions.Components;
+using VRage.Game;
+using VRage.ObjectBuilders;
+using VRageMath;
+
+namespace Medieval.ObjectBuilders.Definitions.Components
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  public class MyObjectBuilder_PhantomComponentDefinition : MyObjectBuilder_MultiComponentDefinition
+  {
+    public Vector3? DetectorOffset;
+    public float? DetectorSize;
+    public MyPhantomComponentDefinition.Shape? DetectorShape;
+  }
+}

@@ -1,0 +1,21 @@
+using System.Collections.Generic;
+using System.Xml.Serialization;
+using Medieval.Definitions.Components;
+using VRage.ObjectBuilders;
+using VRage.ObjectBuilders.Components.Entity.Stats.Definitions;
+
+namespace Medieval.ObjectBuilders.Definitions.Components
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  public class MyObjectBuilder_PhantomEffectComponentDefinition : MyObjectBuilder_PhantomComponentDefinition
+  {
+    [XmlArrayItem("Effect")]
+    public List<EffectOperationDefinition> EnterEffects;
+    [XmlArrayItem("Effect")]
+    public List<EffectOperationDefinition> ExitEffects;
+    public MyPhantomEffectComponentDefinition.MyPowerProviderRequired? NeedsPower;
+    [XmlArrayItem("State")]
+    public List<string> ActiveStates;
+  }
+}

@@ -1,0 +1,19 @@
+using System.Xml.Serialization;
+using VRage.Game;
+using VRage.ObjectBuilders;
+using VRageMath;
+
+namespace Medieval.ObjectBuilders.Definitions.Components
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  public class MyObjectBuilder_RopeDrumComponentDefinition : MyObjectBuilder_EntityComponentDefinition
+  {
+    public string DrumSubpart;
+    public float MinRopeLength = float.NaN;
+    public float MaxRopeLength = float.NaN;
+    public float DefaultMaxRopeLength = float.NaN;
+    public Vector3 WindingAxis;
+    public float DrumRadius;
+  }
+}

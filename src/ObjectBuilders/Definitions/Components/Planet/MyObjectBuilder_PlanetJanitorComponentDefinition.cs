@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using System.Xml.Serialization;
+using VRage.Game;
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Definitions.Components.Planet
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  public class MyObjectBuilder_PlanetJanitorComponentDefinition : MyObjectBuilder_EntityComponentDefinition
+  {
+    public bool? HandleInsidePlanet;
+    public bool? HandleOutsideAtmosphere;
+    [XmlArrayItem("Tag")]
+    public List<string> Blacklist;
+  }
+}

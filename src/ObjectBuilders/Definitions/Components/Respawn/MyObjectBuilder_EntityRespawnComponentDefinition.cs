@@ -1,0 +1,15 @@
+using System.Xml.Serialization;
+using VRage.Game;
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Definitions.Components.Respawn
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  public class MyObjectBuilder_EntityRespawnComponentDefinition : MyObjectBuilder_EntityComponentDefinition
+  {
+    [XmlArrayItem("Event")]
+    public string[] DestructionEvents;
+    public string CameraDummy;
+  }
+}

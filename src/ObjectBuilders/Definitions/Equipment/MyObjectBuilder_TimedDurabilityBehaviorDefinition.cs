@@ -1,0 +1,15 @@
+using System.Xml.Serialization;
+using VRage.Game;
+using VRage.ObjectBuilders;
+using VRage.ObjectBuilders.Definitions;
+
+namespace Medieval.ObjectBuilders.Definitions.Equipment
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  public class MyObjectBuilder_TimedDurabilityBehaviorDefinition : MyObjectBuilder_HandItemBehaviorDefinition
+  {
+    public int? DamagePerTick;
+    public TimeDefinition? TickTime;
+  }
+}

@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+using System.Xml.Serialization;
+using VRage.Game;
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Definitions.Features
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  public class MyObjectBuilder_WondersDefinition : MyObjectBuilder_VisualDefinitionBase
+  {
+    [XmlArrayItem("Wonder")]
+    public List<Wonder> Wonders;
+
+    public struct Wonder
+    {
+      [XmlAttribute]
+      public string Name;
+      [XmlAttribute]
+      public string Texture;
+    }
+  }
+}

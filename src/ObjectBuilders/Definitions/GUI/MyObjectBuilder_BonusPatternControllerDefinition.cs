@@ -1,0 +1,11 @@
+using System.Xml.Serialization;
+using VRage.ObjectBuilders;
+
+namespace ObjectBuilders.Definitions.GUI
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  public class MyObjectBuilder_BonusPatternControllerDefinition : MyObjectBuilder_GridControllerDefinition
+  {
+  }
+}

@@ -1,0 +1,18 @@
+using System.Xml.Serialization;
+using VRage.ObjectBuilders;
+using VRageMath;
+
+namespace ObjectBuilders.Definitions.GUI
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  public class MyObjectBuilder_InfoControllerDefinition : MyObjectBuilder_ContextMenuControllerDefinition
+  {
+    [XmlElement("Label")]
+    public LabelDefinition[] Labels;
+    [XmlElement("Button")]
+    public ButtonDefinition[] Buttons;
+    public Vector2 LabelSize;
+    public Vector2 ButtonSize;
+  }
+}

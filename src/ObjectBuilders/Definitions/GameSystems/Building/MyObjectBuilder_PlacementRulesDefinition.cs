@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using System.Xml.Serialization;
+using VRage.Game;
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Definitions.GameSystems.Building
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  public class MyObjectBuilder_PlacementRulesDefinition : MyObjectBuilder_DefinitionBase
+  {
+    [XmlElement("Rule")]
+    public List<SerializableDefinitionId> Rules;
+  }
+}

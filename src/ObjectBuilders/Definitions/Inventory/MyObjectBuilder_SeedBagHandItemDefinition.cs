@@ -1,0 +1,24 @@
+using System.Collections.Generic;
+using System.Xml.Serialization;
+using VRage.Game;
+using VRage.ObjectBuilders;
+
+namespace ObjectBuilders.Definitions.Inventory
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  public class MyObjectBuilder_SeedBagHandItemDefinition : MyObjectBuilder_HandItemDefinition
+  {
+    public SerializableDefinitionId? GrowableDefinitionId;
+    [XmlElement("SupportedVoxelMaterial")]
+    public List<SerializableDefinitionId> SupportedVoxelMaterials;
+    [XmlElement("Seed")]
+    public List<SeedMapping> Seeds;
+
+    public struct SeedMapping
+    {
+      public SerializableDefinitionId Voxel;
+      public SerializableDefinitionId Seed;
+    }
+  }
+}

@@ -1,0 +1,14 @@
+using System.Xml.Serialization;
+using Medieval.ObjectBuilders.Components.Mechanical;
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Definitions.Mechanical
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  public class MyObjectBuilder_RatchetConstraintDefinition : MyObjectBuilder_HingeConstraintDefinition
+  {
+    public Winding? FreeDirection;
+    public int? ToothCount;
+  }
+}

@@ -1,0 +1,13 @@
+using System.Xml.Serialization;
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Definitions.Mechanical
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  public class MyObjectBuilder_TorsionSpringConstraintDefinition : MyObjectBuilder_HingeConstraintDefinition
+  {
+    public float? MaxAngle;
+    public float? MaxForce;
+  }
+}

@@ -1,0 +1,21 @@
+using System.Xml.Serialization;
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Definitions.MechanicalPower
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  public class MyObjectBuilder_MechanicalSourceComponentDefinition : MyObjectBuilder_MechanicalComponentBaseDefinition
+  {
+    public float? Friction;
+    public float? MaxPowerOutput;
+    public MechanicalPowerRotationDirection? Rotation;
+
+    public enum MechanicalPowerRotationDirection
+    {
+      Clockwise,
+      Left,
+      Right,
+    }
+  }
+}

@@ -1,0 +1,17 @@
+using System.Xml.Serialization;
+using VRage.ObjectBuilders;
+using VRage.ObjectBuilders.Definitions;
+
+namespace ObjectBuilders.Definitions
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  public class MyObjectBuilder_CubeGridDecayComponentDefinition : MyObjectBuilder_DecayComponentDefinitionBase
+  {
+    public TimeDefinition? DecayTime;
+    public TimeDefinition? ExplosionDelay;
+    public float? ExplosionForce;
+    public float? ExplosionRadius;
+    public float? GridSize;
+  }
+}

@@ -1,0 +1,11 @@
+using System.Xml.Serialization;
+using VRage.ObjectBuilders;
+
+namespace ObjectBuilders.Definitions
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  public class MyObjectBuilder_FloatingObjectDecayComponentDefinition : MyObjectBuilder_SimpleDecayComponentDefinition
+  {
+  }
+}

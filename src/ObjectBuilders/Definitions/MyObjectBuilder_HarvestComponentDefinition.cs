@@ -1,0 +1,15 @@
+using System.Xml.Serialization;
+using VRage.Game;
+using VRage.ObjectBuilders;
+using VRage.ObjectBuilders.Definitions;
+
+namespace ObjectBuilders.Definitions
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  public class MyObjectBuilder_HarvestComponentDefinition : MyObjectBuilder_EntityComponentDefinition
+  {
+    public TimeDefinition? HarvestCooldown;
+    public string HarvestEffect;
+  }
+}

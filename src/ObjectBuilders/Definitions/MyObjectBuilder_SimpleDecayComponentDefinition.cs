@@ -1,0 +1,16 @@
+using System.Xml.Serialization;
+using VRage.ObjectBuilders;
+using VRage.ObjectBuilders.Definitions;
+
+namespace ObjectBuilders.Definitions
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  public class MyObjectBuilder_SimpleDecayComponentDefinition : MyObjectBuilder_DecayComponentDefinitionBase
+  {
+    public TimeDefinition? DecayTime;
+    public TimeDefinition? DecayDuration;
+    public bool? Serialize;
+    public bool? CloseOnDecay;
+  }
+}

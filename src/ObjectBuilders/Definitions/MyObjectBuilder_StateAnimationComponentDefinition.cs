@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+using System.Xml.Serialization;
+using VRage.Game;
+using VRage.ObjectBuilders;
+
+namespace ObjectBuilders.Definitions
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  public class MyObjectBuilder_StateAnimationComponentDefinition : MyObjectBuilder_EntityComponentDefinition
+  {
+    [XmlArrayItem("Animation")]
+    public List<StateAnimation> Animations;
+
+    public struct StateAnimation
+    {
+      [XmlAttribute]
+      public string State;
+      [XmlAttribute]
+      public string Animation;
+    }
+  }
+}

@@ -1,0 +1,20 @@
+using System.Xml.Serialization;
+using VRage.Game;
+using VRage.ObjectBuilders;
+
+namespace ObjectBuilders.Definitions.Tools
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  public class MyObjectBuilder_DiggerToolBehaviorDefinition : MyObjectBuilder_ToolBehaviorDefinition
+  {
+    public SerializableDefinitionId Mining;
+    public float? YieldMultiplier;
+    public float? MiningRadius;
+    public SerializableDefinitionId SourceItem;
+    public string FillMaterial;
+    public float? FillRadius;
+    public uint? FillVolume;
+    public string ToolheadMaterialFill;
+  }
+}

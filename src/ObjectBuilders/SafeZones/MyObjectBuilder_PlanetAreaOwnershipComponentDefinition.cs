@@ -1,0 +1,39 @@
+using System.Collections.Generic;
+using System.Xml.Serialization;
+using VRage.Game;
+using VRage.ObjectBuilders;
+
+namespace ObjectBuilders.SafeZones
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
+  public class MyObjectBuilder_PlanetAreaOwnershipComponentDefinition : MyObjectBuilder_EntityComponentDefinition
+  {
+    [XmlArrayItem("Set")]
+    public List<OwnedAreaSet> OwnedAreaSets;
+
+    public class OwnedAreaSet
+    {
+      [XmlAttribute]
+      public string Name;
+      [XmlAttribute]
+      public string FactionTag;
+      [XmlAttribute]
+      public string PermissionSet;
+      [XmlElement("Area")]
+      public List<OwnedArea> Areas;
+    }
+
+    public struct OwnedArea
+    {
+      [XmlAttribute]
+      public string Name;
+      [XmlAttribute]
+      public int X;
+      [XmlAttribute]
+      public int Y;
+      [XmlAttribute]
+      public int Side;
+    }
+  }
+}
