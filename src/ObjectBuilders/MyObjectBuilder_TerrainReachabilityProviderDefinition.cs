@@ -1,11 +1,9 @@
-using System.Xml.Serialization;
 using VRage.Game;
 using VRage.ObjectBuilders;
 
 namespace ObjectBuilders
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_TerrainReachabilityProviderDefinition : MyObjectBuilder_DefinitionBase
   {
     public float RiseThreshold = 0.1f;

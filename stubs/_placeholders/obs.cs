@@ -17,17 +17,17 @@ namespace VRage
 
 namespace VRage.Components
 {
-  public enum MyValueEventThreshold { }
+  public enum MyValueEventThreshold { A }
 }
 
 namespace VRage.Library.Utils
 {
-  public enum InterpolationMethod { }
+  public enum InterpolationMethod { A }
 }
 
 namespace VRage.Game.Entity.UseObject
 {
-  public enum UseActionEnum { }
+  public enum UseActionEnum { A }
 }
 
 namespace VRage.ObjectBuilder
@@ -60,9 +60,9 @@ namespace VRage.ObjectBuilders.Definitions.Inventory
 
 namespace VRage.ObjectBuilders.Definitions.Grid
 {
-  public enum MyRotationMode { }
-  public enum MyMountpointRule { }
-  public enum BlockSideEnum { }
+  public enum MyRotationMode { A }
+  public enum MyMountpointRule { A }
+  public enum BlockSideEnum { A }
   public struct PlacementSettings { }
 }
 

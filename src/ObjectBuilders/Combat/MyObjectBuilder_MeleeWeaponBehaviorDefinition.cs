@@ -7,7 +7,6 @@ using VRage.ObjectBuilders.Components.Entity.Stats.Definitions;
 namespace Medieval.ObjectBuilders.Combat
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_MeleeWeaponBehaviorDefinition : MyObjectBuilder_HandItemBehaviorDefinition
   {
     public SwingDefinition LeftSwing;

@@ -1,4 +1,3 @@
-using System.Xml.Serialization;
 using VRage.Game;
 using VRage.ObjectBuilders;
 using VRageMath;
@@ -6,7 +5,6 @@ using VRageMath;
 namespace Medieval.ObjectBuilders.Combat
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_TargetTrackingComponentDefinition : MyObjectBuilder_EntityComponentDefinition
   {
     public float? UnlockingDistance;

@@ -6,7 +6,6 @@ using VRage.ObjectBuilders;
 namespace ObjectBuilders.Components
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_AnimationEventSoundComponentDefinition : MyObjectBuilder_EntityComponentDefinition
   {
     [XmlArrayItem("Event")]

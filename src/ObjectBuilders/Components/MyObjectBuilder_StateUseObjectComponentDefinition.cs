@@ -7,7 +7,6 @@ using VRage.ObjectBuilders;
 namespace ObjectBuilders.Components
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_StateUseObjectComponentDefinition : MyObjectBuilder_EntityComponentDefinition
   {
     public string Tooltip;

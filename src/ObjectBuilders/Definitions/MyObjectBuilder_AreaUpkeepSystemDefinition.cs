@@ -7,7 +7,6 @@ using VRage.ObjectBuilders.Definitions;
 namespace ObjectBuilders.Definitions
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_AreaUpkeepSystemDefinition : MyObjectBuilder_SessionComponentDefinition
   {
     public TimeDefinition? TimeUnit;

@@ -6,7 +6,6 @@ using VRageMath;
 namespace ObjectBuilders.Definitions
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_CompassDefinition : MyObjectBuilder_DefinitionBase
   {
     public string Texture;

@@ -1,11 +1,9 @@
-using System.Xml.Serialization;
 using VRage.Game;
 using VRage.ObjectBuilders;
 
 namespace ObjectBuilders.Definitions
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_DecayComponentDefinitionBase : MyObjectBuilder_EntityComponentDefinition
   {
     public bool? DisableOnClient;

@@ -5,7 +5,6 @@ using VRage.ObjectBuilders;
 namespace ObjectBuilders.Definitions
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_EntityBannerComponentDefinition : MyObjectBuilder_EntityComponentDefinition
   {
     public string Material;

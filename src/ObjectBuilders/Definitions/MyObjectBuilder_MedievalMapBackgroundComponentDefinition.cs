@@ -6,7 +6,6 @@ using VRageMath;
 namespace ObjectBuilders.Definitions
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_MedievalMapBackgroundComponentDefinition : MyObjectBuilder_EntityComponentDefinition
   {
     public bool DrawHeightmap;

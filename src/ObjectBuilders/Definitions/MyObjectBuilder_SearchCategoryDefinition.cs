@@ -7,7 +7,6 @@ using VRage.ObjectBuilders.Definitions.Inventory;
 namespace Medieval.ObjectBuilders.Definitions
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_SearchCategoryDefinition : MyObjectBuilder_VisualDefinitionBase
   {
     [XmlElement("Entry")]

@@ -8,7 +8,6 @@ using VRage.ObjectBuilders.Definitions;
 namespace ObjectBuilders.Definitions
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_SeedingComponentDefinition : MyObjectBuilder_EntityComponentDefinition
   {
     [XmlArrayItem("Offset")]

@@ -1,11 +1,9 @@
-using System.Xml.Serialization;
 using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Definitions;
 
 namespace ObjectBuilders.Definitions
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_SimpleDecayComponentDefinition : MyObjectBuilder_DecayComponentDefinitionBase
   {
     public TimeDefinition? DecayTime;

@@ -6,7 +6,6 @@ using VRage.ObjectBuilders;
 namespace ObjectBuilders.Definitions
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_StateAnimationComponentDefinition : MyObjectBuilder_EntityComponentDefinition
   {
     [XmlArrayItem("Animation")]

@@ -6,7 +6,6 @@ using VRage.ObjectBuilders;
 namespace ObjectBuilders.SafeZones
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_PlanetAreaOwnershipComponentDefinition : MyObjectBuilder_EntityComponentDefinition
   {
     [XmlArrayItem("Set")]

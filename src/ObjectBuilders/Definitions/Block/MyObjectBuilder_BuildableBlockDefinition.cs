@@ -7,7 +7,6 @@ using VRage.ObjectBuilders.Definitions.Grid;
 namespace Medieval.ObjectBuilders.Definitions.Block
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_BuildableBlockDefinition : MyObjectBuilder_BlockDefinition
   {
     public MyRotationMode? Rotation;

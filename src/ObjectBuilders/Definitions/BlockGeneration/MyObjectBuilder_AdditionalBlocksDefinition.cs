@@ -7,7 +7,6 @@ using VRageMath;
 namespace Medieval.ObjectBuilders.Definitions.BlockGeneration
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_AdditionalBlocksDefinition : MyObjectBuilder_DefinitionBase
   {
     [XmlArrayItem("Item")]

@@ -1,10 +1,8 @@
-using System.Xml.Serialization;
 using VRage.ObjectBuilders;
 
 namespace Medieval.ObjectBuilders.Definitions.Components
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_LockableRopeDrumComponentDefinition : MyObjectBuilder_RopeDrumComponentDefinition
   {
   }

@@ -6,7 +6,6 @@ using VRage.ObjectBuilders;
 namespace Medieval.ObjectBuilders.Definitions.Components
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_MotionEventsComponentDefinition : MyObjectBuilder_EntityComponentDefinition
   {
     [XmlArrayItem("Event")]

@@ -1,4 +1,3 @@
-using System.Xml.Serialization;
 using Medieval.Definitions.Components;
 using VRage.Game;
 using VRage.ObjectBuilders;
@@ -7,7 +6,6 @@ using VRageMath;
 namespace Medieval.ObjectBuilders.Definitions.Components
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_PhantomComponentDefinition : MyObjectBuilder_MultiComponentDefinition
   {
     public Vector3? DetectorOffset;

@@ -7,7 +7,6 @@ using VRage.ObjectBuilders.Components.Entity.Stats.Definitions;
 namespace Medieval.ObjectBuilders.Definitions.Components
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_PhantomEffectComponentDefinition : MyObjectBuilder_PhantomComponentDefinition
   {
     [XmlArrayItem("Effect")]

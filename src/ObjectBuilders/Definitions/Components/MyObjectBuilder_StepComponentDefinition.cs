@@ -5,7 +5,6 @@ using VRage.ObjectBuilders;
 namespace Medieval.ObjectBuilders.Definitions.Components
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_StepComponentDefinition : MyObjectBuilder_EntityComponentDefinition
   {
     [XmlArrayItem("Bone")]

@@ -6,7 +6,6 @@ using VRage.ObjectBuilders.Definitions.Inventory;
 namespace Medieval.ObjectBuilders.Definitions.Crafting
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_CraftingComponentAutonomousDefinition : MyObjectBuilder_CraftingComponentBaseDefinition
   {
     [XmlElement("AcceptedToolhead")]

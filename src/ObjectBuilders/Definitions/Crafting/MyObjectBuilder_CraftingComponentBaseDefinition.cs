@@ -5,7 +5,6 @@ using VRage.ObjectBuilders;
 namespace Medieval.ObjectBuilders.Definitions.Crafting
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_CraftingComponentBaseDefinition : MyObjectBuilder_EntityComponentDefinition
   {
     public string CraftingInventory;
@@ -18,6 +17,7 @@ namespace Medieval.ObjectBuilders.Definitions.Crafting
     public string CraftString;
     public string CraftingString;
 
+    [XmlType("CraftingPowerProviderRequired")]
     public enum MyPowerProviderRequired
     {
       None = 0,

@@ -5,7 +5,6 @@ using VRage.ObjectBuilders;
 namespace Medieval.ObjectBuilders.Definitions.Crafting
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_CraftingComponentQueuedDefinition : MyObjectBuilder_CraftingComponentBaseDefinition
   {
     public int? ProductionQueueSize;

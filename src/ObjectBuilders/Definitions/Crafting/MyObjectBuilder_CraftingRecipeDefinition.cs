@@ -8,7 +8,6 @@ using VRage.ObjectBuilders.Definitions.Inventory;
 namespace Medieval.ObjectBuilders.Definitions.Crafting
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_CraftingRecipeDefinition : MyObjectBuilder_VisualDefinitionBase
   {
     [XmlArrayItem("Item")]

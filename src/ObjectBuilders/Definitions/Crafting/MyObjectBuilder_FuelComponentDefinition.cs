@@ -6,7 +6,6 @@ using VRage.ObjectBuilders.Definitions;
 namespace Medieval.ObjectBuilders.Definitions.Crafting
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_FuelComponentDefinition : MyObjectBuilder_EntityComponentDefinition
   {
     public string FuelInventory;

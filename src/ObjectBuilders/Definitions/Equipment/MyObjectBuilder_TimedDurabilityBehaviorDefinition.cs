@@ -1,4 +1,3 @@
-using System.Xml.Serialization;
 using VRage.Game;
 using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Definitions;
@@ -6,7 +5,6 @@ using VRage.ObjectBuilders.Definitions;
 namespace Medieval.ObjectBuilders.Definitions.Equipment
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_TimedDurabilityBehaviorDefinition : MyObjectBuilder_HandItemBehaviorDefinition
   {
     public int? DamagePerTick;

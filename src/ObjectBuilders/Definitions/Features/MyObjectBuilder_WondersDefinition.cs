@@ -6,7 +6,6 @@ using VRage.ObjectBuilders;
 namespace Medieval.ObjectBuilders.Definitions.Features
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_WondersDefinition : MyObjectBuilder_VisualDefinitionBase
   {
     [XmlArrayItem("Wonder")]

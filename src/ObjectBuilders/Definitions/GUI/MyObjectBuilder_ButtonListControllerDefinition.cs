@@ -4,7 +4,6 @@ using VRage.ObjectBuilders;
 namespace ObjectBuilders.Definitions.GUI
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_ButtonListControllerDefinition : MyObjectBuilder_ContextMenuControllerDefinition
   {
     public int Rows;

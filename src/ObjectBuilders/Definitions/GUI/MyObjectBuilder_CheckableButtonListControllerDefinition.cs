@@ -1,10 +1,8 @@
-using System.Xml.Serialization;
 using VRage.ObjectBuilders;
 
 namespace ObjectBuilders.Definitions.GUI
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_CheckableButtonListControllerDefinition : MyObjectBuilder_ButtonListControllerDefinition
   {
     public string DataId;

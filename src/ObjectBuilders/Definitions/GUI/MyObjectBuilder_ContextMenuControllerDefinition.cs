@@ -7,7 +7,6 @@ using VRageMath;
 namespace ObjectBuilders.Definitions.GUI
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_ContextMenuControllerDefinition : MyObjectBuilder_DefinitionBase
   {
     public string Title;

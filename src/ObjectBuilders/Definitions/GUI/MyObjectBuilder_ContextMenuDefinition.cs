@@ -8,7 +8,6 @@ using VRageMath;
 namespace ObjectBuilders.Definitions.GUI
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_ContextMenuDefinition : MyObjectBuilder_DefinitionBase
   {
     [XmlElement("MainController")]

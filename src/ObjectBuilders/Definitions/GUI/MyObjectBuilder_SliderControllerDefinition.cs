@@ -5,7 +5,6 @@ using VRageMath;
 namespace ObjectBuilders.Definitions.GUI
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_SliderControllerDefinition : MyObjectBuilder_ContextMenuControllerDefinition
   {
     [XmlElement("Button")]

@@ -6,7 +6,6 @@ using VRage.ObjectBuilders;
 namespace Medieval.ObjectBuilders.Definitions.GameSystems
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_DiplomaticStatusDefinition : MyObjectBuilder_VisualDefinitionBase
   {
     [XmlArrayItem("Transition")]

@@ -6,7 +6,6 @@ using VRageMath;
 namespace Medieval.ObjectBuilders.Definitions.Inventory
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_InventoryWatcherComponentDefinition : MyObjectBuilder_MultiComponentDefinition
   {
     public string WatchedInventory;

@@ -6,7 +6,6 @@ using VRage.ObjectBuilders;
 namespace ObjectBuilders.Definitions.Inventory
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_SeedBagHandItemDefinition : MyObjectBuilder_HandItemDefinition
   {
     public SerializableDefinitionId? GrowableDefinitionId;

@@ -8,7 +8,6 @@ using VRageMath;
 namespace Medieval.ObjectBuilders.Definitions.Items
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_ItemFacadeDefinition : MyObjectBuilder_DefinitionBase
   {
     public string Tag;

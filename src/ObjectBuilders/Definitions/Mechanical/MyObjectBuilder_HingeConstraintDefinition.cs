@@ -1,11 +1,9 @@
-using System.Xml.Serialization;
 using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Definitions;
 
 namespace Medieval.ObjectBuilders.Definitions.Mechanical
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_HingeConstraintDefinition : MyObjectBuilder_BreakableConstraintDefinition
   {
     public float? MaxFrictionTorque;

@@ -1,11 +1,9 @@
-using System.Xml.Serialization;
 using Medieval.ObjectBuilders.Components.Mechanical;
 using VRage.ObjectBuilders;
 
 namespace Medieval.ObjectBuilders.Definitions.Mechanical
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_RatchetConstraintDefinition : MyObjectBuilder_HingeConstraintDefinition
   {
     public Winding? FreeDirection;

@@ -1,10 +1,8 @@
-using System.Xml.Serialization;
 using VRage.ObjectBuilders;
 
 namespace Medieval.ObjectBuilders.Definitions.Mechanical
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_RopeConstraintDefinition : MyObjectBuilder_BreakableConstraintDefinition
   {
     public bool? EnableRayCastRelease;

@@ -1,11 +1,9 @@
-using System.Xml.Serialization;
 using VRage.Library.Utils;
 using VRage.ObjectBuilders;
 
 namespace Medieval.ObjectBuilders.Definitions.MechanicalPower
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_BlockWindmillComponentDefinition : MyObjectBuilder_MechanicalSourceComponentDefinition
   {
     public float? MaxAltitudeDelta;

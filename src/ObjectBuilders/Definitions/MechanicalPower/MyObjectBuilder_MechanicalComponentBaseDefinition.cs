@@ -6,7 +6,6 @@ using VRage.ObjectBuilders;
 namespace Medieval.ObjectBuilders.Definitions.MechanicalPower
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_MechanicalComponentBaseDefinition : MyObjectBuilder_EntityComponentDefinition
   {
     [XmlArrayItem("Connection")]

@@ -9,7 +9,6 @@ using VRageMath;
 namespace Medieval.ObjectBuilders.Definitions.Physics
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_CombatComponentDefinition : MyObjectBuilder_EntityComponentDefinition
   {
     public Vector3? SwingOrigin;

@@ -7,7 +7,6 @@ using VRage.ObjectBuilders;
 namespace Medieval.ObjectBuilders.Definitions.Quests
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_QuestDefinition : MyObjectBuilder_VisualDefinitionBase
   {
     public bool IsAbandonable;

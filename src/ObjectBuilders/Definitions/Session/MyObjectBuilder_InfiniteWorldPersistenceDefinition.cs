@@ -1,11 +1,9 @@
-using System.Xml.Serialization;
 using VRage.Game;
 using VRage.ObjectBuilders;
 
 namespace Medieval.ObjectBuilders.Definitions.Session
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_InfiniteWorldPersistenceDefinition : MyObjectBuilder_SessionComponentDefinition
   {
     public int? MaxLod;

@@ -8,7 +8,6 @@ using VRage.ObjectBuilders.Definitions;
 namespace Medieval.ObjectBuilders.Definitions.Stats
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_VigorEffectDefinition : MyObjectBuilder_EntityStatEffectDefinition
   {
     public string Stat;

@@ -6,7 +6,6 @@ using VRage.ObjectBuilders;
 namespace ObjectBuilders.Definitions.Tools
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_BuilderToolBehaviorDefinition : MyObjectBuilder_ToolBehaviorDefinition
   {
     public bool? HardnessLimited;

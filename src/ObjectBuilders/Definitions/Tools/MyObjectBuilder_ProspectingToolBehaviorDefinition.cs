@@ -6,7 +6,6 @@ using VRage.ObjectBuilders;
 namespace Medieval.ObjectBuilders.Definitions.Tools
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_ProspectingToolBehaviorDefinition : MyObjectBuilder_ToolBehaviorDefinition
   {
     public SerializableDefinitionId? WaypointDefinition;

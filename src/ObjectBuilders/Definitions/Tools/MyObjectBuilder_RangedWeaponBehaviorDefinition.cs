@@ -7,7 +7,6 @@ using VRage.ObjectBuilders.Components.Entity.Stats.Definitions;
 namespace ObjectBuilders.Definitions.Tools
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_RangedWeaponBehaviorDefinition : MyObjectBuilder_HandItemBehaviorDefinition
   {
     [XmlElement("Projectile")]

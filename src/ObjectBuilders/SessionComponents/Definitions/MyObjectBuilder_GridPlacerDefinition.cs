@@ -1,11 +1,9 @@
-using System.Xml.Serialization;
 using VRage.Game;
 using VRage.ObjectBuilders;
 
 namespace Medieval.ObjectBuilders.SessionComponents.Definitions
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_GridPlacerDefinition : MyObjectBuilder_SessionComponentDefinition
   {
     public float? MaxBuildingDistanceCreative;

@@ -6,7 +6,6 @@ using VRage.ObjectBuilders;
 namespace Medieval.ObjectBuilders.Definitions.Components.Animation
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_AnimationCollisionComponentDefinition : MyObjectBuilder_EntityComponentDefinition
   {
     [XmlArrayItem("Bone")]

@@ -6,7 +6,6 @@ using VRage.ObjectBuilders;
 namespace Medieval.ObjectBuilders.Definitions.Components.Block
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_SubBlockComponentDefinition : MyObjectBuilder_EntityComponentDefinition
   {
     [XmlElement("SubBlock")]

@@ -1,4 +1,3 @@
-using System.Xml.Serialization;
 using VRage.Game;
 using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Definitions.Grid;
@@ -6,7 +5,6 @@ using VRage.ObjectBuilders.Definitions.Grid;
 namespace Medieval.ObjectBuilders.Definitions.Components.Grid
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_GridBuildingComponentDefinition : MyObjectBuilder_EntityComponentDefinition
   {
     public MyRotationMode? Rotation;

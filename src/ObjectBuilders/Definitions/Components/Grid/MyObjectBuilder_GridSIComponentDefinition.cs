@@ -1,11 +1,9 @@
-using System.Xml.Serialization;
 using VRage.Game;
 using VRage.ObjectBuilders;
 
 namespace Medieval.ObjectBuilders.Definitions.Components.Grid
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_GridSIComponentDefinition : MyObjectBuilder_EntityComponentDefinition
   {
     public string DestructionParticleEffect;

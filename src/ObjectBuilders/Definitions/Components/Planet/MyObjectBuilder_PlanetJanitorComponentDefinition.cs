@@ -6,7 +6,6 @@ using VRage.ObjectBuilders;
 namespace Medieval.ObjectBuilders.Definitions.Components.Planet
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_PlanetJanitorComponentDefinition : MyObjectBuilder_EntityComponentDefinition
   {
     public bool? HandleInsidePlanet;

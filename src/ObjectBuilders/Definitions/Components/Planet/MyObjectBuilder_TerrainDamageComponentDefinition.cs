@@ -1,4 +1,3 @@
-using System.Xml.Serialization;
 using VRage.Game;
 using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Definitions;
@@ -6,7 +5,6 @@ using VRage.ObjectBuilders.Definitions;
 namespace Medieval.ObjectBuilders.Definitions.Components.Planet
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_TerrainDamageComponentDefinition : MyObjectBuilder_EntityComponentDefinition
   {
     public TimeDefinition? RegenerateDelay;

@@ -5,7 +5,6 @@ using VRage.ObjectBuilders;
 namespace Medieval.ObjectBuilders.Definitions.Components.Respawn
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_EntityRespawnComponentDefinition : MyObjectBuilder_EntityComponentDefinition
   {
     [XmlArrayItem("Event")]

@@ -6,7 +6,6 @@ using VRageMath;
 namespace Medieval.ObjectBuilders.Definitions.GUI.HUD
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_HudStatDefinition : MyObjectBuilder_VisualDefinitionBase
   {
     public StatInfo MainStat;

@@ -4,7 +4,6 @@ using VRage.ObjectBuilders;
 namespace Medieval.ObjectBuilders.Definitions.Quests.Actions
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_QuestActionBaseDefinition : MyObjectBuilder_Base
   {
     [XmlAttribute]

@@ -4,7 +4,6 @@ using VRage.ObjectBuilders;
 namespace Medieval.ObjectBuilders.Definitions.Quests.Actions
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   [XmlType("Quest.Actions.StartQuest")]
   public class MyObjectBuilder_QuestActionStartQuestDefinition : MyObjectBuilder_QuestActionBaseDefinition
   {

@@ -4,7 +4,6 @@ using VRage.ObjectBuilders;
 namespace Medieval.ObjectBuilders.Definitions.Quests.Conditions
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   public class MyObjectBuilder_QuestConditionBaseDefinition : MyObjectBuilder_Base
   {
     [XmlAttribute]

@@ -6,7 +6,6 @@ using VRage.ObjectBuilders;
 namespace Medieval.ObjectBuilders.Definitions.Quests.Conditions
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   [XmlType("Quest.Conditions.Gather")]
   public class MyObjectBuilder_QuestConditionGatherDefinition : MyObjectBuilder_QuestConditionBaseDefinition
   {

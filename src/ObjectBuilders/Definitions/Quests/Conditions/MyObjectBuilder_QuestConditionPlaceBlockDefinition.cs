@@ -5,7 +5,6 @@ using VRage.ObjectBuilders;
 namespace Medieval.ObjectBuilders.Definitions.Quests.Conditions
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   [XmlType("Quest.Conditions.PlaceBlock")]
   public class MyObjectBuilder_QuestConditionPlaceBlockDefinition : MyObjectBuilder_QuestConditionBaseDefinition
   {

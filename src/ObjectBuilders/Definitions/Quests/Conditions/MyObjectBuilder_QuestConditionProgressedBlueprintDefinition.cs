@@ -4,7 +4,6 @@ using VRage.ObjectBuilders;
 namespace Medieval.ObjectBuilders.Definitions.Quests.Conditions
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   [XmlType("Quest.Conditions.ProgressedBlueprint")]
   public class MyObjectBuilder_QuestConditionProgressedBlueprintDefinition : MyObjectBuilder_QuestConditionBaseDefinition
   {

@@ -4,7 +4,6 @@ using VRage.ObjectBuilders;
 namespace Medieval.ObjectBuilders.Definitions.Quests.Conditions
 {
   [MyObjectBuilderDefinition((string) null)]
-  [XmlSerializerAssembly("MedievalEngineers.ObjectBuilders.XmlSerializers")]
   [XmlType("Quest.Conditions.TutorialCompleted")]
   public class MyObjectBuilder_QuestConditionTutorialCompletedDefinition : MyObjectBuilder_QuestConditionBaseDefinition
   {
