@@ -1,0 +1,9 @@
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Components.Quests.Conditions
+{
+  [MyObjectBuilderDefinition((string) null)]
+  public class MyObjectBuilder_QuestConditionQuestFailed : MyObjectBuilder_QuestConditionBase
+  {
+  }
+}

@@ -1,0 +1,11 @@
+using VRage.Game;
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Definitions.Inventory
+{
+  [MyObjectBuilderDefinition((string) null)]
+  public class MyObjectBuilder_ProjectileItemDefinition : MyObjectBuilder_InventoryItemDefinition
+  {
+    public SerializableDefinitionId Ammo;
+  }
+}

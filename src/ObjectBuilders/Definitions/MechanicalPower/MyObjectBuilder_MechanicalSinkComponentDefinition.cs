@@ -1,0 +1,10 @@
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Definitions.MechanicalPower
+{
+  [MyObjectBuilderDefinition((string) null)]
+  public class MyObjectBuilder_MechanicalSinkComponentDefinition : MyObjectBuilder_MechanicalComponentBaseDefinition
+  {
+    public float? Friction;
+  }
+}

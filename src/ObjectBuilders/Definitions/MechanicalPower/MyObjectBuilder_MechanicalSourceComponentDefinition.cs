@@ -1,0 +1,19 @@
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Definitions.MechanicalPower
+{
+  [MyObjectBuilderDefinition((string) null)]
+  public class MyObjectBuilder_MechanicalSourceComponentDefinition : MyObjectBuilder_MechanicalComponentBaseDefinition
+  {
+    public float? Friction;
+    public float? MaxPowerOutput;
+    public MechanicalPowerRotationDirection? Rotation;
+
+    public enum MechanicalPowerRotationDirection
+    {
+      Clockwise,
+      Left,
+      Right,
+    }
+  }
+}

@@ -1,0 +1,11 @@
+using VRage.Game;
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Definitions.Stats
+{
+  [MyObjectBuilderDefinition((string) null)]
+  public class MyObjectBuilder_ExponentialStatEffectDefinition : MyObjectBuilder_EntityStatEffectDefinition
+  {
+    public float? CostIncrease;
+  }
+}

@@ -1,0 +1,10 @@
+using VRage.Game;
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Definitions.Tools
+{
+  [MyObjectBuilderDefinition((string) null)]
+  public class MyObjectBuilder_JackhammerToolBehaviorDefinition : MyObjectBuilder_ToolBehaviorDefinition
+  {
+  }
+}

@@ -1,0 +1,10 @@
+using VRage.Game;
+using VRage.ObjectBuilders;
+
+namespace ObjectBuilders.Definitions.Tools
+{
+  [MyObjectBuilderDefinition((string) null)]
+  public class MyObjectBuilder_PlowingToolBehaviorDefinition : MyObjectBuilder_ToolBehaviorDefinition
+  {
+  }
+}

@@ -1,0 +1,13 @@
+using VRage.Game;
+using VRage.ObjectBuilders;
+
+namespace ObjectBuilders.Definitions.Tools
+{
+  [MyObjectBuilderDefinition((string) null)]
+  public class MyObjectBuilder_TreasureMapToolBehaviorDefinition : MyObjectBuilder_ToolBehaviorDefinition
+  {
+    public string ActivationSound;
+    public string HintChangeSound;
+    public string CompletionSound;
+  }
+}
