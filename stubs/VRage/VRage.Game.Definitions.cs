@@ -51,7 +51,8 @@ namespace VRage.Game.Definitions
         }
     }
 
-    public abstract class MyVisualDefinitionBase : MyDefinitionBase
+    [MyDefinitionType(typeof(MyObjectBuilder_VisualDefinitionBase))]
+    public class MyVisualDefinitionBase : MyDefinitionBase
     {
     }
 }

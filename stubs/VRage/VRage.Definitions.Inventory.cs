@@ -1,0 +1,51 @@
+// Stand-in for the engine's VRage.Definitions.Inventory: inventory item, item tag and loot table definitions.
+using System.Collections.Generic;
+using VRage.Game;
+using VRage.Game.Definitions;
+using VRage.ObjectBuilders.Definitions.Inventory;
+using VRage.Utils;
+
+namespace VRage.Definitions.Inventory
+{
+    [MyDefinitionType(typeof(MyObjectBuilder_InventoryItemDefinition))]
+    public class MyInventoryItemDefinition : MyVisualDefinitionBase
+    {
+        public HashSet<MyStringHash> Tags = new HashSet<MyStringHash>();
+        public int MaxStackAmount = 1;
+
+        protected override void Init(MyObjectBuilder_DefinitionBase builder)
+        {
+            base.Init(builder);
+            var ob = (MyObjectBuilder_InventoryItemDefinition)builder;
+            Tags.Clear();
+            if (ob.Tags != null)
+                foreach (var tag in ob.Tags)
+                    Tags.Add(MyStringHash.GetOrCompute(tag));
+            MaxStackAmount = ob.MaxStackAmount;
+        }
+
+        public static MyVisualDefinitionBase GetItemOrTagDefinition(MyDefinitionId id)
+            => MyDefinitionManager.Get<MyInventoryItemDefinition>(id) ?? (MyVisualDefinitionBase)MyDefinitionManager.Get<MyItemTagDefinition>(id);
+    }
+
+    [MyDefinitionType(typeof(MyObjectBuilder_ItemTagDefinition))]
+    public class MyItemTagDefinition : MyVisualDefinitionBase
+    {
+        public MyStringHash Tag => Id.SubtypeId;
+
+        public IEnumerable<MyInventoryItemDefinition> Items
+        {
+            get
+            {
+                foreach (var item in MyDefinitionManager.GetOfType<MyInventoryItemDefinition>())
+                    if (item.Tags.Contains(Id.SubtypeId))
+                        yield return item;
+            }
+        }
+    }
+
+    [MyDefinitionType(typeof(MyObjectBuilder_LootTableDefinition))]
+    public class MyLootTableDefinition : MyDefinitionBase
+    {
+    }
+}
