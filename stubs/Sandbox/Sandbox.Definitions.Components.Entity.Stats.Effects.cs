@@ -1,0 +1,75 @@
+// Stand-in for the engine's Sandbox.Definitions.Components.Entity.Stats.Effects: entity effect definitions and the effect operations and action costs read from builders.
+using System.Collections.Generic;
+using VRage.Game;
+using VRage.Game.Definitions;
+using VRage.ObjectBuilders.Components.Entity.Stats.Definitions;
+using VRage.Utils;
+
+namespace Sandbox.Definitions.Components.Entity.Stats.Effects
+{
+    [MyDefinitionType(typeof(MyObjectBuilder_EntityEffectDefinition))]
+    public class MyEntityEffectDefinition : MyDefinitionBase
+    {
+    }
+
+    [MyDefinitionType(typeof(MyObjectBuilder_EntityStatEffectDefinition))]
+    public class MyEntityStatEffectDefinition : MyEntityEffectDefinition
+    {
+    }
+
+    public class MyEffectOperation
+    {
+        public enum Operations
+        {
+            Add,
+            Remove,
+            Replace,
+        }
+
+        public Operations Operation;
+        public MyDefinitionId EffectId;
+        public MyDefinitionId? ReplaceEffect;
+        public MyStringHash Category;
+
+        public void Init(MyObjectBuilder_EffectOperation builder)
+        {
+            Operation = builder.Operation;
+            EffectId = builder.EffectId;
+            ReplaceEffect = builder.ReplaceEffect.HasValue ? builder.ReplaceEffect.Value : (MyDefinitionId?)null;
+            Category = MyStringHash.GetOrCompute(builder.Category);
+        }
+
+        public static void DeserializeList(IEnumerable<MyObjectBuilder_EffectOperation> builders, List<MyEffectOperation> operations)
+        {
+            operations.Clear();
+            if (builders == null)
+                return;
+            foreach (var builder in builders)
+            {
+                var operation = new MyEffectOperation();
+                operation.Init(builder);
+                operations.Add(operation);
+            }
+        }
+    }
+
+    public class MyWeaponEffect : MyEffectOperation
+    {
+    }
+
+    public class MyActionCost
+    {
+        public MyStringHash Stat;
+        public float Cost;
+        public float Min;
+        public float Max;
+
+        public void Init(MyObjectBuilder_ActionCost builder)
+        {
+            Stat = MyStringHash.GetOrCompute(builder.Stat);
+            Cost = builder.Cost;
+            Min = builder.Min;
+            Max = builder.Max;
+        }
+    }
+}

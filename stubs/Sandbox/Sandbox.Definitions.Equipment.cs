@@ -1,0 +1,18 @@
+// Stand-in for the engine's Sandbox.Definitions.Equipment: hand item behavior and tool behavior definitions.
+using Sandbox.ObjectBuilders.Definitions.Equipment;
+using VRage.Game;
+using VRage.Game.Definitions;
+
+namespace Sandbox.Definitions.Equipment
+{
+    [MyDefinitionType(typeof(MyObjectBuilder_HandItemBehaviorDefinition))]
+    public class MyHandItemBehaviorDefinition : MyDefinitionBase
+    {
+        public virtual bool HandlesInput => false;
+    }
+
+    [MyDefinitionType(typeof(MyObjectBuilder_ToolBehaviorDefinition))]
+    public class MyToolBehaviorDefinition : MyHandItemBehaviorDefinition
+    {
+    }
+}

@@ -1,0 +1,55 @@
+// Stand-in for the engine's VRage.ObjectBuilders.Components.Entity.Stats.Definitions: object builders of entity effects, effect operations, action costs and multipliers.
+using System.Xml.Serialization;
+using Sandbox.Definitions.Components.Entity.Stats.Effects;
+using VRage.Game;
+
+namespace VRage.ObjectBuilders.Components.Entity.Stats.Definitions
+{
+    public class MyObjectBuilder_EntityEffectDefinition : MyObjectBuilder_DefinitionBase
+    {
+    }
+
+    public class MyObjectBuilder_EntityStatEffectDefinition : MyObjectBuilder_EntityEffectDefinition
+    {
+    }
+
+    public class MyObjectBuilder_EffectOperation
+    {
+        [XmlAttribute]
+        public MyEffectOperation.Operations Operation;
+        public SerializableDefinitionId EffectId;
+        public SerializableDefinitionId? ReplaceEffect;
+        [XmlAttribute]
+        public string Category;
+    }
+
+    public class MyObjectBuilder_WeaponEffect : MyObjectBuilder_EffectOperation
+    {
+    }
+
+    public class MyObjectBuilder_ActionCost
+    {
+        [XmlAttribute]
+        public string Stat;
+        [XmlAttribute]
+        public float Cost;
+        [XmlAttribute]
+        public float Min;
+        [XmlAttribute]
+        public float Max;
+    }
+
+    public enum MultiplierStyle
+    {
+        Multiplicative,
+        Additive,
+    }
+
+    public struct MultiplierValue
+    {
+        [XmlAttribute]
+        public float Value;
+        [XmlAttribute]
+        public MultiplierStyle Style;
+    }
+}
