@@ -137,3 +137,11 @@ namespace VRage.Game
         public bool Enabled = true;
     }
 }
+
+namespace VRageMath
+{
+    public struct Vector3 { public float X, Y, Z; }
+    public struct Color { public byte R, G, B, A; }
+    public struct Matrix { public float M11, M12, M13, M14, M21, M22, M23, M24, M31, M32, M33, M34, M41, M42, M43, M44; }
+    public struct BoundingBox { public Vector3 Min, Max; }
+}

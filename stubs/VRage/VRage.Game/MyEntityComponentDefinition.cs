@@ -32,6 +32,16 @@ namespace VRage.Game
         Smoothstep,
         Step,
     }
+
+    public enum MyCharacterMovementModifier
+    {
+        Walking,
+        Running,
+        Sprinting,
+        Sprint,
+        Crouching,
+        Stride,
+    }
 }
 
 namespace VRage.Game

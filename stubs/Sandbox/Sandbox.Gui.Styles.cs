@@ -1,0 +1,29 @@
+// Stand-in for the engine's Sandbox.Gui.Styles: a font style (font, size, colour, type).
+using VRage.Utils;
+using VRageMath;
+
+namespace Sandbox.Gui.Styles
+{
+    public enum MyFontType
+    {
+        Default,
+        Normal,
+        Outline,
+    }
+
+    public class MyFontStyle
+    {
+        public MyStringHash Font;
+        public float Size;
+        public Color Color;
+        public MyFontType Type;
+
+        public MyFontStyle(MyStringHash font, float size, Color color, MyFontType type)
+        {
+            Font = font;
+            Size = size;
+            Color = color;
+            Type = type;
+        }
+    }
+}

@@ -1,0 +1,50 @@
+// Stand-in for the engine's VRage.Definitions.Block: the block definition (model, grid data, size box) and block side names.
+using System.Collections.Generic;
+using VRage.Components.Entity.CubeGrid;
+using VRage.Entity.Block;
+using VRage.Game;
+using VRage.Game.Definitions;
+using VRage.ObjectBuilders.Definitions.Block;
+using VRageMath;
+
+namespace VRage.Definitions.Block
+{
+    public enum BlockSideEnum
+    {
+        Right,
+        Top,
+        Front,
+        Left,
+        Bottom,
+        Back,
+    }
+
+    [MyDefinitionType(typeof(MyObjectBuilder_BlockDefinition))]
+    public class MyBlockDefinition : MyVisualDefinitionBase
+    {
+        public string Model;
+        public MyDefinitionId GridDataDefinitionId;
+        public BoundingBox BoundingBox;
+
+        protected override void Init(MyObjectBuilder_DefinitionBase builder)
+        {
+            base.Init(builder);
+            var ob = (MyObjectBuilder_BlockDefinition)builder;
+            Model = ob.Model;
+            GridDataDefinitionId = ob.GridDataDefinitionId;
+        }
+
+        public virtual IEnumerable<string> AllLinkedModels
+        {
+            get
+            {
+                if (Model != null)
+                    yield return Model;
+            }
+        }
+
+        public virtual void DebugDraw(MyGridDataComponent gridData, MyBlock block)
+        {
+        }
+    }
+}

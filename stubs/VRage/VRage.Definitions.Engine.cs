@@ -1,0 +1,15 @@
+// Stand-in for the engine's VRage.Definitions.Engine: the physical material definition and its builder.
+using VRage.Game;
+using VRage.Game.Definitions;
+
+namespace VRage.Definitions.Engine
+{
+    public class MyObjectBuilder_PhysicalMaterialDefinition : MyObjectBuilder_DefinitionBase
+    {
+    }
+
+    [MyDefinitionType(typeof(MyObjectBuilder_PhysicalMaterialDefinition))]
+    public class MyPhysicalMaterialDefinition : MyDefinitionBase
+    {
+    }
+}
