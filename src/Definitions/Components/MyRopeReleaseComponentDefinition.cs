@@ -1,5 +1,6 @@
 using Medieval.ObjectBuilders.Definitions.Components;
 using VRage.Components;
+using VRage.Game;
 using VRage.Game.Definitions;
 
 namespace Medieval.Definitions.Components

@@ -1,10 +1,14 @@
-// Stand-in for the engine's VRage.Game: MyDefinitionBase, the base of every definition; keeps the id, texts and flags of its builder.
+// Stand-in for the engine's VRage.Game: MyDefinitionBase, the base of every definition, and the visual definition builder; keeps the id, texts and flags of its builder.
 using System;
 using VRage.Logging;
 using VRage.ObjectBuilders;
 
 namespace VRage.Game
 {
+    public class MyObjectBuilder_VisualDefinitionBase : MyObjectBuilder_DefinitionBase
+    {
+    }
+
     public abstract class MyDefinitionBase
     {
         public static readonly NamedLogger Log = new NamedLogger("Definitions");

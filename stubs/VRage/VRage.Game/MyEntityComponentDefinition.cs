@@ -1,5 +1,4 @@
-// Stand-in for the engine's VRage.Game: the entity component, multi-component and container definitions and their object builders.
-using System.Collections.Generic;
+// Stand-in for the engine's VRage.Game: the entity, multi and session component definition builders, the entity and multi-component definitions, and small types definitions read (interpolation, movement modifiers, damage settings).
 using VRage.Game.Definitions;
 
 namespace VRage.Game
@@ -42,11 +41,11 @@ namespace VRage.Game
         Crouching,
         Stride,
     }
-}
 
-namespace VRage.Game
-{
-    public class MyObjectBuilder_VisualDefinitionBase : MyObjectBuilder_DefinitionBase
+    public struct DamageSettings
     {
+        public float ImpactEnergyReduction;
+        public float SeparatingVelocityThreshold;
+        public float ImpactEnergyThreshold;
     }
 }
