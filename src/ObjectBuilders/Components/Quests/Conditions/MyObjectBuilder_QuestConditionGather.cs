@@ -1,0 +1,10 @@
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Components.Quests.Conditions
+{
+  [MyObjectBuilderDefinition((string) null)]
+  public class MyObjectBuilder_QuestConditionGather : MyObjectBuilder_QuestConditionBase
+  {
+    public int AmountGathered;
+  }
+}

@@ -1,0 +1,9 @@
+using VRage.ObjectBuilders;
+
+namespace ObjectBuilders.Definitions.GUI
+{
+  [MyObjectBuilderDefinition((string) null)]
+  public class MyObjectBuilder_PatternControllerDefinition : MyObjectBuilder_GridControllerDefinition
+  {
+  }
+}

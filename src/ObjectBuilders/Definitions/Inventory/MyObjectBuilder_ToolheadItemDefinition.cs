@@ -1,0 +1,11 @@
+using VRage.Game;
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Definitions.Inventory
+{
+  [MyObjectBuilderDefinition((string) null)]
+  public class MyObjectBuilder_ToolheadItemDefinition : MyObjectBuilder_DurableItemDefinition
+  {
+    public string CraftingCategory;
+  }
+}

@@ -1,0 +1,14 @@
+using System.Xml.Serialization;
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Definitions.Quests.Conditions
+{
+  [MyObjectBuilderDefinition((string) null)]
+  [XmlType("Quest.Conditions.EntityInteraction")]
+  public class MyObjectBuilder_QuestConditionEntityInteractionDefinition : MyObjectBuilder_QuestConditionBaseDefinition
+  {
+    public SerializableDefinitionId DefinitionId;
+
+    public bool IsEmpty => DefinitionId.IsNull();
+  }
+}

@@ -1,0 +1,12 @@
+using VRage.Game;
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Definitions.Tools
+{
+  [MyObjectBuilderDefinition((string) null)]
+  public class MyObjectBuilder_RopeToolBehaviorDefinition : MyObjectBuilder_ToolBehaviorDefinition
+  {
+    public SerializableDefinitionId RopeDefinitionId;
+    public int RopeRemoveTimeMs;
+  }
+}
