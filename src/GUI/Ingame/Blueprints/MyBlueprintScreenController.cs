@@ -516,7 +516,7 @@ namespace Medieval.GUI.Ingame.Blueprints
                         // nearby, no size limit applies.
                         if (aabb.Size.Max() > sizes.ApproximateSectorSize * 0.8)
                         {
-                            MyMessageBox.Show(MyMedievalTexts.BlueprintError_GridTooBig, MyMedievalTexts.BlueprintError_Caption, icon: MyMessageBoxIcon.Warning);
+                            MyMessageBox.Show(MyMedievalTexts.BlueprintError_GridTooBig, MyMedievalTexts.BlueprintError_Caption, type: MyMessageBoxIcon.Warning);
                             return;
                         }
                     }

@@ -1,0 +1,372 @@
+// Stand-in for the engine's Sandbox.Graphics.GUI: a control keeps its position, size, text, user data, visibility, enabled state and owner.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Text;
+using Sandbox.Gui.Layouts;
+using VRage.Utils;
+using VRageMath;
+
+namespace Sandbox.Graphics.GUI
+{
+    public interface IMyGuiControlsOwner
+    {
+        string DebugNamePath { get; }
+        string Name { get; }
+        IMyGuiControlsOwner Owner { get; }
+        Vector2 GetPositionAbsolute();
+        Vector2? GetSize();
+    }
+
+    public interface IMyGuiControlsParent : IMyGuiControlsOwner
+    {
+        MyGuiControls Controls { get; }
+    }
+
+    public enum MyGuiControlHighlightType
+    {
+        NEVER,
+        WHEN_CURSOR_OVER,
+        WHEN_ACTIVE,
+        ACTIVE = WHEN_ACTIVE,
+        FORCED,
+    }
+
+    public class MyGuiControlBase : IMyGuiControlsOwner
+    {
+        public class StyleDefinition
+        {
+        }
+
+        private Vector2 m_position;
+        private Vector2 m_size;
+        private bool m_visible = true;
+        private bool m_enabled = true;
+        private bool m_hasFocus;
+        private MyGuiDrawAlignEnum m_originAlign;
+        protected MyTooltip m_toolTip;
+        protected bool m_mouseButtonPressed;
+        protected float m_transitionAlpha = 1f;
+
+        public MyGuiControlBase(Vector2? position = null, Vector2? size = null, Vector4? colorMask = null, string toolTip = null,
+            MyGuiCompositeTexture backgroundTexture = null, bool isActiveControl = true, bool canHaveFocus = false,
+            bool allowFocusingElements = false, MyGuiControlHighlightType highlightType = MyGuiControlHighlightType.WHEN_ACTIVE,
+            MyGuiDrawAlignEnum originAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER)
+        {
+            m_position = position ?? Vector2.Zero;
+            m_size = size ?? Vector2.Zero;
+            ColorMask = colorMask ?? Vector4.One;
+            BackgroundTexture = backgroundTexture;
+            IsActiveControl = isActiveControl;
+            CanHaveFocus = canHaveFocus;
+            HighlightType = highlightType;
+            m_originAlign = originAlign;
+            if (toolTip != null)
+                SetToolTip(toolTip);
+        }
+
+        public string Name { get; set; }
+        public string DebugNamePath => Owner == null ? Name : Owner.DebugNamePath + "/" + Name;
+        public IMyGuiControlsOwner Owner { get; private set; }
+        public MyGuiControlBase Parent => Owner as MyGuiControlBase;
+        public object UserData { get; set; }
+        public Vector4 ColorMask { get; set; }
+        public Vector4 BackgroundColor { get; set; } = Vector4.One;
+        public MyGuiCompositeTexture BackgroundTexture { get; set; }
+        public MyGuiControlHighlightType HighlightType { get; set; }
+        public bool IsActiveControl { get; set; }
+        public bool CanHaveFocus { get; set; }
+        public bool CanFocusChildren { get; set; }
+        public bool CanPlaySoundOnMouseOver { get; set; } = true;
+        public bool IsMouseOver { get; set; }
+        public bool IsHitTestVisible { get; set; } = true;
+        public bool DrawWhilePaused { get; set; }
+        public bool ScissorContent { get; set; }
+        public bool ShowTooltipWhenDisabled { get; set; }
+        public float Alpha { get; set; } = 1f;
+        public MyGuiControlLayoutStyle LayoutStyle { get; set; }
+        public MyGuiBorderThickness Margin { get; set; }
+        public Vector2 MinSize { get; set; }
+        public Vector2 MaxSize { get; set; } = new Vector2(float.PositiveInfinity);
+        public string SkinStyle { get; set; }
+        public float Width { get => m_size.X; set => Size = new Vector2(value, m_size.Y); }
+        public float Height { get => m_size.Y; set => Size = new Vector2(m_size.X, value); }
+        public float PositionX { get => m_position.X; set => Position = new Vector2(value, m_position.Y); }
+        public float PositionY { get => m_position.Y; set => Position = new Vector2(m_position.X, value); }
+        public MyTooltip Tooltips => m_toolTip;
+        public MyTooltip ToolTip => m_toolTip;
+
+        public Vector2 Position
+        {
+            get => m_position;
+            set
+            {
+                if (m_position != value)
+                {
+                    m_position = value;
+                    OnPositionChanged();
+                }
+            }
+        }
+
+        public Vector2 Size
+        {
+            get => m_size;
+            set
+            {
+                if (m_size != value)
+                {
+                    m_size = value;
+                    OnSizeChanged();
+                    SizeChanged?.Invoke(this);
+                }
+            }
+        }
+
+        public MyGuiDrawAlignEnum OriginAlign
+        {
+            get => m_originAlign;
+            set
+            {
+                m_originAlign = value;
+                OnOriginAlignChanged();
+            }
+        }
+
+        public bool Visible
+        {
+            get => m_visible;
+            set
+            {
+                if (m_visible != value)
+                {
+                    m_visible = value;
+                    OnVisibleChanged();
+                    VisibleChanged?.Invoke(this, value);
+                }
+            }
+        }
+
+        public bool Enabled
+        {
+            get => m_enabled;
+            set
+            {
+                if (m_enabled != value)
+                {
+                    m_enabled = value;
+                    OnEnabledChanged();
+                }
+            }
+        }
+
+        public bool HasFocus
+        {
+            get => m_hasFocus;
+            set
+            {
+                if (m_hasFocus != value)
+                {
+                    m_hasFocus = value;
+                    FocusChanged?.Invoke(this, value);
+                }
+            }
+        }
+
+        public bool HasHighlight => IsMouseOver || HasFocus;
+
+        public event Action<MyGuiControlBase> SizeChanged;
+        public event Action<object, bool> VisibleChanged;
+        public event Action<MyGuiControlBase, bool> FocusChanged;
+        public event Action<MyGuiControlBase> OnMouseClicked;
+        public event Action<MyGuiControlBase> OnMouseDoubleClicked;
+        public event Action<MyGuiControlBase> OnMouseOverChanged;
+        public event Action<MyGuiControlBase> RightClicked;
+
+        public void SetOwner(IMyGuiControlsOwner owner) => Owner = owner;
+
+        public virtual void SetToolTip(string text)
+        {
+            m_toolTip = string.IsNullOrEmpty(text) ? null : new MyTooltip(text);
+        }
+
+        public void SetToolTip(MyStringId text) => SetToolTip(VRage.MyTexts.GetString(text));
+
+        public virtual void SetToolTip(MyTooltip toolTip) => m_toolTip = toolTip;
+
+        public virtual void ApplyStyle(MyStringId style) => SkinStyle = style.String;
+
+        public virtual void ApplyStyle(string style) => SkinStyle = style;
+
+        public virtual void ApplyStyle(StyleDefinition style) => Style = style;
+
+        public StyleDefinition Style { get; private set; }
+
+        public virtual MyGuiControlBase HandleInput() => null;
+
+        public virtual void Update() { }
+
+        public virtual void Draw(float transitionAlpha, float backgroundTransitionAlpha) { }
+
+        public virtual void Clear() { }
+
+        public virtual void OnRemoving() => Owner = null;
+
+        public virtual void OnFocusChanged(bool focus) => HasFocus = focus;
+
+        public virtual MyGuiControlBase GetFocusControl(bool forwardMovement) => CanHaveFocus ? this : null;
+
+        public virtual bool CheckMouseOver() => IsMouseOver;
+
+        public virtual string GetMouseCursorTexture() => null;
+
+        protected virtual void OnPositionChanged() { }
+
+        protected virtual void OnSizeChanged() { }
+
+        protected virtual void OnVisibleChanged() { }
+
+        protected virtual void OnEnabledChanged() { }
+
+        protected virtual void OnOriginAlignChanged() { }
+
+        protected virtual void OnHasHighlightChanged() { }
+
+        protected void RaiseMouseClicked() => OnMouseClicked?.Invoke(this);
+
+        protected void RaiseMouseDoubleClicked() => OnMouseDoubleClicked?.Invoke(this);
+
+        protected void RaiseRightClicked() => RightClicked?.Invoke(this);
+
+        protected static Color ApplyColorMaskModifiers(Vector4 sourceColorMask, bool enabled, float transitionAlpha)
+        {
+            Vector4 color = sourceColorMask;
+            if (!enabled)
+                color *= MyGuiConstants.DISABLED_CONTROL_COLOR_MASK_MULTIPLIER;
+            color.W *= transitionAlpha;
+            return new Color(color);
+        }
+
+        public Vector2 GetPositionAbsolute() => (Owner?.GetPositionAbsolute() ?? Vector2.Zero) + m_position;
+
+        public Vector2 GetPositionAbsoluteTopLeft() => MyGuiManager.GetCoordTopLeftFromAligned(GetPositionAbsolute(), m_size, m_originAlign);
+
+        public Vector2 GetPositionAbsoluteCenter() => GetPositionAbsoluteTopLeft() + m_size / 2f;
+
+        public Vector2 GetPositionAbsoluteBottomLeft() => GetPositionAbsoluteTopLeft() + new Vector2(0f, m_size.Y);
+
+        public Vector2 GetPositionAbsoluteBottomRight() => GetPositionAbsoluteTopLeft() + m_size;
+
+        public Vector2 GetPositionAbsoluteTopRight() => GetPositionAbsoluteTopLeft() + new Vector2(m_size.X, 0f);
+
+        public Vector2? GetSize() => m_size;
+
+        public RectangleF Rectangle => new RectangleF(GetPositionAbsoluteTopLeft(), m_size);
+
+        public override string ToString() => Name ?? GetType().Name;
+    }
+
+    public class MyGuiControls : IEnumerable<MyGuiControlBase>
+    {
+        private readonly IMyGuiControlsOwner m_owner;
+        private readonly List<MyGuiControlBase> m_controls = new List<MyGuiControlBase>();
+
+        public MyGuiControls(IMyGuiControlsOwner owner) => m_owner = owner;
+
+        public int Count => m_controls.Count;
+
+        public MyGuiControlBase this[int index]
+        {
+            get => m_controls[index];
+            set
+            {
+                m_controls[index].OnRemoving();
+                m_controls[index] = value;
+                value.SetOwner(m_owner);
+                Changed?.Invoke(this);
+            }
+        }
+
+        public event Action<MyGuiControls> Changed;
+
+        public void Add(MyGuiControlBase control)
+        {
+            control.SetOwner(m_owner);
+            m_controls.Add(control);
+            Changed?.Invoke(this);
+        }
+
+        public void AddRange(IEnumerable<MyGuiControlBase> controls)
+        {
+            foreach (var control in controls)
+                Add(control);
+        }
+
+        public void Insert(int index, MyGuiControlBase control)
+        {
+            control.SetOwner(m_owner);
+            m_controls.Insert(Math.Min(Math.Max(index, 0), m_controls.Count), control);
+            Changed?.Invoke(this);
+        }
+
+        public bool Remove(MyGuiControlBase control, bool dispose = false)
+        {
+            if (!m_controls.Remove(control))
+                return false;
+            control.OnRemoving();
+            Changed?.Invoke(this);
+            return true;
+        }
+
+        public void RemoveAt(int index) => Remove(m_controls[index]);
+
+        public void Clear(bool dispose = false)
+        {
+            foreach (var control in m_controls)
+                control.OnRemoving();
+            m_controls.Clear();
+            Changed?.Invoke(this);
+        }
+
+        public bool Contains(MyGuiControlBase control) => m_controls.Contains(control);
+
+        public int IndexOf(MyGuiControlBase control) => m_controls.IndexOf(control);
+
+        public MyGuiControlBase GetControlByName(string name) => m_controls.Find(c => c.Name == name);
+
+        public List<MyGuiControlBase> GetList() => m_controls;
+
+        public List<MyGuiControlBase> GetVisibleControls() => m_controls.FindAll(c => c.Visible);
+
+        public List<MyGuiControlBase>.Enumerator GetEnumerator() => m_controls.GetEnumerator();
+
+        IEnumerator<MyGuiControlBase> IEnumerable<MyGuiControlBase>.GetEnumerator() => m_controls.GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => m_controls.GetEnumerator();
+    }
+
+    public class MyGuiControlParent : MyGuiControlBase, IMyGuiControlsParent
+    {
+        public MyGuiControlParent(Vector2? position = null, Vector2? size = null, Vector4? backgroundColor = null, string toolTip = null)
+            : base(position, size, backgroundColor, toolTip, null, true, false, false, MyGuiControlHighlightType.WHEN_ACTIVE, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER)
+        {
+            Controls = new MyGuiControls(this);
+        }
+
+        public MyGuiControls Controls { get; }
+        public MyLayoutBehavior Layout { get; set; }
+        public MyGuiBorderThickness Padding { get; set; }
+
+        public virtual void Insert(MyGuiControlBase control) => Controls.Add(control);
+
+        public virtual void RefreshLayout() { }
+
+        public MyGuiControlBase GetControlByName(string name) => Controls.GetControlByName(name);
+
+        public override void OnRemoving()
+        {
+            Controls.Clear();
+            base.OnRemoving();
+        }
+    }
+}

@@ -1,0 +1,521 @@
+// Stand-in for the engine's Sandbox.Graphics.GUI: labels, buttons, checkboxes, sliders, comboboxes, text boxes and images keep their values and raise their changed events.
+using System;
+using System.Collections.Generic;
+using System.Text;
+using Sandbox.Gui.Styles;
+using VRage.Utils;
+using VRageMath;
+
+namespace Sandbox.Graphics.GUI
+{
+    public class MyGuiControlLabel : MyGuiControlBase
+    {
+        private string m_text;
+
+        public MyGuiControlLabel(Vector2? position = null, Vector2? size = null, string text = null, Vector4? colorMask = null,
+            float textScale = 1f, MyStringHash? font = null, string toolTip = null,
+            MyGuiDrawAlignEnum originAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_CENTER)
+            : base(position, size, colorMask, toolTip, null, false, false, false, MyGuiControlHighlightType.NEVER, originAlign)
+        {
+            m_text = text ?? string.Empty;
+            TextScale = textScale;
+            Font = font ?? MyGuiConstants.DEFAULT_FONT;
+        }
+
+        public virtual string Text
+        {
+            get => m_text;
+            set => m_text = value ?? string.Empty;
+        }
+
+        public StringBuilder TextToDraw => new StringBuilder(m_text);
+        public float TextScale { get; set; }
+        public MyStringHash Font { get; set; }
+        public MyFontStyle FontStyle { get; set; }
+        public bool AutoEllipsis { get; set; }
+        public bool IsAutoEllipsisEnabled { get => AutoEllipsis; set => AutoEllipsis = value; }
+        public MyGuiDrawAlignEnum TextAlign { get; set; }
+
+        public void SetText(string text) => Text = text;
+
+        public void SetText(StringBuilder text) => Text = text?.ToString();
+
+        public void SetTextAndTooltip(string text, string tooltip = null)
+        {
+            Text = text;
+            SetToolTip(tooltip ?? text);
+        }
+
+        public void UpdateFormatParams(params object[] args) => Text = string.Format(m_text, args);
+
+        public void Wordwrap(float maxWidth) { }
+
+        public void RecalculateSize() { }
+
+        public Vector2 GetTextSize() => Size;
+    }
+
+    public class MyGuiControlButton : MyGuiControlBase
+    {
+        public MyGuiControlButton(Vector2? position = null, Vector2? size = null, Vector4? colorMask = null, string text = null,
+            string toolTip = null, Action<MyGuiControlButton> onButtonClick = null, MyGuiDrawAlignEnum originAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER)
+            : base(position, size, colorMask, toolTip, null, true, true, false, MyGuiControlHighlightType.WHEN_CURSOR_OVER, originAlign)
+        {
+            Text = text;
+            if (onButtonClick != null)
+                ButtonClicked += onButtonClick;
+        }
+
+        public string Text { get; set; }
+        public float TextScale { get; set; } = 1f;
+
+        public event Action<MyGuiControlButton> ButtonClicked;
+
+        public void PressButton()
+        {
+            if (Enabled)
+                ButtonClicked?.Invoke(this);
+        }
+    }
+
+    public class MyGuiControlImageButton : MyGuiControlBase
+    {
+        private string m_text;
+
+        public MyGuiControlImageButton(string styleName = null, Vector2? position = null, Vector2? size = null, Vector4? color = null,
+            MyGuiDrawAlignEnum originAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, string toolTip = null,
+            StringBuilder text = null, float textScale = 1f, MyGuiDrawAlignEnum textAlignment = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER,
+            MyGuiControlHighlightType highlightType = MyGuiControlHighlightType.WHEN_ACTIVE, Action<MyGuiControlImageButton> onButtonClick = null,
+            int buttonIndex = 0)
+            : base(position, size, color, toolTip, null, true, true, false, highlightType, originAlign)
+        {
+            if (styleName != null)
+                ApplyStyle(styleName);
+            m_text = text?.ToString() ?? string.Empty;
+            TextScale = textScale;
+            TextAlignment = textAlignment;
+            Index = buttonIndex;
+            if (onButtonClick != null)
+                ButtonClicked += onButtonClick;
+        }
+
+        public virtual string Text
+        {
+            get => m_text;
+            set => m_text = value ?? string.Empty;
+        }
+
+        public float TextScale { get; set; }
+        public MyGuiDrawAlignEnum TextAlignment { get; set; }
+        public int Index { get; set; }
+        public bool Checked { get; set; }
+        public bool IsChecked { get => Checked; set => Checked = value; }
+        public bool Selected { get; set; }
+        public bool Active { get; set; }
+        public bool ActiveHighlight { get; set; }
+        public MyStringHash Font { get; set; } = MyGuiConstants.DEFAULT_FONT;
+        public string Icon { get; private set; }
+
+        public event Action<MyGuiControlImageButton> ButtonClicked;
+        public event Action<MyGuiControlImageButton> ButtonRightClicked;
+
+        public void PressButton()
+        {
+            if (Enabled)
+                OnButtonClicked();
+        }
+
+        protected virtual void OnButtonClicked() => ButtonClicked?.Invoke(this);
+
+        public void SetIcon(string icon) => Icon = icon;
+
+        public void SetTextAndTooltip(string text, string tooltip = null)
+        {
+            Text = text;
+            SetToolTip(tooltip ?? text);
+        }
+    }
+
+    public enum MyGuiControlCheckboxStyleEnum
+    {
+        Default,
+        Debug,
+        Muted,
+    }
+
+    public class MyGuiControlCheckbox : MyGuiControlBase
+    {
+        private bool m_isChecked;
+
+        public MyGuiControlCheckbox(Vector2? position = null, Vector4? color = null, string toolTip = null, bool isChecked = false,
+            MyGuiControlCheckboxStyleEnum visualStyle = MyGuiControlCheckboxStyleEnum.Default,
+            MyGuiDrawAlignEnum originAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER)
+            : base(position, null, color, toolTip, null, true, true, false, MyGuiControlHighlightType.WHEN_ACTIVE, originAlign)
+        {
+            m_isChecked = isChecked;
+            VisualStyle = visualStyle;
+        }
+
+        public MyGuiControlCheckboxStyleEnum VisualStyle { get; set; }
+
+        public bool IsChecked
+        {
+            get => m_isChecked;
+            set
+            {
+                if (m_isChecked != value)
+                {
+                    m_isChecked = value;
+                    IsCheckedChanged?.Invoke(this);
+                    OnCheckedChanged?.Invoke(this);
+                }
+            }
+        }
+
+        public Action<MyGuiControlCheckbox> IsCheckedChanged;
+        public event Action<MyGuiControlCheckbox> OnCheckedChanged;
+    }
+
+    public enum MyGuiControlSliderStyleEnum
+    {
+        Default,
+        Hue,
+    }
+
+    public class MyGuiSliderProperties
+    {
+        public Func<float, float> RatioToValue;
+        public Func<float, float> ValueToRatio;
+        public Func<float, float> RatioFilter;
+        public Func<float, string> FormatLabel;
+        public static readonly MyGuiSliderProperties Default = new MyGuiSliderProperties
+        {
+            RatioToValue = r => r,
+            ValueToRatio = v => v,
+            RatioFilter = r => r,
+            FormatLabel = v => v.ToString(),
+        };
+    }
+
+    public class MyGuiSliderPropertiesExponential : MyGuiSliderProperties
+    {
+        public MyGuiSliderPropertiesExponential(float min, float max, float exponent = 10f, bool returnInteger = false)
+        {
+            RatioToValue = r => MathHelper.Lerp(min, max, (float)Math.Pow(r, exponent));
+            ValueToRatio = v => (float)Math.Pow((v - min) / (max - min), 1.0 / exponent);
+            RatioFilter = r => r;
+            FormatLabel = v => returnInteger ? ((int)v).ToString() : v.ToString();
+        }
+    }
+
+    public class MyGuiControlSliderBase : MyGuiControlBase
+    {
+        private float m_ratio;
+
+        public MyGuiControlSliderBase(Vector2? position = null, float width = 0.29f, MyGuiSliderProperties props = null, float? defaultRatio = null,
+            Vector4? color = null, float labelScale = 1f, float labelSpaceWidth = 0f, MyStringHash? labelFont = null, string toolTip = null,
+            MyGuiControlSliderStyleEnum visualStyle = MyGuiControlSliderStyleEnum.Default,
+            MyGuiDrawAlignEnum originAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER)
+            : base(position, new Vector2(width, 0.035f), color, toolTip, null, true, true, false, MyGuiControlHighlightType.WHEN_ACTIVE, originAlign)
+        {
+            Propeties = props ?? MyGuiSliderProperties.Default;
+            DefaultRatio = defaultRatio;
+            m_ratio = defaultRatio ?? 0f;
+            VisualStyle = visualStyle;
+        }
+
+        public MyGuiSliderProperties Propeties { get; set; }
+        public MyGuiSliderProperties Properties { get => Propeties; set => Propeties = value; }
+        public MyGuiControlSliderStyleEnum VisualStyle { get; set; }
+        public float? DefaultRatio { get; set; }
+
+        public float Ratio
+        {
+            get => m_ratio;
+            set
+            {
+                value = MathHelper.Clamp(Propeties.RatioFilter(value), 0f, 1f);
+                if (m_ratio != value)
+                {
+                    m_ratio = value;
+                    OnValueChange();
+                }
+            }
+        }
+
+        public float Value
+        {
+            get => Propeties.RatioToValue(m_ratio);
+            set => Ratio = Propeties.ValueToRatio(value);
+        }
+
+        public Action<MyGuiControlSliderBase> ValueChanged;
+        public Func<MyGuiControlSliderBase, bool> SliderClicked;
+        public Func<MyGuiControlSliderBase, bool> SliderDoubleClicked;
+
+        protected virtual void OnValueChange() => ValueChanged?.Invoke(this);
+
+        public void ApplyLabelStyle(string style) { }
+    }
+
+    public class MyGuiControlSlider : MyGuiControlSliderBase
+    {
+        private float m_minValue;
+        private float m_maxValue;
+        private bool m_intValue;
+
+        public MyGuiControlSlider(Vector2? position = null, float minValue = 0f, float maxValue = 1f, float width = 0.29f, float? defaultValue = null,
+            Vector4? color = null, string labelText = null, int labelDecimalPlaces = 1, float labelScale = 1f, float labelSpaceWidth = 0f,
+            MyStringHash? labelFont = null, string toolTip = null, MyGuiControlSliderStyleEnum visualStyle = MyGuiControlSliderStyleEnum.Default,
+            MyGuiDrawAlignEnum originAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, bool intValue = false)
+            : base(position, width, null, null, color, labelScale, labelSpaceWidth, labelFont, toolTip, visualStyle, originAlign)
+        {
+            m_minValue = minValue;
+            m_maxValue = maxValue;
+            m_intValue = intValue;
+            LabelText = labelText;
+            LabelDecimalPlaces = labelDecimalPlaces;
+            Propeties = new MyGuiSliderProperties
+            {
+                RatioToValue = RatioToValue,
+                ValueToRatio = ValueToRatio,
+                RatioFilter = FilterRatio,
+                FormatLabel = v => v.ToString(),
+            };
+            if (defaultValue.HasValue)
+            {
+                DefaultValue = defaultValue;
+                Value = defaultValue.Value;
+            }
+        }
+
+        public string LabelText { get; set; }
+        public int LabelDecimalPlaces { get; set; }
+        public float? DefaultValue { get; set; }
+
+        public float MinValue
+        {
+            get => m_minValue;
+            set
+            {
+                float v = Value;
+                m_minValue = value;
+                Value = v;
+            }
+        }
+
+        public float MaxValue
+        {
+            get => m_maxValue;
+            set
+            {
+                float v = Value;
+                m_maxValue = value;
+                Value = v;
+            }
+        }
+
+        public bool IntValue
+        {
+            get => m_intValue;
+            set
+            {
+                float v = Value;
+                m_intValue = value;
+                Value = v;
+            }
+        }
+
+        public void SetValue(float value) => Value = value;
+
+        private float RatioToValue(float ratio)
+        {
+            float value = m_minValue + ratio * (m_maxValue - m_minValue);
+            return m_intValue ? (float)Math.Round(value) : value;
+        }
+
+        private float ValueToRatio(float value) => m_maxValue == m_minValue ? 0f : (value - m_minValue) / (m_maxValue - m_minValue);
+
+        private float FilterRatio(float ratio)
+        {
+            ratio = MathHelper.Clamp(ratio, 0f, 1f);
+            return m_intValue ? ValueToRatio(RatioToValue(ratio)) : ratio;
+        }
+    }
+
+    public class MyGuiControlCombobox : MyGuiControlBase
+    {
+        public class Item : IComparable
+        {
+            public readonly long Key;
+            public readonly StringBuilder Value;
+            public readonly int SortOrder;
+            public MyTooltip Tooltip;
+            public object UserData;
+
+            public Item(long key, StringBuilder value, int sortOrder, string toolTip = null)
+            {
+                Key = key;
+                Value = value;
+                SortOrder = sortOrder;
+                if (toolTip != null)
+                    Tooltip = new MyTooltip(toolTip);
+            }
+
+            public int CompareTo(object compareToObject) => SortOrder.CompareTo(((Item)compareToObject).SortOrder);
+        }
+
+        private readonly List<Item> m_items = new List<Item>();
+        private Item m_selected;
+
+        public MyGuiControlCombobox(Vector2? position = null, Vector2? size = null, Vector4? backgroundColor = null, Vector2? textOffset = null,
+            int openAreaItemsCount = 10, Vector2? iconSize = null, bool useScrollBarOffset = false, string toolTip = null,
+            MyGuiDrawAlignEnum originAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, Vector4? textColor = null)
+            : base(position, size, backgroundColor, toolTip, null, true, true, false, MyGuiControlHighlightType.WHEN_ACTIVE, originAlign)
+        {
+        }
+
+        public event Action ItemSelected;
+
+        public Item AddItem(long key, string value, int? sortOrder = null, string toolTip = null) =>
+            AddItem(key, new StringBuilder(value ?? string.Empty), sortOrder, toolTip);
+
+        public Item AddItem(long key, MyStringId value, int? sortOrder = null, MyStringId? toolTip = null) =>
+            AddItem(key, new StringBuilder(MyTextsLookup(value)), sortOrder, toolTip.HasValue ? MyTextsLookup(toolTip.Value) : null);
+
+        public Item AddItem(long key, StringBuilder value, int? sortOrder = null, string toolTip = null)
+        {
+            var item = new Item(key, value, sortOrder ?? m_items.Count, toolTip);
+            m_items.Add(item);
+            m_items.Sort();
+            return item;
+        }
+
+        private static string MyTextsLookup(MyStringId id) => id.String;
+
+        public void RemoveItem(long key)
+        {
+            var item = m_items.Find(i => i.Key == key);
+            if (item == null)
+                return;
+            m_items.Remove(item);
+            if (m_selected == item)
+                m_selected = null;
+        }
+
+        public void ClearItems()
+        {
+            m_items.Clear();
+            m_selected = null;
+        }
+
+        public void CustomSortItems(Comparison<Item> comparison) => m_items.Sort(comparison);
+
+        public int GetItemsCount() => m_items.Count;
+
+        public Item GetItemByIndex(int index) => index >= 0 && index < m_items.Count ? m_items[index] : null;
+
+        public Item TryGetItemByKey(long key) => m_items.Find(i => i.Key == key);
+
+        public List<Item> GetItems() => m_items;
+
+        public void SelectItemByKey(long key, bool sendEvent = true) => Select(m_items.Find(i => i.Key == key), sendEvent);
+
+        public void SelectItemByIndex(int index) => Select(GetItemByIndex(index), true);
+
+        private void Select(Item item, bool sendEvent)
+        {
+            if (item == null || item == m_selected)
+                return;
+            m_selected = item;
+            if (sendEvent)
+                ItemSelected?.Invoke();
+        }
+
+        public long GetSelectedKey() => m_selected?.Key ?? -1;
+
+        public int GetSelectedIndex() => m_selected == null ? -1 : m_items.IndexOf(m_selected);
+
+        public StringBuilder GetSelectedValue() => m_selected?.Value;
+
+        public Item GetSelectedItem() => m_selected;
+    }
+
+    public enum MyGuiControlTextboxType
+    {
+        Normal,
+        Password,
+        DigitsOnly,
+    }
+
+    public class MyGuiControlTextbox : MyGuiControlBase
+    {
+        private string m_text = string.Empty;
+
+        public MyGuiControlTextbox(Vector2? position = null, string defaultText = null, int maxLength = 512, Vector4? textColor = null,
+            float textScale = 1f, MyGuiControlTextboxType type = MyGuiControlTextboxType.Normal)
+            : base(position, null, textColor, null, null, true, true, false, MyGuiControlHighlightType.WHEN_ACTIVE, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER)
+        {
+            MaxLength = maxLength;
+            TextScale = textScale;
+            Type = type;
+            if (defaultText != null)
+                SetText(new StringBuilder(defaultText));
+        }
+
+        public int MaxLength { get; set; }
+        public float TextScale { get; set; }
+        public MyGuiControlTextboxType Type { get; set; }
+        public int CarriagePositionIndex { get; set; }
+        public bool IsReadOnly { get; set; }
+        public int TextLength => m_text.Length;
+
+        public string Text
+        {
+            get => m_text;
+            set
+            {
+                value ??= string.Empty;
+                if (value.Length > MaxLength)
+                    value = value.Substring(0, MaxLength);
+                if (m_text != value)
+                {
+                    m_text = value;
+                    TextChanged?.Invoke(this);
+                }
+            }
+        }
+
+        public event Action<MyGuiControlTextbox> TextChanged;
+        public event Action<MyGuiControlTextbox> EnterPressed;
+
+        public void SetText(StringBuilder source) => Text = source?.ToString();
+
+        public void GetText(StringBuilder result) => result.Append(m_text);
+
+        public void SelectAll() { }
+
+        public void PressEnter() => EnterPressed?.Invoke(this);
+    }
+
+    public class MyGuiControlImage : MyGuiControlBase
+    {
+        private string[] m_textures = Array.Empty<string>();
+
+        public MyGuiControlImage(Vector2? position = null, Vector2? size = null, Vector4? backgroundColor = null, string backgroundTexture = null,
+            string[] textures = null, string toolTip = null, MyGuiDrawAlignEnum originAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER)
+            : base(position, size, backgroundColor, toolTip, backgroundTexture == null ? null : new MyGuiCompositeTexture(backgroundTexture),
+                false, false, false, MyGuiControlHighlightType.NEVER, originAlign)
+        {
+            if (textures != null)
+                m_textures = textures;
+        }
+
+        public string[] Textures => m_textures;
+        public Vector2 SizePx { get => Size * MyGuiConstants.GUI_OPTIMAL_SIZE; set => Size = value / MyGuiConstants.GUI_OPTIMAL_SIZE; }
+
+        public void SetTexture(string texture = null) => m_textures = texture == null ? Array.Empty<string>() : new[] { texture };
+
+        public void SetTextures(string[] textures = null) => m_textures = textures ?? Array.Empty<string>();
+    }
+}

@@ -1,0 +1,564 @@
+// Stand-in for the engine's Sandbox.Graphics.GUI: tables, listboxes, grids, panels, progress bars and text areas keep their rows, items, selection and text.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Sandbox.Gui.Styles;
+using VRage.Utils;
+using VRageMath;
+
+namespace Sandbox.Graphics.GUI
+{
+    public class MyGuiControlTable : MyGuiControlBase
+    {
+        public enum SortStateEnum
+        {
+            Unsorted,
+            Ascending,
+            Descending,
+        }
+
+        public struct EventArgs
+        {
+            public int RowIndex;
+            public MyMouseButtonsEnum MouseButton;
+        }
+
+        public enum MyMouseButtonsEnum
+        {
+            Left,
+            Right,
+            Middle,
+        }
+
+        public class Cell
+        {
+            public MyGuiControlTable.Row Row;
+            public StringBuilder Text;
+            public object UserData;
+            public MyTooltip ToolTip;
+            public MyGuiHighlightTexture? Icon;
+            public MyGuiDrawAlignEnum IconOriginAlign;
+            public Color? TextColor;
+            public MyGuiControlBase Control;
+            public MyFontStyle FontStyleNormal;
+            public MyFontStyle FontStyleHighlight;
+
+            public Cell(string text = null, object userData = null, string toolTip = null, Color? textColor = null,
+                MyGuiHighlightTexture? icon = null, MyGuiDrawAlignEnum align = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_CENTER)
+                : this(new StringBuilder(text ?? string.Empty), userData, toolTip, textColor, icon, align)
+            {
+            }
+
+            public Cell(StringBuilder text, object userData = null, string toolTip = null, Color? textColor = null,
+                MyGuiHighlightTexture? icon = null, MyGuiDrawAlignEnum align = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_CENTER)
+            {
+                Text = text;
+                UserData = userData;
+                if (toolTip != null)
+                    ToolTip = new MyTooltip(toolTip);
+                TextColor = textColor;
+                Icon = icon;
+                IconOriginAlign = align;
+            }
+
+            public Cell(string text, MyTooltip toolTip, Color? textColor = null, MyGuiHighlightTexture? icon = null,
+                MyGuiDrawAlignEnum align = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_CENTER, object userData = null)
+                : this(new StringBuilder(text ?? string.Empty), userData, null, textColor, icon, align)
+            {
+                ToolTip = toolTip;
+            }
+        }
+
+        public class Row
+        {
+            internal readonly List<Cell> Cells = new List<Cell>();
+
+            public Row(object userData = null) => UserData = userData;
+
+            public object UserData;
+            public MyTooltip ToolTip;
+            public bool IsHighlightable { get; set; } = true;
+
+            public void AddCell(Cell cell)
+            {
+                cell.Row = this;
+                Cells.Add(cell);
+            }
+
+            public Cell GetCell(int index) => index >= 0 && index < Cells.Count ? Cells[index] : null;
+        }
+
+        private readonly List<Row> m_rows = new List<Row>();
+        private int? m_selectedRowIndex;
+        private readonly Dictionary<int, Comparison<Cell>> m_comparisons = new Dictionary<int, Comparison<Cell>>();
+        private readonly Dictionary<int, string> m_columnNames = new Dictionary<int, string>();
+
+        public MyGuiControlTable()
+            : base(null, null, null, null, null, true, true, false, MyGuiControlHighlightType.WHEN_ACTIVE, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER)
+        {
+        }
+
+        public int ColumnsCount { get; set; } = 1;
+        public int VisibleRowsCount { get; set; } = 10;
+        public bool HeaderVisible { get; set; } = true;
+        public bool FitSizeToRows { get; set; }
+        public bool IsHighlightable { get; set; } = true;
+        public float RowHeight { get; set; } = 0.04f;
+        public MyFontStyle FontStyleNormal { get; set; }
+        public MyFontStyle FontStyleHighlight { get; set; }
+        public int RowsCount => m_rows.Count;
+        public IReadOnlyList<Row> Rows => m_rows;
+        public MyGuiControlBase Control { get; set; }
+
+        public int? SelectedRowIndex
+        {
+            get => m_selectedRowIndex;
+            set => m_selectedRowIndex = value.HasValue && value.Value >= 0 && value.Value < m_rows.Count ? value : null;
+        }
+
+        public Row SelectedRow
+        {
+            get => m_selectedRowIndex.HasValue ? m_rows[m_selectedRowIndex.Value] : null;
+            set
+            {
+                int index = m_rows.IndexOf(value);
+                SelectedRowIndex = index >= 0 ? index : (int?)null;
+            }
+        }
+
+        public event Action<MyGuiControlTable, EventArgs> ItemSelected;
+        public event Action<MyGuiControlTable, EventArgs> ItemDoubleClicked;
+        public event Action<MyGuiControlTable, EventArgs> ItemConfirmed;
+        public event Action<MyGuiControlTable, EventArgs> ItemRightClicked;
+        public event Action<MyGuiControlTable, int> ColumnClicked;
+
+        public void Add(Row row) => m_rows.Add(row);
+
+        public void Insert(int index, Row row) => m_rows.Insert(index, row);
+
+        public void Remove(Row row)
+        {
+            var selected = SelectedRow;
+            m_rows.Remove(row);
+            SelectedRow = selected;
+        }
+
+        public void Remove(Predicate<Row> match)
+        {
+            var row = m_rows.Find(match);
+            if (row != null)
+                Remove(row);
+        }
+
+        public Row Find(Predicate<Row> match) => m_rows.Find(match);
+
+        public int FindIndex(Predicate<Row> match) => m_rows.FindIndex(match);
+
+        public Row GetRow(int index) => index >= 0 && index < m_rows.Count ? m_rows[index] : null;
+
+        public override void Clear()
+        {
+            m_rows.Clear();
+            m_selectedRowIndex = null;
+        }
+
+        public void SelectRow(int index)
+        {
+            SelectedRowIndex = index;
+            if (SelectedRowIndex.HasValue)
+                ItemSelected?.Invoke(this, new EventArgs { RowIndex = index });
+        }
+
+        public void DoubleClickRow(int index) => ItemDoubleClicked?.Invoke(this, new EventArgs { RowIndex = index });
+
+        public void ConfirmRow(int index) => ItemConfirmed?.Invoke(this, new EventArgs { RowIndex = index });
+
+        public void SetColumnName(int colIdx, StringBuilder name) => m_columnNames[colIdx] = name?.ToString();
+
+        public void SetColumnName(int colIdx, string name) => m_columnNames[colIdx] = name;
+
+        public void SetColumnComparison(int colIdx, Comparison<Cell> comparison) => m_comparisons[colIdx] = comparison;
+
+        public void SetColumnAlign(int colIdx, MyGuiDrawAlignEnum align = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_CENTER) { }
+
+        public void SetCustomColumnWidths(float[] p) { }
+
+        public void SortByColumn(int columnIdx, SortStateEnum? sortState = null, bool switchSort = true)
+        {
+            if (!m_comparisons.TryGetValue(columnIdx, out var comparison))
+                return;
+            var selected = SelectedRow;
+            var sorted = m_rows.OrderBy(r => r, Comparer<Row>.Create((a, b) => comparison(a.GetCell(columnIdx), b.GetCell(columnIdx)))).ToList();
+            if (sortState == SortStateEnum.Descending)
+                sorted.Reverse();
+            m_rows.Clear();
+            m_rows.AddRange(sorted);
+            SelectedRow = selected;
+        }
+
+        public void Sort(bool switchSort = true) { }
+
+        public void ScrollToTop() { }
+
+        public void ScrollToSelection() { }
+
+        public void MoveSelectedRowUp() => MoveSelectedRow(-1);
+
+        public void MoveSelectedRowDown() => MoveSelectedRow(1);
+
+        public void MoveSelectedRowTop() => MoveSelectedRow(-m_rows.Count);
+
+        public void MoveSelectedRowBottom() => MoveSelectedRow(m_rows.Count);
+
+        private void MoveSelectedRow(int delta)
+        {
+            var row = SelectedRow;
+            if (row == null)
+                return;
+            int index = MathHelper.Clamp(m_selectedRowIndex.Value + delta, 0, m_rows.Count - 1);
+            m_rows.Remove(row);
+            m_rows.Insert(index, row);
+            m_selectedRowIndex = index;
+        }
+
+        public void ApplyScrollbarStyle(object style) { }
+    }
+
+    public class MyGuiControlListbox : MyGuiControlBase
+    {
+        public class Item
+        {
+            public StringBuilder Text;
+            public MyTooltip ToolTip;
+            public string Icon;
+            public object UserData;
+            public bool Visible = true;
+
+            public Item(StringBuilder text = null, string toolTip = null, string icon = null, object userData = null, MyFontStyle fontOverride = null)
+            {
+                Text = text ?? new StringBuilder();
+                if (toolTip != null)
+                    ToolTip = new MyTooltip(toolTip);
+                Icon = icon;
+                UserData = userData;
+            }
+        }
+
+        public readonly List<Item> Items = new List<Item>();
+        public readonly List<Item> SelectedItems = new List<Item>();
+
+        public MyGuiControlListbox(Vector2? position = null)
+            : base(position, null, null, null, null, true, true, false, MyGuiControlHighlightType.WHEN_ACTIVE, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER)
+        {
+        }
+
+        public bool MultiSelect { get; set; }
+        public int VisibleRowsCount { get; set; } = 10;
+
+        public event Action<MyGuiControlListbox> ItemClicked;
+        public event Action<MyGuiControlListbox> ItemDoubleClicked;
+        public event Action<MyGuiControlListbox> ItemsSelected;
+
+        public void Add(Item item, int? position = null)
+        {
+            if (position.HasValue)
+                Items.Insert(position.Value, item);
+            else
+                Items.Add(item);
+        }
+
+        public void Remove(Predicate<Item> match)
+        {
+            Items.RemoveAll(match);
+            SelectedItems.RemoveAll(match);
+        }
+
+        public void ClearItems()
+        {
+            Items.Clear();
+            SelectedItems.Clear();
+        }
+
+        public void SelectSingleItem(Item item)
+        {
+            SelectedItems.Clear();
+            if (item != null)
+                SelectedItems.Add(item);
+            ItemsSelected?.Invoke(this);
+        }
+
+        public void SelectByUserData(object data) => SelectSingleItem(Items.Find(i => Equals(i.UserData, data)));
+    }
+
+    public class MyGuiControlGrid : MyGuiControlBase
+    {
+        public MyGuiControlGrid()
+            : base(null, null, null, null, null, true, true, false, MyGuiControlHighlightType.WHEN_ACTIVE, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER)
+        {
+        }
+    }
+
+    public class MyGuiControlPanel : MyGuiControlBase
+    {
+        public MyGuiControlPanel(Vector2? position = null, Vector2? size = null, Vector4? backgroundColor = null, string texture = null,
+            string toolTip = null, MyGuiDrawAlignEnum originAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER)
+            : base(position, size, backgroundColor, toolTip, texture == null ? null : new MyGuiCompositeTexture(texture), false, false, false, MyGuiControlHighlightType.NEVER, originAlign)
+        {
+        }
+
+        public Vector2 SizePx { get => Size * MyGuiConstants.GUI_OPTIMAL_SIZE; set => Size = value / MyGuiConstants.GUI_OPTIMAL_SIZE; }
+        public Vector2 PositionPx { get => Position * MyGuiConstants.GUI_OPTIMAL_SIZE; set => Position = value / MyGuiConstants.GUI_OPTIMAL_SIZE; }
+    }
+
+    public class MyGuiControlProgressBar : MyGuiControlBase
+    {
+        public MyGuiControlProgressBar(Vector2? position = null, Vector2? size = null, Color? colorMask = null,
+            MyGuiDrawAlignEnum originAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, MyGuiCompositeTexture backgroundTexture = null)
+            : base(position, size, colorMask?.ToVector4(), null, backgroundTexture, false, false, false, MyGuiControlHighlightType.NEVER, originAlign)
+        {
+        }
+
+        public float Value { get; set; }
+
+        public void SetValue(float value) => Value = MathHelper.Clamp(value, 0f, 1f);
+    }
+
+    public class MyGuiControlRotatingWheel : MyGuiControlBase
+    {
+        public MyGuiControlRotatingWheel(Vector2? position = null, Vector4? colorMask = null, float scale = 0.36f,
+            MyGuiDrawAlignEnum align = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, string texture = null, bool manualDrawing = true,
+            bool multipleSpinningWheels = true, Vector2? textureResolution = null, float backgroundRotationSpeed = 0f)
+            : base(position, null, colorMask, null, null, false, false, false, MyGuiControlHighlightType.NEVER, align)
+        {
+            Texture = texture;
+        }
+
+        public string Texture { get; set; }
+    }
+
+    public class MyGuiControlCountdownWheel : MyGuiControlBase
+    {
+        public MyGuiControlCountdownWheel(Vector2? position, string texture, Vector2? size, float countdownTime, float startAngle = 0f, float scale = 1f)
+            : base(position, size, null, null, null, false, false, false, MyGuiControlHighlightType.NEVER, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER)
+        {
+            Texture = texture;
+            CountdownTime = countdownTime;
+        }
+
+        public string Texture { get; }
+        public float CountdownTime { get; }
+    }
+
+    public class MyGuiControlScrollablePanel : MyGuiControlBase, IMyGuiControlsParent
+    {
+        public MyGuiControlScrollablePanel(MyGuiControlBase scrolledControl)
+            : base(null, null, null, null, null, true, true, false, MyGuiControlHighlightType.WHEN_ACTIVE, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER)
+        {
+            Controls = new MyGuiControls(this);
+            ScrolledControl = scrolledControl;
+        }
+
+        private MyGuiControlBase m_scrolledControl;
+
+        public MyGuiControls Controls { get; }
+
+        public MyGuiControlBase ScrolledControl
+        {
+            get => m_scrolledControl;
+            set
+            {
+                if (m_scrolledControl != null)
+                    Controls.Remove(m_scrolledControl);
+                m_scrolledControl = value;
+                if (value != null)
+                    Controls.Add(value);
+            }
+        }
+
+        public bool ScrollbarVEnabled { get; set; }
+        public bool ScrollbarHEnabled { get; set; }
+        public bool ScrollbarVWheel { get; set; }
+        public bool ScrollbarHWheel { get; set; }
+        public float ScrollbarVPosition { get; set; }
+        public float ScrollbarHPosition { get; set; }
+        public float ScrollbarVSizeX => 0.02f;
+        public Vector4 ScrollbarColor { get; set; } = Vector4.One;
+        public Vector2 ScrollBarOffset { get; set; }
+        public Vector2 ScrolledAreaSize => Size;
+
+        public void RefreshInternals() { }
+
+        public void ScrollToBottom() { }
+
+        public void ApplyScrollbarVStyle(object style) { }
+
+        public void ApplyScrollbarHStyle(object style) { }
+
+        public void ApplyScrollbarStyleVertical(object style) { }
+    }
+
+    public class MyGuiControlMultilineText : MyGuiControlBase
+    {
+        private readonly StringBuilder m_text = new StringBuilder();
+
+        public MyGuiControlMultilineText(Vector2? position = null, Vector2? size = null, Vector4? backgroundColor = null, MyStringHash? font = null,
+            StringBuilder contents = null, float textScale = 1f, MyGuiDrawAlignEnum textAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP,
+            string toolTip = null, bool selectable = false, MyGuiDrawAlignEnum textBoxAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP)
+            : base(position, size, backgroundColor, toolTip, null, true, selectable, false, MyGuiControlHighlightType.NEVER, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER)
+        {
+            Font = font ?? MyGuiConstants.DEFAULT_FONT;
+            TextScale = textScale;
+            TextAlign = textAlign;
+            TextBoxAlign = textBoxAlign;
+            Selectable = selectable;
+            if (contents != null)
+                m_text.Append(contents);
+        }
+
+        public MyStringHash Font { get; set; }
+        public float TextScale { get; set; }
+        public MyGuiDrawAlignEnum TextAlign { get; set; }
+        public MyGuiDrawAlignEnum TextBoxAlign { get; set; }
+        public Vector4 TextColor { get; set; } = Vector4.One;
+        public bool Selectable { get; set; }
+        public Vector2 ScrollbarPositionOffset { get; set; }
+        public Vector2 ScrollbarSizeChange { get; set; }
+
+        public virtual StringBuilder Text
+        {
+            get => m_text;
+            set
+            {
+                m_text.Clear();
+                if (value != null)
+                    m_text.Append(value);
+                OnTextChanged();
+            }
+        }
+
+        public event Action<MyGuiControlBase, string> OnLinkClicked;
+
+        protected virtual void OnTextChanged() { }
+
+        public MyGuiControlMultilineText AppendText(string text)
+        {
+            m_text.Append(text);
+            return this;
+        }
+
+        public MyGuiControlMultilineText AppendText(StringBuilder text, MyStringHash font = default, float scale = 1f, Vector4 color = default)
+        {
+            m_text.Append(text);
+            return this;
+        }
+
+        public MyGuiControlMultilineText AppendLine()
+        {
+            m_text.AppendLine();
+            return this;
+        }
+
+        public override void Clear() => m_text.Clear();
+
+        public void ApplyFontStyle(MyFontStyle style) { }
+
+        public void ApplyScrollbarStyle(object style) { }
+
+        public void ScrollToTop() { }
+
+        public void ScrollToBottom() { }
+    }
+
+    public class MyGuiControlMultilineEditableText : MyGuiControlMultilineText
+    {
+        public MyGuiControlMultilineEditableText(Vector2? position = null, Vector2? size = null, Vector4? backgroundColor = null, MyStringHash? font = null,
+            string toolTip = null)
+            : base(position, size, backgroundColor, font, null, 1f, MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP, toolTip, true)
+        {
+        }
+
+        public event Action<MyGuiControlBase> TextChanged;
+
+        protected override void OnTextChanged() => TextChanged?.Invoke(this);
+
+        public void RefreshText() { }
+    }
+
+    public class MyGuiControlParentWithTitle : MyGuiControlParent
+    {
+        public MyGuiControlParentWithTitle(Vector2? position = null, Vector2? size = null, string title = null, Vector4? backgroundColor = null,
+            string toolTip = null, MyGuiCompositeTexture titleBackgroundTexture = null)
+            : base(position, size, backgroundColor, toolTip)
+        {
+            Title = title;
+            TitleBackgroundTexture = titleBackgroundTexture;
+        }
+
+        public string Title { get; set; }
+        public MyGuiCompositeTexture TitleBackgroundTexture { get; set; }
+        public MyGuiDrawAlignEnum TitleAlignment { get; set; }
+        public float TitleHeight { get; set; } = 0.04f;
+        public MyGuiBorderThickness Border { get; set; }
+
+        public void ApplyLabelStyle(StyleDefinition style) { }
+    }
+
+    public enum MyDropHandleType
+    {
+        MouseRelease,
+        MouseClick,
+        HandleDrag,
+    }
+
+    public enum MyDragAndDropAction
+    {
+        Click,
+        Drop,
+    }
+
+    public class MyDragAndDropInfo
+    {
+        public MyGuiControlBase Grid;
+        public int ItemIndex;
+    }
+
+    public class MyDragAndDropEventArgs
+    {
+        public MyDragAndDropInfo DragFrom;
+        public MyDragAndDropInfo DropTo;
+        public object Item;
+        public int ItemIndex;
+        public MyDragAndDropAction DragAction;
+        public MyDragAndDropAction Action;
+    }
+
+    public class MyGuiControlGridDragAndDrop : MyGuiControlBase
+    {
+        public MyGuiControlGridDragAndDrop(Vector4 backgroundColor, Vector2 textOffset, bool supportIcon)
+            : base(null, null, backgroundColor, null, null, false, false, false, MyGuiControlHighlightType.NEVER, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER)
+        {
+        }
+
+        public bool DrawBackgroundTexture { get; set; }
+        public MyFontStyle FontStyle { get; set; }
+        public string Text { get; set; }
+        public bool IsActive { get; private set; }
+
+        public event Action<object, MyDragAndDropEventArgs> ItemDropped;
+
+        public void StartDragging(MyDropHandleType dropHandleType, MyGuiControlBase grid, MyDragAndDropInfo draggingFrom, bool isRightClick = false)
+        {
+            IsActive = true;
+            m_dragFrom = draggingFrom;
+        }
+
+        private MyDragAndDropInfo m_dragFrom;
+
+        public void Drop(MyDragAndDropInfo dropTo, object item)
+        {
+            IsActive = false;
+            ItemDropped?.Invoke(this, new MyDragAndDropEventArgs { DragFrom = m_dragFrom, DropTo = dropTo, Item = item, DragAction = MyDragAndDropAction.Drop });
+        }
+    }
+}

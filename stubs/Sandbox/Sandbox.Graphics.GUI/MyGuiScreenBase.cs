@@ -1,0 +1,185 @@
+// Stand-in for the engine's Sandbox.Graphics.GUI: a screen keeps its controls, focused control and state; closing takes it off the screen stack.
+using System;
+using System.Text;
+using VRage.Game.Input;
+using VRage.Utils;
+using VRageMath;
+
+namespace Sandbox.Graphics.GUI
+{
+    public enum MyGuiScreenState
+    {
+        OPENING,
+        OPENED,
+        CLOSING,
+        CLOSED,
+        HIDING,
+        HIDDEN,
+        UNHIDING,
+    }
+
+    public abstract class MyGuiScreenBase : IMyGuiControlsParent
+    {
+        private MyGuiControlBase m_focusedControl;
+        protected Vector2 m_position;
+        protected Vector2? m_size;
+        protected Vector4? m_backgroundColor;
+        protected string m_backgroundTexture;
+        protected float m_backgroundTransition;
+        protected float m_guiTransition;
+        protected float m_transitionAlpha = 1f;
+        protected float m_scale = 1f;
+        protected bool m_isTopScreen;
+        protected bool m_isTopMostScreen;
+        protected bool m_closeOnEsc = true;
+        protected bool m_drawEvenWithoutFocus;
+        protected bool m_canShareInput;
+        protected bool m_grabInputFocus = true;
+        protected MyInputContext m_inputContext;
+
+        protected MyGuiScreenBase(Vector2? position = null, Vector4? backgroundColor = null, Vector2? size = null, bool isTopMostScreen = false,
+            string backgroundTexture = null, float backgroundTransition = 0f, float guiTransition = 0f)
+        {
+            m_position = position ?? new Vector2(0.5f, 0.5f);
+            m_backgroundColor = backgroundColor;
+            m_size = size;
+            m_isTopMostScreen = isTopMostScreen;
+            m_backgroundTexture = backgroundTexture;
+            m_backgroundTransition = backgroundTransition;
+            m_guiTransition = guiTransition;
+            Controls = new MyGuiControls(this);
+            m_inputContext = new MyInputContext(GetType().Name);
+        }
+
+        public MyGuiControls Controls { get; }
+        public MyGuiScreenState State { get; set; } = MyGuiScreenState.OPENING;
+        public bool EnabledBackgroundFade { get; set; }
+        public bool CanHideOthers { get; set; } = true;
+        public bool CanBeHidden { get; set; } = true;
+        public bool CanHaveFocus { get; set; } = true;
+        public bool CloseButtonEnabled { get; set; }
+        public bool IsLoaded { get; private set; }
+        public bool SkipTransition { get; set; }
+        public bool DrawMouseCursor { get; set; } = true;
+        public bool IsTopMostScreen => m_isTopMostScreen;
+        public bool IsTopScreen => m_isTopScreen;
+        public Vector2 Position { get => m_position; set => m_position = value; }
+        public Vector2? Size { get => m_size; set => m_size = value; }
+        public Vector4? BackgroundColor { get => m_backgroundColor; set => m_backgroundColor = value; }
+        public MyGuiCompositeTexture BackgroundTexture { get; set; }
+        public string Name => GetFriendlyName();
+        public string DebugNamePath => GetFriendlyName();
+        public IMyGuiControlsOwner Owner => null;
+        public bool StillHandlingInput { get; protected set; }
+        public bool HasFocus => MyScreenManager.GetScreenWithFocus() == this;
+
+        public MyGuiControlBase FocusedControl
+        {
+            get => m_focusedControl;
+            set
+            {
+                if (m_focusedControl == value)
+                    return;
+                if (m_focusedControl != null)
+                    m_focusedControl.HasFocus = false;
+                m_focusedControl = value;
+                if (value != null)
+                    value.HasFocus = true;
+            }
+        }
+
+        public event Action<MyGuiScreenBase> Closed;
+
+        public abstract string GetFriendlyName();
+
+        public virtual void RecreateControls(bool constructor)
+        {
+            Controls.Clear();
+            FocusedControl = null;
+        }
+
+        public virtual void LoadContent()
+        {
+            IsLoaded = true;
+            SetupInput();
+        }
+
+        public virtual void LoadData() { }
+
+        public virtual void UnloadContent() => IsLoaded = false;
+
+        public virtual void UnloadData() { }
+
+        protected virtual void SetupInput() { }
+
+        public virtual bool Update(bool hasFocus)
+        {
+            foreach (var control in Controls)
+                control.Update();
+            return true;
+        }
+
+        public virtual void HandleInput(bool receivedFocusInThisUpdate) { }
+
+        public virtual void HandleUnhandledInput(bool receivedFocusInThisUpdate) { }
+
+        public virtual bool Draw() => true;
+
+        public virtual bool CloseScreen()
+        {
+            if (State == MyGuiScreenState.CLOSING || State == MyGuiScreenState.CLOSED)
+                return false;
+            State = MyGuiScreenState.CLOSING;
+            OnClosed();
+            MyScreenManager.RemoveScreen(this);
+            State = MyGuiScreenState.CLOSED;
+            Closed?.Invoke(this);
+            return true;
+        }
+
+        public void CloseScreenNow() => CloseScreen();
+
+        public virtual bool HideScreen()
+        {
+            State = MyGuiScreenState.HIDDEN;
+            OnHide();
+            return true;
+        }
+
+        public virtual bool UnhideScreen()
+        {
+            State = MyGuiScreenState.OPENED;
+            OnShow();
+            return true;
+        }
+
+        protected virtual void OnClosed()
+        {
+            m_inputContext?.Pop();
+        }
+
+        protected virtual void OnShow() { }
+
+        protected virtual void OnHide() { }
+
+        protected virtual void Canceling() => CloseScreen();
+
+        internal void OnAddedToManager()
+        {
+            State = MyGuiScreenState.OPENED;
+            if (!IsLoaded)
+                LoadContent();
+            OnShow();
+        }
+
+        public MyGuiControlBase GetControlByName(string name) => Controls.GetControlByName(name);
+
+        public Vector2 GetPositionAbsolute() => m_position;
+
+        public Vector2? GetSize() => m_size;
+
+        public Vector2 GetPositionAbsoluteTopLeft() => m_position - (m_size ?? Vector2.Zero) / 2f;
+
+        public override string ToString() => GetFriendlyName();
+    }
+}

@@ -1,0 +1,103 @@
+// Stand-in for the engine's Sandbox.Graphics.GUI: the screen stack (add, remove, close, focus, first screen of a type) and the sandbox's front door to it.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Sandbox.Graphics.GUI
+{
+    public static class MyScreenManager
+    {
+        private static readonly List<MyGuiScreenBase> m_screens = new List<MyGuiScreenBase>();
+        private static MyGuiScreenBase m_lastFocus;
+
+        public static IReadOnlyList<MyGuiScreenBase> Screens => m_screens;
+
+        public static MyGuiScreenBase LastScreenWithFocus => m_lastFocus;
+
+        public static MyGuiControlBase FocusedControl => GetScreenWithFocus()?.FocusedControl;
+
+        public static event Action<MyGuiScreenBase> FocusedScreenChanged;
+
+        public static void AddScreen(MyGuiScreenBase screen)
+        {
+            if (screen == null || m_screens.Contains(screen))
+                return;
+            m_screens.Add(screen);
+            screen.OnAddedToManager();
+            UpdateFocus();
+        }
+
+        public static void AddScreenNow(MyGuiScreenBase screen) => AddScreen(screen);
+
+        public static void RemoveScreen(MyGuiScreenBase screen)
+        {
+            if (!m_screens.Remove(screen))
+                return;
+            if (screen.State != MyGuiScreenState.CLOSING && screen.State != MyGuiScreenState.CLOSED)
+                screen.CloseScreen();
+            screen.UnloadContent();
+            UpdateFocus();
+        }
+
+        public static void CloseAllScreensNowExcept(MyGuiScreenBase except)
+        {
+            foreach (var screen in m_screens.ToArray())
+                if (screen != except)
+                    screen.CloseScreen();
+        }
+
+        public static void RemoveAllScreensExcept(MyGuiScreenBase except) => CloseAllScreensNowExcept(except);
+
+        public static T GetFirstScreenOfType<T>() where T : MyGuiScreenBase => m_screens.OfType<T>().FirstOrDefault();
+
+        public static MyGuiScreenBase GetScreenWithFocus()
+        {
+            for (int i = m_screens.Count - 1; i >= 0; i--)
+                if (m_screens[i].CanHaveFocus && m_screens[i].State != MyGuiScreenState.HIDDEN)
+                    return m_screens[i];
+            return null;
+        }
+
+        public static bool IsScreenOnTop(MyGuiScreenBase screen) => m_screens.Count > 0 && m_screens[m_screens.Count - 1] == screen;
+
+        public static void ClearLastScreenWithFocus() => m_lastFocus = null;
+
+        public static void Update()
+        {
+            var focus = GetScreenWithFocus();
+            foreach (var screen in m_screens.ToArray())
+                screen.Update(screen == focus);
+        }
+
+        private static void UpdateFocus()
+        {
+            var focus = GetScreenWithFocus();
+            if (focus == m_lastFocus)
+                return;
+            m_lastFocus = focus;
+            FocusedScreenChanged?.Invoke(focus);
+        }
+    }
+
+    public enum UrlOpenMode
+    {
+        SteamOrExternal,
+        SteamOrExternalWithConfirm,
+        ExternalBrowser,
+    }
+
+    public static class MyGuiSandbox
+    {
+        public static void AddScreen(MyGuiScreenBase screen) => MyScreenManager.AddScreen(screen);
+
+        public static void RemoveScreen(MyGuiScreenBase screen) => MyScreenManager.RemoveScreen(screen);
+
+        public static T CreateScreen<T>(params object[] args) where T : MyGuiScreenBase => (T)Activator.CreateInstance(typeof(T), args);
+
+        public static void OpenUrl(string url, UrlOpenMode openMode) { }
+
+        public static void OpenUrlWithFallback(string url, string urlFriendlyName, bool useWhitelist = false) { }
+
+        public static void LoadContent() { }
+    }
+}

@@ -1,0 +1,46 @@
+// Stand-in for the engine's VRage.Utils: how a GUI element is aligned to its position, and horizontal/vertical alignments.
+namespace VRage.Utils
+{
+    public enum MyGuiDrawAlignEnum
+    {
+        HORISONTAL_LEFT_AND_VERTICAL_TOP,
+        HORISONTAL_LEFT_AND_VERTICAL_CENTER,
+        HORISONTAL_LEFT_AND_VERTICAL_BOTTOM,
+        HORISONTAL_CENTER_AND_VERTICAL_TOP,
+        HORISONTAL_CENTER_AND_VERTICAL_CENTER,
+        HORISONTAL_CENTER_AND_VERTICAL_BOTTOM,
+        HORISONTAL_RIGHT_AND_VERTICAL_TOP,
+        HORISONTAL_RIGHT_AND_VERTICAL_CENTER,
+        HORISONTAL_RIGHT_AND_VERTICAL_BOTTOM,
+        HORISONTAL_LEFT_AND_VERTICAL_LEFT = HORISONTAL_LEFT_AND_VERTICAL_TOP,
+        TOP_LEFT = HORISONTAL_LEFT_AND_VERTICAL_TOP,
+        TOP = HORISONTAL_CENTER_AND_VERTICAL_TOP,
+        TOP_RIGHT = HORISONTAL_RIGHT_AND_VERTICAL_TOP,
+        BOTTOM_LEFT = HORISONTAL_LEFT_AND_VERTICAL_BOTTOM,
+        CENTER = HORISONTAL_CENTER_AND_VERTICAL_CENTER,
+        HORIZONTAL_LEFT = HORISONTAL_LEFT_AND_VERTICAL_CENTER,
+        HORIZONTAL_CENTER = HORISONTAL_CENTER_AND_VERTICAL_CENTER,
+        HORIZONTAL_RIGHT = HORISONTAL_RIGHT_AND_VERTICAL_CENTER,
+        VERTICAL_CENTER = HORISONTAL_CENTER_AND_VERTICAL_CENTER,
+    }
+
+    public enum MyHorizontalAlignment
+    {
+        Left,
+        Center,
+        Right,
+        LEFT = Left,
+        CENTER = Center,
+        RIGHT = Right,
+    }
+
+    public enum MyVerticalAlignment
+    {
+        Top,
+        Center,
+        Bottom,
+        TOP = Top,
+        CENTER = Center,
+        BOTTOM = Bottom,
+    }
+}
