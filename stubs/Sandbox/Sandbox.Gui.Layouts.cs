@@ -24,6 +24,10 @@ namespace Sandbox.Gui.Layouts
     {
         public MyGuiBorderThickness Margin;
         public float Spacing;
+        public Vector2 ComputedSize { get; protected set; }
+        public MyGuiBorderThickness Padding => Margin;
+
+        public void RefreshLayout(MyGuiControlParent parent) => Apply(parent);
 
         public abstract void Apply(MyGuiControlParent parent);
     }
@@ -32,23 +36,28 @@ namespace Sandbox.Gui.Layouts
     {
         public MyHorizontalAlignment HorizontalAlignment;
 
-        public MyVerticalLayoutBehavior(MyHorizontalAlignment horizontalAlignment = MyHorizontalAlignment.Center, MyGuiBorderThickness? margin = null, float spacing = 0f)
+        public MyVerticalLayoutBehavior(MyHorizontalAlignment horizontalAlignment = MyHorizontalAlignment.Center, MyGuiBorderThickness? margin = null, float spacing = 0f,
+            float? size = null, MyHorizontalAlignment? horizontalAlign = null, MyHorizontalAlignment? HorizontalAlign = null, MyGuiBorderThickness? padding = null,
+            MyGuiBorderThickness? innerMargin = null, float? contentSpacing = null, float? spacingVertical = null)
         {
-            HorizontalAlignment = horizontalAlignment;
-            Margin = margin ?? default;
-            Spacing = spacing;
+            HorizontalAlignment = horizontalAlign ?? HorizontalAlign ?? horizontalAlignment;
+            Margin = margin ?? padding ?? innerMargin ?? default;
+            Spacing = size ?? contentSpacing ?? spacingVertical ?? spacing;
         }
 
         public override void Apply(MyGuiControlParent parent)
         {
             float y = -parent.Size.Y / 2f + Margin.Top;
+            float width = 0f;
             foreach (var control in parent.Controls)
             {
                 if (!control.Visible)
                     continue;
                 control.Position = new Vector2(control.Position.X, y + control.Size.Y / 2f);
                 y += control.Size.Y + Spacing;
+                width = System.Math.Max(width, control.Size.X);
             }
+            ComputedSize = new Vector2(width, y + parent.Size.Y / 2f - Margin.Top);
         }
     }
 
@@ -56,16 +65,12 @@ namespace Sandbox.Gui.Layouts
     {
         public MyVerticalAlignment VerticalAlignment;
 
-        public MyHorizontalLayoutBehavior(MyVerticalAlignment verticalAlignment = MyVerticalAlignment.Center, MyGuiBorderThickness? margin = null, float spacing = 0f, float size = 0f)
+        public MyHorizontalLayoutBehavior(MyVerticalAlignment verticalAlignment = MyVerticalAlignment.Center, MyGuiBorderThickness? margin = null, float spacing = 0f, float size = 0f,
+            MyVerticalAlignment? verticalAlign = null)
         {
-            VerticalAlignment = verticalAlignment;
+            VerticalAlignment = verticalAlign ?? verticalAlignment;
             Margin = margin ?? default;
             Spacing = spacing + size;
-        }
-
-        public MyHorizontalLayoutBehavior(MyVerticalAlignment verticalAlign, float spacing)
-            : this(verticalAlign, null, spacing)
-        {
         }
 
         public override void Apply(MyGuiControlParent parent)

@@ -23,6 +23,16 @@ namespace Sandbox.Gui.Skins
             public string Disabled;
         }
 
+        public class MyContextMenuStyleDefinition
+        {
+            public MyStringId ImageStyle;
+            public MyStringId SeparatorStyle;
+            public MyStringId TitleLabelStyle;
+            public Vector2 Margin;
+            public float SeparatorHeight;
+            public MyGuiCompositeTexture Avatar;
+        }
+
         public class MyButtonListStyleDefinition
         {
             public MyStringId ButtonStyleId;
@@ -38,7 +48,7 @@ namespace Sandbox.Gui.Skins
         public MyGuiControlCombobox.StyleDefinition DefaultCombobox = new MyGuiControlCombobox.StyleDefinition();
         public MyGuiControlTextbox.StyleDefinition DefaultTextbox = new MyGuiControlTextbox.StyleDefinition();
         public MyGuiControlTable.StyleDefinition DefaultTable = new MyGuiControlTable.StyleDefinition();
-        public MyGuiControlListbox.StyleDefinition DefaultListbox = new MyGuiControlListbox.StyleDefinition();
+        public MyGuiControlListbox.StyleDefinition DefaultListbox = new MyListboxStyle();
         public MyGuiControlImage.StyleDefinition DefaultImage = new MyGuiControlImage.StyleDefinition();
         public Dictionary<MyStringId, MyGuiCompositeTexture> Textures = new Dictionary<MyStringId, MyGuiCompositeTexture>();
         public Dictionary<MyStringId, MyFontStyle> FontStyles = new Dictionary<MyStringId, MyFontStyle>();
@@ -49,6 +59,8 @@ namespace Sandbox.Gui.Skins
         public Dictionary<MyStringId, MyGuiControlSlider.StyleDefinition> SliderStyles = new Dictionary<MyStringId, MyGuiControlSlider.StyleDefinition>();
         public Dictionary<MyStringId, MyGuiControlGrid.StyleDefinition> GridStyles = new Dictionary<MyStringId, MyGuiControlGrid.StyleDefinition>();
         public Dictionary<MyStringId, IconStyleDefinition> IconStyles = new Dictionary<MyStringId, IconStyleDefinition>();
+        public Dictionary<MyStringId, MyContextMenuStyleDefinition> ContextMenuStyles = new Dictionary<MyStringId, MyContextMenuStyleDefinition>();
+        public Dictionary<MyStringId, MyGuiControlImage.StyleDefinition> ImageStyles = new Dictionary<MyStringId, MyGuiControlImage.StyleDefinition>();
         public Dictionary<MyStringId, MyButtonListStyleDefinition> ButtonListStyles = new Dictionary<MyStringId, MyButtonListStyleDefinition>();
     }
 }

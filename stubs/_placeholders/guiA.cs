@@ -16,5 +16,28 @@ namespace VRage.Game.Input
         public MyInputContext(string name) { }
 
         public void Pop() { }
+
+        public struct ActionEvent { }
     }
+}
+
+namespace Sandbox.Graphics.GUI
+{
+    public enum GuiSounds
+    {
+        MouseClick,
+    }
+}
+
+namespace VRage.Input
+{
+    public enum MyKeys
+    {
+        None,
+    }
+}
+
+namespace VRage
+{
+    public class CancelToken { }
 }

@@ -75,7 +75,6 @@ namespace Sandbox.Game.GUI
         public MyMessageBoxIcon Icon { get; set; }
         public MyMessageBoxDefaultButton DefaultButton { get; set; }
         public ResultDelegate ResultCallback { get; set; }
-        public Action OnConfirmationCallback { get; set; }
 
         public override string GetFriendlyName() => "MyMessageBox";
 

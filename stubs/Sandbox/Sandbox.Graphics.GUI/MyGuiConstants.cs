@@ -94,6 +94,7 @@ namespace Sandbox.Graphics.GUI
         public float VerticalSum => Top + Bottom;
         public Vector2 SizeChange => new Vector2(HorizontalSum, VerticalSum);
         public Vector2 TopLeftOffset => new Vector2(Left, Top);
+        public Vector2 BottomRightOffset => new Vector2(Right, Bottom);
 
         public static MyGuiBorderThickness operator +(MyGuiBorderThickness a, MyGuiBorderThickness b) =>
             new MyGuiBorderThickness(a.Left + b.Left, a.Right + b.Right, a.Top + b.Top, a.Bottom + b.Bottom);
@@ -159,6 +160,8 @@ namespace Sandbox.Graphics.GUI
             Text = text;
             Tooltip = tooltip;
         }
+
+        public static implicit operator TextTooltipTuple(MyStringId text) => new TextTooltipTuple(text, MyStringId.NullOrEmpty);
     }
 
     public static class MyGuiConstants

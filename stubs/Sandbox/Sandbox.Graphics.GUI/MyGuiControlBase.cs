@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using Sandbox.Gui.Layouts;
+using Sandbox.Gui.Styles;
 using VRage.Utils;
 using VRageMath;
 
@@ -36,6 +37,20 @@ namespace Sandbox.Graphics.GUI
     {
         public class StyleDefinition
         {
+            public MyStateBase Normal = new MyStateBase();
+            public MyStateBase Highlight = new MyStateBase();
+            public MyStateBase Active = new MyStateBase();
+            public MyStateBase ActiveHighlight = new MyStateBase();
+            public MyStateBase Disabled = new MyStateBase();
+            public MyStringHash Font = MyGuiConstants.DEFAULT_FONT;
+            public Color TextColor = Color.White;
+            public MyStringId? LabelStyle;
+            public MyFontStyle RowFontNormal;
+            public MyFontStyle RowFontHighlight;
+            public MyGuiBorderThickness Padding;
+            public MyGuiBorderThickness? TextMargin;
+
+            public StyleDefinition Clone() => (StyleDefinition)MemberwiseClone();
         }
 
         private Vector2 m_position;
@@ -89,6 +104,18 @@ namespace Sandbox.Graphics.GUI
         public Vector2 MinSize { get; set; }
         public Vector2 MaxSize { get; set; } = new Vector2(float.PositiveInfinity);
         public string SkinStyle { get; set; }
+        public Vector4 DisabledColor { get; set; } = Vector4.One;
+        public MyGuiBorderThickness Border { get; set; }
+        public Vector2I SizePx
+        {
+            get => new Vector2I((int)(m_size.X * MyGuiConstants.GUI_OPTIMAL_SIZE.X), (int)(m_size.Y * MyGuiConstants.GUI_OPTIMAL_SIZE.Y));
+            set => Size = new Vector2(value.X, value.Y) / MyGuiConstants.GUI_OPTIMAL_SIZE;
+        }
+        public Vector2I PositionPx
+        {
+            get => new Vector2I((int)(m_position.X * MyGuiConstants.GUI_OPTIMAL_SIZE.X), (int)(m_position.Y * MyGuiConstants.GUI_OPTIMAL_SIZE.Y));
+            set => Position = new Vector2(value.X, value.Y) / MyGuiConstants.GUI_OPTIMAL_SIZE;
+        }
         public float Width { get => m_size.X; set => Size = new Vector2(value, m_size.Y); }
         public float Height { get => m_size.Y; set => Size = new Vector2(m_size.X, value); }
         public float PositionX { get => m_position.X; set => Position = new Vector2(value, m_position.Y); }
@@ -105,6 +132,7 @@ namespace Sandbox.Graphics.GUI
                 {
                     m_position = value;
                     OnPositionChanged();
+                    PositionChanged?.Invoke(this);
                 }
             }
         }
@@ -118,7 +146,7 @@ namespace Sandbox.Graphics.GUI
                 {
                     m_size = value;
                     OnSizeChanged();
-                    SizeChanged?.Invoke(this);
+                    SizeChanged?.Invoke(this, value);
                 }
             }
         }
@@ -175,13 +203,24 @@ namespace Sandbox.Graphics.GUI
 
         public bool HasHighlight => IsMouseOver || HasFocus;
 
-        public event Action<MyGuiControlBase> SizeChanged;
+        public event Action<IMyGuiControlsOwner, Vector2> SizeChanged;
+        public event Action<MyGuiControlBase> PositionChanged;
         public event Action<object, bool> VisibleChanged;
         public event Action<MyGuiControlBase, bool> FocusChanged;
-        public event Action<MyGuiControlBase> OnMouseClicked;
-        public event Action<MyGuiControlBase> OnMouseDoubleClicked;
-        public event Action<MyGuiControlBase> OnMouseOverChanged;
-        public event Action<MyGuiControlBase> RightClicked;
+        public event Action<MyGuiControlBase, bool> OnMouseClicked;
+        public event Action<MyGuiControlBase, bool> OnMouseDoubleClicked;
+        public event Action<MyGuiControlBase, bool> OnMouseOverChanged;
+
+        protected virtual void ClearEvents()
+        {
+            SizeChanged = null;
+            PositionChanged = null;
+            VisibleChanged = null;
+            FocusChanged = null;
+            OnMouseClicked = null;
+            OnMouseDoubleClicked = null;
+            OnMouseOverChanged = null;
+        }
 
         public void SetOwner(IMyGuiControlsOwner owner) => Owner = owner;
 
@@ -232,11 +271,15 @@ namespace Sandbox.Graphics.GUI
 
         protected virtual void OnHasHighlightChanged() { }
 
-        protected void RaiseMouseClicked() => OnMouseClicked?.Invoke(this);
+        public void Click(bool isPrimary = true) => OnMouseClicked?.Invoke(this, isPrimary);
 
-        protected void RaiseMouseDoubleClicked() => OnMouseDoubleClicked?.Invoke(this);
+        public void DoubleClick(bool isPrimary = true) => OnMouseDoubleClicked?.Invoke(this, isPrimary);
 
-        protected void RaiseRightClicked() => RightClicked?.Invoke(this);
+        public void SetMouseOver(bool isOver)
+        {
+            IsMouseOver = isOver;
+            OnMouseOverChanged?.Invoke(this, isOver);
+        }
 
         protected static Color ApplyColorMaskModifiers(Vector4 sourceColorMask, bool enabled, float transitionAlpha)
         {
@@ -355,7 +398,7 @@ namespace Sandbox.Graphics.GUI
 
         public MyGuiControls Controls { get; }
         public MyLayoutBehavior Layout { get; set; }
-        public MyGuiBorderThickness Padding { get; set; }
+        public virtual MyGuiBorderThickness Padding { get; set; }
 
         public virtual void Insert(MyGuiControlBase control) => Controls.Add(control);
 

@@ -3,6 +3,8 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Sandbox.Gui.Styles;
+using VRage.Game.Input;
+using VRage.Input;
 using VRage.Utils;
 using VRageMath;
 
@@ -10,13 +12,31 @@ namespace Sandbox.Graphics.GUI
 {
     public class MyGuiControlLabel : MyGuiControlBase
     {
+        public enum MyTextVerticalAlignment
+        {
+            Top,
+            Center,
+            Bottom,
+            ControlsCenter,
+            CENTER = Center,
+        }
+
+        public enum TextFittingMode
+        {
+            NONE,
+            SHRINK,
+            SHRINK_MIN_SIZE,
+        }
+
         private string m_text;
 
         public MyGuiControlLabel(Vector2? position = null, Vector2? size = null, string text = null, Vector4? colorMask = null,
             float textScale = 1f, MyStringHash? font = null, string toolTip = null,
-            MyGuiDrawAlignEnum originAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_CENTER)
-            : base(position, size, colorMask, toolTip, null, false, false, false, MyGuiControlHighlightType.NEVER, originAlign)
+            MyGuiDrawAlignEnum originAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_CENTER,
+            MyGuiDrawAlignEnum? textAlign = null, MyGuiDrawAlignEnum? align = null)
+            : base(position, size, colorMask, toolTip, null, false, false, false, MyGuiControlHighlightType.NEVER, align ?? originAlign)
         {
+            TextAlign = textAlign ?? MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_CENTER;
             m_text = text ?? string.Empty;
             TextScale = textScale;
             Font = font ?? MyGuiConstants.DEFAULT_FONT;
@@ -35,8 +55,13 @@ namespace Sandbox.Graphics.GUI
         public bool AutoEllipsis { get; set; }
         public bool IsAutoEllipsisEnabled { get => AutoEllipsis; set => AutoEllipsis = value; }
         public MyGuiDrawAlignEnum TextAlign { get; set; }
+        public MyTextVerticalAlignment TextVerticalAlignment { get; set; }
+        public GuiSounds? MouseOverSound { get; set; }
+        public bool EnableAutoWrap { get; set; }
 
         public void SetText(string text) => Text = text;
+
+        public void SetText(string text, TextFittingMode fittingMode) => Text = text;
 
         public void SetText(StringBuilder text) => Text = text?.ToString();
 
@@ -44,6 +69,13 @@ namespace Sandbox.Graphics.GUI
         {
             Text = text;
             SetToolTip(tooltip ?? text);
+        }
+
+        public void SetTextAndTooltip(TextTooltipTuple text, bool useTooltip = true)
+        {
+            Text = VRage.MyTexts.GetString(text.Text);
+            if (useTooltip)
+                SetToolTip(text.Tooltip);
         }
 
         public void UpdateFormatParams(params object[] args) => Text = string.Format(m_text, args);
@@ -82,21 +114,69 @@ namespace Sandbox.Graphics.GUI
     {
         private string m_text;
 
-        public MyGuiControlImageButton(string styleName = null, Vector2? position = null, Vector2? size = null, Vector4? color = null,
+        public struct ButtonIcon
+        {
+            public string Normal;
+            public string Highlight;
+            public string Active;
+            public string ActiveHighlight;
+            public string Disabled;
+
+            public static explicit operator ButtonIcon(Sandbox.Gui.Skins.MyGuiSkinDefinition.IconStyleDefinition icon) => new ButtonIcon
+            {
+                Normal = icon?.Normal,
+                Highlight = icon?.Highlight,
+                Active = icon?.Active,
+                ActiveHighlight = icon?.ActiveHighlight,
+                Disabled = icon?.Disabled,
+            };
+        }
+
+        public MyGuiControlImageButton(string name = null, Vector2? position = null, Vector2? size = null, Vector4? color = null,
             MyGuiDrawAlignEnum originAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, string toolTip = null,
             StringBuilder text = null, float textScale = 1f, MyGuiDrawAlignEnum textAlignment = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER,
             MyGuiControlHighlightType highlightType = MyGuiControlHighlightType.WHEN_ACTIVE, Action<MyGuiControlImageButton> onButtonClick = null,
-            int buttonIndex = 0)
-            : base(position, size, color, toolTip, null, true, true, false, highlightType, originAlign)
+            GuiSounds cueEnum = GuiSounds.MouseClick, int? buttonIndex = null, bool activateOnMouseRelease = false, object userData = null,
+            StyleDefinition style = null, bool autoFitSizes = true, Vector4? colorMask = null, MyGuiControlHighlightType? textureVariant = null,
+            MyGuiDrawAlignEnum? textAlignmentOnButton = null, bool enabled = true)
+            : base(position, size, color ?? colorMask, toolTip, null, true, true, false, highlightType, originAlign)
         {
-            if (styleName != null)
-                ApplyStyle(styleName);
+            Enabled = enabled;
+            if (name != null)
+                ApplyStyle(name);
+            if (style != null)
+                ApplyStyle(style);
             m_text = text?.ToString() ?? string.Empty;
             TextScale = textScale;
-            TextAlignment = textAlignment;
-            Index = buttonIndex;
+            TextAlignment = textAlignmentOnButton ?? textAlignment;
+            Index = buttonIndex ?? 0;
+            UserData = userData;
+            AutoFitSizes = autoFitSizes;
             if (onButtonClick != null)
                 ButtonClicked += onButtonClick;
+        }
+
+        public bool AutoFitSizes { get; set; }
+        public bool AllowBoundKey { get; set; }
+        public MyKeys BoundKey { get; set; }
+        public GuiSounds? MouseOverSound { get; set; }
+        public MyFontStyle FontOverride { get; set; }
+        public bool IgnoreMouseOver { get; set; }
+        public StyleDefinition CurrentStyle => Style ?? new StyleDefinition();
+
+        public event Action<MyGuiControlImageButton> ButtonClickedSecondary;
+
+        public void PressButtonSecondary()
+        {
+            if (Enabled)
+                ButtonClickedSecondary?.Invoke(this);
+        }
+
+        public void SetTextAndTooltip(TextTooltipTuple text, bool useTooltip = true)
+        {
+            Text = VRage.MyTexts.GetString(text.Text);
+            if (useTooltip)
+                SetToolTip(text.Tooltip);
         }
 
         public virtual string Text
@@ -114,7 +194,7 @@ namespace Sandbox.Graphics.GUI
         public bool Active { get; set; }
         public bool ActiveHighlight { get; set; }
         public MyStringHash Font { get; set; } = MyGuiConstants.DEFAULT_FONT;
-        public string Icon { get; private set; }
+        public ButtonIcon? Icon { get; set; }
 
         public event Action<MyGuiControlImageButton> ButtonClicked;
         public event Action<MyGuiControlImageButton> ButtonRightClicked;
@@ -127,7 +207,7 @@ namespace Sandbox.Graphics.GUI
 
         protected virtual void OnButtonClicked() => ButtonClicked?.Invoke(this);
 
-        public void SetIcon(string icon) => Icon = icon;
+        public void SetIcon(string icon) => Icon = new ButtonIcon { Normal = icon };
 
         public void SetTextAndTooltip(string text, string tooltip = null)
         {
@@ -199,12 +279,12 @@ namespace Sandbox.Graphics.GUI
 
     public class MyGuiSliderPropertiesExponential : MyGuiSliderProperties
     {
-        public MyGuiSliderPropertiesExponential(float min, float max, float exponent = 10f, bool returnInteger = false)
+        public MyGuiSliderPropertiesExponential(float min, float max, float exponent = 10f, bool returnInteger = false, string format = null)
         {
             RatioToValue = r => MathHelper.Lerp(min, max, (float)Math.Pow(r, exponent));
             ValueToRatio = v => (float)Math.Pow((v - min) / (max - min), 1.0 / exponent);
             RatioFilter = r => r;
-            FormatLabel = v => returnInteger ? ((int)v).ToString() : v.ToString();
+            FormatLabel = v => format != null ? string.Format(format, returnInteger ? (int)v : v) : returnInteger ? ((int)v).ToString() : v.ToString();
         }
     }
 
@@ -256,6 +336,8 @@ namespace Sandbox.Graphics.GUI
         protected virtual void OnValueChange() => ValueChanged?.Invoke(this);
 
         public void ApplyLabelStyle(string style) { }
+
+        public void ApplyLabelStyle(StyleDefinition style) { }
     }
 
     public class MyGuiControlSlider : MyGuiControlSliderBase
@@ -267,8 +349,9 @@ namespace Sandbox.Graphics.GUI
         public MyGuiControlSlider(Vector2? position = null, float minValue = 0f, float maxValue = 1f, float width = 0.29f, float? defaultValue = null,
             Vector4? color = null, string labelText = null, int labelDecimalPlaces = 1, float labelScale = 1f, float labelSpaceWidth = 0f,
             MyStringHash? labelFont = null, string toolTip = null, MyGuiControlSliderStyleEnum visualStyle = MyGuiControlSliderStyleEnum.Default,
-            MyGuiDrawAlignEnum originAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, bool intValue = false)
-            : base(position, width, null, null, color, labelScale, labelSpaceWidth, labelFont, toolTip, visualStyle, originAlign)
+            MyGuiDrawAlignEnum originAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, bool intValue = false,
+            Vector4? faceVector = null, float labelPaddingBetween = 0f, string tooltip = null, MyGuiControlSliderStyleEnum? sliderStyle = null)
+            : base(position, width, null, null, color ?? faceVector, labelScale, labelSpaceWidth, labelFont, toolTip ?? tooltip, sliderStyle ?? visualStyle, originAlign)
         {
             m_minValue = minValue;
             m_maxValue = maxValue;
@@ -469,6 +552,12 @@ namespace Sandbox.Graphics.GUI
         public int CarriagePositionIndex { get; set; }
         public bool IsReadOnly { get; set; }
         public int TextLength => m_text.Length;
+        public float SlidingWindowOffset { get; set; }
+        public bool UseScissor { get; set; }
+        public MyInputContext InputContext { get; } = new MyInputContext("Textbox");
+        public Action<MyGuiControlTextbox> OnControlChangePressed { get; set; }
+
+        public void MoveCarriageToEnd() => CarriagePositionIndex = m_text.Length;
 
         public string Text
         {
@@ -502,17 +591,16 @@ namespace Sandbox.Graphics.GUI
     {
         private string[] m_textures = Array.Empty<string>();
 
-        public MyGuiControlImage(Vector2? position = null, Vector2? size = null, Vector4? backgroundColor = null, string backgroundTexture = null,
+        public MyGuiControlImage(Vector2? position = null, Vector2? size = null, Vector4? backgroundColor = null, MyGuiCompositeTexture backgroundTexture = null,
             string[] textures = null, string toolTip = null, MyGuiDrawAlignEnum originAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER)
-            : base(position, size, backgroundColor, toolTip, backgroundTexture == null ? null : new MyGuiCompositeTexture(backgroundTexture),
-                false, false, false, MyGuiControlHighlightType.NEVER, originAlign)
+            : base(position, size, backgroundColor, toolTip, backgroundTexture, false, false, false, MyGuiControlHighlightType.NEVER, originAlign)
         {
             if (textures != null)
                 m_textures = textures;
         }
 
         public string[] Textures => m_textures;
-        public Vector2 SizePx { get => Size * MyGuiConstants.GUI_OPTIMAL_SIZE; set => Size = value / MyGuiConstants.GUI_OPTIMAL_SIZE; }
+        public float AspectRatio { get; set; }
 
         public void SetTexture(string texture = null) => m_textures = texture == null ? Array.Empty<string>() : new[] { texture };
 

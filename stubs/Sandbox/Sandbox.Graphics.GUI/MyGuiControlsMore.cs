@@ -22,6 +22,7 @@ namespace Sandbox.Graphics.GUI
         {
             public int RowIndex;
             public MyMouseButtonsEnum MouseButton;
+            public MyStringHash Action;
         }
 
         public enum MyMouseButtonsEnum
@@ -97,6 +98,7 @@ namespace Sandbox.Graphics.GUI
         public MyGuiControlTable()
             : base(null, null, null, null, null, true, true, false, MyGuiControlHighlightType.WHEN_ACTIVE, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER)
         {
+            Controls = new MyGuiControls(this);
         }
 
         public int ColumnsCount { get; set; } = 1;
@@ -110,6 +112,7 @@ namespace Sandbox.Graphics.GUI
         public int RowsCount => m_rows.Count;
         public IReadOnlyList<Row> Rows => m_rows;
         public MyGuiControlBase Control { get; set; }
+        public MyGuiControls Controls { get; }
 
         public int? SelectedRowIndex
         {
@@ -254,6 +257,16 @@ namespace Sandbox.Graphics.GUI
         }
 
         public bool MultiSelect { get; set; }
+        public bool AdditiveSelect { get; set; }
+
+        public void ChangeSelection(List<bool> selection)
+        {
+            SelectedItems.Clear();
+            for (int i = 0; i < selection.Count && i < Items.Count; i++)
+                if (selection[i])
+                    SelectedItems.Add(Items[i]);
+            ItemsSelected?.Invoke(this);
+        }
         public int VisibleRowsCount { get; set; } = 10;
 
         public event Action<MyGuiControlListbox> ItemClicked;
@@ -327,7 +340,7 @@ namespace Sandbox.Graphics.GUI
     public class MyGuiControlRotatingWheel : MyGuiControlBase
     {
         public MyGuiControlRotatingWheel(Vector2? position = null, Vector4? colorMask = null, float scale = 0.36f,
-            MyGuiDrawAlignEnum align = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, string texture = null, bool manualDrawing = true,
+            MyGuiDrawAlignEnum align = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, string texture = null, bool drawAlphaMask = true,
             bool multipleSpinningWheels = true, Vector2? textureResolution = null, float backgroundRotationSpeed = 0f)
             : base(position, null, colorMask, null, null, false, false, false, MyGuiControlHighlightType.NEVER, align)
         {
@@ -391,6 +404,8 @@ namespace Sandbox.Graphics.GUI
 
         public void ScrollToBottom() { }
 
+        public void ScrollToTop() { }
+
         public void ApplyScrollbarVStyle(object style) { }
 
         public void ApplyScrollbarHStyle(object style) { }
@@ -414,6 +429,13 @@ namespace Sandbox.Graphics.GUI
             Selectable = selectable;
             if (contents != null)
                 m_text.Append(contents);
+        }
+
+        public MyGuiControlMultilineText(Vector2? position, Vector2? size, Vector4? backgroundColor, MyStringHash? font, StringBuilder contents,
+            float textScale, MyGuiDrawAlignEnum textAlign, string toolTip, bool drawBackground, MyGuiDrawAlignEnum textBoxAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP,
+            int? visibleLinesCount = null, bool canEdit = false, bool showTextShadow = false, string backgroundTexture = null, MyGuiBorderThickness? scrollbarMargin = null)
+            : this(position, size, backgroundColor, font, contents, textScale, textAlign, toolTip, canEdit, textBoxAlign)
+        {
         }
 
         public MyStringHash Font { get; set; }
@@ -474,13 +496,13 @@ namespace Sandbox.Graphics.GUI
     {
         public MyGuiControlMultilineEditableText(Vector2? position = null, Vector2? size = null, Vector4? backgroundColor = null, MyStringHash? font = null,
             string toolTip = null)
-            : base(position, size, backgroundColor, font, null, 1f, MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP, toolTip, true)
+            : base(position, size, backgroundColor, font, null, 1f, MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP, toolTip, true, MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP)
         {
         }
 
-        public event Action<MyGuiControlBase> TextChanged;
+        public event Action<MyGuiControlMultilineEditableText, StringBuilder> TextChanged;
 
-        protected override void OnTextChanged() => TextChanged?.Invoke(this);
+        protected override void OnTextChanged() => TextChanged?.Invoke(this, Text);
 
         public void RefreshText() { }
     }
@@ -488,20 +510,21 @@ namespace Sandbox.Graphics.GUI
     public class MyGuiControlParentWithTitle : MyGuiControlParent
     {
         public MyGuiControlParentWithTitle(Vector2? position = null, Vector2? size = null, string title = null, Vector4? backgroundColor = null,
-            string toolTip = null, MyGuiCompositeTexture titleBackgroundTexture = null)
+            string toolTip = null, string titleToolTip = null)
             : base(position, size, backgroundColor, toolTip)
         {
             Title = title;
-            TitleBackgroundTexture = titleBackgroundTexture;
         }
 
         public string Title { get; set; }
         public MyGuiCompositeTexture TitleBackgroundTexture { get; set; }
-        public MyGuiDrawAlignEnum TitleAlignment { get; set; }
+        public MyGuiControlLabel.MyTextVerticalAlignment TitleAlignment { get; set; }
         public float TitleHeight { get; set; } = 0.04f;
         public MyGuiBorderThickness Border { get; set; }
 
         public void ApplyLabelStyle(StyleDefinition style) { }
+
+        public void ApplyLabelStyle(MyStringId style) { }
     }
 
     public enum MyDropHandleType
@@ -511,15 +534,9 @@ namespace Sandbox.Graphics.GUI
         HandleDrag,
     }
 
-    public enum MyDragAndDropAction
-    {
-        Click,
-        Drop,
-    }
-
     public class MyDragAndDropInfo
     {
-        public MyGuiControlBase Grid;
+        public Sandbox.Gui.Controls.MyGrid Grid;
         public int ItemIndex;
     }
 
@@ -529,13 +546,13 @@ namespace Sandbox.Graphics.GUI
         public MyDragAndDropInfo DropTo;
         public object Item;
         public int ItemIndex;
-        public MyDragAndDropAction DragAction;
-        public MyDragAndDropAction Action;
+        public MyStringHash DragAction;
+        public MyStringHash Action;
     }
 
     public class MyGuiControlGridDragAndDrop : MyGuiControlBase
     {
-        public MyGuiControlGridDragAndDrop(Vector4 backgroundColor, Vector2 textOffset, bool supportIcon)
+        public MyGuiControlGridDragAndDrop(Vector4 backgroundColor, Vector2 textOffset, bool gameIcons)
             : base(null, null, backgroundColor, null, null, false, false, false, MyGuiControlHighlightType.NEVER, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER)
         {
         }
@@ -547,7 +564,7 @@ namespace Sandbox.Graphics.GUI
 
         public event Action<object, MyDragAndDropEventArgs> ItemDropped;
 
-        public void StartDragging(MyDropHandleType dropHandleType, MyGuiControlBase grid, MyDragAndDropInfo draggingFrom, bool isRightClick = false)
+        public void StartDragging(MyDropHandleType dropHandleType, Sandbox.Gui.Controls.MyGrid grid, MyDragAndDropInfo draggingFrom, bool isRightClick = false)
         {
             IsActive = true;
             m_dragFrom = draggingFrom;
@@ -558,7 +575,7 @@ namespace Sandbox.Graphics.GUI
         public void Drop(MyDragAndDropInfo dropTo, object item)
         {
             IsActive = false;
-            ItemDropped?.Invoke(this, new MyDragAndDropEventArgs { DragFrom = m_dragFrom, DropTo = dropTo, Item = item, DragAction = MyDragAndDropAction.Drop });
+            ItemDropped?.Invoke(this, new MyDragAndDropEventArgs { DragFrom = m_dragFrom, DropTo = dropTo, Item = item, DragAction = MyGuiConstants.ACTION_PRIMARY_CLICK });
         }
     }
 }

@@ -24,7 +24,7 @@ namespace Sandbox.Graphics.GUI
         protected Vector2 m_position;
         protected Vector2? m_size;
         protected Vector4? m_backgroundColor;
-        protected string m_backgroundTexture;
+        protected MyGuiCompositeTexture m_backgroundTexture;
         protected float m_backgroundTransition;
         protected float m_guiTransition;
         protected float m_transitionAlpha = 1f;
@@ -44,7 +44,7 @@ namespace Sandbox.Graphics.GUI
             m_backgroundColor = backgroundColor;
             m_size = size;
             m_isTopMostScreen = isTopMostScreen;
-            m_backgroundTexture = backgroundTexture;
+            m_backgroundTexture = backgroundTexture == null ? null : new MyGuiCompositeTexture(backgroundTexture);
             m_backgroundTransition = backgroundTransition;
             m_guiTransition = guiTransition;
             Controls = new MyGuiControls(this);
@@ -71,6 +71,7 @@ namespace Sandbox.Graphics.GUI
         public string DebugNamePath => GetFriendlyName();
         public IMyGuiControlsOwner Owner => null;
         public bool StillHandlingInput { get; protected set; }
+        public Action OnConfirmationCallback { get; set; }
         public bool HasFocus => MyScreenManager.GetScreenWithFocus() == this;
 
         public MyGuiControlBase FocusedControl
@@ -163,6 +164,8 @@ namespace Sandbox.Graphics.GUI
         protected virtual void OnHide() { }
 
         protected virtual void Canceling() => CloseScreen();
+
+        protected virtual void CloseWindow(ref MyInputContext.ActionEvent action) => Canceling();
 
         internal void OnAddedToManager()
         {

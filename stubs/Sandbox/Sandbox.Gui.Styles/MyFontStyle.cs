@@ -25,5 +25,8 @@ namespace Sandbox.Gui.Styles
             Color = color;
             Type = type;
         }
+
+        public MyFontStyle Clone(MyStringHash? font = null, float? size = null, Color? color = null, MyFontType? type = null) =>
+            new MyFontStyle(font ?? Font, size ?? Size, color ?? Color, type ?? Type);
     }
 }

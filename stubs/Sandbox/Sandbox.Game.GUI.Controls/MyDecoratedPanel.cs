@@ -1,0 +1,168 @@
+// Stand-in for the engine's Sandbox.Game.GUI.Controls: decorated panels, labelled controls and anchored parents keep their title, child controls and values.
+using System;
+using Sandbox.Graphics.GUI;
+using Sandbox.Gui.Styles;
+using VRageMath;
+
+namespace Sandbox.Game.GUI.Controls
+{
+    public class MyDecoratedPanel : MyGuiControlParent
+    {
+        [Flags]
+        public enum PanelStyle
+        {
+            Default = 0,
+            Titled = 1 << 0,
+            StorageButton = 1 << 1,
+            HelpButton = 1 << 2,
+            ShowCloseButton = 1 << 3,
+            ShowConfigButton = 1 << 4,
+            Window = 1 << 5,
+            Window_Heavy = 1 << 6,
+            TitledDark = 1 << 7,
+            Dark = 1 << 8,
+            WithTitle = 1 << 9,
+            SurvivalHud = 1 << 10,
+            Sovjet = 1 << 11,
+            SlimGradient = 1 << 12,
+            Shadows = 1 << 13,
+            PopupPanel = 1 << 14,
+            Panel_center_0 = 1 << 15,
+            MessageBox = 1 << 16,
+            LargeBackgroundWithScroll = 1 << 17,
+            SmallBackgroundWithScroll = 1 << 18,
+            Inventory = 1 << 19,
+            FullPanel = 1 << 20,
+            Flat = 1 << 21,
+            ExpandOnDemand = 1 << 22,
+            Defined = 1 << 23,
+            Brownish = 1 << 24,
+            Bordered = 1 << 25,
+            Blank = 1 << 26,
+            Purple = 1 << 27,
+            WoodenBackground = 1 << 28,
+        }
+
+        public MyDecoratedPanel(PanelStyle style = PanelStyle.Default)
+        {
+            Style = style;
+            Padding = new MyGuiBorderThickness(0.01f);
+        }
+
+        public new PanelStyle Style { get; }
+        public string Title { get; set; }
+        public Vector4 TitleColor { get; set; } = Vector4.One;
+        public MyFontStyle TitleFont { get; set; }
+        public float TitleHeight { get; set; }
+        public bool TitleFixedWidth { get; set; }
+        public int DecorationLayer => 0;
+
+        public event Action<MyDecoratedPanel> OnTopRightButtonClicked;
+        public event Action<MyDecoratedPanel> OnTopLeftButtonClicked;
+
+        public void PressTopRightButton() => OnTopRightButtonClicked?.Invoke(this);
+
+        public void PressTopLeftButton() => OnTopLeftButtonClicked?.Invoke(this);
+
+        public void ApplyTopRightButtonStyle(StyleDefinition style) { }
+
+        public void ApplyTopRightButtonStyle(string style) { }
+
+        public void SetTopRightButtonTooltip(string tooltip) { }
+
+        public void SetTopLeftButtonTooltip(string tooltip) { }
+    }
+
+    public class MyLabelledControl : MyGuiControlParent
+    {
+        private MyGuiControlLabel m_label;
+        private MyGuiControlBase m_child;
+        private string m_labelText;
+
+        public MyLabelledControl(bool fillHorizontalSpace = false, bool useMargin = false)
+        {
+            FillHorizontalSpace = fillHorizontalSpace;
+            UseMargin = useMargin;
+        }
+
+        public bool FillHorizontalSpace { get; }
+        public bool UseMargin { get; }
+
+        public string Label
+        {
+            get => m_labelText;
+            set
+            {
+                m_labelText = value;
+                Swap(ref m_label, value == null ? null : new MyGuiControlLabel(text: value));
+            }
+        }
+
+        public MyGuiControlBase Child
+        {
+            get => m_child;
+            set => Swap(ref m_child, value);
+        }
+
+        private void Swap<T>(ref T field, T value) where T : MyGuiControlBase
+        {
+            if (field != null)
+                Controls.Remove(field);
+            field = value;
+            if (value != null)
+                Controls.Add(value);
+        }
+
+        public void SetLabelStyle(string style) => m_label?.ApplyStyle(style);
+    }
+
+    public class MyLabelledSlider : MyGuiControlParent
+    {
+        private readonly MyGuiControlSlider m_slider;
+
+        public MyLabelledSlider(string label, float value, float min, float max, float step = 0f)
+        {
+            Controls.Add(new MyGuiControlLabel(text: label));
+            m_slider = new MyGuiControlSlider(minValue: min, maxValue: max, defaultValue: value);
+            m_slider.ValueChanged += s => ValueChanged?.Invoke(this);
+            Controls.Add(m_slider);
+        }
+
+        public string ValueFormat { get; set; }
+
+        public float Value
+        {
+            get => m_slider.Value;
+            set => m_slider.Value = value;
+        }
+
+        public event Action<MyLabelledSlider> ValueChanged;
+    }
+
+    public class MyHorizontalAnchoredControlParent : MyGuiControlParent
+    {
+        private MyGuiControlBase m_left;
+        private MyGuiControlBase m_right;
+
+        public MyGuiControlBase LeftControl
+        {
+            get => m_left;
+            set => Swap(ref m_left, value);
+        }
+
+        public MyGuiControlBase RightControl
+        {
+            get => m_right;
+            set => Swap(ref m_right, value);
+        }
+
+        private void Swap(ref MyGuiControlBase field, MyGuiControlBase value)
+        {
+            if (field != null)
+                Controls.Remove(field);
+            field = value;
+            if (value != null)
+                Controls.Add(value);
+        }
+    }
+}

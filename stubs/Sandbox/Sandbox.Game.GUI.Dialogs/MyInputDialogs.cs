@@ -1,0 +1,84 @@
+// Stand-in for the engine's Sandbox.Game.GUI.Dialogs: input dialogs keep their caption, range and value and call their callback when answered.
+using System;
+using System.Collections.Generic;
+using Sandbox.Graphics.GUI;
+using Sandbox.Gui.Styles;
+
+namespace Sandbox.Game.GUI.Dialogs
+{
+    public class MyInputDialog<T> : MyGuiScreenBase
+    {
+        public static MyFontStyle MessageStyle;
+
+        public MyInputDialog(string caption, T defaultValue)
+        {
+            Caption = caption;
+            Value = defaultValue;
+        }
+
+        public string Caption { get; }
+        public string Message { get; private set; }
+        public T Value { get; set; }
+
+        public event Action<T> ResultCallback;
+
+        public override string GetFriendlyName() => GetType().Name;
+
+        public void SetMessage(string message, MyFontStyle style = null) => Message = message;
+
+        public void Confirm()
+        {
+            ResultCallback?.Invoke(Value);
+            CloseScreen();
+        }
+    }
+
+    public class MyFloatInputDialog : MyInputDialog<float>
+    {
+        public MyFloatInputDialog(string caption = null, float minValue = 0f, float maxValue = 1f, float defaultValue = 0f,
+            string title = null, float? min = null, float? max = null, float? defVal = null)
+            : base(caption ?? title, defVal ?? defaultValue)
+        {
+            MinValue = min ?? minValue;
+            MaxValue = max ?? maxValue;
+        }
+
+        public float MinValue { get; }
+        public float MaxValue { get; }
+    }
+
+    public class MyIntInputDialog : MyInputDialog<int>
+    {
+        public MyIntInputDialog(string caption, int minValue = 0, int maxValue = int.MaxValue, int defaultValue = 0)
+            : base(caption, defaultValue)
+        {
+            MinValue = minValue;
+            MaxValue = maxValue;
+        }
+
+        public int MinValue { get; }
+        public int MaxValue { get; }
+    }
+
+    public class MyTextInputDialog : MyInputDialog<string>
+    {
+        public MyTextInputDialog(string caption, string defaultText = null, int maxLength = 512)
+            : base(caption, defaultText ?? string.Empty)
+        {
+            MaxLength = maxLength;
+        }
+
+        public int MaxLength { get; }
+    }
+
+    public class MySelectionDialog : MyInputDialog<int>
+    {
+        public MySelectionDialog(IList<string> entries)
+            : base(null, -1)
+        {
+            Entries = entries;
+        }
+
+        public IList<string> Entries { get; }
+    }
+}

@@ -1,0 +1,37 @@
+// Stand-in for the engine's Sandbox.Gui.Styles: control states, borders and grid/listbox styles kept as data.
+using Sandbox.Graphics.GUI;
+using VRageMath;
+
+namespace Sandbox.Gui.Styles
+{
+    public class MyStateBase
+    {
+        public MyFontStyle Font;
+        public MyGuiCompositeTexture Texture;
+    }
+
+    public struct MyBorderStyle
+    {
+        public bool Enabled;
+        public int Size;
+        public Color Color;
+
+        public MyBorderStyle(bool enabled, int size, Color color)
+        {
+            Enabled = enabled;
+            Size = size;
+            Color = color;
+        }
+    }
+
+    public class MyGridStyle : MyGuiControlBase.StyleDefinition
+    {
+        public Vector2 ItemSize = new Vector2(0.05f);
+        public Vector2 ItemMargin;
+    }
+
+    public class MyListboxStyle : MyGuiControlBase.StyleDefinition
+    {
+        public Vector2 ItemSize = new Vector2(0.2f, 0.03f);
+    }
+}
