@@ -62,6 +62,10 @@ namespace Sandbox.Graphics
 
         public static void DrawSprite(string texture, Vector2 normalizedCoord, Vector2 normalizedSize, Color color, MyGuiDrawAlignEnum drawAlign, float rotation = 0f, bool waitTillLoaded = true) { }
 
+        public static void DrawSpriteBatch(string texture, Rectangle rectangle, Color color, bool waitTillLoaded = true) { }
+
+        public static void DrawSpriteBatch(string texture, int x, int y, int width, int height, Color color, bool waitTillLoaded = true) { }
+
         public static void DrawSpriteBatch(string texture, Vector2 normalizedCoord, Vector2 normalizedSize, Color color, MyGuiDrawAlignEnum drawAlign, bool waitTillLoaded = true, bool useFullClientArea = false) { }
     }
 }

@@ -83,6 +83,7 @@ namespace Sandbox.Gui.Controls
         public event Action<MyGrid, EventArgs> ItemDoubleClicked;
         public event Action<MyGrid, EventArgs> ItemSelected;
         public event Action<MyGrid, EventArgs> ItemDragged;
+        public event Action<MyGrid, EventArgs> ItemReleased;
         public event Action<MyGrid, EventArgs> MouseOverIndexChanged;
 
         public static Vector2 GetMaxColumnRowCount(Vector2 size, MyGridStyle style) =>
@@ -129,6 +130,8 @@ namespace Sandbox.Gui.Controls
 
         public void DragItem(int index) => ItemDragged?.Invoke(this, new EventArgs { ItemIndex = index });
 
+        public void ReleaseItem(int index) => ItemReleased?.Invoke(this, new EventArgs { ItemIndex = index });
+
         public void SetMouseOverIndex(int? index)
         {
             MouseOverIndex = index;
@@ -147,6 +150,7 @@ namespace Sandbox.Gui.Controls
         }
 
         public string EmptyItemIcon { get; set; }
+        public bool EnableSelectEmptyCell { get; set; }
 
         public void SetEmptyItemToolTip(string toolTip) { }
     }
@@ -172,7 +176,7 @@ namespace Sandbox.Gui.Controls
         public readonly List<Item> Items = new List<Item>();
         public readonly List<Item> SelectedItems = new List<Item>();
 
-        public MyListbox(Vector2? position = null, Vector2? size = null, MyListboxStyle style = null)
+        public MyListbox(Vector2? position = null, Vector2? size = null, StyleDefinition style = null)
             : base(position, size, null, null, null, true, true, false, MyGuiControlHighlightType.WHEN_ACTIVE, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER)
         {
             if (style != null)
@@ -227,7 +231,6 @@ namespace Sandbox.Gui.Controls
     public class MyTab : MyGuiControlParent
     {
         public StringBuilder Caption { get; set; }
-        public new MyBorderStyle Border { get; set; }
     }
 
     public class MyTabManager : MyGuiControlParent
@@ -235,8 +238,8 @@ namespace Sandbox.Gui.Controls
         private readonly Dictionary<int, MyTab> m_tabs = new Dictionary<int, MyTab>();
         private int m_selectedTab;
 
-        public MyTabManager(Vector2? position = null, Vector2? size = null)
-            : base(position, size)
+        public MyTabManager(Vector2? position = null, Vector2? size = null, Vector4? colorMask = null)
+            : base(position, size, colorMask)
         {
         }
 

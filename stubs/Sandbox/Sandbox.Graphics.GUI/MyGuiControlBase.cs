@@ -49,6 +49,9 @@ namespace Sandbox.Graphics.GUI
             public MyFontStyle RowFontHighlight;
             public MyGuiBorderThickness Padding;
             public MyGuiBorderThickness? TextMargin;
+            public Vector2 IconSize;
+            public Vector2 ItemSize;
+            public Vector2 ItemSpacing;
 
             public StyleDefinition Clone() => (StyleDefinition)MemberwiseClone();
         }
@@ -105,7 +108,7 @@ namespace Sandbox.Graphics.GUI
         public Vector2 MaxSize { get; set; } = new Vector2(float.PositiveInfinity);
         public string SkinStyle { get; set; }
         public Vector4 DisabledColor { get; set; } = Vector4.One;
-        public MyGuiBorderThickness Border { get; set; }
+        public MyBorderStyle Border { get; set; }
         public Vector2I SizePx
         {
             get => new Vector2I((int)(m_size.X * MyGuiConstants.GUI_OPTIMAL_SIZE.X), (int)(m_size.Y * MyGuiConstants.GUI_OPTIMAL_SIZE.Y));

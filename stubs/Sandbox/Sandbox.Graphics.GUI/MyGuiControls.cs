@@ -458,7 +458,7 @@ namespace Sandbox.Graphics.GUI
         {
         }
 
-        public event Action ItemSelected;
+        public event Action<MyGuiControlCombobox, long> ItemSelected;
 
         public Item AddItem(long key, string value, int? sortOrder = null, string toolTip = null) =>
             AddItem(key, new StringBuilder(value ?? string.Empty), sortOrder, toolTip);
@@ -512,7 +512,7 @@ namespace Sandbox.Graphics.GUI
                 return;
             m_selected = item;
             if (sendEvent)
-                ItemSelected?.Invoke();
+                ItemSelected?.Invoke(this, item.Key);
         }
 
         public long GetSelectedKey() => m_selected?.Key ?? -1;

@@ -485,6 +485,8 @@ namespace Sandbox.Graphics.GUI
 
         public void ApplyFontStyle(MyFontStyle style) { }
 
+        public void ApplyFontStyle(MyStringId style) { }
+
         public void ApplyScrollbarStyle(object style) { }
 
         public void ScrollToTop() { }
@@ -520,8 +522,6 @@ namespace Sandbox.Graphics.GUI
         public MyGuiCompositeTexture TitleBackgroundTexture { get; set; }
         public MyGuiControlLabel.MyTextVerticalAlignment TitleAlignment { get; set; }
         public float TitleHeight { get; set; } = 0.04f;
-        public MyGuiBorderThickness Border { get; set; }
-
         public void ApplyLabelStyle(StyleDefinition style) { }
 
         public void ApplyLabelStyle(MyStringId style) { }
@@ -564,18 +564,21 @@ namespace Sandbox.Graphics.GUI
 
         public event Action<object, MyDragAndDropEventArgs> ItemDropped;
 
-        public void StartDragging(MyDropHandleType dropHandleType, Sandbox.Gui.Controls.MyGrid grid, MyDragAndDropInfo draggingFrom, bool isRightClick = false)
+        public void StartDragging(MyDropHandleType dropHandleType, MyStringHash action, Sandbox.Gui.Controls.MyGrid.Item item, MyDragAndDropInfo draggingFrom)
         {
             IsActive = true;
             m_dragFrom = draggingFrom;
+            m_dragAction = action;
         }
+
+        private MyStringHash m_dragAction;
 
         private MyDragAndDropInfo m_dragFrom;
 
         public void Drop(MyDragAndDropInfo dropTo, object item)
         {
             IsActive = false;
-            ItemDropped?.Invoke(this, new MyDragAndDropEventArgs { DragFrom = m_dragFrom, DropTo = dropTo, Item = item, DragAction = MyGuiConstants.ACTION_PRIMARY_CLICK });
+            ItemDropped?.Invoke(this, new MyDragAndDropEventArgs { DragFrom = m_dragFrom, DropTo = dropTo, Item = item, DragAction = m_dragAction });
         }
     }
 }

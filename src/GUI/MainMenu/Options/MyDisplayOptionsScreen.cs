@@ -137,9 +137,9 @@ namespace Medieval.GUI.MainMenu.Options
         }
 
         public MyDisplayOptionsScreen()
-            : base(caption: MyMedievalTexts.ControlMenuItemLabel_DisplayOptions,
+            : base(title: MyMedievalTexts.ControlMenuItemLabel_DisplayOptions,
                    size: new Vector2(900, 560) / MyGuiConstants.GUI_OPTIMAL_SIZE,
-                   backgroundTransition: 0.35f)
+                   controlWidth: 0.35f)
         {
             RecreateControls(constructor: true);
         }

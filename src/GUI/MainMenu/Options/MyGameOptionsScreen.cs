@@ -190,9 +190,9 @@ namespace Medieval.GUI.MainMenu.Options
 		/// constructor set to true.
 		/// </summary>
 		public MyGameOptionsScreen()
-			: base(caption: MyCommonTexts.ScreenCaptionGameOptions,
+			: base(title: MyCommonTexts.ScreenCaptionGameOptions,
 				   size: new Vector2(1050, 810) / MyGuiConstants.GUI_OPTIMAL_SIZE,
-				   backgroundTransition: 0.3f)
+				   controlWidth: 0.3f)
 		{
 			RecreateControls(true);
 		}
@@ -206,7 +206,7 @@ namespace Medieval.GUI.MainMenu.Options
 			// the user has picked so far.
 			MyGameOptionsData settings = CurrentSettings;
 
-            m_languageCombobox = CreateCombobox(MyCommonTexts.Language, MyStringId.NullOrEmpty, MyTexts.GetString(MyCommonTexts.ScreenOptionsGame_LocalizationWarning));
+            m_languageCombobox = CreateCombobox(MyCommonTexts.Language, MyStringId.NullOrEmpty, new[] { MyTexts.GetString(MyCommonTexts.ScreenOptionsGame_LocalizationWarning) });
 
 			// "editor only" languages might break things for some users.
 			// always hide. Either show all languages, or none.
