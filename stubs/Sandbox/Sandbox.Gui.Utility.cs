@@ -16,8 +16,13 @@ namespace Sandbox.Gui.Utility
     public class MyItemRendererDescriptor : Attribute
     {
         public readonly string Name;
+        public readonly bool Default;
 
-        public MyItemRendererDescriptor(string name) => Name = name;
+        public MyItemRendererDescriptor(string name, bool isDefault = false)
+        {
+            Name = name;
+            Default = isDefault;
+        }
     }
 
     public class MyGridItemRendererBase

@@ -41,3 +41,8 @@ namespace VRage
 {
     public class CancelToken { }
 }
+
+namespace VRage
+{
+    public interface IMyAsyncResult { }
+}

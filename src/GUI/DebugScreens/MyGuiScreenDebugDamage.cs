@@ -2,6 +2,7 @@ using Medieval.Entities.Components.Combat;
 using Sandbox;
 using Sandbox.Game;
 using Sandbox.Game.Gui;
+using Sandbox.Graphics;
 using Sandbox.Graphics.GUI;
 using VRage;
 using VRage.Components.Entity.Camera;

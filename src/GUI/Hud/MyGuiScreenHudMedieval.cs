@@ -23,6 +23,7 @@ using Sandbox.Game.World;
 using Sandbox.Game.Screens.Helpers;
 using Sandbox.Game.SessionComponents;
 using Sandbox.Gui.Skins;
+using Sandbox.Graphics;
 using Sandbox.Graphics.GUI;
 using ServerLoginInfo = Medieval.GUI.Ingame.Other.MyServerLoginInfo;
 using Sandbox.Game.GUI.HudViewers;

@@ -68,6 +68,8 @@ namespace Sandbox.Game.GUI.Controls
 
         public void ApplyTopRightButtonStyle(string style) { }
 
+        public void ApplyTopLeftButtonStyle(string style) { }
+
         public void SetTopRightButtonTooltip(string tooltip) { }
 
         public void SetTopLeftButtonTooltip(string tooltip) { }

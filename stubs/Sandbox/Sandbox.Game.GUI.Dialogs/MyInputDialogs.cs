@@ -71,14 +71,20 @@ namespace Sandbox.Game.GUI.Dialogs
         public int MaxLength { get; }
     }
 
-    public class MySelectionDialog : MyInputDialog<int>
+    public class MySelectionDialog : MyInputDialog<long>
     {
-        public MySelectionDialog(IList<string> entries)
+        public MySelectionDialog(List<Tuple<long, string, string>> entries)
             : base(null, -1)
         {
             Entries = entries;
         }
 
-        public IList<string> Entries { get; }
+        public List<Tuple<long, string, string>> Entries { get; }
+
+        public long SelectedValue
+        {
+            get => Value;
+            set => Value = value;
+        }
     }
 }

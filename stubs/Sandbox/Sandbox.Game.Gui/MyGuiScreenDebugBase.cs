@@ -51,6 +51,8 @@ namespace Sandbox.Game.Gui
 
         public float Spacing { get; set; }
 
+        public override string GetFriendlyName() => GetType().Name;
+
         private T Place<T>(T control) where T : MyGuiControlBase
         {
             control.Position = m_currentPosition;

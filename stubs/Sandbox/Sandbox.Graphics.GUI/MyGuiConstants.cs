@@ -125,6 +125,8 @@ namespace Sandbox.Graphics.GUI
 
         public void AddLine(string text, MyFontStyle font = null) => ToolTips.Add(new MyColoredText(text, font));
 
+        public void AddLine(string text, float textScale) => ToolTips.Add(new MyColoredText(text));
+
         public void RecalculateSize() { }
 
         public void Draw(Vector2 mousePosition) { }

@@ -108,7 +108,7 @@ namespace Sandbox.Graphics.GUI
         public Vector2 MaxSize { get; set; } = new Vector2(float.PositiveInfinity);
         public string SkinStyle { get; set; }
         public Vector4 DisabledColor { get; set; } = Vector4.One;
-        public MyBorderStyle Border { get; set; }
+        public MyBorderStyle Border { get; set; } = new MyBorderStyle();
         public Vector2I SizePx
         {
             get => new Vector2I((int)(m_size.X * MyGuiConstants.GUI_OPTIMAL_SIZE.X), (int)(m_size.Y * MyGuiConstants.GUI_OPTIMAL_SIZE.Y));
@@ -259,6 +259,23 @@ namespace Sandbox.Graphics.GUI
         public virtual MyGuiControlBase GetFocusControl(bool forwardMovement) => CanHaveFocus ? this : null;
 
         public virtual bool CheckMouseOver() => IsMouseOver;
+
+        public MyGuiControlBase GetMouseOverControl()
+        {
+            if (this is IMyGuiControlsParent parent)
+                foreach (var control in parent.Controls)
+                    if (control.GetMouseOverControl() is MyGuiControlBase over)
+                        return over;
+            return IsMouseOver ? this : null;
+        }
+
+        public MyGuiScreenBase GetTopMostOwnerScreen()
+        {
+            IMyGuiControlsOwner owner = Owner;
+            while (owner is MyGuiControlBase control)
+                owner = control.Owner;
+            return owner as MyGuiScreenBase;
+        }
 
         public virtual string GetMouseCursorTexture() => null;
 

@@ -238,7 +238,7 @@ namespace Sandbox.Graphics.GUI
             public object UserData;
             public bool Visible = true;
 
-            public Item(StringBuilder text = null, string toolTip = null, string icon = null, object userData = null, MyFontStyle fontOverride = null)
+            public Item(StringBuilder text = null, string toolTip = null, string icon = null, object userData = null, MyStringHash? fontOverride = null)
             {
                 Text = text ?? new StringBuilder();
                 if (toolTip != null)

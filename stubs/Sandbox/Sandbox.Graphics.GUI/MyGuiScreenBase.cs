@@ -90,6 +90,7 @@ namespace Sandbox.Graphics.GUI
         }
 
         public event Action<MyGuiScreenBase> Closed;
+        public event Action<object, bool> VisibleChanged;
 
         public abstract string GetFriendlyName();
 
@@ -144,6 +145,7 @@ namespace Sandbox.Graphics.GUI
         {
             State = MyGuiScreenState.HIDDEN;
             OnHide();
+            VisibleChanged?.Invoke(this, false);
             return true;
         }
 
@@ -151,6 +153,7 @@ namespace Sandbox.Graphics.GUI
         {
             State = MyGuiScreenState.OPENED;
             OnShow();
+            VisibleChanged?.Invoke(this, true);
             return true;
         }
 

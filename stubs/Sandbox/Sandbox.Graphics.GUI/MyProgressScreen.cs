@@ -30,6 +30,13 @@ namespace Sandbox.Graphics.GUI
 
         public virtual void SetProgressMessage(string message) => ProgressMessage = message;
 
+        public void HookTask(Func<IMyAsyncResult> start, Action<IMyAsyncResult> finish)
+        {
+            var result = start();
+            finish(result);
+            CloseScreen();
+        }
+
         public virtual void SetPanelSize(Vector2 panelSize) => Size = panelSize;
     }
 

@@ -10,11 +10,15 @@ namespace Sandbox.Gui.Styles
         public MyGuiCompositeTexture Texture;
     }
 
-    public struct MyBorderStyle
+    public class MyBorderStyle
     {
         public bool Enabled;
         public int Size;
         public Color Color;
+
+        public MyBorderStyle()
+        {
+        }
 
         public MyBorderStyle(bool enabled, int size, Color color)
         {

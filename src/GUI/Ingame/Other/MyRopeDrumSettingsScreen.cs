@@ -1,6 +1,7 @@
 using Medieval.Entities.Components.Mechanical;
 using Sandbox.Game.GUI.Controls;
 using Sandbox.Gui.Layouts;
+using Sandbox.Graphics;
 using Sandbox.Graphics.GUI;
 using VRage;
 using VRage.Utils;
