@@ -1,0 +1,77 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Medieval.GUI.MainMenu.Options;
+using Sandbox;
+using Sandbox.Graphics.GUI;
+using VRage;
+using VRage.FileSystem;
+using Xunit;
+
+namespace Medieval.Game.Tests.Gui
+{
+    [Collection("Gui")]
+    public class GameOptionsScreenTests : IDisposable
+    {
+        private readonly string m_userData = Path.Combine(Path.GetTempPath(), "guiA-options-" + Guid.NewGuid().ToString("N"));
+
+        public GameOptionsScreenTests()
+        {
+            MyScreenManager.CloseAllScreensNowExcept(null);
+            MyFileSystem.UserDataPath = m_userData;
+            MySandboxGame.Config = new MyConfig { GDPRConsent = false };
+        }
+
+        public void Dispose()
+        {
+            MyScreenManager.CloseAllScreensNowExcept(null);
+            if (Directory.Exists(m_userData))
+                Directory.Delete(m_userData, true);
+        }
+
+        private static IEnumerable<MyGuiControlBase> Descendants(IMyGuiControlsParent parent)
+        {
+            foreach (var control in parent.Controls)
+            {
+                yield return control;
+                if (control is IMyGuiControlsParent child)
+                    foreach (var inner in Descendants(child))
+                        yield return inner;
+            }
+        }
+
+        [Fact]
+        public void Changing_a_setting_and_pressing_ok_stores_and_saves_it()
+        {
+            // As the main menu's Options button opens the options menu.
+            MyGuiSandbox.AddScreen(MyGuiSandbox.CreateScreen<MyOptionsScreen>());
+            var options = MyScreenManager.GetFirstScreenOfType<MyOptionsScreen>();
+            Assert.NotNull(options);
+
+            // The Game button is the first one and has focus.
+            var gameButton = Assert.IsType<MyGuiControlImageButton>(options.FocusedControl);
+            gameButton.PressButton();
+            var screen = MyScreenManager.GetFirstScreenOfType<MyGameOptionsScreen>();
+            Assert.NotNull(screen);
+            Assert.Same(screen, MyScreenManager.GetScreenWithFocus());
+
+            // The first checkbox is "show crosshair".
+            bool before = MySandboxGame.Config.ShowCrosshair;
+            var showCrosshair = Descendants(screen).OfType<MyGuiControlCheckbox>().First();
+            Assert.Equal(before, showCrosshair.IsChecked);
+            showCrosshair.IsChecked = !before;
+
+            var ok = Descendants(screen).OfType<MyGuiControlImageButton>().Single(b => b.Text == MyTexts.GetString(MyCommonTexts.Ok));
+            ok.PressButton();
+
+            Assert.Equal(!before, MySandboxGame.Config.ShowCrosshair);
+            Assert.Null(MyScreenManager.GetFirstScreenOfType<MyGameOptionsScreen>());
+            Assert.Same(options, MyScreenManager.GetScreenWithFocus());
+
+            var saved = new MyConfig();
+            Assert.True(saved.Load());
+            Assert.Equal(!before, saved.ShowCrosshair);
+        }
+    }
+}
