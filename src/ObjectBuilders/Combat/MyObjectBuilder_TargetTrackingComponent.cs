@@ -1,0 +1,10 @@
+using VRage.Game.ObjectBuilders.ComponentSystem;
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Combat
+{
+  [MyObjectBuilderDefinition((string) null)]
+  public class MyObjectBuilder_TargetTrackingComponent : MyObjectBuilder_EntityComponent
+  {
+  }
+}

@@ -1,0 +1,10 @@
+using VRage.ObjectBuilders;
+using VRage.ObjectBuilders.Components.Physics;
+
+namespace Medieval.ObjectBuilders.Components.Mechanical
+{
+  [MyObjectBuilderDefinition((string) null)]
+  public class MyObjectBuilder_DummyConstraint : MyObjectBuilder_Constraint
+  {
+  }
+}

@@ -1,0 +1,10 @@
+using VRage.Game.ObjectBuilders.ComponentSystem;
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.Components.MechanicalPower
+{
+  [MyObjectBuilderDefinition((string) null)]
+  public class MyObjectBuilder_MechanicalPowerSystem : MyObjectBuilder_EntityComponent
+  {
+  }
+}

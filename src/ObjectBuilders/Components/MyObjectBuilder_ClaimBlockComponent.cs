@@ -1,0 +1,11 @@
+using VRage.Game.ObjectBuilders.ComponentSystem;
+using VRage.ObjectBuilders;
+
+namespace ObjectBuilders.Components
+{
+  [MyObjectBuilderDefinition((string) null)]
+  public class MyObjectBuilder_ClaimBlockComponent : MyObjectBuilder_EntityComponent
+  {
+    public bool ClaimingTriggered;
+  }
+}

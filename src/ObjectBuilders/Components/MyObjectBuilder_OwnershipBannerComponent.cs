@@ -1,0 +1,9 @@
+using VRage.ObjectBuilders;
+
+namespace ObjectBuilders.Components
+{
+  [MyObjectBuilderDefinition((string) null)]
+  public class MyObjectBuilder_OwnershipBannerComponent : MyObjectBuilder_EntityBannerComponent
+  {
+  }
+}

@@ -1,0 +1,10 @@
+using VRage.Game.ObjectBuilders.ComponentSystem;
+using VRage.ObjectBuilders;
+
+namespace ObjectBuilders.Components
+{
+  [MyObjectBuilderDefinition((string) null)]
+  public class MyObjectBuilder_PlanetaryWaypointComponent : MyObjectBuilder_EntityComponent
+  {
+  }
+}

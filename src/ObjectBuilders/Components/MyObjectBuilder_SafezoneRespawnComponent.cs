@@ -1,0 +1,9 @@
+using VRage.ObjectBuilders;
+
+namespace ObjectBuilders.Components
+{
+  [MyObjectBuilderDefinition((string) null)]
+  public class MyObjectBuilder_SafezoneRespawnComponent : MyObjectBuilder_EntityRespawnComponent
+  {
+  }
+}

@@ -1,0 +1,70 @@
+// Placeholders of part "obsE" for engine types owned by other parts; the lead deletes this folder.
+using System.Collections.Generic;
+using VRage.Game.ObjectBuilders.ComponentSystem;
+using VRage.ObjectBuilders;
+
+namespace VRage.Game
+{
+  public class MyObjectBuilder_SessionComponent : MyObjectBuilder_Base { }
+  public class MyObjectBuilder_SessionSettings : MyObjectBuilder_Base { }
+  public class MyObjectBuilder_WorldGeneratorOperation : MyObjectBuilder_Base { }
+  public class MyObjectBuilder_CubeBlock : MyObjectBuilder_Base
+  {
+    public struct MySubBlockId { public string SubGridName; public long SubGridId; }
+  }
+}
+
+namespace VRage.ObjectBuilders
+{
+  public class MyObjectBuilder_EntityBase : MyObjectBuilder_Base { }
+}
+
+namespace VRage.ObjectBuilders.Scene
+{
+  public class MyObjectBuilder_Group : MyObjectBuilder_Base { public ulong Id; }
+  public struct SerializableEdge { }
+}
+
+namespace VRage.ObjectBuilders.Components.Physics
+{
+  public class MyObjectBuilder_Constraint : MyObjectBuilder_Base { }
+  public class MyObjectBuilder_ConstraintAttachmentComponent : MyObjectBuilder_EntityComponent { }
+}
+
+namespace VRage.ObjectBuilders.Components.Entity.Stats
+{
+  public class MyObjectBuilder_EntityEffect : MyObjectBuilder_Base { }
+}
+
+namespace VRage.ObjectBuilders.Inventory
+{
+  public class MyObjectBuilder_InventoryItem : MyObjectBuilder_Base { }
+  public class MyObjectBuilder_HandItem : MyObjectBuilder_InventoryItem { }
+  public class MyObjectBuilder_DurableItem : MyObjectBuilder_InventoryItem { }
+}
+
+namespace VRage.ObjectBuilders.Block
+{
+  public class MyObjectBuilder_Block : MyObjectBuilder_Base { }
+}
+
+namespace VRage.Scene
+{
+  public struct EntityId { }
+  public class MyRemapperEditable { public class State { } }
+}
+
+namespace VRage.Game.Components
+{
+  public struct EntityComponentId { }
+}
+
+namespace VRage.Components.Physics
+{
+  public struct ConstraintId { }
+}
+
+namespace VRage.Serialization
+{
+  public class SerializableDictionary<TKey, TValue> { public Dictionary<TKey, TValue> Dictionary = new Dictionary<TKey, TValue>(); }
+}
