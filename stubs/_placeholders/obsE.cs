@@ -52,6 +52,12 @@ namespace VRage.Scene
 {
   public struct EntityId { }
   public class MyRemapperEditable { public class State { } }
+  public struct ObjectId<TContainer, TObject, TKey> { public ObjectId(TKey key) { } }
+}
+
+namespace VRage.Session
+{
+  public struct SessionComponentId { }
 }
 
 namespace VRage.Game.Components

@@ -1,0 +1,33 @@
+using VRage.Game.Entity;
+using VRageMath;
+
+namespace Medieval.Entities.Components
+{
+    public abstract class MySingleRespawnLocation : MyRespawnLocation
+    {
+        private MyTransform? m_cameraTransform;
+
+        public virtual void Init(string name, MyEntity entity)
+        {
+            Name = name;
+            UpdateEntityBounds(entity);
+        }
+
+        public void UpdateEntityBounds(MyEntity entity)
+        {
+            SpawnMatrix = entity.PositionComp.WorldMatrix;
+            UpdateCamera();
+        }
+
+        public void SetCameraTransform(MyTransform transform)
+        {
+            m_cameraTransform = transform;
+            UpdateCamera();
+        }
+
+        private void UpdateCamera()
+        {
+            CameraMatrix = m_cameraTransform.HasValue ? (MatrixD)m_cameraTransform.Value.TransformMatrix * SpawnMatrix : SpawnMatrix;
+        }
+    }
+}
