@@ -50,7 +50,7 @@ namespace VRage.ObjectBuilders.Block
 
 namespace VRage.Scene
 {
-  public struct EntityId { }
+  public struct EntityId { public ulong Value; }
   public class MyRemapperEditable { public class State { } }
   public struct ObjectId<TContainer, TObject, TKey> { public ObjectId(TKey key) { } }
 }
@@ -73,4 +73,9 @@ namespace VRage.Components.Physics
 namespace VRage.Serialization
 {
   public class SerializableDictionary<TKey, TValue> { public Dictionary<TKey, TValue> Dictionary = new Dictionary<TKey, TValue>(); }
+}
+
+namespace Sandbox.Game.Players
+{
+  public class MyIdentity { public long Id; }
 }
