@@ -1,3 +1,4 @@
+using Medieval.Entities.Components.Decay;
 using VRage.ObjectBuilders;
 
 namespace ObjectBuilders.Components

@@ -1,3 +1,4 @@
+using Medieval.Entities.Components.Decay;
 using ObjectBuilders.Components;
 using VRage.ObjectBuilders;
 

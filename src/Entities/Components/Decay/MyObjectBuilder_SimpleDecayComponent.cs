@@ -1,6 +1,7 @@
+using ObjectBuilders.Components;
 using VRage.ObjectBuilders;
 
-namespace ObjectBuilders.Components
+namespace Medieval.Entities.Components.Decay
 {
   [MyObjectBuilderDefinition((string) null)]
   public class MyObjectBuilder_SimpleDecayComponent : MyObjectBuilder_DecayComponentBase
