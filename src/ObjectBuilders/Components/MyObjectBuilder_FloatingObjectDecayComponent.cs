@@ -1,4 +1,4 @@
-using Medieval.Entities.Components.Decay;
+using Medieval;
 using VRage.ObjectBuilders;
 
 namespace ObjectBuilders.Components

@@ -1,4 +1,4 @@
-using Medieval.Entities.Components.Decay;
+using Medieval;
 using ObjectBuilders.Components;
 using VRage.ObjectBuilders;
 

@@ -1,7 +1,7 @@
 using ObjectBuilders.Components;
 using VRage.ObjectBuilders;
 
-namespace Medieval.Entities.Components.Decay
+namespace Medieval
 {
   [MyObjectBuilderDefinition((string) null)]
   public class MyObjectBuilder_SimpleDecayComponent : MyObjectBuilder_DecayComponentBase
