@@ -14,5 +14,11 @@ namespace Sandbox.Definitions.Equipment
     [MyDefinitionType(typeof(MyObjectBuilder_ToolBehaviorDefinition))]
     public class MyToolBehaviorDefinition : MyHandItemBehaviorDefinition
     {
+        public class ActionData
+        {
+            public readonly MyObjectBuilder_ToolBehaviorDefinition.ActionDefinition Definition;
+
+            public ActionData(MyObjectBuilder_ToolBehaviorDefinition.ActionDefinition definition) => Definition = definition;
+        }
     }
 }

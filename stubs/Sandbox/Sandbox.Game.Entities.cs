@@ -6,6 +6,7 @@ namespace Sandbox.Game.Entities
     public class MySoundPair
     {
         public readonly MyCueId Cue;
+        public MyCueId SoundId => Cue;
 
         public MySoundPair(string cueName = null) { Cue = new MyCueId(cueName); }
     }

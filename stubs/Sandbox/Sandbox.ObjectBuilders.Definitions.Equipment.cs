@@ -9,5 +9,8 @@ namespace Sandbox.ObjectBuilders.Definitions.Equipment
 
     public class MyObjectBuilder_ToolBehaviorDefinition : MyObjectBuilder_HandItemBehaviorDefinition
     {
+        public class ActionDefinition
+        {
+        }
     }
 }

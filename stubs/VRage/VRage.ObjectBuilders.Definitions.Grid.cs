@@ -38,4 +38,12 @@ namespace VRage.ObjectBuilders.Definitions.Grid
         public VoxelPlacementMode StaticMode;
         public VoxelPlacementMode DynamicMode;
     }
+
+    [Flags]
+    public enum MyMountpointRule
+    {
+        Dummies = 1,
+        ObjectBuilder = 2,
+        Auto = Dummies,
+    }
 }

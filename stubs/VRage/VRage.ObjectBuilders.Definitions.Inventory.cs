@@ -1,6 +1,7 @@
 // Stand-in for the engine's VRage.ObjectBuilders.Definitions.Inventory: object builders of the inventory item, item tag and loot table definitions.
 using System.Xml.Serialization;
 using VRage.Game;
+using VRage.ObjectBuilder;
 
 namespace VRage.ObjectBuilders.Definitions.Inventory
 {
@@ -17,5 +18,27 @@ namespace VRage.ObjectBuilders.Definitions.Inventory
 
     public class MyObjectBuilder_LootTableDefinition : MyObjectBuilder_DefinitionBase
     {
+    }
+
+    // An item id (Type and Subtype attributes) or an item tag (Tag attribute), as data files name recipe entries.
+    public struct DefinitionTagId
+    {
+        [XmlAttribute]
+        public string Type;
+        [XmlAttribute]
+        public string Subtype;
+        [XmlAttribute]
+        public string Tag;
+
+        public bool IsValid() => !string.IsNullOrEmpty(Tag) || (!string.IsNullOrEmpty(Subtype) && MyObjectBuilderType.TryParse(Type, out _));
+
+        public static implicit operator MyDefinitionId(DefinitionTagId id)
+        {
+            if (!string.IsNullOrEmpty(id.Tag))
+                return new MyDefinitionId(typeof(MyObjectBuilder_ItemTagDefinition), id.Tag);
+            return MyObjectBuilderType.TryParse(id.Type, out var type) ? new MyDefinitionId(type, id.Subtype) : default;
+        }
+
+        public override string ToString() => string.IsNullOrEmpty(Tag) ? $"{Type}/{Subtype}" : $"Tag:{Tag}";
     }
 }

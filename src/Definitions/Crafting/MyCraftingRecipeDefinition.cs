@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using VRage.Definitions.Block;
 using VRage.Definitions.Inventory;
-using VRage.Definitions.Item;
 using VRage.Game;
 using VRage.Game.Definitions;
 using VRage.Utils;

@@ -1,3 +1,4 @@
+using Sandbox.ObjectBuilders.Definitions.Equipment;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using VRage.Game;
@@ -23,9 +24,9 @@ namespace Medieval.ObjectBuilders.Combat
     public bool? ImmediateLocking;
     public string WeaponMaterial;
     [XmlArrayItem("Cost")]
-    public List<ActionCostDefinition> BlockCost;
+    public List<MyObjectBuilder_ActionCost> BlockCost;
     [XmlArrayItem("Effect")]
-    public List<EffectOperationDefinition> BlockCounterEffects;
+    public List<MyObjectBuilder_EffectOperation> BlockCounterEffects;
 
     [XmlType("MeleeSwingDefinition")]
     public class SwingDefinition
@@ -46,9 +47,9 @@ namespace Medieval.ObjectBuilders.Combat
         public int MaximumDamage;
         public bool AttackMultipleTargets;
         [XmlArrayItem("Effect")]
-        public List<WeaponEffectDefinition> AppliedEffects;
+        public List<MyObjectBuilder_WeaponEffect> AppliedEffects;
         [XmlArrayItem("Cost")]
-        public List<ActionCostDefinition> StatCosts;
+        public List<MyObjectBuilder_ActionCost> StatCosts;
       }
     }
   }

@@ -1,3 +1,4 @@
+using Sandbox.ObjectBuilders.Definitions.Equipment;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using VRage.Game;
@@ -17,11 +18,11 @@ namespace Medieval.ObjectBuilders.Combat
     public ShieldSwing? ForwardSwing;
     public SerializableDefinitionId? BlockEffect;
     [XmlArrayItem("Cost")]
-    public List<ActionCostDefinition> BlockCost;
+    public List<MyObjectBuilder_ActionCost> BlockCost;
     [XmlArrayItem("Cost")]
-    public List<ActionCostDefinition> ProjectileBlockCost;
+    public List<MyObjectBuilder_ActionCost> ProjectileBlockCost;
     [XmlArrayItem("Effect")]
-    public List<EffectOperationDefinition> BlockCounterEffects;
+    public List<MyObjectBuilder_EffectOperation> BlockCounterEffects;
 
     public struct ShieldSwing
     {

@@ -15,7 +15,7 @@ namespace ObjectBuilders.Definitions
     {
       public SerializableDefinitionId Id;
       [XmlAttribute]
-      public int MaxCount;
+      public short MaxCount;
     }
   }
 }

@@ -1,3 +1,4 @@
+using Sandbox.Definitions.Components.Character;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using VRage.Game;

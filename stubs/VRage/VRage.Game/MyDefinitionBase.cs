@@ -21,6 +21,7 @@ namespace VRage.Game
         public string[] Icons;
         public bool Public = true;
         public bool Enabled = true;
+        public MyModContext Package = MyModContext.BaseGame;
 
         internal void InitFromBuilder(MyObjectBuilder_DefinitionBase builder) => Init(builder);
 

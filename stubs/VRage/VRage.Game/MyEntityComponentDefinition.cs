@@ -25,13 +25,6 @@ namespace VRage.Game
     {
     }
 
-    public enum InterpolationMethod
-    {
-        Linear,
-        Smoothstep,
-        Step,
-    }
-
     public enum MyCharacterMovementModifier
     {
         Walking,

@@ -1,3 +1,4 @@
+using VRage.Definitions.Block;
 using System.Xml.Serialization;
 using VRage.ObjectBuilders.Definitions.Grid;
 using VRageMath;

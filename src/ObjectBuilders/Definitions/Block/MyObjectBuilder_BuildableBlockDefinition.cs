@@ -1,3 +1,4 @@
+using VRage.ObjectBuilders.Definitions.Block;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using VRage.Game;

@@ -10,9 +10,9 @@ namespace Medieval.ObjectBuilders.Definitions.Components
   public class MyObjectBuilder_PhantomEffectComponentDefinition : MyObjectBuilder_PhantomComponentDefinition
   {
     [XmlArrayItem("Effect")]
-    public List<EffectOperationDefinition> EnterEffects;
+    public List<MyObjectBuilder_EffectOperation> EnterEffects;
     [XmlArrayItem("Effect")]
-    public List<EffectOperationDefinition> ExitEffects;
+    public List<MyObjectBuilder_EffectOperation> ExitEffects;
     public MyPhantomEffectComponentDefinition.MyPowerProviderRequired? NeedsPower;
     [XmlArrayItem("State")]
     public List<string> ActiveStates;

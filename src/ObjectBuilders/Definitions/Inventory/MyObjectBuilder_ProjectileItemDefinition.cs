@@ -1,3 +1,4 @@
+using VRage.ObjectBuilders.Definitions.Inventory;
 using VRage.Game;
 using VRage.ObjectBuilders;
 

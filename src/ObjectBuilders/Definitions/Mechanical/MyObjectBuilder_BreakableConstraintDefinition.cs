@@ -1,3 +1,4 @@
+using VRage.Definitions.Physics;
 using VRage.Game;
 using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Definitions;

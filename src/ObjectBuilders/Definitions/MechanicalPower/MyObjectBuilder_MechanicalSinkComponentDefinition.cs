@@ -5,6 +5,6 @@ namespace Medieval.ObjectBuilders.Definitions.MechanicalPower
   [MyObjectBuilderDefinition((string) null)]
   public class MyObjectBuilder_MechanicalSinkComponentDefinition : MyObjectBuilder_MechanicalComponentBaseDefinition
   {
-    public float? Friction;
+    public int? Friction;
   }
 }

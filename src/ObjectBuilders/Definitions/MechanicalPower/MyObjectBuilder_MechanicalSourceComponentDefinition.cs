@@ -5,8 +5,8 @@ namespace Medieval.ObjectBuilders.Definitions.MechanicalPower
   [MyObjectBuilderDefinition((string) null)]
   public class MyObjectBuilder_MechanicalSourceComponentDefinition : MyObjectBuilder_MechanicalComponentBaseDefinition
   {
-    public float? Friction;
-    public float? MaxPowerOutput;
+    public int? Friction;
+    public int? MaxPowerOutput;
     public MechanicalPowerRotationDirection? Rotation;
 
     public enum MechanicalPowerRotationDirection

@@ -34,16 +34,16 @@ namespace Medieval.ObjectBuilders.Definitions.Physics
     public string ChargeAttackFullCue;
     public string ChargeAttackEvent;
     [XmlArrayItem("Effect")]
-    public List<EffectOperationDefinition> StaggeredAttackerEffects;
+    public List<MyObjectBuilder_EffectOperation> StaggeredAttackerEffects;
     [XmlArrayItem("Effect")]
-    public List<EffectOperationDefinition> StaggeredDefenderEffects;
+    public List<MyObjectBuilder_EffectOperation> StaggeredDefenderEffects;
     [XmlArrayItem("Operation")]
-    public List<EffectOperationDefinition> GotHitOperations;
+    public List<MyObjectBuilder_EffectOperation> GotHitOperations;
     [XmlArrayItem("Operation")]
-    public List<EffectOperationDefinition> BlockedAttackOperations;
+    public List<MyObjectBuilder_EffectOperation> BlockedAttackOperations;
     [XmlArrayItem("Operation")]
-    public List<EffectOperationDefinition> HitTargetOperations;
+    public List<MyObjectBuilder_EffectOperation> HitTargetOperations;
     [XmlArrayItem("Operation")]
-    public List<EffectOperationDefinition> TargetBlockedAttackOperations;
+    public List<MyObjectBuilder_EffectOperation> TargetBlockedAttackOperations;
   }
 }

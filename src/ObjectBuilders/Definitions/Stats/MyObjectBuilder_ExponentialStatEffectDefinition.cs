@@ -1,3 +1,4 @@
+using VRage.ObjectBuilders.Components.Entity.Stats.Definitions;
 using VRage.Game;
 using VRage.ObjectBuilders;
 

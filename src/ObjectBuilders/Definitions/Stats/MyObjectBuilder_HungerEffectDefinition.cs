@@ -1,3 +1,4 @@
+using VRage.ObjectBuilders.Components.Entity.Stats.Definitions;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using VRage.Game;

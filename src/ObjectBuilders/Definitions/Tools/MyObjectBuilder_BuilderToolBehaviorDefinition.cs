@@ -1,3 +1,4 @@
+using Sandbox.ObjectBuilders.Definitions.Equipment;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using VRage.Game;

@@ -1,3 +1,4 @@
+using Sandbox.ObjectBuilders.Definitions.Equipment;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using VRage.Game;
@@ -20,7 +21,7 @@ namespace ObjectBuilders.Definitions.Tools
     public string ShootSoundName;
     public string ReloadSoundName;
     [XmlArrayItem("Cost")]
-    public List<ActionCostDefinition> ReloadCost;
+    public List<MyObjectBuilder_ActionCost> ReloadCost;
     public SerializableDefinitionId? IronsightEffect;
     public SerializableDefinitionId? ReloadEffect;
   }

@@ -1,3 +1,4 @@
+using Sandbox.ObjectBuilders.Definitions.Equipment;
 using VRage.Game;
 using VRage.ObjectBuilders;
 

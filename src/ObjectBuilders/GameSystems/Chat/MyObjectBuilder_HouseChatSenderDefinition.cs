@@ -1,3 +1,4 @@
+using Sandbox.Definitions.Chat;
 using VRage.Game;
 using VRage.ObjectBuilders;
 

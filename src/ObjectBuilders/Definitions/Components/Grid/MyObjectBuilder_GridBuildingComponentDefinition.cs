@@ -11,7 +11,7 @@ namespace Medieval.ObjectBuilders.Definitions.Components.Grid
     public bool? MergeWhenDynamic;
     public bool? CreatesLCS;
     public bool? ShouldSnap;
-    public PlacementSettings VoxelPlacement;
+    public PlacementSettings? VoxelPlacement;
     public string ConstructionParticleEffect;
   }
 }
