@@ -1,0 +1,451 @@
+// Stand-in for the engine's VRage.Game.Components: entity components and their container (added in dependency order, [Automatic] fields filled, life-cycle calls), components made from definitions by [MyComponent], and the position and hierarchy components.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using VRage.Components;
+using VRage.Game.Entity;
+using VRage.Game.ObjectBuilders.ComponentSystem;
+using VRage.Logging;
+using VRage.ObjectBuilders;
+using VRage.Scene;
+using VRage.Utils;
+using VRageMath;
+
+namespace VRage.Game.Components
+{
+    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
+    public class MyComponentAttribute : Attribute
+    {
+        public readonly Type ObjectBuilderType;
+
+        public MyComponentAttribute(Type objectBuilderType = null) { ObjectBuilderType = objectBuilderType; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class, Inherited = true)]
+    public class MyDefinitionRequiredAttribute : Attribute
+    {
+        public readonly Type DefinitionType;
+
+        public MyDefinitionRequiredAttribute(Type definitionType = null) { DefinitionType = definitionType; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public class MyComponentBuilderAttribute : Attribute
+    {
+    }
+
+    public abstract class MyEntityComponent
+    {
+        public static readonly NamedLogger Log = new NamedLogger("Components");
+
+        private bool m_updatesRegistered;
+
+        public MyEntityComponentContainer Container { get; internal set; }
+        public MyEntity Entity => Container?.Entity;
+        public MyScene Scene => Entity?.Scene;
+        public MyEntityComponentDefinition Definition { get; private set; }
+        public MyDefinitionId DefinitionId => Definition?.Id ?? default;
+        public virtual MyStringHash SubtypeId => Definition?.Id.SubtypeId ?? MyStringHash.NullOrEmpty;
+        public virtual string DebugName => GetType().Name;
+        public virtual bool IsSerialized => false;
+        public virtual string ComponentTypeDebugString => GetType().Name;
+
+        protected MyUpdateScheduler Scheduler => MyUpdateScheduler.Static;
+
+        public virtual void Init(MyEntityComponentDefinition definition) { Definition = definition; }
+
+        public virtual void OnAddedToContainer() { }
+        public virtual void OnBeforeRemovedFromContainer() { }
+        public virtual void OnAddedToScene() { }
+        public virtual void OnRemovedFromScene() { }
+        public virtual void DebugDraw() { }
+
+        public virtual void Deserialize(MyObjectBuilder_EntityComponent builder) { }
+
+        public virtual MyObjectBuilder_EntityComponent Serialize(bool copy = false)
+        {
+            var builderType = MyComponentFactory.GetBuilderType(GetType());
+            if (builderType == null || builderType.IsAbstract)
+                return null;
+            var builder = (MyObjectBuilder_EntityComponent)Activator.CreateInstance(builderType);
+            if (Definition != null)
+                builder.SubtypeName = Definition.Id.SubtypeName;
+            return builder;
+        }
+
+        public void AddScheduledCallback(MyTimedUpdate callback, long delayMilliseconds = 0) => Scheduler.AddScheduledCallback(callback, delayMilliseconds);
+        public void AddScheduledCallback(MyTimedUpdate callback, TimeSpan delay) => Scheduler.AddScheduledCallback(callback, delay);
+        public void AddScheduledUpdate(MyTimedUpdate callback, long intervalMilliseconds) => Scheduler.AddScheduledUpdate(callback, intervalMilliseconds);
+        public void RemoveScheduledUpdate(MyTimedUpdate callback) => Scheduler.RemoveScheduledUpdate(callback);
+        public void AddFixedUpdate(MyFixedUpdate callback, int? priority = null) => Scheduler.AddFixedUpdate(callback, priority);
+        public void RemoveFixedUpdate(MyFixedUpdate callback) => Scheduler.RemoveFixedUpdate(callback);
+
+        internal void AddedToScene()
+        {
+            OnAddedToScene();
+            if (!m_updatesRegistered)
+            {
+                m_updatesRegistered = true;
+                Scheduler.RegisterAttributed(this);
+            }
+        }
+
+        internal void RemovedFromScene()
+        {
+            if (m_updatesRegistered)
+            {
+                m_updatesRegistered = false;
+                Scheduler.UnregisterAttributed(this);
+            }
+            OnRemovedFromScene();
+        }
+
+        public override string ToString() => DebugName;
+    }
+
+    public abstract class MyMultiComponent : MyEntityComponent
+    {
+    }
+
+    public class MyEntityComponentContainer : IEnumerable<MyEntityComponent>
+    {
+        private readonly List<MyEntityComponent> m_components = new List<MyEntityComponent>();
+
+        public readonly MyEntity Entity;
+
+        public event Action<MyEntityComponent> ComponentAdded;
+        public event Action<MyEntityComponent> ComponentRemoved;
+
+        public MyEntityComponentContainer(MyEntity entity) { Entity = entity; }
+
+        public int Count => m_components.Count;
+
+        public T Get<T>() where T : class
+        {
+            foreach (var component in m_components)
+                if (component is T t)
+                    return t;
+            return null;
+        }
+
+        public T Get<T>(MyStringHash subtypeId) where T : class
+        {
+            foreach (var component in m_components)
+                if (component is T t && component.SubtypeId == subtypeId)
+                    return t;
+            return null;
+        }
+
+        public MyEntityComponent Get(Type type) => m_components.FirstOrDefault(type.IsInstanceOfType);
+
+        public bool TryGet<T>(out T component) where T : class => (component = Get<T>()) != null;
+
+        public bool TryGet<T>(MyStringHash subtypeId, out T component) where T : class => (component = Get<T>(subtypeId)) != null;
+
+        public IEnumerable<T> GetComponents<T>() where T : class => m_components.OfType<T>().ToList();
+
+        public bool Contains<T>() where T : class => Get<T>() != null;
+
+        public bool Contains(Type type) => Get(type) != null;
+
+        public bool Contains(MyEntityComponent component) => m_components.Contains(component);
+
+        public T GetOrAdd<T>() where T : MyEntityComponent, new()
+        {
+            var component = Get<T>();
+            if (component == null)
+                Add(component = new T());
+            return component;
+        }
+
+        public void Add(MyEntityComponent component) => AddRange(new[] { component });
+
+        // Adds in dependency order ([MyDependency], [MyForwardDependency]); [Automatic] fields are filled before
+        // any OnAddedToContainer, and the added components enter the scene when the entity is in it.
+        public void AddRange(IEnumerable<MyEntityComponent> components)
+        {
+            var added = MyComponentFactory.DependencyOrder(components.Where(c => c != null && !m_components.Contains(c)).ToList());
+            foreach (var component in added)
+            {
+                component.Container = this;
+                m_components.Add(component);
+            }
+            foreach (var component in m_components)
+                MyComponentFactory.FillAutomatic(component, this);
+            foreach (var component in added)
+            {
+                component.OnAddedToContainer();
+                ComponentAdded?.Invoke(component);
+            }
+            if (Entity != null && Entity.InScene)
+                foreach (var component in added)
+                    component.AddedToScene();
+        }
+
+        public bool Remove(MyEntityComponent component)
+        {
+            if (!m_components.Contains(component))
+                return false;
+            if (Entity != null && Entity.InScene)
+                component.RemovedFromScene();
+            component.OnBeforeRemovedFromContainer();
+            m_components.Remove(component);
+            foreach (var other in m_components)
+                MyComponentFactory.FillAutomatic(other, this);
+            ComponentRemoved?.Invoke(component);
+            component.Container = null;
+            return true;
+        }
+
+        public bool Remove<T>() where T : MyEntityComponent
+        {
+            var component = Get<T>();
+            return component != null && Remove(component);
+        }
+
+        internal void OnAddedToScene()
+        {
+            foreach (var component in m_components.ToList())
+                component.AddedToScene();
+        }
+
+        internal void OnRemovedFromScene()
+        {
+            foreach (var component in Enumerable.Reverse(m_components.ToList()))
+                component.RemovedFromScene();
+        }
+
+        public IEnumerator<MyEntityComponent> GetEnumerator() => m_components.GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    // Finds component classes by [MyComponent(typeof(builder))] in the loaded assemblies and makes them from definitions.
+    public static class MyComponentFactory
+    {
+        private static readonly HashSet<Assembly> s_scanned = new HashSet<Assembly>();
+        private static readonly Dictionary<Type, Type> s_componentByBuilder = new Dictionary<Type, Type>();
+        private static readonly Dictionary<Type, Type> s_builderByComponent = new Dictionary<Type, Type>();
+
+        private static void Scan()
+        {
+            lock (s_scanned)
+                foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+                {
+                    if (assembly.IsDynamic || !s_scanned.Add(assembly))
+                        continue;
+                    Type[] types;
+                    try { types = assembly.GetTypes(); }
+                    catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+                    foreach (var type in types)
+                    {
+                        if (!typeof(MyEntityComponent).IsAssignableFrom(type))
+                            continue;
+                        var attribute = type.GetCustomAttribute<MyComponentAttribute>(false);
+                        if (attribute?.ObjectBuilderType == null)
+                            continue;
+                        s_componentByBuilder[attribute.ObjectBuilderType] = type;
+                        s_builderByComponent[type] = attribute.ObjectBuilderType;
+                    }
+                }
+        }
+
+        public static Type GetComponentType(Type builderType)
+        {
+            Scan();
+            lock (s_scanned)
+                for (var type = builderType; type != null; type = type.BaseType)
+                    if (s_componentByBuilder.TryGetValue(type, out var component))
+                        return component;
+            return null;
+        }
+
+        public static Type GetBuilderType(Type componentType)
+        {
+            Scan();
+            lock (s_scanned)
+                for (var type = componentType; type != null; type = type.BaseType)
+                    if (s_builderByComponent.TryGetValue(type, out var builder))
+                        return builder;
+            return null;
+        }
+
+        public static MyEntityComponent CreateInstance(Type builderType, MyEntityComponentDefinition definition = null)
+        {
+            var type = GetComponentType(builderType);
+            if (type == null || type.IsAbstract)
+            {
+                MyEntityComponent.Log.Error($"No component class for builder {builderType?.Name}.");
+                return null;
+            }
+            var required = type.GetCustomAttribute<MyDefinitionRequiredAttribute>(true);
+            if (definition == null && required != null)
+            {
+                MyEntityComponent.Log.Error($"Component {type.Name} needs a definition.");
+                return null;
+            }
+            var component = (MyEntityComponent)Activator.CreateInstance(type, true);
+            if (definition != null)
+                component.Init(definition);
+            return component;
+        }
+
+        public static MyEntityComponent CreateInstance(MyObjectBuilder_EntityComponent builder)
+        {
+            var definition = string.IsNullOrEmpty(builder.SubtypeName) ? null
+                : MyDefinitionManager.Get<MyEntityComponentDefinition>(new MyDefinitionId(builder.GetType(), builder.SubtypeName), false);
+            var component = CreateInstance(builder.GetType(), definition);
+            component?.Deserialize(builder);
+            return component;
+        }
+
+        internal static List<MyEntityComponent> DependencyOrder(List<MyEntityComponent> components)
+        {
+            var after = components.ToDictionary(c => c, c => new List<MyEntityComponent>());
+            foreach (var component in components)
+            {
+                foreach (MyDependencyAttribute dependency in component.GetType().GetCustomAttributes(typeof(MyDependencyAttribute), true))
+                    foreach (var other in components)
+                        if (other != component && dependency.Dependency.IsInstanceOfType(other))
+                            after[component].Add(other);
+                foreach (MyForwardDependencyAttribute dependency in component.GetType().GetCustomAttributes(typeof(MyForwardDependencyAttribute), true))
+                    foreach (var other in components)
+                        if (other != component && dependency.Dependency.IsInstanceOfType(other))
+                            after[other].Add(component);
+            }
+            var order = new List<MyEntityComponent>();
+            var state = new Dictionary<MyEntityComponent, bool>();
+            void Visit(MyEntityComponent component)
+            {
+                if (state.ContainsKey(component))
+                    return;
+                state[component] = false;
+                foreach (var other in after[component])
+                    Visit(other);
+                state[component] = true;
+                order.Add(component);
+            }
+            foreach (var component in components)
+                Visit(component);
+            return order;
+        }
+
+        internal static bool HasCriticalDependencies(MyEntityComponent component, IEnumerable<MyEntityComponent> siblings)
+        {
+            foreach (MyDependencyAttribute dependency in component.GetType().GetCustomAttributes(typeof(MyDependencyAttribute), true))
+                if (dependency.Critical && !siblings.Any(s => s != component && dependency.Dependency.IsInstanceOfType(s)))
+                {
+                    MyEntityComponent.Log.Error($"Component {component.GetType().Name} misses its critical dependency {dependency.Dependency.Name}.");
+                    return false;
+                }
+            return true;
+        }
+
+        internal static void FillAutomatic(MyEntityComponent component, MyEntityComponentContainer container)
+        {
+            for (var type = component.GetType(); type != null && type != typeof(MyEntityComponent); type = type.BaseType)
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (field.IsDefined(typeof(AutomaticAttribute), true))
+                        field.SetValue(component, container.FirstOrDefault(c => c != component && field.FieldType.IsInstanceOfType(c)));
+        }
+    }
+
+    public class MyPositionComponentBase : MyEntityComponent
+    {
+        private MatrixD m_localMatrix = MatrixD.Identity;
+        private MatrixD m_worldMatrix = MatrixD.Identity;
+        private BoundingBox m_localAABB;
+
+        public event Action<MyPositionComponentBase> OnPositionChanged;
+        public event Action<MyPositionComponentBase> OnLocalAABBChanged;
+
+        public MatrixD WorldMatrix
+        {
+            get => m_worldMatrix;
+            set => SetWorldMatrix(value);
+        }
+
+        public MatrixD LocalMatrix
+        {
+            get => m_localMatrix;
+            set
+            {
+                m_localMatrix = value;
+                var parent = Entity?.Parent;
+                SetWorldMatrix(parent != null ? value * parent.PositionComp.WorldMatrix : value);
+            }
+        }
+
+        public MatrixD WorldMatrixInvScaled => MatrixD.Invert(m_worldMatrix);
+        public MatrixD WorldMatrixNormalizedInv => MatrixD.Invert(MatrixD.Normalize(m_worldMatrix));
+
+        public BoundingBox LocalAABB
+        {
+            get => m_localAABB;
+            set
+            {
+                m_localAABB = value;
+                OnLocalAABBChanged?.Invoke(this);
+            }
+        }
+
+        public BoundingSphere LocalVolume => BoundingSphere.CreateFromBoundingBox(m_localAABB);
+        public BoundingBoxD WorldAABB => ((BoundingBoxD)m_localAABB).TransformFast(ref m_worldMatrix);
+        public BoundingSphereD WorldVolume => BoundingSphereD.CreateFromBoundingBox(WorldAABB);
+
+        public Vector3D GetPosition() => m_worldMatrix.Translation;
+
+        public void SetPosition(Vector3D position)
+        {
+            var matrix = m_worldMatrix;
+            matrix.Translation = position;
+            SetWorldMatrix(matrix);
+        }
+
+        public virtual void SetWorldMatrix(MatrixD worldMatrix, object source = null, bool updateChildren = true)
+        {
+            m_worldMatrix = worldMatrix;
+            var parent = Entity?.Parent;
+            m_localMatrix = parent != null ? worldMatrix * MatrixD.Invert(parent.PositionComp.WorldMatrix) : worldMatrix;
+            OnPositionChanged?.Invoke(this);
+            if (updateChildren && Entity?.Hierarchy != null)
+                foreach (var child in Entity.Hierarchy.Children)
+                    child.Entity?.PositionComp.SetWorldMatrix(child.Entity.PositionComp.LocalMatrix * worldMatrix, this);
+        }
+    }
+
+    public class MyPositionComponent : MyPositionComponentBase
+    {
+    }
+
+    public class MyHierarchyComponent : MyEntityComponent
+    {
+        private readonly List<MyHierarchyComponent> m_children = new List<MyHierarchyComponent>();
+
+        public MyHierarchyComponent Parent { get; private set; }
+        public IReadOnlyList<MyHierarchyComponent> Children => m_children;
+
+        public event Action<MyHierarchyComponent> OnChildAdded;
+        public event Action<MyHierarchyComponent> OnChildRemoved;
+
+        public void AddChild(MyEntity child)
+        {
+            var hierarchy = child.Hierarchy ?? child.Components.GetOrAdd<MyHierarchyComponent>();
+            hierarchy.Parent?.RemoveChild(child);
+            hierarchy.Parent = this;
+            m_children.Add(hierarchy);
+            OnChildAdded?.Invoke(hierarchy);
+        }
+
+        public void RemoveChild(MyEntity child)
+        {
+            var hierarchy = child.Hierarchy;
+            if (hierarchy == null || !m_children.Remove(hierarchy))
+                return;
+            hierarchy.Parent = null;
+            OnChildRemoved?.Invoke(hierarchy);
+        }
+    }
+}

@@ -1,0 +1,170 @@
+// Stand-in for the engine's VRage.Game.Entity: the entity, which holds its components, position, hierarchy, groups and scene, and is built from its container definition.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using VRage.Components;
+using VRage.Game.Components;
+using VRage.Game.ObjectBuilders.ComponentSystem;
+using VRage.ObjectBuilders;
+using VRage.Scene;
+using VRage.Utils;
+using VRageMath;
+
+namespace VRage.Game.Entity
+{
+    [Flags]
+    public enum EntityFlags
+    {
+        None = 0,
+        Visible = 1,
+        Save = 2,
+        NeedsDraw = 4,
+        NeedsDrawFromParent = 8,
+        Default = Visible | Save | NeedsDraw,
+    }
+
+    public class MyEntity
+    {
+        private readonly Dictionary<Type, MyGroup> m_groups = new Dictionary<Type, MyGroup>();
+
+        public MyEntity()
+        {
+            Components = new MyEntityComponentContainer(this);
+            Id = MyScene.AllocateId();
+        }
+
+        public MyEntityComponentContainer Components { get; }
+        public EntityId Id { get; private set; }
+        public EntityId EntityId => Id;
+        public MyContainerDefinition Definition { get; private set; }
+        public MyDefinitionId DefinitionId => Definition?.Id ?? default;
+        public MyScene Scene { get; internal set; }
+        public bool InScene { get; internal set; }
+        public bool MarkedForClose { get; private set; }
+        public bool Closed { get; private set; }
+        public bool Save { get; set; } = true;
+        public EntityFlags Flags { get; set; } = EntityFlags.Default;
+        public string Name { get; set; }
+        public string DisplayName { get; set; }
+        public string DisplayNameText => DisplayName ?? Definition?.DisplayNameText;
+
+        public event Action<MyEntity> OnMarkForClose;
+        public event Action<MyEntity> OnClosing;
+        public event Action<MyEntity> OnClose;
+
+        public MyPositionComponentBase PositionComp => Components.Get<MyPositionComponentBase>() ?? Components.GetOrAdd<MyPositionComponent>();
+        public MyHierarchyComponent Hierarchy => Components.Get<MyHierarchyComponent>();
+        public MyEntity Parent => Hierarchy?.Parent?.Entity;
+
+        public MatrixD WorldMatrix
+        {
+            get => PositionComp.WorldMatrix;
+            set => PositionComp.SetWorldMatrix(value);
+        }
+
+        public Vector3D GetPosition() => PositionComp.GetPosition();
+
+        public MyEntity GetTopMostParent()
+        {
+            var entity = this;
+            while (entity.Parent != null)
+                entity = entity.Parent;
+            return entity;
+        }
+
+        public T Get<T>() where T : class => Components.Get<T>();
+
+        public bool HasTag(MyStringHash tag) => Definition != null && Definition.Tags.Contains(tag);
+
+        public T GetGroup<T>() where T : MyGroup => m_groups.TryGetValue(typeof(T), out var group) ? (T)group : null;
+
+        public IEnumerable<MyGroup> GetGroups() => m_groups.Values;
+
+        internal void SetGroup(Type type, MyGroup group)
+        {
+            if (group == null)
+                m_groups.Remove(type);
+            else
+                m_groups[type] = group;
+        }
+
+        // Makes the components the container definition lists, reads their saved state from builder when given,
+        // and adds them in dependency order.
+        internal void InitFromDefinition(MyContainerDefinition definition, MyObjectBuilder_EntityBase builder)
+        {
+            Definition = definition;
+            var components = new List<MyEntityComponent>();
+            var saved = builder?.ComponentContainer?.Components.ToList() ?? new List<MyObjectBuilder_EntityComponent>();
+            if (definition != null)
+                foreach (var entry in definition.Components)
+                {
+                    var component = MyComponentFactory.CreateInstance(entry.Type, entry.Definition);
+                    if (component == null)
+                        continue;
+                    var state = saved.FirstOrDefault(s => s.GetType() == entry.Type && (string.IsNullOrEmpty(entry.Subtype) || s.SubtypeName == entry.Subtype));
+                    if (state != null)
+                    {
+                        saved.Remove(state);
+                        component.Deserialize(state);
+                    }
+                    components.Add(component);
+                }
+            foreach (var state in saved)
+            {
+                var component = MyComponentFactory.CreateInstance(state);
+                if (component != null)
+                    components.Add(component);
+            }
+            if (!components.OfType<MyComponentEventBus>().Any() && components.Any(c => c.GetType().GetCustomAttributes(typeof(MyDependencyAttribute), true).Cast<MyDependencyAttribute>().Any(d => d.Dependency == typeof(MyComponentEventBus))))
+                components.Add(new MyComponentEventBus());
+            components.RemoveAll(c => !MyComponentFactory.HasCriticalDependencies(c, components));
+            if (builder != null)
+            {
+                if (builder.EntityId != 0)
+                    Id = builder.EntityId;
+                Name = builder.Name;
+            }
+            Components.AddRange(components);
+            if (builder?.PositionAndOrientation is MyPositionAndOrientation position)
+                PositionComp.SetWorldMatrix(position.GetMatrix());
+        }
+
+        public MyObjectBuilder_EntityBase GetObjectBuilder(bool copy = false)
+        {
+            var builder = new MyObjectBuilder_EntityBase
+            {
+                EntityId = Id,
+                Name = Name,
+                PositionAndOrientation = new MyPositionAndOrientation(WorldMatrix),
+                EntityDefinitionId = Definition != null ? (SerializableDefinitionId?)Definition.Id : null,
+                ComponentContainer = new MyObjectBuilder_ComponentContainer(),
+            };
+            if (Definition != null)
+                builder.SubtypeName = Definition.Id.SubtypeName;
+            foreach (var component in Components)
+                if (component.IsSerialized && component.Serialize(copy) is MyObjectBuilder_EntityComponent state)
+                    builder.ComponentContainer.Components.Add(state);
+            return builder;
+        }
+
+        public void Close()
+        {
+            if (MarkedForClose)
+                return;
+            MarkedForClose = true;
+            OnMarkForClose?.Invoke(this);
+            OnClosing?.Invoke(this);
+            if (Hierarchy != null)
+                foreach (var child in Hierarchy.Children.ToList())
+                    child.Entity?.Close();
+            Parent?.Hierarchy.RemoveChild(this);
+            Scene?.DeactivateEntity(this);
+            foreach (var component in Components.Reverse().ToList())
+                Components.Remove(component);
+            Closed = true;
+            OnClose?.Invoke(this);
+        }
+
+        public override string ToString() => $"{GetType().Name} {Id} {Definition?.Id}";
+    }
+}

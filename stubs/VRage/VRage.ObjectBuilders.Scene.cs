@@ -1,0 +1,23 @@
+// Stand-in for the engine's VRage.ObjectBuilders.Scene: the saved scene with its entities and groups.
+using System.Collections.Generic;
+using VRage.ObjectBuilders;
+
+namespace VRage.ObjectBuilders.Scene
+{
+    public class MyObjectBuilder_Group : MyObjectBuilder_Base
+    {
+        public long Id;
+    }
+
+    public class MyObjectBuilder_Scene : MyObjectBuilder_Base
+    {
+        public List<MyObjectBuilder_EntityBase> Entities = new List<MyObjectBuilder_EntityBase>();
+        public List<MyObjectBuilder_Group> Groups = new List<MyObjectBuilder_Group>();
+
+        public void Clear()
+        {
+            Entities.Clear();
+            Groups.Clear();
+        }
+    }
+}

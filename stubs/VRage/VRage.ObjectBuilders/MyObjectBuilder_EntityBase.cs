@@ -1,0 +1,42 @@
+// Stand-in for the engine's VRage.ObjectBuilders: the saved entity and its component container.
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Serialization;
+using VRage.Game;
+using VRage.Game.ObjectBuilders.ComponentSystem;
+
+namespace VRage.ObjectBuilders
+{
+    public enum MyPersistentEntityFlags2
+    {
+        None = 0,
+        Enabled = 2,
+        CastShadows = 4,
+        InScene = 16,
+    }
+
+    public class MyObjectBuilder_EntityBase : MyObjectBuilder_Base
+    {
+        public long EntityId;
+        public string Name;
+        public MyPersistentEntityFlags2 PersistentFlags;
+        public MyPositionAndOrientation? PositionAndOrientation;
+        public SerializableDefinitionId? EntityDefinitionId;
+        public MyObjectBuilder_ComponentContainer ComponentContainer;
+
+        [XmlIgnore]
+        public MyDefinitionId? DefinitionId => EntityDefinitionId.HasValue ? (MyDefinitionId?)EntityDefinitionId.Value : null;
+
+        public MyDefinitionId GetId() => new MyDefinitionId(TypeId, SubtypeId);
+    }
+
+    public class MyObjectBuilder_ComponentContainer : MyObjectBuilder_Base
+    {
+        [XmlArrayItem("Component")]
+        public List<MyObjectBuilder_EntityComponent> Components = new List<MyObjectBuilder_EntityComponent>();
+
+        public T GetComponent<T>() where T : MyObjectBuilder_EntityComponent => Components.OfType<T>().FirstOrDefault();
+
+        public void AddComponent(MyObjectBuilder_EntityComponent component) => Components.Add(component);
+    }
+}

@@ -1,0 +1,5 @@
+// Placeholders of part "entA" for types owned by other parts; the lead deletes this folder.
+namespace VRage.Scene
+{
+    public interface IMyObjectIdentifier { }
+}
