@@ -124,6 +124,40 @@ namespace VRage.Components
             => container.Get<MyComponentEventBus>()?.AddListener(eventName, listener);
     }
 
+    public class MyRenderComponentBase : MyEntityComponent
+    {
+        public bool Visible { get; set; } = true;
+        public bool CastShadows { get; set; } = true;
+        public uint[] RenderObjectIDs { get; } = { uint.MaxValue };
+
+        public uint GetRenderObjectID() => RenderObjectIDs[0];
+        public void UpdateRenderObject(bool visible, bool forceRemove = false) => Visible = visible;
+        public void UpdateDithering() { }
+    }
+
+    public class MyModelComponent : MyEntityComponent
+    {
+        public struct ModelChangedArgs
+        {
+            public VRage.Game.Models.MyModel OldModel;
+            public VRage.Game.Models.MyModel NewModel;
+        }
+
+        public event Action<ModelChangedArgs> ModelChanged;
+
+        public VRage.Game.Models.MyModel Model { get; private set; }
+        public VRageMath.Vector3 ColorMask { get; private set; }
+
+        public void SetModel(VRage.Game.Models.MyModel model)
+        {
+            var args = new ModelChangedArgs { OldModel = Model, NewModel = model };
+            Model = model;
+            ModelChanged?.Invoke(args);
+        }
+
+        public void SetColorMask(VRageMath.Vector3 colorMask) => ColorMask = colorMask;
+    }
+
     public delegate void MyTimedUpdate(long deltaMilliseconds);
 
     public delegate void MyFixedUpdate();

@@ -55,6 +55,10 @@ namespace VRage.Game.Entity
         public MyPositionComponentBase PositionComp => Components.Get<MyPositionComponentBase>() ?? Components.GetOrAdd<MyPositionComponent>();
         public MyHierarchyComponent Hierarchy => Components.Get<MyHierarchyComponent>();
         public MyEntity Parent => Hierarchy?.Parent?.Entity;
+        public VRage.Components.Physics.MyPhysicsComponentBase Physics => Components.Get<VRage.Components.Physics.MyPhysicsComponentBase>();
+        public MyRenderComponentBase Render => Components.Get<MyRenderComponentBase>();
+        public MyModelComponent ModelComp => Components.Get<MyModelComponent>();
+        public VRage.Game.Models.MyModel Model => ModelComp?.Model;
 
         public MatrixD WorldMatrix
         {

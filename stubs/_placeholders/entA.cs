@@ -3,3 +3,8 @@ namespace VRage.Scene
 {
     public interface IMyObjectIdentifier { }
 }
+
+namespace VRage.Session
+{
+    public abstract class MySessionComponent { }
+}
