@@ -19,16 +19,6 @@ namespace VRage.Game.Definitions
         }
     }
 
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
-    public class MyDependencyAttribute : Attribute
-    {
-        public readonly Type Dependency;
-        public bool Recursive;
-        public bool Critical;
-
-        public MyDependencyAttribute(Type dependency) { Dependency = dependency; }
-    }
-
     public class MyDefinitionHandler
     {
         public virtual void AfterLoad(MyDefinitionSet set, List<MyDefinitionBase> definitions) { }

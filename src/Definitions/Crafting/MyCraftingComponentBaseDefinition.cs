@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Medieval.ObjectBuilders.Definitions.Crafting;
+using VRage.Components;
 using VRage.Definitions;
 using VRage.Game;
 using VRage.Game.Definitions;

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using VRage.Definitions.Block;
+using VRage.Components;
 using VRage.Definitions.Inventory;
 using VRage.Game;
 using VRage.Game.Definitions;

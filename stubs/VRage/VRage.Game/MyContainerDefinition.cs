@@ -1,4 +1,5 @@
 // Stand-in for the engine's VRage.Game: the container definition (an entity's components listed by builder type and subtype, and its tags) and its builder.
+using VRage.Components;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Xml;
 using System.Xml.Serialization;
+using VRage.Components;
 using VRage.Game.Definitions;
 using VRage.Utils;
 
