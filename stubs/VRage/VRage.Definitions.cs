@@ -11,5 +11,41 @@ namespace VRage.Definitions
     [MyDefinitionType(typeof(MyObjectBuilder_VoxelMaterialDefinition))]
     public class MyVoxelMaterialDefinition : MyDefinitionBase
     {
+        private static MyVoxelMaterialDefinition[] m_byIndex;
+        private static byte[] m_damagedMaterialMap;
+
+        public byte Index { get; private set; }
+
+        public static int MaterialCount => ByIndex.Length;
+
+        public static byte[] DamagedMaterialMap
+        {
+            get
+            {
+                if (m_damagedMaterialMap == null)
+                {
+                    m_damagedMaterialMap = new byte[256];
+                    for (int i = 0; i < m_damagedMaterialMap.Length; i++)
+                        m_damagedMaterialMap[i] = byte.MaxValue;
+                }
+                return m_damagedMaterialMap;
+            }
+        }
+
+        private static MyVoxelMaterialDefinition[] ByIndex
+        {
+            get
+            {
+                if (m_byIndex == null)
+                {
+                    m_byIndex = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Take(MyDefinitionManager.GetOfType<MyVoxelMaterialDefinition>(), 255));
+                    for (int i = 0; i < m_byIndex.Length; i++)
+                        m_byIndex[i].Index = (byte)i;
+                }
+                return m_byIndex;
+            }
+        }
+
+        public static MyVoxelMaterialDefinition Get(byte index) => index < ByIndex.Length ? ByIndex[index] : null;
     }
 }

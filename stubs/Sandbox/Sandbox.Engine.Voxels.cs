@@ -1,0 +1,202 @@
+// Stand-in for the engine's Sandbox.Engine.Voxels: voxel storage that keeps every voxel written to it, the planet's storage, shape and material providers, and the voxel manipulator.
+using System;
+using System.Collections.Generic;
+using Sandbox.Engine.Voxels.Planet;
+using Sandbox.Engine.Voxels.Shape;
+using Sandbox.Game.Entities;
+using VRage.Definitions;
+using VRage.ModAPI;
+using VRage.Voxels;
+using VRageMath;
+
+namespace Sandbox.Engine.Voxels
+{
+    public class MyStorageBase : IMyStorage
+    {
+        private readonly Dictionary<Vector3I, ushort> m_written = new Dictionary<Vector3I, ushort>();
+
+        public MyStorageBase(Vector3I size) { Size = size; }
+
+        public Vector3I Size { get; }
+
+        protected virtual void ReadOriginal(Vector3I voxel, out byte content, out byte material)
+        {
+            content = 0;
+            material = 0;
+        }
+
+        public void ReadRange(MyStorageData target, MyStorageDataTypeFlags dataToRead, int lodIndex, ref Vector3I lodVoxelRangeMin, ref Vector3I lodVoxelRangeMax)
+        {
+            var flags = MyVoxelRequestFlags.None;
+            ReadRange(target, dataToRead, lodIndex, ref lodVoxelRangeMin, ref lodVoxelRangeMax, ref flags);
+        }
+
+        public void ReadRange(MyStorageData target, MyStorageDataTypeFlags dataToRead, int lodIndex, ref Vector3I lodVoxelRangeMin, ref Vector3I lodVoxelRangeMax, ref MyVoxelRequestFlags requestFlags)
+        {
+            var size = lodVoxelRangeMax - lodVoxelRangeMin + 1;
+            if (target.Size3D.X < size.X || target.Size3D.Y < size.Y || target.Size3D.Z < size.Z)
+                target.Resize(size);
+            for (int z = 0; z < size.Z; z++)
+                for (int y = 0; y < size.Y; y++)
+                    for (int x = 0; x < size.X; x++)
+                    {
+                        var local = new Vector3I(x, y, z);
+                        var voxel = lodVoxelRangeMin + local;
+                        byte content, material;
+                        if (m_written.TryGetValue(voxel, out var value))
+                        {
+                            content = (byte)(value & 0xFF);
+                            material = (byte)(value >> 8);
+                        }
+                        else
+                            ReadOriginal(voxel, out content, out material);
+                        int index = target.ComputeLinear(ref local);
+                        if ((dataToRead & MyStorageDataTypeFlags.Content) != 0)
+                            target.Content(index, content);
+                        if ((dataToRead & MyStorageDataTypeFlags.Material) != 0)
+                            target.Material(index, material);
+                    }
+        }
+
+        public void WriteRange(MyStorageData source, MyStorageDataTypeFlags dataToWrite, ref Vector3I voxelRangeMin, ref Vector3I voxelRangeMax)
+        {
+            var old = new MyStorageData();
+            ReadRange(old, MyStorageDataTypeFlags.ContentAndMaterial, 0, ref voxelRangeMin, ref voxelRangeMax);
+            var size = voxelRangeMax - voxelRangeMin + 1;
+            for (int z = 0; z < size.Z; z++)
+                for (int y = 0; y < size.Y; y++)
+                    for (int x = 0; x < size.X; x++)
+                    {
+                        var local = new Vector3I(x, y, z);
+                        int src = source.ComputeLinear(ref local), dst = old.ComputeLinear(ref local);
+                        byte content = (dataToWrite & MyStorageDataTypeFlags.Content) != 0 ? source.Content(src) : old.Content(dst);
+                        byte material = (dataToWrite & MyStorageDataTypeFlags.Material) != 0 ? source.Material(src) : old.Material(dst);
+                        m_written[voxelRangeMin + local] = (ushort)(content | material << 8);
+                    }
+        }
+
+        public MyVoxelMaterialDefinition GetMaterialAt(ref Vector3D localCoords)
+        {
+            var voxel = new Vector3I((int)Math.Floor(localCoords.X), (int)Math.Floor(localCoords.Y), (int)Math.Floor(localCoords.Z));
+            var data = new MyStorageData();
+            ReadRange(data, MyStorageDataTypeFlags.Material, 0, ref voxel, ref voxel);
+            return MyVoxelMaterialDefinition.Get(data.Material(0));
+        }
+
+        public bool IsRangeModified(ref BoundingBoxI box)
+        {
+            foreach (var voxel in m_written.Keys)
+                if (box.Contains(voxel) != ContainmentType.Disjoint)
+                    return true;
+            return false;
+        }
+
+        public ContainmentType Intersect(ref BoundingBoxI box, int lod)
+        {
+            return new BoundingBoxI(Vector3I.Zero, Size).Contains(box);
+        }
+
+        public MyVoxelGeometry GetGeometry() => null;
+    }
+
+    public class MyVoxelGeometry
+    {
+        public Vector3I CellsCount;
+
+        public bool Intersect(ref Line line, out MyIntersectionResultLineTriangle result)
+        {
+            result = default;
+            return false;
+        }
+    }
+
+    public class MyPlanetShapeProvider
+    {
+        public float Radius;
+        public MyHeightCubemap Heightmap;
+
+        public unsafe void GetBounds(Vector3D* localPoints, int pointCount, out float minHeight, out float maxHeight)
+        {
+            minHeight = maxHeight = Radius;
+        }
+
+        public float GetValueForPositionCacheless(int face, ref Vector2 texcoord, out Vector3 localNormal)
+        {
+            localNormal = Vector3.Up;
+            return 0f;
+        }
+
+        public float AltitudeToRatio(float altitude) => Radius > 0 ? altitude / Radius : 0f;
+    }
+
+    public class MyPlanetMaterialProvider
+    {
+        public MyCubemap[] Maps = new MyCubemap[2];
+
+        public OreDepositScanner GetScanner() => new OreDepositScanner();
+
+        public class OreDepositScanner
+        {
+            public IEnumerable<OreDeposit> GetOreDepositsInRange(Vector3 localPosition, int range)
+            {
+                yield break;
+            }
+        }
+
+        public struct OreDeposit
+        {
+            public MyVoxelMaterialDefinition Material;
+            public BoundingBoxI StorageBounds;
+        }
+    }
+
+    public class MyPlanetStorageProvider
+    {
+        public readonly MyPlanetShapeProvider Shape = new MyPlanetShapeProvider();
+        public readonly MyPlanetMaterialProvider Material = new MyPlanetMaterialProvider();
+
+        public void ReadRange(MyStorageData target, MyStorageDataTypeFlags dataType, ref Vector3I writeOffset, int lodIndex, ref Vector3I minInLod, ref Vector3I maxInLod)
+        {
+            var size = maxInLod - minInLod + 1;
+            for (int z = 0; z < size.Z; z++)
+                for (int y = 0; y < size.Y; y++)
+                    for (int x = 0; x < size.X; x++)
+                    {
+                        var p = writeOffset + new Vector3I(x, y, z);
+                        int index = target.ComputeLinear(ref p);
+                        if ((dataType & MyStorageDataTypeFlags.Content) != 0)
+                            target.Content(index, 0);
+                        if ((dataType & MyStorageDataTypeFlags.Material) != 0)
+                            target.Material(index, 0);
+                    }
+        }
+    }
+
+    public class MyVoxelStorage : MyStorageBase
+    {
+        public MyVoxelStorage(Vector3I size) : base(size) { }
+
+        public bool NeedToCheckContact;
+    }
+
+    public static class MyVoxelManipulator
+    {
+        public struct ChunkData
+        {
+            public MyVoxelBase Target;
+        }
+
+        public static void NotifyVoxelChanged(MyStorageDataTypeFlags changedData, MyVoxelBase voxelMap, MyShape shape)
+        {
+        }
+    }
+
+    public static class MyCubemapHelpers
+    {
+        public static void CalculateSampleTexcoord(ref Vector3 localPos, out int face, out Vector2 texCoord)
+        {
+            Sandbox.Game.Entities.Planet.MyEnvironmentCubemapHelper.ProjectToCube(ref localPos, out face, out texCoord);
+            texCoord = (texCoord + 1f) * 0.5f;
+        }
+    }
+}

@@ -1,0 +1,40 @@
+// Stand-in for the engine's Sandbox.Game.AI.Pathfinding: destination shapes a bot can be sent to.
+using VRage.Game.Entity;
+using VRageMath;
+
+namespace Sandbox.Game.AI.Pathfinding
+{
+    public interface IMyDestinationShape
+    {
+        Vector3D GetDestination();
+    }
+
+    public class MyDestinationSphere : IMyDestinationShape
+    {
+        public Vector3D Center;
+        public float Radius;
+
+        public MyDestinationSphere(ref Vector3D worldCenter, float radius)
+        {
+            Center = worldCenter;
+            Radius = radius;
+        }
+
+        public Vector3D GetDestination() => Center;
+    }
+
+    public class MyRelativePathfindingShape : IMyDestinationShape
+    {
+        private readonly IMyDestinationShape m_shape;
+
+        public MyRelativePathfindingShape(IMyDestinationShape shape, MyEntity relativeEntity)
+        {
+            m_shape = shape;
+            RelativeEntity = relativeEntity;
+        }
+
+        public MyEntity RelativeEntity { get; }
+
+        public Vector3D GetDestination() => m_shape.GetDestination();
+    }
+}

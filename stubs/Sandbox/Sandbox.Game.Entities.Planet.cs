@@ -1,0 +1,261 @@
+// Stand-in for the engine's Sandbox.Game.Entities.Planet: the list of planets that exist, cube-face math over a planet's surface, and a planet's environment and gravity components.
+using System;
+using System.Collections.Generic;
+using Sandbox.Engine.Voxels.Shape;
+using Sandbox.Game.WorldEnvironment;
+using Sandbox.Game.WorldEnvironment.Definitions;
+using Sandbox.Game.WorldEnvironment.ObjectBuilders;
+using VRage.Definitions;
+using VRage.Game.Components;
+using VRageMath;
+
+namespace Sandbox.Game.Entities.Planet
+{
+    public static class MyPlanets
+    {
+        private static readonly List<MyPlanet> m_planets = new List<MyPlanet>();
+
+        public static void Register(MyPlanet planet)
+        {
+            if (!m_planets.Contains(planet))
+                m_planets.Add(planet);
+        }
+
+        public static void UnRegister(MyPlanet planet) => m_planets.Remove(planet);
+
+        public static List<MyPlanet> GetPlanets()
+        {
+            m_planets.RemoveAll(x => x.Closed);
+            return m_planets;
+        }
+    }
+
+    public static class MyEnvironmentCubemapHelper
+    {
+        private static readonly Vector3[] Forwards = { Vector3.Forward, Vector3.Backward, Vector3.Left, Vector3.Right, Vector3.Up, Vector3.Down };
+        private static readonly Vector3[] Ups = { Vector3.Up, Vector3.Up, Vector3.Up, Vector3.Up, Vector3.Backward, Vector3.Forward };
+
+        public static int FindCubeFace(ref Vector3D localPosition)
+        {
+            var abs = new Vector3D(Math.Abs(localPosition.X), Math.Abs(localPosition.Y), Math.Abs(localPosition.Z));
+            if (abs.X >= abs.Y && abs.X >= abs.Z)
+                return localPosition.X < 0 ? (int)Base6Directions.Direction.Left : (int)Base6Directions.Direction.Right;
+            if (abs.Y >= abs.Z)
+                return localPosition.Y < 0 ? (int)Base6Directions.Direction.Down : (int)Base6Directions.Direction.Up;
+            return localPosition.Z < 0 ? (int)Base6Directions.Direction.Forward : (int)Base6Directions.Direction.Backward;
+        }
+
+        public static void GetForwardUp(Base6Directions.Direction face, out Vector3D forward, out Vector3D up)
+        {
+            forward = Forwards[(int)face];
+            up = Ups[(int)face];
+        }
+
+        private static void GetAxes(int face, out Vector3D normal, out Vector3D u, out Vector3D v)
+        {
+            GetForwardUp((Base6Directions.Direction)face, out normal, out v);
+            u = Vector3D.Cross(v, normal);
+        }
+
+        public static void ProjectToCube(ref Vector3D localPosition, out int face, out Vector2D texcoord)
+        {
+            face = FindCubeFace(ref localPosition);
+            GetAxes(face, out var normal, out var u, out var v);
+            double depth = Vector3D.Dot(localPosition, normal);
+            if (depth == 0)
+                depth = 1;
+            texcoord = new Vector2D(Vector3D.Dot(localPosition, u) / depth, Vector3D.Dot(localPosition, v) / depth);
+        }
+
+        public static void ProjectToCube(ref Vector3 localPosition, out int face, out Vector2 texcoord)
+        {
+            Vector3D position = localPosition;
+            ProjectToCube(ref position, out face, out Vector2D coords);
+            texcoord = new Vector2((float)coords.X, (float)coords.Y);
+        }
+
+        public static void TexcoordToWorld(Vector2D texcoord, int face, double radius, out Vector3D localPosition)
+        {
+            GetAxes(face, out var normal, out var u, out var v);
+            localPosition = Vector3D.Normalize(normal + u * texcoord.X + v * texcoord.Y) * radius;
+        }
+
+        public static int GetHeightmapFace(Base6Directions.Direction face) => (int)face;
+
+        public static void GetHeightmapCoords(Base6Directions.Direction face, int resolution, ref Vector2I coords, out int region)
+        {
+            region = GetHeightmapFace(face);
+        }
+
+        public static int GetNeighbouringFace(int face, int direction)
+        {
+            GetAxes(face, out var normal, out var u, out var v);
+            var toward = direction switch { 0 => -u, 1 => u, 2 => -v, _ => v };
+            return FindCubeFace(ref toward);
+        }
+
+        public static void TranslatePixelCoordsToNeighboringFace(Vector2I coords, int face, int direction, int resolution, out int newFace, out Vector2I newCoords)
+        {
+            newFace = GetNeighbouringFace(face, direction);
+            newCoords = new Vector2I(MathHelper.Clamp(coords.X, 0, resolution - 1), MathHelper.Clamp(coords.Y, 0, resolution - 1));
+        }
+
+        public static void TranslateTexcoordsToFace(int resolution, ref Vector2I coords, int sourceFace, int targetFace, out Vector2I result)
+        {
+            result = coords;
+        }
+
+        public static void GetNormalOrientation(Base6Directions.Direction face, Vector3 normal, out Quaternion orientation)
+        {
+            GetForwardUp(face, out var forward, out _);
+            orientation = Quaternion.CreateFromForwardUp((Vector3)forward, normal);
+        }
+
+        public static void IterateSurfaceCells(BoundingBoxD localBounds, int resolution, Action<int, int, int> callback)
+        {
+        }
+
+        public static void RecalculateTransfroms()
+        {
+        }
+    }
+
+    public struct MySurfaceParams
+    {
+        public Vector3 Position;
+        public Vector3 Gravity;
+        public Vector3 Normal;
+        public Vector3 Zenith;
+        public float HeightRatio;
+        public float Latitude;
+        public float Longitude;
+        public byte Material;
+        public byte Biome;
+    }
+
+    public class MyEnvironmentSectorProvider
+    {
+        private readonly List<MyObjectBuilder_EnvironmentSector> m_savedSectors = new List<MyObjectBuilder_EnvironmentSector>();
+
+        public void InspectSectors(Action<MyObjectBuilder_EnvironmentSector> inspector)
+        {
+            foreach (var sector in m_savedSectors)
+                inspector(sector);
+        }
+    }
+
+    public class MyPlanetEnvironmentComponent : MyEntityComponent, IMyEnvironmentOwner
+    {
+        private readonly List<MyEnvironmentItemDefinition> m_definitions = new List<MyEnvironmentItemDefinition>();
+        private readonly List<MyEnvironmentSector> m_sectors = new List<MyEnvironmentSector>();
+        private readonly Dictionary<long, MyEnvironmentStorage> m_logicalSectors = new Dictionary<long, MyEnvironmentStorage>();
+        private readonly List<MyPhysicalModelDefinition> m_models = new List<MyPhysicalModelDefinition>();
+
+        public MyWorldEnvironmentDefinition EnvironmentDefinition { get; set; }
+        public readonly MyEnvironmentSectorProvider[] PerFaceProviders = new MyEnvironmentSectorProvider[6];
+
+        public MyPlanetEnvironmentComponent()
+        {
+            for (int i = 0; i < PerFaceProviders.Length; i++)
+                PerFaceProviders[i] = new MyEnvironmentSectorProvider();
+        }
+
+        public List<MyEnvironmentItemDefinition> Definitions => m_definitions;
+
+        public short GetItemDefinitionIndex(ref MyEnvironmentItemDefinition definition)
+        {
+            int index = m_definitions.IndexOf(definition);
+            if (index < 0)
+            {
+                m_definitions.Add(definition);
+                index = m_definitions.Count - 1;
+            }
+            return (short)index;
+        }
+
+        public MyEnvironmentItemDefinition? GetItemDefinitionFromIndex(int index)
+        {
+            if (index < 0 || index >= m_definitions.Count)
+                return null;
+            return m_definitions[index];
+        }
+
+        public short GetModelId(MyPhysicalModelDefinition modelDefinition)
+        {
+            int index = m_models.IndexOf(modelDefinition);
+            if (index < 0)
+            {
+                m_models.Add(modelDefinition);
+                index = m_models.Count - 1;
+            }
+            return (short)index;
+        }
+
+        public void AddSector(MyEnvironmentSector sector)
+        {
+            sector.Owner = this;
+            m_sectors.Add(sector);
+        }
+
+        public void AddLogicalSector(MyEnvironmentStorage storage)
+        {
+            storage.Owner = this;
+            m_logicalSectors[storage.Id] = storage;
+        }
+
+        public MyEnvironmentStorage GetLogicalSector(long id)
+        {
+            m_logicalSectors.TryGetValue(id, out var storage);
+            return storage;
+        }
+
+        public MyEnvironmentSector GetSectorForPosition(Vector3D localPosition)
+        {
+            MyEnvironmentSector closest = null;
+            double best = double.MaxValue;
+            foreach (var sector in m_sectors)
+            {
+                double distance = Vector3D.DistanceSquared(sector.SectorCenter, localPosition);
+                if (distance < best)
+                {
+                    best = distance;
+                    closest = sector;
+                }
+            }
+            return closest;
+        }
+
+        public List<MyEnvironmentSector> GetSectorsInRange(MyShapeSphere shape)
+        {
+            var result = new List<MyEnvironmentSector>();
+            double range = (double)shape.Radius * shape.Radius;
+            foreach (var sector in m_sectors)
+                if (Vector3D.DistanceSquared(sector.SectorCenter, shape.Center) <= range)
+                    result.Add(sector);
+            return result;
+        }
+
+        public void QuerySurfaceParameters(Vector3D localOrigin, ref BoundingBoxD queryBounds, List<Vector3> queries, List<MySurfaceParams> results)
+        {
+            foreach (var query in queries)
+            {
+                var position = localOrigin + query;
+                var zenith = position == Vector3D.Zero ? Vector3.Up : (Vector3)Vector3D.Normalize(position);
+                results.Add(new MySurfaceParams { Position = (Vector3)position, Normal = zenith, Zenith = zenith, Gravity = -zenith });
+            }
+        }
+    }
+
+    public class MyGravityProviderComponent : MyEntityComponent
+    {
+        public float GravityAcceleration = 9.81f;
+
+        public Vector3 GetWorldGravity(Vector3D worldPoint)
+        {
+            var direction = Entity.PositionComp.GetPosition() - worldPoint;
+            if (direction == Vector3D.Zero)
+                return Vector3.Zero;
+            return (Vector3)Vector3D.Normalize(direction) * GravityAcceleration;
+        }
+    }
+}

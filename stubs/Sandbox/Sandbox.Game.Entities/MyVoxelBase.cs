@@ -1,0 +1,200 @@
+// Stand-in for the engine's Sandbox.Game.Entities: voxel maps and planets, entities over a voxel storage that keeps what is written.
+using System;
+using System.Collections.Generic;
+using Sandbox.Engine.Voxels;
+using Sandbox.Game.Entities.Planet;
+using VRage.Game.Entity;
+using VRageMath;
+
+namespace Sandbox.Game.Entities
+{
+    public abstract class MyVoxelBase : MyEntity
+    {
+        private MyStorageBase m_storage;
+        private MyVoxelBase m_rootVoxel;
+
+        public MyStorageBase Storage
+        {
+            get => m_storage;
+            set
+            {
+                m_storage = value;
+                Size = value?.Size ?? Vector3I.Zero;
+            }
+        }
+
+        public MyVoxelBase RootVoxel
+        {
+            get => m_rootVoxel ?? this;
+            set => m_rootVoxel = value;
+        }
+
+        public Vector3I Size { get; private set; }
+        public Vector3I StorageMin;
+        public string StorageName;
+        public Vector3 SizeInMetres => new Vector3(Size.X, Size.Y, Size.Z);
+        public Vector3 SizeInMetresHalf => SizeInMetres / 2f;
+        public Vector3D PositionLeftBottomCorner => WorldMatrix.Translation - (Vector3D)SizeInMetresHalf;
+
+        public virtual void Init(string storageName, MyStorageBase storage, Vector3D positionMinCorner)
+        {
+            StorageName = storageName;
+            Storage = storage;
+            var matrix = MatrixD.CreateTranslation(positionMinCorner + (Vector3D)SizeInMetresHalf);
+            WorldMatrix = matrix;
+        }
+
+        public bool GetIntersectionWithLine(ref LineD line, ref Vector3D? result, bool ignoreMaterials = false)
+        {
+            result = null;
+            return false;
+        }
+
+        public bool IsAnyAabbCornerInside(ref MatrixD aabbWorldTransform, BoundingBoxD aabb)
+        {
+            var corners = aabb.GetCorners();
+            foreach (var corner in corners)
+                if (IsInside(Vector3D.Transform(corner, aabbWorldTransform)))
+                    return true;
+            return false;
+        }
+
+        public bool AreAllAabbCornersInside(ref MatrixD aabbWorldTransform, BoundingBoxD aabb)
+        {
+            var corners = aabb.GetCorners();
+            foreach (var corner in corners)
+                if (!IsInside(Vector3D.Transform(corner, aabbWorldTransform)))
+                    return false;
+            return true;
+        }
+
+        protected virtual bool IsInside(Vector3D worldPoint)
+        {
+            var local = worldPoint - PositionLeftBottomCorner;
+            return new BoundingBoxD(Vector3D.Zero, SizeInMetres).Contains(local) != ContainmentType.Disjoint;
+        }
+    }
+
+    public class MyVoxelMap : MyVoxelBase
+    {
+    }
+
+    public struct MyAtmosphereSettings
+    {
+        public Vector3 RayleighScattering;
+        public float MieScattering;
+        public Vector3 MieColorScattering;
+        public float RayleighHeight;
+        public float MieHeight;
+        public float RayleighHeightSpace;
+        public float RayleighTransitionModifier;
+        public float MieG;
+        public float Intensity;
+        public float FogIntensity;
+        public float SeaLevelModifier;
+        public float AtmosphereTopModifier;
+        public Vector3 SunColorLinear;
+        public Vector3 SunSpecularColorLinear;
+    }
+
+    public class MyPlanet : MyVoxelBase
+    {
+        public MyPlanet()
+        {
+            MyPlanets.Register(this);
+        }
+
+        public readonly MyPlanetStorageProvider Provider = new MyPlanetStorageProvider();
+        public MyAtmosphereSettings AtmosphereSettings;
+        public float MinimumRadius;
+        public float AverageRadius;
+        public float MaximumRadius;
+
+        public void InitPlanet(string storageName, Vector3D positionMinCorner, float averageRadius, float minimumRadius, float maximumRadius)
+        {
+            AverageRadius = averageRadius;
+            MinimumRadius = minimumRadius;
+            MaximumRadius = maximumRadius;
+            Provider.Shape.Radius = averageRadius;
+            int size = (int)Math.Ceiling(maximumRadius) * 2;
+            Init(storageName, new MyStorageBase(new Vector3I(size, size, size)), positionMinCorner);
+        }
+
+        public Vector3D GetClosestSurfacePointLocal(Vector3D localPos)
+        {
+            if (localPos == Vector3D.Zero)
+                localPos = Vector3D.Up;
+            return Vector3D.Normalize(localPos) * AverageRadius;
+        }
+
+        public Vector3D GetClosestSurfacePointLocal(ref Vector3D localPos) => GetClosestSurfacePointLocal(localPos);
+
+        public Vector3D GetClosestSurfacePointGlobal(ref Vector3D globalPos)
+        {
+            var center = WorldMatrix.Translation;
+            return center + GetClosestSurfacePointLocal(globalPos - center);
+        }
+
+        public Vector3D GetClosestSurfacePointGlobal(Vector3D globalPos) => GetClosestSurfacePointGlobal(ref globalPos);
+
+        protected override bool IsInside(Vector3D worldPoint)
+        {
+            return Vector3D.DistanceSquared(worldPoint, WorldMatrix.Translation) <= (double)AverageRadius * AverageRadius;
+        }
+    }
+
+    public class MyVoxelMaps
+    {
+        private readonly List<MyVoxelBase> m_voxelMaps = new List<MyVoxelBase>();
+
+        public void Add(MyVoxelBase voxelMap)
+        {
+            if (!m_voxelMaps.Contains(voxelMap))
+                m_voxelMaps.Add(voxelMap);
+        }
+
+        public void RemoveVoxelMap(MyVoxelBase voxelMap) => m_voxelMaps.Remove(voxelMap);
+
+        public List<MyVoxelBase> Instances => m_voxelMaps;
+
+        public MyVoxelBase TryGetVoxelMapByNameStart(string prefix)
+        {
+            foreach (var voxelMap in m_voxelMaps)
+                if (voxelMap.StorageName != null && voxelMap.StorageName.StartsWith(prefix, StringComparison.Ordinal))
+                    return voxelMap;
+            return null;
+        }
+
+        public void Clear() => m_voxelMaps.Clear();
+    }
+
+    public static class MyGamePruningStructureSandbox
+    {
+        public static MyPlanet GetClosestPlanet(Vector3D position)
+        {
+            MyPlanet closest = null;
+            double closestDistance = double.MaxValue;
+            foreach (var planet in MyPlanets.GetPlanets())
+            {
+                double distance = Vector3D.DistanceSquared(planet.WorldMatrix.Translation, position);
+                if (distance < closestDistance)
+                {
+                    closest = planet;
+                    closestDistance = distance;
+                }
+            }
+            return closest;
+        }
+
+        public static void GetAllVoxelMapsInBox(ref BoundingBoxD box, List<MyVoxelBase> result)
+        {
+            foreach (var planet in MyPlanets.GetPlanets())
+            {
+                var radius = (double)Math.Max(planet.MaximumRadius, planet.AverageRadius);
+                var sphere = new BoundingSphereD(planet.WorldMatrix.Translation, radius);
+                if (box.Intersects(sphere))
+                    result.Add(planet);
+            }
+        }
+    }
+}

@@ -1,0 +1,290 @@
+// Stand-in for the engine's Sandbox.Game.WorldEnvironment: environment sectors, their data view and logical storage; the storage keeps the items added to it, its modules and its action listeners.
+using System;
+using System.Collections.Generic;
+using Sandbox.Game.WorldEnvironment.Definitions;
+using Sandbox.Game.WorldEnvironment.ObjectBuilders;
+using VRage.Definitions;
+using VRage.Game;
+using VRage.Game.Entity;
+using VRage.ObjectBuilders;
+using VRage.Utils;
+using VRageMath;
+
+namespace Sandbox.Game.WorldEnvironment
+{
+    public struct ItemInfo
+    {
+        public Vector3 Position;
+        public short DefinitionIndex;
+        public short ModelIndex;
+        public Quaternion Rotation;
+    }
+
+    public class MyEnvironmentActionData
+    {
+    }
+
+    public delegate void MyEnvironmentActionHandler(long caller, int itemId, MyStringHash action, bool successful, MyEnvironmentActionData data);
+
+    public interface IMyEnvironmentOwner
+    {
+        MyWorldEnvironmentDefinition EnvironmentDefinition { get; }
+        MyEnvironmentItemDefinition? GetItemDefinitionFromIndex(int index);
+        short GetModelId(MyPhysicalModelDefinition modelDefinition);
+    }
+
+    public class MyEnvironmentDataView
+    {
+        public int Lod;
+        public readonly List<ItemInfo> Items = new List<ItemInfo>();
+        public readonly List<MyEnvironmentStorage> LogicalSectors = new List<MyEnvironmentStorage>();
+
+        public void GetStorage(int item, out int storageIndex, out MyEnvironmentStorage storage)
+        {
+            storageIndex = item;
+            storage = LogicalSectors.Count > 0 ? LogicalSectors[0] : null;
+        }
+    }
+
+    public class MyEnvironmentSector : MyEntity
+    {
+        private readonly List<MyEnvironmentModuleBase> m_modules = new List<MyEnvironmentModuleBase>();
+
+        public long SectorId;
+        public Vector3D SectorCenter;
+        public int LodLevel;
+        public bool HasPhysics;
+        public bool IsClosed;
+        public IMyEnvironmentOwner Owner;
+        public MyEnvironmentDataView DataView;
+        public MyWorldEnvironmentDefinition EnvironmentDefinition => Owner?.EnvironmentDefinition;
+
+        public T GetOrCreateModule<T>() where T : MyEnvironmentModuleBase, new()
+        {
+            foreach (var module in m_modules)
+                if (module is T found)
+                    return found;
+            var created = new T();
+            m_modules.Add(created);
+            created.Init(this, new List<int>());
+            return created;
+        }
+
+        public MyEnvironmentItemDefinition? GetDefinitionOfItem(int itemIndex)
+        {
+            if (DataView == null || itemIndex < 0 || itemIndex >= DataView.Items.Count)
+                return null;
+            return Owner?.GetItemDefinitionFromIndex(DataView.Items[itemIndex].DefinitionIndex);
+        }
+
+        public int GetItemFromShapeKey(uint shapeKey) => (int)shapeKey;
+
+        public void RemoveItem(int itemIndex)
+        {
+            foreach (var module in m_modules)
+                module.OnItemRemove(itemIndex);
+        }
+    }
+
+    public abstract class MyEnvironmentModuleBase
+    {
+        public MyEnvironmentSector Sector { get; private set; }
+
+        public void Init(MyEnvironmentSector sector, List<int> items)
+        {
+            Sector = sector;
+            InitInternal(sector, items);
+        }
+
+        protected abstract void InitInternal(MyEnvironmentSector sector, List<int> items);
+        public virtual void Close() { }
+        public virtual void CommitLodChange(int lodBefore, int lodAfter) { }
+        public virtual void CommitPhysicsChange(bool enabled) { }
+        public virtual void OnItemAdd(int item) { }
+        public virtual void OnItemChange(int item, short newModel) { }
+        public virtual void OnItemChangeBatch(List<int> items, short newModel) { }
+        public virtual void OnItemRemove(int item) { }
+        public virtual void HandleSyncEvent(int item, object data, bool fromClient) { }
+        public virtual void DebugDraw() { }
+    }
+
+    public abstract class MyEnvironmentStorageModule
+    {
+        public MyEnvironmentStorage Sector { get; private set; }
+        public MyDefinitionId Definition { get; private set; }
+
+        protected virtual void Init(MyEnvironmentStorage sector, MyObjectBuilder_Base ob, MyDefinitionId definition)
+        {
+            Sector = sector;
+            Definition = definition;
+        }
+
+        internal void InitModule(MyEnvironmentStorage sector, MyObjectBuilder_Base ob, MyDefinitionId definition) => Init(sector, ob, definition);
+        internal void CloseModule() => Close();
+        internal void AddItemToModule(int item, short definitionIndex) => AddItem(item, definitionIndex);
+        internal void RemoveItemFromModule(int item) => RemoveItem(item);
+        internal void InvokeModuleAction(long caller, int item, MyStringHash action) => InvokeAction(caller, item, action);
+
+        protected virtual void Update(MyObjectBuilder_Base ob) { }
+        protected virtual void Close() { }
+        protected virtual MyObjectBuilder_EnvironmentModuleBase GetObjectBuilder() => null;
+        protected virtual void AddItems(Dictionary<short, List<int>> itemsByDefinition) { }
+        protected virtual void AddItem(int item, short definitionIndex) { }
+        protected virtual void RemoveItem(int item) { }
+        protected virtual void OnItemEnable(int item, bool enable) { }
+        protected virtual void HandleSyncEvent(int itemId, object data, bool fromClient) { }
+        public virtual bool SupportsAction(int item, MyStringHash actionName) => false;
+        protected virtual void InvokeAction(long caller, int item, MyStringHash action) { }
+        public virtual void DebugDraw() { }
+    }
+
+    public class MyEnvironmentStorage
+    {
+        private readonly List<MyEnvironmentStorageModule> m_modules = new List<MyEnvironmentStorageModule>();
+        private readonly Dictionary<MyStringHash, MyEnvironmentActionHandler> m_listeners = new Dictionary<MyStringHash, MyEnvironmentActionHandler>();
+
+        public long Id;
+        public Vector3D RelativePos;
+        public int MinViewedLod;
+        public IMyEnvironmentOwner Owner;
+        public readonly List<ItemInfo> Items = new List<ItemInfo>();
+
+        public T GetModule<T>() where T : MyEnvironmentStorageModule
+        {
+            foreach (var module in m_modules)
+                if (module is T found)
+                    return found;
+            return null;
+        }
+
+        public T GetOrCreateModule<T>() where T : MyEnvironmentStorageModule, new()
+        {
+            var module = GetModule<T>();
+            if (module == null)
+            {
+                module = new T();
+                m_modules.Add(module);
+                module.InitModule(this, null, default);
+            }
+            return module;
+        }
+
+        public MyEnvironmentItemDefinition? GetDefinitionForItem(int item)
+        {
+            if (item < 0 || item >= Items.Count)
+                return null;
+            return Owner?.GetItemDefinitionFromIndex(Items[item].DefinitionIndex);
+        }
+
+        public void AddActionListener(MyStringHash action, MyEnvironmentActionHandler listener)
+        {
+            m_listeners.TryGetValue(action, out var existing);
+            m_listeners[action] = existing + listener;
+        }
+
+        public void RemoveActionListener(MyStringHash action, MyEnvironmentActionHandler listener)
+        {
+            if (m_listeners.TryGetValue(action, out var existing))
+                m_listeners[action] = existing - listener;
+        }
+
+        public bool SupportsAction(int item, MyStringHash action)
+        {
+            foreach (var module in m_modules)
+                if (module.SupportsAction(item, action))
+                    return true;
+            return false;
+        }
+
+        public void InvokeAction(long caller, int item, MyStringHash action)
+        {
+            bool supported = false;
+            foreach (var module in m_modules)
+                if (module.SupportsAction(item, action))
+                {
+                    supported = true;
+                    module.InvokeModuleAction(caller, item, action);
+                }
+            if (m_listeners.TryGetValue(action, out var listener))
+                listener?.Invoke(caller, item, action, supported, null);
+        }
+
+        public int AddItem(Vector3 position, Quaternion orientation, short definitionIndex)
+        {
+            Items.Add(new ItemInfo { Position = position, Rotation = orientation, DefinitionIndex = definitionIndex });
+            int item = Items.Count - 1;
+            foreach (var module in m_modules)
+                module.AddItemToModule(item, definitionIndex);
+            return item;
+        }
+
+        public void RemoveItem(int item)
+        {
+            if (item < 0 || item >= Items.Count)
+                return;
+            var info = Items[item];
+            info.DefinitionIndex = -1;
+            Items[item] = info;
+            foreach (var module in m_modules)
+                module.RemoveItemFromModule(item);
+        }
+
+        public int GetClosestItemInside(Vector3D worldPosition, float radius)
+        {
+            int closest = -1;
+            double best = (double)radius * radius;
+            for (int i = 0; i < Items.Count; i++)
+            {
+                if (Items[i].DefinitionIndex < 0)
+                    continue;
+                double distance = Vector3D.DistanceSquared(Items[i].Position + RelativePos, worldPosition);
+                if (distance <= best)
+                {
+                    best = distance;
+                    closest = i;
+                }
+            }
+            return closest;
+        }
+
+        public void GetItemsInRange(Vector3D worldPosition, float radius, List<int> result)
+        {
+            double radiusSq = (double)radius * radius;
+            for (int i = 0; i < Items.Count; i++)
+                if (Items[i].DefinitionIndex >= 0 && Vector3D.DistanceSquared(Items[i].Position + RelativePos, worldPosition) <= radiusSq)
+                    result.Add(i);
+        }
+    }
+
+    public class MyEnvironmentModelUpdateBatch : IDisposable
+    {
+        private readonly MyEnvironmentStorage m_sector;
+        private readonly Dictionary<int, short> m_models = new Dictionary<int, short>();
+
+        public MyEnvironmentModelUpdateBatch(MyEnvironmentStorage sector)
+        {
+            m_sector = sector;
+        }
+
+        public void Add(short modelId, int item) => m_models[item] = modelId;
+
+        public void Dispatch()
+        {
+            foreach (var pair in m_models)
+                if (pair.Key >= 0 && pair.Key < m_sector.Items.Count)
+                {
+                    var info = m_sector.Items[pair.Key];
+                    info.ModelIndex = pair.Value;
+                    m_sector.Items[pair.Key] = info;
+                }
+            m_models.Clear();
+        }
+
+        public void Dispose() => Dispatch();
+    }
+
+    public class MyPlanetEnvironmentSessionComponent
+    {
+        public static MyEnvironmentSector ActiveSector;
+    }
+}

@@ -1,0 +1,61 @@
+// Stand-in for the engine's VRage.Components.Session: spatial entity queries; they find the planets that exist.
+using System;
+using System.Collections.Generic;
+using Sandbox.Game.Entities;
+using Sandbox.Game.Entities.Planet;
+using VRage.Game.Entity;
+using VRageMath;
+
+namespace VRage.Components.Session
+{
+    [Flags]
+    public enum MyEntityQueryType : byte
+    {
+        Static = 1,
+        Dynamic = 2,
+        Both = Static | Dynamic,
+        IgnoreVolumetric = 4,
+    }
+
+    public static class MyGamePruningStructure
+    {
+        private static IEnumerable<MyPlanet> Planets(MyEntityQueryType type) =>
+            (type & MyEntityQueryType.Static) != 0 ? MyPlanets.GetPlanets() : (IEnumerable<MyPlanet>)Array.Empty<MyPlanet>();
+
+        private static BoundingSphereD Bounds(MyPlanet planet) =>
+            new BoundingSphereD(planet.WorldMatrix.Translation, Math.Max(planet.MaximumRadius, planet.AverageRadius));
+
+        public static void GetTopmostEntities(List<MyEntity> result, MyEntityQueryType type = MyEntityQueryType.Both)
+        {
+            result.AddRange(Planets(type));
+        }
+
+        public static void GetAllEntitiesInSphere(ref BoundingSphereD sphere, List<MyEntity> result, MyEntityQueryType type = MyEntityQueryType.Both)
+        {
+            foreach (var planet in Planets(type))
+                if (Bounds(planet).Intersects(sphere))
+                    result.Add(planet);
+        }
+
+        public static void GetTopMostEntitiesInSphere(ref BoundingSphereD sphere, List<MyEntity> result, MyEntityQueryType type = MyEntityQueryType.Both) =>
+            GetAllEntitiesInSphere(ref sphere, result, type);
+
+        public static void GetTopMostEntitiesOutsideSphere(ref BoundingSphereD sphere, List<MyEntity> result, MyEntityQueryType type = MyEntityQueryType.Both)
+        {
+            foreach (var planet in Planets(type))
+                if (!Bounds(planet).Intersects(sphere))
+                    result.Add(planet);
+        }
+
+        public static void GetTopmostEntitiesInBox(ref BoundingBoxD box, List<MyEntity> result, MyEntityQueryType type = MyEntityQueryType.Both)
+        {
+            foreach (var planet in Planets(type))
+                if (box.Intersects(Bounds(planet)))
+                    result.Add(planet);
+        }
+
+        public static void GetAllEntitiesInRay(ref LineD ray, List<MyLineSegmentOverlapResult<MyEntity>> result, MyEntityQueryType type = MyEntityQueryType.Both)
+        {
+        }
+    }
+}

@@ -1,0 +1,93 @@
+// Placeholders of part "sesB" for types owned by other parts; the lead deletes this folder.
+using System.Collections.Generic;
+using VRage.Game.Components;
+using VRageMath;
+
+namespace VRage.Game.Entity
+{
+    public class MyEntity
+    {
+        public bool Closed;
+        public bool MarkedForClose;
+        public MatrixD WorldMatrix { get; set; } = MatrixD.Identity;
+        public MyPositionComponentBase PositionComp;
+        public MyEntityComponentContainer Components;
+    }
+}
+
+namespace VRage.Game.Components
+{
+    public class MyEntityComponentContainer
+    {
+        public T Get<T>() where T : class => null;
+    }
+
+    public class MyPositionComponentBase
+    {
+        public Vector3D GetPosition() => default;
+    }
+
+    public class MyEntityComponent
+    {
+        public VRage.Game.Entity.MyEntity Entity;
+    }
+}
+
+namespace VRage.Session
+{
+    public class MySessionComponent { }
+}
+
+namespace VRage.Entity.Block
+{
+    public struct BlockId { }
+}
+
+namespace Sandbox.Definitions
+{
+    public class MyAgentDefinition : VRage.Game.MyDefinitionBase { }
+    public class MyHumanoidBotDefinition : MyAgentDefinition { }
+}
+
+namespace Sandbox.Game.EntityComponents.Character
+{
+    public class MyCharacterMovementComponent { }
+}
+
+namespace Sandbox.Game.WorldEnvironment
+{
+    public struct MyEnvironmentItemDefinition { }
+}
+
+namespace Sandbox.Game.WorldEnvironment.Definitions
+{
+    public class MyItemTypeDefinition { }
+}
+
+namespace VRage.Definitions
+{
+    public class MyPhysicalModelDefinition { }
+}
+
+namespace Sandbox.Graphics.GUI
+{
+    public class MyGuiControlBase { }
+}
+
+namespace Sandbox.Engine.Voxels.Planet
+{
+    public class MyHeightmapFace
+    {
+        public MyHeightmapFace(int resolution) { }
+    }
+
+    public class MyCubemapData<T> { }
+}
+
+namespace VRageMath
+{
+    public struct MyIntersectionResultLineTriangle
+    {
+        public double Distance;
+    }
+}
