@@ -1,0 +1,35 @@
+// Placeholders of part "guiB" for types owned by other parts; the lead deletes this folder.
+using VRageMath;
+
+namespace VRage.Utils
+{
+    public enum MyGuiDrawAlignEnum { HORISONTAL_LEFT_AND_VERTICAL_TOP }
+}
+
+namespace VRage.FileSystem
+{
+    public static class MyFileSystem
+    {
+        public static string UserDataPath;
+    }
+}
+
+namespace VRageRender
+{
+    public enum LineObjectUvLayout { Repeated }
+}
+
+namespace VRageRender.Messages
+{
+    public struct MyFormatPositionColor { }
+
+    public class MyRenderMessageDebugDrawLine3DBatch
+    {
+        public MatrixD WorldMatrix;
+    }
+
+    public class MyRenderMessageDebugDrawTriangles
+    {
+        public MatrixD WorldMatrix;
+    }
+}
