@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Xml.Serialization;
+using Sandbox.Engine.Platform.VideoMode;
 using Sandbox.Game.GUI;
 using VRage;
 using VRage.FileSystem;
@@ -75,6 +76,8 @@ namespace Sandbox
         public Vector2 UIChatPosition;
         public HashSet<ulong> MutedPlayers = new HashSet<ulong>();
         public bool LowQuality;
+        public MyGraphicsSettings? GraphicsSettings;
+        public MyRenderDeviceSettings? DeviceSettings;
 
         public void SetToLowQuality() => LowQuality = true;
 

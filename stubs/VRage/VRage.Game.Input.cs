@@ -1,0 +1,111 @@
+// Stand-in for the engine's VRage.Game.Input: input contexts holding actions and their handlers, pushed on a focus stack that raises an action from the top down until one captures it.
+using System;
+using System.Collections.Generic;
+using VRage.Input;
+using VRage.Input.Input;
+using VRage.Utils;
+
+namespace VRage.Game.Input
+{
+    public enum MyInputContextLayer
+    {
+        LayerTools,
+        LayerHud,
+    }
+
+    public delegate void InputEventHandler(ref MyInputContext.ActionEvent action);
+
+    public class MyInputContext
+    {
+        public struct ActionEvent
+        {
+            public MyStringHash Action;
+            public MyInputStateFlags Flags;
+            public float AnalogValue;
+            public bool Captured;
+        }
+
+        private struct Binding
+        {
+            public MyInputStateFlags Flags;
+            public InputEventHandler Handler;
+        }
+
+        private readonly Dictionary<MyStringHash, Binding> m_actions = new Dictionary<MyStringHash, Binding>(MyStringHash.Comparer);
+
+        public string Name { get; set; }
+
+        public MyInputContextLayer Layer { get; set; }
+
+        public bool ConsumesAllInput { get; set; }
+
+        public bool InStack { get; internal set; }
+
+        public event Action Popped;
+
+        public MyInputContext(string name) { Name = name; }
+
+        public void RegisterAction(MyStringHash action, InputEventHandler handler) => RegisterAction(action, MyInputStateFlags.IsNewPressed, handler);
+
+        public void RegisterAction(MyStringHash action, MyInputStateFlags flags, InputEventHandler handler) => m_actions[action] = new Binding { Flags = flags, Handler = handler };
+
+        public void UnregisterAction(MyStringHash action) => m_actions.Remove(action);
+
+        public bool HasAction(MyStringHash action) => m_actions.ContainsKey(action);
+
+        public void Push() => MyGameInput.Static.FocusManager.Push(this);
+
+        public void Pop() => MyGameInput.Static.FocusManager.Pop(this);
+
+        internal void RaisePopped() => Popped?.Invoke();
+
+        public bool Raise(MyStringHash action, MyInputStateFlags flags, float analogValue = 0f)
+        {
+            if (!m_actions.TryGetValue(action, out var binding) || (binding.Flags & flags) != binding.Flags)
+                return false;
+            var evt = new ActionEvent { Action = action, Flags = flags, AnalogValue = analogValue, Captured = true };
+            binding.Handler(ref evt);
+            return evt.Captured;
+        }
+    }
+
+    public class MyInputFocusManager
+    {
+        private readonly List<MyInputContext> m_stack = new List<MyInputContext>();
+
+        public void Push(MyInputContext context)
+        {
+            if (context.InStack)
+                return;
+            m_stack.Add(context);
+            context.InStack = true;
+        }
+
+        public void Pop(MyInputContext context)
+        {
+            if (!m_stack.Remove(context))
+                return;
+            context.InStack = false;
+            context.RaisePopped();
+        }
+
+        public MyInputContext Peek(MyInputContextLayer layer)
+        {
+            for (var i = m_stack.Count - 1; i >= 0; i--)
+                if (m_stack[i].Layer == layer)
+                    return m_stack[i];
+            return null;
+        }
+
+        public bool Raise(MyStringHash action, MyInputStateFlags flags, float analogValue = 0f)
+        {
+            for (var i = m_stack.Count - 1; i >= 0; i--)
+            {
+                var context = m_stack[i];
+                if (context.Raise(action, flags, analogValue) || context.ConsumesAllInput)
+                    return true;
+            }
+            return false;
+        }
+    }
+}

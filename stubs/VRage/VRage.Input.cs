@@ -1,0 +1,210 @@
+// Stand-in for the engine's VRage.Input: input state that a test can set (keys, mouse, analog values), the game's input with its shortcut storage, and control ids.
+using System.Collections.Generic;
+using VRage.Collections;
+using VRage.Game.Input;
+using VRage.Input.Devices.Joystick;
+using VRage.Input.Devices.Keyboard;
+using VRage.Input.Devices.Mouse;
+using VRage.Input.Input;
+using VRage.Utils;
+using VRageMath;
+
+namespace VRage.Input
+{
+    public class MyInput
+    {
+        public static MyInput Static = new MyInput();
+
+        private readonly HashSet<MyKeys> m_keys = new HashSet<MyKeys>();
+        private readonly HashSet<MyKeys> m_previousKeys = new HashSet<MyKeys>();
+        private readonly HashSet<MyMouseButtons> m_mouseButtons = new HashSet<MyMouseButtons>();
+        private readonly Dictionary<MyInputValue, float> m_analog = new Dictionary<MyInputValue, float>();
+        private int m_scrollWheel;
+        private int m_previousScrollWheel;
+
+        public Vector2 MousePosition;
+        public Vector2 MouseAreaSize = new Vector2(1920, 1080);
+        public float MouseSensitivity = 1f;
+        public bool MouseXInversion;
+        public bool MouseYInversion;
+        public string JoystickInstanceName;
+        public float JoystickSensitivity = 1f;
+        public float JoystickExponent = 1f;
+        public float JoystickDeadzone;
+        public readonly List<string> JoystickNames = new List<string>();
+
+        public void SetKey(MyKeys key, bool down)
+        {
+            if (down)
+                m_keys.Add(key);
+            else
+                m_keys.Remove(key);
+        }
+
+        public void SetMouseButton(MyMouseButtons button, bool down)
+        {
+            if (down)
+                m_mouseButtons.Add(button);
+            else
+                m_mouseButtons.Remove(button);
+        }
+
+        public void SetAnalogValue(MyInputValue input, float value) => m_analog[input] = value;
+
+        public void SetMouseScrollWheelValue(int value) => m_scrollWheel = value;
+
+        public void NextFrame()
+        {
+            m_previousKeys.Clear();
+            m_previousKeys.UnionWith(m_keys);
+            m_previousScrollWheel = m_scrollWheel;
+            m_analog.Clear();
+        }
+
+        public bool IsKeyPressed(MyKeys key) => m_keys.Contains(key);
+
+        public bool IsKeyDown(MyKeys key) => m_keys.Contains(key);
+
+        public bool IsNewKeyPressed(MyKeys key) => m_keys.Contains(key) && !m_previousKeys.Contains(key);
+
+        public bool IsAnyShiftKeyDown() => IsKeyDown(MyKeys.Shift) || IsKeyDown(MyKeys.LeftShift) || IsKeyDown(MyKeys.RightShift);
+
+        public bool IsAnyCtrlKeyDown() => IsKeyDown(MyKeys.Control) || IsKeyDown(MyKeys.LeftControl) || IsKeyDown(MyKeys.RightControl);
+
+        public bool IsAnyAltKeyDown() => IsKeyDown(MyKeys.Alt) || IsKeyDown(MyKeys.LeftAlt) || IsKeyDown(MyKeys.RightAlt);
+
+        public bool IsMouseDown(MyMouseButtons button) => m_mouseButtons.Contains(button);
+
+        public bool IsKeyValid(MyKeys key) => key != MyKeys.None;
+
+        public bool IsMouseButtonValid(MyMouseButtons button) => button != MyMouseButtons.None;
+
+        public bool IsJoystickButtonValid(MyJoystickButtons button) => button != MyJoystickButtons.None;
+
+        public void GetKeysDown(List<MyKeys> keys)
+        {
+            keys.Clear();
+            keys.AddRange(m_keys);
+        }
+
+        public void GetMouseButtonsPressed(List<MyMouseButtons> buttons)
+        {
+            buttons.Clear();
+            buttons.AddRange(m_mouseButtons);
+        }
+
+        public void GetMouseAxesChanged(List<MyMouseAxes> axes)
+        {
+            axes.Clear();
+            foreach (var value in m_analog)
+                if (value.Key.Source == MyInputSource.MouseAxis && value.Value != 0)
+                    axes.Add((MyMouseAxes)value.Key.KeyCode);
+        }
+
+        public void GetJoystickButtonsPressed(List<MyJoystickButtons> buttons) => buttons.Clear();
+
+        public void GetJoystickAxesChanged(List<MyJoystickAxes> axes)
+        {
+            axes.Clear();
+            foreach (var value in m_analog)
+                if (value.Key.Source == MyInputSource.JoystickAxis && value.Value != 0)
+                    axes.Add((MyJoystickAxes)value.Key.KeyCode);
+        }
+
+        public float GetInputAnalogValue(MyInputValue input) => m_analog.TryGetValue(input, out var value) ? value : 0f;
+
+        public Vector2 GetMousePosition() => MousePosition;
+
+        public void SetMousePosition(int x, int y) => MousePosition = new Vector2(x, y);
+
+        public Vector2 GetMouseAreaSize() => MouseAreaSize;
+
+        public int MouseScrollWheelValue() => m_scrollWheel;
+
+        public int PreviousMouseScrollWheelValue() => m_previousScrollWheel;
+
+        public int DeltaMouseScrollWheelValue() => m_scrollWheel - m_previousScrollWheel;
+
+        public float GetMouseSensitivity() => MouseSensitivity;
+
+        public bool GetMouseXInversion() => MouseXInversion;
+
+        public bool GetMouseYInversion() => MouseYInversion;
+
+        public float GetJoystickSensitivity() => JoystickSensitivity;
+
+        public float GetJoystickExponent() => JoystickExponent;
+
+        public float GetJoystickDeadzone() => JoystickDeadzone;
+
+        public List<string> EnumerateJoystickNames() => JoystickNames;
+    }
+
+    public class MyShortcutStorage
+    {
+        public class ShortcutMapping
+        {
+            public MyShortcut First;
+            public MyShortcut Second;
+        }
+
+        private readonly Dictionary<MyStringHash, ShortcutMapping> m_actions = new Dictionary<MyStringHash, ShortcutMapping>(MyStringHash.Comparer);
+
+        public int SaveCount { get; private set; }
+
+        public DictionaryReader<MyStringHash, ShortcutMapping> ActionsToShortcuts => m_actions;
+
+        public void AssignShortcut(MyStringHash action, MyShortcut shortcut, int slot)
+        {
+            if (!m_actions.TryGetValue(action, out var mapping))
+                m_actions[action] = mapping = new ShortcutMapping();
+            if (slot == 0)
+                mapping.First = shortcut;
+            else
+                mapping.Second = shortcut;
+        }
+
+        public HashSet<MyStringHash> GetShortcutActions(MyShortcut shortcut)
+        {
+            var actions = new HashSet<MyStringHash>(MyStringHash.Comparer);
+            foreach (var pair in m_actions)
+                if (pair.Value.First == shortcut || pair.Value.Second == shortcut)
+                    actions.Add(pair.Key);
+            return actions;
+        }
+
+        public void CopyFrom(MyShortcutStorage other)
+        {
+            m_actions.Clear();
+            foreach (var pair in other.m_actions)
+                m_actions[pair.Key] = new ShortcutMapping { First = pair.Value.First, Second = pair.Value.Second };
+        }
+
+        public void ClearData() => m_actions.Clear();
+
+        public void LoadDefaultControls() => m_actions.Clear();
+
+        public void Save() => SaveCount++;
+    }
+
+    public class MyGameInput
+    {
+        public static MyGameInput Static = new MyGameInput();
+
+        public readonly MyShortcutStorage Shortcuts = new MyShortcutStorage();
+
+        public readonly MyInputFocusManager FocusManager = new MyInputFocusManager();
+    }
+
+    public static class MyControlsGeneral
+    {
+        public static readonly MyStringId PRIMARY_TOOL_ACTION = MyStringId.GetOrCompute("ToolPrimary");
+        public static readonly MyStringId SECONDARY_TOOL_ACTION = MyStringId.GetOrCompute("ToolSecondary");
+        public static readonly MyStringHash CUBE_ROTATE_VERTICAL_POSITIVE = MyStringHash.GetOrCompute("CubeRotateVerticalPositive");
+        public static readonly MyStringHash CUBE_ROTATE_VERTICAL_NEGATIVE = MyStringHash.GetOrCompute("CubeRotateVerticalNegative");
+        public static readonly MyStringHash CUBE_ROTATE_HORISONTAL_POSITIVE = MyStringHash.GetOrCompute("CubeRotateHorisontalPositive");
+        public static readonly MyStringHash CUBE_ROTATE_HORISONTAL_NEGATIVE = MyStringHash.GetOrCompute("CubeRotateHorisontalNegative");
+        public static readonly MyStringHash CUBE_ROTATE_ROLL_POSITIVE = MyStringHash.GetOrCompute("CubeRotateRollPositive");
+        public static readonly MyStringHash CUBE_ROTATE_ROLL_NEGATIVE = MyStringHash.GetOrCompute("CubeRotateRollNegative");
+    }
+}
