@@ -33,3 +33,14 @@ namespace VRageRender.Messages
         public MatrixD WorldMatrix;
     }
 }
+
+namespace VRage.Audio
+{
+    public interface IMySourceVoice { }
+
+    public enum MyTargetVoice { Music }
+
+    public enum MyFilterType { LowPass }
+
+    public class MyReverbParameters { }
+}
