@@ -3,7 +3,7 @@ using VRageMath;
 
 namespace VRage.Utils
 {
-    public enum MyGuiDrawAlignEnum { HORISONTAL_LEFT_AND_VERTICAL_TOP }
+    public enum MyGuiDrawAlignEnum { HORISONTAL_LEFT_AND_VERTICAL_TOP, HORISONTAL_CENTER_AND_VERTICAL_CENTER }
 }
 
 namespace VRage.FileSystem

@@ -7,6 +7,7 @@ using VRage.ModAPI;
 using VRage.Network;
 using VRage.ObjectBuilders;
 using VRage.Scene;
+using VRage;
 using VRage.Utils;
 using Medieval.Definitions.Physics;
 using Medieval.Definitions.Tools;

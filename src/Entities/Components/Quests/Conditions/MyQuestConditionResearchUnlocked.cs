@@ -9,6 +9,7 @@ using VRage.Definitions;
 using VRage.Game;
 using VRage.Game.Components;
 using VRage.Game.Definitions;
+using VRage;
 using VRage.Utils;
 
 namespace Medieval.Entities.Components.Quests.Conditions
