@@ -1,0 +1,35 @@
+// Stand-in for the engine's VRage.GUI.Crosshair: an icon shown at the crosshair, kept as set.
+using Sandbox.Game.GUI;
+using VRage.Utils;
+
+namespace VRage.GUI.Crosshair
+{
+    public class MyCrosshairIconInfo
+    {
+        public enum IconPosition
+        {
+            Center,
+            Top,
+            Bottom,
+            BOTTOM = Bottom,
+            BottomRight,
+            Right,
+            RightUp,
+            LeftUp,
+        }
+
+        public MyStringHash Icon;
+        public IconPosition Position;
+        public float Scale;
+        public float Opacity;
+        public CrosshairVisibilityFlags CrosshairVisibilityFlags = CrosshairVisibilityFlags.IconsAndText;
+
+        public MyCrosshairIconInfo(MyStringHash icon, IconPosition position = IconPosition.Center, float scale = 1f, float opacity = 1f)
+        {
+            Icon = icon;
+            Position = position;
+            Scale = scale;
+            Opacity = opacity;
+        }
+    }
+}
