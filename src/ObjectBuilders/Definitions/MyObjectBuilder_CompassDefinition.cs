@@ -55,6 +55,14 @@ namespace ObjectBuilders.Definitions
     [XmlType("CompassTagStyle")]
     public class TagStyle
     {
+      [XmlAttribute]
+      public string Tag;
+      [XmlAttribute]
+      public MyCompassWaypointStyle Style;
+      [XmlAttribute]
+      public int MaxCharacters;
+      [XmlAttribute]
+      public bool Ellipsis;
     }
   }
 }

@@ -8,7 +8,7 @@ namespace Medieval.GUI.ContextMenu.Attributes
     /// </summary>
     public class MyContextMenuConditionTypeAttribute : MyFactoryTagAttribute
     {
-        public MyContextMenuConditionTypeAttribute(Type objectBuilderType, bool mainBuilder = true) : base(objectBuilderType, mainBuilder)
+        public MyContextMenuConditionTypeAttribute(Type objectBuilderType, bool isLocal = true) : base(objectBuilderType, isLocal)
         {
         }
     }

@@ -8,7 +8,7 @@ namespace Medieval.GUI.ContextMenu.Attributes
     /// </summary>
     public class MyContextMenuContextTypeAttribute : MyFactoryTagAttribute
     {
-        public MyContextMenuContextTypeAttribute(Type objectBuilderType, bool mainBuilder = true) : base(objectBuilderType, mainBuilder)
+        public MyContextMenuContextTypeAttribute(Type objectBuilderType, bool isLocal = true) : base(objectBuilderType, isLocal)
         {
         }
     }

@@ -14,7 +14,7 @@ namespace Medieval.GUI.Ingame.Crafting
 	/// <summary>
 	/// Status panel for any IPowerProvider; it shows only whether the provider currently has power.
 	/// </summary>
-	[PowerProviderControl(powerType: typeof(IPowerProvider))]
+	[PowerProviderControl(powerProviderType: typeof(IPowerProvider))]
 	public class MyCommonPowerProviderControl : MyPowerProviderControl
 	{
 		private MyGuiControlLabel m_label;

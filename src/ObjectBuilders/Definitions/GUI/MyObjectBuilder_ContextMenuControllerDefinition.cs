@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using System.Xml.Serialization;
+using ObjectBuilders.GUI;
 using VRage.Game;
 using VRage.ObjectBuilders;
+using VRage.Utils;
 using VRageMath;
 
 namespace ObjectBuilders.Definitions.GUI
@@ -13,35 +15,92 @@ namespace ObjectBuilders.Definitions.GUI
     public bool CloseOnEsc = true;
     public Vector2 Margin = new Vector2(5f, 5f);
 
-    public class GridDefinition
+    [XmlType("ContextMenuControlDefinition")]
+    public class ControlDefinition
     {
+      public string Style;
+
+      public MyStringId StyleNameId => MyStringId.GetOrCompute(Style);
+    }
+
+    [XmlType("ContextMenuGridDefinition")]
+    public class GridDefinition : ControlDefinition
+    {
+      public string Text;
       public int Rows;
       public int Columns;
       public int MaxItems;
+
+      public MyStringId TextId => MyStringId.GetOrCompute(Text);
     }
 
-    public class ButtonDefinition
+    [XmlType("ContextMenuButtonDefinition")]
+    public class ButtonDefinition : ControlDefinition
     {
+      public string Text;
+      public string Tooltip;
+      public string Icon;
+      public string Data;
+      public string TextData;
+      public string ButtonGroup;
+      public MyObjectBuilder_ContextMenuAction Action;
+      public MyObjectBuilder_ContextMenuCondition EnabledCondition;
+
+      public MyStringId TextId => MyStringId.GetOrCompute(Text);
+      public MyStringId TooltipId => MyStringId.GetOrCompute(Tooltip);
+      public MyStringId IconId => MyStringId.GetOrCompute(Icon);
+      public MyStringId DataId => MyStringId.GetOrCompute(Data);
+      public MyStringId TextDataId => MyStringId.GetOrCompute(TextData);
+      public MyStringId ButtonGroupId => MyStringId.GetOrCompute(ButtonGroup);
     }
 
-    public class SliderDefinition
+    [XmlType("ContextMenuSliderDefinition")]
+    public class SliderDefinition : ControlDefinition
     {
+      public string Text;
+      public string Tooltip;
+      public string TextFormat;
+      public float MinValue;
+      public float MaxValue = 1f;
+      public float? DefaultValue;
+      public int LabelDecimalPlaces;
+      public bool IsInteger;
+      public MyObjectBuilder_ContextMenuAction ValueChangedAction;
+
+      public MyStringId TextId => MyStringId.GetOrCompute(Text);
+      public MyStringId TooltipId => MyStringId.GetOrCompute(Tooltip);
     }
 
-    public class LabelDefinition
+    [XmlType("ContextMenuLabelDefinition")]
+    public class LabelDefinition : ControlDefinition
     {
+      public string Text;
+      public string Data;
+
+      public MyStringId TextId => MyStringId.GetOrCompute(Text);
+      public MyStringId DataId => MyStringId.GetOrCompute(Data);
     }
 
-    public class TextboxDefinition
+    [XmlType("ContextMenuTextboxDefinition")]
+    public class TextboxDefinition : ControlDefinition
     {
+      public int MaxCharacters;
     }
 
-    public class ListboxDefinition
+    [XmlType("ContextMenuListboxDefinition")]
+    public class ListboxDefinition : ControlDefinition
     {
+      public bool MultiSelect;
+      public bool AdditiveSelect;
+      public bool AutoCommit;
+      public int MinSize;
+      public int MaxSize;
+      public MyObjectBuilder_ContextMenuAction ItemSelectionAction;
       [XmlArrayItem("ItemType")]
       public List<ItemTypeDefinition> ItemTypes;
     }
 
+    [XmlType("ContextMenuItemTypeDefinition")]
     public class ItemTypeDefinition
     {
       [XmlAttribute]

@@ -1,0 +1,10 @@
+namespace ObjectBuilders.Definitions
+{
+  public enum MyCompassWaypointStyle
+  {
+    Above,
+    Below,
+    IconOnly,
+    Hide,
+  }
+}

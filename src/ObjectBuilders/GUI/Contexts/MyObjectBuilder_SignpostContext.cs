@@ -1,0 +1,9 @@
+using VRage.ObjectBuilders;
+
+namespace Medieval.ObjectBuilders.GUI.Contexts
+{
+  [MyObjectBuilderDefinition((string) null)]
+  public class MyObjectBuilder_SignpostContext : MyObjectBuilder_Base
+  {
+  }
+}

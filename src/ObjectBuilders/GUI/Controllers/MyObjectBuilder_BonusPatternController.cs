@@ -1,0 +1,9 @@
+using VRage.ObjectBuilders;
+
+namespace ObjectBuilders.GUI.Controllers
+{
+  [MyObjectBuilderDefinition((string) null)]
+  public class MyObjectBuilder_BonusPatternController : MyObjectBuilder_Base
+  {
+  }
+}

@@ -1,0 +1,10 @@
+using VRage.ObjectBuilders;
+
+namespace ObjectBuilders.GUI.Map
+{
+  [MyObjectBuilderDefinition((string) null)]
+  public class MyObjectBuilder_AreaUpkeepLayer : MyObjectBuilder_PlanetMapRenderLayer
+  {
+    public string TaxIcon;
+  }
+}

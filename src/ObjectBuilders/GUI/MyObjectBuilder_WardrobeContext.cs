@@ -1,0 +1,9 @@
+using VRage.ObjectBuilders;
+
+namespace ObjectBuilders.GUI
+{
+  [MyObjectBuilderDefinition((string) null)]
+  public class MyObjectBuilder_WardrobeContext : MyObjectBuilder_Base
+  {
+  }
+}

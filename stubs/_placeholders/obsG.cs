@@ -1,0 +1,19 @@
+// Placeholders of part "obsG" for types owned by other parts; the lead deletes this folder.
+using VRage.ObjectBuilders;
+
+namespace VRage.Game
+{
+  public enum MyOnlineModeEnum { OFFLINE }
+
+  public class MyObjectBuilder_ToolbarItem : MyObjectBuilder_Base { }
+
+  public class MyObjectBuilder_ToolbarItemDefinition : MyObjectBuilder_ToolbarItem
+  {
+    public SerializableDefinitionId DefinitionId;
+  }
+}
+
+namespace VRage.Utils
+{
+  public enum MyGuiDrawAlignEnum { HORISONTAL_CENTER_AND_VERTICAL_CENTER }
+}
