@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Sandbox.Game.World;
 using Sandbox.Graphics;
 using Sandbox.Graphics.GUI;
-using Sandbox.Gui.Controls.MyGrid;
+using static Sandbox.Gui.Controls.MyGrid;
 using Sandbox.Gui.Styles;
 using Sandbox.Gui.Utility;
 using VRage.Definitions.Inventory;

@@ -2,7 +2,7 @@ using edieval.GUI.Toolbar;
 using Sandbox.Game.GUI.ItemRenderers;
 using Sandbox.Graphics;
 using Sandbox.Graphics.GUI;
-using Sandbox.Gui.Controls.MyGrid;
+using static Sandbox.Gui.Controls.MyGrid;
 using Sandbox.Gui.Styles;
 using Sandbox.Gui.Utility;
 using VRage;

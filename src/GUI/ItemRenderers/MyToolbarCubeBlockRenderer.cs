@@ -1,5 +1,5 @@
 using Sandbox.Game.GUI.ItemRenderers;
-using Sandbox.Gui.Controls.MyGrid;
+using static Sandbox.Gui.Controls.MyGrid;
 using Sandbox.Gui.Styles;
 using Sandbox.Gui.Utility;
 using VRageMath;

@@ -74,7 +74,7 @@ namespace Medieval.GUI.Ingame.Faction
 				scrollbarBackgroundTexture = MyGuiConstants.TEXTURE_SCROLLBAR_V_BACKGROUND;
 			}
 			// Controls start hidden. DisplayFaction and OnPageOpened decide what becomes visible.
-			m_factionBanner = new MyGuiControlBanner(Vector2.Zero, new Vector2(0.075f, 0.1f), 0L, bannerFullness: 1.4f);
+			m_factionBanner = new MyGuiControlBanner(Vector2.Zero, new Vector2(0.075f, 0.1f), 0L, scaleMultiplier: 1.4f);
 			m_factionBanner.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP;
 			m_factionBanner.Visible = false;
 			Controls.Add(m_factionBanner);

@@ -1,4 +1,4 @@
-using Sandbox.Gui.Controls.MyGrid;
+using static Sandbox.Gui.Controls.MyGrid;
 using Sandbox.Gui.Styles;
 using Sandbox.Gui.Utility;
 using Sandbox.Graphics;
