@@ -1,4 +1,3 @@
-using MedievalEngineers.ObjectBuilders.GUI;
 using Sandbox.Game.Multiplayer;
 using Sandbox.Graphics;
 using VRage.Components.Block;

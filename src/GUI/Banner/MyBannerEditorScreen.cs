@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Medieval.Definitions.GUI.Banner;
 using Medieval.GameSystems;
 using Medieval.GameSystems.Factions;
 using Medieval.GUI.ContextMenu;

@@ -5,7 +5,6 @@ using Sandbox.Graphics.GUI;
 using VRage.Utils;
 using VRageMath;
 using Medieval.Entities.Components.Team;
-using Medieval.ObjectBuilders.Gui;
 using Medieval.Definitions;
 using Medieval.GameSystems;
 using VRage.Game.Components;

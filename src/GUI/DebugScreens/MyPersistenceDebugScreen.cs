@@ -4,7 +4,6 @@ using VRage.Session;
 using VRage.Utils;
 using VRageMath;
 using Medieval.Entities.Components.Team;
-using Medieval.ObjectBuilders.Gui;
 using Medieval.GameSystems;
 using Medieval.Game;
 using VRage.Components.Entity.Camera;

@@ -6,7 +6,6 @@ using VRage;
 using VRage.Utils;
 using VRageMath;
 using Medieval.Entities.Components.Team;
-using Medieval.ObjectBuilders.Gui;
 using Medieval.Definitions;
 using Medieval.GameSystems;
 using VRage.Game.Components;

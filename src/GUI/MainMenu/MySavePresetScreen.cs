@@ -9,7 +9,6 @@ namespace Medieval.GUI.MainMenu
     using Medieval.GameSystems.Conditions;
     using Medieval.GUI.MainMenu.ScenarioPresets;
     using Medieval.ObjectBuilders.GameSystems;
-    using Medieval.ObjectBuilders.Menus;
     using Sandbox.Definitions;
     using Sandbox.Game.GUI;
     using Sandbox.Game.GUI.Controls;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Medieval.Entities.Components.Blocks;
 using Medieval.Entities.Components.Grid;
 using Medieval.GameSystems;
-using Medieval.Gui;
 using Medieval.ObjectBuilders.Components.Blocks;
 using Medieval.ObjectBuilders.Components.Grid;
 using Medieval.ObjectBuilders.Definitions;

@@ -4,8 +4,6 @@ using Medieval.Definitions.Components.Block;
 using Medieval.Definitions.Inventory;
 using Medieval.Entities.Components.Grid;
 using Medieval.GameSystems;
-using Medieval.Gui;
-using Medieval.Gui.DetailedInfo;
 using Medieval.ObjectBuilders.Block;
 using Medieval.ObjectBuilders.Components.Grid;
 using Medieval.ObjectBuilders.Definitions;

@@ -4,7 +4,6 @@ using System.Linq;
 using Medieval.Definitions.Components.Block;
 using Medieval.Entities.Components.Grid;
 using Medieval.GameSystems;
-using Medieval.Gui;
 using Medieval.ObjectBuilders.Block;
 using VRage.Components;
 using VRage.Definitions.Block;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Medieval.GUI.Crafting;
 using Medieval.ObjectBuilders.Components.Grid;
 using VRage.Components;
 using VRage.Components.Entity.CubeGrid;

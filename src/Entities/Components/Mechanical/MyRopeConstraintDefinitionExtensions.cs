@@ -1,6 +1,5 @@
 using Medieval.Definitions.Physics;
 using Medieval.Entities.Components.Grid;
-using Medieval.GUI.Inventory;
 using VRage.Entity.Block;
 using VRage.Game;
 using VRage.Game.Components;

@@ -2,7 +2,6 @@ using Medieval.GUI.ContextMenu.Attributes;
 using Medieval.GUI.ContextMenu.DataSources;
 using ObjectBuilders.GUI;
 using VRage.Utils;
-using Medieval.GUI.ContextMenu.Commands;
 using Sandbox.Game.Players;
 
 namespace Medieval.GUI.ContextMenu.Contexts

@@ -1,5 +1,4 @@
 using System;
-using Medieval.Definitions.Banner;
 using Medieval.GameSystems;
 using VRage.Collections;
 using VRage.Utils;

@@ -9,7 +9,6 @@ using VRage.Session;
 
 namespace Medieval.GUI.ContextMenu.DataSources
 {
-    using Medieval.Definitions.Banner;
     using Medieval.GameSystems;
     using VRage.Game;
     using VRage.Utils;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Text;
-using Medieval.Definitions.Banner;
 using Sandbox.Definitions;
 using Sandbox.Game.Entities.Character;
 using Sandbox.Game.Players;

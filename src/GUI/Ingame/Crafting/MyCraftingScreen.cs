@@ -17,7 +17,6 @@ using Medieval.GUI.Helpers;
 using Medieval.GUI.ItemRenderers;
 using Medieval.GUI.Ingame.Inventory;
 using Medieval.ObjectBuilders.Definitions;
-using Medieval.ObjectBuilders.Gui;
 using Medieval.ObjectBuilders.GUI;
 using Sandbox;
 using Sandbox.ModAPI;

@@ -5,7 +5,6 @@ using Medieval.Entities.Components.Crafting.Power;
 using Medieval.GUI.Controls;
 using Medieval.GUI.Helpers;
 using Medieval.GUI.ItemRenderers;
-using Medieval.GUI.ScreenHandlerController;
 using Sandbox.Graphics.GUI;
 using Sandbox.Gui.Controls;
 using Sandbox.Gui.Layouts;

@@ -2,7 +2,6 @@ using Medieval.GameSystems.Extensions;
 using Medieval.GameSystems.Factions;
 using Medieval.GameSystems.Factions.Diplomacy;
 using Medieval.GUI.Ingame.Common;
-using Medieval.GUI.Ingame.Faction.Common;
 using Sandbox.Definitions;
 using Sandbox.Game;
 using Sandbox.Game.GUI;

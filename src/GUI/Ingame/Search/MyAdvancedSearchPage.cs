@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using Sandbox.Graphics.GUI;
 using Medieval.GUI.Ingame.Common;
-using Medieval.GUI.Ingame.Common.Pages;
 using Sandbox.Gui.Styles;
 using VRage;
 using VRage.Utils;

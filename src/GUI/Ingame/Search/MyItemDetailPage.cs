@@ -1,5 +1,4 @@
 using Medieval.Definitions.Research;
-using Medieval.GUI.Crafting;
 using Medieval.GUI.Helpers;
 using Sandbox.Definitions;
 using Sandbox.Gui;

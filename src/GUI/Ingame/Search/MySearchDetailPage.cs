@@ -1,4 +1,3 @@
-using Medieval.GUI.Crafting;
 using Medieval.GUI.Helpers;
 using Medieval.GUI.Ingame.Common;
 using Sandbox.Definitions;
