@@ -138,7 +138,7 @@ namespace Medieval.GUI.Ingame.Blueprints
         /// A null entity means free placement, which needs admin mode or creative mode. Otherwise
         /// placement, progress and cancel go through the entity's control component.
         /// </summary>
-        public MyBlueprintScreenController(MyEntity projectorBlock)
+        public MyBlueprintScreenController(MyEntity projectorBlock = null)
         {
             m_operatedEntity = projectorBlock;
         }
