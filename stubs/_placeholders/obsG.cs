@@ -13,11 +13,6 @@ namespace VRage.Game
   }
 }
 
-namespace VRage.Utils
-{
-  public enum MyGuiDrawAlignEnum { HORISONTAL_CENTER_AND_VERTICAL_CENTER }
-}
-
 namespace Sandbox.Graphics.GUI
 {
   using System;

@@ -34,11 +34,6 @@ namespace VRage.Definitions
     public class MyPhysicalModelDefinition { }
 }
 
-namespace Sandbox.Graphics.GUI
-{
-    public class MyGuiControlBase { }
-}
-
 namespace Sandbox.Engine.Voxels.Planet
 {
     public class MyHeightmapFace
