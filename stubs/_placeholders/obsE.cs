@@ -14,14 +14,8 @@ namespace VRage.Game
   }
 }
 
-namespace VRage.ObjectBuilders
-{
-  public class MyObjectBuilder_EntityBase : MyObjectBuilder_Base { }
-}
-
 namespace VRage.ObjectBuilders.Scene
 {
-  public class MyObjectBuilder_Group : MyObjectBuilder_Base { public ulong Id; }
   public struct SerializableEdge { }
 }
 
@@ -50,7 +44,6 @@ namespace VRage.ObjectBuilders.Block
 
 namespace VRage.Scene
 {
-  public struct EntityId { public ulong Value; }
   public class MyRemapperEditable { public class State { } }
   public struct ObjectId<TContainer, TObject, TKey> { public ObjectId(TKey key) { } }
 }
@@ -63,11 +56,6 @@ namespace VRage.Session
 namespace VRage.Game.Components
 {
   public struct EntityComponentId { }
-}
-
-namespace VRage.Components.Physics
-{
-  public struct ConstraintId { }
 }
 
 namespace VRage.Serialization

@@ -21,7 +21,7 @@ namespace ObjectBuilders.GameSystems
 
     public struct ManipulationInfo
     {
-      public ulong EntityId;
+      public long EntityId;
       public Vector3D Forward;
       public Vector3D Up;
       public Vector3D Translation;

@@ -6,6 +6,6 @@ namespace Medieval.ObjectBuilders.Components.Blocks
   [MyObjectBuilderDefinition((string) null)]
   public class MyObjectBuilder_BlueprintControlBlockComponent : MyObjectBuilder_EntityComponent
   {
-    public ulong BlueprintGroupId;
+    public long BlueprintGroupId;
   }
 }

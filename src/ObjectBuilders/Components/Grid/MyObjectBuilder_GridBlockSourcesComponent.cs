@@ -13,14 +13,14 @@ namespace Medieval.ObjectBuilders.Components.Grid
     public struct MyBlockReference
     {
       public ulong Id;
-      public ulong SourceEntityId;
+      public long SourceEntityId;
       public ulong SourceBlockId;
     }
 
     public struct MyBlockStateWatcher
     {
       public ulong Id;
-      public ulong Group;
+      public long Group;
     }
   }
 }

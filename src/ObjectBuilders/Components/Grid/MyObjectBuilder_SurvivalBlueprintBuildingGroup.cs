@@ -33,10 +33,10 @@ namespace Medieval.ObjectBuilders.Components.Grid
 
     public struct AbsoluteBlockId
     {
-      public ulong GridId;
+      public long GridId;
       public uint BlockId;
 
-      public AbsoluteBlockId(ulong gridId, uint blockId)
+      public AbsoluteBlockId(long gridId, uint blockId)
       {
         GridId = gridId;
         BlockId = blockId;

@@ -6,7 +6,7 @@ namespace Medieval.ObjectBuilders.Components.Grid
   public struct ObBlockGridPair
   {
     public uint BlockId;
-    public ulong GridId;
+    public long GridId;
   }
 
   public class ObBlockConnectionData
