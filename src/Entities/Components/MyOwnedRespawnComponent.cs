@@ -1,7 +1,6 @@
 using Sandbox.Game.EntityComponents;
 using VRage.Components;
 using VRage.Game.Components;
-using VRage.Game.Entity.EntityComponents;
 
 namespace Medieval.Entities.Components
 {
