@@ -1,0 +1,104 @@
+// Stand-in for the engine's Sandbox.Game.World: the game's view of the session, the world generator and its operations found by attribute, and the session compat helper.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Sandbox.Definitions;
+using VRage.Game;
+using VRage.Game.Entity;
+using VRage.ObjectBuilders.Scene;
+using VRageMath;
+
+namespace Sandbox.Game.World
+{
+    public class MySession : VRage.Session.MySession
+    {
+        public static new MySession Static => VRage.Session.MySession.Static as MySession;
+    }
+
+    public static class MyWorldGenerator
+    {
+        [AttributeUsage(AttributeTargets.Class)]
+        public class OperationTypeAttribute : Attribute
+        {
+            public readonly Type ObjectBuilderType;
+
+            public OperationTypeAttribute(Type objectBuilderType) { ObjectBuilderType = objectBuilderType; }
+        }
+
+        public struct Args
+        {
+            public MyDefinitionId Scenario;
+        }
+
+        private static Dictionary<Type, Type> s_operations;
+
+        public static MyWorldGeneratorOperationBase CreateOperation(MyObjectBuilder_WorldGeneratorOperation builder)
+        {
+            if (s_operations == null)
+            {
+                s_operations = new Dictionary<Type, Type>();
+                foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+                {
+                    if (assembly.IsDynamic)
+                        continue;
+                    Type[] types;
+                    try { types = assembly.GetTypes(); }
+                    catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+                    foreach (var type in types)
+                        if (!type.IsAbstract && typeof(MyWorldGeneratorOperationBase).IsAssignableFrom(type) && type.GetCustomAttribute<OperationTypeAttribute>() is OperationTypeAttribute attribute)
+                            s_operations[attribute.ObjectBuilderType] = type;
+                }
+            }
+            if (builder == null || !s_operations.TryGetValue(builder.GetType(), out var operationType))
+                return null;
+            var operation = (MyWorldGeneratorOperationBase)Activator.CreateInstance(operationType, true);
+            operation.Init(builder);
+            return operation;
+        }
+
+        // Runs the world generator operations that the scenario definition lists, in order.
+        public static void GenerateWorld(VRage.Session.MySession session, Args args)
+        {
+            if (args.Scenario.TypeId.IsNull)
+                return;
+            var scenario = MyDefinitionManager.Get<MyDefinitionBase>(args.Scenario, false);
+            if (scenario == null)
+                return;
+            foreach (var member in scenario.GetType().GetFields().Cast<MemberInfo>().Concat(scenario.GetType().GetProperties()))
+            {
+                var value = member is FieldInfo f ? f.GetValue(scenario) : ((PropertyInfo)member).GetValue(scenario);
+                if (!(value is IEnumerable list) || value is string)
+                    continue;
+                foreach (var item in list)
+                    if (item is MyObjectBuilder_WorldGeneratorOperation builder)
+                        CreateOperation(builder)?.Apply(session);
+            }
+        }
+
+        public static MyEntity CreatePlanet(string storageName, string planetName, ref Vector3D positionMinCorner, int seed, float size, long entityId, MyPlanetGeneratorDefinition generatorDef, bool addGPS, bool userCreated = false) => null;
+    }
+
+    public abstract class MyWorldGeneratorOperationBase
+    {
+        private MyObjectBuilder_WorldGeneratorOperation m_builder;
+
+        public abstract void Apply(VRage.Session.MySession session);
+
+        public virtual void Init(MyObjectBuilder_WorldGeneratorOperation builder) { m_builder = builder; }
+
+        public virtual MyObjectBuilder_WorldGeneratorOperation GetObjectBuilder()
+            => (MyObjectBuilder_WorldGeneratorOperation)VRage.ObjectBuilders.MyObjectBuilderSerializer.CreateNewObject(m_builder?.GetType() ?? typeof(MyObjectBuilder_WorldGeneratorOperation));
+    }
+
+    public class MySessionCompatHelper
+    {
+        public virtual void FixSessionComponentObjectBuilders(MyObjectBuilder_Checkpoint checkpoint, MyObjectBuilder_Sector sector) { }
+
+        public virtual void FixSessionObjectBuilders(MyObjectBuilder_Checkpoint checkpoint, MyObjectBuilder_Sector sector, VRage.Session.MySession session)
+            => FixSessionComponentObjectBuilders(checkpoint, sector);
+
+        public virtual void CheckAndFixScene(MyObjectBuilder_Scene subScene, Version version) { }
+    }
+}

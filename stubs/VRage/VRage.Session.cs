@@ -1,0 +1,573 @@
+// Stand-in for the engine's VRage.Session: the session (settings, clock, players, components, scene), its components made from [MySessionComponent]/[MySessionComponentDescriptor] in dependency order, and its files.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Serialization;
+using Sandbox.Game.Multiplayer;
+using Sandbox.Game.Players;
+using Sandbox.Game.World;
+using VRage.Components;
+using VRage.FileSystem;
+using VRage.Game;
+using VRage.Game.Components;
+using VRage.Game.Components.Session;
+using VRage.Game.Entity;
+using VRage.GameServices;
+using VRage.Logging;
+using VRage.ObjectBuilders;
+using VRage.Scene;
+
+namespace VRage.Session
+{
+    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
+    public class MySessionComponentAttribute : Attribute
+    {
+        public readonly Type ObjectBuilderType;
+        public Type Override;
+        public bool AlwaysOn;
+
+        public MySessionComponentAttribute(Type objectBuilderType = null) { ObjectBuilderType = objectBuilderType; }
+    }
+
+    public struct SessionComponentId : IEquatable<SessionComponentId>
+    {
+        public readonly Type Type;
+
+        public SessionComponentId(Type type) { Type = type; }
+
+        public bool Equals(SessionComponentId other) => Type == other.Type;
+        public override bool Equals(object obj) => obj is SessionComponentId other && Equals(other);
+        public override int GetHashCode() => Type?.GetHashCode() ?? 0;
+        public override string ToString() => Type?.Name ?? "(none)";
+    }
+
+    public interface IPersistentObject { }
+
+    public interface IMyPersistenceComponent { }
+
+    public abstract class MySessionComponent
+    {
+        internal Type ObjectBuilderType;
+
+        public MySession Session { get; internal set; }
+        public MySessionComponentDefinition Definition { get; private set; }
+        public bool Loaded { get; private set; }
+        public MyUpdateScheduler Scheduler => Session?.Scene?.Scheduler ?? MyUpdateScheduler.Static;
+        public SessionComponentId Id => new SessionComponentId(GetType());
+
+        protected virtual bool IsSerialized => false;
+
+        protected virtual void LoadDefinition(MySessionComponentDefinition definition) { Definition = definition; }
+
+        protected virtual void Deserialize(MyObjectBuilder_SessionComponent objectBuilder) { }
+
+        protected virtual MyObjectBuilder_SessionComponent Serialize()
+            => ObjectBuilderType != null ? (MyObjectBuilder_SessionComponent)MyObjectBuilderSerializer.CreateNewObject(ObjectBuilderType) : null;
+
+        protected virtual void OnLoad() { Loaded = true; }
+
+        protected virtual void OnSessionReady() { }
+
+        protected virtual void OnUnload() { Loaded = false; }
+
+        internal bool Serialized => IsSerialized;
+        internal void CallLoadDefinition(MySessionComponentDefinition definition) => LoadDefinition(definition);
+        internal void CallDeserialize(MyObjectBuilder_SessionComponent builder) => Deserialize(builder);
+        internal MyObjectBuilder_SessionComponent CallSerialize() => Serialize();
+        internal void CallOnLoad() => OnLoad();
+        internal void CallOnSessionReady() => OnSessionReady();
+        internal void CallOnUnload() => OnUnload();
+    }
+
+    public class MySessionComponentCollection : IEnumerable<MySessionComponent>
+    {
+        private readonly List<MySessionComponent> m_ordered = new List<MySessionComponent>();
+        private readonly Dictionary<Type, MySessionComponent> m_byType = new Dictionary<Type, MySessionComponent>();
+
+        internal void Add(Type key, MySessionComponent component)
+        {
+            m_byType[key] = component;
+            m_byType[component.GetType()] = component;
+            if (!m_ordered.Contains(component))
+                m_ordered.Add(component);
+        }
+
+        public T Get<T>() where T : class
+        {
+            if (m_byType.TryGetValue(typeof(T), out var component))
+                return component as T;
+            foreach (var c in m_ordered)
+                if (c is T t)
+                    return t;
+            return null;
+        }
+
+        public bool TryGet<T>(out T component) where T : class => (component = Get<T>()) != null;
+
+        public bool Contains<T>() where T : class => Get<T>() != null;
+
+        public int Count => m_ordered.Count;
+
+        internal IReadOnlyList<MySessionComponent> Ordered => m_ordered;
+
+        public IEnumerator<MySessionComponent> GetEnumerator() => m_ordered.GetEnumerator();
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public class MyLoadingProgressStep
+    {
+        public enum LoadingSteps
+        {
+            OBJECT_PROCESSING,
+        }
+
+        public int Total { get; private set; }
+        public int Current { get; private set; }
+
+        public void Start(int total) { Total = total; Current = 0; }
+        public void Update(int current) { Current = current; }
+        public void FinishStep() { Current = Total; }
+    }
+
+    public class MyLoadingProgress
+    {
+        private readonly Dictionary<MyLoadingProgressStep.LoadingSteps, MyLoadingProgressStep> m_steps = new Dictionary<MyLoadingProgressStep.LoadingSteps, MyLoadingProgressStep>();
+
+        public MyLoadingProgressStep GetProgressStep(MyLoadingProgressStep.LoadingSteps step)
+        {
+            if (!m_steps.TryGetValue(step, out var result))
+                m_steps[step] = result = new MyLoadingProgressStep();
+            return result;
+        }
+    }
+
+    // The session's files, all paths relative to the session folder.
+    public class MySessionPersistence
+    {
+        public string Root { get; }
+
+        public event Action<Exception> SaveException;
+
+        public MySessionPersistence(string root) { Root = root; }
+
+        private string Full(string path) => Path.IsPathRooted(path) ? path : Path.Combine(Root, path);
+
+        public bool FileExists(string path) => File.Exists(Full(path));
+
+        public Stream OpenRead(string path) => File.OpenRead(Full(path));
+
+        public Stream OpenCreate(string path)
+        {
+            var full = Full(path);
+            Directory.CreateDirectory(Path.GetDirectoryName(full));
+            return File.Create(full);
+        }
+
+        public void Delete(string path)
+        {
+            if (File.Exists(Full(path)))
+                File.Delete(Full(path));
+        }
+
+        public IEnumerable<string> EnumerateFiles(string path, string pattern)
+        {
+            var full = Full(path);
+            if (!Directory.Exists(full))
+                return Enumerable.Empty<string>();
+            return Directory.EnumerateFiles(full, pattern).Select(f => f.Substring(Root.Length).TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar)).ToList();
+        }
+
+        public void WriteAsync(string path, IPersistentObject data)
+        {
+            try
+            {
+                using (var stream = OpenCreate(path))
+                {
+                    if (data is MyObjectBuilder_Base builder)
+                        MyObjectBuilderSerializer.SerializeXML(stream, builder);
+                    else
+                        new XmlSerializer(data.GetType()).Serialize(stream, data);
+                }
+            }
+            catch (Exception e)
+            {
+                SaveException?.Invoke(e);
+            }
+        }
+    }
+
+    public class MySession
+    {
+        public const string CheckpointFile = "Sandbox.sbc";
+
+        public static MySession Static { get; protected set; }
+
+        public static event Action OnLoading;
+
+        public event Action OnReady;
+        public event Action OnBeginUnload;
+        public event Action OnUnloaded;
+
+        private readonly HashSet<long> m_adminIdentities = new HashSet<long>();
+        private readonly List<MySessionComponent> m_loadedComponents = new List<MySessionComponent>();
+
+        public NamedLogger Log { get; } = new NamedLogger("Session");
+        public string Name { get; set; }
+        public string Description { get; set; }
+        public string Password { get; set; }
+        public MyObjectBuilder_SessionSettings Settings { get; set; } = new MyObjectBuilder_SessionSettings();
+        public List<SerializableModReference> ModReferences { get; } = new List<SerializableModReference>();
+        public List<MyModSetup> Mods { get; } = new List<MyModSetup>();
+        public MySessionComponentCollection Components { get; } = new MySessionComponentCollection();
+        public MyScene Scene { get; private set; }
+        public MySessionPersistence Persistence { get; private set; }
+        public MyLoadingProgress Loading { get; } = new MyLoadingProgress();
+        public MySyncLayer SyncLayer { get; } = new MySyncLayer();
+        public string CurrentPath { get; private set; }
+        public string DataPath => CurrentPath;
+        public bool Ready { get; private set; }
+        public bool Saving { get; private set; }
+
+        public TimeSpan ElapsedGameTime { get; set; }
+        public TimeSpan ElapsedPlayTime { get; set; }
+        public int GameplayFrameCounter { get; private set; }
+        public float TotalDamageDealt { get; set; }
+
+        public MyUpdateScheduler GameUpdateScheduler => Scene?.Scheduler ?? MyUpdateScheduler.Static;
+        public MyUpdateScheduler SystemUpdateScheduler => MyUpdateScheduler.Static;
+
+        public bool IsServer => Sync.IsServer;
+        public bool IsDedicated => false;
+        public MyOnlineModeEnum OnlineMode => Settings.OnlineMode;
+        public int MaxPlayers => Settings.MaxPlayers;
+        public bool CreativeMode => Settings.GameMode == MyGameModeEnum.Creative;
+        public bool SurvivalMode => Settings.GameMode == MyGameModeEnum.Survival;
+        public bool IsCopyPastingEnabled => CreativeMode || Settings.EnableCopyPaste;
+        public bool IsAdminMenuEnabled => HasPlayerAdminRights(Sync.MyId);
+
+        public MyPlayer LocalHumanPlayer => MyPlayers.Static?.LocalPlayer;
+        public long LocalIdentityId => LocalHumanPlayer?.Identity?.Id ?? 0;
+        public MyEntity ControlledEntity => LocalHumanPlayer?.ControlledEntity;
+        public MyEntity LocalCharacter => ControlledEntity;
+        public MyEntity PlayerEntity => ControlledEntity;
+        public long LocalCharacterEntityId => (long)(LocalCharacter?.EntityId ?? 0);
+        public IEnumerable<MyEntity> VoxelMaps => Enumerable.Empty<MyEntity>();
+
+        public bool HasPlayerAdminRights(ulong steamId) => steamId == Sync.MyId;
+
+        public bool IsAdminModeEnabled(long identityId) => m_adminIdentities.Contains(identityId);
+
+        public bool IsAdminModeEnabled(ulong steamId)
+        {
+            var identity = MyPlayers.Static?.GetPlayer(new MyPlayer.PlayerId(steamId))?.Identity;
+            return identity != null && IsAdminModeEnabled(identity.Id);
+        }
+
+        public void EnableAdminMode(ulong steamId, bool enabled)
+        {
+            var identity = MyPlayers.Static?.GetPlayer(new MyPlayer.PlayerId(steamId))?.Identity;
+            if (identity == null)
+                return;
+            if (enabled)
+                m_adminIdentities.Add(identity.Id);
+            else
+                m_adminIdentities.Remove(identity.Id);
+        }
+
+        // Starts a new session as the new-game screens do: the settings given, a fresh scene, the
+        // local player with a new identity, the session components, then the world generator.
+        public static void Start(string name, string description, string password, MyObjectBuilder_SessionSettings settings, List<SerializableModReference> mods, List<MyWorkshopItem> workshopMods, MyWorldGenerator.Args generatorArgs)
+        {
+            var checkpoint = new MyObjectBuilder_Checkpoint
+            {
+                SessionName = name,
+                Description = description,
+                Settings = settings ?? new MyObjectBuilder_SessionSettings(),
+                Mods = mods ?? new List<SerializableModReference>(),
+            };
+            var path = Path.Combine(MyFileSystem.SavesPath, MyFileSystem.SafeName(name));
+            var session = Create(checkpoint, path);
+            session.Password = password;
+            MyWorldGenerator.GenerateWorld(session, generatorArgs);
+            session.SetReady();
+        }
+
+        // Loads the session saved in a session folder.
+        public static void Load(string sessionPath)
+        {
+            var file = Path.Combine(sessionPath, CheckpointFile);
+            if (!MyObjectBuilderSerializer.DeserializeXML(file, out MyObjectBuilder_Checkpoint checkpoint))
+                throw new IOException($"Cannot read the session checkpoint {file}.");
+            var session = Create(checkpoint, sessionPath);
+            session.SetReady();
+        }
+
+        private static MySession Create(MyObjectBuilder_Checkpoint checkpoint, string path)
+        {
+            Static?.Unload();
+            var session = new Sandbox.Game.World.MySession();
+            Static = session;
+            session.Name = checkpoint.SessionName;
+            session.Description = checkpoint.Description;
+            session.Settings = checkpoint.Settings ?? new MyObjectBuilder_SessionSettings();
+            session.ModReferences.AddRange(checkpoint.Mods ?? new List<SerializableModReference>());
+            session.ElapsedGameTime = TimeSpan.FromTicks(checkpoint.ElapsedGameTime);
+            session.CurrentPath = path;
+            Directory.CreateDirectory(path);
+            session.Persistence = new MySessionPersistence(path);
+            session.Scene = new MyScene(checkpoint.SessionName);
+            OnLoading?.Invoke();
+            MyIdentities.Static = new MyIdentities();
+            MyPlayers.Static = new MyPlayers();
+            MyIdentities.Static.Init(checkpoint.IdentityCollection);
+            MyPlayers.Static.Init(checkpoint.PlayerData);
+            MyPlayers.Static.CreateLocalPlayer(MyGameService.UserName);
+            session.LoadComponents(checkpoint.SessionComponents);
+            return session;
+        }
+
+        private void SetReady()
+        {
+            foreach (var component in m_loadedComponents.ToList())
+                Guard(component, "becoming ready", component.CallOnSessionReady);
+            Ready = true;
+            OnReady?.Invoke();
+        }
+
+        private void Guard(MySessionComponent component, string what, Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception e)
+            {
+                Log.Error($"Session component {component.GetType().Name} failed {what}: {e}");
+            }
+        }
+
+        private void LoadComponents(IEnumerable<MyObjectBuilder_SessionComponent> saved)
+        {
+            var savedByType = new Dictionary<Type, MyObjectBuilder_SessionComponent>();
+            foreach (var builder in saved ?? Enumerable.Empty<MyObjectBuilder_SessionComponent>())
+                if (builder != null)
+                    savedByType[builder.GetType()] = builder;
+
+            foreach (var entry in MySessionComponentRegistry.Ordered())
+            {
+                var definition = MySessionComponentRegistry.FindDefinition(entry);
+                if (!entry.AlwaysOn && definition == null && entry.NeedsDefinition)
+                    continue;
+                MySessionComponent component;
+                try
+                {
+                    component = (MySessionComponent)Activator.CreateInstance(entry.Type, true);
+                }
+                catch (Exception e)
+                {
+                    Log.Error($"Cannot create session component {entry.Type.Name}: {e.InnerException?.Message ?? e.Message}");
+                    continue;
+                }
+                component.Session = this;
+                component.ObjectBuilderType = entry.ObjectBuilderType;
+                Components.Add(entry.Key, component);
+                if (definition != null)
+                    Guard(component, "loading its definition", () => component.CallLoadDefinition(definition));
+                if (entry.ObjectBuilderType != null && savedByType.TryGetValue(entry.ObjectBuilderType, out var builder))
+                    Guard(component, "loading its saved state", () => component.CallDeserialize(builder));
+            }
+
+            foreach (var component in Components.Ordered)
+            {
+                Guard(component, "loading", component.CallOnLoad);
+                m_loadedComponents.Add(component);
+                Scheduler.RegisterAttributed(component);
+            }
+        }
+
+        private MyUpdateScheduler Scheduler => GameUpdateScheduler;
+
+        // One update frame: the game clock advances and the scheduler runs what falls due.
+        public virtual void Update(TimeSpan elapsed)
+        {
+            if (!Ready)
+                return;
+            ElapsedGameTime += elapsed;
+            ElapsedPlayTime += elapsed;
+            GameplayFrameCounter++;
+            foreach (var component in m_loadedComponents)
+                if (component is MySessionComponentBase b && (b.UpdateOrder & MyUpdateOrder.BeforeSimulation) != 0)
+                    Guard(component, "updating", b.UpdateBeforeSimulation);
+            Scheduler.Advance(elapsed);
+            foreach (var component in m_loadedComponents)
+                if (component is MySessionComponentBase b && (b.UpdateOrder & MyUpdateOrder.AfterSimulation) != 0)
+                    Guard(component, "updating", b.UpdateAfterSimulation);
+        }
+
+        public MyObjectBuilder_Checkpoint GetCheckpoint()
+        {
+            var checkpoint = new MyObjectBuilder_Checkpoint
+            {
+                SessionName = Name,
+                Description = Description,
+                Settings = Settings,
+                Mods = ModReferences.ToList(),
+                ElapsedGameTime = ElapsedGameTime.Ticks,
+                LastSaveTime = DateTime.Now,
+                IdentityCollection = MyIdentities.Static?.GetObjectBuilder(),
+                PlayerData = MyPlayers.Static?.GetObjectBuilders(),
+            };
+            foreach (var component in m_loadedComponents)
+            {
+                if (!component.Serialized)
+                    continue;
+                MyObjectBuilder_SessionComponent builder = null;
+                Guard(component, "saving", () => builder = component.CallSerialize());
+                if (builder != null)
+                    checkpoint.SessionComponents.Add(builder);
+            }
+            return checkpoint;
+        }
+
+        // Saves the checkpoint into the session folder (or the folder given).
+        public bool Save(string path = null)
+        {
+            Saving = true;
+            try
+            {
+                if (path != null)
+                {
+                    CurrentPath = path;
+                    Persistence = new MySessionPersistence(path);
+                }
+                return MyObjectBuilderSerializer.SerializeXML(Path.Combine(CurrentPath, CheckpointFile), false, GetCheckpoint());
+            }
+            finally
+            {
+                Saving = false;
+            }
+        }
+
+        public void Unload()
+        {
+            OnBeginUnload?.Invoke();
+            for (int i = m_loadedComponents.Count - 1; i >= 0; i--)
+            {
+                var component = m_loadedComponents[i];
+                Scheduler.UnregisterAttributed(component);
+                Guard(component, "unloading", component.CallOnUnload);
+            }
+            m_loadedComponents.Clear();
+            Scene?.Unload();
+            Ready = false;
+            if (Static == this)
+            {
+                Static = null;
+                MyPlayers.Static = null;
+                MyIdentities.Static = null;
+            }
+            OnUnloaded?.Invoke();
+        }
+    }
+
+    // Session component classes found by their attributes in the engine and game assemblies.
+    internal static class MySessionComponentRegistry
+    {
+        internal sealed class Entry
+        {
+            public Type Type;
+            public Type Key;
+            public Type ObjectBuilderType;
+            public bool AlwaysOn;
+            public bool NeedsDefinition;
+            public int Priority;
+        }
+
+        private static readonly object s_lock = new object();
+        private static readonly HashSet<Assembly> s_scanned = new HashSet<Assembly>();
+        private static readonly Dictionary<Type, Entry> s_entries = new Dictionary<Type, Entry>();
+
+        private static void Scan()
+        {
+            var engine = typeof(MySession).Assembly;
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                if (assembly.IsDynamic || s_scanned.Contains(assembly))
+                    continue;
+                if (assembly != engine && !assembly.GetReferencedAssemblies().Any(a => a.Name == engine.GetName().Name))
+                    continue;
+                s_scanned.Add(assembly);
+                Type[] types;
+                try { types = assembly.GetTypes(); }
+                catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+                foreach (var type in types)
+                {
+                    if (type.IsAbstract || !typeof(MySessionComponent).IsAssignableFrom(type))
+                        continue;
+                    var attribute = type.GetCustomAttribute<MySessionComponentAttribute>(false);
+                    var descriptor = type.GetCustomAttribute<MySessionComponentDescriptorAttribute>(false);
+                    if (attribute == null && descriptor == null)
+                        continue;
+                    var loadDefinition = type.GetMethod("LoadDefinition", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                    var initFromDefinition = type.GetMethod("InitFromDefinition", BindingFlags.Instance | BindingFlags.Public);
+                    s_entries[type] = new Entry
+                    {
+                        Type = type,
+                        Key = attribute?.Override ?? descriptor?.Override ?? type,
+                        ObjectBuilderType = attribute?.ObjectBuilderType ?? descriptor?.ObjectBuilderType,
+                        AlwaysOn = (attribute?.AlwaysOn ?? false) || (descriptor?.AlwaysOn ?? false),
+                        NeedsDefinition = (loadDefinition != null && loadDefinition.DeclaringType != typeof(MySessionComponent) && loadDefinition.DeclaringType != typeof(MySessionComponentBase))
+                            || (initFromDefinition != null && initFromDefinition.DeclaringType != typeof(MySessionComponentBase)),
+                        Priority = descriptor?.Priority ?? 1000,
+                    };
+                }
+            }
+        }
+
+        // The component classes to create, overridden ones left out, each after the components it depends on.
+        public static List<Entry> Ordered()
+        {
+            lock (s_lock)
+            {
+                Scan();
+                var overridden = new HashSet<Type>(s_entries.Values.Where(e => e.Key != e.Type).Select(e => e.Key));
+                var active = s_entries.Values.Where(e => !overridden.Contains(e.Type)).OrderBy(e => e.Priority).ThenBy(e => e.Type.FullName).ToList();
+                var byKey = new Dictionary<Type, Entry>();
+                foreach (var entry in active)
+                {
+                    byKey[entry.Type] = entry;
+                    byKey[entry.Key] = entry;
+                }
+                var result = new List<Entry>();
+                var visiting = new HashSet<Entry>();
+                void Visit(Entry entry)
+                {
+                    if (result.Contains(entry) || !visiting.Add(entry))
+                        return;
+                    foreach (var dependency in entry.Type.GetCustomAttributes<MyDependencyAttribute>(true))
+                        if (dependency.Dependency != null && byKey.TryGetValue(dependency.Dependency, out var needed))
+                            Visit(needed);
+                    result.Add(entry);
+                }
+                foreach (var entry in active)
+                    Visit(entry);
+                return result;
+            }
+        }
+
+        public static MySessionComponentDefinition FindDefinition(Entry entry)
+        {
+            MySessionComponentDefinition byName = null;
+            foreach (var definition in MyDefinitionManager.GetOfType<MySessionComponentDefinition>())
+            {
+                if (entry.ObjectBuilderType != null && definition.Id.TypeId == entry.ObjectBuilderType)
+                    return definition;
+                if (byName == null && (definition.GetType().Name == entry.Type.Name + "Definition" || definition.GetType().Name == entry.Key.Name + "Definition"))
+                    byName = definition;
+            }
+            return byName;
+        }
+    }
+}
