@@ -71,4 +71,16 @@ namespace VRage.GameServices
 
         public static void OpenInviteOverlay() { }
     }
+
+    public class MyWorkshopItem
+    {
+        public ulong Id { get; set; }
+        public ulong OwnerId { get; set; }
+        public string Title { get; set; }
+        public string Description { get; set; }
+        public string Folder { get; set; }
+        public ulong Size { get; set; }
+        public List<string> Tags { get; } = new List<string>();
+        public MyPublishedFileVisibility Visibility { get; set; }
+    }
 }

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Serialization;
+using Sandbox.Engine.Networking;
 using Sandbox.Game.Multiplayer;
 using Sandbox.Game.Players;
 using Sandbox.Game.World;
@@ -219,7 +220,7 @@ namespace VRage.Session
         public string Password { get; set; }
         public MyObjectBuilder_SessionSettings Settings { get; set; } = new MyObjectBuilder_SessionSettings();
         public List<SerializableModReference> ModReferences { get; } = new List<SerializableModReference>();
-        public List<MyModSetup> Mods { get; } = new List<MyModSetup>();
+        public List<MySessionMod> Mods { get; } = new List<MySessionMod>();
         public MySessionComponentCollection Components { get; } = new MySessionComponentCollection();
         public MyScene Scene { get; private set; }
         public MySessionPersistence Persistence { get; private set; }
@@ -278,14 +279,14 @@ namespace VRage.Session
 
         // Starts a new session as the new-game screens do: the settings given, a fresh scene, the
         // local player with a new identity, the session components, then the world generator.
-        public static void Start(string name, string description, string password, MyObjectBuilder_SessionSettings settings, List<SerializableModReference> mods, List<MyWorkshopItem> workshopMods, MyWorldGenerator.Args generatorArgs)
+        public static void Start(string name, string description, string password, MyObjectBuilder_SessionSettings settings, IEnumerable<SerializableModReference> mods, List<MyWorkshopItem> workshopMods, MyWorldGenerator.Args generatorArgs)
         {
             var checkpoint = new MyObjectBuilder_Checkpoint
             {
                 SessionName = name,
                 Description = description,
                 Settings = settings ?? new MyObjectBuilder_SessionSettings(),
-                Mods = mods ?? new List<SerializableModReference>(),
+                Mods = mods?.ToList() ?? new List<SerializableModReference>(),
             };
             var path = Path.Combine(MyFileSystem.SavesPath, MyFileSystem.SafeName(name));
             var session = Create(checkpoint, path);
