@@ -1,11 +1,6 @@
 // Placeholders of part "sesA" for types owned by other parts (signatures as on branch entA); the lead deletes this folder.
 using System;
 
-namespace Sandbox.Definitions
-{
-    public class MyPlanetGeneratorDefinition : VRage.Game.MyDefinitionBase { }
-}
-
 namespace VRage.Game
 {
     public class MyChatChannelDefinition : MyDefinitionBase { }

@@ -3,41 +3,6 @@ using System.Collections.Generic;
 using VRage.Game.Components;
 using VRageMath;
 
-namespace VRage.Game.Entity
-{
-    public class MyEntity
-    {
-        public bool Closed;
-        public bool MarkedForClose;
-        public MatrixD WorldMatrix { get; set; } = MatrixD.Identity;
-        public MyPositionComponentBase PositionComp;
-        public MyEntityComponentContainer Components;
-    }
-}
-
-namespace VRage.Game.Components
-{
-    public class MyEntityComponentContainer
-    {
-        public T Get<T>() where T : class => null;
-    }
-
-    public class MyPositionComponentBase
-    {
-        public Vector3D GetPosition() => default;
-    }
-
-    public class MyEntityComponent
-    {
-        public VRage.Game.Entity.MyEntity Entity;
-    }
-}
-
-namespace VRage.Session
-{
-    public class MySessionComponent { }
-}
-
 namespace VRage.Entity.Block
 {
     public struct BlockId { }
