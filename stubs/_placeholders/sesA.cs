@@ -5,3 +5,8 @@ namespace VRage.Game
 {
     public class MyChatChannelDefinition : MyDefinitionBase { }
 }
+
+namespace VRage.Components.Physics
+{
+    public enum RigidBodyFlag { RBF_DEFAULT }
+}

@@ -1,0 +1,171 @@
+// Stand-in for the engine's Sandbox: the program's game class, which initialises (config, command line, compat helper, input, workshop, GUI), loads the definitions from the content folder, shows the main menu and runs update frames until asked to exit.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Sandbox.Game;
+using Sandbox.Game.GUI;
+using Sandbox.Game.World;
+using Sandbox.Graphics.GUI;
+using VRage.FileSystem;
+using VRage.Game;
+using VRage.Logging;
+using VRage.ParallelWorkers;
+
+namespace Sandbox
+{
+    public partial class MySandboxGame
+    {
+        public const string DirectX11RendererKey = "DirectX 11";
+        public const string ConfigFileName = "MedievalEngineers.cfg";
+
+        public static readonly TimeSpan FrameTime = TimeSpan.FromTicks(TimeSpan.TicksPerSecond / 60);
+
+        private readonly Queue<Action> m_invokeQueue = new Queue<Action>();
+        private volatile bool m_exitRequested;
+
+        protected bool m_quicklaunch;
+
+        public static MySandboxGame Static { get; private set; }
+        public static MyLog Log => MyLog.Default;
+        public static Version BuildVersion => MyFinalBuildConstants.GAME_VERSION;
+        public static bool IsPaused { get; set; }
+        public static float SecondsSinceLastFrame { get; private set; }
+        public static long TotalTimeInMilliseconds { get; private set; }
+        public static long TotalGamePlayTimeInMilliseconds { get; private set; }
+
+        public string[] CommandLine { get; private set; } = Array.Empty<string>();
+        public MySessionCompatHelper SessionCompatHelper { get; private set; }
+        public bool IsRunning { get; private set; }
+        public long FrameCount { get; private set; }
+
+        public event EventHandler OnScreenshotTaken;
+
+        public MySandboxGame()
+        {
+            Static = this;
+        }
+
+        public static void UserPauseToggle() => IsPaused = !IsPaused;
+
+        public static void ExitThreadSafe()
+        {
+            if (Static != null)
+                Static.m_exitRequested = true;
+        }
+
+        public static void SetupWorkers() => Workers.Init(Config?.WorkerThreads ?? 1);
+
+        public void Invoke(Action action)
+        {
+            lock (m_invokeQueue)
+                m_invokeQueue.Enqueue(action);
+        }
+
+        public void UpdateMouseCapture() { }
+
+        // The config from the user data folder, the command line, the session compat helper of the
+        // game, then input, workshop and GUI.
+        protected virtual void Initialize()
+        {
+            Config = new MyConfig(ConfigFileName);
+            Config.Load();
+            CommandLine = Environment.GetCommandLineArgs().Skip(1).ToArray();
+            m_quicklaunch = CommandLine.Any(a => string.Equals(a, "-quicklaunch", StringComparison.OrdinalIgnoreCase));
+            SessionCompatHelper = (MySessionCompatHelper)Activator.CreateInstance(MyPerGameSettings.CompatHelperType ?? typeof(MySessionCompatHelper));
+            SetupWorkers();
+            InitInput();
+            InitSteamWorkshop();
+            LoadGui();
+        }
+
+        protected virtual void InitInput() { }
+
+        protected virtual void InitSteamWorkshop() { }
+
+        protected virtual void LoadGui() { }
+
+        // The data files of the content folder's Data directory (with its subfolders).
+        protected virtual void LoadDefinitions()
+        {
+            var data = Path.Combine(MyFileSystem.ContentPath, "Data");
+            if (!Directory.Exists(data))
+            {
+                Log.Warning("No definitions: the content folder {0} has no Data directory.", MyFileSystem.ContentPath);
+                return;
+            }
+            var files = Directory.GetFiles(data, "*.sbc", SearchOption.AllDirectories)
+                .Concat(Directory.GetFiles(data, "*.xml", SearchOption.AllDirectories))
+                .OrderBy(f => f, StringComparer.Ordinal)
+                .ToArray();
+            MyDefinitionManager.LoadFiles(files);
+        }
+
+        protected virtual void ShowMainMenu()
+        {
+            MyGuiScreenMainMenu.CheckResetSettingsCallback?.Invoke();
+            var menu = MyGuiScreenMainMenu.CreateNewMainMenuCallback?.Invoke(false);
+            if (menu != null)
+                MyScreenManager.AddScreen(menu);
+        }
+
+        // Starts the game and runs frames until the game asks to exit (or maxFrames have run).
+        public void Run(long maxFrames = long.MaxValue)
+        {
+            Initialize();
+            LoadDefinitions();
+            ShowMainMenu();
+            IsRunning = true;
+            var clock = Stopwatch.StartNew();
+            var last = clock.Elapsed;
+            try
+            {
+                while (!m_exitRequested && FrameCount < maxFrames)
+                {
+                    var now = clock.Elapsed;
+                    var elapsed = now - last;
+                    if (elapsed < FrameTime)
+                    {
+                        System.Threading.Thread.Sleep(FrameTime - elapsed);
+                        continue;
+                    }
+                    last = now;
+                    Update(FrameTime);
+                }
+            }
+            finally
+            {
+                IsRunning = false;
+                VRage.Session.MySession.Static?.Unload();
+                Config?.Save();
+            }
+        }
+
+        // One frame: queued invocations, the screens, then the session and its clock.
+        public virtual void Update(TimeSpan elapsed)
+        {
+            FrameCount++;
+            SecondsSinceLastFrame = (float)elapsed.TotalSeconds;
+            TotalTimeInMilliseconds += (long)elapsed.TotalMilliseconds;
+            while (true)
+            {
+                Action action;
+                lock (m_invokeQueue)
+                {
+                    if (m_invokeQueue.Count == 0)
+                        break;
+                    action = m_invokeQueue.Dequeue();
+                }
+                action();
+            }
+            MyScreenManager.Update();
+            var session = VRage.Session.MySession.Static;
+            if (session != null && session.Ready && !IsPaused)
+            {
+                TotalGamePlayTimeInMilliseconds += (long)elapsed.TotalMilliseconds;
+                session.Update(elapsed);
+            }
+        }
+    }
+}
