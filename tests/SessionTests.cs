@@ -12,6 +12,9 @@ using VRage.Game.Components;
 using VRage.Network;
 using Xunit;
 
+// The engine stand-in keeps its state in statics (definitions, the session), so tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Medieval.Game.Tests
 {
     public class MyObjectBuilder_TestLedger : MyObjectBuilder_SessionComponent

@@ -6,14 +6,6 @@ namespace VRage.Utils
     public enum MyGuiDrawAlignEnum { HORISONTAL_LEFT_AND_VERTICAL_TOP, HORISONTAL_CENTER_AND_VERTICAL_CENTER }
 }
 
-namespace VRage.FileSystem
-{
-    public static class MyFileSystem
-    {
-        public static string UserDataPath;
-    }
-}
-
 namespace VRageRender
 {
     public enum LineObjectUvLayout { Repeated }

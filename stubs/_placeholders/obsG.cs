@@ -3,8 +3,6 @@ using VRage.ObjectBuilders;
 
 namespace VRage.Game
 {
-  public enum MyOnlineModeEnum { OFFLINE }
-
   public class MyObjectBuilder_ToolbarItem : MyObjectBuilder_Base { }
 
   public class MyObjectBuilder_ToolbarItemDefinition : MyObjectBuilder_ToolbarItem

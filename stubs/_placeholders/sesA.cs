@@ -10,3 +10,26 @@ namespace VRage.Components.Physics
 {
     public enum RigidBodyFlag { RBF_DEFAULT }
 }
+
+namespace Sandbox.Graphics.GUI
+{
+    public abstract class MyGuiScreenBase { }
+
+    public static class MyScreenManager
+    {
+        public static void AddScreen(MyGuiScreenBase screen) { }
+        public static void Update() { }
+    }
+}
+
+namespace Sandbox.Game.GUI
+{
+    public static class MyGuiScreenMainMenu
+    {
+        public delegate Sandbox.Graphics.GUI.MyGuiScreenBase CreateNewMainMenu(bool pauseGame);
+        public delegate void CheckResetSettings();
+
+        public static CreateNewMainMenu CreateNewMainMenuCallback;
+        public static CheckResetSettings CheckResetSettingsCallback;
+    }
+}

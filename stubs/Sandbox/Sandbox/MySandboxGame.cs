@@ -148,17 +148,14 @@ namespace Sandbox
             FrameCount++;
             SecondsSinceLastFrame = (float)elapsed.TotalSeconds;
             TotalTimeInMilliseconds += (long)elapsed.TotalMilliseconds;
-            while (true)
+            Action[] actions;
+            lock (m_invokeQueue)
             {
-                Action action;
-                lock (m_invokeQueue)
-                {
-                    if (m_invokeQueue.Count == 0)
-                        break;
-                    action = m_invokeQueue.Dequeue();
-                }
-                action();
+                actions = m_invokeQueue.ToArray();
+                m_invokeQueue.Clear();
             }
+            foreach (var action in actions)
+                action();
             MyScreenManager.Update();
             var session = VRage.Session.MySession.Static;
             if (session != null && session.Ready && !IsPaused)
