@@ -14,9 +14,6 @@ namespace Sandbox.Game.Multiplayer
         public static MyClientCollection Clients { get; } = new MyClientCollection();
     }
 
-    [AttributeUsage(AttributeTargets.Class)]
-    public class PreloadRequiredAttribute : Attribute { }
-
     public enum MyMessagePermissions
     {
         FromServer = 1,

@@ -12,6 +12,9 @@ using VRageMath;
 
 namespace Sandbox.Game.World
 {
+    [AttributeUsage(AttributeTargets.Class)]
+    public class PreloadRequiredAttribute : Attribute { }
+
     public class MySession : VRage.Session.MySession
     {
         public static new MySession Static => VRage.Session.MySession.Static as MySession;
