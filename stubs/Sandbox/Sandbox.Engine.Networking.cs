@@ -4,7 +4,12 @@ using System.Collections.Generic;
 using System.Linq;
 using VRage.Utils;
 using VRage;
+using System.IO;
+using VRage.FileSystem;
+using VRage.Game;
 using VRage.GameServices;
+using VRage.ObjectBuilders;
+using VRageMath;
 
 namespace Sandbox.Engine.Networking
 {
@@ -55,5 +60,48 @@ namespace Sandbox.Engine.Networking
         public static Category? GetBlueprintCategoryById(string id) => BlueprintCategories.Where(c => c.Id == id).Select(c => (Category?)c).FirstOrDefault();
 
         public static bool CanRunOffline(IEnumerable<SerializableModReference> mods) => mods == null || mods.All(m => m.PublishedFileId == 0);
+    }
+
+    // Session folders under the user data folder: the checkpoint and sector files of a saved session.
+    public static class MyLocalCache
+    {
+        public const string CheckpointFile = VRage.Session.MySession.CheckpointFile;
+
+        public static string GetSessionSavesPath(string sessionName, bool contentFolder, bool createIfNotExists = true)
+        {
+            var path = Path.Combine(contentFolder ? Path.Combine(MyFileSystem.ContentPath, "Worlds") : MyFileSystem.SavesPath, MyFileSystem.SafeName(sessionName));
+            if (createIfNotExists)
+                Directory.CreateDirectory(path);
+            return path;
+        }
+
+        public static MyObjectBuilder_Checkpoint LoadCheckpoint(string sessionPath, out ulong sizeInBytes)
+        {
+            var file = Path.Combine(sessionPath, CheckpointFile);
+            sizeInBytes = File.Exists(file) ? (ulong)new FileInfo(file).Length : 0;
+            return MyObjectBuilderSerializer.DeserializeXML(file, out MyObjectBuilder_Checkpoint checkpoint) ? checkpoint : null;
+        }
+
+        public static MyObjectBuilder_Sector LoadSector(string sessionPath, Vector3I sectorPosition, out ulong sizeInBytes)
+        {
+            var file = Path.Combine(sessionPath, $"SANDBOX_{sectorPosition.X}_{sectorPosition.Y}_{sectorPosition.Z}_.sbs");
+            sizeInBytes = File.Exists(file) ? (ulong)new FileInfo(file).Length : 0;
+            return MyObjectBuilderSerializer.DeserializeXML(file, out MyObjectBuilder_Sector sector) ? sector : new MyObjectBuilder_Sector();
+        }
+
+        public static bool SaveCheckpoint(MyObjectBuilder_Checkpoint checkpoint, string sessionPath)
+            => MyObjectBuilderSerializer.SerializeXML(Path.Combine(sessionPath, CheckpointFile), false, checkpoint);
+
+        public static void SaveLastLoadedTime(string sessionPath, DateTime time)
+        {
+            Directory.CreateDirectory(sessionPath);
+            File.WriteAllText(Path.Combine(sessionPath, "LastLoaded.txt"), time.ToString("o"));
+        }
+
+        public static void SaveLastSessionInfo(string sessionPath)
+        {
+            Directory.CreateDirectory(MyFileSystem.UserDataPath);
+            File.WriteAllText(Path.Combine(MyFileSystem.UserDataPath, "LastSession.txt"), sessionPath ?? string.Empty);
+        }
     }
 }
