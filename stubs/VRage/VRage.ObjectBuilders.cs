@@ -13,7 +13,7 @@ using VRage.Utils;
 
 namespace VRage.ObjectBuilders
 {
-    public abstract class MyObjectBuilder_Base
+    public abstract class MyObjectBuilder_Base : VRage.Session.IPersistentObject
     {
         private MyStringHash m_subtypeId;
         private string m_subtypeName;
