@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Text;
 using Sandbox.Gui.Styles;
 using VRage.Game.Input;
-using VRage.Input;
+using VRage.Input.Devices.Keyboard;
 using VRage.Utils;
 using VRageMath;
 

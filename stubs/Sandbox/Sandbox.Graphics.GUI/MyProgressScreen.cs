@@ -1,5 +1,6 @@
 // Stand-in for the engine's Sandbox.Graphics.GUI: a progress screen keeps its message and cancel token; an old-style message box keeps its result.
 using System;
+using ParallelTasks;
 using VRage;
 using VRageMath;
 
