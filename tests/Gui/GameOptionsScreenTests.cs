@@ -19,7 +19,7 @@ namespace Medieval.Game.Tests.Gui
         public GameOptionsScreenTests()
         {
             MyScreenManager.CloseAllScreensNowExcept(null);
-            MyFileSystem.UserDataPath = m_userData;
+            MyFileSystem.Init(MyFileSystem.ContentPath, m_userData);
             MySandboxGame.Config = new MyConfig { GDPRConsent = false };
         }
 

@@ -82,6 +82,8 @@ namespace Sandbox.Game.GUI
 
         public virtual void SetButtonText(int buttonIndex, MyStringId text) => SetButtonText(buttonIndex, text.String);
 
+        public void SetButtonText(MyMessageBoxButtonType button, MyStringId text) => SetButtonText((int)button, text);
+
         public void Answer(MyDialogResult result)
         {
             ResultCallback?.Invoke(result);

@@ -64,6 +64,11 @@ namespace Sandbox.Graphics.GUI
         private MyGuiDrawAlignEnum m_originAlign;
         protected MyTooltip m_toolTip;
         protected bool m_mouseButtonPressed;
+        protected bool m_mouseButtonPressedPrev;
+        protected bool m_rightMouseButtonPressed;
+        protected bool m_rightMouseButtonPressedPrev;
+        protected MyStringId m_styleName;
+        private MyGuiControls m_elements;
         protected float m_transitionAlpha = 1f;
 
         public MyGuiControlBase(Vector2? position = null, Vector2? size = null, Vector4? colorMask = null, string toolTip = null,
@@ -236,7 +241,13 @@ namespace Sandbox.Graphics.GUI
 
         public virtual void SetToolTip(MyTooltip toolTip) => m_toolTip = toolTip;
 
-        public virtual void ApplyStyle(MyStringId style) => SkinStyle = style.String;
+        protected MyGuiControls Elements => m_elements ??= new MyGuiControls(this);
+
+        public virtual void ApplyStyle(MyStringId style)
+        {
+            m_styleName = style;
+            SkinStyle = style.String;
+        }
 
         public virtual void ApplyStyle(string style) => SkinStyle = style;
 

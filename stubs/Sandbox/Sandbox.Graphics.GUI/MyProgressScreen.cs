@@ -51,14 +51,6 @@ namespace Sandbox.Graphics.GUI
         }
     }
 
-    public enum MyCompassWaypointStyle
-    {
-        Hide,
-        IconOnly,
-        Above,
-        Below,
-    }
-
     public struct MyAtlasTextureCoordinate
     {
         public Vector2 Offset;

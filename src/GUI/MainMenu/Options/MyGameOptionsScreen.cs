@@ -6,7 +6,6 @@ using Sandbox.Game.GUI;
 using Sandbox.Game.Localization;
 using Sandbox.Graphics.GUI;
 using VRage;
-using VRage.Game.ModAPI;
 using VRage.Utils;
 using VRageMath;
 using System.Text;

@@ -6,7 +6,6 @@ using Sandbox;
 using Sandbox.Graphics.GUI;
 using Sandbox.Game.GUI;
 using Sandbox.Game.GUI.Controls;
-using Sandbox.Game.Screens.Helpers;
 using VRage.Input;
 using VRage.FileSystem;
 
@@ -15,7 +14,6 @@ using VRage.Scene;
 
 using Sandbox.Game;
 using Sandbox.Game.World;
-using VRageRender.Animations;
 using VRage.ModAPI;
 using Sandbox.Gui.Layouts;
 
