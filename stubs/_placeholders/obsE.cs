@@ -5,9 +5,6 @@ using VRage.ObjectBuilders;
 
 namespace VRage.Game
 {
-  public class MyObjectBuilder_SessionComponent : MyObjectBuilder_Base { }
-  public class MyObjectBuilder_SessionSettings : MyObjectBuilder_Base { }
-  public class MyObjectBuilder_WorldGeneratorOperation : MyObjectBuilder_Base { }
   public class MyObjectBuilder_CubeBlock : MyObjectBuilder_Base
   {
     public struct MySubBlockId { public string SubGridName; public long SubGridId; }
@@ -50,7 +47,6 @@ namespace VRage.Scene
 
 namespace VRage.Session
 {
-  public struct SessionComponentId { }
 }
 
 namespace VRage.Game.Components
@@ -65,5 +61,4 @@ namespace VRage.Serialization
 
 namespace Sandbox.Game.Players
 {
-  public class MyIdentity { public long Id; }
 }
