@@ -18,7 +18,7 @@ namespace Sandbox
     public partial class MySandboxGame
     {
         public const string DirectX11RendererKey = "DirectX 11";
-        public const string ConfigFileName = "MedievalEngineers.cfg";
+        public const string ConfigFileName = "Medieval.cfg";
 
         public static readonly TimeSpan FrameTime = TimeSpan.FromTicks(TimeSpan.TicksPerSecond / 60);
 
