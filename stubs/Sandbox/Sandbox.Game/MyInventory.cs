@@ -1,0 +1,259 @@
+// Stand-in for the engine's Sandbox.Game: MyInventory, an inventory of item stacks keyed by definition id, bounded by a stack count and a constraint.
+using System;
+using System.Collections.Generic;
+using Sandbox.Game.Entities.Inventory;
+using Sandbox.Game.Entities.Inventory.Constraints;
+using VRage;
+using VRage.Collections;
+using VRage.Game;
+using VRage.Game.Entity;
+using VRage.Game.ObjectBuilders.ComponentSystem;
+using VRage.ObjectBuilders.Components;
+using VRage.ObjectBuilders.Inventory;
+using VRageMath;
+
+namespace Sandbox.Game
+{
+    public class MyInventory : MyInventoryBase
+    {
+        private readonly List<MyInventoryItem> m_items = new List<MyInventoryItem>();
+        private int m_maxItemCount = int.MaxValue;
+
+        public uint NextItemId { get; set; } = 1;
+        public bool ShownInGUI { get; set; } = true;
+        public bool IsConstrained { get; private set; }
+        public MyInventoryConstraint Constraint { get; set; }
+        public MyInventoryDefinition Definition { get; private set; }
+
+        public override bool IsSerialized => true;
+        public override ListReader<MyInventoryItem> Items => m_items;
+        public override int MaxItemCount => m_maxItemCount;
+        public override int ItemCount => m_items.Count;
+        public override MyFixedPoint CurrentMass => 0;
+        public bool IsFull => m_items.Count >= m_maxItemCount;
+
+        public override void Init(MyEntityComponentDefinition definition)
+        {
+            base.Init(definition);
+            Definition = definition as MyInventoryDefinition;
+            if (Definition == null)
+                return;
+            SubtypeId = Definition.Id.SubtypeId;
+            m_maxItemCount = Definition.MaxItemCount;
+            ShownInGUI = Definition.ShownInGUI;
+            Constraint = Definition.Constraint?.Clone();
+        }
+
+        public void SetMaxItemCount(int count) => m_maxItemCount = count;
+
+        public void SetInventoryConstrained(bool constrained) => IsConstrained = constrained;
+
+        public bool CheckConstraint(MyDefinitionId id) => Constraint == null || Constraint.Check(id);
+
+        private int StackSize(MyDefinitionId id) => Math.Max(1, MyInventoryItem.GetDefinition(id)?.MaxStackAmount ?? 1);
+
+        public override int ComputeAmountThatFits(MyDefinitionId id)
+        {
+            if (!CheckConstraint(id))
+                return 0;
+            var stack = StackSize(id);
+            long fits = (long)Math.Max(0, m_maxItemCount - m_items.Count) * stack;
+            foreach (var item in m_items)
+                if (item.DefinitionId == id)
+                    fits += Math.Max(0, stack - item.Amount);
+            return (int)Math.Min(int.MaxValue, fits);
+        }
+
+        public override int GetItemAmount(MyDefinitionId contentId)
+        {
+            var amount = 0;
+            foreach (var item in m_items)
+                if (item.DefinitionId == contentId)
+                    amount += item.Amount;
+            return amount;
+        }
+
+        public override int GetItemStackAmount(MyDefinitionId contentId)
+        {
+            var stacks = 0;
+            foreach (var item in m_items)
+                if (item.DefinitionId == contentId)
+                    stacks++;
+            return stacks;
+        }
+
+        public override bool CanAddItems(MyDefinitionId item, int amount) => amount >= 0 && ComputeAmountThatFits(item) >= amount;
+
+        public override bool CanRemoveItems(MyDefinitionId item, int amount) => GetItemAmount(item) >= amount;
+
+        public override MyInventoryItem FindItem(uint itemId)
+        {
+            foreach (var item in m_items)
+                if (item.ItemId == itemId)
+                    return item;
+            return null;
+        }
+
+        public override MyInventoryItem FindItem(MyDefinitionId id)
+        {
+            foreach (var item in m_items)
+                if (item.DefinitionId == id)
+                    return item;
+            return null;
+        }
+
+        public MyInventoryItem GetItemAt(int index) => index >= 0 && index < m_items.Count ? m_items[index] : null;
+
+        public override bool Add(MyInventoryItem item, NewItemParams parameters = NewItemParams.Default)
+        {
+            if (item == null || item.Amount <= 0 || !CanAddItems(item.DefinitionId, item.Amount))
+                return false;
+            var amount = item.Amount;
+            var stack = StackSize(item.DefinitionId);
+            var left = amount;
+            if ((parameters & NewItemParams.TryMerge) != 0)
+                foreach (var existing in m_items)
+                {
+                    if (left == 0)
+                        break;
+                    if (!existing.CanStack(item) || existing.Amount >= stack)
+                        continue;
+                    var moved = Math.Min(stack - existing.Amount, left);
+                    existing.Amount += moved;
+                    left -= moved;
+                }
+            var first = true;
+            while (left > 0)
+            {
+                var part = Math.Min(stack, left);
+                var added = first && part == item.Amount ? item : item.Clone(part);
+                added.Amount = part;
+                if (!first || (parameters & NewItemParams.TransferItemIds) == 0 || added.ItemId == 0 || FindItem(added.ItemId) != null)
+                    added.ItemId = NextItemId++;
+                else
+                    NextItemId = Math.Max(NextItemId, added.ItemId + 1);
+                m_items.Add(added);
+                left -= part;
+                first = false;
+            }
+            RaiseItemAdded(item, amount);
+            OnContentsChanged();
+            return true;
+        }
+
+        public override bool AddItems(MyDefinitionId id, int amount, NewItemParams parameters = NewItemParams.Default)
+            => amount > 0 && Add(MyInventoryItem.Create(id, amount), parameters);
+
+        public override bool Remove(MyInventoryItem item, int? amount = null)
+        {
+            var index = m_items.IndexOf(item);
+            if (index < 0)
+            {
+                var held = item == null ? null : FindItem(item.ItemId);
+                if (held == null || held.DefinitionId != item.DefinitionId)
+                    return false;
+                index = m_items.IndexOf(held);
+                item = held;
+            }
+            var removed = Math.Min(amount ?? item.Amount, item.Amount);
+            if (removed <= 0)
+                return false;
+            if (removed == item.Amount)
+                m_items.RemoveAt(index);
+            else
+                item.Amount -= removed;
+            RaiseItemRemoved(item, removed);
+            OnContentsChanged();
+            return true;
+        }
+
+        public override bool RemoveItems(MyDefinitionId id, int amount)
+        {
+            if (amount < 0 || GetItemAmount(id) < amount)
+                return false;
+            var left = amount;
+            for (var i = m_items.Count - 1; i >= 0 && left > 0; i--)
+            {
+                var item = m_items[i];
+                if (item.DefinitionId != id)
+                    continue;
+                var removed = Math.Min(item.Amount, left);
+                if (removed == item.Amount)
+                    m_items.RemoveAt(i);
+                else
+                    item.Amount -= removed;
+                left -= removed;
+                RaiseItemRemoved(item, removed);
+            }
+            OnContentsChanged();
+            return true;
+        }
+
+        public bool RemoveItemsAt(int index, int amount) => GetItemAt(index) is MyInventoryItem item && Remove(item, amount);
+
+        public bool DropItemById(uint itemId, int amount) => FindItem(itemId) is MyInventoryItem item && Remove(item, amount);
+
+        public override bool TransferItemsFrom(MyInventoryBase sourceInventory, MyInventoryItem item, int amount)
+        {
+            if (sourceInventory == null || item == null || amount <= 0 || amount > item.Amount || !sourceInventory.Contains(item))
+                return false;
+            if (!CanAddItems(item.DefinitionId, amount))
+                return false;
+            var moved = item.Clone(amount);
+            if (!sourceInventory.Remove(item, amount))
+                return false;
+            return Add(moved, NewItemParams.TryMerge | NewItemParams.TransferItemIds);
+        }
+
+        public static bool Transfer(MyInventoryBase source, MyInventoryBase destination, MyInventoryItem item, int destinationIndex = -1, int amount = -1)
+            => destination != null && destination.TransferItemsFrom(source, item, amount < 0 ? item.Amount : amount);
+
+        public static bool Transfer(MyInventoryBase source, MyInventoryBase destination, uint itemId, int destinationIndex = -1, int amount = -1)
+            => source?.FindItem(itemId) is MyInventoryItem item && Transfer(source, destination, item, destinationIndex, amount);
+
+        public bool AddOrSpawnItem(MyDefinitionId id, int amount) => AddItems(id, Math.Min(amount, ComputeAmountThatFits(id)));
+
+        public MyEntity TestEntityForPickup(MyEntity entity, Vector3D hitPosition, out MyDefinitionId itemDefinition, bool blockManipulatedEntity = true, bool checkTreasures = false, bool checkAmount = true)
+        {
+            itemDefinition = default;
+            return null;
+        }
+
+        public void Clear(bool sync = true)
+        {
+            if (m_items.Count == 0)
+                return;
+            m_items.Clear();
+            OnContentsChanged();
+        }
+
+        public override void CountItems(Dictionary<MyDefinitionId, int> itemCounts)
+        {
+            foreach (var item in m_items)
+            {
+                itemCounts.TryGetValue(item.DefinitionId, out var count);
+                itemCounts[item.DefinitionId] = count + item.Amount;
+            }
+        }
+
+        public override MyObjectBuilder_EntityComponent Serialize(bool copy = false)
+        {
+            var builder = new MyObjectBuilder_Inventory { SubtypeId = SubtypeId, NextItemId = NextItemId, MaxItemCount = m_maxItemCount };
+            foreach (var item in m_items)
+                builder.Items.Add(item.Serialize());
+            return builder;
+        }
+
+        public override void Deserialize(MyObjectBuilder_EntityComponent builder)
+        {
+            if (!(builder is MyObjectBuilder_Inventory ob))
+                return;
+            m_items.Clear();
+            if (ob.MaxItemCount.HasValue)
+                m_maxItemCount = ob.MaxItemCount.Value;
+            foreach (var itemBuilder in ob.Items)
+                m_items.Add(MyInventoryItem.Create(itemBuilder));
+            NextItemId = ob.NextItemId;
+        }
+    }
+}

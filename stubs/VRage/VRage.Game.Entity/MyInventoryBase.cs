@@ -1,0 +1,147 @@
+// Stand-in for the engine's VRage.Game.Entity: MyInventoryBase, the inventory component: stacks of items counted, found (also by tag), added, removed and transferred, with a contents-changed event.
+using System;
+using System.Collections.Generic;
+using VRage.Collections;
+using VRage.Definitions.Inventory;
+using VRage.Game.Components;
+using VRage.ObjectBuilders.Definitions.Inventory;
+using VRage.Utils;
+
+namespace VRage.Game.Entity
+{
+    public abstract class MyInventoryBase : MyMultiComponent
+    {
+        [Flags]
+        public enum NewItemParams
+        {
+            None = 0,
+            TryMerge = 1,
+            TransferItemIds = 2,
+            Default = TryMerge,
+        }
+
+        public event Action<MyInventoryBase> ContentsChanged;
+        public event Action<MyInventoryBase, MyInventoryItem, int> ItemAdded;
+        public event Action<MyInventoryBase, MyInventoryItem, int> ItemRemoved;
+
+        public MyStringHash InventoryId => SubtypeId;
+
+        public abstract ListReader<MyInventoryItem> Items { get; }
+        public abstract int MaxItemCount { get; }
+        public abstract MyFixedPoint CurrentMass { get; }
+        public abstract int ItemCount { get; }
+
+        public abstract int ComputeAmountThatFits(MyDefinitionId id);
+        public abstract int GetItemAmount(MyDefinitionId contentId);
+        public abstract int GetItemStackAmount(MyDefinitionId contentId);
+        public abstract bool CanAddItems(MyDefinitionId item, int amount);
+        public abstract bool CanRemoveItems(MyDefinitionId item, int amount);
+        public abstract MyInventoryItem FindItem(uint itemId);
+        public abstract MyInventoryItem FindItem(MyDefinitionId id);
+        public abstract bool Add(MyInventoryItem item, NewItemParams parameters = NewItemParams.Default);
+        public abstract bool Remove(MyInventoryItem item, int? amount = null);
+        public abstract bool AddItems(MyDefinitionId id, int amount, NewItemParams parameters = NewItemParams.Default);
+        public abstract bool RemoveItems(MyDefinitionId id, int amount);
+        public abstract bool TransferItemsFrom(MyInventoryBase sourceInventory, MyInventoryItem item, int amount);
+        public abstract void CountItems(Dictionary<MyDefinitionId, int> itemCounts);
+
+        public virtual void OnContentsChanged() => RaiseContentsChanged();
+
+        public void RaiseContentsChanged() => ContentsChanged?.Invoke(this);
+
+        protected void RaiseItemAdded(MyInventoryItem item, int amount) => ItemAdded?.Invoke(this, item, amount);
+
+        protected void RaiseItemRemoved(MyInventoryItem item, int amount) => ItemRemoved?.Invoke(this, item, amount);
+
+        public bool IsEmpty => ItemCount == 0;
+
+        public bool Contains(MyInventoryItem item) => item != null && Items.Contains(item);
+
+        public virtual void ClearItems()
+        {
+            foreach (var item in new List<MyInventoryItem>(Items))
+                Remove(item);
+        }
+
+        public static bool IsTag(MyDefinitionId id) => id.TypeId == typeof(MyObjectBuilder_ItemTagDefinition);
+
+        public static bool Matches(MyDefinitionId itemOrTag, MyDefinitionId itemId)
+        {
+            if (itemId == itemOrTag)
+                return true;
+            if (!IsTag(itemOrTag))
+                return false;
+            var definition = MyDefinitionManager.Get<MyInventoryItemDefinition>(itemId);
+            return definition != null && definition.Tags.Contains(itemOrTag.SubtypeId);
+        }
+
+        public int GetItemAmountFuzzy(MyDefinitionId id)
+        {
+            if (!IsTag(id))
+                return GetItemAmount(id);
+            var amount = 0;
+            foreach (var item in Items)
+                if (Matches(id, item.DefinitionId))
+                    amount += item.Amount;
+            return amount;
+        }
+
+        public MyInventoryItem FindItemFuzzy(MyDefinitionId id)
+        {
+            if (!IsTag(id))
+                return FindItem(id);
+            foreach (var item in Items)
+                if (Matches(id, item.DefinitionId))
+                    return item;
+            return null;
+        }
+
+        public bool RemoveItemsFuzzy(MyDefinitionId id, int amount)
+        {
+            if (!IsTag(id))
+                return RemoveItems(id, amount);
+            if (GetItemAmountFuzzy(id) < amount)
+                return false;
+            while (amount > 0)
+            {
+                var item = FindItemFuzzy(id);
+                var removed = Math.Min(item.Amount, amount);
+                if (!RemoveItems(item.DefinitionId, removed))
+                    return false;
+                amount -= removed;
+            }
+            return true;
+        }
+
+        public bool AddItemsFuzzy(MyDefinitionId id, int amount, NewItemParams parameters = NewItemParams.Default)
+        {
+            if (!IsTag(id))
+                return AddItems(id, amount, parameters);
+            var tag = MyDefinitionManager.Get<MyItemTagDefinition>(id);
+            if (tag == null)
+                return false;
+            foreach (var item in tag.Items)
+                return AddItems(item.Id, amount, parameters);
+            return false;
+        }
+
+        public bool TransferItemsFuzzy(MyInventoryBase source, MyDefinitionId id, int amount)
+        {
+            if (source == null || source.GetItemAmountFuzzy(id) < amount)
+                return false;
+            while (amount > 0)
+            {
+                var item = source.FindItemFuzzy(id);
+                var moved = Math.Min(item.Amount, amount);
+                if (!TransferItemsFrom(source, item, moved))
+                    return false;
+                amount -= moved;
+            }
+            return true;
+        }
+
+        public virtual void GenerateContent(MyLootTableDefinition lootTable, Random random = null)
+        {
+        }
+    }
+}
