@@ -16,6 +16,9 @@ namespace Sandbox.Game.Entities.Inventory
     {
         public int MaxItemCount = int.MaxValue;
         public bool ShownInGUI = true;
+        public bool SupportsAreaInventory = true;
+        public string OpenEvent;
+        public string CloseEvent;
         public SerializableDefinitionId? Constraint;
     }
 
@@ -24,6 +27,9 @@ namespace Sandbox.Game.Entities.Inventory
     {
         public int MaxItemCount;
         public bool ShownInGUI;
+        public bool SupportsAreaInventory;
+        public string OpenEvent;
+        public string CloseEvent;
         public MyDefinitionId? ConstraintId;
 
         public MyInventoryConstraint Constraint => ConstraintId.HasValue ? MyDefinitionManager.Get<MyInventoryConstraint>(ConstraintId.Value) : null;
@@ -34,6 +40,9 @@ namespace Sandbox.Game.Entities.Inventory
             var ob = (MyObjectBuilder_InventoryDefinition)builder;
             MaxItemCount = ob.MaxItemCount;
             ShownInGUI = ob.ShownInGUI;
+            SupportsAreaInventory = ob.SupportsAreaInventory;
+            OpenEvent = ob.OpenEvent;
+            CloseEvent = ob.CloseEvent;
             ConstraintId = ob.Constraint.HasValue ? (MyDefinitionId?)ob.Constraint.Value : null;
         }
     }

@@ -13,6 +13,7 @@ namespace VRage.Game.Components
         public MyEntity Entity { get; set; }
         public MyEntityComponentContainer Container { get; set; }
         public virtual bool IsSerialized => false;
+        public event Action<MyEntityComponent> BeforeRemovedFromContainer;
         public virtual void Init(MyEntityComponentDefinition definition) { }
         public virtual void OnAddedToContainer() { }
         public virtual void OnBeforeRemovedFromContainer() { }

@@ -30,6 +30,14 @@ namespace Sandbox.Game
         public override int MaxItemCount => m_maxItemCount;
         public override int ItemCount => m_items.Count;
         public override MyFixedPoint CurrentMass => 0;
+        public bool SupportsAreaInventory => Definition?.SupportsAreaInventory ?? true;
+        public event Action<MyInventory> InventoryOpened;
+        public event Action<MyInventory> InventoryClosed;
+
+        public void RaiseOpenInventory() => InventoryOpened?.Invoke(this);
+
+        public void RaiseCloseInventory() => InventoryClosed?.Invoke(this);
+
         public bool IsFull => m_items.Count >= m_maxItemCount;
 
         public override void Init(MyEntityComponentDefinition definition)
@@ -38,7 +46,6 @@ namespace Sandbox.Game
             Definition = definition as MyInventoryDefinition;
             if (Definition == null)
                 return;
-            SubtypeId = Definition.Id.SubtypeId;
             m_maxItemCount = Definition.MaxItemCount;
             ShownInGUI = Definition.ShownInGUI;
             Constraint = Definition.Constraint?.Clone();
@@ -210,8 +217,6 @@ namespace Sandbox.Game
 
         public static bool Transfer(MyInventoryBase source, MyInventoryBase destination, uint itemId, int destinationIndex = -1, int amount = -1)
             => source?.FindItem(itemId) is MyInventoryItem item && Transfer(source, destination, item, destinationIndex, amount);
-
-        public bool AddOrSpawnItem(MyDefinitionId id, int amount) => AddItems(id, Math.Min(amount, ComputeAmountThatFits(id)));
 
         public MyEntity TestEntityForPickup(MyEntity entity, Vector3D hitPosition, out MyDefinitionId itemDefinition, bool blockManipulatedEntity = true, bool checkTreasures = false, bool checkAmount = true)
         {

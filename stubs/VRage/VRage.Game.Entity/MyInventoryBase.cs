@@ -20,11 +20,32 @@ namespace VRage.Game.Entity
             Default = TryMerge,
         }
 
+        public enum SyncState
+        {
+            None,
+            Replicated,
+        }
+
         public event Action<MyInventoryBase> ContentsChanged;
         public event Action<MyInventoryBase, MyInventoryItem, int> ItemAdded;
         public event Action<MyInventoryBase, MyInventoryItem, int> ItemRemoved;
 
         public MyStringHash InventoryId => SubtypeId;
+        public SyncState SynchronizationState { get; set; } = SyncState.Replicated;
+        public MyStringId DisplayName { get; set; } = MyStringId.NullOrEmpty;
+        public MyDefinitionId DefinitionId { get; protected set; }
+
+        public override void Init(MyEntityComponentDefinition definition)
+        {
+            base.Init(definition);
+            if (definition == null)
+                return;
+            DefinitionId = definition.Id;
+            if (SubtypeId == MyStringHash.NullOrEmpty)
+                SubtypeId = definition.Id.SubtypeId;
+            if (!string.IsNullOrEmpty(definition.DisplayNameText))
+                DisplayName = MyStringId.GetOrCompute(definition.DisplayNameText);
+        }
 
         public abstract ListReader<MyInventoryItem> Items { get; }
         public abstract int MaxItemCount { get; }
@@ -139,6 +160,10 @@ namespace VRage.Game.Entity
             }
             return true;
         }
+
+        public bool AddOrSpawnItem(MyDefinitionId id, int amount) => AddItems(id, Math.Min(amount, ComputeAmountThatFits(id)));
+
+        public bool SpawnItem(uint itemId, int amount) => FindItem(itemId) is MyInventoryItem item && Remove(item, amount);
 
         public virtual void GenerateContent(MyLootTableDefinition lootTable, Random random = null)
         {

@@ -6,6 +6,8 @@ using System.Reflection;
 using VRage.Definitions.Inventory;
 using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Inventory;
+using VRage.Utils;
+using VRageMath;
 
 namespace VRage.Game.Entity
 {
@@ -46,6 +48,14 @@ namespace VRage.Game.Entity
             => m_definition ??= MyDefinitionManager.Get<MyInventoryItemDefinition>(DefinitionId);
 
         public static MyInventoryItemDefinition GetDefinition(MyDefinitionId id) => MyDefinitionManager.Get<MyInventoryItemDefinition>(id);
+
+        public MyEntity SpawnEntity(MatrixD worldMatrix) => null;
+
+        public void SpawnInWorldOrLootBag(MyEntity owner, ref MyEntity spawned)
+        {
+        }
+
+        public bool HasTag(MyStringHash tag) => GetDefinition()?.Tags.Contains(tag) ?? false;
 
         public virtual bool CanStack(MyInventoryItem other) => other != null && other.GetType() == GetType() && other.DefinitionId == DefinitionId;
 

@@ -1,0 +1,27 @@
+// Stand-in for the engine's Sandbox.Game.Components: the use objects component, which makes a use object for each model dummy whose name a [MyUseObject] class claims.
+using System.Collections.Generic;
+using VRage.Game.Components;
+using VRage.Game.Entity.UseObject;
+using VRageRender.Import;
+
+namespace Sandbox.Game.Components
+{
+    public class MyUseObjectsComponent : MyUseObjectsComponentBase
+    {
+        private uint m_nextKey;
+
+        public IMyUseObject CreateUseObjects(IEnumerable<MyModelDummy> dummies)
+        {
+            IMyUseObject last = null;
+            foreach (var dummy in dummies)
+            {
+                var useObject = MyUseObjectFactory.CreateUseObject(dummy.Name, Entity, dummy, m_nextKey++);
+                if (useObject == null)
+                    continue;
+                AddUseObject(dummy.Name, useObject);
+                last = useObject;
+            }
+            return last;
+        }
+    }
+}
