@@ -1,7 +1,303 @@
-// Stand-in for the engine's VRage.Components.Entity.CubeGrid: the grid data component, named by block definitions.
+// Stand-in for the engine's VRage.Components.Entity.CubeGrid: the grid data component, which keeps a grid's blocks by id and by cell and finds their neighbours, and the other grid components (plain).
+using System;
+using System.Collections.Generic;
+using VRage.Collections;
+using VRage.Definitions.Components.Entity.CubeGrid;
+using VRage.Entity.Block;
+using VRage.Game;
+using VRage.Game.Components;
+using VRage.Game.Entity;
+using VRage.Game.ObjectBuilders.ComponentSystem;
+using VRage.ObjectBuilders.Block;
+using VRage.ObjectBuilders.Components.Entity.Grid;
+using VRageMath;
+
 namespace VRage.Components.Entity.CubeGrid
 {
-    public class MyGridDataComponent
+    public delegate void MyGridMergeHandler(MyGridDataComponent finalGridData, MyGridDataComponent otherGridData, List<MyBlock> thisBlocks, List<MyBlock> otherBlocks);
+
+    public class MyGridDataComponent : MyEntityComponent
     {
+        private static readonly Vector3I[] s_neighbourOffsets =
+        {
+            new Vector3I(1, 0, 0), new Vector3I(-1, 0, 0), new Vector3I(0, 1, 0),
+            new Vector3I(0, -1, 0), new Vector3I(0, 0, 1), new Vector3I(0, 0, -1),
+        };
+
+        private readonly Dictionary<BlockId, MyBlock> m_blocks = new Dictionary<BlockId, MyBlock>();
+        private readonly Dictionary<Vector3I, List<MyBlock>> m_cells = new Dictionary<Vector3I, List<MyBlock>>();
+
+        public static event Action<MyGridDataComponent, MyBlock> BlockBuilt;
+
+        public event Action<MyBlock, MyGridDataComponent> BlockAdded;
+        public event Action<MyBlock, MyGridDataComponent> BeforeBlockRemoved;
+        public event Action<MyBlock, MyGridDataComponent> BlockRemoved;
+        public event MyGridMergeHandler BeforeMerge;
+        public event MyGridMergeHandler AfterMerge;
+
+        public MyGridDataComponentDefinition Definition { get; private set; }
+        public float Size => Definition?.Size ?? 1f;
+        public MyDefinitionId GridFamilyId { get; set; }
+        public long CoordinateSystem { get; private set; }
+        public Vector3I Min { get; private set; } = Vector3I.MaxValue;
+        public Vector3I Max { get; private set; } = Vector3I.MinValue;
+        public int BlockCount => m_blocks.Count;
+        public Dictionary<BlockId, MyBlock>.ValueCollection Blocks => m_blocks.Values;
+
+        public BoundingBox LocalBoundingBox => m_blocks.Count == 0
+            ? new BoundingBox(Vector3.Zero, Vector3.Zero)
+            : new BoundingBox(((Vector3)Min - 0.5f) * Size, ((Vector3)Max + 0.5f) * Size);
+
+        public BoundingBoxD WorldBoundingBox => ((BoundingBoxD)LocalBoundingBox).TransformFast(WorldMatrix);
+
+        private MatrixD WorldMatrix => Entity?.PositionComp?.WorldMatrix ?? MatrixD.Identity;
+
+        public override void Init(MyEntityComponentDefinition definition)
+        {
+            base.Init(definition);
+            Definition = definition as MyGridDataComponentDefinition;
+        }
+
+        public void SetCoordSystem(long coordSystemId) => CoordinateSystem = coordSystemId;
+
+        public bool AddBlock(MyBlock block, bool raiseBuilt = false)
+        {
+            if (block == null || m_blocks.ContainsKey(block.Id))
+                return false;
+            if (!block.Id.IsValid())
+                block.Id = MyBlock.Create<MyBlock>(block.DefinitionId).Id;
+            m_blocks.Add(block.Id, block);
+            foreach (var cell in block.GetBlockGridCoords())
+            {
+                if (!m_cells.TryGetValue(cell, out var list))
+                    m_cells[cell] = list = new List<MyBlock>(1);
+                list.Add(block);
+                Min = Vector3I.Min(Min, cell);
+                Max = Vector3I.Max(Max, cell);
+            }
+            BlockAdded?.Invoke(block, this);
+            if (raiseBuilt)
+                BlockBuilt?.Invoke(this, block);
+            return true;
+        }
+
+        public bool RemoveBlock(MyBlock block)
+        {
+            if (block == null || !m_blocks.ContainsKey(block.Id))
+                return false;
+            BeforeBlockRemoved?.Invoke(block, this);
+            m_blocks.Remove(block.Id);
+            foreach (var cell in block.GetBlockGridCoords())
+                if (m_cells.TryGetValue(cell, out var list) && list.Remove(block) && list.Count == 0)
+                    m_cells.Remove(cell);
+            RecomputeBounds();
+            BlockRemoved?.Invoke(block, this);
+            return true;
+        }
+
+        public bool RemoveBlock(BlockId id) => RemoveBlock(GetBlock(id));
+
+        private void RecomputeBounds()
+        {
+            Min = Vector3I.MaxValue;
+            Max = Vector3I.MinValue;
+            foreach (var cell in m_cells.Keys)
+            {
+                Min = Vector3I.Min(Min, cell);
+                Max = Vector3I.Max(Max, cell);
+            }
+        }
+
+        public MyBlock GetBlock(BlockId id) => m_blocks.TryGetValue(id, out var block) ? block : null;
+
+        public bool TryGetBlock(BlockId id, out MyBlock block) => m_blocks.TryGetValue(id, out block);
+
+        public MyBlock GetAnyBlock(Vector3I position) => m_cells.TryGetValue(position, out var list) && list.Count > 0 ? list[0] : null;
+
+        public bool IsAnyBlockAt(Vector3I position) => m_cells.ContainsKey(position);
+
+        public MyBlock GetFirstBlock()
+        {
+            foreach (var block in m_blocks.Values)
+                return block;
+            return null;
+        }
+
+        public void GetBlocks(Vector3I position, List<MyBlock> result)
+        {
+            if (m_cells.TryGetValue(position, out var list))
+                result.AddRange(list);
+        }
+
+        public void GetBlocks(List<MyBlock> result) => result.AddRange(m_blocks.Values);
+
+        public void GetBlocksInRange(Vector3I min, Vector3I max, List<MyBlock> result)
+        {
+            foreach (var block in m_blocks.Values)
+            {
+                var p = block.Position;
+                if (p.X >= min.X && p.Y >= min.Y && p.Z >= min.Z && p.X <= max.X && p.Y <= max.Y && p.Z <= max.Z && !result.Contains(block))
+                    result.Add(block);
+            }
+        }
+
+        public void GetBlocksInRange(Vector3I min, Vector3I max, HashSet<MyBlock> result)
+        {
+            var list = new List<MyBlock>();
+            GetBlocksInRange(min, max, list);
+            result.UnionWith(list);
+        }
+
+        public void GetBlocksInBoundingBox(ref BoundingBoxD worldBox, List<MyBlock> result)
+        {
+            foreach (var block in m_blocks.Values)
+                if (worldBox.Contains(GetBlockWorldMatrix(block).Translation) != ContainmentType.Disjoint)
+                    result.Add(block);
+        }
+
+        public void GetBlocksInBoundingBox(ref OrientedBoundingBoxD worldBox, List<MyBlock> result)
+        {
+            foreach (var block in m_blocks.Values)
+            {
+                var point = GetBlockWorldMatrix(block).Translation;
+                if (worldBox.Contains(ref point) != ContainmentType.Disjoint)
+                    result.Add(block);
+            }
+        }
+
+        public void GetBlocksInSphere(BoundingSphereD worldSphere, List<MyBlock> result)
+        {
+            foreach (var block in m_blocks.Values)
+                if (worldSphere.Contains(GetBlockWorldMatrix(block).Translation) != ContainmentType.Disjoint)
+                    result.Add(block);
+        }
+
+        public void GetBlocksInSphere(BoundingSphereD worldSphere, HashSet<MyBlock> result)
+        {
+            var list = new List<MyBlock>();
+            GetBlocksInSphere(worldSphere, list);
+            result.UnionWith(list);
+        }
+
+        public void GetNeighbors(MyBlock block, List<MyBlock> result, bool checkNeighbouringEdges = false)
+        {
+            foreach (var cell in block.GetBlockGridCoords())
+                foreach (var offset in s_neighbourOffsets)
+                    if (m_cells.TryGetValue(cell + offset, out var list))
+                        foreach (var neighbour in list)
+                            if (neighbour != block && !result.Contains(neighbour))
+                                result.Add(neighbour);
+        }
+
+        public void GetNeighbors(MyBlock block, HashSet<MyBlock> result, bool checkNeighbouringEdges = false)
+        {
+            var list = new List<MyBlock>();
+            GetNeighbors(block, list, checkNeighbouringEdges);
+            result.UnionWith(list);
+        }
+
+        public MyBlock GetFirstBlockInLine(LineD localLine, ref double distance)
+        {
+            MyBlock best = null;
+            var direction = localLine.To - localLine.From;
+            var length = direction.Length();
+            if (length <= 0)
+                return null;
+            var step = Size * 0.25;
+            for (double t = 0; t <= length; t += step)
+            {
+                var point = localLine.From + direction * (t / length);
+                var cell = Vector3I.Round(point / Size);
+                if (m_cells.TryGetValue(cell, out var list) && list.Count > 0)
+                {
+                    distance = t;
+                    return list[0];
+                }
+            }
+            return best;
+        }
+
+        public Matrix GetGridPositionLocalMatrix(Vector3I position, MyBlockOrientation orientation)
+        {
+            orientation.GetMatrix(out var matrix);
+            matrix.Translation = (Vector3)position * Size;
+            return matrix;
+        }
+
+        public MyTransform GetGridPositionLocalTransform(Vector3I position, MyBlockOrientation orientation) => Transform(GetGridPositionLocalMatrix(position, orientation));
+
+        private static MyTransform Transform(Matrix matrix) => new MyTransform(ref matrix);
+
+        public MatrixD GetGridPositionWorldMatrix(Vector3I position, MyBlockOrientation orientation) => (MatrixD)GetGridPositionLocalMatrix(position, orientation) * WorldMatrix;
+
+        public Matrix GetBlockLocalMatrix(MyBlock block) => GetGridPositionLocalMatrix(block.Position, block.Orientation);
+
+        public MyTransform GetBlockLocalTransform(MyBlock block) => Transform(GetBlockLocalMatrix(block));
+
+        public MatrixD GetBlockWorldMatrix(MyBlock block, bool useModelCenter = false) => (MatrixD)GetBlockLocalMatrix(block) * WorldMatrix;
+
+        public BoundingBox GetGridLocalBounds(Vector3I min, Vector3I max) => new BoundingBox(((Vector3)min - 0.5f) * Size, ((Vector3)max + 0.5f) * Size);
+
+        public OrientedBoundingBoxD GetBlockWorldBounds(MyBlock block)
+        {
+            var box = new BoundingBoxD(new Vector3D(-Size * 0.5), new Vector3D(Size * 0.5));
+            return new OrientedBoundingBoxD(box, GetBlockWorldMatrix(block));
+        }
+
+        public void ChangeModel(MyBlock block, string model)
+        {
+        }
+
+        public void Merge(MyGridDataComponent other)
+        {
+            var thisBlocks = new List<MyBlock>(m_blocks.Values);
+            var otherBlocks = new List<MyBlock>(other.m_blocks.Values);
+            BeforeMerge?.Invoke(this, other, thisBlocks, otherBlocks);
+            foreach (var block in otherBlocks)
+            {
+                other.RemoveBlock(block);
+                AddBlock(block);
+            }
+            AfterMerge?.Invoke(this, other, thisBlocks, otherBlocks);
+        }
+
+        public override MyObjectBuilder_EntityComponent Serialize(bool copy = false)
+        {
+            var builder = new MyObjectBuilder_GridDataComponent { CoordinateSystem = CoordinateSystem };
+            foreach (var block in m_blocks.Values)
+                builder.Blocks.Add(block.Serialize());
+            return builder;
+        }
+
+        public override void Deserialize(MyObjectBuilder_EntityComponent builder)
+        {
+            if (!(builder is MyObjectBuilder_GridDataComponent ob))
+                return;
+            CoordinateSystem = ob.CoordinateSystem;
+            foreach (var blockBuilder in ob.Blocks)
+            {
+                var block = MyBlock.Factory.CreateInstance(blockBuilder.TypeId) ?? new MyBlock();
+                block.Deserialize(blockBuilder);
+                AddBlock(block);
+            }
+        }
+    }
+
+    public struct GridBlockTuple
+    {
+        public static readonly GridBlockTuple Null = default;
+
+        public readonly MyGridDataComponent GridData;
+        public readonly MyBlock Block;
+
+        public GridBlockTuple(MyGridDataComponent gridData, MyBlock block)
+        {
+            GridData = gridData;
+            Block = block;
+        }
+
+        public bool IsValid => GridData != null && Block != null;
+
+        public Vector3D BlockWorldPosition => GridData.GetBlockWorldMatrix(Block).Translation;
     }
 }

@@ -1,7 +1,121 @@
-// Stand-in for the engine's VRage.Entity.Block: a block of a grid, named by block definitions.
+// Stand-in for the engine's VRage.Entity.Block: blocks of a grid (id, definition, position, orientation), block ids, and block classes found by [MyBlockType].
+using System;
+using System.Collections.Generic;
+using Havok;
+using VRage.Definitions.Block;
+using VRage.Factory;
+using VRage.Game;
+using VRage.Game.Common;
+using VRage.Game.Models;
+using VRage.ObjectBuilders.Block;
+using VRage.Scene;
+using VRageMath;
+
 namespace VRage.Entity.Block
 {
+    public struct BlockId : IEquatable<BlockId>, IComparable<BlockId>
+    {
+        public static readonly BlockId Null = new BlockId(0);
+        public static readonly IEqualityComparer<BlockId> Comparer = EqualityComparer<BlockId>.Default;
+        public static readonly IEqualityComparer<BlockId> DefaultComparer = EqualityComparer<BlockId>.Default;
+
+        public readonly ulong Value;
+
+        public BlockId(ulong value) => Value = value;
+
+        public bool IsValid() => Value != 0;
+
+        public static explicit operator BlockId(ulong value) => new BlockId(value);
+        public static explicit operator BlockId(long value) => new BlockId((ulong)value);
+        public static explicit operator BlockId(uint value) => new BlockId(value);
+        public static explicit operator ulong(BlockId id) => id.Value;
+        public static bool operator ==(BlockId a, BlockId b) => a.Value == b.Value;
+        public static bool operator !=(BlockId a, BlockId b) => a.Value != b.Value;
+
+        public bool Equals(BlockId other) => Value == other.Value;
+        public override bool Equals(object obj) => obj is BlockId other && Equals(other);
+        public override int GetHashCode() => Value.GetHashCode();
+        public int CompareTo(BlockId other) => Value.CompareTo(other.Value);
+        public override string ToString() => Value.ToString();
+    }
+
+    public class MyBlockTypeAttribute : MyFactoryTagAttribute
+    {
+        public MyBlockTypeAttribute(Type objectBuilderType, bool mainBuilder = true) : base(objectBuilderType, mainBuilder)
+        {
+        }
+    }
+
+    [MyBlockType(typeof(MyObjectBuilder_Block))]
     public class MyBlock
     {
+        private static ulong s_nextId = 1;
+
+        public static readonly SceneObjectTypeId SceneType = new SceneObjectTypeId(2);
+
+        public static MyObjectFactory<MyBlockTypeAttribute, MyBlock> Factory => MyObjectFactory<MyBlockTypeAttribute, MyBlock>.Get();
+
+        public BlockId Id { get; set; }
+        public MyDefinitionId DefinitionId { get; set; }
+        public Vector3I Position { get; set; }
+        public MyBlockOrientation Orientation { get; set; } = MyBlockOrientation.Identity;
+        public MyModel Model { get; set; }
+
+        public MyBlockDefinition Definition => MyDefinitionManager.Get<MyBlockDefinition>(DefinitionId);
+
+        public static T Create<T>(MyDefinitionId definitionId, MyScene scene = null) where T : MyBlock, new()
+            => new T { Id = new BlockId(s_nextId++), DefinitionId = definitionId };
+
+        public static MyBlock Create(MyDefinitionId definitionId, MyScene scene = null) => Create<MyBlock>(definitionId, scene);
+
+        public virtual MyObjectBuilder_Block Serialize()
+        {
+            var builder = Factory.CreateObjectBuilder<MyObjectBuilder_Block>(this) ?? new MyObjectBuilder_Block();
+            builder.DefinitionId = DefinitionId;
+            builder.SubtypeName = DefinitionId.SubtypeName;
+            builder.Id = Id.Value;
+            builder.Position = Position;
+            builder.Orientation = Orientation;
+            return builder;
+        }
+
+        public virtual void Deserialize(MyObjectBuilder_Block builder)
+        {
+            Id = new BlockId(builder.Id);
+            if (builder.Id >= s_nextId)
+                s_nextId = builder.Id + 1;
+            DefinitionId = builder.DefinitionId;
+            Position = builder.Position;
+            Orientation = builder.Orientation;
+        }
+
+        public void GetRange(out Vector3I min, out Vector3I max)
+        {
+            min = Position;
+            max = Position;
+        }
+
+        public IEnumerable<Vector3I> GetBlockGridCoords()
+        {
+            yield return Position;
+        }
+
+        public Vector3I BlockToGridCoords(Vector3I blockLocal) => BlockLocalToGridCoords(Position, blockLocal, Orientation);
+
+        public static Vector3I BlockLocalToGridCoords(Vector3I blockPosition, Vector3I blockLocal, MyBlockOrientation orientation)
+        {
+            orientation.GetMatrix(out var matrix);
+            return blockPosition + Vector3I.Round(Vector3.TransformNormal((Vector3)blockLocal, matrix));
+        }
+
+        public static Vector3I GridCoordsToBlockLocal(Vector3I blockPosition, Vector3I gridCoords, MyBlockOrientation orientation)
+        {
+            orientation.GetMatrix(out var matrix);
+            return Vector3I.Round(Vector3.TransformNormal((Vector3)(gridCoords - blockPosition), Matrix.Transpose(matrix)));
+        }
+
+        public HkShape GetCollisionShapeSafe() => default;
+
+        public override string ToString() => $"{DefinitionId} #{Id}";
     }
 }

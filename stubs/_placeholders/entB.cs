@@ -55,3 +55,47 @@ namespace VRage.Game.Entity
         public T Get<T>() where T : VRage.Game.Components.MyEntityComponent => default;
     }
 }
+
+namespace VRage.ObjectBuilders.Components
+{
+    public class MyObjectBuilder_ComponentContainer
+    {
+        public System.Collections.Generic.List<VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent> Components = new System.Collections.Generic.List<VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent>();
+        public T GetComponent<T>() where T : VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent => default;
+    }
+}
+
+namespace VRage.Game.Models
+{
+    public class MyModel
+    {
+        public BoundingBox BoundingBox;
+    }
+}
+
+namespace Havok
+{
+    public struct HkShape
+    {
+    }
+}
+
+namespace VRage.Scene
+{
+    public struct SceneObjectTypeId
+    {
+        public readonly int Value;
+        public SceneObjectTypeId(int value) => Value = value;
+    }
+
+    public class MyScene
+    {
+    }
+}
+
+namespace VRage.ObjectBuilders
+{
+    public class MyObjectBuilder_EntityBase : MyObjectBuilder_Base
+    {
+    }
+}

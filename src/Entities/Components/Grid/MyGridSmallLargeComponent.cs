@@ -694,7 +694,7 @@ namespace Medieval.Entities.Components.Grid
 				Vector3I min = default(Vector3I);
 				Vector3I max = default(Vector3I);
 
-				block.GetRange(ref min, ref max);
+				block.GetRange(out min, out max);
 				MyGridWorldGeometry geometry = new MyGridWorldGeometry(m_gridData.Size, m_gridData.Min, m_gridData.Max, Entity.PositionComp);
 				OrientedBoundingBoxD box = geometry.CalculateBounds(min, max);
 

@@ -1,0 +1,27 @@
+// Stand-in for the engine's VRage.ObjectBuilders.Components.Entity.Grid: object builders of the grid data component (its blocks) and of the grid hierarchy component (entities attached to blocks).
+using System.Collections.Generic;
+using System.Xml.Serialization;
+using VRage.Game.ObjectBuilders.ComponentSystem;
+using VRage.ObjectBuilders.Block;
+
+namespace VRage.ObjectBuilders.Components.Entity.Grid
+{
+    public class MyObjectBuilder_GridDataComponent : MyObjectBuilder_EntityComponent
+    {
+        [XmlArrayItem("Block")]
+        public List<MyObjectBuilder_Block> Blocks = new List<MyObjectBuilder_Block>();
+
+        public long CoordinateSystem;
+    }
+
+    public class MyObjectBuilder_GridHierarchyComponent : MyObjectBuilder_EntityComponent
+    {
+        public struct BlockToEntity
+        {
+            public ulong BlockId;
+            public MyObjectBuilder_EntityBase Entity;
+        }
+
+        public List<BlockToEntity> BlockToEntityMap = new List<BlockToEntity>();
+    }
+}
