@@ -1,4 +1,5 @@
 // Stand-in for the engine's Sandbox.Definitions.Components.Entity.Stats.Effects: entity effect definitions and the effect operations and action costs read from builders.
+using System;
 using System.Collections.Generic;
 using VRage.Game;
 using VRage.Game.Definitions;
@@ -10,6 +11,9 @@ namespace Sandbox.Definitions.Components.Entity.Stats.Effects
     [MyDefinitionType(typeof(MyObjectBuilder_EntityEffectDefinition))]
     public class MyEntityEffectDefinition : MyDefinitionBase
     {
+        public MyStringHash Category;
+        public TimeSpan? Duration;
+        public System.Type EffectType;
     }
 
     [MyDefinitionType(typeof(MyObjectBuilder_EntityStatEffectDefinition))]

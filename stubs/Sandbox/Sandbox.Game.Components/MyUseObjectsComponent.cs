@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Components: the use objects component, which makes a use object for each model dummy whose name a [MyUseObject] class claims.
+// Stand-in for the engine's Sandbox.Game.Components: MyUseObjectsComponent, which makes a use object for each model dummy whose name a [MyUseObject] class claims.
 using System.Collections.Generic;
 using VRage.Game.Components;
 using VRage.Game.Entity.UseObject;

@@ -1,0 +1,20 @@
+// Stand-in for the engine's Sandbox.Game.EntityComponents: the grid ownership component base and the entity controller components (plain).
+using System;
+using VRage.Game;
+using VRage.Game.Components;
+using VRage.Game.Entity;
+
+namespace Sandbox.Game.EntityComponents
+{
+    public abstract class MyGridOwnershipComponentBase : MyEntityComponent
+    {
+    }
+
+    public abstract class MyEntityControllerComponentBase : MyEntityComponent
+    {
+    }
+
+    public class MyEntityControllerComponent : MyEntityControllerComponentBase
+    {
+    }
+}

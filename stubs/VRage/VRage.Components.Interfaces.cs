@@ -1,0 +1,30 @@
+// Stand-in for the engine's VRage.Components.Interfaces: damage information and the damage receiver interface.
+using VRage.Game;
+using VRage.Game.Entity;
+using VRageMath;
+
+namespace VRage.Components.Interfaces
+{
+    public delegate void DamageTakenDelegate(MyDamageInformation damageInformation);
+
+    public struct MyDamageInformation
+    {
+        public float Amount;
+        public MyDamageType Type;
+        public MyEntity Attacker;
+        public object HitInfo;
+
+        public MyDamageInformation(float amount, MyDamageType type, MyEntity attacker = null, object hitInfo = null)
+        {
+            Amount = amount;
+            Type = type;
+            Attacker = attacker;
+            HitInfo = hitInfo;
+        }
+    }
+
+    public interface IMyDamageReceiver
+    {
+        bool DoDamage(MyDamageInformation damageInformation);
+    }
+}
