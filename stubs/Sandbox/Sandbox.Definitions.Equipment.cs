@@ -14,5 +14,8 @@ namespace Sandbox.Definitions.Equipment
     [MyDefinitionType(typeof(MyObjectBuilder_ToolBehaviorDefinition))]
     public class MyToolBehaviorDefinition : MyHandItemBehaviorDefinition
     {
+        public class ActionData
+        {
+        }
     }
 }

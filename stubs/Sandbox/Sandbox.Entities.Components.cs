@@ -1,15 +1,49 @@
-// Stand-in for the engine's Sandbox.Entities.Components: the equipment component, which keeps the items an entity holds in its hands.
+// Stand-in for the engine's Sandbox.Entities.Components: the equipment component, which keeps the items an entity has equipped and raises events when they change.
 using System;
 using System.Collections.Generic;
+using Sandbox.Game;
 using Sandbox.Game.Inventory;
-using VRage.Game;
 using VRage.Game.Components;
 using VRage.Game.Entity;
-using VRage.Utils;
 
 namespace Sandbox.Entities.Components
 {
     public class MyEntityEquipmentComponent : MyEntityComponent
     {
+        private readonly List<MyEquipmentItem> m_equipped = new List<MyEquipmentItem>();
+        private readonly Dictionary<MyHandItem, MyEntity> m_itemEntities = new Dictionary<MyHandItem, MyEntity>();
+
+        public event Action<MyEquipmentItem> ItemEquipped;
+        public event Action<MyEquipmentItem> ItemUnequipped;
+
+        public bool AllowEquipmentChange { get; set; } = true;
+        public IReadOnlyList<MyEquipmentItem> EquippedItems => m_equipped;
+        public MyInventory Inventory => Entity?.GetInventory() as MyInventory;
+
+        public bool EquipItem(MyEquipmentItem item)
+        {
+            if (item == null || !AllowEquipmentChange || m_equipped.Contains(item))
+                return false;
+            m_equipped.Add(item);
+            ItemEquipped?.Invoke(item);
+            return true;
+        }
+
+        public bool UnequipItem(MyEquipmentItem item, bool force = false)
+        {
+            if (item == null || (!AllowEquipmentChange && !force) || !m_equipped.Remove(item))
+                return false;
+            m_itemEntities.Remove(item);
+            ItemUnequipped?.Invoke(item);
+            return true;
+        }
+
+        public bool IsEquipped(MyEquipmentItem item) => m_equipped.Contains(item);
+
+        public bool IsEquipped(MyEntity itemEntity) => itemEntity != null && m_itemEntities.ContainsValue(itemEntity);
+
+        public void SetEquippedItemEntity(MyHandItem item, MyEntity entity) => m_itemEntities[item] = entity;
+
+        public MyEntity GetEquippedItemEntity(MyHandItem item) => item != null && m_itemEntities.TryGetValue(item, out var entity) ? entity : null;
     }
 }

@@ -1,12 +1,19 @@
-// Stand-in for the engine's Sandbox.Game.EntityComponents.Character: hand items' behaviors found by [MyHandItemBehavior], the hand items component and the character movement, damage and sound components (plain).
+// Stand-in for the engine's Sandbox.Game.EntityComponents.Character: hand item behaviors (made by [MyHandItemBehavior] from their definition), the hand items component that holds them, and the character movement, damage, sound and animation controller components (plain).
 using System;
 using System.Collections.Generic;
 using Sandbox.Definitions.Equipment;
+using Sandbox.Entities.Components;
+using Sandbox.Game.Entities.Character;
+using Sandbox.Game.Entities.Entity.Stats;
 using Sandbox.Game.Inventory;
+using VRage.Factory;
 using VRage.Game;
+using VRage.Game.Common;
 using VRage.Game.Components;
 using VRage.Game.Entity;
+using VRage.Scene;
 using VRage.Utils;
+using VRageMath;
 
 namespace Sandbox.Game.EntityComponents.Character
 {
@@ -24,27 +31,196 @@ namespace Sandbox.Game.EntityComponents.Character
         TARGET = Secondary,
     }
 
-    public abstract class MyHandItemBehaviorBase
+    public enum StartActionResponse
     {
+        None,
+        Started,
+        UseStarted,
+        Blocked,
+        Wait,
+        DelayAction,
+        Required,
     }
 
-    public abstract class MyToolBehaviorBase : MyHandItemBehaviorBase
-    {
-    }
-
-    public class MyHandItemBehaviorAttribute : VRage.Game.Common.MyFactoryTagAttribute
+    public class MyHandItemBehaviorAttribute : MyFactoryTagAttribute
     {
         public MyHandItemBehaviorAttribute(Type objectBuilderType, bool mainBuilder = true) : base(objectBuilderType, mainBuilder)
         {
         }
     }
 
+    public abstract class MyHandItemBehaviorBase
+    {
+        public MyEntity Holder { get; private set; }
+        public MyHandItem Item { get; private set; }
+        public MyHandItemBehaviorDefinition Definition { get; private set; }
+        public MyHandItemActionEnum ActiveAction { get; protected set; }
+        public bool StillHandlingInput { get; protected set; }
+        public virtual bool IsActive { get; private set; }
+        public virtual float TargetingDistance => 0f;
+
+        protected MyEntityEquipmentComponent Equipment => Holder?.Components?.Get<MyEntityEquipmentComponent>();
+        protected MyCharacterHandItemsComponent HandItemsComponent => Holder?.Components?.Get<MyCharacterHandItemsComponent>();
+        protected MyEntityStatComponent m_statComponent => Holder?.Components?.Get<MyEntityStatComponent>();
+        protected MyCharacterAnimationControllerComponent m_animationController => Holder?.Components?.Get<MyCharacterAnimationControllerComponent>();
+        protected MyScene Scene => null;
+
+        public virtual void Init(MyEntity holder, MyHandItem item, MyHandItemBehaviorDefinition definition)
+        {
+            Holder = holder;
+            Item = item;
+            Definition = definition;
+        }
+
+        public virtual void Activate() => IsActive = true;
+
+        public virtual void Deactivate() => IsActive = false;
+
+        public virtual bool SetSecondary(MyHandItem secondaryItem, MyHandItemBehaviorDefinition secondaryDefinition) => false;
+
+        public virtual bool SetTarget() => false;
+
+        public virtual StartActionResponse StartAction(MyHandItemActionEnum action)
+        {
+            ActiveAction = action;
+            return StartActionResponse.Started;
+        }
+
+        public virtual void EndAction(MyHandItemActionEnum action) => ActiveAction = MyHandItemActionEnum.None;
+
+        public virtual IEnumerable<string> GetHintTexts()
+        {
+            yield break;
+        }
+
+        public MyEntity GetItemEntity() => Equipment?.GetEquippedItemEntity(Item);
+
+        public void UpdateDurability(int change)
+        {
+            if (Item is MyDurableItem durable)
+                durable.Durability = Math.Max(0, durable.Durability + change);
+        }
+    }
+
+    public abstract class MyToolBehaviorBase : MyHandItemBehaviorBase
+    {
+        protected MyDetectedEntityProperties Target;
+
+        public new MyToolBehaviorDefinition Definition => base.Definition as MyToolBehaviorDefinition;
+
+        protected MyTargetingComponentBase TargetingComponent => Holder?.Components?.Get<MyTargetingComponentBase>();
+
+        protected virtual bool CanUseTool() => true;
+        protected abstract bool ValidateTarget();
+        protected abstract bool Start(MyHandItemActionEnum action);
+        protected abstract void Hit();
+
+        public override StartActionResponse StartAction(MyHandItemActionEnum action)
+        {
+            if (!CanUseTool() || !Start(action))
+                return StartActionResponse.None;
+            ActiveAction = action;
+            return StartActionResponse.Started;
+        }
+
+        protected virtual void OnTargetEntityChanged(MyDetectedEntityProperties myEntityProps) => Target = myEntityProps;
+
+        protected virtual void PlayHitSound(in Vector3 normal)
+        {
+        }
+
+        protected virtual MyToolBehaviorDefinition.ActionData GetEffect() => null;
+    }
+
     public class MyCharacterHandItemsComponent : MyEntityComponent
+    {
+        private readonly List<MyHandItemBehaviorBase> m_behaviors = new List<MyHandItemBehaviorBase>();
+
+        public MyEntityComponentDefinition Definition { get; private set; }
+        public MyHandItem MainHand { get; private set; }
+        public MyHandItem OffHand { get; private set; }
+
+        public override void Init(MyEntityComponentDefinition definition)
+        {
+            base.Init(definition);
+            Definition = definition;
+        }
+
+        public MyHandItemBehaviorBase Equip(MyHandItem item, MyHandItemBehaviorDefinition definition, bool mainHand = true)
+        {
+            if (mainHand)
+                MainHand = item;
+            else
+                OffHand = item;
+            if (definition == null)
+                return null;
+            var behavior = MyObjectFactory<MyHandItemBehaviorAttribute, MyHandItemBehaviorBase>.Get().CreateInstance(definition.Id.TypeId);
+            if (behavior == null)
+                return null;
+            behavior.Init(Entity, item, definition);
+            m_behaviors.Add(behavior);
+            behavior.Activate();
+            return behavior;
+        }
+
+        public void Unequip(MyHandItem item)
+        {
+            if (MainHand == item)
+                MainHand = null;
+            if (OffHand == item)
+                OffHand = null;
+            foreach (var behavior in m_behaviors.ToArray())
+                if (behavior.Item == item)
+                {
+                    behavior.Deactivate();
+                    m_behaviors.Remove(behavior);
+                }
+        }
+
+        public T GetBehavior<T>() where T : MyHandItemBehaviorBase
+        {
+            foreach (var behavior in m_behaviors)
+                if (behavior is T typed)
+                    return typed;
+            return null;
+        }
+
+        public IEnumerable<MyHandItemBehaviorBase> Behaviors => m_behaviors;
+
+        public void FireAction(MyHandItemActionEnum action, VRage.Input.Input.MyInputStateFlags state)
+        {
+            foreach (var behavior in m_behaviors)
+                behavior.StartAction(action);
+        }
+
+        public MyHandItemActionEnum GetQueuedAction(MyHandItemBehaviorBase behavior) => MyHandItemActionEnum.None;
+
+        public void CancelQueue(MyHandItemBehaviorBase behavior)
+        {
+        }
+
+        public void ProcessQueue()
+        {
+        }
+    }
+
+    public class MyCharacterAnimationControllerComponent : MyAnimationControllerComponent
     {
     }
 
     public class MyCharacterMovementComponent : MyEntityComponent
     {
+        [Flags]
+        public enum InteractionFlagsEnum
+        {
+            None = 0,
+        }
+
+        private MyCharacterMovementState m_state;
+
+        public MyCharacterMovementState GetMovementState() => m_state;
+
+        public void SetMovementState(MyCharacterMovementState state) => m_state = state;
     }
 
     public class MyCharacterDamageComponent : MyEntityComponent

@@ -1,7 +1,5 @@
-// Stand-in for the engine's Sandbox.Game.Inventory: hand items, durable items, equipment items, consumable and schematic items (item stacks with their own data).
-using System;
+// Stand-in for the engine's Sandbox.Game.Inventory: hand items, durable items (with a durability kept and saved), equipment items, consumable and schematic items.
 using Sandbox.Definitions.Inventory;
-using VRage.Game;
 using VRage.Game.Entity;
 using VRage.ObjectBuilders.Inventory;
 
@@ -15,10 +13,35 @@ namespace Sandbox.Game.Inventory
     [MyInventoryItemType(typeof(MyObjectBuilder_DurableItem))]
     public class MyDurableItem : MyHandItem
     {
+        public int Durability { get; set; }
+
+        public override void Init(VRage.Game.MyDefinitionId id, int amount)
+        {
+            base.Init(id, amount);
+            if (GetDefinition() is MyDurableItemDefinition definition)
+                Durability = definition.MaxDurability;
+        }
+
+        public override bool CanStack(MyInventoryItem other) => base.CanStack(other) && ((MyDurableItem)other).Durability == Durability;
+
+        public override MyObjectBuilder_InventoryItem Serialize()
+        {
+            var builder = base.Serialize();
+            if (builder is MyObjectBuilder_DurableItem durable)
+                durable.Durability = Durability;
+            return builder;
+        }
+
+        public override void Deserialize(MyObjectBuilder_InventoryItem builder)
+        {
+            base.Deserialize(builder);
+            if (builder is MyObjectBuilder_DurableItem durable)
+                Durability = durable.Durability;
+        }
     }
 
     [MyInventoryItemType(typeof(MyObjectBuilder_EquipmentItem))]
-    public class MyEquipmentItem : MyHandItem
+    public class MyEquipmentItem : MyDurableItem
     {
     }
 

@@ -26,12 +26,12 @@ namespace VRage.ObjectBuilders.Inventory
 
     [ProtoContract]
     [XmlInclude(typeof(MyObjectBuilder_DurableItem))]
-    [XmlInclude(typeof(MyObjectBuilder_EquipmentItem))]
     public class MyObjectBuilder_HandItem : MyObjectBuilder_UsableItem
     {
     }
 
     [ProtoContract]
+    [XmlInclude(typeof(MyObjectBuilder_EquipmentItem))]
     public class MyObjectBuilder_DurableItem : MyObjectBuilder_HandItem
     {
         [ProtoMember(1)]
@@ -39,7 +39,7 @@ namespace VRage.ObjectBuilders.Inventory
     }
 
     [ProtoContract]
-    public class MyObjectBuilder_EquipmentItem : MyObjectBuilder_HandItem
+    public class MyObjectBuilder_EquipmentItem : MyObjectBuilder_DurableItem
     {
     }
 

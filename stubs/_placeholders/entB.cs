@@ -99,3 +99,21 @@ namespace VRage.ObjectBuilders
     {
     }
 }
+
+namespace VRage.Input.Input
+{
+    [System.Flags]
+    public enum MyInputStateFlags
+    {
+        None = 0,
+        ButtonPressed = 1,
+        ButtonReleased = 2,
+    }
+}
+
+namespace VRage.Game.Components
+{
+    public class MyAnimationControllerComponent : MyEntityComponent
+    {
+    }
+}
