@@ -91,6 +91,8 @@ namespace Sandbox.Game.Entities.Entity.Stats
 
         public MyEntityStat GetHealth() => GetStat(MyStringHash.GetOrCompute("Health"));
 
+        public MyEntityStat GetStamina() => GetStat(MyStringHash.GetOrCompute("Stamina"));
+
         public MyEntityStat GetFood() => GetStat(MyStringHash.GetOrCompute("Food"));
 
         public bool IsDead()

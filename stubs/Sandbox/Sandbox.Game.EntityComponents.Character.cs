@@ -8,6 +8,7 @@ using Sandbox.Game.Entities.Entity.Stats;
 using Sandbox.Game.Inventory;
 using VRage.Factory;
 using VRage.Game;
+using VRage.GUI.Crosshair;
 using VRage.Game.Common;
 using VRage.Game.Components;
 using VRage.Game.Entity;
@@ -130,6 +131,11 @@ namespace Sandbox.Game.EntityComponents.Character
         }
 
         protected virtual MyToolBehaviorDefinition.ActionData GetEffect() => null;
+
+        public virtual IEnumerable<MyCrosshairIconInfo> GetIconsStates()
+        {
+            yield break;
+        }
     }
 
     public class MyCharacterHandItemsComponent : MyEntityComponent

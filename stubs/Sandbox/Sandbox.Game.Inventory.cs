@@ -8,13 +8,14 @@ namespace Sandbox.Game.Inventory
     [MyInventoryItemType(typeof(MyObjectBuilder_HandItem))]
     public class MyHandItem : MyInventoryItem
     {
+        public int Durability { get; set; }
+
+        public bool HandlesInput => GetDefinition() is MyHandItemDefinition;
     }
 
     [MyInventoryItemType(typeof(MyObjectBuilder_DurableItem))]
     public class MyDurableItem : MyHandItem
     {
-        public int Durability { get; set; }
-
         public override void Init(VRage.Game.MyDefinitionId id, int amount)
         {
             base.Init(id, amount);

@@ -13,6 +13,7 @@ namespace VRage.Components.Interfaces
         public MyDamageType Type;
         public MyEntity Attacker;
         public object HitInfo;
+        public MyEntity DamagedEntity;
 
         public MyDamageInformation(float amount, MyDamageType type, MyEntity attacker = null, object hitInfo = null)
         {

@@ -61,6 +61,17 @@ namespace VRage.Entity.Block
         public MyBlockOrientation Orientation { get; set; } = MyBlockOrientation.Identity;
         public MyModel Model { get; set; }
 
+        public struct ModelChangedArgs
+        {
+            public MyBlock Block;
+            public string OldModel;
+            public string NewModel;
+        }
+
+        public event Action<ModelChangedArgs> OnModelChanged;
+
+        public void RaiseModelChanged(string oldModel, string newModel) => OnModelChanged?.Invoke(new ModelChangedArgs { Block = this, OldModel = oldModel, NewModel = newModel });
+
         public MyBlockDefinition Definition => MyDefinitionManager.Get<MyBlockDefinition>(DefinitionId);
 
         public static T Create<T>(MyDefinitionId definitionId, MyScene scene = null) where T : MyBlock, new()
@@ -74,7 +85,7 @@ namespace VRage.Entity.Block
             builder.DefinitionId = DefinitionId;
             builder.SubtypeName = DefinitionId.SubtypeName;
             builder.Id = Id.Value;
-            builder.Position = Position;
+            builder.Min = Position;
             builder.Orientation = Orientation;
             return builder;
         }
@@ -85,7 +96,7 @@ namespace VRage.Entity.Block
             if (builder.Id >= s_nextId)
                 s_nextId = builder.Id + 1;
             DefinitionId = builder.DefinitionId;
-            Position = builder.Position;
+            Position = builder.Min;
             Orientation = builder.Orientation;
         }
 

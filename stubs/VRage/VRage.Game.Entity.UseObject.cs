@@ -36,6 +36,8 @@ namespace VRage.Game.Entity.UseObject
     public struct MyActionDescription
     {
         public MyStringId Text;
+        public string Icon;
+        public bool IsPrimary;
         public object[] FormatParams;
         public bool IsTextControlHint;
         public MyStringId? JoystickText;

@@ -10,7 +10,7 @@ namespace VRage.ObjectBuilders.Block
     {
         public ulong Id;
         public SerializableDefinitionId DefinitionId;
-        public SerializableVector3I Position;
+        public SerializableVector3I Min;
         public MyBlockOrientation Orientation = MyBlockOrientation.Identity;
         public MyObjectBuilder_ComponentContainer ComponentContainer;
     }

@@ -117,3 +117,10 @@ namespace VRage.Game.Components
     {
     }
 }
+
+namespace VRage.GUI.Crosshair
+{
+    public struct MyCrosshairIconInfo
+    {
+    }
+}

@@ -10,6 +10,7 @@ using Medieval.Entities.Components.UseObject;
 using Medieval.Entities.UseObject;
 using Medieval.GameSystems;
 using Medieval.ObjectBuilders.Components;
+using Sandbox.Game;
 using Sandbox.Game.Entities;
 using Sandbox.Game.Entities.Character;
 using Sandbox.Game.Entities.Character.Components;

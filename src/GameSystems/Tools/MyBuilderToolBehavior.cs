@@ -1,4 +1,5 @@
 using ObjectBuilders.Definitions.Tools;
+using Sandbox.Game;
 using Sandbox.Definitions.Equipment;
 using Sandbox.Game.EntityComponents.Character;
 using Sandbox.Game.Entities;
@@ -31,6 +32,7 @@ using Medieval.ObjectBuilders.Definitions.Equipment;
 using VRage;
 using VRage.Audio;
 using VRage.Components;
+using VRage.Components.Block;
 using VRage.Components.Entity.Camera;
 using VRage.Components.Entity.CubeGrid;
 using VRage.Definitions.Engine;

@@ -7,6 +7,7 @@ using Medieval.GameSystems;
 using Medieval.Gui;
 using Medieval.ObjectBuilders.Block;
 using VRage.Components;
+using VRage.Components.Block;
 using VRage.Definitions.Block;
 using VRage.Definitions.Blocks;
 using VRage.Definitions.Components.Entity.CubeGrid;
