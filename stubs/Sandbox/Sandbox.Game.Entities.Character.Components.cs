@@ -4,15 +4,52 @@ using Sandbox.Game.Entities.Character;
 using VRage.Game;
 using VRage.Game.Components;
 using VRage.Game.Entity;
+using VRage.Game.Entity.UseObject;
 using VRageMath;
 
 namespace Sandbox.Game.Entities.Character.Components
 {
     public class MyCharacterPickupComponent : MyEntityComponent
     {
+        public event Action<MyCharacterPickupComponent> OnPickupEventFired;
+
+        public virtual MyEntity InteractedEntity => null;
+
+        public virtual void PickUp()
+        {
+        }
+
+        public virtual void PickUpContinues()
+        {
+        }
+
+        public virtual void PickUpFinished(bool fromTap = false)
+        {
+        }
+
+        public virtual void QuickPickUp(MyEntity entity)
+        {
+        }
+
+        public virtual void PickUpEntity(MyEntity entity, int amount)
+        {
+        }
+
+        protected virtual void PlayPickupAnimation(MyEntity actee, int amount)
+        {
+        }
+
+        public void PlayPickupParticleEffect(Vector3D position, MyDefinitionId definitionId)
+        {
+        }
+
+        protected void RaisePickupEventFired() => OnPickupEventFired?.Invoke(this);
     }
 
-    public class MyCharacterDetectorComponent : MyEntityComponent
+    public class MyCharacterDetectorComponent : MyTargetingComponentBase
     {
+        public IMyUseObject UseObject { get; set; }
+        public MyEntity DetectedEntity { get; set; }
+        public Vector3D HitPosition { get; set; }
     }
 }

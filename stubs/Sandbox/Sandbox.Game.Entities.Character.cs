@@ -3,17 +3,45 @@ using System;
 using VRage.Game;
 using VRage.Game.Components;
 using VRage.Game.Entity;
+using System.Collections.Generic;
+using VRage.Entity.Block;
 using VRage.Game.Entity.UseObject;
+using VRage.Utils;
 using VRageMath;
 
 namespace Sandbox.Game.Entities.Character
 {
     public struct MyDetectedEntityProperties
     {
+        public MyEntity Entity;
+        public MyBlock Block;
+        public Vector3D Position;
+        public Vector3 Normal;
+        public uint ShapeKey;
+        public MyStringHash HitMaterial;
+        public float HitDistance;
     }
 
     public abstract class MyTargetingComponentBase : MyEntityComponent
     {
+        public event Action<MyDetectedEntityProperties> EntityChanged;
+
+        public MyDetectedEntityProperties Detected { get; private set; }
+        public MyTransformD AimTransform { get; set; }
+        public Vector3 DetectorLocalPosition { get; set; }
+        public List<MyEntity> DetectableEntities { get; } = new List<MyEntity>();
+
+        public virtual float GetDetectionDistance() => 0f;
+
+        public virtual void DoDetection()
+        {
+        }
+
+        public void SetDetected(MyDetectedEntityProperties detected)
+        {
+            Detected = detected;
+            EntityChanged?.Invoke(detected);
+        }
     }
 
     public enum MyCharacterMovementState

@@ -214,6 +214,17 @@ namespace Sandbox.Game.EntityComponents.Character
     {
     }
 
+    public struct MyCharacterMovement
+    {
+        public MyCharacterMovementModifier Modifier;
+        public MyCharacterMovementState State;
+    }
+
+    public delegate void MyMovementIndicatorHandler(MyCharacterMovementComponent movementComp, ref Vector3 moveIndicator);
+    public delegate void MyRotationIndicatorHandler(MyCharacterMovementComponent movementComp, ref Vector2 rotationIndicator, ref Vector3? forcedForward);
+    public delegate void MyRotateHeadHandler(MyCharacterMovementComponent movementComp, ref Vector2 rotationIndicator);
+    public delegate void MyPostProcessMovementHandler(MyCharacterMovementComponent movementComp, ref MatrixD transform);
+
     public class MyCharacterMovementComponent : MyEntityComponent
     {
         [Flags]
@@ -222,11 +233,51 @@ namespace Sandbox.Game.EntityComponents.Character
             None = 0,
         }
 
+        private readonly List<object> m_speedMultipliers = new List<object>();
         private MyCharacterMovementState m_state;
+        private MyCharacterMovement m_movement;
+
+        public event Action<MyCharacterMovement, MyCharacterMovement> OnMovementStateChanged;
+        public event MyMovementIndicatorHandler MovementIndicatorHandler;
+        public event MyRotationIndicatorHandler RotationIndicatorHandler;
+        public event MyRotateHeadHandler RotateHeadHandler;
+        public event MyPostProcessMovementHandler OnPostProcessPhysicalMovement;
+
+        public Vector3 MoveIndicator { get; set; }
+        public float HeadPitch { get; set; }
+        public float HeadYaw { get; set; }
+        public bool WantsWalk { get; set; }
+        public bool WantsSprint { get; set; }
+        public bool WantsJump { get; set; }
+        public bool WantsCrouch { get; set; }
+        public bool IsWalking => m_movement.Modifier == MyCharacterMovementModifier.Walking;
+        public bool IsRunning => m_movement.Modifier == MyCharacterMovementModifier.Running;
+        public bool IsSprinting => m_movement.Modifier == MyCharacterMovementModifier.Sprinting || m_movement.Modifier == MyCharacterMovementModifier.Sprint;
+        public bool IsCrouching => m_movement.Modifier == MyCharacterMovementModifier.Crouching;
+        public bool IsJumping { get; set; }
+        public bool IsFalling { get; set; }
+        public bool IsFlying { get; set; }
 
         public MyCharacterMovementState GetMovementState() => m_state;
 
         public void SetMovementState(MyCharacterMovementState state) => m_state = state;
+
+        public void SetMovement(MyCharacterMovement movement)
+        {
+            var old = m_movement;
+            m_movement = movement;
+            OnMovementStateChanged?.Invoke(old, movement);
+        }
+
+        public bool TryCrouch(bool crouch)
+        {
+            WantsCrouch = crouch;
+            return true;
+        }
+
+        public void RegisterSpeedMultiplier(object multiplier) => m_speedMultipliers.Add(multiplier);
+
+        public void UnregisterSpeedMultiplier(object multiplier) => m_speedMultipliers.Remove(multiplier);
     }
 
     public class MyCharacterDamageComponent : MyEntityComponent

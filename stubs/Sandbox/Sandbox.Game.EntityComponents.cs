@@ -8,6 +8,7 @@ namespace Sandbox.Game.EntityComponents
 {
     public abstract class MyGridOwnershipComponentBase : MyEntityComponent
     {
+        public virtual long GetBlockOwnerId() => 0;
     }
 
     public abstract class MyEntityControllerComponentBase : MyEntityComponent

@@ -7,5 +7,20 @@ namespace VRage.Game.Entity.EntityComponents
 {
     public class MyEntityOwnershipComponent : MyEntityComponent
     {
+        private long m_ownerId;
+
+        public event Action<MyEntityOwnershipComponent, long, long> OwnerChanged;
+
+        public long OwnerId
+        {
+            get => m_ownerId;
+            set
+            {
+                var old = m_ownerId;
+                m_ownerId = value;
+                if (old != value)
+                    OwnerChanged?.Invoke(this, old, value);
+            }
+        }
     }
 }

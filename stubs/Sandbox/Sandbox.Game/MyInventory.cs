@@ -224,6 +224,12 @@ namespace Sandbox.Game
             return null;
         }
 
+        public bool AddEntity(MyEntity entity)
+        {
+            var item = entity?.Components?.Get<VRage.Components.MyInventoryItemComponent>()?.Item;
+            return item != null && Add(item.Clone(item.Amount));
+        }
+
         public void Clear(bool sync = true)
         {
             if (m_items.Count == 0)

@@ -6,5 +6,19 @@ namespace VRage.Components
 {
     public class MyInventoryItemComponent : MyEntityComponent
     {
+        public MyInventoryItemComponent()
+        {
+        }
+
+        public MyInventoryItemComponent(MyInventoryItem item) => Item = item;
+
+        public MyInventoryItem Item { get; private set; }
+        public MyInventoryBase ItemContainer { get; private set; }
+
+        public void SetItemAndContainer(MyInventoryItem item, MyInventoryBase container)
+        {
+            Item = item;
+            ItemContainer = container;
+        }
     }
 }
