@@ -124,3 +124,10 @@ namespace VRage.GUI.Crosshair
     {
     }
 }
+
+namespace VRage.Core
+{
+    public interface IMyObject
+    {
+    }
+}

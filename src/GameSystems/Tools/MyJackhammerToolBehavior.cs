@@ -6,6 +6,7 @@ using Medieval.Targeting;
 using Sandbox.Game.EntityComponents.Character;
 using Sandbox.Game.Multiplayer;
 using VRage.Components.Entity.CubeGrid;
+using VRage.Entity.Block;
 using VRage.Game.Entity;
 using VRage.Input;
 using VRage.Models;

@@ -44,10 +44,9 @@ namespace VRage.Game.Entity
             m_definition = null;
         }
 
-        public MyInventoryItemDefinition GetDefinition()
-            => m_definition ??= MyDefinitionManager.Get<MyInventoryItemDefinition>(DefinitionId);
+        public MyInventoryItemDefinition GetDefinition() => m_definition ??= MyInventoryItemAdapter.GetDefinition(DefinitionId);
 
-        public static MyInventoryItemDefinition GetDefinition(MyDefinitionId id) => MyDefinitionManager.Get<MyInventoryItemDefinition>(id);
+        public static MyInventoryItemDefinition GetDefinition(MyDefinitionId id) => MyInventoryItemAdapter.GetDefinition(id);
 
         public MyEntity SpawnEntity(MatrixD worldMatrix) => null;
 
@@ -92,6 +91,12 @@ namespace VRage.Game.Entity
 
         public static MyInventoryItem Create(MyDefinitionId id, int amount = 1)
         {
+            var adapted = MyInventoryItemAdapter.Adapt(id);
+            if (adapted != null)
+            {
+                adapted.Amount = amount;
+                return adapted;
+            }
             MyInventoryItem item;
             lock (s_lock)
             {
