@@ -16,6 +16,9 @@ namespace Sandbox.Definitions.Equipment
     {
         public class ActionData
         {
+            public readonly MyObjectBuilder_ToolBehaviorDefinition.ActionDefinition Definition;
+
+            public ActionData(MyObjectBuilder_ToolBehaviorDefinition.ActionDefinition definition) => Definition = definition;
         }
     }
 }

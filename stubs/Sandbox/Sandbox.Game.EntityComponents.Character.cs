@@ -64,7 +64,7 @@ namespace Sandbox.Game.EntityComponents.Character
         protected MyCharacterHandItemsComponent HandItemsComponent => Holder?.Components?.Get<MyCharacterHandItemsComponent>();
         protected MyEntityStatComponent m_statComponent => Holder?.Components?.Get<MyEntityStatComponent>();
         protected MyCharacterAnimationControllerComponent m_animationController => Holder?.Components?.Get<MyCharacterAnimationControllerComponent>();
-        protected MyScene Scene => null;
+        protected MyScene Scene => Holder?.Scene;
 
         public virtual void Init(MyEntity holder, MyHandItem item, MyHandItemBehaviorDefinition definition)
         {

@@ -3,7 +3,6 @@ using System;
 using VRage.Components.Entity.CubeGrid;
 using VRage.Entity.Block;
 using VRage.Game.Components;
-using VRage.Scene;
 
 namespace VRage.Components.Block
 {
@@ -14,7 +13,6 @@ namespace VRage.Components.Block
         public MyGridDataComponent GridData { get; private set; }
         public MyBlock Block { get; private set; }
         public BlockId BlockId => Block?.Id ?? BlockId.Null;
-        public MyScene Scene { get; set; }
 
         public void SetBlock(MyGridDataComponent gridData, MyBlock block)
         {

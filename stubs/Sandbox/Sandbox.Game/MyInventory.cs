@@ -259,6 +259,8 @@ namespace Sandbox.Game
         {
             if (!(builder is MyObjectBuilder_Inventory ob))
                 return;
+            if (ob.SubtypeId != VRage.Utils.MyStringHash.NullOrEmpty)
+                InventoryId = ob.SubtypeId;
             m_items.Clear();
             if (ob.MaxItemCount.HasValue)
                 m_maxItemCount = ob.MaxItemCount.Value;

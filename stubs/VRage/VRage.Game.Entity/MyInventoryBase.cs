@@ -30,20 +30,23 @@ namespace VRage.Game.Entity
         public event Action<MyInventoryBase, MyInventoryItem, int> ItemAdded;
         public event Action<MyInventoryBase, MyInventoryItem, int> ItemRemoved;
 
-        public MyStringHash InventoryId => SubtypeId;
+        private MyStringHash m_inventoryId;
+
+        public override MyStringHash SubtypeId => m_inventoryId != MyStringHash.NullOrEmpty ? m_inventoryId : base.SubtypeId;
+
+        public MyStringHash InventoryId
+        {
+            get => SubtypeId;
+            set => m_inventoryId = value;
+        }
+
         public SyncState SynchronizationState { get; set; } = SyncState.Replicated;
         public MyStringId DisplayName { get; set; } = MyStringId.NullOrEmpty;
-        public MyDefinitionId DefinitionId { get; protected set; }
 
         public override void Init(MyEntityComponentDefinition definition)
         {
             base.Init(definition);
-            if (definition == null)
-                return;
-            DefinitionId = definition.Id;
-            if (SubtypeId == MyStringHash.NullOrEmpty)
-                SubtypeId = definition.Id.SubtypeId;
-            if (!string.IsNullOrEmpty(definition.DisplayNameText))
+            if (definition != null && !string.IsNullOrEmpty(definition.DisplayNameText))
                 DisplayName = MyStringId.GetOrCompute(definition.DisplayNameText);
         }
 
