@@ -10,35 +10,39 @@ namespace Sandbox.Entities.Components
 {
     public class MyEntityEquipmentComponent : MyEntityComponent
     {
-        private readonly List<MyEquipmentItem> m_equipped = new List<MyEquipmentItem>();
+        private readonly List<MyHandItem> m_equipped = new List<MyHandItem>();
         private readonly Dictionary<MyHandItem, MyEntity> m_itemEntities = new Dictionary<MyHandItem, MyEntity>();
 
         public event Action<MyEquipmentItem> ItemEquipped;
         public event Action<MyEquipmentItem> ItemUnequipped;
 
         public bool AllowEquipmentChange { get; set; } = true;
-        public IReadOnlyList<MyEquipmentItem> EquippedItems => m_equipped;
+        public IReadOnlyList<MyHandItem> EquippedItems => m_equipped;
         public MyInventory Inventory => Entity?.GetInventory() as MyInventory;
 
-        public bool EquipItem(MyEquipmentItem item)
+        public bool EquipItem(MyHandItem item)
         {
             if (item == null || !AllowEquipmentChange || m_equipped.Contains(item))
                 return false;
             m_equipped.Add(item);
-            ItemEquipped?.Invoke(item);
+            if (item is MyEquipmentItem equipment)
+                ItemEquipped?.Invoke(equipment);
             return true;
         }
 
-        public bool UnequipItem(MyEquipmentItem item, bool force = false)
+        public bool UnequipItem(MyHandItem item, bool force = false)
         {
             if (item == null || (!AllowEquipmentChange && !force) || !m_equipped.Remove(item))
                 return false;
             m_itemEntities.Remove(item);
-            ItemUnequipped?.Invoke(item);
+            if (item is MyEquipmentItem equipment)
+                ItemUnequipped?.Invoke(equipment);
             return true;
         }
 
-        public bool IsEquipped(MyEquipmentItem item) => m_equipped.Contains(item);
+        public bool IsEquipped(MyHandItem item) => m_equipped.Contains(item);
+
+        public bool IsEquipped(VRage.Game.MyDefinitionId itemId) => m_equipped.Exists(x => x.DefinitionId == itemId);
 
         public bool IsEquipped(MyEntity itemEntity) => itemEntity != null && m_itemEntities.ContainsValue(itemEntity);
 

@@ -269,6 +269,12 @@ namespace Sandbox.Game.EntityComponents.Character
             OnMovementStateChanged?.Invoke(old, movement);
         }
 
+        public bool TryJump()
+        {
+            WantsJump = true;
+            return true;
+        }
+
         public bool TryCrouch(bool crouch)
         {
             WantsCrouch = crouch;

@@ -11,11 +11,15 @@ namespace Sandbox.Game.Inventory
         public int Durability { get; set; }
 
         public bool HandlesInput => GetDefinition() is MyHandItemDefinition;
+
+        public new MyHandItemDefinition GetDefinition() => base.GetDefinition() as MyHandItemDefinition;
     }
 
     [MyInventoryItemType(typeof(MyObjectBuilder_DurableItem))]
     public class MyDurableItem : MyHandItem
     {
+        public new MyDurableItemDefinition GetDefinition() => base.GetDefinition() as MyDurableItemDefinition;
+
         public override void Init(VRage.Game.MyDefinitionId id, int amount)
         {
             base.Init(id, amount);

@@ -81,7 +81,7 @@ namespace VRage.Components.Entity.CubeGrid
             return true;
         }
 
-        public bool RemoveBlock(MyBlock block)
+        public bool RemoveBlock(MyBlock block, bool raiseRemoved = true)
         {
             if (block == null || !m_blocks.ContainsKey(block.Id))
                 return false;
@@ -95,7 +95,7 @@ namespace VRage.Components.Entity.CubeGrid
             return true;
         }
 
-        public bool RemoveBlock(BlockId id) => RemoveBlock(GetBlock(id));
+        public bool RemoveBlock(BlockId id, bool raiseRemoved = true) => RemoveBlock(GetBlock(id), raiseRemoved);
 
         private void RecomputeBounds()
         {
@@ -111,6 +111,8 @@ namespace VRage.Components.Entity.CubeGrid
         public MyBlock GetBlock(BlockId id) => m_blocks.TryGetValue(id, out var block) ? block : null;
 
         public bool TryGetBlock(BlockId id, out MyBlock block) => m_blocks.TryGetValue(id, out block);
+
+        public bool Contains(BlockId id) => m_blocks.ContainsKey(id);
 
         public MyBlock GetAnyBlock(Vector3I position) => m_cells.TryGetValue(position, out var list) && list.Count > 0 ? list[0] : null;
 

@@ -1,6 +1,7 @@
 // Stand-in for the engine's VRage.Components.Interfaces: damage information and the damage receiver interface.
 using VRage.Game;
 using VRage.Game.Entity;
+using VRage.Utils;
 using VRageMath;
 
 namespace VRage.Components.Interfaces
@@ -10,12 +11,12 @@ namespace VRage.Components.Interfaces
     public struct MyDamageInformation
     {
         public float Amount;
-        public MyDamageType Type;
+        public MyStringHash Type;
         public MyEntity Attacker;
         public object HitInfo;
         public MyEntity DamagedEntity;
 
-        public MyDamageInformation(float amount, MyDamageType type, MyEntity attacker = null, object hitInfo = null)
+        public MyDamageInformation(float amount, MyStringHash type, MyEntity attacker = null, object hitInfo = null)
         {
             Amount = amount;
             Type = type;

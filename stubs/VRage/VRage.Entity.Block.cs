@@ -19,16 +19,16 @@ namespace VRage.Entity.Block
         public static readonly IEqualityComparer<BlockId> Comparer = EqualityComparer<BlockId>.Default;
         public static readonly IEqualityComparer<BlockId> DefaultComparer = EqualityComparer<BlockId>.Default;
 
-        public readonly ulong Value;
+        public readonly uint Value;
 
-        public BlockId(ulong value) => Value = value;
+        public BlockId(uint value) => Value = value;
 
         public bool IsValid() => Value != 0;
 
-        public static explicit operator BlockId(ulong value) => new BlockId(value);
-        public static explicit operator BlockId(long value) => new BlockId((ulong)value);
-        public static explicit operator BlockId(uint value) => new BlockId(value);
-        public static explicit operator ulong(BlockId id) => id.Value;
+        public static implicit operator BlockId(uint value) => new BlockId(value);
+        public static explicit operator BlockId(ulong value) => new BlockId((uint)value);
+        public static explicit operator BlockId(long value) => new BlockId((uint)value);
+        public static implicit operator uint(BlockId id) => id.Value;
         public static bool operator ==(BlockId a, BlockId b) => a.Value == b.Value;
         public static bool operator !=(BlockId a, BlockId b) => a.Value != b.Value;
 
@@ -49,7 +49,7 @@ namespace VRage.Entity.Block
     [MyBlockType(typeof(MyObjectBuilder_Block))]
     public class MyBlock
     {
-        private static ulong s_nextId = 1;
+        private static uint s_nextId = 1;
 
         public static readonly SceneObjectTypeId SceneType = new SceneObjectTypeId(2);
 

@@ -78,7 +78,7 @@ namespace VRage.Game.Entity.UseObject
         public MyModelDummy Dummy { get; }
         public abstract MatrixD ActivationMatrix { get; }
         public abstract MatrixD WorldMatrix { get; }
-        public abstract uint RenderObjectID { get; }
+        public virtual uint RenderObjectID => 0;
         public abstract int InstanceID { get; }
         public abstract bool ShowOverlay { get; }
         public abstract UseActionEnum SupportedActions { get; }

@@ -8,7 +8,7 @@ namespace VRage.ObjectBuilders.Block
 {
     public class MyObjectBuilder_Block : MyObjectBuilder_Base
     {
-        public ulong Id;
+        public uint Id;
         public SerializableDefinitionId DefinitionId;
         public SerializableVector3I Min;
         public MyBlockOrientation Orientation = MyBlockOrientation.Identity;

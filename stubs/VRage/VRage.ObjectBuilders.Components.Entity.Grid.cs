@@ -18,7 +18,7 @@ namespace VRage.ObjectBuilders.Components.Entity.Grid
     {
         public struct BlockToEntity
         {
-            public ulong BlockId;
+            public uint BlockId;
             public MyObjectBuilder_EntityBase Entity;
         }
 

@@ -10,6 +10,15 @@ namespace Sandbox.Game.Components
     {
         private uint m_nextKey;
 
+        public int UseObjectId { get; private set; }
+        public int UseObjectLevels { get; private set; }
+
+        public void SetUseObjectIDs(int id, int levels)
+        {
+            UseObjectId = id;
+            UseObjectLevels = levels;
+        }
+
         public IMyUseObject CreateUseObjects(IEnumerable<MyModelDummy> dummies)
         {
             IMyUseObject last = null;

@@ -218,7 +218,7 @@ namespace Sandbox.Game
         public static bool Transfer(MyInventoryBase source, MyInventoryBase destination, uint itemId, int destinationIndex = -1, int amount = -1)
             => source?.FindItem(itemId) is MyInventoryItem item && Transfer(source, destination, item, destinationIndex, amount);
 
-        public MyEntity TestEntityForPickup(MyEntity entity, Vector3D hitPosition, out MyDefinitionId itemDefinition, bool blockManipulatedEntity = true, bool checkTreasures = false, bool checkAmount = true)
+        public MyEntity TestEntityForPickup(MyEntity entity, Vector3D? hitPosition, out MyDefinitionId itemDefinition, bool blockManipulatedEntity = true, bool checkTreasures = false, bool checkAmount = true)
         {
             itemDefinition = default;
             return null;

@@ -27,6 +27,7 @@ namespace VRage.Game.Entity
         }
 
         public event Action<MyInventoryBase> ContentsChanged;
+        public event Action<MyEntityComponent> BeforeRemovedFromContainer;
         public event Action<MyInventoryBase, MyInventoryItem, int> ItemAdded;
         public event Action<MyInventoryBase, MyInventoryItem, int> ItemRemoved;
 
@@ -69,6 +70,12 @@ namespace VRage.Game.Entity
         public abstract bool TransferItemsFrom(MyInventoryBase sourceInventory, MyInventoryItem item, int amount);
         public abstract void CountItems(Dictionary<MyDefinitionId, int> itemCounts);
 
+        public override void OnBeforeRemovedFromContainer()
+        {
+            BeforeRemovedFromContainer?.Invoke(this);
+            base.OnBeforeRemovedFromContainer();
+        }
+
         public virtual void OnContentsChanged() => RaiseContentsChanged();
 
         public void RaiseContentsChanged() => ContentsChanged?.Invoke(this);
@@ -78,6 +85,16 @@ namespace VRage.Game.Entity
         protected void RaiseItemRemoved(MyInventoryItem item, int amount) => ItemRemoved?.Invoke(this, item, amount);
 
         public bool IsEmpty => ItemCount == 0;
+
+        public bool CanAddItems(MyDefinitionId item) => CanAddItems(item, 1);
+
+        public MyInventoryItem FindItem(Func<MyInventoryItem, bool> predicate)
+        {
+            foreach (var item in Items)
+                if (predicate(item))
+                    return item;
+            return null;
+        }
 
         public bool Contains(MyInventoryItem item) => item != null && Items.Contains(item);
 
