@@ -79,17 +79,17 @@ namespace VRage.Game.Entity.UseObject
         public abstract MatrixD ActivationMatrix { get; }
         public abstract MatrixD WorldMatrix { get; }
         public virtual uint RenderObjectID => 0;
-        public abstract int InstanceID { get; }
-        public abstract bool ShowOverlay { get; }
+        public virtual int InstanceID => -1;
+        public virtual bool ShowOverlay => false;
         public abstract UseActionEnum SupportedActions { get; }
-        public abstract bool ContinuousUsage { get; }
-        public abstract bool PlayIndicatorSound { get; }
+        public virtual bool ContinuousUsage => false;
+        public virtual bool PlayIndicatorSound => false;
         public abstract UseActionEnum GetPrimaryAction();
         public virtual UseActionEnum GetContinuousAction() => UseActionEnum.None;
         public abstract void Use(UseActionEnum actionEnum, MyEntity user);
         public abstract MyActionDescription GetActionInfo(UseActionEnum actionEnum);
-        public abstract bool HandleInput();
-        public abstract void OnSelectionLost();
+        public virtual bool HandleInput() => false;
+        public virtual void OnSelectionLost() { }
         public virtual void OnSelectionEnter() { }
         public virtual void SetInstanceID(int id) { }
         public virtual void Dispose() { }

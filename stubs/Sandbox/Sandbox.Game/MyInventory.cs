@@ -212,10 +212,10 @@ namespace Sandbox.Game
             return Add(moved, NewItemParams.TryMerge | NewItemParams.TransferItemIds);
         }
 
-        public static bool Transfer(MyInventoryBase source, MyInventoryBase destination, MyInventoryItem item, int destinationIndex = -1, int amount = -1)
-            => destination != null && destination.TransferItemsFrom(source, item, amount < 0 ? item.Amount : amount);
+        public static bool Transfer(MyInventoryBase source, MyInventoryBase destination, MyInventoryItem item, int destinationIndex = -1, int? amount = null)
+            => destination != null && item != null && destination.TransferItemsFrom(source, item, amount ?? item.Amount);
 
-        public static bool Transfer(MyInventoryBase source, MyInventoryBase destination, uint itemId, int destinationIndex = -1, int amount = -1)
+        public static bool Transfer(MyInventoryBase source, MyInventoryBase destination, uint itemId, int destinationIndex = -1, int? amount = null)
             => source?.FindItem(itemId) is MyInventoryItem item && Transfer(source, destination, item, destinationIndex, amount);
 
         public MyEntity TestEntityForPickup(MyEntity entity, Vector3D? hitPosition, out MyDefinitionId itemDefinition, bool blockManipulatedEntity = true, bool checkTreasures = false, bool checkAmount = true)
