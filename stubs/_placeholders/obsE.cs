@@ -22,23 +22,6 @@ namespace VRage.ObjectBuilders.Components.Physics
   public class MyObjectBuilder_ConstraintAttachmentComponent : MyObjectBuilder_EntityComponent { }
 }
 
-namespace VRage.ObjectBuilders.Components.Entity.Stats
-{
-  public class MyObjectBuilder_EntityEffect : MyObjectBuilder_Base { }
-}
-
-namespace VRage.ObjectBuilders.Inventory
-{
-  public class MyObjectBuilder_InventoryItem : MyObjectBuilder_Base { }
-  public class MyObjectBuilder_HandItem : MyObjectBuilder_InventoryItem { }
-  public class MyObjectBuilder_DurableItem : MyObjectBuilder_InventoryItem { }
-}
-
-namespace VRage.ObjectBuilders.Block
-{
-  public class MyObjectBuilder_Block : MyObjectBuilder_Base { }
-}
-
 namespace VRage.Scene
 {
   public class MyRemapperEditable { public class State { } }
