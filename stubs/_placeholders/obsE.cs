@@ -5,9 +5,6 @@ using VRage.ObjectBuilders;
 
 namespace VRage.Game
 {
-  public class MyObjectBuilder_SessionComponent : MyObjectBuilder_Base { }
-  public class MyObjectBuilder_SessionSettings : MyObjectBuilder_Base { }
-  public class MyObjectBuilder_WorldGeneratorOperation : MyObjectBuilder_Base { }
   public class MyObjectBuilder_CubeBlock : MyObjectBuilder_Base
   {
     public struct MySubBlockId { public string SubGridName; public long SubGridId; }
@@ -25,23 +22,6 @@ namespace VRage.ObjectBuilders.Components.Physics
   public class MyObjectBuilder_ConstraintAttachmentComponent : MyObjectBuilder_EntityComponent { }
 }
 
-namespace VRage.ObjectBuilders.Components.Entity.Stats
-{
-  public class MyObjectBuilder_EntityEffect : MyObjectBuilder_Base { }
-}
-
-namespace VRage.ObjectBuilders.Inventory
-{
-  public class MyObjectBuilder_InventoryItem : MyObjectBuilder_Base { }
-  public class MyObjectBuilder_HandItem : MyObjectBuilder_InventoryItem { }
-  public class MyObjectBuilder_DurableItem : MyObjectBuilder_InventoryItem { }
-}
-
-namespace VRage.ObjectBuilders.Block
-{
-  public class MyObjectBuilder_Block : MyObjectBuilder_Base { }
-}
-
 namespace VRage.Scene
 {
   public class MyRemapperEditable { public class State { } }
@@ -50,7 +30,6 @@ namespace VRage.Scene
 
 namespace VRage.Session
 {
-  public struct SessionComponentId { }
 }
 
 namespace VRage.Game.Components
@@ -65,5 +44,4 @@ namespace VRage.Serialization
 
 namespace Sandbox.Game.Players
 {
-  public class MyIdentity { public long Id; }
 }

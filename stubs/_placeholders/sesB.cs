@@ -3,20 +3,10 @@ using System.Collections.Generic;
 using VRage.Game.Components;
 using VRageMath;
 
-namespace VRage.Entity.Block
-{
-    public struct BlockId { }
-}
-
 namespace Sandbox.Definitions
 {
     public class MyAgentDefinition : VRage.Game.MyDefinitionBase { }
     public class MyHumanoidBotDefinition : MyAgentDefinition { }
-}
-
-namespace Sandbox.Game.EntityComponents.Character
-{
-    public class MyCharacterMovementComponent { }
 }
 
 namespace Sandbox.Game.WorldEnvironment

@@ -6,6 +6,7 @@ using Medieval.Entities.Components.Grid;
 using Medieval.GameSystems;
 using Medieval.ObjectBuilders.Block;
 using VRage.Components;
+using VRage.Components.Block;
 using VRage.Definitions.Block;
 using VRage.Definitions.Blocks;
 using VRage.Definitions.Components.Entity.CubeGrid;

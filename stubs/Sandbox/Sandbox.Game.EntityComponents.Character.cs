@@ -1,0 +1,296 @@
+// Stand-in for the engine's Sandbox.Game.EntityComponents.Character: hand item behaviors (made by [MyHandItemBehavior] from their definition), the hand items component that holds them, and the character movement, damage, sound and animation controller components (plain).
+using System;
+using System.Collections.Generic;
+using Sandbox.Definitions.Equipment;
+using Sandbox.Entities.Components;
+using Sandbox.Game.Entities.Character;
+using Sandbox.Game.Entities.Entity.Stats;
+using Sandbox.Game.Inventory;
+using VRage.Factory;
+using VRage.Game;
+using VRage.GUI.Crosshair;
+using VRage.Game.Common;
+using VRage.Game.Components;
+using VRage.Game.Entity;
+using VRage.Scene;
+using VRage.Utils;
+using VRageMath;
+
+namespace Sandbox.Game.EntityComponents.Character
+{
+    public enum MyHandItemActionEnum
+    {
+        None,
+        Primary,
+        Secondary,
+        Tertiary,
+        Alternative,
+        PrimaryAction = Primary,
+        ActionPrimary = Primary,
+        PRIMARY = Primary,
+        ActionSecondary = Secondary,
+        TARGET = Secondary,
+    }
+
+    public enum StartActionResponse
+    {
+        None,
+        Started,
+        UseStarted,
+        Blocked,
+        Wait,
+        DelayAction,
+        Required,
+    }
+
+    public class MyHandItemBehaviorAttribute : MyFactoryTagAttribute
+    {
+        public MyHandItemBehaviorAttribute(Type objectBuilderType, bool mainBuilder = true) : base(objectBuilderType, mainBuilder)
+        {
+        }
+    }
+
+    public abstract class MyHandItemBehaviorBase
+    {
+        public MyEntity Holder { get; private set; }
+        public MyHandItem Item { get; private set; }
+        public MyHandItemBehaviorDefinition Definition { get; private set; }
+        public MyHandItemActionEnum ActiveAction { get; protected set; }
+        public bool StillHandlingInput { get; protected set; }
+        public virtual bool IsActive { get; private set; }
+        public virtual float TargetingDistance => 0f;
+
+        protected MyEntityEquipmentComponent Equipment => Holder?.Components?.Get<MyEntityEquipmentComponent>();
+        protected MyCharacterHandItemsComponent HandItemsComponent => Holder?.Components?.Get<MyCharacterHandItemsComponent>();
+        protected MyEntityStatComponent m_statComponent => Holder?.Components?.Get<MyEntityStatComponent>();
+        protected MyCharacterAnimationControllerComponent m_animationController => Holder?.Components?.Get<MyCharacterAnimationControllerComponent>();
+        protected MyScene Scene => Holder?.Scene;
+
+        public virtual void Init(MyEntity holder, MyHandItem item, MyHandItemBehaviorDefinition definition)
+        {
+            Holder = holder;
+            Item = item;
+            Definition = definition;
+        }
+
+        public virtual void Activate() => IsActive = true;
+
+        public virtual void Deactivate() => IsActive = false;
+
+        public virtual bool SetSecondary(MyHandItem secondaryItem, MyHandItemBehaviorDefinition secondaryDefinition) => false;
+
+        public virtual bool SetTarget() => false;
+
+        public virtual StartActionResponse StartAction(MyHandItemActionEnum action)
+        {
+            ActiveAction = action;
+            return StartActionResponse.Started;
+        }
+
+        public virtual void EndAction(MyHandItemActionEnum action) => ActiveAction = MyHandItemActionEnum.None;
+
+        public virtual IEnumerable<string> GetHintTexts()
+        {
+            yield break;
+        }
+
+        public MyEntity GetItemEntity() => Equipment?.GetEquippedItemEntity(Item);
+
+        public void UpdateDurability(int change)
+        {
+            if (Item is MyDurableItem durable)
+                durable.Durability = Math.Max(0, durable.Durability + change);
+        }
+    }
+
+    public abstract class MyToolBehaviorBase : MyHandItemBehaviorBase
+    {
+        protected MyDetectedEntityProperties Target;
+
+        public new MyToolBehaviorDefinition Definition => base.Definition as MyToolBehaviorDefinition;
+
+        protected MyTargetingComponentBase TargetingComponent => Holder?.Components?.Get<MyTargetingComponentBase>();
+
+        protected virtual bool CanUseTool() => true;
+        protected abstract bool ValidateTarget();
+        protected abstract bool Start(MyHandItemActionEnum action);
+        protected abstract void Hit();
+
+        public override StartActionResponse StartAction(MyHandItemActionEnum action)
+        {
+            if (!CanUseTool() || !Start(action))
+                return StartActionResponse.None;
+            ActiveAction = action;
+            return StartActionResponse.Started;
+        }
+
+        protected virtual void OnTargetEntityChanged(MyDetectedEntityProperties myEntityProps) => Target = myEntityProps;
+
+        protected virtual void PlayHitSound(in Vector3 normal)
+        {
+        }
+
+        protected virtual MyToolBehaviorDefinition.ActionData GetEffect() => null;
+
+        public virtual IEnumerable<MyCrosshairIconInfo> GetIconsStates()
+        {
+            yield break;
+        }
+    }
+
+    public class MyCharacterHandItemsComponent : MyEntityComponent
+    {
+        private readonly List<MyHandItemBehaviorBase> m_behaviors = new List<MyHandItemBehaviorBase>();
+
+        public MyEntityComponentDefinition Definition { get; private set; }
+        public MyHandItem MainHand { get; private set; }
+        public MyHandItem OffHand { get; private set; }
+
+        public override void Init(MyEntityComponentDefinition definition)
+        {
+            base.Init(definition);
+            Definition = definition;
+        }
+
+        public MyHandItemBehaviorBase Equip(MyHandItem item, MyHandItemBehaviorDefinition definition, bool mainHand = true)
+        {
+            if (mainHand)
+                MainHand = item;
+            else
+                OffHand = item;
+            if (definition == null)
+                return null;
+            var behavior = MyObjectFactory<MyHandItemBehaviorAttribute, MyHandItemBehaviorBase>.Get().CreateInstance(definition.Id.TypeId);
+            if (behavior == null)
+                return null;
+            behavior.Init(Entity, item, definition);
+            m_behaviors.Add(behavior);
+            behavior.Activate();
+            return behavior;
+        }
+
+        public void Unequip(MyHandItem item)
+        {
+            if (MainHand == item)
+                MainHand = null;
+            if (OffHand == item)
+                OffHand = null;
+            foreach (var behavior in m_behaviors.ToArray())
+                if (behavior.Item == item)
+                {
+                    behavior.Deactivate();
+                    m_behaviors.Remove(behavior);
+                }
+        }
+
+        public T GetBehavior<T>() where T : MyHandItemBehaviorBase
+        {
+            foreach (var behavior in m_behaviors)
+                if (behavior is T typed)
+                    return typed;
+            return null;
+        }
+
+        public IEnumerable<MyHandItemBehaviorBase> Behaviors => m_behaviors;
+
+        public void FireAction(MyHandItemActionEnum action, VRage.Input.Input.MyInputStateFlags state)
+        {
+            foreach (var behavior in m_behaviors)
+                behavior.StartAction(action);
+        }
+
+        public MyHandItemActionEnum GetQueuedAction(MyHandItemBehaviorBase behavior) => MyHandItemActionEnum.None;
+
+        public void CancelQueue(MyHandItemBehaviorBase behavior)
+        {
+        }
+
+        public void ProcessQueue()
+        {
+        }
+    }
+
+    public class MyCharacterAnimationControllerComponent : MyAnimationControllerComponent
+    {
+    }
+
+    public struct MyCharacterMovement
+    {
+        public MyCharacterMovementModifier Modifier;
+        public MyCharacterMovementState State;
+    }
+
+    public delegate void MyMovementIndicatorHandler(MyCharacterMovementComponent movementComp, ref Vector3 moveIndicator);
+    public delegate void MyRotationIndicatorHandler(MyCharacterMovementComponent movementComp, ref Vector2 rotationIndicator, ref Vector3? forcedForward);
+    public delegate void MyRotateHeadHandler(MyCharacterMovementComponent movementComp, ref Vector2 rotationIndicator);
+    public delegate void MyPostProcessMovementHandler(MyCharacterMovementComponent movementComp, ref MatrixD transform);
+
+    public class MyCharacterMovementComponent : MyEntityComponent
+    {
+        [Flags]
+        public enum InteractionFlagsEnum
+        {
+            None = 0,
+        }
+
+        private readonly List<object> m_speedMultipliers = new List<object>();
+        private MyCharacterMovementState m_state;
+        private MyCharacterMovement m_movement;
+
+        public event Action<MyCharacterMovement, MyCharacterMovement> OnMovementStateChanged;
+        public event MyMovementIndicatorHandler MovementIndicatorHandler;
+        public event MyRotationIndicatorHandler RotationIndicatorHandler;
+        public event MyRotateHeadHandler RotateHeadHandler;
+        public event MyPostProcessMovementHandler OnPostProcessPhysicalMovement;
+
+        public Vector3 MoveIndicator { get; set; }
+        public float HeadPitch { get; set; }
+        public float HeadYaw { get; set; }
+        public bool WantsWalk { get; set; }
+        public bool WantsSprint { get; set; }
+        public bool WantsJump { get; set; }
+        public bool WantsCrouch { get; set; }
+        public bool IsWalking => m_movement.Modifier == MyCharacterMovementModifier.Walking;
+        public bool IsRunning => m_movement.Modifier == MyCharacterMovementModifier.Running;
+        public bool IsSprinting => m_movement.Modifier == MyCharacterMovementModifier.Sprinting || m_movement.Modifier == MyCharacterMovementModifier.Sprint;
+        public bool IsCrouching => m_movement.Modifier == MyCharacterMovementModifier.Crouching;
+        public bool IsJumping { get; set; }
+        public bool IsFalling { get; set; }
+        public bool IsFlying { get; set; }
+
+        public MyCharacterMovementState GetMovementState() => m_state;
+
+        public void SetMovementState(MyCharacterMovementState state) => m_state = state;
+
+        public void SetMovement(MyCharacterMovement movement)
+        {
+            var old = m_movement;
+            m_movement = movement;
+            OnMovementStateChanged?.Invoke(old, movement);
+        }
+
+        public bool TryJump()
+        {
+            WantsJump = true;
+            return true;
+        }
+
+        public bool TryCrouch(bool crouch)
+        {
+            WantsCrouch = crouch;
+            return true;
+        }
+
+        public void RegisterSpeedMultiplier(object multiplier) => m_speedMultipliers.Add(multiplier);
+
+        public void UnregisterSpeedMultiplier(object multiplier) => m_speedMultipliers.Remove(multiplier);
+    }
+
+    public class MyCharacterDamageComponent : MyEntityComponent
+    {
+    }
+
+    public class MyCharacterSoundComponent : MyEntityComponent
+    {
+    }
+}

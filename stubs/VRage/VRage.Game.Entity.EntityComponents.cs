@@ -1,0 +1,26 @@
+// Stand-in for the engine's VRage.Game.Entity.EntityComponents: the ownership component (an owner identity and a share mode kept as set).
+using System;
+using VRage.Game;
+using VRage.Game.Components;
+
+namespace VRage.Game.Entity.EntityComponents
+{
+    public class MyEntityOwnershipComponent : MyEntityComponent
+    {
+        private long m_ownerId;
+
+        public event Action<MyEntityOwnershipComponent, long, long> OwnerChanged;
+
+        public long OwnerId
+        {
+            get => m_ownerId;
+            set
+            {
+                var old = m_ownerId;
+                m_ownerId = value;
+                if (old != value)
+                    OwnerChanged?.Invoke(this, old, value);
+            }
+        }
+    }
+}
