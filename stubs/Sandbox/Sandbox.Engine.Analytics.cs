@@ -32,6 +32,8 @@ namespace Sandbox.Engine.Analytics
             if (tracker != null && !m_trackers.Contains(tracker))
                 m_trackers.Add(tracker);
         }
+
+        public void FlushAndDispose() => m_trackers.Clear();
     }
 
     public class MyGameAnalytics : IMyAnalytics
