@@ -60,7 +60,7 @@ namespace Sandbox.Gui.Controls
         public int ColumnsCount { get; set; } = 1;
         public int RowsCount { get; set; } = 1;
         public int MaxItemCount { get; set; } = int.MaxValue;
-        public int? MouseOverIndex { get; set; }
+        public int MouseOverIndex { get; set; } = -1;
         public bool SelectionEnabled { get; set; } = true;
         public GridEmptyItemMode ShowEmptySlots { get; set; }
         public MyGridItemRendererBase Renderer { get; set; } = new MyGridItemRendererBase();
@@ -86,10 +86,16 @@ namespace Sandbox.Gui.Controls
         public event Action<MyGrid, EventArgs> ItemReleased;
         public event Action<MyGrid, EventArgs> MouseOverIndexChanged;
 
-        public static Vector2 GetMaxColumnRowCount(Vector2 size, MyGridStyle style) =>
-            new Vector2((int)Math.Max(1f, size.X / style.ItemSize.X), (int)Math.Max(1f, size.Y / style.ItemSize.Y));
+        public static Vector2I GetMaxColumnRowCount(Vector2 size, MyGridStyle style) =>
+            new Vector2I((int)Math.Max(1f, size.X / style.ItemSize.X), (int)Math.Max(1f, size.Y / style.ItemSize.Y));
 
-        public void Add(Item item) => m_items.Add(item);
+        public void Add(Item item, int? index = null)
+        {
+            if (index.HasValue)
+                m_items.Insert(Math.Min(index.Value, m_items.Count), item);
+            else
+                m_items.Add(item);
+        }
 
         public override void Clear()
         {
@@ -97,7 +103,7 @@ namespace Sandbox.Gui.Controls
             m_selectedIndex = null;
         }
 
-        public int GetItemsCount() => m_items.Count;
+        public int GetItemsCount(bool withoutEmptyItems = false) => withoutEmptyItems ? m_items.FindAll(i => i != null).Count : m_items.Count;
 
         public bool IsValidIndex(int index) => index >= 0 && index < m_items.Count;
 
@@ -132,10 +138,10 @@ namespace Sandbox.Gui.Controls
 
         public void ReleaseItem(int index) => ItemReleased?.Invoke(this, new EventArgs { ItemIndex = index });
 
-        public void SetMouseOverIndex(int? index)
+        public void SetMouseOverIndex(int index)
         {
             MouseOverIndex = index;
-            MouseOverIndexChanged?.Invoke(this, new EventArgs { ItemIndex = index ?? -1 });
+            MouseOverIndexChanged?.Invoke(this, new EventArgs { ItemIndex = index });
         }
     }
 

@@ -2,6 +2,7 @@
 using System;
 using Sandbox.Graphics.GUI;
 using Sandbox.Gui.Styles;
+using VRage.Utils;
 using VRageMath;
 
 namespace Sandbox.Game.GUI.Controls
@@ -54,7 +55,7 @@ namespace Sandbox.Game.GUI.Controls
         public Vector4 TitleColor { get; set; } = Vector4.One;
         public MyFontStyle TitleFont { get; set; }
         public float TitleHeight { get; set; }
-        public bool TitleFixedWidth { get; set; }
+        public float TitleFixedWidth { get; set; }
         public int DecorationLayer => 0;
 
         public event Action<MyDecoratedPanel> OnTopRightButtonClicked;
@@ -116,6 +117,8 @@ namespace Sandbox.Game.GUI.Controls
         }
 
         public void SetLabelStyle(string style) => m_label?.ApplyStyle(style);
+
+        public void SetLabelStyle(MyHorizontalAlignment alignment, MyStringId style) => m_label?.ApplyStyle(style);
     }
 
     public class MyLabelledSlider : MyGuiControlParent
@@ -126,7 +129,7 @@ namespace Sandbox.Game.GUI.Controls
         {
             Controls.Add(new MyGuiControlLabel(text: label));
             m_slider = new MyGuiControlSlider(minValue: min, maxValue: max, defaultValue: value);
-            m_slider.ValueChanged += s => ValueChanged?.Invoke(this);
+            m_slider.ValueChanged += s => ValueChanged?.Invoke(this, s.Value);
             Controls.Add(m_slider);
         }
 
@@ -138,7 +141,7 @@ namespace Sandbox.Game.GUI.Controls
             set => m_slider.Value = value;
         }
 
-        public event Action<MyLabelledSlider> ValueChanged;
+        public event Action<MyLabelledSlider, float> ValueChanged;
     }
 
     public class MyHorizontalAnchoredControlParent : MyGuiControlParent

@@ -94,8 +94,9 @@ namespace Sandbox.Game.GUI
 
         public static MyMessageBox Show(string text, string caption, MyMessageBoxButtons buttons = MyMessageBoxButtons.OK,
             MyMessageBoxIcon type = MyMessageBoxIcon.None, MyMessageBoxDefaultButton defaultButton = MyMessageBoxDefaultButton.Button1,
-            ResultDelegate resultCb = null)
+            ResultDelegate resultCb = null, ResultDelegate callback = null)
         {
+            resultCb ??= callback;
             if (MessageBoxImplementation != null)
                 return MessageBoxImplementation.Show(text, caption, buttons, type, defaultButton, resultCb);
             var box = new MyMessageBox { Text = text, Buttons = buttons, Icon = type, DefaultButton = defaultButton, ResultCallback = resultCb };
@@ -105,8 +106,8 @@ namespace Sandbox.Game.GUI
 
         public static MyMessageBox Show(MyStringId text, MyStringId caption, MyMessageBoxButtons buttons = MyMessageBoxButtons.OK,
             MyMessageBoxIcon type = MyMessageBoxIcon.None, MyMessageBoxDefaultButton defaultButton = MyMessageBoxDefaultButton.Button1,
-            ResultDelegate resultCb = null) =>
-            Show(MyTexts.GetString(text), MyTexts.GetString(caption), buttons, type, defaultButton, resultCb);
+            ResultDelegate resultCb = null, ResultDelegate callback = null) =>
+            Show(MyTexts.GetString(text), MyTexts.GetString(caption), buttons, type, defaultButton, resultCb ?? callback);
     }
 
 }

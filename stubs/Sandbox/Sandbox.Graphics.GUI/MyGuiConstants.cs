@@ -127,6 +127,8 @@ namespace Sandbox.Graphics.GUI
 
         public void AddLine(string text, float textScale) => ToolTips.Add(new MyColoredText(text));
 
+        public void AddLine(string text, float textScale, MyStringHash font, Color color) => ToolTips.Add(new MyColoredText(text));
+
         public void RecalculateSize() { }
 
         public void Draw(Vector2 mousePosition) { }

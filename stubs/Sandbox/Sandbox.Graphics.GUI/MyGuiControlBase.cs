@@ -112,7 +112,7 @@ namespace Sandbox.Graphics.GUI
         public Vector2 MinSize { get; set; }
         public Vector2 MaxSize { get; set; } = new Vector2(float.PositiveInfinity);
         public string SkinStyle { get; set; }
-        public Vector4 DisabledColor { get; set; } = Vector4.One;
+        public Vector4? DisabledColor { get; set; }
         public MyBorderStyle Border { get; set; } = new MyBorderStyle();
         public Vector2I SizePx
         {
@@ -239,6 +239,12 @@ namespace Sandbox.Graphics.GUI
 
         public void SetToolTip(MyStringId text) => SetToolTip(VRage.MyTexts.GetString(text));
 
+        public void SetToolTip(MyStringId text, bool showTooltipWhenDisabled)
+        {
+            SetToolTip(text);
+            ShowTooltipWhenDisabled = showTooltipWhenDisabled;
+        }
+
         public virtual void SetToolTip(MyTooltip toolTip) => m_toolTip = toolTip;
 
         protected MyGuiControls Elements => m_elements ??= new MyGuiControls(this);
@@ -263,7 +269,7 @@ namespace Sandbox.Graphics.GUI
 
         public virtual void Clear() { }
 
-        public virtual void OnRemoving() => Owner = null;
+        public virtual void OnRemoving(bool cleanUp = true) => Owner = null;
 
         public virtual void OnFocusChanged(bool focus) => HasFocus = focus;
 
@@ -437,10 +443,10 @@ namespace Sandbox.Graphics.GUI
 
         public MyGuiControlBase GetControlByName(string name) => Controls.GetControlByName(name);
 
-        public override void OnRemoving()
+        public override void OnRemoving(bool cleanUp = true)
         {
             Controls.Clear();
-            base.OnRemoving();
+            base.OnRemoving(cleanUp);
         }
     }
 }

@@ -194,7 +194,7 @@ namespace Sandbox.Graphics.GUI
         public bool Active { get; set; }
         public bool ActiveHighlight { get; set; }
         public MyStringHash Font { get; set; } = MyGuiConstants.DEFAULT_FONT;
-        public ButtonIcon? Icon { get; set; }
+        public ButtonIcon Icon { get; set; }
 
         public event Action<MyGuiControlImageButton> ButtonClicked;
         public event Action<MyGuiControlImageButton> ButtonRightClicked;
@@ -208,6 +208,8 @@ namespace Sandbox.Graphics.GUI
         protected virtual void OnButtonClicked() => ButtonClicked?.Invoke(this);
 
         public void SetIcon(string icon) => Icon = new ButtonIcon { Normal = icon };
+
+        public void SetIcon(MyStringId icon) => SetIcon(icon.String);
 
         public void SetTextAndTooltip(string text, string tooltip = null)
         {
@@ -555,7 +557,7 @@ namespace Sandbox.Graphics.GUI
         public float SlidingWindowOffset { get; set; }
         public bool UseScissor { get; set; }
         public MyInputContext InputContext { get; } = new MyInputContext("Textbox");
-        public Action<MyGuiControlTextbox> OnControlChangePressed { get; set; }
+        public Func<bool, bool> OnControlChangePressed { get; set; }
 
         public void MoveCarriageToEnd() => CarriagePositionIndex = m_text.Length;
 

@@ -225,7 +225,7 @@ namespace Sandbox.Graphics.GUI
             m_selectedRowIndex = index;
         }
 
-        public void ApplyScrollbarStyle(object style) { }
+        public void ApplyScrollbarStyle(MyGuiCompositeTexture thumb, MyGuiCompositeTexture thumbHighlight, MyGuiCompositeTexture background, Color? color = null) { }
     }
 
     public class MyGuiControlListbox : MyGuiControlBase
@@ -335,6 +335,8 @@ namespace Sandbox.Graphics.GUI
         public float Value { get; set; }
 
         public void SetValue(float value) => Value = MathHelper.Clamp(value, 0f, 1f);
+
+        public void SetValue(float value, bool highlighted) => SetValue(value);
     }
 
     public class MyGuiControlRotatingWheel : MyGuiControlBase
@@ -396,7 +398,7 @@ namespace Sandbox.Graphics.GUI
         public float ScrollbarVPosition { get; set; }
         public float ScrollbarHPosition { get; set; }
         public float ScrollbarVSizeX => 0.02f;
-        public Vector4 ScrollbarColor { get; set; } = Vector4.One;
+        public Color? ScrollbarColor { get; set; }
         public Vector2 ScrollBarOffset { get; set; }
         public Vector2 ScrolledAreaSize => Size;
 
@@ -406,11 +408,13 @@ namespace Sandbox.Graphics.GUI
 
         public void ScrollToTop() { }
 
-        public void ApplyScrollbarVStyle(object style) { }
+        public void ApplyScrollbarVStyle(MyStringId thumb, MyStringId thumbHighlight, MyStringId background) { }
 
-        public void ApplyScrollbarHStyle(object style) { }
+        public void ApplyScrollbarVStyle(MyGuiCompositeTexture thumb, MyGuiCompositeTexture thumbHighlight, MyGuiCompositeTexture background) { }
 
-        public void ApplyScrollbarStyleVertical(object style) { }
+        public void ApplyScrollbarHStyle(MyStringId thumb, MyStringId thumbHighlight, MyStringId background) { }
+
+        public void ApplyScrollbarStyleVertical(MyGuiCompositeTexture thumb, MyGuiCompositeTexture thumbHighlight, MyGuiCompositeTexture background, Color? color = null) { }
     }
 
     public class MyGuiControlMultilineText : MyGuiControlBase
@@ -487,7 +491,9 @@ namespace Sandbox.Graphics.GUI
 
         public void ApplyFontStyle(MyStringId style) { }
 
-        public void ApplyScrollbarStyle(object style) { }
+        public void ApplyScrollbarStyle(MyStringId thumb, MyStringId thumbHighlight, MyStringId background, Color? color = null) { }
+
+        public void ApplyScrollbarStyle(MyGuiCompositeTexture thumb, MyGuiCompositeTexture thumbHighlight, MyGuiCompositeTexture background, Color? color = null) { }
 
         public void ScrollToTop() { }
 
@@ -506,7 +512,7 @@ namespace Sandbox.Graphics.GUI
 
         protected override void OnTextChanged() => TextChanged?.Invoke(this, Text);
 
-        public void RefreshText() { }
+        public void RefreshText(bool useEnum = false) { }
     }
 
     public class MyGuiControlParentWithTitle : MyGuiControlParent
@@ -537,14 +543,14 @@ namespace Sandbox.Graphics.GUI
     public class MyDragAndDropInfo
     {
         public Sandbox.Gui.Controls.MyGrid Grid;
-        public int ItemIndex;
+        public int? ItemIndex;
     }
 
     public class MyDragAndDropEventArgs
     {
         public MyDragAndDropInfo DragFrom;
         public MyDragAndDropInfo DropTo;
-        public object Item;
+        public Sandbox.Gui.Controls.MyGrid.Item Item;
         public int ItemIndex;
         public MyStringHash DragAction;
         public MyStringHash Action;
@@ -575,7 +581,7 @@ namespace Sandbox.Graphics.GUI
 
         private MyDragAndDropInfo m_dragFrom;
 
-        public void Drop(MyDragAndDropInfo dropTo, object item)
+        public void Drop(MyDragAndDropInfo dropTo, Sandbox.Gui.Controls.MyGrid.Item item)
         {
             IsActive = false;
             ItemDropped?.Invoke(this, new MyDragAndDropEventArgs { DragFrom = m_dragFrom, DropTo = dropTo, Item = item, DragAction = m_dragAction });

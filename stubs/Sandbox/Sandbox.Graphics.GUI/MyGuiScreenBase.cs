@@ -38,9 +38,9 @@ namespace Sandbox.Graphics.GUI
         protected MyInputContext m_inputContext;
 
         protected MyGuiScreenBase(Vector2? position = null, Vector4? backgroundColor = null, Vector2? size = null, bool isTopMostScreen = false,
-            string backgroundTexture = null, float backgroundTransition = 0f, float guiTransition = 0f)
+            string backgroundTexture = null, float backgroundTransition = 0f, float guiTransition = 0f, Vector2? guiCoordinate = null, Vector2? centerScreen = null)
         {
-            m_position = position ?? new Vector2(0.5f, 0.5f);
+            m_position = position ?? guiCoordinate ?? centerScreen ?? new Vector2(0.5f, 0.5f);
             m_backgroundColor = backgroundColor;
             m_size = size;
             m_isTopMostScreen = isTopMostScreen;

@@ -16,7 +16,7 @@ namespace Sandbox.Graphics.GUI
 
         public static MyGuiControlBase FocusedControl => GetScreenWithFocus()?.FocusedControl;
 
-        public static event Action<MyGuiScreenBase> FocusedScreenChanged;
+        public static event Action FocusedScreenChanged;
 
         public static void AddScreen(MyGuiScreenBase screen)
         {
@@ -75,7 +75,7 @@ namespace Sandbox.Graphics.GUI
             if (focus == m_lastFocus)
                 return;
             m_lastFocus = focus;
-            FocusedScreenChanged?.Invoke(focus);
+            FocusedScreenChanged?.Invoke();
         }
     }
 

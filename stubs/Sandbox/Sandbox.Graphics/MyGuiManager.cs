@@ -58,7 +58,18 @@ namespace Sandbox.Graphics
 
         public static void GetSafeHeightFullScreenPictureSize(Vector2 pictureSize, out Rectangle outRect) => outRect = GetFullscreenRectangle();
 
-        public static bool UsingScissorRectangle() => false;
+        public static System.IDisposable UsingScissorRectangle(ref RectangleF rectangle) => new ScissorScope();
+
+        private sealed class ScissorScope : System.IDisposable
+        {
+            public void Dispose() { }
+        }
+
+        public static void DrawSprite(string texture, Rectangle rectangle, Color color, bool waitTillLoaded = true, bool blend = false) { }
+
+        public static void DrawSprite(string texture, Rectangle rectangle, Vector4 color) { }
+
+        public static void DrawSprite(string texture, Vector2 position, Rectangle? sourceRectangle, Color color, float rotation, Vector2 origin, Vector2 scale) { }
 
         public static void DrawSprite(string texture, Vector2 normalizedCoord, Vector2 normalizedSize, Color color, MyGuiDrawAlignEnum drawAlign, float rotation = 0f, bool waitTillLoaded = true) { }
 

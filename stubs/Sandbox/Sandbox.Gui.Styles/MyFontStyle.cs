@@ -18,7 +18,7 @@ namespace Sandbox.Gui.Styles
         public Color Color;
         public MyFontType Type;
 
-        public MyFontStyle(MyStringHash font, float size, Color color, MyFontType type)
+        public MyFontStyle(MyStringHash font, float size, Color color, MyFontType type = MyFontType.Default)
         {
             Font = font;
             Size = size;
