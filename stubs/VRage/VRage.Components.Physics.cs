@@ -1,6 +1,8 @@
-// Stand-in for the engine's VRage.Components.Physics: the physics component, plain; it keeps velocities, mass and flags and simulates nothing.
+// Stand-in for the engine's VRage.Components.Physics: the physics component and its rigid body, plain (it keeps velocities, mass and flags and simulates nothing), and constraints between two entities made by [MyConstraint] from their definitions.
 using System;
+using Havok;
 using VRage.Game.Components;
+using VRage.Physics;
 using VRage.Utils;
 using VRageMath;
 
@@ -14,29 +16,375 @@ namespace VRage.Components.Physics
         FORCE,
     }
 
+    [Flags]
+    public enum RigidBodyFlag
+    {
+        RBF_DEFAULT = 0,
+        RBF_KINEMATIC = 1 << 1,
+        RBF_STATIC = 1 << 2,
+        RBF_DISABLE_COLLISION_RESPONSE = 1 << 6,
+        RBF_DOUBLED_KINEMATIC = 1 << 7,
+        RBF_BULLET = 1 << 8,
+        RBF_DEBRIS = 1 << 9,
+        RBF_KEYFRAMED_REPORTING = 1 << 10,
+        RBF_UNLOCKED_SPEEDS = 1 << 11,
+        RBF_TRIGGER = 1 << 12,
+    }
+
+    public enum PhysicsCorrectionType
+    {
+        None,
+        Smooth,
+        Complete,
+    }
+
+    public delegate void MyContactPointEventHandler(ref MyPhysics.MyContactPointEvent e);
+
     public class MyPhysicsComponentBase : MyEntityComponent
     {
-        public event Action<MyPhysicsComponentBase> OnPhysicsChanged;
+        private RigidBodyFlag m_flags;
 
+        public event Action<MyPhysicsComponentBase> OnPhysicsChanged;
+        public event Action<RigidBodyFlag, RigidBodyFlag> OnFlagsChanged;
+        public event MyContactPointEventHandler ContactPointCallback;
+
+        public HkRigidBody RigidBody { get; protected set; }
         public bool IsStatic { get; set; }
         public bool Enabled { get; set; } = true;
         public float Mass { get; set; }
         public Vector3 LinearVelocity { get; set; }
         public Vector3 AngularVelocity { get; set; }
+        public Vector3 LinearAcceleration { get; set; }
+        public Vector3 AngularAcceleration { get; set; }
         public Vector3 Gravity { get; set; }
         public MyStringHash MaterialType { get; set; }
 
+        public RigidBodyFlag Flags
+        {
+            get => m_flags;
+            set
+            {
+                var old = m_flags;
+                m_flags = value;
+                if (old != value)
+                    OnFlagsChanged?.Invoke(old, value);
+            }
+        }
+
         public virtual MyStringHash? GetMaterialAt(Vector3D worldPosition) => MaterialType;
+
+        public MatrixD GetWorldMatrix() => Entity?.PositionComp.WorldMatrix ?? MatrixD.Identity;
 
         public void AddForce(MyPhysicsForceType type, Vector3? impulse = null, Vector3D? position = null, Vector3? torque = null) { }
 
-        public void Activate() => Enabled = true;
-        public void Deactivate() => Enabled = false;
+        public virtual void Activate() => Enabled = true;
+        public virtual void Deactivate() => Enabled = false;
+
+        public virtual void OnWorldPositionChanged(object source) { }
 
         public void ConvertToDynamic()
         {
             IsStatic = false;
             OnPhysicsChanged?.Invoke(this);
         }
+
+        public void RaiseContactPoint(ref MyPhysics.MyContactPointEvent e) => ContactPointCallback?.Invoke(ref e);
+    }
+}
+
+namespace VRage.Components.Physics
+{
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Reflection;
+    using VRage.Definitions.Physics;
+    using VRage.Game;
+    using VRage.Game.Entity;
+    using VRage.Library.Collections;
+    using VRage.ObjectBuilders.Components.Physics;
+    using VRage.Scene;
+
+    public struct ConstraintId : IEquatable<ConstraintId>
+    {
+        public EntityId Left;
+        public EntityId Right;
+
+        public ConstraintId(EntityId left, EntityId right) { Left = left; Right = right; }
+
+        public bool Equals(ConstraintId other) => Left == other.Left && Right == other.Right;
+        public override bool Equals(object obj) => obj is ConstraintId other && Equals(other);
+        public override int GetHashCode() => Left.GetHashCode() * 397 ^ Right.GetHashCode();
+        public override string ToString() => $"{Left}-{Right}";
+    }
+
+    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
+    public class MyConstraintAttribute : Attribute
+    {
+        public readonly Type ObjectBuilderType;
+        public readonly bool HasChangingState;
+
+        public MyConstraintAttribute(Type objectBuilderType, bool hasChangingState = false) { ObjectBuilderType = objectBuilderType; HasChangingState = hasChangingState; }
+    }
+
+    // A link between two attachment components; it is active while both sides are in the scene.
+    public abstract class MyConstraint
+    {
+        // Finds constraint classes by [MyConstraint(typeof(builder))]; a definition names its constraint by its builder type.
+        public static class Factory
+        {
+            private static Dictionary<Type, Type> s_byBuilder;
+            private static Dictionary<string, Type> s_byName;
+
+            private static Dictionary<Type, Type> ByBuilder()
+            {
+                if (s_byBuilder != null)
+                    return s_byBuilder;
+                var map = new Dictionary<Type, Type>();
+                var byName = new Dictionary<string, Type>();
+                foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+                {
+                    if (assembly.IsDynamic)
+                        continue;
+                    Type[] types;
+                    try { types = assembly.GetTypes(); }
+                    catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+                    foreach (var type in types)
+                        if (typeof(MyConstraint).IsAssignableFrom(type) && type.GetCustomAttribute<MyConstraintAttribute>(false) is MyConstraintAttribute attribute)
+                        {
+                            map[attribute.ObjectBuilderType] = type;
+                            byName[type.Name] = type;
+                        }
+                }
+                s_byName = byName;
+                return s_byBuilder = map;
+            }
+
+            public static Type GetBuilderType(Type constraintType) => constraintType.GetCustomAttribute<MyConstraintAttribute>(false)?.ObjectBuilderType;
+
+            // The constraint class of a definition is the one named as the definition class without "Definition".
+            public static MyConstraint CreateInstance(MyConstraintDefinition definition)
+            {
+                ByBuilder();
+                Type type = null;
+                for (var t = definition.GetType(); t != null && type == null; t = t.BaseType)
+                    if (t.Name.EndsWith("Definition"))
+                        s_byName.TryGetValue(t.Name.Substring(0, t.Name.Length - "Definition".Length), out type);
+                if (type == null || type.IsAbstract)
+                    return null;
+                var constraint = (MyConstraint)Activator.CreateInstance(type, true);
+                constraint.Definition = definition;
+                return constraint;
+            }
+
+            public static T CreateInstance<T>(MyConstraintDefinition definition) where T : MyConstraint => CreateInstance(definition) as T;
+
+            public static MyConstraint CreateInstance(MyObjectBuilder_Constraint builder)
+            {
+                if (builder == null || !ByBuilder().TryGetValue(builder.GetType(), out var type))
+                    return null;
+                var constraint = (MyConstraint)Activator.CreateInstance(type, true);
+                constraint.Definition = MyDefinitionManager.Get<MyConstraintDefinition>(builder.DefinitionId, false);
+                constraint.Deserialize(builder);
+                return constraint;
+            }
+        }
+
+        public MyConstraintDefinition Definition { get; private set; }
+        public MyConstraintAttachmentComponent Left { get; private set; }
+        public MyConstraintAttachmentComponent Right { get; private set; }
+        public MyPhysicsComponentBase LeftPhysics => Left?.Entity?.GetTopMostParent().Physics;
+        public MyPhysicsComponentBase RightPhysics => Right?.Entity?.GetTopMostParent().Physics;
+        public ConstraintId Id => new ConstraintId(Left?.Entity?.Id ?? default, Right?.Entity?.Id ?? default);
+        public MyScene Scene => Left?.Scene ?? Right?.Scene;
+        public bool IsActive { get; private set; }
+        public virtual bool NeedsUpdate => false;
+        protected virtual bool HasChangingState => false;
+
+        public MyConstraintAttachmentComponent GetOther(MyConstraintAttachmentComponent side) => side == Left ? Right : Left;
+
+        internal void Attach(MyConstraintAttachmentComponent left, MyConstraintAttachmentComponent right)
+        {
+            Left = left;
+            Right = right;
+            left.AddConstraint(this);
+            right.AddConstraint(this);
+            TryActivate();
+        }
+
+        internal void Detach()
+        {
+            Deactivate();
+            Left?.RemoveConstraint(this);
+            Right?.RemoveConstraint(this);
+        }
+
+        internal void TryActivate()
+        {
+            if (IsActive || Left?.Entity == null || Right?.Entity == null || !Left.Entity.InScene || !Right.Entity.InScene)
+                return;
+            IsActive = true;
+            OnActivate(LeftPhysics, RightPhysics);
+            Left.ConstraintActivated(this);
+            Right.ConstraintActivated(this);
+        }
+
+        internal void Deactivate()
+        {
+            if (!IsActive)
+                return;
+            IsActive = false;
+            OnDeactivate();
+            Left?.ConstraintDeactivated(this);
+            Right?.ConstraintDeactivated(this);
+        }
+
+        public void Disconnect()
+        {
+            var scene = Scene;
+            if (scene != null && Left != null && Right != null)
+                scene.Groups<MyPhysicsConstraintGroup>().Unlink(Left, Right);
+            else
+                Detach();
+        }
+
+        protected abstract void OnActivate(MyPhysicsComponentBase left, MyPhysicsComponentBase right);
+
+        protected abstract void OnDeactivate();
+
+        public virtual void Update() { }
+
+        protected MyTransform GetLeftTransformInParentSpace() => Left.GetAttachmentTransform(Right);
+
+        protected MyTransform GetRightTransformInParentSpace() => Right.GetAttachmentTransform(Left);
+
+        public void DebugDraw() => DebugDrawInternal(((Left?.GetAttachmentPositionWorld() ?? Vector3D.Zero) + (Right?.GetAttachmentPositionWorld() ?? Vector3D.Zero)) / 2);
+
+        protected virtual void DebugDrawInternal(Vector3D position) { }
+
+        protected virtual void WriteState(BitStream stream) { }
+
+        protected virtual void ReadState(BitStream stream, long timestamp, PhysicsCorrectionType correctionType) { }
+
+        public virtual void Deserialize(MyObjectBuilder_Constraint builder) { }
+
+        public virtual MyObjectBuilder_Constraint Serialize()
+        {
+            var builderType = Factory.GetBuilderType(GetType());
+            var builder = builderType != null && !builderType.IsAbstract ? (MyObjectBuilder_Constraint)Activator.CreateInstance(builderType) : new MyObjectBuilder_Constraint();
+            if (Definition != null)
+                builder.DefinitionId = Definition.Id;
+            builder.Left = Left?.Entity?.Id ?? default;
+            builder.Right = Right?.Entity?.Id ?? default;
+            return builder;
+        }
+    }
+
+    public abstract class MyHavokConstraint<TConstraintData> : MyConstraint where TConstraintData : HkConstraintData
+    {
+        public HkConstraint Constraint { get; private set; }
+        public TConstraintData ConstraintData { get; private set; }
+        public virtual float LastAbsoluteImpulseSquared => 0f;
+
+        protected abstract TConstraintData CreateConstraintData();
+
+        protected override void OnActivate(MyPhysicsComponentBase left, MyPhysicsComponentBase right)
+        {
+            ConstraintData = CreateConstraintData();
+            Constraint = new HkConstraint(left?.RigidBody, right?.RigidBody, ConstraintData) { InWorld = true };
+        }
+
+        protected override void OnDeactivate()
+        {
+            if (Constraint != null)
+            {
+                Constraint.InWorld = false;
+                Constraint.Dispose();
+            }
+            ConstraintData?.Dispose();
+            Constraint = null;
+            ConstraintData = null;
+        }
+    }
+
+    // A component that constraints attach to; its entity's physics is what they hold.
+    public abstract class MyConstraintAttachmentComponent : MyEntityComponent
+    {
+        private readonly List<MyConstraint> m_constraints = new List<MyConstraint>();
+
+        public IReadOnlyList<MyConstraint> Constraints => m_constraints;
+
+        internal void AddConstraint(MyConstraint constraint)
+        {
+            if (!m_constraints.Contains(constraint))
+                m_constraints.Add(constraint);
+        }
+
+        internal void RemoveConstraint(MyConstraint constraint) => m_constraints.Remove(constraint);
+
+        internal void ConstraintActivated(MyConstraint constraint) => OnConstraintActivate(constraint);
+
+        internal void ConstraintDeactivated(MyConstraint constraint) => OnConstraintDeactivate(constraint);
+
+        public virtual MyTransform GetAttachmentTransform(MyConstraintAttachmentComponent other) => MyTransform.Identity;
+
+        public Vector3D GetAttachmentPositionWorld(MyConstraintAttachmentComponent other = null)
+        {
+            var local = GetAttachmentTransform(other);
+            return Vector3D.Transform((Vector3D)local.Position, Entity?.PositionComp.WorldMatrix ?? MatrixD.Identity);
+        }
+
+        protected virtual void OnConstraintActivate(MyConstraint constraint) { }
+
+        protected virtual void OnConstraintDeactivate(MyConstraint constraint) { }
+
+        public override void OnAddedToScene()
+        {
+            base.OnAddedToScene();
+            foreach (var constraint in m_constraints.ToList())
+                constraint.TryActivate();
+        }
+
+        public override void OnRemovedFromScene()
+        {
+            foreach (var constraint in m_constraints.ToList())
+                constraint.Deactivate();
+            base.OnRemovedFromScene();
+        }
+    }
+
+    // Entities joined by constraints; linking two attachments with a constraint as link data attaches it.
+    public class MyPhysicsConstraintGroup : MyComponentGroup<MyConstraintAttachmentComponent>
+    {
+        private readonly Dictionary<ConstraintId, MyConstraint> m_constraints = new Dictionary<ConstraintId, MyConstraint>();
+
+        public IReadOnlyDictionary<ConstraintId, MyConstraint> Constraints => m_constraints;
+
+        public IEnumerable<MyConstraintAttachmentComponent> GetNeighbors(MyConstraintAttachmentComponent component) =>
+            component.Constraints.Select(c => c.GetOther(component)).Where(c => c != null).ToList();
+
+        protected internal override void OnLinked(MyEntityComponent left, MyEntityComponent right, object linkData)
+        {
+            if (linkData is MyConstraint constraint && left is MyConstraintAttachmentComponent l && right is MyConstraintAttachmentComponent r)
+            {
+                constraint.Attach(l, r);
+                m_constraints[constraint.Id] = constraint;
+            }
+        }
+
+        protected internal override void OnUnlinked(MyEntityComponent left, MyEntityComponent right)
+        {
+            if (left is not MyConstraintAttachmentComponent l || right is not MyConstraintAttachmentComponent r)
+                return;
+            foreach (var constraint in l.Constraints.Where(c => c.GetOther(l) == r).ToList())
+            {
+                m_constraints.Remove(constraint.Id);
+                constraint.Detach();
+            }
+        }
+    }
+
+    public static class MyConstraintAttachmentExtensions
+    {
+        public static MyPhysicsConstraintGroup GetGroup(this MyConstraintAttachmentComponent component) => component.Entity?.GetGroup<MyPhysicsConstraintGroup>();
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.ObjectBuilders.Scene: the saved scene with its entities and groups.
+// Stand-in for the engine's VRage.ObjectBuilders.Scene: the saved scene with its entities and groups (constraint groups with their constraints).
 using System.Collections.Generic;
 using VRage.ObjectBuilders;
 
@@ -7,6 +7,11 @@ namespace VRage.ObjectBuilders.Scene
     public class MyObjectBuilder_Group : MyObjectBuilder_Base
     {
         public long Id;
+    }
+
+    public class MyObjectBuilder_PhysicsConstraintGroup : MyObjectBuilder_Group
+    {
+        public List<VRage.ObjectBuilders.Components.Physics.MyObjectBuilder_Constraint> Constraints = new List<VRage.ObjectBuilders.Components.Physics.MyObjectBuilder_Constraint>();
     }
 
     public class MyObjectBuilder_Scene : MyObjectBuilder_Base

@@ -97,6 +97,8 @@ namespace VRage.Scene
         internal bool AddEntity(MyEntity entity) => m_entities.Add(entity);
         internal bool RemoveEntity(MyEntity entity) => m_entities.Remove(entity);
 
+        protected internal virtual void OnLinked(MyEntityComponent left, MyEntityComponent right, object linkData) { }
+        protected internal virtual void OnUnlinked(MyEntityComponent left, MyEntityComponent right) { }
         protected virtual void OnMerge(MyGroup mergeFrom) { }
         protected virtual void OnSplit(MyGroup split) { }
         protected virtual void OnActivate() { }
@@ -119,7 +121,12 @@ namespace VRage.Scene
 
         internal MyGroupCollection(MyScene scene) { m_scene = scene; }
 
-        public TGroup Link(MyEntityComponent left, MyEntityComponent right, object linkData = null) => Link(left.Entity, right.Entity, linkData);
+        public TGroup Link(MyEntityComponent left, MyEntityComponent right, object linkData = null)
+        {
+            var group = Link(left.Entity, right.Entity, linkData);
+            group.OnLinked(left, right, linkData);
+            return group;
+        }
 
         public TGroup Link(MyEntity left, MyEntity right, object linkData = null)
         {
@@ -129,7 +136,21 @@ namespace VRage.Scene
             return group;
         }
 
-        public void Unlink(MyEntityComponent left, MyEntityComponent right) => Unlink(left.Entity, right.Entity);
+        public void Unlink(MyEntityComponent left, MyEntityComponent right)
+        {
+            left.Entity?.GetGroup<TGroup>()?.OnUnlinked(left, right);
+            Unlink(left.Entity, right.Entity);
+        }
+
+        public void Disconnect<TComponent>(TComponent component) where TComponent : MyEntityComponent
+        {
+            var group = component.Entity?.GetGroup<TGroup>();
+            if (group == null)
+                return;
+            foreach (var other in group.Entities.Where(e => e != component.Entity).Select(e => e.Components.Get<TComponent>()).Where(c => c != null).ToList())
+                group.OnUnlinked(component, other);
+            m_scene.SetGroup<TGroup>(component.Entity, null);
+        }
 
         public void Unlink(MyEntity left, MyEntity right)
         {

@@ -1,0 +1,87 @@
+// Stand-in for the engine's Sandbox.Engine.Physics: ray and shape casts, which hit nothing as nothing is simulated, and the physics body that keeps its rigid body.
+using System.Collections.Generic;
+using Havok;
+using VRage.Components.Physics;
+using VRage.Game.Entity;
+using VRageMath;
+
+namespace Sandbox.Engine.Physics
+{
+    public static class MyPhysicsSandbox
+    {
+        public struct HitInfo
+        {
+            public Vector3D Position;
+            public HkHitInfo HkHitInfo;
+
+            public HitInfo(HkHitInfo hkHitInfo, Vector3D position)
+            {
+                HkHitInfo = hkHitInfo;
+                Position = position;
+            }
+        }
+
+        public static void CastRay(Vector3D from, Vector3D to, List<HitInfo> toList, int raycastFilterLayer = 0) => toList.Clear();
+
+        public static HitInfo? CastRay(Vector3D from, Vector3D to, int raycastCollisionFilterLayer = 0) => null;
+
+        public static bool CastRay(Vector3D from, Vector3D to, out HitInfo hitInfo, uint raycastCollisionFilterLayer, bool ignoreConvexShape)
+        {
+            hitInfo = default;
+            return false;
+        }
+
+        public static float? CastShape(Vector3D to, HkShape shape, ref MatrixD transform, int filterLayer = 0, float extraPenetration = 0f) => null;
+
+        public static HitInfo? CastShapeReturnContactBodyData(Vector3D to, HkShape shape, ref MatrixD transform, uint collisionFilter, float extraPenetration = 0f, bool ignoreConvexShape = true) => null;
+
+        public static bool CastShapeReturnContactBodyDatas(Vector3D to, HkShape shape, ref MatrixD transform, uint collisionFilter, float extraPenetration, List<HitInfo> result, bool ignoreConvexShape = true)
+        {
+            result.Clear();
+            return false;
+        }
+
+        public static void GetPenetrationsBox(ref Vector3 halfExtents, ref Vector3D translation, ref Quaternion rotation, List<HkBodyCollision> result, int filter) { }
+
+        public static bool IsPenetratingShapeShape(HkShape shape1, ref MatrixD transform1, HkShape shape2, ref MatrixD transform2) => false;
+    }
+
+    public class MyPhysicsBody : MyPhysicsComponentBase
+    {
+        public MyPhysicsBody(MyEntity entity, RigidBodyFlag flags)
+        {
+            Flags = flags;
+        }
+
+        public HkSolverDeactivation InitialSolverDeactivation { get; set; }
+
+        public virtual void CreateFromCollisionObject(HkShape shape, Vector3 center, MatrixD worldTransform, HkMassProperties? massProperties = null, int collisionFilter = 0)
+        {
+            var info = new HkRigidBodyCinfo
+            {
+                Shape = shape,
+                Position = (Vector3)worldTransform.Translation + center,
+                Rotation = Quaternion.CreateFromRotationMatrix(worldTransform),
+                MotionType = (Flags & RigidBodyFlag.RBF_STATIC) != 0 ? HkMotionType.Fixed : (Flags & RigidBodyFlag.RBF_KINEMATIC) != 0 ? HkMotionType.Keyframed : HkMotionType.Dynamic,
+                Mass = massProperties?.Mass ?? 0f,
+            };
+            RigidBody = new HkRigidBody(info) { UserObject = this, Layer = collisionFilter };
+            Mass = info.Mass;
+            IsStatic = info.MotionType == HkMotionType.Fixed;
+        }
+
+        public virtual void OnMotion(HkRigidBody rbo, float step, bool fromParent) { }
+
+        public override void Activate()
+        {
+            base.Activate();
+            RigidBody?.Activate();
+        }
+
+        public override void Deactivate()
+        {
+            base.Deactivate();
+            RigidBody?.Deactivate();
+        }
+    }
+}
