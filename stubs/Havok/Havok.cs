@@ -28,6 +28,9 @@ namespace Havok
         }
 
         public bool IsZero => this == Empty;
+        public bool IsValid => this != Empty;
+        public virtual bool IsConvex => false;
+        public float ConvexRadius { get; set; }
 
         public void AddReference() { }
         public void RemoveReference() { }
@@ -36,6 +39,8 @@ namespace Havok
 
     public class HkSphereShape : HkShape
     {
+        public override bool IsConvex => true;
+
         public HkSphereShape(float radius) { Radius = radius; }
 
         public float Radius { get; set; }
@@ -43,6 +48,8 @@ namespace Havok
 
     public class HkBoxShape : HkShape
     {
+        public override bool IsConvex => true;
+
         public HkBoxShape(Vector3 halfExtents) { HalfExtents = halfExtents; }
 
         public Vector3 HalfExtents { get; set; }
@@ -61,6 +68,8 @@ namespace Havok
     public class HkBvShape : HkShape
     {
         public HkBvShape(HkShape boundingVolume, HkShape child, HkReferencePolicy policy) { BoundingVolume = boundingVolume; Child = child; }
+
+        public HkShape Base => this;
 
         public HkShape BoundingVolume { get; }
         public HkShape Child { get; }
@@ -228,7 +237,36 @@ namespace Havok
 
     public class HkLimitedHingeConstraintData : HkConstraintData
     {
+        public Vector3 PivotA;
+        public Vector3 PivotB;
+        public Vector3 AxisA;
+        public Vector3 AxisB;
+        public Vector3 PerpendicularA;
+        public Vector3 PerpendicularB;
+
         public float MaxFrictionTorque { get; set; }
+        public float MinAngularLimit { get; set; } = -MathHelper.Pi;
+        public float MaxAngularLimit { get; set; } = MathHelper.Pi;
+        public float InertiaStabilizationFactor { get; private set; }
+        public bool LimitsEnabled { get; private set; } = true;
+        public bool MotorEnabled { get; private set; }
+        public HkConstraintMotor Motor { get; set; }
+
+        public void SetInertiaStabilizationFactor(float factor) => InertiaStabilizationFactor = factor;
+
+        public void DisableLimits() => LimitsEnabled = false;
+
+        public void SetMotorEnabled(HkConstraint constraint, bool enabled) => MotorEnabled = enabled;
+
+        public void SetInBodySpaceInternal(ref Vector3 pivotA, ref Vector3 pivotB, ref Vector3 axisA, ref Vector3 axisB, ref Vector3 perpendicularA, ref Vector3 perpendicularB)
+        {
+            PivotA = pivotA;
+            PivotB = pivotB;
+            AxisA = axisA;
+            AxisB = axisB;
+            PerpendicularA = perpendicularA;
+            PerpendicularB = perpendicularB;
+        }
 
         public static float GetCurrentAngle(HkConstraint constraint) => constraint?.Angle ?? 0f;
 
@@ -247,13 +285,16 @@ namespace Havok
         public float LinearLimit { get; set; }
         public float Strength { get; set; }
 
-        public void SetInBodySpaceInternal(Vector3 pivotA, Vector3 pivotB)
+        public void SetInBodySpaceInternal(Vector3 pivotA, Vector3 pivotB) => SetInBodySpaceInternal(ref pivotA, ref pivotB);
+
+        public void SetInBodySpaceInternal(ref Vector3 pivotA, ref Vector3 pivotB)
         {
             PivotA = pivotA;
             PivotB = pivotB;
         }
 
-        public void Update(HkConstraint constraint) { }
+        // Returns the solver impulse of the last step: none, as nothing is simulated.
+        public float Update(HkConstraint constraint) => 0f;
     }
 
     public class HkMalleableConstraintData : HkConstraintData
@@ -330,6 +371,13 @@ namespace Havok
             m_bodies.Clear();
             m_constraints.Clear();
         }
+    }
+
+    public static class HkRigidBodyExtensions
+    {
+        public static VRage.Components.Physics.MyPhysicsComponentBase GetBody(this HkRigidBody body) => body?.UserObject as VRage.Components.Physics.MyPhysicsComponentBase;
+
+        public static MyEntity GetSingleEntity(this HkRigidBody body) => new HkHitInfo { Body = body }.GetHitEntity();
     }
 
     public struct HkBodyCollision

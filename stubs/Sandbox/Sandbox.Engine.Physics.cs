@@ -70,6 +70,15 @@ namespace Sandbox.Engine.Physics
             IsStatic = info.MotionType == HkMotionType.Fixed;
         }
 
+        public void ConvertToStatic()
+        {
+            IsStatic = true;
+            if (RigidBody != null)
+                RigidBody.MotionType = HkMotionType.Fixed;
+        }
+
+        public void ApplyImpulse(Vector3 impulse, Vector3D position) { }
+
         public virtual void OnMotion(HkRigidBody rbo, float step, bool fromParent) { }
 
         public override void Activate()

@@ -172,7 +172,7 @@ namespace VRage.Components.Physics
                 if (type == null || type.IsAbstract)
                     return null;
                 var constraint = (MyConstraint)Activator.CreateInstance(type, true);
-                constraint.Definition = definition;
+                constraint.LoadDefinition(definition);
                 return constraint;
             }
 
@@ -183,7 +183,8 @@ namespace VRage.Components.Physics
                 if (builder == null || !ByBuilder().TryGetValue(builder.GetType(), out var type))
                     return null;
                 var constraint = (MyConstraint)Activator.CreateInstance(type, true);
-                constraint.Definition = MyDefinitionManager.Get<MyConstraintDefinition>(builder.DefinitionId, false);
+                if (MyDefinitionManager.Get<MyConstraintDefinition>(builder.DefinitionId, false) is MyConstraintDefinition definition)
+                    constraint.LoadDefinition(definition);
                 constraint.Deserialize(builder);
                 return constraint;
             }
@@ -199,6 +200,8 @@ namespace VRage.Components.Physics
         public bool IsActive { get; private set; }
         public virtual bool NeedsUpdate => false;
         protected virtual bool HasChangingState => false;
+
+        protected virtual void LoadDefinition(MyConstraintDefinition definition) => Definition = definition;
 
         public MyConstraintAttachmentComponent GetOther(MyConstraintAttachmentComponent side) => side == Left ? Right : Left;
 
@@ -313,6 +316,8 @@ namespace VRage.Components.Physics
 
         public IReadOnlyList<MyConstraint> Constraints => m_constraints;
 
+        public MyPhysicsConstraintGroup GetGroup() => Entity?.GetGroup<MyPhysicsConstraintGroup>();
+
         internal void AddConstraint(MyConstraint constraint)
         {
             if (!m_constraints.Contains(constraint))
@@ -353,14 +358,44 @@ namespace VRage.Components.Physics
     }
 
     // Entities joined by constraints; linking two attachments with a constraint as link data attaches it.
+    // Seen from the bodies, the entities' top-most physics are the nodes and the constraints between their attachments the edges.
     public class MyPhysicsConstraintGroup : MyComponentGroup<MyConstraintAttachmentComponent>
     {
         private readonly Dictionary<ConstraintId, MyConstraint> m_constraints = new Dictionary<ConstraintId, MyConstraint>();
 
         public IReadOnlyDictionary<ConstraintId, MyConstraint> Constraints => m_constraints;
 
-        public IEnumerable<MyConstraintAttachmentComponent> GetNeighbors(MyConstraintAttachmentComponent component) =>
-            component.Constraints.Select(c => c.GetOther(component)).Where(c => c != null).ToList();
+        public IEnumerable<MyPhysicsComponentBase> ParentEntities => Entities.Select(e => e.GetTopMostParent().Physics).Where(p => p != null).Distinct().ToList();
+
+        public MyPhysicsComponentBase GetComponentFromParent(MyEntity entity) => entity?.GetTopMostParent().Physics;
+
+        public List<MyConstraintAttachmentComponent> GetNeighbors(MyConstraintAttachmentComponent component) =>
+            component.Constraints.Select(c => c.GetOther(component)).Where(c => c != null).Distinct().ToList();
+
+        public List<MyEntity> GetNeighbors(MyEntity entity) =>
+            m_constraints.Values.Where(c => c.Left?.Entity == entity || c.Right?.Entity == entity)
+                .Select(c => c.Left?.Entity == entity ? c.Right?.Entity : c.Left?.Entity).Where(e => e != null).Distinct().ToList();
+
+        public List<MyPhysicsComponentBase> GetNeighbors(MyPhysicsComponentBase body) =>
+            m_constraints.Values.Where(c => c.LeftPhysics == body || c.RightPhysics == body)
+                .Select(c => c.LeftPhysics == body ? c.RightPhysics : c.LeftPhysics).Where(p => p != null && p != body).Distinct().ToList();
+
+        public List<MyGroup.Edge> GetChildEdges(MyGroup.Edge parentEdge) =>
+            m_constraints.Values.Where(c => (c.LeftPhysics == parentEdge.From && c.RightPhysics == parentEdge.To) || (c.LeftPhysics == parentEdge.To && c.RightPhysics == parentEdge.From))
+                .Select(c => new MyGroup.Edge(c.Left, c.Right)).ToList();
+
+        public bool TryGetLinkData(MyGroup.Edge edge, ref MyConstraint constraint)
+        {
+            foreach (var candidate in m_constraints.Values)
+                if ((candidate.Left == edge.From && candidate.Right == edge.To) || (candidate.Left == edge.To && candidate.Right == edge.From))
+                {
+                    constraint = candidate;
+                    return true;
+                }
+            return false;
+        }
+
+        internal bool TryGetConstraint(ConstraintId id, out MyConstraint constraint) => m_constraints.TryGetValue(id, out constraint);
 
         protected internal override void OnLinked(MyEntityComponent left, MyEntityComponent right, object linkData)
         {
@@ -383,8 +418,16 @@ namespace VRage.Components.Physics
         }
     }
 
-    public static class MyConstraintAttachmentExtensions
+    public static class MyConstraintIdExtensions
     {
-        public static MyPhysicsConstraintGroup GetGroup(this MyConstraintAttachmentComponent component) => component.Entity?.GetGroup<MyPhysicsConstraintGroup>();
+        public static bool TryGetObject(this ConstraintId id, MyScene scene, ref MyConstraint constraint)
+        {
+            if (scene == null || !scene.TryGetEntity(id.Left, out var entity) || entity.GetGroup<MyPhysicsConstraintGroup>() is not MyPhysicsConstraintGroup group)
+                return false;
+            if (!group.TryGetConstraint(id, out var found))
+                return false;
+            constraint = found;
+            return true;
+        }
     }
 }

@@ -75,6 +75,13 @@ namespace VRage.Game.Components
             return builder;
         }
 
+        public T GetGroup<T>() where T : MyGroup => Entity?.GetGroup<T>();
+
+        public VRage.Components.Entity.MyCoroutine StartCoroutine(IEnumerator routine) =>
+            Container?.Get<VRage.Components.Entity.MyCoroutineComponent>()?.StartCoroutine(routine) ?? new VRage.Components.Entity.MyCoroutine(null);
+
+        public void StopCoroutine(VRage.Components.Entity.MyCoroutine coroutine) => Container?.Get<VRage.Components.Entity.MyCoroutineComponent>()?.StopCoroutine(coroutine);
+
         public void AddScheduledCallback(MyTimedUpdate callback, long delayMilliseconds = 0) => Scheduler.AddScheduledCallback(callback, delayMilliseconds);
         public void AddScheduledCallback(MyTimedUpdate callback, TimeSpan delay) => Scheduler.AddScheduledCallback(callback, delay);
         public void AddScheduledUpdate(MyTimedUpdate callback, long intervalMilliseconds) => Scheduler.AddScheduledUpdate(callback, intervalMilliseconds);

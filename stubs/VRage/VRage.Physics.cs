@@ -42,6 +42,6 @@ namespace VRage.Physics
             public float SeparatingVelocity;
         }
 
-        public static void GetPenetrationsShape(HkShape shape, ref Vector3D translation, ref Quaternion rotation, List<HkBodyCollision> results, int filter) { }
+        public static void GetPenetrationsShape(HkShape shape, ref Vector3D translation, ref Quaternion rotation, List<HkBodyCollision> results, int filter = 0) { }
     }
 }

@@ -87,6 +87,14 @@ namespace VRage.Scene
 
     public abstract class MyGroup
     {
+        public readonly struct Edge
+        {
+            public readonly object From;
+            public readonly object To;
+
+            public Edge(object from, object to) { From = from; To = to; }
+        }
+
         private readonly HashSet<MyEntity> m_entities = new HashSet<MyEntity>();
 
         public GroupId Id { get; internal set; }

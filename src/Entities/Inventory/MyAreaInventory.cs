@@ -204,7 +204,7 @@ namespace Medieval.Entities.Inventory
 
 				// CastRay fills hits, which is cleared after each target so results never carry
 				// over.
-				MyPhysicsSandbox.CastRay(from, vector3d2, hits, MyPhysics.CollisionLayers.DefaultCollisionLayer);
+				MyPhysicsSandbox.CastRay(from, vector3d2, hits, VRage.Physics.MyPhysics.CollisionLayers.DefaultCollisionLayer);
 				foreach (HitInfo hit in hits)
 				{
 					MyEntity hitEntity = hit.HkHitInfo.GetHitEntity();

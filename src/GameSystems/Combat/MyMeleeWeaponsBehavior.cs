@@ -988,7 +988,7 @@ namespace Medieval.GameSystems.Combat
                         Holder.PositionComp.WorldAABB.Center,
                         m_targetTracking.CurrentTarget.Entity.PositionComp.WorldAABB.Center,
                         hits,
-                        MyPhysics.CollisionLayers.DefaultCollisionLayer);
+                        VRage.Physics.MyPhysics.CollisionLayers.DefaultCollisionLayer);
 
                     foreach (var h in hits)
                     {
