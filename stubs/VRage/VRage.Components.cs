@@ -3,7 +3,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using VRage.Game;
 using VRage.Game.Components;
+using VRageMath;
 
 namespace VRage.Components
 {
@@ -345,5 +347,154 @@ namespace VRage.Components
                 return s_methods[type] = list;
             }
         }
+    }
+}
+
+namespace VRage.Components
+{
+    using VRage.Utils;
+
+    public delegate void MyAnimationVariableChanged(MyAnimationControllerComponent component, MyStringId key, float oldValue, float newValue);
+
+    // The animation variables of an entity; setting one calls the callbacks registered for it.
+    public class MyAnimationVariableStorage
+    {
+        private readonly MyAnimationControllerComponent m_owner;
+        private readonly Dictionary<MyStringId, float> m_values = new Dictionary<MyStringId, float>();
+
+        internal MyAnimationVariableStorage(MyAnimationControllerComponent owner) { m_owner = owner; }
+
+        public bool GetValue(MyStringId key, out float value) => m_values.TryGetValue(key, out value);
+
+        public void SetValue(MyStringId key, float value)
+        {
+            m_values.TryGetValue(key, out var old);
+            m_values[key] = value;
+            if (old != value)
+                m_owner.Callbacks.Invoke(key, old, value);
+        }
+    }
+
+    public class MyAnimationCallbacks
+    {
+        private readonly MyAnimationControllerComponent m_owner;
+        private readonly Dictionary<MyStringId, MyAnimationVariableChanged> m_callbacks = new Dictionary<MyStringId, MyAnimationVariableChanged>();
+
+        internal MyAnimationCallbacks(MyAnimationControllerComponent owner) { m_owner = owner; }
+
+        public void RegisterCallback(MyStringId key, MyAnimationVariableChanged callback)
+        {
+            m_callbacks.TryGetValue(key, out var existing);
+            m_callbacks[key] = existing + callback;
+        }
+
+        public void UnregisterCallback(MyStringId key, MyAnimationVariableChanged callback)
+        {
+            if (m_callbacks.TryGetValue(key, out var existing))
+                m_callbacks[key] = existing - callback;
+        }
+
+        internal void Invoke(MyStringId key, float oldValue, float newValue)
+        {
+            if (m_callbacks.TryGetValue(key, out var callback))
+                callback?.Invoke(m_owner, key, oldValue, newValue);
+        }
+    }
+
+    // Keeps the animation variables and the actions triggered; nothing is animated.
+    public class MyAnimationControllerComponent : MyEntityComponent
+    {
+        // Marks the point of the update order where inverse kinematics runs, after the animation itself.
+        public sealed class AnimIkUpdateProxy
+        {
+        }
+
+        public MyAnimationControllerComponent()
+        {
+            Variables = new MyAnimationVariableStorage(this);
+            Callbacks = new MyAnimationCallbacks(this);
+        }
+
+        public MyAnimationVariableStorage Variables { get; }
+        public MyAnimationCallbacks Callbacks { get; }
+        public VRage.Components.Entity.Animations.IMyAnimationDynamicOffset DynamicOffset { get; set; }
+
+        public event Action<MyStringId> ActionTriggered;
+
+        public void TriggerAction(MyStringId action) => ActionTriggered?.Invoke(action);
+    }
+
+    // Plays named animations of attached models: it keeps the animation playing, its speed and start time.
+    public class MyAttachmentAnimationComponent : MyEntityComponent
+    {
+        public MyStringHash ActiveAnimation { get; private set; }
+        public float PlaybackSpeed { get; private set; }
+        public float StartTime { get; private set; }
+
+        public void StartAnimation(MyStringHash animation, float playbackSpeed, float time)
+        {
+            ActiveAnimation = animation;
+            PlaybackSpeed = playbackSpeed;
+            StartTime = time;
+        }
+
+        public void SetPlaybackSpeed(float playbackSpeed) => PlaybackSpeed = playbackSpeed;
+
+        public void StopAnimation()
+        {
+            ActiveAnimation = MyStringHash.NullOrEmpty;
+            PlaybackSpeed = 0f;
+        }
+    }
+
+    // The named state of an entity; a transition changes it and raises StateChanged.
+    public class MyEntityStateComponent : MyEntityComponent
+    {
+        public static bool DebugDrawState;
+
+        public MyStringHash CurrentState { get; private set; }
+
+        public event Action<MyStringHash, MyStringHash> StateChanged;
+
+        public bool TransitionTo(MyStringHash state)
+        {
+            if (state == CurrentState)
+                return false;
+            var old = CurrentState;
+            CurrentState = state;
+            StateChanged?.Invoke(old, state);
+            return true;
+        }
+    }
+
+    // Tells what terrain an entity (or one of its bones) stands on: with nothing simulated, none.
+    public class MyEntityTerrainProviderComponent : MyEntityComponent
+    {
+        public struct HitCache
+        {
+            public VRage.Game.Entity.MyEntity LastHitEntity;
+            public Vector3D LastHitPosition;
+            public Vector3 LastTerrainNormal;
+            public MyDefinitionId? LastMaterial;
+        }
+
+        private readonly Dictionary<int, HitCache> m_hits = new Dictionary<int, HitCache>();
+
+        public void SetTerrainHitInfo(int boneIndex, HitCache hit) => m_hits[boneIndex] = hit;
+
+        public HitCache? GetTerrainHitInfo(int boneIndex, Vector3 position) => m_hits.TryGetValue(boneIndex, out var hit) ? hit : (HitCache?)null;
+
+        public MyDefinitionId? GetMaterial(int boneIndex, Vector3 position) => GetTerrainHitInfo(boneIndex, position)?.LastMaterial;
+    }
+
+    // The effects (sounds, particles) of an entity: it keeps their volume; nothing plays.
+    public class MyEntityFXComponent : MyEntityComponent
+    {
+        public float VolumeMultiplier { get; set; } = 1f;
+    }
+
+    // Marks the physics step in the update order.
+    public sealed class MyPhysicsUpdateProxy
+    {
     }
 }

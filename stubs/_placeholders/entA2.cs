@@ -7,3 +7,10 @@ namespace VRage.Library.Collections
         public float ReadFloat() => 0f;
     }
 }
+
+namespace VRage.Game.Entity
+{
+    public class MyInventoryItem
+    {
+    }
+}
