@@ -124,6 +124,9 @@ namespace VRage.Components
     {
         public static void HookEvent(this MyEntityComponentContainer container, string eventName, Action<string> listener)
             => container.Get<MyComponentEventBus>()?.AddListener(eventName, listener);
+
+        public static void UnHookEvent(this MyEntityComponentContainer container, string eventName, Action<string> listener)
+            => container.Get<MyComponentEventBus>()?.RemoveListener(eventName, listener);
     }
 
     public class MyRenderComponentBase : MyEntityComponent
@@ -135,6 +138,15 @@ namespace VRage.Components
         public uint GetRenderObjectID() => RenderObjectIDs[0];
         public void UpdateRenderObject(bool visible, bool forceRemove = false) => Visible = visible;
         public void UpdateDithering() { }
+
+        public VRageMath.Color? HighlightColor { get; private set; }
+        public float HighlightThickness { get; private set; }
+
+        public void Highlight(VRageMath.Color color, float thickness)
+        {
+            HighlightColor = color;
+            HighlightThickness = thickness;
+        }
     }
 
     public class MyModelComponent : MyEntityComponent
@@ -158,6 +170,8 @@ namespace VRage.Components
         }
 
         public void SetColorMask(VRageMath.Vector3 colorMask) => ColorMask = colorMask;
+
+        public void RaiseModelChanged(VRage.Game.Models.MyModel oldModel) => ModelChanged?.Invoke(new ModelChangedArgs { OldModel = oldModel, NewModel = Model });
     }
 
     public delegate void MyTimedUpdate(long deltaMilliseconds);
@@ -491,6 +505,12 @@ namespace VRage.Components
     public class MyEntityFXComponent : MyEntityComponent
     {
         public float VolumeMultiplier { get; set; } = 1f;
+    }
+
+    // A component that draws its entity's debug information; nothing is drawn.
+    public class MyDebugRenderComponent : MyEntityComponent
+    {
+        public MyDebugRenderComponent(VRage.Game.Entity.MyEntity entity) { }
     }
 
     // Marks the physics step in the update order.

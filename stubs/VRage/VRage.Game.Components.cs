@@ -51,6 +51,7 @@ namespace VRage.Game.Components
         public virtual string DebugName => GetType().Name;
         public virtual bool IsSerialized => false;
         public virtual string ComponentTypeDebugString => GetType().Name;
+        public EntityComponentId Id => new EntityComponentId(Entity?.Id ?? EntityId.Null, GetType().Name, SubtypeId);
 
         protected MyUpdateScheduler Scheduler => MyUpdateScheduler.Static;
 
@@ -206,6 +207,8 @@ namespace VRage.Game.Components
             return true;
         }
 
+        public bool RemoveFirst<T>() where T : MyEntityComponent => Remove<T>();
+
         public bool Remove<T>() where T : MyEntityComponent
         {
             var component = Get<T>();
@@ -359,6 +362,26 @@ namespace VRage.Game.Components
         }
     }
 
+    // Names one component of one entity: the entity, the component class and its subtype.
+    public struct EntityComponentId : IEquatable<EntityComponentId>
+    {
+        public EntityId EntityId;
+        public string ComponentType;
+        public MyStringHash Subtype;
+
+        public EntityComponentId(EntityId entityId, string componentType, MyStringHash subtype)
+        {
+            EntityId = entityId;
+            ComponentType = componentType;
+            Subtype = subtype;
+        }
+
+        public bool Equals(EntityComponentId other) => EntityId == other.EntityId && ComponentType == other.ComponentType && Subtype == other.Subtype;
+        public override bool Equals(object obj) => obj is EntityComponentId other && Equals(other);
+        public override int GetHashCode() => EntityId.GetHashCode() ^ (ComponentType?.GetHashCode() ?? 0) ^ Subtype.GetHashCode();
+        public override string ToString() => $"{EntityId}/{ComponentType}/{Subtype}";
+    }
+
     public class MyPositionComponentBase : MyEntityComponent
     {
         private MatrixD m_localMatrix = MatrixD.Identity;
@@ -367,6 +390,11 @@ namespace VRage.Game.Components
 
         public event Action<MyPositionComponentBase> OnPositionChanged;
         public event Action<MyPositionComponentBase> OnLocalAABBChanged;
+        public event Action<MyPositionComponentBase> Resized
+        {
+            add => OnLocalAABBChanged += value;
+            remove => OnLocalAABBChanged -= value;
+        }
 
         public MatrixD WorldMatrix
         {
@@ -425,6 +453,8 @@ namespace VRage.Game.Components
 
     public class MyPositionComponent : MyPositionComponentBase
     {
+        public static bool SynchronizationEnabled = true;
+
     }
 
     public class MyHierarchyComponent : MyEntityComponent
@@ -433,6 +463,9 @@ namespace VRage.Game.Components
 
         public MyHierarchyComponent Parent { get; private set; }
         public IReadOnlyList<MyHierarchyComponent> Children => m_children;
+        public int ChildCount => m_children.Count;
+
+        public event Action<MyHierarchyComponent, MyHierarchyComponent, MyHierarchyComponent> ParentChanged;
 
         public event Action<MyHierarchyComponent> OnChildAdded;
         public event Action<MyHierarchyComponent> OnChildRemoved;
@@ -440,10 +473,12 @@ namespace VRage.Game.Components
         public void AddChild(MyEntity child)
         {
             var hierarchy = child.Hierarchy ?? child.Components.GetOrAdd<MyHierarchyComponent>();
-            hierarchy.Parent?.RemoveChild(child);
+            var old = hierarchy.Parent;
+            old?.RemoveChild(child);
             hierarchy.Parent = this;
             m_children.Add(hierarchy);
             OnChildAdded?.Invoke(hierarchy);
+            hierarchy.ParentChanged?.Invoke(hierarchy, old, this);
         }
 
         public void RemoveChild(MyEntity child)
@@ -453,6 +488,49 @@ namespace VRage.Game.Components
                 return;
             hierarchy.Parent = null;
             OnChildRemoved?.Invoke(hierarchy);
+            hierarchy.ParentChanged?.Invoke(hierarchy, this, null);
+        }
+
+        // Adds the children (all the way down) whose bounds meet the query to result.
+        public void QueryBounds(ref BoundingBoxD box, List<MyEntity> result)
+        {
+            foreach (var child in m_children)
+            {
+                var entity = child.Entity;
+                if (entity == null || box.Contains(entity.PositionComp.WorldAABB) == ContainmentType.Disjoint)
+                    continue;
+                result.Add(entity);
+                child.QueryBounds(ref box, result);
+            }
+        }
+
+        public void QuerySphere(ref BoundingSphereD sphere, List<MyEntity> result)
+        {
+            foreach (var child in m_children)
+            {
+                var entity = child.Entity;
+                if (entity == null || sphere.Contains(entity.PositionComp.WorldAABB) == ContainmentType.Disjoint)
+                    continue;
+                result.Add(entity);
+                child.QuerySphere(ref sphere, result);
+            }
+        }
+
+        public void QueryLine(ref LineD line, List<MyLineSegmentOverlapResult<MyEntity>> result)
+        {
+            foreach (var child in m_children)
+            {
+                var entity = child.Entity;
+                if (entity == null)
+                    continue;
+                var box = entity.PositionComp.WorldAABB;
+                var ray = new RayD(line.From, line.Direction);
+                var distance = box.Intersects(ray);
+                if (distance == null || distance.Value > line.Length)
+                    continue;
+                result.Add(new MyLineSegmentOverlapResult<MyEntity> { Distance = distance.Value, Element = entity });
+                child.QueryLine(ref line, result);
+            }
         }
     }
 }

@@ -2,6 +2,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
+using VRage.Collections;
 using VRage.Components;
 using VRage.Game.Components;
 using VRage.Game.ObjectBuilders.ComponentSystem;
@@ -23,6 +25,15 @@ namespace VRage.Game.Entity
         Default = Visible | Save | NeedsDraw,
     }
 
+    public struct MyHitInfo
+    {
+        public Vector3D Position;
+        public Vector3 Normal;
+        public Vector3 Velocity;
+        public Vector3D StartPosition;
+        public uint ShapeKey;
+    }
+
     public class MyEntity
     {
         private readonly Dictionary<Type, MyGroup> m_groups = new Dictionary<Type, MyGroup>();
@@ -34,6 +45,7 @@ namespace VRage.Game.Entity
         }
 
         public MyEntityComponentContainer Components { get; }
+        public MyEntityComponentContainer Container => Components;
         public EntityId Id { get; private set; }
         public EntityId EntityId => Id;
         public MyContainerDefinition Definition { get; private set; }
@@ -55,7 +67,23 @@ namespace VRage.Game.Entity
         public MyPositionComponentBase PositionComp => Components.Get<MyPositionComponentBase>() ?? Components.GetOrAdd<MyPositionComponent>();
         public MyHierarchyComponent Hierarchy => Components.Get<MyHierarchyComponent>();
         public MyEntity Parent => Hierarchy?.Parent?.Entity;
-        public VRage.Components.Physics.MyPhysicsComponentBase Physics => Components.Get<VRage.Components.Physics.MyPhysicsComponentBase>();
+        public bool IsTopLevel => Parent == null;
+        public CollectionReader<MyStringHash> Tags => Definition?.Tags ?? s_noTags;
+
+        public VRage.Components.Physics.MyPhysicsComponentBase Physics
+        {
+            get => Components.Get<VRage.Components.Physics.MyPhysicsComponentBase>();
+            set
+            {
+                var old = Physics;
+                if (old == value)
+                    return;
+                if (old != null)
+                    Components.Remove(old);
+                if (value != null)
+                    Components.Add(value);
+            }
+        }
         public MyRenderComponentBase Render => Components.Get<MyRenderComponentBase>();
         public MyModelComponent ModelComp => Components.Get<MyModelComponent>();
         public VRage.Game.Models.MyModel Model => ModelComp?.Model;
@@ -67,6 +95,28 @@ namespace VRage.Game.Entity
         }
 
         public Vector3D GetPosition() => PositionComp.GetPosition();
+
+        private static readonly HashSet<MyStringHash> s_noTags = new HashSet<MyStringHash>();
+
+        // Sets up an entity made in code: its name, model and parent.
+        public void Init(StringBuilder displayName, string model, MyEntity parent, float? scale)
+        {
+            DisplayName = displayName?.ToString();
+            if (!string.IsNullOrEmpty(model))
+                (ModelComp ?? Components.GetOrAdd<MyModelComponent>()).SetModel(VRage.Game.Models.MyModels.GetModel(model));
+            parent?.Hierarchy?.AddChild(this);
+            if (parent != null && Parent == null)
+                parent.Components.GetOrAdd<MyHierarchyComponent>().AddChild(this);
+        }
+
+        public void AddDebugRenderComponent(MyDebugRenderComponent component) => Components.Add(component);
+
+        // Tests a line against the entity's model triangles: as models hold no triangles, it meets none.
+        public bool GetIntersectionWithLine(ref LineD line, ref VRage.Game.Models.MyIntersectionResultLineTriangleEx? result, VRage.Game.Models.IntersectionFlags flags = VRage.Game.Models.IntersectionFlags.ALL_TRIANGLES)
+        {
+            result = null;
+            return false;
+        }
 
         public MyEntity GetTopMostParent()
         {

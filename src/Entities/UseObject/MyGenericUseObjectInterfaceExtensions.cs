@@ -10,7 +10,7 @@ namespace Medieval.Entities.UseObject
 		/// the last unfiltered handler found, or null. Filtered handlers that do not apply are
 		/// never returned.
 		/// </summary>
-		public static IMyGenericUseObjectInterface FindInterface(MyEntityComponentContainer container, string dummyName)
+		public static IMyGenericUseObjectInterface FindInterface(this MyEntityComponentContainer container, string dummyName)
 		{
 			IMyGenericUseObjectInterface result = null;
 			foreach (IMyGenericUseObjectInterface component in container.GetComponents<IMyGenericUseObjectInterface>())
