@@ -104,19 +104,6 @@ namespace VRage.Components.Physics
     using VRage.ObjectBuilders.Components.Physics;
     using VRage.Scene;
 
-    public struct ConstraintId : IEquatable<ConstraintId>
-    {
-        public EntityId Left;
-        public EntityId Right;
-
-        public ConstraintId(EntityId left, EntityId right) { Left = left; Right = right; }
-
-        public bool Equals(ConstraintId other) => Left == other.Left && Right == other.Right;
-        public override bool Equals(object obj) => obj is ConstraintId other && Equals(other);
-        public override int GetHashCode() => Left.GetHashCode() * 397 ^ Right.GetHashCode();
-        public override string ToString() => $"{Left}-{Right}";
-    }
-
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
     public class MyConstraintAttribute : Attribute
     {
@@ -195,7 +182,17 @@ namespace VRage.Components.Physics
         public MyConstraintAttachmentComponent Right { get; private set; }
         public MyPhysicsComponentBase LeftPhysics => Left?.Entity?.GetTopMostParent().Physics;
         public MyPhysicsComponentBase RightPhysics => Right?.Entity?.GetTopMostParent().Physics;
-        public ConstraintId Id => new ConstraintId(Left?.Entity?.Id ?? default, Right?.Entity?.Id ?? default);
+        private static readonly Dictionary<long, MyConstraint> s_byId = new Dictionary<long, MyConstraint>();
+        private static long s_lastId;
+        private readonly long m_id = System.Threading.Interlocked.Increment(ref s_lastId);
+
+        public ConstraintId Id => new ConstraintId(m_id);
+
+        internal static bool TryGet(ConstraintId id, out MyConstraint constraint)
+        {
+            lock (s_byId)
+                return s_byId.TryGetValue(id.Value, out constraint);
+        }
         public MyScene Scene => Left?.Scene ?? Right?.Scene;
         public bool IsActive { get; private set; }
         public virtual bool NeedsUpdate => false;
@@ -209,6 +206,8 @@ namespace VRage.Components.Physics
         {
             Left = left;
             Right = right;
+            lock (s_byId)
+                s_byId[m_id] = this;
             left.AddConstraint(this);
             right.AddConstraint(this);
             TryActivate();
@@ -217,6 +216,8 @@ namespace VRage.Components.Physics
         internal void Detach()
         {
             Deactivate();
+            lock (s_byId)
+                s_byId.Remove(m_id);
             Left?.RemoveConstraint(this);
             Right?.RemoveConstraint(this);
         }
@@ -395,8 +396,6 @@ namespace VRage.Components.Physics
             return false;
         }
 
-        internal bool TryGetConstraint(ConstraintId id, out MyConstraint constraint) => m_constraints.TryGetValue(id, out constraint);
-
         protected internal override void OnLinked(MyEntityComponent left, MyEntityComponent right, object linkData)
         {
             if (linkData is MyConstraint constraint && left is MyConstraintAttachmentComponent l && right is MyConstraintAttachmentComponent r)
@@ -422,9 +421,7 @@ namespace VRage.Components.Physics
     {
         public static bool TryGetObject(this ConstraintId id, MyScene scene, ref MyConstraint constraint)
         {
-            if (scene == null || !scene.TryGetEntity(id.Left, out var entity) || entity.GetGroup<MyPhysicsConstraintGroup>() is not MyPhysicsConstraintGroup group)
-                return false;
-            if (!group.TryGetConstraint(id, out var found))
+            if (scene == null || !MyConstraint.TryGet(id, out var found) || found.Scene != scene)
                 return false;
             constraint = found;
             return true;

@@ -1,5 +1,6 @@
 // Stand-in for the engine's VRage.ObjectBuilders.Scene: the saved scene with its entities and groups (constraint groups with their constraints).
 using System.Collections.Generic;
+using VRage;
 using VRage.ObjectBuilders;
 
 namespace VRage.ObjectBuilders.Scene
@@ -18,6 +19,8 @@ namespace VRage.ObjectBuilders.Scene
     {
         public List<MyObjectBuilder_EntityBase> Entities = new List<MyObjectBuilder_EntityBase>();
         public List<MyObjectBuilder_Group> Groups = new List<MyObjectBuilder_Group>();
+        public SerializableBoundingBoxD BoundingBox;
+        public SerializableBoundingSphereD BoundingSphere;
 
         public void Clear()
         {

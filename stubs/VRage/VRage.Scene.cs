@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Scene: entity and group ids, groups, and the scene that creates entities from container definitions, activates, finds and destroys them.
+// Stand-in for the engine's VRage.Scene: entity and group ids, groups (made from their saved state by [MyGroup]), id remapping, and the scene that creates entities from container definitions, activates, finds, merges and destroys them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,6 +9,7 @@ using VRage.Game.Entity;
 using VRage.Game.ObjectBuilders.ComponentSystem;
 using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Scene;
+using VRageMath;
 
 namespace VRage.Scene
 {
@@ -85,6 +86,61 @@ namespace VRage.Scene
         public MyGroupAttribute(Type objectBuilderType = null, bool serialized = false) { ObjectBuilderType = objectBuilderType; Serialized = serialized; }
     }
 
+    // Hands out ids for new scene objects.
+    public class MyIdAllocator
+    {
+        public long Allocate() => MyScene.AllocateId().Value;
+    }
+
+    // Maps the ids of a saved copy of scene objects to fresh ones, so that the copy can be loaded beside the original.
+    public class MyRemapperEditable
+    {
+        public class State
+        {
+            public List<long> OldIds = new List<long>();
+            public List<long> NewIds = new List<long>();
+        }
+
+        private readonly MyIdAllocator m_allocator;
+        private readonly Dictionary<long, long> m_map = new Dictionary<long, long>();
+
+        public MyRemapperEditable(MyIdAllocator allocator) { m_allocator = allocator; }
+
+        public long RemapEntityId(long id)
+        {
+            if (id == 0)
+                return 0;
+            if (!m_map.TryGetValue(id, out var mapped))
+                m_map[id] = mapped = m_allocator?.Allocate() ?? MyScene.AllocateId().Value;
+            return mapped;
+        }
+
+        public State Serialize()
+        {
+            var state = new State();
+            foreach (var pair in m_map)
+            {
+                state.OldIds.Add(pair.Key);
+                state.NewIds.Add(pair.Value);
+            }
+            return state;
+        }
+
+        public void Deserialize(State state)
+        {
+            m_map.Clear();
+            if (state == null)
+                return;
+            for (var i = 0; i < state.OldIds.Count && i < state.NewIds.Count; i++)
+                m_map[state.OldIds[i]] = state.NewIds[i];
+        }
+    }
+
+    public interface IMyRemappable
+    {
+        void Remap(MyRemapperEditable remapper);
+    }
+
     public abstract class MyGroup
     {
         public readonly struct Edge
@@ -101,6 +157,15 @@ namespace VRage.Scene
         public MyScene Scene { get; internal set; }
         public IEnumerable<MyEntity> Entities => m_entities;
         public int EntityCount => m_entities.Count;
+        public bool Save { get; set; } = true;
+
+        public BoundingBoxD GetWorldBounds()
+        {
+            var box = BoundingBoxD.CreateInvalid();
+            foreach (var entity in m_entities)
+                box.Include(entity.PositionComp.WorldAABB);
+            return box;
+        }
 
         internal bool AddEntity(MyEntity entity) => m_entities.Add(entity);
         internal bool RemoveEntity(MyEntity entity) => m_entities.Remove(entity);
@@ -177,6 +242,9 @@ namespace VRage.Scene
         public static IReadOnlyList<MyScene> ActiveScenes => s_activeScenes;
 
         public string Name { get; }
+        public MyIdAllocator IdAllocator { get; } = new MyIdAllocator();
+        public MyScene Parent { get; private set; }
+        public bool IsEmpty => m_entities.Count == 0 && m_groups.Count == 0;
         public MyUpdateScheduler Scheduler => MyUpdateScheduler.Static;
         public IEnumerable<MyEntity> Entities => m_entities.Values;
 
@@ -298,6 +366,51 @@ namespace VRage.Scene
             EntityGroupChanged?.Invoke(entity, typeof(T), previous, group);
         }
 
+        // Makes a group from its saved state, with its id; activate also puts it among the scene's groups.
+        public MyGroup LoadGroup(MyObjectBuilder_Group builder, bool activate = true)
+        {
+            var type = MyGroupFactory.GetGroupType(builder.GetType());
+            if (type == null)
+                return null;
+            var group = (MyGroup)Activator.CreateInstance(type, true);
+            group.Scene = this;
+            group.Deserialize(builder);
+            if (group.Id.Value == 0)
+                group.Id = new GroupId(AllocateId().Value);
+            m_groups[group.Id] = group;
+            return group;
+        }
+
+        // Moves the entities and groups of other into this scene; activate puts the entities in the scene.
+        public void Merge(MyScene other, bool activate)
+        {
+            foreach (var entity in other.m_entities.Values.ToList())
+            {
+                other.DeactivateEntity(entity);
+                entity.Scene = this;
+                if (activate)
+                    ActivateEntity(entity);
+                else
+                    m_entities[entity.Id] = entity;
+            }
+            other.m_entities.Clear();
+            foreach (var group in other.m_groups.Values)
+            {
+                group.Scene = this;
+                m_groups[group.Id] = group;
+            }
+            other.m_groups.Clear();
+        }
+
+        public void SetParent(MyScene parent) => Parent = parent;
+
+        public void CloseAllEntities()
+        {
+            foreach (var entity in m_entities.Values.ToList())
+                entity.Close();
+            m_entities.Clear();
+        }
+
         public void Unload()
         {
             foreach (var entity in m_entities.Values.ToList())
@@ -307,8 +420,41 @@ namespace VRage.Scene
         }
     }
 
-    public class MyStagingScene : MyScene
+    // A scene where entities are loaded before they join the real one; it is not among the active scenes once disposed.
+    public class MyStagingScene : MyScene, IDisposable
     {
         public MyStagingScene(string name) : base(name) { }
+
+        public void Dispose() => Unload();
+    }
+
+    // Finds group classes by [MyGroup(typeof(builder))].
+    public static class MyGroupFactory
+    {
+        private static Dictionary<Type, Type> s_byBuilder;
+
+        public static Type GetGroupType(Type builderType)
+        {
+            if (s_byBuilder == null)
+            {
+                var map = new Dictionary<Type, Type>();
+                foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+                {
+                    if (assembly.IsDynamic)
+                        continue;
+                    Type[] types;
+                    try { types = assembly.GetTypes(); }
+                    catch (System.Reflection.ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+                    foreach (var type in types)
+                        if (typeof(MyGroup).IsAssignableFrom(type) && !type.IsAbstract && type.GetCustomAttributes(typeof(MyGroupAttribute), false).FirstOrDefault() is MyGroupAttribute attribute && attribute.ObjectBuilderType != null)
+                            map[attribute.ObjectBuilderType] = type;
+                }
+                s_byBuilder = map;
+            }
+            for (var type = builderType; type != null; type = type.BaseType)
+                if (s_byBuilder.TryGetValue(type, out var group))
+                    return group;
+            return null;
+        }
     }
 }

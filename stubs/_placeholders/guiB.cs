@@ -14,14 +14,4 @@ namespace VRageRender
 namespace VRageRender.Messages
 {
     public struct MyFormatPositionColor { }
-
-    public class MyRenderMessageDebugDrawLine3DBatch
-    {
-        public MatrixD WorldMatrix;
-    }
-
-    public class MyRenderMessageDebugDrawTriangles
-    {
-        public MatrixD WorldMatrix;
-    }
 }

@@ -16,12 +16,6 @@ namespace VRage.ObjectBuilders.Scene
   public struct SerializableEdge { }
 }
 
-namespace VRage.ObjectBuilders.Components.Physics
-{
-  public class MyObjectBuilder_Constraint : MyObjectBuilder_Base { }
-  public class MyObjectBuilder_ConstraintAttachmentComponent : MyObjectBuilder_EntityComponent { }
-}
-
 namespace VRage.ObjectBuilders.Components.Entity.Stats
 {
   public class MyObjectBuilder_EntityEffect : MyObjectBuilder_Base { }
@@ -41,17 +35,11 @@ namespace VRage.ObjectBuilders.Block
 
 namespace VRage.Scene
 {
-  public class MyRemapperEditable { public class State { } }
   public struct ObjectId<TContainer, TObject, TKey> { public ObjectId(TKey key) { } }
 }
 
 namespace VRage.Session
 {
-}
-
-namespace VRage.Game.Components
-{
-  public struct EntityComponentId { }
 }
 
 namespace VRage.Serialization

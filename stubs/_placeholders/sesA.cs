@@ -6,10 +6,6 @@ namespace VRage.Game
     public class MyChatChannelDefinition : MyDefinitionBase { }
 }
 
-namespace VRage.Components.Physics
-{
-    public enum RigidBodyFlag { RBF_DEFAULT }
-}
 
 namespace Sandbox.Graphics.GUI
 {

@@ -66,6 +66,9 @@ namespace Sandbox.Game.Entities
 
         public static Vector3D? FindFreePlace(Vector3D basePos, float radius, int maxTestCount = 20, int testsPerDistance = 5, float stepSize = 1f, bool ignoreGrids = false) => basePos;
 
+        // The first entity a line meets: as models hold no triangles, none.
+        public static VRage.Game.Models.MyIntersectionResultLineTriangleEx? GetIntersectionWithLine(ref LineD line, MyEntity ignoredEntity, MyEntity ignoredEntity2, bool ignoreChildren = false, bool ignoreFloatingObjects = true, bool ignoreHandWeapons = true) => null;
+
         public static void Close(MyEntity entity) => entity.Close();
 
         public static void CloseAll()
