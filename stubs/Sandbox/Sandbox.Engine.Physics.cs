@@ -46,6 +46,17 @@ namespace Sandbox.Engine.Physics
         public static bool IsPenetratingShapeShape(HkShape shape1, ref MatrixD transform1, HkShape shape2, ref MatrixD transform2) => false;
     }
 
+    public static class MyPhysicsHelper
+    {
+        // The world is one cluster centred on the origin, so cluster space is world space.
+        public static Vector3 WorldToCluster(MyPhysicsComponentBase physics, Vector3D worldPosition) => (Vector3)worldPosition;
+    }
+
+    public static class MyPhysicsDebugDraw
+    {
+        public static void DrawCollisionShape(HkShape shape, MatrixD worldMatrix, float alpha, ref int shapeIndex, string customText = null, bool isPhantom = false) => shapeIndex++;
+    }
+
     public class MyPhysicsBody : MyPhysicsComponentBase
     {
         public MyPhysicsBody(MyEntity entity, RigidBodyFlag flags)

@@ -5,6 +5,7 @@ using Sandbox.Engine.Voxels.Planet;
 using Sandbox.Engine.Voxels.Shape;
 using Sandbox.Game.Entities;
 using VRage.Definitions;
+using VRage.Game.Models;
 using VRage.ModAPI;
 using VRage.Voxels;
 using VRageMath;

@@ -38,6 +38,12 @@ namespace VRage.Components.Physics
         Complete,
     }
 
+    public static class MyPhysicsComponentHelper
+    {
+        public static Vector3D GetCenterOfMassWorld(MyPhysicsComponentBase physics) =>
+            physics?.RigidBody != null ? (Vector3D)physics.RigidBody.CenterOfMassWorld : physics?.Entity?.PositionComp.WorldAABB.Center ?? Vector3D.Zero;
+    }
+
     public delegate void MyContactPointEventHandler(ref MyPhysics.MyContactPointEvent e);
 
     public class MyPhysicsComponentBase : MyEntityComponent

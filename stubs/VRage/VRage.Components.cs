@@ -438,6 +438,12 @@ namespace VRage.Components
         public void TriggerAction(MyStringId action) => ActionTriggered?.Invoke(action);
     }
 
+    public static class MyAnimationControllerExt
+    {
+        // Triggers the action here; in a single-player game there is no one else to tell.
+        public static void TriggerActionSynced(MyAnimationControllerComponent controller, MyStringId action) => controller?.TriggerAction(action);
+    }
+
     // Plays named animations of attached models: it keeps the animation playing, its speed and start time.
     public class MyAttachmentAnimationComponent : MyEntityComponent
     {
@@ -458,26 +464,6 @@ namespace VRage.Components
         {
             ActiveAnimation = MyStringHash.NullOrEmpty;
             PlaybackSpeed = 0f;
-        }
-    }
-
-    // The named state of an entity; a transition changes it and raises StateChanged.
-    public class MyEntityStateComponent : MyEntityComponent
-    {
-        public static bool DebugDrawState;
-
-        public MyStringHash CurrentState { get; private set; }
-
-        public event Action<MyStringHash, MyStringHash> StateChanged;
-
-        public bool TransitionTo(MyStringHash state)
-        {
-            if (state == CurrentState)
-                return false;
-            var old = CurrentState;
-            CurrentState = state;
-            StateChanged?.Invoke(old, state);
-            return true;
         }
     }
 

@@ -92,35 +92,60 @@ namespace VRage.Scene
         public long Allocate() => MyScene.AllocateId().Value;
     }
 
-    // Maps the ids of a saved copy of scene objects to fresh ones, so that the copy can be loaded beside the original.
+    // The kind of a scene object whose id a remapper maps: entities, groups, or what other parts name (blocks ...).
+    public readonly struct SceneObjectTypeId : IEquatable<SceneObjectTypeId>
+    {
+        public static readonly SceneObjectTypeId Entity = new SceneObjectTypeId(0);
+        public static readonly SceneObjectTypeId Group = new SceneObjectTypeId(1);
+
+        public readonly int Value;
+
+        public SceneObjectTypeId(int value) { Value = value; }
+
+        public bool Equals(SceneObjectTypeId other) => Value == other.Value;
+        public override bool Equals(object obj) => obj is SceneObjectTypeId other && Equals(other);
+        public override int GetHashCode() => Value;
+        public static bool operator ==(SceneObjectTypeId a, SceneObjectTypeId b) => a.Value == b.Value;
+        public static bool operator !=(SceneObjectTypeId a, SceneObjectTypeId b) => a.Value != b.Value;
+    }
+
+    // Maps the ids of a saved copy of scene objects to fresh ones (or to those set), so that the copy can be loaded beside the original.
     public class MyRemapperEditable
     {
         public class State
         {
-            public List<long> OldIds = new List<long>();
-            public List<long> NewIds = new List<long>();
+            public List<int> Types = new List<int>();
+            public List<ulong> OldIds = new List<ulong>();
+            public List<ulong> NewIds = new List<ulong>();
         }
 
         private readonly MyIdAllocator m_allocator;
-        private readonly Dictionary<long, long> m_map = new Dictionary<long, long>();
+        private readonly Dictionary<(int, ulong), ulong> m_map = new Dictionary<(int, ulong), ulong>();
 
         public MyRemapperEditable(MyIdAllocator allocator) { m_allocator = allocator; }
 
-        public long RemapEntityId(long id)
+        public ulong RemapObject(SceneObjectTypeId type, ulong id)
         {
             if (id == 0)
                 return 0;
-            if (!m_map.TryGetValue(id, out var mapped))
-                m_map[id] = mapped = m_allocator?.Allocate() ?? MyScene.AllocateId().Value;
+            if (!m_map.TryGetValue((type.Value, id), out var mapped))
+                m_map[(type.Value, id)] = mapped = (ulong)(m_allocator?.Allocate() ?? MyScene.AllocateId().Value);
             return mapped;
         }
+
+        public long RemapEntityId(long id) => (long)RemapObject(SceneObjectTypeId.Entity, (ulong)id);
+
+        public void SetMapping(SceneObjectTypeId type, ulong oldId, ulong newId) => m_map[(type.Value, oldId)] = newId;
+
+        public void SetMapping(SceneObjectTypeId type, long oldId, long newId) => SetMapping(type, (ulong)oldId, (ulong)newId);
 
         public State Serialize()
         {
             var state = new State();
             foreach (var pair in m_map)
             {
-                state.OldIds.Add(pair.Key);
+                state.Types.Add(pair.Key.Item1);
+                state.OldIds.Add(pair.Key.Item2);
                 state.NewIds.Add(pair.Value);
             }
             return state;
@@ -131,8 +156,8 @@ namespace VRage.Scene
             m_map.Clear();
             if (state == null)
                 return;
-            for (var i = 0; i < state.OldIds.Count && i < state.NewIds.Count; i++)
-                m_map[state.OldIds[i]] = state.NewIds[i];
+            for (var i = 0; i < state.OldIds.Count && i < state.NewIds.Count && i < state.Types.Count; i++)
+                m_map[(state.Types[i], state.OldIds[i])] = state.NewIds[i];
         }
     }
 
@@ -243,6 +268,7 @@ namespace VRage.Scene
 
         public string Name { get; }
         public MyIdAllocator IdAllocator { get; } = new MyIdAllocator();
+        public VRage.Logging.NamedLogger Log { get; } = new VRage.Logging.NamedLogger("Scene");
         public MyScene Parent { get; private set; }
         public bool IsEmpty => m_entities.Count == 0 && m_groups.Count == 0;
         public MyUpdateScheduler Scheduler => MyUpdateScheduler.Static;

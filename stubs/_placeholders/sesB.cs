@@ -44,10 +44,3 @@ namespace Sandbox.Engine.Voxels.Planet
     public class MyCubemapData<T> { }
 }
 
-namespace VRageMath
-{
-    public struct MyIntersectionResultLineTriangle
-    {
-        public double Distance;
-    }
-}
