@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Components: component dependency and update attributes, the component event bus, and the update scheduler that runs fixed updates and timed callbacks as the clock advances.
+// Stand-in for the engine's VRage.Components: component dependency and update attributes, the component event bus, the update scheduler that runs fixed updates and timed callbacks as the clock advances, and plain render, attachment animation, terrain provider and effect components.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -147,31 +147,6 @@ namespace VRage.Components
             HighlightColor = color;
             HighlightThickness = thickness;
         }
-    }
-
-    public class MyModelComponent : MyEntityComponent
-    {
-        public struct ModelChangedArgs
-        {
-            public VRage.Game.Models.MyModel OldModel;
-            public VRage.Game.Models.MyModel NewModel;
-        }
-
-        public event Action<ModelChangedArgs> ModelChanged;
-
-        public VRage.Game.Models.MyModel Model { get; private set; }
-        public VRageMath.Vector3 ColorMask { get; private set; }
-
-        public void SetModel(VRage.Game.Models.MyModel model)
-        {
-            var args = new ModelChangedArgs { OldModel = Model, NewModel = model };
-            Model = model;
-            ModelChanged?.Invoke(args);
-        }
-
-        public void SetColorMask(VRageMath.Vector3 colorMask) => ColorMask = colorMask;
-
-        public void RaiseModelChanged(VRage.Game.Models.MyModel oldModel) => ModelChanged?.Invoke(new ModelChangedArgs { OldModel = oldModel, NewModel = Model });
     }
 
     public delegate void MyTimedUpdate(long deltaMilliseconds);
@@ -367,82 +342,6 @@ namespace VRage.Components
 namespace VRage.Components
 {
     using VRage.Utils;
-
-    public delegate void MyAnimationVariableChanged(MyAnimationControllerComponent component, MyStringId key, float oldValue, float newValue);
-
-    // The animation variables of an entity; setting one calls the callbacks registered for it.
-    public class MyAnimationVariableStorage
-    {
-        private readonly MyAnimationControllerComponent m_owner;
-        private readonly Dictionary<MyStringId, float> m_values = new Dictionary<MyStringId, float>();
-
-        internal MyAnimationVariableStorage(MyAnimationControllerComponent owner) { m_owner = owner; }
-
-        public bool GetValue(MyStringId key, out float value) => m_values.TryGetValue(key, out value);
-
-        public void SetValue(MyStringId key, float value)
-        {
-            m_values.TryGetValue(key, out var old);
-            m_values[key] = value;
-            if (old != value)
-                m_owner.Callbacks.Invoke(key, old, value);
-        }
-    }
-
-    public class MyAnimationCallbacks
-    {
-        private readonly MyAnimationControllerComponent m_owner;
-        private readonly Dictionary<MyStringId, MyAnimationVariableChanged> m_callbacks = new Dictionary<MyStringId, MyAnimationVariableChanged>();
-
-        internal MyAnimationCallbacks(MyAnimationControllerComponent owner) { m_owner = owner; }
-
-        public void RegisterCallback(MyStringId key, MyAnimationVariableChanged callback)
-        {
-            m_callbacks.TryGetValue(key, out var existing);
-            m_callbacks[key] = existing + callback;
-        }
-
-        public void UnregisterCallback(MyStringId key, MyAnimationVariableChanged callback)
-        {
-            if (m_callbacks.TryGetValue(key, out var existing))
-                m_callbacks[key] = existing - callback;
-        }
-
-        internal void Invoke(MyStringId key, float oldValue, float newValue)
-        {
-            if (m_callbacks.TryGetValue(key, out var callback))
-                callback?.Invoke(m_owner, key, oldValue, newValue);
-        }
-    }
-
-    // Keeps the animation variables and the actions triggered; nothing is animated.
-    public class MyAnimationControllerComponent : MyEntityComponent
-    {
-        // Marks the point of the update order where inverse kinematics runs, after the animation itself.
-        public sealed class AnimIkUpdateProxy
-        {
-        }
-
-        public MyAnimationControllerComponent()
-        {
-            Variables = new MyAnimationVariableStorage(this);
-            Callbacks = new MyAnimationCallbacks(this);
-        }
-
-        public MyAnimationVariableStorage Variables { get; }
-        public MyAnimationCallbacks Callbacks { get; }
-        public VRage.Components.Entity.Animations.IMyAnimationDynamicOffset DynamicOffset { get; set; }
-
-        public event Action<MyStringId> ActionTriggered;
-
-        public void TriggerAction(MyStringId action) => ActionTriggered?.Invoke(action);
-    }
-
-    public static class MyAnimationControllerExt
-    {
-        // Triggers the action here; in a single-player game there is no one else to tell.
-        public static void TriggerActionSynced(MyAnimationControllerComponent controller, MyStringId action) => controller?.TriggerAction(action);
-    }
 
     // Plays named animations of attached models: it keeps the animation playing, its speed and start time.
     public class MyAttachmentAnimationComponent : MyEntityComponent

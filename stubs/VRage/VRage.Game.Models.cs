@@ -1,10 +1,11 @@
-// Stand-in for the engine's VRage.Game.Models: models as plain data (asset name, bounds, dummies, bones, parts), kept by asset name; nothing is loaded from files or drawn, and lines meet no triangles.
+// Stand-in for the engine's VRage.Game.Models: models as plain data (asset name, bounds, dummies, bones, parts, meshes), kept by asset name; nothing is loaded from files or drawn, and lines meet no triangles.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Havok;
 using VRage.Game.Entity;
 using VRageMath;
+using VRage.Models;
 using VRageRender.Import;
 
 namespace VRage.Game.Models
@@ -15,6 +16,14 @@ namespace VRage.Game.Models
         DIRECT_TRIANGLES = 1,
         FLIPPED_TRIANGLES = 2,
         ALL_TRIANGLES = DIRECT_TRIANGLES | FLIPPED_TRIANGLES,
+    }
+
+    // The result of a line test against some shape; kinds of results derive from it.
+    public class MyIntersectionResult
+    {
+        public Vector3D Position;
+        public Vector3 Normal;
+        public double Distance;
     }
 
     public struct MyIntersectionResultLineTriangle
@@ -40,18 +49,6 @@ namespace VRage.Game.Models
         public int Index;
         public int Parent = -1;
         public Matrix Transform = Matrix.Identity;
-    }
-
-    public struct MyModelPart
-    {
-        public MyModel Model;
-        public Matrix Matrix;
-
-        public MyModelPart(MyModel model, Matrix matrix)
-        {
-            Model = model;
-            Matrix = matrix;
-        }
     }
 
     public class MyMeshMaterial
@@ -115,14 +112,6 @@ namespace VRage.Game.Models
             result = null;
             return false;
         }
-    }
-
-    public class MyFracturedCompoundModel : MyModel
-    {
-        public MyFracturedCompoundModel(MyModel originalModel) : base(originalModel?.AssetName) { OriginalModel = originalModel; }
-
-        public MyModel OriginalModel { get; }
-        public List<MyModelPart> ModelPartsList => ModelParts;
     }
 
     // The models known by asset name. A model is made on first request and kept; games or tests fill in its data.

@@ -27,6 +27,7 @@ using Sandbox.Graphics.GUI;
 using Sandbox.Game.GUI.HudViewers;
 using VRage;
 using VRage.Components;
+using VRage.Game.Components;
 using VRage.Components.Block;
 using VRage.Game.Definitions;
 using VRage.Session;

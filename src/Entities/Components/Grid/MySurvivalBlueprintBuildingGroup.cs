@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using HavokWrapper;
 using Medieval.Definitions.Block;
 using Medieval.Entities.Block;
 using Medieval.Entities.Components.Blocks;

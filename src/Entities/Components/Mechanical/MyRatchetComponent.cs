@@ -10,7 +10,7 @@ using VRage.Components;
 using VRage.Components.Block;
 using VRage.Components.Entity;
 using VRage.Components.Entity.CubeGrid;
-using VRage.EntityComponents.Physics;
+using VRage.Components.Physics;
 using VRage.Game;
 using VRage.Game.Components;
 using VRage.Game.Entity;
