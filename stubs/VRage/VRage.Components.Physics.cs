@@ -236,6 +236,23 @@ namespace VRage.Components.Physics
             OnActivate(LeftPhysics, RightPhysics);
             Left.ConstraintActivated(this);
             Right.ConstraintActivated(this);
+            m_step ??= Step;
+            MyUpdateScheduler.Static.AddFixedUpdate(m_step);
+        }
+
+        private MyFixedUpdate m_step;
+
+        // Each fixed update of an active constraint: its own update when it needs one, then the sides that listen.
+        private void Step()
+        {
+            if (!IsActive)
+                return;
+            if (NeedsUpdate)
+                Update();
+            if (Left != null && Left.ListensToConstraintChange)
+                Left.ConstraintUpdated();
+            if (Right != null && Right.ListensToConstraintChange)
+                Right.ConstraintUpdated();
         }
 
         internal void Deactivate()
@@ -243,6 +260,8 @@ namespace VRage.Components.Physics
             if (!IsActive)
                 return;
             IsActive = false;
+            if (m_step != null)
+                MyUpdateScheduler.Static.RemoveFixedUpdate(m_step);
             OnDeactivate();
             Left?.ConstraintDeactivated(this);
             Right?.ConstraintDeactivated(this);
@@ -344,6 +363,13 @@ namespace VRage.Components.Physics
             var local = GetAttachmentTransform(other);
             return Vector3D.Transform((Vector3D)local.Position, Entity?.PositionComp.WorldMatrix ?? MatrixD.Identity);
         }
+
+        // A component that listens has OnConstraintUpdate called on each update of its active constraints.
+        public virtual bool ListensToConstraintChange => false;
+
+        protected virtual void OnConstraintUpdate() { }
+
+        internal void ConstraintUpdated() => OnConstraintUpdate();
 
         protected virtual void OnConstraintActivate(MyConstraint constraint) { }
 

@@ -78,7 +78,6 @@ namespace VRage.Components
 
     public interface IUpdatableComponent
     {
-        void Update();
     }
 
     public interface IMyComponentEventProvider

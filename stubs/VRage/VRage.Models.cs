@@ -31,8 +31,41 @@ namespace VRage.Models
             }
         }
 
+        // A set of parts joined to each other.
+        public class ConnectedGraphComponent
+        {
+            public readonly List<int> Parts = new List<int>();
+        }
+
+        private readonly HashSet<int> m_disabledParts = new HashSet<int>();
+
         public MyModel OriginalModel { get; }
         public List<MyModelPart> ModelPartsList => ModelParts;
+        public int ModelPartCount => ModelParts.Count;
+        public int EnabledModelPartsCount => ModelParts.Count - m_disabledParts.Count;
+
+        public void SetPartEnabled(int index, bool enabled)
+        {
+            if (enabled)
+                m_disabledParts.Remove(index);
+            else if (index >= 0 && index < ModelParts.Count)
+                m_disabledParts.Add(index);
+        }
+
+        // The parts carry no connection data, so the enabled parts make one component.
+        public void CheckConnectivity(ref List<ConnectedGraphComponent> components)
+        {
+            components ??= new List<ConnectedGraphComponent>();
+            components.Clear();
+            var component = new ConnectedGraphComponent();
+            for (var i = 0; i < ModelParts.Count; i++)
+                if (!m_disabledParts.Contains(i))
+                    component.Parts.Add(i);
+            if (component.Parts.Count > 0)
+                components.Add(component);
+        }
+
+        public void Dispose(object owner) => m_disabledParts.Clear();
     }
 
     public class MyFracturedModelFactory
