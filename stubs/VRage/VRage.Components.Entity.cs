@@ -157,7 +157,7 @@ namespace VRage.Components.Entity
     public class MyModelAttachmentComponent : MyEntityComponent
     {
         private readonly Dictionary<MyStringHash, List<MyEntity>> m_attached = new Dictionary<MyStringHash, List<MyEntity>>();
-        private readonly Dictionary<MyEntity, Matrix> m_additionalMatrices = new Dictionary<MyEntity, Matrix>();
+        private readonly Dictionary<MyEntity, MatrixD> m_additionalMatrices = new Dictionary<MyEntity, MatrixD>();
 
         public event Action<MyEntity, MyStringHash> EntityAttached;
         public event Action<MyEntity, MyStringHash> EntityDetached;
@@ -196,8 +196,8 @@ namespace VRage.Components.Entity
             return false;
         }
 
-        public void SetAdditionalMatrix(MyEntity entity, Matrix matrix) => m_additionalMatrices[entity] = matrix;
+        public void SetAdditionalMatrix(MyEntity entity, MatrixD matrix) => m_additionalMatrices[entity] = matrix;
 
-        public Matrix GetAdditionalMatrix(MyEntity entity) => m_additionalMatrices.TryGetValue(entity, out var matrix) ? matrix : Matrix.Identity;
+        public MatrixD GetAdditionalMatrix(MyEntity entity) => m_additionalMatrices.TryGetValue(entity, out var matrix) ? matrix : MatrixD.Identity;
     }
 }

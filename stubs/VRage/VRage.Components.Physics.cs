@@ -356,7 +356,7 @@ namespace VRage.Components.Physics
 
         internal void ConstraintDeactivated(MyConstraint constraint) => OnConstraintDeactivate(constraint);
 
-        public virtual MyTransform GetAttachmentTransform(MyConstraintAttachmentComponent other) => MyTransform.Identity;
+        public virtual MyTransform GetAttachmentTransform(MyConstraintAttachmentComponent other = null) => MyTransform.Identity;
 
         public Vector3D GetAttachmentPositionWorld(MyConstraintAttachmentComponent other = null)
         {

@@ -136,7 +136,9 @@ namespace VRage.Components
 
         public uint GetRenderObjectID() => RenderObjectIDs[0];
         public void UpdateRenderObject(bool visible, bool forceRemove = false) => Visible = visible;
-        public void UpdateDithering() { }
+        public float Dithering { get; private set; }
+
+        public void UpdateDithering(float dithering = 0f, bool sync = false) => Dithering = dithering;
 
         public VRageMath.Color? HighlightColor { get; private set; }
         public float HighlightThickness { get; private set; }

@@ -470,7 +470,7 @@ namespace VRage.Game.Components
         public event Action<MyHierarchyComponent> OnChildAdded;
         public event Action<MyHierarchyComponent> OnChildRemoved;
 
-        public void AddChild(MyEntity child)
+        public void AddChild(MyEntity child, bool preserveWorldPos = false, bool insertIntoSceneIfNeeded = true)
         {
             var hierarchy = child.Hierarchy ?? child.Components.GetOrAdd<MyHierarchyComponent>();
             var old = hierarchy.Parent;
@@ -481,7 +481,7 @@ namespace VRage.Game.Components
             hierarchy.ParentChanged?.Invoke(hierarchy, old, this);
         }
 
-        public void RemoveChild(MyEntity child)
+        public void RemoveChild(MyEntity child, bool preserveWorldPos = false)
         {
             var hierarchy = child.Hierarchy;
             if (hierarchy == null || !m_children.Remove(hierarchy))
@@ -552,6 +552,8 @@ namespace VRage.Game.Components
 
         public MyModel Model { get; private set; }
         public VRageMath.Vector3 ColorMask { get; private set; }
+
+        public void SetModel(string assetName) => SetModel(MyModels.GetModel(assetName));
 
         public void SetModel(MyModel model)
         {
