@@ -44,6 +44,22 @@ namespace VRage.Components.Physics
             physics?.RigidBody != null ? (Vector3D)physics.RigidBody.CenterOfMassWorld : physics?.Entity?.PositionComp.WorldAABB.Center ?? Vector3D.Zero;
     }
 
+    // Values of one quantity over time, as sent for network corrections.
+    public class MySingleValueTimeline
+    {
+        public struct Snapshot
+        {
+            public long Timestamp;
+            public float Value;
+
+            public Snapshot(long timestamp, float value)
+            {
+                Timestamp = timestamp;
+                Value = value;
+            }
+        }
+    }
+
     public delegate void MyContactPointEventHandler(ref MyPhysics.MyContactPointEvent e);
 
     public class MyPhysicsComponentBase : MyEntityComponent

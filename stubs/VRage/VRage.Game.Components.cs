@@ -640,6 +640,8 @@ namespace VRage.Game.Components
     public static class MyAnimationControllerExt
     {
         // Triggers the action here; in a single-player game there is no one else to tell.
-        public static void TriggerActionSynced(MyAnimationControllerComponent controller, MyStringId action) => controller?.TriggerAction(action);
+        public static void TriggerActionSynced(this MyAnimationControllerComponent controller, MyStringId action) => controller?.TriggerAction(action);
+
+        public static void TriggerActionSynced(this MyAnimationControllerComponent controller, string action) => controller?.TriggerAction(MyStringId.GetOrCompute(action));
     }
 }

@@ -43,5 +43,7 @@ namespace VRage.Physics
         }
 
         public static void GetPenetrationsShape(HkShape shape, ref Vector3D translation, ref Quaternion rotation, List<HkBodyCollision> results, int filter = 0) { }
+
+        public static void GetPenetrationsShape(HkShape shape, ref Vector3D translation, ref Quaternion rotation, List<HkBodyCollision> results, VRage.Components.Session.MyEntityQueryType queryType) { }
     }
 }

@@ -1,10 +1,35 @@
-// Stand-in for the engine's Sandbox.Game.Entities: a floating object, an entity that holds one item lying in the world.
+// Stand-in for the engine's Sandbox.Game.Entities: floating objects, entities that each hold one item lying in the world, spawned into the first active scene.
+using System.Linq;
+using VRage.Components.Physics;
 using VRage.Game.Entity;
+using VRage.Scene;
+using VRageMath;
 
 namespace Sandbox.Game.Entities
 {
     public class MyFloatingObject : MyEntity
     {
         public MyInventoryItem Item { get; set; }
+    }
+
+    public class MyFloatingObjects
+    {
+        public static MyFloatingObjects Instance { get; } = new MyFloatingObjects();
+
+        public MyEntity Spawn(MyInventoryItem item, MatrixD worldMatrix, MyPhysicsComponentBase physics)
+        {
+            var scene = MyScene.ActiveScenes.FirstOrDefault();
+            if (item == null || scene == null)
+                return null;
+            var floating = new MyFloatingObject { Item = item };
+            floating.PositionComp.SetWorldMatrix(worldMatrix);
+            scene.ActivateEntity(floating);
+            return floating;
+        }
+
+        public MyEntity Spawn(MyInventoryItem item, Vector3D position, Vector3D forward, Vector3D up, MyPhysicsComponentBase physics) =>
+            Spawn(item, MatrixD.CreateWorld(position, forward, up), physics);
+
+        public void RemoveFloatingObject(MyFloatingObject floating) => floating?.Close();
     }
 }
