@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Game.Components: entity components and their container (added in dependency order, [Automatic] fields filled, life-cycle calls), components made from definitions by [MyComponent], and the position and hierarchy components.
+// Stand-in for the engine's VRage.Game.Components: entity components and their container (added in dependency order, [Automatic] fields filled, life-cycle calls), components made from definitions by [MyComponent], the position, hierarchy and model components, and the animation controller that keeps its variables and calls back on their change.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -51,6 +51,7 @@ namespace VRage.Game.Components
         public virtual string DebugName => GetType().Name;
         public virtual bool IsSerialized => false;
         public virtual string ComponentTypeDebugString => GetType().Name;
+        public EntityComponentId Id => new EntityComponentId(Entity?.Id ?? EntityId.Null, GetType().Name, SubtypeId);
 
         protected MyUpdateScheduler Scheduler => MyUpdateScheduler.Static;
 
@@ -74,6 +75,13 @@ namespace VRage.Game.Components
                 builder.SubtypeName = Definition.Id.SubtypeName;
             return builder;
         }
+
+        public T GetGroup<T>() where T : MyGroup => Entity?.GetGroup<T>();
+
+        public VRage.Components.Entity.MyCoroutine StartCoroutine(IEnumerator routine) =>
+            Container?.Get<VRage.Components.Entity.MyCoroutineComponent>()?.StartCoroutine(routine) ?? new VRage.Components.Entity.MyCoroutine(null);
+
+        public void StopCoroutine(VRage.Components.Entity.MyCoroutine coroutine) => Container?.Get<VRage.Components.Entity.MyCoroutineComponent>()?.StopCoroutine(coroutine);
 
         public void AddScheduledCallback(MyTimedUpdate callback, long delayMilliseconds = 0) => Scheduler.AddScheduledCallback(callback, delayMilliseconds);
         public void AddScheduledCallback(MyTimedUpdate callback, TimeSpan delay) => Scheduler.AddScheduledCallback(callback, delay);
@@ -198,6 +206,8 @@ namespace VRage.Game.Components
             component.Container = null;
             return true;
         }
+
+        public bool RemoveFirst<T>() where T : MyEntityComponent => Remove<T>();
 
         public bool Remove<T>() where T : MyEntityComponent
         {
@@ -352,6 +362,26 @@ namespace VRage.Game.Components
         }
     }
 
+    // Names one component of one entity: the entity, the component class and its subtype.
+    public struct EntityComponentId : IEquatable<EntityComponentId>
+    {
+        public EntityId EntityId;
+        public string ComponentType;
+        public MyStringHash Subtype;
+
+        public EntityComponentId(EntityId entityId, string componentType, MyStringHash subtype)
+        {
+            EntityId = entityId;
+            ComponentType = componentType;
+            Subtype = subtype;
+        }
+
+        public bool Equals(EntityComponentId other) => EntityId == other.EntityId && ComponentType == other.ComponentType && Subtype == other.Subtype;
+        public override bool Equals(object obj) => obj is EntityComponentId other && Equals(other);
+        public override int GetHashCode() => EntityId.GetHashCode() ^ (ComponentType?.GetHashCode() ?? 0) ^ Subtype.GetHashCode();
+        public override string ToString() => $"{EntityId}/{ComponentType}/{Subtype}";
+    }
+
     public class MyPositionComponentBase : MyEntityComponent
     {
         private MatrixD m_localMatrix = MatrixD.Identity;
@@ -360,6 +390,11 @@ namespace VRage.Game.Components
 
         public event Action<MyPositionComponentBase> OnPositionChanged;
         public event Action<MyPositionComponentBase> OnLocalAABBChanged;
+        public event Action<MyPositionComponentBase> Resized
+        {
+            add => OnLocalAABBChanged += value;
+            remove => OnLocalAABBChanged -= value;
+        }
 
         public MatrixD WorldMatrix
         {
@@ -418,6 +453,8 @@ namespace VRage.Game.Components
 
     public class MyPositionComponent : MyPositionComponentBase
     {
+        public static bool SynchronizationEnabled = true;
+
     }
 
     public class MyHierarchyComponent : MyEntityComponent
@@ -426,26 +463,185 @@ namespace VRage.Game.Components
 
         public MyHierarchyComponent Parent { get; private set; }
         public IReadOnlyList<MyHierarchyComponent> Children => m_children;
+        public int ChildCount => m_children.Count;
+
+        public event Action<MyHierarchyComponent, MyHierarchyComponent, MyHierarchyComponent> ParentChanged;
 
         public event Action<MyHierarchyComponent> OnChildAdded;
         public event Action<MyHierarchyComponent> OnChildRemoved;
 
-        public void AddChild(MyEntity child)
+        public void AddChild(MyEntity child, bool preserveWorldPos = false, bool insertIntoSceneIfNeeded = true)
         {
             var hierarchy = child.Hierarchy ?? child.Components.GetOrAdd<MyHierarchyComponent>();
-            hierarchy.Parent?.RemoveChild(child);
+            var old = hierarchy.Parent;
+            old?.RemoveChild(child);
             hierarchy.Parent = this;
             m_children.Add(hierarchy);
             OnChildAdded?.Invoke(hierarchy);
+            hierarchy.ParentChanged?.Invoke(hierarchy, old, this);
         }
 
-        public void RemoveChild(MyEntity child)
+        public void RemoveChild(MyEntity child, bool preserveWorldPos = false)
         {
             var hierarchy = child.Hierarchy;
             if (hierarchy == null || !m_children.Remove(hierarchy))
                 return;
             hierarchy.Parent = null;
             OnChildRemoved?.Invoke(hierarchy);
+            hierarchy.ParentChanged?.Invoke(hierarchy, this, null);
         }
+
+        // Adds the children (all the way down) whose bounds meet the query to result.
+        public void QueryBounds(ref BoundingBoxD box, List<MyEntity> result)
+        {
+            foreach (var child in m_children)
+            {
+                var entity = child.Entity;
+                if (entity == null || box.Contains(entity.PositionComp.WorldAABB) == ContainmentType.Disjoint)
+                    continue;
+                result.Add(entity);
+                child.QueryBounds(ref box, result);
+            }
+        }
+
+        public void QuerySphere(ref BoundingSphereD sphere, List<MyEntity> result)
+        {
+            foreach (var child in m_children)
+            {
+                var entity = child.Entity;
+                if (entity == null || sphere.Contains(entity.PositionComp.WorldAABB) == ContainmentType.Disjoint)
+                    continue;
+                result.Add(entity);
+                child.QuerySphere(ref sphere, result);
+            }
+        }
+
+        public void QueryLine(ref LineD line, List<MyLineSegmentOverlapResult<MyEntity>> result)
+        {
+            foreach (var child in m_children)
+            {
+                var entity = child.Entity;
+                if (entity == null)
+                    continue;
+                var box = entity.PositionComp.WorldAABB;
+                var ray = new RayD(line.From, line.Direction);
+                var distance = box.Intersects(ray);
+                if (distance == null || distance.Value > line.Length)
+                    continue;
+                result.Add(new MyLineSegmentOverlapResult<MyEntity> { Distance = distance.Value, Element = entity });
+                child.QueryLine(ref line, result);
+            }
+        }
+    }
+}
+
+namespace VRage.Game.Components
+{
+    using VRage.Components.Entity.Animations;
+    using VRage.Game.Models;
+
+    public class MyModelComponent : MyEntityComponent
+    {
+        public struct ModelChangedArgs
+        {
+            public MyModel OldModel;
+            public MyModel NewModel;
+        }
+
+        public event Action<ModelChangedArgs> ModelChanged;
+
+        public MyModel Model { get; private set; }
+        public VRageMath.Vector3 ColorMask { get; private set; }
+
+        public void SetModel(string assetName) => SetModel(MyModels.GetModel(assetName));
+
+        public void SetModel(MyModel model)
+        {
+            var args = new ModelChangedArgs { OldModel = Model, NewModel = model };
+            Model = model;
+            ModelChanged?.Invoke(args);
+        }
+
+        public void SetColorMask(VRageMath.Vector3 colorMask) => ColorMask = colorMask;
+
+        public void RaiseModelChanged(MyModel oldModel) => ModelChanged?.Invoke(new ModelChangedArgs { OldModel = oldModel, NewModel = Model });
+    }
+
+    public delegate void MyAnimationVariableChanged(MyAnimationControllerComponent component, MyStringId key, float oldValue, float newValue);
+
+    // The animation variables of an entity; setting one calls the callbacks registered for it.
+    public class MyAnimationVariableStorage
+    {
+        private readonly MyAnimationControllerComponent m_owner;
+        private readonly Dictionary<MyStringId, float> m_values = new Dictionary<MyStringId, float>();
+
+        internal MyAnimationVariableStorage(MyAnimationControllerComponent owner) { m_owner = owner; }
+
+        public bool GetValue(MyStringId key, out float value) => m_values.TryGetValue(key, out value);
+
+        public void SetValue(MyStringId key, float value)
+        {
+            m_values.TryGetValue(key, out var old);
+            m_values[key] = value;
+            if (old != value)
+                m_owner.Callbacks.Invoke(key, old, value);
+        }
+    }
+
+    public class MyAnimationCallbacks
+    {
+        private readonly MyAnimationControllerComponent m_owner;
+        private readonly Dictionary<MyStringId, MyAnimationVariableChanged> m_callbacks = new Dictionary<MyStringId, MyAnimationVariableChanged>();
+
+        internal MyAnimationCallbacks(MyAnimationControllerComponent owner) { m_owner = owner; }
+
+        public void RegisterCallback(MyStringId key, MyAnimationVariableChanged callback)
+        {
+            m_callbacks.TryGetValue(key, out var existing);
+            m_callbacks[key] = existing + callback;
+        }
+
+        public void UnregisterCallback(MyStringId key, MyAnimationVariableChanged callback)
+        {
+            if (m_callbacks.TryGetValue(key, out var existing))
+                m_callbacks[key] = existing - callback;
+        }
+
+        internal void Invoke(MyStringId key, float oldValue, float newValue)
+        {
+            if (m_callbacks.TryGetValue(key, out var callback))
+                callback?.Invoke(m_owner, key, oldValue, newValue);
+        }
+    }
+
+    // Keeps the animation variables and the actions triggered; nothing is animated.
+    public class MyAnimationControllerComponent : MyEntityComponent
+    {
+        // Marks the point of the update order where inverse kinematics runs, after the animation itself.
+        public sealed class AnimIkUpdateProxy
+        {
+        }
+
+        public MyAnimationControllerComponent()
+        {
+            Variables = new MyAnimationVariableStorage(this);
+            Callbacks = new MyAnimationCallbacks(this);
+        }
+
+        public MyAnimationVariableStorage Variables { get; }
+        public MyAnimationCallbacks Callbacks { get; }
+        public IMyAnimationDynamicOffset DynamicOffset { get; set; }
+
+        public event Action<MyStringId> ActionTriggered;
+
+        public void TriggerAction(MyStringId action) => ActionTriggered?.Invoke(action);
+    }
+
+    public static class MyAnimationControllerExt
+    {
+        // Triggers the action here; in a single-player game there is no one else to tell.
+        public static void TriggerActionSynced(this MyAnimationControllerComponent controller, MyStringId action) => controller?.TriggerAction(action);
+
+        public static void TriggerActionSynced(this MyAnimationControllerComponent controller, string action) => controller?.TriggerAction(MyStringId.GetOrCompute(action));
     }
 }

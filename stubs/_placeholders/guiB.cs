@@ -8,13 +8,5 @@ namespace VRageRender
 
 namespace VRageRender.Messages
 {
-    public class MyRenderMessageDebugDrawLine3DBatch
-    {
-        public MatrixD WorldMatrix;
-    }
 
-    public class MyRenderMessageDebugDrawTriangles
-    {
-        public MatrixD WorldMatrix;
-    }
 }

@@ -18,13 +18,10 @@ namespace VRage.ObjectBuilders.Scene
 
 namespace VRage.ObjectBuilders.Components.Physics
 {
-  public class MyObjectBuilder_Constraint : MyObjectBuilder_Base { }
-  public class MyObjectBuilder_ConstraintAttachmentComponent : MyObjectBuilder_EntityComponent { }
 }
 
 namespace VRage.Scene
 {
-  public class MyRemapperEditable { public class State { } }
   public struct ObjectId<TContainer, TObject, TKey> { public ObjectId(TKey key) { } }
 }
 
@@ -34,7 +31,6 @@ namespace VRage.Session
 
 namespace VRage.Game.Components
 {
-  public struct EntityComponentId { }
 }
 
 namespace VRage.Serialization

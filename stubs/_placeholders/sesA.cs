@@ -6,9 +6,5 @@ namespace VRage.Game
     public class MyChatChannelDefinition : MyDefinitionBase { }
 }
 
-namespace VRage.Components.Physics
-{
-    public enum RigidBodyFlag { RBF_DEFAULT }
-}
 
 
