@@ -556,6 +556,7 @@ namespace Medieval
                 mySessionSettings.EnableSpectator = true;
                 MyWorldGenerator.Args worldArgs = default(MyWorldGenerator.Args);
                 worldArgs.Scenario = MyScenarioDefinition.Default;
+                MySession.Start("Quick Launch", "", "", mySessionSettings, null, null, worldArgs);
                 MyAnalyticsHelper.ReportEvent("first_launch_into_game", null);
             }
             else
