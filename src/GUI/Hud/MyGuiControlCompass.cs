@@ -344,7 +344,7 @@ this.GetCardinalWaypoint("CompassCardinal_NorthWest", 7);
             // Rectangles with no size are skipped, so the definition can leave a strip out.
             if (source.Width <= 0 || source.Height <= 0)
                 return;
-            MySpriteDraw spriteDraw = this.m_draw.DrawSpriteNormalized(this.BackgroundTexture, posNormalized - new Vector2(m_width / 2, height / 2), new Vector2(this.m_width, height));
+            MyDrawTextureCommand spriteDraw = this.m_draw.DrawSpriteNormalized(this.BackgroundTexture, posNormalized - new Vector2(m_width / 2, height / 2), new Vector2(this.m_width, height));
             spriteDraw.SourceRectangle(source).Color(color);
             spriteDraw.Depth(depth);
         }
@@ -489,7 +489,7 @@ this.GetCardinalWaypoint("CompassCardinal_NorthWest", 7);
             // The arrow is pivoted on its centre, so flipping the right vector mirrors it in
             // place.
             Vector2 origin = (Vector2)(Definition.Arrow.Size + 1) / 2;
-            MySpriteDraw spriteDraw = this.m_draw.DrawSpriteNormalized(this.BackgroundTexture, new Vector2(x, y), this.m_iconSize);
+            MyDrawTextureCommand spriteDraw = this.m_draw.DrawSpriteNormalized(this.BackgroundTexture, new Vector2(x, y), this.m_iconSize);
             spriteDraw.SourceRectangle(this.Definition.Arrow).Color(color);
             spriteDraw.RightVector(invert ? -Vector2.UnitX : Vector2.UnitX).Origin(origin).Depth(10);
         }

@@ -493,7 +493,7 @@ namespace Medieval.Entities.Components.Grid
 						
 						MyParticleEffect effect;
 						
-						if (MyParticlesManager.TryCreateParticleEffect(m_definition.DestructionParticleEffect, out effect))
+						if (Sandbox.Game.Entities.MyParticlesManager.TryCreateParticleEffect(m_definition.DestructionParticleEffect, out effect))
 						{
 	                        effect.WorldMatrix = w;
 						}
