@@ -50,7 +50,7 @@ namespace Sandbox.Game.EntityComponents.Character
         }
     }
 
-    public abstract class MyHandItemBehaviorBase
+    public abstract class MyHandItemBehaviorBase : IMyCrosshairStateInfo
     {
         public MyEntity Holder { get; private set; }
         public MyHandItem Item { get; private set; }
@@ -90,6 +90,11 @@ namespace Sandbox.Game.EntityComponents.Character
         public virtual void EndAction(MyHandItemActionEnum action) => ActiveAction = MyHandItemActionEnum.None;
 
         public virtual IEnumerable<string> GetHintTexts()
+        {
+            yield break;
+        }
+
+        public virtual IEnumerable<MyCrosshairIconInfo> GetIconsStates()
         {
             yield break;
         }

@@ -1,9 +1,17 @@
-// Stand-in for the engine's VRage.GUI.Crosshair: an icon shown at the crosshair, kept as set.
+// Stand-in for the engine's VRage.GUI.Crosshair: an icon shown at the crosshair, kept as set, and what gives the crosshair its icons and hints.
+using System.Collections.Generic;
 using Sandbox.Game.GUI;
 using VRage.Utils;
 
 namespace VRage.GUI.Crosshair
 {
+    public interface IMyCrosshairStateInfo
+    {
+        IEnumerable<MyCrosshairIconInfo> GetIconsStates();
+
+        IEnumerable<string> GetHintTexts();
+    }
+
     public class MyCrosshairIconInfo
     {
         public enum IconPosition
