@@ -15,6 +15,18 @@ namespace Sandbox.Engine.Networking
 {
     public class MyModSetup : List<SerializableModReference>
     {
+        public List<SerializableModReference> Mods
+        {
+            get => this;
+            set
+            {
+                if (value == this)
+                    return;
+                Clear();
+                if (value != null)
+                    AddRange(value);
+            }
+        }
     }
 
     public class MySessionMod
