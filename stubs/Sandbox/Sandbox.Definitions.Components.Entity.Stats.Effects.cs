@@ -28,6 +28,7 @@ namespace Sandbox.Definitions.Components.Entity.Stats.Effects
             Add,
             Remove,
             Replace,
+            RemoveAdd,
         }
 
         public Operations Operation;
