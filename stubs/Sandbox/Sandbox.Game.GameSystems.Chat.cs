@@ -1,6 +1,10 @@
 // Stand-in for the engine's Sandbox.Game.GameSystems.Chat: the chat session component keeping received messages and chat commands, channels and senders; nothing is sent over a network.
 using System;
 using System.Collections.Generic;
+using System.Text;
+using Sandbox.Game.Players;
+using VRage.GameServices;
+using VRageMath;
 using Sandbox.Game.Multiplayer;
 using VRage.Game;
 using VRage.Session;
@@ -21,6 +25,17 @@ namespace Sandbox.Game.GameSystems.Chat
         public ulong Sender;
         public string Message;
         public DateTime Timestamp;
+
+        // Writes "[time] sender: message" through the given text writer (as a text control's AppendText).
+        public void AddFormattedMessage(Func<StringBuilder, MyStringHash, float, Vector4, object> appendText, float textScale, Color color)
+        {
+            var name = Sender == 0 ? string.Empty : MyPlayers.Static?.GetPlayer(new MyPlayer.PlayerId(Sender))?.DisplayName ?? MyGameService.GetPersonaName(Sender);
+            var text = new StringBuilder().Append('[').Append(Timestamp.ToString("HH:mm")).Append("] ");
+            if (!string.IsNullOrEmpty(name))
+                text.Append(name).Append(": ");
+            text.Append(Message);
+            appendText(text, MyStringHash.NullOrEmpty, textScale, color.ToVector4());
+        }
     }
 
     public class MyChatChannel

@@ -30,6 +30,12 @@ namespace VRage.ParallelWorkers
 
         public void ExecuteOrWait() { }
 
+        public WorkHandle OnComplete(Action completion)
+        {
+            completion?.Invoke();
+            return this;
+        }
+
         public WorkHandle OnCompleteAsync(ICompletion completion)
         {
             completion?.Completed();

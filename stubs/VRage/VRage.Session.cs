@@ -16,6 +16,7 @@ using VRage.Game.Components;
 using VRage.Game.Components.Session;
 using VRage.Game.Entity;
 using VRage.GameServices;
+using VRage.Library.Utils;
 using VRage.Logging;
 using VRage.ObjectBuilders;
 using VRage.Scene;
@@ -80,6 +81,13 @@ namespace VRage.Session
         internal void CallOnLoad() => OnLoad();
         internal void CallOnSessionReady() => OnSessionReady();
         internal void CallOnUnload() => OnUnload();
+    }
+
+    // The session's scene as a component: components working on the scene depend on it.
+    [MySessionComponent(AlwaysOn = true)]
+    public class MySceneComponent : MySessionComponent
+    {
+        public MyScene Scene => Session?.Scene;
     }
 
     public class MySessionComponentCollection : IEnumerable<MySessionComponent>

@@ -8,6 +8,7 @@ using Sandbox.Game;
 using Sandbox.Game.GUI;
 using Sandbox.Game.World;
 using Sandbox.Graphics.GUI;
+using VRage.Engine;
 using VRage.FileSystem;
 using VRage.Game;
 using VRage.Logging;
@@ -78,6 +79,7 @@ namespace Sandbox
             InitInput();
             InitSteamWorkshop();
             LoadGui();
+            MyEngineSystems.Start();
         }
 
         protected virtual void InitInput() { }
@@ -138,6 +140,7 @@ namespace Sandbox
             {
                 IsRunning = false;
                 VRage.Session.MySession.Static?.Unload();
+                MyEngineSystems.Shutdown();
                 Config?.Save();
             }
         }
@@ -163,6 +166,8 @@ namespace Sandbox
                 TotalGamePlayTimeInMilliseconds += (long)elapsed.TotalMilliseconds;
                 session.Update(elapsed);
             }
+            else if (session == null || !session.Ready)
+                VRage.Components.MyUpdateScheduler.Static.Advance(elapsed);
         }
     }
 }

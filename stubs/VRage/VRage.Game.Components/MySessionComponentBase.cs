@@ -79,6 +79,8 @@ namespace VRage.Game.Components
             base.OnUnload();
         }
 
+        protected void SetUpdateOrder(MyUpdateOrder order) => UpdateOrder = order;
+
         public virtual void InitFromDefinition(MySessionComponentDefinition definition) { }
 
         public virtual void Init(MyObjectBuilder_SessionComponent sessionComponent) { }

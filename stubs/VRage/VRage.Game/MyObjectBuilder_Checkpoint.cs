@@ -77,6 +77,9 @@ namespace VRage.Game
         public List<MyObjectBuilder_SessionComponent> SessionComponents = new List<MyObjectBuilder_SessionComponent>();
         public Vector3I CurrentSector;
 
+        [XmlIgnore]
+        public Sandbox.Engine.Networking.MyModSetup ModSetup => new Sandbox.Engine.Networking.MyModSetup { Mods = Mods ??= new List<SerializableModReference>() };
+
         public List<MyObjectBuilder_Player> GetPlayerData() => PlayerData;
     }
 }

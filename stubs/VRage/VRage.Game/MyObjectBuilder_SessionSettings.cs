@@ -1,14 +1,9 @@
 // Stand-in for the engine's VRage.Game: the session settings builder and its enums.
+using VRage.Library.Utils;
 using VRage.ObjectBuilders;
 
 namespace VRage.Game
 {
-    public enum MyGameModeEnum
-    {
-        Creative,
-        Survival,
-    }
-
     public enum MyOnlineModeEnum
     {
         OFFLINE,
