@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Definitions.Inventory: hand item and durable item definitions.
+// Stand-in for the engine's Sandbox.Definitions.Inventory: equipment, hand item and durable item definitions.
 using Sandbox.ObjectBuilders.Definitions;
 using VRage.Definitions.Inventory;
 using VRage.Game;
@@ -6,8 +6,12 @@ using VRage.Game.Definitions;
 
 namespace Sandbox.Definitions.Inventory
 {
+    public class MyEquipmentItemDefinition : MyInventoryItemDefinition
+    {
+    }
+
     [MyDefinitionType(typeof(MyObjectBuilder_HandItemDefinition))]
-    public class MyHandItemDefinition : MyInventoryItemDefinition
+    public class MyHandItemDefinition : MyEquipmentItemDefinition
     {
     }
 

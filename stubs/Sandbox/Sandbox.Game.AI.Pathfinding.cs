@@ -7,6 +7,7 @@ namespace Sandbox.Game.AI.Pathfinding
     public interface IMyDestinationShape
     {
         Vector3D GetDestination();
+        Vector3D GetClosestPoint(Vector3D queryPoint);
     }
 
     public class MyDestinationSphere : IMyDestinationShape
@@ -21,6 +22,13 @@ namespace Sandbox.Game.AI.Pathfinding
         }
 
         public Vector3D GetDestination() => Center;
+
+        public Vector3D GetClosestPoint(Vector3D queryPoint)
+        {
+            var offset = queryPoint - Center;
+            var distance = offset.Length();
+            return distance <= Radius ? queryPoint : Center + offset * (Radius / distance);
+        }
     }
 
     public class MyRelativePathfindingShape : IMyDestinationShape
@@ -36,5 +44,7 @@ namespace Sandbox.Game.AI.Pathfinding
         public MyEntity RelativeEntity { get; }
 
         public Vector3D GetDestination() => m_shape.GetDestination();
+
+        public Vector3D GetClosestPoint(Vector3D queryPoint) => m_shape.GetClosestPoint(queryPoint);
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Entities.Character: what a character detects, the targeting component base and character hit info (plain).
+// Stand-in for the engine's Sandbox.Game.Entities.Character: what a character detects, the targeting component base, the character tag and colour-change event, and character hit info (plain).
 using System;
 using VRage.Game;
 using VRage.Game.Components;
@@ -6,6 +6,7 @@ using VRage.Game.Entity;
 using System.Collections.Generic;
 using VRage.Entity.Block;
 using VRage.Game.Entity.UseObject;
+using VRage.Game.Models;
 using VRage.Utils;
 using VRageMath;
 
@@ -48,5 +49,18 @@ namespace Sandbox.Game.Entities.Character
     {
         Standing,
         Sit,
+    }
+
+    public static class MyCharacterExtensions
+    {
+        public static readonly MyStringHash CharacterTag = MyStringHash.GetOrCompute("Character");
+
+        public static event Action<MyEntity> OnColorChanged;
+    }
+
+    public class MyCharacterHitInfo : MyIntersectionResult
+    {
+        public MyIntersectionResultLineTriangleEx Triangle;
+        public bool HitHead;
     }
 }

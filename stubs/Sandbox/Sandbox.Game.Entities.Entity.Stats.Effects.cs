@@ -100,8 +100,4 @@ namespace Sandbox.Game.Entities.Entity.Stats.Effects
     public interface IMyToolEfficiencyMultiplier
     {
     }
-
-    public interface IMyMovementSpeedMultiplier
-    {
-    }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.EntityComponents.Character: hand item behaviors (made by [MyHandItemBehavior] from their definition), the hand items component that holds them, and the character movement, damage, sound and animation controller components (plain).
+// Stand-in for the engine's Sandbox.Game.EntityComponents.Character: hand item behaviors (made by [MyHandItemBehavior] from their definition), the hand items component that holds them, the character movement (with its speed multipliers), damage, sound and animation controller components, and the AI detector (plain).
 using System;
 using System.Collections.Generic;
 using Sandbox.Definitions.Equipment;
@@ -233,7 +233,7 @@ namespace Sandbox.Game.EntityComponents.Character
             None = 0,
         }
 
-        private readonly List<object> m_speedMultipliers = new List<object>();
+        private readonly List<IMyMovementSpeedMultiplier> m_speedMultipliers = new List<IMyMovementSpeedMultiplier>();
         private MyCharacterMovementState m_state;
         private MyCharacterMovement m_movement;
 
@@ -281,9 +281,9 @@ namespace Sandbox.Game.EntityComponents.Character
             return true;
         }
 
-        public void RegisterSpeedMultiplier(object multiplier) => m_speedMultipliers.Add(multiplier);
+        public void RegisterSpeedMultiplier(IMyMovementSpeedMultiplier multiplier) => m_speedMultipliers.Add(multiplier);
 
-        public void UnregisterSpeedMultiplier(object multiplier) => m_speedMultipliers.Remove(multiplier);
+        public void UnregisterSpeedMultiplier(IMyMovementSpeedMultiplier multiplier) => m_speedMultipliers.Remove(multiplier);
     }
 
     public class MyCharacterDamageComponent : MyEntityComponent
@@ -291,6 +291,19 @@ namespace Sandbox.Game.EntityComponents.Character
     }
 
     public class MyCharacterSoundComponent : MyEntityComponent
+    {
+    }
+
+    public struct MyMovementSpeed
+    {
+    }
+
+    public interface IMyMovementSpeedMultiplier
+    {
+        void ApplyValue(MyCharacterMovementModifier modifier, ref MyMovementSpeed value);
+    }
+
+    public class MyAiDetectorComponent : MyTargetingComponentBase
     {
     }
 }

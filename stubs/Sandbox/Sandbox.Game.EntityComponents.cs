@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.EntityComponents: the grid ownership component base and the entity controller components (plain).
+// Stand-in for the engine's Sandbox.Game.EntityComponents: the grid ownership component base and the entity and character controller components (plain).
 using System;
 using VRage.Game;
 using VRage.Game.Components;
@@ -16,6 +16,10 @@ namespace Sandbox.Game.EntityComponents
     }
 
     public class MyEntityControllerComponent : MyEntityControllerComponentBase
+    {
+    }
+
+    public class MyCharacterControllerComponent : MyEntityControllerComponent
     {
     }
 }

@@ -303,3 +303,30 @@ namespace VRage.Components.Entity.CubeGrid
         public Vector3D BlockWorldPosition => GridData.GetBlockWorldMatrix(Block).Translation;
     }
 }
+
+namespace VRage.Components.Entity.CubeGrid
+{
+    public class MyGridConnectivityComponent : MyEntityComponent
+    {
+    }
+
+    public class MyRenderComponentGrid : MyRenderComponentBase
+    {
+    }
+
+    public class MyGridHierarchyComponent : MyHierarchyComponent
+    {
+    }
+
+    public class MyGridHierarchyIdsComponent : MyEntityComponent
+    {
+    }
+
+    public class MyGridBlockFracturingComponent : MyEntityComponent
+    {
+    }
+
+    public class MyGridPhysicsShapeComponent : MyEntityComponent
+    {
+    }
+}
