@@ -1,9 +1,11 @@
-// Stand-in for the engine's VRage.Components: component dependency and update attributes, the component event bus, and the update scheduler that runs fixed updates and timed callbacks as the clock advances.
+// Stand-in for the engine's VRage.Components: component dependency and update attributes, the component event bus, the update scheduler that runs fixed updates and timed callbacks as the clock advances, and plain render, attachment animation, terrain provider and effect components.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using VRage.Game;
 using VRage.Game.Components;
+using VRageMath;
 
 namespace VRage.Components
 {
@@ -76,7 +78,6 @@ namespace VRage.Components
 
     public interface IUpdatableComponent
     {
-        void Update();
     }
 
     public interface IMyComponentEventProvider
@@ -122,6 +123,9 @@ namespace VRage.Components
     {
         public static void HookEvent(this MyEntityComponentContainer container, string eventName, Action<string> listener)
             => container.Get<MyComponentEventBus>()?.AddListener(eventName, listener);
+
+        public static void UnHookEvent(this MyEntityComponentContainer container, string eventName, Action<string> listener)
+            => container.Get<MyComponentEventBus>()?.RemoveListener(eventName, listener);
     }
 
     public class MyRenderComponentBase : MyEntityComponent
@@ -132,30 +136,18 @@ namespace VRage.Components
 
         public uint GetRenderObjectID() => RenderObjectIDs[0];
         public void UpdateRenderObject(bool visible, bool forceRemove = false) => Visible = visible;
-        public void UpdateDithering() { }
-    }
+        public float Dithering { get; private set; }
 
-    public class MyModelComponent : MyEntityComponent
-    {
-        public struct ModelChangedArgs
+        public void UpdateDithering(float dithering = 0f, bool sync = false) => Dithering = dithering;
+
+        public VRageMath.Color? HighlightColor { get; private set; }
+        public float HighlightThickness { get; private set; }
+
+        public void Highlight(VRageMath.Color color, float thickness)
         {
-            public VRage.Game.Models.MyModel OldModel;
-            public VRage.Game.Models.MyModel NewModel;
+            HighlightColor = color;
+            HighlightThickness = thickness;
         }
-
-        public event Action<ModelChangedArgs> ModelChanged;
-
-        public VRage.Game.Models.MyModel Model { get; private set; }
-        public VRageMath.Vector3 ColorMask { get; private set; }
-
-        public void SetModel(VRage.Game.Models.MyModel model)
-        {
-            var args = new ModelChangedArgs { OldModel = Model, NewModel = model };
-            Model = model;
-            ModelChanged?.Invoke(args);
-        }
-
-        public void SetColorMask(VRageMath.Vector3 colorMask) => ColorMask = colorMask;
     }
 
     public delegate void MyTimedUpdate(long deltaMilliseconds);
@@ -345,5 +337,70 @@ namespace VRage.Components
                 return s_methods[type] = list;
             }
         }
+    }
+}
+
+namespace VRage.Components
+{
+    using VRage.Utils;
+
+    // Plays named animations of attached models: it keeps the animation playing, its speed and start time.
+    public class MyAttachmentAnimationComponent : MyEntityComponent
+    {
+        public MyStringHash ActiveAnimation { get; private set; }
+        public float PlaybackSpeed { get; private set; }
+        public float StartTime { get; private set; }
+
+        public void StartAnimation(MyStringHash animation, float playbackSpeed, float time)
+        {
+            ActiveAnimation = animation;
+            PlaybackSpeed = playbackSpeed;
+            StartTime = time;
+        }
+
+        public void SetPlaybackSpeed(float playbackSpeed) => PlaybackSpeed = playbackSpeed;
+
+        public void StopAnimation()
+        {
+            ActiveAnimation = MyStringHash.NullOrEmpty;
+            PlaybackSpeed = 0f;
+        }
+    }
+
+    // Tells what terrain an entity (or one of its bones) stands on: with nothing simulated, none.
+    public class MyEntityTerrainProviderComponent : MyEntityComponent
+    {
+        public struct HitCache
+        {
+            public VRage.Game.Entity.MyEntity LastHitEntity;
+            public Vector3D LastHitPosition;
+            public Vector3 LastTerrainNormal;
+            public MyDefinitionId? LastMaterial;
+        }
+
+        private readonly Dictionary<int, HitCache> m_hits = new Dictionary<int, HitCache>();
+
+        public void SetTerrainHitInfo(int boneIndex, HitCache hit) => m_hits[boneIndex] = hit;
+
+        public HitCache? GetTerrainHitInfo(int boneIndex, Vector3 position) => m_hits.TryGetValue(boneIndex, out var hit) ? hit : (HitCache?)null;
+
+        public MyDefinitionId? GetMaterial(int boneIndex, Vector3 position) => GetTerrainHitInfo(boneIndex, position)?.LastMaterial;
+    }
+
+    // The effects (sounds, particles) of an entity: it keeps their volume; nothing plays.
+    public class MyEntityFXComponent : MyEntityComponent
+    {
+        public float VolumeMultiplier { get; set; } = 1f;
+    }
+
+    // A component that draws its entity's debug information; nothing is drawn.
+    public class MyDebugRenderComponent : MyEntityComponent
+    {
+        public MyDebugRenderComponent(VRage.Game.Entity.MyEntity entity) { }
+    }
+
+    // Marks the physics step in the update order.
+    public sealed class MyPhysicsUpdateProxy
+    {
     }
 }

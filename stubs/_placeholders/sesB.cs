@@ -3,12 +3,6 @@ using System.Collections.Generic;
 using VRage.Game.Components;
 using VRageMath;
 
-namespace Sandbox.Definitions
-{
-    public class MyAgentDefinition : VRage.Game.MyDefinitionBase { }
-    public class MyHumanoidBotDefinition : MyAgentDefinition { }
-}
-
 namespace Sandbox.Game.WorldEnvironment
 {
     public struct MyEnvironmentItemDefinition { }
@@ -34,10 +28,3 @@ namespace Sandbox.Engine.Voxels.Planet
     public class MyCubemapData<T> { }
 }
 
-namespace VRageMath
-{
-    public struct MyIntersectionResultLineTriangle
-    {
-        public double Distance;
-    }
-}

@@ -6,7 +6,7 @@ namespace VRage.Game
         Neutral,
         Friendly,
         Hostile,
-        Hostility = Hostile,
-        Evil = Hostile,
+        Evil,
+        Hostility,
     }
 }
