@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Entities.Inventory: the inventory component definition, the inventory aggregate (a group of inventories) and the item transfer message.
+// Stand-in for the engine's Sandbox.Game.Entities.Inventory: the inventory component definition, the inventory aggregate (a group of inventories), the item transfer message, and the interface of components told when their entity is picked up.
 using System.Collections.Generic;
 using Sandbox.Game.Entities.Inventory.Constraints;
 using VRage;
@@ -216,5 +216,10 @@ namespace Sandbox.Game.Entities.Inventory
         public MyStringHash SourceInventoryId;
         public long DestinationOwnerId;
         public MyStringHash DestinationInventoryId;
+    }
+
+    public interface IMyPickupListener
+    {
+        void OnPickedUp(MyInventoryBase targetInventory);
     }
 }

@@ -1,15 +1,36 @@
-// Stand-in for the engine's Sandbox.Game.EntityComponents.Grid: a grid's rigid body and voxel support components (plain: they keep their state, simulate nothing).
+// Stand-in for the engine's Sandbox.Game.EntityComponents.Grid: a grid's rigid body (static or dynamic, as set) and its voxel support component (plain: nothing is in voxels, support is compacted at once and updates are announced).
 using System;
+using System.ComponentModel;
+using Havok;
 using VRage.Components.Physics;
+using VRage.Entity.Block;
 using VRage.Game.Components;
+using VRageMath;
 
 namespace Sandbox.Game.EntityComponents.Grid
 {
     public class MyGridRigidBodyComponent : MyPhysicsComponentBase
     {
+        public void ConvertToStatic()
+        {
+            IsStatic = true;
+            if (RigidBody != null)
+                RigidBody.MotionType = HkMotionType.Fixed;
+        }
     }
 
     public class MyGridVoxelSupportComponent : MyEntityComponent
     {
+        public event Action<MyGridVoxelSupportComponent, CancelEventArgs> OnBeforeConvertToDynamic;
+        public event Action OnVoxelSupportCompated;
+        public event Action OnVoxelSupportUpdated;
+
+        public bool IsCompated => true;
+
+        public bool IsInVoxel(BlockId blockId) => false;
+
+        public bool IsSupported() => false;
+
+        public void UpdateVoxelSupport(BoundingBoxD worldBox) => OnVoxelSupportUpdated?.Invoke();
     }
 }

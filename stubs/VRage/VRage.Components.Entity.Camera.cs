@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Components.Entity.Camera: camera components and the active camera (kept as set; nothing rendered).
+// Stand-in for the engine's VRage.Components.Entity.Camera: camera components placed at their entity, and the active camera (kept as set, its change announced; nothing rendered).
 using System;
 using Sandbox.Game.World;
 using VRage.Game.Components;
@@ -8,6 +8,30 @@ namespace VRage.Components.Entity.Camera
 {
     public class MyCameraComponent : MyEntityComponent
     {
+        private static MyCameraComponent s_activeCamera;
+
+        public static event Action<MyCameraComponent, MyCameraComponent> OnActiveCameraChanged;
+
+        public static MyCameraComponent ActiveCamera
+        {
+            get => s_activeCamera;
+            set
+            {
+                if (s_activeCamera == value)
+                    return;
+                var old = s_activeCamera;
+                s_activeCamera = value;
+                OnActiveCameraChanged?.Invoke(old, value);
+            }
+        }
+
+        public MyCameraShake Shake { get; } = new MyCameraShake();
+
+        public MatrixD GetWorldMatrix() => Entity?.WorldMatrix ?? MatrixD.Identity;
+
+        public Vector3D GetPosition() => GetWorldMatrix().Translation;
+
+        public MatrixD GetViewMatrix() => MatrixD.Invert(GetWorldMatrix());
     }
 
     public class MyFirstPersonCameraComponent : MyCameraComponent

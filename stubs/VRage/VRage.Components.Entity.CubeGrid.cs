@@ -1,7 +1,10 @@
-// Stand-in for the engine's VRage.Components.Entity.CubeGrid: the grid data component, which keeps a grid's blocks by id and by cell and finds their neighbours, and the other grid components (plain).
+// Stand-in for the engine's VRage.Components.Entity.CubeGrid: the grid data component, which keeps a grid's blocks by id and by cell and finds their neighbours; the connectivity component, which connects neighbouring blocks as they are added and drops their connections as they go; the grid's block entities found among its children; per-block visibility and physics flags kept as set; fracturing plain.
 using System;
 using System.Collections.Generic;
+using Havok;
 using VRage.Collections;
+using VRage.Components;
+using VRage.Components.Block;
 using VRage.Definitions.Components.Entity.CubeGrid;
 using VRage.Entity.Block;
 using VRage.Game;
@@ -10,6 +13,7 @@ using VRage.Game.Entity;
 using VRage.Game.ObjectBuilders.ComponentSystem;
 using VRage.ObjectBuilders.Block;
 using VRage.ObjectBuilders.Components.Entity.Grid;
+using VRage.Scene;
 using VRageMath;
 
 namespace VRage.Components.Entity.CubeGrid
@@ -236,7 +240,7 @@ namespace VRage.Components.Entity.CubeGrid
 
         public MyTransform GetBlockLocalTransform(MyBlock block) => Transform(GetBlockLocalMatrix(block));
 
-        public MatrixD GetBlockWorldMatrix(MyBlock block, bool useModelCenter = false) => (MatrixD)GetBlockLocalMatrix(block) * WorldMatrix;
+        public MatrixD GetBlockWorldMatrix(MyBlock block, bool restrict = false, bool ignoreAtmosphereScaling = true) => (MatrixD)GetBlockLocalMatrix(block) * WorldMatrix;
 
         public BoundingBox GetGridLocalBounds(Vector3I min, Vector3I max) => new BoundingBox(((Vector3)min - 0.5f) * Size, ((Vector3)max + 0.5f) * Size);
 
@@ -306,27 +310,206 @@ namespace VRage.Components.Entity.CubeGrid
 
 namespace VRage.Components.Entity.CubeGrid
 {
+    [MyDependency(typeof(MyGridDataComponent))]
     public class MyGridConnectivityComponent : MyEntityComponent
     {
+        public delegate bool AdjacencyResolverDelegate(MyBlock block1, MyBlock block2, out BoundingBox connectionBox);
+        public delegate void GridSplitHandler(MyEntity originalEntity, MyEntity splitEntity, List<MyBlock> blocksMoved);
+        public delegate void BlocksConnectedHandler(BlockAdjacency adjacency1, BlockAdjacency adjacency2, ref BoundingBox connectionBox);
+
+        public class BlockAdjacency
+        {
+            public readonly MyBlock Self;
+            public readonly List<BlockAdjacencyConnection> Connections = new List<BlockAdjacencyConnection>();
+
+            public BlockAdjacency(MyBlock self) => Self = self;
+        }
+
+        public struct BlockAdjacencyConnection
+        {
+            public BlockAdjacency Adjacency;
+            public BoundingBox BoundingBox;
+        }
+
+        private readonly Dictionary<BlockId, BlockAdjacency> m_adjacency = new Dictionary<BlockId, BlockAdjacency>();
+        private MyGridDataComponent m_gridData;
+        private int m_splitDetectionSuspended;
+
+        public event GridSplitHandler BeforeGridSplit;
+        public event GridSplitHandler AfterGridSplit;
+        public event BlocksConnectedHandler OnBlocksConnected;
+
+        public AdjacencyResolverDelegate AdjacencyResolver { get; set; }
+
+        public override void OnAddedToContainer()
+        {
+            base.OnAddedToContainer();
+            m_gridData = Container.Get<MyGridDataComponent>();
+            if (m_gridData == null)
+                return;
+            m_gridData.BlockAdded += OnBlockAdded;
+            m_gridData.BlockRemoved += OnBlockRemoved;
+            foreach (var block in m_gridData.Blocks)
+                OnBlockAdded(block, m_gridData);
+        }
+
+        public override void OnBeforeRemovedFromContainer()
+        {
+            if (m_gridData != null)
+            {
+                m_gridData.BlockAdded -= OnBlockAdded;
+                m_gridData.BlockRemoved -= OnBlockRemoved;
+                m_gridData = null;
+            }
+            m_adjacency.Clear();
+            base.OnBeforeRemovedFromContainer();
+        }
+
+        public BlockAdjacency GetBlockAdjacency(MyBlock block)
+        {
+            if (!m_adjacency.TryGetValue(block.Id, out var adjacency))
+                m_adjacency[block.Id] = adjacency = new BlockAdjacency(block);
+            return adjacency;
+        }
+
+        public bool AreNeighbours(MyBlock block1, MyBlock block2)
+            => m_adjacency.TryGetValue(block1.Id, out var adjacency) && adjacency.Connections.Exists(c => c.Adjacency.Self == block2);
+
+        public void ConnectBlocks(MyBlock block1, MyBlock block2, ref BoundingBox connectionBox)
+        {
+            var adjacency1 = GetBlockAdjacency(block1);
+            var adjacency2 = GetBlockAdjacency(block2);
+            adjacency1.Connections.Add(new BlockAdjacencyConnection { Adjacency = adjacency2, BoundingBox = connectionBox });
+            adjacency2.Connections.Add(new BlockAdjacencyConnection { Adjacency = adjacency1, BoundingBox = connectionBox });
+            OnBlocksConnected?.Invoke(adjacency1, adjacency2, ref connectionBox);
+        }
+
+        public void SuspendSplitDetection() => m_splitDetectionSuspended++;
+
+        public void ResumeSplitDetection() => m_splitDetectionSuspended = Math.Max(0, m_splitDetectionSuspended - 1);
+
+        private void OnBlockAdded(MyBlock block, MyGridDataComponent gridData)
+        {
+            GetBlockAdjacency(block);
+            var neighbours = new List<MyBlock>();
+            gridData.GetNeighbors(block, neighbours);
+            foreach (var neighbour in neighbours)
+            {
+                if (AreNeighbours(block, neighbour))
+                    continue;
+                BoundingBox box;
+                if (AdjacencyResolver != null)
+                {
+                    if (!AdjacencyResolver(block, neighbour, out box))
+                        continue;
+                }
+                else
+                    box = gridData.GetGridLocalBounds(block.Position, block.Position).Intersect(gridData.GetGridLocalBounds(neighbour.Position, neighbour.Position));
+                ConnectBlocks(block, neighbour, ref box);
+            }
+        }
+
+        private void OnBlockRemoved(MyBlock block, MyGridDataComponent gridData)
+        {
+            if (!m_adjacency.TryGetValue(block.Id, out var adjacency))
+                return;
+            foreach (var connection in adjacency.Connections)
+                connection.Adjacency.Connections.RemoveAll(c => c.Adjacency == adjacency);
+            m_adjacency.Remove(block.Id);
+        }
     }
 
     public class MyRenderComponentGrid : MyRenderComponentBase
     {
+        private readonly HashSet<BlockId> m_hiddenBlocks = new HashSet<BlockId>();
+        private readonly Dictionary<BlockId, float> m_blockDithering = new Dictionary<BlockId, float>();
+
+        public void SetBlockVisibility(BlockId blockId, bool visible)
+        {
+            if (visible)
+                m_hiddenBlocks.Remove(blockId);
+            else
+                m_hiddenBlocks.Add(blockId);
+        }
+
+        public void SetBlockVisibility(MyBlock block, bool visible) => SetBlockVisibility(block.Id, visible);
+
+        public void SetBlockDithering(BlockId blockId, float dithering) => m_blockDithering[blockId] = dithering;
+
+        public void HighlightBlock(MyBlock block, Color color, float duration)
+        {
+        }
+
+        public uint GetBlockRenderObjectID(MyBlock block) => GetRenderObjectID();
     }
 
     public class MyGridHierarchyComponent : MyHierarchyComponent
     {
+        public MyEntity GetBlockEntity(BlockId blockId)
+        {
+            foreach (var child in Children)
+                if (child.Entity?.Components.Get<MyBlockComponent>()?.BlockId == blockId)
+                    return child.Entity;
+            return null;
+        }
     }
 
     public class MyGridHierarchyIdsComponent : MyEntityComponent
     {
+        public bool TryGetEntityId(BlockId blockId, ref EntityId entityId)
+        {
+            var blockEntity = Container?.Get<MyGridHierarchyComponent>()?.GetBlockEntity(blockId);
+            if (blockEntity == null)
+                return false;
+            entityId = blockEntity.Id;
+            return true;
+        }
     }
 
     public class MyGridBlockFracturingComponent : MyEntityComponent
     {
+        public void ConvertToFracturedBlock(MyBlock block)
+        {
+        }
+
+        public void ChipOffFracturedPieces(MyBlock block, List<int> pieces, bool tryNoCollide, out bool wasRemoved) => wasRemoved = false;
+
+        public void ChipOffFracturedPieces(MyBlock block, List<int> pieces, bool storeAsJetpackTool, out bool wasRemoved, List<MyEntity> chippedPieces) => wasRemoved = false;
+
+        public MyEntity ChipOffFracturedPiece(MyBlock block, int fpIndex, bool tryNoCollide, out bool wasRemoved)
+        {
+            wasRemoved = false;
+            return null;
+        }
+
+        public MyEntity ChipOffFracturedPiece(MyBlock block, uint shapeKey, bool storeAsJetpackTool, out bool wasRemoved)
+        {
+            wasRemoved = false;
+            return null;
+        }
+
+        public bool RemoveFracturedPiece(MyBlock block, int fpIndex, bool tryNoCollide) => false;
+
+        public bool RemoveFracturedPiece(MyBlock block, uint shapeKey) => false;
+
+        public void RemoveInvalidGridConnections(MyBlock block)
+        {
+        }
     }
 
     public class MyGridPhysicsShapeComponent : MyEntityComponent
     {
+        private readonly HashSet<BlockId> m_disabledBlocks = new HashSet<BlockId>();
+
+        public void SetBlockEnabled(BlockId blockId, bool enabled)
+        {
+            if (enabled)
+                m_disabledBlocks.Remove(blockId);
+            else
+                m_disabledBlocks.Add(blockId);
+        }
+
+        public HkMassElement ComputeBlockMassElement(MyBlock block, Matrix blockLocalMatrix, MyGridPhysicsShapeComponent physicsShape)
+            => new HkMassElement { Tranform = blockLocalMatrix };
     }
 }

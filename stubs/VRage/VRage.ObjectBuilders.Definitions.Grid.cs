@@ -25,18 +25,10 @@ namespace VRage.ObjectBuilders.Definitions.Grid
         Full = All | UnlockVertical,
     }
 
-    public enum VoxelPlacementMode
-    {
-        None,
-        InVoxel,
-        OutsideVoxel,
-        Both,
-    }
-
     public struct PlacementSettings
     {
-        public VoxelPlacementMode StaticMode;
-        public VoxelPlacementMode DynamicMode;
+        public BlockVoxelSubmersion StaticMode;
+        public BlockVoxelSubmersion DynamicMode;
     }
 
     [Flags]

@@ -1,8 +1,11 @@
-// Stand-in for the engine's Sandbox.Definitions: bot, agent, humanoid and animal bot definitions (kept as data) and the event raised before a bot is spawned.
+// Stand-in for the engine's Sandbox.Definitions: bot, agent, humanoid (with the equipment it carries) and animal bot definitions (kept as data) and the event raised before a bot is spawned.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using VRage.Game;
 using VRage.Game.Definitions;
 using VRage.Game.Entity;
+using VRage.ObjectBuilders;
 
 namespace Sandbox.Definitions
 {
@@ -22,6 +25,8 @@ namespace Sandbox.Definitions
         public int BaseAttackWindow;
         public int BlockDelayWindow;
         public int AttackDecisionWindow;
+        public SerializableDefinitionId[] IdleEquipment;
+        public SerializableDefinitionId[] CombatEquipment;
     }
 
     public class MyObjectBuilder_AnimalBotDefinition : MyObjectBuilder_AgentDefinition
@@ -56,6 +61,8 @@ namespace Sandbox.Definitions
         public int BaseAttackWindow;
         public int BlockDelayWindow;
         public int AttackDecisionWindow;
+        public readonly List<MyDefinitionId> IdleEquipment = new List<MyDefinitionId>();
+        public readonly List<MyDefinitionId> CombatEquipment = new List<MyDefinitionId>();
 
         protected override void Init(MyObjectBuilder_DefinitionBase builder)
         {
@@ -65,6 +72,10 @@ namespace Sandbox.Definitions
             BaseAttackWindow = ob.BaseAttackWindow;
             BlockDelayWindow = ob.BlockDelayWindow;
             AttackDecisionWindow = ob.AttackDecisionWindow;
+            if (ob.IdleEquipment != null)
+                IdleEquipment.AddRange(ob.IdleEquipment.Select(id => (MyDefinitionId)id));
+            if (ob.CombatEquipment != null)
+                CombatEquipment.AddRange(ob.CombatEquipment.Select(id => (MyDefinitionId)id));
         }
     }
 

@@ -1,4 +1,5 @@
-// Stand-in for the engine's Sandbox.Definitions: the tree definition, kept as data.
+// Stand-in for the engine's Sandbox.Definitions: the tree definition (the sound of its fall), kept as data.
+using VRage.Audio;
 using VRage.Game;
 using VRage.Game.Definitions;
 
@@ -6,10 +7,18 @@ namespace Sandbox.Definitions
 {
     public class MyObjectBuilder_TreeDefinition : MyObjectBuilder_DefinitionBase
     {
+        public string FallSound;
     }
 
     [MyDefinitionType(typeof(MyObjectBuilder_TreeDefinition))]
     public class MyTreeDefinition : MyDefinitionBase
     {
+        public MyCueId FallSound;
+
+        protected override void Init(MyObjectBuilder_DefinitionBase builder)
+        {
+            base.Init(builder);
+            FallSound = new MyCueId(((MyObjectBuilder_TreeDefinition)builder).FallSound);
+        }
     }
 }
