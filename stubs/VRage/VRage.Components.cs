@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using VRage.Game;
 using VRage.Game.Components;
+using VRage.Logging;
 using VRageMath;
 
 namespace VRage.Components
@@ -126,6 +127,12 @@ namespace VRage.Components
 
         public static void UnHookEvent(this MyEntityComponentContainer container, string eventName, Action<string> listener)
             => container.Get<MyComponentEventBus>()?.RemoveListener(eventName, listener);
+    }
+
+    public static class MyComponentLogExtensions
+    {
+        public static NamedLogger GetLogger(this object owner, MyDefinitionBase definition = null)
+            => new NamedLogger(definition == null ? owner?.GetType().Name : owner?.GetType().Name + " " + definition.Id);
     }
 
     public class MyRenderComponentBase : MyEntityComponent

@@ -1,9 +1,11 @@
 // Stand-in for the engine's VRage.Definitions.Inventory: inventory item, item tag and loot table definitions.
 using System.Collections.Generic;
+using System.Linq;
 using VRage.Game;
 using VRage.Game.Definitions;
 using VRage.ObjectBuilders.Definitions.Inventory;
 using VRage.Utils;
+using VRageMath;
 
 namespace VRage.Definitions.Inventory
 {
@@ -12,6 +14,8 @@ namespace VRage.Definitions.Inventory
     {
         public HashSet<MyStringHash> Tags = new HashSet<MyStringHash>();
         public int MaxStackAmount = 1;
+        public float Mass;
+        public Vector3 Size;
 
         protected override void Init(MyObjectBuilder_DefinitionBase builder)
         {
@@ -22,6 +26,8 @@ namespace VRage.Definitions.Inventory
                 foreach (var tag in ob.Tags)
                     Tags.Add(MyStringHash.GetOrCompute(tag));
             MaxStackAmount = ob.MaxStackAmount;
+            Mass = ob.Mass;
+            Size = ob.Size;
         }
 
         public static MyVisualDefinitionBase GetItemOrTagDefinition(MyDefinitionId id)
@@ -33,15 +39,8 @@ namespace VRage.Definitions.Inventory
     {
         public MyStringHash Tag => Id.SubtypeId;
 
-        public IEnumerable<MyInventoryItemDefinition> Items
-        {
-            get
-            {
-                foreach (var item in MyDefinitionManager.GetOfType<MyInventoryItemDefinition>())
-                    if (item.Tags.Contains(Id.SubtypeId))
-                        yield return item;
-            }
-        }
+        public IReadOnlyList<MyInventoryItemDefinition> Items
+            => MyDefinitionManager.GetOfType<MyInventoryItemDefinition>().Where(item => item.Tags.Contains(Id.SubtypeId)).ToList();
     }
 
     [MyDefinitionType(typeof(MyObjectBuilder_LootTableDefinition))]

@@ -47,7 +47,7 @@ namespace VRage.Game.Entity
         public MyEntityComponentContainer Components { get; }
         public MyEntityComponentContainer Container => Components;
         public EntityId Id { get; private set; }
-        public EntityId EntityId => Id;
+        public long EntityId => Id.Value;
         public MyContainerDefinition Definition { get; private set; }
         public MyDefinitionId DefinitionId => Definition?.Id ?? default;
         public MyScene Scene { get; internal set; }

@@ -2,6 +2,7 @@
 using System.Xml.Serialization;
 using VRage.Game;
 using VRage.ObjectBuilder;
+using VRageMath;
 
 namespace VRage.ObjectBuilders.Definitions.Inventory
 {
@@ -10,6 +11,8 @@ namespace VRage.ObjectBuilders.Definitions.Inventory
         [XmlElement("Tag")]
         public string[] Tags;
         public int MaxStackAmount = 1;
+        public float Mass;
+        public Vector3 Size;
     }
 
     public class MyObjectBuilder_ItemTagDefinition : MyObjectBuilder_VisualDefinitionBase

@@ -4,6 +4,7 @@ using System.Linq;
 using Medieval.Definitions.Crafting;
 using Medieval.Entities.Components.Crafting.Power;
 using Medieval.ObjectBuilders.Definitions;
+using Medieval.ObjectBuilders.Components.Crafting;
 using Sandbox.Definitions;
 using Sandbox.Engine.Physics;
 using Sandbox.Engine.Voxels;
@@ -348,7 +349,7 @@ namespace Medieval.Entities.Components.Crafting
                 var recipeDuration = m_activeRecipe.CraftDuration(CraftingSpeedMultiplier);
                 TimeSpan timeLeft = recipeDuration - (m_progressedTime ?? ZeroTime);
 
-                if (m_progressedTime != null && m_definition.PowerConsumptionStyle != MyCraftingComponentDefinition.PowerConsumptionStyles.Duration
+                if (m_progressedTime != null && m_definition.PowerConsumptionStyle != MyCraftingComponentDefinition.PowerConsumptionStyles.AtStart
                     && TryConsumePower(timeLeft))
                 {
                     AddScheduledCallback(HandleCompletedCraft, timeLeft);
@@ -382,7 +383,7 @@ namespace Medieval.Entities.Components.Crafting
             if (m_definition.PowerRequired == MyCraftingComponentDefinition.MyPowerProviderRequired.None)
                 return;
 
-            if (m_definition.PowerConsumptionStyle == MyCraftingComponentDefinition.PowerConsumptionStyles.Duration)
+            if (m_definition.PowerConsumptionStyle == MyCraftingComponentDefinition.PowerConsumptionStyles.AtStart)
                 return;
 
             if (m_activeRecipe == null)
@@ -1011,7 +1012,7 @@ namespace Medieval.Entities.Components.Crafting
             m_productInventory?.ClearItems();
 
             // If the power consumption style is set to Duration, return the power to the PowerProviders
-            if (m_definition.PowerConsumptionStyle == MyCraftingComponentDefinition.PowerConsumptionStyles.Duration)
+            if (m_definition.PowerConsumptionStyle == MyCraftingComponentDefinition.PowerConsumptionStyles.AtStart)
             {
                 TimeSpan remainingDuration = m_activeRecipe.CraftDuration(CraftingSpeedMultiplier) - (m_progressedTime ?? (MySession.Static.ElapsedGameTime - (m_startTime ?? MySession.Static.ElapsedGameTime)));
                 foreach (var p in PowerProviders)

@@ -161,7 +161,7 @@ namespace Medieval.Entities.Components.Crafting
                     AddScheduledCallback(Update, (long)m_remainingCraftingTime.TotalMilliseconds);
             }
 
-            if (m_definition.PowerRequired != MyObjectBuilder_CraftingComponentBaseDefinition.MyPowerProviderRequired.Never)
+            if (m_definition.PowerRequired != MyObjectBuilder_CraftingComponentBaseDefinition.MyPowerProviderRequired.None)
             {
                 var providers = Entity.Components.GetComponents<IMyPowerProvider>();
                 if (providers != null)
@@ -333,7 +333,7 @@ namespace Medieval.Entities.Components.Crafting
         {
             switch (m_definition.PowerRequired)
             {
-                case MyObjectBuilder_CraftingComponentBaseDefinition.MyPowerProviderRequired.Never:
+                case MyObjectBuilder_CraftingComponentBaseDefinition.MyPowerProviderRequired.None:
                     m_isPowered = true;
                     break;
                 case MyObjectBuilder_CraftingComponentBaseDefinition.MyPowerProviderRequired.Any:

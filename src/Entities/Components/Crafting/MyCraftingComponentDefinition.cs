@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Medieval.Definitions.Crafting;
+using Medieval.ObjectBuilders.Definitions.Components.Crafting;
 using VRage.Game;
 using VRage.Game.Definitions;
 using VRage.ObjectBuilders;

@@ -293,7 +293,7 @@ namespace Medieval.Entities.Components.Crafting
 				{
 					m_pendingRequests[requestId] = new Tuple<MyCraftingRecipeDefinition, ScheduleCraftCallback>(recipe, callback);
 				}
-				this.RaiseEvent(x => x.TryScheduleCraft_Server, requester.EntityId, requestId, recipe.Id);
+				this.RaiseEvent(x => x.TryScheduleCraft_Server, requester.EntityId, requestId, (SerializableDefinitionId)recipe.Id);
 				return;
 			}
 

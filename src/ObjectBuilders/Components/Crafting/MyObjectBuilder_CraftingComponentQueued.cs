@@ -11,6 +11,7 @@ namespace Medieval.ObjectBuilders.Components.Crafting
     public struct ProductionQueueEntry
     {
       public SerializableDefinitionId Recipe;
+      public int? Amount;
       public List<ProductionQueueRequest> Requests;
 
       public struct ProductionQueueRequest
