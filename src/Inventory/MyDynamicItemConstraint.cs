@@ -2,7 +2,6 @@ using Medieval.ObjectBuilders.Inventory;
 using VRage.Definitions.Inventory;
 using VRage.Game;
 using VRage.Game.Definitions;
-using VRage.Game.Definitions.SessionComponents;
 using VRage.Game.Entity;
 using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Inventory;

@@ -1,9 +1,7 @@
 using Medieval.Definitions.Inventory;
 using Medieval.ObjectBuilders.Definitions.Inventory;
-using VRage.Core.Voxels;
 using VRage.Definitions;
 using VRage.Definitions.Inventory;
-using VRage.Definitions.Models;
 using VRage.Game;
 using VRage.Game.Entity;
 using VRage.ObjectBuilders;

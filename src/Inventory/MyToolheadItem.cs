@@ -1,7 +1,6 @@
 using Medieval.Definitions.Inventory;
 using Medieval.ObjectBuilders.Definitions.Inventory;
 using VRage.Core;
-using VRage.Core.ModAPI;
 using VRage.Definitions.Inventory;
 using VRage.Game;
 using VRage.Game.Entity;

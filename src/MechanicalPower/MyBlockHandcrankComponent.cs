@@ -14,24 +14,16 @@ using VRage.Game.Components;
 using VRage.Game.Entity;
 using VRage.Game.Entity.UseObject;
 using VRage.ObjectBuilders;
-using VRage.ObjectBuilders.Components.Session;
-using VRage.ObjectBuilders.VisualScripting;
 using VRage.Scene;
 using VRageMath;
 using VRage.Input;
 using Sandbox.Graphics;
-using VRage.ObjectBuilders.VisualScripting.ScriptBuilders;
 using Havok;
-using VRage.Game.VisualScripting;
-using VRage.Game.VisualScripting.ScriptBuilder;
-using VRage.Game.VisualScripting.ScriptBuilder.Nodes;
-using VRage.Game.VisualScripting.Utils;
 using ObjectBuilders.Definitions.GUI;
 using ObjectBuilders.GUI;
 using VRage.Utils;
 using VRage.Network;
 using Sandbox.Game.Entities;
-using Medieval.Planets;
 using VRage.Library.Utils;
 
 namespace Medieval.MechanicalPower

@@ -1,5 +1,4 @@
 using Medieval.Definitions.MechanicalPower;
-using Medieval.Planets;
 using Medieval.ObjectBuilders.Components.MechanicalPower;
 using Sandbox.Game.Entities;
 using System.Linq;

@@ -11,22 +11,16 @@ using VRage.Entity.Block;
 using VRage.Game;
 using VRage.Game.Components;
 using VRage.Game.Definitions;
-using VRage.Game.Definitions.Animation;
 using VRage.Game.Models;
 using VRage.Game.ObjectBuilders.ComponentSystem;
-using VRage.Game.ObjectBuilders.Definitions;
 using VRage.Library.Utils;
 using VRage.Network;
 using VRage.ObjectBuilders;
 using VRage.Physics;
-using VRage.Render;
 using VRage.Scene;
 using VRage.Serialization;
-using VRage.Services;
-using VRage.Subtypes;
 using VRage.Utils;
 using VRageMath;
-using VRageRender.Animations;
 
 namespace Medieval.Entities.Block
 {

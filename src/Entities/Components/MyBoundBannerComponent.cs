@@ -1,7 +1,6 @@
 #region Using Directives
 
 using VRage.Components;
-using VRage.Entities.Components;
 using VRage.Game.Components;
 using VRage.Game.Entity;
 using VRage.Game.ObjectBuilders.ComponentSystem;

@@ -6,7 +6,6 @@ using VRage;
 using VRage.Components;
 using VRage.Components.Entity;
 using VRage.Definitions;
-using VRage.Entity.EntityComponents;
 using VRage.Game;
 using VRage.Game.Components;
 using VRage.Game.Entity;

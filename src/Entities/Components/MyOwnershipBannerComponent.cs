@@ -1,7 +1,6 @@
 using ObjectBuilders.Components;
 using Sandbox.Game.GameSystems;
 using VRage.Components;
-using VRage.Components.Entity.Nameplate;
 using VRage.Game;
 using VRage.Game.Components;
 using VRage.Game.Entity.EntityComponents;

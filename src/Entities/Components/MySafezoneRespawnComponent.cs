@@ -1,6 +1,5 @@
 using ObjectBuilders.Components;
 using VRage.Components;
-using VRage.Components.Entity.Environment;
 using VRage.Game.Components;
 using VRageMath;
 

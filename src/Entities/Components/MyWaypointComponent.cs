@@ -1,7 +1,6 @@
 using Medieval.Definitions.Components;
 using Medieval.ObjectBuilders.Components;
 using Sandbox.Game.Entities;
-using Sandbox.Game.GameSystems.SolarSystem;
 using System.Collections.Generic;
 using VRage.Components;
 using VRage.Game;

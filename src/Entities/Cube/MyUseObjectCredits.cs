@@ -1,11 +1,9 @@
 using Sandbox.Game.Gui;
 using Sandbox.Game.Multiplayer;
-using Sandbox.Game.Screens;
 using Sandbox.Game.World;
 using Sandbox.Graphics;
 using Sandbox.Graphics.GUI;
 using VRage.Components.Entity;
-using VRage.Entity.UseObject;
 using VRage.Game.Entity;
 using VRage.Game.Entity.UseObject;
 using VRage.Input;

@@ -8,7 +8,6 @@ using Sandbox.Game.World;
 using Sandbox.Graphics;
 using Sandbox.Graphics.GUI;
 using VRage.Components.Block;
-using VRage.Entity.UseObject;
 using VRage.Game;
 using VRage.Game.Entity;
 using VRage.Game.Entity.UseObject;

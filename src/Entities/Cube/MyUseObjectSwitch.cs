@@ -1,7 +1,6 @@
 using Sandbox.Game.Multiplayer;
 using Sandbox.Graphics;
 using VRage.Components.Block;
-using VRage.Entity.UseObject;
 using VRage.Game.Components;
 using VRage.Game.Entity;
 using VRage.Game.Entity.UseObject;

@@ -14,7 +14,6 @@ using VRage.Engine;
 using VRage.Game;
 using VRage.Game.Components;
 using VRage.Game.Entity;
-using VRage.Sessions;
 using VRageMath;
 
 namespace Medieval.Entities.Inventory

@@ -4,10 +4,8 @@ namespace Medieval.Entities.UseObject
     using VRage;
     using VRage.Components;
     using VRage.Definitions.Inventory;
-    using VRage.Entity.UseObject;
     using VRage.Game.Entity;
     using VRage.Game.Entity.UseObject;
-    using VRage.Game.ModAPI;
     using VRage.Input;
     using VRage.Logging;
     using VRage.Utils;

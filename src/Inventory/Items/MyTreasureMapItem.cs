@@ -6,9 +6,7 @@ using VRage.Game.Entity;
 using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Definitions.Inventory;
 using VRage.ObjectBuilders.Inventory;
-using VRage.ObjectBuilders.Logic;
 using VRage.Scene;
-using VRage.Sync;
 using VRage.Utils;
 using VRageMath;
 

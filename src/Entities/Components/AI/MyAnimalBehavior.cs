@@ -9,7 +9,6 @@ namespace Medieval.Entities.Components.AI
     using VRage.Components.Entity;
     using VRage.Game;
     using VRage.Game.Components;
-    using VRage.Game.Entities;
     using VRage.Utils;
 
     [MyComponent(typeof(MyObjectBuilder_AnimalBehavior))]

@@ -5,7 +5,6 @@ namespace Medieval.Entities.Components.AI
     using VRage.Game.Components;
     using VRage.ObjectBuilder;
     using VRage.ObjectBuilders;
-    using VRage.ObjectBuilders.Serializer;
     using VRage.Serialization.Xml;
 
     /// <summary>

@@ -6,7 +6,6 @@ using VRage.ObjectBuilders.Inventory;
 using VRage.FileSystem;
 using VRage.Game;
 using VRage.Game.ObjectBuilders.ComponentSystem;
-using VRage.ObjectBuilders.Definitions.Components;
 using VRage.Serialization;
 using VRage.Serialization.Xml;
 

@@ -2,7 +2,6 @@ using System.Xml.Serialization;
 using VRage.ObjectBuilders;
 using VRage.FileSystem;
 using VRage.Game;
-using VRage.ObjectBuilders.Definitions.Components;
 
 
 namespace Medieval.Entities.Components.Crafting

@@ -16,13 +16,11 @@ using Sandbox.Game.World;
 using VRage.Components;
 using VRage.Components.Block;
 using VRage.Components.Entity.CubeGrid;
-using VRage.Definitions.Voxel;
 using VRage.Game;
 using VRage.Game.Components;
 using VRage.Game.Entity;
 using VRage.Game.ObjectBuilders.ComponentSystem;
 using VRageMath;
-using VRage.Game.Definitions.SessionComponents;
 using VRage.Voxels;
 
 namespace Medieval.Entities.Components.Farming

@@ -4,7 +4,6 @@ using VRage.Components.Physics;
 using VRage.Definitions.Physics;
 using VRage.Game;
 using VRage.Game.Components;
-using VRage.Game.ModAPI;
 using VRage.Game.ObjectBuilders.ComponentSystem;
 using VRage.Scene;
 using VRageMath;

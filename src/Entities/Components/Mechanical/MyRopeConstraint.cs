@@ -4,7 +4,6 @@ using Havok;
 using Medieval.Definitions.Physics;
 using Medieval.ObjectBuilders.Components.Mechanical;
 using Sandbox.Engine.Physics;
-using Sandbox.Game.Replication.Correction;
 using VRage.Components.Physics;
 using VRage.Components.Session;
 using VRage.Definitions.Physics;

@@ -7,7 +7,6 @@ using Medieval.GameSystems.Factions;
 using Sandbox.Game.Entities;
 using VRage;
 using VRage.Collections;
-using VRage.Components.Settings;
 using VRage.Library.Collections;
 using VRage.ParallelWorkers;
 using VRageMath;

@@ -12,7 +12,6 @@ using VRage.Components;
 using VRage.Game;
 using VRage.Game.Components;
 using VRage.Game.Entity;
-using VRage.Game.ModAPI;
 using VRage.Game.ObjectBuilders.ComponentSystem;
 using VRage.Library.Utils;
 using Sync = Sandbox.Game.Multiplayer.Sync;

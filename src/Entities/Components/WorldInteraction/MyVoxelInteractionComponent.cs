@@ -4,7 +4,6 @@ using VRage.Components.Entity.WorldInteraction;
 using VRage.Game;
 using VRage.Game.Components;
 using VRage.Game.Entity;
-using VRage.Game.ObjectBuilders.Components;
 using VRage.Logging;
 using VRage.ObjectBuilders.Components;
 using VRage.ObjectBuilders.Components.WorldInteraction;

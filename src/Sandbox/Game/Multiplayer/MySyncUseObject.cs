@@ -10,7 +10,6 @@ using VRage.Game;
 using VRage.Game.Components;
 using VRage.Game.Entity;
 using VRage.Game.Entity.UseObject;
-using VRage.Generics;
 using VRage.Library.Utils;
 using VRage.Network;
 using VRage.Utils;

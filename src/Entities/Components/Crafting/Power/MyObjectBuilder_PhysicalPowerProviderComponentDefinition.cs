@@ -2,7 +2,6 @@ using System.Xml.Serialization;
 using VRage.Game;
 using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Definitions;
-using VRage.ObjectBuilders.Definitions.Animations;
 
 namespace Medieval.Entities.Components.Crafting.Power
 {

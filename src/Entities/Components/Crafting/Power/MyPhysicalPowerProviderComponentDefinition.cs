@@ -6,7 +6,6 @@ using VRage.Game;
 using VRage.Game.Definitions;
 using VRage.Library.Collections;
 using VRage.ObjectBuilders.Definitions;
-using VRage.ObjectBuilders.Definitions.Animations;
 
 namespace Medieval.Entities.Components.Crafting.Power
 {

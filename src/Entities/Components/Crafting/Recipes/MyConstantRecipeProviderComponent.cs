@@ -6,7 +6,6 @@ using VRage.Definitions.Inventory;
 using VRage.Game;
 using VRage.Game.Components;
 using VRage.Game.Entity;
-using VRage.Game.ModAPI;
 using VRage.Logging;
 using Medieval.Definitions.Crafting;
 

@@ -1,17 +1,14 @@
 using System;
 using System.Collections.Generic;
-using Medieval.Interfaces;
 using System.Linq;
 using VRage;
 using VRage.Game;
-using VRage.Game.ObjectBuilders.Definitions;
 using VRage.Library.Collections;
 using VRage.Serialization;
 using VRage.Collections;
 using VRage.Definitions.Inventory;
 using VRage.Game.Definitions;
 using VRage.Game.Entity;
-using VRage.Inventory;
 using Medieval.Definitions.Crafting;
 using VRage.Components;
 

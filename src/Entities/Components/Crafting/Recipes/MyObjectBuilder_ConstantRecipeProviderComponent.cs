@@ -3,7 +3,6 @@ using VRage.ObjectBuilders;
 using VRage.Game;
 using VRage.ObjectBuilders.Definitions;
 using VRage.Game.ObjectBuilders.ComponentSystem;
-using VRage.Game.ObjectBuilders.Definitions;
 using System.Xml.Serialization;
 
 namespace Medieval.Entities.Components.Crafting.Recipes

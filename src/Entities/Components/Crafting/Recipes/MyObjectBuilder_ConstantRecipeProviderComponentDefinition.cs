@@ -3,7 +3,6 @@ using VRage;
 using VRage.ObjectBuilders;
 using VRage.Game;
 using VRage.ObjectBuilders.Definitions;
-using VRage.Game.ObjectBuilders.Definitions;
 using System.Xml.Serialization;
 
 namespace Medieval.Entities.Components.Crafting.Recipes

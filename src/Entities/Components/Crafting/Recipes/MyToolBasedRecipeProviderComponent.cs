@@ -6,13 +6,10 @@ using VRage.Definitions.Inventory;
 using VRage.Game;
 using VRage.Game.Components;
 using VRage.Game.Entity;
-using VRage.Game.ModAPI;
-using VRage.Inventory;
 using VRage.Logging;
 using Sandbox.Game.Multiplayer;
 using Medieval.Definitions.Crafting;
 using Medieval.Definitions.Inventory;
-using Medieval.Entities.Components.Constraints;
 using Medieval.Inventory;
 
 namespace Medieval.Entities.Components.Crafting.Recipes

@@ -1,20 +1,16 @@
 using System;
 using System.Collections.Generic;
-using Medieval.Interfaces;
 using VRage;
 using VRage.Game;
-using VRage.Game.ObjectBuilders.Definitions;
 using VRage.Library.Collections;
 using VRage.Serialization;
 using VRage.Collections;
 using VRage.Definitions.Inventory;
 using VRage.Game.Definitions;
 using VRage.Game.Entity;
-using VRage.Inventory;
 using Medieval.Definitions.Crafting;
 using VRage.Components;
 using Sandbox.Game.Entities.Inventory.Constraints;
-using Medieval.Entities.Components.Constraints;
 
 namespace Medieval.Entities.Components.Crafting.Recipes
 {

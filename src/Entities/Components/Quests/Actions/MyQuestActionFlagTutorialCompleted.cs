@@ -2,13 +2,10 @@ using Medieval.Definitions.Quests.Actions;
 using Medieval.ObjectBuilders.Components.Quests.Actions;
 using Sandbox;
 using Sandbox.Game.Multiplayer;
-using Sandbox.Game.Networking;
 using Sandbox.Game.Players;
 using Sandbox.Game.World;
 using Sandbox.Graphics.GUI;
-using Sandbox.ModAPI;
 using VRage.Game;
-using VRage.Game.ModAPI;
 using VRage.Network;
 using VRage.Utils;
 

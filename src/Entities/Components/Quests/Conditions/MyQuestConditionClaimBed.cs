@@ -1,12 +1,10 @@
 using Medieval.Definitions.Quests;
 using Medieval.ObjectBuilders.Components.Quests.Conditions;
 using Sandbox.Engine.Multiplayer;
-using Sandbox.Game.Entities.Blocks;
 using Sandbox.Game.EntityComponents;
 using Sandbox.Game.Multiplayer;
 using Sandbox.Game.Players;
 using System.Collections.Generic;
-using VRage.Game.ModAPI;
 using VRage;
 
 namespace Medieval.Entities.Components.Quests.Conditions

@@ -14,12 +14,10 @@ using VRage;
 using VRage.Library.Collections;
 using VRage.Library.Utils;
 using VRage.ObjectBuilder;
-using VRage.Profiler;
 using VRage.Utils;
 using VRageMath;
 using static Medieval.ObjectBuilders.Definitions.Quests.Conditions.MyObjectBuilder_QuestConditionCompositeDefinition;
 using VRage.Game.Definitions;
-using VRage.Plugins;
 
 namespace Medieval.Entities.Components.Quests.Conditions
 {

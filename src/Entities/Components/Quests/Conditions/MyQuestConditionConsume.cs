@@ -8,7 +8,6 @@ using Medieval.Definitions.Quests.Conditions;
 using Sandbox.Game.Multiplayer;
 using VRage.Game.Definitions;
 using VRage.ObjectBuilders.Definitions.Inventory;
-using VRage.Game.ModAPI;
 using VRage;
 
 namespace Medieval.Entities.Components.Quests.Conditions

@@ -9,7 +9,6 @@ using VRage.Definitions.Inventory;
 using VRage.Game;
 using VRage.Game.Definitions;
 using VRage.ObjectBuilders.Definitions.Inventory;
-using VRage.Game.ModAPI;
 using VRage;
 
 namespace Medieval.Entities.Components.Quests.Conditions

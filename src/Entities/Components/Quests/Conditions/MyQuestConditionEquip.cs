@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using VRage.Definitions.Inventory;
 using VRage.Game;
-using VRage.Game.ModAPI;
 using VRage;
 
 namespace Medieval.Entities.Components.Quests.Conditions

@@ -7,7 +7,6 @@ using Sandbox.Game.GUI;
 using Sandbox.Game.Multiplayer;
 using Sandbox.Game.Players;
 using Sandbox.Game.World;
-using VRage.Game.ModAPI;
 using VRage.Network;
 
 namespace Medieval.Entities.Components.Quests.Conditions

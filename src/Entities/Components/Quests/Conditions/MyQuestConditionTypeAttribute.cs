@@ -1,4 +1,3 @@
-using Sandbox.ModAPI;
 using VRage.Game.Common;
 using VRage.ObjectBuilders;
 

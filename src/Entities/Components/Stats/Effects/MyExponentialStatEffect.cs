@@ -2,12 +2,10 @@ using Sandbox.Definitions;
 using Sandbox.Definitions.Components.Entity.Stats.Effects;
 using Sandbox.Game.Entities.Entity.Stats;
 using Sandbox.Game.Entities.Entity.Stats.Effects;
-using Sandbox.ModAPI;
 using VRage.Game;
 using VRage.ObjectBuilders;
 using Medieval.Definitions.Stats;
 using Medieval.ObjectBuilders.Components.Stats;
-using Sandbox.Game.Entities.Entity.Stats.Extensions;
 
 namespace Medieval.Entities.Components.Stats.Effects
 {

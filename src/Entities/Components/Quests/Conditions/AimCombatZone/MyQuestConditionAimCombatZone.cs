@@ -6,7 +6,6 @@ using Medieval.ObjectBuilders.Components.Quests.Conditions;
 using Medieval.ObjectBuilders.Definitions.Quests.Conditions;
 using Sandbox;
 using Sandbox.Game.Multiplayer;
-using Sandbox.ModAPI;
 using VRage;
 
 namespace Medieval.Entities.Components.Quests.Conditions.AimCombatZone
