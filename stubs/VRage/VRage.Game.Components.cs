@@ -36,13 +36,17 @@ namespace VRage.Game.Components
     {
     }
 
-    public abstract class MyEntityComponent
+    public abstract class MyComponentBase<TContainer>
+    {
+        public TContainer Container { get; internal set; }
+    }
+
+    public abstract class MyEntityComponent : MyComponentBase<MyEntityComponentContainer>
     {
         public static readonly NamedLogger Log = new NamedLogger("Components");
 
         private bool m_updatesRegistered;
 
-        public MyEntityComponentContainer Container { get; internal set; }
         public MyEntity Entity => Container?.Entity;
         public MyScene Scene => Entity?.Scene;
         public MyEntityComponentDefinition Definition { get; private set; }

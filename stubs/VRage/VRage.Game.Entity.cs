@@ -14,17 +14,6 @@ using VRageMath;
 
 namespace VRage.Game.Entity
 {
-    [Flags]
-    public enum EntityFlags
-    {
-        None = 0,
-        Visible = 1,
-        Save = 2,
-        NeedsDraw = 4,
-        NeedsDrawFromParent = 8,
-        Default = Visible | Save | NeedsDraw,
-    }
-
     public struct MyHitInfo
     {
         public Vector3D Position;
@@ -32,6 +21,19 @@ namespace VRage.Game.Entity
         public Vector3 Velocity;
         public Vector3D StartPosition;
         public uint ShapeKey;
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public class MyEntityTypeAttribute : Attribute
+    {
+        public readonly Type ObjectBuilderType;
+        public readonly bool MainBuilder;
+
+        public MyEntityTypeAttribute(Type objectBuilderType, bool mainBuilder = true)
+        {
+            ObjectBuilderType = objectBuilderType;
+            MainBuilder = mainBuilder;
+        }
     }
 
     public class MyEntity

@@ -13,6 +13,17 @@ using VRageMath;
 
 namespace VRage.Scene
 {
+    [Flags]
+    public enum EntityFlags
+    {
+        None = 0,
+        Visible = 1,
+        Save = 2,
+        NeedsDraw = 4,
+        NeedsDrawFromParent = 8,
+        Default = Visible | Save | NeedsDraw,
+    }
+
     public struct EntityId : IEquatable<EntityId>, IComparable<EntityId>, IMyObjectIdentifier
     {
         public static readonly EntityId Null = default;

@@ -22,7 +22,6 @@ namespace VRage.ObjectBuilders.Components.Physics
 
 namespace VRage.Scene
 {
-  public struct ObjectId<TContainer, TObject, TKey> { public ObjectId(TKey key) { } }
 }
 
 namespace VRage.Session
