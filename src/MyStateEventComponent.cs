@@ -9,6 +9,7 @@ using VRage.Game.ObjectBuilders.ComponentSystem;
 using VRage.ModAPI.Components.Entity;
 using VRage.ObjectBuilders;
 using VRage.Utils;
+using VRage.Game;
 
 namespace Medieval
 {

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using Sandbox.Game.WorldEnvironment;
+using Sandbox.Game.WorldEnvironment.ObjectBuilders;
 using VRage.Game;
 using VRage.Game.Definitions;
 using VRage.ObjectBuilders;
@@ -26,14 +27,6 @@ namespace Sandbox.Game.WorldEnvironment.Definitions
     {
         public double SectorSize;
         public readonly MyEnvironmentItemTypes Types = new MyEnvironmentItemTypes();
-    }
-
-    public class MyObjectBuilder_GrowableEnvironmentItemDefinition : MyObjectBuilder_DefinitionBase
-    {
-    }
-
-    public class MyObjectBuilder_FarmableEnvironmentItemDefinition : MyObjectBuilder_GrowableEnvironmentItemDefinition
-    {
     }
 
     public class MyStepSampler

@@ -1,9 +1,18 @@
-// Stand-in for the engine's Sandbox.Game.WorldEnvironment.ObjectBuilders: builders of environment modules and of a saved environment sector.
+// Stand-in for the engine's Sandbox.Game.WorldEnvironment.ObjectBuilders: builders of environment modules, of a saved environment sector and of growable and farmable item definitions.
 using System.Collections.Generic;
+using VRage.Game;
 using VRage.ObjectBuilders;
 
 namespace Sandbox.Game.WorldEnvironment.ObjectBuilders
 {
+    public class MyObjectBuilder_GrowableEnvironmentItemDefinition : MyObjectBuilder_DefinitionBase
+    {
+    }
+
+    public class MyObjectBuilder_FarmableEnvironmentItemDefinition : MyObjectBuilder_GrowableEnvironmentItemDefinition
+    {
+    }
+
     public class MyObjectBuilder_EnvironmentModuleBase : MyObjectBuilder_Base
     {
     }

@@ -129,13 +129,4 @@ namespace VRage
         public static implicit operator Vector3I(SerializableVector3I v) => new Vector3I(v.X, v.Y, v.Z);
         public static implicit operator SerializableVector3I(Vector3I v) => new SerializableVector3I(v.X, v.Y, v.Z);
     }
-
-    public struct MyAnimationCollisionBoneDesc
-    {
-        [System.Xml.Serialization.XmlAttribute]
-        public string Name;
-        [System.Xml.Serialization.XmlAttribute]
-        public float Radius;
-        public VRageMath.Vector3? DirectionConstraint;
-    }
 }

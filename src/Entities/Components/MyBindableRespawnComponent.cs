@@ -24,6 +24,7 @@ using VRage.Utils;
 using VRageMath;
 using VRageRender;
 using VRageRender.Messages;
+using Sandbox.Engine.Multiplayer;
 
 namespace Medieval.Entities.Components
 {

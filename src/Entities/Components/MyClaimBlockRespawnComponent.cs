@@ -8,6 +8,7 @@ using VRage.Entities.Components;
 using VRage.Game.Components;
 using VRage.Network;
 using VRage.Replication;
+using Medieval.Entities.Components.Planet;
 
 #endregion
 

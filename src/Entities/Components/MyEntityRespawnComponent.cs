@@ -32,6 +32,7 @@ using VRageRender.Import;
 using Medieval.GameSystems;
 using Medieval.Players;
 using VRage.Collections;
+using VRage.Game;
 
 namespace Medieval.Entities.Components
 {

@@ -26,6 +26,7 @@ using VRage.Definitions.Components;
 using VRage.Entity.Block;
 using VRage.Models;
 using VRage.Profiler;
+using VRage.Game;
 
 namespace Medieval.Entities.Components
 {

@@ -1,6 +1,7 @@
 using Sandbox.Game.EntityComponents;
 using VRage.Components;
 using VRage.Game.Components;
+using VRage.Game.Entity.EntityComponents;
 
 namespace Medieval.Entities.Components
 {

@@ -23,6 +23,7 @@ using VRage.Game.Entity;
 using VRage.Input;
 using VRage.Systems;
 using VRageMath;
+using Medieval.ObjectBuilders.Definitions.Equipment;
 
 namespace Medieval.Entities.Components
 {

@@ -31,6 +31,7 @@ using VRage.Library.Collections;
 using VRage.Session;
 using VRage.Utils;
 using VRageMath;
+using Sandbox.Game.AI;
 
 namespace Medieval.Entities.Components.AI
 {

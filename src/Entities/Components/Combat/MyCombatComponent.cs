@@ -57,6 +57,7 @@ using VRage.Network;
 using VRage.Scene;
 using VRage.Utils;
 using VRageMath;
+using Sandbox.Game.Entities.Entity.Stats.Effects;
 using InteractionFlags = Sandbox.Game.EntityComponents.Character.MyCharacterMovementComponent.InteractionFlagsEnum;
 
 namespace Medieval.Entities.Components.Combat

@@ -4,6 +4,7 @@ using VRage.Game.Components;
 using VRage.Game.Entity;
 using VRage.Game.ObjectBuilders.ComponentSystem;
 using VRageMath;
+using VRage.Game;
 
 namespace Medieval.Entities.Components.Combat
 {

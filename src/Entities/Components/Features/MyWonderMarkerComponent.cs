@@ -28,6 +28,7 @@ using VRage.Network;
 using VRage.Systems;
 using VRage.Utils;
 using VRageMath;
+using VRage.Game.ObjectBuilders.ComponentSystem;
 
 namespace Medieval.Entities.Components.Features
 {

@@ -25,6 +25,7 @@ using VRage.Logging;
 using VRage.Profiler;
 using VRage.Utils;
 using VRageMath;
+using VRage.Game.ObjectBuilders.ComponentSystem;
 
 namespace Medieval.Entities.Components.Grid
 {

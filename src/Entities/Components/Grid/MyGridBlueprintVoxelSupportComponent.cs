@@ -19,6 +19,7 @@ using VRage.Physics;
 using VRage.Scene;
 using VRageMath;
 using VRageRender;
+using VRage.Components.Session;
 
 namespace Medieval.Entities.Components.Grid
 {

@@ -57,6 +57,7 @@ using VRage.Serialization;
 using VRage.Network.Messages;
 using Sandbox.Game.Multiplayer;
 using VRage.Components.Physics;
+using Sandbox.Engine.Multiplayer;
 using MySession = Sandbox.Game.World.MySession;
 namespace Medieval.Entities.Components.Quests;
 

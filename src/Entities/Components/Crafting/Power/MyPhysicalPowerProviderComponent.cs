@@ -21,6 +21,7 @@ using VRage.Game.ObjectBuilders.ComponentSystem;
 using VRage.Game.ObjectBuilders.Definitions.Equipment;
 using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Definitions.Equipment;
+using Sandbox.ObjectBuilders.Definitions.Equipment;
 
 namespace Medieval.Entities.Components.Crafting.Power
 {

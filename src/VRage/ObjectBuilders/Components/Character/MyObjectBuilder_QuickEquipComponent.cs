@@ -1,5 +1,6 @@
 using ProtoBuf;
 using VRage.Game.Components;
+using VRage.Game.ObjectBuilders.ComponentSystem;
 
 namespace VRage.ObjectBuilders.Components.Character
 {

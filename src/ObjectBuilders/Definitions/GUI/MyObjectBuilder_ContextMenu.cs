@@ -1,6 +1,6 @@
 using VRage.ObjectBuilders;
 
-namespace ObjectBuilders.GUI
+namespace ObjectBuilders.Definitions.GUI
 {
   [MyObjectBuilderDefinition((string) null)]
   public class MyObjectBuilder_ContextMenu : MyObjectBuilder_Base
