@@ -130,15 +130,6 @@ namespace VRage
         public static implicit operator SerializableVector3I(Vector3I v) => new SerializableVector3I(v.X, v.Y, v.Z);
     }
 
-    public struct MyAnimationCollisionBoneDesc
-    {
-        [System.Xml.Serialization.XmlAttribute]
-        public string Name;
-        [System.Xml.Serialization.XmlAttribute]
-        public float Radius;
-        public VRageMath.Vector3? DirectionConstraint;
-    }
-
     public interface IMyAsyncResult
     {
         bool IsCompleted { get; }
