@@ -30,6 +30,12 @@ namespace VRage
         public override string ToString() => $"({Item1}, {Item2})";
     }
 
+    public class MyTupleComparer<T1, T2> : IEqualityComparer<MyTuple<T1, T2>>
+    {
+        public bool Equals(MyTuple<T1, T2> x, MyTuple<T1, T2> y) => x.Equals(y);
+        public int GetHashCode(MyTuple<T1, T2> obj) => obj.GetHashCode();
+    }
+
     public struct MyTuple<T1, T2, T3> : IEquatable<MyTuple<T1, T2, T3>>
     {
         public T1 Item1;

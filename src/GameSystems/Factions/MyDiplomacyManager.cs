@@ -7,7 +7,6 @@ using Sandbox.Game.GUI;
 using Sandbox.Game.Multiplayer;
 using Sandbox.Game.Players;
 using Sandbox.Game.World;
-using Sandbox.Game.World.Generator;
 using VRage;
 using VRage.Collections;
 using VRage.Game;
@@ -97,7 +96,7 @@ namespace Medieval.GameSystems.Factions
             // Fallback / Default logic:
             // If converting a Player to their Faction results in the exact same relationship logic below, we don't care,
             // This handles the "Faction overrides Player" rule automatically.
-            if (party1.Type == DiplomaticPartyType.Self)
+            if (party1.Type == DiplomaticPartyType.Player)
             {
                 MyFaction faction = factionManager.GetFactionForPlayer(party1.Identity);
                 // A player without a faction has no faction-level override to look up, so only the
@@ -109,7 +108,7 @@ namespace Medieval.GameSystems.Factions
                 party1 = new MyDiplomaticParty(faction);
             }
 
-            if (party2.Type == DiplomaticPartyType.Self)
+            if (party2.Type == DiplomaticPartyType.Player)
             {
                 MyFaction faction = factionManager.GetFactionForPlayer(party2.Identity);
                 if (faction == null) return new MyDiplomaticRelationship(party1, party2, GetDefaultRelationship(party1));
@@ -178,7 +177,7 @@ namespace Medieval.GameSystems.Factions
             }
             // Either direct faction relationship, or as Diplomatic Identity
             MyFaction faction = party.Faction;
-            if (party.Type == DiplomaticPartyType.Self)
+            if (party.Type == DiplomaticPartyType.Player)
             {
                 // Player parties carry no faction of their own, so membership is looked up on each
                 // call.
@@ -400,7 +399,7 @@ namespace Medieval.GameSystems.Factions
                 // Throws if the faction manager is not loaded.
                 return MyFactionManager.Instance.GetFactionById(party.Identity) != null;
             }
-            else if (party.Type == DiplomaticPartyType.Self)
+            else if (party.Type == DiplomaticPartyType.Player)
             {
                 // Check if the identity object exists in the Identities list.
                 return MyIdentities.Static.GetIdentity(party.Identity) != null;
