@@ -1,5 +1,6 @@
 using VRage.Game;
 using VRage.ObjectBuilders;
+using Medieval.ObjectBuilders.Definitions.Block;
 using VRage.ObjectBuilders.Definitions.Grid;
 
 namespace Medieval.ObjectBuilders.Definitions.Components.Grid

@@ -1,0 +1,12 @@
+// Stand-in for the engine's VRage.Profiler: profiling blocks that measure nothing.
+namespace VRage.Profiler
+{
+    public static class ProfilerShort
+    {
+        public static void Begin(string blockName = null, float customValue = 0f, string customValueFormat = null) { }
+
+        public static void BeginNextBlock(string blockName) { }
+
+        public static void End(float customValue = 0f, string customValueFormat = null) { }
+    }
+}
