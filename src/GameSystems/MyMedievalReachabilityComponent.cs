@@ -10,7 +10,6 @@ using Sandbox.Game.Players;
 using Sandbox.Game.World;
 using System.Linq;
 using VRage.Components;
-using VRage.Entity.EntityComponents;
 using VRage.Game.Components;
 using VRage.Game.Entity;
 using VRage.Session;

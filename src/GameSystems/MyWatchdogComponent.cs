@@ -16,7 +16,6 @@ using VRage.Game;
 using VRage.Game.Components;
 using VRage.Game.Entity;
 using VRage.GameServices;
-using VRage.Library.Extensions;
 using VRage.Logging;
 using VRage.Network;
 using VRage.Session;

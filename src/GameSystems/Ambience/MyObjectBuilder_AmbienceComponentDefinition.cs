@@ -1,6 +1,5 @@
 using System.Xml.Serialization;
 using VRage.Game;
-using VRage.Game.ObjectBuilders.Definitions;
 using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Definitions;
 

@@ -10,7 +10,6 @@ using VRage.Definitions.Components.Entity.CubeGrid;
 using VRage.Entity.Block;
 using VRage.Game;
 using VRage.Game.Entity;
-using VRage.Game.ModAPI;
 using VRage.Game.Models;
 using VRage.Logging;
 using VRage.ModAPI;

@@ -1,5 +1,4 @@
 using VRage.Audio;
-using VRage.Data.Audio;
 using System.Xml.Serialization;
 using VRage.Game;
 using VRage.Game.Definitions;

@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 using VRage.Game;
 using VRage.Game.Components.Session;
 using VRage.Game.Definitions;
-using VRage.Game.ObjectBuilders.Definitions;
 using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Definitions;
 

@@ -4,7 +4,6 @@ using VRage;
 using VRage.Game;
 using VRage.Game.Definitions;
 using VRage.Library.Collections;
-using VRage.Library.Extensions;
 
 namespace Medieval.GameSystems.Search
 {

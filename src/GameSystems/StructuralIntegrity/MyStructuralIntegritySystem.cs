@@ -13,7 +13,6 @@ using VRage.Scene;
 using VRage.Session;
 using VRage.Utils;
 using VRageMath;
-using VRage.Base.Common;
 using VRage.Entity.Block;
 using Medieval.ObjectBuilders.GameSystems.StructuralIntegrity;
 using System.Linq.Expressions;

@@ -2,7 +2,6 @@ using Havok;
 using Medieval.Definitions.Tools;
 using Medieval.Entities.Components;
 using Medieval.ObjectBuilders.Definitions.Tools;
-using Medieval.Targeting;
 using Sandbox.Game.EntityComponents.Character;
 using Sandbox.Game.Multiplayer;
 using VRage.Components.Entity.CubeGrid;

@@ -1,6 +1,5 @@
 using System;
 using Sandbox.Game.Entities;
-using VRage.Game.Voxels;
 using VRage.Network;
 using VRage.Profiler;
 using VRage.Voxels;
@@ -12,7 +11,6 @@ using VRage.Session;
 using Medieval.ObjectBuilders.Definitions;
 using VRage.Definitions;
 using VRage.Game;
-using Sandbox.Animations;
 using VRage.Definitions.Inventory;
 using VRage.Definitions.Physics;
 using Sandbox.Definitions;
@@ -22,12 +20,10 @@ using Sandbox.Engine.Voxels.Shape;
 using Sandbox.Game.Entities.Character;
 using Sandbox.Game.Entities.Inventory;
 using Sandbox.Game.EntityComponents.Character;
-using Sandbox.Game.GameSystems.Inventory;
 using Sandbox.Game.Gui;
 using Sandbox.Game.Inventory;
 using VRage.Definitions.Engine;
 using VRage.Game.Entity;
-using VRage.Sync;
 using VRage.Serialization;
 using OwnershipMask = VRage.Game.MyOwnershipShareModeEnum;
 

@@ -16,7 +16,6 @@ using Sandbox.Game.World;
 using VRage;
 using VRage.Game;
 using VRage.Game.Definitions;
-using VRage.Game.ObjectBuilders.Definitions.GUI;
 using VRage.GUI.Crosshair;
 using VRage.ObjectBuilders;
 using VRage.Systems;

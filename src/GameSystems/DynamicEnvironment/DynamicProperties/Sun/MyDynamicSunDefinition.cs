@@ -1,7 +1,6 @@
 using System.Xml.Serialization;
 using Medieval.GameSystems.DynamicEnvironment.DynamicProperties.Base;
 using ObjectBuilders.Definitions.GUI;
-using Sandbox.Game.Screens;
 using Sandbox.Game.World;
 using VRage.Game.Definitions;
 using VRage.ObjectBuilders;
