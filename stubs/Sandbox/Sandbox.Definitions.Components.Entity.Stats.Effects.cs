@@ -59,6 +59,50 @@ namespace Sandbox.Definitions.Components.Entity.Stats.Effects
 
     public class MyWeaponEffect : MyEffectOperation
     {
+        [Flags]
+        public enum ContactTypes
+        {
+            None = 0,
+            NoHit = 1,
+            Blocked = 2,
+            Hit = 4,
+            Any = NoHit | Blocked | Hit,
+        }
+
+        [Flags]
+        public enum HitRegions
+        {
+            None = 0,
+            Head = 1,
+            Chest = 2,
+            Back = 4,
+            LeftArm = 8,
+            RightArm = 16,
+            Feet = 32,
+            Any = Head | Chest | Back | LeftArm | RightArm | Feet,
+        }
+
+        [Flags]
+        public enum AffecteeSetting
+        {
+            None = 0,
+            Self = 1,
+            Target = 2,
+        }
+
+        public ContactTypes ContactType = ContactTypes.Any;
+        public HitRegions HitRegion = HitRegions.Any;
+        public AffecteeSetting Affectee = AffecteeSetting.Target;
+        public List<MyEffectOperation> Effects = new List<MyEffectOperation>();
+
+        public void Init(MyObjectBuilder_WeaponEffect builder)
+        {
+            Init((MyObjectBuilder_EffectOperation)builder);
+            ContactType = builder.ContactType;
+            HitRegion = builder.HitRegion;
+            Affectee = builder.Affectee;
+            DeserializeList(builder.Effects, Effects);
+        }
     }
 
     public class MyActionCost

@@ -212,6 +212,21 @@ namespace Sandbox.Game.EntityComponents.Character
 
     public class MyCharacterAnimationControllerComponent : MyAnimationControllerComponent
     {
+        public static readonly MyStringId StrIdAttackCharge = MyStringId.GetOrCompute("attackCharge");
+        public static readonly MyStringId StrIdAttackFinished = MyStringId.GetOrCompute("attackFinished");
+        public static readonly MyStringId StrIdAttackHit = MyStringId.GetOrCompute("attackHit");
+        public static readonly MyStringId StrIdAttackPrepared = MyStringId.GetOrCompute("attackPrepared");
+        public static readonly MyStringId StrIdAttackReady = MyStringId.GetOrCompute("attackReady");
+        public static readonly MyStringId StrIdAttackStart = MyStringId.GetOrCompute("attackStart");
+        public static readonly MyStringId StrIdImpactAngle = MyStringId.GetOrCompute("impactAngle");
+        public static readonly MyStringId StrIdImpactDirection = MyStringId.GetOrCompute("impactDirection");
+        public static readonly MyStringId StrIdImpactDown = MyStringId.GetOrCompute("impactDown");
+        public static readonly MyStringId StrIdReloadSpeed = MyStringId.GetOrCompute("reloadSpeed");
+        public static readonly MyStringId StrIdStartActionAnimation = MyStringId.GetOrCompute("startActionAnimation");
+        public static readonly MyStringId StrIdStopActionAnimation = MyStringId.GetOrCompute("stopActionAnimation");
+        public static readonly MyStringId StrIdSwingDirection = MyStringId.GetOrCompute("swingDirection");
+        public static readonly MyStringId StrIdSwingSpeed = MyStringId.GetOrCompute("swingSpeed");
+        public static readonly MyStringId StrIdToolAction = MyStringId.GetOrCompute("toolAction");
     }
 
     public struct MyCharacterMovement

@@ -1,11 +1,17 @@
-// Stand-in for the engine's Sandbox.ObjectBuilders.Definitions: object builders of the hand item, durable item, research and projectile ammo definitions.
+// Stand-in for the engine's Sandbox.ObjectBuilders.Definitions: object builders of the hand item (material, emotes), durable item, research and projectile ammo (speed, damage, trail, effects) definitions.
+using System.Collections.Generic;
+using System.Xml.Serialization;
+using VRage;
 using VRage.Game;
+using VRage.ObjectBuilders.Components.Entity.Stats.Definitions;
 using VRage.ObjectBuilders.Definitions.Inventory;
 
 namespace Sandbox.ObjectBuilders.Definitions
 {
     public class MyObjectBuilder_HandItemDefinition : MyObjectBuilder_InventoryItemDefinition
     {
+        public string PhysicalMaterial;
+        public bool AllowEmotes = true;
     }
 
     public class MyObjectBuilder_DurableItemDefinition : MyObjectBuilder_HandItemDefinition
@@ -19,5 +25,26 @@ namespace Sandbox.ObjectBuilders.Definitions
 
     public class MyObjectBuilder_ProjectileAmmoDefinition : MyObjectBuilder_InventoryItemDefinition
     {
+        public float DesiredSpeed;
+        public float SpeedVar;
+        public float MaxTrajectory;
+        public float DragMultiplier;
+        public float GravityMultiplier;
+        public bool HeadShot;
+        public float ProjectileHeadShotDamage;
+        public float ProjectileMassDamage;
+        public float VelocityDamageMultiplier;
+        public float ProjectileHitImpulse;
+        public float ProjectileTrailProbability;
+        public float ProjectileTrailScale;
+        public float ProjectileTrailWidth;
+        public float TracersLength;
+        public int TracersCount;
+        public string PhysicalMaterial;
+        public string ProjectileTrailMaterial;
+        public string TracersTextureMaterial;
+        public SerializableVector3 ProjectileTrailColor;
+        [XmlArrayItem("Effect")]
+        public List<MyObjectBuilder_EffectOperation> AppliedEffects;
     }
 }

@@ -1,4 +1,5 @@
 // Stand-in for the engine's VRage.ObjectBuilders.Components.Entity.Stats.Definitions: object builders of entity effects, effect operations, action costs and multipliers.
+using System.Collections.Generic;
 using System.Xml.Serialization;
 using Sandbox.Definitions.Components.Entity.Stats.Effects;
 using VRage.Game;
@@ -25,6 +26,11 @@ namespace VRage.ObjectBuilders.Components.Entity.Stats.Definitions
 
     public class MyObjectBuilder_WeaponEffect : MyObjectBuilder_EffectOperation
     {
+        public MyWeaponEffect.ContactTypes ContactType = MyWeaponEffect.ContactTypes.Any;
+        public MyWeaponEffect.HitRegions HitRegion = MyWeaponEffect.HitRegions.Any;
+        public MyWeaponEffect.AffecteeSetting Affectee = MyWeaponEffect.AffecteeSetting.Target;
+        [XmlArrayItem("Effect")]
+        public List<MyObjectBuilder_EffectOperation> Effects;
     }
 
     public class MyObjectBuilder_ActionCost
