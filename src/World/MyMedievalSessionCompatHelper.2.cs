@@ -21,8 +21,6 @@ using VRage.ObjectBuilders.Components;
 using VRage.ObjectBuilders.Components.Entity.Grid;
 using VRage.ObjectBuilders.Components.Grid;
 using VRage.ObjectBuilders.Components.Physics;
-using VRage.ObjectBuilders.Components.Scene;
-using VRage.ObjectBuilders.ComponentSystem;
 using VRage.ObjectBuilders.Scene;
 using VRage.Scene;
 using VRageMath;

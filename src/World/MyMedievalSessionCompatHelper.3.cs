@@ -12,8 +12,6 @@ using VRage.ObjectBuilders.Inventory;
 using VRage.Utils;
 using Sandbox.Definitions;
 using Sandbox.Game.SessionComponents;
-using Sandbox.Game.Weapons;
-using Sandbox.ModAPI;
 using Sandbox.Game.Entities;
 using Sandbox.Game.World;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Security;
-using Medieval.Definitions.Utility;
 using Medieval.GUI;
 using Medieval.ObjectBuilders;
 using Medieval.ObjectBuilders.Components;
@@ -9,9 +8,7 @@ using Medieval.ObjectBuilders.Definitions.Components.Crafting;
 using Medieval.ObjectBuilders.Definitions.Equipment;
 using Medieval.ObjectBuilders.Definitions.Items;
 using Medieval.ObjectBuilders.GUI;
-using Microsoft.Xml.Serialization.GeneratedAssembly;
 using Sandbox;
-using Sandbox.Common.Components;
 using Sandbox.Definitions;
 using Sandbox.Definitions.Equipment;
 using Sandbox.Engine.Multiplayer;
@@ -20,26 +17,18 @@ using Sandbox.Game;
 using Sandbox.Game.Components;
 using Sandbox.Game.Entities;
 using Sandbox.Game.Entities.Character;
-using Sandbox.Game.Entities.Interfaces;
 using Sandbox.Game.GUI;
-using Sandbox.Game.GUI.DebugInputComponents;
 using Sandbox.Game.Gui;
 using Sandbox.Game.Inventory;
 using Sandbox.Game.Localization;
 using Sandbox.Game.Multiplayer;
-using Sandbox.Game.Physics;
 using Sandbox.Game.World;
-using Sandbox.Game.World.Triggers;
 using Sandbox.Graphics.GUI;
 using VRage;
 using VRage.Audio;
-using VRage.Compression;
-using VRage.Data.Audio;
 using VRage.Game;
 using VRage.Game.Entity;
 using VRage.Game.Entity.UseObject;
-using VRage.Game.Gui;
-using VRage.Generics;
 using VRage.Library.Collections;
 using VRage.Library.Utils;
 using VRage.ModAPI;
@@ -48,7 +37,6 @@ using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Inventory;
 using VRage.Scene;
 using VRage.Session;
-using VRage.Sync;
 using VRageMath;
 
 namespace Medieval.World
@@ -72,6 +60,7 @@ namespace Medieval.World
 			}
 		}
 
+#if DUPLICATE_OF_MAIN_FILE
 		public static readonly Version MechanicalBlocksAndPlayerSaving = new Version(0, 6, 1, 0);
 
 		private static readonly Version m_corpsesVersion = new Version(0, 6, 2, 0);
@@ -82,6 +71,7 @@ namespace Medieval.World
 
 		private static readonly Version m_zeroPointSevenPointOne = new Version(0, 7, 1, 0);
 
+#endif
 		private static readonly Version m_zeroPointSixPointFour = new Version(0, 6, 4, 0);
 
 		/// <summary>

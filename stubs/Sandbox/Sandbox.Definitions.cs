@@ -13,6 +13,7 @@ namespace Sandbox.Definitions
     [MyDefinitionType(typeof(MyObjectBuilder_ResearchDefinition))]
     public class MyResearchDefinition : MyDefinitionBase
     {
+        public readonly System.Collections.Generic.List<MyDefinitionId> Entries = new System.Collections.Generic.List<MyDefinitionId>();
     }
 
     [MyDefinitionType(typeof(MyObjectBuilder_ProjectileAmmoDefinition))]

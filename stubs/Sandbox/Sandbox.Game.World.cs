@@ -97,6 +97,9 @@ namespace Sandbox.Game.World
 
     public class MySessionCompatHelper
     {
+        protected readonly Dictionary<MyDefinitionId, MyDefinitionId> m_blockReplacement = new Dictionary<MyDefinitionId, MyDefinitionId>();
+        protected readonly Dictionary<MyDefinitionId, MyDefinitionId> m_itemReplacement = new Dictionary<MyDefinitionId, MyDefinitionId>();
+
         public virtual void FixSessionComponentObjectBuilders(MyObjectBuilder_Checkpoint checkpoint, MyObjectBuilder_Sector sector) { }
 
         public virtual void FixSessionObjectBuilders(MyObjectBuilder_Checkpoint checkpoint, MyObjectBuilder_Sector sector, VRage.Session.MySession session)

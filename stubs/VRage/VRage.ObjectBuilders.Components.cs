@@ -2,6 +2,7 @@
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using VRage.Game.ObjectBuilders.ComponentSystem;
+using VRage.ObjectBuilder;
 using VRage.ObjectBuilders.Inventory;
 
 namespace VRage.ObjectBuilders.Components
@@ -9,7 +10,7 @@ namespace VRage.ObjectBuilders.Components
     public class MyObjectBuilder_Inventory : MyObjectBuilder_MultiComponent
     {
         [XmlArrayItem("Item")]
-        public List<MyObjectBuilder_InventoryItem> Items = new List<MyObjectBuilder_InventoryItem>();
+        public MySerializableList<MyObjectBuilder_InventoryItem> Items = new MySerializableList<MyObjectBuilder_InventoryItem>();
 
         public uint NextItemId = 1;
 

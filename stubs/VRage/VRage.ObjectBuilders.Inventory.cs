@@ -53,6 +53,9 @@ namespace VRage.ObjectBuilders.Inventory
     {
         [ProtoMember(1)]
         public SerializableDefinitionId BlockDefId;
+
+        [XmlIgnore]
+        public string ObjectBuilderType;
     }
 
     public class MyObjectBuilder_InventoryConstraint : MyObjectBuilder_DefinitionBase

@@ -106,6 +106,8 @@ namespace VRage
             Z = z;
         }
 
+        public double Length() => System.Math.Sqrt(X * X + Y * Y + Z * Z);
+
         public static implicit operator Vector3D(SerializableVector3D v) => new Vector3D(v.X, v.Y, v.Z);
         public static implicit operator SerializableVector3D(Vector3D v) => new SerializableVector3D(v.X, v.Y, v.Z);
     }
