@@ -1,14 +1,27 @@
 // Stand-in for the engine's Sandbox.Definitions.Inventory: hand item and durable item definitions.
+using System.Collections.Generic;
+using Sandbox.Definitions.Equipment;
 using Sandbox.ObjectBuilders.Definitions;
 using VRage.Definitions.Inventory;
 using VRage.Game;
 using VRage.Game.Definitions;
+using VRage.Utils;
 
 namespace Sandbox.Definitions.Inventory
 {
     [MyDefinitionType(typeof(MyObjectBuilder_HandItemDefinition))]
     public class MyHandItemDefinition : MyInventoryItemDefinition
     {
+        public readonly List<MyHandItemBehaviorDefinition> Behaviors = new List<MyHandItemBehaviorDefinition>();
+        public MyStringHash PhysicalMaterial;
+
+        public T GetBehavior<T>() where T : MyHandItemBehaviorDefinition
+        {
+            foreach (var behavior in Behaviors)
+                if (behavior is T found)
+                    return found;
+            return null;
+        }
     }
 
     [MyDefinitionType(typeof(MyObjectBuilder_DurableItemDefinition))]

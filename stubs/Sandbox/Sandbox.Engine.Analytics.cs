@@ -96,6 +96,8 @@ namespace Sandbox.Engine.Analytics
         protected virtual Dictionary<string, object> GetGameplayStartData(MyGameEntryEnum entry, MyObjectBuilder_SessionSettings settings)
             => new Dictionary<string, object> { ["entry"] = entry.ToString(), ["loading_time"] = (DateTime.UtcNow - m_loadingStart).TotalSeconds };
 
+        protected Dictionary<string, object> CopyDefaultSessionData() => new Dictionary<string, object> { ["entry"] = m_entry.ToString() };
+
         protected virtual Dictionary<string, object> GetGameplayEndData() => new Dictionary<string, object> { ["entry"] = m_entry.ToString() };
     }
 }

@@ -191,6 +191,18 @@ namespace Sandbox.Game.Entities.Planet
             return (short)index;
         }
 
+        public MyPhysicalModelDefinition GetModelForId(short id) => id >= 0 && id < m_models.Count ? m_models[id] : null;
+
+        public void GetSurfaceZenithForPoint(ref Vector3D point, out Vector3D zenith)
+        {
+            Vector3D center = Entity?.GetPosition() ?? Vector3D.Zero;
+            zenith = point == center ? Vector3D.Up : Vector3D.Normalize(point - center);
+        }
+
+        public void ProjectPointToSurface(ref Vector3D point)
+        {
+        }
+
         public void AddSector(MyEnvironmentSector sector)
         {
             sector.Owner = this;

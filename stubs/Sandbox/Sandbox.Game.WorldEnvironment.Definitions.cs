@@ -9,6 +9,17 @@ using VRage.Utils;
 
 namespace Sandbox.Game.WorldEnvironment.Definitions
 {
+    public class MyItemTypeDefinition
+    {
+        public struct Module
+        {
+            public Type Type;
+        }
+
+        public MyStringHash Name;
+        public Module[] ProxyModules;
+    }
+
     public class MyEnvironmentItemTypes
     {
         public readonly Dictionary<string, MyItemTypeDefinition> ItemTypes = new Dictionary<string, MyItemTypeDefinition>();

@@ -1,11 +1,29 @@
-// Stand-in for the engine's Sandbox.Game.WorldEnvironment.ObjectBuilders: builders of environment modules and of a saved environment sector.
+// Stand-in for the engine's Sandbox.Game.WorldEnvironment.ObjectBuilders: builders of environment modules (the growable module's saved growth steps) and of a saved environment sector.
 using System.Collections.Generic;
+using System.Xml.Serialization;
 using VRage.ObjectBuilders;
 
 namespace Sandbox.Game.WorldEnvironment.ObjectBuilders
 {
     public class MyObjectBuilder_EnvironmentModuleBase : MyObjectBuilder_Base
     {
+    }
+
+    public class MyObjectBuilder_GrowableEnvironmentModule : MyObjectBuilder_EnvironmentModuleBase
+    {
+        public struct GrowthStepInfo
+        {
+            [XmlAttribute]
+            public int Position;
+            [XmlAttribute]
+            public int Step;
+            [XmlAttribute]
+            public long Time;
+            [XmlAttribute]
+            public short DefinitionIndex;
+        }
+
+        public List<GrowthStepInfo> SavedGrowthSteps = new List<GrowthStepInfo>();
     }
 
     public class MyObjectBuilder_EnvironmentSector : MyObjectBuilder_Base

@@ -20,6 +20,22 @@ namespace Sandbox.Game.WorldEnvironment
         public Quaternion Rotation;
     }
 
+    public struct MyEnvironmentItemDefinition : IEquatable<MyEnvironmentItemDefinition>
+    {
+        public MyItemTypeDefinition Type;
+        public MyStringHash Subtype;
+
+        public MyEnvironmentItemDefinition(MyItemTypeDefinition type, MyStringHash subtype)
+        {
+            Type = type;
+            Subtype = subtype;
+        }
+
+        public bool Equals(MyEnvironmentItemDefinition other) => Type == other.Type && Subtype == other.Subtype;
+        public override bool Equals(object obj) => obj is MyEnvironmentItemDefinition other && Equals(other);
+        public override int GetHashCode() => (Type?.GetHashCode() ?? 0) * 397 ^ Subtype.GetHashCode();
+    }
+
     public class MyEnvironmentActionData
     {
     }
@@ -31,6 +47,9 @@ namespace Sandbox.Game.WorldEnvironment
         MyWorldEnvironmentDefinition EnvironmentDefinition { get; }
         MyEnvironmentItemDefinition? GetItemDefinitionFromIndex(int index);
         short GetModelId(MyPhysicalModelDefinition modelDefinition);
+        MyPhysicalModelDefinition GetModelForId(short id);
+        void GetSurfaceZenithForPoint(ref Vector3D point, out Vector3D zenith);
+        void ProjectPointToSurface(ref Vector3D point);
     }
 
     public class MyEnvironmentDataView
@@ -79,6 +98,19 @@ namespace Sandbox.Game.WorldEnvironment
 
         public int GetItemFromShapeKey(uint shapeKey) => (int)shapeKey;
 
+        public bool TryGetItemDefinition(int itemIndex, out MyEnvironmentItemDefinition definition)
+        {
+            var found = GetDefinitionOfItem(itemIndex);
+            definition = found ?? default;
+            return found.HasValue;
+        }
+
+        public void GetItemInfo(int itemIndex, out int id, out int levels)
+        {
+            id = itemIndex;
+            levels = 0;
+        }
+
         public void RemoveItem(int itemIndex)
         {
             foreach (var module in m_modules)
@@ -124,6 +156,13 @@ namespace Sandbox.Game.WorldEnvironment
         internal void AddItemToModule(int item, short definitionIndex) => AddItem(item, definitionIndex);
         internal void RemoveItemFromModule(int item) => RemoveItem(item);
         internal void InvokeModuleAction(long caller, int item, MyStringHash action) => InvokeAction(caller, item, action);
+
+        protected void RaiseAction(long caller, int item, MyStringHash action, bool successful, MyEnvironmentActionData data)
+            => Sector?.RaiseActionListeners(caller, item, action, successful, data);
+
+        protected void UpdateItemModel(int item, short modelIndex) => Sector?.SetItemModel(item, modelIndex);
+
+        protected void RaiseSyncEvent(int item, object data, bool fromClient) { }
 
         protected virtual void Update(MyObjectBuilder_Base ob) { }
         protected virtual void Close() { }
@@ -180,6 +219,21 @@ namespace Sandbox.Game.WorldEnvironment
         {
             m_listeners.TryGetValue(action, out var existing);
             m_listeners[action] = existing + listener;
+        }
+
+        internal void RaiseActionListeners(long caller, int item, MyStringHash action, bool successful, MyEnvironmentActionData data)
+        {
+            if (m_listeners.TryGetValue(action, out var listener))
+                listener?.Invoke(caller, item, action, successful, data);
+        }
+
+        internal void SetItemModel(int item, short modelIndex)
+        {
+            if (item < 0 || item >= Items.Count)
+                return;
+            var info = Items[item];
+            info.ModelIndex = modelIndex;
+            Items[item] = info;
         }
 
         public void RemoveActionListener(MyStringHash action, MyEnvironmentActionHandler listener)

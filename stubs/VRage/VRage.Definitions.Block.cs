@@ -20,9 +20,8 @@ namespace VRage.Definitions.Block
     }
 
     [MyDefinitionType(typeof(MyObjectBuilder_BlockDefinition))]
-    public class MyBlockDefinition : MyVisualDefinitionBase
+    public class MyBlockDefinition : MyPhysicalModelDefinition
     {
-        public string Model;
         public MyDefinitionId GridDataDefinitionId;
         public BoundingBox BoundingBox;
 

@@ -11,5 +11,9 @@ namespace VRage.Definitions.Engine
     [MyDefinitionType(typeof(MyObjectBuilder_PhysicalMaterialDefinition))]
     public class MyPhysicalMaterialDefinition : MyDefinitionBase
     {
+        public int Hardness;
+        public float BreachingStress;
+        public float AxialStressMultiplier = 1;
+        public float BendingStressMultiplier = 1;
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Definitions: the voxel material definition and its builder, model dummy specs.
+// Stand-in for the engine's VRage.Definitions: the voxel material definition and its builder, model dummy specs, the physical model definition (model and material).
 using VRage.Game;
 using VRage.Game.Definitions;
 
@@ -57,5 +57,11 @@ namespace VRage.Definitions
             SubpartName = slash < 0 ? null : spec.Substring(0, slash);
             Name = slash < 0 ? spec : spec.Substring(slash + 1);
         }
+    }
+
+    public class MyPhysicalModelDefinition : MyVisualDefinitionBase
+    {
+        public string Model;
+        public VRage.Definitions.Engine.MyPhysicalMaterialDefinition PhysicalMaterial;
     }
 }

@@ -21,6 +21,12 @@ namespace VRageMath
         public int Bottom => Y + Height;
         public Vector2I Center => new Vector2I(X + Width / 2, Y + Height / 2);
 
+        public Vector2I Size
+        {
+            get => new Vector2I(Width, Height);
+            set { Width = value.X; Height = value.Y; }
+        }
+
         public bool Contains(int x, int y) => x >= X && x < X + Width && y >= Y && y < Y + Height;
         public bool Contains(Vector2I point) => Contains(point.X, point.Y);
         public bool Contains(Rectangle r) => r.X >= X && r.Y >= Y && r.Right <= Right && r.Bottom <= Bottom;

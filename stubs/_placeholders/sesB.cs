@@ -9,20 +9,7 @@ namespace Sandbox.Definitions
     public class MyHumanoidBotDefinition : MyAgentDefinition { }
 }
 
-namespace Sandbox.Game.WorldEnvironment
-{
-    public struct MyEnvironmentItemDefinition { }
-}
 
-namespace Sandbox.Game.WorldEnvironment.Definitions
-{
-    public class MyItemTypeDefinition { }
-}
-
-namespace VRage.Definitions
-{
-    public class MyPhysicalModelDefinition { }
-}
 
 namespace Sandbox.Engine.Voxels.Planet
 {

@@ -8,5 +8,6 @@ namespace VRage.Game
         public string Id;
         public string Name;
         public bool IsMain;
+        public int Index;
     }
 }
