@@ -288,6 +288,9 @@ namespace Sandbox.Game.EntityComponents.Character
 
     public class MyCharacterDamageComponent : MyEntityComponent
     {
+        public float HealthImmunitySeconds;
+
+        public void AddTemporaryHealthImmunity(float seconds) => HealthImmunitySeconds = System.Math.Max(HealthImmunitySeconds, seconds);
     }
 
     public class MyCharacterSoundComponent : MyEntityComponent

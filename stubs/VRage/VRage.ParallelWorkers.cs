@@ -37,6 +37,8 @@ namespace VRage.ParallelWorkers
         }
 
         public bool Equals(WorkHandle other) => Id == other.Id;
+        public static bool operator ==(WorkHandle a, WorkHandle b) => a.Id == b.Id;
+        public static bool operator !=(WorkHandle a, WorkHandle b) => a.Id != b.Id;
         public override bool Equals(object obj) => obj is WorkHandle other && Equals(other);
         public override int GetHashCode() => Id;
     }

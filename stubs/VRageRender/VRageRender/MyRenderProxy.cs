@@ -1,4 +1,5 @@
 // Stand-in for the engine's VRageRender: MyRenderProxy takes draw and render-object calls and draws nothing; render object ids are handed out and kept until removed.
+using System;
 using System.Collections.Generic;
 using System.Text;
 using VRage.Utils;
@@ -14,9 +15,11 @@ namespace VRageRender
         public void EndProfilingBlock() { }
     }
 
-    public class MyDebugDrawBatchAABB
+    public class MyDebugDrawBatchAABB : IDisposable
     {
         public void Add(ref BoundingBoxD box, Color color) { }
+
+        public void Dispose() { }
     }
 
     public static class MyRenderProxy

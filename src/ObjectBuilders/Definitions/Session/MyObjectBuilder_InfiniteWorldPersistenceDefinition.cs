@@ -6,9 +6,9 @@ namespace Medieval.ObjectBuilders.Definitions.Session
   [MyObjectBuilderDefinition((string) null)]
   public class MyObjectBuilder_InfiniteWorldPersistenceDefinition : MyObjectBuilder_SessionComponentDefinition
   {
-    public int? MaxLod;
-    public int? GridSize;
-    public int? LodSizeThreshold;
+    public byte? MaxLod;
+    public double? GridSize;
+    public double? LodSizeThreshold;
     public bool? ForceLoadAll;
   }
 }
