@@ -1,4 +1,6 @@
 // Stand-in for the engine's Sandbox.Definitions.Inventory: equipment, hand item and durable item definitions.
+using System.Collections.Generic;
+using Sandbox.Definitions.Equipment;
 using Sandbox.ObjectBuilders.Definitions;
 using VRage.Definitions.Inventory;
 using VRage.Game;
@@ -9,6 +11,16 @@ namespace Sandbox.Definitions.Inventory
 {
     public class MyEquipmentItemDefinition : MyInventoryItemDefinition
     {
+        public readonly List<MyHandItemBehaviorDefinition> Behaviors = new List<MyHandItemBehaviorDefinition>();
+        public MyStringHash PhysicalMaterial;
+
+        public T GetBehavior<T>() where T : MyHandItemBehaviorDefinition
+        {
+            foreach (var behavior in Behaviors)
+                if (behavior is T found)
+                    return found;
+            return null;
+        }
     }
 
     [MyDefinitionType(typeof(MyObjectBuilder_HandItemDefinition))]

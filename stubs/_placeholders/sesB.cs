@@ -3,20 +3,7 @@ using System.Collections.Generic;
 using VRage.Game.Components;
 using VRageMath;
 
-namespace Sandbox.Game.WorldEnvironment
-{
-    public struct MyEnvironmentItemDefinition { }
-}
 
-namespace Sandbox.Game.WorldEnvironment.Definitions
-{
-    public class MyItemTypeDefinition { }
-}
-
-namespace VRage.Definitions
-{
-    public class MyPhysicalModelDefinition { }
-}
 
 namespace Sandbox.Engine.Voxels.Planet
 {
