@@ -75,7 +75,7 @@ using Color = VRageMath.Color;
 namespace Medieval.GUI.Ingame.Crafting
 {
   [StaticEventOwner]
-  public class MyCraftingScreen : MyGuiScreenBase
+  public partial class MyCraftingScreen : MyGuiScreenBase
   {
     private class RecipeListDatasource : IListDatasource
     {

@@ -34,7 +34,7 @@ using VRage.Utils;
 using VRageMath;
 
 namespace Medieval.GUI.Ingame.Map {
-	public class MyMapScreen : MyGuiScreenBase {
+	public partial class MyMapScreen : MyGuiScreenBase {
 		private MyGuiCompositeTexture m_defaultBackground;
 
 		private MyGuiCompositeTexture m_titleBackground;
