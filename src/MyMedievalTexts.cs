@@ -288,6 +288,7 @@ namespace Medieval
     public static readonly MyStringId DisplayName_Category_SmallBlocks = MyStringId.GetOrCompute("DisplayName_Category_SmallBlocks");
     public static readonly MyStringId DisplayName_ResearchDetail_Description = MyStringId.GetOrCompute("DisplayName_ResearchDetail_Description");
     public static readonly MyStringId DisplayName_ResearchDetail_GoToQuest = MyStringId.GetOrCompute("DisplayName_ResearchDetail_GoToQuest");
+    public static readonly MyStringId DisplayName_ResearchDetail_GoToParent_Tooltip = MyStringId.GetOrCompute("DisplayName_ResearchDetail_GoToParent_Tooltip");
     public static readonly MyStringId DisplayName_ResearchDetail_NavigateToTree = MyStringId.GetOrCompute("DisplayName_ResearchDetail_NavigateToTree");
     public static readonly MyStringId DisplayName_ResearchDetail_Requirements = MyStringId.GetOrCompute("DisplayName_ResearchDetail_Requirements");
     public static readonly MyStringId DisplayName_ResearchDetail_StartQuest = MyStringId.GetOrCompute("DisplayName_ResearchDetail_StartQuest");

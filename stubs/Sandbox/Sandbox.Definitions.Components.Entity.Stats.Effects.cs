@@ -28,6 +28,7 @@ namespace Sandbox.Definitions.Components.Entity.Stats.Effects
             Add,
             Remove,
             Replace,
+            RemoveAdd,
         }
 
         public Operations Operation;
@@ -59,6 +60,20 @@ namespace Sandbox.Definitions.Components.Entity.Stats.Effects
 
     public class MyWeaponEffect : MyEffectOperation
     {
+        public enum HitRegions
+        {
+            None,
+            Any,
+            Head,
+            Chest,
+            LeftArm,
+            RightArm,
+            Back,
+            Feet,
+        }
+
+        public HitRegions HitRegion = HitRegions.Any;
+        public List<MyEffectOperation> Effects = new List<MyEffectOperation>();
     }
 
     public class MyActionCost

@@ -13,8 +13,11 @@ using VRageMath;
 
 namespace Sandbox.Engine.Networking
 {
-    public class MyModSetup : List<SerializableModReference>
+    public class MyModSetup
     {
+        public List<SerializableModReference> Mods { get; set; } = new List<SerializableModReference>();
+
+        public static implicit operator MyModSetup(List<SerializableModReference> mods) => mods == null ? null : new MyModSetup { Mods = mods };
     }
 
     public class MySessionMod

@@ -131,6 +131,7 @@ namespace Sandbox.Game.Entities.Planet
         public float Longitude;
         public byte Material;
         public byte Biome;
+        public int Face;
     }
 
     public class MyEnvironmentSectorProvider

@@ -13,6 +13,7 @@ namespace Sandbox.Game.EntityComponents
 
     public abstract class MyEntityControllerComponentBase : MyEntityComponent
     {
+        public event Action<Sandbox.Game.Players.MyIdentity> ControlTaken;
     }
 
     public class MyEntityControllerComponent : MyEntityControllerComponentBase

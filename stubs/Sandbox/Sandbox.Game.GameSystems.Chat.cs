@@ -1,10 +1,13 @@
 // Stand-in for the engine's Sandbox.Game.GameSystems.Chat: the chat session component keeping received messages and chat commands, channels and senders; nothing is sent over a network.
 using System;
 using System.Collections.Generic;
+using System.Text;
+using Sandbox.Graphics.GUI;
 using Sandbox.Game.Multiplayer;
 using VRage.Game;
 using VRage.Session;
 using VRage.Utils;
+using VRageMath;
 
 namespace Sandbox.Game.GameSystems.Chat
 {
@@ -21,6 +24,9 @@ namespace Sandbox.Game.GameSystems.Chat
         public ulong Sender;
         public string Message;
         public DateTime Timestamp;
+
+        public void AddFormattedMessage(Func<StringBuilder, MyStringHash, float, Vector4, MyGuiControlMultilineText> append, float scale, Color color) =>
+            append(new StringBuilder(Message), MyStringHash.NullOrEmpty, scale, color);
     }
 
     public class MyChatChannel

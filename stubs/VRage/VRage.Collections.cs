@@ -18,6 +18,7 @@ namespace VRage.Collections
 
         public int Count => m_list?.Count ?? 0;
         public T this[int index] => m_list[index];
+        public T ItemAt(int index) => m_list[index];
         public bool Contains(T item) => m_list != null && m_list.Contains(item);
 
         public List<T>.Enumerator GetEnumerator() => (m_list ?? Empty.m_list).GetEnumerator();

@@ -189,6 +189,8 @@ namespace VRage.Components
         public static readonly TimeSpan FixedStep = TimeSpan.FromTicks(TimeSpan.TicksPerSecond / 60);
         public static readonly MyUpdateScheduler Static = new MyUpdateScheduler();
 
+        public void PrintFixedUpdatesToLog() { }
+
         private sealed class Fixed
         {
             public MyFixedUpdate Callback;

@@ -25,6 +25,7 @@ namespace VRage.Definitions.Block
         public string Model;
         public MyDefinitionId GridDataDefinitionId;
         public BoundingBox BoundingBox;
+        public bool Visible = true;
 
         protected override void Init(MyObjectBuilder_DefinitionBase builder)
         {

@@ -12,6 +12,7 @@ namespace VRage.Definitions.Inventory
     {
         public HashSet<MyStringHash> Tags = new HashSet<MyStringHash>();
         public int MaxStackAmount = 1;
+        public float Mass;
 
         protected override void Init(MyObjectBuilder_DefinitionBase builder)
         {

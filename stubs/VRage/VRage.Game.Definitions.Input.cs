@@ -11,5 +11,6 @@ namespace VRage.Game.Definitions.Input
     public class MyControlDefinition : MyDefinitionBase
     {
         public MyStringHash CategoryId;
+        public MyStringHash ActionId => Id.SubtypeId;
     }
 }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using VRage.Game;
+using VRage.Utils;
 
 namespace VRage.Game.Definitions
 {
@@ -44,5 +45,10 @@ namespace VRage.Game.Definitions
     [MyDefinitionType(typeof(MyObjectBuilder_VisualDefinitionBase))]
     public class MyVisualDefinitionBase : MyDefinitionBase
     {
+        private MyStringId m_displayNameEnum;
+        private MyStringId m_descriptionEnum;
+
+        public MyStringId DisplayNameEnum { get => m_displayNameEnum; set { m_displayNameEnum = value; DisplayNameText = MyTexts.GetString(value); } }
+        public MyStringId DescriptionEnum { get => m_descriptionEnum; set { m_descriptionEnum = value; DescriptionText = MyTexts.GetString(value); } }
     }
 }

@@ -19,6 +19,7 @@ namespace VRageMath
         public int Right => X + Width;
         public int Top => Y;
         public int Bottom => Y + Height;
+        public Vector2I Size => new Vector2I(Width, Height);
         public Vector2I Center => new Vector2I(X + Width / 2, Y + Height / 2);
 
         public bool Contains(int x, int y) => x >= X && x < X + Width && y >= Y && y < Y + Height;

@@ -1109,7 +1109,7 @@ namespace Medieval.GUI.Hud
             // Only the kicked player is told, and only when the kick succeeded.
             if (MySession.Static.LocalIdentityId == memberId)
             {
-                if (result == KickMemberResult.Success)
+                if (result == KickMemberResult.Ok)
                     MyMessageBox.Show(string.Format(MyTexts.GetString(MyMedievalTexts.MessageBoxTextYouHaveBeenKickedFromFaction), faction.FactionName), MyTexts.GetString(MyCommonTexts.MessageBoxCaptionKicked), MyMessageBoxButtons.OK, MyMessageBoxIcon.Warning);
             }
         }
@@ -1152,11 +1152,11 @@ namespace Medieval.GUI.Hud
             // neither. A match by the player's faction overrides a match by identity.
             int playerIdx = 0;
 
-            if(party1.Type == DiplomaticPartyType.Identity && party1.Identity == MySession.Static.LocalIdentityId)
+            if(party1.Type == DiplomaticPartyType.Player && party1.Identity == MySession.Static.LocalIdentityId)
             {
                 playerIdx = 1;
             }
-            else if(party2.Type == DiplomaticPartyType.Identity && party2.Identity == MySession.Static.LocalIdentityId)
+            else if(party2.Type == DiplomaticPartyType.Player && party2.Identity == MySession.Static.LocalIdentityId)
             {
                 playerIdx = 2;
             }

@@ -67,7 +67,7 @@ namespace Medieval.GUI.Hud
                 var group = pair.Key;
                 // Colours are refreshed only when a group's owner is one of the two parties
                 // directly, or a member of either party's faction.
-                var updateColors = (party1.Type == MyDiplomaticPartyTypes.Player && party1.Identity == group.Owner) || (party2.Type == MyDiplomaticPartyTypes.Player && party2.Identity == group.Owner);
+                var updateColors = (party1.Type == DiplomaticPartyType.Player && party1.Identity == group.Owner) || (party2.Type == DiplomaticPartyType.Player && party2.Identity == group.Owner);
                 updateColors = updateColors || (party1.Faction != null && party1.Faction.IsMember(group.Owner)) || (party2.Faction != null && party2.Faction.IsMember(group.Owner));
 
                 if (updateColors)

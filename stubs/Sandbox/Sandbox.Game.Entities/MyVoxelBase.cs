@@ -105,6 +105,7 @@ namespace Sandbox.Game.Entities
         }
 
         public readonly MyPlanetStorageProvider Provider = new MyPlanetStorageProvider();
+        public Sandbox.Definitions.MyPlanetGeneratorDefinition Generator;
         public MyAtmosphereSettings AtmosphereSettings;
         public float MinimumRadius;
         public float AverageRadius;

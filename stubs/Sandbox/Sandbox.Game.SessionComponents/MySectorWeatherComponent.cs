@@ -17,7 +17,11 @@ namespace Sandbox.Game.SessionComponents
         public double Longitude;
         public bool IsInside;
         public bool IsUnderground;
-        public byte Biome;
+        public byte? Biome;
+        public TimeSpan Time;
+        public double SolarElevation;
+        public double SolarAltitude;
+        public float InterpolatedTimeOfDay;
         public Season Season;
         public TimesOfDay TimeOfDay;
     }

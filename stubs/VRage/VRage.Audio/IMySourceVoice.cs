@@ -23,6 +23,9 @@ namespace VRage.Audio
     {
         bool IsPlaying { get; }
         float VolumeMultiplier { get; set; }
+        float Volume { get; }
+        float DistanceToListener { get; }
+        MyCueId CueEnum { get; }
         event Action<IMySourceVoice> StoppedPlaying;
         void SetVolume(float value);
         void SetFilter(MyFilterType type, float frequency, float oneOverQ);

@@ -71,6 +71,8 @@ namespace VRage.Game
         public long ControlledEntityId;
         public MyObjectBuilder_SessionSettings Settings = new MyObjectBuilder_SessionSettings();
         public List<SerializableModReference> Mods = new List<SerializableModReference>();
+        [XmlIgnore]
+        public Sandbox.Engine.Networking.MyModSetup ModSetup => Mods;
         public MyObjectBuilder_IdentityCollection IdentityCollection;
         public List<MyObjectBuilder_Identity> Identities;
         public List<MyObjectBuilder_Player> PlayerData;

@@ -159,10 +159,10 @@ namespace Medieval.GUI.Ingame.Faction
                 // A transition tagged Party1 or Party2 is shown only when that side of the
                 // relationship is not the displayed faction; transitions with any other
                 // association are always shown.
-                if (transition.AssociatedParty != MyDiplomaticStatusDefinition.Transition.AssociationType.Party1 &&
-                    transition.AssociatedParty != MyDiplomaticStatusDefinition.Transition.AssociationType.Party2 ||
-                    (transition.AssociatedParty == MyDiplomaticStatusDefinition.Transition.AssociationType.Party1 && relationship.Party1.CompareTo(party2) != 0) ||
-                    (transition.AssociatedParty == MyDiplomaticStatusDefinition.Transition.AssociationType.Party2 && relationship.Party2.CompareTo(party2) != 0))
+                if (transition.AssociatedParty != (int)MyDiplomaticStatusDefinition.PartyIndex.Party1 &&
+                    transition.AssociatedParty != (int)MyDiplomaticStatusDefinition.PartyIndex.Party2 ||
+                    (transition.AssociatedParty == (int)MyDiplomaticStatusDefinition.PartyIndex.Party1 && relationship.Party1.CompareTo(party2) != 0) ||
+                    (transition.AssociatedParty == (int)MyDiplomaticStatusDefinition.PartyIndex.Party2 && relationship.Party2.CompareTo(party2) != 0))
                 {
                     // Allow the transition.
                     MyGuiControlImageButton diplomacyButton = CreateDiplomacyButton(transition);

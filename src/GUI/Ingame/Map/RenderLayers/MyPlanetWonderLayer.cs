@@ -44,7 +44,7 @@ namespace Medieval.GUI.Ingame.Map.RenderLayers
                 MyWonderContentInfo wonderInfo = kvp.Value;
                 // At World zoom the view is indexed by region, so the wonder's area is mapped to
                 // its region; at other zooms the area id is the cell id itself.
-                long wonderCellId = (Map.CurrentZoomLevel == MyPlanetMapZoomLevel.World) ? Map.PlanetAreaComponent.GetRegionFromArea(wonderInfo.AreaId) : wonderInfo.AreaId;
+                long wonderCellId = (Map.CurrentZoomLevel == MyPlanetMapZoomLevel.Kingdom) ? Map.PlanetAreaComponent.GetRegionFromArea(wonderInfo.AreaId) : wonderInfo.AreaId;
 
                 // If the wonder is on-screen...
                 if (Map.CurrentView.ContainsCell(wonderCellId))
