@@ -2,3 +2,4 @@
 // Sandbox.Game.World (which has the game's view of the session) or neither; these aliases name the one type they mean.
 global using MySession = VRage.Session.MySession;
 global using MyObjectBuilder_SessionComponent = VRage.Game.MyObjectBuilder_SessionComponent;
+global using MyIdentities = Sandbox.Game.Players.MyIdentities;

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Components: component dependency and update attributes, the component event bus, the update scheduler that runs fixed updates and timed callbacks as the clock advances, and plain render, attachment animation, terrain provider and effect components.
+// Stand-in for the engine's VRage.Components: component dependency and update attributes, the component event bus, the update scheduler that runs fixed updates and timed callbacks as the clock advances, plain render, attachment animation, terrain provider and effect components, and per-type debug draw switches.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -404,5 +404,10 @@ namespace VRage.Components
     // Marks the physics step in the update order.
     public sealed class MyPhysicsUpdateProxy
     {
+    }
+
+    public static class DebugDraw<T>
+    {
+        public static bool Enabled;
     }
 }

@@ -1,0 +1,7 @@
+// Placeholders of part "fixGUI" for types owned by other parts; the lead deletes this folder.
+namespace Sandbox.Game.SessionComponents
+{
+    public class PromotionData
+    {
+    }
+}
