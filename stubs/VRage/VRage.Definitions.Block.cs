@@ -24,6 +24,7 @@ namespace VRage.Definitions.Block
     {
         public MyDefinitionId GridDataDefinitionId;
         public BoundingBox BoundingBox;
+        public bool Visible = true;
 
         protected override void Init(MyObjectBuilder_DefinitionBase builder)
         {
