@@ -1,5 +1,5 @@
-// Stand-in for the engine's VRage.Library.Collections: ArrayExtensions, the null-or-empty test on arrays.
-namespace VRage.Library.Collections
+// Stand-in for the engine's VRage.Game: ArrayExtensions, the null-or-empty test on arrays.
+namespace VRage.Game
 {
     public static class ArrayExtensions
     {
