@@ -138,4 +138,13 @@ namespace VRage
         public float Radius;
         public VRageMath.Vector3? DirectionConstraint;
     }
+
+    public interface IMyAsyncResult
+    {
+        bool IsCompleted { get; }
+
+        VRage.ParallelWorkers.WorkHandle Task { get; }
+
+        void Cancel();
+    }
 }

@@ -3,12 +3,6 @@ using System.Collections.Generic;
 using VRage.Game.Components;
 using VRageMath;
 
-namespace Sandbox.Definitions
-{
-    public class MyAgentDefinition : VRage.Game.MyDefinitionBase { }
-    public class MyHumanoidBotDefinition : MyAgentDefinition { }
-}
-
 namespace Sandbox.Game.WorldEnvironment
 {
     public struct MyEnvironmentItemDefinition { }
