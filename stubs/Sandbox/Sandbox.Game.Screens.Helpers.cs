@@ -154,6 +154,12 @@ namespace Sandbox.Game.Screens.Helpers
         public override UpdateResult Update(MyToolbar toolbar) => UpdateResult.None;
     }
 
+    [MyToolbarItemDescriptor(typeof(MyObjectBuilder_ToolbarItemVoxelHand))]
+    public class MyToolbarItemVoxelHand : MyToolbarItemDefinition
+    {
+        public override UpdateResult Update(MyToolbar toolbar) => UpdateResult.None;
+    }
+
     public class MyToolbar
     {
         public struct IndexArgs

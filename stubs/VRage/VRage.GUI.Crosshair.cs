@@ -30,6 +30,7 @@ namespace VRage.GUI.Crosshair
         public IconPosition Position;
         public float Scale;
         public float Opacity;
+        public float SizeMultiplier = 1f;
         public CrosshairVisibilityFlags CrosshairVisibilityFlags = CrosshairVisibilityFlags.IconsAndText;
 
         public MyCrosshairIconInfo(MyStringHash icon, IconPosition position = IconPosition.Center, float scale = 1f, float opacity = 1f)

@@ -60,6 +60,7 @@ namespace Sandbox.Definitions
             Planet,
         }
 
+        public int? Order;
         public string Thumbnail;
         public bool StartsImmediately;
         public bool IsDefault;
@@ -82,6 +83,7 @@ namespace Sandbox.Definitions
         {
             base.Init(builder);
             var ob = (MyObjectBuilder_ScenarioPreset)builder;
+            Order = ob.Order;
             Thumbnail = ob.Thumbnail;
             StartsImmediately = ob.StartsImmediately;
             IsDefault = ob.IsDefault;
@@ -97,6 +99,7 @@ namespace Sandbox.Definitions
         public override MyObjectBuilder_DefinitionBase GetObjectBuilder()
         {
             var ob = (MyObjectBuilder_ScenarioPreset)base.GetObjectBuilder();
+            ob.Order = Order;
             ob.Thumbnail = Thumbnail;
             ob.StartsImmediately = StartsImmediately;
             ob.IsDefault = IsDefault;

@@ -1,6 +1,7 @@
 // Stand-in for the engine's Sandbox.Game.EntityComponents.Character: a character's research, the research ids unlocked (and which are new), told to listeners as they unlock.
 using System;
 using System.Collections.Generic;
+using Sandbox.Definitions;
 using Sandbox.Game.Players;
 using VRage.Game;
 using VRage.Game.Components;
@@ -21,6 +22,8 @@ namespace Sandbox.Game.EntityComponents.Character
         public bool IsUnlocked(MyDefinitionId researchId) => m_unlocked.Contains(researchId);
 
         public bool CanUse(MyDefinitionId id) => true;
+
+        public List<MyResearchDefinition> IsLockedBy(MyDefinitionId id) => null;
 
         public bool IsRecent(MyDefinitionId id) => m_recent.Contains(id);
 

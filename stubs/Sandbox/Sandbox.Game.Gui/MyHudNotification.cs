@@ -17,8 +17,8 @@ namespace Sandbox.Game.Gui
 
     public class MyHudNotification
     {
-        private readonly MyStringId m_textId;
-        private readonly string m_text;
+        private MyStringId m_textId;
+        private string m_text;
         private object[] m_textFormatArguments = new object[0];
 
         public int m_lifespanMs;
@@ -28,10 +28,10 @@ namespace Sandbox.Game.Gui
         public int Priority;
         public MyNotificationLevel Level;
 
-        public MyHudNotification(MyStringId text = default, int disappearTimeMs = 2500, MyStringHash? font = null, Vector4? baseColor = null, MyGuiDrawAlignEnum alignment = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, int priority = 0, MyNotificationLevel level = MyNotificationLevel.Normal)
+        public MyHudNotification(MyStringId text = default, int duration = 2500, MyStringHash? font = null, Vector4? baseColor = null, MyGuiDrawAlignEnum alignment = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, int priority = 0, MyNotificationLevel level = MyNotificationLevel.Normal)
         {
             m_textId = text;
-            m_lifespanMs = disappearTimeMs;
+            m_lifespanMs = duration;
             Font = font;
             BaseColor = baseColor;
             Alignment = alignment;
@@ -44,6 +44,18 @@ namespace Sandbox.Game.Gui
         {
             m_text = text;
         }
+
+        public MyStringId Text
+        {
+            get => m_textId;
+            set
+            {
+                m_textId = value;
+                m_text = null;
+            }
+        }
+
+        public void SetText(string text) => m_text = text;
 
         public void SetTextFormatArguments(params object[] arguments) => m_textFormatArguments = arguments;
 

@@ -26,6 +26,7 @@ namespace VRage.Game
             Planet,
         }
 
+        public int? Order;
         public string Thumbnail;
         public bool StartsImmediately;
         public bool IsDefault;

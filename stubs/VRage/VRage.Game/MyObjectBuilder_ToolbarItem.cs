@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Game: the object builders of toolbar items (by definition, inventory item, animation, rope).
+// Stand-in for the engine's VRage.Game: the object builders of toolbar items (by definition, inventory item, animation, rope, voxel hand).
 using VRage.ObjectBuilders;
 
 namespace VRage.Game
@@ -23,4 +23,7 @@ namespace VRage.Game
 
     [MyObjectBuilderDefinition]
     public class MyObjectBuilder_ToolbarItemRope : MyObjectBuilder_ToolbarItemDefinition { }
+
+    [MyObjectBuilderDefinition]
+    public class MyObjectBuilder_ToolbarItemVoxelHand : MyObjectBuilder_ToolbarItemDefinition { }
 }
