@@ -1,7 +1,9 @@
-// Stand-in for the engine's Sandbox.Game.Gui: the HUD screen base (the one HUD screen, HUD to GUI coordinates, object highlight kept as asked) and the changed inventory items indicator; nothing is drawn.
+// Stand-in for the engine's Sandbox.Game.Gui: the HUD screen base (the one HUD screen, its extra elements, HUD to GUI coordinates, screenshots asked of the render proxy, object highlight kept as asked) and the changed inventory items indicator; nothing is drawn.
 using Sandbox.Graphics;
 using Sandbox.Graphics.GUI;
 using VRage.Game.Components;
+using VRage.Game.Input;
+using VRageRender;
 using VRageMath;
 
 namespace Sandbox.Game.Gui
@@ -23,6 +25,7 @@ namespace Sandbox.Game.Gui
     public abstract class MyGuiScreenHudBase : MyGuiScreenBase
     {
         protected float m_textScale = 1f;
+        private MyGuiControls m_elements;
 
         protected MyGuiScreenHudBase()
         {
@@ -30,6 +33,8 @@ namespace Sandbox.Game.Gui
         }
 
         public static MyGuiScreenHudBase Static { get; protected set; }
+
+        protected MyGuiControls Elements => m_elements ??= new MyGuiControls(this);
 
         public MyHudSelectedObject HighlightedObject { get; private set; }
         public MyHudObjectHighlightStyleData HighlightStyle { get; private set; }
@@ -45,6 +50,8 @@ namespace Sandbox.Game.Gui
         public virtual void ShowInventory(MyInventory inventory) { }
 
         public virtual void ShowCrafting(MyEntityComponent craftingComponent) { }
+
+        protected void TakeScreenshot(ref MyInputContext.ActionEvent action) => MyRenderProxy.TakeScreenshot(Vector2.One, null, false, true, true);
 
         protected void LoadTextureAtlas(out string atlasFile, out MyAtlasTextureCoordinate[] atlasCoords)
         {
