@@ -6,6 +6,7 @@ using Sandbox.Entities.Components;
 using Sandbox.Game.Entities.Character;
 using Sandbox.Game.Entities.Entity.Stats;
 using Sandbox.Game.Inventory;
+using VRage.Components.Interfaces;
 using VRage.Factory;
 using VRage.Game;
 using VRage.GUI.Crosshair;
@@ -288,6 +289,10 @@ namespace Sandbox.Game.EntityComponents.Character
 
     public class MyCharacterDamageComponent : MyEntityComponent
     {
+        public MyDamageInformation LastDamage { get; set; }
+        public float HealthImmunitySeconds { get; private set; }
+
+        public void AddTemporaryHealthImmunity(float seconds) => HealthImmunitySeconds = Math.Max(HealthImmunitySeconds, seconds);
     }
 
     public class MyCharacterSoundComponent : MyEntityComponent

@@ -440,6 +440,12 @@ namespace VRage.Components.Entity.CubeGrid
         {
         }
 
+        public void Highlight(Color? color, float thickness)
+        {
+            if (color.HasValue)
+                Highlight(color.Value, thickness);
+        }
+
         public uint GetBlockRenderObjectID(MyBlock block) => GetRenderObjectID();
     }
 

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Components.Interfaces: damage information and the damage receiver interface.
+// Stand-in for the engine's VRage.Components.Interfaces: damage information (with the hit, if any) and the damage receiver interface with its damage-taken event.
 using VRage.Game;
 using VRage.Game.Entity;
 using VRage.Utils;
@@ -13,10 +13,10 @@ namespace VRage.Components.Interfaces
         public float Amount;
         public MyStringHash Type;
         public MyEntity Attacker;
-        public object HitInfo;
+        public MyHitInfo? HitInfo;
         public MyEntity DamagedEntity;
 
-        public MyDamageInformation(float amount, MyStringHash type, MyEntity attacker = null, object hitInfo = null)
+        public MyDamageInformation(float amount, MyStringHash type, MyEntity attacker = null, MyHitInfo? hitInfo = null)
         {
             Amount = amount;
             Type = type;
@@ -27,6 +27,8 @@ namespace VRage.Components.Interfaces
 
     public interface IMyDamageReceiver
     {
+        event DamageTakenDelegate DamageTaken;
+
         bool DoDamage(MyDamageInformation damageInformation);
     }
 }

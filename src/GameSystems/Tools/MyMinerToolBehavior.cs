@@ -4,6 +4,7 @@ using System.Runtime.CompilerServices;
 using ObjectBuilders.Definitions.Tools;
 using Sandbox.Definitions;
 using Sandbox.Definitions.Equipment;
+using Sandbox.Definitions.Inventory;
 using Sandbox.Engine.Physics;
 using Sandbox.Engine.Voxels;
 using Sandbox.Game.Entities;
