@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Definitions.Inventory: equipment, hand item (durability, material, emotes, behaviours found by id once loaded) and durable item definitions.
+// Stand-in for the engine's Sandbox.Definitions.Inventory: equipment (material, behaviours found by id once loaded), hand item (durability, emotes) and durable item (what it leaves when broken) definitions.
 using System.Collections.Generic;
 using System.Linq;
 using Sandbox.Definitions.Equipment;
@@ -12,21 +12,22 @@ namespace Sandbox.Definitions.Inventory
 {
     public class MyEquipmentItemDefinition : MyInventoryItemDefinition
     {
+        private List<MyHandItemBehaviorDefinition> m_behaviors;
+
+        protected MyDefinitionId[] BehaviorIds = new MyDefinitionId[0];
+
+        public MyStringHash PhysicalMaterial;
+
+        public List<MyHandItemBehaviorDefinition> Behaviors => m_behaviors ??= BehaviorIds.Select(id => MyDefinitionManager.Get<MyHandItemBehaviorDefinition>(id)).Where(behavior => behavior != null).ToList();
+
+        public T GetBehavior<T>() where T : MyHandItemBehaviorDefinition => Behaviors.OfType<T>().FirstOrDefault();
     }
 
     [MyDefinitionType(typeof(MyObjectBuilder_HandItemDefinition))]
     public class MyHandItemDefinition : MyEquipmentItemDefinition
     {
-        private MyDefinitionId[] m_behaviorIds = new MyDefinitionId[0];
-        private List<MyHandItemBehaviorDefinition> m_behaviors;
-
         public int MaxDurability;
-        public MyStringHash PhysicalMaterial;
-        public bool AllowEmotes = true;
-
-        public List<MyHandItemBehaviorDefinition> Behaviors => m_behaviors ??= m_behaviorIds.Select(id => MyDefinitionManager.Get<MyHandItemBehaviorDefinition>(id)).Where(behavior => behavior != null).ToList();
-
-        public T GetBehavior<T>() where T : MyHandItemBehaviorDefinition => Behaviors.OfType<T>().FirstOrDefault();
+        public bool AllowEmotes;
 
         protected override void Init(MyObjectBuilder_DefinitionBase builder)
         {
@@ -35,12 +36,20 @@ namespace Sandbox.Definitions.Inventory
             MaxDurability = ob.MaxDurability;
             PhysicalMaterial = MyStringHash.GetOrCompute(ob.PhysicalMaterial);
             AllowEmotes = ob.AllowEmotes;
-            m_behaviorIds = ob.Behaviors?.Select(id => (MyDefinitionId)id).ToArray() ?? m_behaviorIds;
+            BehaviorIds = ob.Behaviors?.Select(id => (MyDefinitionId)id).ToArray() ?? BehaviorIds;
         }
     }
 
     [MyDefinitionType(typeof(MyObjectBuilder_DurableItemDefinition))]
     public class MyDurableItemDefinition : MyHandItemDefinition
     {
+        public MyDefinitionId? BrokenItem;
+
+        protected override void Init(MyObjectBuilder_DefinitionBase builder)
+        {
+            base.Init(builder);
+            var brokenItem = ((MyObjectBuilder_DurableItemDefinition)builder).BrokenItem;
+            BrokenItem = brokenItem.HasValue ? (MyDefinitionId?)brokenItem.Value : null;
+        }
     }
 }

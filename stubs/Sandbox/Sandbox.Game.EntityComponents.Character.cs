@@ -51,7 +51,7 @@ namespace Sandbox.Game.EntityComponents.Character
         }
     }
 
-    public abstract class MyHandItemBehaviorBase
+    public abstract class MyHandItemBehaviorBase : IMyCrosshairStateInfo
     {
         public MyEntity Holder { get; private set; }
         public MyHandItem Item { get; private set; }
@@ -91,6 +91,11 @@ namespace Sandbox.Game.EntityComponents.Character
         public virtual void EndAction(MyHandItemActionEnum action) => ActiveAction = MyHandItemActionEnum.None;
 
         public virtual IEnumerable<string> GetHintTexts()
+        {
+            yield break;
+        }
+
+        public virtual IEnumerable<MyCrosshairIconInfo> GetIconsStates()
         {
             yield break;
         }
@@ -213,6 +218,21 @@ namespace Sandbox.Game.EntityComponents.Character
 
     public class MyCharacterAnimationControllerComponent : MyAnimationControllerComponent
     {
+        public static readonly MyStringId StrIdAttackCharge = MyStringId.GetOrCompute("attackCharge");
+        public static readonly MyStringId StrIdAttackFinished = MyStringId.GetOrCompute("attackFinished");
+        public static readonly MyStringId StrIdAttackHit = MyStringId.GetOrCompute("attackHit");
+        public static readonly MyStringId StrIdAttackPrepared = MyStringId.GetOrCompute("attackPrepared");
+        public static readonly MyStringId StrIdAttackReady = MyStringId.GetOrCompute("attackReady");
+        public static readonly MyStringId StrIdAttackStart = MyStringId.GetOrCompute("attackStart");
+        public static readonly MyStringId StrIdImpactAngle = MyStringId.GetOrCompute("impactAngle");
+        public static readonly MyStringId StrIdImpactDirection = MyStringId.GetOrCompute("impactDirection");
+        public static readonly MyStringId StrIdImpactDown = MyStringId.GetOrCompute("impactDown");
+        public static readonly MyStringId StrIdReloadSpeed = MyStringId.GetOrCompute("reloadSpeed");
+        public static readonly MyStringId StrIdStartActionAnimation = MyStringId.GetOrCompute("startActionAnimation");
+        public static readonly MyStringId StrIdStopActionAnimation = MyStringId.GetOrCompute("stopActionAnimation");
+        public static readonly MyStringId StrIdSwingDirection = MyStringId.GetOrCompute("swingDirection");
+        public static readonly MyStringId StrIdSwingSpeed = MyStringId.GetOrCompute("swingSpeed");
+        public static readonly MyStringId StrIdToolAction = MyStringId.GetOrCompute("toolAction");
     }
 
     public struct MyCharacterMovement
@@ -290,9 +310,9 @@ namespace Sandbox.Game.EntityComponents.Character
     public class MyCharacterDamageComponent : MyEntityComponent
     {
         public MyDamageInformation LastDamage { get; set; }
-        public float HealthImmunitySeconds { get; private set; }
+        public float HealthImmunitySeconds;
 
-        public void AddTemporaryHealthImmunity(float seconds) => HealthImmunitySeconds = Math.Max(HealthImmunitySeconds, seconds);
+        public void AddTemporaryHealthImmunity(float seconds) => HealthImmunitySeconds = System.Math.Max(HealthImmunitySeconds, seconds);
     }
 
     public class MyCharacterSoundComponent : MyEntityComponent

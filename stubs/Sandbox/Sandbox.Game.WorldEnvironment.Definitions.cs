@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using Sandbox.Game.WorldEnvironment;
+using Sandbox.Game.WorldEnvironment.ObjectBuilders;
 using VRage.Game;
 using VRage.Game.Definitions;
 using VRage.ObjectBuilders;
@@ -9,6 +10,17 @@ using VRage.Utils;
 
 namespace Sandbox.Game.WorldEnvironment.Definitions
 {
+    public class MyItemTypeDefinition
+    {
+        public struct Module
+        {
+            public Type Type;
+        }
+
+        public MyStringHash Name;
+        public Module[] ProxyModules;
+    }
+
     public class MyEnvironmentItemTypes
     {
         public readonly Dictionary<string, MyItemTypeDefinition> ItemTypes = new Dictionary<string, MyItemTypeDefinition>();
@@ -26,14 +38,6 @@ namespace Sandbox.Game.WorldEnvironment.Definitions
     {
         public double SectorSize;
         public readonly MyEnvironmentItemTypes Types = new MyEnvironmentItemTypes();
-    }
-
-    public class MyObjectBuilder_GrowableEnvironmentItemDefinition : MyObjectBuilder_DefinitionBase
-    {
-    }
-
-    public class MyObjectBuilder_FarmableEnvironmentItemDefinition : MyObjectBuilder_GrowableEnvironmentItemDefinition
-    {
     }
 
     public class MyStepSampler

@@ -1,6 +1,10 @@
-// Stand-in for the engine's Sandbox.ObjectBuilders.Definitions: object builders of the hand item, durable item, research and projectile ammo definitions.
+// Stand-in for the engine's Sandbox.ObjectBuilders.Definitions: object builders of the hand item (durability, material, emotes, behaviours), durable item, research and projectile ammo (speed, damage, trail, effects) definitions.
+using System.Collections.Generic;
+using System.Xml.Serialization;
+using VRage;
 using VRage.Game;
 using VRage.ObjectBuilders;
+using VRage.ObjectBuilders.Components.Entity.Stats.Definitions;
 using VRage.ObjectBuilders.Definitions.Inventory;
 
 namespace Sandbox.ObjectBuilders.Definitions
@@ -15,6 +19,7 @@ namespace Sandbox.ObjectBuilders.Definitions
 
     public class MyObjectBuilder_DurableItemDefinition : MyObjectBuilder_HandItemDefinition
     {
+        public SerializableDefinitionId? BrokenItem;
     }
 
     public class MyObjectBuilder_ResearchDefinition : MyObjectBuilder_DefinitionBase
@@ -23,5 +28,26 @@ namespace Sandbox.ObjectBuilders.Definitions
 
     public class MyObjectBuilder_ProjectileAmmoDefinition : MyObjectBuilder_InventoryItemDefinition
     {
+        public float DesiredSpeed;
+        public float SpeedVar;
+        public float MaxTrajectory;
+        public float DragMultiplier;
+        public float GravityMultiplier;
+        public bool HeadShot;
+        public float ProjectileHeadShotDamage;
+        public float ProjectileMassDamage;
+        public float VelocityDamageMultiplier;
+        public float ProjectileHitImpulse;
+        public float ProjectileTrailProbability;
+        public float ProjectileTrailScale;
+        public float ProjectileTrailWidth;
+        public float TracersLength;
+        public int TracersCount;
+        public string PhysicalMaterial;
+        public string ProjectileTrailMaterial;
+        public string TracersTextureMaterial;
+        public SerializableVector3 ProjectileTrailColor;
+        [XmlArrayItem("Effect")]
+        public List<MyObjectBuilder_EffectOperation> AppliedEffects;
     }
 }
