@@ -1,8 +1,9 @@
-// Stand-in for the engine's Sandbox.ObjectBuilders.Definitions: object builders of the hand item (material, emotes), durable item, research and projectile ammo (speed, damage, trail, effects) definitions.
+// Stand-in for the engine's Sandbox.ObjectBuilders.Definitions: object builders of the hand item (durability, material, emotes, behaviours), durable item, research and projectile ammo (speed, damage, trail, effects) definitions.
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using VRage;
 using VRage.Game;
+using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Components.Entity.Stats.Definitions;
 using VRage.ObjectBuilders.Definitions.Inventory;
 
@@ -10,13 +11,15 @@ namespace Sandbox.ObjectBuilders.Definitions
 {
     public class MyObjectBuilder_HandItemDefinition : MyObjectBuilder_InventoryItemDefinition
     {
+        public int MaxDurability;
         public string PhysicalMaterial;
         public bool AllowEmotes = true;
+        public SerializableDefinitionId[] Behaviors;
     }
 
     public class MyObjectBuilder_DurableItemDefinition : MyObjectBuilder_HandItemDefinition
     {
-        public int MaxDurability;
+        public SerializableDefinitionId? BrokenItem;
     }
 
     public class MyObjectBuilder_ResearchDefinition : MyObjectBuilder_DefinitionBase
