@@ -3,14 +3,6 @@ using System.Collections.Generic;
 using VRage.Game.ObjectBuilders.ComponentSystem;
 using VRage.ObjectBuilders;
 
-namespace VRage.Game
-{
-  public class MyObjectBuilder_CubeBlock : MyObjectBuilder_Base
-  {
-    public struct MySubBlockId { public string SubGridName; public long SubGridId; }
-  }
-}
-
 namespace VRage.ObjectBuilders.Scene
 {
   public struct SerializableEdge { }
