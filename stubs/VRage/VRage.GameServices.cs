@@ -60,15 +60,6 @@ namespace VRage.GameServices
 
     public delegate void MyLobbyDataUpdated(bool success, IMyLobby lobby, ulong memberOrLobby);
 
-    public interface IMyAsyncResult
-    {
-        bool IsCompleted { get; }
-
-        VRage.ParallelWorkers.WorkHandle Task { get; }
-
-        void Cancel();
-    }
-
     public interface IMyLobby
     {
         ulong LobbyId { get; }

@@ -1,5 +1,6 @@
-// Stand-in for the engine's VRage.ObjectBuilders.Scene: the saved scene with its entities and groups.
+// Stand-in for the engine's VRage.ObjectBuilders.Scene: the saved scene with its entities and groups (constraint groups with their constraints).
 using System.Collections.Generic;
+using VRage;
 using VRage.ObjectBuilders;
 
 namespace VRage.ObjectBuilders.Scene
@@ -9,10 +10,17 @@ namespace VRage.ObjectBuilders.Scene
         public long Id;
     }
 
+    public class MyObjectBuilder_PhysicsConstraintGroup : MyObjectBuilder_Group
+    {
+        public List<VRage.ObjectBuilders.Components.Physics.MyObjectBuilder_Constraint> Constraints = new List<VRage.ObjectBuilders.Components.Physics.MyObjectBuilder_Constraint>();
+    }
+
     public class MyObjectBuilder_Scene : MyObjectBuilder_Base
     {
         public List<MyObjectBuilder_EntityBase> Entities = new List<MyObjectBuilder_EntityBase>();
         public List<MyObjectBuilder_Group> Groups = new List<MyObjectBuilder_Group>();
+        public SerializableBoundingBoxD BoundingBox;
+        public SerializableBoundingSphereD BoundingSphere;
 
         public void Clear()
         {

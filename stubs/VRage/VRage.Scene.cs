@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Scene: entity and group ids, groups, and the scene that creates entities from container definitions, activates, finds and destroys them.
+// Stand-in for the engine's VRage.Scene: entity and group ids, groups (made from their saved state by [MyGroup]), id remapping, and the scene that creates entities from container definitions, activates, finds, merges and destroys them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,6 +9,7 @@ using VRage.Game.Entity;
 using VRage.Game.ObjectBuilders.ComponentSystem;
 using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Scene;
+using VRageMath;
 
 namespace VRage.Scene
 {
@@ -85,18 +86,117 @@ namespace VRage.Scene
         public MyGroupAttribute(Type objectBuilderType = null, bool serialized = false) { ObjectBuilderType = objectBuilderType; Serialized = serialized; }
     }
 
+    // Hands out ids for new scene objects.
+    public class MyIdAllocator
+    {
+        public long Allocate() => MyScene.AllocateId().Value;
+    }
+
+    // The kind of a scene object whose id a remapper maps: entities, groups, or what other parts name (blocks ...).
+    public readonly struct SceneObjectTypeId : IEquatable<SceneObjectTypeId>
+    {
+        public static readonly SceneObjectTypeId Entity = new SceneObjectTypeId(0);
+        public static readonly SceneObjectTypeId Group = new SceneObjectTypeId(1);
+
+        public readonly int Value;
+
+        public SceneObjectTypeId(int value) { Value = value; }
+
+        public bool Equals(SceneObjectTypeId other) => Value == other.Value;
+        public override bool Equals(object obj) => obj is SceneObjectTypeId other && Equals(other);
+        public override int GetHashCode() => Value;
+        public static bool operator ==(SceneObjectTypeId a, SceneObjectTypeId b) => a.Value == b.Value;
+        public static bool operator !=(SceneObjectTypeId a, SceneObjectTypeId b) => a.Value != b.Value;
+    }
+
+    // Maps the ids of a saved copy of scene objects to fresh ones (or to those set), so that the copy can be loaded beside the original.
+    public class MyRemapperEditable
+    {
+        public class State
+        {
+            public List<int> Types = new List<int>();
+            public List<ulong> OldIds = new List<ulong>();
+            public List<ulong> NewIds = new List<ulong>();
+        }
+
+        private readonly MyIdAllocator m_allocator;
+        private readonly Dictionary<(int, ulong), ulong> m_map = new Dictionary<(int, ulong), ulong>();
+
+        public MyRemapperEditable(MyIdAllocator allocator) { m_allocator = allocator; }
+
+        public ulong RemapObject(SceneObjectTypeId type, ulong id)
+        {
+            if (id == 0)
+                return 0;
+            if (!m_map.TryGetValue((type.Value, id), out var mapped))
+                m_map[(type.Value, id)] = mapped = (ulong)(m_allocator?.Allocate() ?? MyScene.AllocateId().Value);
+            return mapped;
+        }
+
+        public long RemapEntityId(long id) => (long)RemapObject(SceneObjectTypeId.Entity, (ulong)id);
+
+        public void SetMapping(SceneObjectTypeId type, ulong oldId, ulong newId) => m_map[(type.Value, oldId)] = newId;
+
+        public void SetMapping(SceneObjectTypeId type, long oldId, long newId) => SetMapping(type, (ulong)oldId, (ulong)newId);
+
+        public State Serialize()
+        {
+            var state = new State();
+            foreach (var pair in m_map)
+            {
+                state.Types.Add(pair.Key.Item1);
+                state.OldIds.Add(pair.Key.Item2);
+                state.NewIds.Add(pair.Value);
+            }
+            return state;
+        }
+
+        public void Deserialize(State state)
+        {
+            m_map.Clear();
+            if (state == null)
+                return;
+            for (var i = 0; i < state.OldIds.Count && i < state.NewIds.Count && i < state.Types.Count; i++)
+                m_map[(state.Types[i], state.OldIds[i])] = state.NewIds[i];
+        }
+    }
+
+    public interface IMyRemappable
+    {
+        void Remap(MyRemapperEditable remapper);
+    }
+
     public abstract class MyGroup
     {
+        public readonly struct Edge
+        {
+            public readonly object From;
+            public readonly object To;
+
+            public Edge(object from, object to) { From = from; To = to; }
+        }
+
         private readonly HashSet<MyEntity> m_entities = new HashSet<MyEntity>();
 
         public GroupId Id { get; internal set; }
         public MyScene Scene { get; internal set; }
         public IEnumerable<MyEntity> Entities => m_entities;
         public int EntityCount => m_entities.Count;
+        public bool Save { get; set; } = true;
+
+        public BoundingBoxD GetWorldBounds()
+        {
+            var box = BoundingBoxD.CreateInvalid();
+            foreach (var entity in m_entities)
+                box.Include(entity.PositionComp.WorldAABB);
+            return box;
+        }
 
         internal bool AddEntity(MyEntity entity) => m_entities.Add(entity);
         internal bool RemoveEntity(MyEntity entity) => m_entities.Remove(entity);
 
+        protected internal virtual void OnLinked(MyEntityComponent left, MyEntityComponent right, object linkData) { }
+        protected internal virtual void OnUnlinked(MyEntityComponent left, MyEntityComponent right) { }
         protected virtual void OnMerge(MyGroup mergeFrom) { }
         protected virtual void OnSplit(MyGroup split) { }
         protected virtual void OnActivate() { }
@@ -119,7 +219,12 @@ namespace VRage.Scene
 
         internal MyGroupCollection(MyScene scene) { m_scene = scene; }
 
-        public TGroup Link(MyEntityComponent left, MyEntityComponent right, object linkData = null) => Link(left.Entity, right.Entity, linkData);
+        public TGroup Link(MyEntityComponent left, MyEntityComponent right, object linkData = null)
+        {
+            var group = Link(left.Entity, right.Entity, linkData);
+            group.OnLinked(left, right, linkData);
+            return group;
+        }
 
         public TGroup Link(MyEntity left, MyEntity right, object linkData = null)
         {
@@ -129,7 +234,21 @@ namespace VRage.Scene
             return group;
         }
 
-        public void Unlink(MyEntityComponent left, MyEntityComponent right) => Unlink(left.Entity, right.Entity);
+        public void Unlink(MyEntityComponent left, MyEntityComponent right)
+        {
+            left.Entity?.GetGroup<TGroup>()?.OnUnlinked(left, right);
+            Unlink(left.Entity, right.Entity);
+        }
+
+        public void Disconnect<TComponent>(TComponent component) where TComponent : MyEntityComponent
+        {
+            var group = component.Entity?.GetGroup<TGroup>();
+            if (group == null)
+                return;
+            foreach (var other in group.Entities.Where(e => e != component.Entity).Select(e => e.Components.Get<TComponent>()).Where(c => c != null).ToList())
+                group.OnUnlinked(component, other);
+            m_scene.SetGroup<TGroup>(component.Entity, null);
+        }
 
         public void Unlink(MyEntity left, MyEntity right)
         {
@@ -148,6 +267,10 @@ namespace VRage.Scene
         public static IReadOnlyList<MyScene> ActiveScenes => s_activeScenes;
 
         public string Name { get; }
+        public MyIdAllocator IdAllocator { get; } = new MyIdAllocator();
+        public VRage.Logging.NamedLogger Log { get; } = new VRage.Logging.NamedLogger("Scene");
+        public MyScene Parent { get; private set; }
+        public bool IsEmpty => m_entities.Count == 0 && m_groups.Count == 0;
         public MyUpdateScheduler Scheduler => MyUpdateScheduler.Static;
         public IEnumerable<MyEntity> Entities => m_entities.Values;
 
@@ -269,6 +392,51 @@ namespace VRage.Scene
             EntityGroupChanged?.Invoke(entity, typeof(T), previous, group);
         }
 
+        // Makes a group from its saved state, with its id; activate also puts it among the scene's groups.
+        public MyGroup LoadGroup(MyObjectBuilder_Group builder, bool activate = true)
+        {
+            var type = MyGroupFactory.GetGroupType(builder.GetType());
+            if (type == null)
+                return null;
+            var group = (MyGroup)Activator.CreateInstance(type, true);
+            group.Scene = this;
+            group.Deserialize(builder);
+            if (group.Id.Value == 0)
+                group.Id = new GroupId(AllocateId().Value);
+            m_groups[group.Id] = group;
+            return group;
+        }
+
+        // Moves the entities and groups of other into this scene; activate puts the entities in the scene.
+        public void Merge(MyScene other, bool activate)
+        {
+            foreach (var entity in other.m_entities.Values.ToList())
+            {
+                other.DeactivateEntity(entity);
+                entity.Scene = this;
+                if (activate)
+                    ActivateEntity(entity);
+                else
+                    m_entities[entity.Id] = entity;
+            }
+            other.m_entities.Clear();
+            foreach (var group in other.m_groups.Values)
+            {
+                group.Scene = this;
+                m_groups[group.Id] = group;
+            }
+            other.m_groups.Clear();
+        }
+
+        public void SetParent(MyScene parent) => Parent = parent;
+
+        public void CloseAllEntities()
+        {
+            foreach (var entity in m_entities.Values.ToList())
+                entity.Close();
+            m_entities.Clear();
+        }
+
         public void Unload()
         {
             foreach (var entity in m_entities.Values.ToList())
@@ -278,8 +446,41 @@ namespace VRage.Scene
         }
     }
 
-    public class MyStagingScene : MyScene
+    // A scene where entities are loaded before they join the real one; it is not among the active scenes once disposed.
+    public class MyStagingScene : MyScene, IDisposable
     {
         public MyStagingScene(string name) : base(name) { }
+
+        public void Dispose() => Unload();
+    }
+
+    // Finds group classes by [MyGroup(typeof(builder))].
+    public static class MyGroupFactory
+    {
+        private static Dictionary<Type, Type> s_byBuilder;
+
+        public static Type GetGroupType(Type builderType)
+        {
+            if (s_byBuilder == null)
+            {
+                var map = new Dictionary<Type, Type>();
+                foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+                {
+                    if (assembly.IsDynamic)
+                        continue;
+                    Type[] types;
+                    try { types = assembly.GetTypes(); }
+                    catch (System.Reflection.ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+                    foreach (var type in types)
+                        if (typeof(MyGroup).IsAssignableFrom(type) && !type.IsAbstract && type.GetCustomAttributes(typeof(MyGroupAttribute), false).FirstOrDefault() is MyGroupAttribute attribute && attribute.ObjectBuilderType != null)
+                            map[attribute.ObjectBuilderType] = type;
+                }
+                s_byBuilder = map;
+            }
+            for (var type = builderType; type != null; type = type.BaseType)
+                if (s_byBuilder.TryGetValue(type, out var group))
+                    return group;
+            return null;
+        }
     }
 }

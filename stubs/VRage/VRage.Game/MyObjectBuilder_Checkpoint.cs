@@ -78,7 +78,7 @@ namespace VRage.Game
         public Vector3I CurrentSector;
 
         [XmlIgnore]
-        public Sandbox.Engine.Networking.MyModSetup ModSetup => new Sandbox.Engine.Networking.MyModSetup { Mods = Mods ??= new List<SerializableModReference>() };
+        public Sandbox.Engine.Networking.MyModSetup ModSetup => new Sandbox.Engine.Networking.MyModSetup { Mods = Mods };
 
         public List<MyObjectBuilder_Player> GetPlayerData() => PlayerData;
     }

@@ -6,12 +6,6 @@ using VRageMath;
 
 namespace VRage.Game
 {
-    public enum MyCubeSize : byte
-    {
-        Large,
-        Small,
-    }
-
     [MyObjectBuilderDefinition]
     public class MyObjectBuilder_ConstructionStockpile : MyObjectBuilder_Base
     {

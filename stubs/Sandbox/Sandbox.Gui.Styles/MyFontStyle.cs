@@ -18,12 +18,15 @@ namespace Sandbox.Gui.Styles
         public Color Color;
         public MyFontType Type;
 
-        public MyFontStyle(MyStringHash font, float size, Color color, MyFontType type)
+        public MyFontStyle(MyStringHash font, float size, Color color, MyFontType type = MyFontType.Default)
         {
             Font = font;
             Size = size;
             Color = color;
             Type = type;
         }
+
+        public MyFontStyle Clone(MyStringHash? font = null, float? size = null, Color? color = null, MyFontType? type = null) =>
+            new MyFontStyle(font ?? Font, size ?? Size, color ?? Color, type ?? Type);
     }
 }
