@@ -30,6 +30,12 @@ namespace VRage
         public override string ToString() => $"({Item1}, {Item2})";
     }
 
+    public class MyTupleComparer<T1, T2> : IEqualityComparer<MyTuple<T1, T2>>
+    {
+        public bool Equals(MyTuple<T1, T2> x, MyTuple<T1, T2> y) => x.Equals(y);
+        public int GetHashCode(MyTuple<T1, T2> obj) => obj.GetHashCode();
+    }
+
     public struct MyTuple<T1, T2, T3> : IEquatable<MyTuple<T1, T2, T3>>
     {
         public T1 Item1;
@@ -130,12 +136,12 @@ namespace VRage
         public static implicit operator SerializableVector3I(Vector3I v) => new SerializableVector3I(v.X, v.Y, v.Z);
     }
 
-    public struct MyAnimationCollisionBoneDesc
+    public interface IMyAsyncResult
     {
-        [System.Xml.Serialization.XmlAttribute]
-        public string Name;
-        [System.Xml.Serialization.XmlAttribute]
-        public float Radius;
-        public VRageMath.Vector3? DirectionConstraint;
+        bool IsCompleted { get; }
+
+        VRage.ParallelWorkers.WorkHandle Task { get; }
+
+        void Cancel();
     }
 }
