@@ -38,30 +38,3 @@ namespace Medieval.GameSystems
         }
     }
 }
-
-namespace VRage.Game
-{
-    public class MyObjectBuilder_FactionMember
-    {
-        public long PlayerId;
-        public bool IsLeader;
-        public bool IsFounder;
-    }
-
-    public class MyObjectBuilder_Faction : VRage.ObjectBuilders.MyObjectBuilder_Base
-    {
-        public long FactionId;
-        public string Tag;
-        public string Name;
-        public string Description;
-        public string PrivateInfo;
-        public bool AcceptHumans;
-        public bool AutoAcceptMember;
-        public List<MyObjectBuilder_FactionMember> Members;
-    }
-
-    public class MyObjectBuilder_FactionCollection : VRage.ObjectBuilders.MyObjectBuilder_Base
-    {
-        public List<MyObjectBuilder_Faction> Factions;
-    }
-}
