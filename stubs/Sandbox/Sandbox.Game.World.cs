@@ -1,7 +1,8 @@
-// Stand-in for the engine's Sandbox.Game.World: the game's view of the session, the world generator and its operations found by attribute, and the session compat helper.
+// Stand-in for the engine's Sandbox.Game.World: the game's view of the session, the world generator and its operations found by attribute, the session compat helper, and loading/leaving a session from the menus (workshop worlds only from a folder already there).
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Sandbox.Definitions;
@@ -103,5 +104,39 @@ namespace Sandbox.Game.World
             => FixSessionComponentObjectBuilders(checkpoint, sector);
 
         public virtual void CheckAndFixScene(MyObjectBuilder_Scene subScene, Version version) { }
+    }
+
+    public static class MySessionLoadingHelper
+    {
+        public static void LoadSingleplayerSession(string sessionPath) => VRage.Session.MySession.Load(sessionPath);
+
+        public static void UnloadAndExitToMenu()
+        {
+            VRage.Session.MySession.Static?.Unload();
+            var menu = Sandbox.Game.GUI.MyGuiScreenMainMenu.CreateNewMainMenuCallback?.Invoke(false);
+            if (menu != null)
+                Sandbox.Graphics.GUI.MyScreenManager.AddScreen(menu);
+        }
+
+        // Nothing is downloaded: a workshop world loads only from a copy of its folder that is already there.
+        public static void CreateAndLoadWorkshopWorld(VRage.GameServices.MyWorkshopItem world)
+        {
+            if (string.IsNullOrEmpty(world?.Folder) || !File.Exists(Path.Combine(world.Folder, VRage.Session.MySession.CheckpointFile)))
+                return;
+            var path = Sandbox.Engine.Networking.MyLocalCache.GetSessionSavesPath(world.Title ?? world.Id.ToString(), false);
+            foreach (var file in Directory.GetFiles(world.Folder, "*", SearchOption.AllDirectories))
+            {
+                var target = Path.Combine(path, file.Substring(world.Folder.Length).TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target, true);
+            }
+            LoadSingleplayerSession(path);
+        }
+
+        // The offline service resolves no workshop mods, so there are never mismatched ones to ask about.
+        public static void CheckMismatchmods(List<VRage.GameServices.MyWorkshopItem> mismatchMods, Action<Sandbox.Graphics.GUI.MyGuiScreenMessageBox.ResultEnum> callback)
+            => callback?.Invoke(Sandbox.Graphics.GUI.MyGuiScreenMessageBox.ResultEnum.YES);
+
+        public static string GetLoadingScreenBackgroundScenario(MyDefinitionId scenario) => null;
     }
 }
