@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Components: component dependency and update attributes, the component event bus, the update scheduler that runs fixed updates and timed callbacks as the clock advances, and plain render, attachment animation, terrain provider and effect components.
+// Stand-in for the engine's VRage.Components: component dependency and update attributes, the component event bus, the update scheduler that runs fixed updates and timed callbacks as the clock advances, plain render, attachment animation, terrain provider and effect components, and per-type debug draw switches.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -195,6 +195,8 @@ namespace VRage.Components
     {
         public static readonly TimeSpan FixedStep = TimeSpan.FromTicks(TimeSpan.TicksPerSecond / 60);
         public static readonly MyUpdateScheduler Static = new MyUpdateScheduler();
+
+        public void PrintFixedUpdatesToLog() { }
 
         private sealed class Fixed
         {
@@ -409,5 +411,10 @@ namespace VRage.Components
     // Marks the physics step in the update order.
     public sealed class MyPhysicsUpdateProxy
     {
+    }
+
+    public static class DebugDraw<T>
+    {
+        public static bool Enabled;
     }
 }
