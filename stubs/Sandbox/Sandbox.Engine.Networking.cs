@@ -130,10 +130,8 @@ namespace Sandbox.Engine.Networking
 
         public static bool CanRunOffline(IEnumerable<SerializableModReference> mods) => mods == null || mods.All(m => m.PublishedFileId == 0);
 
-        public static bool CanRunOffline(MyModSetup mods) => CanRunOffline(mods?.Mods);
-
         // Local mods (no published file id) are allowed only in offline games.
-        public static bool CheckLocalModsAllowed(MyModSetup mods, bool offline) => offline || mods == null || mods.Mods.All(m => m.PublishedFileId != 0);
+        public static bool CheckLocalModsAllowed(MyModSetup mods, bool offline) => offline || mods == null || mods.All(m => m.PublishedFileId != 0);
 
         // Nothing can be downloaded: it succeeds when the setup needs nothing from the workshop.
         public static void ResolveAndDownloadModSetupAsync(MyModSetup mods, Action<ResultData> callback, Action onCancel)
