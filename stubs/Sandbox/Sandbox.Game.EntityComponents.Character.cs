@@ -1,6 +1,7 @@
 // Stand-in for the engine's Sandbox.Game.EntityComponents.Character: hand item behaviors (made by [MyHandItemBehavior] from their definition), the hand items component that holds them, and the character movement, damage, sound and animation controller components (plain).
 using System;
 using System.Collections.Generic;
+using VRage.Audio;
 using Sandbox.Definitions.Equipment;
 using Sandbox.Entities.Components;
 using Sandbox.Game.Entities.Character;
@@ -303,9 +304,16 @@ namespace Sandbox.Game.EntityComponents.Character
 
     public class MyCharacterDamageComponent : MyEntityComponent
     {
+        public VRage.Components.Interfaces.MyDamageInformation LastDamage { get; set; }
+        public float HealthImmunitySeconds { get; private set; }
+
+        public void AddTemporaryHealthImmunity(float seconds) { HealthImmunitySeconds = Math.Max(HealthImmunitySeconds, seconds); }
     }
 
     public class MyCharacterSoundComponent : MyEntityComponent
     {
+        public MyCueId SecondarySound { get; private set; }
+
+        public void StartSecondarySound(MyCueId cueId, bool stopPrevious = false) { SecondarySound = cueId; }
     }
 }

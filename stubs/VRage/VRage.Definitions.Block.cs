@@ -25,6 +25,7 @@ namespace VRage.Definitions.Block
         public string Model;
         public MyDefinitionId GridDataDefinitionId;
         public BoundingBox BoundingBox;
+        public List<Vector3I> Positions = new List<Vector3I> { Vector3I.Zero };
 
         protected override void Init(MyObjectBuilder_DefinitionBase builder)
         {

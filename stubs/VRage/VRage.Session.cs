@@ -53,6 +53,7 @@ namespace VRage.Session
         internal Type ObjectBuilderType;
 
         public MySession Session { get; internal set; }
+        public MyScene Scene => Session?.Scene;
         public MySessionComponentDefinition Definition { get; private set; }
         public bool Loaded { get; private set; }
         public MyUpdateScheduler Scheduler => Session?.Scene?.Scheduler ?? MyUpdateScheduler.Static;

@@ -105,34 +105,41 @@ namespace VRage.Collections
         {
             private readonly LinkedList<T> m_list;
             private LinkedListNode<T> m_current;
-            private LinkedListNode<T> m_next;
             private bool m_started;
 
             internal Enumerator(LinkedList<T> list)
             {
                 m_list = list;
                 m_current = null;
-                m_next = null;
                 m_started = false;
             }
 
             public T Current => m_current.Value;
             object IEnumerator.Current => Current;
+            public bool HasCurrent => m_current != null;
 
             public bool MoveNext()
             {
-                m_current = m_started ? m_next : m_list.First;
+                m_current = m_started ? m_current?.Next : m_list.First;
                 m_started = true;
-                m_next = m_current?.Next;
                 return m_current != null;
             }
 
-            public void InsertBeforeCurrent(T item) => m_list.AddBefore(m_current, item);
+            // Inserts before the current item, or at the end once the enumerator has passed the last one.
+            public void InsertBeforeCurrent(T item)
+            {
+                if (m_current != null)
+                    m_list.AddBefore(m_current, item);
+                else
+                    m_list.AddLast(item);
+            }
 
+            // Removes the current item and moves on to the next one.
             public void RemoveCurrent()
             {
+                var next = m_current.Next;
                 m_list.Remove(m_current);
-                m_current = null;
+                m_current = next;
             }
 
             public void Reset() => m_started = false;
