@@ -35,15 +35,6 @@ namespace Sandbox.Game.AI
         public BehaviorActionImplAttribute(Type logicType) { ImplLogicType = logicType; }
     }
 
-    public enum BotAlignment
-    {
-        Neutral,
-        Friendly,
-        Hostile,
-        Evil,
-        Hostility,
-    }
-
     public enum MyAiTargetEnum
     {
         NONE,

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.EntityComponents.Character: hand item behaviors (made by [MyHandItemBehavior] from their definition), the hand items component that holds them, and the character movement, damage, sound and animation controller components (plain).
+// Stand-in for the engine's Sandbox.Game.EntityComponents.Character: hand item behaviors (made by [MyHandItemBehavior] from their definition), the hand items component that holds them, the character movement (with its speed multipliers), damage, sound and animation controller components, and the AI detector (plain).
 using System;
 using System.Collections.Generic;
 using VRage.Audio;
@@ -51,7 +51,7 @@ namespace Sandbox.Game.EntityComponents.Character
         }
     }
 
-    public abstract class MyHandItemBehaviorBase
+    public abstract class MyHandItemBehaviorBase : IMyCrosshairStateInfo
     {
         public MyEntity Holder { get; private set; }
         public MyHandItem Item { get; private set; }
@@ -91,6 +91,11 @@ namespace Sandbox.Game.EntityComponents.Character
         public virtual void EndAction(MyHandItemActionEnum action) => ActiveAction = MyHandItemActionEnum.None;
 
         public virtual IEnumerable<string> GetHintTexts()
+        {
+            yield break;
+        }
+
+        public virtual IEnumerable<MyCrosshairIconInfo> GetIconsStates()
         {
             yield break;
         }
@@ -249,7 +254,7 @@ namespace Sandbox.Game.EntityComponents.Character
             None = 0,
         }
 
-        private readonly List<object> m_speedMultipliers = new List<object>();
+        private readonly List<IMyMovementSpeedMultiplier> m_speedMultipliers = new List<IMyMovementSpeedMultiplier>();
         private MyCharacterMovementState m_state;
         private MyCharacterMovement m_movement;
 
@@ -297,17 +302,17 @@ namespace Sandbox.Game.EntityComponents.Character
             return true;
         }
 
-        public void RegisterSpeedMultiplier(object multiplier) => m_speedMultipliers.Add(multiplier);
+        public void RegisterSpeedMultiplier(IMyMovementSpeedMultiplier multiplier) => m_speedMultipliers.Add(multiplier);
 
-        public void UnregisterSpeedMultiplier(object multiplier) => m_speedMultipliers.Remove(multiplier);
+        public void UnregisterSpeedMultiplier(IMyMovementSpeedMultiplier multiplier) => m_speedMultipliers.Remove(multiplier);
     }
 
     public class MyCharacterDamageComponent : MyEntityComponent
     {
         public VRage.Components.Interfaces.MyDamageInformation LastDamage { get; set; }
-        public float HealthImmunitySeconds { get; private set; }
+        public float HealthImmunitySeconds;
 
-        public void AddTemporaryHealthImmunity(float seconds) { HealthImmunitySeconds = Math.Max(HealthImmunitySeconds, seconds); }
+        public void AddTemporaryHealthImmunity(float seconds) => HealthImmunitySeconds = System.Math.Max(HealthImmunitySeconds, seconds);
     }
 
     public class MyCharacterSoundComponent : MyEntityComponent
@@ -315,5 +320,18 @@ namespace Sandbox.Game.EntityComponents.Character
         public MyCueId SecondarySound { get; private set; }
 
         public void StartSecondarySound(MyCueId cueId, bool stopPrevious = false) { SecondarySound = cueId; }
+    }
+
+    public struct MyMovementSpeed
+    {
+    }
+
+    public interface IMyMovementSpeedMultiplier
+    {
+        void ApplyValue(MyCharacterMovementModifier modifier, ref MyMovementSpeed value);
+    }
+
+    public class MyAiDetectorComponent : MyTargetingComponentBase
+    {
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Definitions.Engine: the physical material definition (its hardness) and its builder.
+// Stand-in for the engine's VRage.Definitions.Engine: the physical material definition (hardness read from its builder, stresses kept as set) and its builder.
 using VRage.Game;
 using VRage.Game.Definitions;
 
@@ -6,13 +6,16 @@ namespace VRage.Definitions.Engine
 {
     public class MyObjectBuilder_PhysicalMaterialDefinition : MyObjectBuilder_DefinitionBase
     {
-        public float Hardness;
+        public int Hardness;
     }
 
     [MyDefinitionType(typeof(MyObjectBuilder_PhysicalMaterialDefinition))]
     public class MyPhysicalMaterialDefinition : MyDefinitionBase
     {
-        public float Hardness;
+        public int Hardness;
+        public float BreachingStress;
+        public float AxialStressMultiplier = 1;
+        public float BendingStressMultiplier = 1;
 
         protected override void Init(MyObjectBuilder_DefinitionBase builder)
         {

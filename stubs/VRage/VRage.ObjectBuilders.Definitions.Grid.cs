@@ -3,18 +3,10 @@ using System;
 
 namespace VRage.ObjectBuilders.Definitions.Grid
 {
-    public enum VoxelPlacementMode
-    {
-        None,
-        InVoxel,
-        OutsideVoxel,
-        Both,
-    }
-
     public struct PlacementSettings
     {
-        public VoxelPlacementMode StaticMode;
-        public VoxelPlacementMode DynamicMode;
+        public BlockVoxelSubmersion StaticMode;
+        public BlockVoxelSubmersion DynamicMode;
     }
 
     [Flags]

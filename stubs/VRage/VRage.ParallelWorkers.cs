@@ -30,6 +30,12 @@ namespace VRage.ParallelWorkers
 
         public void ExecuteOrWait() { }
 
+        public WorkHandle OnComplete(Action completion)
+        {
+            completion?.Invoke();
+            return this;
+        }
+
         public WorkHandle OnCompleteAsync(ICompletion completion)
         {
             completion?.Completed();
@@ -37,6 +43,8 @@ namespace VRage.ParallelWorkers
         }
 
         public bool Equals(WorkHandle other) => Id == other.Id;
+        public static bool operator ==(WorkHandle a, WorkHandle b) => a.Id == b.Id;
+        public static bool operator !=(WorkHandle a, WorkHandle b) => a.Id != b.Id;
         public override bool Equals(object obj) => obj is WorkHandle other && Equals(other);
         public override int GetHashCode() => Id;
     }

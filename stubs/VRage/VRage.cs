@@ -112,6 +112,8 @@ namespace VRage
             Z = z;
         }
 
+        public double Length() => System.Math.Sqrt(X * X + Y * Y + Z * Z);
+
         public static implicit operator Vector3D(SerializableVector3D v) => new Vector3D(v.X, v.Y, v.Z);
         public static implicit operator SerializableVector3D(Vector3D v) => new SerializableVector3D(v.X, v.Y, v.Z);
     }
@@ -136,12 +138,12 @@ namespace VRage
         public static implicit operator SerializableVector3I(Vector3I v) => new SerializableVector3I(v.X, v.Y, v.Z);
     }
 
-    public struct MyAnimationCollisionBoneDesc
+    public interface IMyAsyncResult
     {
-        [System.Xml.Serialization.XmlAttribute]
-        public string Name;
-        [System.Xml.Serialization.XmlAttribute]
-        public float Radius;
-        public VRageMath.Vector3? DirectionConstraint;
+        bool IsCompleted { get; }
+
+        VRage.ParallelWorkers.WorkHandle Task { get; }
+
+        void Cancel();
     }
 }

@@ -3,26 +3,7 @@ using System.Collections.Generic;
 using VRage.Game.Components;
 using VRageMath;
 
-namespace Sandbox.Definitions
-{
-    public class MyAgentDefinition : VRage.Game.MyDefinitionBase { }
-    public class MyHumanoidBotDefinition : MyAgentDefinition { }
-}
 
-namespace Sandbox.Game.WorldEnvironment
-{
-    public struct MyEnvironmentItemDefinition { }
-}
-
-namespace Sandbox.Game.WorldEnvironment.Definitions
-{
-    public class MyItemTypeDefinition { }
-}
-
-namespace VRage.Definitions
-{
-    public class MyPhysicalModelDefinition { }
-}
 
 namespace Sandbox.Engine.Voxels.Planet
 {

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Utils: MyDebugDrawSettings, the debug-draw switches, kept as set; nothing is drawn.
+// Stand-in for the engine's VRage.Utils: MyDebugDrawSettings, the debug-draw switches, kept as set; turning debug draw on or off raises OnDebugDrawChanged.
 using System;
 
 namespace VRage.Utils
@@ -28,7 +28,7 @@ namespace VRage.Utils
         public static float DEBUG_DRAW_MODEL_DUMMIES_DISTANCE;
         public static bool DEBUG_DRAW_MOUNT_POINT_DEFINITION;
         public static bool DEBUG_DRAW_OWNERSHIP_CURRENT_SECTOR;
-        public static int DEBUG_DRAW_OWNERSHIP_DRAW_DISTANCE;
+        public static int DEBUG_DRAW_OWNERSHIP_DRAW_DISTANCE = 1000;
         public static bool DEBUG_DRAW_OWNERSHIP_SECTORS_STATUS;
         public static bool DEBUG_DRAW_REGROWTH_INTERACTABLE_ENTITIES;
         public static bool DEBUG_DRAW_SHOW_DAMAGE;
