@@ -174,7 +174,7 @@ namespace Medieval.GameSystems
 
 		public Vector3D[] CalculateBounds(long area)
 		{
-			UnpackAreaId(area, out var face, out var x, out var y);
+			UnpackAreaId(area, out int face, out int x, out int y);
 
 			return new[]
 			{

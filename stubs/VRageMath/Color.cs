@@ -60,6 +60,8 @@ namespace VRageMath
         public bool Equals(Color other) => this == other;
         public override bool Equals(object obj) => obj is Color c && this == c;
         public override int GetHashCode() => (int)PackedValue;
+        public string ToHex() => $"#{R:X2}{G:X2}{B:X2}{A:X2}";
+
         public override string ToString() => string.Format(CultureInfo.CurrentCulture, "{{R:{0} G:{1} B:{2} A:{3}}}", R, G, B, A);
 
         public static Color Transparent => new Color(0u);

@@ -106,6 +106,7 @@ namespace Sandbox.Game.Entities
 
         public readonly MyPlanetStorageProvider Provider = new MyPlanetStorageProvider();
         public MyAtmosphereSettings AtmosphereSettings;
+        public Sandbox.Definitions.MyPlanetGeneratorDefinition Generator;
         public float MinimumRadius;
         public float AverageRadius;
         public float MaximumRadius;

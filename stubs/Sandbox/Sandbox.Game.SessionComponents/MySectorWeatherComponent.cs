@@ -17,9 +17,11 @@ namespace Sandbox.Game.SessionComponents
         public double Longitude;
         public bool IsInside;
         public bool IsUnderground;
-        public byte Biome;
+        public byte? Biome;
         public Season Season;
         public TimesOfDay TimeOfDay;
+        public float InterpolatedTimeOfDay;
+        public double SolarElevation;
     }
 
     public class MySectorWeatherComponent : MySessionComponent

@@ -15,6 +15,8 @@ namespace VRage.ObjectBuilders.Definitions
         [XmlAttribute]
         public double Seconds;
 
+        public int Milliseconds => ((TimeSpan)this).Milliseconds;
+
         public static implicit operator TimeSpan(TimeDefinition time)
             => TimeSpan.FromSeconds(((time.Days * 24 + time.Hours) * 60 + time.Minutes) * 60 + time.Seconds);
 
