@@ -85,7 +85,7 @@ namespace Medieval.GameSystems.FastTravelSystem
                             MyLog.Default.Error("Falling back to generated");
                         }
                         else {
-                            BitmapData data = bmp.LockBits(new Rectangle(default(Point), bmp.Size), ImageLockMode.ReadOnly, bmp.PixelFormat);
+                            BitmapData data = bmp.LockBits(new System.Drawing.Rectangle(default(Point), bmp.Size), ImageLockMode.ReadOnly, bmp.PixelFormat);
                             bool[] arr = m_cache[i];
                             byte* ptr = (byte*)data.Scan0.ToPointer();
                             // Bytes per pixel: 4, 3 or 1 for the three accepted formats.
@@ -214,7 +214,7 @@ namespace Medieval.GameSystems.FastTravelSystem
             // One bitmap is reused for all six faces; each face overwrites the whole image before
             // it is saved, white for reachable, black for blocked.
             Bitmap bmp = new Bitmap(m_areaCount, m_areaCount);
-            BitmapData data = bmp.LockBits(new Rectangle(default(Point), bmp.Size), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
+            BitmapData data = bmp.LockBits(new System.Drawing.Rectangle(default(Point), bmp.Size), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
 
             MyImageTransformations.Pixel* ptr = (MyImageTransformations.Pixel*)data.Scan0.ToPointer();
             for (int face = 0; face < 6; face++) {

@@ -1,6 +1,6 @@
 using VRage.ObjectBuilders;
 
-namespace ObjectBuilders.Components
+namespace ObjectBuilders
 {
   [MyObjectBuilderDefinition((string) null)]
   public class MyObjectBuilder_ReachabilityProviderBase : MyObjectBuilder_Base
