@@ -1,6 +1,7 @@
 // Stand-in for the engine's Sandbox.Game.EntityComponents.Character: hand item behaviors (made by [MyHandItemBehavior] from their definition), the hand items component that holds them, the character movement (with its speed multipliers), damage, sound and animation controller components, and the AI detector (plain).
 using System;
 using System.Collections.Generic;
+using VRage.Audio;
 using Sandbox.Definitions.Equipment;
 using Sandbox.Entities.Components;
 using Sandbox.Game.Entities.Character;
@@ -317,6 +318,9 @@ namespace Sandbox.Game.EntityComponents.Character
 
     public class MyCharacterSoundComponent : MyEntityComponent
     {
+        public MyCueId SecondarySound { get; private set; }
+
+        public void StartSecondarySound(MyCueId cueId, bool stopPrevious = false) { SecondarySound = cueId; }
     }
 
     public struct MyMovementSpeed
