@@ -47,7 +47,11 @@ namespace VRage.Game.Input
 
         public void RegisterAction(MyStringHash action, InputEventHandler handler) => RegisterAction(action, MyInputStateFlags.IsNewPressed, handler);
 
+        public void RegisterAction(MyStringHash action, Action handler) => RegisterAction(action, MyInputStateFlags.IsNewPressed, (ref ActionEvent _) => handler());
+
         public void RegisterAction(MyStringHash action, MyInputStateFlags flags, InputEventHandler handler) => m_actions[action] = new Binding { Flags = flags, Handler = handler };
+
+        public void RegisterAction(MyStringHash action, MyInputStateFlags flags, Action handler) => RegisterAction(action, flags, (ref ActionEvent _) => handler());
 
         public void UnregisterAction(MyStringHash action) => m_actions.Remove(action);
 

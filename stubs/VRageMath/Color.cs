@@ -55,7 +55,7 @@ namespace VRageMath
         public static implicit operator Vector4(Color c) => c.ToVector4();
         public static explicit operator Vector3(Color c) => c.ToVector3();
         public static explicit operator Color(Vector3 v) => new Color(v);
-        public static explicit operator Color(Vector4 v) => new Color(v);
+        public static implicit operator Color(Vector4 v) => new Color(v);
 
         public bool Equals(Color other) => this == other;
         public override bool Equals(object obj) => obj is Color c && this == c;

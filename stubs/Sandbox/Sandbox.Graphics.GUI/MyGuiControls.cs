@@ -194,7 +194,7 @@ namespace Sandbox.Graphics.GUI
         public bool Active { get; set; }
         public bool ActiveHighlight { get; set; }
         public MyStringHash Font { get; set; } = MyGuiConstants.DEFAULT_FONT;
-        public ButtonIcon Icon { get; set; }
+        public ButtonIcon Icon;
 
         public event Action<MyGuiControlImageButton> ButtonClicked;
         public event Action<MyGuiControlImageButton> ButtonRightClicked;

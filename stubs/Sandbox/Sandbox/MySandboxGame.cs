@@ -32,7 +32,7 @@ namespace Sandbox
         public static Version BuildVersion => MyFinalBuildConstants.GAME_VERSION;
         public static bool IsPaused { get; set; }
         public static float SecondsSinceLastFrame { get; private set; }
-        public static long TotalTimeInMilliseconds { get; private set; }
+        public static int TotalTimeInMilliseconds { get; private set; }
         public static long TotalGamePlayTimeInMilliseconds { get; private set; }
 
         public string[] CommandLine { get; private set; } = Array.Empty<string>();
@@ -147,7 +147,7 @@ namespace Sandbox
         {
             FrameCount++;
             SecondsSinceLastFrame = (float)elapsed.TotalSeconds;
-            TotalTimeInMilliseconds += (long)elapsed.TotalMilliseconds;
+            TotalTimeInMilliseconds += (int)elapsed.TotalMilliseconds;
             Action[] actions;
             lock (m_invokeQueue)
             {

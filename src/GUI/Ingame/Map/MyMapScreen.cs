@@ -104,7 +104,7 @@ namespace Medieval.GUI.Ingame.Map {
 		protected override void SetupInput() {
 			base.SetupInput();
 			m_inputContext.RegisterAction(MyInputActionConstants.MapScreen, CloseWindow);
-			m_inputContext.RegisterAction(MyStringHash.GetOrCompute("HelpScreen"), delegate {
+			m_inputContext.RegisterAction(MyStringHash.GetOrCompute("HelpScreen"), () => {
 				ShowHelp();
 			});
 		}

@@ -224,7 +224,7 @@ namespace Medieval.GUI.MainMenu.Options
             MyGraphicsOptionsData lastData = CurrentSettings;
 
             // Add and initialize quality preset combobox
-            m_qualityPresetCombobox = CreateCombobox(caption: MyCommonTexts.ScreenGraphicsOptions_QualityPreset, tooltip: MyCommonTexts.TooltipScreenGraphicsOptions_QualityPreset, onSelect: null);
+            m_qualityPresetCombobox = CreateCombobox(text: MyCommonTexts.ScreenGraphicsOptions_QualityPreset, tooltip: MyCommonTexts.TooltipScreenGraphicsOptions_QualityPreset);
             m_qualityPresetCombobox.AddItem(0, VRage.MyTexts.GetString(MyCommonTexts.ScreenGraphicsOptions_QualityPreset_Low));
             m_qualityPresetCombobox.AddItem(1, VRage.MyTexts.GetString(MyCommonTexts.ScreenGraphicsOptions_QualityPreset_Medium));
             m_qualityPresetCombobox.AddItem(2, VRage.MyTexts.GetString(MyCommonTexts.ScreenGraphicsOptions_QualityPreset_High));
@@ -245,7 +245,7 @@ namespace Medieval.GUI.MainMenu.Options
             FocusedControl = m_qualityPresetCombobox;
 
             // Add and initialize AA combobox
-            m_antiAliasingCombobox = CreateCombobox(caption: MyCommonTexts.ScreenGraphicsOptions_AntiAliasing, tooltip: MyCommonTexts.TooltipScreenGraphicsOptions_AntiAliasing, onSelect: null);
+            m_antiAliasingCombobox = CreateCombobox(text: MyCommonTexts.ScreenGraphicsOptions_AntiAliasing, tooltip: MyCommonTexts.TooltipScreenGraphicsOptions_AntiAliasing);
             m_antiAliasingCombobox.AddItem(0, VRage.MyTexts.GetString(MyCommonTexts.ScreenGraphicsOptions_AntiAliasing_None));
             // Keys must equal the MyAntialiasingMode values, because the selected key is cast
             // straight back to that enum.
@@ -254,7 +254,7 @@ namespace Medieval.GUI.MainMenu.Options
             m_antiAliasingCombobox.ItemSelected += HandleDataChange;
 
             // Add and initialize shadow map combobox
-            m_shadowQualityCombobox = CreateCombobox(caption: MyMedievalTexts.ScreenGraphicsOptions_ShadowQuality, tooltip: MyMedievalTexts.TooltipScreenGraphicsOptions_ShadowQuality, onSelect: null);
+            m_shadowQualityCombobox = CreateCombobox(text: MyMedievalTexts.ScreenGraphicsOptions_ShadowQuality, tooltip: MyMedievalTexts.TooltipScreenGraphicsOptions_ShadowQuality);
             // Keys are the MyShadowsQuality values, not list positions. Disabled is listed first
             // but has key 3, so the display order and key order differ.
             m_shadowQualityCombobox.AddItem(3, VRage.MyTexts.GetString(MyCommonTexts.ScreenGraphicsOptions_ShadowMapResolution_Disabled));
@@ -265,7 +265,7 @@ namespace Medieval.GUI.MainMenu.Options
             m_shadowQualityCombobox.ItemSelected += HandleDataChange;
 
             // Add and initialize SSAO combobox
-            m_ambientOcclusionCombobox = CreateCombobox(caption: MyMedievalTexts.ScreenGraphicsOptions_AmbientOcclusion, tooltip: MyMedievalTexts.TooltipScreenGraphicsOptions_AmbientOcclusion, onSelect: null);
+            m_ambientOcclusionCombobox = CreateCombobox(text: MyMedievalTexts.ScreenGraphicsOptions_AmbientOcclusion, tooltip: MyMedievalTexts.TooltipScreenGraphicsOptions_AmbientOcclusion);
             m_ambientOcclusionCombobox.AddItem(0, MyMedievalTexts.ScreenGraphicsOptions_AmbientOcclusion_Disabled, toolTip: MyMedievalTexts.TooltipScreenGraphicsOptions_AmbientOcclusion_Disabled);
             m_ambientOcclusionCombobox.AddItem(1, MyMedievalTexts.ScreenGraphicsOptions_AmbientOcclusion_SSAO, toolTip: MyMedievalTexts.TooltipScreenGraphicsOptions_AmbientOcclusion_SSAO);
             m_ambientOcclusionCombobox.AddItem(2, MyMedievalTexts.ScreenGraphicsOptions_AmbientOcclusion_HBAO, toolTip: MyMedievalTexts.TooltipScreenGraphicsOptions_AmbientOcclusion_HBAO);
@@ -273,7 +273,7 @@ namespace Medieval.GUI.MainMenu.Options
             m_ambientOcclusionCombobox.ItemSelected += HandleDataChange;
 
             // Add and initialize texture quality combobox
-            m_textureQualityCombobox = CreateCombobox(caption: MyCommonTexts.ScreenGraphicsOptions_TextureQuality, tooltip: MyCommonTexts.TooltipScreenGraphicsOptions_TextureQuality, onSelect: null);
+            m_textureQualityCombobox = CreateCombobox(text: MyCommonTexts.ScreenGraphicsOptions_TextureQuality, tooltip: MyCommonTexts.TooltipScreenGraphicsOptions_TextureQuality);
             // Keys are the enum values themselves, so selection and the cast in CurrentSettings
             // round-trip without a lookup table.
             m_textureQualityCombobox.AddItem((int)MyTextureQuality.LOW, VRage.MyTexts.GetString(MyCommonTexts.ScreenGraphicsOptions_TextureQuality_Low));
@@ -284,7 +284,7 @@ namespace Medieval.GUI.MainMenu.Options
             m_textureQualityCombobox.ItemSelected += HandleDataChange;
 
             // Add and initialize model quality combobox
-            m_modelQualityCombobox = CreateCombobox(caption: MyCommonTexts.ScreenGraphicsOptions_ModelQuality, tooltip: MyCommonTexts.TooltipScreenGraphicsOptions_ModelQuality, onSelect: null);
+            m_modelQualityCombobox = CreateCombobox(text: MyCommonTexts.ScreenGraphicsOptions_ModelQuality, tooltip: MyCommonTexts.TooltipScreenGraphicsOptions_ModelQuality);
             m_modelQualityCombobox.AddItem((int)MyRenderQualityEnum.LOW, VRage.MyTexts.GetString(MyCommonTexts.ScreenGraphicsOptions_QualityEnum_Low));
             m_modelQualityCombobox.AddItem((int)MyRenderQualityEnum.NORMAL, VRage.MyTexts.GetString(MyCommonTexts.ScreenGraphicsOptions_QualityEnum_Normal));
             m_modelQualityCombobox.AddItem((int)MyRenderQualityEnum.HIGH, VRage.MyTexts.GetString(MyCommonTexts.ScreenGraphicsOptions_QualityEnum_High));
@@ -293,7 +293,7 @@ namespace Medieval.GUI.MainMenu.Options
             m_modelQualityCombobox.ItemSelected += HandleDataChange;
 
             // Add and initialize shading quality combobox
-            m_shadingQualityCombobox = CreateCombobox(caption: MyCommonTexts.ScreenGraphicsOptions_ShadingQuality, tooltip: MyCommonTexts.TooltipScreenGraphicsOptions_ShadingQuality, onSelect: null);
+            m_shadingQualityCombobox = CreateCombobox(text: MyCommonTexts.ScreenGraphicsOptions_ShadingQuality, tooltip: MyCommonTexts.TooltipScreenGraphicsOptions_ShadingQuality);
             m_shadingQualityCombobox.AddItem((int)MyRenderQualityEnum.LOW, VRage.MyTexts.GetString(MyCommonTexts.ScreenGraphicsOptions_QualityEnum_Low));
             m_shadingQualityCombobox.AddItem((int)MyRenderQualityEnum.NORMAL, VRage.MyTexts.GetString(MyCommonTexts.ScreenGraphicsOptions_QualityEnum_Normal));
             m_shadingQualityCombobox.AddItem((int)MyRenderQualityEnum.HIGH, VRage.MyTexts.GetString(MyCommonTexts.ScreenGraphicsOptions_QualityEnum_High));
@@ -302,7 +302,7 @@ namespace Medieval.GUI.MainMenu.Options
             m_shadingQualityCombobox.ItemSelected += HandleDataChange;
 
             // Add and initialize terrain tessellation level combobox
-            m_terrainDetailCombobox = CreateCombobox(caption: MyCommonTexts.ScreenGraphicsOptions_TerrainLodQuality, tooltip: MyCommonTexts.TooltipScreenGraphicsOptions_TerrainLodQuality, onSelect: null);
+            m_terrainDetailCombobox = CreateCombobox(text: MyCommonTexts.ScreenGraphicsOptions_TerrainLodQuality, tooltip: MyCommonTexts.TooltipScreenGraphicsOptions_TerrainLodQuality);
             m_terrainDetailCombobox.AddItem((int)MyRenderQualityEnum.LOW, VRage.MyTexts.GetString(MyCommonTexts.ScreenGraphicsOptions_QualityEnum_Low));
             m_terrainDetailCombobox.AddItem((int)MyRenderQualityEnum.NORMAL, VRage.MyTexts.GetString(MyCommonTexts.ScreenGraphicsOptions_QualityEnum_Normal));
             m_terrainDetailCombobox.AddItem((int)MyRenderQualityEnum.HIGH, VRage.MyTexts.GetString(MyCommonTexts.ScreenGraphicsOptions_QualityEnum_High));
@@ -310,7 +310,7 @@ namespace Medieval.GUI.MainMenu.Options
             m_terrainDetailCombobox.SelectItemByKey((int)lastData.TerrainQuality);
             m_terrainDetailCombobox.ItemSelected += HandleDataChange;            
             
-            m_anisotropicFilteringCombobox = CreateCombobox(caption: MyCommonTexts.ScreenGraphicsOptions_AnisotropicFiltering, tooltip: MyCommonTexts.TooltipScreenGraphicsOptions_AnisotropicFiltering, onSelect: null);
+            m_anisotropicFilteringCombobox = CreateCombobox(text: MyCommonTexts.ScreenGraphicsOptions_AnisotropicFiltering, tooltip: MyCommonTexts.TooltipScreenGraphicsOptions_AnisotropicFiltering);
             m_anisotropicFilteringCombobox.AddItem((int)MyTextureAnisoFiltering.NONE, VRage.MyTexts.GetString(MyCommonTexts.ScreenGraphicsOptions_AnisotropicFiltering_Off));
             m_anisotropicFilteringCombobox.AddItem((int)MyTextureAnisoFiltering.X1, "1x");
             m_anisotropicFilteringCombobox.AddItem((int)MyTextureAnisoFiltering.X4, "4x");
@@ -319,7 +319,7 @@ namespace Medieval.GUI.MainMenu.Options
             m_anisotropicFilteringCombobox.SelectItemByKey((int)lastData.AnisotropicFiltering);
             m_anisotropicFilteringCombobox.ItemSelected += HandleDataChange;
 
-            m_grassDensityCombobox = CreateCombobox(caption: MyCommonTexts.WorldSettings_GrassDensity,tooltip: MyCommonTexts.TooltipWorldSettings_GrassDensity, onSelect: null);
+            m_grassDensityCombobox = CreateCombobox(text: MyCommonTexts.WorldSettings_GrassDensity,tooltip: MyCommonTexts.TooltipWorldSettings_GrassDensity);
             m_grassDensityCombobox.AddItem((int) MyGrassDensity.Disabled, VRage.MyTexts.GetString(MyMedievalTexts.Settings_Graphics_GrassDensity_Disabled), toolTip: VRage.MyTexts.GetString(MyMedievalTexts.Settings_Graphics_GrassDensity_Disabled_Tooltip));
             m_grassDensityCombobox.AddItem((int) MyGrassDensity.Low, VRage.MyTexts.GetString(MyMedievalTexts.Settings_Graphics_GrassDensity_Low), toolTip: VRage.MyTexts.GetString(MyMedievalTexts.Settings_Graphics_GrassDensity_Low_Tooltip));
             m_grassDensityCombobox.AddItem((int) MyGrassDensity.Medium, VRage.MyTexts.GetString(MyMedievalTexts.Settings_Graphics_GrassDensity_Medium), toolTip: VRage.MyTexts.GetString(MyMedievalTexts.Settings_Graphics_GrassDensity_Medium_Tooltip));
@@ -328,7 +328,7 @@ namespace Medieval.GUI.MainMenu.Options
             m_grassDensityCombobox.SelectItemByKey((int) GetGrassDensityEnum(lastData.GrassDensityFactor));
             m_grassDensityCombobox.ItemSelected += HandleDataChange;
 
-            m_vegetationViewDistanceCombobox = CreateCombobox(caption: MyCommonTexts.WorldSettings_VegetationDistance ,tooltip: MyCommonTexts.TooltipWorldSettings_VegetationDistance, onSelect: null);
+            m_vegetationViewDistanceCombobox = CreateCombobox(text: MyCommonTexts.WorldSettings_VegetationDistance ,tooltip: MyCommonTexts.TooltipWorldSettings_VegetationDistance);
             m_vegetationViewDistanceCombobox.AddItem((int) MyVegetationDistance.Minimal, VRage.MyTexts.GetString(MyMedievalTexts.Settings_Graphics_VegetationDistance_Minimal), toolTip: VRage.MyTexts.GetString(MyMedievalTexts.Settings_Graphics_VegetationDistance_Minimal_Tooltip));
             m_vegetationViewDistanceCombobox.AddItem((int) MyVegetationDistance.Near, VRage.MyTexts.GetString(MyMedievalTexts.Settings_Graphics_VegetationDistance_Near), toolTip: VRage.MyTexts.GetString(MyMedievalTexts.Settings_Graphics_VegetationDistance_Near_Tooltip));
             m_vegetationViewDistanceCombobox.AddItem((int) MyVegetationDistance.Medium, VRage.MyTexts.GetString(MyMedievalTexts.Settings_Graphics_VegetationDistance_Medium), toolTip: VRage.MyTexts.GetString(MyMedievalTexts.Settings_Graphics_VegetationDistance_Medium_Tooltip));
