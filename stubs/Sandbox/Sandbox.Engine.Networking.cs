@@ -17,6 +17,8 @@ namespace Sandbox.Engine.Networking
     {
         public List<SerializableModReference> Mods { get; set; } = new List<SerializableModReference>();
 
+        public void Clear() => Mods.Clear();
+
         public static implicit operator MyModSetup(List<SerializableModReference> mods) => mods == null ? null : new MyModSetup { Mods = mods };
     }
 

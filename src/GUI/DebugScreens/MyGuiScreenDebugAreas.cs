@@ -7,7 +7,6 @@ using Sandbox.Graphics.GUI;
 using VRageMath;
 using VRage;
 using VRage.Utils;
-using VRage.Game.ModAPI;
 using VRage.Game;
 
 namespace Medieval.GUI.DebugScreens

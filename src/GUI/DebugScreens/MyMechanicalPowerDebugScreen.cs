@@ -4,7 +4,6 @@ using Sandbox.Game.Gui;
 using Sandbox.Graphics.GUI;
 using VRage.Utils;
 using VRageMath;
-using Medieval.Entities.Components.Team;
 using Medieval.Definitions;
 using Medieval.GameSystems;
 using VRage.Game.Components;

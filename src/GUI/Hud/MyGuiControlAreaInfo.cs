@@ -9,7 +9,6 @@ using Sandbox;
 using Sandbox.Definitions;
 using Sandbox.Game.Entities;
 using Sandbox.Game.Entities.Entity.Stats;
-using Sandbox.Game.Entities.Entity.Stats.Extensions;
 using Sandbox.Game.Players;
 using Sandbox.Game.SessionComponents;
 using Sandbox.Game.World;

@@ -1,7 +1,6 @@
 using Medieval.Constants;
 using Medieval.Entities.Components.Quests;
 using Sandbox;
-using Sandbox.Engine.Utils;
 using Sandbox.Game.Entities;
 using Sandbox.Game.GUI;
 using Sandbox.Game.GUI.Controls;
@@ -23,7 +22,6 @@ using VRage.Input;
 using VRage.Utils;
 using VRageMath;
 using VRage.Game;
-using VRage.Game.ModAPI;
 using VRageRender;
 
 namespace Medieval.GUI.Screens

@@ -185,7 +185,7 @@ namespace Sandbox.Graphics.GUI
 
         public void SetColumnAlign(int colIdx, MyGuiDrawAlignEnum align = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_CENTER) { }
 
-        public void SetCustomColumnWidths(float[] p) { }
+        public void SetCustomColumnWidths(params float[] p) { }
 
         public void SortByColumn(int columnIdx, SortStateEnum? sortState = null, bool switchSort = true)
         {

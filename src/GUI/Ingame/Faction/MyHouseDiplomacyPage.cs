@@ -11,11 +11,7 @@ using System.Collections.Generic;
 using System.Text;
 using VRage;
 using VRage.Audio;
-using VRage.Extensions;
 using VRage.Game;
-using VRage.Game.GUI.TextPanel;
-using VRage.Game.ModAPI;
-using VRage.Negotiation.DataTypes;
 using VRage.Utils;
 using VRageMath;
 namespace Medieval.GUI.Ingame.Faction

@@ -1,6 +1,4 @@
-using Medieval.GameSystems.Extensions;
 using Medieval.GameSystems.Factions;
-using Medieval.GameSystems.Factions.Diplomacy;
 using Medieval.GUI.Ingame.Common;
 using Sandbox.Definitions;
 using Sandbox.Game;

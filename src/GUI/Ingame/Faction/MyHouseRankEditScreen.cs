@@ -1,4 +1,3 @@
-using Medieval.GameServices.Session;
 using Medieval.GameSystems.Factions;
 using Sandbox.Game.GUI.Controls;
 using Sandbox.Game.World;

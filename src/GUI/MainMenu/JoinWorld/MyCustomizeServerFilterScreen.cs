@@ -10,7 +10,6 @@ using VRage.Game;
 using VRage.GameServices;
 using Sandbox.Graphics.GUI;
 using Sandbox.Game;
-using Sandbox.Engine.Utils;
 
 #endregion
 

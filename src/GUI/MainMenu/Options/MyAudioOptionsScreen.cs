@@ -1,6 +1,5 @@
 using Medieval.GameSystems;
 using Sandbox;
-using Sandbox.Common.ObjectBuilders;
 using Sandbox.Game.GUI;
 using Sandbox.Game.Screens;
 using Sandbox.Game.World;

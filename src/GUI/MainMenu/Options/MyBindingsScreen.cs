@@ -665,10 +665,10 @@ namespace Medieval.GUI.MainMenu.Options
             {
                 // Actions listed as sharing a shortcut that are not public are left out of the
                 // tooltip, though they still count toward making the button red.
-                MyControlDefinition myControlDefinition = MyDefinitionManager.Get<MyControlDefinition>(duplicateAction, allowNull: false);
+                MyControlDefinition myControlDefinition = MyDefinitionManager.Get<MyControlDefinition>(duplicateAction, throwOnNotFound: true);
                 if (myControlDefinition != null && myControlDefinition.Public)
                 {
-                    MyControlCategoryDefinition myControlCategoryDefinition = MyDefinitionManager.Get<MyControlCategoryDefinition>(myControlDefinition.CategoryId, allowNull: false);
+                    MyControlCategoryDefinition myControlCategoryDefinition = MyDefinitionManager.Get<MyControlCategoryDefinition>(myControlDefinition.CategoryId, throwOnNotFound: true);
                     if (myControlCategoryDefinition != null)
                     {
                         myTooltip.AddLine(myControlCategoryDefinition.DisplayNameText + " - " + myControlDefinition.DisplayNameText);

@@ -344,7 +344,7 @@ namespace Medieval.GUI.MainMenu.Options
             MyVideoSettingsManager.GetFovBounds(out fovMin, out fovMax);
             fovMin = MathHelper.ToDegrees(fovMin);
             fovMax = MathHelper.ToDegrees(fovMax);
-            m_fovSlider = CreateSlider(caption: MyCommonTexts.FieldOfView, tooltip: MyCommonTexts.ToolTipVideoOptionsFieldOfView, labelFormat: "{0}");
+            m_fovSlider = CreateSlider(text: MyCommonTexts.FieldOfView, tooltip: MyCommonTexts.ToolTipVideoOptionsFieldOfView, labelText: "{0}");
             m_fovSlider.MinValue = fovMin;
             m_fovSlider.MaxValue = fovMax;
             m_fovSlider.DefaultValue = 70;

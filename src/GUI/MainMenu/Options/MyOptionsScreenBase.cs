@@ -237,7 +237,7 @@ namespace Medieval.GUI.MainMenu.Options
 			AddControl(control, text, tooltip, subtexts);
 			return control;
 		}
-		protected MyGuiControlCombobox CreateCombobox(MyStringId text, MyStringId tooltip, string[] subtexts = null)
+		protected MyGuiControlCombobox CreateCombobox(MyStringId text, MyStringId tooltip = default, params string[] subtexts)
 		{
 			MyGuiControlCombobox control = new MyGuiControlCombobox();
 			control.ApplyStyle(MyGuiSkinManager.Skin?.DefaultCombobox);

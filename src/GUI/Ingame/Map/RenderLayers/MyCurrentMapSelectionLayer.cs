@@ -5,7 +5,6 @@ using Sandbox.Definitions;
 using Sandbox.Graphics;
 using Sandbox.Graphics.GUI;
 using Sandbox.Gui.Utility;
-using Sandbox.ModAPI;
 using System;
 using System.Linq;
 using VRage;

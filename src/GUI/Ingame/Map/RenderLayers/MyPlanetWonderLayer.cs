@@ -4,8 +4,6 @@ using Medieval.Entities.Components.Planet.Wonders;
 using Medieval.ObjectBuilders.GUI.Map;
 using ObjectBuilders.GUI.Map;
 using VRage.Game.Entity;
-using VRage.Graphics;
-using VRage.Graphics.Renderer;
 using VRage.Utils;
 using VRageMath;
 using VRageRender;

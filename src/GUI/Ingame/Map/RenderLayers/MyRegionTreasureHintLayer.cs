@@ -10,7 +10,6 @@ using VRage.Game.Entity;
 using VRage.Input;
 using VRageMath;
 using VRage.Library;
-using VRage.Library.Exceptions;
 using VRage.Library.Utils;
 using VRage.Utils;
 using VRageRender;
@@ -20,7 +19,6 @@ using VRage.Collections;
 using Medieval.Inventory.Items;
 using Medieval.GameSystems;
 using Sandbox.Entities.Components;
-using Sandbox.Game.GameSystems.BuildingSystems.Fixed;
 using System.Linq;
 
 namespace Medieval.GUI.Ingame.Map.RenderLayers
