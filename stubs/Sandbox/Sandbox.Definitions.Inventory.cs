@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Definitions.Inventory: hand item and durable item definitions.
+// Stand-in for the engine's Sandbox.Definitions.Inventory: equipment (material, behaviours found by id once loaded), hand item (durability, emotes) and durable item (what it leaves when broken) definitions.
 using System.Collections.Generic;
 using System.Linq;
 using Sandbox.Definitions.Equipment;
@@ -6,27 +6,50 @@ using Sandbox.ObjectBuilders.Definitions;
 using VRage.Definitions.Inventory;
 using VRage.Game;
 using VRage.Game.Definitions;
+using VRage.Utils;
 
 namespace Sandbox.Definitions.Inventory
 {
-    [MyDefinitionType(typeof(MyObjectBuilder_HandItemDefinition))]
-    public class MyHandItemDefinition : MyInventoryItemDefinition
+    public class MyEquipmentItemDefinition : MyInventoryItemDefinition
     {
-        public int MaxDurability;
-        public bool AllowEmotes = true;
-        public List<MyHandItemBehaviorDefinition> Behaviors = new List<MyHandItemBehaviorDefinition>();
+        private List<MyHandItemBehaviorDefinition> m_behaviors;
+
+        protected MyDefinitionId[] BehaviorIds = new MyDefinitionId[0];
+
+        public MyStringHash PhysicalMaterial;
+
+        public List<MyHandItemBehaviorDefinition> Behaviors => m_behaviors ??= BehaviorIds.Select(id => MyDefinitionManager.Get<MyHandItemBehaviorDefinition>(id)).Where(behavior => behavior != null).ToList();
 
         public T GetBehavior<T>() where T : MyHandItemBehaviorDefinition => Behaviors.OfType<T>().FirstOrDefault();
+    }
+
+    [MyDefinitionType(typeof(MyObjectBuilder_HandItemDefinition))]
+    public class MyHandItemDefinition : MyEquipmentItemDefinition
+    {
+        public int MaxDurability;
+        public bool AllowEmotes;
+
+        protected override void Init(MyObjectBuilder_DefinitionBase builder)
+        {
+            base.Init(builder);
+            var ob = (MyObjectBuilder_HandItemDefinition)builder;
+            MaxDurability = ob.MaxDurability;
+            PhysicalMaterial = MyStringHash.GetOrCompute(ob.PhysicalMaterial);
+            AllowEmotes = ob.AllowEmotes;
+            BehaviorIds = ob.Behaviors?.Select(id => (MyDefinitionId)id).ToArray() ?? BehaviorIds;
+        }
     }
 
     [MyDefinitionType(typeof(MyObjectBuilder_DurableItemDefinition))]
     public class MyDurableItemDefinition : MyHandItemDefinition
     {
+        public MyDefinitionId? BrokenItem;
 
         protected override void Init(MyObjectBuilder_DefinitionBase builder)
         {
             base.Init(builder);
-            MaxDurability = ((MyObjectBuilder_DurableItemDefinition)builder).MaxDurability;
+            var brokenItem = ((MyObjectBuilder_DurableItemDefinition)builder).BrokenItem;
+            BrokenItem = brokenItem.HasValue ? (MyDefinitionId?)brokenItem.Value : null;
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.EntityComponents.Character: hand item behaviors (made by [MyHandItemBehavior] from their definition), the hand items component that holds them, and the character movement, damage, sound and animation controller components (plain).
+// Stand-in for the engine's Sandbox.Game.EntityComponents.Character: hand item behaviors (made by [MyHandItemBehavior] from their definition), the hand items component that holds them, the character movement (with its speed multipliers), damage, sound and animation controller components, and the AI detector (plain).
 using System;
 using System.Collections.Generic;
 using Sandbox.Definitions.Equipment;
@@ -6,6 +6,7 @@ using Sandbox.Entities.Components;
 using Sandbox.Game.Entities.Character;
 using Sandbox.Game.Entities.Entity.Stats;
 using Sandbox.Game.Inventory;
+using VRage.Components.Interfaces;
 using VRage.Factory;
 using VRage.Game;
 using VRage.GUI.Crosshair;
@@ -50,7 +51,7 @@ namespace Sandbox.Game.EntityComponents.Character
         }
     }
 
-    public abstract class MyHandItemBehaviorBase
+    public abstract class MyHandItemBehaviorBase : IMyCrosshairStateInfo
     {
         public MyEntity Holder { get; private set; }
         public MyHandItem Item { get; private set; }
@@ -90,6 +91,11 @@ namespace Sandbox.Game.EntityComponents.Character
         public virtual void EndAction(MyHandItemActionEnum action) => ActiveAction = MyHandItemActionEnum.None;
 
         public virtual IEnumerable<string> GetHintTexts()
+        {
+            yield break;
+        }
+
+        public virtual IEnumerable<MyCrosshairIconInfo> GetIconsStates()
         {
             yield break;
         }
@@ -212,6 +218,21 @@ namespace Sandbox.Game.EntityComponents.Character
 
     public class MyCharacterAnimationControllerComponent : MyAnimationControllerComponent
     {
+        public static readonly MyStringId StrIdAttackCharge = MyStringId.GetOrCompute("attackCharge");
+        public static readonly MyStringId StrIdAttackFinished = MyStringId.GetOrCompute("attackFinished");
+        public static readonly MyStringId StrIdAttackHit = MyStringId.GetOrCompute("attackHit");
+        public static readonly MyStringId StrIdAttackPrepared = MyStringId.GetOrCompute("attackPrepared");
+        public static readonly MyStringId StrIdAttackReady = MyStringId.GetOrCompute("attackReady");
+        public static readonly MyStringId StrIdAttackStart = MyStringId.GetOrCompute("attackStart");
+        public static readonly MyStringId StrIdImpactAngle = MyStringId.GetOrCompute("impactAngle");
+        public static readonly MyStringId StrIdImpactDirection = MyStringId.GetOrCompute("impactDirection");
+        public static readonly MyStringId StrIdImpactDown = MyStringId.GetOrCompute("impactDown");
+        public static readonly MyStringId StrIdReloadSpeed = MyStringId.GetOrCompute("reloadSpeed");
+        public static readonly MyStringId StrIdStartActionAnimation = MyStringId.GetOrCompute("startActionAnimation");
+        public static readonly MyStringId StrIdStopActionAnimation = MyStringId.GetOrCompute("stopActionAnimation");
+        public static readonly MyStringId StrIdSwingDirection = MyStringId.GetOrCompute("swingDirection");
+        public static readonly MyStringId StrIdSwingSpeed = MyStringId.GetOrCompute("swingSpeed");
+        public static readonly MyStringId StrIdToolAction = MyStringId.GetOrCompute("toolAction");
     }
 
     public struct MyCharacterMovement
@@ -233,7 +254,7 @@ namespace Sandbox.Game.EntityComponents.Character
             None = 0,
         }
 
-        private readonly List<object> m_speedMultipliers = new List<object>();
+        private readonly List<IMyMovementSpeedMultiplier> m_speedMultipliers = new List<IMyMovementSpeedMultiplier>();
         private MyCharacterMovementState m_state;
         private MyCharacterMovement m_movement;
 
@@ -281,16 +302,33 @@ namespace Sandbox.Game.EntityComponents.Character
             return true;
         }
 
-        public void RegisterSpeedMultiplier(object multiplier) => m_speedMultipliers.Add(multiplier);
+        public void RegisterSpeedMultiplier(IMyMovementSpeedMultiplier multiplier) => m_speedMultipliers.Add(multiplier);
 
-        public void UnregisterSpeedMultiplier(object multiplier) => m_speedMultipliers.Remove(multiplier);
+        public void UnregisterSpeedMultiplier(IMyMovementSpeedMultiplier multiplier) => m_speedMultipliers.Remove(multiplier);
     }
 
     public class MyCharacterDamageComponent : MyEntityComponent
     {
+        public MyDamageInformation LastDamage { get; set; }
+        public float HealthImmunitySeconds;
+
+        public void AddTemporaryHealthImmunity(float seconds) => HealthImmunitySeconds = System.Math.Max(HealthImmunitySeconds, seconds);
     }
 
     public class MyCharacterSoundComponent : MyEntityComponent
+    {
+    }
+
+    public struct MyMovementSpeed
+    {
+    }
+
+    public interface IMyMovementSpeedMultiplier
+    {
+        void ApplyValue(MyCharacterMovementModifier modifier, ref MyMovementSpeed value);
+    }
+
+    public class MyAiDetectorComponent : MyTargetingComponentBase
     {
     }
 }

@@ -2,12 +2,13 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Sandbox.Graphics.GUI;
+using Sandbox.Game.Players;
+using VRage.GameServices;
+using VRageMath;
 using Sandbox.Game.Multiplayer;
 using VRage.Game;
 using VRage.Session;
 using VRage.Utils;
-using VRageMath;
 
 namespace Sandbox.Game.GameSystems.Chat
 {
@@ -25,8 +26,16 @@ namespace Sandbox.Game.GameSystems.Chat
         public string Message;
         public DateTime Timestamp;
 
-        public void AddFormattedMessage(Func<StringBuilder, MyStringHash, float, Vector4, MyGuiControlMultilineText> append, float scale, Color color) =>
-            append(new StringBuilder(Message), MyStringHash.NullOrEmpty, scale, color);
+        // Writes "[time] sender: message" through the given text writer (as a text control's AppendText).
+        public void AddFormattedMessage(Func<StringBuilder, MyStringHash, float, Vector4, object> appendText, float textScale, Color color)
+        {
+            var name = Sender == 0 ? string.Empty : MyPlayers.Static?.GetPlayer(new MyPlayer.PlayerId(Sender))?.DisplayName ?? MyGameService.GetPersonaName(Sender);
+            var text = new StringBuilder().Append('[').Append(Timestamp.ToString("HH:mm")).Append("] ");
+            if (!string.IsNullOrEmpty(name))
+                text.Append(name).Append(": ");
+            text.Append(Message);
+            appendText(text, MyStringHash.NullOrEmpty, textScale, color.ToVector4());
+        }
     }
 
     public class MyChatChannel

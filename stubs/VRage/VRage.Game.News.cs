@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Game.News: the news entries shown in the main menu, as XML data.
+// Stand-in for the engine's VRage.Game.News: the news list and its entries, kept as set.
 using System.Collections.Generic;
 
 namespace VRage.Game.News

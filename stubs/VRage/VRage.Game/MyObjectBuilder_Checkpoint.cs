@@ -71,13 +71,14 @@ namespace VRage.Game
         public long ControlledEntityId;
         public MyObjectBuilder_SessionSettings Settings = new MyObjectBuilder_SessionSettings();
         public List<SerializableModReference> Mods = new List<SerializableModReference>();
-        [XmlIgnore]
-        public Sandbox.Engine.Networking.MyModSetup ModSetup => Mods;
         public MyObjectBuilder_IdentityCollection IdentityCollection;
         public List<MyObjectBuilder_Identity> Identities;
         public List<MyObjectBuilder_Player> PlayerData;
         public List<MyObjectBuilder_SessionComponent> SessionComponents = new List<MyObjectBuilder_SessionComponent>();
         public Vector3I CurrentSector;
+
+        [XmlIgnore]
+        public Sandbox.Engine.Networking.MyModSetup ModSetup => new Sandbox.Engine.Networking.MyModSetup { Mods = Mods ??= new List<SerializableModReference>() };
 
         public List<MyObjectBuilder_Player> GetPlayerData() => PlayerData;
     }

@@ -4,25 +4,21 @@ using System.Linq;
 using Medieval.Definitions.Crafting;
 using Medieval.Entities.Components.Crafting.Power;
 using Medieval.ObjectBuilders.Definitions;
+using Medieval.ObjectBuilders.Components.Crafting;
 using Sandbox.Definitions;
 using Sandbox.Engine.Physics;
 using Sandbox.Engine.Voxels;
 using Sandbox.Game;
 using Sandbox.Game.Components;
 using Sandbox.Game.Entities;
-using Sandbox.Game.Entities.Cube;
 using Sandbox.Game.Entities.Inventory;
 using Sandbox.Game.Entities.Inventory.Constraints;
-using Sandbox.Game.Entities.Interfaces;
 using Sandbox.Game.GameSystems;
 using Sandbox.Game.GameSystems.Chat;
-using Sandbox.Game.GameSystems.Electricity;
-using Sandbox.Game.GameSystems.Workshops;
 using Sandbox.Game.Gui;
 using Sandbox.Game.Inventory;
 using Sandbox.Game.Multiplayer;
 using Sandbox.Game.Players;
-using Sandbox.Game.Screens.Helpers;
 using Sandbox.Game.SessionComponents;
 using Sandbox.Game.World;
 using Sandbox.Graphics;
@@ -30,24 +26,17 @@ using Sandbox.Graphics.GUI;
 using VRage;
 using VRage.Audio;
 using VRage.Components;
-using VRage.Components.Entity.Camera;
-using VRage.Definitions.Crafting;
 using VRage.Definitions.Inventory;
 using VRage.FileSystem;
 using VRage.Game;
 using VRage.Game.Components;
-using VRage.Game.Definitions.SessionComponents;
 using VRage.Game.Entity;
-using VRage.Game.ModAPI;
 using VRage.Game.ObjectBuilders;
 using VRage.Game.ObjectBuilders.ComponentSystem;
-using VRage.Game.Screens.Helpers;
 using VRage.Library.Collections;
 using VRage.Network;
 using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Definitions.Inventory;
-using VRage.ObjectBuilders.Definitions.SessionComponents;
-using VRage.ObjectBuilders.Voxels;
 using VRage.Serialization;
 using VRage.Session;
 using VRage.Utils;
@@ -348,7 +337,7 @@ namespace Medieval.Entities.Components.Crafting
                 var recipeDuration = m_activeRecipe.CraftDuration(CraftingSpeedMultiplier);
                 TimeSpan timeLeft = recipeDuration - (m_progressedTime ?? ZeroTime);
 
-                if (m_progressedTime != null && m_definition.PowerConsumptionStyle != MyCraftingComponentDefinition.PowerConsumptionStyles.Duration
+                if (m_progressedTime != null && m_definition.PowerConsumptionStyle != MyCraftingComponentDefinition.PowerConsumptionStyles.AtStart
                     && TryConsumePower(timeLeft))
                 {
                     AddScheduledCallback(HandleCompletedCraft, timeLeft);
@@ -382,7 +371,7 @@ namespace Medieval.Entities.Components.Crafting
             if (m_definition.PowerRequired == MyCraftingComponentDefinition.MyPowerProviderRequired.None)
                 return;
 
-            if (m_definition.PowerConsumptionStyle == MyCraftingComponentDefinition.PowerConsumptionStyles.Duration)
+            if (m_definition.PowerConsumptionStyle == MyCraftingComponentDefinition.PowerConsumptionStyles.AtStart)
                 return;
 
             if (m_activeRecipe == null)
@@ -1011,7 +1000,7 @@ namespace Medieval.Entities.Components.Crafting
             m_productInventory?.ClearItems();
 
             // If the power consumption style is set to Duration, return the power to the PowerProviders
-            if (m_definition.PowerConsumptionStyle == MyCraftingComponentDefinition.PowerConsumptionStyles.Duration)
+            if (m_definition.PowerConsumptionStyle == MyCraftingComponentDefinition.PowerConsumptionStyles.AtStart)
             {
                 TimeSpan remainingDuration = m_activeRecipe.CraftDuration(CraftingSpeedMultiplier) - (m_progressedTime ?? (MySession.Static.ElapsedGameTime - (m_startTime ?? MySession.Static.ElapsedGameTime)));
                 foreach (var p in PowerProviders)
