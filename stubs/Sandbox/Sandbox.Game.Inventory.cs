@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Inventory: hand items, durable items (with a durability kept and saved), equipment items, consumable and schematic items, and item activation checks (nothing is activated).
+// Stand-in for the engine's Sandbox.Game.Inventory: hand items, durable items (with a durability kept and saved), equipment items, consumable and schematic items.
 using Sandbox.Definitions.Inventory;
 using VRage.Game.Entity;
 using VRage.ObjectBuilders.Inventory;
@@ -57,15 +57,5 @@ namespace Sandbox.Game.Inventory
 
     public class MyInventorySchematicItem : MyInventoryItem
     {
-    }
-}
-
-namespace Sandbox.Game.Inventory
-{
-    public static class MyItemActivateHelper
-    {
-        public static bool CanActivateItem(MyEntity user, MyInventoryItem item) => user != null && item != null;
-
-        public static void ActivateItem(MyEntity user, MyInventoryBase inventory, MyInventoryItem item, bool fromInventoryScreen = false) { }
     }
 }

@@ -83,13 +83,6 @@ namespace VRage.Logging
         internal static string Format(string format, object[] args) => args == null || args.Length == 0 ? format : string.Format(format, args);
     }
 
-    public static class MyLogExtensions
-    {
-        public static void Info(this MyLog log, string format, params object[] args) => log.Info(format, args);
-
-        public static void Error(this MyLog log, string format, params object[] args) => log.Error(format, args);
-    }
-
     public struct NamedLogger
     {
         public readonly string Name;
