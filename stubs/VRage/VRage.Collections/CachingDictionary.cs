@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Collections: a dictionary whose writes and removals wait for ApplyChanges.
+// Stand-in for the engine's VRage.Collections: CachingDictionary, a dictionary whose writes and removals wait until they are applied, so it can be changed while enumerated.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -6,46 +6,54 @@ namespace VRage.Collections
 {
     public class CachingDictionary<TKey, TValue> : IEnumerable<KeyValuePair<TKey, TValue>>
     {
-        private readonly Dictionary<TKey, TValue> m_items = new Dictionary<TKey, TValue>();
-        private readonly Dictionary<TKey, TValue> m_toSet = new Dictionary<TKey, TValue>();
-        private readonly HashSet<TKey> m_toRemove = new HashSet<TKey>();
+        private readonly Dictionary<TKey, TValue> m_dictionary = new Dictionary<TKey, TValue>();
+        private readonly Dictionary<TKey, TValue> m_additions = new Dictionary<TKey, TValue>();
+        private readonly List<TKey> m_removals = new List<TKey>();
 
-        public int Count => m_items.Count;
+        public int Count => m_dictionary.Count;
 
         public TValue this[TKey key]
         {
-            get => m_items[key];
+            get => m_additions.TryGetValue(key, out var value) ? value : m_dictionary[key];
             set
             {
-                m_toRemove.Remove(key);
-                m_toSet[key] = value;
+                m_removals.Remove(key);
+                m_additions[key] = value;
             }
         }
 
-        public bool TryGetValue(TKey key, out TValue value) => m_items.TryGetValue(key, out value);
+        public bool TryGetValue(TKey key, out TValue value) => m_additions.TryGetValue(key, out value) || m_dictionary.TryGetValue(key, out value);
 
-        public void Remove(TKey key)
+        public void Remove(TKey key, bool apply = false)
         {
-            m_toSet.Remove(key);
-            m_toRemove.Add(key);
+            m_additions.Remove(key);
+            if (!m_removals.Contains(key))
+                m_removals.Add(key);
+            if (apply)
+                ApplyRemovals();
         }
 
         public void ApplyAdditionsAndModifications()
         {
-            foreach (var pair in m_toSet)
-                m_items[pair.Key] = pair.Value;
-            m_toSet.Clear();
+            foreach (var pair in m_additions)
+                m_dictionary[pair.Key] = pair.Value;
+            m_additions.Clear();
+        }
+
+        public void ApplyRemovals()
+        {
+            foreach (var key in m_removals)
+                m_dictionary.Remove(key);
+            m_removals.Clear();
         }
 
         public void ApplyChanges()
         {
             ApplyAdditionsAndModifications();
-            foreach (var key in m_toRemove)
-                m_items.Remove(key);
-            m_toRemove.Clear();
+            ApplyRemovals();
         }
 
-        public Dictionary<TKey, TValue>.Enumerator GetEnumerator() => m_items.GetEnumerator();
+        public Dictionary<TKey, TValue>.Enumerator GetEnumerator() => m_dictionary.GetEnumerator();
 
         IEnumerator<KeyValuePair<TKey, TValue>> IEnumerable<KeyValuePair<TKey, TValue>>.GetEnumerator() => GetEnumerator();
 

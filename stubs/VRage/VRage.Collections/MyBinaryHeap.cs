@@ -1,18 +1,17 @@
-// Stand-in for the engine's VRage.Collections: a min-heap of values ordered by their keys.
+// Stand-in for the engine's VRage.Collections: MyBinaryHeap, a min-heap of values ordered by key, whose values can be found, re-keyed and removed.
+using System.Collections;
 using System.Collections.Generic;
 
 namespace VRage.Collections
 {
-    public class MyBinaryHeap<TKey, TValue>
+    public class MyBinaryHeap<TKey, TValue> : IEnumerable<KeyValuePair<TKey, TValue>>
     {
         private readonly List<KeyValuePair<TKey, TValue>> m_items;
         private readonly IComparer<TKey> m_comparer = Comparer<TKey>.Default;
 
-        public MyBinaryHeap(int capacity = 16) => m_items = new List<KeyValuePair<TKey, TValue>>(capacity);
+        public MyBinaryHeap(int initialCapacity = 128) => m_items = new List<KeyValuePair<TKey, TValue>>(initialCapacity);
 
         public int Count => m_items.Count;
-
-        public TKey MinKey() => m_items[0].Key;
 
         public void Insert(TValue value, TKey key)
         {
@@ -20,27 +19,22 @@ namespace VRage.Collections
             Up(m_items.Count - 1);
         }
 
+        public TKey MinKey() => m_items[0].Key;
+
         public TValue RemoveMin()
         {
-            var min = m_items[0].Value;
+            TValue value = m_items[0].Value;
             RemoveAt(0);
-            return min;
+            return value;
         }
 
-        public TValue Remove(TValue value, IEqualityComparer<TValue> comparer = null)
+        public bool Remove(TValue value, IEqualityComparer<TValue> comparer = null)
         {
             int index = IndexOf(value, comparer);
             if (index < 0)
-                return default;
-            var removed = m_items[index].Value;
+                return false;
             RemoveAt(index);
-            return removed;
-        }
-
-        public void UpdateKey(TValue value, TKey key, IEqualityComparer<TValue> comparer = null)
-        {
-            Remove(value, comparer);
-            Insert(value, key);
+            return true;
         }
 
         public bool GetKey(TValue value, ref TKey key, IEqualityComparer<TValue> comparer = null)
@@ -50,6 +44,15 @@ namespace VRage.Collections
                 return false;
             key = m_items[index].Key;
             return true;
+        }
+
+        public void UpdateKey(TValue value, TKey key, IEqualityComparer<TValue> comparer = null)
+        {
+            int index = IndexOf(value, comparer);
+            if (index < 0)
+                return;
+            m_items[index] = new KeyValuePair<TKey, TValue>(key, value);
+            Down(Up(index));
         }
 
         private int IndexOf(TValue value, IEqualityComparer<TValue> comparer)
@@ -67,13 +70,10 @@ namespace VRage.Collections
             m_items[index] = m_items[last];
             m_items.RemoveAt(last);
             if (index < m_items.Count)
-            {
-                Up(index);
-                Down(index);
-            }
+                Down(Up(index));
         }
 
-        private void Up(int index)
+        private int Up(int index)
         {
             while (index > 0)
             {
@@ -83,13 +83,14 @@ namespace VRage.Collections
                 Swap(index, parent);
                 index = parent;
             }
+            return index;
         }
 
         private void Down(int index)
         {
             while (true)
             {
-                int smallest = index, left = 2 * index + 1, right = left + 1;
+                int smallest = index, left = index * 2 + 1, right = left + 1;
                 if (left < m_items.Count && m_comparer.Compare(m_items[left].Key, m_items[smallest].Key) < 0)
                     smallest = left;
                 if (right < m_items.Count && m_comparer.Compare(m_items[right].Key, m_items[smallest].Key) < 0)
@@ -100,6 +101,12 @@ namespace VRage.Collections
                 index = smallest;
             }
         }
+
+        public List<KeyValuePair<TKey, TValue>>.Enumerator GetEnumerator() => m_items.GetEnumerator();
+
+        IEnumerator<KeyValuePair<TKey, TValue>> IEnumerable<KeyValuePair<TKey, TValue>>.GetEnumerator() => GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
         private void Swap(int a, int b) => (m_items[a], m_items[b]) = (m_items[b], m_items[a]);
     }

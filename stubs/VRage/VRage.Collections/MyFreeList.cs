@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Collections: an array of slots handed out by index and freed for reuse.
+// Stand-in for the engine's VRage.Collections: MyFreeList, an array of slots handed out by index, whose freed slots are reset to the default value and reused.
 using System;
 using System.Collections.Generic;
 
@@ -7,7 +7,7 @@ namespace VRage.Collections
     public class MyFreeList<T>
     {
         private readonly T m_default;
-        private readonly Queue<int> m_free = new Queue<int>();
+        private readonly Stack<int> m_freeIndices = new Stack<int>();
         private T[] m_items;
         private bool[] m_used;
 
@@ -20,8 +20,9 @@ namespace VRage.Collections
                 m_items[i] = defaultValue;
         }
 
-        public int Count { get; private set; }
         public int UsedLength { get; private set; }
+
+        public int Count { get; private set; }
 
         public ref T this[int index] => ref m_items[index];
 
@@ -32,17 +33,10 @@ namespace VRage.Collections
         public int Allocate()
         {
             int index;
-            while (m_free.Count > 0)
-            {
-                index = m_free.Dequeue();
-                if (!m_used[index])
-                {
-                    Take(index);
-                    return index;
-                }
-            }
-            index = UsedLength;
-            Take(index);
+            do
+                index = m_freeIndices.Count > 0 ? m_freeIndices.Pop() : UsedLength;
+            while (index < UsedLength && m_used[index]);
+            Claim(index);
             return index;
         }
 
@@ -57,11 +51,14 @@ namespace VRage.Collections
 
         public bool AllocateIndex(int index)
         {
-            if (index < 0 || index < UsedLength && m_used[index])
+            if (index < 0 || IsValidKey(index))
                 return false;
             for (int i = UsedLength; i < index; i++)
-                m_free.Enqueue(i);
-            Take(index);
+            {
+                EnsureCapacity(i);
+                m_freeIndices.Push(i);
+            }
+            Claim(index);
             return true;
         }
 
@@ -71,36 +68,40 @@ namespace VRage.Collections
                 return;
             m_used[index] = false;
             m_items[index] = m_default;
+            m_freeIndices.Push(index);
             Count--;
-            m_free.Enqueue(index);
         }
 
         public void Clear()
         {
-            for (int i = 0; i < m_items.Length; i++)
+            for (int i = 0; i < UsedLength; i++)
             {
                 m_items[i] = m_default;
                 m_used[i] = false;
             }
-            m_free.Clear();
-            Count = 0;
+            m_freeIndices.Clear();
             UsedLength = 0;
+            Count = 0;
         }
 
-        private void Take(int index)
+        private void Claim(int index)
         {
-            if (index >= m_items.Length)
-            {
-                int old = m_items.Length;
-                int size = Math.Max(old * 2, index + 1);
-                Array.Resize(ref m_items, size);
-                Array.Resize(ref m_used, size);
-                for (int i = old; i < size; i++)
-                    m_items[i] = m_default;
-            }
+            EnsureCapacity(index);
             m_used[index] = true;
-            Count++;
             UsedLength = Math.Max(UsedLength, index + 1);
+            Count++;
+        }
+
+        private void EnsureCapacity(int index)
+        {
+            if (index < m_items.Length)
+                return;
+            int oldLength = m_items.Length;
+            int newLength = Math.Max(oldLength * 2, index + 1);
+            Array.Resize(ref m_items, newLength);
+            Array.Resize(ref m_used, newLength);
+            for (int i = oldLength; i < newLength; i++)
+                m_items[i] = m_default;
         }
     }
 }

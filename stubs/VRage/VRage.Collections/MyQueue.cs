@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Collections: a first-in first-out queue that can also remove an item.
+// Stand-in for the engine's VRage.Collections: MyQueue, a first-in first-out queue that can also remove an item from its middle.
 using System.Collections.Generic;
 
 namespace VRage.Collections
@@ -13,7 +13,7 @@ namespace VRage.Collections
 
         public T Dequeue()
         {
-            var item = m_items.First.Value;
+            T item = m_items.First.Value;
             m_items.RemoveFirst();
             return item;
         }
