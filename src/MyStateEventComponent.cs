@@ -6,7 +6,6 @@ using Sandbox.Game.Multiplayer;
 using VRage.Components;
 using VRage.Game.Components;
 using VRage.Game.ObjectBuilders.ComponentSystem;
-using VRage.ModAPI.Components.Entity;
 using VRage.ObjectBuilders;
 using VRage.Utils;
 using VRage.Game;

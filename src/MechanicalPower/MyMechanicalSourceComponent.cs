@@ -2,7 +2,6 @@ using Medieval.Definitions.MechanicalPower;
 using Medieval.GameSystems;
 using Medieval.ObjectBuilders.Definitions.MechanicalPower;
 using Sandbox.Game.EntityComponents.Grid;
-using Sandbox.Game.GameSystems.Mass;
 using VRage;
 using VRage.Components.Block;
 using VRage.Components.Entity.CubeGrid;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Medieval.GameSystems;
 using ObjectBuilders.Components;
 using VRage.Components;
-using VRage.Entities.Components;
 using VRage.Game.Components;
 using VRage.Network;
 using VRage.Replication;

@@ -9,23 +9,18 @@ using VRage;
 using VRage.Collections;
 using VRage.Components;
 using VRage.Components.Block;
-using VRage.Components.Entity.Harvest;
 using VRage.Definitions;
-using VRage.Diagnostics;
 using VRage.Engine;
 using VRage.Entity.Block;
 using VRage.Game;
 using VRage.Game.Components;
-using VRage.Game.Definitions.Animation;
 using VRage.Game.Entity;
 using VRage.Game.Entity.EntityComponents;
-using VRage.Game.ModAPI.Ingame.Sandbox.GuiControl;
 using VRage.Game.Models;
 using VRage.Library.Utils;
 using VRage.Logging;
 using VRage.ModAPI;
 using VRage.Models;
-using VRage.Models.Particles;
 using VRage.Network;
 using VRage.Profiler;
 using VRage.Scene;
@@ -33,10 +28,7 @@ using VRage.Session;
 using VRage.Utils;
 using VRageMath;
 using VRageRender;
-using VRageRender.Animations;
 using VRageRender.Messages;
-using VRageRender.Particles;
-using VRageRender.Utils;
 
 namespace Medieval.Entities.Components
 {

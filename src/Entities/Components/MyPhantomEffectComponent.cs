@@ -9,7 +9,6 @@ using Sandbox.Definitions.Components;
 using Sandbox.Definitions.Components.Entity;
 using Sandbox.Definitions.Components.Entity.Stats.Effects;
 using Sandbox.Game.Entities.Entity.Stats;
-using Sandbox.Game.Entities.Entity.Stats.Extensions;
 using Sandbox.Game.EntityComponents;
 using Sandbox.Game.Multiplayer;
 using VRage;

@@ -10,10 +10,8 @@ namespace Medieval.Entities.Cube
     using VRage.Components;
     using VRage.Components.Block;
     using VRage.Components.Entity.CubeGrid;
-    using VRage.Entity.UseObject;
     using VRage.Game.Entity;
     using VRage.Game.Entity.UseObject;
-    using VRage.Game.ModAPI;
     using VRage.Input;
     using VRage.Utils;
     using VRageMath;

@@ -1,17 +1,13 @@
 using System.Runtime.CompilerServices;
 using Medieval.Entities.Cube;
-using MedievalEngineers.ObjectBuilders.Definitions;
 using Sandbox.Definitions;
 using Sandbox.Engine.Multiplayer;
 using Sandbox.Game;
-using Sandbox.Game.Entities.Cube;
-using Sandbox.Game.Entities.Debris;
 using Sandbox.Game.Multiplayer;
 using Sandbox.Game.WorldEnvironment;
 using Sandbox.Graphics;
 using Sandbox.Graphics.GUI;
 using VRage;
-using VRage.Entity.UseObject;
 using VRage.FileSystem;
 using VRage.Game;
 using VRage.Game.Entity;

@@ -8,7 +8,6 @@ using Sandbox.Game;
 using Sandbox.Game.AI;
 using Sandbox.Game.Entities.Character;
 using Sandbox.Game.Entities.Entity.Stats;
-using Sandbox.Game.Entities.Entity.Stats.Extensions;
 using Sandbox.Game.EntityComponents.Character;
 using Sandbox.Game.Inventory;
 using Sandbox.Game.Players;

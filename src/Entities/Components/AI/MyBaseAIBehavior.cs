@@ -10,7 +10,6 @@ using Sandbox.Engine.Physics;
 using Sandbox.Engine.Utils;
 using Sandbox.Game.AI.Pathfinding;
 using Sandbox.Game.Entities.Entity.Stats;
-using Sandbox.Game.Entities.Entity.Stats.Extensions;
 using Sandbox.Game.EntityComponents;
 using Sandbox.Game.EntityComponents.AI;
 using Sandbox.Game.EntityComponents.Character;

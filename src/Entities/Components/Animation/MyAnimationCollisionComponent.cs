@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using VRage.Game.Components;
 using VRage.Components;
 using VRage.Components.Entity.Animations;
-using VRageRender.Animations;
 using VRage.Game;
 using VRageMath;
 using Havok;

@@ -13,7 +13,6 @@ using VRage.Library.Utils;
 using VRage.ModAPI;
 using VRageMath;
 using Sandbox.Game.Entities.Character.Components;
-using VRage.Game.ModAPI;
 using VRage.Utils;
 using Sandbox.Game.World;
 using Sandbox.Game.Gui;
@@ -25,7 +24,6 @@ using Sandbox.Game.EntityComponents;
 using Sandbox.Game.EntityComponents.Character;
 using Sandbox.Game.EntityComponents.Camera;
 using VRage.Game.Components.Session;
-using Sandbox.Game.Gui.HeadInfo;
 using VRage.Game.Entity.UseObject;
 using Sandbox.Game.AI.Navigation;
 using Sandbox.Graphics.GUI;
@@ -34,22 +32,16 @@ using Sandbox.Game.Entities.Character;
 using VRage.Input.Devices.Keyboard;
 using VRage.Audio;
 using Sandbox.Game.GUI;
-using VRageRender.Animations;
 using VRage.FileSystem;
 using Sandbox.Game.AI;
-using VRage.Game.Components.Interfaces;
 using VRage.Components.Entity.Camera;
 using VRage.Network;
 using VRage.Replication;
 using Sandbox.Game.Entities.Entity.Stats;
-using Sandbox.Game.Entities.Entity.Stats.Extensions;
 using Sandbox.Game.Players;
 using Sandbox.Game.Multiplayer;
-using Sandbox.Game.Entities.Entity.Stats.Components.Health;
-using VRage.Game.Entities.EquipmentMonitor;
 using VRage.Components.Entity.CubeGrid;
 using VRage;
-using VRage.Game.Entities;
 
 namespace Medieval.Entities.Components.Combat
 {

@@ -7,20 +7,17 @@ using ObjectBuilders.Components;
 using Sandbox.Engine.Physics;
 using Sandbox.Game;
 using Sandbox.Game.Entities;
-using Sandbox.Game.EntityComponents.Systems;
 using Sandbox.Game.Multiplayer;
 using Sandbox.Game.World;
 using Sandbox.Game.EntityComponents;
 using VRage.Components;
 using VRage.Components.Block;
 using VRage.Components.Entity.CubeGrid;
-using VRage.Definitions.Voxel;
 using VRage.Game;
 using VRage.Game.Components;
 using VRage.Game.ObjectBuilders.ComponentSystem;
 using VRage.Profiler;
 using VRageMath;
-using VRage.Game.Definitions.SessionComponents;
 using VRage.Voxels;
 
 namespace Medieval.Entities.Components.Farming

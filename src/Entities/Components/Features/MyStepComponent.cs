@@ -1,15 +1,12 @@
 using System;
 using Medieval.Definitions.Components;
 using Medieval.ObjectBuilders.Components;
-using Sandbox.Common;
 using Sandbox.Definitions;
 using Sandbox.Game;
 using Sandbox.Game.Entities;
 using Sandbox.Game.EntityComponents;
 using Sandbox.Game.EntityComponents.Character;
 using Sandbox.Game.Entities.Character;
-using Sandbox.Game.Lights.Autonomous;
-using Sandbox.Game.ModAPI;
 using Sandbox.Game.World;
 using Sandbox.Graphics.GUI;
 using System.Collections.Generic;
@@ -24,14 +21,11 @@ using VRage.Engine;
 using VRage.Game;
 using VRage.Game.Components;
 using VRage.Game.Entity;
-using VRage.Game.ModAPI;
-using VRage.Game.ModAPI.Interfaces;
 using VRage.Library.Collections;
 using VRage.Session;
 using VRage.Utils;
 using VRageMath;
 using VRageRender;
-using VRageRender.Animations;
 
 namespace Medieval.Entities.Components.Features
 {

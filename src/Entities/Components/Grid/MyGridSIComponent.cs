@@ -21,7 +21,6 @@ using VRage.Definitions.Inventory;
 using VRage.Entity.Block;
 using VRage.Game;
 using VRage.Game.Components;
-using VRage.Game.ModAPI;
 using VRage.Game.Entity;
 using VRage.Game.ObjectBuilders.ComponentSystem;
 using VRage.Library.Utils;

@@ -11,7 +11,6 @@ using VRage.Entity.Block;
 using VRage.Game;
 using VRage.Game.Entity;
 using VRage.Library.Collections;
-using VRage.Library.Memory;
 using VRage.Network;
 using VRage.ObjectBuilder;
 using VRage.Scene;

@@ -20,7 +20,6 @@ using VRage.Network;
 using VRage.Voxels;
 using VRageMath;
 using VRageRender;
-using VRage.Entities.Components;
 
 namespace Medieval.Entities.Components.Grid
 {

@@ -9,7 +9,6 @@ using VRage.Engine;
 using VRage.Game;
 using VRage.Game.Components;
 using VRage.Game.Entity.UseObject;
-using VRage.Game.ModAPI;
 using VRage.Game.ObjectBuilders.ComponentSystem;
 using VRage.Logging;
 using VRage.Network;

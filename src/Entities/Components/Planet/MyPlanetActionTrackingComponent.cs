@@ -12,7 +12,6 @@ using VRage;
 using VRage.Collections;
 using VRage.Components;
 using VRage.Components.Interfaces;
-using VRage.Components.Settings;
 using VRage.Engine;
 using VRage.Game;
 using VRage.Game.Components;

@@ -13,7 +13,6 @@ using Sandbox.Game.Entities;
 using Sandbox.Game.Multiplayer;
 using Sandbox.Game.Players;
 using Sandbox.Game.World;
-using Sandbox.Game.World.Generator;
 using System.Text;
 using VRage;
 using VRage.Collections;

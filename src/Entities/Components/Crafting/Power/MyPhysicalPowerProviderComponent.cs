@@ -16,11 +16,8 @@ using VRage.Game;
 using VRage.Game.Components;
 using VRage.Game.Definitions;
 using VRage.Game.Entity;
-using VRage.Game.ModAPI;
 using VRage.Game.ObjectBuilders.ComponentSystem;
-using VRage.Game.ObjectBuilders.Definitions.Equipment;
 using VRage.ObjectBuilders;
-using VRage.ObjectBuilders.Definitions.Equipment;
 using Sandbox.ObjectBuilders.Definitions.Equipment;
 
 namespace Medieval.Entities.Components.Crafting.Power

@@ -7,12 +7,10 @@ using System.Collections.Generic;
 using VRage;
 using VRage.Definitions.Block;
 using VRage.Game;
-using VRage.Game.Definitions.SessionComponents;
 using VRage.Game.Entity;
 using VRage.Game.Entity.UseObject;
 using VRage.ObjectBuilder;
 using VRage.Utils;
-using VRage.Game.ModAPI;
 using VRage.Logging;
 
 namespace Medieval.Entities.Components.Quests.Conditions
