@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Engine.Physics: ray and shape casts, which hit nothing as nothing is simulated, and the physics body that keeps its rigid body.
+// Stand-in for the engine's Sandbox.Engine.Physics: ray and shape casts, which hit nothing as nothing is simulated, and the physics body (a character's too) that keeps its rigid body.
 using System.Collections.Generic;
 using Havok;
 using VRage.Components.Physics;
@@ -55,6 +55,11 @@ namespace Sandbox.Engine.Physics
     public static class MyPhysicsDebugDraw
     {
         public static void DrawCollisionShape(HkShape shape, MatrixD worldMatrix, float alpha, ref int shapeIndex, string customText = null, bool isPhantom = false) => shapeIndex++;
+    }
+
+    public class MyCharacterPhysics : MyPhysicsBody
+    {
+        public MyCharacterPhysics(MyEntity entity, RigidBodyFlag flags) : base(entity, flags) { }
     }
 
     public class MyPhysicsBody : MyPhysicsComponentBase

@@ -13,10 +13,10 @@ namespace VRage.Components.Interfaces
         public float Amount;
         public MyStringHash Type;
         public MyEntity Attacker;
-        public object HitInfo;
+        public MyHitInfo? HitInfo;
         public MyEntity DamagedEntity;
 
-        public MyDamageInformation(float amount, MyStringHash type, MyEntity attacker = null, object hitInfo = null)
+        public MyDamageInformation(float amount, MyStringHash type, MyEntity attacker = null, MyHitInfo? hitInfo = null)
         {
             Amount = amount;
             Type = type;

@@ -49,6 +49,7 @@ using VRage.Utils;
 using VRageMath;
 using VRageRender;
 using VRage.Scene;
+using MyPlanetOwnershipState = Medieval.ObjectBuilders.Components.MyObjectBuilder_PlanetAreaOwnershipComponent.AreaState;
 
 #endregion
 
