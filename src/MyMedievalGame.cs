@@ -31,7 +31,6 @@ namespace Medieval
     using VRage;
     using VRage.Audio;
     using VRage.Components.Physics;
-    using VRage.Data.Audio;
     using VRage.Engine;
     using VRage.Game;
     using VRage.Game.Components;
@@ -42,7 +41,6 @@ namespace Medieval
     using VRage.Library.Utils;
     using VRage.ObjectBuilders;
     using VRage.Physics;
-    using VRage.Sandbox.Game;
     using VRage.Utils;
     using VRage.Voxels;
     using VRageMath;

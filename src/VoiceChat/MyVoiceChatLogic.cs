@@ -1,0 +1,6 @@
+namespace Medieval.VoiceChat
+{
+    public class MyVoiceChatLogic
+    {
+    }
+}
