@@ -24,6 +24,7 @@ namespace VRage.Definitions.Block
     {
         public MyDefinitionId GridDataDefinitionId;
         public BoundingBox BoundingBox;
+        public Vector3I Size = Vector3I.One;
         public bool Visible = true;
         public List<Vector3I> Positions = new List<Vector3I> { Vector3I.Zero };
 

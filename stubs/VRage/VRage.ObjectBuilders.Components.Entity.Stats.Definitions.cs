@@ -45,17 +45,19 @@ namespace VRage.ObjectBuilders.Components.Entity.Stats.Definitions
         public float Max;
     }
 
-    public enum MultiplierStyle
+    public class MultiplierValue
     {
-        Multiplicative,
-        Additive,
-    }
+        public enum MultiplierStyle
+        {
+            Multiplicative,
+            Additive,
+        }
 
-    public struct MultiplierValue
-    {
         [XmlAttribute]
         public float Value;
         [XmlAttribute]
         public MultiplierStyle Style;
+
+        public static implicit operator float(MultiplierValue value) => value.Value;
     }
 }

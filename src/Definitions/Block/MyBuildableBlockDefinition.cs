@@ -12,7 +12,6 @@ using VRage.Definitions.Components.Entity.CubeGrid;
 using VRage.Entity.Block;
 using VRage.Game;
 using VRage.Game.Definitions;
-using VRage.Game.Definitions.SessionComponents;
 using VRage.Game.Models;
 using VRage.Game.ObjectBuilders;
 using VRage.Logging;

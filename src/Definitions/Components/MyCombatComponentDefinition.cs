@@ -8,9 +8,7 @@ using VRage.Audio;
 using VRage.Components;
 using VRage.Definitions.Components;
 using VRage.Game;
-using VRage.Game.Audio;
 using VRage.Game.Definitions;
-using VRage.Plugins;
 using VRageMath;
 
 namespace Medieval.Definitions.Components

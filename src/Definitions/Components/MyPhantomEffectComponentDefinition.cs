@@ -7,7 +7,6 @@ using VRage.Utils;
 using Medieval.ObjectBuilders.Definitions.Components;
 using Sandbox.Definitions.Components.Entity.Stats.Effects;
 using VRage.ObjectBuilders.Components.Entity.Stats.Definitions;
-using VRage.Components.Entity.Stats.Effects;
 using Medieval.ObjectBuilders.Definitions.Stats;
 using VRage.ObjectBuilders;
 

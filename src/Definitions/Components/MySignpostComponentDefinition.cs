@@ -2,7 +2,6 @@ using Medieval.ObjectBuilders.Definitions.Components;
 using VRage.Definitions.Components;
 using VRage.Game;
 using VRage.Game.Definitions;
-using VRage.Plugins;
 using VRageMath;
 
 namespace Medieval.Definitions.Components

@@ -9,11 +9,9 @@ using VRage.Definitions;
 using VRage.Definitions.Components;
 using VRage.Definitions.Engine;
 using VRage.Game;
-using VRage.Game.Audio;
 using VRage.Game.Definitions;
 using VRage.Logging;
 using VRage.ObjectBuilders.Definitions;
-using VRage.Plugins;
 using VRage.Utils;
 using VRageMath;
 

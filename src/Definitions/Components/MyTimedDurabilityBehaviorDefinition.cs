@@ -6,7 +6,6 @@ using Sandbox.Definitions.Equipment;
 using VRage.Game;
 using VRage.Game.Definitions;
 using VRage.ObjectBuilders.Definitions;
-using VRage.Plugins;
 
 namespace Medieval.Definitions.Components
 {

@@ -3,7 +3,6 @@ using Medieval.ObjectBuilders.Definitions.Components.GUI;
 using VRage.Components;
 using VRage.Game;
 using VRage.Game.Definitions;
-using VRage.Plugins;
 
 namespace Medieval.Definitions.Components
 {

@@ -1,4 +1,3 @@
-using Sandbox.ObjectBuilders.Definitions.GUI;
 
 using VRage;
 using VRage.Utils;

@@ -1,6 +1,5 @@
 using VRage.Game;
 using VRage.Game.Definitions;
-using VRage.Game.Definitions.SessionComponents;
 using VRage.ObjectBuilders;
 using Medieval.ObjectBuilders.Definitions.Inventory;
 

@@ -1,7 +1,6 @@
 using Medieval.ObjectBuilders.Definitions.Inventory;
 using VRage.Game;
 using VRage.Game.Definitions;
-using VRage.Game.Definitions.SessionComponents;
 using VRage.ObjectBuilders;
 
 namespace Medieval.Definitions.Inventory

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using VRage.ObjectBuilders.Definitions.Inventory;
-using VRage.ObjectBuilders.Definitions.Items;
 using VRage.Definitions.Inventory;
 using VRage.Utils;
 using VRage.Game;

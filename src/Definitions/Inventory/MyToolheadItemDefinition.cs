@@ -5,7 +5,6 @@ using VRage.Components;
 using VRage.Utils;
 using VRage.Game;
 using VRage.Game.Definitions;
-using VRage.Game.Data;
 using VRage.Definitions.Inventory;
 using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Definitions;

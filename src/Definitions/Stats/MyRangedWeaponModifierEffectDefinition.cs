@@ -2,7 +2,6 @@ using Sandbox.Definitions;
 using Sandbox.Definitions.Components.Entity.Stats.Effects;
 using VRage.Definitions;
 using VRage.Game;
-using VRage.ObjectBuilders.Components.Entity.Stats.Effects;
 using VRage.ObjectBuilders.Components.Entity.Stats.Definitions;
 using VRage.Game.Definitions;
 

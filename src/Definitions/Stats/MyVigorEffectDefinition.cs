@@ -6,7 +6,6 @@ using VRage.Audio;
 using VRage.Game;
 using VRage.Game.Definitions;
 using VRage.ObjectBuilders;
-using VRage.ObjectBuilders.Components.ContainerEffects;
 using Medieval.ObjectBuilders.Definitions.Stats;
 using VRage.Utils;
 using VRage.ObjectBuilders.Components.Entity.Stats.Definitions;

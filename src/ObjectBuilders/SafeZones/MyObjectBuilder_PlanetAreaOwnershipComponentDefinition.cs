@@ -17,8 +17,7 @@ namespace ObjectBuilders.SafeZones
       public string Name;
       [XmlAttribute]
       public string FactionTag;
-      [XmlAttribute]
-      public string PermissionSet;
+      public SerializableDefinitionId? PermissionSet;
       [XmlElement("Area")]
       public List<OwnedArea> Areas;
     }

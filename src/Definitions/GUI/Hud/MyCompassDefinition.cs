@@ -1,6 +1,5 @@
 using System.Xml.Serialization;
 using ObjectBuilders.Definitions;
-using Sandbox.Game.GameSystems.Compass;
 using Sandbox.Graphics.GUI;
 using VRage.Game;
 using VRage.Game.Definitions;
