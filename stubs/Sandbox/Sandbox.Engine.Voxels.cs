@@ -87,7 +87,7 @@ namespace Sandbox.Engine.Voxels
         public bool IsRangeModified(ref BoundingBoxI box)
         {
             foreach (var voxel in m_written.Keys)
-                if (box.Contains(voxel) != ContainmentType.Disjoint)
+                if (box.Contains(voxel))
                     return true;
             return false;
         }

@@ -7,7 +7,7 @@ namespace VRage.ObjectBuilders.Scene
 {
     public class MyObjectBuilder_Group : MyObjectBuilder_Base
     {
-        public long Id;
+        public ulong Id;
     }
 
     public class MyObjectBuilder_PhysicsConstraintGroup : MyObjectBuilder_Group

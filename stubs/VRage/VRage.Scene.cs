@@ -37,6 +37,8 @@ namespace VRage.Scene
 
         public static implicit operator long(EntityId id) => id.Value;
         public static implicit operator EntityId(long value) => new EntityId(value);
+        public static implicit operator ulong(EntityId id) => (ulong)id.Value;
+        public static implicit operator EntityId(ulong value) => new EntityId((long)value);
         public static bool operator ==(EntityId a, EntityId b) => a.Value == b.Value;
         public static bool operator !=(EntityId a, EntityId b) => a.Value != b.Value;
 
@@ -60,6 +62,8 @@ namespace VRage.Scene
 
         public static implicit operator long(GroupId id) => id.Value;
         public static implicit operator GroupId(long value) => new GroupId(value);
+        public static implicit operator ulong(GroupId id) => (ulong)id.Value;
+        public static implicit operator GroupId(ulong value) => new GroupId((long)value);
         public static bool operator ==(GroupId a, GroupId b) => a.Value == b.Value;
         public static bool operator !=(GroupId a, GroupId b) => a.Value != b.Value;
 
@@ -380,6 +384,8 @@ namespace VRage.Scene
             group = m_groups.TryGetValue(id, out var found) ? found as T : null;
             return group != null;
         }
+
+        public bool TryGetGroup(GroupId id, out MyGroup group) => TryGetGroup<MyGroup>(id, out group);
 
         public MyGroupCollection<T> Groups<T>() where T : MyGroup, new() => new MyGroupCollection<T>(this);
 

@@ -40,11 +40,10 @@ namespace VRageMath
         public bool Intersects(BoundingBoxI box) => Min.X <= box.Max.X && Max.X >= box.Min.X && Min.Y <= box.Max.Y && Max.Y >= box.Min.Y && Min.Z <= box.Max.Z && Max.Z >= box.Min.Z;
         public bool Intersects(ref BoundingBoxI box) => Intersects(box);
 
-        public ContainmentType Contains(Vector3I point) =>
-            point.X >= Min.X && point.X <= Max.X && point.Y >= Min.Y && point.Y <= Max.Y && point.Z >= Min.Z && point.Z <= Max.Z
-                ? ContainmentType.Contains : ContainmentType.Disjoint;
+        public bool Contains(Vector3I point) =>
+            point.X >= Min.X && point.X <= Max.X && point.Y >= Min.Y && point.Y <= Max.Y && point.Z >= Min.Z && point.Z <= Max.Z;
 
-        public ContainmentType Contains(ref Vector3I point) => Contains(point);
+        public bool Contains(ref Vector3I point) => Contains(point);
 
         public ContainmentType Contains(BoundingBoxI box)
         {

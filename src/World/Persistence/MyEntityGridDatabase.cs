@@ -8,7 +8,6 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using VRage;
 using VRage.Collections;
-using VRage.Collections.Concurrent;
 using VRage.Collections.Graph;
 using VRage.Game.Components;
 using VRage.Game.Entity;
@@ -2598,7 +2597,7 @@ namespace Medieval.World.Persistence
 							{
 								if (result)
 								{
-									chunkGroupData.Entities.Add(new ObjectData(id.Value, ref data));
+									chunkGroupData.Entities.Add(new ObjectData(id, ref data));
 								}
 								else
 								{
@@ -2642,7 +2641,7 @@ namespace Medieval.World.Persistence
 						lock (m_readyScene)
 						{
 							m_readyScene.Merge(scene, true);
-							m_loadedEntities.Add(new ObjectData(id.Value, ref chunkObjectData));
+							m_loadedEntities.Add(new ObjectData(id, ref chunkObjectData));
 						}
 					}
 					else

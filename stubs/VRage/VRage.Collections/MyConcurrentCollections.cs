@@ -37,7 +37,7 @@ namespace VRage.Collections
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class MyConcurrentHashSet<T> : IEnumerable<T>
+    public class MyConcurrentHashSet<T> : ISet<T>
     {
         private readonly HashSet<T> m_set;
 
@@ -51,6 +51,20 @@ namespace VRage.Collections
         public bool Contains(T item) { lock (m_set) return m_set.Contains(item); }
         public bool Remove(T item) { lock (m_set) return m_set.Remove(item); }
         public void Clear() { lock (m_set) m_set.Clear(); }
+
+        bool ICollection<T>.IsReadOnly => false;
+        void ICollection<T>.Add(T item) => Add(item);
+        void ICollection<T>.CopyTo(T[] array, int index) { lock (m_set) m_set.CopyTo(array, index); }
+        void ISet<T>.UnionWith(IEnumerable<T> other) { lock (m_set) m_set.UnionWith(other); }
+        void ISet<T>.IntersectWith(IEnumerable<T> other) { lock (m_set) m_set.IntersectWith(other); }
+        void ISet<T>.ExceptWith(IEnumerable<T> other) { lock (m_set) m_set.ExceptWith(other); }
+        void ISet<T>.SymmetricExceptWith(IEnumerable<T> other) { lock (m_set) m_set.SymmetricExceptWith(other); }
+        bool ISet<T>.IsSubsetOf(IEnumerable<T> other) { lock (m_set) return m_set.IsSubsetOf(other); }
+        bool ISet<T>.IsSupersetOf(IEnumerable<T> other) { lock (m_set) return m_set.IsSupersetOf(other); }
+        bool ISet<T>.IsProperSupersetOf(IEnumerable<T> other) { lock (m_set) return m_set.IsProperSupersetOf(other); }
+        bool ISet<T>.IsProperSubsetOf(IEnumerable<T> other) { lock (m_set) return m_set.IsProperSubsetOf(other); }
+        bool ISet<T>.Overlaps(IEnumerable<T> other) { lock (m_set) return m_set.Overlaps(other); }
+        bool ISet<T>.SetEquals(IEnumerable<T> other) { lock (m_set) return m_set.SetEquals(other); }
 
         public IEnumerator<T> GetEnumerator() { lock (m_set) return m_set.ToList().GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

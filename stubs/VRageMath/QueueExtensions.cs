@@ -1,10 +1,10 @@
-// Stand-in for the engine's VRageMath (CollectionExtensions): a list's backing array and dequeuing without throwing.
+// Stand-in for the engine's VRageMath (QueueExtensions): a list's backing array and dequeuing without throwing.
 using System.Collections.Generic;
 using System.Reflection;
 
 namespace VRageMath
 {
-    public static class CollectionExtensions
+    public static class QueueExtensions
     {
         public static T[] GetInternalArray<T>(this List<T> list) =>
             (T[])typeof(List<T>).GetField("_items", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(list) ?? list.ToArray();
