@@ -92,9 +92,9 @@ namespace VRage.Entity.Block
 
         public virtual void Deserialize(MyObjectBuilder_Block builder)
         {
-            Id = new BlockId(builder.Id);
+            Id = (BlockId)builder.Id;
             if (builder.Id >= s_nextId)
-                s_nextId = builder.Id + 1;
+                s_nextId = (uint)builder.Id + 1;
             DefinitionId = builder.DefinitionId;
             Position = builder.Min;
             Orientation = builder.Orientation;

@@ -8,7 +8,7 @@ namespace VRage.ObjectBuilders.Block
 {
     public class MyObjectBuilder_Block : MyObjectBuilder_Base
     {
-        public uint Id;
+        public ulong Id;
         public SerializableDefinitionId DefinitionId;
         public SerializableVector3I Min;
         public MyBlockOrientation Orientation = MyBlockOrientation.Identity;

@@ -99,6 +99,7 @@ namespace VRageMath
             return m;
         }
 
+        public static MatrixD CreateWorld(Vector3D position, Vector3 forward, Vector3 up) => CreateWorld(position, (Vector3D)forward, (Vector3D)up);
         public static void CreateWorld(ref Vector3D position, ref Vector3D forward, ref Vector3D up, out MatrixD result) => result = CreateWorld(position, forward, up);
         public static MatrixD CreateFromDir(Vector3D dir) => CreateWorld(Vector3D.Zero, dir, Vector3D.CalculatePerpendicularVector(dir));
         public static MatrixD CreateFromDir(Vector3D dir, Vector3D up) => CreateWorld(Vector3D.Zero, dir, up);
