@@ -18,7 +18,7 @@ namespace VRage.ObjectBuilders.Components.Entity.Grid
     {
         public struct BlockToEntity
         {
-            public uint BlockId;
+            public ulong BlockId;
             public MyObjectBuilder_EntityBase Entity;
         }
 
