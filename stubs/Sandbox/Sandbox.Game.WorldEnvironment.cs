@@ -263,9 +263,9 @@ namespace Sandbox.Game.WorldEnvironment
                 listener?.Invoke(caller, item, action, supported, null);
         }
 
-        public int AddItem(Vector3 position, Quaternion orientation, short definitionIndex)
+        public int AddItem(Vector3D worldPosition, Quaternion orientation, short definitionIndex)
         {
-            Items.Add(new ItemInfo { Position = position, Rotation = orientation, DefinitionIndex = definitionIndex });
+            Items.Add(new ItemInfo { Position = (Vector3)(worldPosition - RelativePos), Rotation = orientation, DefinitionIndex = definitionIndex });
             int item = Items.Count - 1;
             foreach (var module in m_modules)
                 module.AddItemToModule(item, definitionIndex);
@@ -321,6 +321,9 @@ namespace Sandbox.Game.WorldEnvironment
         }
 
         public void Add(short modelId, int item) => m_models[item] = modelId;
+
+        public void Add(MyDefinitionId modelDefinition, int item) =>
+            Add(m_sector.Owner != null && MyDefinitionManager.TryGet<MyPhysicalModelDefinition>(modelDefinition, out var model) ? m_sector.Owner.GetModelId(model) : (short)-1, item);
 
         public void Dispatch()
         {

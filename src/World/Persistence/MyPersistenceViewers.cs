@@ -6,7 +6,6 @@ using Medieval.ObjectBuilders.Session;
 using Sandbox.Game.Multiplayer;
 using VRage.Components;
 using Medieval.Entities.Components.Character;
-using Sandbox.Game.Entities.Cube;
 using Sandbox.Game.Players;
 using VRage.Components.Entity.Camera;
 using VRage.Engine;

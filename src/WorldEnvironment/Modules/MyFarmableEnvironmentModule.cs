@@ -16,7 +16,6 @@ using VRage.Game;
 using VRage.Game.Components;
 using VRage.Game.Entity;
 using VRage.Game.Models;
-using VRage.Generics;
 using VRage.Library.Utils;
 using VRage.Scene;
 using VRage.Session;
@@ -245,7 +244,7 @@ namespace Medieval.WorldEnvironment.Modules
       if (m_system == null)
         return false;
 
-      Vector3 localPosition = position - Sector.SectorCenter;
+      Vector3 localPosition = (Vector3)(position - Sector.SectorCenter);
       var searchBox = new BoundingBox(localPosition, localPosition);
 
       searchBox.Inflate(m_system.MinFarmDistance / 2f);
@@ -285,7 +284,7 @@ namespace Medieval.WorldEnvironment.Modules
       if (!HasClearance(position))
         return false;
 
-      Vector3 zenith = Vector3.Normalize(position - m_planet.PositionComp.GetPosition());
+      Vector3 zenith = Vector3.Normalize((Vector3)(position - m_planet.PositionComp.GetPosition()));
 
       Quaternion orientation;
       // Seeding with the position hash gives the same yaw for the same spot on every machine.
@@ -387,7 +386,7 @@ namespace Medieval.WorldEnvironment.Modules
       if (harvester == null)
         return;
 
-      Vector3 localCenter = position - Sector.SectorCenter;
+      Vector3 localCenter = (Vector3)(position - Sector.SectorCenter);
       var searchBox = new BoundingBox(localCenter, localCenter);
 
       // Searches a cube of half-size radius, not a sphere, so corner items up to radius·√3 away

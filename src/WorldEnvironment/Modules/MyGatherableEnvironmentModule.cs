@@ -21,7 +21,6 @@ using VRage.Game;
 using VRage.Game.Components;
 using VRage.Game.Entity;
 using VRage.Game.Models;
-using VRage.Generics;
 using VRage.Logging;
 using VRage.ObjectBuilders.Definitions.Inventory;
 using VRage.Scene;

@@ -6,7 +6,6 @@ using Sandbox.Game.WorldEnvironment.Definitions;
 using Sandbox.Game.WorldEnvironment.Modules;
 using Sandbox.Game.WorldEnvironment.ObjectBuilders;
 using Sandbox.Game.World;
-using Sandbox.ModAPI;
 using Sandbox.Definitions;
 using System;
 using VRage;

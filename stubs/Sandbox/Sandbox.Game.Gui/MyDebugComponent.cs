@@ -13,6 +13,8 @@ namespace Sandbox.Game.Gui
 
         public IReadOnlyList<string> Lines => m_lines;
 
+        public virtual string GetName() => GetType().Name;
+
         public virtual bool HandleInput() => false;
 
         public virtual void Draw() => m_lines.Clear();

@@ -9,6 +9,8 @@ namespace VRage.Library.Collections
 
         public MyHashSetDictionary() : this(null, null) { }
 
+        public MyHashSetDictionary(IEqualityComparer<TKey> keyComparer) : this(keyComparer, null) { }
+
         public MyHashSetDictionary(IEqualityComparer<TKey> keyComparer, IEqualityComparer<TValue> valueComparer)
             : base(keyComparer ?? EqualityComparer<TKey>.Default)
         {
