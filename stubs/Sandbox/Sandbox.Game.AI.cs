@@ -84,7 +84,7 @@ namespace Sandbox.Game.AI
         public MyHumanoidBotDefinition HumanoidDefinition { get; }
     }
 
-    public struct MyBBMemoryTarget
+    public class MyBBMemoryTarget
     {
         public MyAiTargetEnum TargetType;
         public long? EntityId;
@@ -94,6 +94,7 @@ namespace Sandbox.Game.AI
 
         public static void SetTargetEntity(ref MyBBMemoryTarget target, MyAiTargetEnum targetType, long entityId)
         {
+            target = target ?? new MyBBMemoryTarget();
             target.TargetType = targetType;
             target.EntityId = entityId;
             target.CompoundId = null;
@@ -101,6 +102,7 @@ namespace Sandbox.Game.AI
 
         public static void SetTargetBlock(ref MyBBMemoryTarget target, Vector3I blockPosition, long gridEntityId, BlockId? blockId, int weaponHardness)
         {
+            target = target ?? new MyBBMemoryTarget();
             target.TargetType = MyAiTargetEnum.BLOCK;
             target.EntityId = gridEntityId;
             target.BlockPosition = blockPosition;
@@ -110,6 +112,7 @@ namespace Sandbox.Game.AI
 
         public static void SetTargetVoxel(ref MyBBMemoryTarget target, Vector3I voxelPosition, long entityId)
         {
+            target = target ?? new MyBBMemoryTarget();
             target.TargetType = MyAiTargetEnum.VOXEL;
             target.EntityId = entityId;
             target.BlockPosition = voxelPosition;

@@ -263,7 +263,7 @@ namespace VRage.Session
         public MyEntity LocalCharacter => ControlledEntity;
         public MyEntity PlayerEntity => ControlledEntity;
         public long LocalCharacterEntityId => (long)(LocalCharacter?.EntityId ?? 0);
-        public IEnumerable<MyEntity> VoxelMaps => Enumerable.Empty<MyEntity>();
+        public Sandbox.Game.Entities.MyVoxelMaps VoxelMaps { get; } = new Sandbox.Game.Entities.MyVoxelMaps();
 
         public bool HasPlayerAdminRights(ulong steamId) => steamId == Sync.MyId;
 

@@ -29,6 +29,7 @@ namespace VRageMath
         public Vector3I(int x, int y, int z) { X = x; Y = y; Z = z; }
         public Vector3I(int value) { X = Y = Z = value; }
         public Vector3I(Vector2I xy, int z) { X = xy.X; Y = xy.Y; Z = z; }
+        public Vector3I(Vector3D v) { X = (int)v.X; Y = (int)v.Y; Z = (int)v.Z; }
 
         public int this[int index]
         {
