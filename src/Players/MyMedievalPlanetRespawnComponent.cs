@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Medieval.Definitions.Planet;
 using Medieval.GameSystems;
 using Medieval.ObjectBuilders.Session;
-using Medieval.Entities.Components.Environment;
 using Medieval.Entities.Components.Planet;
 using Medieval.Entities.Components;
 using Medieval.World;

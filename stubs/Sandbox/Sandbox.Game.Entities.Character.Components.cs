@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Entities.Character.Components: the character pickup and detector components (plain).
+// Stand-in for the engine's Sandbox.Game.Entities.Character.Components: the character pickup, detector and death components (plain).
 using System;
 using Sandbox.Game.Entities.Character;
 using VRage.Game;
@@ -51,5 +51,12 @@ namespace Sandbox.Game.Entities.Character.Components
         public IMyUseObject UseObject { get; set; }
         public MyEntity DetectedEntity { get; set; }
         public Vector3D HitPosition { get; set; }
+    }
+
+    public class MyDeathComponent : MyEntityComponent
+    {
+        public float RespawnCounter;
+
+        public bool TryRevive() => false;
     }
 }

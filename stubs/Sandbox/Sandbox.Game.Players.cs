@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Players: players and identities of the session, the local player among them.
+// Stand-in for the engine's Sandbox.Game.Players: players and identities of the session, the local player among them; no saved controlled entity is found for a player.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,6 +7,7 @@ using VRage.Collections;
 using VRage.Game;
 using VRage.Game.Entity;
 using VRage.Network;
+using VRage.ObjectBuilders;
 
 namespace Sandbox.Game.Players
 {
@@ -202,6 +203,7 @@ namespace Sandbox.Game.Players
         public MyPlayer GetPlayer(long identityId) => m_players.Values.FirstOrDefault(p => p.Identity != null && p.Identity.Id == identityId);
 
         public MyIdentity GetIdentity(MyPlayer.PlayerId id) => GetPlayer(id)?.Identity;
+        public MyIdentity GetIdentity(MyPlayer player) => player?.Identity;
 
         public MyIdentity GetIdentity(long identityId) => MyIdentities.Static?.GetIdentity(identityId);
 
@@ -209,5 +211,10 @@ namespace Sandbox.Game.Players
             => entity == null ? null : m_players.Values.FirstOrDefault(p => p.ControlledEntity == entity);
 
         public DictionaryReader<MyPlayer.PlayerId, MyPlayer> GetAllPlayers() => m_players;
+    }
+
+    public static class MyPlayerSavingHelper
+    {
+        public static MyObjectBuilder_EntityBase LoadControlledEntity(MyPlayer player) => null;
     }
 }

@@ -13,6 +13,8 @@ namespace VRage.Scene
 
         public ObjectId(TKey key) { Key = key; }
 
+        public TKey Value => Key;
+
         public bool TryGetObject(TContainer container, out TObject instance)
         {
             instance = default;
