@@ -109,6 +109,16 @@ namespace Sandbox.Game.World
         public virtual void CheckAndFixScene(MyObjectBuilder_Scene subScene, Version version) { }
     }
 
+    public static class MyAsyncSaving
+    {
+        public static void Start(Action<bool> callback = null, string customName = null)
+        {
+            var session = VRage.Session.MySession.Static;
+            bool saved = session != null && session.Save(customName == null || Path.IsPathRooted(customName) ? customName : Sandbox.Engine.Networking.MyLocalCache.GetSessionSavesPath(customName, false, false));
+            callback?.Invoke(saved);
+        }
+    }
+
     public static class MySessionLoadingHelper
     {
         public static void LoadSingleplayerSession(string sessionPath) => VRage.Session.MySession.Load(sessionPath);
