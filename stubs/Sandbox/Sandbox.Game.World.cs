@@ -147,8 +147,8 @@ namespace Sandbox.Game.World
         }
 
         // The offline service resolves no workshop mods, so there are never mismatched ones to ask about.
-        public static void CheckMismatchmods(List<VRage.GameServices.MyWorkshopItem> mismatchMods, Action<Sandbox.Graphics.GUI.MyGuiScreenMessageBox.ResultEnum> callback)
-            => callback?.Invoke(Sandbox.Graphics.GUI.MyGuiScreenMessageBox.ResultEnum.YES);
+        public static void CheckMismatchmods(List<VRage.GameServices.MyWorkshopItem> mismatchMods, Action<VRage.Game.ModAPI.ResultEnum> callback)
+            => callback?.Invoke(VRage.Game.ModAPI.ResultEnum.YES);
 
         public static string GetLoadingScreenBackgroundScenario(MyDefinitionId scenario) => null;
     }

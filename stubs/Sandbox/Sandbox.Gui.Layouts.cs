@@ -27,7 +27,15 @@ namespace Sandbox.Gui.Layouts
         public Vector2 ComputedSize { get; protected set; }
         public MyGuiBorderThickness Padding => Margin;
 
+        public MyGuiControlParent Owner { get; set; }
+
         public void RefreshLayout(MyGuiControlParent parent) => Apply(parent);
+
+        public void RefreshLayout()
+        {
+            if (Owner != null)
+                Apply(Owner);
+        }
 
         public abstract void Apply(MyGuiControlParent parent);
     }

@@ -11,7 +11,6 @@ using Sandbox.Graphics;
 using Sandbox.Graphics.GUI;
 using Sandbox.Gui.Skins;
 using Sandbox.Game.World;
-using Sandbox.ModAPI;
 using VRage;
 using VRage.Game;
 using VRage.Game.Entity;

@@ -13,14 +13,12 @@ using VRage.Factory;
 using VRage.Game;
 using VRage.Game.Definitions;
 using VRage.Game.Entity;
-using VRage.Game.GUI;
-using VRage.Generics;
 using VRage.Utils;
 using VRageMath;
 
 namespace Medieval.GUI.ContextMenu
 {
-	[PreloadRequired]
+	[Sandbox.Game.World.PreloadRequired]
 	public class MyContextMenu : MyGuiControlParent
 	{
 		private MyEntity m_owner;

@@ -6,7 +6,6 @@ using Sandbox.Graphics;
 using Sandbox.Graphics.GUI;
 using VRage;
 using VRage.Components.Entity.Camera;
-using VRage.Game.Component;
 using VRage.Utils;
 using VRageMath;
 

@@ -6,7 +6,6 @@ using VRage.Utils;
 using VRageMath;
 using Medieval.Definitions.Features;
 using VRage.Game;
-using VRage.Game.Access.Recipes;
 using Medieval.Definitions.Crafting;
 using VRage.Library.Collections;
 using VRage.ModAPI;

@@ -1,5 +1,4 @@
 using Medieval.Definitions.Inventory;
-using Medieval.Game.Entity;
 using Medieval.Inventory;
 using Sandbox.Definitions;
 using Sandbox.Definitions.Inventory;
@@ -9,7 +8,6 @@ using Sandbox.Graphics.GUI;
 using VRage;
 using VRage.Definitions.Inventory;
 using VRage.Game.Entity;
-using VRage.Inventory.Items;
 
 namespace Medieval.GUI.Helpers
 {

@@ -7,7 +7,6 @@ using Sandbox.Game.Entities;
 using Sandbox.Game.GUI;
 using Sandbox.Game.GUI.HudViewers;
 using Sandbox.Game.Gui;
-using Sandbox.Game.World.Generator;
 using Sandbox.Game.World;
 using Sandbox.Game.WorldEnvironment;
 using Sandbox.Graphics;

@@ -11,7 +11,6 @@ using Sandbox.Engine.Analytics;
 using Sandbox.Engine.Networking;
 using Sandbox.Engine.Utils;
 using Sandbox.Game;
-using Sandbox.Game.Components;
 using Sandbox.Game.Entities;
 using Sandbox.Game.GUI;
 using Sandbox.Game.GUI.Controls;

@@ -6,7 +6,6 @@ namespace Medieval.GUI.MainMenu
     #region Using
 
     using Medieval.GameSystems;
-    using Medieval.GameSystems.Conditions;
     using Medieval.GUI.MainMenu.ScenarioPresets;
     using Medieval.ObjectBuilders.GameSystems;
     using Sandbox.Definitions;
@@ -17,7 +16,6 @@ namespace Medieval.GUI.MainMenu
     using Sandbox.Gui;
     using Sandbox.Gui.Layouts;
     using Sandbox.Gui.Skins;
-    using Sandbox.ModAPI;
     using System;
     using System.ComponentModel;
     using System.Linq;

@@ -5,7 +5,6 @@ using Sandbox.Game.EntityComponents.Character;
 using Sandbox.Game.Inventory;
 using Sandbox.Game.Screens.Helpers;
 using Sandbox.Game.World;
-using Sandbox.Game.Entities.Components;
 using Sandbox.Entities.Components;
 using VRage;
 using VRage.Definitions.Block;
@@ -13,10 +12,8 @@ using VRage.Definitions.Grid;
 using VRage.Game;
 using VRage.Game.Components;
 using VRage.Game.Entity;
-using VRage.Game.Results;
 using VRage.Session;
 using VRage.Utils;
-using Medieval.ObjectBuilders.Entities.Components;
 using Medieval.GameSystems.Building;
 
 namespace Medieval.GUI.Toolbar

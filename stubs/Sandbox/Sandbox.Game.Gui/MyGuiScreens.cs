@@ -11,7 +11,7 @@ namespace Sandbox.Game.Gui
 
         public override string GetFriendlyName() => "MyGuiScreenGamePlay";
 
-        public static void StartLoading(Action loadingAction) => loadingAction?.Invoke();
+        public static void StartLoading(Action loadingAction, string customLoadingScreenImage = null) => loadingAction?.Invoke();
     }
 
     public class MyGuiScreenGameCredits : MyGuiScreenBase

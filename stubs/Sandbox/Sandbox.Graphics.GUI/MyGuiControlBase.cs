@@ -434,7 +434,8 @@ namespace Sandbox.Graphics.GUI
         }
 
         public MyGuiControls Controls { get; }
-        public MyLayoutBehavior Layout { get; set; }
+        private MyLayoutBehavior m_layout;
+        public MyLayoutBehavior Layout { get => m_layout; set { m_layout = value; if (value != null) value.Owner = this; } }
         public virtual MyGuiBorderThickness Padding { get; set; }
 
         public virtual void Insert(MyGuiControlBase control) => Controls.Add(control);

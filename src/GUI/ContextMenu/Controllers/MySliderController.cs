@@ -14,7 +14,6 @@ using Sandbox.Gui.Skins;
 using VRage;
 using VRage.Input;
 using VRage.Input.Devices.Keyboard;
-using VRage.Text;
 using VRage.Utils;
 using VRageMath;
 

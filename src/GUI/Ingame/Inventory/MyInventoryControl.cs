@@ -1,4 +1,3 @@
-using Medieval.Entities.Components.Inventory;
 using Medieval.Entities.Inventory;
 using Medieval.GUI.Helpers;
 using Sandbox;
@@ -15,10 +14,8 @@ using VRage.Game.Components;
 using VRage.Game.Entity;
 using VRage.Components;
 using VRage.Components.Block;
-using VRage.Components.Crafting;
 using VRage.Library.Collections;
 using VRage.Library.Utils;
-using VRage.Library.Memory;
 using VRage.Utils;
 using VRage.Input;
 using VRage.Profiler;
@@ -27,9 +24,7 @@ using Sandbox.Gui.Controls;
 using Sandbox.Gui.Skins;
 using Sandbox.Gui.Styles;
 using Sandbox.Graphics.GUI;
-using Sandbox.Game.Screens.Crafting.BaseScreen;
 using Sandbox.Game.World;
-using VRage.Components.Block.Lantern;
 using Medieval.Entities.Components.Crafting;
 using System.ComponentModel;
 

@@ -14,7 +14,6 @@ using Medieval.GUI;
 using Medieval.GUI.Controls;
 using Medieval.GUI.ItemRenderers;
 using Sandbox.Definitions.Inventory;
-using Sandbox.Definitions.VoxelHand;
 using Sandbox.Definitions;
 using Sandbox.Engine.Multiplayer;
 using Sandbox.Engine.Utils;
@@ -40,16 +39,13 @@ using VRage.Definitions.Block;
 using VRage.Definitions.Grid;
 using VRage.Definitions.Inventory;
 using VRage.Game;
-using VRage.Game.Animations;
 using VRage.Game.Definitions;
 using VRage.Game.Entity;
 using VRage.Game.Input;
 using VRage.Input;
-using VRage.Localization;
 using VRage.ObjectBuilder;
 using VRage.Utils;
 using VRage;
-using VRage.Generated;
 using VRageMath;
 
 namespace Medieval.GUI.Ingame.Search

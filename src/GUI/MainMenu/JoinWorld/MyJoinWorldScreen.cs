@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using VRage.Game;
-using VRage.Game.ObjectBuilders.Gui;
 using VRage.Utils;
 using VRage.ParallelWorkers;
-using VRage.Game.ModAPI;
 
 //  This class displays a table of all available servers and leaves choosing to the player.
 //  The player can then chose to view info about the server or join it directly.

@@ -7,7 +7,6 @@ using Sandbox.Game;
 using Medieval.GUI.MainMenu.JoinWorld;
 using Sandbox.Engine.Utils;
 using VRage.Utils;
-using VRage.Utils.OtherServices;
 
 #endregion
 

@@ -1,4 +1,3 @@
-using Medieval.ObjectBuilders.Localization;
 using Sandbox.Game.GUI.Controls;
 using Sandbox.Graphics.GUI;
 using VRage;
