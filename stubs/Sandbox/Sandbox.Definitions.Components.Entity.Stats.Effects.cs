@@ -13,7 +13,8 @@ namespace Sandbox.Definitions.Components.Entity.Stats.Effects
     {
         public MyStringHash Category;
         public TimeSpan? Duration;
-        public System.Type EffectType;
+        public MyStringHash EffectType;
+        public System.Type EffectBuilderType;
     }
 
     [MyDefinitionType(typeof(MyObjectBuilder_EntityStatEffectDefinition))]

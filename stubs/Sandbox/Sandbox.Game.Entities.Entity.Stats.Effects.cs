@@ -34,7 +34,7 @@ namespace Sandbox.Game.Entities.Entity.Stats.Effects
         {
             var factory = MyObjectFactory<MyEntityEffectAttribute, MyEntityEffect>.Get();
             MyEntityEffect effect = null;
-            var builderType = definition.EffectType;
+            var builderType = definition.EffectBuilderType;
             if (builderType != null)
                 effect = factory.CreateInstance(builderType);
             effect ??= definition is MyEntityStatEffectDefinition ? new MyEntityStatEffect() : new MyEntityEffect();
