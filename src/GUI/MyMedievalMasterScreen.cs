@@ -1041,7 +1041,7 @@ namespace Medieval.GUI
             {
                 if (entity.Get<MyGridDataComponent>() != null)
                     m_currentGrid = entityId;
-                BoundingBoxD worldVolume = entity.PositionComp.WorldVolume;
+                BoundingSphereD worldVolume = entity.PositionComp.WorldVolume;
                 MySessionComponentSpectator.Static.Activate(true);
                 MySessionComponentSpectator.Static.BindToEntity(entity);
                 MySessionComponentAnimationSystem.Static.EntitySelectedForDebug = entity;

@@ -74,6 +74,10 @@ namespace Sandbox.Game.GUI.Controls
         public void SetTopRightButtonTooltip(string tooltip) { }
 
         public void SetTopLeftButtonTooltip(string tooltip) { }
+
+        public void SetTopRightButtonTooltip(MyStringId tooltip) => SetTopRightButtonTooltip(VRage.MyTexts.GetString(tooltip));
+
+        public void SetTopLeftButtonTooltip(MyStringId tooltip) => SetTopLeftButtonTooltip(VRage.MyTexts.GetString(tooltip));
     }
 
     public class MyLabelledControl : MyGuiControlParent

@@ -263,6 +263,21 @@ namespace Sandbox.Graphics.GUI
 
         public virtual MyGuiControlBase HandleInput() => null;
 
+        public GuiSounds? MouseOverSound { get; set; }
+
+        protected MyGuiControlBase HandleInputElements()
+        {
+            if (m_elements == null)
+                return null;
+            foreach (var element in m_elements)
+            {
+                var handled = element.HandleInput();
+                if (handled != null)
+                    return handled;
+            }
+            return null;
+        }
+
         public virtual void Update() { }
 
         public virtual void Draw(float transitionAlpha, float backgroundTransitionAlpha) { }
@@ -338,6 +353,25 @@ namespace Sandbox.Graphics.GUI
         public Vector2 GetPositionAbsoluteBottomRight() => GetPositionAbsoluteTopLeft() + m_size;
 
         public Vector2 GetPositionAbsoluteTopRight() => GetPositionAbsoluteTopLeft() + new Vector2(m_size.X, 0f);
+
+        public Vector2 GetPositionAbsoluteCenterLeft() => GetPositionAbsoluteTopLeft() + new Vector2(0f, m_size.Y / 2f);
+
+        public MyHorizontalAlignment HorizontalAlign => GetHorizontalAlignment(m_originAlign);
+        public MyVerticalAlignment VerticalAlign => GetVerticalAlignment(m_originAlign);
+
+        protected static MyHorizontalAlignment GetHorizontalAlignment(MyGuiDrawAlignEnum align) => ((int)align / 3) switch
+        {
+            0 => MyHorizontalAlignment.Left,
+            1 => MyHorizontalAlignment.Center,
+            _ => MyHorizontalAlignment.Right,
+        };
+
+        protected static MyVerticalAlignment GetVerticalAlignment(MyGuiDrawAlignEnum align) => ((int)align % 3) switch
+        {
+            0 => MyVerticalAlignment.Top,
+            1 => MyVerticalAlignment.Center,
+            _ => MyVerticalAlignment.Bottom,
+        };
 
         public Vector2? GetSize() => m_size;
 

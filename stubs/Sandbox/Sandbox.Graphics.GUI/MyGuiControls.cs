@@ -56,7 +56,6 @@ namespace Sandbox.Graphics.GUI
         public bool IsAutoEllipsisEnabled { get => AutoEllipsis; set => AutoEllipsis = value; }
         public MyGuiDrawAlignEnum TextAlign { get; set; }
         public MyTextVerticalAlignment TextVerticalAlignment { get; set; }
-        public GuiSounds? MouseOverSound { get; set; }
         public bool EnableAutoWrap { get; set; }
 
         public void SetText(string text) => Text = text;
@@ -159,7 +158,6 @@ namespace Sandbox.Graphics.GUI
         public bool AutoFitSizes { get; set; }
         public bool AllowBoundKey { get; set; }
         public MyKeys BoundKey { get; set; }
-        public GuiSounds? MouseOverSound { get; set; }
         public MyFontStyle FontOverride { get; set; }
         public bool IgnoreMouseOver { get; set; }
         public StyleDefinition CurrentStyle => Style ?? new StyleDefinition();
@@ -412,6 +410,8 @@ namespace Sandbox.Graphics.GUI
         }
 
         public void SetValue(float value) => Value = value;
+
+        public void SetValue(float value, bool highlighted) => Value = value;
 
         private float RatioToValue(float ratio)
         {

@@ -53,6 +53,7 @@ namespace Sandbox.Graphics.GUI
 
         public MyGuiControls Controls { get; }
         protected MyGuiControls Elements => Controls;
+        public bool AllowToolbarInput { get; set; }
         public MyGuiScreenState State { get; set; } = MyGuiScreenState.OPENING;
         public bool EnabledBackgroundFade { get; set; }
         public bool CanHideOthers { get; set; } = true;

@@ -41,7 +41,7 @@ namespace Sandbox.Graphics.GUI
         public bool AdditiveSelect { get; set; }
         public string Text { get; set; }
         public Vector2 ScrollbarOffset { get; set; }
-        public Vector2 ScrollbarSizeAdjustment { get; set; }
+        public float ScrollbarSizeAdjustment { get; set; }
 
         public event Action<MyListbox> ItemsSelected;
         public event Action<MyListbox> ItemDoubleClicked;
