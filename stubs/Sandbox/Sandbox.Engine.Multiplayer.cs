@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Engine.Multiplayer: network clients (only the local one), client state and message ids, and the lobby data a lobby carries (read from its keys), plain.
+// Stand-in for the engine's Sandbox.Engine.Multiplayer: network clients (only the local one), the multiplayer client session type, client state and message ids, and the lobby data a lobby carries (read from its keys), plain.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -146,5 +146,9 @@ namespace Sandbox.Engine.Multiplayer
             }
             return mods;
         }
+    }
+
+    public class MyMultiplayerClient : MyMultiplayerBase
+    {
     }
 }
