@@ -31,6 +31,6 @@ namespace Sandbox.Game.EntityComponents.Grid
 
         public bool IsSupported() => false;
 
-        public void UpdateVoxelSupport(BoundingBoxD worldBox) => OnVoxelSupportUpdated?.Invoke();
+        public void UpdateVoxelSupport(OrientedBoundingBoxD worldBox) => OnVoxelSupportUpdated?.Invoke();
     }
 }

@@ -52,7 +52,7 @@ namespace VRage.Components.Entity.CubeGrid
             ? new BoundingBox(Vector3.Zero, Vector3.Zero)
             : new BoundingBox(((Vector3)Min - 0.5f) * Size, ((Vector3)Max + 0.5f) * Size);
 
-        public BoundingBoxD WorldBoundingBox => ((BoundingBoxD)LocalBoundingBox).TransformFast(WorldMatrix);
+        public OrientedBoundingBoxD WorldBoundingBox => new OrientedBoundingBoxD((BoundingBoxD)LocalBoundingBox, WorldMatrix);
 
         private MatrixD WorldMatrix => Entity?.PositionComp?.WorldMatrix ?? MatrixD.Identity;
 

@@ -27,6 +27,8 @@ namespace VRage.Components.Interfaces
 
     public interface IMyDamageReceiver
     {
+        event DamageTakenDelegate DamageTaken;
+
         bool DoDamage(MyDamageInformation damageInformation);
     }
 }

@@ -16,6 +16,8 @@ namespace VRage.Definitions.Inventory
         public int MaxStackAmount = 1;
         public float Mass;
         public Vector3 Size;
+        public MyStringHash PhysicalMaterial;
+        public string Model;
 
         protected override void Init(MyObjectBuilder_DefinitionBase builder)
         {
@@ -28,6 +30,8 @@ namespace VRage.Definitions.Inventory
             MaxStackAmount = ob.MaxStackAmount;
             Mass = ob.Mass;
             Size = ob.Size;
+            PhysicalMaterial = MyStringHash.GetOrCompute(ob.PhysicalMaterial);
+            Model = ob.Model;
         }
 
         public static MyVisualDefinitionBase GetItemOrTagDefinition(MyDefinitionId id)

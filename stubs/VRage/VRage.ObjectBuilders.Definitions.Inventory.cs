@@ -13,6 +13,8 @@ namespace VRage.ObjectBuilders.Definitions.Inventory
         public int MaxStackAmount = 1;
         public float Mass;
         public Vector3 Size;
+        public string PhysicalMaterial;
+        public string Model;
     }
 
     public class MyObjectBuilder_ItemTagDefinition : MyObjectBuilder_VisualDefinitionBase
