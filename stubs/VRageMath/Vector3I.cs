@@ -93,6 +93,7 @@ namespace VRageMath
         public static Vector3I operator *(Vector3I a, Vector3I b) => new Vector3I(a.X * b.X, a.Y * b.Y, a.Z * b.Z);
         public static Vector3I operator *(Vector3I a, int s) => new Vector3I(a.X * s, a.Y * s, a.Z * s);
         public static Vector3I operator *(int s, Vector3I a) => new Vector3I(a.X * s, a.Y * s, a.Z * s);
+        public static Vector3 operator *(Vector3I a, float s) => new Vector3(a.X * s, a.Y * s, a.Z * s);
         public static Vector3I operator /(Vector3I a, Vector3I b) => new Vector3I(a.X / b.X, a.Y / b.Y, a.Z / b.Z);
         public static Vector3I operator /(Vector3I a, int s) => new Vector3I(a.X / s, a.Y / s, a.Z / s);
         public static Vector3I operator %(Vector3I a, int s) => new Vector3I(a.X % s, a.Y % s, a.Z % s);

@@ -72,6 +72,7 @@ namespace VRageMath
 
         public static Vector4D Transform(Vector3D v, MatrixD m) => Transform(new Vector4D(v, 1), m);
 
+        public static Vector4D operator /(Vector4D a, double s) => new Vector4D(a.X / s, a.Y / s, a.Z / s, a.W / s);
         public static bool operator ==(Vector4D a, Vector4D b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z && a.W == b.W;
         public static bool operator !=(Vector4D a, Vector4D b) => !(a == b);
 
