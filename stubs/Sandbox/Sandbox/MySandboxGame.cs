@@ -115,9 +115,13 @@ namespace Sandbox
         // Starts the game and runs frames until the game asks to exit (or maxFrames have run).
         public void Run(long maxFrames = long.MaxValue)
         {
+            Log.WriteLine("Initializing the game");
             Initialize();
+            Log.WriteLine("Loading the definitions from " + MyFileSystem.ContentPath);
             LoadDefinitions();
+            Log.WriteLine("Showing the main menu");
             ShowMainMenu();
+            Log.WriteLine("Running update frames");
             IsRunning = true;
             var clock = Stopwatch.StartNew();
             var last = clock.Elapsed;
