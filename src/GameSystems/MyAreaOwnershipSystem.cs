@@ -24,7 +24,6 @@ using VRageMath;
 using VRageRender;
 using VRageRender.Messages;
 using Color = VRageMath.Color;
-using MySession = Sandbox.Game.World.MySession;
 
 namespace Medieval.GameSystems
 {

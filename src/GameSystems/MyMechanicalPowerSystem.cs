@@ -11,6 +11,7 @@ namespace Medieval.GameSystems
     using VRage.Components;
     using VRage.Components.Entity.Camera;
     using VRage.Engine;
+    using VRage.Game;
     using VRage.Game.Components;
     using VRage.Library.Collections;
     using VRage.Library.Utils;

@@ -2,6 +2,7 @@
 using Sandbox.ObjectBuilders.Definitions.Equipment;
 using VRage.Game;
 using VRage.Game.Definitions;
+using VRage.Utils;
 
 namespace Sandbox.Definitions.Equipment
 {
@@ -9,6 +10,7 @@ namespace Sandbox.Definitions.Equipment
     public class MyHandItemBehaviorDefinition : MyDefinitionBase
     {
         public virtual bool HandlesInput => false;
+        public MyStringHash HitReportingSound;
     }
 
     [MyDefinitionType(typeof(MyObjectBuilder_ToolBehaviorDefinition))]

@@ -18,6 +18,11 @@ namespace VRage.Game.Models
         ALL_TRIANGLES = DIRECT_TRIANGLES | FLIPPED_TRIANGLES,
     }
 
+    public interface IMyIntersection
+    {
+        bool GetIntersectionWithLine(ref LineD line, ref MyIntersectionResult result, IntersectionFlags flags);
+    }
+
     // The result of a line test against some shape; kinds of results derive from it.
     public class MyIntersectionResult
     {

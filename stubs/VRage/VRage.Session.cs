@@ -60,6 +60,12 @@ namespace VRage.Session
         public MyUpdateScheduler Scheduler => Session?.Scene?.Scheduler ?? MyUpdateScheduler.Static;
         public SessionComponentId Id => new SessionComponentId(GetType());
 
+        protected void AddFixedUpdate(MyFixedUpdate callback, int? priority = null) => Scheduler.AddFixedUpdate(callback, priority);
+        protected void RemoveFixedUpdate(MyFixedUpdate callback) => Scheduler.RemoveFixedUpdate(callback);
+        protected void AddScheduledUpdate(MyTimedUpdate callback, long intervalMilliseconds) => Scheduler.AddScheduledUpdate(callback, intervalMilliseconds);
+        protected void AddScheduledCallback(MyTimedUpdate callback, long delayMilliseconds = 0) => Scheduler.AddScheduledCallback(callback, delayMilliseconds);
+        protected void RemoveScheduledUpdate(MyTimedUpdate callback) => Scheduler.RemoveScheduledUpdate(callback);
+
         protected virtual bool IsSerialized => false;
 
         protected virtual void LoadDefinition(MySessionComponentDefinition definition) { Definition = definition; }

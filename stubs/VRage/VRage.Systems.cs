@@ -18,7 +18,7 @@ namespace VRage.Systems
         public void AddForUpdate(MyTimedUpdate callback, long intervalMilliseconds = 0) => Scheduler.AddScheduledUpdate(callback, intervalMilliseconds);
         public void RemoveFromUpdate(MyTimedUpdate callback) => Scheduler.RemoveScheduledUpdate(callback);
         public void Schedule(MyTimedUpdate callback, long delayMilliseconds = 0) => Scheduler.AddScheduledCallback(callback, delayMilliseconds);
-        public void AddFixedUpdate(MyFixedUpdate callback, int? priority = null) => Scheduler.AddFixedUpdate(callback, priority);
-        public void RemoveFixedUpdate(MyFixedUpdate callback) => Scheduler.RemoveFixedUpdate(callback);
+        public new void AddFixedUpdate(MyFixedUpdate callback, int? priority = null) => Scheduler.AddFixedUpdate(callback, priority);
+        public new void RemoveFixedUpdate(MyFixedUpdate callback) => Scheduler.RemoveFixedUpdate(callback);
     }
 }

@@ -64,8 +64,6 @@ using Sandbox.Definitions;
 
 namespace Medieval.GameSystems.Building
 {
-	[StaticEventOwner]
-	[MySessionComponent(typeof(MyObjectBuilder_GridPlacer))]
 	[UpdateAfter(typeof(Sandbox.Game.EntityComponents.Camera.MyFirstPersonControllerComponent))]
 	public partial class MyGridPlacer : MySessionComponent
 	{

@@ -37,8 +37,6 @@ using VRageMath;
 
 namespace Medieval.GameSystems.Building
 {
-	[StaticEventOwner]
-	[MySessionComponent(typeof(MyObjectBuilder_GridPlacer))]
 	[UpdateAfter(typeof(MyFirstPersonControllerComponent))]
 	public partial class MyGridPlacer : MySessionComponent
 	{

@@ -46,7 +46,6 @@ using VRageMath;
 using VRageRender;
 using VRageRender.Import;
 using MyInput = VRage.Input.MyInput;
-using MySession = Sandbox.Game.World.MySession;
 using MyDefinitionManager = VRage.Game.MyDefinitionManager;
 using MyLog = VRage.Logging.MyLog;
 

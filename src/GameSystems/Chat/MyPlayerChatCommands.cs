@@ -21,7 +21,6 @@ using VRage.Game.Definitions.Animation;
 using VRage.GameServices;
 using VRage.Session;
 using VRageMath;
-using MySession = Sandbox.Game.World.MySession;
 
 namespace Medieval.GameSystems.Chat
 {

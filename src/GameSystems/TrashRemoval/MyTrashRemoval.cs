@@ -34,7 +34,6 @@ using VRage.Voxels;
 using VRageMath;
 using VRageRender;
 using VRageRender.Messages;
-using MySession = Sandbox.Game.World.MySession;
 
 namespace Medieval.GameSystems.TrashRemoval
 {
