@@ -39,7 +39,7 @@ namespace Sandbox.Game.Entities.Character.Components
         {
         }
 
-        public void PlayPickupParticleEffect(Vector3D position, MyDefinitionId definitionId)
+        public void PlayPickupParticleEffect(Vector3D position, MyDefinitionId? definitionId)
         {
         }
 

@@ -51,7 +51,7 @@ namespace VRage.Game.Entity
         public EntityId Id { get; private set; }
         public long EntityId => Id.Value;
         public MyContainerDefinition Definition { get; private set; }
-        public MyDefinitionId DefinitionId => Definition?.Id ?? default;
+        public MyDefinitionId? DefinitionId => Definition?.Id;
         public MyScene Scene { get; internal set; }
         public bool InScene { get; internal set; }
         public bool MarkedForClose { get; private set; }
