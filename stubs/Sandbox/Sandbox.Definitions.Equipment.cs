@@ -16,6 +16,19 @@ namespace Sandbox.Definitions.Equipment
     [MyDefinitionType(typeof(MyObjectBuilder_ToolBehaviorDefinition))]
     public class MyToolBehaviorDefinition : MyHandItemBehaviorDefinition
     {
+        public float Efficiency = 1f;
+        public MyStringHash? ToolheadMaterial;
+
+        protected override void Init(MyObjectBuilder_DefinitionBase builder)
+        {
+            base.Init(builder);
+            if (builder is MyObjectBuilder_ToolBehaviorDefinition tool)
+            {
+                Efficiency = tool.Efficiency;
+                ToolheadMaterial = string.IsNullOrWhiteSpace(tool.ToolheadMaterial) ? (MyStringHash?)null : MyStringHash.GetOrCompute(tool.ToolheadMaterial);
+            }
+        }
+
         public class ActionData
         {
             public readonly MyObjectBuilder_ToolBehaviorDefinition.ActionDefinition Definition;

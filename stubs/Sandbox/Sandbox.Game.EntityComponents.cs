@@ -3,6 +3,7 @@ using System;
 using VRage.Game;
 using VRage.Game.Components;
 using VRage.Game.Entity;
+using VRageMath;
 
 namespace Sandbox.Game.EntityComponents
 {
@@ -18,6 +19,7 @@ namespace Sandbox.Game.EntityComponents
 
     public class MyEntityControllerComponent : MyEntityControllerComponentBase
     {
+        public event Action<Vector2> OnRotationIndicatorChanged;
     }
 
     public class MyCharacterControllerComponent : MyEntityControllerComponent

@@ -76,7 +76,7 @@ namespace Sandbox.Game.GameSystems.Chat
 
         public IReadOnlyList<ReceivedMessage> ReceivedMessages => m_received;
 
-        public void RegisterChatCommand(string command, ChatCommandHandler handler, string description, MyChatCommandType type)
+        public void RegisterChatCommand(string command, ChatCommandHandler handler, string description, MyChatCommandType type, bool isAdminCommand = false)
             => m_commands[command] = (handler, description, type);
 
         public void UnregisterChatCommand(string command) => m_commands.Remove(command);

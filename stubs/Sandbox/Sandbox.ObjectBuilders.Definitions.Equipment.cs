@@ -9,6 +9,9 @@ namespace Sandbox.ObjectBuilders.Definitions.Equipment
 
     public class MyObjectBuilder_ToolBehaviorDefinition : MyObjectBuilder_HandItemBehaviorDefinition
     {
+        public float Efficiency = 1f;
+        public string ToolheadMaterial;
+
         public class ActionDefinition
         {
         }

@@ -611,6 +611,12 @@ namespace VRage.Game.Components
                 m_callbacks[key] = existing - callback;
         }
 
+        public void UnregisterCallback(MyAnimationVariableChanged callback)
+        {
+            foreach (var key in new List<MyStringId>(m_callbacks.Keys))
+                m_callbacks[key] -= callback;
+        }
+
         internal void Invoke(MyStringId key, float oldValue, float newValue)
         {
             if (m_callbacks.TryGetValue(key, out var callback))

@@ -50,6 +50,18 @@ namespace VRageMath
             return ContainmentType.Contains;
         }
 
+        public BoundingSphereD Include(BoundingSphereD sphere)
+        {
+            var offset = sphere.Center - Center;
+            double distance = offset.Length();
+            if (distance + sphere.Radius <= Radius)
+                return this;
+            if (distance + Radius <= sphere.Radius)
+                return sphere;
+            double radius = (distance + Radius + sphere.Radius) / 2;
+            return new BoundingSphereD(Center + offset * ((radius - Radius) / distance), radius);
+        }
+
         public BoundingSphereD Transform(MatrixD m) => new BoundingSphereD(Vector3D.Transform(Center, m), Radius * Math.Max(m.Right.Length(), Math.Max(m.Up.Length(), m.Backward.Length())));
 
         public static bool operator ==(BoundingSphereD a, BoundingSphereD b) => a.Center == b.Center && a.Radius == b.Radius;

@@ -82,6 +82,13 @@ namespace VRageMath
 
         public OrientedBoundingBoxD(Vector3D center, Vector3D halfExtents, Quaternion orientation) { Center = center; HalfExtent = halfExtents; Orientation = orientation; }
 
+        public OrientedBoundingBoxD(MatrixD transform)
+        {
+            Center = transform.Translation;
+            HalfExtent = transform.Scale;
+            Orientation = Quaternion.CreateFromRotationMatrix(MatrixD.Normalize(transform));
+        }
+
         public OrientedBoundingBoxD(BoundingBoxD box, MatrixD transform)
         {
             Center = Vector3D.Transform(box.Center, transform);
