@@ -15,8 +15,6 @@ using System.Collections.Generic;
 using System.Linq;
 using VRage.Collections;
 using VRage.Components;
-using VRage.Components.Entity.Player;
-using VRage.Entities.World;
 using VRage.Game;
 using VRage.Game.Entity;
 using VRage.Game.Components;

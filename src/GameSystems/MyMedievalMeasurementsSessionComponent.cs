@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using MedievalEngineers.Game.Utils;
 using Medieval.Entities.Components.Planet;
 using Medieval.Entities.UseObject;
-using Medieval.GameSystems.FastTravel;
 using Medieval.GUI.Ingame.Common;
 using Medieval.ObjectBuilders.Definitions;
 using Medieval.Entities.Components;
@@ -20,12 +19,10 @@ using VRage.Utils;
 using VRage.Game;
 using VRage.Game.Definitions;
 using VRage.Game.Components;
-using VRage.Game.ModAPI;
 using VRage.ModAPI;
 using VRage.ObjectBuilders;
 using VRageMath;
 using VRage.Game.Entity;
-using VRage.Game.EntityComponents;
 using VRage.Entity.EntityComponents;
 
 namespace Medieval.GameSystems

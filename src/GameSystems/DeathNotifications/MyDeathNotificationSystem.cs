@@ -1,8 +1,6 @@
 using System.Runtime.CompilerServices;
 using Medieval.GameSystems.Factions;
-using Medieval.Session;
 using Medieval.World;
-using Sandbox.Definitions.Animation;
 using Sandbox.Engine.Utils;
 using Sandbox.Game.AI;
 using Sandbox.Game.EntityComponents.Character;

@@ -25,7 +25,6 @@ using Sandbox.Game.Inventory;
 using VRage.Definitions.Engine;
 using VRage.Game.Entity;
 using VRage.Serialization;
-using OwnershipMask = VRage.Game.MyOwnershipShareModeEnum;
 
 namespace Medieval.GameSystems.Tools
 {

@@ -36,14 +36,11 @@ using VRage.Profiler;
 using VRage.Scene;
 using VRage.Session;
 using VRage.Systems;
-using VRage.Userdata.Util;
 using VRage.Voxels;
 using VRageMath;
 using VRage.Utils;
 using Medieval.Constants;
 using Medieval.Definitions.Tools;
-using Sandbox.Animations;
-using Sandbox.Definitions.GUI;
 using Sandbox.Engine.Voxels.Shape;
 using Medieval.Entities.Components.Combat;
 
