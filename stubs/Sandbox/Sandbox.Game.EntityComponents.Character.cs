@@ -64,8 +64,25 @@ namespace Sandbox.Game.EntityComponents.Character
 
         protected MyEntityEquipmentComponent Equipment => Holder?.Components?.Get<MyEntityEquipmentComponent>();
         protected MyCharacterHandItemsComponent HandItemsComponent => Holder?.Components?.Get<MyCharacterHandItemsComponent>();
-        protected MyEntityStatComponent m_statComponent => Holder?.Components?.Get<MyEntityStatComponent>();
-        protected MyCharacterAnimationControllerComponent m_animationController => Holder?.Components?.Get<MyCharacterAnimationControllerComponent>();
+        private MyEntityStatComponent m_stats;
+        private MyAnimationControllerComponent m_animations;
+
+        protected MyEntityStatComponent m_statComponent
+        {
+            get => m_stats ?? Holder?.Components?.Get<MyEntityStatComponent>();
+            set => m_stats = value;
+        }
+
+        protected MyAnimationControllerComponent m_animationController
+        {
+            get => m_animations ?? Holder?.Components?.Get<MyAnimationControllerComponent>();
+            set => m_animations = value;
+        }
+
+        protected MyTargetingComponentBase TargetingComponent => Holder?.Components?.Get<MyTargetingComponentBase>();
+        protected bool AllowInterrupt { get; set; }
+
+        protected float GetToolEfficiencyMultiplier(MyHandItemActionEnum action) => 1f;
         protected MyScene Scene => Holder?.Scene;
 
         public virtual void Init(MyEntity holder, MyHandItem item, MyHandItemBehaviorDefinition definition)
@@ -115,8 +132,6 @@ namespace Sandbox.Game.EntityComponents.Character
         protected MyDetectedEntityProperties Target;
 
         public new MyToolBehaviorDefinition Definition => base.Definition as MyToolBehaviorDefinition;
-
-        protected MyTargetingComponentBase TargetingComponent => Holder?.Components?.Get<MyTargetingComponentBase>();
 
         protected virtual bool CanUseTool() => true;
         protected abstract bool ValidateTarget();
