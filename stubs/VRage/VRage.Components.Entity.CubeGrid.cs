@@ -137,6 +137,29 @@ namespace VRage.Components.Entity.CubeGrid
 
         public void GetBlocks(List<MyBlock> result) => result.AddRange(m_blocks.Values);
 
+        public void GetBlocks<T>(Vector3I position, ICollection<T> result)
+        {
+            if (m_cells.TryGetValue(position, out var list))
+                foreach (var block in list)
+                    if (block is T t)
+                        result.Add(t);
+        }
+
+        public void GetBlocks<T>(Vector3I position, List<BlockId> result) where T : MyBlock
+        {
+            if (m_cells.TryGetValue(position, out var list))
+                foreach (var block in list)
+                    if (block is T)
+                        result.Add(block.Id);
+        }
+
+        public void GetBlocks<T>(ICollection<T> result)
+        {
+            foreach (var block in m_blocks.Values)
+                if (block is T t)
+                    result.Add(t);
+        }
+
         public void GetBlocksInRange(Vector3I min, Vector3I max, List<MyBlock> result)
         {
             foreach (var block in m_blocks.Values)
@@ -233,6 +256,8 @@ namespace VRage.Components.Entity.CubeGrid
         public MyTransform GetGridPositionLocalTransform(Vector3I position, MyBlockOrientation orientation) => Transform(GetGridPositionLocalMatrix(position, orientation));
 
         private static MyTransform Transform(Matrix matrix) => new MyTransform(ref matrix);
+
+        public MatrixD GetGridPositionWorldMatrix(Vector3I position) => GetGridPositionWorldMatrix(position, MyBlockOrientation.Identity);
 
         public MatrixD GetGridPositionWorldMatrix(Vector3I position, MyBlockOrientation orientation) => (MatrixD)GetGridPositionLocalMatrix(position, orientation) * WorldMatrix;
 

@@ -7,6 +7,7 @@ namespace VRage.Definitions.Components.Entity.CubeGrid
     public class MyObjectBuilder_GridDataComponentDefinition : MyObjectBuilder_EntityComponentDefinition
     {
         public float Size = 1f;
+        public float Diagonal => Size * (float)System.Math.Sqrt(3);
     }
 
     [MyDefinitionType(typeof(MyObjectBuilder_GridDataComponentDefinition))]
