@@ -15,5 +15,11 @@ namespace Sandbox.Game.SessionComponents.Clipboard
         PitchNegative,
         RollPositive,
         RollNegative,
+        CUBE_ROTATE_VERTICAL_POSITIVE,
+        CUBE_ROTATE_VERTICAL_NEGATIVE,
+        CUBE_ROTATE_HORISONTAL_POSITIVE,
+        CUBE_ROTATE_HORISONTAL_NEGATIVE,
+        CUBE_ROTATE_ROLL_POSITIVE,
+        CUBE_ROTATE_ROLL_NEGATIVE,
     }
 }

@@ -12,5 +12,6 @@ namespace Medieval.GameSystems.Building
         RemoveBlock,
         RemoveLine,
         RemovePlane,
+        Single,
     }
 }

@@ -76,7 +76,7 @@ namespace Medieval.GameSystems.Building
 				{
 					case ServerResponseReason.BlockPlacingSuccess:
 					case ServerResponseReason.SurvivalBuildFail:
-					case ServerResponseReason.BlockPlacingFail:
+					case ServerResponseReason.BlockPlacingFailed:
 						OnPastingEnded?.Invoke(response.Reason);
 						break;
 				}

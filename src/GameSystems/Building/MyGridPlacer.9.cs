@@ -48,7 +48,8 @@ namespace Medieval.GameSystems.Building
             PastingFailed = 1,
             PastingFailedTooBig = 2,
             BlockPlacingSuccess = 3,
-            BlockPlacingFailed = 4
+            BlockPlacingFailed = 4,
+            SurvivalBuildFail = 5
         }
     }
 }

@@ -6,6 +6,7 @@ namespace Medieval.GameSystems.Building
     enum MyPlacementMode
     {
         Block,
-        Scene
+        Scene,
+        CenterMatch
     }
 }

@@ -217,8 +217,8 @@ namespace Medieval.GameSystems.Combat
 					// Snapping to the hit point makes the trail end at the impact.
 					m_position = hitInfoRet.Position;
 					MyStringHash materialAt = entity.Physics.GetMaterialAt(hitInfoRet.Position);
-					MyPhysicalMaterialDefinition projectileMaterialDefinition = MyDefinitionManager.Get<MyPhysicalMaterialDefinition>(ProjectileMaterial, throwExceptionIfNotFound: false);
-					MyPhysicalMaterialDefinition hitMaterialDefinition = MyDefinitionManager.Get<MyPhysicalMaterialDefinition>(materialAt, throwExceptionIfNotFound: false);
+					MyPhysicalMaterialDefinition projectileMaterialDefinition = MyDefinitionManager.Get<MyPhysicalMaterialDefinition>(ProjectileMaterial, throwOnNotFound: false);
+					MyPhysicalMaterialDefinition hitMaterialDefinition = MyDefinitionManager.Get<MyPhysicalMaterialDefinition>(materialAt, throwOnNotFound: false);
 					// The projectile is killed before damage is dealt, so it never hits twice.
 					StopEffect();
 					m_state = MyProjectileStateEnum.KILLED;

@@ -231,7 +231,7 @@ namespace Medieval.GameSystems.Tools
 			base.Init(holder, item, definition);
 			MyDiggerToolBehaviorDefinition diggerDefinition = (MyDiggerToolBehaviorDefinition)definition;
 			m_oreMiningDefinition = MyDefinitionManager.Get<MyVoxelMiningDefinition>(diggerDefinition.Mining);
-			MyVoxelMaterialDefinition fillMaterialDefinition = MyDefinitionManager.Get<MyVoxelMaterialDefinition>(diggerDefinition.FillMaterial, nullOnError: false);
+			MyVoxelMaterialDefinition fillMaterialDefinition = MyDefinitionManager.Get<MyVoxelMaterialDefinition>(diggerDefinition.FillMaterial, throwOnNotFound: true);
 			m_fillMaterial = fillMaterialDefinition?.Index ?? 0;
 			m_combatComponent = base.Holder.Get<MyCombatComponent>();
 		}
@@ -342,7 +342,7 @@ namespace Medieval.GameSystems.Tools
 				MyVoxelMiningDefinition.MiningEntry miningEntry;
 				if (m_targetPlanet != null && voxelMaterial != null && m_oreMiningDefinition.MiningEntries.TryGetValue(voxelMaterial.Index, out miningEntry))
 				{
-					MyPhysicalMaterialDefinition toolMaterial = MyDefinitionManager.Get<MyPhysicalMaterialDefinition>(base.Item.GetDefinition().PhysicalMaterial, nullOnError: false);
+					MyPhysicalMaterialDefinition toolMaterial = MyDefinitionManager.Get<MyPhysicalMaterialDefinition>(base.Item.GetDefinition().PhysicalMaterial, throwOnNotFound: true);
 					UpdateDurability(-MyDurabilityHelper.GetDurabilityLoss(toolMaterial, voxelMaterial));
 					if (base.Holder == MySession.Static.LocalCharacter)
 					{
@@ -388,7 +388,7 @@ namespace Medieval.GameSystems.Tools
 						if (!(m_targetPlanet == null) && !voxel.MarkedForClose)
 						{
 							MyVoxelMaterialDefinition voxelMaterial = GetVoxelMaterial(voxel, Target.Position);
-							MyPhysicalMaterialDefinition toolMaterial = MyDefinitionManager.Get<MyPhysicalMaterialDefinition>(base.Item.GetDefinition().PhysicalMaterial, nullOnError: false);
+							MyPhysicalMaterialDefinition toolMaterial = MyDefinitionManager.Get<MyPhysicalMaterialDefinition>(base.Item.GetDefinition().PhysicalMaterial, throwOnNotFound: true);
 							UpdateDurability(-MyDurabilityHelper.GetDurabilityLoss(toolMaterial, voxelMaterial));
 							if (base.Holder == MySession.Static.LocalCharacter)
 							{

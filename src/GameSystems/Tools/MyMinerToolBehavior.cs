@@ -221,7 +221,7 @@ namespace Medieval.GameSystems.Tools
                     ++m_hitCount;
 
                     // Tool takes durability damage
-                    MyPhysicalMaterialDefinition toolMaterial = MyDefinitionManager.Get<MyPhysicalMaterialDefinition>(Item.GetDefinition().PhysicalMaterial, throwOnMissing: false);
+                    MyPhysicalMaterialDefinition toolMaterial = MyDefinitionManager.Get<MyPhysicalMaterialDefinition>(Item.GetDefinition().PhysicalMaterial, throwOnNotFound: false);
                     // Durability loss is passed negated, so a loss of 2 updates durability by -2.
                     UpdateDurability(-MyDurabilityHelper.GetDurabilityLoss(toolMaterial, voxelMaterial));
 
