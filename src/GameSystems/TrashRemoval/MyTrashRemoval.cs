@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using Medieval.Entities.Block;
 using Medieval.Entities.Components;
-using Medieval.GameSystems.AreaOwnership;
 using Medieval.GUI.Screens;
 using Medieval.World;
 using Sandbox.Game.EntityComponents.Character;
@@ -19,7 +18,6 @@ using VRage.Components.Entity;
 using VRage.Components.Entity.CubeGrid;
 using VRage.Components.Physics;
 using VRage.Definitions;
-using VRage.Definitions.Components.Grid;
 using VRage.Definitions.Grid;
 using VRage.Entity.Block;
 using VRage.Game;
@@ -34,7 +32,6 @@ using VRage.Voxels;
 using VRageMath;
 using VRageRender;
 using VRageRender.Messages;
-using MySession = Sandbox.Game.World.MySession;
 
 namespace Medieval.GameSystems.TrashRemoval
 {
