@@ -2,6 +2,7 @@
 using Sandbox.ObjectBuilders.Definitions.Equipment;
 using VRage.Game;
 using VRage.Game.Definitions;
+using VRage.Utils;
 
 namespace Sandbox.Definitions.Equipment
 {
@@ -9,11 +10,25 @@ namespace Sandbox.Definitions.Equipment
     public class MyHandItemBehaviorDefinition : MyDefinitionBase
     {
         public virtual bool HandlesInput => false;
+        public MyStringHash HitReportingSound;
     }
 
     [MyDefinitionType(typeof(MyObjectBuilder_ToolBehaviorDefinition))]
     public class MyToolBehaviorDefinition : MyHandItemBehaviorDefinition
     {
+        public float Efficiency = 1f;
+        public MyStringHash? ToolheadMaterial;
+
+        protected override void Init(MyObjectBuilder_DefinitionBase builder)
+        {
+            base.Init(builder);
+            if (builder is MyObjectBuilder_ToolBehaviorDefinition tool)
+            {
+                Efficiency = tool.Efficiency;
+                ToolheadMaterial = string.IsNullOrWhiteSpace(tool.ToolheadMaterial) ? (MyStringHash?)null : MyStringHash.GetOrCompute(tool.ToolheadMaterial);
+            }
+        }
+
         public class ActionData
         {
             public readonly MyObjectBuilder_ToolBehaviorDefinition.ActionDefinition Definition;

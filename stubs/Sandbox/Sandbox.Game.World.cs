@@ -109,6 +109,16 @@ namespace Sandbox.Game.World
         public virtual void CheckAndFixScene(MyObjectBuilder_Scene subScene, Version version) { }
     }
 
+    public static class MyAsyncSaving
+    {
+        public static void Start(Action<bool> callback = null, string customName = null)
+        {
+            var session = VRage.Session.MySession.Static;
+            bool saved = session != null && session.Save(customName == null || Path.IsPathRooted(customName) ? customName : Sandbox.Engine.Networking.MyLocalCache.GetSessionSavesPath(customName, false, false));
+            callback?.Invoke(saved);
+        }
+    }
+
     public static class MySessionLoadingHelper
     {
         public static void LoadSingleplayerSession(string sessionPath) => VRage.Session.MySession.Load(sessionPath);
@@ -137,8 +147,8 @@ namespace Sandbox.Game.World
         }
 
         // The offline service resolves no workshop mods, so there are never mismatched ones to ask about.
-        public static void CheckMismatchmods(List<VRage.GameServices.MyWorkshopItem> mismatchMods, Action<Sandbox.Graphics.GUI.MyGuiScreenMessageBox.ResultEnum> callback)
-            => callback?.Invoke(Sandbox.Graphics.GUI.MyGuiScreenMessageBox.ResultEnum.YES);
+        public static void CheckMismatchmods(List<VRage.GameServices.MyWorkshopItem> mismatchMods, Action<VRage.Game.ModAPI.ResultEnum> callback)
+            => callback?.Invoke(VRage.Game.ModAPI.ResultEnum.YES);
 
         public static string GetLoadingScreenBackgroundScenario(MyDefinitionId scenario) => null;
     }

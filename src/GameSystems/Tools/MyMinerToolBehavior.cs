@@ -36,14 +36,11 @@ using VRage.Profiler;
 using VRage.Scene;
 using VRage.Session;
 using VRage.Systems;
-using VRage.Userdata.Util;
 using VRage.Voxels;
 using VRageMath;
 using VRage.Utils;
 using Medieval.Constants;
 using Medieval.Definitions.Tools;
-using Sandbox.Animations;
-using Sandbox.Definitions.GUI;
 using Sandbox.Engine.Voxels.Shape;
 using Medieval.Entities.Components.Combat;
 
@@ -224,7 +221,7 @@ namespace Medieval.GameSystems.Tools
                     ++m_hitCount;
 
                     // Tool takes durability damage
-                    MyPhysicalMaterialDefinition toolMaterial = MyDefinitionManager.Get<MyPhysicalMaterialDefinition>(Item.GetDefinition().PhysicalMaterial, throwOnMissing: false);
+                    MyPhysicalMaterialDefinition toolMaterial = MyDefinitionManager.Get<MyPhysicalMaterialDefinition>(Item.GetDefinition().PhysicalMaterial, throwOnNotFound: false);
                     // Durability loss is passed negated, so a loss of 2 updates durability by -2.
                     UpdateDurability(-MyDurabilityHelper.GetDurabilityLoss(toolMaterial, voxelMaterial));
 
