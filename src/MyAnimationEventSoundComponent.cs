@@ -7,7 +7,6 @@ using Sandbox.Game.World;
 using VRage.Components;
 using VRage.Game;
 using VRage.Game.Components;
-using VRage.Game.Definitions.Animation;
 using VRage.ObjectBuilders;
 
 namespace Medieval

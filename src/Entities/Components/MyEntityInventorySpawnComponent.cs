@@ -20,7 +20,6 @@ using VRage.Game.Models;
 using VRage.Game.ObjectBuilders.ComponentSystem;
 using VRage.Physics;
 using VRage.Scene;
-using VRage.Subtypes;
 using VRage.Utils;
 using VRageMath;
 

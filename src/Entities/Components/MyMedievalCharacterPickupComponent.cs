@@ -1,12 +1,9 @@
-using Medieval.Components.Character;
 using Medieval.Constants;
-using Medieval.Defines;
 using Medieval.Definitions;
 using Medieval.Definitions.Block;
 using Medieval.Entities.Components.Combat;
 using Medieval.Entities.Components.Grid;
 using Medieval.Entities.Components.Mechanical;
-using Medieval.Entities.Components.UseObject;
 using Medieval.Entities.UseObject;
 using Medieval.GameSystems;
 using Medieval.ObjectBuilders.Components;

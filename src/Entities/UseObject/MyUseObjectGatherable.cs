@@ -11,11 +11,9 @@ namespace Medieval.Entities.UseObject
     using Sandbox.Game.Multiplayer;
     using Sandbox.Game.Players;
     using VRage;
-    using VRage.Entity.UseObject;
     using VRage.Game;
     using VRage.Game.Entity.UseObject;
     using VRage.Game.Entity;
-    using VRage.Game.ModAPI;
     using VRage.GUI.Crosshair;
     using VRage.Input;
     using VRage.Utils;

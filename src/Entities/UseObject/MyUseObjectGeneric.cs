@@ -1,5 +1,4 @@
 using System;
-using VRage.Entity.UseObject;
 using VRage.Game.Entity;
 using VRage.Game.Entity.UseObject;
 

@@ -3,14 +3,11 @@ using VRage.Definitions;
 using VRage.Definitions.Inventory;
 using VRage.Game;
 using VRage.Game.Definitions;
-using VRage.Game.Definitions.SessionComponents;
 using VRage.Game.Entity;
 using VRage.Game.ObjectBuilders;
 using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Definitions.Inventory;
-using VRage.ObjectBuilders.Definitions.Models;
 using VRage.ObjectBuilders.Inventory;
-using VRage.ObjectBuilders.Models;
 
 namespace Medieval.Inventory.Items
 {

@@ -1,4 +1,3 @@
-using Medieval.Entities.Components.CharacterComponents;
 using Medieval.WorldEnvironment.Modules;
 using Sandbox.Engine.Voxels.Shape;
 using Sandbox.Game.Entities;

@@ -6,7 +6,6 @@ namespace Medieval.Entities.Components.AI
     using VRage.ObjectBuilder;
     using VRage.ObjectBuilders;
     using VRage.ObjectBuilders.Components.AI;
-    using VRage.ObjectBuilders.Serializer;
     using VRage.Serialization;
     using VRage.Serialization.Xml;
 

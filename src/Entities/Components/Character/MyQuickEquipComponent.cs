@@ -17,10 +17,8 @@ using VRage.Game.Components;
 using VRage.Game.Definitions;
 using VRage.Game.Entity;
 using VRage.Game.Input;
-using VRage.Game.ObjectBuilders.Components;
 using VRage.ObjectBuilders.Components.Character;
 using VRage.Utils;
-using VRage.Win32;
 using VRageMath;
 
 namespace Medieval.Entities.Components.Character

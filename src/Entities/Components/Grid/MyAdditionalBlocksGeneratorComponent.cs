@@ -12,7 +12,6 @@ using System.Linq;
 using VRage.Collections;
 using VRage.Components;
 using VRage.Components.Entity.CubeGrid;
-using VRage.Definitions.Compound;
 using VRage.Engine;
 using VRage.Entity.Block;
 using VRage.Game;

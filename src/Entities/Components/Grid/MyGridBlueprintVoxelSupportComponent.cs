@@ -8,7 +8,6 @@ using VRage.Collections;
 using VRage.Components;
 using VRage.Components.Entity.CubeGrid;
 using VRage.Components.Physics;
-using VRage.Definitions.Components.Grid;
 using VRage.Engine;
 using VRage.Entity.Block;
 using VRage.Game.Components;

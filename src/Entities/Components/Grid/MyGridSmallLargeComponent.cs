@@ -36,7 +36,6 @@ using Sandbox.Game.Entities;
 using Sandbox.Game.Multiplayer;
 using Sandbox.Game.World;
 using Havok;
-using VRage.Utilities;
 using MathUtility = VRageMath.MathHelper;
 
 namespace Medieval.Entities.Components.Grid

@@ -10,7 +10,6 @@ using Sandbox.Game.EntityComponents.Character;
 using Sandbox.Game.GUI;
 using Sandbox.Game.Inventory;
 using Sandbox.Game.World;
-using Sandbox.ModAPI;
 using System;
 using VRage.Game;
 using VRage.ObjectBuilders;
