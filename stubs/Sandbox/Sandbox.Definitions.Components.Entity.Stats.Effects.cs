@@ -19,6 +19,13 @@ namespace Sandbox.Definitions.Components.Entity.Stats.Effects
     [MyDefinitionType(typeof(MyObjectBuilder_EntityStatEffectDefinition))]
     public class MyEntityStatEffectDefinition : MyEntityEffectDefinition
     {
+        public MyStringHash Stat;
+
+        protected override void Init(MyObjectBuilder_DefinitionBase builder)
+        {
+            base.Init(builder);
+            Stat = MyStringHash.GetOrCompute(((MyObjectBuilder_EntityStatEffectDefinition)builder).Stat);
+        }
     }
 
     public class MyEffectOperation

@@ -38,6 +38,27 @@ namespace Sandbox.Engine.Voxels.Planet
         public MyHeightmapFace this[int face] => m_faces[face];
     }
 
+    public class MyCubemapData<T>
+    {
+        public MyCubemapData(int resolution)
+        {
+            Resolution = resolution;
+            RowStride = resolution;
+            Data = new T[resolution * resolution];
+        }
+
+        public int Resolution { get; }
+        public int RowStride { get; }
+        public T[] Data { get; }
+
+        public int GetRowStart(int y) => y * RowStride;
+    }
+
+    public class MyHeightmapFace : MyCubemapData<ushort>
+    {
+        public MyHeightmapFace(int resolution) : base(resolution) { }
+    }
+
     public struct MyPlanetMapTypeSet
     {
         public bool Material;

@@ -28,6 +28,7 @@ namespace Sandbox.Game.Entities.Entity.Stats.Effects
         public long ApplicantEntityId { get; private set; }
         public MyEntityStatComponent Owner { get; private set; }
         public bool IsActive => Owner != null;
+        public bool WantsTick { get; protected set; }
         public TimeSpan TimeSinceActivation => IsActive ? DateTime.UtcNow - m_activated : TimeSpan.Zero;
 
         public static MyEntityEffect Create(MyEntityEffectDefinition definition, long applicantEntityId)

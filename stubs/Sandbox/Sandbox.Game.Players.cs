@@ -64,7 +64,7 @@ namespace Sandbox.Game.Players
             Identity = identity;
         }
 
-        public static explicit operator EndpointId(MyPlayer player) => new EndpointId(player.Id.SteamId);
+        public static implicit operator EndpointId(MyPlayer player) => new EndpointId(player.Id.SteamId);
 
         public override string ToString() => $"{DisplayName} [{Id}]";
     }

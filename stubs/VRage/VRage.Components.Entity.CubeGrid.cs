@@ -137,6 +137,13 @@ namespace VRage.Components.Entity.CubeGrid
 
         public void GetBlocks(List<MyBlock> result) => result.AddRange(m_blocks.Values);
 
+        public void GetBlocks<T>(List<T> result) where T : class
+        {
+            foreach (var block in m_blocks.Values)
+                if (block is T typed)
+                    result.Add(typed);
+        }
+
         public void GetBlocksInRange(Vector3I min, Vector3I max, List<MyBlock> result)
         {
             foreach (var block in m_blocks.Values)

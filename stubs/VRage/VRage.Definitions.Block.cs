@@ -26,6 +26,10 @@ namespace VRage.Definitions.Block
         public BoundingBox BoundingBox;
         public bool Visible = true;
         public List<Vector3I> Positions = new List<Vector3I> { Vector3I.Zero };
+        public Vector3I Size = Vector3I.One;
+        public float Mass;
+        public bool CheckNeighbouringEdges;
+        public bool DamagesVoxels;
 
         protected override void Init(MyObjectBuilder_DefinitionBase builder)
         {

@@ -74,7 +74,8 @@ namespace VRage.Game.Entity.UseObject
             Dummy = dummy;
         }
 
-        public MyEntity Owner { get; }
+        public MyEntity Owner { get; protected set; }
+        public MyEntity Parent { get; protected set; }
         public MyModelDummy Dummy { get; }
         public abstract MatrixD ActivationMatrix { get; }
         public abstract MatrixD WorldMatrix { get; }

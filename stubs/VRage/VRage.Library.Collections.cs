@@ -1,10 +1,22 @@
-// Stand-in for the engine's VRage.Library.Collections: a dictionary of lists and a pool of reusable collections.
+// Stand-in for the engine's VRage.Library.Collections: a dictionary of lists, a pool of reusable collections, and dictionary and sequence helpers.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 
 namespace VRage.Library.Collections
 {
+    public static class MyCollectionExtensions
+    {
+        public static TValue GetValueOrDefault<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key, TValue defaultValue = default) =>
+            dictionary.TryGetValue(key, out var value) ? value : defaultValue;
+
+        public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
+        {
+            foreach (var item in items)
+                action(item);
+        }
+    }
+
     public class MyListDictionary<TKey, TValue> : IEnumerable<KeyValuePair<TKey, List<TValue>>>
     {
         private readonly Dictionary<TKey, List<TValue>> m_dictionary;

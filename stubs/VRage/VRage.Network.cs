@@ -182,6 +182,18 @@ namespace VRage.Network
         public static void RaiseEvent<T1, T2, T3, T4, T5, T6, T7>(this T1 arg1, Func<T1, Action<T2, T3, T4, T5, T6, T7>> action, T2 arg2, T3 arg3, T4 arg4, T5 arg5, T6 arg6, T7 arg7, EndpointId targetEndpoint = default)
             => Invoke(action(arg1), targetEndpoint, arg2, arg3, arg4, arg5, arg6, arg7);
 
+        public static void RaiseEvent<T1>(T1 arg1, Func<T1, Action<T1>> action, EndpointId targetEndpoint = default)
+            => Invoke(action(arg1), targetEndpoint, arg1);
+
+        public static void RaiseEvent<T1, T2>(T1 arg1, Func<T1, Action<T1, T2>> action, T2 arg2, EndpointId targetEndpoint = default)
+            => Invoke(action(arg1), targetEndpoint, arg1, arg2);
+
+        public static void RaiseEvent<T1, T2, T3>(T1 arg1, Func<T1, Action<T1, T2, T3>> action, T2 arg2, T3 arg3, EndpointId targetEndpoint = default)
+            => Invoke(action(arg1), targetEndpoint, arg1, arg2, arg3);
+
+        public static void RaiseEvent<T1, T2, T3, T4>(T1 arg1, Func<T1, Action<T1, T2, T3, T4>> action, T2 arg2, T3 arg3, T4 arg4, EndpointId targetEndpoint = default)
+            => Invoke(action(arg1), targetEndpoint, arg1, arg2, arg3, arg4);
+
         public static void RaiseBlockingEvent<T1, TB>(T1 arg1, TB blocking, Func<T1, Action> action, EndpointId targetEndpoint = default)
             => Invoke(action(arg1), targetEndpoint);
 

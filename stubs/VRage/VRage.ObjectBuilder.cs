@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.ObjectBuilder: MyObjectBuilderType, an object builder's System.Type found by its name among the loaded assemblies; a list builders serialise.
+// Stand-in for the engine's VRage.ObjectBuilder: MyObjectBuilderType, an object builder's System.Type found by its name among the loaded assemblies; a list builders serialise; deep copies of builders.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -146,5 +146,12 @@ namespace VRage.ObjectBuilder
         public MySerializableList(IEnumerable<T> collection) : base(collection)
         {
         }
+    }
+
+    public static class MyObjectBuilderCloneExtensions
+    {
+        public static T DeepClone<T>(this T builder) where T : MyObjectBuilder_Base => (T)builder?.Clone();
+
+        public static List<T> DeepClone<T>(this List<T> builders) where T : MyObjectBuilder_Base => builders?.Select(b => b.DeepClone()).ToList();
     }
 }

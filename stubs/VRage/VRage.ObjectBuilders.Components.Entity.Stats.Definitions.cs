@@ -12,6 +12,8 @@ namespace VRage.ObjectBuilders.Components.Entity.Stats.Definitions
 
     public class MyObjectBuilder_EntityStatEffectDefinition : MyObjectBuilder_EntityEffectDefinition
     {
+        [XmlAttribute]
+        public string Stat;
     }
 
     public class MyObjectBuilder_EffectOperation
@@ -45,17 +47,19 @@ namespace VRage.ObjectBuilders.Components.Entity.Stats.Definitions
         public float Max;
     }
 
-    public enum MultiplierStyle
-    {
-        Multiplicative,
-        Additive,
-    }
-
     public struct MultiplierValue
     {
+        public enum MultiplierStyle
+        {
+            Multiplicative,
+            Additive,
+        }
+
         [XmlAttribute]
         public float Value;
         [XmlAttribute]
         public MultiplierStyle Style;
+
+        public static implicit operator float(MultiplierValue value) => value.Value;
     }
 }

@@ -193,6 +193,7 @@ namespace VRage.Scene
         public MyScene Scene { get; internal set; }
         public IEnumerable<MyEntity> Entities => m_entities;
         public int EntityCount => m_entities.Count;
+        public bool Active => Scene != null && m_entities.Count > 0;
         public bool Save { get; set; } = true;
 
         public BoundingBoxD GetWorldBounds()

@@ -105,6 +105,10 @@ namespace VRage.Utils
 
         public static MyStringHash TryGet(string str) => TryGet(str, out var id) ? id : NullOrEmpty;
 
+        public static MyStringHash TryGet(int hash) => Table.Get(hash).Length > 0 ? new MyStringHash(hash) : NullOrEmpty;
+
+        public static explicit operator int(MyStringHash hash) => hash.m_hash;
+
         public bool Equals(MyStringHash other) => m_hash == other.m_hash;
         public override bool Equals(object obj) => obj is MyStringHash other && Equals(other);
         public override int GetHashCode() => m_hash;

@@ -6,6 +6,13 @@ namespace VRageMath
 {
     public static class ListExtensions
     {
+        public static void RemoveAtFast<T>(this List<T> list, int index)
+        {
+            int last = list.Count - 1;
+            list[index] = list[last];
+            list.RemoveAt(last);
+        }
+
         public static int BinaryIntervalSearch<T>(this IList<T> list, T value) where T : IComparable<T> =>
             list.BinaryIntervalSearch(x => value.CompareTo(x));
 

@@ -482,7 +482,7 @@ namespace Medieval.Entities.Components
         private void MyFactionManager_OnFactionCreated(MyFactionManager factionManager, long creatingPlayerId, 
             MyFactionManager.FactionCreationResult result, MyFaction createdFaction)
         {
-            if (result != MyFactionManager.FactionCreationResult.Success)
+            if (result != MyFactionManager.FactionCreationResult.Ok)
                 return;
 
             var currentPlayerId = GetOwnerId();
@@ -507,7 +507,7 @@ namespace Medieval.Entities.Components
         {
             var currentPlayerId = GetOwnerId();
 
-            if (currentPlayerId == memberId && result == MyFaction.LeaveFactionResult.Success)
+            if (currentPlayerId == memberId && result == MyFaction.LeaveFactionResult.Ok)
             {
                 RefreshFactionBanner();
             }

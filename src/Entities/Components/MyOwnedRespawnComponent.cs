@@ -8,6 +8,8 @@ namespace Medieval.Entities.Components
     public abstract class MyOwnedRespawnComponent<TRespawn> : MyEntityRespawnComponent<TRespawn>
         where TRespawn : MyOwnedRespawnLocation, new()
     {
+        protected MyEntityOwnershipComponent OwnerComp => Entity?.Get<MyEntityOwnershipComponent>();
+
         protected override void InitLocation(TRespawn location)
         {
             base.InitLocation(location);

@@ -1,4 +1,5 @@
 using VRage.Game.Entity;
+using VRage.Scene;
 using VRageMath;
 
 namespace Medieval.Entities.Components
@@ -6,6 +7,8 @@ namespace Medieval.Entities.Components
     public abstract class MySingleRespawnLocation : MyRespawnLocation
     {
         private MyTransform? m_cameraTransform;
+
+        public EntityId EntityId { get; private set; }
 
         public virtual void Init(string name, MyEntity entity)
         {
@@ -15,6 +18,7 @@ namespace Medieval.Entities.Components
 
         public void UpdateEntityBounds(MyEntity entity)
         {
+            EntityId = entity.Id;
             SpawnMatrix = entity.PositionComp.WorldMatrix;
             UpdateCamera();
         }

@@ -47,7 +47,7 @@ namespace Medieval.Entities.UseObject
             if (dummyData == null)
             {
                 MyLog.Default.Error("Dummy data for this use object does not exist!");
-                LocalMatrix = owner.PositionComp.LocalMatrix;
+                LocalMatrix = (Matrix)owner.PositionComp.LocalMatrix;
             }
             else
             {

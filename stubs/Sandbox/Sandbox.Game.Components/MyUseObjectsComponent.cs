@@ -24,10 +24,11 @@ namespace Sandbox.Game.Components
             IMyUseObject last = null;
             foreach (var dummy in dummies)
             {
-                var useObject = MyUseObjectFactory.CreateUseObject(dummy.Name, Entity, dummy, m_nextKey++);
+                var key = m_nextKey++;
+                var useObject = MyUseObjectFactory.CreateUseObject(dummy.Name, Entity, dummy, key);
                 if (useObject == null)
                     continue;
-                AddUseObject(dummy.Name, useObject);
+                AddUseObject(dummy.Name, useObject, key);
                 last = useObject;
             }
             return last;

@@ -9,7 +9,15 @@ namespace VRage.Game.Components
     {
         private readonly Dictionary<string, IMyUseObject> m_useObjects = new Dictionary<string, IMyUseObject>();
 
+        private readonly Dictionary<uint, IMyUseObject> m_useObjectsByKey = new Dictionary<uint, IMyUseObject>();
+
         public event Action<MyUseObjectsComponentBase> UseObjectsChanged;
+
+        public void AddUseObject(string dummyName, IMyUseObject useObject, uint key)
+        {
+            m_useObjectsByKey[key] = useObject;
+            AddUseObject(dummyName, useObject);
+        }
 
         public void AddUseObject(string dummyName, IMyUseObject useObject)
         {
@@ -24,6 +32,8 @@ namespace VRage.Game.Components
             UseObjectsChanged?.Invoke(this);
             return true;
         }
+
+        public IMyUseObject GetInteractiveObject(uint key) => m_useObjectsByKey.TryGetValue(key, out var useObject) ? useObject : null;
 
         public IMyUseObject GetInteractiveObject(string dummyName) => dummyName != null && m_useObjects.TryGetValue(dummyName, out var useObject) ? useObject : null;
 

@@ -88,6 +88,8 @@ namespace VRage.Game.Entity
 
         public bool CanAddItems(MyDefinitionId item) => CanAddItems(item, 1);
 
+        public MyInventoryItem FindItem(MyStringHash subtypeId) => FindItem(item => item.DefinitionId.SubtypeId == subtypeId);
+
         public MyInventoryItem FindItem(Func<MyInventoryItem, bool> predicate)
         {
             foreach (var item in Items)

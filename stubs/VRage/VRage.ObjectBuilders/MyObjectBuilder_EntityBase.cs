@@ -4,6 +4,7 @@ using System.Linq;
 using System.Xml.Serialization;
 using VRage.Game;
 using VRage.Game.ObjectBuilders.ComponentSystem;
+using VRage.Scene;
 
 namespace VRage.ObjectBuilders
 {
@@ -15,7 +16,7 @@ namespace VRage.ObjectBuilders
         InScene = 16,
     }
 
-    public class MyObjectBuilder_EntityBase : MyObjectBuilder_Base
+    public class MyObjectBuilder_EntityBase : MyObjectBuilder_Base, IMyRemappable
     {
         public long EntityId;
         public string Name;
@@ -28,6 +29,8 @@ namespace VRage.ObjectBuilders
         public MyDefinitionId? DefinitionId => EntityDefinitionId.HasValue ? (MyDefinitionId?)EntityDefinitionId.Value : null;
 
         public MyDefinitionId GetId() => new MyDefinitionId(TypeId, SubtypeId);
+
+        public virtual void Remap(MyRemapperEditable remapper) => EntityId = remapper.RemapEntityId(EntityId);
     }
 
     public class MyObjectBuilder_ComponentContainer : MyObjectBuilder_Base

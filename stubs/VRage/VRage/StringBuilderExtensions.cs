@@ -7,6 +7,15 @@ namespace VRage
 {
     public static class StringBuilderExtensions
     {
+        public static StringBuilder TrimTrailingWhitespace(this StringBuilder text)
+        {
+            int length = text.Length;
+            while (length > 0 && char.IsWhiteSpace(text[length - 1]))
+                length--;
+            text.Length = length;
+            return text;
+        }
+
         public static void Autowrap(this StringBuilder text, float width, MyStringHash font, float textScale)
         {
             var words = text.ToString().Split(' ');

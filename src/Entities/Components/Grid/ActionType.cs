@@ -6,6 +6,7 @@ namespace Medieval.Entities.Components.Grid;
 public enum ActionType
 {
     Add,
+    Generate = Add,
     Remove,
     Replace,
 }

@@ -377,7 +377,7 @@ namespace Medieval.Entities.Components.Stats.Effects
 			// the factor is 0.2, and at 100 the add style leaves the value unchanged.
 			float affectValue = (m_vigorStat.Current - 100f) / 100f;
 
-			if (vigorDef.ToolSpeedMultiplier.Style == MultiplierValue.MultiplierStyle.add)
+			if (vigorDef.ToolSpeedMultiplier.Style == MultiplierValue.MultiplierStyle.Additive)
 			{
 				value += affectValue * vigorDef.ToolSpeedMultiplier;
 			}
