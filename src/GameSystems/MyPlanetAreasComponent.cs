@@ -199,6 +199,15 @@ namespace Medieval.GameSystems
 			return PackAreaId((int) texcoord.X, (int) texcoord.Y, face);
 		}
 
+		public System.Collections.Generic.IEnumerable<long> GetIntersectingAreas(VRage.Game.Entity.MyEntity entity)
+		{
+			var areas = new System.Collections.Generic.HashSet<long>();
+			Vector3D planetPosition = Entity.PositionComp.WorldMatrix.Translation;
+			foreach (Vector3D corner in entity.PositionComp.WorldAABB.GetCorners())
+				areas.Add(GetArea(corner - planetPosition));
+			return areas;
+		}
+
 		public long GetRegion(Vector3D localPosition)
 		{
 			MyEnvironmentCubemapHelper.ProjectToCube(ref localPosition, out var face, out var texcoord);

@@ -164,6 +164,8 @@ namespace Havok
 
         public HkShape GetShape() => m_shape;
 
+        public void SetCollisionFilterInfo(int info) => Layer = info;
+
         public void SetShape(HkShape shape) => m_shape = shape ?? HkShape.Empty;
 
         public Matrix GetRigidBodyMatrix() => Matrix.CreateFromQuaternion(Rotation) * Matrix.CreateTranslation(Position);

@@ -60,6 +60,8 @@ namespace Sandbox.Engine.Physics
     public class MyCharacterPhysics : MyPhysicsBody
     {
         public MyCharacterPhysics(MyEntity entity, RigidBodyFlag flags) : base(entity, flags) { }
+
+        public HkRigidBody GetRigidBody() => RigidBody;
     }
 
     public class MyPhysicsBody : MyPhysicsComponentBase

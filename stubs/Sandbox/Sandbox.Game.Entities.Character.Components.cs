@@ -1,6 +1,7 @@
 // Stand-in for the engine's Sandbox.Game.Entities.Character.Components: the character pickup and detector components (plain).
 using System;
 using Sandbox.Game.Entities.Character;
+using Sandbox.Game.EntityComponents.Character;
 using VRage.Game;
 using VRage.Game.Components;
 using VRage.Game.Entity;
@@ -11,7 +12,17 @@ namespace Sandbox.Game.Entities.Character.Components
 {
     public class MyCharacterPickupComponent : MyEntityComponent
     {
+        protected MyCharacterDetectorComponent m_detector;
+        protected MyCharacterSoundComponent m_sound;
+
         public event Action<MyCharacterPickupComponent> OnPickupEventFired;
+
+        public override void OnAddedToContainer()
+        {
+            base.OnAddedToContainer();
+            m_detector = Container.Get<MyCharacterDetectorComponent>();
+            m_sound = Container.Get<MyCharacterSoundComponent>();
+        }
 
         public virtual MyEntity InteractedEntity => null;
 

@@ -98,6 +98,12 @@ namespace Sandbox.Game.WorldEnvironment
 
         public int GetItemFromShapeKey(uint shapeKey) => (int)shapeKey;
 
+        public bool GetItemFromShapeKey(uint shapeKey, out int itemIndex)
+        {
+            itemIndex = (int)shapeKey;
+            return DataView != null && itemIndex >= 0 && itemIndex < DataView.Items.Count;
+        }
+
         public bool TryGetItemDefinition(int itemIndex, out MyEnvironmentItemDefinition definition)
         {
             var found = GetDefinitionOfItem(itemIndex);

@@ -64,7 +64,7 @@ namespace VRage.Components.Entity.CubeGrid
 
         public void SetCoordSystem(long coordSystemId) => CoordinateSystem = coordSystemId;
 
-        public bool AddBlock(MyBlock block, bool raiseBuilt = false)
+        public bool AddBlock(MyBlock block, bool raiseBuilt = false, bool standAlone = false)
         {
             if (block == null || m_blocks.ContainsKey(block.Id))
                 return false;

@@ -77,6 +77,11 @@ namespace VRage.Components
         void DebugDraw();
     }
 
+    public static class MyComponentDebugDrawExtensions
+    {
+        public static bool IsDebugDrawEnabled(this IComponentDebugDraw component) => false;
+    }
+
     public interface IUpdatableComponent
     {
     }

@@ -172,7 +172,11 @@ namespace VRage.Game.Components
             return component;
         }
 
-        public void Add(MyEntityComponent component) => AddRange(new[] { component });
+        public T Add<T>(T component) where T : MyEntityComponent
+        {
+            AddRange(new MyEntityComponent[] { component });
+            return component;
+        }
 
         // Adds in dependency order ([MyDependency], [MyForwardDependency]); [Automatic] fields are filled before
         // any OnAddedToContainer, and the added components enter the scene when the entity is in it.

@@ -86,7 +86,20 @@ namespace VRage.Game.Entity
                     Components.Add(value);
             }
         }
-        public MyRenderComponentBase Render => Components.Get<MyRenderComponentBase>();
+        public MyRenderComponentBase Render
+        {
+            get => Components.Get<MyRenderComponentBase>();
+            set
+            {
+                var old = Render;
+                if (old == value)
+                    return;
+                if (old != null)
+                    Components.Remove(old);
+                if (value != null)
+                    Components.Add(value);
+            }
+        }
         public MyModelComponent ModelComp => Components.Get<MyModelComponent>();
         public VRage.Game.Models.MyModel Model => ModelComp?.Model;
 

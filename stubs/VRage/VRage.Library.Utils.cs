@@ -22,6 +22,12 @@ namespace VRage.Library.Utils
             return from + (to - from) * Ease(method, t);
         }
 
+        public static float Interpolate(InterpolationMethod method, float time, float from, float to, float duration)
+        {
+            var t = duration != 0f ? Math.Max(0f, time / duration) : 1f;
+            return from + (to - from) * Ease(method, t);
+        }
+
         private static float Ease(InterpolationMethod method, float t)
         {
             switch (method)

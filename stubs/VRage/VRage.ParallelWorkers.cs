@@ -115,6 +115,8 @@ namespace VRage.ParallelWorkers
 
         public static void ScheduleCallback(Action callback) => callback();
 
+        public static void ScheduleCallback(Action callback, bool mainThread) => callback();
+
         public static void ClearCallbacks() { }
     }
 }

@@ -128,6 +128,7 @@ namespace VRageMath
         }
 
         public BoundingBox Transform(ref Matrix m) => Transform(m);
+        public BoundingBoxD Transform(ref MatrixD m) => ((BoundingBoxD)this).Transform(m);
         public BoundingBox TransformFast(Matrix m) => Transform(m);
         public BoundingBox TransformFast(ref Matrix m) => Transform(m);
         public void Transform(ref Matrix m, out BoundingBox result) => result = Transform(m);

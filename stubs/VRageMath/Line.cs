@@ -60,6 +60,15 @@ namespace VRageMath
         public Vector3D Evaluate(double distance) => Position + Direction * distance;
         public double? Intersects(BoundingBoxD box) => box.Intersects(this);
 
+        public double? Intersects(PlaneD plane)
+        {
+            double denominator = Vector3D.Dot(plane.Normal, Direction);
+            if (Math.Abs(denominator) < 1e-12)
+                return null;
+            double distance = -(Vector3D.Dot(plane.Normal, Position) + plane.D) / denominator;
+            return distance < 0 ? (double?)null : distance;
+        }
+
         public double? Intersects(BoundingSphereD sphere)
         {
             Vector3D d = Vector3D.Normalize(Direction), oc = Position - sphere.Center;

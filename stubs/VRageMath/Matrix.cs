@@ -141,6 +141,13 @@ namespace VRageMath
 
         public static Matrix CreateFromQuaternion(QuaternionD q) => CreateFromQuaternion((Quaternion)q);
         public static void CreateFromQuaternion(ref Quaternion q, out Matrix result) => result = CreateFromQuaternion(q);
+
+        public static Matrix CreateFromQuaternion(Quaternion q, Vector3 translation)
+        {
+            var m = CreateFromQuaternion(q);
+            m.Translation = translation;
+            return m;
+        }
         public static Matrix CreateFromAxisAngle(Vector3 axis, float angle) => CreateFromQuaternion(Quaternion.CreateFromAxisAngle(axis, angle));
         public static Matrix CreateFromYawPitchRoll(float yaw, float pitch, float roll) => CreateFromQuaternion(Quaternion.CreateFromYawPitchRoll(yaw, pitch, roll));
 

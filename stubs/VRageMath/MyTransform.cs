@@ -13,6 +13,7 @@ namespace VRageMath
 
         public MyTransform(Vector3 position, Quaternion rotation) { Position = position; Rotation = rotation; }
         public MyTransform(ref Vector3 position) { Position = position; Rotation = Quaternion.Identity; }
+        public MyTransform(ref Quaternion rotation) { Position = Vector3.Zero; Rotation = rotation; }
         public MyTransform(ref Vector3 position, ref Quaternion rotation) { Position = position; Rotation = rotation; }
         public MyTransform(ref Matrix matrix) { Position = matrix.Translation; Rotation = Quaternion.CreateFromRotationMatrix(Matrix.Normalize(matrix)); }
         public MyTransform(Matrix matrix) : this(ref matrix) { }

@@ -61,10 +61,22 @@ namespace VRageMath
         public bool Intersects(ref BoundingBox box) => ((OrientedBoundingBoxD)this).Intersects(new OrientedBoundingBoxD(box.Center, box.HalfExtents, Quaternion.Identity));
         public bool Intersects(ref OrientedBoundingBox other) => ((OrientedBoundingBoxD)this).Intersects(other);
 
-        public ContainmentType Contains(ref Vector3 point)
+        public bool Contains(ref Vector3 point)
         {
             var local = Vector3.Transform(point - Center, Quaternion.Conjugate(Orientation));
-            return Math.Abs(local.X) <= HalfExtent.X && Math.Abs(local.Y) <= HalfExtent.Y && Math.Abs(local.Z) <= HalfExtent.Z ? ContainmentType.Contains : ContainmentType.Disjoint;
+            return Math.Abs(local.X) <= HalfExtent.X && Math.Abs(local.Y) <= HalfExtent.Y && Math.Abs(local.Z) <= HalfExtent.Z;
+        }
+
+        public ContainmentType Contains(ref OrientedBoundingBox other)
+        {
+            if (!Intersects(ref other))
+                return ContainmentType.Disjoint;
+            var corners = new Vector3[8];
+            other.GetCorners(corners, 0);
+            for (int i = 0; i < corners.Length; i++)
+                if (!Contains(ref corners[i]))
+                    return ContainmentType.Intersects;
+            return ContainmentType.Contains;
         }
 
         public static implicit operator OrientedBoundingBoxD(OrientedBoundingBox b) => new OrientedBoundingBoxD(b.Center, b.HalfExtent, b.Orientation);

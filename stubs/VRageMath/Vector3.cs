@@ -52,7 +52,7 @@ namespace VRageMath
 
         public Vector3 Normalized() { var v = this; v.Normalize(); return v; }
         public float Dot(Vector3 v) => X * v.X + Y * v.Y + Z * v.Z;
-        public float Dot(ref Vector3 v) => X * v.X + Y * v.Y + Z * v.Z;
+        public float Dot(in Vector3 v) => X * v.X + Y * v.Y + Z * v.Z;
         public Vector3 Cross(Vector3 v) => Cross(this, v);
         public float Max() => Math.Max(X, Math.Max(Y, Z));
         public float Min() => Math.Min(X, Math.Min(Y, Z));

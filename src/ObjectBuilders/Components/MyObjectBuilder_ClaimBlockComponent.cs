@@ -1,7 +1,7 @@
 using VRage.Game.ObjectBuilders.ComponentSystem;
 using VRage.ObjectBuilders;
 
-namespace ObjectBuilders.Components
+namespace Medieval.ObjectBuilders.Components
 {
   [MyObjectBuilderDefinition((string) null)]
   public class MyObjectBuilder_ClaimBlockComponent : MyObjectBuilder_EntityComponent

@@ -50,6 +50,15 @@ namespace Sandbox.Game.Entities
             return false;
         }
 
+        public int CountCornersInside(ref MatrixD aabbWorldTransform, ref BoundingBoxD aabb)
+        {
+            int count = 0;
+            foreach (var corner in aabb.GetCorners())
+                if (IsInside(Vector3D.Transform(corner, aabbWorldTransform)))
+                    count++;
+            return count;
+        }
+
         public bool IsAnyAabbCornerInside(ref MatrixD aabbWorldTransform, BoundingBoxD aabb)
         {
             var corners = aabb.GetCorners();

@@ -18,6 +18,7 @@ namespace VRage.Game
         {
             public string SubGridName;
             public long SubGridId;
+            public SerializableVector3I SubBlockPosition;
         }
 
         public long EntityId;

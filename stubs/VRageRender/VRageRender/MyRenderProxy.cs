@@ -47,6 +47,12 @@ namespace VRageRender
 
         public static void RemoveRenderObject(uint id) => m_objects.Remove(id);
 
+        public static void RemoveRenderObject(ref uint id)
+        {
+            m_objects.Remove(id);
+            id = uint.MaxValue;
+        }
+
         public static void UpdateRenderEntity(uint id, Color? diffuseColor, Vector3? colorMaskHsv, float? dithering = null) { }
 
         public static void UpdateModelHighlight(uint id, string[] sectionNames, uint[] subpartIndices, Color? outlineColor, float thickness = -1, float pulseTimeInFrames = 0, int instanceIndex = -1) { }

@@ -1687,6 +1687,24 @@ namespace Medieval.Entities.Components.Shovel
         }
 
         /// <summary>
+        /// Splits the cycle along the diagonal e0-e1 (e0 < e1) into two cycles that share that
+        /// diagonal, copied out in the same winding, and triangulates both.
+        /// </summary>
+        private unsafe bool TryTriangulateChildren(sarray indices, int e0, int e1)
+        {
+            int count = indices.Count;
+            int firstCount = e1 - e0 + 1;
+            int secondCount = count - firstCount + 2;
+            int* first = stackalloc int[firstCount];
+            for (int i = 0; i < firstCount; i++)
+                first[i] = indices[e0 + i];
+            int* second = stackalloc int[secondCount];
+            for (int i = 0; i < secondCount; i++)
+                second[i] = indices[(e1 + i) % count];
+            return TryTriangulate(new sarray(first, firstCount)) && TryTriangulate(new sarray(second, secondCount));
+        }
+
+        /// <summary>
         /// Builds the triangle fan for a cycle of N vertices into exactly N - 2 triangles.
         /// m_workingCycle must be set first because AddTriangle and CalculateSplit read it. On
         /// failure TriangleCount is reset to 0, so a partly filled Triangles array is never
