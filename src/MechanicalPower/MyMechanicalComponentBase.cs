@@ -372,7 +372,7 @@ namespace Medieval.MechanicalPower
         /// <param name="animation">Animation name.</param>
         /// <param name="time">Start time. From 0 to 1.</param>
         /// <param name="playbackSpeed">Playback speed multiplier, should be 0..</param>
-        protected void PlayAnimation(MyStringHash animation, float time, float playbackSpeed)
+        protected void PlayAnimation(MyStringHash animation, float time, float playbackSpeed = 1f)
         {
             if (Animation != null)
                 Animation.StartAnimation(animation, playbackSpeed, time);

@@ -11,6 +11,19 @@ using VRage.Utils;
 
 namespace Sandbox.Game.Entities.Entity.Stats
 {
+    public class MyStatValue
+    {
+        public MyStatValue(float value) => Value = value;
+
+        public float Value { get; set; }
+
+        public void AddValue(float value) => Value += value;
+
+        public static implicit operator float(MyStatValue value) => value.Value;
+
+        public override string ToString() => Value.ToString();
+    }
+
     public class MyEntityStat
     {
         private float m_current;
@@ -20,7 +33,7 @@ namespace Sandbox.Game.Entities.Entity.Stats
             Definition = definition;
             StatId = definition?.Id.SubtypeId ?? MyStringHash.NullOrEmpty;
             Min = definition?.MinValue ?? 0;
-            Max = definition?.MaxValue ?? 100;
+            Max = new MyStatValue(definition?.MaxValue ?? 100);
             m_current = definition?.Initial ?? Max;
         }
 
@@ -29,7 +42,7 @@ namespace Sandbox.Game.Entities.Entity.Stats
         public MyEntityStatDefinition Definition { get; }
         public MyStringHash StatId { get; }
         public float Min { get; set; }
-        public float Max { get; set; }
+        public MyStatValue Max { get; }
         public float Value => m_current;
 
         public float Current

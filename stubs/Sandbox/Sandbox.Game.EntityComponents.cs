@@ -18,6 +18,7 @@ namespace Sandbox.Game.EntityComponents
 
     public class MyEntityControllerComponent : MyEntityControllerComponentBase
     {
+        public VRage.Game.Input.MyInputContext InputContext { get; } = new VRage.Game.Input.MyInputContext("Controller");
     }
 
     public class MyCharacterControllerComponent : MyEntityControllerComponent

@@ -261,6 +261,8 @@ namespace VRage.Components.Entity.CubeGrid
         {
         }
 
+        public void ChangeModel(MyBlock block, VRage.Game.Models.MyModel model) => ChangeModel(block, model?.AssetName);
+
         public void Merge(MyGridDataComponent other)
         {
             var thisBlocks = new List<MyBlock>(m_blocks.Values);

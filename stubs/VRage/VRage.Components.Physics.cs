@@ -358,6 +358,8 @@ namespace VRage.Components.Physics
 
         public IReadOnlyList<MyConstraint> Constraints => m_constraints;
 
+        protected VRage.Scene.MyGroupCollection<T> Groups<T>() where T : VRage.Scene.MyGroup, new() => Scene.Groups<T>();
+
         public MyPhysicsConstraintGroup GetGroup() => Entity?.GetGroup<MyPhysicsConstraintGroup>();
 
         internal void AddConstraint(MyConstraint constraint)

@@ -102,6 +102,9 @@ namespace VRage.Game.Entity
         }
         public MyModelComponent ModelComp => Components.Get<MyModelComponent>();
         public VRage.Game.Models.MyModel Model => ModelComp?.Model;
+        public VRage.Game.Models.MyModel ModelCollision { get; set; }
+
+        public Sandbox.Game.MyInventory GetInventory() => MyEntityInventoryExtensions.GetInventory(this);
 
         public MatrixD WorldMatrix
         {

@@ -221,7 +221,7 @@ namespace VRage.Scene
 
     public abstract class MyComponentGroup<TComponent> : MyGroup where TComponent : MyEntityComponent
     {
-        public IEnumerable<TComponent> Components => Entities.Select(e => e.Components.Get<TComponent>()).Where(c => c != null);
+        public List<TComponent> Components => Entities.Select(e => e.Components.Get<TComponent>()).Where(c => c != null).ToList();
     }
 
     // The groups of one type in a scene: linking two members puts their entities in one group.

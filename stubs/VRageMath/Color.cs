@@ -53,7 +53,7 @@ namespace VRageMath
         private static int ToScaled(byte v, float s) => (int)Math.Round(v * s);
 
         public static implicit operator Vector4(Color c) => c.ToVector4();
-        public static explicit operator Vector3(Color c) => c.ToVector3();
+        public static implicit operator Vector3(Color c) => c.ToVector3();
         public static explicit operator Color(Vector3 v) => new Color(v);
         public static implicit operator Color(Vector4 v) => new Color(v);
 

@@ -76,6 +76,7 @@ namespace VRageMath
         public static void DistanceSquared(ref Vector3 a, ref Vector3 b, out float result) => result = (a - b).LengthSquared();
         public static float DistanceSquared(ref Vector3 a, ref Vector3 b) => (a - b).LengthSquared();
         public static Vector3 Normalize(Vector3 v) { v.Normalize(); return v; }
+        public static Vector3 Normalize(Vector3D v) => (Vector3)Vector3D.Normalize(v);
         public static void Normalize(ref Vector3 v, out Vector3 result) { result = v; result.Normalize(); }
         public static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(Math.Min(a.X, b.X), Math.Min(a.Y, b.Y), Math.Min(a.Z, b.Z));
         public static void Min(ref Vector3 a, ref Vector3 b, out Vector3 result) => result = Min(a, b);
@@ -173,6 +174,7 @@ namespace VRageMath
         }
 
         public static Vector3 TransformNormal(Vector3 v, MatrixD m) { Matrix d = (Matrix)m; return TransformNormal(v, d); }
+        public static Vector3D TransformNormal(Vector3D v, Matrix m) => Vector3D.TransformNormal(v, m);
         public static void TransformNormal(ref Vector3 v, ref MatrixD m, out Vector3 result) { Matrix d = (Matrix)m; TransformNormal(ref v, ref d, out result); }
 
         public static Vector3 operator -(Vector3 v) => new Vector3(-v.X, -v.Y, -v.Z);

@@ -31,8 +31,14 @@ namespace ObjectBuilders.Definitions
     {
       [XmlAttribute]
       public string Name;
+      [XmlAttribute]
+      public int Width;
+      [XmlAttribute]
+      public int Height;
       [XmlIgnore]
       public int Index;
+      [XmlIgnore]
+      public System.Drawing.Rectangle CropArea;
     }
 
     public class MapSpriteSheet

@@ -7,5 +7,6 @@ namespace VRage.Game.ObjectBuilders
     [MyObjectBuilderDefinition]
     public class MyObjectBuilder_UsableItemDefinition : MyObjectBuilder_InventoryItemDefinition
     {
+        public string UseSound;
     }
 }

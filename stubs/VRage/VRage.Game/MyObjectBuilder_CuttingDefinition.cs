@@ -9,6 +9,7 @@ namespace VRage.Game
         {
             Always,
             OnCut,
+            Never,
         }
 
         public class MyCuttingGroupPrefab

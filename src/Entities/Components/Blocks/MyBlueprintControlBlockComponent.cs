@@ -147,7 +147,7 @@ namespace Medieval.Entities.Components.Blocks
 
 		public void AdvanceLayer()
 		{
-			Group?.RequestNextLayer(autoBuildTool: true);
+			Group?.RequestNextLayer(skip: true);
 		}
 
 		public override bool IsSerialized => true;

@@ -182,7 +182,7 @@ namespace Medieval.Entities.Components.Farming
 
 				// The first failed plant ends the whole pass, and the remaining offsets are
 				// skipped.
-				if (m_farming.Plant(Entity, hit.Position, hit.HkHitInfo.Normal, definition, definition.Id) != MyFarmingSystem.PlantResults.Ok)
+				if (m_farming.Plant(Entity, hit.Position, hit.HkHitInfo.Normal, definition, definition.Id) != MyFarmingSystem.PlantingCheckResult.PlantingOk)
 				{
 					return;
 				}

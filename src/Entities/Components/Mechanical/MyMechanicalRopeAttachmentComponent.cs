@@ -122,7 +122,7 @@ namespace Medieval.Entities.Components.Mechanical
         public virtual Vector3D WorldAttachmentPosition => GetAttachmentPositionWorld();
 
         /// <inheritdoc />
-        public override MyTransform GetAttachmentTransform(MyConstraintAttachmentComponent connection)
+        public override MyTransform GetAttachmentTransform(MyConstraintAttachmentComponent connection = null)
         {
             return m_attachmentTransform;
         }

@@ -10,5 +10,6 @@ namespace Medieval.Entities.Components.Quests
         ForcedCompletion,
         SuccessConditionMet,
         LastStepCompleted,
+        Abandoned,
     }
 }

@@ -43,8 +43,8 @@ using VRage.Serialization;
 using Sandbox.Game.Multiplayer;
 using VRage.Components.Physics;
 using Sandbox.Engine.Multiplayer;
-using MySession = Sandbox.Game.World.MySession;
 namespace Medieval.Entities.Components.Quests;
+using MySession = Sandbox.Game.World.MySession;
 
 /// <summary>
 /// The component injected into characters for the purpose of allowing them to play quests.

@@ -201,7 +201,7 @@ namespace Medieval.Entities.Components.Trees
 				}
 				bool flag = false;
 				float boostPriority = 0f;
-				MyCuttingDefinition.MyCuttingGroupLink[] neighborGroups = value.NeighborGroups;
+				var neighborGroups = value.NeighborGroups;
 				// Only links from the candidate back to g count, and that link's own BoostPriority
 				// is used, not the group's.
 				foreach (MyCuttingDefinition.MyCuttingGroupLink myCuttingGroupLink in neighborGroups)
@@ -315,7 +315,7 @@ namespace Medieval.Entities.Components.Trees
 				if (!hashSet.Contains(myCuttingGroup))
 				{
 					hashSet.Add(myCuttingGroup);
-					MyCuttingDefinition.MyCuttingGroupLink[] neighborGroups = myCuttingGroup.NeighborGroups;
+					var neighborGroups = myCuttingGroup.NeighborGroups;
 					foreach (MyCuttingDefinition.MyCuttingGroupLink myCuttingGroupLink in neighborGroups)
 					{
 						if (myCuttingGroupLink.Link != g2)

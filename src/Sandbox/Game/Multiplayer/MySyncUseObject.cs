@@ -92,7 +92,7 @@ namespace Sandbox.Game.Multiplayer
             FailureMessageCode = null;
         }
 
-        public void RequestUse(long entityId, long usedBy, UseActionEnum actionEnum, float direction, long parentEntityId = 0)
+        public void RequestUse(long entityId, long usedBy, UseActionEnum actionEnum, float direction = 0f, long parentEntityId = 0)
         {
             var msg = new UseObject_UseMsg();
             msg.EntityId = entityId;

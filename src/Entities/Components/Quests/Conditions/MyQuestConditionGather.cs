@@ -71,7 +71,7 @@ namespace Medieval.Entities.Components.Quests.Conditions
                 return;
             }
 
-            if (definition.AreaInventory != MyQuestConditionGatherDefinition.AreaInventoryMode.Disabled)
+            if (definition.AreaInventory != MyQuestConditionGatherDefinition.AreaInventoryMode.Excluded)
             {
                 MyAreaInventory areaInv = Owner.Container.Get<MyAreaInventory>();
 
@@ -212,7 +212,7 @@ namespace Medieval.Entities.Components.Quests.Conditions
             {
                 bool isArea = inventory is MyAreaInventory;
 
-                if (isArea && definition.AreaInventory == MyQuestConditionGatherDefinition.AreaInventoryMode.Disabled)
+                if (isArea && definition.AreaInventory == MyQuestConditionGatherDefinition.AreaInventoryMode.Excluded)
                     continue;
 
                 if (!isArea && definition.AreaInventory == MyQuestConditionGatherDefinition.AreaInventoryMode.Exclusive)
