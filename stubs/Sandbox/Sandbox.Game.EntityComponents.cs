@@ -20,6 +20,7 @@ namespace Sandbox.Game.EntityComponents
     public class MyEntityControllerComponent : MyEntityControllerComponentBase
     {
         public event Action<Vector2> OnRotationIndicatorChanged;
+        public VRage.Game.Input.MyInputContext InputContext { get; } = new VRage.Game.Input.MyInputContext("Controller");
     }
 
     public class MyCharacterControllerComponent : MyEntityControllerComponent

@@ -27,6 +27,9 @@ namespace VRage.Definitions.Block
         public Vector3I Size = Vector3I.One;
         public bool Visible = true;
         public List<Vector3I> Positions = new List<Vector3I> { Vector3I.Zero };
+        public float Mass;
+        public bool CheckNeighbouringEdges;
+        public bool DamagesVoxels;
 
         protected override void Init(MyObjectBuilder_DefinitionBase builder)
         {

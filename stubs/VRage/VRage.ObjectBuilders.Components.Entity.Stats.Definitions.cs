@@ -12,6 +12,8 @@ namespace VRage.ObjectBuilders.Components.Entity.Stats.Definitions
 
     public class MyObjectBuilder_EntityStatEffectDefinition : MyObjectBuilder_EntityEffectDefinition
     {
+        [XmlAttribute]
+        public string Stat;
     }
 
     public class MyObjectBuilder_EffectOperation

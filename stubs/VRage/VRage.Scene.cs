@@ -197,6 +197,7 @@ namespace VRage.Scene
         public MyScene Scene { get; internal set; }
         public IEnumerable<MyEntity> Entities => m_entities;
         public int EntityCount => m_entities.Count;
+        public bool Active => Scene != null && m_entities.Count > 0;
         public bool Save { get; set; } = true;
 
         public BoundingBoxD GetWorldBounds()
@@ -224,7 +225,7 @@ namespace VRage.Scene
 
     public abstract class MyComponentGroup<TComponent> : MyGroup where TComponent : MyEntityComponent
     {
-        public IEnumerable<TComponent> Components => Entities.Select(e => e.Components.Get<TComponent>()).Where(c => c != null);
+        public List<TComponent> Components => Entities.Select(e => e.Components.Get<TComponent>()).Where(c => c != null).ToList();
     }
 
     // The groups of one type in a scene: linking two members puts their entities in one group.
