@@ -28,4 +28,17 @@ namespace VRage.ObjectBuilders.Scene
             Groups.Clear();
         }
     }
+
+    // An edge between two entities of a saved group, by their ids.
+    public struct SerializableEdge
+    {
+        public ulong From;
+        public ulong To;
+
+        public SerializableEdge(ulong from, ulong to)
+        {
+            From = from;
+            To = to;
+        }
+    }
 }

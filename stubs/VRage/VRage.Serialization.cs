@@ -12,4 +12,30 @@ namespace VRage.Serialization
     public class NoSerializeAttribute : Attribute
     {
     }
+
+    // A dictionary that XML can hold (entries as key and value pairs).
+    public class SerializableDictionary<TKey, TValue>
+    {
+        public struct Entry
+        {
+            public TKey Key;
+            public TValue Value;
+        }
+
+        [System.Xml.Serialization.XmlIgnore]
+        public System.Collections.Generic.Dictionary<TKey, TValue> Dictionary = new System.Collections.Generic.Dictionary<TKey, TValue>();
+
+        [System.Xml.Serialization.XmlArrayItem("Item")]
+        public Entry[] Entries
+        {
+            get => System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(Dictionary, p => new Entry { Key = p.Key, Value = p.Value }));
+            set
+            {
+                Dictionary.Clear();
+                if (value != null)
+                    foreach (var entry in value)
+                        Dictionary[entry.Key] = entry.Value;
+            }
+        }
+    }
 }

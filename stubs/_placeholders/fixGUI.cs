@@ -1,4 +1,0 @@
-// Placeholders of part "fixGUI" for types owned by other parts; the lead deletes this folder.
-namespace Sandbox.Game.SessionComponents
-{
-}
