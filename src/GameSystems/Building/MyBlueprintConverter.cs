@@ -3,7 +3,6 @@ using VRage.Library.Collections;
 using VRageMath;
 using VRage;
 using VRage.Game;
-using VRage.Library.Memory;
 using VRage.ObjectBuilder;
 using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Components;

@@ -6,7 +6,6 @@ using Sandbox.Game.Players;
 using Sandbox.Game.World;
 using VRage.Collections;
 using VRage.Definitions.Block;
-using VRage.Definitions.Components.Character;
 using VRage.Definitions.Grid;
 using VRage.Definitions.Inventory;
 using VRage.Game;
@@ -16,7 +15,6 @@ using VRage.Library.Collections;
 using Medieval.Definitions.Crafting;
 using Sandbox.Definitions;
 using VRage.Game.Definitions;
-using Sandbox.Definitions.VoxelHand;
 using VRage;
 using VRage.Game.Definitions.Animation;
 

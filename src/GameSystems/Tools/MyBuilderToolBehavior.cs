@@ -45,7 +45,6 @@ using VRage.GUI.Crosshair;
 using VRage.Library.Collections;
 using VRage.Library.Utils;
 using VRage.Network;
-using VRage.ObjectBuilders.Definitions.SessionComponents;
 using VRage.Scene;
 using VRage.Systems;
 using VRage.Utils;

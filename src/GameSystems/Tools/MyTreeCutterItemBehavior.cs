@@ -5,7 +5,6 @@ using Sandbox.Game.EntityComponents.Character;
 using Sandbox.Game.Entities.Character;
 using Sandbox.Game.World;
 using Sandbox.Game.WorldEnvironment;
-using SpaceEngineers.Game.WorldEnvironment.Modules;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -18,14 +17,12 @@ using VRage.Utils;
 using VRageMath;
 using Sandbox.Game.Inventory;
 using VRageRender;
-using Sandbox.Game.WorldEnvironment.Items;
 using Medieval.Definitions.Tools;
 using ObjectBuilders.Definitions.Tools;
 using Sandbox.Game.Multiplayer;
 using VRage;
 using Sandbox.Game.WorldEnvironment.Definitions;
 using Sandbox.Game.Gui;
-using SpaceEngineers.Game.WorldEnvironment.Definitions.Items;
 using Sandbox.Game.WorldEnvironment.Modules;
 
 namespace Medieval.GameSystems.Tools
