@@ -1,5 +1,3 @@
-// Runs once src/GameSystems/Factions is in the build: define FACTIONS_IN_BUILD (or drop this guard) then.
-#if FACTIONS_IN_BUILD
 using System;
 using System.IO;
 using System.Reflection;
@@ -14,7 +12,7 @@ namespace Medieval.Game.Tests
 {
     public class FactionSessionTests : IDisposable
     {
-        private readonly string m_userData = Path.Combine(Path.GetTempPath(), "sesA-factions-" + Guid.NewGuid().ToString("N"));
+        private readonly string m_userData = Path.Combine(Path.GetTempPath(), "factions-" + Guid.NewGuid().ToString("N"));
 
         public void Dispose()
         {
@@ -41,7 +39,7 @@ namespace Medieval.Game.Tests
             Assert.Equal("House of Oak", house.FactionName);
             Assert.True(house.IsMember(creator));
             Assert.Same(house, MyFactionManager.GetPlayerFaction(creator));
+            Assert.Equal(MyFactionManager.FactionCreationResult.DuplicateTag, manager.RequestCreateFaction(creator + 1, "OAK", "House of Elm"));
         }
     }
 }
-#endif
