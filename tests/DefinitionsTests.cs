@@ -10,6 +10,8 @@ using VRage.ObjectBuilders.Definitions.Inventory;
 using VRage.Utils;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Medieval.Game.Tests
 {
     public class DefinitionsTests

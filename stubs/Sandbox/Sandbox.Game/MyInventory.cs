@@ -6,6 +6,7 @@ using Sandbox.Game.Entities.Inventory.Constraints;
 using VRage;
 using VRage.Collections;
 using VRage.Game;
+using VRage.Game.Components;
 using VRage.Game.Entity;
 using VRage.Game.ObjectBuilders.ComponentSystem;
 using VRage.ObjectBuilders.Components;
@@ -14,6 +15,7 @@ using VRageMath;
 
 namespace Sandbox.Game
 {
+    [MyComponent(typeof(MyObjectBuilder_Inventory))]
     public class MyInventory : MyInventoryBase
     {
         private readonly List<MyInventoryItem> m_items = new List<MyInventoryItem>();
