@@ -14,7 +14,7 @@ namespace Medieval.Game.Tests.Gui
     [Collection("Gui")]
     public class GameOptionsScreenTests : IDisposable
     {
-        private readonly string m_userData = Path.Combine(Path.GetTempPath(), "guiA-options-" + Guid.NewGuid().ToString("N"));
+        private readonly string m_userData = Path.Combine(Path.GetTempPath(), "options-" + Guid.NewGuid().ToString("N"));
 
         public GameOptionsScreenTests()
         {
@@ -41,20 +41,29 @@ namespace Medieval.Game.Tests.Gui
             }
         }
 
+        // As the main menu's Options button opens the options menu, then its Game button (the first one, focused).
+        private static MyGameOptionsScreen OpenGameOptions()
+        {
+            var options = MyScreenManager.GetFirstScreenOfType<MyOptionsScreen>();
+            if (options == null)
+            {
+                MyGuiSandbox.AddScreen(MyGuiSandbox.CreateScreen<MyOptionsScreen>());
+                options = MyScreenManager.GetFirstScreenOfType<MyOptionsScreen>();
+            }
+            Assert.IsType<MyGuiControlImageButton>(options.FocusedControl).PressButton();
+            var screen = MyScreenManager.GetFirstScreenOfType<MyGameOptionsScreen>();
+            Assert.Same(screen, MyScreenManager.GetScreenWithFocus());
+            return screen;
+        }
+
+        private static void PressOk(MyGuiScreenBase screen) =>
+            Descendants(screen).OfType<MyGuiControlImageButton>().Single(b => b.Text == MyTexts.GetString(MyCommonTexts.Ok)).PressButton();
+
         [Fact]
         public void Changing_a_setting_and_pressing_ok_stores_and_saves_it()
         {
-            // As the main menu's Options button opens the options menu.
-            MyGuiSandbox.AddScreen(MyGuiSandbox.CreateScreen<MyOptionsScreen>());
+            var screen = OpenGameOptions();
             var options = MyScreenManager.GetFirstScreenOfType<MyOptionsScreen>();
-            Assert.NotNull(options);
-
-            // The Game button is the first one and has focus.
-            var gameButton = Assert.IsType<MyGuiControlImageButton>(options.FocusedControl);
-            gameButton.PressButton();
-            var screen = MyScreenManager.GetFirstScreenOfType<MyGameOptionsScreen>();
-            Assert.NotNull(screen);
-            Assert.Same(screen, MyScreenManager.GetScreenWithFocus());
 
             // The first checkbox is "show crosshair".
             bool before = MySandboxGame.Config.ShowCrosshair;
@@ -62,8 +71,7 @@ namespace Medieval.Game.Tests.Gui
             Assert.Equal(before, showCrosshair.IsChecked);
             showCrosshair.IsChecked = !before;
 
-            var ok = Descendants(screen).OfType<MyGuiControlImageButton>().Single(b => b.Text == MyTexts.GetString(MyCommonTexts.Ok));
-            ok.PressButton();
+            PressOk(screen);
 
             Assert.Equal(!before, MySandboxGame.Config.ShowCrosshair);
             Assert.Null(MyScreenManager.GetFirstScreenOfType<MyGameOptionsScreen>());
@@ -72,6 +80,15 @@ namespace Medieval.Game.Tests.Gui
             var saved = new MyConfig();
             Assert.True(saved.Load());
             Assert.Equal(!before, saved.ShowCrosshair);
+        }
+    
+        [Fact]
+        public void Pressing_ok_with_nothing_changed_saves_nothing()
+        {
+            int saves = MySandboxGame.Config.SaveCount;
+            PressOk(OpenGameOptions());
+            Assert.Null(MyScreenManager.GetFirstScreenOfType<MyGameOptionsScreen>());
+            Assert.Equal(saves, MySandboxGame.Config.SaveCount);
         }
     }
 }
