@@ -331,7 +331,7 @@ namespace Medieval.GUI
 			// own local character; a sender with no client entry or no player fails validation.
 			if (!MyEventContext.Current.IsLocallyInvoked)
 			{
-				MyNetworkClient client = null;
+				Sandbox.Engine.Multiplayer.MyNetworkClient client = null;
 				if (!Sync.Clients.TryGetClient(MyEventContext.Current.Sender.Value, out client))
 				{
 					MyEventContext.ValidationFailed();

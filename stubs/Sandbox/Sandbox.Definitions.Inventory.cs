@@ -23,6 +23,10 @@ namespace Sandbox.Definitions.Inventory
         public T GetBehavior<T>() where T : MyHandItemBehaviorDefinition => Behaviors.OfType<T>().FirstOrDefault();
     }
 
+    public class MySchematicItemDefinition : MyInventoryItemDefinition
+    {
+    }
+
     [MyDefinitionType(typeof(MyObjectBuilder_HandItemDefinition))]
     public class MyHandItemDefinition : MyEquipmentItemDefinition
     {

@@ -164,4 +164,83 @@ namespace Sandbox.Gui.Layouts
 
         public void Advance(float advancePx) => m_currentPosX += advancePx / MyGuiConstants.GUI_OPTIMAL_SIZE.X;
     }
+
+    public class MyTableLayout
+    {
+        private readonly IMyGuiControlsParent m_parent;
+        private readonly float m_columnSpacingPx;
+        private readonly float m_rowSpacingPx;
+        private readonly System.Collections.Generic.List<MyGuiControlBase[]> m_rows = new System.Collections.Generic.List<MyGuiControlBase[]>();
+
+        public MyTableLayout(IMyGuiControlsParent parent, float columnSpacing, float rowSpacing)
+        {
+            m_parent = parent;
+            m_columnSpacingPx = columnSpacing;
+            m_rowSpacingPx = rowSpacing;
+        }
+
+        public void CreateNewRowWithControls(params MyGuiControlBase[] controls)
+        {
+            m_rows.Add(controls);
+            foreach (var control in controls)
+                if (!m_parent.Controls.Contains(control))
+                    m_parent.Controls.Add(control);
+        }
+
+        private float[] ColumnWidths()
+        {
+            int count = 0;
+            foreach (var row in m_rows)
+                count = System.Math.Max(count, row.Length);
+            var widths = new float[count];
+            foreach (var row in m_rows)
+                for (int i = 0; i < row.Length; i++)
+                    widths[i] = System.Math.Max(widths[i], row[i].Size.X);
+            return widths;
+        }
+
+        private static float RowHeight(MyGuiControlBase[] row)
+        {
+            float height = 0f;
+            foreach (var control in row)
+                height = System.Math.Max(height, control.Size.Y);
+            return height;
+        }
+
+        public Vector2 RecomputeSize()
+        {
+            float spacingX = m_columnSpacingPx / MyGuiConstants.GUI_OPTIMAL_SIZE.X;
+            float spacingY = m_rowSpacingPx / MyGuiConstants.GUI_OPTIMAL_SIZE.Y;
+            var widths = ColumnWidths();
+            float width = 0f;
+            foreach (var w in widths)
+                width += w;
+            width += System.Math.Max(0, widths.Length - 1) * spacingX;
+            float height = 0f;
+            foreach (var row in m_rows)
+                height += RowHeight(row);
+            height += System.Math.Max(0, m_rows.Count - 1) * spacingY;
+            return new Vector2(width, height);
+        }
+
+        public void UpdateControlPositions()
+        {
+            float spacingX = m_columnSpacingPx / MyGuiConstants.GUI_OPTIMAL_SIZE.X;
+            float spacingY = m_rowSpacingPx / MyGuiConstants.GUI_OPTIMAL_SIZE.Y;
+            var widths = ColumnWidths();
+            Vector2 size = RecomputeSize();
+            float y = -size.Y / 2f;
+            foreach (var row in m_rows)
+            {
+                float x = -size.X / 2f;
+                for (int i = 0; i < row.Length; i++)
+                {
+                    row[i].OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP;
+                    row[i].Position = new Vector2(x, y);
+                    x += widths[i] + spacingX;
+                }
+                y += RowHeight(row) + spacingY;
+            }
+        }
+    }
 }

@@ -42,6 +42,14 @@ namespace Sandbox.Graphics.GUI
             Font = font ?? MyGuiConstants.DEFAULT_FONT;
         }
 
+        public MyGuiControlLabel(Vector2? position, Vector2? size, string text, Vector4? colorMask, float textScale, MyStringHash? font, MyStringId style)
+            : this(position, size, text, colorMask, textScale, font)
+        {
+            m_styleName = style;
+        }
+
+        private readonly MyStringId m_styleName;
+
         public virtual string Text
         {
             get => m_text;

@@ -20,11 +20,11 @@ namespace Sandbox.Graphics.GUI
         public MyProgressScreen(string message, CancelToken cancelToken)
         {
             ProgressMessage = message;
-            CancelToken = cancelToken;
+            CancellationToken = cancelToken;
         }
 
         public string ProgressMessage { get; private set; }
-        public CancelToken CancelToken { get; }
+        public CancelToken CancellationToken { get; }
         protected virtual bool CreateDefaultControls => true;
 
         public override string GetFriendlyName() => "MyProgressScreen";

@@ -976,7 +976,7 @@ namespace Medieval.GUI.MainMenu.WorldOptions
 		/// </summary>
 		private void DownloadList()
 		{
-			CancelToken cancelToken = new CancelToken();
+			ParallelTasks.CancelToken cancelToken = new ParallelTasks.CancelToken();
 			cancelToken.OnCancelled += delegate
 			{
 				CloseScreen();
