@@ -18,6 +18,15 @@ namespace Sandbox.Definitions
     public class MyResearchDefinition : MyDefinitionBase
     {
         public readonly System.Collections.Generic.List<MyDefinitionId> Entries = new System.Collections.Generic.List<MyDefinitionId>();
+
+        public static List<MyResearchDefinition> IsLockedBy(MyDefinitionId id)
+        {
+            var result = new List<MyResearchDefinition>();
+            foreach (var research in MyDefinitionManager.GetOfType<MyResearchDefinition>())
+                if (research.Entries.Contains(id))
+                    result.Add(research);
+            return result;
+        }
     }
 
     [MyDefinitionType(typeof(MyObjectBuilder_ProjectileAmmoDefinition))]

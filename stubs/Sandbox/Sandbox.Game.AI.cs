@@ -242,5 +242,9 @@ namespace Sandbox.Game.AI
             Bots.AddBot(bot);
             BotCreatedEvent?.Invoke(bot.AgentEntity, bot.AgentDefinition);
         }
+
+        public void DebugDrawBots()
+        {
+        }
     }
 }

@@ -44,7 +44,7 @@ namespace Medieval.GUI.ContextMenu
 		/// Types must match exactly; a subclass or an implementing type is rejected, and a null
 		/// parameter throws on GetType.
 		/// </summary>
-		protected bool CheckParams(object[] contextParams, Type[] paramTypes)
+		protected bool CheckParams(object[] contextParams, params Type[] paramTypes)
 		{
 			if (contextParams.Length != paramTypes.Length)
 				return SetParamError("The number of parameters to a context menu context was incorrect!");

@@ -55,12 +55,10 @@ using Sandbox.Game.GameSystems.Chat;
 using Medieval.GUI.Hud.BlockInfo;
 using Medieval.GUI.Hud;
 using VRage.Utils;
-using HighlightSystem = Sandbox.Graphics.Render.MyHighlightSystem;
 using VRage.Game.Entity;
 using Medieval.Definitions.GUI.Hud;
 using Medieval.Definitions.Tools;
 using Sandbox.Engine.Physics;
-using EntityMountComponentPot = Medieval.Components.EntityMountComponent;
 using Medieval.Definitions.GameSystems.Factions;
 using VRage.Components.Entity.Camera;
 using VRage.Components.Session;
@@ -341,7 +339,7 @@ namespace Medieval.GUI.Hud
 
             // Without a skin label style, the default font and opaque white are used.
             var font = m_labelStyle != null ? m_labelStyle.Font : MyGuiConstants.DEFAULT_FONT;
-            var textColor = m_labelStyle != null ? m_labelStyle.TextColor : Vector4.One;
+            var textColor = m_labelStyle != null ? (Vector4)m_labelStyle.TextColor : Vector4.One;
 
             MyGuiControlBlockInfo.MyControlBlockInfoStyle style = new MyGuiControlBlockInfo.MyControlBlockInfoStyle();
             style.BlockNameLabelFont = font;

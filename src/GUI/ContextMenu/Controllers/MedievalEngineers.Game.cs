@@ -98,7 +98,7 @@ namespace Medieval.GUI.ContextMenu.Controllers
       }
       if (definition.Listbox.ItemSelectionAction != null)
       {
-        this.m_listboxAction = MyContextMenuFactory.CreateContextMenuAction((IMyContextMenuController) this, definition.Listbox.ItemSelectionAction);
+        this.m_listboxAction = MyContextMenuFactory.CreateContextMenuAction((MyContextMenuController) this, definition.Listbox.ItemSelectionAction);
         // With AutoCommit, every selection change is written to the data source before the
         // configured action runs, so the action sees the new selection.
         if (definition.Listbox.AutoCommit)
@@ -116,7 +116,7 @@ namespace Medieval.GUI.ContextMenu.Controllers
       this.m_listboxControl.VisibleRowsCount = Math.Max(definition.Listbox.MinSize, Math.Min(this.m_listboxControl.Items.Count, definition.Listbox.MaxSize));
       if (definition.HasButtons)
       {
-        this.m_buttons = new MyContextMenuButtonsHelper((IMyContextMenuController) this);
+        this.m_buttons = new MyContextMenuButtonsHelper((MyContextMenuController) this);
         // Row width is every button width plus a gap between neighbours. Example: 3 buttons of
         // width 0.1 with a margin of 0.01 give 0.3 + 0.02 = 0.32.
         Vector2 buttonsSize = new Vector2(definition.ButtonSizeGui.X * definition.Buttons.Length + marginGui.X * (definition.Buttons.Length - 1), definition.ButtonSizeGui.Y);
@@ -125,7 +125,7 @@ namespace Medieval.GUI.ContextMenu.Controllers
         MyLayoutHorizontal horizontalLayout = new MyLayoutHorizontal((IMyGuiControlsParent) buttonsParent, margin.Y);
         for (int index = 0; index < definition.Buttons.Length; ++index)
         {
-          MyGuiControlImageButton button = this.m_buttons.CreateButton(definition.Buttons[index], definition.ButtonSizeGui, Vector2.Zero, (MyGuiControlImageButton.StyleDefinition) null);
+          MyGuiControlImageButton button = this.m_buttons.CreateButton(definition.Buttons[index], definition.ButtonSizeGui, Vector2.Zero, null);
           if (index != 0)
             horizontalLayout.Advance(margin.X);
           horizontalLayout.Add(button, MyAlignV.Center, true);

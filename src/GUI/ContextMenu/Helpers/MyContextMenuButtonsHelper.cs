@@ -47,7 +47,7 @@ namespace Medieval.GUI.ContextMenu.Helpers
         /// <param name="pos">Button position.</param>
         /// <param name="onButtonClicked">Additional handler called after the default click handling.</param>
         /// <returns>A new button.</returns>
-        public MyGuiControlImageButton CreateButton(MyObjectBuilder_ContextMenuControllerDefinition.ButtonDefinition buttonDef, Vector2 buttonSize, Vector2 pos, Action<MyGuiControlImageButton> onButtonClicked = null)
+        public MyGuiControlImageButton CreateButton(MyObjectBuilder_ContextMenuControllerDefinition.ButtonDefinition buttonDef, Vector2 buttonSize, Vector2 pos = default, Action<MyGuiControlImageButton> onButtonClicked = null)
         {
             MyContextMenuAction action = MyContextMenuFactory.CreateContextMenuAction(m_parent, buttonDef.Action);
 
