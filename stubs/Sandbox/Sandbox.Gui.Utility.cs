@@ -81,5 +81,8 @@ namespace Sandbox.Gui.Utility
 
         public static void DrawString(MyStringHash font, StringBuilder text, Vector2 position, float scale, Color? color = null,
             MyGuiDrawAlignEnum align = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP, bool useFullClientArea = false, float maxTextWidth = float.PositiveInfinity) { }
+
+        public static void DrawString(MyStringHash font, string text, Vector2 position, float scale, Color? color = null,
+            MyGuiDrawAlignEnum align = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP, bool useFullClientArea = false, float maxTextWidth = float.PositiveInfinity) { }
     }
 }

@@ -16,10 +16,10 @@ namespace VRage.Library.Utils
 
     public static class InterpolationEquationsF
     {
-        public static float Interpolate(InterpolationMethod method, float from, float to, float amount)
+        public static float Interpolate(InterpolationMethod method, float from, float to, float amount, Func<float, float> customEase = null)
         {
             var t = Math.Max(0f, Math.Min(1f, amount));
-            return from + (to - from) * Ease(method, t);
+            return from + (to - from) * (customEase != null ? customEase(t) : Ease(method, t));
         }
 
         public static float Interpolate(InterpolationMethod method, float time, float from, float to, float duration)

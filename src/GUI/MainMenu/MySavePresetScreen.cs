@@ -189,7 +189,7 @@ namespace Medieval.GUI.MainMenu
 
             // this is the preview control that will show what the preset panel will look like
 
-            m_presetControl = new MyScenarioPresetControl(showDelete: false);
+            m_presetControl = new MyScenarioPresetControl(isDefaultScenario: false);
             m_presetControl.Position = new Vector2(400, 0) / MyGuiConstants.GUI_OPTIMAL_SIZE;
             m_presetControl.Size = MyScenarioPresetControl.MaximumSize;
             m_presetControl.Title = m_nameTextbox.Text;

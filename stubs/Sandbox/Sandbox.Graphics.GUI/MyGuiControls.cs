@@ -31,14 +31,14 @@ namespace Sandbox.Graphics.GUI
         private string m_text;
 
         public MyGuiControlLabel(Vector2? position = null, Vector2? size = null, string text = null, Vector4? colorMask = null,
-            float textScale = 1f, MyStringHash? font = null, string toolTip = null,
+            float? textScale = 1f, MyStringHash? font = null, string toolTip = null,
             MyGuiDrawAlignEnum originAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_CENTER,
             MyGuiDrawAlignEnum? textAlign = null, MyGuiDrawAlignEnum? align = null)
             : base(position, size, colorMask, toolTip, null, false, false, false, MyGuiControlHighlightType.NEVER, align ?? originAlign)
         {
             TextAlign = textAlign ?? MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_CENTER;
             m_text = text ?? string.Empty;
-            TextScale = textScale;
+            TextScale = textScale ?? 1f;
             Font = font ?? MyGuiConstants.DEFAULT_FONT;
         }
 

@@ -187,13 +187,13 @@ namespace Sandbox.Graphics.GUI
 
         public void SetCustomColumnWidths(params float[] p) { }
 
-        public void SortByColumn(int columnIdx, SortStateEnum? sortState = null, bool switchSort = true)
+        public void SortByColumn(int columnIdx, SortStateEnum? defaultSortingState = null, bool keepPreviousSortDirection = false)
         {
             if (!m_comparisons.TryGetValue(columnIdx, out var comparison))
                 return;
             var selected = SelectedRow;
             var sorted = m_rows.OrderBy(r => r, Comparer<Row>.Create((a, b) => comparison(a.GetCell(columnIdx), b.GetCell(columnIdx)))).ToList();
-            if (sortState == SortStateEnum.Descending)
+            if (defaultSortingState == SortStateEnum.Descending)
                 sorted.Reverse();
             m_rows.Clear();
             m_rows.AddRange(sorted);
@@ -468,6 +468,12 @@ namespace Sandbox.Graphics.GUI
         protected virtual void OnTextChanged() { }
 
         public MyGuiControlMultilineText AppendText(string text)
+        {
+            m_text.Append(text);
+            return this;
+        }
+
+        public MyGuiControlMultilineText AppendText(string text, MyStringId style)
         {
             m_text.Append(text);
             return this;

@@ -38,7 +38,7 @@ namespace Sandbox.Graphics.GUI
         protected MyInputContext m_inputContext;
 
         protected MyGuiScreenBase(Vector2? position = null, Vector4? backgroundColor = null, Vector2? size = null, bool isTopMostScreen = false,
-            string backgroundTexture = null, float backgroundTransition = 0f, float guiTransition = 0f, Vector2? guiCoordinate = null, Vector2? centerScreen = null)
+            string backgroundTexture = null, float backgroundTransition = 0f, float guiTransition = 0f, Vector2? guiCoordinate = null, Vector2? centerScreen = null, Vector2? backgroundScaleFactor = null)
         {
             m_position = position ?? guiCoordinate ?? centerScreen ?? new Vector2(0.5f, 0.5f);
             m_backgroundColor = backgroundColor;

@@ -31,6 +31,8 @@ namespace VRage
 
         public static StringBuilder Get(MyStringId id) => new StringBuilder(GetString(id));
 
+        public static StringBuilder Get(MyStringId id, params object[] args) => new StringBuilder(GetString(id, args));
+
         public static string GetString(MyStringId id) => m_texts.TryGetValue(id, out var text) ? text : id.String;
 
         public static string GetString(string id) => GetString(MyStringId.GetOrCompute(id));

@@ -456,7 +456,7 @@ namespace Medieval.GUI.Ingame.Blueprints
             else
             {
                 blueprint.OnUpdated += HandleBlueprintUpdatePlacement;
-                blueprint.RequestLoad(loadIfLocal: false);
+                blueprint.RequestLoad(forceReload: false);
                 return false;
             }
         }

@@ -328,7 +328,7 @@ namespace Medieval.GUI.Ingame.Crafting
 
           bool hasResources = m_controller.HasResources(itemNullable.Value.Recipe);
 
-          queueControl = new MyCraftingQueueItem(itemNullable.Value.Recipe, itemNullable.Value.IsWorking, itemNullable.Value.RemainingTime, multiplier: itemNullable.Value.CraftingMultiplier);
+          queueControl = new MyCraftingQueueItem(itemNullable.Value.Recipe, itemNullable.Value.IsWorking, itemNullable.Value.RemainingTime, craftingMultiplier: itemNullable.Value.CraftingMultiplier);
           queueControl.SetToolTip(MyCraftingScreen.CreateRecipeTooltip(itemNullable.Value.Recipe, isUnlocked, hasResources, m_controller.CraftingSpeedMultiplier));
         }
 

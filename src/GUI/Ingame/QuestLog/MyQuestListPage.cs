@@ -52,7 +52,7 @@ namespace Medieval.GUI.Ingame.QuestLog
 		public event QuestTrackingChangedDelegate OnQuestTrackingChanged;
 
 		public MyQuestListPage(QuestDisplayMode displayMode = QuestDisplayMode.ActiveQuests)
-			: base(useMargin: true)
+			: base(addTitleLabel: true)
 		{
 			// Without a skin, both button styles keep their default values.
 			Sandbox.Gui.Skins.MyGuiSkinDefinition skin = MyGuiSkinManager.Skin;

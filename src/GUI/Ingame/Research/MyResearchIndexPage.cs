@@ -469,7 +469,7 @@ namespace Medieval.GUI.Ingame.Research
                     return;
 
                 m_nodeDetailPage.SetDisplayedResearch(node);
-                m_nodeDetailPage.StartQuest(forceStart: true);
+                m_nodeDetailPage.StartQuest(openLog: true);
             }
         }
     }

@@ -34,7 +34,7 @@ namespace Medieval.GUI.Ingame.Search
 		protected MyGuiCompositeTexture m_background;
 
 		public MySearchDetailPage(MySearchIndexPage parent)
-			: base(addElementBackground: true)
+			: base(addTitleLabel: true)
 		{
 			m_parent = parent;
 			// Falls back to the dark highlight texture when the skin defines no book element

@@ -242,7 +242,7 @@ namespace Medieval.GUI.MainMenu.JoinWorld
             {
                 // The item key equals the array index. filterBox_ItemSelected and OnFilterUpdated
                 // rely on that, and on the custom filter being the last entry.
-                m_filterCombobox.AddItem(i, MyStringId.GetOrCompute(m_filters[i].FilterName), tooltip: new MyStringId?(MyStringId.GetOrCompute(m_filters[i].FilterTooltip)));
+                m_filterCombobox.AddItem(i, MyStringId.GetOrCompute(m_filters[i].FilterName), toolTip: new MyStringId?(MyStringId.GetOrCompute(m_filters[i].FilterTooltip)));
             }
             m_filterCombobox.SelectItemByIndex(0);
             m_filterCombobox.ItemSelected += filterBox_ItemSelected;
