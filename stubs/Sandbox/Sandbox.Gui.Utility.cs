@@ -44,7 +44,7 @@ namespace Sandbox.Gui.Utility
 
         public virtual void Draw(MyGrid.Item item, MyGrid.GridItemState state, RectangleF itemRect, Color colormask, MyStateBase style, float transitionAlpha) { }
 
-        protected static Color ApplyColorMaskModifiers(Vector4 sourceColorMask, bool enabled, float transitionAlpha)
+        protected Color ApplyColorMaskModifiers(Vector4 sourceColorMask, bool enabled, float transitionAlpha)
         {
             Vector4 color = sourceColorMask;
             if (!enabled)

@@ -32,6 +32,7 @@ namespace VRage.GameServices
         NoConnection = 3,
         AccessDenied = 15,
         Timeout = 16,
+        LimitExceeded = 25,
     }
 
     public enum MyPublishedFileVisibility

@@ -14,6 +14,20 @@ namespace VRage.Library.Utils
         Soft,
     }
 
+    public sealed class MySimpleTestTimer : IDisposable
+    {
+        private readonly System.Diagnostics.Stopwatch m_watch = System.Diagnostics.Stopwatch.StartNew();
+
+        public MySimpleTestTimer(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; }
+
+        public void Dispose() => m_watch.Stop();
+    }
+
     public static class InterpolationEquationsF
     {
         public static float Interpolate(InterpolationMethod method, float from, float to, float amount, Func<float, float> customEase = null)

@@ -107,11 +107,11 @@ namespace VRage.ParallelWorkers
             return handle;
         }
 
-        public static void ForEach<T>(IEnumerable<T> items, Action<T> body)
+        public static WorkHandle ForEach<T>(IEnumerable<T> items, Action<T> body) => Run(() =>
         {
             foreach (var item in items)
                 body(item);
-        }
+        });
 
         public static void ScheduleCallback(Action callback) => callback();
 

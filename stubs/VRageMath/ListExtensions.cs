@@ -29,5 +29,19 @@ namespace VRageMath
             }
             return low;
         }
+
+        public static int BinaryIntervalSearch<T>(this IList<T> list, Func<T, bool> isPast)
+        {
+            int low = 0, high = list.Count;
+            while (low < high)
+            {
+                var middle = (low + high) / 2;
+                if (isPast(list[middle]))
+                    low = middle + 1;
+                else
+                    high = middle;
+            }
+            return low;
+        }
     }
 }

@@ -23,5 +23,9 @@ namespace Medieval.ObjectBuilders.Session
     public override int GetHashCode() => Provider.GetHashCode() * 397 ^ LocationId.GetHashCode();
 
     public override string ToString() => $"{Provider}:{LocationId}";
+
+    public static bool operator ==(UniformRespawnLocationId left, UniformRespawnLocationId right) => left.Equals(right);
+
+    public static bool operator !=(UniformRespawnLocationId left, UniformRespawnLocationId right) => !left.Equals(right);
   }
 }

@@ -319,9 +319,6 @@ namespace Sandbox.Graphics.GUI
             : base(position, size, backgroundColor, toolTip, texture == null ? null : new MyGuiCompositeTexture(texture), false, false, false, MyGuiControlHighlightType.NEVER, originAlign)
         {
         }
-
-        public Vector2 SizePx { get => Size * MyGuiConstants.GUI_OPTIMAL_SIZE; set => Size = value / MyGuiConstants.GUI_OPTIMAL_SIZE; }
-        public Vector2 PositionPx { get => Position * MyGuiConstants.GUI_OPTIMAL_SIZE; set => Position = value / MyGuiConstants.GUI_OPTIMAL_SIZE; }
     }
 
     public class MyGuiControlProgressBar : MyGuiControlBase

@@ -67,7 +67,7 @@ namespace Medieval.GUI.Ingame.Blueprints
 
                 m_checkboxes.Add(checkBox);
 
-                var optionsControl = new MyOptionsControl(category.LocalizableName);
+                var optionsControl = new MyOptionsControl(category.LocalizableName, MyStringId.NullOrEmpty, checkBox.Size.X);
                 optionsControl.Child = checkBox;
 
                 m_panel.Controls.Insert(m_panel.DecorationLayer, optionsControl);

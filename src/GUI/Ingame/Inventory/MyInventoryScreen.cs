@@ -974,7 +974,7 @@ namespace Medieval.GUI.Ingame.Inventory
                     }
                     else
                     {
-                        MyMultiplayer.RaiseStaticEvent(x => TransferAll_Notify, result, item.DefinitionId, destinationInventory.Entity.EntityId, destinationInventory.InventoryId, MyEventContext.Current.Sender);
+                        MyMultiplayer.RaiseStaticEvent(x => TransferAll_Notify, result, (SerializableDefinitionId)item.DefinitionId, destinationInventory.Entity.EntityId, destinationInventory.InventoryId, MyEventContext.Current.Sender);
                     }
 
                     return;
@@ -998,7 +998,7 @@ namespace Medieval.GUI.Ingame.Inventory
                 return;
             }
 
-            MyMultiplayer.RaiseStaticEvent(s => TransferAll_Request, inv.Entity.EntityId, inv.InventoryId, inv2.Entity.EntityId, inv2.InventoryId, defId);
+            MyMultiplayer.RaiseStaticEvent(s => TransferAll_Request, inv.Entity.EntityId, inv.InventoryId, inv2.Entity.EntityId, inv2.InventoryId, (SerializableDefinitionId)defId);
         }
 
         /// <summary>

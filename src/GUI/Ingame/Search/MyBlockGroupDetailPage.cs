@@ -367,7 +367,7 @@ namespace Medieval.GUI.Ingame.Search
                     {
                         // The label keeps its own text colour and only takes the alpha, so dimming
                         // fades the name without tinting it.
-                        m_blockNamelabel.ColorMask = new Color(m_blockNamelabel.ColorMask.R, m_blockNamelabel.ColorMask.G, m_blockNamelabel.ColorMask.B, value.A);
+                        m_blockNamelabel.ColorMask = new Color(((Color)m_blockNamelabel.ColorMask).R, ((Color)m_blockNamelabel.ColorMask).G, ((Color)m_blockNamelabel.ColorMask).B, value.A);
                     }
 
                     if (m_requirementsHeader != null)

@@ -109,7 +109,7 @@ namespace Medieval.GUI.MainMenu.JoinWorld
             //Version  
             if (VersionMatches)
             {
-                string gameVersion = item.GameVersion;
+                string gameVersion = item.GameVersion?.ToString();
 
                 if (MyPerGameSettings.BasicGameInfo.GameVersion != item.GameVersion)
                 {

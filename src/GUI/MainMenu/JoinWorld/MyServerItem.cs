@@ -205,7 +205,7 @@ namespace Medieval.GUI.MainMenu.JoinWorld
       // set that still makes IsLoaded true.
       m_receivedRules = new Dictionary<string, string>();
       m_mods.Clear();
-      foreach (VRage.ObjectBuilders.SerializableModReference lobbyMod in MyMultiplayerLobby.GetLobbyMods(Lobby))
+      foreach (VRage.SerializableModReference lobbyMod in MyMultiplayerLobby.GetLobbyMods(Lobby))
         m_mods.Add(lobbyMod.Name);
       OnServerItemLoaded(this, true);
     }
