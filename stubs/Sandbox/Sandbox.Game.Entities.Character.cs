@@ -56,6 +56,10 @@ namespace Sandbox.Game.Entities.Character
         public static readonly MyStringHash CharacterTag = MyStringHash.GetOrCompute("Character");
 
         public static event Action<MyEntity> OnColorChanged;
+
+        public static void ChangeModelColor(this MyEntity character, Vector3 color) => OnColorChanged?.Invoke(character);
+
+        public static void ChangeCharacter(this MyEntity character, MyDefinitionId model, Action onFinished) => onFinished?.Invoke();
     }
 
     public class MyCharacterHitInfo : MyIntersectionResult

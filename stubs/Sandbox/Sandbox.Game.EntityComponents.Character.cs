@@ -13,7 +13,9 @@ using VRage.Game;
 using VRage.GUI.Crosshair;
 using VRage.Game.Common;
 using VRage.Game.Components;
+using VRage.Game.Definitions;
 using VRage.Game.Entity;
+using VRage.ObjectBuilders;
 using VRage.Scene;
 using VRage.Utils;
 using VRageMath;
@@ -160,18 +162,36 @@ namespace Sandbox.Game.EntityComponents.Character
         }
     }
 
+    [MyObjectBuilderDefinition]
+    public class MyObjectBuilder_CharacterHandItemsComponentDefinition : MyObjectBuilder_EntityComponentDefinition
+    {
+        public string MainHand;
+    }
+
+    [MyDefinitionType(typeof(MyObjectBuilder_CharacterHandItemsComponentDefinition))]
+    public class MyCharacterHandItemsComponentDefinition : MyEntityComponentDefinition
+    {
+        public MyStringHash MainHand;
+
+        protected override void Init(MyObjectBuilder_DefinitionBase builder)
+        {
+            base.Init(builder);
+            MainHand = MyStringHash.GetOrCompute(((MyObjectBuilder_CharacterHandItemsComponentDefinition)builder).MainHand);
+        }
+    }
+
     public class MyCharacterHandItemsComponent : MyEntityComponent
     {
         private readonly List<MyHandItemBehaviorBase> m_behaviors = new List<MyHandItemBehaviorBase>();
 
-        public MyEntityComponentDefinition Definition { get; private set; }
+        public MyCharacterHandItemsComponentDefinition Definition { get; private set; }
         public MyHandItem MainHand { get; private set; }
         public MyHandItem OffHand { get; private set; }
 
         public override void Init(MyEntityComponentDefinition definition)
         {
             base.Init(definition);
-            Definition = definition;
+            Definition = definition as MyCharacterHandItemsComponentDefinition;
         }
 
         public MyHandItemBehaviorBase Equip(MyHandItem item, MyHandItemBehaviorDefinition definition, bool mainHand = true)
