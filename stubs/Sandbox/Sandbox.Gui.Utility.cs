@@ -44,7 +44,7 @@ namespace Sandbox.Gui.Utility
 
         public virtual void Draw(MyGrid.Item item, MyGrid.GridItemState state, RectangleF itemRect, Color colormask, MyStateBase style, float transitionAlpha) { }
 
-        protected static Color ApplyColorMaskModifiers(Vector4 sourceColorMask, bool enabled, float transitionAlpha)
+        protected Color ApplyColorMaskModifiers(Vector4 sourceColorMask, bool enabled, float transitionAlpha)
         {
             Vector4 color = sourceColorMask;
             if (!enabled)
@@ -80,6 +80,9 @@ namespace Sandbox.Gui.Utility
         }
 
         public static void DrawString(MyStringHash font, StringBuilder text, Vector2 position, float scale, Color? color = null,
+            MyGuiDrawAlignEnum align = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP, bool useFullClientArea = false, float maxTextWidth = float.PositiveInfinity) { }
+
+        public static void DrawString(MyStringHash font, string text, Vector2 position, float scale, Color? color = null,
             MyGuiDrawAlignEnum align = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP, bool useFullClientArea = false, float maxTextWidth = float.PositiveInfinity) { }
     }
 }

@@ -14,12 +14,26 @@ namespace VRage.Library.Utils
         Soft,
     }
 
+    public sealed class MySimpleTestTimer : IDisposable
+    {
+        private readonly System.Diagnostics.Stopwatch m_watch = System.Diagnostics.Stopwatch.StartNew();
+
+        public MySimpleTestTimer(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; }
+
+        public void Dispose() => m_watch.Stop();
+    }
+
     public static class InterpolationEquationsF
     {
-        public static float Interpolate(InterpolationMethod method, float from, float to, float amount)
+        public static float Interpolate(InterpolationMethod method, float from, float to, float amount, Func<float, float> customEase = null)
         {
             var t = Math.Max(0f, Math.Min(1f, amount));
-            return from + (to - from) * Ease(method, t);
+            return from + (to - from) * (customEase != null ? customEase(t) : Ease(method, t));
         }
 
         public static float Interpolate(InterpolationMethod method, float time, float from, float to, float duration)

@@ -187,13 +187,13 @@ namespace Sandbox.Graphics.GUI
 
         public void SetCustomColumnWidths(params float[] p) { }
 
-        public void SortByColumn(int columnIdx, SortStateEnum? sortState = null, bool switchSort = true)
+        public void SortByColumn(int columnIdx, SortStateEnum? defaultSortingState = null, bool keepPreviousSortDirection = false)
         {
             if (!m_comparisons.TryGetValue(columnIdx, out var comparison))
                 return;
             var selected = SelectedRow;
             var sorted = m_rows.OrderBy(r => r, Comparer<Row>.Create((a, b) => comparison(a.GetCell(columnIdx), b.GetCell(columnIdx)))).ToList();
-            if (sortState == SortStateEnum.Descending)
+            if (defaultSortingState == SortStateEnum.Descending)
                 sorted.Reverse();
             m_rows.Clear();
             m_rows.AddRange(sorted);
@@ -319,9 +319,6 @@ namespace Sandbox.Graphics.GUI
             : base(position, size, backgroundColor, toolTip, texture == null ? null : new MyGuiCompositeTexture(texture), false, false, false, MyGuiControlHighlightType.NEVER, originAlign)
         {
         }
-
-        public Vector2 SizePx { get => Size * MyGuiConstants.GUI_OPTIMAL_SIZE; set => Size = value / MyGuiConstants.GUI_OPTIMAL_SIZE; }
-        public Vector2 PositionPx { get => Position * MyGuiConstants.GUI_OPTIMAL_SIZE; set => Position = value / MyGuiConstants.GUI_OPTIMAL_SIZE; }
     }
 
     public class MyGuiControlProgressBar : MyGuiControlBase
@@ -468,6 +465,12 @@ namespace Sandbox.Graphics.GUI
         protected virtual void OnTextChanged() { }
 
         public MyGuiControlMultilineText AppendText(string text)
+        {
+            m_text.Append(text);
+            return this;
+        }
+
+        public MyGuiControlMultilineText AppendText(string text, MyStringId style)
         {
             m_text.Append(text);
             return this;
