@@ -605,7 +605,7 @@ namespace Medieval.GameSystems {
                     MyEntity entityToManipulate = GetTargetEntity(character, ref headMatrix, ref worldMatrix, out hitPosition);
 
                     if(entityToManipulate != null && !entityToManipulate.MarkedForClose && entityToManipulate.PositionComp != null) {
-                        Vector3 holdPoint = Vector3D.Transform(hitPosition, entityToManipulate.PositionComp.WorldMatrixNormalizedInv);
+                        Vector3 holdPoint = (Vector3)Vector3D.Transform(hitPosition, entityToManipulate.PositionComp.WorldMatrixNormalizedInv);
                         if(CanPickupEntity(entityToManipulate, false)) {
                             StartManipulationSynced(entityToManipulate, holdPoint, false);
                         }
@@ -636,7 +636,7 @@ namespace Medieval.GameSystems {
                 MatrixD worldMatrix = MySector.ActiveCamera.GetWorldMatrix();
                 MyEntity entityToManipulate = GetTargetEntity(character, ref headMatrix, ref worldMatrix, out hitPosition);
                 if(entityToManipulate != null) {
-                    Vector3 holdPoint = Vector3D.Transform(hitPosition, entityToManipulate.PositionComp.WorldMatrixNormalizedInv);
+                    Vector3 holdPoint = (Vector3)Vector3D.Transform(hitPosition, entityToManipulate.PositionComp.WorldMatrixNormalizedInv);
                     if(CanPickupEntity(entityToManipulate, true)) {
                         StartManipulationSynced(entityToManipulate, holdPoint, true);
                         return;
@@ -980,7 +980,7 @@ namespace Medieval.GameSystems {
 
             foreach(var entity in entities) {
                 //the manipulator only moves in Z axis
-                Vector3 localHoldPoint = Vector3D.Transform(holdPointWorldLocal, entity.PositionComp.WorldMatrixNormalizedInv);
+                Vector3 localHoldPoint = (Vector3)Vector3D.Transform(holdPointWorldLocal, entity.PositionComp.WorldMatrixNormalizedInv);
                 //compute this item's manipulation matrix, this will not change for the entire duration of the entity being held, unless it's dropped
                 var manipulationMatrix = MatrixD.Multiply(MatrixD.Normalize(entity.WorldMatrix), headMatrixInv);
                 var manipulationInfo = new ManipulationInfo(entity, in manipulationMatrix, localHoldPoint, holding);
@@ -1580,8 +1580,8 @@ namespace Medieval.GameSystems {
             //cannot slip the holding object out.
             foreach(var item in data.Objects) {
                 var worldMatrix = item.Entity.PositionComp.WorldMatrix;
-                Vector3 forvard = worldMatrix.Forward;
-                Vector3 up = worldMatrix.Up;
+                Vector3 forvard = (Vector3)worldMatrix.Forward;
+                Vector3 up = (Vector3)worldMatrix.Up;
                 forvard.Normalize();
                 up.Normalize();
 

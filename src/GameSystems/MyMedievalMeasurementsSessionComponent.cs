@@ -88,7 +88,7 @@ namespace Medieval.GameSystems
 	{
 	  int direction; Vector2I locationInArea;
 	  MyPlanetAreasComponent.UnpackAreaId(areaId, out direction, out locationInArea.X, out locationInArea.Y);
-	  MyMedievalAnalytics.Instance.ReportClaimArea(direction, locationInArea.X, locationInArea.Y);
+	  MyMedievalAnalytics.Instance.ReportClaimArea(direction.ToString(), locationInArea.X.ToString(), locationInArea.Y.ToString());
 	}
 
 	private void MySessionComponentResearch_OnResearchUnlocked(long playerId, string researchName, int researchesUnlocked)
@@ -121,7 +121,7 @@ namespace Medieval.GameSystems
 		int direction0; Vector2I locationInArea0;
 		MyPlanetAreasComponent.UnpackAreaId(toAreaId, out direction0, out locationInArea0.X, out locationInArea0.Y);
 
-		MyMedievalAnalytics.Instance.ReportFastTravel(direction, locationInArea.X, locationInArea.Y, direction0, locationInArea0.X, locationInArea0.Y, distance);
+		MyMedievalAnalytics.Instance.ReportFastTravel(direction.ToString(), locationInArea.X.ToString(), locationInArea.Y.ToString(), direction0.ToString(), locationInArea0.X.ToString(), locationInArea0.Y.ToString(), distance);
 	  }
 	  catch
 		{

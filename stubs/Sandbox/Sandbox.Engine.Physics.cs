@@ -72,6 +72,20 @@ namespace Sandbox.Engine.Physics
         }
 
         public HkSolverDeactivation InitialSolverDeactivation { get; set; }
+        public HkRigidBody RigidBody2 { get; protected set; }
+
+        private readonly List<HkConstraint> m_constraints = new List<HkConstraint>();
+
+        public void AddConstraint(HkConstraint constraint) => m_constraints.Add(constraint);
+
+        public void RemoveConstraint(HkConstraint constraint) => m_constraints.Remove(constraint);
+
+        public virtual void Close()
+        {
+            m_constraints.Clear();
+            RigidBody = null;
+            RigidBody2 = null;
+        }
 
         public virtual void CreateFromCollisionObject(HkShape shape, Vector3 center, MatrixD worldTransform, HkMassProperties? massProperties = null, int collisionFilter = 0)
         {

@@ -46,9 +46,6 @@ namespace VRage.Network
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct)]
     public class RpcSerializableAttribute : Attribute { }
 
-    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
-    public class NoSerializeAttribute : Attribute { }
-
     public interface IMyEventOwner { }
 
     public interface IMyEventProxy { }

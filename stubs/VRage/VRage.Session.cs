@@ -49,6 +49,13 @@ namespace VRage.Session
 
     public interface IMyPersistenceComponent { }
 
+    public class MySessionSimulation
+    {
+        public static readonly MySessionSimulation Static = new MySessionSimulation();
+
+        public float StepSize { get; set; } = 1f / 60f;
+    }
+
     public abstract class MySessionComponent
     {
         internal Type ObjectBuilderType;
@@ -56,6 +63,7 @@ namespace VRage.Session
         public MySession Session { get; internal set; }
         public MyScene Scene => Session?.Scene;
         public MySessionComponentDefinition Definition { get; private set; }
+        public MySessionSimulation Simulation => MySessionSimulation.Static;
         public bool Loaded { get; private set; }
         public MyUpdateScheduler Scheduler => Session?.Scene?.Scheduler ?? MyUpdateScheduler.Static;
         public SessionComponentId Id => new SessionComponentId(GetType());

@@ -66,6 +66,7 @@ namespace VRageMath
         public Vector3 Round() => Round(this);
 
         public static float Dot(Vector3 a, Vector3 b) => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
+        public static float Dot(Vector3D a, Vector3 b) => (float)(a.X * b.X + a.Y * b.Y + a.Z * b.Z);
         public static void Dot(ref Vector3 a, ref Vector3 b, out float result) => result = a.X * b.X + a.Y * b.Y + a.Z * b.Z;
         public static float Dot(ref Vector3 a, ref Vector3 b) => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
         public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);

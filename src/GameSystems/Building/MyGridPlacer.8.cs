@@ -236,18 +236,18 @@ namespace Medieval.GameSystems.Building
         private static void CalculateBoxLines(Vector3D[] corners, Vector3[] dirVecs)
         {
             for (int i = 0; i < 3; i++)
-                dirVecs[i] = corners[i + 1] - corners[i];
+                dirVecs[i] = (Vector3)(corners[i + 1] - corners[i]);
 
-            dirVecs[3] = corners[0] - corners[3];
+            dirVecs[3] = (Vector3)(corners[0] - corners[3]);
 
             for (int i = 4; i < 7; i++)
-                dirVecs[i] = corners[i + 1] - corners[i];
+                dirVecs[i] = (Vector3)(corners[i + 1] - corners[i]);
 
-            dirVecs[7] = corners[4] - corners[7];
+            dirVecs[7] = (Vector3)(corners[4] - corners[7]);
 
             for (int i = 8; i < 12; i++)
             {
-                dirVecs[i] = corners[i - 4] - corners[i - 8];
+                dirVecs[i] = (Vector3)(corners[i - 4] - corners[i - 8]);
                 corners[i] = corners[i - 8];
             }
         }

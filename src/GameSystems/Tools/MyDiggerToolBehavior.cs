@@ -1139,7 +1139,7 @@ namespace Medieval.GameSystems.Tools
 			{
 				Vector3 newLocalPos = targetPos + Vector3.Normalize(agentLocalPos - targetPos) * (radius * 1.1f);
 				MyRenderProxy.DebugDrawSphere(Vector3D.Transform(newLocalPos, target.WorldMatrix) - target.SizeInMetresHalf, 0.1f, Color.Red);
-				Vector3 moveOffset = Vector3.TransformNormal(newLocalPos - agentLocalPos, (Matrix)target.WorldMatrix);
+				Vector3 moveOffset = (Vector3)Vector3.TransformNormal(newLocalPos - agentLocalPos, (Matrix)target.WorldMatrix);
 				Vector3D newPosition = base.Holder.PositionComp.GetPosition() + moveOffset;
 				Vector3D centerOffset = Vector3D.TransformNormal(base.Holder.PositionComp.LocalAABB.Center, base.Holder.PositionComp.WorldMatrix);
 				Vector3D? freePlace = MyEntities.FindFreePlace(newPosition + centerOffset, base.Holder.PositionComp.LocalVolume.Radius);

@@ -1412,7 +1412,7 @@ namespace Medieval.Entities.Components.Combat
         /// Player has been damaged in region, shake the camera for feedback
         /// </summary>
         [Event, Reliable, Client]
-        public void PerformImpactShake(HitRegion region, BlockResponseEnum blockResponse, float swingCharge, bool isDefender)
+        public void PerformImpactShake(HitRegion region, BlockResponseEnum blockResponse, float swingCharge, bool isDefender = false)
         {
             // On a peer that does not own this character, the server forwards the shake to the
             // controlling player's client, and nothing else happens locally.
@@ -1868,7 +1868,7 @@ namespace Medieval.Entities.Components.Combat
         /// <summary>
         /// Start this character blocking with a block coverage including a priority (if something is already blocking this is a movement adjuster)
         /// </summary>
-        public void StartBlocking(HitRegionFlags coverage, MyHandItemBehaviorBase blockingBehavior, AttackBlockedDelegate onAttackBlocked, bool isActiveBlock, int priority)
+        public void StartBlocking(HitRegionFlags coverage, MyHandItemBehaviorBase blockingBehavior, AttackBlockedDelegate onAttackBlocked, bool isActiveBlock = false, int priority = 1)
         {
             // Push or update blocking behavior
             var wasBlocking = IsActivelyBlocking;
