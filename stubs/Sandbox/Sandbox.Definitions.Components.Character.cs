@@ -12,4 +12,9 @@ namespace Sandbox.Definitions.Components.Character
     public class MyCharacterPickupComponentDefinition : MyEntityComponentDefinition
     {
     }
+
+    public class MyCharacterPhysicsDefinition : MyEntityComponentDefinition
+    {
+        public float Mass { get; set; }
+    }
 }

@@ -57,6 +57,11 @@ namespace Sandbox.Engine.Physics
         public static void DrawCollisionShape(HkShape shape, MatrixD worldMatrix, float alpha, ref int shapeIndex, string customText = null, bool isPhantom = false) => shapeIndex++;
     }
 
+    public class MyRagdollPhysics : MyPhysicsBody
+    {
+        public MyRagdollPhysics(MyEntity entity, RigidBodyFlag flags) : base(entity, flags) { }
+    }
+
     public class MyCharacterPhysics : MyPhysicsBody
     {
         public MyCharacterPhysics(MyEntity entity, RigidBodyFlag flags) : base(entity, flags) { }

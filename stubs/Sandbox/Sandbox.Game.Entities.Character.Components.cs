@@ -64,6 +64,10 @@ namespace Sandbox.Game.Entities.Character.Components
         public Vector3D HitPosition { get; set; }
     }
 
+    public class MyCharacterShapecastDetectorComponent : MyCharacterDetectorComponent
+    {
+    }
+
     public class MyDeathComponent : MyEntityComponent
     {
         public float RespawnCounter;

@@ -71,6 +71,7 @@ namespace VRage.Components.Physics
         public event MyContactPointEventHandler ContactPointCallback;
 
         public HkRigidBody RigidBody { get; protected set; }
+        public VRage.Game.MyEntityComponentDefinition Definition { get; set; }
         public bool IsStatic { get; set; }
         public bool Enabled { get; set; } = true;
         public float Mass { get; set; }

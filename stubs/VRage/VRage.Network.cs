@@ -82,6 +82,15 @@ namespace VRage.Network
         public bool IsReplicated(object obj) => false;
     }
 
+    public interface IMyReplicable { }
+
+    public class MyReplicationServer : MyReplicationLayer
+    {
+        public object GetProxyTarget(object obj) => obj;
+
+        public void PushChildren(IMyReplicable replicable) { }
+    }
+
     public class MyMultiplayerBase
     {
         public event Action<ulong> ClientJoined;

@@ -24,4 +24,18 @@ namespace VRage.ObjectBuilders.Components.Entity.Grid
 
         public List<BlockToEntity> BlockToEntityMap = new List<BlockToEntity>();
     }
+
+    public class MyObjectBuilder_GridHierarchyIdsComponent : MyObjectBuilder_EntityComponent
+    {
+        public List<ulong> BlockIds = new List<ulong>();
+
+        public MyObjectBuilder_GridHierarchyIdsComponent() { }
+
+        public MyObjectBuilder_GridHierarchyIdsComponent(MyObjectBuilder_GridHierarchyComponent hierarchy)
+        {
+            if (hierarchy != null)
+                foreach (var entry in hierarchy.BlockToEntityMap)
+                    BlockIds.Add(entry.BlockId);
+        }
+    }
 }

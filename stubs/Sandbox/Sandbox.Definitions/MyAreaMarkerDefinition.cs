@@ -9,7 +9,7 @@ namespace Sandbox.Definitions
     }
 
     [MyDefinitionType(typeof(MyObjectBuilder_AreaMarkerDefinition))]
-    public class MyAreaMarkerDefinition : MyDefinitionBase
+    public class MyAreaMarkerDefinition : MyVisualDefinitionBase
     {
     }
 }

@@ -34,7 +34,7 @@ namespace Sandbox.Definitions
     }
 
     [MyDefinitionType(typeof(MyObjectBuilder_BotDefinition))]
-    public class MyBotDefinition : MyDefinitionBase
+    public class MyBotDefinition : MyVisualDefinitionBase
     {
         public static event Action<MyEntity, MyBotDefinition> OnBeforeBotSpawned;
     }

@@ -47,7 +47,7 @@ namespace Sandbox.Definitions
     }
 
     [MyDefinitionType(typeof(MyObjectBuilder_VoxelHandDefinition))]
-    public class MyVoxelHandDefinition : MyDefinitionBase
+    public class MyVoxelHandDefinition : MyVisualDefinitionBase
     {
     }
 }
