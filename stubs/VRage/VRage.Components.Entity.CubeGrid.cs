@@ -332,6 +332,12 @@ namespace VRage.Components.Entity.CubeGrid
         public bool IsValid => GridData != null && Block != null;
 
         public Vector3D BlockWorldPosition => GridData.GetBlockWorldMatrix(Block).Translation;
+
+        public bool TryGetBlockEntity(out MyEntity entity)
+        {
+            entity = GridData?.Container?.Get<MyGridHierarchyComponent>()?.GetBlockEntity(Block.Id);
+            return entity != null;
+        }
     }
 }
 

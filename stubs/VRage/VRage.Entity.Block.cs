@@ -22,6 +22,7 @@ namespace VRage.Entity.Block
         public readonly uint Value;
 
         public BlockId(uint value) => Value = value;
+        public BlockId(ulong value) => Value = (uint)value;
 
         public bool IsValid() => Value != 0;
 

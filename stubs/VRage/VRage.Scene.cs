@@ -336,6 +336,23 @@ namespace VRage.Scene
             return entity;
         }
 
+        public void RemapObject(MyObjectBuilder_Scene scene)
+        {
+            var remapper = new MyRemapperEditable(IdAllocator);
+            foreach (var entity in scene.Entities)
+                entity.Remap(remapper);
+        }
+
+        public void Load(MyObjectBuilder_Scene scene, List<MyEntity> loadedEntities, MyEntity parent)
+        {
+            foreach (var builder in scene.Entities)
+            {
+                var entity = LoadEntity(builder, parent);
+                if (entity != null)
+                    loadedEntities?.Add(entity);
+            }
+        }
+
         public void ActivateEntity(MyEntity entity)
         {
             if (entity.InScene)

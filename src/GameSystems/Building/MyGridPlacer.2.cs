@@ -338,7 +338,7 @@ namespace Medieval.GameSystems.Building
 			var scenesToSend = new List<MyObjectBuilder_Scene>();
 			// Paste mode resends the original scenes with updated transforms, while block mode
 			// rebuilds scenes from the ghost grids.
-			if (m_currentBuildingState.PlacementMode != BlockPlacementMode.Block)
+			if (m_currentBuildingState.PlacementMode != MyPlacementMode.Block)
 			{
 				PreparePastingScene(scenesToSend);
 			}
@@ -363,7 +363,7 @@ namespace Medieval.GameSystems.Building
 
 			var buildRequestInfo = new MyBuildServerRequest
 			{
-				Pasting = m_currentBuildingState.PlacementMode != BlockPlacementMode.Block,
+				Pasting = m_currentBuildingState.PlacementMode != MyPlacementMode.Block,
 				SmallToLargeId = smallToLargeId,
 				Scenes = scenesToSend,
 				RefNum = m_currentRefNum++,

@@ -221,7 +221,7 @@ namespace Medieval.GameSystems.Building
 				else
 				{
 					IEnumerable<ulong> entityIdQuery = from x in grids
-					select x.Entity.Id.Value;
+					select (ulong)x.Entity.Id.Value;
 					entityIds = ((entityIdQuery != null) ? entityIdQuery.ToArray<ulong>() : null);
 				}
 				arg.EntityIds = entityIds;
@@ -234,7 +234,7 @@ namespace Medieval.GameSystems.Building
 				else
 				{
 					IEnumerable<ulong> blockIdQuery = from x in blocks
-					select x.Value;
+					select (ulong)x.Value;
 					blockIds = ((blockIdQuery != null) ? blockIdQuery.ToArray<ulong>() : null);
 				}
 				arg.BlockIds = blockIds;
@@ -242,7 +242,7 @@ namespace Medieval.GameSystems.Building
 				arg.Reason = serverResponseReason.Value;
 				if (MyEventContext.Current.IsLocallyInvoked)
 				{
-					this.Client_BuildRequestResponse(arg);
+					Client_BuildRequestResponse(arg);
 				}
 				else
 				{
@@ -348,7 +348,7 @@ namespace Medieval.GameSystems.Building
 							MyEntity smallToLargeEntity;
 							if (buildRequest.SmallToLargeId == null || (base.Scene.TryGetEntity((EntityId)buildRequest.SmallToLargeId.Value, out smallToLargeEntity) && smallToLargeEntity.Get<MyGridDataComponent>() != null && myGridDataComponent != null))
 							{
-								anyLargeCreated |= this.PostProcessGrid(base.Scene, myEntity, builderIdentityId, buildWithMinimumIntegrity, isStatic);
+								anyLargeCreated |= PostProcessGrid(base.Scene, myEntity, builderIdentityId, buildWithMinimumIntegrity, isStatic);
 								MyGridDataComponent placedGrid = myEntity.Get<MyGridDataComponent>();
 								createdScenes.Add(new MergeScene(placedGrid));
 								MyGridHierarchyComponent myGridHierarchyComponent = myEntity.Get<MyGridHierarchyComponent>();
@@ -379,11 +379,11 @@ namespace Medieval.GameSystems.Building
 										}
 									}
 								}
-								if (this.OnBlockPlaced != null)
+								if (OnBlockPlaced != null)
 								{
 									foreach (MyObjectBuilder_Block placedBlock in component.Blocks)
 									{
-										this.OnBlockPlaced.Invoke(builderEntity, placedBlock.DefinitionId);
+										OnBlockPlaced.Invoke(builderEntity, placedBlock.DefinitionId);
 									}
 								}
 							}
@@ -455,7 +455,7 @@ namespace Medieval.GameSystems.Building
 							MyGridDataComponent myGridDataComponent;
 							if (myEntity.Components.TryGet<MyGridDataComponent>(out myGridDataComponent))
 							{
-								this.PostProcessGrid(base.Scene, myEntity, builderIdentityId, buildWithMinimumIntegrity, isStatic);
+								PostProcessGrid(base.Scene, myEntity, builderIdentityId, buildWithMinimumIntegrity, isStatic);
 								MyGridRigidBodyComponent myGridRigidBodyComponent = myEntity.Components.Get<MyGridRigidBodyComponent>();
 								if (myGridRigidBodyComponent != null && myGridRigidBodyComponent.IsStatic)
 								{
@@ -470,7 +470,7 @@ namespace Medieval.GameSystems.Building
 						createdScenes.Add(mergeScene);
 					}
 					MyIdentity identity = MyIdentities.Static.GetIdentity(builderIdentityId);
-					Action<MyEntity, List<MyEntity>> onGridPlaced = this.OnGridPlaced;
+					Action<MyEntity, List<MyEntity>> onGridPlaced = OnGridPlaced;
 					if (onGridPlaced != null)
 					{
 						onGridPlaced((identity != null) ? identity.ControlledEntity : null, loadedEntities);

@@ -588,7 +588,7 @@ namespace Medieval.GameSystems.Building
             return true;
         }
         
-        public bool IsPermissionsValid(long identityId, Vector3D buildPos, MyDefinitionId? blockDefId)
+        public bool IsPermissionsValid(long identityId, Vector3D buildPos, MyDefinitionId? blockDefId = null)
         {
             if(blockDefId.HasValue)
             {

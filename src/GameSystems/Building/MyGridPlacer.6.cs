@@ -156,7 +156,7 @@ namespace Medieval.GameSystems.Building
             // Highlight new hit block
             if (hitBlock != null && hitEntity != null && !hitEntity.MarkedForClose
                 && m_lastHitData.Block != hitBlock
-                && m_currentBuildingState.BuildingMode == BuildMode.Delete)
+                && m_currentBuildingState.BuildingMode == MyBuildingMode.RemoveBlock)
             {
                 MyRenderComponentGrid gridRender;
                 if ((gridRender = hitEntity.Render as MyRenderComponentGrid) != null)

@@ -469,7 +469,7 @@ namespace Medieval.GameSystems.Building
             gridLocation = new Vector3I();
             selectedGridData = null;
 
-            if (m_currentBuildingState.PlacementMode == MyBlockPlacementMode.Merged)
+            if (m_currentBuildingState.PlacementMode == MyPlacementMode.Block)
             {
                 MyBuildableBlockDefinition buildableDefinition = m_currentBuildingState.CurrentBlockDefinition as MyBuildableBlockDefinition;
                 if (buildableDefinition == null)

@@ -609,7 +609,7 @@ namespace Medieval.GameSystems.Building
         void HandleRotation(VRage.Input.Input.MyInputStateFlags flags, Sandbox.Game.SessionComponents.Clipboard.MyRotationAxes rotationAxis)
         {
             // Rotation input is ignored unless the building mode is Default.
-            if (m_currentBuildingState.BuildingMode != BuildMode.Default)
+            if (m_currentBuildingState.BuildingMode != MyBuildingMode.None)
             {
                 return;
             }

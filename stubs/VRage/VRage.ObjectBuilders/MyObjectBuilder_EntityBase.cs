@@ -31,6 +31,14 @@ namespace VRage.ObjectBuilders
         public MyDefinitionId GetId() => new MyDefinitionId(TypeId, SubtypeId);
 
         public virtual void Remap(MyRemapperEditable remapper) => EntityId = remapper.RemapEntityId(EntityId);
+
+        public static MyObjectBuilder_EntityBase MorphContainer(MyObjectBuilder_EntityBase source, MyContainerDefinition container)
+        {
+            var result = (MyObjectBuilder_EntityBase)source.Clone();
+            if (container != null)
+                result.EntityDefinitionId = container.Id;
+            return result;
+        }
     }
 
     public class MyObjectBuilder_ComponentContainer : MyObjectBuilder_Base
