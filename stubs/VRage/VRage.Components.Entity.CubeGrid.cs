@@ -218,6 +218,17 @@ namespace VRage.Components.Entity.CubeGrid
                                 result.Add(neighbour);
         }
 
+        public void GetNeighbors(List<Vector3I> cells, List<MyBlock> result, MyBlock ignoredBlock, bool checkNeighbouringEdges = false)
+        {
+            var occupied = new HashSet<Vector3I>(cells);
+            foreach (var cell in cells)
+                foreach (var offset in s_neighbourOffsets)
+                    if (!occupied.Contains(cell + offset) && m_cells.TryGetValue(cell + offset, out var list))
+                        foreach (var neighbour in list)
+                            if (neighbour != ignoredBlock && !result.Contains(neighbour))
+                                result.Add(neighbour);
+        }
+
         public void GetNeighbors(MyBlock block, HashSet<MyBlock> result, bool checkNeighbouringEdges = false)
         {
             var list = new List<MyBlock>();

@@ -15,6 +15,8 @@ namespace VRage.Definitions.Components.Entity.CubeGrid
     {
         public float Size = 1f;
 
+        public float Diagonal => Size * (float)System.Math.Sqrt(3);
+
         protected override void Init(MyObjectBuilder_DefinitionBase builder)
         {
             base.Init(builder);

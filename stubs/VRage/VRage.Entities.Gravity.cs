@@ -8,7 +8,7 @@ namespace VRage.Entities.Gravity
     {
         public const float G = 9.81f;
 
-        public static Vector3 CalculateNaturalGravityInPoint(Vector3D worldPoint, bool clearGravity = false)
+        public static Vector3 CalculateNaturalGravityInPoint(Vector3D worldPoint, bool replaceFakes = false)
         {
             var planet = MyGamePruningStructureSandbox.GetClosestPlanet(worldPoint);
             if (planet == null)

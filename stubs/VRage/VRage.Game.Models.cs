@@ -136,7 +136,7 @@ namespace VRage.Game.Models
             }
         }
 
-        public static MyModel GetModelOnlyData(string assetName) => GetModel(assetName);
+        public static MyModel GetModelOnlyData(string assetName, object options = null) => GetModel(assetName);
 
         public static MyModel GetModelOnlyDummies(string assetName) => GetModel(assetName);
     }

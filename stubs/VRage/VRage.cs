@@ -93,6 +93,7 @@ namespace VRage
         }
 
         public static implicit operator Vector3(SerializableVector3 v) => new Vector3(v.X, v.Y, v.Z);
+        public static implicit operator Vector3D(SerializableVector3 v) => new Vector3D(v.X, v.Y, v.Z);
         public static implicit operator SerializableVector3(Vector3 v) => new SerializableVector3(v.X, v.Y, v.Z);
     }
 

@@ -139,6 +139,33 @@ namespace VRageMath
             return box;
         }
 
+        public double? Intersects(ref LineD line)
+        {
+            var inverse = Quaternion.Conjugate(Orientation);
+            var from = Vector3D.Transform(line.From - Center, inverse);
+            var dir = Vector3D.Transform(line.To - line.From, inverse);
+            double tMin = 0, tMax = 1;
+            for (int i = 0; i < 3; i++)
+            {
+                double o = i == 0 ? from.X : i == 1 ? from.Y : from.Z;
+                double d = i == 0 ? dir.X : i == 1 ? dir.Y : dir.Z;
+                double h = i == 0 ? HalfExtent.X : i == 1 ? HalfExtent.Y : HalfExtent.Z;
+                if (Math.Abs(d) < 1e-12)
+                {
+                    if (Math.Abs(o) > h)
+                        return null;
+                    continue;
+                }
+                double t1 = (-h - o) / d, t2 = (h - o) / d;
+                if (t1 > t2) { var t = t1; t1 = t2; t2 = t; }
+                tMin = Math.Max(tMin, t1);
+                tMax = Math.Min(tMax, t2);
+                if (tMin > tMax)
+                    return null;
+            }
+            return tMin * line.Length;
+        }
+
         public ContainmentType Contains(ref Vector3D point)
         {
             var local = Vector3D.Transform(point - Center, Quaternion.Conjugate(Orientation));

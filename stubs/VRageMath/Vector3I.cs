@@ -69,6 +69,7 @@ namespace VRageMath
         public static Vector3I Round(Vector3D v) => new Vector3I((int)Math.Round(v.X), (int)Math.Round(v.Y), (int)Math.Round(v.Z));
         public static void Round(ref Vector3D v, out Vector3I result) => result = Round(v);
         public static Vector3I Shift(Vector3I v) => new Vector3I(v.Z, v.X, v.Y);
+        public static Vector3D Shift(Vector3D v) => new Vector3D(v.Z, v.X, v.Y);
 
         public static Vector3I Transform(Vector3I v, Quaternion q) => Round(Vector3.Transform(v, q));
         public static void Transform(ref Vector3I v, ref Quaternion q, out Vector3I result) => result = Transform(v, q);
@@ -97,6 +98,7 @@ namespace VRageMath
         public static Vector3 operator *(Vector3I a, float s) => new Vector3(a.X * s, a.Y * s, a.Z * s);
         public static Vector3I operator /(Vector3I a, Vector3I b) => new Vector3I(a.X / b.X, a.Y / b.Y, a.Z / b.Z);
         public static Vector3I operator /(Vector3I a, int s) => new Vector3I(a.X / s, a.Y / s, a.Z / s);
+        public static Vector3 operator /(Vector3I a, float s) => new Vector3(a.X / s, a.Y / s, a.Z / s);
         public static Vector3I operator %(Vector3I a, int s) => new Vector3I(a.X % s, a.Y % s, a.Z % s);
         public static Vector3I operator >>(Vector3I a, int s) => new Vector3I(a.X >> s, a.Y >> s, a.Z >> s);
         public static Vector3I operator <<(Vector3I a, int s) => new Vector3I(a.X << s, a.Y << s, a.Z << s);

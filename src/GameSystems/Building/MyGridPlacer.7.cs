@@ -156,7 +156,7 @@ namespace Medieval.GameSystems.Building
 							Vector3D playerPostition = controlledCubeBlock.GetPosition();
 							// Never offers a location whose cell contains the player or camera
 							// entity.
-							if (worldBBox.Contains(ref playerPostition))
+							if (worldBBox.Contains(ref playerPostition) == ContainmentType.Contains)
 							{
 								continue;
 							}
@@ -355,7 +355,7 @@ namespace Medieval.GameSystems.Building
 					Vector3I normalSnap =
 						Base6Directions.GetIntVector(Base6Directions.GetClosestDirection(Vector3D.TransformNormal(normal,
 							invMatrix)));
-					BoundingBoxI bbox = m_currentBuildingState.CurrentBlockDefinition.BoundingBox;
+					BoundingBoxI bbox = (BoundingBoxI)m_currentBuildingState.CurrentBlockDefinition.BoundingBox;
 					int axisDiffX = 0;
 					// Chooses the block's face that should touch the hit face: the min side when
 					// the normal is positive, the last cell of the max side when negative; the
@@ -389,7 +389,7 @@ namespace Medieval.GameSystems.Building
 						axisDiffZ = bbox.Max.Z - 1;
 					}
 
-					Matrix rotationMatrix = m_rotationHandler.CurrentRotationStep.EndOrientation;
+					Matrix rotationMatrix = (Matrix)m_rotationHandler.CurrentRotationStep.EndOrientation;
 					blockAdd = new Vector3I(-axisDiffX, -axisDiffY, -axisDiffZ);
 					Vector3I.TransformNormal(ref blockAdd, ref rotationMatrix, out blockAdd);
 				}
