@@ -96,6 +96,8 @@ namespace Sandbox.Game.Entities.Entity.Stats.Effects
 
     public interface IMyRangedWeaponMultiplier
     {
+        void UpdateAccuracy(ref float value);
+        void UpdateReloadSpeed(ref float value);
     }
 
     public interface IMyToolEfficiencyMultiplier

@@ -47,8 +47,11 @@ namespace Sandbox.Game.EntityComponents.Character
 
     public class MyHandItemBehaviorAttribute : MyFactoryTagAttribute
     {
-        public MyHandItemBehaviorAttribute(Type objectBuilderType, bool mainBuilder = true) : base(objectBuilderType, mainBuilder)
+        public bool RunsServerSide { get; }
+
+        public MyHandItemBehaviorAttribute(Type objectBuilderType, bool mainBuilder = true, bool runsServerSide = false) : base(objectBuilderType, mainBuilder)
         {
+            RunsServerSide = runsServerSide;
         }
     }
 
@@ -61,6 +64,7 @@ namespace Sandbox.Game.EntityComponents.Character
         public bool StillHandlingInput { get; protected set; }
         public virtual bool IsActive { get; private set; }
         public virtual float TargetingDistance => 0f;
+        public float SwingSpeedMultiplier { get; set; } = 1f;
 
         protected MyEntityEquipmentComponent Equipment => Holder?.Components?.Get<MyEntityEquipmentComponent>();
         protected MyCharacterHandItemsComponent HandItemsComponent => Holder?.Components?.Get<MyCharacterHandItemsComponent>();

@@ -470,7 +470,7 @@ namespace Medieval.GameSystems.Building
 						createdScenes.Add(mergeScene);
 					}
 					MyIdentity identity = MyIdentities.Static.GetIdentity(builderIdentityId);
-					Action<MyEntity, List<MyEntity>> onGridPlaced = OnGridPlaced;
+					GridPlaced onGridPlaced = OnGridPlaced;
 					if (onGridPlaced != null)
 					{
 						onGridPlaced((identity != null) ? identity.ControlledEntity : null, loadedEntities);

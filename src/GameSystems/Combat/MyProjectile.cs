@@ -213,7 +213,7 @@ namespace Medieval.GameSystems.Combat
 					}
 					// Snapping to the hit point makes the trail end at the impact.
 					m_position = hitInfoRet.Position;
-					MyStringHash materialAt = entity.Physics.GetMaterialAt(hitInfoRet.Position);
+					MyStringHash materialAt = entity.Physics.GetMaterialAt(hitInfoRet.Position) ?? MyStringHash.NullOrEmpty;
 					MyPhysicalMaterialDefinition projectileMaterialDefinition = MyDefinitionManager.Get<MyPhysicalMaterialDefinition>(ProjectileMaterial, throwOnNotFound: false);
 					MyPhysicalMaterialDefinition hitMaterialDefinition = MyDefinitionManager.Get<MyPhysicalMaterialDefinition>(materialAt, throwOnNotFound: false);
 					// The projectile is killed before damage is dealt, so it never hits twice.
@@ -389,7 +389,7 @@ namespace Medieval.GameSystems.Combat
 			MyCombatComponent combatComponent = (damagedEntity.Parent != null) ? damagedEntity.Parent.Get<MyCombatComponent>() : damagedEntity.Get<MyCombatComponent>();
 			if (combatComponent == null)
 			{
-				MyStringHash materialAt = damagedEntity.Physics.GetMaterialAt(hitInfo.Position);
+				MyStringHash materialAt = damagedEntity.Physics.GetMaterialAt(hitInfo.Position) ?? MyStringHash.NullOrEmpty;
 				MyDestructionEffectsComponent.PlayEffect(ProjectileMaterial, materialAt, hitInfo.Position, hitInfo.Normal, 1f, addToDebris: false);
 			}
 			if (!Sync.IsServer)

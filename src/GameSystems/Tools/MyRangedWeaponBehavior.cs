@@ -715,7 +715,7 @@ namespace Medieval.GameSystems.Tools
         {
             if ((m_movementComp.IsRunning && !m_ironsightEnabled) || m_movementComp.IsSprinting || m_movementComp.IsJumping || m_movementComp.IsFalling || m_movementComp.IsFlying)
             {
-                if (MySandboxGame.Config.CrosshairVisibility.HasFlag(CrosshairVisibilityFlags.HIT_EFFECT) && Holder == MySession.Static.LocalCharacter)
+                if (Sandbox.MySandboxGame.Config.CrosshairVisibility.HasFlag(CrosshairVisibilityFlags.HIT_EFFECT) && Holder == MySession.Static.LocalCharacter)
                     MyHud.Notifications.Add(m_noRunningError);
 
                 return;
@@ -828,7 +828,7 @@ namespace Medieval.GameSystems.Tools
             rangedWeapon.UpdateDurability(-1);
 
             rangedWeapon.HandleShootFX();
-            MyMultiplayer.RaiseStaticEvent(x => InvokeShoot_Clients, holderEntityId, ammoDefinition.Id, shootOrigin, velocity);
+            MyMultiplayer.RaiseStaticEvent(x => InvokeShoot_Clients, holderEntityId, (SerializableDefinitionId)ammoDefinition.Id, shootOrigin, velocity);
 
             MyUpdateComponent.Static.Schedule(x => rangedWeapon.TryStartReload(), rangedWeapon.m_definition.TimeBeforeReload);
         }
