@@ -85,7 +85,7 @@ namespace VRage.Components.Entity.CubeGrid
             return true;
         }
 
-        public bool RemoveBlock(MyBlock block, bool raiseRemoved = true)
+        public bool RemoveBlock(MyBlock block, bool raiseRemoved = true, bool close = false)
         {
             if (block == null || !m_blocks.ContainsKey(block.Id))
                 return false;

@@ -150,7 +150,7 @@ namespace VRage.Components
         public void UpdateRenderObject(bool visible, bool forceRemove = false) => Visible = visible;
         public float Dithering { get; private set; }
 
-        public void UpdateDithering(float dithering = 0f, bool sync = false) => Dithering = dithering;
+        public void UpdateDithering(float dithering = 0f, bool force = false) => Dithering = dithering;
 
         public VRageMath.Color? HighlightColor { get; private set; }
         public float HighlightThickness { get; private set; }

@@ -14,6 +14,7 @@ namespace VRage.Definitions.Inventory
     {
         public HashSet<MyStringHash> Tags = new HashSet<MyStringHash>();
         public int MaxStackAmount = 1;
+        public bool GuiVisible = true;
         public float Mass;
         public Vector3 Size;
         public MyStringHash PhysicalMaterial;

@@ -405,7 +405,7 @@ namespace Medieval.GameSystems.Tools
                 {
                     var generatorComponent = block.GridData.Entity.Get<MyAdditionalBlocksGeneratorComponent>();
                     if (generatorComponent != null)
-                        generatorComponent.Regenerate(block.Block, isDamage: false);
+                        generatorComponent.Regenerate(block.Block, remove: false);
                 }
             }
             else if (integrityChange < 0)
@@ -440,7 +440,7 @@ namespace Medieval.GameSystems.Tools
                 {
                     var generatorComponent = block.GridData.Entity.Get<MyAdditionalBlocksGeneratorComponent>();
                     if (generatorComponent != null)
-                        generatorComponent.Regenerate(block.Block, isDamage: true);
+                        generatorComponent.Regenerate(block.Block, remove: true);
                 }
             }
 
@@ -766,7 +766,7 @@ namespace Medieval.GameSystems.Tools
             MyHud.BlockInfo.Components.Clear();
             foreach (var component in blockDef.Components)
             {
-                MyVisualDefinitionBase itemDefinition = MyInventoryItemDefinition.GetItemOrTagDefinition(component.Id);
+                MyVisualDefinitionBase itemDefinition = VRage.Definitions.Inventory.MyInventoryItemDefinition.GetItemOrTagDefinition(component.Id);
 
                 if (itemDefinition != null)
                 {
@@ -926,7 +926,7 @@ namespace Medieval.GameSystems.Tools
         /// </summary>
         private void SendBuildResultToPlayer(MySurvivalBlueprintBuildingGroup.BlockBuildingResult buildResult, MyPlayer player)
         {
-            MyNetworkClient client;
+            Sandbox.Engine.Multiplayer.MyNetworkClient client;
             if (Sync.Clients.TryGetClient(player, out client))
             {
                 MyMultiplayer.RaiseStaticEvent(x => SendBuildResultToPlayer_Impl, buildResult, client.Endpoint);

@@ -1,4 +1,5 @@
-// Stand-in for the engine's Sandbox.Game.Entities.Inventory: finding an item by its definition, and the loot bag's container definition id.
+// Stand-in for the engine's Sandbox.Game.Entities.Inventory: finding an item by its definition, the amount of an item or tag over several inventories, and the loot bag's container definition id.
+using System.Collections.Generic;
 using System.Linq;
 using VRage.Game;
 using VRage.Game.Entity;
@@ -9,6 +10,9 @@ namespace Sandbox.Game.Entities.Inventory
     {
         public static MyInventoryItem FindItemFuzzy(this MyInventoryBase inventory, MyDefinitionId id)
             => inventory?.Items.FirstOrDefault(item => item.DefinitionId == id);
+
+        public static int GetItemAmountCombined(this IEnumerable<MyInventoryBase> inventories, MyDefinitionId id)
+            => inventories.Sum(inventory => inventory?.GetItemAmountFuzzy(id) ?? 0);
     }
 
     public static class MyInventoryItemExtensions

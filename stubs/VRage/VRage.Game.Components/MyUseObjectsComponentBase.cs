@@ -13,6 +13,8 @@ namespace VRage.Game.Components
 
         public event Action<MyUseObjectsComponentBase> UseObjectsChanged;
 
+        public VRage.Components.Physics.MyPhysicsComponentBase DetectorPhysics { get; protected set; }
+
         public void AddUseObject(string dummyName, IMyUseObject useObject, uint key)
         {
             m_useObjectsByKey[key] = useObject;
