@@ -220,7 +220,7 @@ namespace Medieval.GameSystems
 
             var mapComp = planet.Components.Get<IMyMapBackgroundGenerator>();
 
-            var messageBox = (MyMedievalMessageBox)MyMessageBox.Show("Calculating... 0.0%", "Recalculating textures...", buttons: MyMessageBoxButtons.None, messageBoxIcon: MyMessageBoxIcon.Warning);
+            var messageBox = (MyMedievalMessageBox)MyMessageBox.Show("Calculating... 0.0%", "Recalculating textures...", buttons: MyMessageBoxButtons.None, type: MyMessageBoxIcon.Warning);
             // The first callback runs on completion and the second reports progress as a fraction,
             // so 0.5 is shown as "Calculating... 50.00%.".
             mapComp.StartCalculateAll(() =>
@@ -234,7 +234,7 @@ namespace Medieval.GameSystems
                     var texId = mapComp.GetKingdomMap((Base6Directions.Direction)i);
                     VRageRender.MyRenderProxy.UnloadTexture(texId);
                 }
-            }, x => messageBox.Text = string.Format("Calculating... {0:F2}%.", x * 100), onlyLoaded: true);
+            }, x => messageBox.Text = string.Format("Calculating... {0:F2}%.", x * 100), regenerate: true);
         }
 
         #region Cache features

@@ -119,7 +119,7 @@ namespace Medieval.GameSystems
                 foreach (MyEntity entity in m_tmpEntities)
                 {
                     // Only root voxel maps that are not saved and use MyVoxelStorage are flagged.
-                    if (entity is MyVoxelBase voxel && !voxel.Closed && voxel.RootVoxel == voxel && !voxel.Save && voxel.Storage is MyVoxelStorage storage)
+                    if (entity is MyVoxelBase voxel && !voxel.Closed && voxel.RootVoxel == voxel && !voxel.Save && voxel.Storage is Sandbox.Engine.Voxels.MyVoxelStorage storage)
                     {
                         storage.NeedToCheckContact = true;
                     }

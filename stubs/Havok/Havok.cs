@@ -25,6 +25,9 @@ namespace Havok
             public Vector3 Position;
             public Vector3 Normal;
             public float HitFraction;
+            public uint ShapeKey;
+
+            public uint GetShapeKey(int index) => ShapeKey;
         }
 
         public bool IsZero => this == Empty;
@@ -35,6 +38,8 @@ namespace Havok
         public void AddReference() { }
         public void RemoveReference() { }
         public void Dispose() { }
+
+        public bool CastRay(Vector3 from, Vector3 to, uint collisionFilter, ref ShapeHitInfo hitInfo) => false;
     }
 
     public class HkSphereShape : HkShape

@@ -134,6 +134,7 @@ namespace Sandbox.Game.EntityComponents.Character
     public abstract class MyToolBehaviorBase : MyHandItemBehaviorBase
     {
         protected MyDetectedEntityProperties Target;
+        protected bool Modified { get; set; }
 
         public new MyToolBehaviorDefinition Definition => base.Definition as MyToolBehaviorDefinition;
 

@@ -25,6 +25,8 @@ namespace VRage.Definitions.Block
         public MyDefinitionId GridDataDefinitionId;
         public BoundingBox BoundingBox;
         public Vector3I Size = Vector3I.One;
+
+        public Havok.HkShape GetFallbackShape() => new Havok.HkBoxShape(BoundingBox.HalfExtents);
         public bool Visible = true;
         public List<Vector3I> Positions = new List<Vector3I> { Vector3I.Zero };
         public float Mass;

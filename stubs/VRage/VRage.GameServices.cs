@@ -229,6 +229,8 @@ namespace VRage.GameServices
 
         public MyModMetadata(Version maxGameVersion) { MaxGameVersion = maxGameVersion; }
 
+        public List<ulong> Dependencies = new List<ulong>();
+
         [XmlIgnore]
         public new Version MaxGameVersion
         {

@@ -397,7 +397,7 @@ namespace Medieval.GameSystems.Tools
 				MyPlanetAreasComponent.UnpackAreaId(areaId, out xyz_目的地.Z, out xyz_目的地.X, out xyz_目的地.Y);
 			}
 
-			var mapGui = MySession.Static.Components.Get<Sandbox.Game.Map.MyMapSessionComponent>();
+			var mapGui = MySession.Static.Components.Get<Medieval.GameSystems.MyMapSessionComponent>();
 			if(mapGui == null)
 				return;
 

@@ -102,6 +102,7 @@ namespace Sandbox.Game.Entities
         public float FogIntensity;
         public float SeaLevelModifier;
         public float AtmosphereTopModifier;
+        public float Scale;
         public Vector3 SunColorLinear;
         public Vector3 SunSpecularColorLinear;
     }

@@ -17,7 +17,7 @@ namespace Sandbox.Game.SessionComponents
         public double Longitude;
         public bool IsInside;
         public bool IsUnderground;
-        public byte? Biome;
+        public MyDefinitionId? Biome;
         public TimeSpan Time;
         public double SolarElevation;
         public double SolarAltitude;

@@ -32,7 +32,7 @@ namespace VRage.Audio
         void Stop(bool force = false);
     }
 
-    public struct MyReverbParameters
+    public class MyReverbParameters
     {
         public float WetDryMix;
         public uint ReflectionsDelay;

@@ -45,7 +45,7 @@ namespace VRage.Audio
     {
         private float m_volumeGame = 1f;
         private float m_volumeMusic = 1f;
-        private MyReverbParameters m_reverb;
+        private MyReverbParameters m_reverb = new MyReverbParameters();
 
         public event Action<float> OnSetVolumeGame;
         public event Action<float> OnSetVolumeMusic;

@@ -9,5 +9,6 @@ namespace VRage.Game
         public string Name;
         public bool IsMain;
         public int Index;
+        public VRage.GameServices.MyWorkshopItem WorkshopItem;
     }
 }
