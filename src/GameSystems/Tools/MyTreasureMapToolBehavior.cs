@@ -418,7 +418,7 @@ namespace Medieval.GameSystems.Tools
 			// The map zooms to the region only when the holder shares the treasure's region, and
 			// to the area only when they share the exact area.
 			if(vec2I1 == vec2I2)
-				mapGui.MapScreen.MapControl.SetRegionView((Base6Directions.Direction)(byte)xyz_目的地.Z, region: vec2I2);
+				mapGui.MapScreen.MapControl.SetRegionView((Base6Directions.Direction)(byte)xyz_目的地.Z, mapCell: vec2I2);
 
 			if(xyz == xyz_目的地)
 				mapGui.MapScreen.MapControl.SetAreaView(currentPlanetAreaComponent.GetArea(treasureItem.TreasureLocation.Value), true);
