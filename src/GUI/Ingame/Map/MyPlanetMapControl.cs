@@ -326,7 +326,7 @@ namespace Medieval.GUI.Ingame.Map
 
 		public void SetAreaView(long areaId, bool select = true)
 		{
-			MyPlanetAreasComponent.UnpackAreaId(areaId, out var face, out var areaX, out var areaY);
+			MyPlanetAreasComponent.UnpackAreaId(areaId, out int face, out int areaX, out int areaY);
 			// Integer division gives the region that contains the area, which the region view is
 			// then built for.
 			Vector2I mapCell = new Vector2I(areaX, areaY) / AreasInRegion();

@@ -78,7 +78,7 @@ namespace Medieval.GUI.Ingame.Map.RenderLayers
         /// </summary>
         RegionState GetRegionState(long region)
         {
-            MyPlanetAreasComponent.UnpackAreaId(region, out var _,out var xReg, out var yReg);
+            MyPlanetAreasComponent.UnpackAreaId(region, out int _,out int xReg, out int yReg);
             // Converts the region coordinate into the first area coordinate of that region. For
             // example, region 3 with 10 areas per region starts at area 30.
             xReg *= m_areasPerRegion;

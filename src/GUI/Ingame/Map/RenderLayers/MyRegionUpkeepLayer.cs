@@ -77,7 +77,7 @@ namespace Medieval.GUI.Ingame.Map.RenderLayers
 
                 foreach (long id in group.Areas)
                 {
-                    MyPlanetAreasComponent.UnpackAreaId(id, out var yPlanet, out var fullX, out var fullY);
+                    MyPlanetAreasComponent.UnpackAreaId(id, out int yPlanet, out int fullX, out int fullY);
                     fullX /= areasPerReg;
                     fullY /= areasPerReg;
 
