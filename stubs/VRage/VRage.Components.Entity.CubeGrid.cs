@@ -85,7 +85,7 @@ namespace VRage.Components.Entity.CubeGrid
             return true;
         }
 
-        public bool RemoveBlock(MyBlock block, bool raiseRemoved = true)
+        public bool RemoveBlock(MyBlock block, bool raiseRemoved = true, bool close = false)
         {
             if (block == null || !m_blocks.ContainsKey(block.Id))
                 return false;
@@ -218,6 +218,17 @@ namespace VRage.Components.Entity.CubeGrid
                                 result.Add(neighbour);
         }
 
+        public void GetNeighbors(List<Vector3I> cells, List<MyBlock> result, MyBlock ignoredBlock, bool checkNeighbouringEdges = false)
+        {
+            var occupied = new HashSet<Vector3I>(cells);
+            foreach (var cell in cells)
+                foreach (var offset in s_neighbourOffsets)
+                    if (!occupied.Contains(cell + offset) && m_cells.TryGetValue(cell + offset, out var list))
+                        foreach (var neighbour in list)
+                            if (neighbour != ignoredBlock && !result.Contains(neighbour))
+                                result.Add(neighbour);
+        }
+
         public void GetNeighbors(MyBlock block, HashSet<MyBlock> result, bool checkNeighbouringEdges = false)
         {
             var list = new List<MyBlock>();
@@ -332,6 +343,12 @@ namespace VRage.Components.Entity.CubeGrid
         public bool IsValid => GridData != null && Block != null;
 
         public Vector3D BlockWorldPosition => GridData.GetBlockWorldMatrix(Block).Translation;
+
+        public bool TryGetBlockEntity(out MyEntity entity)
+        {
+            entity = GridData?.Container?.Get<MyGridHierarchyComponent>()?.GetBlockEntity(Block.Id);
+            return entity != null;
+        }
     }
 }
 

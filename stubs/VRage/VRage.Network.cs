@@ -46,9 +46,6 @@ namespace VRage.Network
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct)]
     public class RpcSerializableAttribute : Attribute { }
 
-    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
-    public class NoSerializeAttribute : Attribute { }
-
     public interface IMyEventOwner { }
 
     public interface IMyEventProxy { }
@@ -83,6 +80,15 @@ namespace VRage.Network
     public class MyReplicationLayer
     {
         public bool IsReplicated(object obj) => false;
+    }
+
+    public interface IMyReplicable { }
+
+    public class MyReplicationServer : MyReplicationLayer
+    {
+        public object GetProxyTarget(object obj) => obj;
+
+        public void PushChildren(IMyReplicable replicable) { }
     }
 
     public class MyMultiplayerBase
