@@ -316,6 +316,7 @@ namespace VRage.Session
             session.Password = password;
             MyWorldGenerator.GenerateWorld(session, generatorArgs);
             session.SetReady();
+            session.Log.WriteLine($"Started session '{name}' ({session.Settings.GameMode}) with {session.m_loadedComponents.Count} session components");
         }
 
         // Loads the session saved in a session folder.

@@ -56,7 +56,7 @@ namespace Medieval.GUI.MainMenu
         private MyGuiControlImageButton m_continueGame;
         private Tuple<string, MyWorldInfo> m_firstSave;
         private MyLoadWorldInfoListResult m_loadWorldInfo;
-        private MyFadingHelper m_fader;
+        private MyFadingHelper m_fader = new MyFadingHelper();
         private bool m_showThumbnail;
 
         private bool m_performMemoryCheck;

@@ -43,9 +43,12 @@ namespace Sandbox
 
         public event EventHandler OnScreenshotTaken;
 
+        // The game reads the config before its Initialize calls this one, so the config is there from the start.
         public MySandboxGame()
         {
             Static = this;
+            Config = new MyConfig(ConfigFileName);
+            Config.Load();
         }
 
         public static void UserPauseToggle() => IsPaused = !IsPaused;
@@ -67,10 +70,9 @@ namespace Sandbox
         public void UpdateMouseCapture() { }
 
         // The config from the user data folder, the command line, the session compat helper of the
-        // game, then input, workshop and GUI.
+        // game, then input, workshop and GUI, and the definitions (which a quick launch needs).
         protected virtual void Initialize()
         {
-            Config = new MyConfig(ConfigFileName);
             Config.Load();
             CommandLine = Environment.GetCommandLineArgs().Skip(1).ToArray();
             m_quicklaunch = CommandLine.Any(a => string.Equals(a, "-quicklaunch", StringComparison.OrdinalIgnoreCase));
@@ -80,6 +82,8 @@ namespace Sandbox
             InitSteamWorkshop();
             LoadGui();
             MyEngineSystems.Start();
+            Log.WriteLine("Loading the definitions from " + MyFileSystem.ContentPath);
+            LoadDefinitions();
         }
 
         protected virtual void InitInput() { }
@@ -117,8 +121,6 @@ namespace Sandbox
         {
             Log.WriteLine("Initializing the game");
             Initialize();
-            Log.WriteLine("Loading the definitions from " + MyFileSystem.ContentPath);
-            LoadDefinitions();
             Log.WriteLine("Showing the main menu");
             ShowMainMenu();
             Log.WriteLine("Running update frames");

@@ -600,6 +600,15 @@ namespace Medieval.Entities.Components.Grid
         /// Per-block stress record. CurrentStress holds only the latest value that CalculateStress
         /// was given.
         /// </summary>
+        // The block's stress against the stress that breaches it, as the debug draw colours it; 0 for a block with no stress data.
+        public float GetNormalizedLoadForBlock(BlockId blockId)
+        {
+            MyBlock block = m_gridData.GetBlock(blockId);
+            if (block == null || !m_blockToConstraintData.TryGetValue(block, out MyStructuralData data))
+                return 0;
+            return data.CurrentStress / (block.Definition.PhysicalMaterial.BreachingStress * block.Definition.Mass);
+        }
+
         private class MyStructuralData
         {
             static int Sample_Cnt = 256;

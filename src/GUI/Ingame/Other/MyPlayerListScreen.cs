@@ -880,7 +880,7 @@ namespace Medieval.GUI.Ingame.Other
         {
             // Only applications that were actually processed change faction membership, so other
             // results do not rebuild the list.
-            if (result == MyFaction.ProcessApplicationResult.Processed)
+            if (result == MyFaction.ProcessApplicationResult.Accepted)
             {
                 Refresh();
             }

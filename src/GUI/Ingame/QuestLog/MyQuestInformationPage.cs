@@ -123,7 +123,7 @@ namespace Medieval.GUI.Ingame.QuestLog
         {
             // Only a normal completion of the displayed quest clears the page. Completions of
             // other quests leave it untouched.
-            if (completionCause == CompletionCause.QuestCompleted)
+            if (completionCause == CompletionCause.LastStepCompleted)
             {
                 if (m_displayedQuestDefinition != null && m_displayedQuestDefinition.Id.SubtypeId == questSubtypeId)
                 {
