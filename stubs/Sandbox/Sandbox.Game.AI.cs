@@ -224,6 +224,7 @@ namespace Sandbox.Game.AI
         }
     }
 
+    [MySessionComponent(AlwaysOn = true)]
     public class MyAIComponent : MySessionComponent
     {
         public static MyAIComponent Static { get; private set; }

@@ -5,6 +5,7 @@ using VRage.Session;
 
 namespace VRage.Systems
 {
+    [MySessionComponent(AlwaysOn = true)]
     public class MyUpdateComponent : MySessionComponent
     {
         private static MyUpdateComponent s_static;
