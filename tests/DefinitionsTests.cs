@@ -17,7 +17,7 @@ namespace Medieval.Game.Tests
     public class DefinitionsTests
     {
         [Fact]
-        public void CraftingRecipeIsLoadedFromDataFileAndBadEntryIsDroppedWithError()
+        public void CraftingRecipeIsLoadedFromDataFileAndBadEntriesAreDroppedWithErrors()
         {
             var errors = new List<string>();
             Action<MyLogSeverity, string> onLine = (severity, message) => { if (severity >= MyLogSeverity.Error) errors.Add(message); };
@@ -37,6 +37,7 @@ namespace Medieval.Game.Tests
                 Assert.Contains(MyStringHash.GetOrCompute("Carpentry"), recipe.Categories);
                 Assert.Contains(recipe, MyDefinitionManager.Get<MyCraftingCategoryDefinition>("Carpentry").Recipes);
                 Assert.Contains(errors, e => e.Contains("requires less than 1 item"));
+                Assert.Contains(errors, e => e.Contains("Invalid prerequisite") && e.Contains("Stone"));
             }
             finally
             {

@@ -41,5 +41,21 @@ namespace Medieval.Game.Tests
             Assert.Same(house, MyFactionManager.GetPlayerFaction(creator));
             Assert.Equal(MyFactionManager.FactionCreationResult.DuplicateTag, manager.RequestCreateFaction(creator + 1, "OAK", "House of Elm"));
         }
+    
+        [Fact]
+        public void HouseRequestsBreakingTheRulesAreRefused()
+        {
+            MyFileSystem.Init(AppDomain.CurrentDomain.BaseDirectory, m_userData);
+            VRage.Session.MySession.Start("Houses", "", "", new MyObjectBuilder_SessionSettings(), null, null, default);
+            var creator = MySession.Static.LocalIdentityId;
+            var manager = MyFactionManager.Instance;
+
+            Assert.Equal(MyFactionManager.FactionCreationResult.InvalidTagLength, manager.RequestCreateFaction(creator, "OK", "House of Oak"));
+            Assert.Equal(MyFactionManager.FactionCreationResult.NameTooShort, manager.RequestCreateFaction(creator, "OAK", "Oak"));
+            Assert.Null(manager.GetFactionByTag("OAK"));
+            Assert.Equal(MyFactionManager.FactionCreationResult.Ok, manager.RequestCreateFaction(creator, "OAK", "House of Oak"));
+            Assert.Equal(MyFactionManager.FactionCreationResult.AlreadyInFaction, manager.RequestCreateFaction(creator, "ELM", "House of Elm"));
+            Assert.Equal(MyFactionManager.FactionCreationResult.DuplicateName, manager.RequestCreateFaction(creator + 1, "ELM", "House of Oak"));
+        }
     }
 }
