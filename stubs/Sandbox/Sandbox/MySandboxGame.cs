@@ -25,6 +25,7 @@ namespace Sandbox
 
         private readonly Queue<Action> m_invokeQueue = new Queue<Action>();
         private volatile bool m_exitRequested;
+        private string[] m_startCommandLine;
 
         protected bool m_quicklaunch;
 
@@ -74,7 +75,7 @@ namespace Sandbox
         protected virtual void Initialize()
         {
             Config.Load();
-            CommandLine = Environment.GetCommandLineArgs().Skip(1).ToArray();
+            CommandLine = m_startCommandLine ?? Environment.GetCommandLineArgs().Skip(1).ToArray();
             m_quicklaunch = CommandLine.Any(a => string.Equals(a, "-quicklaunch", StringComparison.OrdinalIgnoreCase));
             SessionCompatHelper = (MySessionCompatHelper)Activator.CreateInstance(MyPerGameSettings.CompatHelperType ?? typeof(MySessionCompatHelper));
             SetupWorkers();
@@ -116,15 +117,31 @@ namespace Sandbox
                 MyScreenManager.AddScreen(menu);
         }
 
-        // Starts the game and runs frames until the game asks to exit (or maxFrames have run).
-        public void Run(long maxFrames = long.MaxValue)
+        // Initialises the game and shows the main menu; the command line is the process's unless one is given.
+        public void Start(string[] commandLine = null)
         {
+            m_startCommandLine = commandLine;
             Log.WriteLine("Initializing the game");
             Initialize();
             Log.WriteLine("Showing the main menu");
             ShowMainMenu();
-            Log.WriteLine("Running update frames");
             IsRunning = true;
+        }
+
+        // Ends the game: the session unloaded, the engine systems shut down, the config saved.
+        public void Stop()
+        {
+            IsRunning = false;
+            VRage.Session.MySession.Static?.Unload();
+            MyEngineSystems.Shutdown();
+            Config?.Save();
+        }
+
+        // Starts the game and runs frames until the game asks to exit (or maxFrames have run).
+        public void Run(long maxFrames = long.MaxValue)
+        {
+            Start();
+            Log.WriteLine("Running update frames");
             var clock = Stopwatch.StartNew();
             var last = clock.Elapsed;
             try
@@ -144,10 +161,7 @@ namespace Sandbox
             }
             finally
             {
-                IsRunning = false;
-                VRage.Session.MySession.Static?.Unload();
-                MyEngineSystems.Shutdown();
-                Config?.Save();
+                Stop();
             }
         }
 

@@ -1,0 +1,49 @@
+using System;
+using System.IO;
+using Sandbox;
+using Sandbox.Graphics.GUI;
+using VRage.FileSystem;
+
+namespace Medieval.Game.Tests
+{
+    // The program as a player starts it (Program.Main's steps), on a copy of its content to which a
+    // test may add its own data files (from tests/Data), with a fresh user data folder; then frames.
+    internal sealed class GameRun : IDisposable
+    {
+        private readonly string m_root = Path.Combine(Path.GetTempPath(), "run-" + Guid.NewGuid().ToString("N"));
+
+        public MyMedievalGame Game { get; private set; }
+        public string ContentPath => Path.Combine(m_root, "Content");
+        public string UserDataPath => Path.Combine(m_root, "User");
+
+        // testData: file names under tests/Data added to the content's Data folder.
+        public static GameRun Start(string[] testData = null, params string[] commandLine)
+        {
+            var run = new GameRun();
+            MyFileSystem.CopyAll(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Content"), run.ContentPath);
+            foreach (var file in testData ?? Array.Empty<string>())
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", file), Path.Combine(run.ContentPath, "Data", "Test." + Path.GetFileName(file)), true);
+            MyFileSystem.Init(run.ContentPath, run.UserDataPath);
+            MyMedievalGame.SetupBasicGameInfo();
+            MyMedievalGame.SetupPerGameSettings();
+            run.Game = new MyMedievalGame();
+            run.Game.Start(commandLine);
+            return run;
+        }
+
+        public void Frames(int count)
+        {
+            for (var i = 0; i < count; i++)
+                Game.Update(MySandboxGame.FrameTime);
+        }
+
+        public void Dispose()
+        {
+            Game?.Stop();
+            MyScreenManager.CloseAllScreensNowExcept(null);
+            VRage.Game.MyDefinitionManager.Unload();
+            if (Directory.Exists(m_root))
+                Directory.Delete(m_root, true);
+        }
+    }
+}
