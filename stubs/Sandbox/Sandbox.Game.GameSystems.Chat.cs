@@ -1,6 +1,8 @@
-// Stand-in for the engine's Sandbox.Game.GameSystems.Chat: the chat session component keeping received messages and chat commands, channels and senders; nothing is sent over a network.
+// Stand-in for the engine's Sandbox.Game.GameSystems.Chat: the chat session component keeping received messages and chat commands, channels made from their definitions with all players as users, and senders made from [MyChatSenderType]; a message keyed for a channel goes to its sender; messages for other players are kept, not sent over a network.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using System.Text;
 using Sandbox.Game.Players;
 using VRage.GameServices;
@@ -60,6 +62,16 @@ namespace Sandbox.Game.GameSystems.Chat
             => MyChatSystem.Static?.SendMessageToClient(target, channel, sender, message);
     }
 
+    // The sender of a channel whose definition names none: every user of the channel receives.
+    internal class MyBroadcastChatSender : MyChatSender
+    {
+        public override void SendChat(MyChatChannel chatChannel, ulong sender, string message)
+        {
+            foreach (var user in chatChannel.Users)
+                SendMessage(user, chatChannel.Definition.Id.SubtypeId, sender, message);
+        }
+    }
+
     public delegate bool ChatCommandHandler(ulong sender, string message, MyChatCommandType handledAsType);
 
     [MySessionComponent(AlwaysOn = true)]
@@ -68,6 +80,8 @@ namespace Sandbox.Game.GameSystems.Chat
         public static readonly MyStringHash SystemChannel = MyStringHash.GetOrCompute("System");
 
         private readonly List<ReceivedMessage> m_received = new List<ReceivedMessage>();
+        private readonly List<(ulong Target, ReceivedMessage Message)> m_sentToOthers = new List<(ulong, ReceivedMessage)>();
+        private readonly List<(MyChatChannel Channel, MyChatSender Sender)> m_channels = new List<(MyChatChannel, MyChatSender)>();
         private readonly Dictionary<string, (ChatCommandHandler Handler, string Description, MyChatCommandType Type)> m_commands = new Dictionary<string, (ChatCommandHandler, string, MyChatCommandType)>(StringComparer.OrdinalIgnoreCase);
 
         public static MyChatSystem Static => VRage.Session.MySession.Static?.Components.Get<MyChatSystem>();
@@ -76,12 +90,65 @@ namespace Sandbox.Game.GameSystems.Chat
 
         public IReadOnlyList<ReceivedMessage> ReceivedMessages => m_received;
 
+        // Messages delivered to players other than the local one (what a server would send them).
+        public IReadOnlyList<(ulong Target, ReceivedMessage Message)> SentToOtherPlayers => m_sentToOthers;
+
+        public IEnumerable<MyChatChannel> Channels => m_channels.Select(c => c.Channel);
+
+        // A channel for each channel definition, its sender made from the [MyChatSenderType] class of its sender definition's type; every player is a user.
+        protected override void OnLoad()
+        {
+            base.OnLoad();
+            var senderTypes = new Dictionary<Type, Type>();
+            var engine = typeof(MyChatSender).Assembly;
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic && (a == engine || a.GetReferencedAssemblies().Any(r => r.Name == engine.GetName().Name))))
+            {
+                Type[] types;
+                try { types = assembly.GetTypes(); }
+                catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+                foreach (var type in types)
+                    if (!type.IsAbstract && typeof(MyChatSender).IsAssignableFrom(type) && type.GetCustomAttribute<MyChatSenderTypeAttribute>() is MyChatSenderTypeAttribute attribute)
+                        senderTypes[attribute.ObjectBuilderType] = type;
+            }
+            foreach (var definition in MyDefinitionManager.GetOfType<MyChatChannelDefinition>())
+            {
+                var channel = new MyChatChannel { Definition = definition };
+                var sender = !definition.Sender.TypeId.IsNull && senderTypes.TryGetValue(definition.Sender.TypeId, out var senderType)
+                    ? (MyChatSender)Activator.CreateInstance(senderType) : new MyBroadcastChatSender();
+                m_channels.Add((channel, sender));
+            }
+            foreach (var player in MyPlayers.Static.GetAllPlayers().Values)
+                OnPlayerCreated(player);
+            MyPlayers.Static.OnPlayerCreated += OnPlayerCreated;
+            MyPlayers.Static.OnPlayerRemoved += OnPlayerRemoved;
+        }
+
+        protected override void OnUnload()
+        {
+            MyPlayers.Static.OnPlayerCreated -= OnPlayerCreated;
+            MyPlayers.Static.OnPlayerRemoved -= OnPlayerRemoved;
+            base.OnUnload();
+        }
+
+        private void OnPlayerCreated(MyPlayer player)
+        {
+            foreach (var (channel, _) in m_channels)
+                channel.Users.Add(player.Id.SteamId);
+        }
+
+        private void OnPlayerRemoved(MyPlayer player)
+        {
+            foreach (var (channel, _) in m_channels)
+                channel.Users.Remove(player.Id.SteamId);
+        }
+
         public void RegisterChatCommand(string command, ChatCommandHandler handler, string description, MyChatCommandType type, bool isAdminCommand = false)
             => m_commands[command] = (handler, description, type);
 
         public void UnregisterChatCommand(string command) => m_commands.Remove(command);
 
-        // A message from the local player: a registered command runs here, any other text is received on the system channel.
+        // A message from the local player: a registered command runs here, a message starting with a channel's key goes (without the key)
+        // to that channel's sender, any other text is received on the system channel.
         public void SendMessage(string message)
         {
             if (string.IsNullOrEmpty(message))
@@ -90,6 +157,15 @@ namespace Sandbox.Game.GameSystems.Chat
             var command = space < 0 ? message : message.Substring(0, space);
             if (m_commands.TryGetValue(command, out var entry) && entry.Handler(Sync.MyId, message, entry.Type))
                 return;
+            foreach (var (channel, sender) in m_channels)
+            {
+                if (channel.Definition.Keys.Contains(command, StringComparer.OrdinalIgnoreCase))
+                {
+                    if (space >= 0 && channel.Definition.AllowInput)
+                        sender.SendChat(channel, Sync.MyId, message.Substring(space + 1));
+                    return;
+                }
+            }
             Receive(SystemChannel, Sync.MyId, message);
         }
 
@@ -97,6 +173,8 @@ namespace Sandbox.Game.GameSystems.Chat
         {
             if (target == Sync.MyId)
                 Receive(channel, sender, message);
+            else
+                m_sentToOthers.Add((target, new ReceivedMessage { Channel = channel, Sender = sender, Message = message, Timestamp = DateTime.Now }));
         }
 
         public void BroadcastMessage(MyStringHash channel, long sender, string message) => Receive(channel, (ulong)sender, message);

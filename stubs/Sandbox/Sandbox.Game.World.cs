@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.World: the game's view of the session, the world generator and its operations found by attribute, the session compat helper, and loading/leaving a session from the menus (workshop worlds only from a folder already there).
+// Stand-in for the engine's Sandbox.Game.World: [PreloadRequired] classes' static constructors run at the start, the game's view of the session, the world generator and its operations found by attribute, the session compat helper, and loading/leaving a session from the menus (workshop worlds only from a folder already there).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -14,7 +14,24 @@ using VRageMath;
 namespace Sandbox.Game.World
 {
     [AttributeUsage(AttributeTargets.Class)]
-    public class PreloadRequiredAttribute : Attribute { }
+    public class PreloadRequiredAttribute : Attribute
+    {
+        // Runs the static constructors of the [PreloadRequired] classes of the game's assemblies (their registrations).
+        internal static void RunStaticConstructors()
+        {
+            var engine = typeof(PreloadRequiredAttribute).Assembly.GetName().Name;
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                if (assembly.IsDynamic || !assembly.GetReferencedAssemblies().Any(a => a.Name == engine))
+                    continue;
+                Type[] types;
+                try { types = assembly.GetTypes(); }
+                catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+                foreach (var type in types.Where(t => t.IsDefined(typeof(PreloadRequiredAttribute), false)))
+                    System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+            }
+        }
+    }
 
     public class MySession : VRage.Session.MySession
     {

@@ -7,7 +7,7 @@ namespace ObjectBuilders.GameSystems
   [MyObjectBuilderDefinition((string) null)]
   public class MyObjectBuilder_DiplomacyManager : MyObjectBuilder_SessionComponent
   {
-    public List<DiplomaticRelation> Relations;
+    public List<DiplomaticRelation> Relations = new List<DiplomaticRelation>();
 
     public class DiplomaticRelation
     {

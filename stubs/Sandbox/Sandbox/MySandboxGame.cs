@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox: the program's game class, which initialises (config, command line, compat helper, input, workshop, GUI), loads the definitions from the content folder, shows the main menu and runs update frames until asked to exit.
+// Stand-in for the engine's Sandbox: the program's game class, which initialises (config, command line, compat helper, input, workshop, GUI, [PreloadRequired] classes), loads the definitions from the content folder, shows the main menu and runs update frames until asked to exit.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -83,6 +83,7 @@ namespace Sandbox
             InitSteamWorkshop();
             LoadGui();
             MyEngineSystems.Start();
+            PreloadRequiredAttribute.RunStaticConstructors();
             Log.WriteLine("Loading the definitions from " + MyFileSystem.ContentPath);
             LoadDefinitions();
         }

@@ -63,7 +63,7 @@ namespace VRage.Game.Components
         protected override void OnLoad()
         {
             base.OnLoad();
-            Init(m_builder);
+            Init(m_builder ?? base.Serialize());
             LoadData();
         }
 

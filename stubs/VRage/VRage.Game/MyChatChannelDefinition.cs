@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Game: chat channel definitions (keys that select them, colour, whether one can write to them), kept as data.
+// Stand-in for the engine's VRage.Game: chat channel definitions (keys that select them, colour, whether one can write to them, the sender definition that delivers their messages), kept as data.
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using VRage.Game.Definitions;
@@ -15,6 +15,7 @@ namespace VRage.Game
         public bool AllowInput = true;
         public bool IsDefault;
         public SerializableVector3 DefaultColor = new SerializableVector3(1f, 1f, 1f);
+        public SerializableDefinitionId Sender;
     }
 
     [MyDefinitionType(typeof(MyObjectBuilder_ChatChannelDefinition))]
@@ -24,6 +25,7 @@ namespace VRage.Game
         public bool AllowInput = true;
         public bool IsDefault;
         public Color DefaultColor = Color.White;
+        public MyDefinitionId Sender;
 
         protected override void Init(MyObjectBuilder_DefinitionBase builder)
         {
@@ -33,6 +35,7 @@ namespace VRage.Game
             AllowInput = ob.AllowInput;
             IsDefault = ob.IsDefault;
             DefaultColor = new Color(ob.DefaultColor.X, ob.DefaultColor.Y, ob.DefaultColor.Z);
+            Sender = ob.Sender;
         }
     }
 }

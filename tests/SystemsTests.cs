@@ -1,0 +1,80 @@
+using System.Linq;
+using System.Text;
+using Medieval.GameSystems.Factions;
+using Sandbox.Game.GameSystems.Chat;
+using Sandbox.Game.Players;
+using Sandbox.Game.World;
+using VRage.DevConsole;
+using VRage.Utils;
+using Xunit;
+
+namespace Medieval.Game.Tests
+{
+    // Session systems in a quick-launched world with two houses: the local player and a friend in
+    // the House of Oak, a stranger in the House of Elm.
+    public class SystemsTests
+    {
+        private static (MyFaction Oak, MyFaction Elm, MyPlayer Friend, MyPlayer Stranger) TwoHouses()
+        {
+            var manager = MyFactionManager.Instance;
+            var me = MySession.Static.LocalIdentityId;
+            var friend = MyPlayers.Static.CreatePlayer(new MyPlayer.PlayerId(1001), MyIdentities.Static.CreateIdentity("Friend"));
+            var stranger = MyPlayers.Static.CreatePlayer(new MyPlayer.PlayerId(1002), MyIdentities.Static.CreateIdentity("Stranger"));
+            manager.RequestCreateFaction(me, "OAK", "House of Oak");
+            manager.RequestCreateFaction(stranger.Identity.Id, "ELM", "House of Elm");
+            var oak = manager.GetFactionByTag("OAK");
+            oak.ApplyForFaction(friend.Identity.Id, true);
+            return (oak, manager.GetFactionByTag("ELM"), friend, stranger);
+        }
+
+        [Fact]
+        public void HouseChatReachesOnlyTheHousesMembers()
+        {
+            using var run = GameRun.Start(null, "-quicklaunch");
+            run.Frames(3);
+            var (_, _, friend, _) = TwoHouses();
+
+            MyChatSystem.Static.SendMessage("/h hello");
+
+            var house = MyStringHash.GetOrCompute("House");
+            Assert.Contains(MyChatSystem.Static.ReceivedMessages, m => m.Channel == house && m.Message == "hello");
+            Assert.Equal(new[] { friend.Id.SteamId }, MyChatSystem.Static.SentToOtherPlayers.Where(m => m.Message.Message == "hello").Select(m => m.Target));
+        }
+
+        [Fact]
+        public void AHouseDeclaresAnotherHostileAndBothSeeIt()
+        {
+            using var run = GameRun.Start(null, "-quicklaunch");
+            run.Frames(3);
+            var (oak, elm, _, stranger) = TwoHouses();
+            string changed = null;
+            MyDiplomacyManager.DiplomaticStatusChangedDelegate onChanged = (a, b, oldStatus, newStatus) => changed = newStatus.String;
+            MyDiplomacyManager.OnDiplomaticStatusChanged += onChanged;
+            try
+            {
+                var hostile = MyStringHash.GetOrCompute("Hostile");
+                Assert.Equal(MyFaction.SetDiplomaticStatusResult.Ok, oak.SetDiplomaticStatus(MySession.Static.LocalIdentityId, DiplomaticPartyType.Faction, elm.FactionId, hostile));
+                Assert.Equal("Hostile", changed);
+                Assert.Equal(hostile, MyDiplomacyManager.GetDiplomaticRelationshipBetweenParties(new MyDiplomaticParty(MySession.Static.LocalIdentityId), new MyDiplomaticParty(stranger.Identity.Id)).Status);
+                Assert.Equal(hostile, MyDiplomacyManager.GetDiplomaticRelationshipBetweenParties(new MyDiplomaticParty(elm), new MyDiplomaticParty(oak)).Status);
+                Assert.Equal(MyFaction.SetDiplomaticStatusResult.InvalidTransition, oak.SetDiplomaticStatus(MySession.Static.LocalIdentityId, DiplomaticPartyType.Faction, elm.FactionId, hostile));
+            }
+            finally
+            {
+                MyDiplomacyManager.OnDiplomaticStatusChanged -= onChanged;
+            }
+        }
+
+        [Fact]
+        public void ConsoleRunsARegisteredCommandAndRefusesAnUnknownOne()
+        {
+            using var run = GameRun.Start(null, "-quicklaunch");
+            run.Frames(3);
+
+            Assert.True(MyConsole.TryExecute("Profiler.Extended true", out StringBuilder result), "the profiler commands registered at the start");
+            Assert.Equal("Extended profiling enabled.", result.ToString());
+            Assert.True(MySession.Static.GameUpdateScheduler.ExtendedProfiling);
+            Assert.False(MyConsole.TryExecute("Nonsense.Command 1", out _));
+        }
+    }
+}
