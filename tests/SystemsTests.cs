@@ -6,6 +6,12 @@ using Sandbox.Game.Players;
 using Sandbox.Game.World;
 using VRage.DevConsole;
 using VRage.Utils;
+using Medieval.GameSystems;
+using Medieval.GUI.Banner;
+using Sandbox.Graphics.GUI;
+using VRage.Game.Entity.UseObject;
+using VRageMath;
+using VRageRender.Import;
 using Xunit;
 
 namespace Medieval.Game.Tests
@@ -76,5 +82,33 @@ namespace Medieval.Game.Tests
             Assert.True(MySession.Static.GameUpdateScheduler.ExtendedProfiling);
             Assert.False(MyConsole.TryExecute("Nonsense.Command 1", out _));
         }
+    
+        [Fact]
+        public void TheBannerEditorOpensFromTheWorkstationAndStoresALayerOnThePlayersBanner()
+        {
+            using var run = GameRun.Start(null, "-quicklaunch");
+            run.Frames(3);
+            var workstation = MySession.Static.Scene.CreateEntity(default);
+            MySession.Static.Scene.ActivateEntity(workstation);
+            var use = MyUseObjectFactory.CreateUseObject("bannerworkstation", workstation, new MyModelDummy { Name = "bannerworkstation" }, 0);
+
+            use.Use(use.GetPrimaryAction(), MySession.Static.LocalCharacter);
+            run.Frames(2);
+
+            var editor = MyScreenManager.GetFirstScreenOfType<MyBannerEditorScreen>();
+            Assert.NotNull(editor);
+            var menu = editor.Controls.OfType<Medieval.GUI.ContextMenu.MyContextMenu>().Single(m => m.Visible);
+            var hue = Descendants(menu).OfType<MyGuiControlSlider>().First();
+            hue.Value = 120;
+            run.Frames(2);
+            editor.CloseScreenNow();
+
+            var banner = MyBannerComponent.Static.TryGetBanner(MySession.Static.LocalIdentityId);
+            Assert.NotNull(banner);
+            Assert.NotEqual(Color.White, banner.BackgroundColor);
+        }
+
+        private static System.Collections.Generic.IEnumerable<MyGuiControlBase> Descendants(MyGuiControlParent parent)
+            => parent.Controls.SelectMany(c => new[] { c }.Concat(c is MyGuiControlParent p ? Descendants(p) : Enumerable.Empty<MyGuiControlBase>()));
     }
 }

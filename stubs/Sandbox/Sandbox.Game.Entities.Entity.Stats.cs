@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Entities.Entity.Stats: entity stats (a value kept between a minimum and a maximum) and the stat component that holds them and the effects added to it.
+// Stand-in for the engine's Sandbox.Game.Entities.Entity.Stats: entity stats (a value kept between a minimum and a maximum) and the stat component that holds them and the effects added to it; a death (Health down to its minimum) raised for the component and for all.
 using System;
 using System.Collections.Generic;
 using Sandbox.Definitions.Components.Entity.Stats;
@@ -95,7 +95,10 @@ namespace Sandbox.Game.Entities.Entity.Stats
         private void OnStatValueChanged(MyEntityStat stat, float oldValue, float newValue)
         {
             if (stat.StatId == MyStringHash.GetOrCompute("Health") && newValue <= stat.Min && oldValue > stat.Min)
+            {
                 Died?.Invoke(Entity);
+                Extensions.MyEntityHealthExtensions.RaiseOnDied(Entity);
+            }
         }
 
         public bool TryGetStat(MyStringHash statId, out MyEntityStat stat) => m_stats.TryGetValue(statId, out stat);

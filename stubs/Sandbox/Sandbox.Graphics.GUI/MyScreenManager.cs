@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Graphics.GUI: the screen stack (add, remove, close, focus, first screen of a type) and the sandbox's front door to it.
+// Stand-in for the engine's Sandbox.Graphics.GUI: the screen stack (add (its data loaded), remove, close, focus, first screen of a type) and the sandbox's front door to it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,6 +23,7 @@ namespace Sandbox.Graphics.GUI
             if (screen == null || m_screens.Contains(screen))
                 return;
             m_screens.Add(screen);
+            screen.LoadData();
             screen.OnAddedToManager();
             UpdateFocus();
         }
