@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.EntityComponents: the grid ownership component base and the entity and character controller components (plain).
+// Stand-in for the engine's Sandbox.Game.EntityComponents: the grid ownership component base and the entity and character controller components (the character's made from its builder; ControlTaken raised when an identity takes control).
 using System;
 using VRage.Game;
 using VRage.Game.Components;
@@ -15,6 +15,8 @@ namespace Sandbox.Game.EntityComponents
     public abstract class MyEntityControllerComponentBase : MyEntityComponent
     {
         public event Action<Sandbox.Game.Players.MyIdentity> ControlTaken;
+
+        internal void RaiseControlTaken(Sandbox.Game.Players.MyIdentity identity) => ControlTaken?.Invoke(identity);
     }
 
     public class MyEntityControllerComponent : MyEntityControllerComponentBase
@@ -23,6 +25,12 @@ namespace Sandbox.Game.EntityComponents
         public VRage.Game.Input.MyInputContext InputContext { get; } = new VRage.Game.Input.MyInputContext("Controller");
     }
 
+    [VRage.ObjectBuilders.MyObjectBuilderDefinition]
+    public class MyObjectBuilder_CharacterControllerComponent : VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent
+    {
+    }
+
+    [MyComponent(typeof(MyObjectBuilder_CharacterControllerComponent))]
     public class MyCharacterControllerComponent : MyEntityControllerComponent
     {
     }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Players: players and identities of the session, the local player among them; no saved controlled entity is found for a player.
+// Stand-in for the engine's Sandbox.Game.Players: players and identities of the session, the local player among them; taking control of an entity raises its controller's ControlTaken; a player's controlled entity is the stored one, else a new character from the container definition EntityBase/Character.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -127,6 +127,7 @@ namespace Sandbox.Game.Players
             if (identity == null || identity.ControlledEntity == entity)
                 return;
             identity.ControlledEntity = entity;
+            entity?.Components.Get<Sandbox.Game.EntityComponents.MyEntityControllerComponentBase>()?.RaiseControlTaken(identity);
             OnControlChanged?.Invoke(identity, entity);
         }
 
@@ -215,6 +216,16 @@ namespace Sandbox.Game.Players
 
     public static class MyPlayerSavingHelper
     {
-        public static MyObjectBuilder_EntityBase LoadControlledEntity(MyPlayer player) => null;
+        public static readonly MyDefinitionId CharacterDefinition = new MyDefinitionId(typeof(MyObjectBuilder_EntityBase), "Character");
+
+        public static MyObjectBuilder_EntityBase LoadControlledEntity(MyPlayer player)
+        {
+            var stored = VRage.Session.MySession.Static?.Components.Get<Sandbox.Game.SessionComponents.MyPlayerStorageComponent>()?.GetPlayerData(player.Id).Entity;
+            if (stored != null)
+                return stored;
+            if (MyDefinitionManager.Get<MyContainerDefinition>(CharacterDefinition, false) == null)
+                return null;
+            return new MyObjectBuilder_EntityBase { EntityDefinitionId = CharacterDefinition, SubtypeName = CharacterDefinition.SubtypeName };
+        }
     }
 }

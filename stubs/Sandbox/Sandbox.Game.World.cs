@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.World: the game's view of the session, the world generator and its operations found by attribute, the session compat helper, and loading/leaving a session from the menus (workshop worlds only from a folder already there).
+// Stand-in for the engine's Sandbox.Game.World: the game's view of the session, the world generator and its operations found by attribute, a plain spherical planet made from its container definition, the session compat helper, and loading/leaving a session from the menus (workshop worlds only from a folder already there).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -81,7 +81,18 @@ namespace Sandbox.Game.World
             }
         }
 
-        public static MyEntity CreatePlanet(string storageName, string planetName, ref Vector3D positionMinCorner, int seed, float size, long entityId, MyPlanetGeneratorDefinition generatorDef, bool addGPS, bool userCreated = false) => null;
+        // The plain planet: a sphere of the given diameter, with the components that its container
+        // definition (Planet, the generator's subtype) names, active in the session's scene.
+        public static MyEntity CreatePlanet(string storageName, string planetName, ref Vector3D positionMinCorner, int seed, float size, long entityId, MyPlanetGeneratorDefinition generatorDef, bool addGPS, bool userCreated = false)
+        {
+            var session = VRage.Session.MySession.Static;
+            var planet = new Sandbox.Game.Entities.MyPlanet { Scene = session.Scene, Generator = generatorDef };
+            planet.InitPlanet(storageName, positionMinCorner, size / 2, size / 2, size / 2);
+            planet.InitFromDefinition(MyDefinitionManager.Get<MyContainerDefinition>(new MyDefinitionId(typeof(MyObjectBuilder_Planet), generatorDef.Id.SubtypeName), false), null);
+            session.VoxelMaps.Add(planet);
+            session.Scene.ActivateEntity(planet);
+            return planet;
+        }
     }
 
     public abstract class MyWorldGeneratorOperationBase

@@ -548,8 +548,16 @@ namespace VRage.Game.Components
     using VRage.Components.Entity.Animations;
     using VRage.Game.Models;
 
+    [MyComponent(typeof(VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_ModelComponent))]
     public class MyModelComponent : MyEntityComponent
     {
+        public override void Init(MyEntityComponentDefinition definition)
+        {
+            base.Init(definition);
+            if (definition is VRage.Definitions.Components.Entity.MyModelComponentDefinition model)
+                SetModel(model.Model);
+        }
+
         public struct ModelChangedArgs
         {
             public MyModel OldModel;

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Session: the session (settings, clock, players, components, scene), its components made from [MySessionComponent]/[MySessionComponentDescriptor] in dependency order, and its files.
+// Stand-in for the engine's VRage.Session: the session (settings, clock, players, components, scene; on ready the local player without an entity is respawned), its components made from [MySessionComponent]/[MySessionComponentDescriptor] in dependency order, and its files.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -358,6 +358,9 @@ namespace VRage.Session
             foreach (var component in m_loadedComponents.ToList())
                 Guard(component, "becoming ready", component.CallOnSessionReady);
             Ready = true;
+            // The local player without a controlled entity gets one through the game's respawn component.
+            if (LocalHumanPlayer != null && LocalHumanPlayer.ControlledEntity == null)
+                Components.Get<Sandbox.Game.SessionComponents.MyRespawnComponent>()?.RequestRespawn(LocalHumanPlayer);
             OnReady?.Invoke();
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Game.Components: the older session component base with its descriptor and update order, run by the session.
+// Stand-in for the engine's VRage.Game.Components: the older session component base with its descriptor and update order, run by the session (Init gets a fresh builder of its own type when nothing was saved).
 using System;
 using VRage.Game.Components.Session;
 using VRage.ObjectBuilders;
@@ -63,7 +63,7 @@ namespace VRage.Game.Components
         protected override void OnLoad()
         {
             base.OnLoad();
-            Init(m_builder);
+            Init(m_builder ?? base.Serialize());
             LoadData();
         }
 

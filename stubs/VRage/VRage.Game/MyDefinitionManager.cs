@@ -126,9 +126,17 @@ namespace VRage.Game
             lock (s_serializers)
             {
                 if (!s_serializers.TryGetValue(builderType, out var serializer))
-                    s_serializers[builderType] = serializer = new XmlSerializer(builderType, new XmlRootAttribute(elementName));
+                    s_serializers[builderType] = serializer = new XmlSerializer(builderType, null, DerivedListItemTypes(builderType), new XmlRootAttribute(elementName), null);
                 return serializer;
             }
+        }
+
+        // The builders that a builder's lists of builders may hold (read by their xsi:type).
+        private static Type[] DerivedListItemTypes(Type builderType)
+        {
+            var items = builderType.GetFields().Select(f => f.FieldType).Where(t => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)).Select(t => t.GetGenericArguments()[0])
+                .Where(t => typeof(VRage.ObjectBuilders.MyObjectBuilder_Base).IsAssignableFrom(t)).ToList();
+            return VRage.ObjectBuilder.MyObjectBuilderType.GetAllTypes().Where(t => t.IsPublic && !t.IsAbstract && items.Any(i => i != t && i.IsAssignableFrom(t))).ToArray();
         }
 
         public static void LoadFiles(params string[] paths)
