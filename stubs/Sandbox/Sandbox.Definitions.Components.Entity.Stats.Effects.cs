@@ -21,11 +21,13 @@ namespace Sandbox.Definitions.Components.Entity.Stats.Effects
     public class MyEntityStatEffectDefinition : MyEntityEffectDefinition
     {
         public MyStringHash Stat;
+        public float ValuePerSecond;
 
         protected override void Init(MyObjectBuilder_DefinitionBase builder)
         {
             base.Init(builder);
             Stat = MyStringHash.GetOrCompute(((MyObjectBuilder_EntityStatEffectDefinition)builder).Stat);
+            ValuePerSecond = ((MyObjectBuilder_EntityStatEffectDefinition)builder).ValuePerSecond;
         }
     }
 

@@ -69,12 +69,20 @@ namespace Sandbox.Engine.Physics
         public HkRigidBody GetRigidBody() => RigidBody;
     }
 
+    public class MyObjectBuilder_PhysicsBodyComponent : VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent
+    {
+    }
+
+    [VRage.Game.Components.MyComponent(typeof(MyObjectBuilder_PhysicsBodyComponent))]
     public class MyPhysicsBody : MyPhysicsComponentBase
     {
         public MyPhysicsBody(MyEntity entity, RigidBodyFlag flags)
         {
             Flags = flags;
         }
+
+        // Made from a container definition: a default body.
+        protected MyPhysicsBody() : this(null, RigidBodyFlag.RBF_DEFAULT) { }
 
         public HkSolverDeactivation InitialSolverDeactivation { get; set; }
         public HkRigidBody RigidBody2 { get; protected set; }

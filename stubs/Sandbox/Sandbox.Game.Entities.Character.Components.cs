@@ -57,6 +57,11 @@ namespace Sandbox.Game.Entities.Character.Components
         protected void RaisePickupEventFired() => OnPickupEventFired?.Invoke(this);
     }
 
+    public class MyObjectBuilder_CharacterDetectorComponent : VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent
+    {
+    }
+
+    [MyComponent(typeof(MyObjectBuilder_CharacterDetectorComponent))]
     public class MyCharacterDetectorComponent : MyTargetingComponentBase
     {
         public IMyUseObject UseObject { get; set; }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Entities.Entity.Stats.Effects: entity effects (made by [MyEntityEffect] from their definition, kept with their owner and activation time) and the multiplier interfaces effects offer.
+// Stand-in for the engine's Sandbox.Game.Entities.Entity.Stats.Effects: entity effects (made by [MyEntityEffect] from their definition, kept with their owner and activation time; a stat effect changes its stat per second) and the multiplier interfaces effects offer.
 using System;
 using System.Collections.Generic;
 using Sandbox.Definitions.Components.Entity.Stats.Effects;
@@ -87,6 +87,14 @@ namespace Sandbox.Game.Entities.Entity.Stats.Effects
     public class MyEntityStatEffect : MyEntityEffect
     {
         public MyEffectMultiplier Regen { get; } = new MyEffectMultiplier();
+
+        // Changes the effect's stat by its definition's value per second (regeneration when positive).
+        public override void Tick(float timeSinceUpdate)
+        {
+            base.Tick(timeSinceUpdate);
+            if (Definition is MyEntityStatEffectDefinition definition && definition.ValuePerSecond != 0 && Owner.TryGetStat(definition.Stat, out var stat))
+                stat.SetCurrent(stat.Current + definition.ValuePerSecond * timeSinceUpdate);
+        }
     }
 
     public class MyCompositeEntityEffect : MyEntityEffect

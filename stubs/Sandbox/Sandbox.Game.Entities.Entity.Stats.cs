@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Entities.Entity.Stats: entity stats (a value kept between a minimum and a maximum) and the stat component that holds them and the effects added to it.
+// Stand-in for the engine's Sandbox.Game.Entities.Entity.Stats: entity stats (a value kept between a minimum and a maximum) and the stat component, made from its definition's stats and effects, that holds them and ticks its effects each second of the session's clock.
 using System;
 using System.Collections.Generic;
 using Sandbox.Definitions.Components.Entity.Stats;
@@ -64,6 +64,7 @@ namespace Sandbox.Game.Entities.Entity.Stats
         public static implicit operator float(MyEntityStat stat) => stat.m_current;
     }
 
+    [MyComponent(typeof(MyObjectBuilder_EntityStatComponent))]
     public class MyEntityStatComponent : MyEntityComponent
     {
         public class DelayedEffect
@@ -83,6 +84,45 @@ namespace Sandbox.Game.Entities.Entity.Stats
         public event Action<MyEntityStatComponent, MyDefinitionId> OnItemConsumed;
 
         public IEnumerable<MyEntityStat> Stats => m_stats.Values;
+
+        public override void Init(MyEntityComponentDefinition definition)
+        {
+            base.Init(definition);
+            if (definition is not MyEntityStatComponentDefinition statDefinition)
+                return;
+            foreach (var statId in statDefinition.Stats)
+            {
+                var stat = MyDefinitionManager.Get<MyEntityStatDefinition>(statId, false);
+                if (stat != null)
+                    AddStat(stat);
+                else
+                    Log.Error($"Stat component {definition.Id}: unknown stat {statId}.");
+            }
+        }
+
+        public override void OnAddedToScene()
+        {
+            base.OnAddedToScene();
+            if (Definition is MyEntityStatComponentDefinition statDefinition)
+                foreach (var effectId in statDefinition.Effects)
+                    if (!HasEffect(effectId))
+                        AddEffect(effectId, Entity.EntityId);
+            AddScheduledUpdate(TickEffects, 1000);
+        }
+
+        public override void OnRemovedFromScene()
+        {
+            RemoveScheduledUpdate(TickEffects);
+            base.OnRemovedFromScene();
+        }
+
+        // Each effect ticks with the seconds passed; stat effects change their stat as their definition says.
+        private void TickEffects(long deltaMilliseconds)
+        {
+            foreach (var effect in new List<MyEntityEffect>(m_effects.Values))
+                if (effect.IsActive)
+                    effect.Tick(deltaMilliseconds / 1000f);
+        }
 
         public MyEntityStat AddStat(MyEntityStatDefinition definition)
         {

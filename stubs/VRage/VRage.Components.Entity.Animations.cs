@@ -36,6 +36,11 @@ namespace VRage.Components.Entity.Animations
         public MyAnimationBoneTransform Transform { get; } = new MyAnimationBoneTransform();
     }
 
+    public class MyObjectBuilder_SkeletonComponent : VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent
+    {
+    }
+
+    [MyComponent(typeof(MyObjectBuilder_SkeletonComponent))]
     public class MySkeletonComponent : MyEntityComponent
     {
         public MyCharacterBone[] CharacterBones { get; private set; } = new MyCharacterBone[0];

@@ -87,7 +87,12 @@ namespace VRage.Components.Entity
         public WaitForGameTime(TimeSpan time) { Time = time; }
     }
 
+    public class MyObjectBuilder_CoroutineComponent : VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent
+    {
+    }
+
     // Runs the coroutines of its entity, one step per fixed update while the entity is in the scene.
+    [MyComponent(typeof(MyObjectBuilder_CoroutineComponent))]
     public class MyCoroutineComponent : MyEntityComponent
     {
         private readonly List<MyCoroutine> m_running = new List<MyCoroutine>();

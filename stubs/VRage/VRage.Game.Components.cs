@@ -628,7 +628,12 @@ namespace VRage.Game.Components
         }
     }
 
+    public class MyObjectBuilder_AnimationControllerComponent : MyObjectBuilder_EntityComponent
+    {
+    }
+
     // Keeps the animation variables and the actions triggered; nothing is animated.
+    [MyComponent(typeof(MyObjectBuilder_AnimationControllerComponent))]
     public class MyAnimationControllerComponent : MyEntityComponent
     {
         // Marks the point of the update order where inverse kinematics runs, after the animation itself.

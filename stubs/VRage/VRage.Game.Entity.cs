@@ -88,7 +88,7 @@ namespace VRage.Game.Entity
         }
         public MyRenderComponentBase Render
         {
-            get => Components.Get<MyRenderComponentBase>();
+            get => Components.Get<MyRenderComponentBase>() ?? Components.GetOrAdd<VRage.Components.Entity.Render.MyRenderComponent>();
             set
             {
                 var old = Render;

@@ -14,6 +14,8 @@ namespace VRage.ObjectBuilders.Components.Entity.Stats.Definitions
     {
         [XmlAttribute]
         public string Stat;
+        [XmlAttribute]
+        public float ValuePerSecond;
     }
 
     public class MyObjectBuilder_EffectOperation

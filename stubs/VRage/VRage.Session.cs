@@ -478,6 +478,7 @@ namespace VRage.Session
         public void Unload()
         {
             OnBeginUnload?.Invoke();
+            Scene?.Unload();
             for (int i = m_loadedComponents.Count - 1; i >= 0; i--)
             {
                 var component = m_loadedComponents[i];
@@ -485,7 +486,6 @@ namespace VRage.Session
                 Guard(component, "unloading", component.CallOnUnload);
             }
             m_loadedComponents.Clear();
-            Scene?.Unload();
             Ready = false;
             if (Static == this)
             {

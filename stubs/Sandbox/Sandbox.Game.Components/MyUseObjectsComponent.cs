@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Components: MyUseObjectsComponent, which makes a use object for each model dummy whose name a [MyUseObject] class claims.
+// Stand-in for the engine's Sandbox.Game.Components: MyUseObjectsComponent, which makes a use object for each model dummy whose name a [MyUseObject] class claims (the entity's model's, when it enters the scene).
 using System.Collections.Generic;
 using VRage.Game.Components;
 using VRage.Game.Entity.UseObject;
@@ -6,6 +6,11 @@ using VRageRender.Import;
 
 namespace Sandbox.Game.Components
 {
+    public class MyObjectBuilder_UseObjectsComponent : VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent
+    {
+    }
+
+    [MyComponent(typeof(MyObjectBuilder_UseObjectsComponent))]
     public class MyUseObjectsComponent : MyUseObjectsComponentBase
     {
         private uint m_nextKey;
@@ -17,6 +22,14 @@ namespace Sandbox.Game.Components
         {
             UseObjectId = id;
             UseObjectLevels = levels;
+        }
+
+        // The use objects of the entity's model, made when it enters the scene.
+        public override void OnAddedToScene()
+        {
+            base.OnAddedToScene();
+            if (m_nextKey == 0 && Entity.Model != null)
+                CreateUseObjects(Entity.Model.Dummies.Values);
         }
 
         public IMyUseObject CreateUseObjects(IEnumerable<MyModelDummy> dummies)

@@ -1,0 +1,63 @@
+using System;
+using VRage.ObjectBuilders;
+using Sandbox.Game.Entities.Entity.Stats;
+using Sandbox.Game.EntityComponents;
+using VRage.Components.Interfaces;
+using VRage.Game;
+using VRage.Game.Entity;
+using VRage.Utils;
+using Xunit;
+
+namespace Medieval.Game.Tests
+{
+    // Entities made from container definitions in a quick-launched world, on the session's clock.
+    public class ComponentsTests
+    {
+        private static MyEntity Spawn(string container)
+        {
+            var scene = VRage.Session.MySession.Static.Scene;
+            var entity = scene.CreateEntity(new MyDefinitionId(typeof(MyObjectBuilder_EntityBase), container));
+            scene.ActivateEntity(entity);
+            return entity;
+        }
+
+
+        [Fact]
+        public void DoorStateTimerSwitchesTheStateAfterItsDelay()
+        {
+            using var run = GameRun.Start(new[] { "Components.xml" }, "-quicklaunch");
+            var state = Spawn("Door").Components.Get<MyEntityStateComponent>();
+            Assert.Equal("Closed", state.CurrentState.String);
+
+            state.TransitionTo(MyStringHash.GetOrCompute("Open"));
+            run.Frames(120);
+            Assert.Equal("Open", state.CurrentState.String);
+            run.Frames(90);
+            Assert.Equal("Closed", state.CurrentState.String);
+        }
+
+        [Fact]
+        public void DamageThroughTheProxyLowersHealthWhichRegenerates()
+        {
+            using var run = GameRun.Start(new[] { "Components.xml" }, "-quicklaunch");
+            var target = Spawn("Dummy");
+            var health = target.Components.Get<MyEntityStatComponent>().GetHealth();
+
+            target.Components.Get<IMyDamageReceiver>().DoDamage(new MyDamageInformation(30, MyStringHash.GetOrCompute("Melee")));
+            Assert.Equal(70, health.Current);
+            run.Frames(300);
+            Assert.InRange(health.Current, 76, 80);
+        }
+
+        [Fact]
+        public void DroppedItemDecaysAndIsRemoved()
+        {
+            using var run = GameRun.Start(new[] { "Components.xml" }, "-quicklaunch");
+            var item = Spawn("DroppedItem");
+            run.Frames(540);
+            Assert.False(item.MarkedForClose);
+            run.Frames(240);
+            Assert.True(item.MarkedForClose);
+        }
+    }
+}
