@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Definitions: the physical model handler, research and projectile ammo definitions.
+// Stand-in for the engine's Sandbox.Definitions: the physical model handler, research (the entries it locks, read from data) and projectile ammo definitions.
 using System.Collections.Generic;
 using Sandbox.Definitions.Components.Entity.Stats.Effects;
 using Sandbox.ObjectBuilders.Definitions;
@@ -18,6 +18,13 @@ namespace Sandbox.Definitions
     public class MyResearchDefinition : MyDefinitionBase
     {
         public readonly System.Collections.Generic.List<MyDefinitionId> Entries = new System.Collections.Generic.List<MyDefinitionId>();
+
+        protected override void Init(MyObjectBuilder_DefinitionBase builder)
+        {
+            base.Init(builder);
+            foreach (var entry in ((MyObjectBuilder_ResearchDefinition)builder).Entries)
+                Entries.Add(entry);
+        }
 
         public static List<MyResearchDefinition> IsLockedBy(MyDefinitionId id)
         {

@@ -24,6 +24,9 @@ namespace Sandbox.ObjectBuilders.Definitions
 
     public class MyObjectBuilder_ResearchDefinition : MyObjectBuilder_DefinitionBase
     {
+        // What the research unlocks (recipes, blocks, items).
+        [System.Xml.Serialization.XmlArrayItem("Entry")]
+        public List<SerializableDefinitionId> Entries = new List<SerializableDefinitionId>();
     }
 
     public class MyObjectBuilder_ProjectileAmmoDefinition : MyObjectBuilder_InventoryItemDefinition
