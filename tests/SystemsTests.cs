@@ -1,15 +1,22 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using Medieval.GameSystems;
 using Medieval.GameSystems.Factions;
+using Medieval.GUI.Banner;
+using Medieval.GUI.ContextMenu;
+using Sandbox.Game.Components;
+using Sandbox.Game.Entities.Entity.Stats;
 using Sandbox.Game.GameSystems.Chat;
 using Sandbox.Game.Players;
 using Sandbox.Game.World;
-using VRage.DevConsole;
-using VRage.Utils;
-using Medieval.GameSystems;
-using Medieval.GUI.Banner;
 using Sandbox.Graphics.GUI;
-using VRage.Game.Entity.UseObject;
+using VRage;
+using VRage.DevConsole;
+using VRage.Game;
+using VRage.Game.Models;
+using VRage.ObjectBuilders;
+using VRage.Utils;
 using VRageMath;
 using VRageRender.Import;
 using Xunit;
@@ -82,22 +89,23 @@ namespace Medieval.Game.Tests
             Assert.True(MySession.Static.GameUpdateScheduler.ExtendedProfiling);
             Assert.False(MyConsole.TryExecute("Nonsense.Command 1", out _));
         }
-    
+
         [Fact]
         public void TheBannerEditorOpensFromTheWorkstationAndStoresALayerOnThePlayersBanner()
         {
-            using var run = GameRun.Start(null, "-quicklaunch");
+            using var run = GameRun.Start(new[] { "BannerWorkstation.xml" }, "-quicklaunch");
             run.Frames(3);
-            var workstation = MySession.Static.Scene.CreateEntity(default);
+            MyModels.GetModel(@"Models\BannerWorkstation.mwm").Dummies["bannerworkstation"] = new MyModelDummy { Name = "bannerworkstation" };
+            var workstation = MySession.Static.Scene.CreateEntity(new MyDefinitionId(typeof(MyObjectBuilder_EntityBase), "BannerWorkstation"));
             MySession.Static.Scene.ActivateEntity(workstation);
-            var use = MyUseObjectFactory.CreateUseObject("bannerworkstation", workstation, new MyModelDummy { Name = "bannerworkstation" }, 0);
+            var use = workstation.Components.Get<MyUseObjectsComponent>().GetInteractiveObject("bannerworkstation");
 
             use.Use(use.GetPrimaryAction(), MySession.Static.LocalCharacter);
             run.Frames(2);
 
             var editor = MyScreenManager.GetFirstScreenOfType<MyBannerEditorScreen>();
             Assert.NotNull(editor);
-            var menu = editor.Controls.OfType<Medieval.GUI.ContextMenu.MyContextMenu>().Single(m => m.Visible);
+            var menu = editor.Controls.OfType<MyContextMenu>().Single(m => m.Visible);
             var hue = Descendants(menu).OfType<MyGuiControlSlider>().First();
             hue.Value = 120;
             run.Frames(2);
@@ -108,7 +116,19 @@ namespace Medieval.Game.Tests
             Assert.NotEqual(Color.White, banner.BackgroundColor);
         }
 
-        private static System.Collections.Generic.IEnumerable<MyGuiControlBase> Descendants(MyGuiControlParent parent)
+        [Fact]
+        public void ADeathNoticeReachesTheChat()
+        {
+            using var run = GameRun.Start(new[] { "Death.xml" }, "-quicklaunch");
+            run.Frames(3);
+            var stats = MySession.Static.LocalCharacter.Components.Get<MyEntityStatComponent>();
+
+            stats.GetHealth().Current = 0;
+
+            Assert.Contains(MyChatSystem.Static.ReceivedMessages, m => m.Channel == MyChatSystem.SystemChannel && m.Sender == 0 && m.Message == MyTexts.GetString(MyMedievalTexts.DeathMessage_General, MyPlayers.Static.LocalPlayer.DisplayName));
+        }
+
+        private static IEnumerable<MyGuiControlBase> Descendants(MyGuiControlParent parent)
             => parent.Controls.SelectMany(c => new[] { c }.Concat(c is MyGuiControlParent p ? Descendants(p) : Enumerable.Empty<MyGuiControlBase>()));
     }
 }
