@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Engine.Analytics: analytics that build their event data and send nothing (offline); trackers are only kept.
+// Stand-in for the engine's Sandbox.Engine.Analytics: analytics that build their event data (the gameplay start when a world becomes ready) and hand it to the registered trackers, which send nothing (offline).
 using System;
 using System.Collections.Generic;
 using VRage.Game;
@@ -69,6 +69,15 @@ namespace Sandbox.Engine.Analytics
             }
         }
 
+        internal static MyAnalyticsHelper Existing
+        {
+            get
+            {
+                lock (m_singletonGuard)
+                    return m_instance;
+            }
+        }
+
         protected MyAnalyticsHelper()
         {
             m_instance = this;
@@ -88,6 +97,15 @@ namespace Sandbox.Engine.Analytics
         public void SetEntry(MyGameEntryEnum entry) => m_entry = entry;
 
         public void InitializeAfterGDPRConsent() { }
+
+        // A world became ready: the session data and the gameplay start data of its settings, as one event.
+        public void ReportGameplayStart(MyObjectBuilder_SessionSettings settings)
+        {
+            var data = GetSessionData(Sandbox.MySandboxGame.Config?.FirstTimeRun ?? false);
+            foreach (var entry in GetGameplayStartData(m_entry, settings))
+                data[entry.Key] = entry.Value;
+            ReportEvent("game_start", data);
+        }
 
         public void ReportGameQuit(string reason) => ReportEvent("game_quit", new Dictionary<string, object> { ["reason"] = reason });
 

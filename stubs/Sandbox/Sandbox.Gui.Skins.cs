@@ -1,4 +1,5 @@
-// Stand-in for the engine's Sandbox.Gui.Skins: the current skin, a set of named styles kept as data.
+// Stand-in for the engine's Sandbox.Gui.Skins: the current skin, a set of named textures and styles kept as data; a name the game looks up that the skin lacks gets a blank placeholder (no art).
+using System;
 using System.Collections.Generic;
 using Sandbox.Graphics.GUI;
 using Sandbox.Gui.Styles;
@@ -40,6 +41,15 @@ namespace Sandbox.Gui.Skins
             public Vector2 ButtonMargin;
         }
 
+        // The style of the name in the skin's control styles (label, button, listbox, textbox, slider, grid, image), or null.
+        public MyGuiControlBase.StyleDefinition FindStyle(MyStringId name)
+        {
+            foreach (var styles in new[] { LabelStyles, ButtonStyles, ListboxStyles, TextboxStyles, SliderStyles, GridStyles, ImageStyles })
+                if (styles.Holds(name, out var style))
+                    return style;
+            return null;
+        }
+
         public MyFontStyle DefaultFontStyle = new MyFontStyle(MyGuiConstants.DEFAULT_FONT, 1f, Color.White, MyFontType.Default);
         public MyGuiControlLabel.StyleDefinition DefaultLabel = new MyGuiControlLabel.StyleDefinition();
         public MyGuiControlImageButton.StyleDefinition DefaultButton = new MyGuiControlImageButton.StyleDefinition();
@@ -50,17 +60,51 @@ namespace Sandbox.Gui.Skins
         public MyGuiControlTable.StyleDefinition DefaultTable = new MyGuiControlTable.StyleDefinition();
         public MyGuiControlListbox.StyleDefinition DefaultListbox = new MyListboxStyle();
         public MyGuiControlImage.StyleDefinition DefaultImage = new MyGuiControlImage.StyleDefinition();
-        public Dictionary<MyStringId, MyGuiCompositeTexture> Textures = new Dictionary<MyStringId, MyGuiCompositeTexture>();
-        public Dictionary<MyStringId, MyFontStyle> FontStyles = new Dictionary<MyStringId, MyFontStyle>();
-        public Dictionary<MyStringId, MyGuiControlLabel.StyleDefinition> LabelStyles = new Dictionary<MyStringId, MyGuiControlLabel.StyleDefinition>();
-        public Dictionary<MyStringId, MyGuiControlImageButton.StyleDefinition> ButtonStyles = new Dictionary<MyStringId, MyGuiControlImageButton.StyleDefinition>();
-        public Dictionary<MyStringId, MyGuiControlListbox.StyleDefinition> ListboxStyles = new Dictionary<MyStringId, MyGuiControlListbox.StyleDefinition>();
-        public Dictionary<MyStringId, MyGuiControlTextbox.StyleDefinition> TextboxStyles = new Dictionary<MyStringId, MyGuiControlTextbox.StyleDefinition>();
-        public Dictionary<MyStringId, MyGuiControlSlider.StyleDefinition> SliderStyles = new Dictionary<MyStringId, MyGuiControlSlider.StyleDefinition>();
-        public Dictionary<MyStringId, MyGuiControlGrid.StyleDefinition> GridStyles = new Dictionary<MyStringId, MyGuiControlGrid.StyleDefinition>();
-        public Dictionary<MyStringId, IconStyleDefinition> IconStyles = new Dictionary<MyStringId, IconStyleDefinition>();
-        public Dictionary<MyStringId, MyContextMenuStyleDefinition> ContextMenuStyles = new Dictionary<MyStringId, MyContextMenuStyleDefinition>();
-        public Dictionary<MyStringId, MyGuiControlImage.StyleDefinition> ImageStyles = new Dictionary<MyStringId, MyGuiControlImage.StyleDefinition>();
-        public Dictionary<MyStringId, MyButtonListStyleDefinition> ButtonListStyles = new Dictionary<MyStringId, MyButtonListStyleDefinition>();
+        public MySkinEntries<MyGuiCompositeTexture> Textures = new MySkinEntries<MyGuiCompositeTexture>();
+        public MySkinEntries<MyFontStyle> FontStyles = new MySkinEntries<MyFontStyle>();
+        public MySkinEntries<MyGuiControlLabel.StyleDefinition> LabelStyles = new MySkinEntries<MyGuiControlLabel.StyleDefinition>();
+        public MySkinEntries<MyGuiControlImageButton.StyleDefinition> ButtonStyles = new MySkinEntries<MyGuiControlImageButton.StyleDefinition>();
+        public MySkinEntries<MyGuiControlListbox.StyleDefinition> ListboxStyles = new MySkinEntries<MyGuiControlListbox.StyleDefinition>();
+        public MySkinEntries<MyGuiControlTextbox.StyleDefinition> TextboxStyles = new MySkinEntries<MyGuiControlTextbox.StyleDefinition>();
+        public MySkinEntries<MyGuiControlSlider.StyleDefinition> SliderStyles = new MySkinEntries<MyGuiControlSlider.StyleDefinition>();
+        public MySkinEntries<MyGuiControlGrid.StyleDefinition> GridStyles = new MySkinEntries<MyGuiControlGrid.StyleDefinition>();
+        public MySkinEntries<IconStyleDefinition> IconStyles = new MySkinEntries<IconStyleDefinition>();
+        public MySkinEntries<MyContextMenuStyleDefinition> ContextMenuStyles = new MySkinEntries<MyContextMenuStyleDefinition>();
+        public MySkinEntries<MyGuiControlImage.StyleDefinition> ImageStyles = new MySkinEntries<MyGuiControlImage.StyleDefinition>();
+        public MySkinEntries<MyButtonListStyleDefinition> ButtonListStyles = new MySkinEntries<MyButtonListStyleDefinition>();
+    }
+
+    // A skin's named entries: a name looked up that the skin lacks becomes a blank placeholder, kept from then on.
+    public class MySkinEntries<T> : Dictionary<MyStringId, T> where T : class
+    {
+        public new bool TryGetValue(MyStringId name, out T value)
+        {
+            if (!base.TryGetValue(name, out value))
+                base[name] = value = Blank();
+            return true;
+        }
+
+        public new T this[MyStringId name]
+        {
+            get
+            {
+                TryGetValue(name, out var value);
+                return value;
+            }
+            set => base[name] = value;
+        }
+
+        public bool Holds(MyStringId name, out T value) => base.TryGetValue(name, out value);
+
+        private static T Blank()
+        {
+            if (typeof(T) == typeof(MyGuiCompositeTexture))
+                return (T)(object)new MyGuiCompositeTexture(string.Empty);
+            if (typeof(T) == typeof(MyFontStyle))
+                return (T)(object)new MyFontStyle(MyGuiConstants.DEFAULT_FONT, 1f, Color.White, MyFontType.Default);
+            if (typeof(T) == typeof(MyGuiControlBase.StyleDefinition))
+                return (T)(object)new MyListboxStyle();
+            return Activator.CreateInstance<T>();
+        }
     }
 }

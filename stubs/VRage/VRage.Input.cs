@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Input: input state that a test can set (keys, mouse, analog values), the game's input with its shortcut storage, and control ids.
+// Stand-in for the engine's VRage.Input: input state that a test can set (keys, mouse, analog values; the frame rolls it on), the game's input with its shortcut storage (defaults from the control definitions) raising bound actions through the input contexts, and control ids.
 using System.Collections.Generic;
 using VRage.Collections;
 using VRage.Game.Input;
@@ -18,6 +18,7 @@ namespace VRage.Input
         private readonly HashSet<MyKeys> m_keys = new HashSet<MyKeys>();
         private readonly HashSet<MyKeys> m_previousKeys = new HashSet<MyKeys>();
         private readonly HashSet<MyMouseButtons> m_mouseButtons = new HashSet<MyMouseButtons>();
+        private readonly HashSet<MyMouseButtons> m_previousMouseButtons = new HashSet<MyMouseButtons>();
         private readonly Dictionary<MyInputValue, float> m_analog = new Dictionary<MyInputValue, float>();
         private int m_scrollWheel;
         private int m_previousScrollWheel;
@@ -57,6 +58,8 @@ namespace VRage.Input
         {
             m_previousKeys.Clear();
             m_previousKeys.UnionWith(m_keys);
+            m_previousMouseButtons.Clear();
+            m_previousMouseButtons.UnionWith(m_mouseButtons);
             m_previousScrollWheel = m_scrollWheel;
             m_analog.Clear();
         }
@@ -74,6 +77,26 @@ namespace VRage.Input
         public bool IsAnyAltKeyDown() => IsKeyDown(MyKeys.Alt) || IsKeyDown(MyKeys.LeftAlt) || IsKeyDown(MyKeys.RightAlt);
 
         public bool IsMouseDown(MyMouseButtons button) => m_mouseButtons.Contains(button);
+
+        // Whether the shortcut's key or button (with its modifiers) is down now and was down the frame before; None for an empty shortcut.
+        public MyInputStateFlags GetShortcutState(MyShortcut shortcut)
+        {
+            bool now, before;
+            if (shortcut.Input.Source == MyInputSource.Keyboard)
+            {
+                now = m_keys.Contains((MyKeys)shortcut.Input.KeyCode);
+                before = m_previousKeys.Contains((MyKeys)shortcut.Input.KeyCode);
+            }
+            else if (shortcut.Input.Source == MyInputSource.Mouse)
+            {
+                now = m_mouseButtons.Contains((MyMouseButtons)shortcut.Input.KeyCode);
+                before = m_previousMouseButtons.Contains((MyMouseButtons)shortcut.Input.KeyCode);
+            }
+            else
+                return MyInputStateFlags.None;
+            var modifiers = shortcut.Control == IsAnyCtrlKeyDown() && shortcut.Shift == IsAnyShiftKeyDown() && shortcut.Alt == IsAnyAltKeyDown();
+            return ((now && modifiers) ? MyInputStateFlags.Pressed : MyInputStateFlags.Released) | (before ? MyInputStateFlags.WasPressed : MyInputStateFlags.WasReleased);
+        }
 
         public bool IsKeyValid(MyKeys key) => key != MyKeys.None;
 
@@ -182,7 +205,13 @@ namespace VRage.Input
 
         public void ClearData() => m_actions.Clear();
 
-        public void LoadDefaultControls() => m_actions.Clear();
+        // The default shortcut of each control definition, in its first slot (an empty one where it has none).
+        public void LoadDefaultControls()
+        {
+            m_actions.Clear();
+            foreach (var control in VRage.Game.MyDefinitionManager.GetOfType<VRage.Game.Definitions.Input.MyControlDefinition>())
+                AssignShortcut(control.ActionId, control.DefaultShortcut, 0);
+        }
 
         public void Save() => SaveCount++;
     }
@@ -194,6 +223,19 @@ namespace VRage.Input
         public readonly MyShortcutStorage Shortcuts = new MyShortcutStorage();
 
         public readonly MyInputFocusManager FocusManager = new MyInputFocusManager();
+
+        // Each bound action whose shortcut is held or was just let go is raised through the focus manager with the state of its shortcut.
+        public void HandleInput(MyInput input)
+        {
+            foreach (var pair in System.Linq.Enumerable.ToArray(Shortcuts.ActionsToShortcuts))
+            {
+                var flags = input.GetShortcutState(pair.Value.First);
+                if ((flags & (MyInputStateFlags.Pressed | MyInputStateFlags.WasPressed)) == 0)
+                    flags = input.GetShortcutState(pair.Value.Second);
+                if ((flags & (MyInputStateFlags.Pressed | MyInputStateFlags.WasPressed)) != 0)
+                    FocusManager.Raise(pair.Key, flags);
+            }
+        }
     }
 
     public static class MyControlsGeneral

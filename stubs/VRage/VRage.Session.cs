@@ -359,6 +359,7 @@ namespace VRage.Session
                 Guard(component, "becoming ready", component.CallOnSessionReady);
             Ready = true;
             OnReady?.Invoke();
+            Sandbox.Game.Gui.MyGuiScreenGamePlay.OnSessionReady(this);
         }
 
         private void Guard(MySessionComponent component, string what, Action action)
@@ -478,6 +479,7 @@ namespace VRage.Session
         public void Unload()
         {
             OnBeginUnload?.Invoke();
+            Sandbox.Game.Gui.MyGuiScreenGamePlay.OnSessionUnloading();
             for (int i = m_loadedComponents.Count - 1; i >= 0; i--)
             {
                 var component = m_loadedComponents[i];

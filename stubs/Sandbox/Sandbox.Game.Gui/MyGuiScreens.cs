@@ -1,6 +1,9 @@
-// Stand-in for the engine's Sandbox.Game.Gui: the gameplay and credits screens, and where the audio statistics screen is registered.
+// Stand-in for the engine's Sandbox.Game.Gui: the gameplay screen (put up with the game's HUD when a world becomes ready, the screens before it gone; taken down when the world unloads; its keys open the character's inventory), the credits screen, and where the audio statistics screen is registered.
 using System;
+using System.Linq;
+using Sandbox.Engine.Analytics;
 using Sandbox.Graphics.GUI;
+using VRage.Utils;
 
 namespace Sandbox.Game.Gui
 {
@@ -9,9 +12,50 @@ namespace Sandbox.Game.Gui
         public static MyGuiScreenGamePlay Static { get; set; }
         public static MyGuiScreenBase ActiveGameplayScreen { get; set; }
 
+        public MyGuiScreenGamePlay()
+        {
+            CanHideOthers = false;
+            m_closeOnEsc = false;
+            m_drawEvenWithoutFocus = true;
+        }
+
         public override string GetFriendlyName() => "MyGuiScreenGamePlay";
 
+        // The inventory key opens the local character's own crafting or, without one, its inventory (through the HUD).
+        protected override void SetupInput()
+        {
+            m_inputContext.RegisterAction(MyStringHash.GetOrCompute("InventoryScreen"), () => MyGuiScreenHudBase.Static?.ShowCrafting(null));
+        }
+
         public static void StartLoading(Action loadingAction, string customLoadingScreenImage = null) => loadingAction?.Invoke();
+
+        // A world became ready: the screens up to now (main menu, start questions) go, the gameplay screen and the HUD of the game's type come up, and the gameplay start is reported to the game's analytics (where the game made them).
+        internal static void OnSessionReady(VRage.Session.MySession session)
+        {
+            MyScreenManager.CloseAllScreensNowExcept(null);
+            Static = new MyGuiScreenGamePlay();
+            MyScreenManager.AddScreen(Static);
+            if (MyPerGameSettings.GUI.HUDScreen != null)
+                MyScreenManager.AddScreen((MyGuiScreenBase)Activator.CreateInstance(MyPerGameSettings.GUI.HUDScreen));
+            // A failed report (a game's data over settings it doesn't expect) does not stop the world.
+            try
+            {
+                MyAnalyticsHelper.Existing?.ReportGameplayStart(session.Settings);
+            }
+            catch (Exception e)
+            {
+                session.Log.Error("The gameplay start report failed: " + e);
+            }
+        }
+
+        // The world unloads: the gameplay screen and the HUD go (the caller brings back the menu).
+        internal static void OnSessionUnloading()
+        {
+            if (MyGuiScreenHudBase.Static != null && MyScreenManager.Screens.Contains(MyGuiScreenHudBase.Static))
+                MyGuiScreenHudBase.Static.CloseScreen();
+            Static?.CloseScreen();
+            Static = null;
+        }
     }
 
     public class MyGuiScreenGameCredits : MyGuiScreenBase

@@ -115,8 +115,8 @@ namespace Sandbox.Graphics.GUI
                 AddLine(text, font);
         }
 
-        public MyFontStyle TitleFont { get; set; }
-        public MyFontStyle BodyFont { get; set; }
+        public MyFontStyle TitleFont { get; set; } = new MyFontStyle(MyGuiConstants.DEFAULT_FONT, 1f, Color.White);
+        public MyFontStyle BodyFont { get; set; } = new MyFontStyle(MyGuiConstants.DEFAULT_FONT, 1f, Color.White);
         public bool RecalculateOnChange { get; set; } = true;
         public Vector2 Size { get; set; }
         public string Title { get; private set; }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Graphics.GUI: a control keeps its position, size, text, user data, visibility, enabled state and owner.
+// Stand-in for the engine's Sandbox.Graphics.GUI: a control keeps its position, size, text, user data, visibility, enabled state and owner; a parent updates, hands input to and draws its child controls.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -249,10 +249,12 @@ namespace Sandbox.Graphics.GUI
 
         protected MyGuiControls Elements => m_elements ??= new MyGuiControls(this);
 
+        // The skin's style of the name, or a blank one where the skin has none.
         public virtual void ApplyStyle(MyStringId style)
         {
             m_styleName = style;
             SkinStyle = style.String;
+            Style = Sandbox.Gui.Skins.MyGuiSkinManager.Skin.FindStyle(style) ?? Style ?? new MyListboxStyle();
         }
 
         public virtual void ApplyStyle(string style) => SkinStyle = style;
@@ -473,6 +475,26 @@ namespace Sandbox.Graphics.GUI
         public virtual MyGuiBorderThickness Padding { get; set; }
 
         public virtual void Insert(MyGuiControlBase control) => Controls.Add(control);
+
+        public override void Update()
+        {
+            foreach (var control in Controls.GetList().ToArray())
+                control.Update();
+        }
+
+        public override MyGuiControlBase HandleInput()
+        {
+            foreach (var control in Controls.GetVisibleControls())
+                if (control.HandleInput() is MyGuiControlBase handled)
+                    return handled;
+            return null;
+        }
+
+        public override void Draw(float transitionAlpha, float backgroundTransitionAlpha)
+        {
+            foreach (var control in Controls.GetVisibleControls())
+                control.Draw(transitionAlpha, backgroundTransitionAlpha);
+        }
 
         public virtual void RefreshLayout() { }
 

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Graphics.GUI: a screen keeps its controls, focused control and state; closing takes it off the screen stack.
+// Stand-in for the engine's Sandbox.Graphics.GUI: a screen keeps its controls, focused control and state, hands input to its controls and draws them (plainly); its input context is pushed when it is put up; closing takes it off the screen stack.
 using System;
 using System.Text;
 using VRage.Game.Input;
@@ -75,6 +75,7 @@ namespace Sandbox.Graphics.GUI
         public bool StillHandlingInput { get; protected set; }
         public Action OnConfirmationCallback { get; set; }
         public bool HasFocus => MyScreenManager.GetScreenWithFocus() == this;
+        public bool DrawEvenWithoutFocus => m_drawEvenWithoutFocus;
 
         public MyGuiControlBase FocusedControl
         {
@@ -123,11 +124,21 @@ namespace Sandbox.Graphics.GUI
             return true;
         }
 
-        public virtual void HandleInput(bool receivedFocusInThisUpdate) { }
+        public virtual void HandleInput(bool receivedFocusInThisUpdate)
+        {
+            foreach (var control in Controls.GetVisibleControls())
+                if (control.HandleInput() != null)
+                    break;
+        }
 
         public virtual void HandleUnhandledInput(bool receivedFocusInThisUpdate) { }
 
-        public virtual bool Draw() => true;
+        public virtual bool Draw()
+        {
+            foreach (var control in Controls.GetVisibleControls())
+                control.Draw(m_transitionAlpha, m_backgroundTransition);
+            return true;
+        }
 
         public virtual bool CloseScreen()
         {
@@ -177,6 +188,7 @@ namespace Sandbox.Graphics.GUI
             State = MyGuiScreenState.OPENED;
             if (!IsLoaded)
                 LoadContent();
+            m_inputContext?.Push();
             OnShow();
         }
 

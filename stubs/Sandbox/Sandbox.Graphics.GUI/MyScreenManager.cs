@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Graphics.GUI: the screen stack (add, remove, close, focus, first screen of a type) and the sandbox's front door to it.
+// Stand-in for the engine's Sandbox.Graphics.GUI: the screen stack (add, remove, close, focus, first screen of a type; the focused screen's input handled and the visible screens drawn each frame) and the sandbox's front door to it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,6 +9,7 @@ namespace Sandbox.Graphics.GUI
     {
         private static readonly List<MyGuiScreenBase> m_screens = new List<MyGuiScreenBase>();
         private static MyGuiScreenBase m_lastFocus;
+        private static MyGuiScreenBase m_inputFocus;
 
         public static IReadOnlyList<MyGuiScreenBase> Screens => m_screens;
 
@@ -67,6 +68,30 @@ namespace Sandbox.Graphics.GUI
             var focus = GetScreenWithFocus();
             foreach (var screen in m_screens.ToArray())
                 screen.Update(screen == focus);
+        }
+
+        // The focused screen handles the input first, then the keys pressed raise their actions through the input contexts.
+        public static void HandleInput()
+        {
+            var focus = GetScreenWithFocus();
+            if (focus != null)
+            {
+                var received = focus != m_inputFocus;
+                m_inputFocus = focus;
+                focus.HandleInput(received);
+            }
+            VRage.Input.MyGameInput.Static.HandleInput(VRage.Input.MyInput.Static);
+        }
+
+        // Visible screens draw (plainly: nothing is rendered), bottom up; screens below the focused one only if they draw without focus.
+        public static void Draw()
+        {
+            var focus = GetScreenWithFocus();
+            var screens = m_screens.ToArray();
+            var focusIndex = Array.IndexOf(screens, focus);
+            for (int i = 0; i < screens.Length; i++)
+                if (screens[i].State != MyGuiScreenState.HIDDEN && screens[i].State != MyGuiScreenState.CLOSED && (i >= focusIndex || screens[i].DrawEvenWithoutFocus))
+                    screens[i].Draw();
         }
 
         private static void UpdateFocus()

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox: the program's game class, which initialises (config, command line, compat helper, input, workshop, GUI), loads the definitions from the content folder, shows the main menu and runs update frames until asked to exit.
+// Stand-in for the engine's Sandbox: the program's game class, which initialises (config, command line, compat helper, input, workshop, GUI), loads the definitions from the content folder (and the default key bindings from them), shows the main menu and runs update frames until asked to exit.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -85,6 +85,7 @@ namespace Sandbox
             MyEngineSystems.Start();
             Log.WriteLine("Loading the definitions from " + MyFileSystem.ContentPath);
             LoadDefinitions();
+            VRage.Input.MyGameInput.Static.Shortcuts.LoadDefaultControls();
         }
 
         protected virtual void InitInput() { }
@@ -123,8 +124,12 @@ namespace Sandbox
             m_startCommandLine = commandLine;
             Log.WriteLine("Initializing the game");
             Initialize();
-            Log.WriteLine("Showing the main menu");
-            ShowMainMenu();
+            // A world started from the command line (quick launch) is already on the screen.
+            if (VRage.Session.MySession.Static?.Ready != true)
+            {
+                Log.WriteLine("Showing the main menu");
+                ShowMainMenu();
+            }
             IsRunning = true;
         }
 
@@ -165,7 +170,7 @@ namespace Sandbox
             }
         }
 
-        // One frame: queued invocations, the screens, then the session and its clock.
+        // One frame: queued invocations, input to the focused screen and the input contexts, the screens' updates, the session and its clock, then the visible screens drawn.
         public virtual void Update(TimeSpan elapsed)
         {
             FrameCount++;
@@ -179,6 +184,7 @@ namespace Sandbox
             }
             foreach (var action in actions)
                 action();
+            MyScreenManager.HandleInput();
             MyScreenManager.Update();
             var session = VRage.Session.MySession.Static;
             if (session != null && session.Ready && !IsPaused)
@@ -188,6 +194,8 @@ namespace Sandbox
             }
             else if (session == null || !session.Ready)
                 VRage.Components.MyUpdateScheduler.Static.Advance(elapsed);
+            MyScreenManager.Draw();
+            VRage.Input.MyInput.Static.NextFrame();
         }
     }
 }
