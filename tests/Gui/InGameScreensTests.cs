@@ -35,5 +35,41 @@ namespace Medieval.Game.Tests.Gui
             Tap(run, MyKeys.F10);
             Assert.NotNull(MyScreenManager.GetFirstScreenOfType<MyMedievalMasterScreen>());
         }
+    
+        private static System.Collections.Generic.IEnumerable<MyGuiControlBase> Descendants(IMyGuiControlsParent parent)
+        {
+            foreach (var control in parent.Controls)
+            {
+                yield return control;
+                if (control is IMyGuiControlsParent child)
+                    foreach (var inner in Descendants(child))
+                        yield return inner;
+            }
+        }
+
+        private static void Press(MyGuiScreenBase screen, string text) =>
+            Descendants(screen).OfType<MyGuiControlImageButton>().First(b => b.Text == text).PressButton();
+
+        [Fact]
+        public void NewGameCustomizedPlayStartsTheWorldWithTheChosenSettings()
+        {
+            using var run = GameRun.Start();
+            run.Frames(1);
+            Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), VRage.MyTexts.GetString(MyCommonTexts.ScreenMenuButtonNewWorld));
+            run.Frames(1);
+            // The preset's button (focused) opens its settings to customize.
+            Assert.IsType<MyGuiControlImageButton>(MyScreenManager.GetFirstScreenOfType<MyNewGameScreen>().FocusedControl).PressButton();
+            run.Frames(1);
+            var customize = MyScreenManager.GetFirstScreenOfType<MyCustomizeSettingsScreen>();
+            Press(customize, VRage.MyTexts.GetString(MyCommonTexts.WorldSettings_GameModeCreative));
+            Press(customize, VRage.MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_Button_Play));
+            run.Frames(3);
+
+            var session = Sandbox.Game.World.MySession.Static;
+            Assert.True(session.Ready);
+            Assert.Equal(VRage.Library.Utils.MyGameModeEnum.Creative, session.Settings.GameMode);
+            Assert.NotNull(MyScreenManager.GetFirstScreenOfType<MyGuiScreenHudMedieval>());
+            Assert.Null(MyScreenManager.GetFirstScreenOfType<MyCustomizeSettingsScreen>());
+        }
     }
 }
