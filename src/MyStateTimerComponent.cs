@@ -101,7 +101,7 @@ namespace Medieval
             if (!m_definition.StateTimers.TryGetValue(newState, out MyStateTimerComponentDefinition.StateTimer trigger))
                 return;
             m_targetState = trigger.To;
-            m_triggerAt = MySession.Static.ElapsedGameTime;
+            m_triggerAt = MySession.Static.ElapsedGameTime + trigger.Delay;
             AddScheduledCallback(Update, trigger.Delay);
         }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Medieval.Entities.Components;
 using Medieval.WorldEnvironment.Modules;
 using VRage.Game.Entity;
 
@@ -16,6 +17,8 @@ namespace Medieval.GameSystems
 
         public void Gather(MyEntity gatherable, MyEntity gatherer)
         {
+            if (gatherable.Components.TryGet(out MyGatherableEntityComponent component) && m_proxies.Contains(component.Module))
+                component.Module.TryGatherItem(component.PositionId, gatherer);
         }
     }
 }

@@ -93,11 +93,9 @@ namespace Medieval.MechanicalPower
                             return;
                         }
 
-                        // This subtracts the planet centre again from a surface-to-position
-                        // offset, so the value is not the plain height above the surface.
                         var surfaceToPosition = myPos - myClosestPlanet.GetClosestSurfacePointGlobal(ref myPos);
 
-                        var altitudeVector = surfaceToPosition - myClosestPlanet.WorldMatrix.Translation;
+                        var altitudeVector = surfaceToPosition;
 
                         var relativeAltitude = (float)altitudeVector.Length();
 

@@ -77,10 +77,9 @@ namespace Medieval.Definitions.Components
             if (angle < 0)
                 angle += 2 * MathHelper.Pi;
 
-            // Angles beyond 2π plus the first border are folded by subtracting them from that
-            // limit.
+            // Angles beyond 2π plus the first border are wrapped back by 2π.
             if (angle > extendMaxAngle)
-                angle = extendMaxAngle - angle;
+                angle -= 2 * MathHelper.Pi;
             // BinaryIntervalSearch chooses the index of the border interval, and m_regions has one
             // more entry than m_areas to cover the angles past the last border.
             int index = m_areas.BinaryIntervalSearch(angle);

@@ -129,8 +129,7 @@ namespace Medieval.Entities.UseObject
             var pickupComponent = user.Components.Get<MyCharacterPickupComponent>();
             if (pickupComponent != null)
             {
-                // The handler is added on every use, so repeated uses on the same pickup component
-                // stack handlers and each fired event runs the gather step once per handler added.
+                // The handler removes itself when fired, so each use gathers once.
                 pickupComponent.OnPickupEventFired += pickupComponent_OnPickupEventFired;
                 // Asks for a pickup of amount 1; gathering is counted only when the pickup event
                 // fires, not here.
@@ -147,6 +146,7 @@ namespace Medieval.Entities.UseObject
         /// </summary>
         private void pickupComponent_OnPickupEventFired(MyCharacterPickupComponent pickupComponent)
         {
+            pickupComponent.OnPickupEventFired -= pickupComponent_OnPickupEventFired;
             // Null-conditional calls keep this safe if the owner or its component is gone by the
             // time the event fires.
             Owner?.Get<MyGatherableEntityComponent>()?.HandleItemGathered(m_definition);

@@ -13,15 +13,15 @@ namespace Medieval.ObjectBuilders.Components
     public enum AreaState
     {
       None,
-      Unclaimed,
+      Unclaimed = None,
       UnClaimed = Unclaimed,
-      Unowned,
-      Empty,
+      Unowned = None,
+      Empty = None,
       Claimed,
-      Owned,
-      Occupied,
+      Owned = Claimed,
+      Occupied = Claimed,
       Contested,
-      Conquering
+      Conquering = Contested
     }
 
     public class AreaData

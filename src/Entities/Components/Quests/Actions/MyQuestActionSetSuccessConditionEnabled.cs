@@ -15,9 +15,7 @@ public class MyQuestActionSetSuccessConditionEnabled : MyQuestActionBase
 
     public override void PerformAction(MyQuestEntityComponent owner, MyQuest quest)
     {
-        // This reuses the fail-condition definition type for its subtype and flag, and only the
-        // method it calls differs.
-        MyQuestActionSetFailConditionEnabledDefinition myQuestActionSetFailConditionEnabledDefinition = m_definition as MyQuestActionSetFailConditionEnabledDefinition;
+        var myQuestActionSetFailConditionEnabledDefinition = m_definition as MyQuestActionSetSuccessConditionEnabledDefinition;
         if (myQuestActionSetFailConditionEnabledDefinition.QuestSubtypeId != VRage.Utils.MyStringHash.NullOrEmpty)
         {
             MyQuest activeQuest = owner.GetActiveQuest(myQuestActionSetFailConditionEnabledDefinition.QuestSubtypeId);
