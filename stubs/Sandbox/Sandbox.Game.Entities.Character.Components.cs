@@ -42,8 +42,11 @@ namespace Sandbox.Game.Entities.Character.Components
         {
         }
 
+        // The pickup animation's event fires the pickup; with no animation here it fires at once.
         public virtual void PickUpEntity(MyEntity entity, int amount)
         {
+            PlayPickupAnimation(entity, amount);
+            OnPickupEventFired?.Invoke(this);
         }
 
         protected virtual void PlayPickupAnimation(MyEntity actee, int amount)
