@@ -126,17 +126,32 @@ namespace VRage.Game
             lock (s_serializers)
             {
                 if (!s_serializers.TryGetValue(builderType, out var serializer))
-                    s_serializers[builderType] = serializer = new XmlSerializer(builderType, null, DerivedListItemTypes(builderType), new XmlRootAttribute(elementName), null);
+                {
+                    try { serializer = new XmlSerializer(builderType, null, DerivedBuilderTypes(builderType), new XmlRootAttribute(elementName), null); }
+                    catch (InvalidOperationException) { serializer = new XmlSerializer(builderType, new XmlRootAttribute(elementName)); }
+                    s_serializers[builderType] = serializer;
+                }
                 return serializer;
             }
         }
 
-        // The builders that a builder's lists of builders may hold (read by their xsi:type).
-        private static Type[] DerivedListItemTypes(Type builderType)
+        // The builders that the builder's fields (and theirs, lists and arrays included) may hold as derived builders, read by their xsi:type.
+        private static Type[] DerivedBuilderTypes(Type builderType)
         {
-            var items = builderType.GetFields().Select(f => f.FieldType).Where(t => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)).Select(t => t.GetGenericArguments()[0])
-                .Where(t => typeof(VRage.ObjectBuilders.MyObjectBuilder_Base).IsAssignableFrom(t)).ToList();
-            return VRage.ObjectBuilder.MyObjectBuilderType.GetAllTypes().Where(t => t.IsPublic && !t.IsAbstract && items.Any(i => i != t && i.IsAssignableFrom(t))).ToArray();
+            var bases = new HashSet<Type>();
+            var seen = new HashSet<Type>();
+            void Walk(Type type)
+            {
+                type = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : Nullable.GetUnderlyingType(type) ?? type;
+                if (type.IsPrimitive || type.IsEnum || type == typeof(string) || !seen.Add(type))
+                    return;
+                if (type != builderType && typeof(VRage.ObjectBuilders.MyObjectBuilder_Base).IsAssignableFrom(type))
+                    bases.Add(type);
+                foreach (var field in type.GetFields(BindingFlags.Public | BindingFlags.Instance))
+                    Walk(field.FieldType);
+            }
+            Walk(builderType);
+            return VRage.ObjectBuilder.MyObjectBuilderType.GetAllTypes().Where(t => t.IsVisible && !t.IsAbstract && bases.Any(b => b != t && b.IsAssignableFrom(t))).ToArray();
         }
 
         public static void LoadFiles(params string[] paths)
