@@ -1,13 +1,20 @@
-// Stand-in for the engine's Sandbox.Entities.Components: the equipment component, which keeps the items an entity has equipped and raises events when they change.
+// Stand-in for the engine's Sandbox.Entities.Components: the equipment component (made from its builder), which keeps the items an entity has equipped, hands them to the hand items component (which makes their behaviours) and raises events when they change.
 using System;
 using System.Collections.Generic;
 using Sandbox.Game;
+using Sandbox.Game.EntityComponents.Character;
 using Sandbox.Game.Inventory;
 using VRage.Game.Components;
 using VRage.Game.Entity;
+using VRage.Game.ObjectBuilders.ComponentSystem;
 
 namespace Sandbox.Entities.Components
 {
+    public class MyObjectBuilder_EntityEquipmentComponent : MyObjectBuilder_EntityComponent
+    {
+    }
+
+    [MyComponent(typeof(MyObjectBuilder_EntityEquipmentComponent))]
     public class MyEntityEquipmentComponent : MyEntityComponent
     {
         private readonly List<MyHandItem> m_equipped = new List<MyHandItem>();
@@ -25,6 +32,13 @@ namespace Sandbox.Entities.Components
             if (item == null || !AllowEquipmentChange || m_equipped.Contains(item))
                 return false;
             m_equipped.Add(item);
+            var handItems = Entity?.Components.Get<MyCharacterHandItemsComponent>();
+            var behaviors = item.GetDefinition()?.Behaviors;
+            if (handItems != null && (behaviors == null || behaviors.Count == 0))
+                handItems.Equip(item, null);
+            else if (handItems != null)
+                foreach (var behavior in behaviors)
+                    handItems.Equip(item, behavior);
             if (item is MyEquipmentItem equipment)
                 ItemEquipped?.Invoke(equipment);
             return true;
@@ -35,6 +49,7 @@ namespace Sandbox.Entities.Components
             if (item == null || (!AllowEquipmentChange && !force) || !m_equipped.Remove(item))
                 return false;
             m_itemEntities.Remove(item);
+            Entity?.Components.Get<MyCharacterHandItemsComponent>()?.Unequip(item);
             if (item is MyEquipmentItem equipment)
                 ItemUnequipped?.Invoke(equipment);
             return true;

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Entities.Character.Components: the character pickup, detector and death components (plain).
+// Stand-in for the engine's Sandbox.Game.Entities.Character.Components: the character pickup, detector and death components (plain); the shapecast detector, the character's targeting component, made from its builder.
 using System;
 using Sandbox.Game.Entities.Character;
 using Sandbox.Game.EntityComponents.Character;
@@ -6,6 +6,7 @@ using VRage.Game;
 using VRage.Game.Components;
 using VRage.Game.Entity;
 using VRage.Game.Entity.UseObject;
+using VRage.Game.ObjectBuilders.ComponentSystem;
 using VRageMath;
 
 namespace Sandbox.Game.Entities.Character.Components
@@ -64,6 +65,11 @@ namespace Sandbox.Game.Entities.Character.Components
         public Vector3D HitPosition { get; set; }
     }
 
+    public class MyObjectBuilder_CharacterShapecastDetectorComponent : MyObjectBuilder_EntityComponent
+    {
+    }
+
+    [MyComponent(typeof(MyObjectBuilder_CharacterShapecastDetectorComponent))]
     public class MyCharacterShapecastDetectorComponent : MyCharacterDetectorComponent
     {
     }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.EntityComponents.Character: hand item behaviors (made by [MyHandItemBehavior] from their definition), the hand items component that holds them, the character movement (with its speed multipliers), damage, sound and animation controller components, and the AI detector (plain).
+// Stand-in for the engine's Sandbox.Game.EntityComponents.Character: hand item behaviors (made by [MyHandItemBehavior] from their definition; a tool follows its holder's targeting, and an action that starts gets its hit at once, there being no animation), the hand items component (made from its builder) that holds them and fires their actions, the character movement (with its speed multipliers), damage, sound and animation controller components, and the AI detector (plain).
 using System;
 using System.Collections.Generic;
 using VRage.Audio;
@@ -15,6 +15,7 @@ using VRage.Game.Common;
 using VRage.Game.Components;
 using VRage.Game.Definitions;
 using VRage.Game.Entity;
+using VRage.Game.ObjectBuilders.ComponentSystem;
 using VRage.ObjectBuilders;
 using VRage.Scene;
 using VRage.Utils;
@@ -147,10 +148,31 @@ namespace Sandbox.Game.EntityComponents.Character
 
         public override StartActionResponse StartAction(MyHandItemActionEnum action)
         {
-            if (!CanUseTool() || !Start(action))
-                return StartActionResponse.None;
             ActiveAction = action;
+            if (!ValidateTarget() || !CanUseTool() || !Start(action))
+            {
+                ActiveAction = MyHandItemActionEnum.None;
+                return StartActionResponse.None;
+            }
+            Hit();
             return StartActionResponse.Started;
+        }
+
+        public override void Activate()
+        {
+            base.Activate();
+            if (TargetingComponent is { } targeting)
+            {
+                targeting.EntityChanged += OnTargetEntityChanged;
+                OnTargetEntityChanged(targeting.Detected);
+            }
+        }
+
+        public override void Deactivate()
+        {
+            if (TargetingComponent is { } targeting)
+                targeting.EntityChanged -= OnTargetEntityChanged;
+            base.Deactivate();
         }
 
         protected virtual void OnTargetEntityChanged(MyDetectedEntityProperties myEntityProps) => Target = myEntityProps;
@@ -185,6 +207,11 @@ namespace Sandbox.Game.EntityComponents.Character
         }
     }
 
+    public class MyObjectBuilder_CharacterHandItemsComponent : MyObjectBuilder_EntityComponent
+    {
+    }
+
+    [MyComponent(typeof(MyObjectBuilder_CharacterHandItemsComponent))]
     public class MyCharacterHandItemsComponent : MyEntityComponent
     {
         private readonly List<MyHandItemBehaviorBase> m_behaviors = new List<MyHandItemBehaviorBase>();
@@ -242,8 +269,11 @@ namespace Sandbox.Game.EntityComponents.Character
 
         public void FireAction(MyHandItemActionEnum action, VRage.Input.Input.MyInputStateFlags state)
         {
-            foreach (var behavior in m_behaviors)
-                behavior.StartAction(action);
+            foreach (var behavior in m_behaviors.ToArray())
+                if ((state & VRage.Input.Input.MyInputStateFlags.Pressed) != 0)
+                    behavior.StartAction(action);
+                else if ((state & VRage.Input.Input.MyInputStateFlags.Released) != 0)
+                    behavior.EndAction(action);
         }
 
         public MyHandItemActionEnum GetQueuedAction(MyHandItemBehaviorBase behavior) => MyHandItemActionEnum.None;
