@@ -1,10 +1,24 @@
+using System.Collections.Generic;
+using System.Linq;
+using Medieval.Entities.Components.Grid;
+using Medieval.GameSystems.Building;
 using Medieval.GameSystems.Tools;
+using Sandbox.Game.Entities.Character.Components;
+using Sandbox.Game.Entities.Character;
+using Sandbox.Game.Players;
 using Sandbox.Entities.Components;
 using Sandbox.Game.EntityComponents.Character;
 using Sandbox.Game.Inventory;
+using VRage;
+using VRage.Components.Entity.CubeGrid;
 using VRage.Game;
 using VRage.Game.Entity;
 using VRage.ObjectBuilders;
+using VRage.ObjectBuilders.Block;
+using VRage.ObjectBuilders.Components.Entity.Grid;
+using VRage.Network;
+using VRage.ObjectBuilders.Scene;
+using VRageMath;
 using VRage.ObjectBuilders.Inventory;
 using Xunit;
 
@@ -12,14 +26,6 @@ namespace Medieval.Game.Tests
 {
     public class ToolsTests
     {
-        private static MyEntity Spawn(string container)
-        {
-            var scene = Sandbox.Game.World.MySession.Static.Scene;
-            var entity = scene.CreateEntity(new MyDefinitionId(typeof(MyObjectBuilder_EntityBase), container));
-            scene.ActivateEntity(entity);
-            return entity;
-        }
-
         private static MyHandItem Give(MyEntity holder, string item)
         {
             var inventory = holder.GetInventory();
@@ -27,12 +33,54 @@ namespace Medieval.Game.Tests
             return (MyHandItem)inventory.FindItem(new MyDefinitionId(typeof(MyObjectBuilder_HandItem), item));
         }
 
+        private static MyDefinitionId Timber => new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Timber");
+
+        // The grid placer's build request, as the placer sends it for a ghost grid of one block.
+        private static MyGridDataComponent Place(string block, Vector3D position)
+        {
+            var grid = new MyObjectBuilder_EntityBase { SubtypeName = "LargeGrid", PositionAndOrientation = new MyPositionAndOrientation(position, Vector3.Forward, Vector3.Up), ComponentContainer = new MyObjectBuilder_ComponentContainer() };
+            var data = new MyObjectBuilder_GridDataComponent();
+            data.Blocks.Add(new MyObjectBuilder_Block { DefinitionId = new MyDefinitionId(typeof(MyObjectBuilder_Block), block) });
+            grid.ComponentContainer.AddComponent(data);
+            var scene = new MyObjectBuilder_Scene();
+            scene.Entities.Add(grid);
+            var placer = Sandbox.Game.World.MySession.Static.Components.Get<MyGridPlacer>();
+            MyMultiplayer.RaiseEvent(placer, x => x.Server_BuildRequest, new MyGridPlacer.MyBuildServerRequest { Scenes = new List<MyObjectBuilder_Scene> { scene } });
+            return Sandbox.Game.World.MySession.Static.Scene.Entities.Select(e => e.Components.Get<MyGridDataComponent>()).LastOrDefault(g => g != null);
+        }
+
+        [Fact]
+        public void AHammerBuildsUpAPlacedBlockFromTheInventory()
+        {
+            using var run = GameRun.Start(new[] { "Tools.xml", "Building.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var worker = Sandbox.Game.World.MySession.Static.LocalCharacter;
+            worker.GetInventory().AddItems(Timber, 3);
+
+            var grid = Place("TimberFrame", new Vector3D(0, 0, 5));
+            var block = grid.GetFirstBlock();
+            var state = grid.Entity.Get<MyGridBuildingComponent>().GetBlockState(block.Id);
+            Assert.Equal(2, worker.GetInventory().GetItemAmount(Timber));
+            var integrity = state.BuildIntegrity;
+            Assert.False(state.IsFullyBuilt);
+
+            worker.Components.Get<MyEntityEquipmentComponent>().EquipItem(Give(worker, "Hammer"));
+            worker.Components.Get<MyCharacterShapecastDetectorComponent>().SetDetected(new MyDetectedEntityProperties { Entity = grid.Entity, Block = block });
+            var handItems = worker.Components.Get<MyCharacterHandItemsComponent>();
+            handItems.FireAction(MyHandItemActionEnum.Primary, VRage.Input.Input.MyInputStateFlags.IsNewPressed);
+            handItems.FireAction(MyHandItemActionEnum.Primary, VRage.Input.Input.MyInputStateFlags.IsNewReleased);
+            Assert.True(state.BuildIntegrity > integrity);
+            Assert.Equal(2, worker.GetInventory().GetItemAmount(Timber));
+            handItems.FireAction(MyHandItemActionEnum.Primary, VRage.Input.Input.MyInputStateFlags.IsNewPressed);
+            Assert.True(worker.GetInventory().GetItemAmount(Timber) < 2);
+        }
+
         [Fact]
         public void EquippingAnItemMakesItsBehaviourAndUnequippingRemovesIt()
         {
             using var run = GameRun.Start(new[] { "Tools.xml" }, "-quicklaunch");
             run.Frames(2);
-            var worker = Spawn("Worker");
+            var worker = Sandbox.Game.World.MySession.Static.LocalCharacter;
             var hammer = Give(worker, "Hammer");
             var equipment = worker.Components.Get<MyEntityEquipmentComponent>();
             var handItems = worker.Components.Get<MyCharacterHandItemsComponent>();

@@ -1,14 +1,16 @@
-// Stand-in for the engine's Sandbox.Game.EntityComponents.Grid: a grid's rigid body (static or dynamic, as set) and its voxel support component (plain: nothing is in voxels, support is compacted at once and updates are announced).
+// Stand-in for the engine's Sandbox.Game.EntityComponents.Grid: a grid's rigid body (made from its builder) (static or dynamic, as set) and its voxel support component (made from its builder; plain: nothing is in voxels, support is compacted at once and updates are announced).
 using System;
 using System.ComponentModel;
 using Havok;
 using VRage.Components.Physics;
 using VRage.Entity.Block;
 using VRage.Game.Components;
+using VRage.ObjectBuilders.Components.Grid;
 using VRageMath;
 
 namespace Sandbox.Game.EntityComponents.Grid
 {
+    [MyComponent(typeof(MyObjectBuilder_GridRigidBodyComponent))]
     public class MyGridRigidBodyComponent : MyPhysicsComponentBase
     {
         public void ConvertToStatic()
@@ -19,6 +21,7 @@ namespace Sandbox.Game.EntityComponents.Grid
         }
     }
 
+    [MyComponent(typeof(MyObjectBuilder_GridVoxelSupportComponent))]
     public class MyGridVoxelSupportComponent : MyEntityComponent
     {
         public event Action<MyGridVoxelSupportComponent, CancelEventArgs> OnBeforeConvertToDynamic;

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Components.Entity.CubeGrid: the grid data component, which keeps a grid's blocks by id and by cell and finds their neighbours; the connectivity component, which connects neighbouring blocks as they are added and drops their connections as they go; the grid's block entities found among its children; per-block visibility and physics flags kept as set; fracturing plain.
+// Stand-in for the engine's VRage.Components.Entity.CubeGrid: the grid components (made from their builders by [MyComponent]); the grid data component, which keeps a grid's blocks by id and by cell and finds their neighbours and changes their models; the connectivity component, which connects neighbouring blocks as they are added and drops their connections as they go; the grid's block entities found among its children; per-block visibility and physics flags kept as set; fracturing plain.
 using System;
 using System.Collections.Generic;
 using Havok;
@@ -20,6 +20,7 @@ namespace VRage.Components.Entity.CubeGrid
 {
     public delegate void MyGridMergeHandler(MyGridDataComponent finalGridData, MyGridDataComponent otherGridData, List<MyBlock> thisBlocks, List<MyBlock> otherBlocks);
 
+    [MyComponent(typeof(MyObjectBuilder_GridDataComponent))]
     public class MyGridDataComponent : MyEntityComponent
     {
         private static readonly Vector3I[] s_neighbourOffsets =
@@ -286,11 +287,14 @@ namespace VRage.Components.Entity.CubeGrid
             return new OrientedBoundingBoxD(box, GetBlockWorldMatrix(block));
         }
 
-        public void ChangeModel(MyBlock block, string model)
-        {
-        }
+        public void ChangeModel(MyBlock block, string model) => ChangeModel(block, VRage.Game.Models.MyModels.GetModelOnlyData(model));
 
-        public void ChangeModel(MyBlock block, VRage.Game.Models.MyModel model) => ChangeModel(block, model?.AssetName);
+        public void ChangeModel(MyBlock block, VRage.Game.Models.MyModel model)
+        {
+            var old = block.Model?.AssetName;
+            block.Model = model;
+            block.RaiseModelChanged(old, model?.AssetName);
+        }
 
         public void Merge(MyGridDataComponent other)
         {
@@ -354,6 +358,7 @@ namespace VRage.Components.Entity.CubeGrid
 
 namespace VRage.Components.Entity.CubeGrid
 {
+    [MyComponent(typeof(VRage.ObjectBuilders.Components.Grid.MyObjectBuilder_GridConnectivityComponent))]
     [MyDependency(typeof(MyGridDataComponent))]
     public class MyGridConnectivityComponent : MyEntityComponent
     {
@@ -493,6 +498,7 @@ namespace VRage.Components.Entity.CubeGrid
         public uint GetBlockRenderObjectID(MyBlock block) => GetRenderObjectID();
     }
 
+    [MyComponent(typeof(MyObjectBuilder_GridHierarchyComponent))]
     public class MyGridHierarchyComponent : MyHierarchyComponent
     {
         public MyEntity GetBlockEntity(BlockId blockId)
@@ -504,6 +510,7 @@ namespace VRage.Components.Entity.CubeGrid
         }
     }
 
+    [MyComponent(typeof(MyObjectBuilder_GridHierarchyIdsComponent))]
     public class MyGridHierarchyIdsComponent : MyEntityComponent
     {
         public bool TryGetEntityId(BlockId blockId, ref EntityId entityId)
@@ -516,6 +523,7 @@ namespace VRage.Components.Entity.CubeGrid
         }
     }
 
+    [MyComponent(typeof(VRage.ObjectBuilders.Components.Grid.MyObjectBuilder_GridBlockFracturingComponent))]
     public class MyGridBlockFracturingComponent : MyEntityComponent
     {
         public void ConvertToFracturedBlock(MyBlock block)
@@ -547,6 +555,7 @@ namespace VRage.Components.Entity.CubeGrid
         }
     }
 
+    [MyComponent(typeof(VRage.ObjectBuilders.Components.Grid.MyObjectBuilder_GridPhysicsShapeComponent))]
     public class MyGridPhysicsShapeComponent : MyEntityComponent
     {
         private readonly HashSet<BlockId> m_disabledBlocks = new HashSet<BlockId>();

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Entity.Block: blocks of a grid (id, definition, position, orientation), block ids, and block classes found by [MyBlockType].
+// Stand-in for the engine's VRage.Entity.Block: blocks of a grid (id, definition, position, orientation, model: its definition's until changed), block ids, and block classes found by [MyBlockType].
 using System;
 using System.Collections.Generic;
 using Havok;
@@ -60,7 +60,9 @@ namespace VRage.Entity.Block
         public MyDefinitionId DefinitionId { get; set; }
         public Vector3I Position { get; set; }
         public MyBlockOrientation Orientation { get; set; } = MyBlockOrientation.Identity;
-        public MyModel Model { get; set; }
+        private MyModel m_model;
+
+        public MyModel Model { get => m_model ??= MyModels.GetModelOnlyData(Definition?.Model); set => m_model = value; }
 
         public struct ModelChangedArgs
         {

@@ -130,6 +130,7 @@ namespace Medieval.Definitions.Block
             // points.
             var model = MyModels.GetModelOnlyDummies(Model);
             m_obMaxIntegrity = block.MaxIntegrity;
+            MaxIntegrity = m_obMaxIntegrity.GetValueOrDefault();
 
             foreach (var dummy in model.Dummies)
             {

@@ -179,7 +179,7 @@ namespace VRage.Game
                         MyDefinitionBase.Log.Error($"Definition {builder.Id.TypeId}/{builder.Id.SubtypeName} failed to initialise: {e}");
                         continue;
                     }
-                    Definitions.Definitions[definition.Id] = definition;
+                    Definitions.Add(definition);
                     list.Add(definition);
                 }
                 loaded[definitionType] = list;
