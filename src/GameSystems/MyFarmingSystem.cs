@@ -343,7 +343,7 @@ namespace Medieval.GameSystems {
 						double dist_xyz = p.Z - actualPositionVoxel.Z;
 						dist_xyz *= dist_xyz;
 
-						var cacheCoord = p - minCorner;
+						var cacheCoord = p - minMiddleVector;
 						int linear = m_cache.ComputeLinear(ref cacheCoord);
 						byte mat = m_cache.Material(linear);
 						if ((plow ? m_plowableMaterials : m_plantableMaterials)[mat] && (dist_x + dist_xy + dist_xyz < VoxelChangeRadiusSq))

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Engine.Voxels: voxel storage that keeps every voxel written to it, the planet's storage, shape and material providers, and the voxel manipulator.
+// Stand-in for the engine's Sandbox.Engine.Voxels: voxel storage that keeps every voxel written to it over its original voxels (a planet's: full inside its radius, its generator's material layers by depth, which its ore scanner reports), shape and material providers, and the voxel manipulator.
 using System;
 using System.Collections.Generic;
 using Sandbox.Engine.Voxels.Planet;
@@ -134,13 +134,45 @@ namespace Sandbox.Engine.Voxels
     {
         public MyCubemap[] Maps = new MyCubemap[2];
 
-        public OreDepositScanner GetScanner() => new OreDepositScanner();
+        internal MyPlanet Planet;
+
+        public OreDepositScanner GetScanner() => new OreDepositScanner { Provider = this };
+
+        // The material of a voxel: the generator's layer holding its depth below the surface (index 0 without layers).
+        internal byte GetMaterial(float depth)
+        {
+            var layers = Planet?.Generator?.Layers;
+            if (layers == null || layers.Count == 0)
+                return 0;
+            foreach (var layer in layers)
+                if (depth < layer.Value)
+                    return VRage.Game.MyDefinitionManager.Get<MyVoxelMaterialDefinition>(layer.Key).Index;
+            return VRage.Game.MyDefinitionManager.Get<MyVoxelMaterialDefinition>(layers[layers.Count - 1].Key).Index;
+        }
 
         public class OreDepositScanner
         {
+            internal MyPlanetMaterialProvider Provider;
+
+            // Each material layer below the point (planet-local, from its centre) is a deposit: its part under the point, as wide as the range.
             public IEnumerable<OreDeposit> GetOreDepositsInRange(Vector3 localPosition, int range)
             {
-                yield break;
+                var planet = Provider.Planet;
+                var layers = planet?.Generator?.Layers;
+                if (layers == null || localPosition == Vector3.Zero)
+                    yield break;
+                var up = Vector3.Normalize(localPosition);
+                float top = 0, half = Math.Max(range, 1) / 2f;
+                var center = planet.Storage.Size / 2;
+                foreach (var layer in layers)
+                {
+                    var mid = (Vector3)center + up * (planet.AverageRadius - (top + layer.Value) / 2f);
+                    var extent = new Vector3(half, half, half);
+                    var bounds = new BoundingBoxI(new Vector3I(mid - extent), new Vector3I(mid + extent) + 1);
+                    top = layer.Value;
+                    if (Vector3.Distance(mid, (Vector3)center + localPosition) <= range + half)
+                        yield return new OreDeposit { Material = VRage.Game.MyDefinitionManager.Get<MyVoxelMaterialDefinition>(layer.Key), StorageBounds = bounds };
+                }
             }
         }
 
@@ -156,6 +188,8 @@ namespace Sandbox.Engine.Voxels
         public readonly MyPlanetShapeProvider Shape = new MyPlanetShapeProvider();
         public readonly MyPlanetMaterialProvider Material = new MyPlanetMaterialProvider();
 
+        public MyPlanetStorageProvider(MyPlanet planet) { Material.Planet = planet; }
+
         public void ReadRange(MyStorageData target, MyStorageDataTypeFlags dataType, ref Vector3I writeOffset, int lodIndex, ref Vector3I minInLod, ref Vector3I maxInLod)
         {
             var size = maxInLod - minInLod + 1;
@@ -165,12 +199,31 @@ namespace Sandbox.Engine.Voxels
                     {
                         var p = writeOffset + new Vector3I(x, y, z);
                         int index = target.ComputeLinear(ref p);
+                        ReadVoxel(minInLod + new Vector3I(x, y, z), out var content, out var material);
                         if ((dataType & MyStorageDataTypeFlags.Content) != 0)
-                            target.Content(index, 0);
+                            target.Content(index, content);
                         if ((dataType & MyStorageDataTypeFlags.Material) != 0)
-                            target.Material(index, 0);
+                            target.Material(index, material);
                     }
         }
+
+        // A voxel is full below the surface (the shape's radius from the storage's centre), empty above, partly full within one voxel of it.
+        internal void ReadVoxel(Vector3I voxel, out byte content, out byte material)
+        {
+            var storage = Material.Planet?.Storage;
+            var depth = storage == null ? -1f : Shape.Radius - ((Vector3)(voxel - storage.Size / 2)).Length();
+            content = (byte)(MathHelper.Clamp(depth + 0.5f, 0f, 1f) * 255);
+            material = Material.GetMaterial(depth);
+        }
+    }
+
+    public class MyPlanetStorage : MyStorageBase
+    {
+        private readonly MyPlanetStorageProvider m_provider;
+
+        public MyPlanetStorage(MyPlanetStorageProvider provider, Vector3I size) : base(size) { m_provider = provider; }
+
+        protected override void ReadOriginal(Vector3I voxel, out byte content, out byte material) => m_provider.ReadVoxel(voxel, out content, out material);
     }
 
     public class MyVoxelStorage : MyStorageBase

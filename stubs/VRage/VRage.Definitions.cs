@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Definitions: the voxel material definition and its builder, model dummy specs, the physical model definition (model and material).
+// Stand-in for the engine's VRage.Definitions: the voxel material definition (indexed in load order) and its builder, model dummy specs, the physical model definition (model and material).
 using VRage.Game;
 using VRage.Game.Definitions;
 
@@ -8,9 +8,12 @@ namespace VRage.Definitions
     public class MyVoxelMaterialDefinition : MyDefinitionBase
     {
         private static MyVoxelMaterialDefinition[] m_byIndex;
+        private static MyDefinitionSet m_indexedSet;
         private static byte[] m_damagedMaterialMap;
+        private byte m_index;
 
-        public byte Index { get; private set; }
+        // A material's index is its place among the loaded voxel materials (the first loaded is 0).
+        public byte Index { get { _ = ByIndex; return m_index; } }
 
         public static int MaterialCount => ByIndex.Length;
 
@@ -32,11 +35,12 @@ namespace VRage.Definitions
         {
             get
             {
-                if (m_byIndex == null)
+                if (m_byIndex == null || m_indexedSet != MyDefinitionManager.Definitions || m_byIndex.Length != System.Linq.Enumerable.Count(MyDefinitionManager.GetOfType<MyVoxelMaterialDefinition>()) && m_byIndex.Length < 255)
                 {
+                    m_indexedSet = MyDefinitionManager.Definitions;
                     m_byIndex = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Take(MyDefinitionManager.GetOfType<MyVoxelMaterialDefinition>(), 255));
                     for (int i = 0; i < m_byIndex.Length; i++)
-                        m_byIndex[i].Index = (byte)i;
+                        m_byIndex[i].m_index = (byte)i;
                 }
                 return m_byIndex;
             }

@@ -111,10 +111,11 @@ namespace Sandbox.Game.Entities
     {
         public MyPlanet()
         {
+            Provider = new MyPlanetStorageProvider(this);
             MyPlanets.Register(this);
         }
 
-        public readonly MyPlanetStorageProvider Provider = new MyPlanetStorageProvider();
+        public readonly MyPlanetStorageProvider Provider;
         public Sandbox.Definitions.MyPlanetGeneratorDefinition Generator;
         public MyAtmosphereSettings AtmosphereSettings;
         public float MinimumRadius;
@@ -128,7 +129,7 @@ namespace Sandbox.Game.Entities
             MaximumRadius = maximumRadius;
             Provider.Shape.Radius = averageRadius;
             int size = (int)Math.Ceiling(maximumRadius) * 2;
-            Init(storageName, new MyStorageBase(new Vector3I(size, size, size)), positionMinCorner);
+            Init(storageName, new MyPlanetStorage(Provider, new Vector3I(size, size, size)), positionMinCorner);
         }
 
         public Vector3D GetClosestSurfacePointLocal(Vector3D localPos)
