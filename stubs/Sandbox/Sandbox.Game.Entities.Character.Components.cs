@@ -72,6 +72,8 @@ namespace Sandbox.Game.Entities.Character.Components
     [MyComponent(typeof(MyObjectBuilder_CharacterShapecastDetectorComponent))]
     public class MyCharacterShapecastDetectorComponent : MyCharacterDetectorComponent
     {
+        // A character's reach: how far from it a detected target may be.
+        public override float GetDetectionDistance() => 5f;
     }
 
     public class MyDeathComponent : MyEntityComponent

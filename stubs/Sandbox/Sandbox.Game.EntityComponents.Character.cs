@@ -163,16 +163,23 @@ namespace Sandbox.Game.EntityComponents.Character
             base.Activate();
             if (TargetingComponent is { } targeting)
             {
-                targeting.EntityChanged += OnTargetEntityChanged;
-                OnTargetEntityChanged(targeting.Detected);
+                targeting.EntityChanged += OnTargetChanged;
+                OnTargetChanged(targeting.Detected);
             }
         }
 
         public override void Deactivate()
         {
             if (TargetingComponent is { } targeting)
-                targeting.EntityChanged -= OnTargetEntityChanged;
+                targeting.EntityChanged -= OnTargetChanged;
             base.Deactivate();
+        }
+
+        // The tool's target follows the detected entity, whether or not a tool's own handler hands it to the base.
+        private void OnTargetChanged(MyDetectedEntityProperties detected)
+        {
+            Target = detected;
+            OnTargetEntityChanged(detected);
         }
 
         protected virtual void OnTargetEntityChanged(MyDetectedEntityProperties myEntityProps) => Target = myEntityProps;

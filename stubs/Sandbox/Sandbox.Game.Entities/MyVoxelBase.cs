@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Entities: voxel maps and planets, entities over a voxel storage that keeps what is written.
+// Stand-in for the engine's Sandbox.Game.Entities: voxel maps and planets, entities over a voxel storage that keeps what is written; a line meets a voxel map where its storage's content is over half full.
 using System;
 using System.Collections.Generic;
 using Sandbox.Engine.Voxels;
@@ -44,10 +44,31 @@ namespace Sandbox.Game.Entities
             WorldMatrix = matrix;
         }
 
+        // The first point along the line (in quarter-metre steps) whose voxel in the storage is more than half full.
         public bool GetIntersectionWithLine(ref LineD line, ref Vector3D? result, bool ignoreMaterials = false)
         {
             result = null;
+            if (Storage == null)
+                return false;
+            var data = new VRage.Voxels.MyStorageData();
+            for (double distance = 0; distance <= line.Length; distance += 0.25)
+            {
+                var point = line.From + line.Direction * distance;
+                var local = Vector3D.Transform(point, PositionComp.WorldMatrixInvScaled) + SizeInMetresHalf;
+                var voxel = new Vector3I((int)Math.Round(local.X), (int)Math.Round(local.Y), (int)Math.Round(local.Z)) + StorageMin;
+                if (new BoundingBoxI(Vector3I.Zero, Storage.Size - 1).Contains(voxel) && ReadContent(data, voxel) > VRage.Voxels.MyStorageData.IsoLevel)
+                {
+                    result = point;
+                    return true;
+                }
+            }
             return false;
+        }
+
+        private byte ReadContent(VRage.Voxels.MyStorageData data, Vector3I voxel)
+        {
+            Storage.ReadRange(data, VRage.Voxels.MyStorageDataTypeFlags.Content, 0, ref voxel, ref voxel);
+            return data.Content(0);
         }
 
         public int CountCornersInside(ref MatrixD aabbWorldTransform, ref BoundingBoxD aabb)

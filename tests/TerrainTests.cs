@@ -1,0 +1,56 @@
+using Sandbox.Entities.Components;
+using Sandbox.Game.Entities;
+using Sandbox.Game.Entities.Character;
+using Sandbox.Game.EntityComponents.Character;
+using Sandbox.Game.Inventory;
+using Sandbox.Game.World;
+using VRage.Game;
+using VRage.Game.Entity;
+using VRage.Input.Input;
+using VRage.ObjectBuilders;
+using VRage.ObjectBuilders.Inventory;
+using VRage.Voxels;
+using VRageMath;
+using Xunit;
+
+namespace Medieval.Game.Tests
+{
+    public class TerrainTests
+    {
+        // The local character equips the item from its inventory and aims at the ground under its feet.
+        private static (MyEntity Character, MyPlanet Planet, Vector3D Below) EquipAndAim(string handItem)
+        {
+            var character = MySession.Static.LocalCharacter;
+            var id = new MyDefinitionId(typeof(MyObjectBuilder_HandItem), handItem);
+            character.GetInventory().AddItems(id, 1);
+            Assert.True(character.Components.Get<MyEntityEquipmentComponent>().EquipItem((MyHandItem)character.GetInventory().FindItem(id)));
+            var planet = MyGamePruningStructureSandbox.GetClosestPlanet(character.GetPosition());
+            var up = Vector3D.Normalize(character.GetPosition() - planet.GetPosition());
+            var target = character.GetPosition();
+            character.Components.Get<MyTargetingComponentBase>().SetDetected(new MyDetectedEntityProperties { Entity = planet, Position = target, Normal = (Vector3)up });
+            return (character, planet, target - up);
+        }
+
+        private static byte ContentAt(MyPlanet planet, Vector3D world)
+        {
+            var voxel = new Vector3I(Vector3D.Round(world - planet.PositionLeftBottomCorner));
+            var data = new MyStorageData();
+            planet.Storage.ReadRange(data, MyStorageDataTypeFlags.Content, 0, ref voxel, ref voxel);
+            return data.Content(0);
+        }
+
+        [Fact]
+        public void AShovelDigsTheGroundIntoTheInventory()
+        {
+            using var run = GameRun.Start(new[] { "Worker.xml", "Shovel.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var (character, planet, below) = EquipAndAim("Shovel");
+            Assert.Equal(255, ContentAt(planet, below));
+
+            character.Components.Get<MyCharacterHandItemsComponent>().FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
+
+            Assert.True(ContentAt(planet, below) < 255);
+            Assert.True(character.GetInventory().GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Dirt")) > 0);
+        }
+    }
+}
