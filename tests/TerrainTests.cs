@@ -1,9 +1,12 @@
+using System.Linq;
 using Sandbox.Entities.Components;
 using Sandbox.Game.Entities;
 using Sandbox.Game.Entities.Character;
 using Sandbox.Game.EntityComponents.Character;
 using Sandbox.Game.Inventory;
+using Sandbox.Game.Gui;
 using Sandbox.Game.World;
+using VRage;
 using VRage.Game;
 using VRage.Game.Entity;
 using VRage.Input.Input;
@@ -18,7 +21,7 @@ namespace Medieval.Game.Tests
     public class TerrainTests
     {
         // The local character equips the item from its inventory and aims at the ground under its feet.
-        private static (MyEntity Character, MyPlanet Planet, Vector3D Below) EquipAndAim(string handItem)
+        private static (MyEntity Character, MyPlanet Planet, Vector3D Target) EquipAndAim(string handItem, double depth = 1)
         {
             var character = MySession.Static.LocalCharacter;
             var id = new MyDefinitionId(typeof(MyObjectBuilder_HandItem), handItem);
@@ -26,9 +29,9 @@ namespace Medieval.Game.Tests
             Assert.True(character.Components.Get<MyEntityEquipmentComponent>().EquipItem((MyHandItem)character.GetInventory().FindItem(id)));
             var planet = MyGamePruningStructureSandbox.GetClosestPlanet(character.GetPosition());
             var up = Vector3D.Normalize(character.GetPosition() - planet.GetPosition());
-            var target = character.GetPosition();
+            var target = character.GetPosition() - up * depth;
             character.Components.Get<MyTargetingComponentBase>().SetDetected(new MyDetectedEntityProperties { Entity = planet, Position = target, Normal = (Vector3)up });
-            return (character, planet, target - up);
+            return (character, planet, target);
         }
 
         private static byte ContentAt(MyPlanet planet, Vector3D world)
@@ -44,13 +47,39 @@ namespace Medieval.Game.Tests
         {
             using var run = GameRun.Start(new[] { "Worker.xml", "Shovel.xml" }, "-quicklaunch");
             run.Frames(2);
-            var (character, planet, below) = EquipAndAim("Shovel");
-            Assert.Equal(255, ContentAt(planet, below));
+            var (character, planet, target) = EquipAndAim("Shovel");
+            var content = ContentAt(planet, target);
 
             character.Components.Get<MyCharacterHandItemsComponent>().FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
 
-            Assert.True(ContentAt(planet, below) < 255);
+            Assert.True(ContentAt(planet, target) < content);
             Assert.True(character.GetInventory().GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Dirt")) > 0);
+        }
+
+        [Fact]
+        public void APickaxeMinesTheOreUnderTheSoil()
+        {
+            using var run = GameRun.Start(new[] { "Worker.xml", "OrePlanet.xml", "Pickaxe.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var (character, planet, target) = EquipAndAim("Pickaxe", 2);
+            var content = ContentAt(planet, target);
+
+            character.Components.Get<MyCharacterHandItemsComponent>().FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
+
+            Assert.True(ContentAt(planet, target) < content);
+            Assert.True(character.GetInventory().GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Ore")) > 0);
+        }
+        [Fact]
+        public void AProspectingToolReportsTheOreBelow()
+        {
+            using var run = GameRun.Start(new[] { "Worker.xml", "OrePlanet.xml", "Prospector.xml" }, "-quicklaunch");
+            run.Frames(2);
+
+            EquipAndAim("Prospector");
+
+            var texts = MyHud.Notifications.Shown.Select(x => x.GetText()).ToList();
+            Assert.Contains(MyTexts.GetString(MyMedievalTexts.Notification_ProspectingTool_ResourceFound), texts);
+            Assert.DoesNotContain(MyTexts.GetString(MyMedievalTexts.Notification_ProspectingTool_NoResources), texts);
         }
     }
 }
