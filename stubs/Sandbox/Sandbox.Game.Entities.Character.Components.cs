@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Entities.Character.Components: the character pickup, detector and death components (plain).
+// Stand-in for the engine's Sandbox.Game.Entities.Character.Components: the character pickup, detector and death components (plain); the shapecast detector, the character's targeting component, made from its builder.
 using System;
 using Sandbox.Game.Entities.Character;
 using Sandbox.Game.EntityComponents.Character;
@@ -6,6 +6,7 @@ using VRage.Game;
 using VRage.Game.Components;
 using VRage.Game.Entity;
 using VRage.Game.Entity.UseObject;
+using VRage.Game.ObjectBuilders.ComponentSystem;
 using VRageMath;
 
 namespace Sandbox.Game.Entities.Character.Components
@@ -42,8 +43,11 @@ namespace Sandbox.Game.Entities.Character.Components
         {
         }
 
+        // The pickup animation's event fires the pickup; with no animation here it fires at once.
         public virtual void PickUpEntity(MyEntity entity, int amount)
         {
+            PlayPickupAnimation(entity, amount);
+            OnPickupEventFired?.Invoke(this);
         }
 
         protected virtual void PlayPickupAnimation(MyEntity actee, int amount)
@@ -69,8 +73,15 @@ namespace Sandbox.Game.Entities.Character.Components
         public Vector3D HitPosition { get; set; }
     }
 
+    public class MyObjectBuilder_CharacterShapecastDetectorComponent : MyObjectBuilder_EntityComponent
+    {
+    }
+
+    [MyComponent(typeof(MyObjectBuilder_CharacterShapecastDetectorComponent))]
     public class MyCharacterShapecastDetectorComponent : MyCharacterDetectorComponent
     {
+        // A character's reach: how far from it a detected target may be.
+        public override float GetDetectionDistance() => 5f;
     }
 
     public class MyDeathComponent : MyEntityComponent
