@@ -119,7 +119,7 @@ namespace Medieval.Game.Tests
         [Fact]
         public void ADeathNoticeReachesTheChat()
         {
-            using var run = GameRun.Start(new[] { "Death.xml" }, "-quicklaunch");
+            using var run = GameRun.Start(null, "-quicklaunch");
             run.Frames(3);
             var stats = MySession.Static.LocalCharacter.Components.Get<MyEntityStatComponent>();
 
