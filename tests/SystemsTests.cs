@@ -2,7 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Medieval.GameSystems;
+using Medieval.GameSystems.Building;
 using Medieval.GameSystems.Factions;
+using Medieval.GameSystems.TrashRemoval;
 using Medieval.GUI.Banner;
 using Medieval.GUI.ContextMenu;
 using Sandbox.Game.Components;
@@ -11,11 +13,18 @@ using Sandbox.Game.GameSystems.Chat;
 using Sandbox.Game.Players;
 using Sandbox.Game.World;
 using Sandbox.Graphics.GUI;
+using VRage.Components.Entity.CubeGrid;
+using VRage.Network;
 using VRage;
 using VRage.DevConsole;
 using VRage.Game;
+using VRage.Game.Entity;
 using VRage.Game.Models;
 using VRage.ObjectBuilders;
+using VRage.ObjectBuilders.Block;
+using VRage.ObjectBuilders.Components.Entity.Grid;
+using VRage.ObjectBuilders.Inventory;
+using VRage.ObjectBuilders.Scene;
 using VRage.Utils;
 using VRageMath;
 using VRageRender.Import;
@@ -126,6 +135,39 @@ namespace Medieval.Game.Tests
             stats.GetHealth().Current = 0;
 
             Assert.Contains(MyChatSystem.Static.ReceivedMessages, m => m.Channel == MyChatSystem.SystemChannel && m.Sender == 0 && m.Message == MyTexts.GetString(MyMedievalTexts.DeathMessage_General, MyPlayers.Static.LocalPlayer.DisplayName));
+        }
+
+        [Fact]
+        public void TrashRemovalTakesSmallGridsFarFromPlayersOnceEnabled()
+        {
+            using var run = GameRun.Start(new[] { "Building.xml" }, "-quicklaunch");
+            run.Frames(3);
+            var here = MySession.Static.LocalCharacter.GetPosition();
+            MySession.Static.LocalCharacter.GetInventory().AddItems(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Timber"), 2);
+            var near = Place(here + new Vector3D(0, 0, 5));
+            var far = Place(here + new Vector3D(0, 0, 500));
+            run.Frames(10);
+            Assert.False(far.MarkedForClose);
+
+            MyTrashRemoval.Static.PreviewSettings.Flags |= MyTrashRemovalFlags.Enabled;
+            run.Frames(10);
+
+            Assert.True(far.MarkedForClose);
+            Assert.False(near.MarkedForClose);
+        }
+
+        // A grid of one block, as the grid placer's build request makes it.
+        private static MyEntity Place(Vector3D position)
+        {
+            var grid = new MyObjectBuilder_EntityBase { SubtypeName = "LargeGrid", PositionAndOrientation = new MyPositionAndOrientation(position, Vector3.Forward, Vector3.Up), ComponentContainer = new MyObjectBuilder_ComponentContainer() };
+            var data = new MyObjectBuilder_GridDataComponent();
+            data.Blocks.Add(new MyObjectBuilder_Block { DefinitionId = new MyDefinitionId(typeof(MyObjectBuilder_Block), "TimberFrame") });
+            grid.ComponentContainer.AddComponent(data);
+            var scene = new MyObjectBuilder_Scene();
+            scene.Entities.Add(grid);
+            var placer = MySession.Static.Components.Get<MyGridPlacer>();
+            MyMultiplayer.RaiseEvent(placer, x => x.Server_BuildRequest, new MyGridPlacer.MyBuildServerRequest { Scenes = new List<MyObjectBuilder_Scene> { scene } });
+            return MySession.Static.Scene.Entities.Last(e => e.Components.Get<MyGridDataComponent>() != null);
         }
 
         private static IEnumerable<MyGuiControlBase> Descendants(MyGuiControlParent parent)

@@ -472,9 +472,10 @@ namespace VRage.Scene
             m_entities.Clear();
         }
 
+        // Entities close in the reverse of their coming in (a character before the planet it stands on).
         public void Unload()
         {
-            foreach (var entity in m_entities.Values.ToList())
+            foreach (var entity in m_entities.Values.Reverse().ToList())
                 entity.Close();
             lock (s_activeScenes)
                 s_activeScenes.Remove(this);
