@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.EntityComponents.Character: hand item behaviors (made by [MyHandItemBehavior] from their definition), the hand items component that holds them, the character movement (with its speed multipliers), damage, sound and animation controller components, and the AI detector (plain).
+// Stand-in for the engine's Sandbox.Game.EntityComponents.Character: hand item behaviors (made by [MyHandItemBehavior] from their definition), the hand items component that holds them, the character movement (with its speed multipliers; it moves its entity on the clock), damage, sound and animation controller components, and the AI detector (plain).
 using System;
 using System.Collections.Generic;
 using VRage.Audio;
@@ -287,6 +287,13 @@ namespace Sandbox.Game.EntityComponents.Character
     public delegate void MyRotateHeadHandler(MyCharacterMovementComponent movementComp, ref Vector2 rotationIndicator);
     public delegate void MyPostProcessMovementHandler(MyCharacterMovementComponent movementComp, ref MatrixD transform);
 
+    public class MyObjectBuilder_CharacterMovementComponent : VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent
+    {
+    }
+
+    // Moves its entity each fixed update: it turns to the forward its rotation handlers force and goes
+    // along its move indicator at the speed of its gait (no physics: the entity is placed).
+    [MyComponent(typeof(MyObjectBuilder_CharacterMovementComponent))]
     public class MyCharacterMovementComponent : MyEntityComponent
     {
         [Flags]
@@ -344,6 +351,38 @@ namespace Sandbox.Game.EntityComponents.Character
         }
 
         public void RegisterSpeedMultiplier(IMyMovementSpeedMultiplier multiplier) => m_speedMultipliers.Add(multiplier);
+
+        public override void OnAddedToScene()
+        {
+            base.OnAddedToScene();
+            AddFixedUpdate(Move);
+        }
+
+        public override void OnRemovedFromScene()
+        {
+            RemoveFixedUpdate(Move);
+            base.OnRemovedFromScene();
+        }
+
+        private void Move()
+        {
+            var rotation = Vector2.Zero;
+            Vector3? forward = null;
+            RotationIndicatorHandler?.Invoke(this, ref rotation, ref forward);
+            var matrix = Entity.PositionComp.WorldMatrix;
+            if (forward is Vector3 f && f.LengthSquared() > 1e-6f)
+                matrix = MatrixD.CreateWorld(matrix.Translation, Vector3.Normalize(f), matrix.Up);
+            var move = MoveIndicator;
+            MovementIndicatorHandler?.Invoke(this, ref move);
+            if (move == Vector3.Zero)
+                return;
+            var modifier = WantsSprint ? MyCharacterMovementModifier.Sprinting : WantsWalk ? MyCharacterMovementModifier.Walking : MyCharacterMovementModifier.Running;
+            if (m_movement.Modifier != modifier)
+                SetMovement(new MyCharacterMovement { Modifier = modifier, State = m_state });
+            var speed = modifier == MyCharacterMovementModifier.Sprinting ? 8f : modifier == MyCharacterMovementModifier.Walking ? 1.5f : 4f;
+            matrix.Translation += Vector3D.TransformNormal(Vector3.Normalize(move), matrix) * speed * (float)Sandbox.MySandboxGame.FrameTime.TotalSeconds;
+            Entity.PositionComp.SetWorldMatrix(matrix);
+        }
 
         public void UnregisterSpeedMultiplier(IMyMovementSpeedMultiplier multiplier) => m_speedMultipliers.Remove(multiplier);
     }

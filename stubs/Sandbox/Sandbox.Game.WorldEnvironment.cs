@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.WorldEnvironment: environment sectors, their data view and logical storage; the storage keeps the items added to it, its modules and its action listeners.
+// Stand-in for the engine's Sandbox.Game.WorldEnvironment: environment sectors (which make the proxy modules their items' types name), their data view and logical storage; the storage keeps the items added to it, its modules and its action listeners.
 using System;
 using System.Collections.Generic;
 using Sandbox.Game.WorldEnvironment.Definitions;
@@ -87,6 +87,25 @@ namespace Sandbox.Game.WorldEnvironment
             m_modules.Add(created);
             created.Init(this, new List<int>());
             return created;
+        }
+
+        // Makes the proxy modules that the types of its items name, each given the items of those types, as the sector loads.
+        public void LoadModules()
+        {
+            var itemsByModule = new Dictionary<Type, List<int>>();
+            for (int item = 0; item < (DataView?.Items.Count ?? 0); item++)
+                foreach (var module in GetDefinitionOfItem(item)?.Type?.ProxyModules ?? Array.Empty<MyItemTypeDefinition.Module>())
+                {
+                    if (!itemsByModule.TryGetValue(module.Type, out var items))
+                        itemsByModule[module.Type] = items = new List<int>();
+                    items.Add(item);
+                }
+            foreach (var pair in itemsByModule)
+            {
+                var module = (MyEnvironmentModuleBase)Activator.CreateInstance(pair.Key);
+                m_modules.Add(module);
+                module.Init(this, pair.Value);
+            }
         }
 
         public MyEnvironmentItemDefinition? GetDefinitionOfItem(int itemIndex)

@@ -102,9 +102,9 @@ namespace VRage.Components.Entity
 
         public MyCoroutine StartCoroutine(IEnumerator routine)
         {
+            // Its first step comes with the next fixed update, so the caller keeps the coroutine before it runs.
             var coroutine = new MyCoroutine(routine);
             Adopt(coroutine);
-            coroutine.Step(Scheduler.CurrentUpdateTime, this);
             return coroutine;
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Definitions: bot, agent, humanoid (with the equipment it carries) and animal bot definitions (kept as data) and the event raised before a bot is spawned.
+// Stand-in for the engine's Sandbox.Definitions: bot (with its entity's container), agent, humanoid (with the equipment it carries) and animal bot definitions (kept as data) and the event raised before a bot is spawned.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,6 +11,8 @@ namespace Sandbox.Definitions
 {
     public class MyObjectBuilder_BotDefinition : MyObjectBuilder_DefinitionBase
     {
+        // The container definition of the bot's entity; by default the EntityBase container of the bot's subtype.
+        public SerializableDefinitionId? Entity;
     }
 
     public class MyObjectBuilder_AgentDefinition : MyObjectBuilder_BotDefinition
@@ -37,6 +39,17 @@ namespace Sandbox.Definitions
     public class MyBotDefinition : MyVisualDefinitionBase
     {
         public static event Action<MyEntity, MyBotDefinition> OnBeforeBotSpawned;
+
+        public MyDefinitionId Entity;
+
+        protected override void Init(MyObjectBuilder_DefinitionBase builder)
+        {
+            base.Init(builder);
+            Entity = ((MyObjectBuilder_BotDefinition)builder).Entity ?? new MyDefinitionId(typeof(MyObjectBuilder_EntityBase), Id.SubtypeName);
+        }
+
+        // Told before the bot's entity enters the scene, so that its components know the bot they make.
+        public static void RaiseBeforeBotSpawned(MyEntity entity, MyBotDefinition definition) => OnBeforeBotSpawned?.Invoke(entity, definition);
     }
 
     [MyDefinitionType(typeof(MyObjectBuilder_AgentDefinition))]

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.AI.Pathfinding: the navmesh pathfinding session component and its layers (plain: no navmesh, so no path is ever found and points stay where they are).
+// Stand-in for the engine's Sandbox.Game.AI.Pathfinding: the navmesh pathfinding session component and its layers (plain: no navmesh, so a path goes straight to its destination and points stay where they are).
 using System;
 using System.Collections.Generic;
 using VRage.Game;
@@ -22,9 +22,28 @@ namespace Sandbox.Game.AI.Pathfinding
 
         public MyDefinitionId Id { get; }
 
-        public void FindPathGlobal(Vector3D begin, IMyDestinationShape end, Action<IMyPath> onPathFound) => onPathFound?.Invoke(null);
+        public void FindPathGlobal(Vector3D begin, IMyDestinationShape end, Action<IMyPath> onPathFound) => onPathFound?.Invoke(new MyStraightPath(end));
 
         public Vector3D GetNearestPointOnNavmesh(Vector3D point) => point;
+    }
+
+    // With no navmesh, the way to a destination is the straight line to its closest point.
+    public class MyStraightPath : IMyPath
+    {
+        public MyStraightPath(IMyDestinationShape destination) => Destination = destination;
+
+        public bool IsValid => Destination != null;
+        public IMyDestinationShape Destination { get; }
+
+        public bool GetNextTarget(Vector3D position, out Vector3D target, out float predictedTime, out bool directPath)
+        {
+            target = Destination.GetClosestPoint(position);
+            predictedTime = 0;
+            directPath = true;
+            return true;
+        }
+
+        public void DebugDraw() { }
     }
 
     [MySessionComponent(AlwaysOn = true)]
