@@ -362,6 +362,7 @@ namespace VRage.Session
             if (LocalHumanPlayer != null && LocalHumanPlayer.ControlledEntity == null)
                 Components.Get<Sandbox.Game.SessionComponents.MyRespawnComponent>()?.RequestRespawn(LocalHumanPlayer);
             OnReady?.Invoke();
+            Sandbox.Game.Gui.MyGuiScreenGamePlay.OnSessionReady(this);
         }
 
         private void Guard(MySessionComponent component, string what, Action action)
@@ -481,6 +482,7 @@ namespace VRage.Session
         public void Unload()
         {
             OnBeginUnload?.Invoke();
+            Sandbox.Game.Gui.MyGuiScreenGamePlay.OnSessionUnloading();
             Scene?.Unload();
             for (int i = m_loadedComponents.Count - 1; i >= 0; i--)
             {

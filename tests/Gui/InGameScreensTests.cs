@@ -1,0 +1,75 @@
+using System.Linq;
+using Medieval.GUI;
+using Medieval.GUI.Hud;
+using Medieval.GUI.Ingame.Common;
+using Medieval.GUI.MainMenu;
+using Sandbox.Game.Gui;
+using Sandbox.Graphics.GUI;
+using VRage.Input;
+using VRage.Input.Devices.Keyboard;
+using Xunit;
+
+namespace Medieval.Game.Tests.Gui
+{
+    public class InGameScreensTests
+    {
+        // A key pressed for one frame and let go the next, as a player taps it.
+        private static void Tap(GameRun run, MyKeys key)
+        {
+            MyInput.Static.SetKey(key, true);
+            run.Frames(1);
+            MyInput.Static.SetKey(key, false);
+            run.Frames(1);
+        }
+
+        [Fact]
+        public void QuickLaunchShowsTheHudAndItsKeysOpenScreens()
+        {
+            using var run = GameRun.Start(null, "-quicklaunch");
+            run.Frames(3);
+
+            Assert.NotNull(MyGuiScreenGamePlay.Static);
+            Assert.NotNull(MyScreenManager.GetFirstScreenOfType<MyGuiScreenHudMedieval>());
+            Assert.Null(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>());
+
+            Tap(run, MyKeys.F10);
+            Assert.NotNull(MyScreenManager.GetFirstScreenOfType<MyMedievalMasterScreen>());
+        }
+    
+        private static System.Collections.Generic.IEnumerable<MyGuiControlBase> Descendants(IMyGuiControlsParent parent)
+        {
+            foreach (var control in parent.Controls)
+            {
+                yield return control;
+                if (control is IMyGuiControlsParent child)
+                    foreach (var inner in Descendants(child))
+                        yield return inner;
+            }
+        }
+
+        private static void Press(MyGuiScreenBase screen, string text) =>
+            Descendants(screen).OfType<MyGuiControlImageButton>().First(b => b.Text == text).PressButton();
+
+        [Fact]
+        public void NewGameCustomizedPlayStartsTheWorldWithTheChosenSettings()
+        {
+            using var run = GameRun.Start();
+            run.Frames(1);
+            Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), VRage.MyTexts.GetString(MyCommonTexts.ScreenMenuButtonNewWorld));
+            run.Frames(1);
+            // The preset's button (focused) opens its settings to customize.
+            Assert.IsType<MyGuiControlImageButton>(MyScreenManager.GetFirstScreenOfType<MyNewGameScreen>().FocusedControl).PressButton();
+            run.Frames(1);
+            var customize = MyScreenManager.GetFirstScreenOfType<MyCustomizeSettingsScreen>();
+            Press(customize, VRage.MyTexts.GetString(MyCommonTexts.WorldSettings_GameModeCreative));
+            Press(customize, VRage.MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_Button_Play));
+            run.Frames(3);
+
+            var session = Sandbox.Game.World.MySession.Static;
+            Assert.True(session.Ready);
+            Assert.Equal(VRage.Library.Utils.MyGameModeEnum.Creative, session.Settings.GameMode);
+            Assert.NotNull(MyScreenManager.GetFirstScreenOfType<MyGuiScreenHudMedieval>());
+            Assert.Null(MyScreenManager.GetFirstScreenOfType<MyCustomizeSettingsScreen>());
+        }
+    }
+}
