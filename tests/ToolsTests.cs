@@ -50,7 +50,7 @@ namespace Medieval.Game.Tests
         }
 
         [Fact]
-        public void AHammerBuildsUpAPlacedBlockFromTheInventory()
+        public void AHammerBuildsUpAPlacedBlockFromTheInventoryAndTakesItDown()
         {
             using var run = GameRun.Start(new[] { "Tools.xml", "Building.xml" }, "-quicklaunch");
             run.Frames(2);
@@ -72,7 +72,18 @@ namespace Medieval.Game.Tests
             Assert.True(state.BuildIntegrity > integrity);
             Assert.Equal(2, worker.GetInventory().GetItemAmount(Timber));
             handItems.FireAction(MyHandItemActionEnum.Primary, VRage.Input.Input.MyInputStateFlags.IsNewPressed);
-            Assert.True(worker.GetInventory().GetItemAmount(Timber) < 2);
+            var left = worker.GetInventory().GetItemAmount(Timber);
+            var gridEntity = grid.Entity;
+            Assert.True(left < 2);
+
+            for (var i = 0; i < 100 && grid.BlockCount > 0; i++)
+            {
+                handItems.FireAction(MyHandItemActionEnum.Secondary, VRage.Input.Input.MyInputStateFlags.IsNewPressed);
+                handItems.FireAction(MyHandItemActionEnum.Secondary, VRage.Input.Input.MyInputStateFlags.IsNewReleased);
+            }
+            Assert.Equal(0, grid.BlockCount);
+            Assert.True(gridEntity.Closed);
+            Assert.True(worker.GetInventory().GetItemAmount(Timber) > left);
         }
 
         [Fact]

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Components.Entity.CubeGrid: the grid components (made from their builders by [MyComponent]); the grid data component, which keeps a grid's blocks by id and by cell and finds their neighbours and changes their models; the connectivity component, which connects neighbouring blocks as they are added and drops their connections as they go; the grid's block entities found among its children; per-block visibility and physics flags kept as set; fracturing plain.
+// Stand-in for the engine's VRage.Components.Entity.CubeGrid: the grid components (made from their builders by [MyComponent]); the grid data component, which keeps a grid's blocks by id and by cell and finds their neighbours and changes their models (a grid closed with its last block when asked); the connectivity component, which connects neighbouring blocks as they are added and drops their connections as they go; the grid's block entities found among its children; per-block visibility and physics flags kept as set; fracturing plain.
 using System;
 using System.Collections.Generic;
 using Havok;
@@ -97,6 +97,8 @@ namespace VRage.Components.Entity.CubeGrid
                     m_cells.Remove(cell);
             RecomputeBounds();
             BlockRemoved?.Invoke(block, this);
+            if (close && m_blocks.Count == 0)
+                Entity?.Close();
             return true;
         }
 
