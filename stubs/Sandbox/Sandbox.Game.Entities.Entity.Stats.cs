@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Entities.Entity.Stats: entity stats (a value kept between a minimum and a maximum) and the stat component, made from its definition's stats and effects, that holds them and ticks its effects each second of the session's clock.
+// Stand-in for the engine's Sandbox.Game.Entities.Entity.Stats: entity stats (a value kept between a minimum and a maximum) and the stat component, made from its definition's stats and effects and saved with their values, that holds them and ticks its effects each second of the session's clock.
 using System;
 using System.Collections.Generic;
 using Sandbox.Definitions.Components.Entity.Stats;
@@ -84,6 +84,23 @@ namespace Sandbox.Game.Entities.Entity.Stats
         public event Action<MyEntityStatComponent, MyDefinitionId> OnItemConsumed;
 
         public IEnumerable<MyEntityStat> Stats => m_stats.Values;
+
+        public override bool IsSerialized => true;
+
+        public override void Deserialize(VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent builder)
+        {
+            base.Deserialize(builder);
+            foreach (var saved in ((MyObjectBuilder_EntityStatComponent)builder).Stats)
+                GetStat(MyStringHash.GetOrCompute(saved.Name))?.SetCurrent(saved.Value, false);
+        }
+
+        public override VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent Serialize(bool copy = false)
+        {
+            var builder = (MyObjectBuilder_EntityStatComponent)base.Serialize(copy);
+            foreach (var stat in m_stats.Values)
+                builder.Stats.Add(new MyObjectBuilder_EntityStatComponent.StatValue { Name = stat.StatId.String, Value = stat.Current });
+            return builder;
+        }
 
         public override void Init(MyEntityComponentDefinition definition)
         {

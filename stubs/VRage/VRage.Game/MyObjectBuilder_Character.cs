@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Game: the saved entities of old saves (character, fractured piece, planet, rope) and a player's stored character with its components.
+// Stand-in for the engine's VRage.Game: the saved entities of old saves (character, fractured piece, planet, rope) and a player's stored character with its components (its stats' values).
 using System.Collections.Generic;
 using VRage.Game.ObjectBuilders.ComponentSystem;
 using VRage.ObjectBuilders;
@@ -61,6 +61,16 @@ namespace VRage.Game
     [MyObjectBuilderDefinition]
     public class MyObjectBuilder_EntityStatComponent : MyObjectBuilder_EntityComponent
     {
+        public struct StatValue
+        {
+            [System.Xml.Serialization.XmlAttribute]
+            public string Name;
+            [System.Xml.Serialization.XmlAttribute]
+            public float Value;
+        }
+
+        [System.Xml.Serialization.XmlArrayItem("Stat")]
+        public List<StatValue> Stats = new List<StatValue>();
     }
 
     [MyObjectBuilderDefinition]
