@@ -158,7 +158,12 @@ namespace VRage.Components.Entity
         }
     }
 
+    public class MyObjectBuilder_ModelAttachmentComponent : VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent
+    {
+    }
+
     // Keeps the entities attached to the points (model dummies) of its entity's model, as children of the entity.
+    [MyComponent(typeof(MyObjectBuilder_ModelAttachmentComponent))]
     public class MyModelAttachmentComponent : MyEntityComponent
     {
         private readonly Dictionary<MyStringHash, List<MyEntity>> m_attached = new Dictionary<MyStringHash, List<MyEntity>>();

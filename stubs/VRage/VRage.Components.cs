@@ -365,7 +365,12 @@ namespace VRage.Components
 {
     using VRage.Utils;
 
+    public class MyObjectBuilder_AttachmentAnimationComponent : VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent
+    {
+    }
+
     // Plays named animations of attached models: it keeps the animation playing, its speed and start time.
+    [VRage.Game.Components.MyComponent(typeof(MyObjectBuilder_AttachmentAnimationComponent))]
     public class MyAttachmentAnimationComponent : MyEntityComponent
     {
         public MyStringHash ActiveAnimation { get; private set; }
