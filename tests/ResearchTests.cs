@@ -47,6 +47,11 @@ namespace Medieval.Game.Tests
             run.Frames(6 * 60);
             Assert.Equal(0, crafter.GetInventory().GetItemAmount(log));
             Assert.Equal(4, bench.Components.Get<MyCraftingComponent>().OutputInventory.GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Plank")));
+
+            // The research is saved with its entity and holds when it is loaded back.
+            var saved = crafter.GetObjectBuilder();
+            saved.EntityId = 0;
+            Assert.True(VRage.Session.MySession.Static.Scene.LoadEntity(saved).Components.Get<MyResearchComponent>().CanUse(recipe.Id));
         }
     }
 }
