@@ -294,8 +294,47 @@ namespace Sandbox.Game.EntityComponents.Character
         }
     }
 
+    public class MyObjectBuilder_CharacterAnimationControllerComponent : VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent
+    {
+    }
+
+    // Nothing is animated, but an attack plays its phases: an action triggered while an attack is prepared
+    // is ready at once; when the attack is released its start, hit and finish follow on the next updates.
+    [MyComponent(typeof(MyObjectBuilder_CharacterAnimationControllerComponent))]
     public class MyCharacterAnimationControllerComponent : MyAnimationControllerComponent
     {
+        private int m_attackPhase;
+
+        public MyCharacterAnimationControllerComponent()
+        {
+            ActionTriggered += action =>
+            {
+                if (action != StrIdStartActionAnimation && action != StrIdStopActionAnimation && Variables.GetValue(StrIdAttackPrepared, out var prepared) && prepared == 1)
+                    Variables.SetValue(StrIdAttackReady, 1);
+            };
+            Callbacks.RegisterCallback(StrIdAttackPrepared, (controller, key, oldValue, newValue) =>
+            {
+                if (newValue == 0 && Variables.GetValue(StrIdAttackReady, out var ready) && ready == 1)
+                {
+                    m_attackPhase = 0;
+                    AddFixedUpdate(PlayAttack);
+                }
+            });
+        }
+
+        private void PlayAttack()
+        {
+            var phases = new[] { StrIdAttackReady, StrIdAttackStart, StrIdAttackHit, StrIdAttackFinished };
+            if (++m_attackPhase < phases.Length)
+                Variables.SetValue(phases[m_attackPhase], 1);
+            else
+            {
+                RemoveFixedUpdate(PlayAttack);
+                foreach (var phase in phases)
+                    Variables.SetValue(phase, 0);
+            }
+        }
+
         public static readonly MyStringId StrIdAttackCharge = MyStringId.GetOrCompute("attackCharge");
         public static readonly MyStringId StrIdAttackFinished = MyStringId.GetOrCompute("attackFinished");
         public static readonly MyStringId StrIdAttackHit = MyStringId.GetOrCompute("attackHit");
