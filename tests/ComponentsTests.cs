@@ -37,7 +37,7 @@ namespace Medieval.Game.Tests
         }
 
         [Fact]
-        public void DamageThroughTheProxyLowersHealthWhichRegenerates()
+        public void AStatEffectRegeneratesHealthOnTheClock()
         {
             using var run = GameRun.Start(new[] { "Components.xml" }, "-quicklaunch");
             var target = Spawn("Dummy");
