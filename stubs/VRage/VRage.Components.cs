@@ -236,6 +236,16 @@ namespace VRage.Components
             m_fixed.Add(new Fixed { Callback = callback, Priority = priority ?? 0, Order = m_order++ });
         }
 
+        // Every update and callback goes when the game ends.
+        public void Clear()
+        {
+            m_fixed.ForEach(e => e.Removed = true);
+            m_timed.ForEach(e => e.Removed = true);
+            m_fixed.Clear();
+            m_timed.Clear();
+            m_pending = TimeSpan.Zero;
+        }
+
         public void RemoveFixedUpdate(MyFixedUpdate callback)
         {
             foreach (var entry in m_fixed)
