@@ -1,0 +1,134 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Medieval.GameSystems;
+using Medieval.GameSystems.Factions;
+using Medieval.GUI.Banner;
+using Medieval.GUI.ContextMenu;
+using Sandbox.Game.Components;
+using Sandbox.Game.Entities.Entity.Stats;
+using Sandbox.Game.GameSystems.Chat;
+using Sandbox.Game.Players;
+using Sandbox.Game.World;
+using Sandbox.Graphics.GUI;
+using VRage;
+using VRage.DevConsole;
+using VRage.Game;
+using VRage.Game.Models;
+using VRage.ObjectBuilders;
+using VRage.Utils;
+using VRageMath;
+using VRageRender.Import;
+using Xunit;
+
+namespace Medieval.Game.Tests
+{
+    // Session systems in a quick-launched world with two houses: the local player and a friend in
+    // the House of Oak, a stranger in the House of Elm.
+    public class SystemsTests
+    {
+        private static (MyFaction Oak, MyFaction Elm, MyPlayer Friend, MyPlayer Stranger) TwoHouses()
+        {
+            var manager = MyFactionManager.Instance;
+            var me = MySession.Static.LocalIdentityId;
+            var friend = MyPlayers.Static.CreatePlayer(new MyPlayer.PlayerId(1001), MyIdentities.Static.CreateIdentity("Friend"));
+            var stranger = MyPlayers.Static.CreatePlayer(new MyPlayer.PlayerId(1002), MyIdentities.Static.CreateIdentity("Stranger"));
+            manager.RequestCreateFaction(me, "OAK", "House of Oak");
+            manager.RequestCreateFaction(stranger.Identity.Id, "ELM", "House of Elm");
+            var oak = manager.GetFactionByTag("OAK");
+            oak.ApplyForFaction(friend.Identity.Id, true);
+            return (oak, manager.GetFactionByTag("ELM"), friend, stranger);
+        }
+
+        [Fact]
+        public void HouseChatReachesOnlyTheHousesMembers()
+        {
+            using var run = GameRun.Start(null, "-quicklaunch");
+            run.Frames(3);
+            var (_, _, friend, _) = TwoHouses();
+
+            MyChatSystem.Static.SendMessage("/h hello");
+
+            var house = MyStringHash.GetOrCompute("House");
+            Assert.Contains(MyChatSystem.Static.ReceivedMessages, m => m.Channel == house && m.Message == "hello");
+            Assert.Equal(new[] { friend.Id.SteamId }, MyChatSystem.Static.SentToOtherPlayers.Where(m => m.Message.Message == "hello").Select(m => m.Target));
+        }
+
+        [Fact]
+        public void AHouseDeclaresAnotherHostileAndBothSeeIt()
+        {
+            using var run = GameRun.Start(null, "-quicklaunch");
+            run.Frames(3);
+            var (oak, elm, _, stranger) = TwoHouses();
+            string changed = null;
+            MyDiplomacyManager.DiplomaticStatusChangedDelegate onChanged = (a, b, oldStatus, newStatus) => changed = newStatus.String;
+            MyDiplomacyManager.OnDiplomaticStatusChanged += onChanged;
+            try
+            {
+                var hostile = MyStringHash.GetOrCompute("Hostile");
+                Assert.Equal(MyFaction.SetDiplomaticStatusResult.Ok, oak.SetDiplomaticStatus(MySession.Static.LocalIdentityId, DiplomaticPartyType.Faction, elm.FactionId, hostile));
+                Assert.Equal("Hostile", changed);
+                Assert.Equal(hostile, MyDiplomacyManager.GetDiplomaticRelationshipBetweenParties(new MyDiplomaticParty(MySession.Static.LocalIdentityId), new MyDiplomaticParty(stranger.Identity.Id)).Status);
+                Assert.Equal(hostile, MyDiplomacyManager.GetDiplomaticRelationshipBetweenParties(new MyDiplomaticParty(elm), new MyDiplomaticParty(oak)).Status);
+                Assert.Equal(MyFaction.SetDiplomaticStatusResult.InvalidTransition, oak.SetDiplomaticStatus(MySession.Static.LocalIdentityId, DiplomaticPartyType.Faction, elm.FactionId, hostile));
+            }
+            finally
+            {
+                MyDiplomacyManager.OnDiplomaticStatusChanged -= onChanged;
+            }
+        }
+
+        [Fact]
+        public void ConsoleRunsARegisteredCommandAndRefusesAnUnknownOne()
+        {
+            using var run = GameRun.Start(null, "-quicklaunch");
+            run.Frames(3);
+
+            Assert.True(MyConsole.TryExecute("Profiler.Extended true", out StringBuilder result), "the profiler commands registered at the start");
+            Assert.Equal("Extended profiling enabled.", result.ToString());
+            Assert.True(MySession.Static.GameUpdateScheduler.ExtendedProfiling);
+            Assert.False(MyConsole.TryExecute("Nonsense.Command 1", out _));
+        }
+
+        [Fact]
+        public void TheBannerEditorOpensFromTheWorkstationAndStoresALayerOnThePlayersBanner()
+        {
+            using var run = GameRun.Start(new[] { "BannerWorkstation.xml" }, "-quicklaunch");
+            run.Frames(3);
+            MyModels.GetModel(@"Models\BannerWorkstation.mwm").Dummies["bannerworkstation"] = new MyModelDummy { Name = "bannerworkstation" };
+            var workstation = MySession.Static.Scene.CreateEntity(new MyDefinitionId(typeof(MyObjectBuilder_EntityBase), "BannerWorkstation"));
+            MySession.Static.Scene.ActivateEntity(workstation);
+            var use = workstation.Components.Get<MyUseObjectsComponent>().GetInteractiveObject("bannerworkstation");
+
+            use.Use(use.GetPrimaryAction(), MySession.Static.LocalCharacter);
+            run.Frames(2);
+
+            var editor = MyScreenManager.GetFirstScreenOfType<MyBannerEditorScreen>();
+            Assert.NotNull(editor);
+            var menu = editor.Controls.OfType<MyContextMenu>().Single(m => m.Visible);
+            var hue = Descendants(menu).OfType<MyGuiControlSlider>().First();
+            hue.Value = 120;
+            run.Frames(2);
+            editor.CloseScreenNow();
+
+            var banner = MyBannerComponent.Static.TryGetBanner(MySession.Static.LocalIdentityId);
+            Assert.NotNull(banner);
+            Assert.NotEqual(Color.White, banner.BackgroundColor);
+        }
+
+        [Fact]
+        public void ADeathNoticeReachesTheChat()
+        {
+            using var run = GameRun.Start(new[] { "Death.xml" }, "-quicklaunch");
+            run.Frames(3);
+            var stats = MySession.Static.LocalCharacter.Components.Get<MyEntityStatComponent>();
+
+            stats.GetHealth().Current = 0;
+
+            Assert.Contains(MyChatSystem.Static.ReceivedMessages, m => m.Channel == MyChatSystem.SystemChannel && m.Sender == 0 && m.Message == MyTexts.GetString(MyMedievalTexts.DeathMessage_General, MyPlayers.Static.LocalPlayer.DisplayName));
+        }
+
+        private static IEnumerable<MyGuiControlBase> Descendants(MyGuiControlParent parent)
+            => parent.Controls.SelectMany(c => new[] { c }.Concat(c is MyGuiControlParent p ? Descendants(p) : Enumerable.Empty<MyGuiControlBase>()));
+    }
+}
