@@ -236,14 +236,15 @@ namespace VRage.Components
             m_fixed.Add(new Fixed { Callback = callback, Priority = priority ?? 0, Order = m_order++ });
         }
 
-        // Every update and callback goes when the game ends.
+        // Drops every update and callback but the engine systems', as the session that owns the clock ends.
         public void Clear()
         {
-            m_fixed.ForEach(e => e.Removed = true);
-            m_timed.ForEach(e => e.Removed = true);
-            m_fixed.Clear();
-            m_timed.Clear();
-            m_pending = TimeSpan.Zero;
+            foreach (var entry in m_fixed.Where(e => !(e.Callback.Target is VRage.Engine.EngineSystem)))
+                entry.Removed = true;
+            foreach (var entry in m_timed.Where(e => !(e.Callback.Target is VRage.Engine.EngineSystem)))
+                entry.Removed = true;
+            m_fixed.RemoveAll(e => e.Removed);
+            m_timed.RemoveAll(e => e.Removed);
         }
 
         public void RemoveFixedUpdate(MyFixedUpdate callback)

@@ -140,7 +140,6 @@ namespace Sandbox
             IsRunning = false;
             VRage.Session.MySession.Static?.Unload();
             MyEngineSystems.Shutdown();
-            VRage.Components.MyUpdateScheduler.Static.Clear();
             Config?.Save();
         }
 
