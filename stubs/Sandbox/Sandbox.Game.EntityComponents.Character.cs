@@ -264,15 +264,6 @@ namespace Sandbox.Game.EntityComponents.Character
                 }
         }
 
-        // The held items' behaviours stop when the holder leaves the scene.
-        public override void OnRemovedFromScene()
-        {
-            foreach (var behavior in m_behaviors)
-                behavior.Deactivate();
-            m_behaviors.Clear();
-            base.OnRemovedFromScene();
-        }
-
         public T GetBehavior<T>() where T : MyHandItemBehaviorBase
         {
             foreach (var behavior in m_behaviors)

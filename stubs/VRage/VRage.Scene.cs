@@ -472,10 +472,9 @@ namespace VRage.Scene
             m_entities.Clear();
         }
 
-        // Entities close in the reverse of their coming in (a character before the planet it stands on).
         public void Unload()
         {
-            foreach (var entity in m_entities.Values.Reverse().ToList())
+            foreach (var entity in m_entities.Values.ToList())
                 entity.Close();
             lock (s_activeScenes)
                 s_activeScenes.Remove(this);
