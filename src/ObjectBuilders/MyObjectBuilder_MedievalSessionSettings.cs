@@ -7,7 +7,6 @@ namespace Medieval.ObjectBuilders
   public class MyObjectBuilder_MedievalSessionSettings : MyObjectBuilder_SessionSettings
   {
     public float InventorySizeMultiplier = 3;
-    public uint AutoSaveInMinutes = 5;
     public short MaxBackupSaves = 5;
     public bool ShowPlayerNamesOnHud = true;
     public float SunRotationIntervalMinutes = 120;

@@ -148,6 +148,16 @@ namespace VRage.ObjectBuilders
             }
         }
 
+        // The builder types for a serializer that reads and writes any xsi:type among them; serializableOnly leaves out those that can't be written as XML.
+        internal static Type[] GetExtraTypes(bool serializableOnly)
+        {
+            lock (Serializers)
+            {
+                var extra = GetExtraTypes();
+                return serializableOnly ? s_serializableExtraTypes ??= extra.Where(CanSerialize).ToArray() : s_serializableExtraTypes ?? extra;
+            }
+        }
+
         private static Type[] GetExtraTypes()
         {
             var all = MyObjectBuilderType.GetAllTypes();

@@ -4,7 +4,7 @@ using VRage.ObjectBuilders;
 namespace Medieval.ObjectBuilders.Inventory
 {
   [MyObjectBuilderDefinition((string) null)]
-  public class MyObjectBuilder_DynamicItemConstraint : MyObjectBuilder_DefinitionBase
+  public class MyObjectBuilder_DynamicItemConstraint : VRage.ObjectBuilders.Inventory.MyObjectBuilder_InventoryConstraint
   {
     public SerializableDefinitionId? UniqueId;
   }

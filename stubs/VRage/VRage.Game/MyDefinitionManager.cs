@@ -29,7 +29,8 @@ namespace VRage.Game
         private static readonly Dictionary<Type, DefinitionType> s_byBuilder = new Dictionary<Type, DefinitionType>();
         private static readonly Dictionary<string, Type> s_builderByName = new Dictionary<string, Type>();
         private static readonly Dictionary<Type, Type> s_mainBuilder = new Dictionary<Type, Type>();
-        private static readonly Dictionary<Type, XmlSerializer> s_serializers = new Dictionary<Type, XmlSerializer>();
+        private static readonly Dictionary<string, XmlSerializer> s_serializers = new Dictionary<string, XmlSerializer>();
+        private static Type[] s_serializerTypes;
         private static readonly Dictionary<Type, MyDefinitionHandler> s_handlers = new Dictionary<Type, MyDefinitionHandler>();
 
         public static MyDefinitionSet Definitions { get; private set; } = new MyDefinitionSet();
@@ -121,13 +122,28 @@ namespace VRage.Game
             return result;
         }
 
+        // One serializer for each element name, reading any definition builder by its xsi:type, with the builder
+        // types below a definition's root (quest conditions, menu actions, settings ...) known, as the object builder serializer knows them.
         private static XmlSerializer GetSerializer(Type builderType, string elementName)
         {
             lock (s_serializers)
             {
-                if (!s_serializers.TryGetValue(builderType, out var serializer))
-                    s_serializers[builderType] = serializer = new XmlSerializer(builderType, new XmlRootAttribute(elementName));
-                return serializer;
+                var types = VRage.ObjectBuilders.MyObjectBuilderSerializer.GetExtraTypes(false);
+                if (types != s_serializerTypes)
+                    s_serializers.Clear();
+                s_serializerTypes = types;
+                if (s_serializers.TryGetValue(elementName, out var serializer))
+                    return serializer;
+                try
+                {
+                    serializer = new XmlSerializer(typeof(MyObjectBuilder_DefinitionBase), null, types, new XmlRootAttribute(elementName), null);
+                }
+                catch (InvalidOperationException)
+                {
+                    s_serializerTypes = types = VRage.ObjectBuilders.MyObjectBuilderSerializer.GetExtraTypes(true);
+                    serializer = new XmlSerializer(typeof(MyObjectBuilder_DefinitionBase), null, types, new XmlRootAttribute(elementName), null);
+                }
+                return s_serializers[elementName] = serializer;
             }
         }
 
@@ -161,9 +177,10 @@ namespace VRage.Game
                 var list = new List<MyDefinitionBase>();
                 foreach (var builder in byType[definitionType])
                 {
-                    var definition = (MyDefinitionBase)Activator.CreateInstance(definitionType, true);
+                    MyDefinitionBase definition;
                     try
                     {
+                        definition = (MyDefinitionBase)Activator.CreateInstance(definitionType, true);
                         definition.InitFromBuilder(builder);
                     }
                     catch (Exception e)

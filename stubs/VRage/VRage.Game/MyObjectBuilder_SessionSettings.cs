@@ -24,14 +24,7 @@ namespace VRage.Game
         public bool DestructibleBlocks = true;
         public bool EnableStructuralSimulation;
         public bool EnableSunRotation = true;
-        public float SunRotationIntervalMinutes = 120f;
         public uint AutoSaveInMinutes = 5;
-        public short MaxBackupSaves = 5;
-        public short MaxFloatingObjects = 56;
-        public int MaxActiveFracturePieces = 50;
-        public float InventorySizeMultiplier = 1f;
-        public bool EnableHostileAI = true;
-        public int MaximumBots = 32;
         public bool LockStats;
         public bool PlayersNeedResearch = true;
         public string MessageOfTheDay = string.Empty;

@@ -8,6 +8,7 @@ namespace Medieval.ObjectBuilders.Definitions.Components
   public class MyObjectBuilder_SignpostComponentDefinition : MyObjectBuilder_MultiComponentDefinition
   {
     public SignpostMaterial Material;
+    [XmlElement("IconArea")]
     public SignpostElement? Icon;
     public SignpostElement? Text;
 

@@ -13,7 +13,13 @@ namespace Medieval.ObjectBuilders.Definitions.Crafting
     public float? CraftingSpeedMultiplier;
     public bool? ConstrainInventory;
     public bool? ReturnPrerequisitesOnCancel;
+    [XmlIgnore]
     public MyPowerProviderRequired? PowerRequired;
+    // Written as a plain enum: a nullable enum loses its XmlType name, which then clashes with the other MyPowerProviderRequired enums.
+    [XmlElement("PowerRequired")]
+    public MyPowerProviderRequired PowerRequiredValue { get => PowerRequired ?? default; set => PowerRequired = value; }
+    [XmlIgnore]
+    public bool PowerRequiredValueSpecified { get => PowerRequired.HasValue; set { } }
     public string CraftString;
     public string CraftingString;
 

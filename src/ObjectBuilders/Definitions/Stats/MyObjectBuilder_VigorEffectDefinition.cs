@@ -10,7 +10,6 @@ namespace Medieval.ObjectBuilders.Definitions.Stats
   [MyObjectBuilderDefinition((string) null)]
   public class MyObjectBuilder_VigorEffectDefinition : MyObjectBuilder_EntityStatEffectDefinition
   {
-    public string Stat;
     public string GainStat;
     public string LossStat;
     public TimeDefinition? VigorTickMin;

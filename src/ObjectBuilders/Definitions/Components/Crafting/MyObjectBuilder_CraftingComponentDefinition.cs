@@ -24,7 +24,13 @@ namespace Medieval.ObjectBuilders.Definitions.Components.Crafting
     /// </summary>
     public string OutputInventory;
     /// <summary>How many power providers are required for this production.</summary>
+    [XmlIgnore]
     public MyObjectBuilder_CraftingComponentDefinition.MyPowerProviderRequired? PowerRequired;
+    // Written as a plain enum: a nullable enum loses its XmlType name, which then clashes with the other MyPowerProviderRequired enums.
+    [XmlElement("PowerRequired")]
+    public MyObjectBuilder_CraftingComponentDefinition.MyPowerProviderRequired PowerRequiredValue { get => PowerRequired ?? default; set => PowerRequired = value; }
+    [XmlIgnore]
+    public bool PowerRequiredValueSpecified { get => PowerRequired.HasValue; set { } }
     /// <summary>Id of the power provider.</summary>
     [XmlElement("PowerProvider")]
     public SerializableDefinitionId[] PowerProviders;
@@ -56,6 +62,7 @@ namespace Medieval.ObjectBuilders.Definitions.Components.Crafting
     /// <summary>
     /// None needs no provider, Any needs at least one of PowerProviders, All needs every one.
     /// </summary>
+    [XmlType("CraftingComponentPowerProviderRequired")]
     public enum MyPowerProviderRequired
     {
       None = 0,
