@@ -210,7 +210,7 @@ namespace Sandbox.Engine.Networking
         {
             var file = Path.Combine(sessionPath, $"SANDBOX_{sectorPosition.X}_{sectorPosition.Y}_{sectorPosition.Z}_.sbs");
             sizeInBytes = File.Exists(file) ? (ulong)new FileInfo(file).Length : 0;
-            return MyObjectBuilderSerializer.DeserializeXML(file, out MyObjectBuilder_Sector sector) ? sector : new MyObjectBuilder_Sector();
+            return File.Exists(file) && MyObjectBuilderSerializer.DeserializeXML(file, out MyObjectBuilder_Sector sector) ? sector : new MyObjectBuilder_Sector();
         }
 
         public static bool SaveCheckpoint(MyObjectBuilder_Checkpoint checkpoint, string sessionPath)

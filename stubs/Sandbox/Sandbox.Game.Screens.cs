@@ -1,5 +1,8 @@
-// Stand-in for the engine's Sandbox.Game.Screens: the exception that stops a session from loading; the load-world screen.
+// Stand-in for the engine's Sandbox.Game.Screens: the exception that stops a session from loading; the load-world screen, which lists the saved worlds and loads the chosen one.
 using System;
+using System.Text;
+using Sandbox.Engine.Networking;
+using Sandbox.Game.World;
 using Sandbox.Graphics.GUI;
 
 namespace Sandbox.Game.Screens
@@ -11,6 +14,29 @@ namespace Sandbox.Game.Screens
 
     public class MyLoadWorldScreen : MyGuiScreenBase
     {
+        private readonly MyGuiControlListbox m_saves = new MyGuiControlListbox();
+
+        // The saves of the user data folder, the most recently saved first and selected; Load loads the selected one.
+        public MyLoadWorldScreen()
+        {
+            var saves = new MyLoadWorldInfoListResult();
+            saves.Task.ExecuteOrWait();
+            foreach (var save in saves.AvailableSaves)
+                m_saves.Add(new MyGuiControlListbox.Item(new StringBuilder(save.Item2.SessionName), userData: save.Item1));
+            if (m_saves.Items.Count > 0)
+                m_saves.SelectSingleItem(m_saves.Items[0]);
+            Controls.Add(m_saves);
+            Controls.Add(new MyGuiControlButton(text: "Load", onButtonClick: OnLoadClicked));
+        }
+
         public override string GetFriendlyName() => "MyLoadWorldScreen";
+
+        private void OnLoadClicked(MyGuiControlButton sender)
+        {
+            if (m_saves.SelectedItems.Count == 0)
+                return;
+            CloseScreen();
+            MySessionLoadingHelper.LoadSingleplayerSession((string)m_saves.SelectedItems[0].UserData);
+        }
     }
 }

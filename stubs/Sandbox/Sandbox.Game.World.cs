@@ -121,7 +121,12 @@ namespace Sandbox.Game.World
 
     public static class MySessionLoadingHelper
     {
-        public static void LoadSingleplayerSession(string sessionPath) => VRage.Session.MySession.Load(sessionPath);
+        // The menus close as the saved world loads.
+        public static void LoadSingleplayerSession(string sessionPath)
+        {
+            Sandbox.Graphics.GUI.MyScreenManager.CloseAllScreensNowExcept(null);
+            VRage.Session.MySession.Load(sessionPath);
+        }
 
         public static void UnloadAndExitToMenu()
         {

@@ -47,7 +47,15 @@ namespace VRage.Session
 
     public interface IPersistentObject { }
 
-    public interface IMyPersistenceComponent { }
+    // Keeps the scene's saved entities and groups: the session tells it what enters and leaves its scene, and has it save with the session.
+    public interface IMyPersistenceComponent
+    {
+        void AddEntity(MyEntity entity);
+        void RemoveEntity(MyEntity entity);
+        void AddGroup(MyGroup group);
+        void RemoveGroup(MyGroup group);
+        void Save();
+    }
 
     public class MySessionSimulation
     {
@@ -170,7 +178,7 @@ namespace VRage.Session
     // The session's files, all paths relative to the session folder.
     public class MySessionPersistence
     {
-        public string Root { get; }
+        public string Root { get; internal set; }
 
         public event Action<Exception> SaveException;
 
@@ -319,17 +327,18 @@ namespace VRage.Session
             session.Log.WriteLine($"Started session '{name}' ({session.Settings.GameMode}) with {session.m_loadedComponents.Count} session components");
         }
 
-        // Loads the session saved in a session folder.
+        // Loads the session saved in a session folder: its checkpoint and sector, upgraded by the game's compat helper.
         public static void Load(string sessionPath)
         {
-            var file = Path.Combine(sessionPath, CheckpointFile);
-            if (!MyObjectBuilderSerializer.DeserializeXML(file, out MyObjectBuilder_Checkpoint checkpoint))
-                throw new IOException($"Cannot read the session checkpoint {file}.");
-            var session = Create(checkpoint, sessionPath);
+            var checkpoint = MyLocalCache.LoadCheckpoint(sessionPath, out _);
+            if (checkpoint == null)
+                throw new IOException($"Cannot read the session checkpoint in {sessionPath}.");
+            var sector = MyLocalCache.LoadSector(sessionPath, checkpoint.CurrentSector, out _);
+            var session = Create(checkpoint, sessionPath, sector);
             session.SetReady();
         }
 
-        private static MySession Create(MyObjectBuilder_Checkpoint checkpoint, string path)
+        private static MySession Create(MyObjectBuilder_Checkpoint checkpoint, string path, MyObjectBuilder_Sector sector = null)
         {
             Static?.Unload();
             var session = new Sandbox.Game.World.MySession();
@@ -343,13 +352,21 @@ namespace VRage.Session
             Directory.CreateDirectory(path);
             session.Persistence = new MySessionPersistence(path);
             session.Scene = new MyScene(checkpoint.SessionName);
+            session.Scene.EntityActivated += entity => session.ForPersistence(p => p.AddEntity(entity));
+            session.Scene.EntityDeactivated += entity => session.ForPersistence(p => p.RemoveEntity(entity));
             OnLoading?.Invoke();
             MyIdentities.Static = new MyIdentities();
             MyPlayers.Static = new MyPlayers();
+            session.CreateComponents();
+            // A saved session's builders are upgraded before anything reads them, as the game's world-from-save operation does.
+            if (sector != null)
+                Sandbox.MySandboxGame.Static.SessionCompatHelper.FixSessionObjectBuilders(checkpoint, sector, session);
             MyIdentities.Static.Init(checkpoint.IdentityCollection);
             MyPlayers.Static.Init(checkpoint.PlayerData);
             MyPlayers.Static.CreateLocalPlayer(MyGameService.UserName);
-            session.LoadComponents(checkpoint.SessionComponents);
+            session.LoadComponents((checkpoint.SessionComponents ?? new List<MyObjectBuilder_SessionComponent>()).Concat(sector?.SessionComponents ?? new List<MyObjectBuilder_SessionComponent>()));
+            foreach (var entity in sector?.SectorObjects ?? new List<MyObjectBuilder_EntityBase>())
+                session.Scene.LoadEntity(entity);
             return session;
         }
 
@@ -373,13 +390,18 @@ namespace VRage.Session
             }
         }
 
-        private void LoadComponents(IEnumerable<MyObjectBuilder_SessionComponent> saved)
+        // The loaded persistence components, each told in turn (a failure is logged).
+        private void ForPersistence(Action<IMyPersistenceComponent> action)
         {
-            var savedByType = new Dictionary<Type, MyObjectBuilder_SessionComponent>();
-            foreach (var builder in saved ?? Enumerable.Empty<MyObjectBuilder_SessionComponent>())
-                if (builder != null)
-                    savedByType[builder.GetType()] = builder;
+            foreach (var component in m_loadedComponents)
+                if (component is IMyPersistenceComponent persistence)
+                    Guard(component, "tracking the scene", () => action(persistence));
+        }
 
+        private readonly List<(MySessionComponent Component, Type ObjectBuilderType)> m_created = new List<(MySessionComponent, Type)>();
+
+        private void CreateComponents()
+        {
             foreach (var entry in MySessionComponentRegistry.Ordered())
             {
                 var definition = MySessionComponentRegistry.FindDefinition(entry);
@@ -400,9 +422,19 @@ namespace VRage.Session
                 Components.Add(entry.Key, component);
                 if (definition != null)
                     Guard(component, "loading its definition", () => component.CallLoadDefinition(definition));
-                if (entry.ObjectBuilderType != null && savedByType.TryGetValue(entry.ObjectBuilderType, out var builder))
-                    Guard(component, "loading its saved state", () => component.CallDeserialize(builder));
+                m_created.Add((component, entry.ObjectBuilderType));
             }
+        }
+
+        private void LoadComponents(IEnumerable<MyObjectBuilder_SessionComponent> saved)
+        {
+            var savedByType = new Dictionary<Type, MyObjectBuilder_SessionComponent>();
+            foreach (var builder in saved ?? Enumerable.Empty<MyObjectBuilder_SessionComponent>())
+                if (builder != null)
+                    savedByType[builder.GetType()] = builder;
+            foreach (var (component, builderType) in m_created)
+                if (builderType != null && savedByType.TryGetValue(builderType, out var builder))
+                    Guard(component, "loading its saved state", () => component.CallDeserialize(builder));
 
             foreach (var component in Components.Ordered)
             {
@@ -439,6 +471,7 @@ namespace VRage.Session
                 Description = Description,
                 Settings = Settings,
                 Mods = ModReferences.ToList(),
+                GameVersion = MyFinalBuildConstants.GAME_VERSION.ToString(),
                 ElapsedGameTime = ElapsedGameTime.Ticks,
                 LastSaveTime = DateTime.Now,
                 IdentityCollection = MyIdentities.Static?.GetObjectBuilder(),
@@ -462,11 +495,14 @@ namespace VRage.Session
             Saving = true;
             try
             {
-                if (path != null)
+                // Saving under another name starts from a copy of the session's files (the persisted entities not loaded now).
+                if (path != null && Path.GetFullPath(path) != Path.GetFullPath(CurrentPath))
                 {
+                    MyFileSystem.CopyAll(CurrentPath, path);
                     CurrentPath = path;
-                    Persistence = new MySessionPersistence(path);
+                    Persistence.Root = path;
                 }
+                ForPersistence(p => p.Save());
                 return MyObjectBuilderSerializer.SerializeXML(Path.Combine(CurrentPath, CheckpointFile), false, GetCheckpoint());
             }
             finally

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.GUI.Dialogs: input dialogs keep their caption, range and value and call their callback when answered.
+// Stand-in for the engine's Sandbox.Game.GUI.Dialogs: input dialogs keep their caption, range and value and call their callback when answered; the text dialog has its text box and OK button.
 using System;
 using System.Collections.Generic;
 using Sandbox.Graphics.GUI;
@@ -66,6 +66,10 @@ namespace Sandbox.Game.GUI.Dialogs
             : base(caption, defaultText ?? string.Empty)
         {
             MaxLength = maxLength;
+            // The text is typed in its box; OK answers with it.
+            var textbox = new MyGuiControlTextbox(defaultText: Value, maxLength: maxLength);
+            Controls.Add(textbox);
+            Controls.Add(new MyGuiControlButton(text: "OK", onButtonClick: _ => { Value = textbox.Text; Confirm(); }));
         }
 
         public int MaxLength { get; }
