@@ -128,6 +128,9 @@ namespace Sandbox.Game.Players
                 return;
             identity.ControlledEntity = entity;
             entity?.Components.Get<Sandbox.Game.EntityComponents.MyEntityControllerComponentBase>()?.RaiseControlTaken(identity);
+            // The local player sees through the camera of what it controls (the persistence views follow that camera).
+            if (entity != null && identity == MyPlayers.Static?.LocalPlayer?.Identity)
+                VRage.Components.Entity.Camera.MyCameraComponent.ActiveCamera = entity.Components.Get<VRage.Components.Entity.Camera.MyCameraComponent>() ?? entity.Components.GetOrAdd<VRage.Components.Entity.Camera.MyFirstPersonCameraComponent>();
             OnControlChanged?.Invoke(identity, entity);
         }
 

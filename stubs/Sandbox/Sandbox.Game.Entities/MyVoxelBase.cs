@@ -42,6 +42,7 @@ namespace Sandbox.Game.Entities
             Storage = storage;
             var matrix = MatrixD.CreateTranslation(positionMinCorner + (Vector3D)SizeInMetresHalf);
             WorldMatrix = matrix;
+            PositionComp.LocalAABB = new BoundingBox(-SizeInMetresHalf, SizeInMetresHalf);
         }
 
         public bool GetIntersectionWithLine(ref LineD line, ref Vector3D? result, bool ignoreMaterials = false)
