@@ -217,7 +217,7 @@ namespace VRage.ObjectBuilders
             }
             catch (Exception e)
             {
-                MyLog.Default.Error("Cannot serialise object builder {0}: {1}", objectBuilder?.GetType().Name, (e.InnerException ?? e).Message);
+                MyLog.Default.Error("Cannot serialise object builder {0}: {1}", objectBuilder?.GetType().Name, Describe(e));
                 return false;
             }
         }

@@ -1,5 +1,7 @@
 // Stand-in for the engine's VRage.Serialization.Xml: the wrapper that writes an abstract object builder with its concrete type (xsi:type) and reads it back.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System.Xml;
 using System.Xml.Schema;
@@ -25,6 +27,21 @@ namespace VRage.Serialization.Xml
 
         public XmlSchema GetSchema() => null;
 
+        private static readonly Dictionary<(Type, string), XmlSerializer> s_serializers = new Dictionary<(Type, string), XmlSerializer>();
+
+        // A builder's serializer knows the builder types its fields may hold (components of an entity ...), as the object builder serializer does.
+        private static XmlSerializer Serializer(Type type, string root)
+        {
+            lock (s_serializers)
+            {
+                if (!s_serializers.TryGetValue((type, root), out var serializer))
+                    s_serializers[(type, root)] = serializer = typeof(VRage.ObjectBuilders.MyObjectBuilder_Base).IsAssignableFrom(type)
+                        ? new XmlSerializer(type, null, VRage.ObjectBuilders.MyObjectBuilderSerializer.GetExtraTypes(true).Where(t => t != type).ToArray(), new XmlRootAttribute(root), null)
+                        : new XmlSerializer(type, new XmlRootAttribute(root));
+                return serializer;
+            }
+        }
+
         public void ReadXml(XmlReader reader)
         {
             var typeName = reader.GetAttribute("type", XsiNamespace);
@@ -33,7 +50,7 @@ namespace VRage.Serialization.Xml
                 type = parsed;
             var name = reader.LocalName;
             using (var subtree = reader.ReadSubtree())
-                Data = (TAbstractBase)new XmlSerializer(type, new XmlRootAttribute(name)).Deserialize(subtree);
+                Data = (TAbstractBase)Serializer(type, name).Deserialize(subtree);
             reader.Read();
         }
 
@@ -46,7 +63,7 @@ namespace VRage.Serialization.Xml
             var document = new XmlDocument();
             using (var stream = new MemoryStream())
             {
-                new XmlSerializer(type, new XmlRootAttribute("Data")).Serialize(stream, Data);
+                Serializer(type, "Data").Serialize(stream, Data);
                 stream.Position = 0;
                 document.Load(stream);
             }

@@ -1,0 +1,84 @@
+using System.IO;
+using System.Linq;
+using Medieval.GUI.MainMenu;
+using Medieval.ObjectBuilders;
+using Sandbox.Game.GUI;
+using Sandbox.Game.GUI.Dialogs;
+using Sandbox.Game.Screens;
+using Sandbox.Game.World;
+using Sandbox.Graphics.GUI;
+using VRage;
+using VRage.Input;
+using VRage.Input.Devices.Keyboard;
+using Xunit;
+
+namespace Medieval.Game.Tests
+{
+    public class SaveLoadTests
+    {
+        private static void Tap(GameRun run, MyKeys key)
+        {
+            MyInput.Static.SetKey(key, true);
+            run.Frames(1);
+            MyInput.Static.SetKey(key, false);
+            run.Frames(1);
+        }
+
+        // The in-game menu (Escape) and one of its buttons pressed.
+        private static void PressMenuButton(GameRun run, VRage.Utils.MyStringId text)
+        {
+            if (MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>() == null)
+                Tap(run, MyKeys.Escape);
+            var menu = MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>();
+            Descendants(menu).OfType<MyGuiControlImageButton>().Single(b => b.Text == MyTexts.GetString(text)).PressButton();
+        }
+
+        private static System.Collections.Generic.IEnumerable<MyGuiControlBase> Descendants(IMyGuiControlsParent parent) =>
+            parent.Controls.SelectMany(c => new[] { c }.Concat(c is IMyGuiControlsParent p ? Descendants(p) : Enumerable.Empty<MyGuiControlBase>()));
+
+        private static void SaveAs(string name)
+        {
+            var dialog = MyScreenManager.GetFirstScreenOfType<MyTextInputDialog>();
+            dialog.Controls.OfType<MyGuiControlTextbox>().Single().Text = name;
+            dialog.Controls.OfType<MyGuiControlButton>().Single().PressButton();
+        }
+
+        [Fact]
+        public void WorldSavedFromTheInGameMenuLoadsBackFromLoadWorld()
+        {
+            using var run = GameRun.Start(null, "-quicklaunch");
+            var settings = (MyObjectBuilder_MedievalSessionSettings)MySession.Static.Settings;
+            settings.MaximumBots = 7;
+            run.Frames(30);
+            var played = MySession.Static.ElapsedGameTime;
+
+            PressMenuButton(run, MyCommonTexts.ScreenMenuButtonSave);
+            ((MyMessageBox)MyScreenManager.GetScreenWithFocus()).Answer(MyDialogResult.Yes);
+            var first = MySession.Static.CurrentPath;
+            Assert.True(File.Exists(Path.Combine(first, "Sandbox.sbc")));
+            Assert.NotEmpty(Directory.GetFiles(Path.Combine(first, "Entities"), "*.entity", SearchOption.AllDirectories));
+
+            PressMenuButton(run, MyCommonTexts.LoadScreenButtonSaveAs);
+            SaveAs("abc");
+            var refused = ((MyMessageBox)MyScreenManager.GetScreenWithFocus());
+            Assert.Equal(MyTexts.GetString(MyCommonTexts.ErrorNameTooShort), refused.Text);
+            refused.Answer(MyDialogResult.Yes);
+            Assert.False(Directory.Exists(Path.Combine(run.UserDataPath, "Saves", "abc")));
+            PressMenuButton(run, MyCommonTexts.LoadScreenButtonSaveAs);
+            SaveAs("Second world");
+            Assert.True(File.Exists(Path.Combine(run.UserDataPath, "Saves", "Second world", "Sandbox.sbc")));
+
+            PressMenuButton(run, MyCommonTexts.LoadScreenButtonLoad);
+            var load = MyScreenManager.GetFirstScreenOfType<MyLoadWorldScreen>();
+            var saves = load.Controls.OfType<MyGuiControlListbox>().Single();
+            Assert.Equal(2, saves.Items.Count);
+            saves.SelectByUserData(first);
+            load.Controls.OfType<MyGuiControlButton>().Single().PressButton();
+
+            Assert.True(MySession.Static.Ready);
+            Assert.Equal(first, MySession.Static.CurrentPath);
+            Assert.Equal(7, ((MyObjectBuilder_MedievalSessionSettings)MySession.Static.Settings).MaximumBots);
+            Assert.Equal(played, MySession.Static.ElapsedGameTime);
+        }
+    }
+}
