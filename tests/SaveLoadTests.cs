@@ -2,12 +2,15 @@ using System.IO;
 using System.Linq;
 using Medieval.GUI.MainMenu;
 using Medieval.ObjectBuilders;
+using Sandbox.Game.Entities;
 using Sandbox.Game.GUI;
 using Sandbox.Game.GUI.Dialogs;
 using Sandbox.Game.Screens;
 using Sandbox.Game.World;
 using Sandbox.Graphics.GUI;
 using VRage;
+using VRage.Game;
+using VRage.ObjectBuilders.Inventory;
 using VRage.Input;
 using VRage.Input.Devices.Keyboard;
 using Xunit;
@@ -46,7 +49,10 @@ namespace Medieval.Game.Tests
         [Fact]
         public void WorldSavedFromTheInGameMenuLoadsBackFromLoadWorld()
         {
-            using var run = GameRun.Start(null, "-quicklaunch");
+            using var run = GameRun.Start(new[] { "CraftingStation.xml" }, "-quicklaunch");
+            var log = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Log");
+            MySession.Static.LocalCharacter.GetInventory().AddItems(log, 3);
+            var characterId = MySession.Static.LocalCharacter.EntityId;
             var settings = (MyObjectBuilder_MedievalSessionSettings)MySession.Static.Settings;
             settings.MaximumBots = 7;
             run.Frames(30);
@@ -79,6 +85,10 @@ namespace Medieval.Game.Tests
             Assert.Equal(first, MySession.Static.CurrentPath);
             Assert.Equal(7, ((MyObjectBuilder_MedievalSessionSettings)MySession.Static.Settings).MaximumBots);
             Assert.Equal(played, MySession.Static.ElapsedGameTime);
+            run.Frames(3);
+            Assert.Equal(characterId, MySession.Static.LocalCharacter.EntityId);
+            Assert.Equal(3, MySession.Static.LocalCharacter.GetInventory().GetItemAmount(log));
+            Assert.NotNull(MyGamePruningStructureSandbox.GetClosestPlanet(MySession.Static.LocalCharacter.GetPosition()));
         }
     }
 }

@@ -213,6 +213,9 @@ namespace Sandbox.Engine.Networking
             return File.Exists(file) && MyObjectBuilderSerializer.DeserializeXML(file, out MyObjectBuilder_Sector sector) ? sector : new MyObjectBuilder_Sector();
         }
 
+        public static bool SaveSector(MyObjectBuilder_Sector sector, string sessionPath, Vector3I sectorPosition)
+            => MyObjectBuilderSerializer.SerializeXML(Path.Combine(sessionPath, $"SANDBOX_{sectorPosition.X}_{sectorPosition.Y}_{sectorPosition.Z}_.sbs"), false, sector);
+
         public static bool SaveCheckpoint(MyObjectBuilder_Checkpoint checkpoint, string sessionPath)
             => MyObjectBuilderSerializer.SerializeXML(Path.Combine(sessionPath, CheckpointFile), false, checkpoint);
 

@@ -88,7 +88,7 @@ namespace Sandbox.Game.World
             var session = VRage.Session.MySession.Static;
             var planet = new Sandbox.Game.Entities.MyPlanet { Scene = session.Scene, Generator = generatorDef };
             planet.InitPlanet(storageName, positionMinCorner, size / 2, size / 2, size / 2);
-            planet.InitFromDefinition(MyDefinitionManager.Get<MyContainerDefinition>(new MyDefinitionId(typeof(MyObjectBuilder_Planet), generatorDef.Id.SubtypeName), false), null);
+            planet.InitFromDefinition(MyDefinitionManager.Get<MyContainerDefinition>(new MyDefinitionId(typeof(MyObjectBuilder_Planet), generatorDef.Id.SubtypeName), false), entityId != 0 ? new MyObjectBuilder_Planet { EntityId = entityId } : null);
             session.VoxelMaps.Add(planet);
             session.Scene.ActivateEntity(planet);
             return planet;

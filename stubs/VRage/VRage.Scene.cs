@@ -29,7 +29,8 @@ namespace VRage.Scene
         public static readonly EntityId Null = default;
         public static readonly IEqualityComparer<EntityId> Comparer = EqualityComparer<EntityId>.Default;
 
-        public readonly long Value;
+        [System.Xml.Serialization.XmlText]
+        public long Value;
 
         public EntityId(long value) { Value = value; }
 
@@ -54,7 +55,8 @@ namespace VRage.Scene
         public static readonly GroupId Null = default;
         public static readonly IEqualityComparer<GroupId> Comparer = EqualityComparer<GroupId>.Default;
 
-        public readonly long Value;
+        [System.Xml.Serialization.XmlText]
+        public long Value;
 
         public GroupId(long value) { Value = value; }
 

@@ -20,6 +20,7 @@ using VRage.Library.Utils;
 using VRage.Logging;
 using VRage.ObjectBuilders;
 using VRage.Scene;
+using VRageMath;
 
 namespace VRage.Session
 {
@@ -366,7 +367,13 @@ namespace VRage.Session
             MyPlayers.Static.CreateLocalPlayer(MyGameService.UserName);
             session.LoadComponents((checkpoint.SessionComponents ?? new List<MyObjectBuilder_SessionComponent>()).Concat(sector?.SessionComponents ?? new List<MyObjectBuilder_SessionComponent>()));
             foreach (var entity in sector?.SectorObjects ?? new List<MyObjectBuilder_EntityBase>())
-                session.Scene.LoadEntity(entity);
+                if (entity is MyObjectBuilder_Planet planet && planet.PlanetGenerator.HasValue)
+                {
+                    var minCorner = (planet.PositionAndOrientation?.Position ?? Vector3D.Zero) - new Vector3D(planet.Radius);
+                    MyWorldGenerator.CreatePlanet(planet.StorageName, null, ref minCorner, 0, planet.Radius * 2, planet.EntityId, MyDefinitionManager.Get<Sandbox.Definitions.MyPlanetGeneratorDefinition>(planet.PlanetGenerator.Value), false);
+                }
+                else
+                    session.Scene.LoadEntity(entity);
             return session;
         }
 
@@ -498,7 +505,23 @@ namespace VRage.Session
             return checkpoint;
         }
 
-        // Saves the checkpoint into the session folder (or the folder given).
+        // The sector holds the voxel maps (planets), which the persistence chunks don't.
+        public MyObjectBuilder_Sector GetSector()
+        {
+            var sector = new MyObjectBuilder_Sector();
+            foreach (var planet in VoxelMaps.Instances.OfType<Sandbox.Game.Entities.MyPlanet>())
+                sector.SectorObjects.Add(new MyObjectBuilder_Planet
+                {
+                    EntityId = planet.Id,
+                    StorageName = planet.StorageName,
+                    Radius = planet.AverageRadius,
+                    PositionAndOrientation = new MyPositionAndOrientation(planet.WorldMatrix),
+                    PlanetGenerator = planet.Generator?.Id,
+                });
+            return sector;
+        }
+
+        // Saves the checkpoint and sector into the session folder (or the folder given).
         public bool Save(string path = null)
         {
             Saving = true;
@@ -512,7 +535,8 @@ namespace VRage.Session
                     Persistence.Root = path;
                 }
                 ForPersistence(p => p.Save());
-                return MyObjectBuilderSerializer.SerializeXML(Path.Combine(CurrentPath, CheckpointFile), false, GetCheckpoint());
+                var checkpoint = GetCheckpoint();
+                return MyLocalCache.SaveSector(GetSector(), CurrentPath, checkpoint.CurrentSector) && MyObjectBuilderSerializer.SerializeXML(Path.Combine(CurrentPath, CheckpointFile), false, checkpoint);
             }
             finally
             {

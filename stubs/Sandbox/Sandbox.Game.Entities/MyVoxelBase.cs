@@ -43,6 +43,8 @@ namespace Sandbox.Game.Entities
             var matrix = MatrixD.CreateTranslation(positionMinCorner + (Vector3D)SizeInMetresHalf);
             WorldMatrix = matrix;
             PositionComp.LocalAABB = new BoundingBox(-SizeInMetresHalf, SizeInMetresHalf);
+            // Voxel maps are saved in the session's sector, not in the world's persistence chunks.
+            Save = false;
         }
 
         public bool GetIntersectionWithLine(ref LineD line, ref Vector3D? result, bool ignoreMaterials = false)

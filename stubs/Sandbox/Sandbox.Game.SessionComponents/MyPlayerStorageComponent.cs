@@ -1,6 +1,7 @@
-// Stand-in for the engine's Sandbox.Game.SessionComponents: the players' stored characters, one per player, saved with the session.
+// Stand-in for the engine's Sandbox.Game.SessionComponents: the players' stored characters, one per player, saved with the session (each player's controlled character stored on save).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Sandbox.Game.Players;
 using VRage.Game;
 using VRage.Session;
@@ -37,7 +38,17 @@ namespace Sandbox.Game.SessionComponents
                 Add(data);
         }
 
+        // Each player's controlled character is stored with the session, to come back as that player's character.
         protected override MyObjectBuilder_SessionComponent Serialize()
-            => new MyObjectBuilder_PlayerStorageComponent { Players = new List<MyObjectBuilder_PlayerStorage>(m_players.Values) };
+        {
+            foreach (var player in MyPlayers.Static?.GetAllPlayers().Values ?? Enumerable.Empty<MyPlayer>())
+                if (player.ControlledEntity != null)
+                {
+                    var data = GetPlayerData(player.Id);
+                    data.IdentityId = player.Identity.Id;
+                    data.Entity = player.ControlledEntity.GetObjectBuilder();
+                }
+            return new MyObjectBuilder_PlayerStorageComponent { Players = new List<MyObjectBuilder_PlayerStorage>(m_players.Values) };
+        }
     }
 }

@@ -20,6 +20,10 @@ namespace VRage.Game
     public class MyObjectBuilder_Planet : MyObjectBuilder_EntityBase
     {
         public float MaximumHillRadius;
+        // What a saved planet is made again from: its storage, radius and generator.
+        public string StorageName;
+        public float Radius;
+        public SerializableDefinitionId? PlanetGenerator;
     }
 
     [MyObjectBuilderDefinition]
