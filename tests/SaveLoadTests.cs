@@ -36,7 +36,7 @@ namespace Medieval.Game.Tests
             Descendants(menu).OfType<MyGuiControlImageButton>().Single(b => b.Text == MyTexts.GetString(text)).PressButton();
         }
 
-        private static System.Collections.Generic.IEnumerable<MyGuiControlBase> Descendants(IMyGuiControlsParent parent) =>
+        internal static System.Collections.Generic.IEnumerable<MyGuiControlBase> Descendants(IMyGuiControlsParent parent) =>
             parent.Controls.SelectMany(c => new[] { c }.Concat(c is IMyGuiControlsParent p ? Descendants(p) : Enumerable.Empty<MyGuiControlBase>()));
 
         private static void SaveAs(string name)

@@ -1,0 +1,36 @@
+using System;
+using System.IO;
+using System.Linq;
+using Medieval.GUI.MainMenu;
+using Sandbox.Game.Players;
+using Sandbox.Game.Screens;
+using Sandbox.Game.World;
+using Sandbox.Graphics.GUI;
+using VRage;
+using VRage.FileSystem;
+using Xunit;
+
+namespace Medieval.Game.Tests
+{
+    public class OldSaveTests
+    {
+        // A save of 0.6.0 (identities and the character in the sector) loaded from Load World is upgraded by the game's
+        // compat helper: the identity joins the collection and the character comes back as the player's, through its storage.
+        [Fact]
+        public void OldSaveIsUpgradedAsItLoads()
+        {
+            using var run = GameRun.Start();
+            MyFileSystem.CopyAll(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "OldWorld"), Path.Combine(run.UserDataPath, "Saves", "Old World"));
+
+            var menu = MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>();
+            SaveLoadTests.Descendants(menu).OfType<MyGuiControlImageButton>().Single(b => b.Text == MyTexts.GetString(MyCommonTexts.ScreenMenuButtonLoadWorld)).PressButton();
+            var load = MyScreenManager.GetFirstScreenOfType<MyLoadWorldScreen>();
+            Assert.Equal("Old World", load.Controls.OfType<MyGuiControlListbox>().Single().SelectedItems.Single().Text.ToString());
+            load.Controls.OfType<MyGuiControlButton>().Single().PressButton();
+
+            Assert.Equal("Player", MyIdentities.Static.GetIdentity(5).DisplayName);
+            Assert.Equal(77L, (long)MySession.Static.LocalCharacter.EntityId);
+            Assert.Equal(TimeSpan.FromMinutes(1), MySession.Static.ElapsedGameTime);
+        }
+    }
+}
