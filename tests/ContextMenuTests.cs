@@ -1,0 +1,26 @@
+using System.Linq;
+using Medieval.GUI.ContextMenu;
+using Sandbox.Graphics.GUI;
+using Xunit;
+
+namespace Medieval.Game.Tests
+{
+    public class ContextMenuTests
+    {
+        // A menu built from its definition, whose button's action (read by its xsi:type) closes it.
+        [Fact]
+        public void ContextMenuCloseButtonClosesIt()
+        {
+            using var run = GameRun.Start(new[] { "ContextMenu.xml" }, "-quicklaunch");
+            run.Frames(1);
+
+            var menu = MyContextMenuScreen.OpenMenu(null, "Closing");
+            Assert.NotNull(menu);
+            var screen = MyScreenManager.GetFirstScreenOfType<MyContextMenuScreen>();
+            SaveLoadTests.Descendants(screen).OfType<MyGuiControlImageButton>().Single(b => b.Text == "Close").PressButton();
+            run.Frames(2);
+
+            Assert.Null(MyScreenManager.GetFirstScreenOfType<MyContextMenuScreen>());
+        }
+    }
+}
