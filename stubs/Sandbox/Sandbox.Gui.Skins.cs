@@ -67,7 +67,7 @@ namespace Sandbox.Gui.Skins
         public MySkinEntries<MyGuiControlListbox.StyleDefinition> ListboxStyles = new MySkinEntries<MyGuiControlListbox.StyleDefinition>();
         public MySkinEntries<MyGuiControlTextbox.StyleDefinition> TextboxStyles = new MySkinEntries<MyGuiControlTextbox.StyleDefinition>();
         public MySkinEntries<MyGuiControlSlider.StyleDefinition> SliderStyles = new MySkinEntries<MyGuiControlSlider.StyleDefinition>();
-        public MySkinEntries<MyGuiControlGrid.StyleDefinition> GridStyles = new MySkinEntries<MyGuiControlGrid.StyleDefinition>();
+        public MySkinEntries<MyGuiControlGrid.StyleDefinition> GridStyles = new MySkinEntries<MyGuiControlGrid.StyleDefinition>(() => new MyGridStyle());
         public MySkinEntries<IconStyleDefinition> IconStyles = new MySkinEntries<IconStyleDefinition>();
         public MySkinEntries<MyContextMenuStyleDefinition> ContextMenuStyles = new MySkinEntries<MyContextMenuStyleDefinition>();
         public MySkinEntries<MyGuiControlImage.StyleDefinition> ImageStyles = new MySkinEntries<MyGuiControlImage.StyleDefinition>();
@@ -77,10 +77,14 @@ namespace Sandbox.Gui.Skins
     // A skin's named entries: a name looked up that the skin lacks becomes a blank placeholder, kept from then on.
     public class MySkinEntries<T> : Dictionary<MyStringId, T> where T : class
     {
+        private readonly Func<T> m_blank;
+
+        public MySkinEntries(Func<T> blank = null) { m_blank = blank; }
+
         public new bool TryGetValue(MyStringId name, out T value)
         {
             if (!base.TryGetValue(name, out value))
-                base[name] = value = Blank();
+                base[name] = value = m_blank?.Invoke() ?? Blank();
             return true;
         }
 

@@ -236,6 +236,17 @@ namespace VRage.Components
             m_fixed.Add(new Fixed { Callback = callback, Priority = priority ?? 0, Order = m_order++ });
         }
 
+        // Drops every update and callback but the engine systems', as the session that owns the clock ends.
+        public void Clear()
+        {
+            foreach (var entry in m_fixed.Where(e => !(e.Callback.Target is VRage.Engine.EngineSystem)))
+                entry.Removed = true;
+            foreach (var entry in m_timed.Where(e => !(e.Callback.Target is VRage.Engine.EngineSystem)))
+                entry.Removed = true;
+            m_fixed.RemoveAll(e => e.Removed);
+            m_timed.RemoveAll(e => e.Removed);
+        }
+
         public void RemoveFixedUpdate(MyFixedUpdate callback)
         {
             foreach (var entry in m_fixed)
@@ -358,7 +369,12 @@ namespace VRage.Components
 {
     using VRage.Utils;
 
+    public class MyObjectBuilder_AttachmentAnimationComponent : VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent
+    {
+    }
+
     // Plays named animations of attached models: it keeps the animation playing, its speed and start time.
+    [VRage.Game.Components.MyComponent(typeof(MyObjectBuilder_AttachmentAnimationComponent))]
     public class MyAttachmentAnimationComponent : MyEntityComponent
     {
         public MyStringHash ActiveAnimation { get; private set; }

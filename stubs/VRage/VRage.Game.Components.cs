@@ -394,7 +394,8 @@ namespace VRage.Game.Components
     {
         private MatrixD m_localMatrix = MatrixD.Identity;
         private MatrixD m_worldMatrix = MatrixD.Identity;
-        private BoundingBox m_localAABB;
+        // An entity without a model still fills a small box around its position (the world persistence places it by its box).
+        private BoundingBox m_localAABB = new BoundingBox(new Vector3(-0.5f), new Vector3(0.5f));
 
         public event Action<MyPositionComponentBase> OnPositionChanged;
         public event Action<MyPositionComponentBase> OnLocalAABBChanged;
@@ -636,7 +637,12 @@ namespace VRage.Game.Components
         }
     }
 
+    public class MyObjectBuilder_AnimationControllerComponent : MyObjectBuilder_EntityComponent
+    {
+    }
+
     // Keeps the animation variables and the actions triggered; nothing is animated.
+    [MyComponent(typeof(MyObjectBuilder_AnimationControllerComponent))]
     public class MyAnimationControllerComponent : MyEntityComponent
     {
         // Marks the point of the update order where inverse kinematics runs, after the animation itself.

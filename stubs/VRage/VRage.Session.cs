@@ -548,6 +548,7 @@ namespace VRage.Session
         {
             OnBeginUnload?.Invoke();
             Sandbox.Game.Gui.MyGuiScreenGamePlay.OnSessionUnloading();
+            Scene?.Unload();
             for (int i = m_loadedComponents.Count - 1; i >= 0; i--)
             {
                 var component = m_loadedComponents[i];
@@ -555,7 +556,7 @@ namespace VRage.Session
                 Guard(component, "unloading", component.CallOnUnload);
             }
             m_loadedComponents.Clear();
-            Scene?.Unload();
+            Scheduler.Clear();
             Ready = false;
             if (Static == this)
             {
