@@ -42,6 +42,9 @@ namespace Sandbox.Game.Entities
             Storage = storage;
             var matrix = MatrixD.CreateTranslation(positionMinCorner + (Vector3D)SizeInMetresHalf);
             WorldMatrix = matrix;
+            PositionComp.LocalAABB = new BoundingBox(-SizeInMetresHalf, SizeInMetresHalf);
+            // Voxel maps are saved in the session's sector, not in the world's persistence chunks.
+            Save = false;
         }
 
         // The first point along the line (in quarter-metre steps) whose voxel in the storage is more than half full.

@@ -20,6 +20,10 @@ namespace VRage.Game
     public class MyObjectBuilder_Planet : MyObjectBuilder_EntityBase
     {
         public float MaximumHillRadius;
+        // What a saved planet is made again from: its storage, radius and generator.
+        public string StorageName;
+        public float Radius;
+        public SerializableDefinitionId? PlanetGenerator;
     }
 
     [MyObjectBuilderDefinition]
@@ -61,6 +65,7 @@ namespace VRage.Game
     [MyObjectBuilderDefinition]
     public class MyObjectBuilder_EntityStatComponent : MyObjectBuilder_EntityComponent
     {
+        [System.Xml.Serialization.XmlType("EntityStatValue")]
         public struct StatValue
         {
             [System.Xml.Serialization.XmlAttribute]
