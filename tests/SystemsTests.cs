@@ -156,6 +156,30 @@ namespace Medieval.Game.Tests
             Assert.False(near.MarkedForClose);
         }
 
+        [Fact]
+        public void OfTwoUniqueEntitiesOnlyOneIsLeftWhenTheWorldLoads()
+        {
+            using var run = GameRun.Start(new[] { "Unique.xml" }, "-quicklaunch");
+            run.Frames(3);
+            var scene = MySession.Static.Scene;
+            var position = MySession.Static.LocalCharacter.GetPosition();
+            for (var i = 0; i < 2; i++)
+            {
+                var portal = scene.CreateEntity(new MyDefinitionId(typeof(MyObjectBuilder_EntityBase), "Portal"));
+                portal.PositionComp.SetPosition(position + new Vector3D(i, 0, 2));
+                scene.ActivateEntity(portal);
+            }
+            run.Frames(60);
+            Assert.True(MySession.Static.Save());
+            var saved = MySession.Static.CurrentPath;
+            Assert.True(MySession.Static.Save(saved + " copy"));
+
+            VRage.Session.MySession.Load(saved);
+            run.Frames(3);
+
+            Assert.Single(MySession.Static.Scene.Entities, e => e.Definition?.Id.SubtypeName == "Portal" && !e.MarkedForClose);
+        }
+
         // A grid of one block, as the grid placer's build request makes it.
         private static MyEntity Place(Vector3D position)
         {

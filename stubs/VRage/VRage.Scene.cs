@@ -362,7 +362,8 @@ namespace VRage.Scene
             entity.Scene = this;
             m_entities[entity.Id] = entity;
             entity.InScene = true;
-            entity.Components.OnAddedToScene();
+            if (!(this is MyStagingScene))
+                entity.Components.OnAddedToScene();
             entity.PositionComp.OnPositionChanged += OnEntityMoved;
             entity.PositionComp.OnLocalAABBChanged += OnEntityResized;
             EntityActivated?.Invoke(entity);
@@ -374,7 +375,8 @@ namespace VRage.Scene
                 return;
             entity.PositionComp.OnPositionChanged -= OnEntityMoved;
             entity.PositionComp.OnLocalAABBChanged -= OnEntityResized;
-            entity.Components.OnRemovedFromScene();
+            if (!(this is MyStagingScene))
+                entity.Components.OnRemovedFromScene();
             entity.InScene = false;
             m_entities.Remove(entity.Id);
             EntityDeactivated?.Invoke(entity);
@@ -483,7 +485,7 @@ namespace VRage.Scene
         }
     }
 
-    // A scene where entities are loaded before they join the real one; it is not among the active scenes once disposed.
+    // A scene where entities are loaded before they join the real one (their components enter the scene only then); it is not among the active scenes once disposed.
     public class MyStagingScene : MyScene, IDisposable
     {
         public MyStagingScene(string name) : base(name) { }

@@ -382,13 +382,15 @@ namespace VRage.Session
             // The persistence components and those they depend on (their viewers) become ready last, once the
             // local player's character and camera are in the world, so that their views keep the world around it loaded.
             var late = m_loadedComponents.Where(c => c is IMyPersistenceComponent).SelectMany(c => c.GetType().GetCustomAttributes<MyDependencyAttribute>(true).Select(d => d.Dependency).Append(c.GetType())).ToList();
-            foreach (var component in m_loadedComponents.Where(c => !late.Contains(c.GetType())).ToList())
+            // Those with a forward dependency on them become ready after them, over the world they loaded.
+            var after = m_loadedComponents.Where(c => c.GetType().GetCustomAttributes<MyForwardDependencyAttribute>(true).Any(d => late.Contains(d.Dependency))).ToList();
+            foreach (var component in m_loadedComponents.Where(c => !late.Contains(c.GetType()) && !after.Contains(c)).ToList())
                 Guard(component, "becoming ready", component.CallOnSessionReady);
             Ready = true;
             // The local player without a controlled entity gets one through the game's respawn component.
             if (LocalHumanPlayer != null && LocalHumanPlayer.ControlledEntity == null)
                 Components.Get<Sandbox.Game.SessionComponents.MyRespawnComponent>()?.RequestRespawn(LocalHumanPlayer);
-            foreach (var component in m_loadedComponents.Where(c => late.Contains(c.GetType())).ToList())
+            foreach (var component in m_loadedComponents.Where(c => late.Contains(c.GetType())).Concat(after).ToList())
                 Guard(component, "becoming ready", component.CallOnSessionReady);
             OnReady?.Invoke();
             Sandbox.Game.Gui.MyGuiScreenGamePlay.OnSessionReady(this);
