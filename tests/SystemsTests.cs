@@ -1,25 +1,25 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using Medieval.GUI.Banner;
+using Medieval.GUI.ContextMenu;
 using Medieval.GameSystems;
 using Medieval.GameSystems.Building;
 using Medieval.GameSystems.Factions;
 using Medieval.GameSystems.TrashRemoval;
-using Medieval.GUI.Banner;
-using Medieval.GUI.ContextMenu;
 using Sandbox.Game.Components;
 using Sandbox.Game.Entities.Entity.Stats;
 using Sandbox.Game.GameSystems.Chat;
 using Sandbox.Game.Players;
 using Sandbox.Game.World;
 using Sandbox.Graphics.GUI;
-using VRage.Components.Entity.CubeGrid;
-using VRage.Network;
 using VRage;
+using VRage.Components.Entity.CubeGrid;
 using VRage.DevConsole;
 using VRage.Game;
 using VRage.Game.Entity;
 using VRage.Game.Models;
+using VRage.Network;
 using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Block;
 using VRage.ObjectBuilders.Components.Entity.Grid;
@@ -172,6 +172,7 @@ namespace Medieval.Game.Tests
             run.Frames(60);
             Assert.True(MySession.Static.Save());
             var saved = MySession.Static.CurrentPath;
+            // Saved as another world too (Save As), so that leaving this one doesn't take its entities with it.
             Assert.True(MySession.Static.Save(saved + " copy"));
 
             VRage.Session.MySession.Load(saved);
