@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Players: players and identities of the session, the local player among them; taking control of an entity raises its controller's ControlTaken; a player's controlled entity is the stored one, else a new character from the container definition EntityBase/Character.
+// Stand-in for the engine's Sandbox.Game.Players: players and identities of the session, the local player among them; taking control of an entity raises its controller's ControlTaken; a controlled character that dies is released and its player respawned; a player's controlled entity is the stored one, else a new character from the container definition EntityBase/Character.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -126,9 +126,23 @@ namespace Sandbox.Game.Players
         {
             if (identity == null || identity.ControlledEntity == entity)
                 return;
+            identity.ControlledEntity?.Components.Get<Sandbox.Game.Entities.Entity.Stats.MyEntityStatComponent>()?.UnregisterOnDiedEvent(OnControlledEntityDied);
             identity.ControlledEntity = entity;
+            entity?.Components.Get<Sandbox.Game.Entities.Entity.Stats.MyEntityStatComponent>()?.RegisterOnDiedEvent(OnControlledEntityDied);
             entity?.Components.Get<Sandbox.Game.EntityComponents.MyEntityControllerComponentBase>()?.RaiseControlTaken(identity);
             OnControlChanged?.Invoke(identity, entity);
+        }
+
+        // A player whose character dies loses control of it and asks the session's respawn component for a new one.
+        private void OnControlledEntityDied(MyEntity entity)
+        {
+            var identity = GetIdentityFromEntity(entity);
+            if (identity == null)
+                return;
+            SetControlledEntity(identity, null);
+            var player = MyPlayers.Static?.GetPlayer(identity);
+            if (player != null)
+                VRage.Session.MySession.Static?.Components.Get<Sandbox.Game.SessionComponents.MyRespawnComponent>()?.RequestRespawn(player);
         }
 
         public void DeleteIdentity(MyIdentity identity)
