@@ -481,6 +481,7 @@ namespace VRage.Session
         public void Unload()
         {
             OnBeginUnload?.Invoke();
+            Scene?.Unload();
             for (int i = m_loadedComponents.Count - 1; i >= 0; i--)
             {
                 var component = m_loadedComponents[i];
@@ -488,7 +489,6 @@ namespace VRage.Session
                 Guard(component, "unloading", component.CallOnUnload);
             }
             m_loadedComponents.Clear();
-            Scene?.Unload();
             Ready = false;
             if (Static == this)
             {
