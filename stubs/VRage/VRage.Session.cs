@@ -362,6 +362,7 @@ namespace VRage.Session
             if (LocalHumanPlayer != null && LocalHumanPlayer.ControlledEntity == null)
                 Components.Get<Sandbox.Game.SessionComponents.MyRespawnComponent>()?.RequestRespawn(LocalHumanPlayer);
             OnReady?.Invoke();
+            Sandbox.Game.Gui.MyGuiScreenGamePlay.OnSessionReady(this);
         }
 
         private void Guard(MySessionComponent component, string what, Action action)
@@ -482,6 +483,7 @@ namespace VRage.Session
         {
             OnBeginUnload?.Invoke();
             Scene?.Unload();
+            Sandbox.Game.Gui.MyGuiScreenGamePlay.OnSessionUnloading();
             for (int i = m_loadedComponents.Count - 1; i >= 0; i--)
             {
                 var component = m_loadedComponents[i];
