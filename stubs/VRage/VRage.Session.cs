@@ -491,6 +491,7 @@ namespace VRage.Session
                 Guard(component, "unloading", component.CallOnUnload);
             }
             m_loadedComponents.Clear();
+            Scheduler.Clear();
             Ready = false;
             if (Static == this)
             {
