@@ -31,7 +31,7 @@ namespace Sandbox.Gui.Skins
             public MyStringId TitleLabelStyle;
             public Vector2 Margin;
             public float SeparatorHeight;
-            public MyGuiCompositeTexture Avatar;
+            public MyGuiCompositeTexture Avatar = new MyGuiCompositeTexture(string.Empty);
         }
 
         public class MyButtonListStyleDefinition
