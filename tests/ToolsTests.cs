@@ -2,7 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Medieval.Entities.Components.Grid;
 using Medieval.GameSystems.Building;
+using Medieval.GameSystems;
 using Medieval.GameSystems.Tools;
+using Medieval.MechanicalPower;
 using Sandbox.Game.Entities.Character.Components;
 using Sandbox.Game.Entities.Character;
 using Sandbox.Game.Players;
@@ -84,6 +86,29 @@ namespace Medieval.Game.Tests
             Assert.Equal(0, grid.BlockCount);
             Assert.True(gridEntity.Closed);
             Assert.True(worker.GetInventory().GetItemAmount(Timber) > left);
+        }
+
+        [Fact]
+        public void AWindmillOnAGridGivesMorePowerHigherAboveTheSurface()
+        {
+            using var run = GameRun.Start(new[] { "Building.xml", "Power.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var character = Sandbox.Game.World.MySession.Static.LocalCharacter;
+            character.GetInventory().AddItems(Timber, 2);
+            var planet = Sandbox.Game.Entities.MyGamePruningStructureSandbox.GetClosestPlanet(character.PositionComp.GetPosition());
+            var surface = planet.GetClosestSurfacePointGlobal(character.PositionComp.GetPosition());
+            var up = Vector3D.Normalize(surface - planet.WorldMatrix.Translation);
+
+            MyBlockWindmillComponent Windmill(double height)
+            {
+                var grid = Place("Windmill", surface + up * height);
+                return grid.Entity.Get<MyGridHierarchyComponent>().GetBlockEntity(grid.GetFirstBlock().Id).Get<MyBlockWindmillComponent>();
+            }
+            var low = Windmill(4);
+            var high = Windmill(12);
+            Assert.NotNull(low.Entity.Parent.Get<MyGridDataComponent>());
+            Assert.True(high.Power > low.Power);
+            Assert.True(low.Power > 0);
         }
 
         [Fact]

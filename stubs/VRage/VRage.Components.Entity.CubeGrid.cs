@@ -1,6 +1,7 @@
-// Stand-in for the engine's VRage.Components.Entity.CubeGrid: the grid components (made from their builders by [MyComponent]); the grid data component, which keeps a grid's blocks by id and by cell and finds their neighbours and changes their models (a grid closed with its last block when asked); the connectivity component, which connects neighbouring blocks as they are added and drops their connections as they go; the grid's block entities found among its children; per-block visibility and physics flags kept as set; fracturing plain.
+// Stand-in for the engine's VRage.Components.Entity.CubeGrid: the grid components (made from their builders by [MyComponent]); the grid data component, which keeps a grid's blocks by id and by cell and finds their neighbours and changes their models (a grid closed with its last block when asked); the connectivity component, which connects neighbouring blocks as they are added and drops their connections as they go; the grid's block entities (made from the block's container definition, if it has one) among its children; per-block visibility and physics flags kept as set; fracturing plain.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Havok;
 using VRage.Collections;
 using VRage.Components;
@@ -503,6 +504,55 @@ namespace VRage.Components.Entity.CubeGrid
     [MyComponent(typeof(MyObjectBuilder_GridHierarchyComponent))]
     public class MyGridHierarchyComponent : MyHierarchyComponent
     {
+        private MyGridDataComponent m_gridData;
+
+        public override void OnAddedToContainer()
+        {
+            base.OnAddedToContainer();
+            m_gridData = Container.Get<MyGridDataComponent>();
+            if (m_gridData == null)
+                return;
+            m_gridData.BlockAdded += OnBlockAdded;
+            m_gridData.BlockRemoved += OnBlockRemoved;
+            foreach (var block in m_gridData.Blocks)
+                OnBlockAdded(block, m_gridData);
+        }
+
+        public override void OnBeforeRemovedFromContainer()
+        {
+            if (m_gridData != null)
+            {
+                m_gridData.BlockAdded -= OnBlockAdded;
+                m_gridData.BlockRemoved -= OnBlockRemoved;
+            }
+            base.OnBeforeRemovedFromContainer();
+        }
+
+        public override void OnAddedToScene()
+        {
+            base.OnAddedToScene();
+            foreach (var child in Children.ToList())
+                if (child.Entity != null && !child.Entity.InScene)
+                    Entity.Scene.ActivateEntity(child.Entity);
+        }
+
+        // A block whose definition names a container of its own is an entity too: a child of its grid, at the block's place.
+        private void OnBlockAdded(MyBlock block, MyGridDataComponent gridData)
+        {
+            var definition = MyDefinitionManager.Get<MyContainerDefinition>(block.DefinitionId, false);
+            if (Entity?.Scene == null || GetBlockEntity(block.Id) != null || definition == null)
+                return;
+            var blockEntity = new MyEntity { Scene = Entity.Scene };
+            blockEntity.Components.GetOrAdd<MyBlockComponent>().SetBlock(gridData, block);
+            blockEntity.InitFromDefinition(definition, null);
+            AddChild(blockEntity);
+            blockEntity.PositionComp.SetWorldMatrix(gridData.GetBlockWorldMatrix(block));
+            if (Entity.InScene)
+                Entity.Scene.ActivateEntity(blockEntity);
+        }
+
+        private void OnBlockRemoved(MyBlock block, MyGridDataComponent gridData) => GetBlockEntity(block.Id)?.Close();
+
         public MyEntity GetBlockEntity(BlockId blockId)
         {
             foreach (var child in Children)

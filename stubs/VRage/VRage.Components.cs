@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Components: component dependency and update attributes, the component event bus, the update scheduler that runs fixed updates and timed callbacks as the clock advances, plain render, attachment animation, terrain provider and effect components, and per-type debug draw switches.
+// Stand-in for the engine's VRage.Components: component dependency and update attributes, the component event bus, the update scheduler that runs fixed updates and timed callbacks as the clock advances, plain render, attachment animation, terrain provider and effect components (the animation and effect components made from their builders), and per-type debug draw switches.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -359,6 +359,11 @@ namespace VRage.Components
     using VRage.Utils;
 
     // Plays named animations of attached models: it keeps the animation playing, its speed and start time.
+    public class MyObjectBuilder_AttachmentAnimationComponent : VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent
+    {
+    }
+
+    [MyComponent(typeof(MyObjectBuilder_AttachmentAnimationComponent))]
     public class MyAttachmentAnimationComponent : MyEntityComponent
     {
         public MyStringHash ActiveAnimation { get; private set; }
@@ -402,6 +407,11 @@ namespace VRage.Components
     }
 
     // The effects (sounds, particles) of an entity: it keeps their volume; nothing plays.
+    public class MyObjectBuilder_EntityFXComponent : VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent
+    {
+    }
+
+    [MyComponent(typeof(MyObjectBuilder_EntityFXComponent))]
     public class MyEntityFXComponent : MyEntityComponent
     {
         public float VolumeMultiplier { get; set; } = 1f;

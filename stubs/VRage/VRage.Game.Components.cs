@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Game.Components: entity components and their container (added in dependency order, [Automatic] fields filled, life-cycle calls), components made from definitions by [MyComponent], the position, hierarchy and model components, and the animation controller that keeps its variables and calls back on their change.
+// Stand-in for the engine's VRage.Game.Components: entity components and their container (added in dependency order, [Automatic] fields filled, life-cycle calls), components made from definitions by [MyComponent], the position, hierarchy (made from its builder too; a closing child is let go without a parent change) and model components, and the animation controller that keeps its variables and calls back on their change.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -465,6 +465,11 @@ namespace VRage.Game.Components
 
     }
 
+    public class MyObjectBuilder_HierarchyComponent : MyObjectBuilder_EntityComponent
+    {
+    }
+
+    [MyComponent(typeof(MyObjectBuilder_HierarchyComponent))]
     public class MyHierarchyComponent : MyEntityComponent
     {
         private readonly List<MyHierarchyComponent> m_children = new List<MyHierarchyComponent>();
@@ -496,7 +501,8 @@ namespace VRage.Game.Components
                 return;
             hierarchy.Parent = null;
             OnChildRemoved?.Invoke(hierarchy);
-            hierarchy.ParentChanged?.Invoke(hierarchy, this, null);
+            if (!child.MarkedForClose)
+                hierarchy.ParentChanged?.Invoke(hierarchy, this, null);
         }
 
         // Adds the children (all the way down) whose bounds meet the query to result.
