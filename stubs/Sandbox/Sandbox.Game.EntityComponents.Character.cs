@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.EntityComponents.Character: hand item behaviors (made by [MyHandItemBehavior] from their definition; a tool follows its holder's targeting, and an action that starts gets its hit at once, there being no animation), the hand items component (made from its builder) that holds them and fires their actions, the character movement (with its speed multipliers), damage, sound and animation controller components, and the AI detector (plain).
+// Stand-in for the engine's Sandbox.Game.EntityComponents.Character: hand item behaviors (made by [MyHandItemBehavior] from their definition; a tool follows its holder's targeting, and an action that starts gets its hit at once, there being no animation), the hand items component (made from its builder) that holds them, fires their actions and deactivates them when it leaves the scene, the character movement (with its speed multipliers), damage, sound and animation controller components, and the AI detector (plain).
 using System;
 using System.Collections.Generic;
 using VRage.Audio;
@@ -224,6 +224,13 @@ namespace Sandbox.Game.EntityComponents.Character
         {
             base.Init(definition);
             Definition = definition as MyCharacterHandItemsComponentDefinition;
+        }
+
+        public override void OnRemovedFromScene()
+        {
+            foreach (var behavior in m_behaviors)
+                behavior.Deactivate();
+            base.OnRemovedFromScene();
         }
 
         public MyHandItemBehaviorBase Equip(MyHandItem item, MyHandItemBehaviorDefinition definition, bool mainHand = true)
