@@ -482,8 +482,8 @@ namespace VRage.Session
         public void Unload()
         {
             OnBeginUnload?.Invoke();
-            Scene?.Unload();
             Sandbox.Game.Gui.MyGuiScreenGamePlay.OnSessionUnloading();
+            Scene?.Unload();
             for (int i = m_loadedComponents.Count - 1; i >= 0; i--)
             {
                 var component = m_loadedComponents[i];
