@@ -42,6 +42,7 @@ namespace Sandbox.Game.Entities
             Storage = storage;
             var matrix = MatrixD.CreateTranslation(positionMinCorner + (Vector3D)SizeInMetresHalf);
             WorldMatrix = matrix;
+            PositionComp.LocalAABB = new BoundingBox(-SizeInMetresHalf, SizeInMetresHalf);
         }
 
         // The first point along the line (in quarter-metre steps) whose voxel in the storage is more than half full.

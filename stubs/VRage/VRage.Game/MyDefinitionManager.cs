@@ -29,7 +29,8 @@ namespace VRage.Game
         private static readonly Dictionary<Type, DefinitionType> s_byBuilder = new Dictionary<Type, DefinitionType>();
         private static readonly Dictionary<string, Type> s_builderByName = new Dictionary<string, Type>();
         private static readonly Dictionary<Type, Type> s_mainBuilder = new Dictionary<Type, Type>();
-        private static readonly Dictionary<Type, XmlSerializer> s_serializers = new Dictionary<Type, XmlSerializer>();
+        private static readonly Dictionary<string, XmlSerializer> s_serializers = new Dictionary<string, XmlSerializer>();
+        private static Type[] s_serializerTypes;
         private static readonly Dictionary<Type, MyDefinitionHandler> s_handlers = new Dictionary<Type, MyDefinitionHandler>();
 
         public static MyDefinitionSet Definitions { get; private set; } = new MyDefinitionSet();
@@ -121,37 +122,29 @@ namespace VRage.Game
             return result;
         }
 
+        // One serializer for each element name, reading any definition builder by its xsi:type, with the builder
+        // types below a definition's root (quest conditions, menu actions, settings ...) known, as the object builder serializer knows them.
         private static XmlSerializer GetSerializer(Type builderType, string elementName)
         {
             lock (s_serializers)
             {
-                if (!s_serializers.TryGetValue(builderType, out var serializer))
+                var types = VRage.ObjectBuilders.MyObjectBuilderSerializer.GetExtraTypes(false);
+                if (types != s_serializerTypes)
+                    s_serializers.Clear();
+                s_serializerTypes = types;
+                if (s_serializers.TryGetValue(elementName, out var serializer))
+                    return serializer;
+                try
                 {
-                    try { serializer = new XmlSerializer(builderType, null, DerivedBuilderTypes(builderType), new XmlRootAttribute(elementName), null); }
-                    catch (InvalidOperationException) { serializer = new XmlSerializer(builderType, new XmlRootAttribute(elementName)); }
-                    s_serializers[builderType] = serializer;
+                    serializer = new XmlSerializer(typeof(MyObjectBuilder_DefinitionBase), null, types, new XmlRootAttribute(elementName), null);
                 }
-                return serializer;
+                catch (InvalidOperationException)
+                {
+                    s_serializerTypes = types = VRage.ObjectBuilders.MyObjectBuilderSerializer.GetExtraTypes(true);
+                    serializer = new XmlSerializer(typeof(MyObjectBuilder_DefinitionBase), null, types, new XmlRootAttribute(elementName), null);
+                }
+                return s_serializers[elementName] = serializer;
             }
-        }
-
-        // The builders that the builder's fields (and theirs, lists and arrays included) may hold as derived builders, read by their xsi:type.
-        private static Type[] DerivedBuilderTypes(Type builderType)
-        {
-            var bases = new HashSet<Type>();
-            var seen = new HashSet<Type>();
-            void Walk(Type type)
-            {
-                type = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : Nullable.GetUnderlyingType(type) ?? type;
-                if (type.IsPrimitive || type.IsEnum || type == typeof(string) || !seen.Add(type))
-                    return;
-                if (type != builderType && typeof(VRage.ObjectBuilders.MyObjectBuilder_Base).IsAssignableFrom(type))
-                    bases.Add(type);
-                foreach (var field in type.GetFields(BindingFlags.Public | BindingFlags.Instance))
-                    Walk(field.FieldType);
-            }
-            Walk(builderType);
-            return VRage.ObjectBuilder.MyObjectBuilderType.GetAllTypes().Where(t => t.IsVisible && !t.IsAbstract && bases.Any(b => b != t && b.IsAssignableFrom(t))).ToArray();
         }
 
         public static void LoadFiles(params string[] paths)
@@ -184,9 +177,10 @@ namespace VRage.Game
                 var list = new List<MyDefinitionBase>();
                 foreach (var builder in byType[definitionType])
                 {
-                    var definition = (MyDefinitionBase)Activator.CreateInstance(definitionType, true);
+                    MyDefinitionBase definition;
                     try
                     {
+                        definition = (MyDefinitionBase)Activator.CreateInstance(definitionType, true);
                         definition.InitFromBuilder(builder);
                     }
                     catch (Exception e)
@@ -194,7 +188,7 @@ namespace VRage.Game
                         MyDefinitionBase.Log.Error($"Definition {builder.Id.TypeId}/{builder.Id.SubtypeName} failed to initialise: {e}");
                         continue;
                     }
-                    Definitions.Add(definition);
+                    Definitions.Definitions[definition.Id] = definition;
                     list.Add(definition);
                 }
                 loaded[definitionType] = list;
