@@ -264,6 +264,14 @@ namespace Sandbox.Game.EntityComponents.Character
                 }
         }
 
+        // A closed holder's behaviours are put away.
+        public override void OnBeforeRemovedFromContainer()
+        {
+            foreach (var behavior in m_behaviors)
+                behavior.Deactivate();
+            base.OnBeforeRemovedFromContainer();
+        }
+
         public T GetBehavior<T>() where T : MyHandItemBehaviorBase
         {
             foreach (var behavior in m_behaviors)

@@ -474,7 +474,8 @@ namespace VRage.Scene
 
         public void Unload()
         {
-            foreach (var entity in m_entities.Values.ToList())
+            // The last made first: an entity closes before those it was made beside (a character before its planet).
+            foreach (var entity in m_entities.Values.Reverse().ToList())
                 entity.Close();
             lock (s_activeScenes)
                 s_activeScenes.Remove(this);
