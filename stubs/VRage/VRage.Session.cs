@@ -362,6 +362,7 @@ namespace VRage.Session
             if (LocalHumanPlayer != null && LocalHumanPlayer.ControlledEntity == null)
                 Components.Get<Sandbox.Game.SessionComponents.MyRespawnComponent>()?.RequestRespawn(LocalHumanPlayer);
             OnReady?.Invoke();
+            Sandbox.Game.Gui.MyGuiScreenGamePlay.OnSessionReady(this);
         }
 
         private void Guard(MySessionComponent component, string what, Action action)
@@ -481,6 +482,8 @@ namespace VRage.Session
         public void Unload()
         {
             OnBeginUnload?.Invoke();
+            Scene?.Unload();
+            Sandbox.Game.Gui.MyGuiScreenGamePlay.OnSessionUnloading();
             for (int i = m_loadedComponents.Count - 1; i >= 0; i--)
             {
                 var component = m_loadedComponents[i];
@@ -488,7 +491,6 @@ namespace VRage.Session
                 Guard(component, "unloading", component.CallOnUnload);
             }
             m_loadedComponents.Clear();
-            Scene?.Unload();
             Ready = false;
             if (Static == this)
             {
