@@ -1,4 +1,6 @@
 using System.Linq;
+using Medieval.Inventory.Items;
+using Medieval.ObjectBuilders.Items;
 using Sandbox.Entities.Components;
 using Sandbox.Game.Entities;
 using Sandbox.Game.Entities.Character;
@@ -24,14 +26,20 @@ namespace Medieval.Game.Tests
         private static (MyEntity Character, MyPlanet Planet, Vector3D Target) EquipAndAim(string handItem, double depth = 1)
         {
             var character = MySession.Static.LocalCharacter;
-            var id = new MyDefinitionId(typeof(MyObjectBuilder_HandItem), handItem);
-            character.GetInventory().AddItems(id, 1);
-            Assert.True(character.Components.Get<MyEntityEquipmentComponent>().EquipItem((MyHandItem)character.GetInventory().FindItem(id)));
+            Equip(character, new MyDefinitionId(typeof(MyObjectBuilder_HandItem), handItem));
             var planet = MyGamePruningStructureSandbox.GetClosestPlanet(character.GetPosition());
             var up = Vector3D.Normalize(character.GetPosition() - planet.GetPosition());
             var target = character.GetPosition() - up * depth;
             character.Components.Get<MyTargetingComponentBase>().SetDetected(new MyDetectedEntityProperties { Entity = planet, Position = target, Normal = (Vector3)up });
             return (character, planet, target);
+        }
+
+        private static MyHandItem Equip(MyEntity character, MyDefinitionId id)
+        {
+            character.GetInventory().AddItems(id, 1);
+            var item = (MyHandItem)character.GetInventory().FindItem(id);
+            Assert.True(character.Components.Get<MyEntityEquipmentComponent>().EquipItem(item));
+            return item;
         }
 
         private static byte ContentAt(MyPlanet planet, Vector3D world)
@@ -80,6 +88,26 @@ namespace Medieval.Game.Tests
             var texts = MyHud.Notifications.Shown.Select(x => x.GetText()).ToList();
             Assert.Contains(MyTexts.GetString(MyMedievalTexts.Notification_ProspectingTool_ResourceFound), texts);
             Assert.DoesNotContain(MyTexts.GetString(MyMedievalTexts.Notification_ProspectingTool_NoResources), texts);
+        }
+        [Fact]
+        public void ATreasureMapPointsAtItsPlaceWhereTheLootIsFound()
+        {
+            using var run = GameRun.Start(new[] { "Worker.xml", "TreasureMap.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var character = MySession.Static.LocalCharacter;
+            var planet = MyGamePruningStructureSandbox.GetClosestPlanet(character.GetPosition());
+            var mapId = new MyDefinitionId(typeof(MyObjectBuilder_TreasureMapItem), "TreasureMap");
+            var map = (MyTreasureMapItem)Equip(character, mapId);
+
+            run.Frames(15);
+            Assert.Equal(planet.AverageRadius, (map.TreasureLocation.Value - planet.GetPosition()).Length(), 1);
+            Assert.NotEmpty(MyHud.Notifications.Shown);
+
+            character.PositionComp.SetPosition(map.TreasureLocation.Value);
+            run.Frames(15);
+            var chest = MySession.Static.Scene.Entities.Single(x => x.Definition?.Id.SubtypeName == "Chest");
+            Assert.Equal(5, chest.GetInventory().GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Gold")));
+            Assert.Null(character.GetInventory().FindItem(mapId));
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Definitions.Inventory: inventory item, item tag and loot table definitions.
+// Stand-in for the engine's VRage.Definitions.Inventory: inventory item, item tag and loot table (the items it gives) definitions.
 using System.Collections.Generic;
 using System.Linq;
 using VRage.Game;
@@ -51,5 +51,13 @@ namespace VRage.Definitions.Inventory
     [MyDefinitionType(typeof(MyObjectBuilder_LootTableDefinition))]
     public class MyLootTableDefinition : MyDefinitionBase
     {
+        public readonly List<KeyValuePair<MyDefinitionId, int>> Items = new List<KeyValuePair<MyDefinitionId, int>>();
+
+        protected override void Init(MyObjectBuilder_DefinitionBase builder)
+        {
+            base.Init(builder);
+            foreach (var item in ((MyObjectBuilder_LootTableDefinition)builder).Items ?? new List<MyObjectBuilder_LootTableDefinition.Entry>())
+                Items.Add(new KeyValuePair<MyDefinitionId, int>(new MyDefinitionId(VRage.ObjectBuilder.MyObjectBuilderType.Parse(item.Type), item.Subtype), item.Amount));
+        }
     }
 }

@@ -1,4 +1,5 @@
-// Stand-in for the engine's VRage.ObjectBuilders.Definitions.Inventory: object builders of the inventory item, item tag and loot table definitions.
+// Stand-in for the engine's VRage.ObjectBuilders.Definitions.Inventory: object builders of the inventory item, item tag and loot table (its items) definitions.
+using System.Collections.Generic;
 using System.Xml.Serialization;
 using VRage.Game;
 using VRage.ObjectBuilder;
@@ -23,6 +24,16 @@ namespace VRage.ObjectBuilders.Definitions.Inventory
 
     public class MyObjectBuilder_LootTableDefinition : MyObjectBuilder_DefinitionBase
     {
+        public class Entry
+        {
+            [XmlAttribute] public string Type;
+            [XmlAttribute] public string Subtype;
+            [XmlAttribute] public int Amount = 1;
+        }
+
+        // The items (with their amounts) that the table puts in an inventory.
+        [XmlElement("Item")]
+        public List<Entry> Items;
     }
 
     // An item id (Type and Subtype attributes) or an item tag (Tag attribute), as data files name recipe entries.

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Game.Entity: MyInventoryBase, the inventory component: stacks of items counted, found (also by tag), added, removed and transferred, with a contents-changed event.
+// Stand-in for the engine's VRage.Game.Entity: MyInventoryBase, the inventory component: stacks of items counted, found (also by tag), added, removed and transferred, filled from a loot table, with a contents-changed event.
 using System;
 using System.Collections.Generic;
 using VRage.Collections;
@@ -189,6 +189,8 @@ namespace VRage.Game.Entity
 
         public virtual void GenerateContent(MyLootTableDefinition lootTable, Random random = null)
         {
+            foreach (var item in lootTable.Items)
+                AddItems(item.Key, item.Value);
         }
     }
 }
