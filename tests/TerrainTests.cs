@@ -42,6 +42,12 @@ namespace Medieval.Game.Tests
             return item;
         }
 
+        private static string MaterialAt(MyPlanet planet, Vector3D world)
+        {
+            var local = world - planet.PositionLeftBottomCorner;
+            return planet.Storage.GetMaterialAt(ref local)?.Id.SubtypeName;
+        }
+
         private static byte ContentAt(MyPlanet planet, Vector3D world)
         {
             var voxel = new Vector3I(Vector3D.Round(world - planet.PositionLeftBottomCorner));
@@ -108,6 +114,18 @@ namespace Medieval.Game.Tests
             var chest = MySession.Static.Scene.Entities.Single(x => x.Definition?.Id.SubtypeName == "Chest");
             Assert.Equal(5, chest.GetInventory().GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Gold")));
             Assert.Null(character.GetInventory().FindItem(mapId));
+        }
+        [Fact]
+        public void APlowPlowsTheSoil()
+        {
+            using var run = GameRun.Start(new[] { "Worker.xml", "Plow.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var (character, planet, target) = EquipAndAim("Plow");
+            Assert.Equal("Soil", MaterialAt(planet, target));
+
+            character.Components.Get<MyCharacterHandItemsComponent>().FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
+
+            Assert.Equal("PlowedSoil", MaterialAt(planet, target));
         }
     }
 }
