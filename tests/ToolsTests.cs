@@ -4,6 +4,7 @@ using Medieval.Entities.Components.Grid;
 using Medieval.GameSystems.Building;
 using Medieval.GameSystems;
 using Medieval.GameSystems.Tools;
+using Medieval.Entities.Components.Mechanical;
 using Medieval.MechanicalPower;
 using Sandbox.Game.Entities.Character.Components;
 using Sandbox.Game.Entities.Character;
@@ -109,6 +110,35 @@ namespace Medieval.Game.Tests
             Assert.NotNull(low.Entity.Parent.Get<MyGridDataComponent>());
             Assert.True(high.Power > low.Power);
             Assert.True(low.Power > 0);
+        }
+
+        [Fact]
+        public void ARopeToolTiesTwoPosts()
+        {
+            using var run = GameRun.Start(new[] { "Building.xml", "Rope.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var character = Sandbox.Game.World.MySession.Static.LocalCharacter;
+            character.GetInventory().AddItems(Timber, 2);
+            MyMechanicalRopeAttachmentComponent Post(Vector3D position)
+            {
+                var grid = Place("Post", position);
+                return grid.Entity.Get<MyGridHierarchyComponent>().GetBlockEntity(grid.GetFirstBlock().Id).Get<MyMechanicalRopeAttachmentComponent>();
+            }
+            var first = Post(character.PositionComp.GetPosition() + new Vector3D(3, 0, 0));
+            var second = Post(character.PositionComp.GetPosition() + new Vector3D(0, 0, 3));
+            character.Components.Get<MyEntityEquipmentComponent>().EquipItem(Give(character, "Rope"));
+            var detector = character.Components.Get<MyCharacterShapecastDetectorComponent>();
+            var handItems = character.Components.Get<MyCharacterHandItemsComponent>();
+
+            foreach (var post in new[] { first, second })
+            {
+                detector.SetDetected(new MyDetectedEntityProperties { Entity = post.Entity });
+                handItems.FireAction(MyHandItemActionEnum.Primary, VRage.Input.Input.MyInputStateFlags.IsNewPressed);
+                handItems.FireAction(MyHandItemActionEnum.Primary, VRage.Input.Input.MyInputStateFlags.IsNewReleased);
+            }
+
+            Assert.True(first.IsAttachedTo(second));
+            Assert.False(first.CanConnectRope());
         }
 
         [Fact]

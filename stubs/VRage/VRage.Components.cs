@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Components: component dependency and update attributes, the component event bus, the update scheduler that runs fixed updates and timed callbacks as the clock advances, plain render, attachment animation, terrain provider and effect components (the animation and effect components made from their builders), and per-type debug draw switches.
+// Stand-in for the engine's VRage.Components: component dependency and update attributes, the component event bus (made from its builder), the update scheduler that runs fixed updates and timed callbacks as the clock advances, plain render, attachment animation, terrain provider and effect components (the animation and effect components made from their builders), and per-type debug draw switches.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -91,6 +91,11 @@ namespace VRage.Components
         bool HasEvent(string eventName);
     }
 
+    public class MyObjectBuilder_ComponentEventBus : VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent
+    {
+    }
+
+    [MyComponent(typeof(MyObjectBuilder_ComponentEventBus))]
     public class MyComponentEventBus : MyEntityComponent
     {
         private readonly Dictionary<string, List<Action<string>>> m_listeners = new Dictionary<string, List<Action<string>>>();
