@@ -3,6 +3,7 @@ using System.Linq;
 using Medieval.Entities.Components.Grid;
 using Medieval.GameSystems.Building;
 using Medieval.GameSystems;
+using Medieval.ObjectBuilders.Definitions.Inventory;
 using Medieval.GameSystems.Tools;
 using Medieval.Entities.Components.Mechanical;
 using Medieval.MechanicalPower;
@@ -139,6 +140,29 @@ namespace Medieval.Game.Tests
 
             Assert.True(first.IsAttachedTo(second));
             Assert.False(first.CanConnectRope());
+        }
+
+        [Fact]
+        public void ABowFiresAnArrowThatHitsABlock()
+        {
+            using var run = GameRun.Start(new[] { "Building.xml", "Bow.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var character = Sandbox.Game.World.MySession.Static.LocalCharacter;
+            character.GetInventory().AddItems(Timber, 1);
+            character.GetInventory().AddItems(new MyDefinitionId(typeof(MyObjectBuilder_ProjectileItem), "Arrow"), 2);
+            var head = Sandbox.Engine.Utils.MyCameraHeadHelper.GetLocalCharacterHeadMatrix();
+            var grid = Place("TimberFrame", head.Translation + head.Forward * 8);
+            var hits = new List<VRage.Components.Interfaces.MyDamageInformation>();
+            grid.Entity.Get<MyGridDestructionComponent>().DamageTaken += hits.Add;
+
+            character.Components.Get<MyEntityEquipmentComponent>().EquipItem(Give(character, "Bow"));
+            run.Frames(60);
+            character.Components.Get<MyCharacterHandItemsComponent>().FireAction(MyHandItemActionEnum.Primary, VRage.Input.Input.MyInputStateFlags.IsNewPressed);
+            run.Frames(60);
+
+            Assert.Equal(1, character.GetInventory().GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_ProjectileItem), "Arrow")));
+            var hit = Assert.Single(hits);
+            Assert.True(hit.Amount > 0);
         }
 
         [Fact]

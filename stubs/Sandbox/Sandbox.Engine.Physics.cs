@@ -1,5 +1,6 @@
-// Stand-in for the engine's Sandbox.Engine.Physics: ray and shape casts, which hit nothing as nothing is simulated, and the physics body (a character's too) that keeps its rigid body.
+// Stand-in for the engine's Sandbox.Engine.Physics: ray casts against the bounds of entities that have a body, entered from outside (nothing is simulated), shape casts that hit nothing, and the physics body (a character's too) that keeps its rigid body.
 using System.Collections.Generic;
+using System.Linq;
 using Havok;
 using VRage.Components.Physics;
 using VRage.Game.Entity;
@@ -21,7 +22,23 @@ namespace Sandbox.Engine.Physics
             }
         }
 
-        public static void CastRay(Vector3D from, Vector3D to, List<HitInfo> toList, int raycastFilterLayer = 0) => toList.Clear();
+        // The bodies of the active scenes' entities whose bounds the ray enters (from outside), nearest first.
+        public static void CastRay(Vector3D from, Vector3D to, List<HitInfo> toList, int raycastFilterLayer = 0)
+        {
+            toList.Clear();
+            var line = new LineD(from, to);
+            var hits = new List<(double Distance, HitInfo Hit)>();
+            foreach (var scene in VRage.Scene.MyScene.ActiveScenes)
+                foreach (var entity in scene.Entities)
+                {
+                    var box = entity.PositionComp.WorldAABB;
+                    if (entity.Physics == null || box.Contains(from) != ContainmentType.Disjoint || !box.Intersects(ref line, out var distance))
+                        continue;
+                    var position = from + line.Direction * distance;
+                    hits.Add((distance, new HitInfo(new HkHitInfo { Body = new HkRigidBody { UserObject = entity.Physics }, Position = (Vector3)position, Normal = (Vector3)(-line.Direction), HitFraction = (float)(distance / line.Length) }, position)));
+                }
+            toList.AddRange(hits.OrderBy(h => h.Distance).Select(h => h.Hit));
+        }
 
         public static HitInfo? CastRay(Vector3D from, Vector3D to, int raycastCollisionFilterLayer = 0) => null;
 

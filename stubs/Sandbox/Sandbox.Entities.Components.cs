@@ -1,9 +1,10 @@
-// Stand-in for the engine's Sandbox.Entities.Components: the equipment component (made from its builder), which keeps the items an entity has equipped, hands them to the hand items component (which makes their behaviours) and raises events when they change.
+// Stand-in for the engine's Sandbox.Entities.Components: the equipment component (made from its builder), which keeps the items an entity has equipped and the entity of each in its hand (from the item's container definition, if any), hands them to the hand items component (which makes their behaviours) and raises events when they change.
 using System;
 using System.Collections.Generic;
 using Sandbox.Game;
 using Sandbox.Game.EntityComponents.Character;
 using Sandbox.Game.Inventory;
+using VRage.Game;
 using VRage.Game.Components;
 using VRage.Game.Entity;
 using VRage.Game.ObjectBuilders.ComponentSystem;
@@ -32,6 +33,14 @@ namespace Sandbox.Entities.Components
             if (item == null || !AllowEquipmentChange || m_equipped.Contains(item))
                 return false;
             m_equipped.Add(item);
+            if (Entity?.Scene != null && !m_itemEntities.ContainsKey(item))
+            {
+                var itemEntity = Entity.Scene.CreateEntity(MyDefinitionManager.Get<MyContainerDefinition>(item.DefinitionId, false)?.Id ?? default);
+                itemEntity.PositionComp.SetWorldMatrix(Entity.PositionComp.WorldMatrix);
+                Entity.Components.GetOrAdd<MyHierarchyComponent>().AddChild(itemEntity);
+                Entity.Scene.ActivateEntity(itemEntity);
+                m_itemEntities[item] = itemEntity;
+            }
             var handItems = Entity?.Components.Get<MyCharacterHandItemsComponent>();
             var behaviors = item.GetDefinition()?.Behaviors;
             if (handItems != null && (behaviors == null || behaviors.Count == 0))
@@ -48,6 +57,8 @@ namespace Sandbox.Entities.Components
         {
             if (item == null || (!AllowEquipmentChange && !force) || !m_equipped.Remove(item))
                 return false;
+            if (m_itemEntities.TryGetValue(item, out var equippedEntity))
+                equippedEntity.Close();
             m_itemEntities.Remove(item);
             Entity?.Components.Get<MyCharacterHandItemsComponent>()?.Unequip(item);
             if (item is MyEquipmentItem equipment)

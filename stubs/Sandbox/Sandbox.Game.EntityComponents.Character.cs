@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.EntityComponents.Character: hand item behaviors (made by [MyHandItemBehavior] from their definition; a tool follows its holder's targeting, and an action that starts gets its hit at once, there being no animation), the hand items component (made from its builder) that holds them, fires their actions and deactivates them when it leaves the scene, the character movement (with its speed multipliers), damage, sound and animation controller components, and the AI detector (plain).
+// Stand-in for the engine's Sandbox.Game.EntityComponents.Character: hand item behaviors (made by [MyHandItemBehavior] from their definition; a tool follows its holder's targeting, and an action that starts gets its hit at once, there being no animation), the hand items component (made from its builder) that holds them, fires their actions and deactivates them when it leaves the scene, the character movement (made from its builder, with its speed multipliers), damage, sound and animation controller components, and the AI detector (plain).
 using System;
 using System.Collections.Generic;
 using VRage.Audio;
@@ -324,6 +324,11 @@ namespace Sandbox.Game.EntityComponents.Character
     public delegate void MyRotateHeadHandler(MyCharacterMovementComponent movementComp, ref Vector2 rotationIndicator);
     public delegate void MyPostProcessMovementHandler(MyCharacterMovementComponent movementComp, ref MatrixD transform);
 
+    public class MyObjectBuilder_CharacterMovementComponent : MyObjectBuilder_EntityComponent
+    {
+    }
+
+    [MyComponent(typeof(MyObjectBuilder_CharacterMovementComponent))]
     public class MyCharacterMovementComponent : MyEntityComponent
     {
         [Flags]

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Components.Entity.CubeGrid: the grid components (made from their builders by [MyComponent]); the grid data component, which keeps a grid's blocks by id and by cell and finds their neighbours and changes their models (a grid closed with its last block when asked); the connectivity component, which connects neighbouring blocks as they are added and drops their connections as they go; the grid's block entities (made from the block's container definition, if it has one) among its children; per-block visibility and physics flags kept as set; fracturing plain.
+// Stand-in for the engine's VRage.Components.Entity.CubeGrid: the grid components (made from their builders by [MyComponent]); the grid data component, which keeps a grid's blocks by id and by cell and finds their neighbours and changes their models, the grid's bounds following its blocks (a grid closed with its last block when asked); the connectivity component, which connects neighbouring blocks as they are added and drops their connections as they go; the grid's block entities (made from the block's container definition, if it has one) among its children; per-block visibility and physics flags kept as set; fracturing plain.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -81,6 +81,8 @@ namespace VRage.Components.Entity.CubeGrid
                 Min = Vector3I.Min(Min, cell);
                 Max = Vector3I.Max(Max, cell);
             }
+            if (Entity != null)
+                Entity.PositionComp.LocalAABB = LocalBoundingBox;
             BlockAdded?.Invoke(block, this);
             if (raiseBuilt)
                 BlockBuilt?.Invoke(this, block);
@@ -97,6 +99,8 @@ namespace VRage.Components.Entity.CubeGrid
                 if (m_cells.TryGetValue(cell, out var list) && list.Remove(block) && list.Count == 0)
                     m_cells.Remove(cell);
             RecomputeBounds();
+            if (Entity != null)
+                Entity.PositionComp.LocalAABB = LocalBoundingBox;
             BlockRemoved?.Invoke(block, this);
             if (close && m_blocks.Count == 0)
                 Entity?.Close();
