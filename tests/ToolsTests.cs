@@ -3,7 +3,9 @@ using System.Linq;
 using Medieval.Entities.Components.Grid;
 using Medieval.GameSystems.Building;
 using Medieval.GameSystems;
+using Medieval.ObjectBuilders.Definitions.Inventory;
 using Medieval.GameSystems.Tools;
+using Medieval.Entities.Components.Mechanical;
 using Medieval.MechanicalPower;
 using Sandbox.Game.Entities.Character.Components;
 using Sandbox.Game.Entities.Character;
@@ -109,6 +111,58 @@ namespace Medieval.Game.Tests
             Assert.NotNull(low.Entity.Parent.Get<MyGridDataComponent>());
             Assert.True(high.Power > low.Power);
             Assert.True(low.Power > 0);
+        }
+
+        [Fact]
+        public void ARopeToolTiesTwoPosts()
+        {
+            using var run = GameRun.Start(new[] { "Building.xml", "Rope.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var character = Sandbox.Game.World.MySession.Static.LocalCharacter;
+            character.GetInventory().AddItems(Timber, 2);
+            MyMechanicalRopeAttachmentComponent Post(Vector3D position)
+            {
+                var grid = Place("Post", position);
+                return grid.Entity.Get<MyGridHierarchyComponent>().GetBlockEntity(grid.GetFirstBlock().Id).Get<MyMechanicalRopeAttachmentComponent>();
+            }
+            var first = Post(character.PositionComp.GetPosition() + new Vector3D(3, 0, 0));
+            var second = Post(character.PositionComp.GetPosition() + new Vector3D(0, 0, 3));
+            character.Components.Get<MyEntityEquipmentComponent>().EquipItem(Give(character, "Rope"));
+            var detector = character.Components.Get<MyCharacterShapecastDetectorComponent>();
+            var handItems = character.Components.Get<MyCharacterHandItemsComponent>();
+
+            foreach (var post in new[] { first, second })
+            {
+                detector.SetDetected(new MyDetectedEntityProperties { Entity = post.Entity });
+                handItems.FireAction(MyHandItemActionEnum.Primary, VRage.Input.Input.MyInputStateFlags.IsNewPressed);
+                handItems.FireAction(MyHandItemActionEnum.Primary, VRage.Input.Input.MyInputStateFlags.IsNewReleased);
+            }
+
+            Assert.True(first.IsAttachedTo(second));
+            Assert.False(first.CanConnectRope());
+        }
+
+        [Fact]
+        public void ABowFiresAnArrowThatHitsABlock()
+        {
+            using var run = GameRun.Start(new[] { "Building.xml", "Bow.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var character = Sandbox.Game.World.MySession.Static.LocalCharacter;
+            character.GetInventory().AddItems(Timber, 1);
+            character.GetInventory().AddItems(new MyDefinitionId(typeof(MyObjectBuilder_ProjectileItem), "Arrow"), 2);
+            var head = Sandbox.Engine.Utils.MyCameraHeadHelper.GetLocalCharacterHeadMatrix();
+            var grid = Place("TimberFrame", head.Translation + head.Forward * 8);
+            var hits = new List<VRage.Components.Interfaces.MyDamageInformation>();
+            grid.Entity.Get<MyGridDestructionComponent>().DamageTaken += hits.Add;
+
+            character.Components.Get<MyEntityEquipmentComponent>().EquipItem(Give(character, "Bow"));
+            run.Frames(60);
+            character.Components.Get<MyCharacterHandItemsComponent>().FireAction(MyHandItemActionEnum.Primary, VRage.Input.Input.MyInputStateFlags.IsNewPressed);
+            run.Frames(60);
+
+            Assert.Equal(1, character.GetInventory().GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_ProjectileItem), "Arrow")));
+            var hit = Assert.Single(hits);
+            Assert.True(hit.Amount > 0);
         }
 
         [Fact]

@@ -136,11 +136,17 @@ namespace Sandbox.Game.Players
             OnControlChanged?.Invoke(identity, entity);
         }
 
-        // A player whose character dies loses control of it and asks the session's respawn component for a new one.
+        // A player whose character dies loses control of it (on the next update, once the death is told) and asks the session's respawn component for a new one.
         private void OnControlledEntityDied(MyEntity entity)
         {
             var identity = GetIdentityFromEntity(entity);
-            if (identity == null)
+            if (identity != null)
+                VRage.Session.MySession.Static?.GameUpdateScheduler.AddScheduledCallback(delta => Release(identity, entity));
+        }
+
+        private void Release(MyIdentity identity, MyEntity entity)
+        {
+            if (identity.ControlledEntity != entity)
                 return;
             SetControlledEntity(identity, null);
             var player = MyPlayers.Static?.GetPlayer(identity);
