@@ -472,9 +472,9 @@ namespace VRage.Scene
             m_entities.Clear();
         }
 
+        // Entities close in the reverse of their coming in (a character before the planet it stands on).
         public void Unload()
         {
-            // The last made first: an entity closes before those it was made beside (a character before its planet).
             foreach (var entity in m_entities.Values.Reverse().ToList())
                 entity.Close();
             lock (s_activeScenes)
