@@ -15,7 +15,7 @@ namespace Medieval.Game.Tests
         [Fact]
         public void EntityFarFromThePlayerIsUnloadedAndComesBackWhenThePlayerReturns()
         {
-            using var run = GameRun.Start(new[] { "CraftingStation.xml" }, "-quicklaunch");
+            using var run = GameRun.Start(new[] { "CraftingStation.xml", "Persistence.xml" }, "-quicklaunch");
             var session = MySession.Static;
             var character = session.LocalCharacter;
             var home = character.GetPosition();

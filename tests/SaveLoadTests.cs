@@ -49,7 +49,7 @@ namespace Medieval.Game.Tests
         [Fact]
         public void WorldSavedFromTheInGameMenuLoadsBackFromLoadWorld()
         {
-            using var run = GameRun.Start(new[] { "CraftingStation.xml" }, "-quicklaunch");
+            using var run = GameRun.Start(new[] { "CraftingStation.xml", "Persistence.xml" }, "-quicklaunch");
             var log = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Log");
             MySession.Static.LocalCharacter.GetInventory().AddItems(log, 3);
             var characterId = MySession.Static.LocalCharacter.EntityId;
