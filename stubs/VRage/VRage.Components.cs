@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Components: component dependency and update attributes, the component event bus, the update scheduler that runs fixed updates and timed callbacks as the clock advances, plain render, attachment animation, terrain provider and effect components, and per-type debug draw switches.
+// Stand-in for the engine's VRage.Components: component dependency and update attributes, the component event bus, the update scheduler that runs fixed updates and timed callbacks as the clock advances, plain render, attachment animation, terrain provider and effect components (the animation and effect components made from their builders), and per-type debug draw switches.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -230,6 +230,13 @@ namespace VRage.Components
         public TimeSpan CurrentUpdateTime { get; private set; }
         public bool ExtendedProfiling { get; set; }
 
+        // A session's updates end with it.
+        internal void Clear()
+        {
+            m_fixed.Clear();
+            m_timed.Clear();
+        }
+
         public void AddFixedUpdate(MyFixedUpdate callback, int? priority = null)
         {
             RemoveFixedUpdate(callback);
@@ -280,6 +287,13 @@ namespace VRage.Components
                 Repeat = repeat,
                 Order = m_order++,
             });
+        }
+
+        // Drops every update and callback, as the session that owns the clock ends.
+        public void Clear()
+        {
+            m_fixed.Clear();
+            m_timed.Clear();
         }
 
         public void Advance(TimeSpan elapsed)
@@ -369,6 +383,11 @@ namespace VRage.Components
     using VRage.Utils;
 
     // Plays named animations of attached models: it keeps the animation playing, its speed and start time.
+    public class MyObjectBuilder_AttachmentAnimationComponent : VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent
+    {
+    }
+
+    [MyComponent(typeof(MyObjectBuilder_AttachmentAnimationComponent))]
     public class MyAttachmentAnimationComponent : MyEntityComponent
     {
         public MyStringHash ActiveAnimation { get; private set; }
@@ -412,6 +431,11 @@ namespace VRage.Components
     }
 
     // The effects (sounds, particles) of an entity: it keeps their volume; nothing plays.
+    public class MyObjectBuilder_EntityFXComponent : VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent
+    {
+    }
+
+    [MyComponent(typeof(MyObjectBuilder_EntityFXComponent))]
     public class MyEntityFXComponent : MyEntityComponent
     {
         public float VolumeMultiplier { get; set; } = 1f;
