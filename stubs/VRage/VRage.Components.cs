@@ -230,13 +230,6 @@ namespace VRage.Components
         public TimeSpan CurrentUpdateTime { get; private set; }
         public bool ExtendedProfiling { get; set; }
 
-        // A session's updates end with it.
-        internal void Clear()
-        {
-            m_fixed.Clear();
-            m_timed.Clear();
-        }
-
         public void AddFixedUpdate(MyFixedUpdate callback, int? priority = null)
         {
             RemoveFixedUpdate(callback);
