@@ -1,4 +1,8 @@
+using System;
 using System.Linq;
+using Medieval.ObjectBuilders.Definitions.Inventory;
+using Sandbox.Game.Entities.Planet;
+using VRage.Utils;
 using Medieval.Inventory.Items;
 using Medieval.ObjectBuilders.Items;
 using Sandbox.Entities.Components;
@@ -126,6 +130,26 @@ namespace Medieval.Game.Tests
             character.Components.Get<MyCharacterHandItemsComponent>().FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
 
             Assert.Equal("PlowedSoil", MaterialAt(planet, target));
+        }
+        [Fact]
+        public void ASeedBagPlantsOnPlowedSoilAndTheCropGrows()
+        {
+            using var run = GameRun.Start(new[] { "Worker.xml", "Plow.xml", "SeedBag.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var (character, planet, target) = EquipAndAim("Plow");
+            var handItems = character.Components.Get<MyCharacterHandItemsComponent>();
+            handItems.FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
+            character.Components.Get<MyEntityEquipmentComponent>().UnequipItem(handItems.MainHand);
+            Equip(character, new MyDefinitionId(typeof(MyObjectBuilder_SeedBagHandItem), "WheatSeeds"));
+
+            handItems.FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
+
+            var field = planet.Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(target).DataView.LogicalSectors[0];
+            var gather = MyStringHash.GetOrCompute("Gather");
+            Assert.Single(field.Items);
+            Assert.False(field.SupportsAction(0, gather));
+            run.Game.Update(TimeSpan.FromSeconds(61));
+            Assert.True(field.SupportsAction(0, gather));
         }
     }
 }

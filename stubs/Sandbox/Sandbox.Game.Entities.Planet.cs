@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Entities.Planet: the list of planets that exist, cube-face math over a planet's surface, and a planet's environment and gravity components.
+// Stand-in for the engine's Sandbox.Game.Entities.Planet: the list of planets that exist, cube-face math over a planet's surface, a planet's environment (made from its definition, sectors made for the cells asked for) and gravity components.
 using System;
 using System.Collections.Generic;
 using Sandbox.Engine.Voxels.Shape;
@@ -145,8 +145,38 @@ namespace Sandbox.Game.Entities.Planet
         }
     }
 
+    public class MyObjectBuilder_PlanetEnvironmentComponent : VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent
+    {
+    }
+
+    public class MyObjectBuilder_PlanetEnvironmentComponentDefinition : VRage.Game.MyObjectBuilder_EntityComponentDefinition
+    {
+        public VRage.ObjectBuilders.SerializableDefinitionId Environment;
+    }
+
+    [VRage.Game.Definitions.MyDefinitionType(typeof(MyObjectBuilder_PlanetEnvironmentComponentDefinition))]
+    public class MyPlanetEnvironmentComponentDefinition : VRage.Game.MyEntityComponentDefinition
+    {
+        public VRage.Game.MyDefinitionId Environment;
+
+        protected override void Init(VRage.Game.MyObjectBuilder_DefinitionBase builder)
+        {
+            base.Init(builder);
+            Environment = ((MyObjectBuilder_PlanetEnvironmentComponentDefinition)builder).Environment;
+        }
+    }
+
+    // A planet's environment: its definition's item types, and a sector (lod 0, with its logical sector) for each cell of the surface that is asked for.
+    [MyComponent(typeof(MyObjectBuilder_PlanetEnvironmentComponent))]
     public class MyPlanetEnvironmentComponent : MyEntityComponent, IMyEnvironmentOwner
     {
+        public override void Init(VRage.Game.MyEntityComponentDefinition definition)
+        {
+            base.Init(definition);
+            if (definition is MyPlanetEnvironmentComponentDefinition environment)
+                EnvironmentDefinition = VRage.Game.MyDefinitionManager.Get<MyWorldEnvironmentDefinition>(environment.Environment);
+        }
+
         private readonly List<MyEnvironmentItemDefinition> m_definitions = new List<MyEnvironmentItemDefinition>();
         private readonly List<MyEnvironmentSector> m_sectors = new List<MyEnvironmentSector>();
         private readonly Dictionary<long, MyEnvironmentStorage> m_logicalSectors = new Dictionary<long, MyEnvironmentStorage>();
@@ -224,18 +254,21 @@ namespace Sandbox.Game.Entities.Planet
 
         public MyEnvironmentSector GetSectorForPosition(Vector3D localPosition)
         {
-            MyEnvironmentSector closest = null;
-            double best = double.MaxValue;
+            if (EnvironmentDefinition == null)
+                return null;
+            var size = EnvironmentDefinition.SectorSize > 0 ? EnvironmentDefinition.SectorSize : 64;
+            var cell = new Vector3D(Math.Floor(localPosition.X / size), Math.Floor(localPosition.Y / size), Math.Floor(localPosition.Z / size));
+            var center = (cell + 0.5) * size;
             foreach (var sector in m_sectors)
-            {
-                double distance = Vector3D.DistanceSquared(sector.SectorCenter, localPosition);
-                if (distance < best)
-                {
-                    best = distance;
-                    closest = sector;
-                }
-            }
-            return closest;
+                if (sector.SectorCenter == center)
+                    return sector;
+            var id = m_sectors.Count + 1;
+            var created = new MyEnvironmentSector { SectorId = id, SectorCenter = center, HasPhysics = true, DataView = new MyEnvironmentDataView() };
+            var storage = new MyEnvironmentStorage { Id = id, RelativePos = center };
+            AddLogicalSector(storage);
+            created.DataView.LogicalSectors.Add(storage);
+            AddSector(created);
+            return created;
         }
 
         public List<MyEnvironmentSector> GetSectorsInRange(MyShapeSphere shape)

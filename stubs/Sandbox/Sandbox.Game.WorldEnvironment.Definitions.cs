@@ -1,6 +1,7 @@
-// Stand-in for the engine's Sandbox.Game.WorldEnvironment.Definitions: the world environment definition and growable and farmable item definitions, kept as data.
+// Stand-in for the engine's Sandbox.Game.WorldEnvironment.Definitions: the world environment definition (its item types and their modules) and growable and farmable item definitions (their growth steps, which time spends), read from data.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Sandbox.Game.WorldEnvironment;
 using Sandbox.Game.WorldEnvironment.ObjectBuilders;
 using VRage.Game;
@@ -34,10 +35,26 @@ namespace Sandbox.Game.WorldEnvironment.Definitions
         }
     }
 
+    [MyDefinitionType(typeof(MyObjectBuilder_WorldEnvironmentDefinition))]
     public class MyWorldEnvironmentDefinition : MyDefinitionBase
     {
         public double SectorSize;
         public readonly MyEnvironmentItemTypes Types = new MyEnvironmentItemTypes();
+
+        protected override void Init(MyObjectBuilder_DefinitionBase builder)
+        {
+            base.Init(builder);
+            var ob = (MyObjectBuilder_WorldEnvironmentDefinition)builder;
+            SectorSize = ob.SectorSize;
+            foreach (var type in ob.ItemTypes ?? new List<MyObjectBuilder_WorldEnvironmentDefinition.ItemType>())
+                Types.ItemTypes[type.Name] = new MyItemTypeDefinition
+                {
+                    Name = MyStringHash.GetOrCompute(type.Name),
+                    ProxyModules = (type.ProxyModules ?? new List<string>()).Select(name => new MyItemTypeDefinition.Module { Type = FindType(name) }).ToArray(),
+                };
+        }
+
+        private static Type FindType(string name) => AppDomain.CurrentDomain.GetAssemblies().Select(assembly => assembly.GetType(name)).FirstOrDefault(type => type != null);
     }
 
     public class MyStepSampler
@@ -72,16 +89,48 @@ namespace Sandbox.Game.WorldEnvironment.Definitions
         public string DeadState;
         public string EnvironmentItemType;
 
+        protected override void Init(MyObjectBuilder_DefinitionBase builder)
+        {
+            base.Init(builder);
+            var ob = (MyObjectBuilder_GrowableEnvironmentItemDefinition)builder;
+            DeadState = ob.DeadState;
+            EnvironmentItemType = ob.EnvironmentItemType;
+            StartingSteps.Steps = ob.StartingSteps?.ToArray() ?? new[] { 0 };
+            GrowthSteps = (ob.GrowthSteps ?? new List<MyObjectBuilder_GrowableEnvironmentItemDefinition.GrowthStep>()).Select(step =>
+            {
+                var growthStep = new ItemGrowthStep { Name = step.Name, ModelCollectionSubtypeId = MyStringHash.GetOrCompute(step.ModelCollection), TimeToNextStep = step.TimeToNextStep, NextStep = step.NextStep };
+                foreach (var action in step.Actions ?? new List<MyObjectBuilder_GrowableEnvironmentItemDefinition.GrowthAction>())
+                    growthStep.Actions[MyStringHash.GetOrCompute(action.Name)] = new GrowableActionData
+                    {
+                        Id = action.Type == null ? (MyDefinitionId?)null : new MyDefinitionId(VRage.ObjectBuilder.MyObjectBuilderType.Parse(action.Type), action.Subtype),
+                        Min = action.Min,
+                        Max = action.Max,
+                        NextStep = action.NextStep,
+                    };
+                return growthStep;
+            }).ToArray();
+        }
+
+        // Spends the elapsed time on the steps it completes; time is then what is left of the step reached, or -1 when it grows no further.
         public void UpdateState(ref int step, ref long time)
         {
             while (step >= 0 && step < GrowthSteps.Length)
             {
                 var current = GrowthSteps[step];
-                if (current.TimeToNextStep < 0 || current.NextStep < 0 || time < current.TimeToNextStep)
-                    break;
+                if (current.TimeToNextStep < 0 || current.NextStep < 0)
+                {
+                    time = -1;
+                    return;
+                }
+                if (time < current.TimeToNextStep)
+                {
+                    time = current.TimeToNextStep - time;
+                    return;
+                }
                 time -= current.TimeToNextStep;
                 step = current.NextStep;
             }
+            time = -1;
         }
     }
 
@@ -89,5 +138,11 @@ namespace Sandbox.Game.WorldEnvironment.Definitions
     public class MyFarmableEnvironmentItemDefinition : MyGrowableEnvironmentItemDefinition
     {
         public float MaxSlope;
+
+        protected override void Init(MyObjectBuilder_DefinitionBase builder)
+        {
+            base.Init(builder);
+            MaxSlope = ((MyObjectBuilder_FarmableEnvironmentItemDefinition)builder).MaxSlope;
+        }
     }
 }

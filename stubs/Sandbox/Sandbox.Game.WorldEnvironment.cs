@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.WorldEnvironment: environment sectors (which make the proxy modules their items' types name), their data view and logical storage; the storage keeps the items added to it, its modules and its action listeners.
+// Stand-in for the engine's Sandbox.Game.WorldEnvironment: environment sectors (which make the proxy modules their items' types name), their data view and logical storage; the storage keeps the items added to it, its modules (a new one is given the items there) and its action listeners.
 using System;
 using System.Collections.Generic;
 using Sandbox.Game.WorldEnvironment.Definitions;
@@ -179,6 +179,7 @@ namespace Sandbox.Game.WorldEnvironment
         internal void InitModule(MyEnvironmentStorage sector, MyObjectBuilder_Base ob, MyDefinitionId definition) => Init(sector, ob, definition);
         internal void CloseModule() => Close();
         internal void AddItemToModule(int item, short definitionIndex) => AddItem(item, definitionIndex);
+        internal void AddItemsToModule(Dictionary<short, List<int>> itemsByDefinition) => AddItems(itemsByDefinition);
         internal void RemoveItemFromModule(int item) => RemoveItem(item);
         internal void InvokeModuleAction(long caller, int item, MyStringHash action) => InvokeAction(caller, item, action);
 
@@ -229,6 +230,15 @@ namespace Sandbox.Game.WorldEnvironment
                 module = new T();
                 m_modules.Add(module);
                 module.InitModule(this, null, default);
+                var items = new Dictionary<short, List<int>>();
+                for (int i = 0; i < Items.Count; i++)
+                    if (Items[i].DefinitionIndex >= 0)
+                    {
+                        if (!items.TryGetValue(Items[i].DefinitionIndex, out var list))
+                            items[Items[i].DefinitionIndex] = list = new List<int>();
+                        list.Add(i);
+                    }
+                module.AddItemsToModule(items);
             }
             return module;
         }
