@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.EntityComponents.Character: hand item behaviors (made by [MyHandItemBehavior] from their definition; a tool follows its holder's targeting, and an action that starts gets its hit at once, there being no animation), the hand items component (made from its builder) that holds them and fires their actions, the character movement (with its speed multipliers; it moves its entity on the clock), damage, sound and animation controller components, and the AI detector (plain).
+// Stand-in for the engine's Sandbox.Game.EntityComponents.Character: hand item behaviors (made by [MyHandItemBehavior] from their definition; a tool follows its holder's targeting, and an action that starts gets its hit at once, there being no animation), the hand items component (made from its builder) that holds them, fires their actions and deactivates them when it leaves the scene, the character movement (with its speed multipliers; it moves its entity on the clock), damage, sound and animation controller components, and the AI detector (plain).
 using System;
 using System.Collections.Generic;
 using VRage.Audio;
@@ -233,6 +233,13 @@ namespace Sandbox.Game.EntityComponents.Character
             Definition = definition as MyCharacterHandItemsComponentDefinition;
         }
 
+        public override void OnRemovedFromScene()
+        {
+            foreach (var behavior in m_behaviors)
+                behavior.Deactivate();
+            base.OnRemovedFromScene();
+        }
+
         public MyHandItemBehaviorBase Equip(MyHandItem item, MyHandItemBehaviorDefinition definition, bool mainHand = true)
         {
             if (mainHand)
@@ -262,14 +269,6 @@ namespace Sandbox.Game.EntityComponents.Character
                     behavior.Deactivate();
                     m_behaviors.Remove(behavior);
                 }
-        }
-
-        // A closed holder's behaviours are put away.
-        public override void OnBeforeRemovedFromContainer()
-        {
-            foreach (var behavior in m_behaviors)
-                behavior.Deactivate();
-            base.OnBeforeRemovedFromContainer();
         }
 
         public T GetBehavior<T>() where T : MyHandItemBehaviorBase
