@@ -63,7 +63,7 @@ namespace Medieval.Game.Tests
         [Fact]
         public void AShovelDigsTheGroundIntoTheInventory()
         {
-            using var run = GameRun.Start(new[] { "Worker.xml", "Shovel.xml" }, "-quicklaunch");
+            using var run = GameRun.Start(new[] { "Shovel.xml" }, "-quicklaunch");
             run.Frames(2);
             var (character, planet, target) = EquipAndAim("Shovel");
             var content = ContentAt(planet, target);
@@ -77,7 +77,7 @@ namespace Medieval.Game.Tests
         [Fact]
         public void APickaxeMinesTheOreUnderTheSoil()
         {
-            using var run = GameRun.Start(new[] { "Worker.xml", "OrePlanet.xml", "Pickaxe.xml" }, "-quicklaunch");
+            using var run = GameRun.Start(new[] { "OrePlanet.xml", "Pickaxe.xml" }, "-quicklaunch");
             run.Frames(2);
             var (character, planet, target) = EquipAndAim("Pickaxe", 2);
             var content = ContentAt(planet, target);
@@ -90,7 +90,7 @@ namespace Medieval.Game.Tests
         [Fact]
         public void AProspectingToolReportsTheOreBelow()
         {
-            using var run = GameRun.Start(new[] { "Worker.xml", "OrePlanet.xml", "Prospector.xml" }, "-quicklaunch");
+            using var run = GameRun.Start(new[] { "OrePlanet.xml", "Prospector.xml" }, "-quicklaunch");
             run.Frames(2);
 
             EquipAndAim("Prospector");
@@ -102,7 +102,7 @@ namespace Medieval.Game.Tests
         [Fact]
         public void ATreasureMapPointsAtItsPlaceWhereTheLootIsFound()
         {
-            using var run = GameRun.Start(new[] { "Worker.xml", "TreasureMap.xml" }, "-quicklaunch");
+            using var run = GameRun.Start(new[] { "TreasureMap.xml" }, "-quicklaunch");
             run.Frames(2);
             var character = MySession.Static.LocalCharacter;
             var planet = MyGamePruningStructureSandbox.GetClosestPlanet(character.GetPosition());
@@ -122,7 +122,7 @@ namespace Medieval.Game.Tests
         [Fact]
         public void APlowPlowsTheSoil()
         {
-            using var run = GameRun.Start(new[] { "Worker.xml", "Plow.xml" }, "-quicklaunch");
+            using var run = GameRun.Start(new[] { "Plow.xml" }, "-quicklaunch");
             run.Frames(2);
             var (character, planet, target) = EquipAndAim("Plow");
             Assert.Equal("Soil", MaterialAt(planet, target));
@@ -134,7 +134,7 @@ namespace Medieval.Game.Tests
         [Fact]
         public void ASeedBagPlantsOnPlowedSoilAndTheCropGrows()
         {
-            using var run = GameRun.Start(new[] { "Worker.xml", "Plow.xml", "SeedBag.xml" }, "-quicklaunch");
+            using var run = GameRun.Start(new[] { "Plow.xml", "SeedBag.xml" }, "-quicklaunch");
             run.Frames(2);
             var (character, planet, target) = EquipAndAim("Plow");
             var handItems = character.Components.Get<MyCharacterHandItemsComponent>();
