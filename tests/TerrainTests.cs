@@ -1,4 +1,8 @@
+using System;
 using System.Linq;
+using Medieval.ObjectBuilders.Definitions.Inventory;
+using Sandbox.Game.Entities.Planet;
+using VRage.Utils;
 using Medieval.Inventory.Items;
 using Medieval.ObjectBuilders.Items;
 using Sandbox.Entities.Components;
@@ -59,7 +63,7 @@ namespace Medieval.Game.Tests
         [Fact]
         public void AShovelDigsTheGroundIntoTheInventory()
         {
-            using var run = GameRun.Start(new[] { "Worker.xml", "Shovel.xml" }, "-quicklaunch");
+            using var run = GameRun.Start(new[] { "Shovel.xml" }, "-quicklaunch");
             run.Frames(2);
             var (character, planet, target) = EquipAndAim("Shovel");
             var content = ContentAt(planet, target);
@@ -73,7 +77,7 @@ namespace Medieval.Game.Tests
         [Fact]
         public void APickaxeMinesTheOreUnderTheSoil()
         {
-            using var run = GameRun.Start(new[] { "Worker.xml", "OrePlanet.xml", "Pickaxe.xml" }, "-quicklaunch");
+            using var run = GameRun.Start(new[] { "OrePlanet.xml", "Pickaxe.xml" }, "-quicklaunch");
             run.Frames(2);
             var (character, planet, target) = EquipAndAim("Pickaxe", 2);
             var content = ContentAt(planet, target);
@@ -86,7 +90,7 @@ namespace Medieval.Game.Tests
         [Fact]
         public void AProspectingToolReportsTheOreBelow()
         {
-            using var run = GameRun.Start(new[] { "Worker.xml", "OrePlanet.xml", "Prospector.xml" }, "-quicklaunch");
+            using var run = GameRun.Start(new[] { "OrePlanet.xml", "Prospector.xml" }, "-quicklaunch");
             run.Frames(2);
 
             EquipAndAim("Prospector");
@@ -98,7 +102,7 @@ namespace Medieval.Game.Tests
         [Fact]
         public void ATreasureMapPointsAtItsPlaceWhereTheLootIsFound()
         {
-            using var run = GameRun.Start(new[] { "Worker.xml", "TreasureMap.xml" }, "-quicklaunch");
+            using var run = GameRun.Start(new[] { "TreasureMap.xml" }, "-quicklaunch");
             run.Frames(2);
             var character = MySession.Static.LocalCharacter;
             var planet = MyGamePruningStructureSandbox.GetClosestPlanet(character.GetPosition());
@@ -118,7 +122,7 @@ namespace Medieval.Game.Tests
         [Fact]
         public void APlowPlowsTheSoil()
         {
-            using var run = GameRun.Start(new[] { "Worker.xml", "Plow.xml" }, "-quicklaunch");
+            using var run = GameRun.Start(new[] { "Plow.xml" }, "-quicklaunch");
             run.Frames(2);
             var (character, planet, target) = EquipAndAim("Plow");
             Assert.Equal("Soil", MaterialAt(planet, target));
@@ -126,6 +130,26 @@ namespace Medieval.Game.Tests
             character.Components.Get<MyCharacterHandItemsComponent>().FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
 
             Assert.Equal("PlowedSoil", MaterialAt(planet, target));
+        }
+        [Fact]
+        public void ASeedBagPlantsOnPlowedSoilAndTheCropGrows()
+        {
+            using var run = GameRun.Start(new[] { "Plow.xml", "SeedBag.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var (character, planet, target) = EquipAndAim("Plow");
+            var handItems = character.Components.Get<MyCharacterHandItemsComponent>();
+            handItems.FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
+            character.Components.Get<MyEntityEquipmentComponent>().UnequipItem(handItems.MainHand);
+            Equip(character, new MyDefinitionId(typeof(MyObjectBuilder_SeedBagHandItem), "WheatSeeds"));
+
+            handItems.FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
+
+            var field = planet.Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(target).DataView.LogicalSectors[0];
+            var gather = MyStringHash.GetOrCompute("Gather");
+            Assert.Single(field.Items);
+            Assert.False(field.SupportsAction(0, gather));
+            run.Game.Update(TimeSpan.FromSeconds(61));
+            Assert.True(field.SupportsAction(0, gather));
         }
     }
 }
