@@ -52,6 +52,7 @@ namespace Sandbox.Definitions
             [XmlAttribute] public int Amount = 1;
         }
 
+        [System.Xml.Serialization.XmlType("VoxelMiningEntry")]
         public class Entry
         {
             [XmlAttribute] public string VoxelMaterial;

@@ -61,6 +61,7 @@ namespace VRage.Game
     [MyObjectBuilderDefinition]
     public class MyObjectBuilder_EntityStatComponent : MyObjectBuilder_EntityComponent
     {
+        [System.Xml.Serialization.XmlType("EntityStatValue")]
         public struct StatValue
         {
             [System.Xml.Serialization.XmlAttribute]
