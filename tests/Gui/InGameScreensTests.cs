@@ -32,10 +32,25 @@ namespace Medieval.Game.Tests.Gui
             Assert.NotNull(MyScreenManager.GetFirstScreenOfType<MyGuiScreenHudMedieval>());
             Assert.Null(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>());
 
+            Tap(run, MyKeys.I);
+            var inventory = MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Ingame.Inventory.MyInventoryScreen>();
+            Assert.NotNull(inventory);
+            Tap(run, MyKeys.I);
+            Assert.Null(MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Ingame.Inventory.MyInventoryScreen>());
+
+            Tap(run, MyKeys.M);
+            Assert.NotNull(MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Ingame.Map.MyMapScreen>());
+            Tap(run, MyKeys.M);
+
+            Tap(run, MyKeys.G);
+            var handbook = MyScreenManager.GetFirstScreenOfType<MyHandbookScreen>();
+            Assert.NotNull(handbook);
+            handbook.CloseScreen();
+
             Tap(run, MyKeys.F10);
             Assert.NotNull(MyScreenManager.GetFirstScreenOfType<MyMedievalMasterScreen>());
         }
-    
+
         private static System.Collections.Generic.IEnumerable<MyGuiControlBase> Descendants(IMyGuiControlsParent parent)
         {
             foreach (var control in parent.Controls)

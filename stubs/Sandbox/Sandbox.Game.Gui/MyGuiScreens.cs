@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Gui: the gameplay screen (put up with the game's HUD when a world becomes ready, the screens before it gone; taken down when the world unloads; its keys open the character's inventory), the credits screen, and where the audio statistics screen is registered.
+// Stand-in for the engine's Sandbox.Game.Gui: the gameplay screen (put up with the game's HUD and the local player's toolbar when a world becomes ready, the screens before it gone; taken down when the world unloads; its keys open the character's inventory), the credits screen, and where the audio statistics screen is registered.
 using System;
 using System.Linq;
 using Sandbox.Engine.Analytics;
@@ -37,6 +37,9 @@ namespace Sandbox.Game.Gui
             MyScreenManager.AddScreen(Static);
             if (MyPerGameSettings.GUI.HUDScreen != null)
                 MyScreenManager.AddScreen((MyGuiScreenBase)Activator.CreateInstance(MyPerGameSettings.GUI.HUDScreen));
+            // The local player's toolbar, of the entity it controls.
+            if (session.ControlledEntity != null)
+                Sandbox.Game.Screens.Helpers.MyLocalToolbar.Current = new Sandbox.Game.Screens.Helpers.MyToolbar(session.ControlledEntity);
             // A failed report (a game's data over settings it doesn't expect) does not stop the world.
             try
             {
@@ -55,6 +58,7 @@ namespace Sandbox.Game.Gui
                 MyGuiScreenHudBase.Static.CloseScreen();
             Static?.CloseScreen();
             Static = null;
+            Sandbox.Game.Screens.Helpers.MyLocalToolbar.Current = null;
         }
     }
 

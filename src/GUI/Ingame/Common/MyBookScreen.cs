@@ -45,6 +45,18 @@ namespace Medieval.GUI.Ingame.Common
 
         private MyGuiControlImageButton m_closeScreenButton;
 
+        // The book spans the bookmarks' edges; each side keeps its own bookmarks; the close arrow closes it.
+        public MyBookScreen()
+            : base(size: new Vector2(1300f, 950f) / MyGuiConstants.GUI_OPTIMAL_SIZE)
+        {
+            m_bookmarks = new Dictionary<MyBookmark.BookmarkStyle, List<MyBookmark>>();
+            foreach (MyBookmark.BookmarkStyle style in System.Enum.GetValues(typeof(MyBookmark.BookmarkStyle)))
+                m_bookmarks[style] = new List<MyBookmark>();
+            m_closeScreenButton = new MyGuiControlImageButton(onButtonClick: _ => CloseScreen());
+            m_closeScreenButton.ApplyStyle(BookCloseButtonStyleId);
+            Controls.Add(m_closeScreenButton);
+        }
+
         public virtual Vector2 PageSize
         {
             // Each page gets half the book width and the full height, minus a fixed margin of
