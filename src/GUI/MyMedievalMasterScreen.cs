@@ -93,6 +93,12 @@ namespace Medieval.GUI
         private byte m_gridFilter;
         private byte m_gridSorting;
 
+        public MyMedievalMasterScreen()
+            : base(size: SCREEN_SIZE)
+        {
+            RecreateControls(true);
+        }
+
         public override string GetFriendlyName()
         {
             return "Medieval Master Screen";

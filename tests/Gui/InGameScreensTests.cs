@@ -86,5 +86,32 @@ namespace Medieval.Game.Tests.Gui
             Assert.NotNull(MyScreenManager.GetFirstScreenOfType<MyGuiScreenHudMedieval>());
             Assert.Null(MyScreenManager.GetFirstScreenOfType<MyCustomizeSettingsScreen>());
         }
+
+        // As an admin (admin mode switched on in the admin menu), the spawn-item key's screen adds the chosen amount of an item to the character's inventory; an amount of 0 adds none.
+        [Fact]
+        public void SpawnItemScreenAddsTheAmountToTheInventory()
+        {
+            using var run = GameRun.Start(new[] { "SpawnItem.xml" }, "-quicklaunch");
+            run.Frames(1);
+            Tap(run, MyKeys.F10);
+            var admin = MyScreenManager.GetFirstScreenOfType<MyMedievalMasterScreen>();
+            Assert.IsType<MyGuiControlCheckbox>(admin.FocusedControl).IsChecked = true;
+            admin.CloseScreen();
+            Tap(run, MyKeys.F11);
+            var spawn = MyScreenManager.GetFirstScreenOfType<MySpawnItemScreen>();
+            var items = Descendants(spawn).OfType<MyListbox>().Single();
+            var amount = Descendants(spawn).OfType<MyGuiControlTextbox>().Single();
+            items.SelectItem(items.Items[0]);
+            var id = ((VRage.Game.MyDefinitionBase)items.Items[0].UserData).Id;
+            var inventory = Sandbox.Game.World.MySession.Static.LocalCharacter.GetInventory();
+            var before = inventory.GetItemAmount(id);
+
+            amount.Text = "7";
+            Press(spawn, VRage.MyTexts.GetString(MyMedievalTexts.ScreenSpawn_AddToInventory));
+            Assert.Equal(before + 7, inventory.GetItemAmount(id));
+            amount.Text = "0";
+            Press(spawn, VRage.MyTexts.GetString(MyMedievalTexts.ScreenSpawn_AddToInventory));
+            Assert.Equal(before + 7, inventory.GetItemAmount(id));
+        }
     }
 }
