@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Components: component dependency and update attributes, the component event bus (made from its builder), the update scheduler that runs fixed updates and timed callbacks as the clock advances, plain render, attachment animation, terrain provider and effect components (the animation and effect components made from their builders), and per-type debug draw switches.
+// Stand-in for the engine's VRage.Components: component dependency and update attributes, the component event bus, the update scheduler that runs fixed updates and timed callbacks as the clock advances, plain render, attachment animation, terrain provider and effect components, and per-type debug draw switches.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -91,11 +91,6 @@ namespace VRage.Components
         bool HasEvent(string eventName);
     }
 
-    public class MyObjectBuilder_ComponentEventBus : VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent
-    {
-    }
-
-    [MyComponent(typeof(MyObjectBuilder_ComponentEventBus))]
     public class MyComponentEventBus : MyEntityComponent
     {
         private readonly Dictionary<string, List<Action<string>>> m_listeners = new Dictionary<string, List<Action<string>>>();
@@ -241,14 +236,15 @@ namespace VRage.Components
             m_fixed.Add(new Fixed { Callback = callback, Priority = priority ?? 0, Order = m_order++ });
         }
 
-        // Every update and callback goes when the game ends.
+        // Drops every update and callback but the engine systems', as the session that owns the clock ends.
         public void Clear()
         {
-            m_fixed.ForEach(e => e.Removed = true);
-            m_timed.ForEach(e => e.Removed = true);
-            m_fixed.Clear();
-            m_timed.Clear();
-            m_pending = TimeSpan.Zero;
+            foreach (var entry in m_fixed.Where(e => !(e.Callback.Target is VRage.Engine.EngineSystem)))
+                entry.Removed = true;
+            foreach (var entry in m_timed.Where(e => !(e.Callback.Target is VRage.Engine.EngineSystem)))
+                entry.Removed = true;
+            m_fixed.RemoveAll(e => e.Removed);
+            m_timed.RemoveAll(e => e.Removed);
         }
 
         public void RemoveFixedUpdate(MyFixedUpdate callback)
@@ -373,12 +369,12 @@ namespace VRage.Components
 {
     using VRage.Utils;
 
-    // Plays named animations of attached models: it keeps the animation playing, its speed and start time.
     public class MyObjectBuilder_AttachmentAnimationComponent : VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent
     {
     }
 
-    [MyComponent(typeof(MyObjectBuilder_AttachmentAnimationComponent))]
+    // Plays named animations of attached models: it keeps the animation playing, its speed and start time.
+    [VRage.Game.Components.MyComponent(typeof(MyObjectBuilder_AttachmentAnimationComponent))]
     public class MyAttachmentAnimationComponent : MyEntityComponent
     {
         public MyStringHash ActiveAnimation { get; private set; }
@@ -422,11 +418,6 @@ namespace VRage.Components
     }
 
     // The effects (sounds, particles) of an entity: it keeps their volume; nothing plays.
-    public class MyObjectBuilder_EntityFXComponent : VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent
-    {
-    }
-
-    [MyComponent(typeof(MyObjectBuilder_EntityFXComponent))]
     public class MyEntityFXComponent : MyEntityComponent
     {
         public float VolumeMultiplier { get; set; } = 1f;
