@@ -136,8 +136,8 @@ namespace Sandbox.Game.Entities.Entity.Stats
         {
             if (stat.StatId == MyStringHash.GetOrCompute("Health") && newValue <= stat.Min && oldValue > stat.Min)
             {
-                Died?.Invoke(Entity);
                 Extensions.MyEntityHealthExtensions.RaiseOnDied(Entity);
+                Died?.Invoke(Entity);
             }
         }
 

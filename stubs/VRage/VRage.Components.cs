@@ -287,13 +287,6 @@ namespace VRage.Components
             });
         }
 
-        // Drops every update and callback, as the session that owns the clock ends.
-        public void Clear()
-        {
-            m_fixed.Clear();
-            m_timed.Clear();
-        }
-
         public void Advance(TimeSpan elapsed)
         {
             m_pending += elapsed;
