@@ -61,17 +61,24 @@ namespace Medieval.Game.Tests
         }
 
         [Fact]
-        public void AShovelDigsTheGroundIntoTheInventory()
+        public void AShovelDigsTheGroundIntoTheInventoryAndFillsItBack()
         {
             using var run = GameRun.Start(new[] { "Shovel.xml" }, "-quicklaunch");
             run.Frames(2);
             var (character, planet, target) = EquipAndAim("Shovel");
+            var handItems = character.Components.Get<MyCharacterHandItemsComponent>();
+            var dirt = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Dirt");
             var content = ContentAt(planet, target);
 
-            character.Components.Get<MyCharacterHandItemsComponent>().FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
+            handItems.FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
+            var dug = ContentAt(planet, target);
+            var dugDirt = character.GetInventory().GetItemAmount(dirt);
+            Assert.True(dug < content);
+            Assert.True(dugDirt > 0);
 
-            Assert.True(ContentAt(planet, target) < content);
-            Assert.True(character.GetInventory().GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Dirt")) > 0);
+            handItems.FireAction(MyHandItemActionEnum.Secondary, MyInputStateFlags.Pressed);
+            Assert.True(ContentAt(planet, target) > dug);
+            Assert.True(character.GetInventory().GetItemAmount(dirt) < dugDirt);
         }
 
         [Fact]
