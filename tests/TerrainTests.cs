@@ -66,6 +66,7 @@ namespace Medieval.Game.Tests
             using var run = GameRun.Start(new[] { "Shovel.xml" }, "-quicklaunch");
             run.Frames(2);
             var (character, planet, target) = EquipAndAim("Shovel");
+            run.Frames(30);
             var handItems = character.Components.Get<MyCharacterHandItemsComponent>();
             var dirt = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Dirt");
             var content = ContentAt(planet, target);
@@ -87,6 +88,7 @@ namespace Medieval.Game.Tests
             using var run = GameRun.Start(new[] { "OrePlanet.xml", "Pickaxe.xml" }, "-quicklaunch");
             run.Frames(2);
             var (character, planet, target) = EquipAndAim("Pickaxe", 2);
+            run.Frames(30);
             var content = ContentAt(planet, target);
 
             character.Components.Get<MyCharacterHandItemsComponent>().FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
