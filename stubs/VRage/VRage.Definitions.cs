@@ -9,6 +9,7 @@ namespace VRage.Definitions
     {
         private static MyVoxelMaterialDefinition[] m_byIndex;
         private static MyDefinitionSet m_indexedSet;
+        private static int m_indexedCount;
         private static byte[] m_damagedMaterialMap;
         private byte m_index;
 
@@ -35,9 +36,10 @@ namespace VRage.Definitions
         {
             get
             {
-                if (m_byIndex == null || m_indexedSet != MyDefinitionManager.Definitions || m_byIndex.Length != System.Linq.Enumerable.Count(MyDefinitionManager.GetOfType<MyVoxelMaterialDefinition>()) && m_byIndex.Length < 255)
+                if (m_byIndex == null || m_indexedSet != MyDefinitionManager.Definitions || m_indexedCount != m_indexedSet.Definitions.Count)
                 {
                     m_indexedSet = MyDefinitionManager.Definitions;
+                    m_indexedCount = m_indexedSet.Definitions.Count;
                     m_byIndex = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Take(MyDefinitionManager.GetOfType<MyVoxelMaterialDefinition>(), 255));
                     for (int i = 0; i < m_byIndex.Length; i++)
                         m_byIndex[i].m_index = (byte)i;
