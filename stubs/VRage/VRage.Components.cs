@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Components: component dependency and update attributes, the component event bus, the update scheduler that runs fixed updates and timed callbacks as the clock advances, plain render, attachment animation, terrain provider and effect components, and per-type debug draw switches.
+// Stand-in for the engine's VRage.Components: component dependency and update attributes, the component event bus (made from its builder), the update scheduler that runs fixed updates and timed callbacks as the clock advances, plain render, attachment animation, terrain provider and effect components (the animation and effect components made from their builders), and per-type debug draw switches.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -91,6 +91,11 @@ namespace VRage.Components
         bool HasEvent(string eventName);
     }
 
+    public class MyObjectBuilder_ComponentEventBus : VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent
+    {
+    }
+
+    [MyComponent(typeof(MyObjectBuilder_ComponentEventBus))]
     public class MyComponentEventBus : MyEntityComponent
     {
         private readonly Dictionary<string, List<Action<string>>> m_listeners = new Dictionary<string, List<Action<string>>>();
@@ -368,12 +373,12 @@ namespace VRage.Components
 {
     using VRage.Utils;
 
+    // Plays named animations of attached models: it keeps the animation playing, its speed and start time.
     public class MyObjectBuilder_AttachmentAnimationComponent : VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent
     {
     }
 
-    // Plays named animations of attached models: it keeps the animation playing, its speed and start time.
-    [VRage.Game.Components.MyComponent(typeof(MyObjectBuilder_AttachmentAnimationComponent))]
+    [MyComponent(typeof(MyObjectBuilder_AttachmentAnimationComponent))]
     public class MyAttachmentAnimationComponent : MyEntityComponent
     {
         public MyStringHash ActiveAnimation { get; private set; }
@@ -417,6 +422,11 @@ namespace VRage.Components
     }
 
     // The effects (sounds, particles) of an entity: it keeps their volume; nothing plays.
+    public class MyObjectBuilder_EntityFXComponent : VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent
+    {
+    }
+
+    [MyComponent(typeof(MyObjectBuilder_EntityFXComponent))]
     public class MyEntityFXComponent : MyEntityComponent
     {
         public float VolumeMultiplier { get; set; } = 1f;
