@@ -113,5 +113,25 @@ namespace Medieval.Game.Tests.Gui
             Press(spawn, VRage.MyTexts.GetString(MyMedievalTexts.ScreenSpawn_AddToInventory));
             Assert.Equal(before + 7, inventory.GetItemAmount(id));
         }
+
+        // Options → Bindings lists the controls of the data; the inventory's key is rebound by pressing another, and stored (and saved) when the screen closes.
+        [Fact]
+        public void ABindingIsReboundByPressingAKey()
+        {
+            using var run = GameRun.Start();
+            run.Frames(1);
+            Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), VRage.MyTexts.GetString(MyCommonTexts.ScreenMenuButtonOptions));
+            Press(MyScreenManager.GetFirstScreenOfType<Medieval.GUI.MainMenu.Options.MyOptionsScreen>(), VRage.MyTexts.GetString(MyCommonTexts.ScreenOptionsButtonBindings));
+            var bindings = MyScreenManager.GetFirstScreenOfType<Medieval.GUI.MainMenu.Options.MyBindingsScreen>();
+            var saves = MyGameInput.Static.Shortcuts.SaveCount;
+
+            Press(bindings, "I");
+            Tap(run, MyKeys.K);
+            bindings.CloseScreen();
+
+            var inventory = MyGameInput.Static.Shortcuts.ActionsToShortcuts[VRage.Utils.MyStringHash.GetOrCompute("InventoryScreen")];
+            Assert.Equal((byte)MyKeys.K, inventory.First.Input.KeyCode);
+            Assert.Equal(saves + 1, MyGameInput.Static.Shortcuts.SaveCount);
+        }
     }
 }

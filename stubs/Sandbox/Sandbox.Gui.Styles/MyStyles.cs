@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Gui.Styles: control states, borders and grid/listbox styles kept as data.
+// Stand-in for the engine's Sandbox.Gui.Styles: control states (a plain font and a blank texture), borders and grid/listbox styles kept as data.
 using Sandbox.Graphics.GUI;
 using VRageMath;
 
@@ -6,8 +6,8 @@ namespace Sandbox.Gui.Styles
 {
     public class MyStateBase
     {
-        public MyFontStyle Font;
-        public MyGuiCompositeTexture Texture;
+        public MyFontStyle Font = new MyFontStyle(MyGuiConstants.DEFAULT_FONT, 1f, Color.White);
+        public MyGuiCompositeTexture Texture = new MyGuiCompositeTexture(string.Empty);
     }
 
     public class MyBorderStyle
