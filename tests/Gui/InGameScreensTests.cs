@@ -133,5 +133,31 @@ namespace Medieval.Game.Tests.Gui
             Assert.Equal((byte)MyKeys.K, inventory.First.Input.KeyCode);
             Assert.Equal(saves + 1, MyGameInput.Static.Shortcuts.SaveCount);
         }
+
+        private sealed class Reports : Sandbox.Engine.Analytics.IMyAnalytics
+        {
+            public readonly System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, object>> Events = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, object>>();
+
+            public void ReportEvent(string name, System.Collections.Generic.Dictionary<string, object> data) => Events[name] = data;
+        }
+
+        // A world that becomes ready is reported as the gameplay start, with the game's own session and settings data.
+        [Fact]
+        public void TheGameplayStartIsReportedWithTheGamesData()
+        {
+            var reports = new Reports();
+            Sandbox.Engine.Analytics.MyAnalyticsManager.Instance.RegisterAnalyticsTracker(reports);
+            try
+            {
+                using var run = GameRun.Start(null, "-quicklaunch");
+                var data = reports.Events["game_start"];
+                Assert.Equal(Sandbox.MySandboxGame.Config.EnableVoiceChat, data["audio_voice_chat_enabled"]);
+                Assert.Equal(Sandbox.Game.World.MySession.Static.Settings.AutoSaveInMinutes, data["game_autosave_interval"]);
+            }
+            finally
+            {
+                Sandbox.Engine.Analytics.MyAnalyticsManager.Instance.FlushAndDispose();
+            }
+        }
     }
 }
