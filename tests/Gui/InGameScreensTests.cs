@@ -49,6 +49,16 @@ namespace Medieval.Game.Tests.Gui
 
             Tap(run, MyKeys.F10);
             Assert.NotNull(MyScreenManager.GetFirstScreenOfType<MyMedievalMasterScreen>());
+            MyScreenManager.GetFirstScreenOfType<MyMedievalMasterScreen>().CloseScreen();
+
+            // Leaving the world (main menu key, Exit to main menu, don't save) brings the main menu back.
+            Tap(run, MyKeys.Escape);
+            Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), VRage.MyTexts.GetString(MyCommonTexts.ScreenMenuButtonExitToMainMenu));
+            Press(MyScreenManager.GetScreenWithFocus(), VRage.MyTexts.GetString(MyCommonTexts.No));
+            Assert.Null(MyGuiScreenGamePlay.Static);
+            Assert.Null(MyScreenManager.GetFirstScreenOfType<MyGuiScreenHudMedieval>());
+            Assert.NotNull(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>());
+            Assert.False(Sandbox.MySandboxGame.IsPaused);
         }
 
         private static System.Collections.Generic.IEnumerable<MyGuiControlBase> Descendants(IMyGuiControlsParent parent)

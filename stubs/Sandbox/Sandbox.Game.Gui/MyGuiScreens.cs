@@ -1,6 +1,5 @@
-// Stand-in for the engine's Sandbox.Game.Gui: the gameplay screen (put up with the game's HUD and the local player's toolbar when a world becomes ready, the screens before it gone; taken down when the world unloads; its keys open the character's inventory), the credits screen, and where the audio statistics screen is registered.
+// Stand-in for the engine's Sandbox.Game.Gui: the gameplay screen (put up with the game's HUD and the local player's toolbar when a world becomes ready, the screens before it gone; taken down with the world's other screens when the world unloads; its keys open the character's inventory), the credits screen, and where the audio statistics screen is registered.
 using System;
-using System.Linq;
 using Sandbox.Engine.Analytics;
 using Sandbox.Graphics.GUI;
 using VRage.Utils;
@@ -51,12 +50,10 @@ namespace Sandbox.Game.Gui
             }
         }
 
-        // The world unloads: the gameplay screen and the HUD go (the caller brings back the menu).
+        // The world unloads: its screens go, the gameplay screen and the HUD with them (the caller brings back the menu).
         internal static void OnSessionUnloading()
         {
-            if (MyGuiScreenHudBase.Static != null && MyScreenManager.Screens.Contains(MyGuiScreenHudBase.Static))
-                MyGuiScreenHudBase.Static.CloseScreen();
-            Static?.CloseScreen();
+            MyScreenManager.CloseAllScreensNowExcept(null);
             Static = null;
             Sandbox.Game.Screens.Helpers.MyLocalToolbar.Current = null;
         }
