@@ -49,6 +49,16 @@ namespace Medieval.Game.Tests.Gui
 
             Tap(run, MyKeys.F10);
             Assert.NotNull(MyScreenManager.GetFirstScreenOfType<MyMedievalMasterScreen>());
+            MyScreenManager.GetFirstScreenOfType<MyMedievalMasterScreen>().CloseScreen();
+
+            // Leaving the world (main menu key, Exit to main menu, don't save) brings the main menu back.
+            Tap(run, MyKeys.Escape);
+            Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), VRage.MyTexts.GetString(MyCommonTexts.ScreenMenuButtonExitToMainMenu));
+            Press(MyScreenManager.GetScreenWithFocus(), VRage.MyTexts.GetString(MyCommonTexts.No));
+            Assert.Null(MyGuiScreenGamePlay.Static);
+            Assert.Null(MyScreenManager.GetFirstScreenOfType<MyGuiScreenHudMedieval>());
+            Assert.NotNull(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>());
+            Assert.False(Sandbox.MySandboxGame.IsPaused);
         }
 
         private static System.Collections.Generic.IEnumerable<MyGuiControlBase> Descendants(IMyGuiControlsParent parent)
@@ -112,6 +122,52 @@ namespace Medieval.Game.Tests.Gui
             amount.Text = "0";
             Press(spawn, VRage.MyTexts.GetString(MyMedievalTexts.ScreenSpawn_AddToInventory));
             Assert.Equal(before + 7, inventory.GetItemAmount(id));
+        }
+
+        // Options → Bindings lists the controls of the data; the inventory's key is rebound by pressing another, and stored (and saved) when the screen closes.
+        [Fact]
+        public void ABindingIsReboundByPressingAKey()
+        {
+            using var run = GameRun.Start();
+            run.Frames(1);
+            Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), VRage.MyTexts.GetString(MyCommonTexts.ScreenMenuButtonOptions));
+            Press(MyScreenManager.GetFirstScreenOfType<Medieval.GUI.MainMenu.Options.MyOptionsScreen>(), VRage.MyTexts.GetString(MyCommonTexts.ScreenOptionsButtonBindings));
+            var bindings = MyScreenManager.GetFirstScreenOfType<Medieval.GUI.MainMenu.Options.MyBindingsScreen>();
+            var saves = MyGameInput.Static.Shortcuts.SaveCount;
+
+            Press(bindings, "I");
+            Tap(run, MyKeys.K);
+            bindings.CloseScreen();
+
+            var inventory = MyGameInput.Static.Shortcuts.ActionsToShortcuts[VRage.Utils.MyStringHash.GetOrCompute("InventoryScreen")];
+            Assert.Equal((byte)MyKeys.K, inventory.First.Input.KeyCode);
+            Assert.Equal(saves + 1, MyGameInput.Static.Shortcuts.SaveCount);
+        }
+
+        private sealed class Reports : Sandbox.Engine.Analytics.IMyAnalytics
+        {
+            public readonly System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, object>> Events = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, object>>();
+
+            public void ReportEvent(string name, System.Collections.Generic.Dictionary<string, object> data) => Events[name] = data;
+        }
+
+        // A world that becomes ready is reported as the gameplay start, with the game's own session and settings data.
+        [Fact]
+        public void TheGameplayStartIsReportedWithTheGamesData()
+        {
+            var reports = new Reports();
+            Sandbox.Engine.Analytics.MyAnalyticsManager.Instance.RegisterAnalyticsTracker(reports);
+            try
+            {
+                using var run = GameRun.Start(null, "-quicklaunch");
+                var data = reports.Events["game_start"];
+                Assert.Equal(Sandbox.MySandboxGame.Config.EnableVoiceChat, data["audio_voice_chat_enabled"]);
+                Assert.Equal(Sandbox.Game.World.MySession.Static.Settings.AutoSaveInMinutes, data["game_autosave_interval"]);
+            }
+            finally
+            {
+                Sandbox.Engine.Analytics.MyAnalyticsManager.Instance.FlushAndDispose();
+            }
         }
     }
 }
