@@ -355,6 +355,13 @@ namespace VRage.Session
             session.Scene = new MyScene(checkpoint.SessionName);
             session.Scene.EntityActivated += entity => session.ForPersistence(p => p.AddEntity(entity));
             session.Scene.EntityDeactivated += entity => session.ForPersistence(p => p.RemoveEntity(entity));
+            session.Scene.EntityGroupChanged += (entity, type, previous, group) =>
+            {
+                if (group != null && group.EntityCount == 1)
+                    session.ForPersistence(p => p.AddGroup(group));
+                if (previous != null && previous.EntityCount == 0)
+                    session.ForPersistence(p => p.RemoveGroup(previous));
+            };
             OnLoading?.Invoke();
             MyIdentities.Static = new MyIdentities();
             MyPlayers.Static = new MyPlayers();
