@@ -11,7 +11,8 @@ namespace Medieval.Game.Tests
 {
     public class QuestDefinitionTests
     {
-        // Conditions and actions below a definition's root are read by their xsi:type; an entry of an abstract
+        // Conditions and actions below a definition's root are read by their xsi:type, and the vigor, signpost and
+        // dynamic constraint builders are readable; an entry of an abstract
         // definition class is dropped with an error.
         [Fact]
         public void QuestWithItsConditionAndActionsIsReadFromData()
@@ -27,6 +28,9 @@ namespace Medieval.Game.Tests
             Assert.NotNull(quest);
             Assert.IsType<MyQuestConditionQuestCompletedDefinition>(quest.SuccessCondition);
             Assert.IsType<MyQuestActionShowNotificationDefinition>(Assert.Single(quest.SuccessActions));
+            Assert.Equal("Vigor", MyDefinitionManager.Get<Medieval.Definitions.Stats.MyVigorEffectDefinition>("Rest").Stat.String);
+            Assert.NotNull(MyDefinitionManager.Get<Medieval.Definitions.Components.MySignpostComponentDefinition>("Sign"));
+            Assert.NotNull(MyDefinitionManager.Get<Medieval.Inventory.MyDynamicItemConstraint>("Any"));
         }
     }
 }
