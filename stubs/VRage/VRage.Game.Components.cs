@@ -394,7 +394,8 @@ namespace VRage.Game.Components
     {
         private MatrixD m_localMatrix = MatrixD.Identity;
         private MatrixD m_worldMatrix = MatrixD.Identity;
-        private BoundingBox m_localAABB;
+        // An entity without a model still fills a small box around its position (the world persistence places it by its box).
+        private BoundingBox m_localAABB = new BoundingBox(new Vector3(-0.5f), new Vector3(0.5f));
 
         public event Action<MyPositionComponentBase> OnPositionChanged;
         public event Action<MyPositionComponentBase> OnLocalAABBChanged;
