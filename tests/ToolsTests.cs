@@ -40,11 +40,14 @@ namespace Medieval.Game.Tests
         private static MyDefinitionId Timber => new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Timber");
 
         // The grid placer's build request, as the placer sends it for a ghost grid of one block.
-        private static MyGridDataComponent Place(string block, Vector3D position)
+        private static MyGridDataComponent Place(string block, Vector3D position) => Place(position, (block, Vector3I.Zero));
+
+        private static MyGridDataComponent Place(Vector3D position, params (string Block, Vector3I Min)[] blocks)
         {
             var grid = new MyObjectBuilder_EntityBase { SubtypeName = "LargeGrid", PositionAndOrientation = new MyPositionAndOrientation(position, Vector3.Forward, Vector3.Up), ComponentContainer = new MyObjectBuilder_ComponentContainer() };
             var data = new MyObjectBuilder_GridDataComponent();
-            data.Blocks.Add(new MyObjectBuilder_Block { DefinitionId = new MyDefinitionId(typeof(MyObjectBuilder_Block), block) });
+            foreach (var block in blocks)
+                data.Blocks.Add(new MyObjectBuilder_Block { DefinitionId = new MyDefinitionId(typeof(MyObjectBuilder_Block), block.Block), Min = block.Min });
             grid.ComponentContainer.AddComponent(data);
             var scene = new MyObjectBuilder_Scene();
             scene.Entities.Add(grid);
@@ -91,24 +94,29 @@ namespace Medieval.Game.Tests
         }
 
         [Fact]
-        public void AWindmillOnAGridGivesMorePowerHigherAboveTheSurface()
+        public void AWindmillPowersTheMachineOnItsAxleAndGivesMorePowerHigherUp()
         {
+            // The blocks' models (no art here) have their axle dummies where the two blocks meet.
+            VRage.Game.Models.MyModels.GetModel(@"Models\Windmill.mwm").Dummies["axle"] = new VRageRender.Import.MyModelDummy { Name = "axle", Matrix = Matrix.CreateTranslation(0.5f, 0, 0) };
+            VRage.Game.Models.MyModels.GetModel(@"Models\Grindstone.mwm").Dummies["axle"] = new VRageRender.Import.MyModelDummy { Name = "axle", Matrix = Matrix.CreateTranslation(-0.5f, 0, 0) };
             using var run = GameRun.Start(new[] { "Building.xml", "Power.xml" }, "-quicklaunch");
             run.Frames(2);
-            var character = Sandbox.Game.World.MySession.Static.LocalCharacter;
-            character.GetInventory().AddItems(Timber, 2);
-            var planet = Sandbox.Game.Entities.MyGamePruningStructureSandbox.GetClosestPlanet(character.PositionComp.GetPosition());
-            var surface = planet.GetClosestSurfacePointGlobal(character.PositionComp.GetPosition());
+            var session = Sandbox.Game.World.MySession.Static;
+            session.EnableAdminMode(Sandbox.Game.Multiplayer.Sync.MyId, true);
+            var position = session.LocalCharacter.PositionComp.GetPosition();
+            var planet = Sandbox.Game.Entities.MyGamePruningStructureSandbox.GetClosestPlanet(position);
+            var surface = planet.GetClosestSurfacePointGlobal(position);
             var up = Vector3D.Normalize(surface - planet.WorldMatrix.Translation);
+            MyEntity BlockEntity(MyGridDataComponent grid, Vector3I cell) => grid.Entity.Get<MyGridHierarchyComponent>().GetBlockEntity(grid.GetAnyBlock(cell).Id);
 
-            MyBlockWindmillComponent Windmill(double height)
-            {
-                var grid = Place("Windmill", surface + up * height);
-                return grid.Entity.Get<MyGridHierarchyComponent>().GetBlockEntity(grid.GetFirstBlock().Id).Get<MyBlockWindmillComponent>();
-            }
-            var low = Windmill(4);
-            var high = Windmill(12);
-            Assert.NotNull(low.Entity.Parent.Get<MyGridDataComponent>());
+            var mill = Place(surface + up * 12, ("Windmill", Vector3I.Zero), ("Grindstone", new Vector3I(1, 0, 0)));
+            var grindstone = BlockEntity(mill, new Vector3I(1, 0, 0)).Get<MyMechanicalSinkComponent>();
+            Assert.False(grindstone.IsPowered);
+            run.Frames(30);
+            Assert.True(grindstone.IsPowered);
+
+            var high = BlockEntity(mill, Vector3I.Zero).Get<MyBlockWindmillComponent>();
+            var low = BlockEntity(Place("Windmill", surface + up * 4), Vector3I.Zero).Get<MyBlockWindmillComponent>();
             Assert.True(high.Power > low.Power);
             Assert.True(low.Power > 0);
         }
