@@ -94,6 +94,29 @@ namespace Medieval.Game.Tests
         }
 
         [Fact]
+        public void WithoutTheBlocksComponentsNothingIsPlacedOrBuiltPastWhatWasGiven()
+        {
+            using var run = GameRun.Start(new[] { "Tools.xml", "Building.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var worker = Sandbox.Game.World.MySession.Static.LocalCharacter;
+            var position = worker.PositionComp.GetPosition() + new Vector3D(0, 0, 5);
+            Assert.Null(Place("TimberFrame", position));
+
+            worker.GetInventory().AddItems(Timber, 1);
+            var grid = Place("TimberFrame", position);
+            var state = grid.Entity.Get<MyGridBuildingComponent>().GetBlockState(grid.GetFirstBlock().Id);
+            worker.Components.Get<MyEntityEquipmentComponent>().EquipItem(Give(worker, "Hammer"));
+            worker.Components.Get<MyCharacterShapecastDetectorComponent>().SetDetected(new MyDetectedEntityProperties { Entity = grid.Entity, Block = grid.GetFirstBlock() });
+            var handItems = worker.Components.Get<MyCharacterHandItemsComponent>();
+            for (var i = 0; i < 10; i++)
+            {
+                handItems.FireAction(MyHandItemActionEnum.Primary, VRage.Input.Input.MyInputStateFlags.IsNewPressed);
+                handItems.FireAction(MyHandItemActionEnum.Primary, VRage.Input.Input.MyInputStateFlags.IsNewReleased);
+            }
+            Assert.True(state.BuildIntegrity < state.MaxIntegrity / 3);
+        }
+
+        [Fact]
         public void AWindmillPowersTheMachineOnItsAxleAndGivesMorePowerHigherUp()
         {
             // The blocks' models (no art here) have their axle dummies where the two blocks meet.
