@@ -197,21 +197,22 @@ namespace Medieval.Game.Tests
         }
 
         [Fact]
-        public void EquippingAnItemMakesItsBehaviourAndUnequippingRemovesIt()
+        public void EquippingAnItemFromTheToolbarMakesItsBehaviourAndUnequippingRemovesIt()
         {
             using var run = GameRun.Start(new[] { "Tools.xml" }, "-quicklaunch");
             run.Frames(2);
             var worker = Sandbox.Game.World.MySession.Static.LocalCharacter;
             var hammer = Give(worker, "Hammer");
-            var equipment = worker.Components.Get<MyEntityEquipmentComponent>();
             var handItems = worker.Components.Get<MyCharacterHandItemsComponent>();
+            var toolbar = Sandbox.Game.Screens.Helpers.MyLocalToolbar.Current;
 
-            Assert.True(equipment.EquipItem(hammer));
+            Assert.True(Sandbox.Game.Screens.Helpers.MyToolbarHelper.AddItemToToolbar(toolbar, hammer, activate: true));
             var behavior = handItems.GetBehavior<MyBuilderToolBehavior>();
             Assert.True(behavior.IsActive);
             Assert.Same(hammer, handItems.MainHand);
+            Assert.True(worker.Components.Get<MyEntityEquipmentComponent>().IsEquipped(hammer));
 
-            Assert.True(equipment.UnequipItem(hammer));
+            toolbar.DeactivateItemAtSlot(toolbar.SelectedSlot.Value);
             Assert.Null(handItems.GetBehavior<MyBuilderToolBehavior>());
             Assert.False(behavior.IsActive);
         }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Screens.Helpers: toolbars keeping items in paged slots, toolbar items made from builders by [MyToolbarItemDescriptor], the local toolbar and the toolbar control; nothing is drawn.
+// Stand-in for the engine's Sandbox.Game.Screens.Helpers: toolbars keeping items in paged slots (an inventory item's activation equips it on the toolbar's entity; the local toolbar is the controlled character's), toolbar items made from builders by [MyToolbarItemDescriptor], the local toolbar and the toolbar control; nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -152,6 +152,29 @@ namespace Sandbox.Game.Screens.Helpers
         }
 
         public override UpdateResult Update(MyToolbar toolbar) => UpdateResult.None;
+
+        // Activating the item equips it on the toolbar's entity; deactivating takes it off.
+        public override bool Activate()
+        {
+            var entity = OwningToolbar?.Entity;
+            var inventory = entity?.GetInventory();
+            var item = (ItemId.HasValue ? inventory?.FindItem(ItemId.Value) : null) ?? inventory?.FindItem(DefinitionId);
+            var equipment = entity?.Components.Get<Sandbox.Entities.Components.MyEntityEquipmentComponent>();
+            if (!(item is Sandbox.Game.Inventory.MyHandItem handItem) || equipment == null || !(equipment.IsEquipped(handItem) || equipment.EquipItem(handItem)))
+                return false;
+            Active = true;
+            return true;
+        }
+
+        public override bool Deactivate()
+        {
+            var equipment = OwningToolbar?.Entity?.Components.Get<Sandbox.Entities.Components.MyEntityEquipmentComponent>();
+            var item = equipment?.EquippedItems.FirstOrDefault(i => ItemId.HasValue ? i.ItemId == ItemId.Value : i.DefinitionId == DefinitionId);
+            if (item == null || !equipment.UnequipItem(item))
+                return false;
+            Active = false;
+            return true;
+        }
     }
 
     [MyToolbarItemDescriptor(typeof(MyObjectBuilder_ToolbarItemVoxelHand))]
@@ -272,9 +295,16 @@ namespace Sandbox.Game.Screens.Helpers
 
         public static MyLocalToolbar Static { get; } = new MyLocalToolbar();
 
+        // The local toolbar is the one of the character the local player controls.
         public static MyToolbar Current
         {
-            get => m_current;
+            get
+            {
+                var character = VRage.Session.MySession.Static?.LocalCharacter;
+                if (character != null && m_current?.Entity != character)
+                    Current = new MyToolbar(character);
+                return m_current;
+            }
             set
             {
                 if (m_current == value)
