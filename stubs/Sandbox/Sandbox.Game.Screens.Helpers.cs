@@ -77,8 +77,12 @@ namespace Sandbox.Game.Screens.Helpers
             return UpdateResult.SelectionChanged;
         }
 
+        // Takes off what the toolbar's entity has equipped, then goes on.
         protected bool RequestUnequipping(Action onUnequipped)
         {
+            var equipment = OwningToolbar?.Entity?.Components.Get<Sandbox.Entities.Components.MyEntityEquipmentComponent>();
+            foreach (var item in equipment?.EquippedItems.ToList() ?? new List<Sandbox.Game.Inventory.MyHandItem>())
+                equipment.UnequipItem(item, true);
             onUnequipped?.Invoke();
             return true;
         }
