@@ -43,8 +43,11 @@ namespace Sandbox.Game.Entities.Character.Components
         {
         }
 
+        // The pickup animation's event fires the pickup; with no animation here it fires at once.
         public virtual void PickUpEntity(MyEntity entity, int amount)
         {
+            PlayPickupAnimation(entity, amount);
+            OnPickupEventFired?.Invoke(this);
         }
 
         protected virtual void PlayPickupAnimation(MyEntity actee, int amount)
@@ -58,6 +61,11 @@ namespace Sandbox.Game.Entities.Character.Components
         protected void RaisePickupEventFired() => OnPickupEventFired?.Invoke(this);
     }
 
+    public class MyObjectBuilder_CharacterDetectorComponent : VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent
+    {
+    }
+
+    [MyComponent(typeof(MyObjectBuilder_CharacterDetectorComponent))]
     public class MyCharacterDetectorComponent : MyTargetingComponentBase
     {
         public IMyUseObject UseObject { get; set; }
@@ -72,6 +80,8 @@ namespace Sandbox.Game.Entities.Character.Components
     [MyComponent(typeof(MyObjectBuilder_CharacterShapecastDetectorComponent))]
     public class MyCharacterShapecastDetectorComponent : MyCharacterDetectorComponent
     {
+        // A character's reach: how far from it a detected target may be.
+        public override float GetDetectionDistance() => 5f;
     }
 
     public class MyDeathComponent : MyEntityComponent

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.EntityComponents.Character: hand item behaviors (made by [MyHandItemBehavior] from their definition; a tool follows its holder's targeting, and an action that starts gets its hit at once, there being no animation), the hand items component (made from its builder) that holds them, fires their actions and deactivates them when it leaves the scene, the character movement (made from its builder, with its speed multipliers), damage, sound and animation controller components, and the AI detector (plain).
+// Stand-in for the engine's Sandbox.Game.EntityComponents.Character: hand item behaviors (made by [MyHandItemBehavior] from their definition; a tool follows its holder's targeting, and an action that starts gets its hit at once, there being no animation), the hand items component (made from its builder) that holds them, fires their actions and deactivates them when it leaves the scene, the character movement (made from its builder, with its speed multipliers; it moves its entity on the clock), damage, sound and animation controller components, and the AI detector (plain).
 using System;
 using System.Collections.Generic;
 using VRage.Audio;
@@ -163,16 +163,23 @@ namespace Sandbox.Game.EntityComponents.Character
             base.Activate();
             if (TargetingComponent is { } targeting)
             {
-                targeting.EntityChanged += OnTargetEntityChanged;
-                OnTargetEntityChanged(targeting.Detected);
+                targeting.EntityChanged += OnTargetChanged;
+                OnTargetChanged(targeting.Detected);
             }
         }
 
         public override void Deactivate()
         {
             if (TargetingComponent is { } targeting)
-                targeting.EntityChanged -= OnTargetEntityChanged;
+                targeting.EntityChanged -= OnTargetChanged;
             base.Deactivate();
+        }
+
+        // The tool's target follows the detected entity, whether or not a tool's own handler hands it to the base.
+        private void OnTargetChanged(MyDetectedEntityProperties detected)
+        {
+            Target = detected;
+            OnTargetEntityChanged(detected);
         }
 
         protected virtual void OnTargetEntityChanged(MyDetectedEntityProperties myEntityProps) => Target = myEntityProps;
@@ -264,6 +271,14 @@ namespace Sandbox.Game.EntityComponents.Character
                 }
         }
 
+        // A closed holder's behaviours are put away.
+        public override void OnBeforeRemovedFromContainer()
+        {
+            foreach (var behavior in m_behaviors)
+                behavior.Deactivate();
+            base.OnBeforeRemovedFromContainer();
+        }
+
         public T GetBehavior<T>() where T : MyHandItemBehaviorBase
         {
             foreach (var behavior in m_behaviors)
@@ -294,8 +309,47 @@ namespace Sandbox.Game.EntityComponents.Character
         }
     }
 
+    public class MyObjectBuilder_CharacterAnimationControllerComponent : VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent
+    {
+    }
+
+    // Nothing is animated, but an attack plays its phases: an action triggered while an attack is prepared
+    // is ready at once; when the attack is released its start, hit and finish follow on the next updates.
+    [MyComponent(typeof(MyObjectBuilder_CharacterAnimationControllerComponent))]
     public class MyCharacterAnimationControllerComponent : MyAnimationControllerComponent
     {
+        private int m_attackPhase;
+
+        public MyCharacterAnimationControllerComponent()
+        {
+            ActionTriggered += action =>
+            {
+                if (action != StrIdStartActionAnimation && action != StrIdStopActionAnimation && Variables.GetValue(StrIdAttackPrepared, out var prepared) && prepared == 1)
+                    Variables.SetValue(StrIdAttackReady, 1);
+            };
+            Callbacks.RegisterCallback(StrIdAttackPrepared, (controller, key, oldValue, newValue) =>
+            {
+                if (newValue == 0 && Variables.GetValue(StrIdAttackReady, out var ready) && ready == 1)
+                {
+                    m_attackPhase = 0;
+                    AddFixedUpdate(PlayAttack);
+                }
+            });
+        }
+
+        private void PlayAttack()
+        {
+            var phases = new[] { StrIdAttackReady, StrIdAttackStart, StrIdAttackHit, StrIdAttackFinished };
+            if (++m_attackPhase < phases.Length)
+                Variables.SetValue(phases[m_attackPhase], 1);
+            else
+            {
+                RemoveFixedUpdate(PlayAttack);
+                foreach (var phase in phases)
+                    Variables.SetValue(phase, 0);
+            }
+        }
+
         public static readonly MyStringId StrIdAttackCharge = MyStringId.GetOrCompute("attackCharge");
         public static readonly MyStringId StrIdAttackFinished = MyStringId.GetOrCompute("attackFinished");
         public static readonly MyStringId StrIdAttackHit = MyStringId.GetOrCompute("attackHit");
@@ -324,10 +378,12 @@ namespace Sandbox.Game.EntityComponents.Character
     public delegate void MyRotateHeadHandler(MyCharacterMovementComponent movementComp, ref Vector2 rotationIndicator);
     public delegate void MyPostProcessMovementHandler(MyCharacterMovementComponent movementComp, ref MatrixD transform);
 
-    public class MyObjectBuilder_CharacterMovementComponent : MyObjectBuilder_EntityComponent
+    public class MyObjectBuilder_CharacterMovementComponent : VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent
     {
     }
 
+    // Moves its entity each fixed update: it turns to the forward its rotation handlers force and goes
+    // along its move indicator at the speed of its gait (no physics: the entity is placed).
     [MyComponent(typeof(MyObjectBuilder_CharacterMovementComponent))]
     public class MyCharacterMovementComponent : MyEntityComponent
     {
@@ -386,6 +442,38 @@ namespace Sandbox.Game.EntityComponents.Character
         }
 
         public void RegisterSpeedMultiplier(IMyMovementSpeedMultiplier multiplier) => m_speedMultipliers.Add(multiplier);
+
+        public override void OnAddedToScene()
+        {
+            base.OnAddedToScene();
+            AddFixedUpdate(Move);
+        }
+
+        public override void OnRemovedFromScene()
+        {
+            RemoveFixedUpdate(Move);
+            base.OnRemovedFromScene();
+        }
+
+        private void Move()
+        {
+            var rotation = Vector2.Zero;
+            Vector3? forward = null;
+            RotationIndicatorHandler?.Invoke(this, ref rotation, ref forward);
+            var matrix = Entity.PositionComp.WorldMatrix;
+            if (forward is Vector3 f && f.LengthSquared() > 1e-6f)
+                matrix = MatrixD.CreateWorld(matrix.Translation, Vector3.Normalize(f), matrix.Up);
+            var move = MoveIndicator;
+            MovementIndicatorHandler?.Invoke(this, ref move);
+            if (move == Vector3.Zero)
+                return;
+            var modifier = WantsSprint ? MyCharacterMovementModifier.Sprinting : WantsWalk ? MyCharacterMovementModifier.Walking : MyCharacterMovementModifier.Running;
+            if (m_movement.Modifier != modifier)
+                SetMovement(new MyCharacterMovement { Modifier = modifier, State = m_state });
+            var speed = modifier == MyCharacterMovementModifier.Sprinting ? 8f : modifier == MyCharacterMovementModifier.Walking ? 1.5f : 4f;
+            matrix.Translation += Vector3D.TransformNormal(Vector3.Normalize(move), matrix) * speed * (float)Sandbox.MySandboxGame.FrameTime.TotalSeconds;
+            Entity.PositionComp.SetWorldMatrix(matrix);
+        }
 
         public void UnregisterSpeedMultiplier(IMyMovementSpeedMultiplier multiplier) => m_speedMultipliers.Remove(multiplier);
     }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.World: the game's view of the session, the world generator and its operations found by attribute, a plain spherical planet made from its container definition, the session compat helper, and loading/leaving a session from the menus (workshop worlds only from a folder already there).
+// Stand-in for the engine's Sandbox.Game.World: [PreloadRequired] classes' static constructors run at the start, the game's view of the session, the world generator and its operations found by attribute, a plain spherical planet made from its container definition, the session compat helper, and loading/leaving a session from the menus (workshop worlds only from a folder already there).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -14,7 +14,24 @@ using VRageMath;
 namespace Sandbox.Game.World
 {
     [AttributeUsage(AttributeTargets.Class)]
-    public class PreloadRequiredAttribute : Attribute { }
+    public class PreloadRequiredAttribute : Attribute
+    {
+        // Runs the static constructors of the [PreloadRequired] classes of the game's assemblies (their registrations).
+        internal static void RunStaticConstructors()
+        {
+            var engine = typeof(PreloadRequiredAttribute).Assembly.GetName().Name;
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                if (assembly.IsDynamic || !assembly.GetReferencedAssemblies().Any(a => a.Name == engine))
+                    continue;
+                Type[] types;
+                try { types = assembly.GetTypes(); }
+                catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+                foreach (var type in types.Where(t => t.IsDefined(typeof(PreloadRequiredAttribute), false)))
+                    System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+            }
+        }
+    }
 
     public class MySession : VRage.Session.MySession
     {
@@ -88,7 +105,7 @@ namespace Sandbox.Game.World
             var session = VRage.Session.MySession.Static;
             var planet = new Sandbox.Game.Entities.MyPlanet { Scene = session.Scene, Generator = generatorDef };
             planet.InitPlanet(storageName, positionMinCorner, size / 2, size / 2, size / 2);
-            planet.InitFromDefinition(MyDefinitionManager.Get<MyContainerDefinition>(new MyDefinitionId(typeof(MyObjectBuilder_Planet), generatorDef.Id.SubtypeName), false), null);
+            planet.InitFromDefinition(MyDefinitionManager.Get<MyContainerDefinition>(new MyDefinitionId(typeof(MyObjectBuilder_Planet), generatorDef.Id.SubtypeName), false), entityId != 0 ? new MyObjectBuilder_Planet { EntityId = entityId } : null);
             session.VoxelMaps.Add(planet);
             session.Scene.ActivateEntity(planet);
             return planet;
@@ -132,7 +149,12 @@ namespace Sandbox.Game.World
 
     public static class MySessionLoadingHelper
     {
-        public static void LoadSingleplayerSession(string sessionPath) => VRage.Session.MySession.Load(sessionPath);
+        // The menus close as the saved world loads.
+        public static void LoadSingleplayerSession(string sessionPath)
+        {
+            Sandbox.Graphics.GUI.MyScreenManager.CloseAllScreensNowExcept(null);
+            VRage.Session.MySession.Load(sessionPath);
+        }
 
         public static void UnloadAndExitToMenu()
         {

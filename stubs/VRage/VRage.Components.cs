@@ -241,6 +241,16 @@ namespace VRage.Components
             m_fixed.Add(new Fixed { Callback = callback, Priority = priority ?? 0, Order = m_order++ });
         }
 
+        // Every update and callback goes when the game ends.
+        public void Clear()
+        {
+            m_fixed.ForEach(e => e.Removed = true);
+            m_timed.ForEach(e => e.Removed = true);
+            m_fixed.Clear();
+            m_timed.Clear();
+            m_pending = TimeSpan.Zero;
+        }
+
         public void RemoveFixedUpdate(MyFixedUpdate callback)
         {
             foreach (var entry in m_fixed)
@@ -363,12 +373,12 @@ namespace VRage.Components
 {
     using VRage.Utils;
 
-    // Plays named animations of attached models: it keeps the animation playing, its speed and start time.
     public class MyObjectBuilder_AttachmentAnimationComponent : VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent
     {
     }
 
-    [MyComponent(typeof(MyObjectBuilder_AttachmentAnimationComponent))]
+    // Plays named animations of attached models: it keeps the animation playing, its speed and start time.
+    [VRage.Game.Components.MyComponent(typeof(MyObjectBuilder_AttachmentAnimationComponent))]
     public class MyAttachmentAnimationComponent : MyEntityComponent
     {
         public MyStringHash ActiveAnimation { get; private set; }

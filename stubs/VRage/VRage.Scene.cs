@@ -29,7 +29,8 @@ namespace VRage.Scene
         public static readonly EntityId Null = default;
         public static readonly IEqualityComparer<EntityId> Comparer = EqualityComparer<EntityId>.Default;
 
-        public readonly long Value;
+        [System.Xml.Serialization.XmlText]
+        public long Value;
 
         public EntityId(long value) { Value = value; }
 
@@ -54,7 +55,8 @@ namespace VRage.Scene
         public static readonly GroupId Null = default;
         public static readonly IEqualityComparer<GroupId> Comparer = EqualityComparer<GroupId>.Default;
 
-        public readonly long Value;
+        [System.Xml.Serialization.XmlText]
+        public long Value;
 
         public GroupId(long value) { Value = value; }
 
@@ -472,9 +474,10 @@ namespace VRage.Scene
             m_entities.Clear();
         }
 
+        // Entities close in the reverse of their coming in (a character before the planet it stands on).
         public void Unload()
         {
-            foreach (var entity in m_entities.Values.ToList())
+            foreach (var entity in m_entities.Values.Reverse().ToList())
                 entity.Close();
             lock (s_activeScenes)
                 s_activeScenes.Remove(this);

@@ -20,6 +20,7 @@ using VRage.Library.Utils;
 using VRage.Logging;
 using VRage.ObjectBuilders;
 using VRage.Scene;
+using VRageMath;
 
 namespace VRage.Session
 {
@@ -47,7 +48,15 @@ namespace VRage.Session
 
     public interface IPersistentObject { }
 
-    public interface IMyPersistenceComponent { }
+    // Keeps the scene's saved entities and groups: the session tells it what enters and leaves its scene, and has it save with the session.
+    public interface IMyPersistenceComponent
+    {
+        void AddEntity(MyEntity entity);
+        void RemoveEntity(MyEntity entity);
+        void AddGroup(MyGroup group);
+        void RemoveGroup(MyGroup group);
+        void Save();
+    }
 
     public class MySessionSimulation
     {
@@ -170,7 +179,7 @@ namespace VRage.Session
     // The session's files, all paths relative to the session folder.
     public class MySessionPersistence
     {
-        public string Root { get; }
+        public string Root { get; internal set; }
 
         public event Action<Exception> SaveException;
 
@@ -319,17 +328,18 @@ namespace VRage.Session
             session.Log.WriteLine($"Started session '{name}' ({session.Settings.GameMode}) with {session.m_loadedComponents.Count} session components");
         }
 
-        // Loads the session saved in a session folder.
+        // Loads the session saved in a session folder: its checkpoint and sector, upgraded by the game's compat helper.
         public static void Load(string sessionPath)
         {
-            var file = Path.Combine(sessionPath, CheckpointFile);
-            if (!MyObjectBuilderSerializer.DeserializeXML(file, out MyObjectBuilder_Checkpoint checkpoint))
-                throw new IOException($"Cannot read the session checkpoint {file}.");
-            var session = Create(checkpoint, sessionPath);
+            var checkpoint = MyLocalCache.LoadCheckpoint(sessionPath, out _);
+            if (checkpoint == null)
+                throw new IOException($"Cannot read the session checkpoint in {sessionPath}.");
+            var sector = MyLocalCache.LoadSector(sessionPath, checkpoint.CurrentSector, out _);
+            var session = Create(checkpoint, sessionPath, sector);
             session.SetReady();
         }
 
-        private static MySession Create(MyObjectBuilder_Checkpoint checkpoint, string path)
+        private static MySession Create(MyObjectBuilder_Checkpoint checkpoint, string path, MyObjectBuilder_Sector sector = null)
         {
             Static?.Unload();
             var session = new Sandbox.Game.World.MySession();
@@ -343,25 +353,45 @@ namespace VRage.Session
             Directory.CreateDirectory(path);
             session.Persistence = new MySessionPersistence(path);
             session.Scene = new MyScene(checkpoint.SessionName);
+            session.Scene.EntityActivated += entity => session.ForPersistence(p => p.AddEntity(entity));
+            session.Scene.EntityDeactivated += entity => session.ForPersistence(p => p.RemoveEntity(entity));
             OnLoading?.Invoke();
             MyIdentities.Static = new MyIdentities();
             MyPlayers.Static = new MyPlayers();
+            session.CreateComponents();
+            // A saved session's builders are upgraded before anything reads them, as the game's world-from-save operation does.
+            if (sector != null)
+                Sandbox.MySandboxGame.Static.SessionCompatHelper.FixSessionObjectBuilders(checkpoint, sector, session);
             MyIdentities.Static.Init(checkpoint.IdentityCollection);
             MyPlayers.Static.Init(checkpoint.PlayerData);
             MyPlayers.Static.CreateLocalPlayer(MyGameService.UserName);
-            session.LoadComponents(checkpoint.SessionComponents);
+            session.LoadComponents((checkpoint.SessionComponents ?? new List<MyObjectBuilder_SessionComponent>()).Concat(sector?.SessionComponents ?? new List<MyObjectBuilder_SessionComponent>()));
+            foreach (var entity in sector?.SectorObjects ?? new List<MyObjectBuilder_EntityBase>())
+                if (entity is MyObjectBuilder_Planet planet && planet.PlanetGenerator.HasValue)
+                {
+                    var minCorner = (planet.PositionAndOrientation?.Position ?? Vector3D.Zero) - new Vector3D(planet.Radius);
+                    MyWorldGenerator.CreatePlanet(planet.StorageName, null, ref minCorner, 0, planet.Radius * 2, planet.EntityId, MyDefinitionManager.Get<Sandbox.Definitions.MyPlanetGeneratorDefinition>(planet.PlanetGenerator.Value), false);
+                }
+                else
+                    session.Scene.LoadEntity(entity);
             return session;
         }
 
         private void SetReady()
         {
-            foreach (var component in m_loadedComponents.ToList())
+            // The persistence components and those they depend on (their viewers) become ready last, once the
+            // local player's character and camera are in the world, so that their views keep the world around it loaded.
+            var late = m_loadedComponents.Where(c => c is IMyPersistenceComponent).SelectMany(c => c.GetType().GetCustomAttributes<MyDependencyAttribute>(true).Select(d => d.Dependency).Append(c.GetType())).ToList();
+            foreach (var component in m_loadedComponents.Where(c => !late.Contains(c.GetType())).ToList())
                 Guard(component, "becoming ready", component.CallOnSessionReady);
             Ready = true;
             // The local player without a controlled entity gets one through the game's respawn component.
             if (LocalHumanPlayer != null && LocalHumanPlayer.ControlledEntity == null)
                 Components.Get<Sandbox.Game.SessionComponents.MyRespawnComponent>()?.RequestRespawn(LocalHumanPlayer);
+            foreach (var component in m_loadedComponents.Where(c => late.Contains(c.GetType())).ToList())
+                Guard(component, "becoming ready", component.CallOnSessionReady);
             OnReady?.Invoke();
+            Sandbox.Game.Gui.MyGuiScreenGamePlay.OnSessionReady(this);
         }
 
         private void Guard(MySessionComponent component, string what, Action action)
@@ -376,13 +406,18 @@ namespace VRage.Session
             }
         }
 
-        private void LoadComponents(IEnumerable<MyObjectBuilder_SessionComponent> saved)
+        // The loaded persistence components, each told in turn (a failure is logged).
+        private void ForPersistence(Action<IMyPersistenceComponent> action)
         {
-            var savedByType = new Dictionary<Type, MyObjectBuilder_SessionComponent>();
-            foreach (var builder in saved ?? Enumerable.Empty<MyObjectBuilder_SessionComponent>())
-                if (builder != null)
-                    savedByType[builder.GetType()] = builder;
+            foreach (var component in m_loadedComponents)
+                if (component is IMyPersistenceComponent persistence)
+                    Guard(component, "tracking the scene", () => action(persistence));
+        }
 
+        private readonly List<(MySessionComponent Component, Type ObjectBuilderType)> m_created = new List<(MySessionComponent, Type)>();
+
+        private void CreateComponents()
+        {
             foreach (var entry in MySessionComponentRegistry.Ordered())
             {
                 var definition = MySessionComponentRegistry.FindDefinition(entry);
@@ -403,9 +438,19 @@ namespace VRage.Session
                 Components.Add(entry.Key, component);
                 if (definition != null)
                     Guard(component, "loading its definition", () => component.CallLoadDefinition(definition));
-                if (entry.ObjectBuilderType != null && savedByType.TryGetValue(entry.ObjectBuilderType, out var builder))
-                    Guard(component, "loading its saved state", () => component.CallDeserialize(builder));
+                m_created.Add((component, entry.ObjectBuilderType));
             }
+        }
+
+        private void LoadComponents(IEnumerable<MyObjectBuilder_SessionComponent> saved)
+        {
+            var savedByType = new Dictionary<Type, MyObjectBuilder_SessionComponent>();
+            foreach (var builder in saved ?? Enumerable.Empty<MyObjectBuilder_SessionComponent>())
+                if (builder != null)
+                    savedByType[builder.GetType()] = builder;
+            foreach (var (component, builderType) in m_created)
+                if (builderType != null && savedByType.TryGetValue(builderType, out var builder))
+                    Guard(component, "loading its saved state", () => component.CallDeserialize(builder));
 
             foreach (var component in Components.Ordered)
             {
@@ -442,6 +487,7 @@ namespace VRage.Session
                 Description = Description,
                 Settings = Settings,
                 Mods = ModReferences.ToList(),
+                GameVersion = MyFinalBuildConstants.GAME_VERSION.ToString(),
                 ElapsedGameTime = ElapsedGameTime.Ticks,
                 LastSaveTime = DateTime.Now,
                 IdentityCollection = MyIdentities.Static?.GetObjectBuilder(),
@@ -459,18 +505,38 @@ namespace VRage.Session
             return checkpoint;
         }
 
-        // Saves the checkpoint into the session folder (or the folder given).
+        // The sector holds the voxel maps (planets), which the persistence chunks don't.
+        public MyObjectBuilder_Sector GetSector()
+        {
+            var sector = new MyObjectBuilder_Sector();
+            foreach (var planet in VoxelMaps.Instances.OfType<Sandbox.Game.Entities.MyPlanet>())
+                sector.SectorObjects.Add(new MyObjectBuilder_Planet
+                {
+                    EntityId = planet.Id,
+                    StorageName = planet.StorageName,
+                    Radius = planet.AverageRadius,
+                    PositionAndOrientation = new MyPositionAndOrientation(planet.WorldMatrix),
+                    PlanetGenerator = planet.Generator?.Id,
+                });
+            return sector;
+        }
+
+        // Saves the checkpoint and sector into the session folder (or the folder given).
         public bool Save(string path = null)
         {
             Saving = true;
             try
             {
-                if (path != null)
+                // Saving under another name starts from a copy of the session's files (the persisted entities not loaded now).
+                if (path != null && Path.GetFullPath(path) != Path.GetFullPath(CurrentPath))
                 {
+                    MyFileSystem.CopyAll(CurrentPath, path);
                     CurrentPath = path;
-                    Persistence = new MySessionPersistence(path);
+                    Persistence.Root = path;
                 }
-                return MyObjectBuilderSerializer.SerializeXML(Path.Combine(CurrentPath, CheckpointFile), false, GetCheckpoint());
+                ForPersistence(p => p.Save());
+                var checkpoint = GetCheckpoint();
+                return MyLocalCache.SaveSector(GetSector(), CurrentPath, checkpoint.CurrentSector) && MyObjectBuilderSerializer.SerializeXML(Path.Combine(CurrentPath, CheckpointFile), false, checkpoint);
             }
             finally
             {
@@ -481,6 +547,8 @@ namespace VRage.Session
         public void Unload()
         {
             OnBeginUnload?.Invoke();
+            Sandbox.Game.Gui.MyGuiScreenGamePlay.OnSessionUnloading();
+            Scene?.Unload();
             for (int i = m_loadedComponents.Count - 1; i >= 0; i--)
             {
                 var component = m_loadedComponents[i];
@@ -488,7 +556,7 @@ namespace VRage.Session
                 Guard(component, "unloading", component.CallOnUnload);
             }
             m_loadedComponents.Clear();
-            Scene?.Unload();
+            Scheduler.Clear();
             Ready = false;
             if (Static == this)
             {

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Game: the saved entities of old saves (character, fractured piece, planet, rope) and a player's stored character with its components.
+// Stand-in for the engine's VRage.Game: the saved entities of old saves (character, fractured piece, planet, rope) and a player's stored character with its components (its stats' values).
 using System.Collections.Generic;
 using VRage.Game.ObjectBuilders.ComponentSystem;
 using VRage.ObjectBuilders;
@@ -20,6 +20,10 @@ namespace VRage.Game
     public class MyObjectBuilder_Planet : MyObjectBuilder_EntityBase
     {
         public float MaximumHillRadius;
+        // What a saved planet is made again from: its storage, radius and generator.
+        public string StorageName;
+        public float Radius;
+        public SerializableDefinitionId? PlanetGenerator;
     }
 
     [MyObjectBuilderDefinition]
@@ -61,6 +65,17 @@ namespace VRage.Game
     [MyObjectBuilderDefinition]
     public class MyObjectBuilder_EntityStatComponent : MyObjectBuilder_EntityComponent
     {
+        [System.Xml.Serialization.XmlType("EntityStatValue")]
+        public struct StatValue
+        {
+            [System.Xml.Serialization.XmlAttribute]
+            public string Name;
+            [System.Xml.Serialization.XmlAttribute]
+            public float Value;
+        }
+
+        [System.Xml.Serialization.XmlArrayItem("Stat")]
+        public List<StatValue> Stats = new List<StatValue>();
     }
 
     [MyObjectBuilderDefinition]
