@@ -1,4 +1,8 @@
+using System;
 using System.Linq;
+using Medieval.ObjectBuilders.Definitions.Inventory;
+using Sandbox.Game.Entities.Planet;
+using VRage.Utils;
 using Medieval.Inventory.Items;
 using Medieval.ObjectBuilders.Items;
 using Sandbox.Entities.Components;
@@ -57,25 +61,34 @@ namespace Medieval.Game.Tests
         }
 
         [Fact]
-        public void AShovelDigsTheGroundIntoTheInventory()
+        public void AShovelDigsTheGroundIntoTheInventoryAndFillsItBack()
         {
-            using var run = GameRun.Start(new[] { "Worker.xml", "Shovel.xml" }, "-quicklaunch");
+            using var run = GameRun.Start(new[] { "Shovel.xml" }, "-quicklaunch");
             run.Frames(2);
             var (character, planet, target) = EquipAndAim("Shovel");
+            run.Frames(30);
+            var handItems = character.Components.Get<MyCharacterHandItemsComponent>();
+            var dirt = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Dirt");
             var content = ContentAt(planet, target);
 
-            character.Components.Get<MyCharacterHandItemsComponent>().FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
+            handItems.FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
+            var dug = ContentAt(planet, target);
+            var dugDirt = character.GetInventory().GetItemAmount(dirt);
+            Assert.True(dug < content);
+            Assert.True(dugDirt > 0);
 
-            Assert.True(ContentAt(planet, target) < content);
-            Assert.True(character.GetInventory().GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Dirt")) > 0);
+            handItems.FireAction(MyHandItemActionEnum.Secondary, MyInputStateFlags.Pressed);
+            Assert.True(ContentAt(planet, target) > dug);
+            Assert.True(character.GetInventory().GetItemAmount(dirt) < dugDirt);
         }
 
         [Fact]
         public void APickaxeMinesTheOreUnderTheSoil()
         {
-            using var run = GameRun.Start(new[] { "Worker.xml", "OrePlanet.xml", "Pickaxe.xml" }, "-quicklaunch");
+            using var run = GameRun.Start(new[] { "OrePlanet.xml", "Pickaxe.xml" }, "-quicklaunch");
             run.Frames(2);
             var (character, planet, target) = EquipAndAim("Pickaxe", 2);
+            run.Frames(30);
             var content = ContentAt(planet, target);
 
             character.Components.Get<MyCharacterHandItemsComponent>().FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
@@ -86,7 +99,7 @@ namespace Medieval.Game.Tests
         [Fact]
         public void AProspectingToolReportsTheOreBelow()
         {
-            using var run = GameRun.Start(new[] { "Worker.xml", "OrePlanet.xml", "Prospector.xml" }, "-quicklaunch");
+            using var run = GameRun.Start(new[] { "OrePlanet.xml", "Prospector.xml" }, "-quicklaunch");
             run.Frames(2);
 
             EquipAndAim("Prospector");
@@ -98,7 +111,7 @@ namespace Medieval.Game.Tests
         [Fact]
         public void ATreasureMapPointsAtItsPlaceWhereTheLootIsFound()
         {
-            using var run = GameRun.Start(new[] { "Worker.xml", "TreasureMap.xml" }, "-quicklaunch");
+            using var run = GameRun.Start(new[] { "TreasureMap.xml" }, "-quicklaunch");
             run.Frames(2);
             var character = MySession.Static.LocalCharacter;
             var planet = MyGamePruningStructureSandbox.GetClosestPlanet(character.GetPosition());
@@ -118,7 +131,7 @@ namespace Medieval.Game.Tests
         [Fact]
         public void APlowPlowsTheSoil()
         {
-            using var run = GameRun.Start(new[] { "Worker.xml", "Plow.xml" }, "-quicklaunch");
+            using var run = GameRun.Start(new[] { "Plow.xml" }, "-quicklaunch");
             run.Frames(2);
             var (character, planet, target) = EquipAndAim("Plow");
             Assert.Equal("Soil", MaterialAt(planet, target));
@@ -126,6 +139,26 @@ namespace Medieval.Game.Tests
             character.Components.Get<MyCharacterHandItemsComponent>().FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
 
             Assert.Equal("PlowedSoil", MaterialAt(planet, target));
+        }
+        [Fact]
+        public void ASeedBagPlantsOnPlowedSoilAndTheCropGrows()
+        {
+            using var run = GameRun.Start(new[] { "Plow.xml", "SeedBag.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var (character, planet, target) = EquipAndAim("Plow");
+            var handItems = character.Components.Get<MyCharacterHandItemsComponent>();
+            handItems.FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
+            character.Components.Get<MyEntityEquipmentComponent>().UnequipItem(handItems.MainHand);
+            Equip(character, new MyDefinitionId(typeof(MyObjectBuilder_SeedBagHandItem), "WheatSeeds"));
+
+            handItems.FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
+
+            var field = planet.Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(target).DataView.LogicalSectors[0];
+            var gather = MyStringHash.GetOrCompute("Gather");
+            Assert.Single(field.Items);
+            Assert.False(field.SupportsAction(0, gather));
+            run.Game.Update(TimeSpan.FromSeconds(61));
+            Assert.True(field.SupportsAction(0, gather));
         }
     }
 }

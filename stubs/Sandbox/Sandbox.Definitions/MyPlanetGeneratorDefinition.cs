@@ -52,7 +52,7 @@ namespace Sandbox.Definitions
             [XmlAttribute] public int Amount = 1;
         }
 
-        [XmlType("VoxelMiningEntry")]
+        [System.Xml.Serialization.XmlType("VoxelMiningEntry")]
         public class Entry
         {
             [XmlAttribute] public string VoxelMaterial;
