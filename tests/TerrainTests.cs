@@ -1,4 +1,10 @@
+using System;
 using System.Linq;
+using Medieval.ObjectBuilders.Definitions.Inventory;
+using Sandbox.Game.Entities.Planet;
+using VRage.Utils;
+using Medieval.Inventory.Items;
+using Medieval.ObjectBuilders.Items;
 using Sandbox.Entities.Components;
 using Sandbox.Game.Entities;
 using Sandbox.Game.Entities.Character;
@@ -24,14 +30,26 @@ namespace Medieval.Game.Tests
         private static (MyEntity Character, MyPlanet Planet, Vector3D Target) EquipAndAim(string handItem, double depth = 1)
         {
             var character = MySession.Static.LocalCharacter;
-            var id = new MyDefinitionId(typeof(MyObjectBuilder_HandItem), handItem);
-            character.GetInventory().AddItems(id, 1);
-            Assert.True(character.Components.Get<MyEntityEquipmentComponent>().EquipItem((MyHandItem)character.GetInventory().FindItem(id)));
+            Equip(character, new MyDefinitionId(typeof(MyObjectBuilder_HandItem), handItem));
             var planet = MyGamePruningStructureSandbox.GetClosestPlanet(character.GetPosition());
             var up = Vector3D.Normalize(character.GetPosition() - planet.GetPosition());
             var target = character.GetPosition() - up * depth;
             character.Components.Get<MyTargetingComponentBase>().SetDetected(new MyDetectedEntityProperties { Entity = planet, Position = target, Normal = (Vector3)up });
             return (character, planet, target);
+        }
+
+        private static MyHandItem Equip(MyEntity character, MyDefinitionId id)
+        {
+            character.GetInventory().AddItems(id, 1);
+            var item = (MyHandItem)character.GetInventory().FindItem(id);
+            Assert.True(character.Components.Get<MyEntityEquipmentComponent>().EquipItem(item));
+            return item;
+        }
+
+        private static string MaterialAt(MyPlanet planet, Vector3D world)
+        {
+            var local = world - planet.PositionLeftBottomCorner;
+            return planet.Storage.GetMaterialAt(ref local)?.Id.SubtypeName;
         }
 
         private static byte ContentAt(MyPlanet planet, Vector3D world)
@@ -43,25 +61,34 @@ namespace Medieval.Game.Tests
         }
 
         [Fact]
-        public void AShovelDigsTheGroundIntoTheInventory()
+        public void AShovelDigsTheGroundIntoTheInventoryAndFillsItBack()
         {
-            using var run = GameRun.Start(new[] { "Worker.xml", "Shovel.xml" }, "-quicklaunch");
+            using var run = GameRun.Start(new[] { "Shovel.xml" }, "-quicklaunch");
             run.Frames(2);
             var (character, planet, target) = EquipAndAim("Shovel");
+            run.Frames(30);
+            var handItems = character.Components.Get<MyCharacterHandItemsComponent>();
+            var dirt = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Dirt");
             var content = ContentAt(planet, target);
 
-            character.Components.Get<MyCharacterHandItemsComponent>().FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
+            handItems.FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
+            var dug = ContentAt(planet, target);
+            var dugDirt = character.GetInventory().GetItemAmount(dirt);
+            Assert.True(dug < content);
+            Assert.True(dugDirt > 0);
 
-            Assert.True(ContentAt(planet, target) < content);
-            Assert.True(character.GetInventory().GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Dirt")) > 0);
+            handItems.FireAction(MyHandItemActionEnum.Secondary, MyInputStateFlags.Pressed);
+            Assert.True(ContentAt(planet, target) > dug);
+            Assert.True(character.GetInventory().GetItemAmount(dirt) < dugDirt);
         }
 
         [Fact]
         public void APickaxeMinesTheOreUnderTheSoil()
         {
-            using var run = GameRun.Start(new[] { "Worker.xml", "OrePlanet.xml", "Pickaxe.xml" }, "-quicklaunch");
+            using var run = GameRun.Start(new[] { "OrePlanet.xml", "Pickaxe.xml" }, "-quicklaunch");
             run.Frames(2);
             var (character, planet, target) = EquipAndAim("Pickaxe", 2);
+            run.Frames(30);
             var content = ContentAt(planet, target);
 
             character.Components.Get<MyCharacterHandItemsComponent>().FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
@@ -72,7 +99,7 @@ namespace Medieval.Game.Tests
         [Fact]
         public void AProspectingToolReportsTheOreBelow()
         {
-            using var run = GameRun.Start(new[] { "Worker.xml", "OrePlanet.xml", "Prospector.xml" }, "-quicklaunch");
+            using var run = GameRun.Start(new[] { "OrePlanet.xml", "Prospector.xml" }, "-quicklaunch");
             run.Frames(2);
 
             EquipAndAim("Prospector");
@@ -80,6 +107,58 @@ namespace Medieval.Game.Tests
             var texts = MyHud.Notifications.Shown.Select(x => x.GetText()).ToList();
             Assert.Contains(MyTexts.GetString(MyMedievalTexts.Notification_ProspectingTool_ResourceFound), texts);
             Assert.DoesNotContain(MyTexts.GetString(MyMedievalTexts.Notification_ProspectingTool_NoResources), texts);
+        }
+        [Fact]
+        public void ATreasureMapPointsAtItsPlaceWhereTheLootIsFound()
+        {
+            using var run = GameRun.Start(new[] { "TreasureMap.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var character = MySession.Static.LocalCharacter;
+            var planet = MyGamePruningStructureSandbox.GetClosestPlanet(character.GetPosition());
+            var mapId = new MyDefinitionId(typeof(MyObjectBuilder_TreasureMapItem), "TreasureMap");
+            var map = (MyTreasureMapItem)Equip(character, mapId);
+
+            run.Frames(15);
+            Assert.Equal(planet.AverageRadius, (map.TreasureLocation.Value - planet.GetPosition()).Length(), 1);
+            Assert.NotEmpty(MyHud.Notifications.Shown);
+
+            character.PositionComp.SetPosition(map.TreasureLocation.Value);
+            run.Frames(15);
+            var chest = MySession.Static.Scene.Entities.Single(x => x.Definition?.Id.SubtypeName == "Chest");
+            Assert.Equal(5, chest.GetInventory().GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Gold")));
+            Assert.Null(character.GetInventory().FindItem(mapId));
+        }
+        [Fact]
+        public void APlowPlowsTheSoil()
+        {
+            using var run = GameRun.Start(new[] { "Plow.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var (character, planet, target) = EquipAndAim("Plow");
+            Assert.Equal("Soil", MaterialAt(planet, target));
+
+            character.Components.Get<MyCharacterHandItemsComponent>().FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
+
+            Assert.Equal("PlowedSoil", MaterialAt(planet, target));
+        }
+        [Fact]
+        public void ASeedBagPlantsOnPlowedSoilAndTheCropGrows()
+        {
+            using var run = GameRun.Start(new[] { "Plow.xml", "SeedBag.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var (character, planet, target) = EquipAndAim("Plow");
+            var handItems = character.Components.Get<MyCharacterHandItemsComponent>();
+            handItems.FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
+            character.Components.Get<MyEntityEquipmentComponent>().UnequipItem(handItems.MainHand);
+            Equip(character, new MyDefinitionId(typeof(MyObjectBuilder_SeedBagHandItem), "WheatSeeds"));
+
+            handItems.FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
+
+            var field = planet.Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(target).DataView.LogicalSectors[0];
+            var gather = MyStringHash.GetOrCompute("Gather");
+            Assert.Single(field.Items);
+            Assert.False(field.SupportsAction(0, gather));
+            run.Game.Update(TimeSpan.FromSeconds(61));
+            Assert.True(field.SupportsAction(0, gather));
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Session: the session (settings, clock, players, components, scene; on ready the local player without an entity is respawned), its components made from [MySessionComponent]/[MySessionComponentDescriptor] in dependency order, and its files.
+// Stand-in for the engine's VRage.Session: the session (settings, clock, players, components, scene; on ready the local player without an entity is respawned and the gameplay screen with the HUD put up; on unload the world's screens go), its components made from [MySessionComponent]/[MySessionComponentDescriptor] in dependency order, and its files.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -355,6 +355,13 @@ namespace VRage.Session
             session.Scene = new MyScene(checkpoint.SessionName);
             session.Scene.EntityActivated += entity => session.ForPersistence(p => p.AddEntity(entity));
             session.Scene.EntityDeactivated += entity => session.ForPersistence(p => p.RemoveEntity(entity));
+            session.Scene.EntityGroupChanged += (entity, type, previous, group) =>
+            {
+                if (group != null && group.EntityCount == 1)
+                    session.ForPersistence(p => p.AddGroup(group));
+                if (previous != null && previous.EntityCount == 0)
+                    session.ForPersistence(p => p.RemoveGroup(previous));
+            };
             OnLoading?.Invoke();
             MyIdentities.Static = new MyIdentities();
             MyPlayers.Static = new MyPlayers();

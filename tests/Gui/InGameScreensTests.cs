@@ -32,10 +32,35 @@ namespace Medieval.Game.Tests.Gui
             Assert.NotNull(MyScreenManager.GetFirstScreenOfType<MyGuiScreenHudMedieval>());
             Assert.Null(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>());
 
+            Tap(run, MyKeys.I);
+            var inventory = MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Ingame.Inventory.MyInventoryScreen>();
+            Assert.NotNull(inventory);
+            Tap(run, MyKeys.I);
+            Assert.Null(MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Ingame.Inventory.MyInventoryScreen>());
+
+            Tap(run, MyKeys.M);
+            Assert.NotNull(MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Ingame.Map.MyMapScreen>());
+            Tap(run, MyKeys.M);
+
+            Tap(run, MyKeys.G);
+            var handbook = MyScreenManager.GetFirstScreenOfType<MyHandbookScreen>();
+            Assert.NotNull(handbook);
+            handbook.CloseScreen();
+
             Tap(run, MyKeys.F10);
             Assert.NotNull(MyScreenManager.GetFirstScreenOfType<MyMedievalMasterScreen>());
+            MyScreenManager.GetFirstScreenOfType<MyMedievalMasterScreen>().CloseScreen();
+
+            // Leaving the world (main menu key, Exit to main menu, don't save) brings the main menu back.
+            Tap(run, MyKeys.Escape);
+            Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), VRage.MyTexts.GetString(MyCommonTexts.ScreenMenuButtonExitToMainMenu));
+            Press(MyScreenManager.GetScreenWithFocus(), VRage.MyTexts.GetString(MyCommonTexts.No));
+            Assert.Null(MyGuiScreenGamePlay.Static);
+            Assert.Null(MyScreenManager.GetFirstScreenOfType<MyGuiScreenHudMedieval>());
+            Assert.NotNull(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>());
+            Assert.False(Sandbox.MySandboxGame.IsPaused);
         }
-    
+
         private static System.Collections.Generic.IEnumerable<MyGuiControlBase> Descendants(IMyGuiControlsParent parent)
         {
             foreach (var control in parent.Controls)
@@ -70,6 +95,79 @@ namespace Medieval.Game.Tests.Gui
             Assert.Equal(VRage.Library.Utils.MyGameModeEnum.Creative, session.Settings.GameMode);
             Assert.NotNull(MyScreenManager.GetFirstScreenOfType<MyGuiScreenHudMedieval>());
             Assert.Null(MyScreenManager.GetFirstScreenOfType<MyCustomizeSettingsScreen>());
+        }
+
+        // As an admin (admin mode switched on in the admin menu), the spawn-item key's screen adds the chosen amount of an item to the character's inventory; an amount of 0 adds none.
+        [Fact]
+        public void SpawnItemScreenAddsTheAmountToTheInventory()
+        {
+            using var run = GameRun.Start(new[] { "SpawnItem.xml" }, "-quicklaunch");
+            run.Frames(1);
+            Tap(run, MyKeys.F10);
+            var admin = MyScreenManager.GetFirstScreenOfType<MyMedievalMasterScreen>();
+            Assert.IsType<MyGuiControlCheckbox>(admin.FocusedControl).IsChecked = true;
+            admin.CloseScreen();
+            Tap(run, MyKeys.F11);
+            var spawn = MyScreenManager.GetFirstScreenOfType<MySpawnItemScreen>();
+            var items = Descendants(spawn).OfType<MyListbox>().Single();
+            var amount = Descendants(spawn).OfType<MyGuiControlTextbox>().Single();
+            items.SelectItem(items.Items[0]);
+            var id = ((VRage.Game.MyDefinitionBase)items.Items[0].UserData).Id;
+            var inventory = Sandbox.Game.World.MySession.Static.LocalCharacter.GetInventory();
+            var before = inventory.GetItemAmount(id);
+
+            amount.Text = "7";
+            Press(spawn, VRage.MyTexts.GetString(MyMedievalTexts.ScreenSpawn_AddToInventory));
+            Assert.Equal(before + 7, inventory.GetItemAmount(id));
+            amount.Text = "0";
+            Press(spawn, VRage.MyTexts.GetString(MyMedievalTexts.ScreenSpawn_AddToInventory));
+            Assert.Equal(before + 7, inventory.GetItemAmount(id));
+        }
+
+        // Options → Bindings lists the controls of the data; the inventory's key is rebound by pressing another, and stored (and saved) when the screen closes.
+        [Fact]
+        public void ABindingIsReboundByPressingAKey()
+        {
+            using var run = GameRun.Start();
+            run.Frames(1);
+            Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), VRage.MyTexts.GetString(MyCommonTexts.ScreenMenuButtonOptions));
+            Press(MyScreenManager.GetFirstScreenOfType<Medieval.GUI.MainMenu.Options.MyOptionsScreen>(), VRage.MyTexts.GetString(MyCommonTexts.ScreenOptionsButtonBindings));
+            var bindings = MyScreenManager.GetFirstScreenOfType<Medieval.GUI.MainMenu.Options.MyBindingsScreen>();
+            var saves = MyGameInput.Static.Shortcuts.SaveCount;
+
+            Press(bindings, "I");
+            Tap(run, MyKeys.K);
+            bindings.CloseScreen();
+
+            var inventory = MyGameInput.Static.Shortcuts.ActionsToShortcuts[VRage.Utils.MyStringHash.GetOrCompute("InventoryScreen")];
+            Assert.Equal((byte)MyKeys.K, inventory.First.Input.KeyCode);
+            Assert.Equal(saves + 1, MyGameInput.Static.Shortcuts.SaveCount);
+        }
+
+        private sealed class Reports : Sandbox.Engine.Analytics.IMyAnalytics
+        {
+            public readonly System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, object>> Events = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, object>>();
+
+            public void ReportEvent(string name, System.Collections.Generic.Dictionary<string, object> data) => Events[name] = data;
+        }
+
+        // A world that becomes ready is reported as the gameplay start, with the game's own session and settings data.
+        [Fact]
+        public void TheGameplayStartIsReportedWithTheGamesData()
+        {
+            var reports = new Reports();
+            Sandbox.Engine.Analytics.MyAnalyticsManager.Instance.RegisterAnalyticsTracker(reports);
+            try
+            {
+                using var run = GameRun.Start(null, "-quicklaunch");
+                var data = reports.Events["game_start"];
+                Assert.Equal(Sandbox.MySandboxGame.Config.EnableVoiceChat, data["audio_voice_chat_enabled"]);
+                Assert.Equal(Sandbox.Game.World.MySession.Static.Settings.AutoSaveInMinutes, data["game_autosave_interval"]);
+            }
+            finally
+            {
+                Sandbox.Engine.Analytics.MyAnalyticsManager.Instance.FlushAndDispose();
+            }
         }
     }
 }
