@@ -61,6 +61,25 @@ namespace Medieval.Game.Tests.Gui
             Assert.False(Sandbox.MySandboxGame.IsPaused);
         }
 
+        // The search key opens the handbook on its search page; a typed name finds the item, and a usage search ("!") finds what a recipe makes of it.
+        [Fact]
+        public void TheSearchKeyOpensTheHandbookWhoseSearchFindsItemsAndRecipes()
+        {
+            using var run = GameRun.Start(new[] { "Search.xml" }, "-quicklaunch");
+            run.Frames(1);
+            Tap(run, MyKeys.G);
+            var handbook = MyScreenManager.GetFirstScreenOfType<MyHandbookScreen>();
+            var search = Descendants(handbook).OfType<Medieval.GUI.Controls.MySearchBox>().Single();
+            string[] Found() => Descendants(handbook).OfType<Sandbox.Gui.Controls.MyGrid>()
+                .SelectMany(g => Enumerable.Range(0, g.GetItemsCount()).Select(g.GetItemAt))
+                .Select(item => (item?.UserData as VRage.Game.MyDefinitionBase)?.Id.SubtypeName).Where(name => name != null).ToArray();
+
+            search.TextBox.Text = "reed";
+            Assert.Equal(new[] { "Reed" }, Found());
+            search.TextBox.Text = "!reed";
+            Assert.Equal(new[] { "Basket" }, Found());
+        }
+
         private static System.Collections.Generic.IEnumerable<MyGuiControlBase> Descendants(IMyGuiControlsParent parent)
         {
             foreach (var control in parent.Controls)
@@ -92,6 +111,7 @@ namespace Medieval.Game.Tests.Gui
 
             var session = Sandbox.Game.World.MySession.Static;
             Assert.True(session.Ready);
+            Assert.IsType<Medieval.ObjectBuilders.MyObjectBuilder_MedievalSessionSettings>(session.Settings);
             Assert.Equal(VRage.Library.Utils.MyGameModeEnum.Creative, session.Settings.GameMode);
             Assert.NotNull(MyScreenManager.GetFirstScreenOfType<MyGuiScreenHudMedieval>());
             Assert.Null(MyScreenManager.GetFirstScreenOfType<MyCustomizeSettingsScreen>());
