@@ -39,7 +39,9 @@ namespace Medieval.Game.Tests.Gui
             Assert.Null(MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Ingame.Inventory.MyInventoryScreen>());
 
             Tap(run, MyKeys.M);
-            Assert.NotNull(MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Ingame.Map.MyMapScreen>());
+            var map = MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Ingame.Map.MyMapScreen>().MapControl;
+            Assert.IsType<Medieval.GUI.Ingame.Map.RenderLayers.MyBackgroundLayer>(map.CurrentView.RenderLayers[0]);
+            Assert.True(map.Planet.Components.Get<Medieval.GUI.Ingame.Map.IMyMapBackgroundGenerator>().IsKingdomReady(VRageMath.Base6Directions.Direction.Forward));
             Tap(run, MyKeys.M);
 
             Tap(run, MyKeys.G);
