@@ -39,7 +39,9 @@ namespace Medieval.Game.Tests.Gui
             Assert.Null(MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Ingame.Inventory.MyInventoryScreen>());
 
             Tap(run, MyKeys.M);
-            Assert.NotNull(MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Ingame.Map.MyMapScreen>());
+            var map = MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Ingame.Map.MyMapScreen>().MapControl;
+            Assert.IsType<Medieval.GUI.Ingame.Map.RenderLayers.MyBackgroundLayer>(map.CurrentView.RenderLayers[0]);
+            Assert.True(map.Planet.Components.Get<Medieval.GUI.Ingame.Map.IMyMapBackgroundGenerator>().IsKingdomReady(VRageMath.Base6Directions.Direction.Forward));
             Tap(run, MyKeys.M);
 
             Tap(run, MyKeys.G);
@@ -59,6 +61,25 @@ namespace Medieval.Game.Tests.Gui
             Assert.Null(MyScreenManager.GetFirstScreenOfType<MyGuiScreenHudMedieval>());
             Assert.NotNull(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>());
             Assert.False(Sandbox.MySandboxGame.IsPaused);
+        }
+
+        // The search key opens the handbook on its search page; a typed name finds the item, and a usage search ("!") finds what a recipe makes of it.
+        [Fact]
+        public void TheSearchKeyOpensTheHandbookWhoseSearchFindsItemsAndRecipes()
+        {
+            using var run = GameRun.Start(new[] { "Search.xml" }, "-quicklaunch");
+            run.Frames(1);
+            Tap(run, MyKeys.G);
+            var handbook = MyScreenManager.GetFirstScreenOfType<MyHandbookScreen>();
+            var search = Descendants(handbook).OfType<Medieval.GUI.Controls.MySearchBox>().Single();
+            string[] Found() => Descendants(handbook).OfType<Sandbox.Gui.Controls.MyGrid>()
+                .SelectMany(g => Enumerable.Range(0, g.GetItemsCount()).Select(g.GetItemAt))
+                .Select(item => (item?.UserData as VRage.Game.MyDefinitionBase)?.Id.SubtypeName).Where(name => name != null).ToArray();
+
+            search.TextBox.Text = "reed";
+            Assert.Equal(new[] { "Reed" }, Found());
+            search.TextBox.Text = "!reed";
+            Assert.Equal(new[] { "Basket" }, Found());
         }
 
         private static System.Collections.Generic.IEnumerable<MyGuiControlBase> Descendants(IMyGuiControlsParent parent)
@@ -92,6 +113,7 @@ namespace Medieval.Game.Tests.Gui
 
             var session = Sandbox.Game.World.MySession.Static;
             Assert.True(session.Ready);
+            Assert.IsType<Medieval.ObjectBuilders.MyObjectBuilder_MedievalSessionSettings>(session.Settings);
             Assert.Equal(VRage.Library.Utils.MyGameModeEnum.Creative, session.Settings.GameMode);
             Assert.NotNull(MyScreenManager.GetFirstScreenOfType<MyGuiScreenHudMedieval>());
             Assert.Null(MyScreenManager.GetFirstScreenOfType<MyCustomizeSettingsScreen>());
