@@ -19,9 +19,9 @@ namespace Medieval.Game.Tests
             run.Frames(70);
             var evening = MyEnvironmentRulesSystem.LatestObservation.Value;
 
-            Assert.Equal(0.5, Math.Abs(evening.InterpolatedTimeOfDay - morning.InterpolatedTimeOfDay), 2);
+            Assert.Equal(0.5, Math.Abs(evening.InterpolatedTimeOfDay - morning.InterpolatedTimeOfDay), 0.01);
             Assert.NotEqual(morning.TimeOfDay, evening.TimeOfDay);
-            Assert.Equal(-morning.SolarElevation, evening.SolarElevation, 1);
+            Assert.Equal(-morning.SolarElevation, evening.SolarElevation, 0.05);
         }
     }
 }
