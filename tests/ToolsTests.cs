@@ -30,7 +30,7 @@ namespace Medieval.Game.Tests
 {
     public class ToolsTests
     {
-        private static MyHandItem Give(MyEntity holder, string item)
+        internal static MyHandItem Give(MyEntity holder, string item)
         {
             var inventory = holder.GetInventory();
             inventory.AddItems(new MyDefinitionId(typeof(MyObjectBuilder_HandItem), item), 1);
@@ -40,7 +40,7 @@ namespace Medieval.Game.Tests
         private static MyDefinitionId Timber => new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Timber");
 
         // The grid placer's build request, as the placer sends it for a ghost grid of one block.
-        private static MyGridDataComponent Place(string block, Vector3D position) => Place(position, (block, Vector3I.Zero));
+        internal static MyGridDataComponent Place(string block, Vector3D position) => Place(position, (block, Vector3I.Zero));
 
         private static MyGridDataComponent Place(Vector3D position, params (string Block, Vector3I Min)[] blocks)
         {

@@ -549,6 +549,8 @@ namespace VRage.Components.Entity.CubeGrid
             var blockEntity = new MyEntity { Scene = Entity.Scene };
             blockEntity.Components.GetOrAdd<MyBlockComponent>().SetBlock(gridData, block);
             blockEntity.InitFromDefinition(definition, null);
+            foreach (var blockComponent in blockEntity.Components.OfType<MyBlockComponent>())
+                blockComponent.SetBlock(gridData, block);
             AddChild(blockEntity);
             blockEntity.PositionComp.SetWorldMatrix(gridData.GetBlockWorldMatrix(block));
             if (Entity.InScene)

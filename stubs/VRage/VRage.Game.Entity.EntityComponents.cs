@@ -1,10 +1,16 @@
-// Stand-in for the engine's VRage.Game.Entity.EntityComponents: the ownership component (an owner identity and a share mode kept as set).
+// Stand-in for the engine's VRage.Game.Entity.EntityComponents: the ownership component (an owner identity and a share mode kept as set), made from its builder.
 using System;
 using VRage.Game;
 using VRage.Game.Components;
 
 namespace VRage.Game.Entity.EntityComponents
 {
+    [VRage.ObjectBuilders.MyObjectBuilderDefinition]
+    public class MyObjectBuilder_EntityOwnershipComponent : VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent
+    {
+    }
+
+    [MyComponent(typeof(MyObjectBuilder_EntityOwnershipComponent))]
     public class MyEntityOwnershipComponent : MyEntityComponent
     {
         private long m_ownerId;
