@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Components.Entity.CubeGrid: the grid components (made from their builders by [MyComponent]); the grid data component, which keeps a grid's blocks by id and by cell and finds their neighbours and changes their models, the grid's bounds following its blocks (a grid closed with its last block when asked); the connectivity component, which connects neighbouring blocks as they are added and drops their connections as they go; the grid's block entities (made from the block's container definition, if it has one) among its children; per-block visibility and physics flags kept as set; fracturing plain.
+// Stand-in for the engine's VRage.Components.Entity.CubeGrid: the grid components (made from their builders by [MyComponent]); the grid data component, which keeps a grid's blocks by id and by cell and finds their neighbours and changes their models, the grid's bounds following its blocks (a grid closed with its last block when asked); the connectivity component, which connects neighbouring blocks as they are added and drops their connections as they go; the grid's block entities (made from the block's container definition, if it has one, their block components given the grid and block) among its children; per-block visibility and physics flags kept as set; fracturing plain.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -549,6 +549,8 @@ namespace VRage.Components.Entity.CubeGrid
             var blockEntity = new MyEntity { Scene = Entity.Scene };
             blockEntity.Components.GetOrAdd<MyBlockComponent>().SetBlock(gridData, block);
             blockEntity.InitFromDefinition(definition, null);
+            foreach (var blockComponent in blockEntity.Components.OfType<MyBlockComponent>())
+                blockComponent.SetBlock(gridData, block);
             AddChild(blockEntity);
             blockEntity.PositionComp.SetWorldMatrix(gridData.GetBlockWorldMatrix(block));
             if (Entity.InScene)
