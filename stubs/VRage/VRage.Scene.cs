@@ -384,8 +384,17 @@ namespace VRage.Scene
 
         public void Destroy(MyEntity entity) => entity.Close();
 
-        private void OnEntityMoved(MyPositionComponentBase position) => TopLevelEntityMoved?.Invoke(position);
-        private void OnEntityResized(MyPositionComponentBase position) => TopLevelEntityResized?.Invoke(position);
+        private void OnEntityMoved(MyPositionComponentBase position)
+        {
+            if (position.Entity.Parent == null)
+                TopLevelEntityMoved?.Invoke(position);
+        }
+
+        private void OnEntityResized(MyPositionComponentBase position)
+        {
+            if (position.Entity.Parent == null)
+                TopLevelEntityResized?.Invoke(position);
+        }
 
         public bool TryGetEntity(EntityId id, out MyEntity entity) => m_entities.TryGetValue(id, out entity);
 

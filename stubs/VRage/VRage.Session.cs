@@ -353,7 +353,7 @@ namespace VRage.Session
             Directory.CreateDirectory(path);
             session.Persistence = new MySessionPersistence(path);
             session.Scene = new MyScene(checkpoint.SessionName);
-            session.Scene.EntityActivated += entity => session.ForPersistence(p => p.AddEntity(entity));
+            session.Scene.EntityActivated += entity => { if (entity.Parent == null) session.ForPersistence(p => p.AddEntity(entity)); };
             session.Scene.EntityDeactivated += entity => session.ForPersistence(p => p.RemoveEntity(entity));
             session.Scene.EntityGroupChanged += (entity, type, previous, group) =>
             {
