@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Engine.Physics: ray casts against the bounds of entities that have a body, entered from outside (nothing is simulated), shape casts that hit nothing, and the physics body (a character's too) that keeps its rigid body.
+// Stand-in for the engine's Sandbox.Engine.Physics: ray casts against the bounds of entities that have a body, entered from outside (nothing is simulated), shape casts that hit nothing, and the physics body (a character's too) that keeps its rigid body (a box of its entity when made from a container definition).
 using System.Collections.Generic;
 using System.Linq;
 using Havok;
@@ -142,6 +142,14 @@ namespace Sandbox.Engine.Physics
         public void ApplyImpulse(Vector3 impulse, Vector3D position) { }
 
         public virtual void OnMotion(HkRigidBody rbo, float step, bool fromParent) { }
+
+        // Made from a container definition, it gets a dynamic body filling its entity's box when it enters the scene.
+        public override void OnAddedToScene()
+        {
+            base.OnAddedToScene();
+            if (RigidBody == null && Entity != null)
+                CreateFromCollisionObject(new HkBoxShape(Entity.PositionComp.LocalAABB.HalfExtents), Entity.PositionComp.LocalAABB.Center, Entity.PositionComp.WorldMatrix);
+        }
 
         public override void Activate()
         {

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Game.Input: input contexts holding actions and their handlers, pushed on a focus stack that raises an action from the top down until one captures it.
+// Stand-in for the engine's VRage.Game.Input: input contexts holding actions and their handlers (an action bound for all key states is raised on each), pushed on a focus stack that raises an action from the top down until one captures it.
 using System;
 using System.Collections.Generic;
 using VRage.Input;
@@ -9,6 +9,7 @@ namespace VRage.Game.Input
 {
     public enum MyInputContextLayer
     {
+        None,
         LayerTools,
         LayerHud,
     }
@@ -65,7 +66,7 @@ namespace VRage.Game.Input
 
         public bool Raise(MyStringHash action, MyInputStateFlags flags, float analogValue = 0f)
         {
-            if (!m_actions.TryGetValue(action, out var binding) || (binding.Flags & flags) != binding.Flags)
+            if (!m_actions.TryGetValue(action, out var binding) || binding.Flags != MyInputStateFlags.AllKeysFlag && (binding.Flags & flags) != binding.Flags)
                 return false;
             var evt = new ActionEvent { Action = action, Flags = flags, AnalogValue = analogValue, Captured = true };
             binding.Handler(ref evt);
@@ -91,6 +92,13 @@ namespace VRage.Game.Input
                 return;
             context.InStack = false;
             context.RaisePopped();
+        }
+
+        // Every context goes off the stack (a world that unloads takes its input with it).
+        internal void Clear()
+        {
+            for (var i = m_stack.Count - 1; i >= 0; i--)
+                Pop(m_stack[i]);
         }
 
         public MyInputContext Peek(MyInputContextLayer layer)

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.World: the sector's active camera, sun and fog settings, kept as set.
+// Stand-in for the engine's Sandbox.Game.World: the sector's active camera (seeing through the active camera component, kept as set without one), sun and fog settings, kept as set.
 using VRageMath;
 
 namespace Sandbox.Game.World
@@ -20,9 +20,9 @@ namespace Sandbox.Game.World
         public readonly MyCameraShake Shake = new MyCameraShake();
         public string SubtypeId;
 
-        public Vector3D GetPosition() => WorldMatrix.Translation;
-        public MatrixD GetWorldMatrix() => WorldMatrix;
-        public MatrixD GetViewMatrix() => MatrixD.Invert(WorldMatrix);
+        public Vector3D GetPosition() => GetWorldMatrix().Translation;
+        public MatrixD GetWorldMatrix() => VRage.Components.Entity.Camera.MyCameraComponent.ActiveCamera?.GetWorldMatrix() ?? WorldMatrix;
+        public MatrixD GetViewMatrix() => MatrixD.Invert(GetWorldMatrix());
         public MyProjectionSetup GetProjectionSetup() => new MyProjectionSetup { ProjectionMatrix = Matrix.Identity };
     }
 
