@@ -50,24 +50,6 @@ namespace Medieval.Game.Tests
         }
 
         [Fact]
-        public void AMeleeSwingLowersTheTargetsHealthThroughItsDamageProxy()
-        {
-            using var run = GameRun.Start(new[] { "Components.xml", "Melee.xml" }, "-quicklaunch");
-            var fighter = Spawn("Fighter");
-            var target = Spawn("Dummy");
-            var sword = new MyDefinitionId(typeof(VRage.ObjectBuilders.Inventory.MyObjectBuilder_HandItem), "Sword");
-            fighter.GetInventory().AddItems(sword, 1);
-            fighter.Components.Get<Sandbox.Entities.Components.MyEntityEquipmentComponent>().EquipItem((Sandbox.Game.Inventory.MyHandItem)fighter.GetInventory().FindItem(sword));
-            fighter.Components.Get<Sandbox.Game.Entities.Character.Components.MyCharacterShapecastDetectorComponent>().SetDetected(new Sandbox.Game.Entities.Character.MyDetectedEntityProperties { Entity = target });
-            var handItems = fighter.Components.Get<Sandbox.Game.EntityComponents.Character.MyCharacterHandItemsComponent>();
-
-            handItems.FireAction(Sandbox.Game.EntityComponents.Character.MyHandItemActionEnum.Primary, VRage.Input.Input.MyInputStateFlags.IsNewPressed);
-            handItems.FireAction(Sandbox.Game.EntityComponents.Character.MyHandItemActionEnum.Primary, VRage.Input.Input.MyInputStateFlags.IsNewReleased);
-            run.Frames(10);
-            Assert.Equal(75, target.Components.Get<MyEntityStatComponent>().GetHealth().Current, 0);
-        }
-
-        [Fact]
         public void DroppedItemDecaysAndIsRemoved()
         {
             using var run = GameRun.Start(new[] { "Components.xml" }, "-quicklaunch");

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Entities.Character: what a character detects, the targeting component base, the character tag and colour-change event, and character hit info (plain).
+// Stand-in for the engine's Sandbox.Game.Entities.Character: what a character detects, the targeting component base (aiming the way its entity faces), the character tag and colour-change event, and character hit info (plain).
 using System;
 using VRage.Game;
 using VRage.Game.Components;
@@ -28,7 +28,8 @@ namespace Sandbox.Game.Entities.Character
         public event Action<MyDetectedEntityProperties> EntityChanged;
 
         public MyDetectedEntityProperties Detected { get; private set; }
-        public MyTransformD AimTransform { get; set; }
+        // No head or camera here: a character aims the way its entity faces.
+        public MyTransformD AimTransform => new MyTransformD(Entity.PositionComp.WorldMatrix);
         public Vector3 DetectorLocalPosition { get; set; }
         public List<MyEntity> DetectableEntities { get; } = new List<MyEntity>();
 

@@ -16,7 +16,8 @@ namespace Sandbox.Game.Players
         public long Id { get; }
         public string DisplayName { get; set; }
         public MyEntity ControlledEntity { get; internal set; }
-        public MyPlayer Controller { get; internal set; }
+        // The controller component of the entity it controls (none while it controls nothing).
+        public Sandbox.Game.EntityComponents.MyEntityControllerComponentBase Controller { get; internal set; }
         public long CharacterEntityId => (long)(ControlledEntity?.EntityId ?? 0);
 
         public MyIdentity(long id, string displayName)
@@ -128,6 +129,7 @@ namespace Sandbox.Game.Players
                 return;
             identity.ControlledEntity?.Components.Get<Sandbox.Game.Entities.Entity.Stats.MyEntityStatComponent>()?.UnregisterOnDiedEvent(OnControlledEntityDied);
             identity.ControlledEntity = entity;
+            identity.Controller = entity?.Components.Get<Sandbox.Game.EntityComponents.MyEntityControllerComponentBase>();
             entity?.Components.Get<Sandbox.Game.Entities.Entity.Stats.MyEntityStatComponent>()?.RegisterOnDiedEvent(OnControlledEntityDied);
             entity?.Components.Get<Sandbox.Game.EntityComponents.MyEntityControllerComponentBase>()?.RaiseControlTaken(identity);
             // The local player sees through the camera of what it controls (the persistence views follow that camera).
@@ -206,8 +208,6 @@ namespace Sandbox.Game.Players
         {
             var player = new MyPlayer(id, identity);
             m_players[id] = player;
-            if (identity != null)
-                identity.Controller = player;
             OnPlayerCreated?.Invoke(player);
             return player;
         }

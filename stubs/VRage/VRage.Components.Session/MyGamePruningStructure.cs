@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Components.Session: spatial entity queries; they find the planets that exist.
+// Stand-in for the engine's VRage.Components.Session: spatial entity queries; they find the planets that exist, and a sphere query of all entities also the dynamic ones whose bounds it meets.
 using System;
 using System.Collections.Generic;
 using Sandbox.Game.Entities;
@@ -32,13 +32,19 @@ namespace VRage.Components.Session
 
         public static void GetAllEntitiesInSphere(ref BoundingSphereD sphere, List<MyEntity> result, MyEntityQueryType type = MyEntityQueryType.Both)
         {
+            GetTopMostEntitiesInSphere(ref sphere, result, type);
+            if ((type & MyEntityQueryType.Dynamic) != 0)
+                foreach (var entity in MyEntities.GetEntities())
+                    if (!(entity is MyPlanet) && entity.PositionComp.WorldAABB.Intersects(sphere))
+                        result.Add(entity);
+        }
+
+        public static void GetTopMostEntitiesInSphere(ref BoundingSphereD sphere, List<MyEntity> result, MyEntityQueryType type = MyEntityQueryType.Both)
+        {
             foreach (var planet in Planets(type))
                 if (Bounds(planet).Intersects(sphere))
                     result.Add(planet);
         }
-
-        public static void GetTopMostEntitiesInSphere(ref BoundingSphereD sphere, List<MyEntity> result, MyEntityQueryType type = MyEntityQueryType.Both) =>
-            GetAllEntitiesInSphere(ref sphere, result, type);
 
         public static void GetTopMostEntitiesOutsideSphere(ref BoundingSphereD sphere, List<MyEntity> result, MyEntityQueryType type = MyEntityQueryType.Both)
         {
