@@ -13,20 +13,11 @@ namespace Medieval.Game.Tests
     // Entities made from container definitions in a quick-launched world, on the session's clock.
     public class ComponentsTests
     {
-        private static MyEntity Spawn(string container)
-        {
-            var scene = VRage.Session.MySession.Static.Scene;
-            var entity = scene.CreateEntity(new MyDefinitionId(typeof(MyObjectBuilder_EntityBase), container));
-            scene.ActivateEntity(entity);
-            return entity;
-        }
-
-
         [Fact]
         public void DoorStateTimerSwitchesTheStateAfterItsDelay()
         {
             using var run = GameRun.Start(new[] { "Components.xml" }, "-quicklaunch");
-            var state = Spawn("Door").Components.Get<MyEntityStateComponent>();
+            var state = GameRun.Spawn("Door").Components.Get<MyEntityStateComponent>();
             Assert.Equal("Closed", state.CurrentState.String);
 
             state.TransitionTo(MyStringHash.GetOrCompute("Open"));
@@ -40,7 +31,7 @@ namespace Medieval.Game.Tests
         public void AStatEffectRegeneratesHealthOnTheClock()
         {
             using var run = GameRun.Start(new[] { "Components.xml" }, "-quicklaunch");
-            var target = Spawn("Dummy");
+            var target = GameRun.Spawn("Dummy");
             var health = target.Components.Get<MyEntityStatComponent>().GetHealth();
 
             target.Components.Get<IMyDamageReceiver>().DoDamage(new MyDamageInformation(30, MyStringHash.GetOrCompute("Melee")));
@@ -53,7 +44,7 @@ namespace Medieval.Game.Tests
         public void DroppedItemDecaysAndIsRemoved()
         {
             using var run = GameRun.Start(new[] { "Components.xml" }, "-quicklaunch");
-            var item = Spawn("DroppedItem");
+            var item = GameRun.Spawn("DroppedItem");
             run.Frames(540);
             Assert.False(item.MarkedForClose);
             run.Frames(240);

@@ -31,6 +31,15 @@ namespace Medieval.Game.Tests
             return run;
         }
 
+        // An entity made from its container definition (EntityBase/<container>) and put into the world's scene.
+        public static VRage.Game.Entity.MyEntity Spawn(string container)
+        {
+            var scene = VRage.Session.MySession.Static.Scene;
+            var entity = scene.CreateEntity(new VRage.Game.MyDefinitionId(typeof(VRage.ObjectBuilders.MyObjectBuilder_EntityBase), container));
+            scene.ActivateEntity(entity);
+            return entity;
+        }
+
         public void Frames(int count)
         {
             for (var i = 0; i < count; i++)

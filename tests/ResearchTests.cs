@@ -14,20 +14,12 @@ namespace Medieval.Game.Tests
 {
     public class ResearchTests
     {
-        private static MyEntity Spawn(string container)
-        {
-            var scene = VRage.Session.MySession.Static.Scene;
-            var entity = scene.CreateEntity(new MyDefinitionId(typeof(MyObjectBuilder_EntityBase), container));
-            scene.ActivateEntity(entity);
-            return entity;
-        }
-
         [Fact]
         public void RecipeLockedByResearchCraftsOnlyOnceUnlocked()
         {
             using var run = GameRun.Start(new[] { "CraftingStation.xml", "Research.xml" }, "-quicklaunch");
-            var bench = Spawn("ResearchBench");
-            var crafter = Spawn("Crafter");
+            var bench = GameRun.Spawn("ResearchBench");
+            var crafter = GameRun.Spawn("Crafter");
             var log = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Log");
             crafter.GetInventory().AddItems(log, 2);
             var scheduler = bench.Components.Get<MyCraftingScheduler>();

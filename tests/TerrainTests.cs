@@ -122,7 +122,14 @@ namespace Medieval.Game.Tests
             Assert.Equal(planet.AverageRadius, (map.TreasureLocation.Value - planet.GetPosition()).Length(), 1);
             Assert.NotEmpty(MyHud.Notifications.Shown);
 
-            character.PositionComp.SetPosition(map.TreasureLocation.Value);
+            // The character walks there in strides the persistence's viewer keeps up with (a jump would leave it unloaded).
+            var from = character.GetPosition();
+            var steps = (int)Math.Ceiling((map.TreasureLocation.Value - from).Length() / 400);
+            for (var i = 1; i <= steps; i++)
+            {
+                character.PositionComp.SetPosition(Vector3D.Lerp(from, map.TreasureLocation.Value, (double)i / steps));
+                run.Frames(7);
+            }
             run.Frames(15);
             var chest = MySession.Static.Scene.Entities.Single(x => x.Definition?.Id.SubtypeName == "Chest");
             Assert.Equal(5, chest.GetInventory().GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Gold")));
