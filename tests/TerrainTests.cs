@@ -3,6 +3,7 @@ using System.Linq;
 using Medieval.ObjectBuilders.Definitions.Inventory;
 using Sandbox.Game.Entities.Planet;
 using VRage.Utils;
+using Medieval.Entities.Components.Trees;
 using Medieval.Inventory.Items;
 using Medieval.ObjectBuilders.Items;
 using Sandbox.Entities.Components;
@@ -15,9 +16,11 @@ using Sandbox.Game.World;
 using VRage;
 using VRage.Game;
 using VRage.Game.Entity;
+using VRage.Game.Models;
 using VRage.Input.Input;
 using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Inventory;
+using VRage.Models;
 using VRage.Voxels;
 using VRageMath;
 using Xunit;
@@ -166,6 +169,43 @@ namespace Medieval.Game.Tests
             Assert.False(field.SupportsAction(0, gather));
             run.Game.Update(TimeSpan.FromSeconds(61));
             Assert.True(field.SupportsAction(0, gather));
+        }
+        // A planted oak (a tree item of the planet's environment sector) is cut through by an axe at the character's
+        // height: the game's cutting splits its trunk off its stump; the stump stays fixed, the trunk falls free.
+        [Fact]
+        public void AnAxeFellsATree()
+        {
+            using var run = GameRun.Start(new[] { "Trees.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var oak = MyModels.GetModel(@"Models\Oak.mwm");
+            oak.BoundingBox = new BoundingBox(new Vector3(-0.5f, -1, -0.5f), new Vector3(0.5f, 8, 0.5f));
+            foreach (var (name, bottom, top) in new[] { (@"Models\OakStump.mwm", -1f, 1.5f), (@"Models\OakTrunk.mwm", 1.5f, 8f) })
+            {
+                var part = MyModels.GetModel(name);
+                part.BoundingBox = new BoundingBox(new Vector3(-0.5f, bottom, -0.5f), new Vector3(0.5f, top, 0.5f));
+                oak.ModelParts.Add(new MyModelPart(part, Matrix.Identity));
+            }
+            var (character, planet, target) = EquipAndAim("Axe");
+            var handItems = character.Components.Get<MyCharacterHandItemsComponent>();
+            var axe = handItems.MainHand;
+            var equipment = character.Components.Get<MyEntityEquipmentComponent>();
+            equipment.UnequipItem(axe);
+            Equip(character, new MyDefinitionId(typeof(MyObjectBuilder_SeedBagHandItem), "OakSapling"));
+            handItems.FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
+            equipment.UnequipItem(handItems.MainHand);
+            Assert.True(equipment.EquipItem(axe));
+            var sector = planet.Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(target);
+            var up = Vector3D.Normalize(target - planet.GetPosition());
+            character.Components.Get<MyTargetingComponentBase>().SetDetected(new MyDetectedEntityProperties { Entity = sector, ShapeKey = 0, Position = target + up * 2, Normal = (Vector3)up });
+
+            handItems.FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
+
+            var pieces = MySession.Static.Scene.Entities.Where(x => x.Get<MyCuttableTreeComponent>() != null).ToList();
+            Assert.Equal(2, pieces.Count);
+            var trunk = pieces.Single(x => ((MyFracturedCompoundModel)x.Model).ModelPartsList[1].Model != null);
+            var stump = pieces.Single(x => ((MyFracturedCompoundModel)x.Model).ModelPartsList[0].Model != null);
+            Assert.False(trunk.Physics.IsStatic);
+            Assert.True(stump.Physics.IsStatic);
         }
     }
 }

@@ -263,8 +263,8 @@ namespace Sandbox.Game.Entities.Planet
                 if (sector.SectorCenter == center)
                     return sector;
             var id = m_sectors.Count + 1;
-            var created = new MyEnvironmentSector { SectorId = id, SectorCenter = center, HasPhysics = true, DataView = new MyEnvironmentDataView() };
             var storage = new MyEnvironmentStorage { Id = id, RelativePos = center };
+            var created = new MyEnvironmentSector { SectorId = id, SectorCenter = center, HasPhysics = true, DataView = new MyEnvironmentDataView { Items = storage.Items } };
             AddLogicalSector(storage);
             created.DataView.LogicalSectors.Add(storage);
             AddSector(created);

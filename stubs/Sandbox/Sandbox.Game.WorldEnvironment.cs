@@ -55,7 +55,8 @@ namespace Sandbox.Game.WorldEnvironment
     public class MyEnvironmentDataView
     {
         public int Lod;
-        public readonly List<ItemInfo> Items = new List<ItemInfo>();
+        // The items in view: a planet's sector views those of its logical sector.
+        public List<ItemInfo> Items = new List<ItemInfo>();
         public readonly List<MyEnvironmentStorage> LogicalSectors = new List<MyEnvironmentStorage>();
 
         public void GetStorage(int item, out int storageIndex, out MyEnvironmentStorage storage)

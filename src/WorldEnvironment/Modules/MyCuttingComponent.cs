@@ -1,4 +1,5 @@
 using Medieval.Entities.Components.Trees;
+using Sandbox.Game.WorldEnvironment;
 using VRage.Game.Entity;
 using VRageMath;
 
@@ -8,6 +9,9 @@ namespace Medieval.WorldEnvironment.Modules
   {
     public static bool Cut(MyEntity entity, uint shapeKey, float efficiency, Vector3D cutWorldPos, Vector3 worldCutNormal, Vector3D cutterWorldPos)
     {
+      // A tree item of an environment sector is cut as the tree entity made for it.
+      if (entity is MyEnvironmentSector sector && sector.GetItemFromShapeKey(shapeKey, out var item))
+        entity = sector.GetOrCreateModule<MyCuttableEnvironmentModule>().GetOrCreateTree(item);
       var tree = entity?.Components.Get<MyCuttableTreeComponent>();
       if (tree == null)
         return false;
