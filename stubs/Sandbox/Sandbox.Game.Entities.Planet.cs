@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Entities.Planet: the list of planets that exist, cube-face math over a planet's surface, a planet's environment (made from its definition, sectors made for the cells asked for) and gravity components.
+// Stand-in for the engine's Sandbox.Game.Entities.Planet: the list of planets that exist, cube-face math over a planet's surface, a planet's environment (made from its definition, sectors made in its scene for the cells asked for) and gravity components.
 using System;
 using System.Collections.Generic;
 using Sandbox.Engine.Voxels.Shape;
@@ -268,6 +268,9 @@ namespace Sandbox.Game.Entities.Planet
             AddLogicalSector(storage);
             created.DataView.LogicalSectors.Add(storage);
             AddSector(created);
+            // A sector is an entity of the planet's scene (not saved: it is made again from the logical sector).
+            created.Save = false;
+            Entity?.Scene?.ActivateEntity(created);
             return created;
         }
 
