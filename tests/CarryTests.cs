@@ -1,4 +1,6 @@
+using System;
 using Medieval.GameSystems;
+using Sandbox.Engine.Utils;
 using Sandbox.Game.Entities;
 using Sandbox.Game.EntityComponents.Character;
 using VRage.Game;
@@ -13,10 +15,11 @@ namespace Medieval.Game.Tests
 {
     public class CarryTests
     {
-        // With no tool on the toolbar, the primary action's button (as a player presses it) picks up the crate
-        // lying in front of the character; it follows the character as it walks and is let go where it was carried.
+        // With no tool on the toolbar, the primary action's button (as a player presses it) picks up the crate that the character
+        // looks down at; looking up, the character carries it before its eyes as it walks, lets go while walking, and the crate
+        // flies on and comes down on the ground beyond the point of release.
         [Fact]
-        public void ACrateInFrontIsPickedUpCarriedAndLetGoOnTheGround()
+        public void ACrateIsPickedUpCarriedAndThrown()
         {
             using var run = GameRun.Start(new[] { "Crate.xml" }, "-quicklaunch");
             run.Frames(3);
@@ -24,31 +27,35 @@ namespace Medieval.Game.Tests
             var planet = MyGamePruningStructureSandbox.GetClosestPlanet(character.PositionComp.GetPosition());
             var ground = planet.GetClosestSurfacePointGlobal(character.PositionComp.GetPosition() + character.WorldMatrix.Forward * 1.2);
             var crate = MySession.Static.Scene.CreateEntity(new MyDefinitionId(typeof(MyObjectBuilder_EntityBase), "Crate"));
-            crate.PositionComp.SetPosition(ground + Vector3D.Normalize(ground - planet.WorldMatrix.Translation) * 0.5);
+            crate.PositionComp.SetWorldMatrix(MatrixD.CreateWorld(ground + character.WorldMatrix.Up * 0.5, character.WorldMatrix.Forward, character.WorldMatrix.Up));
             MySession.Static.Scene.ActivateEntity(crate);
-            var start = crate.PositionComp.GetPosition();
-            var offset = start - character.PositionComp.GetPosition();
             var manipulation = MySession.Static.Components.Get<MyManipulationComponent>();
+            var movement = character.Components.Get<MyCharacterMovementComponent>();
+            var head = MyCameraHeadHelper.GetHeadMatrix(character);
+            movement.HeadPitch = (float)Math.Asin(Vector3D.Dot(Vector3D.Normalize(crate.PositionComp.GetPosition() - head.Translation), head.Up));
 
             MyInput.Static.SetMouseButton(MyMouseButtons.Left, true);
             run.Frames(1);
             Assert.True(manipulation.IsManipulating(MySession.Static.LocalHumanPlayer.Id));
             Assert.False(crate.Physics.Enabled);
 
-            var movement = character.Components.Get<MyCharacterMovementComponent>();
+            movement.HeadPitch = 0;
             movement.MoveIndicator = Vector3.Forward;
             run.Frames(30);
-            movement.MoveIndicator = Vector3.Zero;
-            run.Frames(1);
-            Assert.True(Vector3D.Distance(crate.PositionComp.GetPosition(), start) > 1.5);
-            Assert.True(Vector3D.Distance(crate.PositionComp.GetPosition() - character.PositionComp.GetPosition(), offset) < 0.01);
+            var released = crate.PositionComp.GetPosition();
+            head = MyCameraHeadHelper.GetHeadMatrix(character);
+            Assert.Equal(0, Vector3D.Dot(released - head.Translation, head.Up), 1);
+            Assert.True(Vector3D.Dot(released - ground, character.WorldMatrix.Forward) > 1.5);
 
             MyInput.Static.SetMouseButton(MyMouseButtons.Left, false);
-            run.Frames(10);
+            run.Frames(1);
+            movement.MoveIndicator = Vector3.Zero;
             Assert.False(manipulation.IsManipulating(MySession.Static.LocalHumanPlayer.Id));
             Assert.True(crate.Physics.Enabled);
-            Assert.Equal(planet.AverageRadius + 0.5, Vector3D.Distance(crate.PositionComp.GetPosition(), planet.WorldMatrix.Translation), 2);
-            Assert.True(Vector3D.Distance(crate.PositionComp.GetPosition(), start) > 1.5);
+            run.Frames(60);
+            Assert.Equal(Vector3.Zero, crate.Physics.LinearVelocity);
+            Assert.InRange(Vector3D.Distance(crate.PositionComp.GetPosition(), planet.WorldMatrix.Translation) - planet.AverageRadius, 0.5, 0.5 * Math.Sqrt(2));
+            Assert.True(Vector3D.Dot(crate.PositionComp.GetPosition() - released, character.WorldMatrix.Forward) > 1);
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Engine.Physics: ray casts against the bounds of entities that have a body, entered from outside (nothing is simulated), shape casts that hit nothing, and the physics body (a character's too) that keeps its rigid body (a box of its entity when made from a container definition).
+// Stand-in for the engine's Sandbox.Engine.Physics: ray casts against the bounds of entities that have a body, entered from outside, shape casts that hit nothing, and the physics body (a character's too) that keeps its rigid body (a box of its entity when made from a container definition); the only motion simulated is a dynamic body's: taken out of the simulation, it follows what moves its entity, and put back it flies on and falls under natural gravity until its box rests on the planet's surface.
 using System.Collections.Generic;
 using System.Linq;
 using Havok;
@@ -161,6 +161,60 @@ namespace Sandbox.Engine.Physics
         {
             base.Deactivate();
             RigidBody?.Deactivate();
+            m_followed = null;
+            if (RigidBody != null && RigidBody.MotionType == HkMotionType.Dynamic && (Flags & RigidBodyFlag.RBF_TRIGGER) == 0)
+                VRage.Components.MyUpdateScheduler.Static.AddFixedUpdate(m_step ??= Step, VRage.Components.MyUpdatePriorityManager.Instance.GetPriority(typeof(VRage.Components.MyPhysicsUpdateProxy)));
+        }
+
+        private VRage.Components.MyFixedUpdate m_step;
+        private Vector3D? m_followed;
+
+        // One physics step of a body that was taken out of the simulation: while out, its velocity is the motion that its entity
+        // is given; back in, it moves with its velocity and natural gravity until its box comes down on the planet's surface.
+        private void Step()
+        {
+            var entity = Entity;
+            if (entity == null || !entity.InScene || RigidBody == null)
+            {
+                VRage.Components.MyUpdateScheduler.Static.RemoveFixedUpdate(m_step);
+                return;
+            }
+            var dt = (float)VRage.Components.MyUpdateScheduler.FixedStep.TotalSeconds;
+            var matrix = entity.PositionComp.WorldMatrix;
+            if (!Enabled)
+            {
+                if (m_followed is Vector3D followed)
+                    LinearVelocity = (Vector3)((matrix.Translation - followed) / dt);
+                m_followed = matrix.Translation;
+                return;
+            }
+            LinearVelocity += VRage.Entities.Gravity.MyGravityProviderSystem.CalculateNaturalGravityInPoint(matrix.Translation) * dt;
+            var planet = Sandbox.Game.Entities.MyGamePruningStructureSandbox.GetClosestPlanet(matrix.Translation);
+            var height = planet != null ? HeightAboveSurface(planet, matrix) : double.MaxValue;
+            matrix.Translation += LinearVelocity * dt;
+            var landed = height <= 0 || (planet != null && HeightAboveSurface(planet, matrix) <= 0);
+            if (landed)
+            {
+                // A box that was above the surface comes to rest on it; one that was not is left where it is.
+                if (height > 0)
+                    matrix.Translation -= Vector3D.Normalize(matrix.Translation - planet.WorldMatrix.Translation) * HeightAboveSurface(planet, matrix);
+                LinearVelocity = Vector3.Zero;
+                AngularVelocity = Vector3.Zero;
+                VRage.Components.MyUpdateScheduler.Static.RemoveFixedUpdate(m_step);
+            }
+            if (height > 0)
+                entity.PositionComp.SetWorldMatrix(matrix);
+        }
+
+        // How far the lowest point of the entity's box is above the planet's surface below it.
+        private double HeightAboveSurface(Sandbox.Game.Entities.MyPlanet planet, MatrixD matrix)
+        {
+            var box = Entity.PositionComp.LocalAABB;
+            var center = Vector3D.Transform((Vector3D)box.Center, matrix);
+            var up = Vector3D.Normalize(center - planet.WorldMatrix.Translation);
+            var half = box.HalfExtents;
+            var extent = System.Math.Abs(Vector3D.Dot(matrix.Right, up)) * half.X + System.Math.Abs(Vector3D.Dot(matrix.Up, up)) * half.Y + System.Math.Abs(Vector3D.Dot(matrix.Backward, up)) * half.Z;
+            return Vector3D.Dot(center - planet.GetClosestSurfacePointGlobal(center), up) - extent;
         }
     }
 }

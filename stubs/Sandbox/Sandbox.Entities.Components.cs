@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Entities.Components: the equipment component (made from its builder), which keeps the items an entity has equipped and the entity of each in its hand (from the item's container definition, if any), hands them to the hand items component (which makes their behaviours) and raises events when they change.
+// Stand-in for the engine's Sandbox.Entities.Components: the equipment component (made from its builder), which keeps the items an entity has equipped and the entity of each in its hand (from the item's container definition, if any; held at the head, no hand bone), hands them to the hand items component (which makes their behaviours) and raises events when they change.
 using System;
 using System.Collections.Generic;
 using Sandbox.Game;
@@ -36,7 +36,7 @@ namespace Sandbox.Entities.Components
             if (Entity?.Scene != null && !m_itemEntities.ContainsKey(item))
             {
                 var itemEntity = Entity.Scene.CreateEntity(MyDefinitionManager.Get<MyContainerDefinition>(item.DefinitionId, false)?.Id ?? default);
-                itemEntity.PositionComp.SetWorldMatrix(Entity.PositionComp.WorldMatrix);
+                itemEntity.PositionComp.SetWorldMatrix(Sandbox.Engine.Utils.MyCameraHeadHelper.GetHeadMatrix(Entity));
                 Entity.Components.GetOrAdd<MyHierarchyComponent>().AddChild(itemEntity);
                 Entity.Scene.ActivateEntity(itemEntity);
                 m_itemEntities[item] = itemEntity;

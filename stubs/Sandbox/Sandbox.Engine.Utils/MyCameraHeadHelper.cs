@@ -1,4 +1,5 @@
-// Stand-in for the engine's Sandbox.Engine.Utils: the head matrix of a character, taken as its world matrix (no head bone).
+// Stand-in for the engine's Sandbox.Engine.Utils: the head matrix of a character, at its eyes above its feet and turned up or down by its head pitch (no head bone).
+using Sandbox.Game.EntityComponents.Character;
 using VRage.Game.Entity;
 using VRageMath;
 
@@ -6,7 +7,21 @@ namespace Sandbox.Engine.Utils
 {
     public static class MyCameraHeadHelper
     {
-        public static MatrixD GetHeadMatrix(MyEntity entity) => entity?.WorldMatrix ?? MatrixD.Identity;
+        // No data gives the place of the head (the model and its bones are art the stand-in lacks): the eyes of a standing person above the feet.
+        public const float EyeHeight = 1.6f;
+
+        public static MatrixD GetHeadMatrix(MyEntity entity)
+        {
+            if (entity == null)
+                return MatrixD.Identity;
+            var world = entity.WorldMatrix;
+            var movement = entity.Components.Get<MyCharacterMovementComponent>();
+            if (movement == null)
+                return world;
+            var head = MatrixD.CreateRotationX(movement.HeadPitch) * world;
+            head.Translation = world.Translation + world.Up * EyeHeight;
+            return head;
+        }
 
         public static MatrixD GetLocalCharacterHeadMatrix(bool includeCameraOffset = true) => GetHeadMatrix(VRage.Session.MySession.Static?.LocalCharacter);
     }
