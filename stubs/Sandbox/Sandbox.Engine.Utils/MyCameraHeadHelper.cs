@@ -8,7 +8,7 @@ namespace Sandbox.Engine.Utils
     public static class MyCameraHeadHelper
     {
         // No data gives the place of the head (the model and its bones are art the stand-in lacks): the eyes of a standing person above the feet.
-        public const float EyeHeight = 1.6f;
+        private const float EyeHeight = 1.6f;
 
         public static MatrixD GetHeadMatrix(MyEntity entity)
         {
