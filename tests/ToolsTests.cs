@@ -89,6 +89,7 @@ namespace Medieval.Game.Tests
                 handItems.FireAction(MyHandItemActionEnum.Secondary, VRage.Input.Input.MyInputStateFlags.IsNewReleased);
             }
             Assert.Equal(0, grid.BlockCount);
+            run.Frames(1);
             Assert.True(gridEntity.Closed);
             Assert.True(worker.GetInventory().GetItemAmount(Timber) > left);
         }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Game.Entity: the entity, which holds its components, position, hierarchy, groups and scene, and is built from its container definition.
+// Stand-in for the engine's VRage.Game.Entity: the entity, which holds its components, position, hierarchy, groups and scene, is built from its container definition, and on Close is marked for close and closed when the frame's updates end.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -219,16 +219,55 @@ namespace VRage.Game.Entity
             return builder;
         }
 
+        private static readonly List<MyEntity> s_markedForClose = new List<MyEntity>();
+        private bool m_closing;
+
+        // Marks the entity for close; it is closed when the frame's updates end (CloseMarked).
         public void Close()
         {
             if (MarkedForClose)
                 return;
             MarkedForClose = true;
             OnMarkForClose?.Invoke(this);
+            lock (s_markedForClose)
+                s_markedForClose.Add(this);
+        }
+
+        // Closes the entities marked for close (and those their closing marks).
+        internal static void CloseMarked()
+        {
+            while (true)
+            {
+                MyEntity[] marked;
+                lock (s_markedForClose)
+                {
+                    marked = s_markedForClose.ToArray();
+                    s_markedForClose.Clear();
+                }
+                if (marked.Length == 0)
+                    return;
+                foreach (var entity in marked)
+                    entity.CloseNow();
+            }
+        }
+
+        // The closing itself: out of its parent and scene, its children closed, its components removed.
+        internal void CloseNow()
+        {
+            if (m_closing)
+                return;
+            m_closing = true;
+            if (!MarkedForClose)
+            {
+                MarkedForClose = true;
+                OnMarkForClose?.Invoke(this);
+            }
+            lock (s_markedForClose)
+                s_markedForClose.Remove(this);
             OnClosing?.Invoke(this);
             if (Hierarchy != null)
                 foreach (var child in Hierarchy.Children.ToList())
-                    child.Entity?.Close();
+                    child.Entity?.CloseNow();
             Parent?.Hierarchy.RemoveChild(this);
             Scene?.DeactivateEntity(this);
             foreach (var component in Components.Reverse().ToList())

@@ -378,7 +378,8 @@ namespace VRage.Scene
             if (!(this is MyStagingScene))
                 entity.Components.OnRemovedFromScene();
             entity.InScene = false;
-            m_entities.Remove(entity.Id);
+            if (m_entities.TryGetValue(entity.Id, out var held) && held == entity)
+                m_entities.Remove(entity.Id);
             EntityDeactivated?.Invoke(entity);
         }
 
@@ -481,7 +482,7 @@ namespace VRage.Scene
         public void CloseAllEntities()
         {
             foreach (var entity in m_entities.Values.ToList())
-                entity.Close();
+                entity.CloseNow();
             m_entities.Clear();
         }
 
@@ -489,7 +490,7 @@ namespace VRage.Scene
         public void Unload()
         {
             foreach (var entity in m_entities.Values.Reverse().ToList())
-                entity.Close();
+                entity.CloseNow();
             lock (s_activeScenes)
                 s_activeScenes.Remove(this);
         }

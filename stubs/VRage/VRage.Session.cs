@@ -567,6 +567,7 @@ namespace VRage.Session
             }
             m_loadedComponents.Clear();
             Scheduler.Clear();
+            VRage.Game.Entity.MyEntity.CloseMarked();
             Ready = false;
             if (Static == this)
             {

@@ -171,7 +171,7 @@ namespace Sandbox
             }
         }
 
-        // One frame: queued invocations, input to the focused screen and the input contexts, the screens' updates, the session and its clock, then the visible screens drawn.
+        // One frame: queued invocations, input to the focused screen and the input contexts, the screens' updates, the session and its clock, the entities marked for close closed, then the visible screens drawn.
         public virtual void Update(TimeSpan elapsed)
         {
             FrameCount++;
@@ -195,6 +195,7 @@ namespace Sandbox
             }
             else if (session == null || !session.Ready)
                 VRage.Components.MyUpdateScheduler.Static.Advance(elapsed);
+            VRage.Game.Entity.MyEntity.CloseMarked();
             MyScreenManager.Draw();
             VRage.Input.MyInput.Static.NextFrame();
         }
