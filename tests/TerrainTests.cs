@@ -4,6 +4,7 @@ using Medieval.ObjectBuilders.Definitions.Inventory;
 using Sandbox.Game.Entities.Planet;
 using VRage.Utils;
 using Medieval.Entities.Components.Trees;
+using Medieval.WorldEnvironment.Modules;
 using Medieval.Inventory.Items;
 using Medieval.ObjectBuilders.Items;
 using Sandbox.Entities.Components;
@@ -206,6 +207,17 @@ namespace Medieval.Game.Tests
             var stump = pieces.Single(x => ((MyFracturedCompoundModel)x.Model).ModelPartsList[0].Model != null);
             Assert.False(trunk.Physics.IsStatic);
             Assert.True(stump.Physics.IsStatic);
+
+            foreach (var piece in new[] { trunk, stump })
+            {
+                character.Components.Get<MyTargetingComponentBase>().SetDetected(new MyDetectedEntityProperties { Entity = piece, Position = piece.GetPosition(), Normal = (Vector3)up });
+                handItems.FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
+            }
+            run.Frames(1);
+            Assert.True(trunk.Closed && stump.Closed);
+            Assert.Equal(2, MySession.Static.Scene.Entities.OfType<MyFloatingObject>().Single().Item.Amount);
+            sector.DataView.GetStorage(0, out var item, out var storage);
+            Assert.False(storage.SupportsAction(item, MyCuttableEnvironmentModule.CutAction));
         }
     }
 }
