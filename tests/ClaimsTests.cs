@@ -4,8 +4,6 @@ using Medieval.GameSystems.Building;
 using Medieval.Constants;
 using Medieval.Entities.Components.Grid;
 using Sandbox.Entities.Components;
-using Sandbox.Game.Entities.Character;
-using Sandbox.Game.Entities.Character.Components;
 using Sandbox.Game.EntityComponents.Character;
 using Sandbox.Game.Players;
 using Sandbox.Game.World;
@@ -29,11 +27,11 @@ namespace Medieval.Game.Tests
             var session = MySession.Static;
             var worker = session.LocalCharacter;
             worker.GetInventory().AddItems(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Timber"), 10);
-            var position = worker.PositionComp.GetPosition() + new Vector3D(0, 0, 5);
+            var position = ToolsTests.InFront(2);
             var grid = ToolsTests.Place("ClaimBlock", position);
 
             worker.Components.Get<MyEntityEquipmentComponent>().EquipItem(ToolsTests.Give(worker, "Hammer"));
-            worker.Components.Get<MyCharacterShapecastDetectorComponent>().SetDetected(new MyDetectedEntityProperties { Entity = grid.Entity, Block = grid.GetFirstBlock() });
+            run.Frames(1);
             var handItems = worker.Components.Get<MyCharacterHandItemsComponent>();
             var state = grid.Entity.Get<MyGridBuildingComponent>().GetBlockState(grid.GetFirstBlock().Id);
             for (var i = 0; i < 100 && !state.IsFunctional; i++)

@@ -26,16 +26,15 @@ namespace Medieval.Game.Tests
 {
     public class TerrainTests
     {
-        // The local character equips the item from its inventory and aims at the ground under its feet.
-        private static (MyEntity Character, MyPlanet Planet, Vector3D Target) EquipAndAim(string handItem, double depth = 1)
+        // The local character equips the item from its inventory and looks down at the ground in front of it.
+        private static (MyEntity Character, MyPlanet Planet, Vector3D Target) EquipAndAim(GameRun run, string handItem)
         {
             var character = MySession.Static.LocalCharacter;
             Equip(character, new MyDefinitionId(typeof(MyObjectBuilder_HandItem), handItem));
-            var planet = MyGamePruningStructureSandbox.GetClosestPlanet(character.GetPosition());
-            var up = Vector3D.Normalize(character.GetPosition() - planet.GetPosition());
-            var target = character.GetPosition() - up * depth;
-            character.Components.Get<MyTargetingComponentBase>().SetDetected(new MyDetectedEntityProperties { Entity = planet, Position = target, Normal = (Vector3)up });
-            return (character, planet, target);
+            character.Components.Get<MyCharacterMovementComponent>().HeadPitch = -MathHelper.PiOver4;
+            run.Frames(1);
+            var detected = character.Components.Get<MyTargetingComponentBase>().Detected;
+            return (character, Assert.IsType<MyPlanet>(detected.Entity), detected.Position);
         }
 
         private static MyHandItem Equip(MyEntity character, MyDefinitionId id)
@@ -65,7 +64,7 @@ namespace Medieval.Game.Tests
         {
             using var run = GameRun.Start(new[] { "Shovel.xml" }, "-quicklaunch");
             run.Frames(2);
-            var (character, planet, target) = EquipAndAim("Shovel");
+            var (character, planet, target) = EquipAndAim(run, "Shovel");
             run.Frames(30);
             var handItems = character.Components.Get<MyCharacterHandItemsComponent>();
             var dirt = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Dirt");
@@ -83,11 +82,11 @@ namespace Medieval.Game.Tests
         }
 
         [Fact]
-        public void APickaxeMinesTheOreUnderTheSoil()
+        public void APickaxeMinesTheOreItIsAimedAt()
         {
             using var run = GameRun.Start(new[] { "OrePlanet.xml", "Pickaxe.xml" }, "-quicklaunch");
             run.Frames(2);
-            var (character, planet, target) = EquipAndAim("Pickaxe", 2);
+            var (character, planet, target) = EquipAndAim(run, "Pickaxe");
             run.Frames(30);
             var content = ContentAt(planet, target);
 
@@ -102,7 +101,7 @@ namespace Medieval.Game.Tests
             using var run = GameRun.Start(new[] { "OrePlanet.xml", "Prospector.xml" }, "-quicklaunch");
             run.Frames(2);
 
-            EquipAndAim("Prospector");
+            EquipAndAim(run, "Prospector");
 
             var texts = MyHud.Notifications.Shown.Select(x => x.GetText()).ToList();
             Assert.Contains(MyTexts.GetString(MyMedievalTexts.Notification_ProspectingTool_ResourceFound), texts);
@@ -140,7 +139,7 @@ namespace Medieval.Game.Tests
         {
             using var run = GameRun.Start(new[] { "Plow.xml" }, "-quicklaunch");
             run.Frames(2);
-            var (character, planet, target) = EquipAndAim("Plow");
+            var (character, planet, target) = EquipAndAim(run, "Plow");
             Assert.Equal("Soil", MaterialAt(planet, target));
 
             character.Components.Get<MyCharacterHandItemsComponent>().FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
@@ -152,7 +151,7 @@ namespace Medieval.Game.Tests
         {
             using var run = GameRun.Start(new[] { "Plow.xml", "SeedBag.xml" }, "-quicklaunch");
             run.Frames(2);
-            var (character, planet, target) = EquipAndAim("Plow");
+            var (character, planet, target) = EquipAndAim(run, "Plow");
             var handItems = character.Components.Get<MyCharacterHandItemsComponent>();
             handItems.FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
             character.Components.Get<MyEntityEquipmentComponent>().UnequipItem(handItems.MainHand);

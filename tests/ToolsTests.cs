@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Medieval.Entities.Components.Grid;
@@ -7,8 +8,6 @@ using Medieval.ObjectBuilders.Definitions.Inventory;
 using Medieval.GameSystems.Tools;
 using Medieval.Entities.Components.Mechanical;
 using Medieval.MechanicalPower;
-using Sandbox.Game.Entities.Character.Components;
-using Sandbox.Game.Entities.Character;
 using Sandbox.Game.Players;
 using Sandbox.Entities.Components;
 using Sandbox.Game.EntityComponents.Character;
@@ -35,6 +34,22 @@ namespace Medieval.Game.Tests
             var inventory = holder.GetInventory();
             inventory.AddItems(new MyDefinitionId(typeof(MyObjectBuilder_HandItem), item), 1);
             return (MyHandItem)inventory.FindItem(new MyDefinitionId(typeof(MyObjectBuilder_HandItem), item));
+        }
+
+        // A point the local character looks at, this far in front of its head.
+        internal static Vector3D InFront(double distance)
+        {
+            var head = Sandbox.Engine.Utils.MyCameraHeadHelper.GetLocalCharacterHeadMatrix();
+            return head.Translation + head.Forward * distance;
+        }
+
+        // The character turns to the point and pitches its head to look at it, as a player aims.
+        private static void LookAt(MyEntity character, Vector3D point)
+        {
+            var at = character.PositionComp.WorldMatrix;
+            var look = Vector3D.Normalize(point - Sandbox.Engine.Utils.MyCameraHeadHelper.GetHeadMatrix(character).Translation);
+            character.PositionComp.SetWorldMatrix(MatrixD.CreateWorld(at.Translation, Vector3D.Normalize(Vector3D.Reject(look, at.Up)), at.Up));
+            character.Components.Get<MyCharacterMovementComponent>().HeadPitch = (float)Math.Asin(Vector3D.Dot(look, at.Up));
         }
 
         private static MyDefinitionId Timber => new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Timber");
@@ -64,7 +79,7 @@ namespace Medieval.Game.Tests
             var worker = Sandbox.Game.World.MySession.Static.LocalCharacter;
             worker.GetInventory().AddItems(Timber, 3);
 
-            var grid = Place("TimberFrame", new Vector3D(0, 0, 5));
+            var grid = Place("TimberFrame", InFront(2));
             var block = grid.GetFirstBlock();
             var state = grid.Entity.Get<MyGridBuildingComponent>().GetBlockState(block.Id);
             Assert.Equal(2, worker.GetInventory().GetItemAmount(Timber));
@@ -72,7 +87,7 @@ namespace Medieval.Game.Tests
             Assert.False(state.IsFullyBuilt);
 
             worker.Components.Get<MyEntityEquipmentComponent>().EquipItem(Give(worker, "Hammer"));
-            worker.Components.Get<MyCharacterShapecastDetectorComponent>().SetDetected(new MyDetectedEntityProperties { Entity = grid.Entity, Block = block });
+            run.Frames(1);
             var handItems = worker.Components.Get<MyCharacterHandItemsComponent>();
             handItems.FireAction(MyHandItemActionEnum.Primary, VRage.Input.Input.MyInputStateFlags.IsNewPressed);
             handItems.FireAction(MyHandItemActionEnum.Primary, VRage.Input.Input.MyInputStateFlags.IsNewReleased);
@@ -99,14 +114,14 @@ namespace Medieval.Game.Tests
             using var run = GameRun.Start(new[] { "Tools.xml", "Building.xml" }, "-quicklaunch");
             run.Frames(2);
             var worker = Sandbox.Game.World.MySession.Static.LocalCharacter;
-            var position = worker.PositionComp.GetPosition() + new Vector3D(0, 0, 5);
+            var position = InFront(2);
             Assert.Null(Place("TimberFrame", position));
 
             worker.GetInventory().AddItems(Timber, 1);
             var grid = Place("TimberFrame", position);
             var state = grid.Entity.Get<MyGridBuildingComponent>().GetBlockState(grid.GetFirstBlock().Id);
             worker.Components.Get<MyEntityEquipmentComponent>().EquipItem(Give(worker, "Hammer"));
-            worker.Components.Get<MyCharacterShapecastDetectorComponent>().SetDetected(new MyDetectedEntityProperties { Entity = grid.Entity, Block = grid.GetFirstBlock() });
+            run.Frames(1);
             var handItems = worker.Components.Get<MyCharacterHandItemsComponent>();
             for (var i = 0; i < 10; i++)
             {
@@ -159,12 +174,12 @@ namespace Medieval.Game.Tests
             var first = Post(character.PositionComp.GetPosition() + new Vector3D(3, 0, 0));
             var second = Post(character.PositionComp.GetPosition() + new Vector3D(0, 0, 3));
             character.Components.Get<MyEntityEquipmentComponent>().EquipItem(Give(character, "Rope"));
-            var detector = character.Components.Get<MyCharacterShapecastDetectorComponent>();
             var handItems = character.Components.Get<MyCharacterHandItemsComponent>();
 
             foreach (var post in new[] { first, second })
             {
-                detector.SetDetected(new MyDetectedEntityProperties { Entity = post.Entity });
+                LookAt(character, post.Entity.PositionComp.GetPosition());
+                run.Frames(1);
                 handItems.FireAction(MyHandItemActionEnum.Primary, VRage.Input.Input.MyInputStateFlags.IsNewPressed);
                 handItems.FireAction(MyHandItemActionEnum.Primary, VRage.Input.Input.MyInputStateFlags.IsNewReleased);
             }

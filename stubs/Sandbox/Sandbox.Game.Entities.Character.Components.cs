@@ -1,6 +1,8 @@
-// Stand-in for the engine's Sandbox.Game.Entities.Character.Components: the character pickup, detector and death components (plain); the shapecast detector, the character's targeting component, made from its builder.
+// Stand-in for the engine's Sandbox.Game.Entities.Character.Components: the character pickup, detector and death components (plain); the shapecast detector, the character's targeting component, made from its builder, that finds on each tick what its character looks at within reach (a planet's surface, a grid's block, an entity's box).
 using System;
 using Sandbox.Game.Entities.Character;
+using VRage.Components.Entity.CubeGrid;
+using VRage.Entity.Block;
 using Sandbox.Game.EntityComponents.Character;
 using VRage.Game;
 using VRage.Game.Components;
@@ -82,6 +84,70 @@ namespace Sandbox.Game.Entities.Character.Components
     {
         // A character's reach: how far from it a detected target may be.
         public override float GetDetectionDistance() => 5f;
+
+        public override void OnAddedToScene()
+        {
+            base.OnAddedToScene();
+            AddFixedUpdate(DoDetection);
+        }
+
+        public override void OnRemovedFromScene()
+        {
+            RemoveFixedUpdate(DoDetection);
+            base.OnRemovedFromScene();
+        }
+
+        // The nearest thing along the aim within reach: a planet's surface, a grid's block (as its block entity
+        // where it has one), or the box of another entity with a body that the aim enters from outside.
+        public override void DoDetection()
+        {
+            var aim = AimTransform.TransformMatrix;
+            var line = new LineD(aim.Translation, aim.Translation + aim.Forward * GetDetectionDistance());
+            var found = new MyDetectedEntityProperties();
+            var nearest = line.Length;
+            void Hit(double distance, MyEntity entity, MyBlock block, Vector3D normal)
+            {
+                if (distance > nearest)
+                    return;
+                nearest = distance;
+                found = new MyDetectedEntityProperties { Entity = entity, Block = block, Position = line.From + line.Direction * distance, Normal = (Vector3)normal, HitDistance = (float)distance };
+            }
+
+            foreach (var scene in VRage.Scene.MyScene.ActiveScenes)
+                foreach (var entity in scene.Entities)
+                {
+                    if (entity == Entity || entity.Parent != null)
+                        continue;
+                    if (entity is MyPlanet planet)
+                    {
+                        // The ray's entry into the sphere of the planet's surface.
+                        var center = planet.WorldMatrix.Translation;
+                        var along = Vector3D.Dot(center - line.From, line.Direction);
+                        var across = (center - line.From - line.Direction * along).LengthSquared();
+                        var depth = (double)planet.AverageRadius * planet.AverageRadius - across;
+                        if (depth >= 0 && along - Math.Sqrt(depth) >= 0)
+                            Hit(along - Math.Sqrt(depth), planet, null, Vector3D.Normalize(line.From + line.Direction * (along - Math.Sqrt(depth)) - center));
+                    }
+                    else if (entity.Components.Get<MyGridDataComponent>() is { } grid)
+                    {
+                        var inverse = entity.PositionComp.WorldMatrixNormalizedInv;
+                        var local = new LineD(Vector3D.Transform(line.From, inverse), Vector3D.Transform(line.To, inverse));
+                        foreach (var block in grid.Blocks)
+                        {
+                            block.GetRange(out var min, out var max);
+                            var box = (BoundingBoxD)grid.GetGridLocalBounds(min, max);
+                            if (box.Intersects(ref local, out var distance))
+                                Hit(distance, entity.Components.Get<MyGridHierarchyComponent>()?.GetBlockEntity(block.Id) ?? entity, block, -line.Direction);
+                        }
+                    }
+                    else if (entity.Physics != null && entity.PositionComp.WorldAABB.Contains(line.From) == ContainmentType.Disjoint && entity.PositionComp.WorldAABB.Intersects(ref line, out var distance))
+                        Hit(distance, entity, null, -line.Direction);
+                }
+
+            DetectedEntity = found.Entity;
+            HitPosition = found.Position;
+            SetDetected(found);
+        }
     }
 
     public class MyDeathComponent : MyEntityComponent

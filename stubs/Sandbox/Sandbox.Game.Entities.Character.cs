@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Entities.Character: what a character detects, the targeting component base (aiming the way its entity faces), the character tag and colour-change event, and character hit info (plain).
+// Stand-in for the engine's Sandbox.Game.Entities.Character: what a character detects, the targeting component base (aiming from the head the way its entity faces, pitched by the head pitch; a change of what is detected raised to its listeners), the character tag and colour-change event, and character hit info (plain).
 using System;
 using VRage.Game;
 using VRage.Game.Components;
@@ -28,8 +28,20 @@ namespace Sandbox.Game.Entities.Character
         public event Action<MyDetectedEntityProperties> EntityChanged;
 
         public MyDetectedEntityProperties Detected { get; private set; }
-        // No head or camera here: a character aims the way its entity faces.
-        public MyTransformD AimTransform => new MyTransformD(Entity.PositionComp.WorldMatrix);
+
+        // A character aims from its head the way it faces, pitched up (positive) or down by its movement's head pitch.
+        public MyTransformD AimTransform
+        {
+            get
+            {
+                var facing = Entity.PositionComp.WorldMatrix;
+                double pitch = Entity.Components.Get<Sandbox.Game.EntityComponents.Character.MyCharacterMovementComponent>()?.HeadPitch ?? 0f;
+                var forward = facing.Forward * Math.Cos(pitch) + facing.Up * Math.Sin(pitch);
+                var up = facing.Up * Math.Cos(pitch) - facing.Forward * Math.Sin(pitch);
+                return new MyTransformD(MatrixD.CreateWorld(Sandbox.Engine.Utils.MyCameraHeadHelper.GetHeadMatrix(Entity).Translation, forward, up));
+            }
+        }
+
         public Vector3 DetectorLocalPosition { get; set; }
         public List<MyEntity> DetectableEntities { get; } = new List<MyEntity>();
 
@@ -39,8 +51,11 @@ namespace Sandbox.Game.Entities.Character
         {
         }
 
-        public void SetDetected(MyDetectedEntityProperties detected)
+        // What the detection found; the targeting's listeners hear of each change.
+        protected void SetDetected(MyDetectedEntityProperties detected)
         {
+            if (detected.Entity == Detected.Entity && detected.Block == Detected.Block && detected.Position == Detected.Position)
+                return;
             Detected = detected;
             EntityChanged?.Invoke(detected);
         }
