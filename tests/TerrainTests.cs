@@ -51,12 +51,14 @@ namespace Medieval.Game.Tests
             return planet.Storage.GetMaterialAt(ref local)?.Id.SubtypeName;
         }
 
-        private static byte ContentAt(MyPlanet planet, Vector3D world)
+        // The ground's content around a point: the voxels next to the nearest one and itself.
+        private static int ContentAt(MyPlanet planet, Vector3D world)
         {
-            var voxel = new Vector3I(Vector3D.Round(world - planet.PositionLeftBottomCorner));
+            var min = new Vector3I(Vector3D.Round(world - planet.PositionLeftBottomCorner)) - 1;
+            var max = min + 2;
             var data = new MyStorageData();
-            planet.Storage.ReadRange(data, MyStorageDataTypeFlags.Content, 0, ref voxel, ref voxel);
-            return data.Content(0);
+            planet.Storage.ReadRange(data, MyStorageDataTypeFlags.Content, 0, ref min, ref max);
+            return Enumerable.Range(0, data.SizeLinear).Sum(i => data.Content(i));
         }
 
         [Fact]
@@ -68,13 +70,14 @@ namespace Medieval.Game.Tests
             run.Frames(30);
             var handItems = character.Components.Get<MyCharacterHandItemsComponent>();
             var dirt = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Dirt");
+            character.GetInventory().AddItems(dirt, 10);
             var content = ContentAt(planet, target);
 
             handItems.FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
             var dug = ContentAt(planet, target);
             var dugDirt = character.GetInventory().GetItemAmount(dirt);
             Assert.True(dug < content);
-            Assert.True(dugDirt > 0);
+            Assert.True(dugDirt > 10);
 
             handItems.FireAction(MyHandItemActionEnum.Secondary, MyInputStateFlags.Pressed);
             Assert.True(ContentAt(planet, target) > dug);
