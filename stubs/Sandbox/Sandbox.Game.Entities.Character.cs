@@ -51,8 +51,9 @@ namespace Sandbox.Game.Entities.Character
         {
         }
 
-        // What the detection found; the targeting's listeners hear of each change.
-        protected void SetDetected(MyDetectedEntityProperties detected)
+        // What the detection found; the targeting's listeners hear of each change. (Public for what the stand-in's
+        // detection doesn't find: an environment sector's item.)
+        public void SetDetected(MyDetectedEntityProperties detected)
         {
             if (detected.Entity == Detected.Entity && detected.Block == Detected.Block && detected.Position == Detected.Position)
                 return;
