@@ -120,13 +120,13 @@ namespace Sandbox.Game.Entities.Character.Components
                         continue;
                     if (entity is MyPlanet planet)
                     {
-                        // The ray's entry into the sphere of the planet's surface.
+                        // The ray's entry into the sphere of the planet's surface (seen from outside).
                         var center = planet.WorldMatrix.Translation;
                         var along = Vector3D.Dot(center - line.From, line.Direction);
                         var across = (center - line.From - line.Direction * along).LengthSquared();
-                        var depth = (double)planet.AverageRadius * planet.AverageRadius - across;
-                        if (depth >= 0 && along - Math.Sqrt(depth) >= 0)
-                            Hit(along - Math.Sqrt(depth), planet, null, Vector3D.Normalize(line.From + line.Direction * (along - Math.Sqrt(depth)) - center));
+                        var entry = along - Math.Sqrt(Math.Max(0, (double)planet.AverageRadius * planet.AverageRadius - across));
+                        if (across <= (double)planet.AverageRadius * planet.AverageRadius && entry >= 0)
+                            Hit(entry, planet, null, Vector3D.Normalize(line.From + line.Direction * entry - center));
                     }
                     else if (entity.Components.Get<MyGridDataComponent>() is { } grid)
                     {
