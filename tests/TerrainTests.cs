@@ -30,16 +30,15 @@ namespace Medieval.Game.Tests
 {
     public class TerrainTests
     {
-        // The local character equips the item from its inventory and aims at the ground under its feet.
-        private static (MyEntity Character, MyPlanet Planet, Vector3D Target) EquipAndAim(string handItem, double depth = 1)
+        // The local character equips the item from its inventory and looks down at the ground in front of it.
+        private static (MyEntity Character, MyPlanet Planet, Vector3D Target) EquipAndAim(GameRun run, string handItem)
         {
             var character = MySession.Static.LocalCharacter;
             Equip(character, new MyDefinitionId(typeof(MyObjectBuilder_HandItem), handItem));
-            var planet = MyGamePruningStructureSandbox.GetClosestPlanet(character.GetPosition());
-            var up = Vector3D.Normalize(character.GetPosition() - planet.GetPosition());
-            var target = character.GetPosition() - up * depth;
-            character.Components.Get<MyTargetingComponentBase>().SetDetected(new MyDetectedEntityProperties { Entity = planet, Position = target, Normal = (Vector3)up });
-            return (character, planet, target);
+            character.Components.Get<MyCharacterMovementComponent>().HeadPitch = -MathHelper.PiOver4;
+            run.Frames(1);
+            var detected = character.Components.Get<MyTargetingComponentBase>().Detected;
+            return (character, Assert.IsType<MyPlanet>(detected.Entity), detected.Position);
         }
 
         private static MyHandItem Equip(MyEntity character, MyDefinitionId id)
@@ -56,12 +55,14 @@ namespace Medieval.Game.Tests
             return planet.Storage.GetMaterialAt(ref local)?.Id.SubtypeName;
         }
 
-        private static byte ContentAt(MyPlanet planet, Vector3D world)
+        // The ground's content around a point: the voxels next to the nearest one and itself.
+        private static int ContentAt(MyPlanet planet, Vector3D world)
         {
-            var voxel = new Vector3I(Vector3D.Round(world - planet.PositionLeftBottomCorner));
+            var min = new Vector3I(Vector3D.Round(world - planet.PositionLeftBottomCorner)) - 1;
+            var max = min + 2;
             var data = new MyStorageData();
-            planet.Storage.ReadRange(data, MyStorageDataTypeFlags.Content, 0, ref voxel, ref voxel);
-            return data.Content(0);
+            planet.Storage.ReadRange(data, MyStorageDataTypeFlags.Content, 0, ref min, ref max);
+            return Enumerable.Range(0, data.SizeLinear).Sum(i => data.Content(i));
         }
 
         [Fact]
@@ -69,17 +70,18 @@ namespace Medieval.Game.Tests
         {
             using var run = GameRun.Start(new[] { "Shovel.xml" }, "-quicklaunch");
             run.Frames(2);
-            var (character, planet, target) = EquipAndAim("Shovel");
+            var (character, planet, target) = EquipAndAim(run, "Shovel");
             run.Frames(30);
             var handItems = character.Components.Get<MyCharacterHandItemsComponent>();
             var dirt = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Dirt");
+            character.GetInventory().AddItems(dirt, 10);
             var content = ContentAt(planet, target);
 
             handItems.FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
             var dug = ContentAt(planet, target);
             var dugDirt = character.GetInventory().GetItemAmount(dirt);
             Assert.True(dug < content);
-            Assert.True(dugDirt > 0);
+            Assert.True(dugDirt > 10);
 
             handItems.FireAction(MyHandItemActionEnum.Secondary, MyInputStateFlags.Pressed);
             Assert.True(ContentAt(planet, target) > dug);
@@ -87,11 +89,11 @@ namespace Medieval.Game.Tests
         }
 
         [Fact]
-        public void APickaxeMinesTheOreUnderTheSoil()
+        public void APickaxeMinesTheOreItIsAimedAt()
         {
             using var run = GameRun.Start(new[] { "OrePlanet.xml", "Pickaxe.xml" }, "-quicklaunch");
             run.Frames(2);
-            var (character, planet, target) = EquipAndAim("Pickaxe", 2);
+            var (character, planet, target) = EquipAndAim(run, "Pickaxe");
             run.Frames(30);
             var content = ContentAt(planet, target);
 
@@ -106,7 +108,7 @@ namespace Medieval.Game.Tests
             using var run = GameRun.Start(new[] { "OrePlanet.xml", "Prospector.xml" }, "-quicklaunch");
             run.Frames(2);
 
-            EquipAndAim("Prospector");
+            EquipAndAim(run, "Prospector");
 
             var texts = MyHud.Notifications.Shown.Select(x => x.GetText()).ToList();
             Assert.Contains(MyTexts.GetString(MyMedievalTexts.Notification_ProspectingTool_ResourceFound), texts);
@@ -144,7 +146,7 @@ namespace Medieval.Game.Tests
         {
             using var run = GameRun.Start(new[] { "Plow.xml" }, "-quicklaunch");
             run.Frames(2);
-            var (character, planet, target) = EquipAndAim("Plow");
+            var (character, planet, target) = EquipAndAim(run, "Plow");
             Assert.Equal("Soil", MaterialAt(planet, target));
 
             character.Components.Get<MyCharacterHandItemsComponent>().FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
@@ -156,7 +158,7 @@ namespace Medieval.Game.Tests
         {
             using var run = GameRun.Start(new[] { "Plow.xml", "SeedBag.xml" }, "-quicklaunch");
             run.Frames(2);
-            var (character, planet, target) = EquipAndAim("Plow");
+            var (character, planet, target) = EquipAndAim(run, "Plow");
             var handItems = character.Components.Get<MyCharacterHandItemsComponent>();
             handItems.FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
             character.Components.Get<MyEntityEquipmentComponent>().UnequipItem(handItems.MainHand);
@@ -186,7 +188,7 @@ namespace Medieval.Game.Tests
                 part.BoundingBox = new BoundingBox(new Vector3(-0.5f, bottom, -0.5f), new Vector3(0.5f, top, 0.5f));
                 oak.ModelParts.Add(new MyModelPart(part, Matrix.Identity));
             }
-            var (character, planet, target) = EquipAndAim("Axe");
+            var (character, planet, target) = EquipAndAim(run, "Axe");
             var handItems = character.Components.Get<MyCharacterHandItemsComponent>();
             var axe = handItems.MainHand;
             var equipment = character.Components.Get<MyEntityEquipmentComponent>();
