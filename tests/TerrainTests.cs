@@ -14,6 +14,7 @@ using Sandbox.Game.EntityComponents.Character;
 using Sandbox.Game.Inventory;
 using Sandbox.Game.Gui;
 using Sandbox.Game.World;
+using Sandbox.Game.WorldEnvironment;
 using VRage;
 using VRage.Game;
 using VRage.Game.Entity;
@@ -188,7 +189,7 @@ namespace Medieval.Game.Tests
                 part.BoundingBox = new BoundingBox(new Vector3(-0.5f, bottom, -0.5f), new Vector3(0.5f, top, 0.5f));
                 oak.ModelParts.Add(new MyModelPart(part, Matrix.Identity));
             }
-            var (character, planet, target) = EquipAndAim(run, "Axe");
+            var (character, _, _) = EquipAndAim(run, "Axe");
             var handItems = character.Components.Get<MyCharacterHandItemsComponent>();
             var axe = handItems.MainHand;
             var equipment = character.Components.Get<MyEntityEquipmentComponent>();
@@ -197,9 +198,12 @@ namespace Medieval.Game.Tests
             handItems.FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
             equipment.UnequipItem(handItems.MainHand);
             Assert.True(equipment.EquipItem(axe));
-            var sector = planet.Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(target);
-            var up = Vector3D.Normalize(target - planet.GetPosition());
-            character.Components.Get<MyTargetingComponentBase>().SetDetected(new MyDetectedEntityProperties { Entity = sector, ShapeKey = 0, Position = target + up * 2, Normal = (Vector3)up });
+            // The character looks straight ahead at the oak, then at the felled trunk, then down at the stump.
+            var movement = character.Components.Get<MyCharacterMovementComponent>();
+            movement.HeadPitch = 0;
+            run.Frames(1);
+            var targeting = character.Components.Get<MyTargetingComponentBase>();
+            var sector = Assert.IsType<MyEnvironmentSector>(targeting.Detected.Entity);
 
             handItems.FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
 
@@ -210,9 +214,11 @@ namespace Medieval.Game.Tests
             Assert.False(trunk.Physics.IsStatic);
             Assert.True(stump.Physics.IsStatic);
 
-            foreach (var piece in new[] { trunk, stump })
+            foreach (var (piece, headPitch) in new[] { (trunk, 0.3f), (stump, -MathHelper.PiOver4) })
             {
-                character.Components.Get<MyTargetingComponentBase>().SetDetected(new MyDetectedEntityProperties { Entity = piece, Position = piece.GetPosition(), Normal = (Vector3)up });
+                movement.HeadPitch = headPitch;
+                run.Frames(1);
+                Assert.Same(piece, targeting.Detected.Entity);
                 handItems.FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
             }
             run.Frames(1);

@@ -1,13 +1,15 @@
-// Stand-in for the engine's Sandbox.Game.Entities.Character.Components: the character pickup, detector and death components (plain); the shapecast detector, the character's targeting component, made from its builder, that finds on each tick what its character looks at within reach (a planet's surface, a grid's block, an entity's box).
+// Stand-in for the engine's Sandbox.Game.Entities.Character.Components: the character pickup, detector and death components (plain); the shapecast detector, the character's targeting component, made from its builder, that finds on each tick what its character looks at within reach (a planet's surface, a grid's block, an environment item's model box, an entity's box).
 using System;
 using Sandbox.Game.Entities.Character;
 using VRage.Components.Entity.CubeGrid;
 using VRage.Entity.Block;
 using Sandbox.Game.EntityComponents.Character;
+using Sandbox.Game.WorldEnvironment;
 using VRage.Game;
 using VRage.Game.Components;
 using VRage.Game.Entity;
 using VRage.Game.Entity.UseObject;
+using VRage.Game.Models;
 using VRage.Game.ObjectBuilders.ComponentSystem;
 using VRageMath;
 
@@ -105,13 +107,15 @@ namespace Sandbox.Game.Entities.Character.Components
             var line = new LineD(aim.Translation, aim.Translation + aim.Forward * GetDetectionDistance());
             var found = new MyDetectedEntityProperties();
             var nearest = line.Length;
-            void Hit(double distance, MyEntity entity, MyBlock block, Vector3D normal)
+            void Hit(double distance, MyEntity entity, MyBlock block, Vector3D normal, uint shapeKey = 0)
             {
                 if (distance > nearest)
                     return;
                 nearest = distance;
-                found = new MyDetectedEntityProperties { Entity = entity, Block = block, Position = line.From + line.Direction * distance, Normal = (Vector3)normal, HitDistance = (float)distance };
+                found = new MyDetectedEntityProperties { Entity = entity, Block = block, ShapeKey = shapeKey, Position = line.From + line.Direction * distance, Normal = (Vector3)normal, HitDistance = (float)distance };
             }
+            // The line in a frame that is turned and moved (not scaled): distances along it are the same.
+            LineD Local(MatrixD inverse) => new LineD(Vector3D.Transform(line.From, inverse), Vector3D.Transform(line.To, inverse));
 
             foreach (var scene in VRage.Scene.MyScene.ActiveScenes)
                 foreach (var entity in scene.Entities)
@@ -130,8 +134,7 @@ namespace Sandbox.Game.Entities.Character.Components
                     }
                     else if (entity.Components.Get<MyGridDataComponent>() is { } grid)
                     {
-                        var inverse = entity.PositionComp.WorldMatrixNormalizedInv;
-                        var local = new LineD(Vector3D.Transform(line.From, inverse), Vector3D.Transform(line.To, inverse));
+                        var local = Local(entity.PositionComp.WorldMatrixNormalizedInv);
                         foreach (var block in grid.Blocks)
                         {
                             block.GetRange(out var min, out var max);
@@ -140,8 +143,30 @@ namespace Sandbox.Game.Entities.Character.Components
                                 Hit(distance, entity.Components.Get<MyGridHierarchyComponent>()?.GetBlockEntity(block.Id) ?? entity, block, -line.Direction);
                         }
                     }
-                    else if (entity.Physics != null && entity.PositionComp.WorldAABB.Contains(line.From) == ContainmentType.Disjoint && entity.PositionComp.WorldAABB.Intersects(ref line, out var distance))
-                        Hit(distance, entity, null, -line.Direction);
+                    else if (entity is MyEnvironmentSector sector)
+                    {
+                        // An item with a model, by its model's box where the item stands (its shape key is its index).
+                        for (var item = 0; item < sector.DataView.Items.Count; item++)
+                        {
+                            var info = sector.DataView.Items[item];
+                            if (info.ModelIndex < 0 || sector.Owner.GetModelForId(info.ModelIndex) is not { } model)
+                                continue;
+                            sector.DataView.GetStorage(item, out _, out var storage);
+                            var world = MatrixD.CreateFromQuaternion(info.Rotation);
+                            world.Translation = storage.RelativePos + info.Position;
+                            var local = Local(MatrixD.Invert(world));
+                            if (((BoundingBoxD)MyModels.GetModel(model.Model).BoundingBox).Intersects(ref local, out var distance))
+                                Hit(distance, sector, null, -line.Direction, (uint)item);
+                        }
+                    }
+                    else if (entity.Physics != null)
+                    {
+                        // Its own box, turned as the entity is.
+                        var local = Local(entity.PositionComp.WorldMatrixNormalizedInv);
+                        var box = (BoundingBoxD)entity.PositionComp.LocalAABB;
+                        if (box.Contains(local.From) == ContainmentType.Disjoint && box.Intersects(ref local, out var distance))
+                            Hit(distance, entity, null, -line.Direction);
+                    }
                 }
 
             DetectedEntity = found.Entity;

@@ -30,17 +30,7 @@ namespace Sandbox.Game.Entities.Character
         public MyDetectedEntityProperties Detected { get; private set; }
 
         // A character aims from its head the way it faces, pitched up (positive) or down by its movement's head pitch.
-        public MyTransformD AimTransform
-        {
-            get
-            {
-                var facing = Entity.PositionComp.WorldMatrix;
-                double pitch = Entity.Components.Get<Sandbox.Game.EntityComponents.Character.MyCharacterMovementComponent>()?.HeadPitch ?? 0f;
-                var forward = facing.Forward * Math.Cos(pitch) + facing.Up * Math.Sin(pitch);
-                var up = facing.Up * Math.Cos(pitch) - facing.Forward * Math.Sin(pitch);
-                return new MyTransformD(MatrixD.CreateWorld(Sandbox.Engine.Utils.MyCameraHeadHelper.GetHeadMatrix(Entity).Translation, forward, up));
-            }
-        }
+        public MyTransformD AimTransform => new MyTransformD(Sandbox.Engine.Utils.MyCameraHeadHelper.GetHeadMatrix(Entity));
 
         public Vector3 DetectorLocalPosition { get; set; }
         public List<MyEntity> DetectableEntities { get; } = new List<MyEntity>();
@@ -51,11 +41,10 @@ namespace Sandbox.Game.Entities.Character
         {
         }
 
-        // What the detection found; the targeting's listeners hear of each change. (Public for what the stand-in's
-        // detection doesn't find: an environment sector's item.)
-        public void SetDetected(MyDetectedEntityProperties detected)
+        // What the detection found; the targeting's listeners hear of each change.
+        protected void SetDetected(MyDetectedEntityProperties detected)
         {
-            if (detected.Entity == Detected.Entity && detected.Block == Detected.Block && detected.Position == Detected.Position)
+            if (detected.Entity == Detected.Entity && detected.Block == Detected.Block && detected.ShapeKey == Detected.ShapeKey && detected.Position == Detected.Position)
                 return;
             Detected = detected;
             EntityChanged?.Invoke(detected);

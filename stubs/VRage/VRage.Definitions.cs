@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Definitions: the voxel material definition (indexed in load order) and its builder, model dummy specs, the physical model definition (model and material).
+// Stand-in for the engine's VRage.Definitions: the voxel material definition (indexed in load order) and its builder, model dummy specs, the physical model definition (model, from its builder, and material).
 using VRage.Game;
 using VRage.Game.Definitions;
 
@@ -65,9 +65,16 @@ namespace VRage.Definitions
         }
     }
 
+    [MyDefinitionType(typeof(VRage.ObjectBuilders.Definitions.MyObjectBuilder_PhysicalModelDefinition))]
     public class MyPhysicalModelDefinition : MyVisualDefinitionBase
     {
         public string Model;
         public VRage.Definitions.Engine.MyPhysicalMaterialDefinition PhysicalMaterial;
+
+        protected override void Init(MyObjectBuilder_DefinitionBase builder)
+        {
+            base.Init(builder);
+            Model = (builder as VRage.ObjectBuilders.Definitions.MyObjectBuilder_PhysicalModelDefinition)?.Model;
+        }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Game.Components: entity components and their container (added in dependency order, [Automatic] fields filled, life-cycle calls), components made from definitions by [MyComponent], the position, hierarchy (made from its builder too; a closing child is let go without a parent change) and model components, and the animation controller that keeps its variables and calls back on their change.
+// Stand-in for the engine's VRage.Game.Components: entity components and their container (added in dependency order, [Automatic] fields filled, life-cycle calls), components made from definitions by [MyComponent], the position, hierarchy (made from its builder too; a closing child is let go without a parent change) and model components (the entity's box is its model's), and the animation controller that keeps its variables and calls back on their change.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -582,12 +582,30 @@ namespace VRage.Game.Components
         {
             var args = new ModelChangedArgs { OldModel = Model, NewModel = model };
             Model = model;
+            FitBox();
             ModelChanged?.Invoke(args);
         }
 
         public void SetColorMask(VRageMath.Vector3 colorMask) => ColorMask = colorMask;
 
-        public void RaiseModelChanged(MyModel oldModel) => ModelChanged?.Invoke(new ModelChangedArgs { OldModel = oldModel, NewModel = Model });
+        public void RaiseModelChanged(MyModel oldModel)
+        {
+            FitBox();
+            ModelChanged?.Invoke(new ModelChangedArgs { OldModel = oldModel, NewModel = Model });
+        }
+
+        public override void OnAddedToContainer()
+        {
+            base.OnAddedToContainer();
+            FitBox();
+        }
+
+        // The entity's box is its model's (a model without data has no box and leaves the entity's as it is).
+        private void FitBox()
+        {
+            if (Entity != null && Model != null && Model.BoundingBox.Min != Model.BoundingBox.Max)
+                Entity.PositionComp.LocalAABB = Model.BoundingBox;
+        }
     }
 
     public delegate void MyAnimationVariableChanged(MyAnimationControllerComponent component, MyStringId key, float oldValue, float newValue);
