@@ -301,7 +301,7 @@ namespace Sandbox.Game.WorldEnvironment
 
         public int AddItem(Vector3D worldPosition, Quaternion orientation, short definitionIndex)
         {
-            Items.Add(new ItemInfo { Position = (Vector3)(worldPosition - RelativePos), Rotation = orientation, DefinitionIndex = definitionIndex });
+            Items.Add(new ItemInfo { Position = (Vector3)(worldPosition - RelativePos), Rotation = orientation, DefinitionIndex = definitionIndex, ModelIndex = -1 });
             int item = Items.Count - 1;
             foreach (var module in m_modules)
                 module.AddItemToModule(item, definitionIndex);
