@@ -24,6 +24,10 @@ using VRage.Network;
 using VRage.ObjectBuilders.Scene;
 using VRageMath;
 using VRage.ObjectBuilders.Inventory;
+using Sandbox.Graphics.GUI;
+using VRage.Input;
+using VRage.Input.Devices.Keyboard;
+using VRage.Input.Devices.Mouse;
 using Xunit;
 
 namespace Medieval.Game.Tests
@@ -56,16 +60,52 @@ namespace Medieval.Game.Tests
             return Sandbox.Game.World.MySession.Static.Scene.Entities.Select(e => e.Components.Get<MyGridDataComponent>()).LastOrDefault(g => g != null);
         }
 
+        // As a player picks a block: the search key's handbook finds it by name, its right click puts it on the toolbar, and
+        // the slot's key (1) selects it: the grid placer's ghost follows the camera.
+        private static void SelectBlock(GameRun run, string name)
+        {
+            Gui.InGameScreensTests.Tap(run, MyKeys.G);
+            var handbook = MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Ingame.Common.MyHandbookScreen>();
+            Gui.InGameScreensTests.Descendants(handbook).OfType<Medieval.GUI.Controls.MySearchBox>().Single().TextBox.Text = name;
+            Gui.InGameScreensTests.Descendants(handbook).OfType<Sandbox.Gui.Controls.MyGrid>().First(g => g.TryGetItemAt(0)?.UserData is VRage.Definitions.Block.MyBlockDefinition)
+                .ClickItem(0, MyGuiConstants.ACTION_SECONDARY_CLICK);
+            Gui.InGameScreensTests.Tap(run, MyKeys.G);
+            Gui.InGameScreensTests.Tap(run, MyKeys.D1);
+        }
+
+        // The primary button, clicked; the placed grid (not the placer's ghost), if any.
+        private static MyGridDataComponent Click(GameRun run)
+        {
+            MyInput.Static.SetMouseButton(MyMouseButtons.Left, true);
+            run.Frames(1);
+            MyInput.Static.SetMouseButton(MyMouseButtons.Left, false);
+            run.Frames(1);
+            return Sandbox.Game.World.MySession.Static.Scene.Entities.Where(e => !e.HasTag(VRage.Definitions.Grid.MyGridFamilyDefinition.GhostGridTag))
+                .Select(e => e.Components.Get<MyGridDataComponent>()).LastOrDefault(g => g != null);
+        }
+
         [Fact]
-        public void AHammerBuildsUpAPlacedBlockFromTheInventoryAndTakesItDown()
+        public void AHammerBuildsUpABlockPlacedFromTheToolbarAndTakesItDown()
         {
             using var run = GameRun.Start(new[] { "Tools.xml", "Building.xml" }, "-quicklaunch");
             run.Frames(2);
             var worker = Sandbox.Game.World.MySession.Static.LocalCharacter;
             worker.GetInventory().AddItems(Timber, 3);
 
-            var grid = Place("TimberFrame", new Vector3D(0, 0, 5));
+            SelectBlock(run, "timber frame");
+            var placer = Sandbox.Game.World.MySession.Static.Components.Get<MyGridPlacer>();
+            Assert.True(placer.IsActive);
+            run.Frames(2);
+            var grid = Click(run);
             var block = grid.GetFirstBlock();
+            // It rests on the ground where the character looks (sunk no more than its grid allows).
+            var center = grid.GetBlockWorldMatrix(block).Translation;
+            var planet = Sandbox.Game.Entities.MyGamePruningStructureSandbox.GetClosestPlanet(center);
+            Assert.InRange(Vector3D.Distance(center, planet.WorldMatrix.Translation) - planet.AverageRadius, 0.3, 0.5);
+            Assert.True(Vector3D.Dot(center - worker.PositionComp.GetPosition(), worker.WorldMatrix.Forward) > 5);
+            Gui.InGameScreensTests.Tap(run, MyKeys.D1);
+            Assert.False(placer.IsActive);
+
             var state = grid.Entity.Get<MyGridBuildingComponent>().GetBlockState(block.Id);
             Assert.Equal(2, worker.GetInventory().GetItemAmount(Timber));
             var integrity = state.BuildIntegrity;
@@ -99,11 +139,13 @@ namespace Medieval.Game.Tests
             using var run = GameRun.Start(new[] { "Tools.xml", "Building.xml" }, "-quicklaunch");
             run.Frames(2);
             var worker = Sandbox.Game.World.MySession.Static.LocalCharacter;
-            var position = worker.PositionComp.GetPosition() + new Vector3D(0, 0, 5);
-            Assert.Null(Place("TimberFrame", position));
+            SelectBlock(run, "timber frame");
+            run.Frames(2);
+            Assert.Null(Click(run));
 
             worker.GetInventory().AddItems(Timber, 1);
-            var grid = Place("TimberFrame", position);
+            run.Frames(2);
+            var grid = Click(run);
             var state = grid.Entity.Get<MyGridBuildingComponent>().GetBlockState(grid.GetFirstBlock().Id);
             worker.Components.Get<MyEntityEquipmentComponent>().EquipItem(Give(worker, "Hammer"));
             worker.Components.Get<MyCharacterShapecastDetectorComponent>().SetDetected(new MyDetectedEntityProperties { Entity = grid.Entity, Block = grid.GetFirstBlock() });
@@ -182,7 +224,7 @@ namespace Medieval.Game.Tests
             character.GetInventory().AddItems(Timber, 1);
             character.GetInventory().AddItems(new MyDefinitionId(typeof(MyObjectBuilder_ProjectileItem), "Arrow"), 2);
             var head = Sandbox.Engine.Utils.MyCameraHeadHelper.GetLocalCharacterHeadMatrix();
-            var grid = Place("TimberFrame", head.Translation + head.Forward * 8);
+            var grid = Place("TimberFrame", head.Translation + head.Forward * 8 - new Vector3D(0.5));
             var hits = new List<VRage.Components.Interfaces.MyDamageInformation>();
             grid.Entity.Get<MyGridDestructionComponent>().DamageTaken += hits.Add;
 

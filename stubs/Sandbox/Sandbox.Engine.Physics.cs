@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Engine.Physics: ray casts against the bounds of entities that have a body, entered from outside (nothing is simulated), shape casts that hit nothing, and the physics body (a character's too) that keeps its rigid body (a box of its entity when made from a container definition).
+// Stand-in for the engine's Sandbox.Engine.Physics: ray and shape casts against the bounds of entities that have a body, entered from outside (nothing is simulated), and against voxel maps' content, and the physics body (a character's too) that keeps its rigid body (a box of its entity when made from a container definition).
 using System.Collections.Generic;
 using System.Linq;
 using Havok;
@@ -40,22 +40,81 @@ namespace Sandbox.Engine.Physics
             toList.AddRange(hits.OrderBy(h => h.Distance).Select(h => h.Hit));
         }
 
-        public static HitInfo? CastRay(Vector3D from, Vector3D to, int raycastCollisionFilterLayer = 0) => null;
+        public static HitInfo? CastRay(Vector3D from, Vector3D to, int raycastCollisionFilterLayer = 0)
+        {
+            var transform = MatrixD.CreateTranslation(from);
+            return CastShapeReturnContactBodyData(to, HkShape.Empty, ref transform, (uint)raycastCollisionFilterLayer);
+        }
 
         public static bool CastRay(Vector3D from, Vector3D to, out HitInfo hitInfo, uint raycastCollisionFilterLayer, bool ignoreConvexShape)
         {
-            hitInfo = default;
-            return false;
+            hitInfo = CastRay(from, to, (int)raycastCollisionFilterLayer) ?? default;
+            return hitInfo.HkHitInfo.Body != null;
+        }
+
+        // A shape (a point for none) moved from the transform to a point meets the bodies whose bounds, grown by its reach, its centre's
+        // path enters from outside, and the voxel maps where a point of its hull (a box's corners, a sphere's point ahead) first meets
+        // their content; nearest first, each body once.
+        private static List<HitInfo> Sweep(Vector3D to, HkShape shape, ref MatrixD transform)
+        {
+            var from = transform.Translation;
+            var move = to - from;
+            var points = new List<Vector3D>();
+            float reach = 0;
+            if (shape is HkBoxShape box)
+            {
+                reach = box.HalfExtents.Length();
+                foreach (var corner in new BoundingBoxD(-(Vector3D)box.HalfExtents, box.HalfExtents).GetCorners())
+                    points.Add(Vector3D.Transform(corner, transform));
+            }
+            else if (shape is HkSphereShape sphere)
+            {
+                reach = sphere.Radius;
+                points.Add(from + Vector3D.Normalize(move) * sphere.Radius);
+            }
+            else
+                points.Add(from);
+            var hits = new List<(double Fraction, HitInfo Hit)>();
+            foreach (var scene in VRage.Scene.MyScene.ActiveScenes)
+                foreach (var entity in scene.Entities)
+                {
+                    if (entity is Sandbox.Game.Entities.MyVoxelBase voxel)
+                    {
+                        HitInfo? first = null;
+                        foreach (var point in points)
+                        {
+                            var path = new LineD(point, point + move);
+                            Vector3D? contact = null;
+                            if (voxel.GetIntersectionWithLine(ref path, ref contact) && (first == null || Vector3D.Distance(point, contact.Value) < first.Value.HkHitInfo.HitFraction * move.Length()))
+                                first = new HitInfo(new HkHitInfo { Body = new HkRigidBody { UserObject = voxel }, Position = (Vector3)contact.Value, Normal = -(Vector3)Vector3D.Normalize(move), HitFraction = (float)(Vector3D.Distance(point, contact.Value) / move.Length()) }, contact.Value);
+                        }
+                        if (first != null)
+                            hits.Add((first.Value.HkHitInfo.HitFraction, first.Value));
+                        continue;
+                    }
+                    var bounds = entity.PositionComp.WorldAABB.Inflate(reach);
+                    var line = new LineD(from, to);
+                    if (entity.Physics == null || bounds.Contains(from) != ContainmentType.Disjoint || !bounds.Intersects(ref line, out var distance))
+                        continue;
+                    var position = from + line.Direction * distance;
+                    hits.Add((distance / line.Length, new HitInfo(new HkHitInfo { Body = new HkRigidBody { UserObject = entity.Physics }, Position = (Vector3)position, Normal = (Vector3)(-line.Direction), HitFraction = (float)(distance / line.Length) }, position)));
+                }
+            return hits.OrderBy(h => h.Fraction).Select(h => h.Hit).ToList();
         }
 
         public static float? CastShape(Vector3D to, HkShape shape, ref MatrixD transform, int filterLayer = 0, float extraPenetration = 0f) => null;
 
-        public static HitInfo? CastShapeReturnContactBodyData(Vector3D to, HkShape shape, ref MatrixD transform, uint collisionFilter, float extraPenetration = 0f, bool ignoreConvexShape = true) => null;
+        public static HitInfo? CastShapeReturnContactBodyData(Vector3D to, HkShape shape, ref MatrixD transform, uint collisionFilter, float extraPenetration = 0f, bool ignoreConvexShape = true)
+        {
+            var hits = Sweep(to, shape, ref transform);
+            return hits.Count > 0 ? hits[0] : (HitInfo?)null;
+        }
 
         public static bool CastShapeReturnContactBodyDatas(Vector3D to, HkShape shape, ref MatrixD transform, uint collisionFilter, float extraPenetration, List<HitInfo> result, bool ignoreConvexShape = true)
         {
             result.Clear();
-            return false;
+            result.AddRange(Sweep(to, shape, ref transform));
+            return result.Count > 0;
         }
 
         public static void GetPenetrationsBox(ref Vector3 halfExtents, ref Vector3D translation, ref Quaternion rotation, List<HkBodyCollision> result, int filter) { }

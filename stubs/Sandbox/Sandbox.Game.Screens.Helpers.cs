@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Screens.Helpers: toolbars keeping items in paged slots (an inventory item's activation equips it on the toolbar's entity; the local toolbar is the controlled character's), toolbar items made from builders by [MyToolbarItemDescriptor], the local toolbar and the toolbar control; nothing is drawn.
+// Stand-in for the engine's Sandbox.Game.Screens.Helpers: toolbars keeping items in paged slots (an inventory item's activation equips it on the toolbar's entity; the local toolbar is the controlled character's; its input context, pushed when it becomes current, selects slots by their keys), toolbar items made from builders by [MyToolbarItemDescriptor], the local toolbar and the toolbar control; nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -315,13 +315,33 @@ namespace Sandbox.Game.Screens.Helpers
                     return;
                 var last = m_current;
                 m_current = value;
+                if (value != null)
+                    Static.InputContext.Push();
                 CurrentToolbarChanged?.Invoke(last, value);
             }
         }
 
         public static event Action<MyToolbar, MyToolbar> CurrentToolbarChanged;
 
-        public MyInputContext InputContext { get; } = new MyInputContext("Toolbar");
+        public MyInputContext InputContext { get; } = CreateInputContext();
+
+        // The slot keys (actions Slot1 to Slot9) select the current toolbar's slots: a slot's item is activated, or deactivated if its slot is the selected one.
+        private static MyInputContext CreateInputContext()
+        {
+            var context = new MyInputContext("Toolbar");
+            for (int slot = 0; slot < MyToolbar.SlotCount; slot++)
+            {
+                int index = slot;
+                context.RegisterAction(MyStringHash.GetOrCompute("Slot" + (slot + 1)), () =>
+                {
+                    if (Current?.SelectedSlot == index)
+                        Current.DeactivateItemAtSlot(index);
+                    else
+                        Current?.ActivateItemAtSlot(index);
+                });
+            }
+            return context;
+        }
     }
 
     public static class MyToolbarItemFactory

@@ -130,7 +130,7 @@ namespace Sandbox.Gui.Controls
 
         public void HideToolTip() { }
 
-        public void ClickItem(int index, MyStringHash action) => ItemClicked?.Invoke(this, new EventArgs { ItemIndex = index, Action = action });
+        public void ClickItem(int index, MyStringHash action) => ItemClicked?.Invoke(this, new EventArgs { ItemIndex = index, RowIndex = index / ColumnsCount, ColumnIndex = index % ColumnsCount, Action = action });
 
         public void DoubleClickItem(int index) => ItemDoubleClicked?.Invoke(this, new EventArgs { ItemIndex = index });
 

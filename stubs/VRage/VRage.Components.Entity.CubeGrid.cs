@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Components.Entity.CubeGrid: the grid components (made from their builders by [MyComponent]); the grid data component, which keeps a grid's blocks by id and by cell and finds their neighbours and changes their models, the grid's bounds following its blocks (a grid closed with its last block when asked); the connectivity component, which connects neighbouring blocks as they are added and drops their connections as they go; the grid's block entities (made from the block's container definition, if it has one, their block components given the grid and block) among its children; per-block visibility and physics flags kept as set; fracturing plain.
+// Stand-in for the engine's VRage.Components.Entity.CubeGrid: the grid components (made from their builders by [MyComponent]); the grid data component, which keeps a grid's blocks by id and by cell (cell p spans p to p + 1 cell sizes from the grid's origin) and finds their neighbours and changes their models, the grid's bounds following its blocks (a grid closed with its last block when asked); the connectivity component, which connects neighbouring blocks as they are added and drops their connections as they go; the grid's block entities (made from the block's container definition, if it has one, their block components given the grid and block) among its children; per-block visibility and physics flags kept as set; fracturing plain.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -52,7 +52,7 @@ namespace VRage.Components.Entity.CubeGrid
 
         public BoundingBox LocalBoundingBox => m_blocks.Count == 0
             ? new BoundingBox(Vector3.Zero, Vector3.Zero)
-            : new BoundingBox(((Vector3)Min - 0.5f) * Size, ((Vector3)Max + 0.5f) * Size);
+            : new BoundingBox((Vector3)Min * Size, ((Vector3)Max + 1) * Size);
 
         public OrientedBoundingBoxD WorldBoundingBox => new OrientedBoundingBoxD((BoundingBoxD)LocalBoundingBox, WorldMatrix);
 
@@ -255,7 +255,7 @@ namespace VRage.Components.Entity.CubeGrid
             for (double t = 0; t <= length; t += step)
             {
                 var point = localLine.From + direction * (t / length);
-                var cell = Vector3I.Round(point / Size);
+                var cell = Vector3I.Floor(point / Size);
                 if (m_cells.TryGetValue(cell, out var list) && list.Count > 0)
                 {
                     distance = t;
@@ -268,7 +268,7 @@ namespace VRage.Components.Entity.CubeGrid
         public Matrix GetGridPositionLocalMatrix(Vector3I position, MyBlockOrientation orientation)
         {
             orientation.GetMatrix(out var matrix);
-            matrix.Translation = (Vector3)position * Size;
+            matrix.Translation = ((Vector3)position + 0.5f) * Size;
             return matrix;
         }
 
@@ -286,7 +286,7 @@ namespace VRage.Components.Entity.CubeGrid
 
         public MatrixD GetBlockWorldMatrix(MyBlock block, bool restrict = false, bool ignoreAtmosphereScaling = true) => (MatrixD)GetBlockLocalMatrix(block) * WorldMatrix;
 
-        public BoundingBox GetGridLocalBounds(Vector3I min, Vector3I max) => new BoundingBox(((Vector3)min - 0.5f) * Size, ((Vector3)max + 0.5f) * Size);
+        public BoundingBox GetGridLocalBounds(Vector3I min, Vector3I max) => new BoundingBox((Vector3)min * Size, ((Vector3)max + 1) * Size);
 
         public OrientedBoundingBoxD GetBlockWorldBounds(MyBlock block)
         {
@@ -315,6 +315,8 @@ namespace VRage.Components.Entity.CubeGrid
             }
             AfterMerge?.Invoke(this, other, thisBlocks, otherBlocks);
         }
+
+        public override bool IsSerialized => true;
 
         public override MyObjectBuilder_EntityComponent Serialize(bool copy = false)
         {

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Definitions.Block: the block definition (model, grid data, size box) and block side names.
+// Stand-in for the engine's VRage.Definitions.Block: the block definition (model, grid data, size box in cells from its first cell's corner) and block side names.
 using System.Collections.Generic;
 using VRage.Components.Entity.CubeGrid;
 using VRage.Entity.Block;
@@ -39,6 +39,7 @@ namespace VRage.Definitions.Block
             var ob = (MyObjectBuilder_BlockDefinition)builder;
             Model = ob.Model;
             GridDataDefinitionId = ob.GridDataDefinitionId;
+            BoundingBox = new BoundingBox(Vector3.Zero, Size);
         }
 
         public virtual IEnumerable<string> AllLinkedModels

@@ -129,8 +129,8 @@ namespace VRage.Game.Entity
 
         public void AddDebugRenderComponent(MyDebugRenderComponent component) => Components.Add(component);
 
-        // Tests a line against the entity's model triangles: as models hold no triangles, it meets none.
-        public bool GetIntersectionWithLine(ref LineD line, ref VRage.Game.Models.MyIntersectionResultLineTriangleEx? result, VRage.Game.Models.IntersectionFlags flags = VRage.Game.Models.IntersectionFlags.ALL_TRIANGLES)
+        // Tests a line against the entity's model triangles: as models hold no triangles, it meets none (a voxel map meets its content).
+        public virtual bool GetIntersectionWithLine(ref LineD line, ref VRage.Game.Models.MyIntersectionResultLineTriangleEx? result, VRage.Game.Models.IntersectionFlags flags = VRage.Game.Models.IntersectionFlags.ALL_TRIANGLES)
         {
             result = null;
             return false;

@@ -40,5 +40,13 @@ namespace VRage.Input.Devices.Keyboard
         F10,
         F11,
         F12,
+        D2,
+        D3,
+        D4,
+        D5,
+        D6,
+        D7,
+        D8,
+        D9,
     }
 }

@@ -14,7 +14,7 @@ namespace Medieval.Game.Tests.Gui
     public class InGameScreensTests
     {
         // A key pressed for one frame and let go the next, as a player taps it.
-        private static void Tap(GameRun run, MyKeys key)
+        internal static void Tap(GameRun run, MyKeys key)
         {
             MyInput.Static.SetKey(key, true);
             run.Frames(1);
@@ -82,7 +82,7 @@ namespace Medieval.Game.Tests.Gui
             Assert.Equal(new[] { "Basket" }, Found());
         }
 
-        private static System.Collections.Generic.IEnumerable<MyGuiControlBase> Descendants(IMyGuiControlsParent parent)
+        internal static System.Collections.Generic.IEnumerable<MyGuiControlBase> Descendants(IMyGuiControlsParent parent)
         {
             foreach (var control in parent.Controls)
             {

@@ -12,6 +12,5 @@ namespace Medieval.GameSystems.Building
         RemoveBlock,
         RemoveLine,
         RemovePlane,
-        Single,
     }
 }

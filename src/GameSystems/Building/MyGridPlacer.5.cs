@@ -62,7 +62,7 @@ namespace Medieval.GameSystems.Building
             if (!m_holdBuildingOnBtnDown || (m_lastBoomerangData.SelectedGridData != null && 
                 m_lastBoomerangData.SelectedGridData.Entity != null && !m_lastBoomerangData.SelectedGridData.Entity.Physics.IsStatic))
             {
-                if (m_currentBuildingState.BuildingMode == MyBuildingMode.Single || m_currentBuildingState.BuildingMode == MyBuildingMode.Block)
+                if (m_currentBuildingState.BuildingMode == MyBuildingMode.None || m_currentBuildingState.BuildingMode == MyBuildingMode.Block)
                 {
                     m_currentSubmersion = null;
                     CalculateHitEntity();
@@ -88,7 +88,7 @@ namespace Medieval.GameSystems.Building
             m_currentBuildingState.LastSnap = m_currentBuildingState.Snap;
             // Line and plane extension runs after validation, and only in the line, plane and
             // remove-line or remove-plane modes.
-            if (m_currentBuildingState.BuildingMode != MyBuildingMode.Single && m_currentBuildingState.BuildingMode != MyBuildingMode.Block
+            if (m_currentBuildingState.BuildingMode != MyBuildingMode.None && m_currentBuildingState.BuildingMode != MyBuildingMode.Block
                 && m_currentBuildingState.BuildingMode != MyBuildingMode.RemoveBlock)
             {
                 UpdateLinePlaneBuilding();

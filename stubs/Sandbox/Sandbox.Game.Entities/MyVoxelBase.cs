@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Entities: voxel maps and planets, entities over a voxel storage that keeps what is written; a line meets a voxel map where its storage's content is over half full.
+// Stand-in for the engine's Sandbox.Game.Entities: voxel maps and planets, entities over a voxel storage that keeps what is written; a line meets a voxel map where its storage's content (weighed between voxels) is over half full.
 using System;
 using System.Collections.Generic;
 using Sandbox.Engine.Voxels;
@@ -47,31 +47,59 @@ namespace Sandbox.Game.Entities
             Save = false;
         }
 
-        // The first point along the line (in quarter-metre steps) whose voxel in the storage is more than half full.
+        // The first point along the line where its storage's content, read between the voxels around it, is more than half full
+        // (found in quarter-metre steps, then narrowed to a thousandth of a step).
         public bool GetIntersectionWithLine(ref LineD line, ref Vector3D? result, bool ignoreMaterials = false)
         {
             result = null;
             if (Storage == null)
                 return false;
             var data = new VRage.Voxels.MyStorageData();
-            for (double distance = 0; distance <= line.Length; distance += 0.25)
+            for (double distance = 0, last = 0; distance <= line.Length + 0.25; last = distance, distance += 0.25)
             {
-                var point = line.From + line.Direction * distance;
-                var local = Vector3D.Transform(point, PositionComp.WorldMatrixInvScaled) + SizeInMetresHalf;
-                var voxel = new Vector3I((int)Math.Round(local.X), (int)Math.Round(local.Y), (int)Math.Round(local.Z)) + StorageMin;
-                if (new BoundingBoxI(Vector3I.Zero, Storage.Size - 1).Contains(voxel) && ReadContent(data, voxel) > VRage.Voxels.MyStorageData.IsoLevel)
+                if (!IsFull(data, line.From + line.Direction * Math.Min(distance, line.Length)))
+                    continue;
+                double inside = Math.Min(distance, line.Length), outside = Math.Min(last, inside);
+                for (int i = 0; i < 10 && distance > 0; i++)
                 {
-                    result = point;
-                    return true;
+                    var middle = (inside + outside) / 2;
+                    if (IsFull(data, line.From + line.Direction * middle))
+                        inside = middle;
+                    else
+                        outside = middle;
                 }
+                result = line.From + line.Direction * inside;
+                return true;
             }
             return false;
         }
 
-        private byte ReadContent(VRage.Voxels.MyStorageData data, Vector3I voxel)
+        public override bool GetIntersectionWithLine(ref LineD line, ref VRage.Game.Models.MyIntersectionResultLineTriangleEx? result, VRage.Game.Models.IntersectionFlags flags = VRage.Game.Models.IntersectionFlags.ALL_TRIANGLES)
         {
-            Storage.ReadRange(data, VRage.Voxels.MyStorageDataTypeFlags.Content, 0, ref voxel, ref voxel);
-            return data.Content(0);
+            Vector3D? point = null;
+            result = GetIntersectionWithLine(ref line, ref point) ? new VRage.Game.Models.MyIntersectionResultLineTriangleEx { Entity = this, IntersectionPointInWorldSpace = point.Value, NormalInWorldSpace = -(Vector3)line.Direction, InputLineInObjectSpace = line } : null;
+            return result.HasValue;
+        }
+
+        // The content at a point, weighed from the eight voxels around it, is over half full.
+        private bool IsFull(VRage.Voxels.MyStorageData data, Vector3D point)
+        {
+            var local = Vector3D.Transform(point, PositionComp.WorldMatrixInvScaled) + SizeInMetresHalf;
+            var min = new Vector3I((int)Math.Floor(local.X), (int)Math.Floor(local.Y), (int)Math.Floor(local.Z)) + StorageMin;
+            var max = min + 1;
+            if (!new BoundingBoxI(Vector3I.Zero, Storage.Size - 1).Contains(min) || !new BoundingBoxI(Vector3I.Zero, Storage.Size - 1).Contains(max))
+                return false;
+            Storage.ReadRange(data, VRage.Voxels.MyStorageDataTypeFlags.Content, 0, ref min, ref max);
+            var f = local - Vector3D.Floor(local);
+            double content = 0;
+            for (int z = 0; z < 2; z++)
+                for (int y = 0; y < 2; y++)
+                    for (int x = 0; x < 2; x++)
+                    {
+                        var p = new Vector3I(x, y, z);
+                        content += data.Content(data.ComputeLinear(ref p)) * (x == 0 ? 1 - f.X : f.X) * (y == 0 ? 1 - f.Y : f.Y) * (z == 0 ? 1 - f.Z : f.Z);
+                    }
+            return content > VRage.Voxels.MyStorageData.IsoLevel;
         }
 
         public int CountCornersInside(ref MatrixD aabbWorldTransform, ref BoundingBoxD aabb)

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Components.Entity.CubeGrid: grid cells placed in the world by a grid's cell size and world matrix (real math).
+// Stand-in for the engine's VRage.Components.Entity.CubeGrid: grid cells (from the grid's origin corner) placed in the world by a grid's cell size and world matrix (real math).
 using System;
 using System.Collections.Generic;
 using VRage.Game.Components;
@@ -21,20 +21,20 @@ namespace VRage.Components.Entity.CubeGrid
             m_world = position?.WorldMatrix ?? MatrixD.Identity;
         }
 
-        public Vector3D BlockPosition(Vector3I cell) => Vector3D.Transform((Vector3D)cell * m_size, m_world);
+        public Vector3D BlockPosition(Vector3I cell) => Vector3D.Transform(((Vector3D)cell + 0.5) * m_size, m_world);
 
-        public Vector3I GridPosition(Vector3D worldPosition) => Vector3I.Round(Vector3D.Transform(worldPosition, MatrixD.Invert(m_world)) / m_size);
+        public Vector3I GridPosition(Vector3D worldPosition) => Vector3I.Floor(Vector3D.Transform(worldPosition, MatrixD.Invert(m_world)) / m_size);
 
         public MatrixD BlockWorldTransform(Vector3I cell, MyBlockOrientation orientation)
         {
             orientation.GetMatrix(out Matrix rotation);
             MatrixD local = rotation;
-            local.Translation = (Vector3D)cell * m_size;
+            local.Translation = ((Vector3D)cell + 0.5) * m_size;
             return local * m_world;
         }
 
         public OrientedBoundingBoxD CalculateBounds(Vector3I min, Vector3I max)
-            => new OrientedBoundingBoxD(new BoundingBoxD(((Vector3D)min - 0.5) * m_size, ((Vector3D)max + 0.5) * m_size), m_world);
+            => new OrientedBoundingBoxD(new BoundingBoxD((Vector3D)min * m_size, ((Vector3D)max + 1) * m_size), m_world);
 
         public IEnumerable<Vector3I> RaycastBlocks(Vector3D from, Vector3D to)
         {

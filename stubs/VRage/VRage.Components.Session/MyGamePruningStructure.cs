@@ -1,6 +1,7 @@
-// Stand-in for the engine's VRage.Components.Session: spatial entity queries; they find the planets that exist, and a sphere query of all entities also the dynamic ones whose bounds it meets.
+// Stand-in for the engine's VRage.Components.Session: spatial entity queries; they find the planets that exist, and a sphere or ray query of all entities also the dynamic ones whose bounds it meets.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Sandbox.Game.Entities;
 using Sandbox.Game.Entities.Planet;
 using VRage.Game.Entity;
@@ -60,8 +61,23 @@ namespace VRage.Components.Session
                     result.Add(planet);
         }
 
+        // The planets whose bounds the ray meets and (dynamic) the entities whose bounds it meets, nearest first.
         public static void GetAllEntitiesInRay(ref LineD ray, List<MyLineSegmentOverlapResult<MyEntity>> result, MyEntityQueryType type = MyEntityQueryType.Both)
         {
+            var found = new List<MyLineSegmentOverlapResult<MyEntity>>();
+            foreach (var planet in Planets(type))
+            {
+                var bounds = Bounds(planet);
+                var along = Vector3D.Dot(bounds.Center - ray.From, ray.Direction);
+                var inside = bounds.Radius * bounds.Radius - (Vector3D.DistanceSquared(bounds.Center, ray.From) - along * along);
+                if (inside >= 0 && along + Math.Sqrt(inside) >= 0 && along - Math.Sqrt(inside) <= ray.Length)
+                    found.Add(new MyLineSegmentOverlapResult<MyEntity> { Element = planet, Distance = Math.Max(0, along - Math.Sqrt(inside)) });
+            }
+            if ((type & MyEntityQueryType.Dynamic) != 0)
+                foreach (var entity in MyEntities.GetEntities())
+                    if (!(entity is MyPlanet) && entity.PositionComp.WorldAABB.Intersects(ref ray, out double distance))
+                        found.Add(new MyLineSegmentOverlapResult<MyEntity> { Element = entity, Distance = distance });
+            result.AddRange(found.OrderBy(r => r.Distance));
         }
     }
 }
