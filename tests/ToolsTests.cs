@@ -133,6 +133,30 @@ namespace Medieval.Game.Tests
             Assert.True(worker.GetInventory().GetItemAmount(Timber) > left);
         }
 
+        // Aimed at a placed block (the ghost's ray meets it), the next block goes against the face looked at and joins its grid.
+        [Fact]
+        public void ABlockPlacedAgainstAPlacedBlockJoinsItsGrid()
+        {
+            // The block's model (no art here) fills its cell.
+            VRage.Game.Models.MyModels.GetModel(@"Models\TimberFrame.mwm").BoundingBox = new BoundingBox(new Vector3(-0.5f), new Vector3(0.5f));
+            using var run = GameRun.Start(new[] { "Building.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var worker = Sandbox.Game.World.MySession.Static.LocalCharacter;
+            worker.GetInventory().AddItems(Timber, 6);
+            SelectBlock(run, "timber frame");
+            run.Frames(2);
+            var grid = Click(run);
+            Assert.True(grid.Entity.Physics.IsStatic);
+
+            run.Frames(2);
+            Assert.Same(grid, Click(run));
+            Assert.Equal(2, grid.BlockCount);
+            var cells = grid.Blocks.Select(b => grid.GetBlockWorldMatrix(b).Translation).ToArray();
+            Assert.Equal(1, Vector3D.Distance(cells[0], cells[1]), 3);
+            Assert.True(Vector3D.Distance(cells[1], worker.PositionComp.GetPosition()) < Vector3D.Distance(cells[0], worker.PositionComp.GetPosition()));
+            Assert.Equal(4, worker.GetInventory().GetItemAmount(Timber));
+        }
+
         [Fact]
         public void WithoutTheBlocksComponentsNothingIsPlacedOrBuiltPastWhatWasGiven()
         {

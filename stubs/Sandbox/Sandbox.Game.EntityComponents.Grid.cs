@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.EntityComponents.Grid: a grid's rigid body (made from its builder) (static or dynamic, as set) and its voxel support component (made from its builder; plain: nothing is in voxels, support is compacted at once and updates are announced).
+// Stand-in for the engine's Sandbox.Game.EntityComponents.Grid: a grid's rigid body (made from its builder) (static or dynamic, as set) and its voxel support component (made from its builder: a grid with a corner of its box in a voxel map rests on it and is made static; nothing is in voxels block by block, support is compacted at once and updates are announced).
 using System;
 using System.ComponentModel;
 using Havok;
@@ -32,8 +32,21 @@ namespace Sandbox.Game.EntityComponents.Grid
 
         public bool IsInVoxel(BlockId blockId) => false;
 
-        public bool IsSupported() => false;
+        private bool m_supported;
 
-        public void UpdateVoxelSupport(OrientedBoundingBoxD worldBox) => OnVoxelSupportUpdated?.Invoke();
+        public bool IsSupported() => m_supported;
+
+        // A grid whose box has a corner inside a voxel map rests on it: its body is made static.
+        public void UpdateVoxelSupport(OrientedBoundingBoxD worldBox)
+        {
+            var bounds = new BoundingBoxD(worldBox.Center - worldBox.HalfExtent.Length(), worldBox.Center + worldBox.HalfExtent.Length());
+            var voxelMaps = new System.Collections.Generic.List<Sandbox.Game.Entities.MyVoxelBase>();
+            Sandbox.Game.Entities.MyGamePruningStructureSandbox.GetAllVoxelMapsInBox(ref bounds, voxelMaps);
+            var transform = worldBox.GetTransform();
+            m_supported = voxelMaps.Exists(voxelMap => voxelMap.IsAnyAabbCornerInside(ref transform, new BoundingBoxD(-worldBox.HalfExtent, worldBox.HalfExtent)));
+            if (m_supported)
+                Entity?.Get<MyGridRigidBodyComponent>()?.ConvertToStatic();
+            OnVoxelSupportUpdated?.Invoke();
+        }
     }
 }

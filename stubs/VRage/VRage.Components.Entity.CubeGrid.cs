@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Components.Entity.CubeGrid: the grid components (made from their builders by [MyComponent]); the grid data component, which keeps a grid's blocks by id and by cell (cell p spans p to p + 1 cell sizes from the grid's origin) and finds their neighbours and changes their models, the grid's bounds following its blocks (a grid closed with its last block when asked); the connectivity component, which connects neighbouring blocks as they are added and drops their connections as they go; the grid's block entities (made from the block's container definition, if it has one, their block components given the grid and block) among its children; per-block visibility and physics flags kept as set; fracturing plain.
+// Stand-in for the engine's VRage.Components.Entity.CubeGrid: the grid components (made from their builders by [MyComponent]); the grid data component, which keeps a grid's blocks by id and by cell (cell p spans p to p + 1 cell sizes from the grid's origin) and finds their neighbours and changes their models, the grid's bounds following its blocks (a grid closed with its last block when asked; a merged grid's blocks keep their place in the world); the connectivity component, which connects neighbouring blocks as they are added and drops their connections as they go; the grid's block entities (made from the block's container definition, if it has one, their block components given the grid and block) among its children; per-block visibility and physics flags kept as set; fracturing plain.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -308,9 +308,14 @@ namespace VRage.Components.Entity.CubeGrid
             var thisBlocks = new List<MyBlock>(m_blocks.Values);
             var otherBlocks = new List<MyBlock>(other.m_blocks.Values);
             BeforeMerge?.Invoke(this, other, thisBlocks, otherBlocks);
+            // The other grid's blocks keep their place in the world: their cells and orientation are taken into this grid's.
+            var relative = (Matrix)(other.WorldMatrix * MatrixD.Invert(WorldMatrix));
             foreach (var block in otherBlocks)
             {
                 other.RemoveBlock(block);
+                block.Orientation.GetMatrix(out var orientation);
+                block.Orientation = new MyBlockOrientation(Base6Directions.GetClosestDirection(Vector3.TransformNormal(orientation.Forward, relative)), Base6Directions.GetClosestDirection(Vector3.TransformNormal(orientation.Up, relative)));
+                block.Position = Vector3I.Floor(Vector3.Transform(((Vector3)block.Position + 0.5f) * other.Size, relative) / Size);
                 AddBlock(block);
             }
             AfterMerge?.Invoke(this, other, thisBlocks, otherBlocks);

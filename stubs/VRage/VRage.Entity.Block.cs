@@ -50,8 +50,6 @@ namespace VRage.Entity.Block
     [MyBlockType(typeof(MyObjectBuilder_Block))]
     public class MyBlock
     {
-        private static uint s_nextId = 1;
-
         public static readonly SceneObjectTypeId SceneType = new SceneObjectTypeId(2);
 
         public static MyObjectFactory<MyBlockTypeAttribute, MyBlock> Factory => MyObjectFactory<MyBlockTypeAttribute, MyBlock>.Get();
@@ -78,7 +76,7 @@ namespace VRage.Entity.Block
         public MyBlockDefinition Definition => MyDefinitionManager.Get<MyBlockDefinition>(DefinitionId);
 
         public static T Create<T>(MyDefinitionId definitionId, MyScene scene = null) where T : MyBlock, new()
-            => new T { Id = new BlockId(s_nextId++), DefinitionId = definitionId };
+            => new T { Id = new BlockId((uint)MyScene.AllocateId().Value), DefinitionId = definitionId };
 
         public static MyBlock Create(MyDefinitionId definitionId, MyScene scene = null) => Create<MyBlock>(definitionId, scene);
 
@@ -96,8 +94,7 @@ namespace VRage.Entity.Block
         public virtual void Deserialize(MyObjectBuilder_Block builder)
         {
             Id = (BlockId)builder.Id;
-            if (builder.Id >= s_nextId)
-                s_nextId = (uint)builder.Id + 1;
+            MyScene.ReserveId((long)builder.Id);
             DefinitionId = builder.DefinitionId;
             Position = builder.Min;
             Orientation = builder.Orientation;

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.ObjectBuilders.Components.Entity.Grid: object builders of the grid data component (its blocks) and of the grid hierarchy component (entities attached to blocks).
+// Stand-in for the engine's VRage.ObjectBuilders.Components.Entity.Grid: object builders of the grid data component (its blocks, their ids remapped) and of the grid hierarchy component (entities attached to blocks).
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using VRage.Game.ObjectBuilders.ComponentSystem;
@@ -6,12 +6,18 @@ using VRage.ObjectBuilders.Block;
 
 namespace VRage.ObjectBuilders.Components.Entity.Grid
 {
-    public class MyObjectBuilder_GridDataComponent : MyObjectBuilder_EntityComponent
+    public class MyObjectBuilder_GridDataComponent : MyObjectBuilder_EntityComponent, VRage.Scene.IMyRemappable
     {
         [XmlArrayItem("Block")]
         public List<MyObjectBuilder_Block> Blocks = new List<MyObjectBuilder_Block>();
 
         public long CoordinateSystem;
+
+        public void Remap(VRage.Scene.MyRemapperEditable remapper)
+        {
+            foreach (var block in Blocks)
+                block.Id = remapper.RemapObject(VRage.Entity.Block.MyBlock.SceneType, block.Id);
+        }
     }
 
     public class MyObjectBuilder_GridHierarchyComponent : MyObjectBuilder_EntityComponent

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Scene: entity and group ids, groups (made from their saved state by [MyGroup]), id remapping, and the scene that creates entities from container definitions, activates, finds, merges and destroys them.
+// Stand-in for the engine's VRage.Scene: entity, group and block ids (one counter), groups (made from their saved state by [MyGroup]), id remapping, and the scene that creates entities from container definitions, activates, finds, merges and destroys them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -306,6 +306,13 @@ namespace VRage.Scene
         }
 
         internal static EntityId AllocateId() => new EntityId(System.Threading.Interlocked.Increment(ref s_lastId));
+
+        // An id that was loaded is not allocated again.
+        internal static void ReserveId(long id)
+        {
+            long last;
+            while ((last = System.Threading.Interlocked.Read(ref s_lastId)) < id && System.Threading.Interlocked.CompareExchange(ref s_lastId, id, last) != last) { }
+        }
 
         // Creates an entity from its container definition: each listed component is made by [MyComponent], initialised
         // from its definition and added in dependency order. The entity enters the scene on ActivateEntity.

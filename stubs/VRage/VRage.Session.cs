@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Session: the session (settings, clock, players, components, scene; on ready the local player without an entity is respawned and the gameplay screen with the HUD put up; on unload the world's screens and input contexts go), its components made from [MySessionComponent]/[MySessionComponentDescriptor] in dependency order, and its files.
+// Stand-in for the engine's VRage.Session: the session (settings, clock, players, components, scene; on ready the local player without an entity is respawned and the gameplay screen with the HUD put up; on unload the world's screens, input contexts and coordinate systems go), its components made from [MySessionComponent]/[MySessionComponentDescriptor] in dependency order, and its files.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -559,6 +559,7 @@ namespace VRage.Session
             Sandbox.Game.Gui.MyGuiScreenGamePlay.OnSessionUnloading();
             VRage.Input.MyGameInput.Static.FocusManager.Clear();
             Scene?.Unload();
+            VRage.Systems.CoordinateSystem.MyCoordinateSystem.Static.Clear();
             for (int i = m_loadedComponents.Count - 1; i >= 0; i--)
             {
                 var component = m_loadedComponents[i];

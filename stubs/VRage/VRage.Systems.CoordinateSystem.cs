@@ -47,6 +47,13 @@ namespace VRage.Systems.CoordinateSystem
             return system;
         }
 
+        // A world that unloads takes its coordinate systems with it.
+        internal void Clear()
+        {
+            m_systems.Clear();
+            m_lastId = 0;
+        }
+
         public MyLocalCoordSys GetCoordSysById(long id) => m_systems.TryGetValue(id, out var system) ? system : null;
 
         public bool IsAnyLocalCoordSysExist(ref Vector3D worldPos) => m_systems.Count > 0;

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Components.Session: spatial entity queries; they find the planets that exist, and a sphere or ray query of all entities also the dynamic ones whose bounds it meets.
+// Stand-in for the engine's VRage.Components.Session: spatial entity queries; they find the planets that exist, a box query of static entities also the top-level ones with a static body in it, and a sphere or ray query of all entities also the dynamic ones whose bounds it meets.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -59,6 +59,10 @@ namespace VRage.Components.Session
             foreach (var planet in Planets(type))
                 if (box.Intersects(Bounds(planet)))
                     result.Add(planet);
+            if ((type & MyEntityQueryType.Static) != 0)
+                foreach (var entity in MyEntities.GetEntities())
+                    if (!(entity is MyPlanet) && entity.IsTopLevel && entity.Physics?.IsStatic == true && entity.PositionComp.WorldAABB.Intersects(box))
+                        result.Add(entity);
         }
 
         // The planets whose bounds the ray meets and (dynamic) the entities whose bounds it meets, nearest first.

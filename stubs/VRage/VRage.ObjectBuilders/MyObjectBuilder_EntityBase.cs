@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.ObjectBuilders: the saved entity and its component container.
+// Stand-in for the engine's VRage.ObjectBuilders: the saved entity (its ids remapped with its components') and its component container.
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
@@ -30,7 +30,13 @@ namespace VRage.ObjectBuilders
 
         public MyDefinitionId GetId() => new MyDefinitionId(TypeId, SubtypeId);
 
-        public virtual void Remap(MyRemapperEditable remapper) => EntityId = remapper.RemapEntityId(EntityId);
+        // The entity's id, and the ids that its components' builders keep.
+        public virtual void Remap(MyRemapperEditable remapper)
+        {
+            EntityId = remapper.RemapEntityId(EntityId);
+            foreach (var component in ComponentContainer?.Components ?? new List<MyObjectBuilder_EntityComponent>())
+                (component as IMyRemappable)?.Remap(remapper);
+        }
 
         public static MyObjectBuilder_EntityBase MorphContainer(MyObjectBuilder_EntityBase source, MyContainerDefinition container)
         {
