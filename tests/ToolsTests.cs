@@ -70,12 +70,12 @@ namespace Medieval.Game.Tests
 
         private static MyDefinitionId Timber => new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Timber");
 
-        // The grid placer's build request, as the placer sends it for a ghost grid of one block.
+        // The grid placer's build request, as the placer sends it for a ghost grid of one block (its first cell centred at the position).
         internal static MyGridDataComponent Place(string block, Vector3D position) => Place(position, (block, Vector3I.Zero));
 
         private static MyGridDataComponent Place(Vector3D position, params (string Block, Vector3I Min)[] blocks)
         {
-            var grid = new MyObjectBuilder_EntityBase { SubtypeName = "LargeGrid", PositionAndOrientation = new MyPositionAndOrientation(position, Vector3.Forward, Vector3.Up), ComponentContainer = new MyObjectBuilder_ComponentContainer() };
+            var grid = new MyObjectBuilder_EntityBase { SubtypeName = "LargeGrid", PositionAndOrientation = new MyPositionAndOrientation(position - new Vector3D(0.5), Vector3.Forward, Vector3.Up), ComponentContainer = new MyObjectBuilder_ComponentContainer() };
             var data = new MyObjectBuilder_GridDataComponent();
             foreach (var block in blocks)
                 data.Blocks.Add(new MyObjectBuilder_Block { DefinitionId = new MyDefinitionId(typeof(MyObjectBuilder_Block), block.Block), Min = block.Min });
@@ -278,7 +278,7 @@ namespace Medieval.Game.Tests
             character.GetInventory().AddItems(Timber, 1);
             character.GetInventory().AddItems(new MyDefinitionId(typeof(MyObjectBuilder_ProjectileItem), "Arrow"), 2);
             var head = Sandbox.Engine.Utils.MyCameraHeadHelper.GetLocalCharacterHeadMatrix();
-            var grid = Place("TimberFrame", head.Translation + head.Forward * 8 - new Vector3D(0.5));
+            var grid = Place("TimberFrame", head.Translation + head.Forward * 8);
             var hits = new List<VRage.Components.Interfaces.MyDamageInformation>();
             grid.Entity.Get<MyGridDestructionComponent>().DamageTaken += hits.Add;
 
