@@ -161,9 +161,10 @@ namespace Medieval.Game.Tests
             Assert.True(worker.GetInventory().GetItemAmount(Timber) > left);
         }
 
-        // Aimed at a placed block (the ghost's ray meets it), the next block goes against the face looked at and joins its grid.
+        // Aimed at a placed block (the ghost's ray meets it), the next block goes against the face looked at and joins its grid;
+        // an admin's secondary button takes the block looked at away.
         [Fact]
-        public void ABlockPlacedAgainstAPlacedBlockJoinsItsGrid()
+        public void ABlockPlacedAgainstAPlacedBlockJoinsItsGridAndAnAdminRemovesIt()
         {
             // The block's model (no art here) fills its cell.
             VRage.Game.Models.MyModels.GetModel(@"Models\TimberFrame.mwm").BoundingBox = new BoundingBox(new Vector3(-0.5f), new Vector3(0.5f));
@@ -183,6 +184,20 @@ namespace Medieval.Game.Tests
             Assert.Equal(1, Vector3D.Distance(cells[0], cells[1]), 3);
             Assert.True(Vector3D.Distance(cells[1], worker.PositionComp.GetPosition()) < Vector3D.Distance(cells[0], worker.PositionComp.GetPosition()));
             Assert.Equal(4, worker.GetInventory().GetItemAmount(Timber));
+
+
+            // The secondary button takes the block looked at away, for an admin only.
+            var near = grid.Blocks.Last();
+            foreach (var admin in new[] { false, true })
+            {
+                Sandbox.Game.World.MySession.Static.EnableAdminMode(Sandbox.Game.Multiplayer.Sync.MyId, admin);
+                MyInput.Static.SetMouseButton(MyMouseButtons.Right, true);
+                run.Frames(1);
+                MyInput.Static.SetMouseButton(MyMouseButtons.Right, false);
+                run.Frames(1);
+                Assert.Equal(admin ? 1 : 2, grid.BlockCount);
+            }
+            Assert.DoesNotContain(near, grid.Blocks);
         }
 
         [Fact]

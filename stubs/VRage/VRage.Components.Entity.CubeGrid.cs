@@ -62,6 +62,8 @@ namespace VRage.Components.Entity.CubeGrid
         {
             base.Init(definition);
             Definition = definition as MyGridDataComponentDefinition;
+            // A grid's family is found by its grid data definition's id.
+            GridFamilyId = definition?.Id ?? default;
         }
 
         public void SetCoordSystem(long coordSystemId) => CoordinateSystem = coordSystemId;
