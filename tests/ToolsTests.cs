@@ -66,6 +66,7 @@ namespace Medieval.Game.Tests
             movement.MoveIndicator = Vector3.Zero;
             run.Frames(1);
             LookAt(character, point);
+            run.Frames(1);
         }
 
         private static MyDefinitionId Timber => new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Timber");
@@ -130,7 +131,9 @@ namespace Medieval.Game.Tests
             var planet = Sandbox.Game.Entities.MyGamePruningStructureSandbox.GetClosestPlanet(center);
             Assert.InRange(Vector3D.Distance(center, planet.WorldMatrix.Translation) - planet.AverageRadius, 0.3, 0.5);
             Assert.True(Vector3D.Dot(center - worker.PositionComp.GetPosition(), worker.WorldMatrix.Forward) > 5);
-            Gui.InGameScreensTests.Tap(run, MyKeys.D1);
+            // The hammer, put on the toolbar's next slot from the inventory, is taken up by its key instead.
+            Assert.True(Sandbox.Game.Screens.Helpers.MyToolbarHelper.AddItemToToolbar(Sandbox.Game.Screens.Helpers.MyLocalToolbar.Current, Give(worker, "Hammer")));
+            Gui.InGameScreensTests.Tap(run, MyKeys.D2);
             Assert.False(placer.IsActive);
             WalkUpTo(run, worker, center);
 
@@ -139,9 +142,8 @@ namespace Medieval.Game.Tests
             var integrity = state.BuildIntegrity;
             Assert.False(state.IsFullyBuilt);
 
-            worker.Components.Get<MyEntityEquipmentComponent>().EquipItem(Give(worker, "Hammer"));
-            run.Frames(1);
             var handItems = worker.Components.Get<MyCharacterHandItemsComponent>();
+            Assert.NotNull(handItems.GetBehavior<MyBuilderToolBehavior>());
             handItems.FireAction(MyHandItemActionEnum.Primary, VRage.Input.Input.MyInputStateFlags.IsNewPressed);
             handItems.FireAction(MyHandItemActionEnum.Primary, VRage.Input.Input.MyInputStateFlags.IsNewReleased);
             Assert.True(state.BuildIntegrity > integrity);

@@ -325,7 +325,8 @@ namespace Sandbox.Game.Screens.Helpers
 
         public MyInputContext InputContext { get; } = CreateInputContext();
 
-        // The slot keys (actions Slot1 to Slot9) select the current toolbar's slots: a slot's item is activated, or deactivated if its slot is the selected one.
+        // The slot keys (actions Slot1 to Slot9) select the current toolbar's slots: a slot's item is activated (the selected one's
+        // deactivated first), or deactivated if its slot is the selected one.
         private static MyInputContext CreateInputContext()
         {
             var context = new MyInputContext("Toolbar");
@@ -334,9 +335,10 @@ namespace Sandbox.Game.Screens.Helpers
                 int index = slot;
                 context.RegisterAction(MyStringHash.GetOrCompute("Slot" + (slot + 1)), () =>
                 {
-                    if (Current?.SelectedSlot == index)
-                        Current.DeactivateItemAtSlot(index);
-                    else
+                    var selected = Current?.SelectedSlot;
+                    if (selected.HasValue)
+                        Current.DeactivateItemAtSlot(selected.Value);
+                    if (selected != index)
                         Current?.ActivateItemAtSlot(index);
                 });
             }
