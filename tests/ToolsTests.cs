@@ -23,6 +23,10 @@ using VRage.Network;
 using VRage.ObjectBuilders.Scene;
 using VRageMath;
 using VRage.ObjectBuilders.Inventory;
+using Sandbox.Graphics.GUI;
+using VRage.Input;
+using VRage.Input.Devices.Keyboard;
+using VRage.Input.Devices.Mouse;
 using Xunit;
 
 namespace Medieval.Game.Tests
@@ -52,14 +56,27 @@ namespace Medieval.Game.Tests
             character.Components.Get<MyCharacterMovementComponent>().HeadPitch = (float)Math.Asin(Vector3D.Dot(look, at.Up));
         }
 
+        // The character walks toward the point until it is in reach, then looks at it.
+        private static void WalkUpTo(GameRun run, MyEntity character, Vector3D point)
+        {
+            var movement = character.Components.Get<MyCharacterMovementComponent>();
+            movement.MoveIndicator = Vector3.Forward;
+            for (var i = 0; i < 600 && Vector3D.Distance(character.PositionComp.GetPosition(), point) > 2; i++)
+                run.Frames(1);
+            movement.MoveIndicator = Vector3.Zero;
+            run.Frames(1);
+            LookAt(character, point);
+            run.Frames(1);
+        }
+
         private static MyDefinitionId Timber => new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Timber");
 
-        // The grid placer's build request, as the placer sends it for a ghost grid of one block.
+        // The grid placer's build request, as the placer sends it for a ghost grid of one block (its first cell centred at the position).
         internal static MyGridDataComponent Place(string block, Vector3D position) => Place(position, (block, Vector3I.Zero));
 
         private static MyGridDataComponent Place(Vector3D position, params (string Block, Vector3I Min)[] blocks)
         {
-            var grid = new MyObjectBuilder_EntityBase { SubtypeName = "LargeGrid", PositionAndOrientation = new MyPositionAndOrientation(position, Vector3.Forward, Vector3.Up), ComponentContainer = new MyObjectBuilder_ComponentContainer() };
+            var grid = new MyObjectBuilder_EntityBase { SubtypeName = "LargeGrid", PositionAndOrientation = new MyPositionAndOrientation(position - new Vector3D(0.5), Vector3.Forward, Vector3.Up), ComponentContainer = new MyObjectBuilder_ComponentContainer() };
             var data = new MyObjectBuilder_GridDataComponent();
             foreach (var block in blocks)
                 data.Blocks.Add(new MyObjectBuilder_Block { DefinitionId = new MyDefinitionId(typeof(MyObjectBuilder_Block), block.Block), Min = block.Min });
@@ -71,24 +88,62 @@ namespace Medieval.Game.Tests
             return Sandbox.Game.World.MySession.Static.Scene.Entities.Select(e => e.Components.Get<MyGridDataComponent>()).LastOrDefault(g => g != null);
         }
 
+        // As a player picks a block: the search key's handbook finds it by name, its right click puts it on the toolbar, and
+        // the slot's key (1) selects it: the grid placer's ghost follows the camera.
+        private static void SelectBlock(GameRun run, string name)
+        {
+            Gui.InGameScreensTests.Tap(run, MyKeys.G);
+            var handbook = MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Ingame.Common.MyHandbookScreen>();
+            Gui.InGameScreensTests.Descendants(handbook).OfType<Medieval.GUI.Controls.MySearchBox>().Single().TextBox.Text = name;
+            Gui.InGameScreensTests.Descendants(handbook).OfType<Sandbox.Gui.Controls.MyGrid>().First(g => g.TryGetItemAt(0)?.UserData is VRage.Definitions.Block.MyBlockDefinition)
+                .ClickItem(0, MyGuiConstants.ACTION_SECONDARY_CLICK);
+            Gui.InGameScreensTests.Tap(run, MyKeys.G);
+            Gui.InGameScreensTests.Tap(run, MyKeys.D1);
+        }
+
+        // The primary button, clicked; the placed grid (not the placer's ghost), if any.
+        private static MyGridDataComponent Click(GameRun run)
+        {
+            MyInput.Static.SetMouseButton(MyMouseButtons.Left, true);
+            run.Frames(1);
+            MyInput.Static.SetMouseButton(MyMouseButtons.Left, false);
+            run.Frames(1);
+            return Sandbox.Game.World.MySession.Static.Scene.Entities.Where(e => !e.HasTag(VRage.Definitions.Grid.MyGridFamilyDefinition.GhostGridTag))
+                .Select(e => e.Components.Get<MyGridDataComponent>()).LastOrDefault(g => g != null);
+        }
+
         [Fact]
-        public void AHammerBuildsUpAPlacedBlockFromTheInventoryAndTakesItDown()
+        public void AHammerBuildsUpABlockPlacedFromTheToolbarAndTakesItDown()
         {
             using var run = GameRun.Start(new[] { "Tools.xml", "Building.xml" }, "-quicklaunch");
             run.Frames(2);
             var worker = Sandbox.Game.World.MySession.Static.LocalCharacter;
             worker.GetInventory().AddItems(Timber, 3);
 
-            var grid = Place("TimberFrame", InFront(2));
+            SelectBlock(run, "timber frame");
+            var placer = Sandbox.Game.World.MySession.Static.Components.Get<MyGridPlacer>();
+            Assert.True(placer.IsActive);
+            run.Frames(2);
+            var grid = Click(run);
             var block = grid.GetFirstBlock();
+            // It rests on the ground where the character looks (sunk no more than its grid allows).
+            var center = grid.GetBlockWorldMatrix(block).Translation;
+            var planet = Sandbox.Game.Entities.MyGamePruningStructureSandbox.GetClosestPlanet(center);
+            Assert.InRange(Vector3D.Distance(center, planet.WorldMatrix.Translation) - planet.AverageRadius, 0.3, 0.5);
+            Assert.True(Vector3D.Dot(center - worker.PositionComp.GetPosition(), worker.WorldMatrix.Forward) > 5);
+            // The hammer, put on the toolbar's next slot from the inventory, is taken up by its key instead.
+            Assert.True(Sandbox.Game.Screens.Helpers.MyToolbarHelper.AddItemToToolbar(Sandbox.Game.Screens.Helpers.MyLocalToolbar.Current, Give(worker, "Hammer")));
+            Gui.InGameScreensTests.Tap(run, MyKeys.D2);
+            Assert.False(placer.IsActive);
+            WalkUpTo(run, worker, center);
+
             var state = grid.Entity.Get<MyGridBuildingComponent>().GetBlockState(block.Id);
             Assert.Equal(2, worker.GetInventory().GetItemAmount(Timber));
             var integrity = state.BuildIntegrity;
             Assert.False(state.IsFullyBuilt);
 
-            worker.Components.Get<MyEntityEquipmentComponent>().EquipItem(Give(worker, "Hammer"));
-            run.Frames(1);
             var handItems = worker.Components.Get<MyCharacterHandItemsComponent>();
+            Assert.NotNull(handItems.GetBehavior<MyBuilderToolBehavior>());
             handItems.FireAction(MyHandItemActionEnum.Primary, VRage.Input.Input.MyInputStateFlags.IsNewPressed);
             handItems.FireAction(MyHandItemActionEnum.Primary, VRage.Input.Input.MyInputStateFlags.IsNewReleased);
             Assert.True(state.BuildIntegrity > integrity);
@@ -109,18 +164,61 @@ namespace Medieval.Game.Tests
             Assert.True(worker.GetInventory().GetItemAmount(Timber) > left);
         }
 
+        // Aimed at a placed block (the ghost's ray meets it), the next block goes against the face looked at and joins its grid;
+        // an admin's secondary button takes the block looked at away.
+        [Fact]
+        public void ABlockPlacedAgainstAPlacedBlockJoinsItsGridAndAnAdminRemovesIt()
+        {
+            // The block's model (no art here) fills its cell.
+            VRage.Game.Models.MyModels.GetModel(@"Models\TimberFrame.mwm").BoundingBox = new BoundingBox(new Vector3(-0.5f), new Vector3(0.5f));
+            using var run = GameRun.Start(new[] { "Building.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var worker = Sandbox.Game.World.MySession.Static.LocalCharacter;
+            worker.GetInventory().AddItems(Timber, 6);
+            SelectBlock(run, "timber frame");
+            run.Frames(2);
+            var grid = Click(run);
+            Assert.True(grid.Entity.Physics.IsStatic);
+
+            run.Frames(2);
+            Assert.Same(grid, Click(run));
+            Assert.Equal(2, grid.BlockCount);
+            var cells = grid.Blocks.Select(b => grid.GetBlockWorldMatrix(b).Translation).ToArray();
+            Assert.Equal(1, Vector3D.Distance(cells[0], cells[1]), 3);
+            Assert.True(Vector3D.Distance(cells[1], worker.PositionComp.GetPosition()) < Vector3D.Distance(cells[0], worker.PositionComp.GetPosition()));
+            Assert.Equal(4, worker.GetInventory().GetItemAmount(Timber));
+
+
+            // The secondary button takes the block looked at away, for an admin only.
+            var near = grid.Blocks.Last();
+            foreach (var admin in new[] { false, true })
+            {
+                Sandbox.Game.World.MySession.Static.EnableAdminMode(Sandbox.Game.Multiplayer.Sync.MyId, admin);
+                MyInput.Static.SetMouseButton(MyMouseButtons.Right, true);
+                run.Frames(1);
+                MyInput.Static.SetMouseButton(MyMouseButtons.Right, false);
+                run.Frames(1);
+                Assert.Equal(admin ? 1 : 2, grid.BlockCount);
+            }
+            Assert.DoesNotContain(near, grid.Blocks);
+        }
+
         [Fact]
         public void WithoutTheBlocksComponentsNothingIsPlacedOrBuiltPastWhatWasGiven()
         {
             using var run = GameRun.Start(new[] { "Tools.xml", "Building.xml" }, "-quicklaunch");
             run.Frames(2);
             var worker = Sandbox.Game.World.MySession.Static.LocalCharacter;
-            var position = InFront(2);
-            Assert.Null(Place("TimberFrame", position));
+            SelectBlock(run, "timber frame");
+            run.Frames(2);
+            Assert.Null(Click(run));
 
             worker.GetInventory().AddItems(Timber, 1);
-            var grid = Place("TimberFrame", position);
+            run.Frames(2);
+            var grid = Click(run);
             var state = grid.Entity.Get<MyGridBuildingComponent>().GetBlockState(grid.GetFirstBlock().Id);
+            Gui.InGameScreensTests.Tap(run, MyKeys.D1);
+            WalkUpTo(run, worker, grid.GetBlockWorldMatrix(grid.GetFirstBlock()).Translation);
             worker.Components.Get<MyEntityEquipmentComponent>().EquipItem(Give(worker, "Hammer"));
             run.Frames(1);
             var handItems = worker.Components.Get<MyCharacterHandItemsComponent>();

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Components.Entity.CubeGrid: the grid components (made from their builders by [MyComponent]); the grid data component, which keeps a grid's blocks by id and by cell and finds their neighbours and changes their models, the grid's bounds following its blocks (a grid closed with its last block when asked); the connectivity component, which connects neighbouring blocks as they are added and drops their connections as they go; the grid's block entities (made from the block's container definition, if it has one, their block components given the grid and block) among its children; per-block visibility and physics flags kept as set; fracturing plain.
+// Stand-in for the engine's VRage.Components.Entity.CubeGrid: the grid components (made from their builders by [MyComponent]); the grid data component, which keeps a grid's blocks by id and by cell (cell p spans p to p + 1 cell sizes from the grid's origin) and finds their neighbours and changes their models, the grid's bounds following its blocks (a grid closed with its last block when asked; a merged grid's blocks keep their place in the world); the connectivity component, which connects neighbouring blocks as they are added and drops their connections as they go; the grid's block entities (made from the block's container definition, if it has one, their block components given the grid and block) among its children; per-block visibility and physics flags kept as set; fracturing plain.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -52,7 +52,7 @@ namespace VRage.Components.Entity.CubeGrid
 
         public BoundingBox LocalBoundingBox => m_blocks.Count == 0
             ? new BoundingBox(Vector3.Zero, Vector3.Zero)
-            : new BoundingBox(((Vector3)Min - 0.5f) * Size, ((Vector3)Max + 0.5f) * Size);
+            : new BoundingBox((Vector3)Min * Size, ((Vector3)Max + 1) * Size);
 
         public OrientedBoundingBoxD WorldBoundingBox => new OrientedBoundingBoxD((BoundingBoxD)LocalBoundingBox, WorldMatrix);
 
@@ -62,6 +62,8 @@ namespace VRage.Components.Entity.CubeGrid
         {
             base.Init(definition);
             Definition = definition as MyGridDataComponentDefinition;
+            // A grid's family is found by its grid data definition's id.
+            GridFamilyId = definition?.Id ?? default;
         }
 
         public void SetCoordSystem(long coordSystemId) => CoordinateSystem = coordSystemId;
@@ -255,7 +257,7 @@ namespace VRage.Components.Entity.CubeGrid
             for (double t = 0; t <= length; t += step)
             {
                 var point = localLine.From + direction * (t / length);
-                var cell = Vector3I.Round(point / Size);
+                var cell = Vector3I.Floor(point / Size);
                 if (m_cells.TryGetValue(cell, out var list) && list.Count > 0)
                 {
                     distance = t;
@@ -268,7 +270,7 @@ namespace VRage.Components.Entity.CubeGrid
         public Matrix GetGridPositionLocalMatrix(Vector3I position, MyBlockOrientation orientation)
         {
             orientation.GetMatrix(out var matrix);
-            matrix.Translation = (Vector3)position * Size;
+            matrix.Translation = ((Vector3)position + 0.5f) * Size;
             return matrix;
         }
 
@@ -286,7 +288,7 @@ namespace VRage.Components.Entity.CubeGrid
 
         public MatrixD GetBlockWorldMatrix(MyBlock block, bool restrict = false, bool ignoreAtmosphereScaling = true) => (MatrixD)GetBlockLocalMatrix(block) * WorldMatrix;
 
-        public BoundingBox GetGridLocalBounds(Vector3I min, Vector3I max) => new BoundingBox(((Vector3)min - 0.5f) * Size, ((Vector3)max + 0.5f) * Size);
+        public BoundingBox GetGridLocalBounds(Vector3I min, Vector3I max) => new BoundingBox((Vector3)min * Size, ((Vector3)max + 1) * Size);
 
         public OrientedBoundingBoxD GetBlockWorldBounds(MyBlock block)
         {
@@ -308,13 +310,20 @@ namespace VRage.Components.Entity.CubeGrid
             var thisBlocks = new List<MyBlock>(m_blocks.Values);
             var otherBlocks = new List<MyBlock>(other.m_blocks.Values);
             BeforeMerge?.Invoke(this, other, thisBlocks, otherBlocks);
+            // The other grid's blocks keep their place in the world: their cells and orientation are taken into this grid's.
+            var relative = (Matrix)(other.WorldMatrix * MatrixD.Invert(WorldMatrix));
             foreach (var block in otherBlocks)
             {
                 other.RemoveBlock(block);
+                block.Orientation.GetMatrix(out var orientation);
+                block.Orientation = new MyBlockOrientation(Base6Directions.GetClosestDirection(Vector3.TransformNormal(orientation.Forward, relative)), Base6Directions.GetClosestDirection(Vector3.TransformNormal(orientation.Up, relative)));
+                block.Position = Vector3I.Floor(Vector3.Transform(((Vector3)block.Position + 0.5f) * other.Size, relative) / Size);
                 AddBlock(block);
             }
             AfterMerge?.Invoke(this, other, thisBlocks, otherBlocks);
         }
+
+        public override bool IsSerialized => true;
 
         public override MyObjectBuilder_EntityComponent Serialize(bool copy = false)
         {
