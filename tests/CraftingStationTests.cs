@@ -1,55 +1,57 @@
 using System;
-using System.IO;
+using System.Linq;
 using Medieval.Definitions.Crafting;
 using Medieval.Entities.Components.Crafting;
-using Medieval.ObjectBuilders.Definitions.Crafting;
-using VRage.FileSystem;
+using Medieval.GUI.Controls;
+using Medieval.GUI.Ingame.Crafting;
+using Sandbox.Engine.Utils;
+using Sandbox.Game.EntityComponents.Character;
+using Sandbox.Graphics.GUI;
 using VRage.Game;
-using VRage.Game.Entity;
-using VRage.ObjectBuilders;
+using VRage.Game.Models;
+using VRage.Input.Devices.Keyboard;
 using VRage.ObjectBuilders.Inventory;
+using VRage.Session;
+using VRageMath;
+using VRageRender.Import;
 using Xunit;
 
 namespace Medieval.Game.Tests
 {
-    public class CraftingStationTests : IDisposable
+    public class CraftingStationTests
     {
-        private readonly string m_userData = Path.Combine(Path.GetTempPath(), "crafting-" + Guid.NewGuid().ToString("N"));
-
-        public void Dispose()
-        {
-            VRage.Session.MySession.Static?.Unload();
-            MyDefinitionManager.Unload();
-            if (Directory.Exists(m_userData))
-                Directory.Delete(m_userData, true);
-        }
-
         private static MyDefinitionId Item(string subtype) => new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), subtype);
 
-        private static MyCraftingRecipeDefinition Recipe(string subtype) =>
-            MyDefinitionManager.Get<MyCraftingRecipeDefinition>(new MyDefinitionId(typeof(MyObjectBuilder_CraftingRecipeDefinition), subtype));
-
+        // The character looks at a workbench and taps the Use key: the bench's crafting screen shows; a double click on a recipe
+        // takes its input from the character into the bench, which crafts it into the output on the session's clock.
         [Fact]
-        public void StationCraftsFromInputToOutputOnTheSessionClock()
+        public void UsingAStationOpensItsScreenWhoseRecipeCraftsFromInputToOutputOnTheClock()
         {
-            MyFileSystem.Init(AppDomain.CurrentDomain.BaseDirectory, m_userData);
-            MyDefinitionManager.LoadFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "CraftingStation.xml"));
-            VRage.Session.MySession.Start("Workshop", "", "", new MyObjectBuilder_SessionSettings(), null, null, default);
-            var session = VRage.Session.MySession.Static;
+            using var run = GameRun.Start(new[] { "CraftingStation.xml" }, "-quicklaunch");
+            run.Frames(3);
+            var model = MyModels.GetModel(@"Models\Workbench.mwm");
+            model.BoundingBox = new BoundingBox(new Vector3(-0.5f, 0, -0.5f), new Vector3(0.5f, 1, 0.5f));
+            model.Dummies["inventory"] = new MyModelDummy { Name = "inventory", Matrix = Matrix.CreateTranslation(0, 0.5f, 0) };
+            var character = MySession.Static.LocalCharacter;
+            var head = MyCameraHeadHelper.GetHeadMatrix(character);
+            var bench = GameRun.Spawn("Workbench");
+            bench.PositionComp.SetWorldMatrix(MatrixD.CreateWorld(head.Translation + head.Forward * 1.5 - head.Up, head.Backward, head.Up));
+            character.Components.Get<MyCharacterMovementComponent>().HeadPitch = (float)Math.Asin(Vector3D.Dot(Vector3D.Normalize(bench.PositionComp.GetPosition() + head.Up * 0.5 - head.Translation), head.Up));
+            character.GetInventory().AddItems(Item("Log"), 3);
 
-            var station = session.Scene.CreateEntity(new MyDefinitionId(typeof(MyObjectBuilder_EntityBase), "Bench"));
-            session.Scene.ActivateEntity(station);
-            var crafting = station.Components.Get<MyCraftingComponent>();
-            crafting.InputInventory.AddItems(Item("Log"), 3);
+            Gui.InGameScreensTests.Tap(run, MyKeys.E);
+            var screen = MyScreenManager.GetFirstScreenOfType<MyCraftingScreen>();
+            Assert.NotNull(screen);
+            run.Frames(1);
+            var recipes = Gui.InGameScreensTests.Descendants(screen).OfType<MyList>().First(list => list.Items.Count > 0);
+            Assert.Equal("Planks", ((MyCraftingRecipeDefinition)recipes.Items[0].UserData).Id.SubtypeName);
+            recipes.Items[0].DoubleClick();
 
-            Assert.False(crafting.StartCrafting(Recipe("Beam")));
-            Assert.True(crafting.StartCrafting(Recipe("Planks")));
-            Assert.Equal(1, crafting.InputInventory.GetItemAmount(Item("Log")));
+            var crafting = bench.Components.Get<MyCraftingComponent>();
+            Assert.Equal(1, character.GetInventory().GetItemAmount(Item("Log")));
+            run.Frames(4 * 60);
             Assert.Equal(0, crafting.OutputInventory.GetItemAmount(Item("Plank")));
-
-            session.Update(TimeSpan.FromSeconds(4));
-            Assert.Equal(0, crafting.OutputInventory.GetItemAmount(Item("Plank")));
-            session.Update(TimeSpan.FromSeconds(2));
+            run.Frames(2 * 60);
             Assert.Equal(4, crafting.OutputInventory.GetItemAmount(Item("Plank")));
             Assert.Null(crafting.ActiveRecipe);
         }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Entities.Character.Components: the character pickup, detector and death components (plain); the shapecast detector, the character's targeting component, made from its builder, that finds on each tick what its character looks at within reach (a planet's surface, a grid's block, an environment item's model box, an entity's box).
+// Stand-in for the engine's Sandbox.Game.Entities.Character.Components: the character pickup, detector and death components (plain); the shapecast detector, the character's targeting component, made from its builder, that finds on each tick what its character looks at within reach (a planet's surface, a grid's block, an environment item's model box, an entity's box) and the use object of it aimed at.
 using System;
 using Sandbox.Game.Entities.Character;
 using VRage.Components.Entity.CubeGrid;
@@ -168,6 +168,21 @@ namespace Sandbox.Game.Entities.Character.Components
                             Hit(distance, entity, null, -line.Direction);
                     }
                 }
+
+            // Of the entity found, the use object whose dummy (a unit box in its activation matrix) the aim enters first.
+            var useObjects = new System.Collections.Generic.List<IMyUseObject>();
+            found.Entity?.Components.Get<MyUseObjectsComponentBase>()?.GetInteractiveObjects(useObjects);
+            UseObject = null;
+            var nearestUse = double.MaxValue;
+            foreach (var useObject in useObjects)
+            {
+                var local = Local(MatrixD.Invert(useObject.ActivationMatrix));
+                if (new BoundingBoxD(-0.5 * Vector3D.One, 0.5 * Vector3D.One).Intersects(ref local, out var distance) && distance < nearestUse)
+                {
+                    nearestUse = distance;
+                    UseObject = useObject;
+                }
+            }
 
             DetectedEntity = found.Entity;
             HitPosition = found.Position;

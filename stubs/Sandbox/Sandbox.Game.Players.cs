@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Players: players and identities of the session, the local player among them; taking control of an entity raises its controller's ControlTaken; a controlled character that dies is released and its player respawned; a player's controlled entity is the stored one, else a new character from the container definition EntityBase/Character.
+// Stand-in for the engine's Sandbox.Game.Players: players and identities of the session, the local player among them; taking control of an entity raises its controller's ControlTaken (the local player's input goes to its controller's input context); a controlled character that dies is released and its player respawned; a player's controlled entity is the stored one, else a new character from the container definition EntityBase/Character.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -128,13 +128,17 @@ namespace Sandbox.Game.Players
             if (identity == null || identity.ControlledEntity == entity)
                 return;
             identity.ControlledEntity?.Components.Get<Sandbox.Game.Entities.Entity.Stats.MyEntityStatComponent>()?.UnregisterOnDiedEvent(OnControlledEntityDied);
+            identity.ControlledEntity?.Components.Get<Sandbox.Game.EntityComponents.MyEntityControllerComponent>()?.InputContext.Pop();
             identity.ControlledEntity = entity;
             identity.Controller = entity?.Components.Get<Sandbox.Game.EntityComponents.MyEntityControllerComponentBase>();
             entity?.Components.Get<Sandbox.Game.Entities.Entity.Stats.MyEntityStatComponent>()?.RegisterOnDiedEvent(OnControlledEntityDied);
             entity?.Components.Get<Sandbox.Game.EntityComponents.MyEntityControllerComponentBase>()?.RaiseControlTaken(identity);
-            // The local player sees through the camera of what it controls (the persistence views follow that camera).
+            // The local player sees through the camera of what it controls (the persistence views follow that camera), and its input goes to that entity's controller.
             if (entity != null && identity == MyPlayers.Static?.LocalPlayer?.Identity)
+            {
                 VRage.Components.Entity.Camera.MyCameraComponent.ActiveCamera = entity.Components.Get<VRage.Components.Entity.Camera.MyCameraComponent>() ?? entity.Components.GetOrAdd<VRage.Components.Entity.Camera.MyFirstPersonCameraComponent>();
+                entity.Components.Get<Sandbox.Game.EntityComponents.MyEntityControllerComponent>()?.InputContext.Push();
+            }
             OnControlChanged?.Invoke(identity, entity);
         }
 
