@@ -8,6 +8,7 @@ using Sandbox.Engine.Utils;
 using Sandbox.Game.EntityComponents.Character;
 using Sandbox.Graphics.GUI;
 using VRage.Game;
+using VRage.Game.Entity;
 using VRage.Game.Models;
 using VRage.Input.Devices.Keyboard;
 using VRage.ObjectBuilders.Inventory;
@@ -22,6 +23,20 @@ namespace Medieval.Game.Tests
     {
         private static MyDefinitionId Item(string subtype) => new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), subtype);
 
+        // An entity made from its container, whose model is a 1 m box with one use dummy filling it, set 1.5 m before the
+        // character, which looks at it.
+        internal static MyEntity InSight(string container, string model, string dummy)
+        {
+            MyModels.GetModel(model).BoundingBox = new BoundingBox(new Vector3(-0.5f, 0, -0.5f), new Vector3(0.5f, 1, 0.5f));
+            MyModels.GetModel(model).Dummies[dummy] = new MyModelDummy { Name = dummy, Matrix = Matrix.CreateTranslation(0, 0.5f, 0) };
+            var character = MySession.Static.LocalCharacter;
+            var head = MyCameraHeadHelper.GetHeadMatrix(character);
+            var entity = GameRun.Spawn(container);
+            entity.PositionComp.SetWorldMatrix(MatrixD.CreateWorld(head.Translation + head.Forward * 1.5 - head.Up, head.Backward, head.Up));
+            character.Components.Get<MyCharacterMovementComponent>().HeadPitch = (float)Math.Asin(Vector3D.Dot(Vector3D.Normalize(entity.PositionComp.GetPosition() + head.Up * 0.5 - head.Translation), head.Up));
+            return entity;
+        }
+
         // The character looks at a workbench and taps the Use key: the bench's crafting screen shows; a double click on a recipe
         // takes its input from the character into the bench, which crafts it into the output on the session's clock.
         [Fact]
@@ -29,14 +44,8 @@ namespace Medieval.Game.Tests
         {
             using var run = GameRun.Start(new[] { "CraftingStation.xml" }, "-quicklaunch");
             run.Frames(3);
-            var model = MyModels.GetModel(@"Models\Workbench.mwm");
-            model.BoundingBox = new BoundingBox(new Vector3(-0.5f, 0, -0.5f), new Vector3(0.5f, 1, 0.5f));
-            model.Dummies["inventory"] = new MyModelDummy { Name = "inventory", Matrix = Matrix.CreateTranslation(0, 0.5f, 0) };
+            var bench = InSight("Workbench", @"Models\Workbench.mwm", "inventory");
             var character = MySession.Static.LocalCharacter;
-            var head = MyCameraHeadHelper.GetHeadMatrix(character);
-            var bench = GameRun.Spawn("Workbench");
-            bench.PositionComp.SetWorldMatrix(MatrixD.CreateWorld(head.Translation + head.Forward * 1.5 - head.Up, head.Backward, head.Up));
-            character.Components.Get<MyCharacterMovementComponent>().HeadPitch = (float)Math.Asin(Vector3D.Dot(Vector3D.Normalize(bench.PositionComp.GetPosition() + head.Up * 0.5 - head.Translation), head.Up));
             character.GetInventory().AddItems(Item("Log"), 3);
 
             Gui.InGameScreensTests.Tap(run, MyKeys.E);

@@ -7,7 +7,6 @@ using Medieval.GameSystems;
 using Medieval.GameSystems.Building;
 using Medieval.GameSystems.Factions;
 using Medieval.GameSystems.TrashRemoval;
-using Sandbox.Game.Components;
 using Sandbox.Game.Entities.Entity.Stats;
 using Sandbox.Game.GameSystems.Chat;
 using Sandbox.Game.Players;
@@ -18,7 +17,6 @@ using VRage.Components.Entity.CubeGrid;
 using VRage.DevConsole;
 using VRage.Game;
 using VRage.Game.Entity;
-using VRage.Game.Models;
 using VRage.Network;
 using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Block;
@@ -27,7 +25,6 @@ using VRage.ObjectBuilders.Inventory;
 using VRage.ObjectBuilders.Scene;
 using VRage.Utils;
 using VRageMath;
-using VRageRender.Import;
 using Xunit;
 
 namespace Medieval.Game.Tests
@@ -104,13 +101,8 @@ namespace Medieval.Game.Tests
         {
             using var run = GameRun.Start(new[] { "BannerWorkstation.xml" }, "-quicklaunch");
             run.Frames(3);
-            MyModels.GetModel(@"Models\BannerWorkstation.mwm").Dummies["bannerworkstation"] = new MyModelDummy { Name = "bannerworkstation" };
-            var workstation = MySession.Static.Scene.CreateEntity(new MyDefinitionId(typeof(MyObjectBuilder_EntityBase), "BannerWorkstation"));
-            MySession.Static.Scene.ActivateEntity(workstation);
-            var use = workstation.Components.Get<MyUseObjectsComponent>().GetInteractiveObject("bannerworkstation");
-
-            use.Use(use.GetPrimaryAction(), MySession.Static.LocalCharacter);
-            run.Frames(2);
+            CraftingStationTests.InSight("BannerWorkstation", @"Models\BannerWorkstation.mwm", "bannerworkstation");
+            Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.E);
 
             var editor = MyScreenManager.GetFirstScreenOfType<MyBannerEditorScreen>();
             Assert.NotNull(editor);
