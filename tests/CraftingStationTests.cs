@@ -38,7 +38,8 @@ namespace Medieval.Game.Tests
         }
 
         // The character looks at a workbench and taps the Use key: the bench's crafting screen shows; a double click on a recipe
-        // takes its input from the character into the bench, which crafts it into the output on the session's clock.
+        // starts nothing while the character lacks its input, then takes that input from the character into the bench, which
+        // crafts it into the output on the session's clock.
         [Fact]
         public void UsingAStationOpensItsScreenWhoseRecipeCraftsFromInputToOutputOnTheClock()
         {
@@ -46,7 +47,7 @@ namespace Medieval.Game.Tests
             run.Frames(3);
             var bench = InSight("Workbench", @"Models\Workbench.mwm", "inventory");
             var character = MySession.Static.LocalCharacter;
-            character.GetInventory().AddItems(Item("Log"), 3);
+            var crafting = bench.Components.Get<MyCraftingComponent>();
 
             Gui.InGameScreensTests.Tap(run, MyKeys.E);
             var screen = MyScreenManager.GetFirstScreenOfType<MyCraftingScreen>();
@@ -55,8 +56,9 @@ namespace Medieval.Game.Tests
             var recipes = Gui.InGameScreensTests.Descendants(screen).OfType<MyList>().First(list => list.Items.Count > 0);
             Assert.Equal("Planks", ((MyCraftingRecipeDefinition)recipes.Items[0].UserData).Id.SubtypeName);
             recipes.Items[0].DoubleClick();
-
-            var crafting = bench.Components.Get<MyCraftingComponent>();
+            Assert.Null(crafting.ActiveRecipe);
+            character.GetInventory().AddItems(Item("Log"), 3);
+            recipes.Items[0].DoubleClick();
             Assert.Equal(1, character.GetInventory().GetItemAmount(Item("Log")));
             run.Frames(4 * 60);
             Assert.Equal(0, crafting.OutputInventory.GetItemAmount(Item("Plank")));
