@@ -203,6 +203,29 @@ namespace Medieval.Game.Tests
             Assert.DoesNotContain(near, grid.Blocks);
         }
 
+        // A ghost that overlaps another entity (a crate put where it is) is refused; the crate gone, the block is placed.
+        [Fact]
+        public void ABlockAimedWhereACrateLiesIsNotPlaced()
+        {
+            using var run = GameRun.Start(new[] { "Building.xml", "Crate.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var worker = Sandbox.Game.World.MySession.Static.LocalCharacter;
+            worker.GetInventory().AddItems(Timber, 3);
+            SelectBlock(run, "timber frame");
+            run.Frames(2);
+            var scene = Sandbox.Game.World.MySession.Static.Scene;
+            var ghost = scene.Entities.Single(e => e.HasTag(VRage.Definitions.Grid.MyGridFamilyDefinition.GhostGridTag)).Components.Get<MyGridDataComponent>();
+            var crate = scene.CreateEntity(new MyDefinitionId(typeof(MyObjectBuilder_EntityBase), "Crate"));
+            crate.PositionComp.SetWorldMatrix(MatrixD.CreateWorld(ghost.WorldBoundingBox.Center, worker.WorldMatrix.Forward, worker.WorldMatrix.Up));
+            scene.ActivateEntity(crate);
+            run.Frames(2);
+            Assert.Null(Click(run));
+
+            crate.Close();
+            run.Frames(2);
+            Assert.NotNull(Click(run));
+        }
+
         [Fact]
         public void WithoutTheBlocksComponentsNothingIsPlacedOrBuiltPastWhatWasGiven()
         {
