@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Entities: floating objects, entities that each hold one item lying in the world, spawned into the first active scene.
+// Stand-in for the engine's Sandbox.Game.Entities: floating objects, entities that each hold one item lying in the world, spawned with a body and a half-metre box into the first active scene.
 using System.Linq;
 using VRage.Components.Physics;
 using VRage.Game.Entity;
@@ -23,6 +23,9 @@ namespace Sandbox.Game.Entities
                 return null;
             var floating = new MyFloatingObject { Item = item };
             floating.PositionComp.SetWorldMatrix(worldMatrix);
+            // A body and a box (half a metre) by which it lies in the world and is seen.
+            floating.PositionComp.LocalAABB = new BoundingBox(new Vector3(-0.25f), new Vector3(0.25f));
+            floating.Physics = physics ?? new Sandbox.Engine.Physics.MyPhysicsBody(floating, VRage.Components.Physics.RigidBodyFlag.RBF_DEFAULT);
             scene.ActivateEntity(floating);
             return floating;
         }

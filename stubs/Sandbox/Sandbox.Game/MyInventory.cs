@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game: MyInventory, an inventory of item stacks keyed by definition id, bounded by a stack count and a constraint.
+// Stand-in for the engine's Sandbox.Game: MyInventory, an inventory of item stacks keyed by definition id, bounded by a stack count and a constraint; it takes in an entity that stands for an item (a picked-up floating object goes from the world).
 using System;
 using System.Collections.Generic;
 using Sandbox.Game.Entities.Inventory;
@@ -220,17 +220,27 @@ namespace Sandbox.Game
         public static bool Transfer(MyInventoryBase source, MyInventoryBase destination, uint itemId, int destinationIndex = -1, int? amount = null)
             => source?.FindItem(itemId) is MyInventoryItem item && Transfer(source, destination, item, destinationIndex, amount);
 
+        // An entity that stands for an item (a floating object, an item component) can be picked up when its item fits.
         public MyEntity TestEntityForPickup(MyEntity entity, Vector3D? hitPosition, out MyDefinitionId itemDefinition, bool blockManipulatedEntity = true, bool checkTreasures = false, bool checkAmount = true)
         {
-            itemDefinition = default;
-            return null;
+            var item = ItemOf(entity);
+            itemDefinition = item?.DefinitionId ?? default;
+            return item != null && (!checkAmount || CanAddItems(item.DefinitionId, item.Amount)) ? entity : null;
         }
 
+        // The entity's item goes in (stacking with what is there); a floating object is then gone from the world.
         public bool AddEntity(MyEntity entity)
         {
-            var item = entity?.Components?.Get<VRage.Components.MyInventoryItemComponent>()?.Item;
-            return item != null && Add(item.Clone(item.Amount));
+            var item = ItemOf(entity);
+            if (item == null || !Add(item.Clone(item.Amount)))
+                return false;
+            if (entity is Sandbox.Game.Entities.MyFloatingObject floating)
+                Sandbox.Game.Entities.MyFloatingObjects.Instance.RemoveFloatingObject(floating);
+            return true;
         }
+
+        private static MyInventoryItem ItemOf(MyEntity entity) =>
+            (entity as Sandbox.Game.Entities.MyFloatingObject)?.Item ?? entity?.Components?.Get<VRage.Components.MyInventoryItemComponent>()?.Item;
 
         public void Clear(bool sync = true)
         {
