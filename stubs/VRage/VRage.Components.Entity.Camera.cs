@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Components.Entity.Camera: camera components placed at their entity, and the active camera (kept as set, its change announced; nothing rendered).
+// Stand-in for the engine's VRage.Components.Entity.Camera: camera components placed at their entity (the first-person one at its head), and the active camera (kept as set, its change announced; nothing rendered).
 using System;
 using Sandbox.Game.World;
 using VRage.Game.Components;
@@ -27,7 +27,7 @@ namespace VRage.Components.Entity.Camera
 
         public MyCameraShake Shake { get; } = new MyCameraShake();
 
-        public MatrixD GetWorldMatrix() => Entity?.WorldMatrix ?? MatrixD.Identity;
+        public virtual MatrixD GetWorldMatrix() => Entity?.WorldMatrix ?? MatrixD.Identity;
 
         public Vector3D GetPosition() => GetWorldMatrix().Translation;
 
@@ -36,6 +36,8 @@ namespace VRage.Components.Entity.Camera
 
     public class MyFirstPersonCameraComponent : MyCameraComponent
     {
+        // Sees from the entity's eyes, turned up or down with its head.
+        public override MatrixD GetWorldMatrix() => Sandbox.Engine.Utils.MyCameraHeadHelper.GetHeadMatrix(Entity);
     }
 
     public class MyThirdPersonCameraComponent : MyCameraComponent
