@@ -1,0 +1,56 @@
+using System;
+using System.Linq;
+using Medieval.Entities.Components.Quests;
+using Medieval.GUI.Hud;
+using Sandbox.Engine.Utils;
+using Sandbox.Game.Entities;
+using Sandbox.Game.EntityComponents.Character;
+using Sandbox.Graphics.GUI;
+using VRage.Game;
+using VRage.Game.Entity;
+using VRage.Input.Devices.Keyboard;
+using VRage.ObjectBuilders.Inventory;
+using VRage.Session;
+using VRage.Utils;
+using VRageMath;
+using Xunit;
+
+namespace Medieval.Game.Tests
+{
+    public class QuestTests
+    {
+        // The character's quest component starts its initial quest once the player controls it and the HUD's tracker
+        // shows its step; a log in the inventory and one picked up from the ground with Use meet the step's gather
+        // condition, the step's notification shows on the HUD and the quest is completed.
+        [Fact]
+        public void InitialQuestStartsAndCompletesWhenItsItemsAreGathered()
+        {
+            using var run = GameRun.Start(new[] { "Pickup.xml", "Quest.xml" }, "-quicklaunch");
+            run.Frames(3);
+            var character = MySession.Static.LocalCharacter;
+            var quests = character.Components.Get<MyQuestEntityComponent>();
+            var quest = Assert.Single(quests.ActiveQuests);
+            Assert.Equal("GatherLogs", quest.Definition.Id.SubtypeName);
+            Assert.Contains("Gather two logs", HudTexts());
+
+            var log = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Log");
+            character.GetInventory().AddItems(log, 1);
+            run.Frames(1);
+            Assert.False(quest.IsCompleted);
+            var head = MyCameraHeadHelper.GetHeadMatrix(character);
+            var floating = MyFloatingObjects.Instance.Spawn(MyInventoryItem.Create(log, 1), head.Translation + head.Forward * 1.5 - head.Up, head.Forward, head.Up, null);
+            character.Components.Get<MyCharacterMovementComponent>().HeadPitch = (float)Math.Asin(Vector3D.Dot(Vector3D.Normalize(floating.PositionComp.GetPosition() - head.Translation), head.Up));
+            run.Frames(1);
+            Gui.InGameScreensTests.Tap(run, MyKeys.E);
+
+            Assert.True(quest.IsSuccessful);
+            Assert.Contains(MyStringHash.GetOrCompute("GatherLogs"), quests.CompletedQuests);
+            Assert.Empty(quests.ActiveQuests);
+            Assert.Contains("Logs gathered", HudTexts());
+            Assert.DoesNotContain("Gather two logs", HudTexts());
+        }
+
+        private static string[] HudTexts() => Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyGuiScreenHudMedieval>())
+            .OfType<MyGuiControlLabel>().Where(l => l.Visible).Select(l => l.Text).ToArray();
+    }
+}
