@@ -19,9 +19,9 @@ namespace Medieval.Game.Tests
 {
     public class QuestTests
     {
-        // The character's quest component starts its initial quest once the player controls it and the HUD's tracker
-        // shows its step; a log in the inventory and one picked up from the ground with Use meet the step's gather
-        // condition, the step's notification shows on the HUD and the quest is completed.
+        // The character's quest component starts its initial quest once the player controls it, the HUD's tracker
+        // shows its step and the quest log key lists it; a log in the inventory and one picked up from the ground with
+        // Use meet the step's gather condition, the step's notification shows on the HUD and the quest is completed.
         [Fact]
         public void InitialQuestStartsAndCompletesWhenItsItemsAreGathered()
         {
@@ -32,6 +32,11 @@ namespace Medieval.Game.Tests
             var quest = Assert.Single(quests.ActiveQuests);
             Assert.Equal("GatherLogs", quest.Definition.Id.SubtypeName);
             Assert.Contains("Gather two logs", HudTexts());
+            Gui.InGameScreensTests.Tap(run, MyKeys.L);
+            var questLog = MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Ingame.Common.MyHandbookScreen>();
+            Assert.Contains("Gather logs", Gui.InGameScreensTests.Descendants(questLog).OfType<MyGuiControlImageButton>().Select(b => b.Text));
+            questLog.CloseScreen();
+            run.Frames(1);
 
             var log = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Log");
             character.GetInventory().AddItems(log, 1);
