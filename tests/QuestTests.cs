@@ -20,8 +20,9 @@ namespace Medieval.Game.Tests
     public class QuestTests
     {
         // The character's quest component starts its initial quest once the player controls it, the HUD's tracker
-        // shows its step and the quest log key lists it; a log in the inventory and one picked up from the ground with
-        // Use meet the step's gather condition, the step's notification shows on the HUD and the quest is completed.
+        // shows its first step and the quest log key lists it; a log in the inventory meets the first step's gather
+        // condition, its notification shows and the tracker moves to the second step; a log picked up from the ground
+        // with Use meets that one, its notification shows and the quest is completed.
         [Fact]
         public void InitialQuestStartsAndCompletesWhenItsItemsAreGathered()
         {
@@ -31,7 +32,7 @@ namespace Medieval.Game.Tests
             var quests = character.Components.Get<MyQuestEntityComponent>();
             var quest = Assert.Single(quests.ActiveQuests);
             Assert.Equal("GatherLogs", quest.Definition.Id.SubtypeName);
-            Assert.Contains("Gather two logs", HudTexts());
+            Assert.Contains("Gather a log", HudTexts());
             Gui.InGameScreensTests.Tap(run, MyKeys.L);
             var questLog = MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Ingame.Common.MyHandbookScreen>();
             Assert.Contains("Gather logs", Gui.InGameScreensTests.Descendants(questLog).OfType<MyGuiControlImageButton>().Select(b => b.Text));
@@ -41,7 +42,9 @@ namespace Medieval.Game.Tests
             var log = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Log");
             character.GetInventory().AddItems(log, 1);
             run.Frames(1);
-            Assert.False(quest.IsCompleted);
+            Assert.Equal(1, quest.CurrentStepIndex);
+            Assert.Contains("First log", HudTexts());
+            Assert.Contains("Gather two logs", HudTexts());
             var head = MyCameraHeadHelper.GetHeadMatrix(character);
             var floating = MyFloatingObjects.Instance.Spawn(MyInventoryItem.Create(log, 1), head.Translation + head.Forward * 1.5 - head.Up, head.Forward, head.Up, null);
             character.Components.Get<MyCharacterMovementComponent>().HeadPitch = (float)Math.Asin(Vector3D.Dot(Vector3D.Normalize(floating.PositionComp.GetPosition() - head.Translation), head.Up));

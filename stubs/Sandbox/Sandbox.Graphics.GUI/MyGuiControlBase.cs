@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Graphics.GUI: a control keeps its position, size, text, user data, visibility, enabled state and owner; a parent updates, hands input to and draws its child controls.
+// Stand-in for the engine's Sandbox.Graphics.GUI: a control keeps its position, size, text, user data, visibility, enabled state and owner; a parent updates, hands input to and draws its child controls (kept when it is removed without disposal, to be added again).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -429,7 +429,7 @@ namespace Sandbox.Graphics.GUI
         {
             if (!m_controls.Remove(control))
                 return false;
-            control.OnRemoving();
+            control.OnRemoving(dispose);
             Changed?.Invoke(this);
             return true;
         }
@@ -502,7 +502,8 @@ namespace Sandbox.Graphics.GUI
 
         public override void OnRemoving(bool cleanUp = true)
         {
-            Controls.Clear();
+            if (cleanUp)
+                Controls.Clear();
             base.OnRemoving(cleanUp);
         }
     }
