@@ -22,7 +22,8 @@ namespace Medieval.Game.Tests
         // The character's quest component starts its initial quest once the player controls it, the HUD's tracker
         // shows its first step and the quest log key lists it; a log in the inventory meets the first step's gather
         // condition, its notification shows and the tracker moves to the second step; a log picked up from the ground
-        // with Use meets that one, its notification shows and the quest is completed.
+        // with Use meets that one, its notification shows, the quest is completed
+        // and its success action starts the next quest.
         [Fact]
         public void InitialQuestStartsAndCompletesWhenItsItemsAreGathered()
         {
@@ -53,7 +54,7 @@ namespace Medieval.Game.Tests
 
             Assert.True(quest.IsSuccessful);
             Assert.Contains(MyStringHash.GetOrCompute("GatherLogs"), quests.CompletedQuests);
-            Assert.Empty(quests.ActiveQuests);
+            Assert.Equal("Next", Assert.Single(quests.ActiveQuests).Definition.Id.SubtypeName);
             Assert.Contains("Logs gathered", HudTexts());
             Assert.DoesNotContain("Gather two logs", HudTexts());
         }
