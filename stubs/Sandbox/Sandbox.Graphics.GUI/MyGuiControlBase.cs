@@ -425,11 +425,11 @@ namespace Sandbox.Graphics.GUI
             Changed?.Invoke(this);
         }
 
-        public bool Remove(MyGuiControlBase control, bool dispose = false)
+        public bool Remove(MyGuiControlBase control, bool dispose = true)
         {
             if (!m_controls.Remove(control))
                 return false;
-            control.OnRemoving();
+            control.OnRemoving(dispose);
             Changed?.Invoke(this);
             return true;
         }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Game.Entity: MyInventoryBase, the inventory component: stacks of items counted, found (also by tag), added, removed and transferred, filled from a loot table, with a contents-changed event.
+// Stand-in for the engine's VRage.Game.Entity: MyInventoryBase, the inventory component: stacks of items counted, found (also by tag), added, removed and transferred, dropped into the world as a floating object, filled from a loot table, with a contents-changed event.
 using System;
 using System.Collections.Generic;
 using VRage.Collections;
@@ -185,7 +185,15 @@ namespace VRage.Game.Entity
 
         public bool AddOrSpawnItem(MyDefinitionId id, int amount) => AddItems(id, Math.Min(amount, ComputeAmountThatFits(id)));
 
-        public bool SpawnItem(uint itemId, int amount) => FindItem(itemId) is MyInventoryItem item && Remove(item, amount);
+        // The amount taken out lies as a floating object a metre before and above the inventory's entity.
+        public bool SpawnItem(uint itemId, int amount)
+        {
+            if (!(FindItem(itemId) is MyInventoryItem item) || !Remove(item, amount))
+                return false;
+            var at = Entity.WorldMatrix;
+            Sandbox.Game.Entities.MyFloatingObjects.Instance.Spawn(item.Clone(amount), at.Translation + at.Forward + at.Up, at.Forward, at.Up, null);
+            return true;
+        }
 
         public virtual void GenerateContent(MyLootTableDefinition lootTable, Random random = null)
         {

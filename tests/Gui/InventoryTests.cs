@@ -1,0 +1,64 @@
+using System.Linq;
+using Medieval;
+using Medieval.GUI.Ingame.Inventory;
+using Sandbox.Game.Entities;
+using Sandbox.Graphics.GUI;
+using Sandbox.Gui.Controls;
+using VRage.Game;
+using VRage.Game.Entity;
+using VRage.Input.Devices.Keyboard;
+using VRage.ObjectBuilders.Inventory;
+using VRage.Session;
+using Xunit;
+
+namespace Medieval.Game.Tests.Gui
+{
+    public class InventoryTests
+    {
+        // The character looks at a woodpile that takes only logs and taps Use: the inventory screen shows the character's
+        // inventory beside the woodpile's. Logs dragged onto the woodpile's grid go there, onto the stack already there;
+        // stone dragged there is refused; stone dragged out of the screen, confirmed, lies on the ground before the character.
+        [Fact]
+        public void ItemsDraggedInTheInventoryScreenMoveStackAreRefusedByAConstraintAndDropToTheGround()
+        {
+            using var run = GameRun.Start(new[] { "Inventory.xml" }, "-quicklaunch");
+            run.Frames(3);
+            var pile = CraftingStationTests.InSight("Woodpile", @"Models\Woodpile.mwm", "inventory");
+            MyDefinitionId log = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Log"), stone = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Stone");
+            var character = MySession.Static.LocalCharacter;
+            character.GetInventory().Clear();
+            character.GetInventory().AddItems(log, 3);
+            character.GetInventory().AddItems(stone, 2);
+            pile.GetInventory().AddItems(log, 1);
+            run.Frames(1);
+
+            InGameScreensTests.Tap(run, MyKeys.E);
+            var screen = MyScreenManager.GetFirstScreenOfType<MyInventoryScreen>();
+            var controls = InGameScreensTests.Descendants(screen).OfType<MyInventoryControl>().ToArray();
+            var mine = controls.Single(c => c.Inventory == character.GetInventory()).InventoryGrid;
+            var theirs = controls.Single(c => c.Inventory == pile.GetInventory()).InventoryGrid;
+            var dragAndDrop = InGameScreensTests.Descendants(screen).OfType<MyGuiControlGridDragAndDrop>().Single();
+            void Drag(int index, MyGrid to)
+            {
+                mine.DragItem(index);
+                dragAndDrop.Drop(new MyDragAndDropInfo { Grid = to, ItemIndex = 0 }, mine.GetItemAt(index));
+            }
+
+            Drag(0, theirs);
+            Assert.Equal(0, character.GetInventory().GetItemAmount(log));
+            Assert.Equal(4, pile.GetInventory().GetItemAmount(log));
+            Assert.Single(pile.GetInventory().Items);
+
+            Drag(0, theirs);
+            Assert.Equal(2, character.GetInventory().GetItemAmount(stone));
+            Assert.Equal(0, pile.GetInventory().GetItemAmount(stone));
+
+            Drag(0, null);
+            InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), VRage.MyTexts.GetString(MyCommonTexts.Yes));
+            Assert.Equal(0, character.GetInventory().GetItemAmount(stone));
+            var dropped = MySession.Static.Scene.Entities.OfType<MyFloatingObject>().Single();
+            Assert.Equal(2, dropped.Item.Amount);
+            Assert.InRange((dropped.PositionComp.GetPosition() - character.PositionComp.GetPosition()).Length(), 0.5, 2.5);
+        }
+    }
+}
