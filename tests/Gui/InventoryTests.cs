@@ -6,6 +6,7 @@ using Sandbox.Graphics.GUI;
 using Sandbox.Gui.Controls;
 using VRage.Game;
 using VRage.Game.Entity;
+using VRage.Input;
 using VRage.Input.Devices.Keyboard;
 using VRage.ObjectBuilders.Inventory;
 using VRage.Session;
@@ -16,8 +17,9 @@ namespace Medieval.Game.Tests.Gui
     public class InventoryTests
     {
         // The character looks at a woodpile that takes only logs and taps Use: the inventory screen shows the character's
-        // inventory beside the woodpile's. Logs dragged onto the woodpile's grid go there, onto the stack already there;
-        // stone dragged there is refused; stone dragged out of the screen, confirmed, lies on the ground before the character.
+        // inventory beside the woodpile's. Logs dragged onto the woodpile's grid go there, onto the stack already there, and
+        // a shift-click there takes them all back (the transfer request); stone dragged there is refused; stone dragged out
+        // of the screen, confirmed, lies on the ground before the character.
         [Fact]
         public void ItemsDraggedInTheInventoryScreenMoveStackAreRefusedByAConstraintAndDropToTheGround()
         {
@@ -48,6 +50,11 @@ namespace Medieval.Game.Tests.Gui
             Assert.Equal(0, character.GetInventory().GetItemAmount(log));
             Assert.Equal(4, pile.GetInventory().GetItemAmount(log));
             Assert.Single(pile.GetInventory().Items);
+            MyInput.Static.SetKey(MyKeys.LeftShift, true);
+            theirs.ClickItem(0, MyGuiConstants.ACTION_PRIMARY_CLICK);
+            MyInput.Static.SetKey(MyKeys.LeftShift, false);
+            Assert.Equal(4, character.GetInventory().GetItemAmount(log));
+            Assert.Empty(pile.GetInventory().Items);
 
             Drag(0, theirs);
             Assert.Equal(2, character.GetInventory().GetItemAmount(stone));
