@@ -5,6 +5,7 @@ using Sandbox.Game.EntityComponents;
 using VRage.Components.Interfaces;
 using VRage.Game;
 using VRage.Game.Entity;
+using VRage.Input.Devices.Keyboard;
 using VRage.Utils;
 using Xunit;
 
@@ -13,14 +14,16 @@ namespace Medieval.Game.Tests
     // Entities made from container definitions in a quick-launched world, on the session's clock.
     public class ComponentsTests
     {
+        // The character looks at a closed door and taps the Use key: the door opens, and its timer closes it again.
         [Fact]
         public void DoorStateTimerSwitchesTheStateAfterItsDelay()
         {
             using var run = GameRun.Start(new[] { "Components.xml" }, "-quicklaunch");
-            var state = GameRun.Spawn("Door").Components.Get<MyEntityStateComponent>();
+            run.Frames(3);
+            var state = CraftingStationTests.InSight("Door", @"Models\Door.mwm", "generic").Components.Get<MyEntityStateComponent>();
             Assert.Equal("Closed", state.CurrentState.String);
 
-            state.TransitionTo(MyStringHash.GetOrCompute("Open"));
+            Gui.InGameScreensTests.Tap(run, MyKeys.E);
             run.Frames(120);
             Assert.Equal("Open", state.CurrentState.String);
             run.Frames(90);
