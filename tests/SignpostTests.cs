@@ -1,0 +1,37 @@
+using System.Linq;
+using System.Text;
+using Medieval.Entities.Components;
+using Medieval.GUI.ContextMenu;
+using Sandbox.Graphics.GUI;
+using VRage.Input.Devices.Keyboard;
+using VRage.Session;
+using Xunit;
+
+namespace Medieval.Game.Tests
+{
+    public class SignpostTests
+    {
+        // The character looks at a signpost and taps the Use key: its context menu opens on the signpost's text; the text
+        // typed and set there is kept on the signpost's component, and in the entity as saved and loaded back.
+        [Fact]
+        public void TextSetInTheSignpostMenuIsKeptOnItThroughSaveAndLoad()
+        {
+            using var run = GameRun.Start(new[] { "Signpost.xml" }, "-quicklaunch");
+            run.Frames(3);
+            var sign = CraftingStationTests.InSight("Signpost", @"Models\Signpost.mwm", "signpost");
+
+            Gui.InGameScreensTests.Tap(run, MyKeys.E);
+            var screen = MyScreenManager.GetFirstScreenOfType<MyContextMenuScreen>();
+            Assert.NotNull(screen);
+            SaveLoadTests.Descendants(screen).OfType<MyGuiControlTextbox>().Single().SetText(new StringBuilder("To the mill"));
+            SaveLoadTests.Descendants(screen).OfType<MyGuiControlImageButton>().Single(b => b.Text == "Set").PressButton();
+            run.Frames(2);
+
+            Assert.Equal("To the mill", sign.Components.Get<MySignpostComponent>().Text);
+            var saved = sign.GetObjectBuilder();
+            sign.Close();
+            var loaded = MySession.Static.Scene.LoadEntity(saved);
+            Assert.Equal("To the mill", loaded.Components.Get<MySignpostComponent>().Text);
+        }
+    }
+}
