@@ -4,6 +4,7 @@ using Medieval.Entities.Components;
 using Medieval.GUI.ContextMenu;
 using Sandbox.Graphics.GUI;
 using VRage.Input.Devices.Keyboard;
+using VRage.ObjectBuilders;
 using VRage.Session;
 using Xunit;
 
@@ -12,7 +13,7 @@ namespace Medieval.Game.Tests
     public class SignpostTests
     {
         // The character looks at a signpost and taps the Use key: its context menu opens on the signpost's text; the text
-        // typed and set there is kept on the signpost's component, and in the entity as saved and loaded back.
+        // typed and set there is kept on the signpost's component, and in the entity saved to a file and loaded back.
         [Fact]
         public void TextSetInTheSignpostMenuIsKeptOnItThroughSaveAndLoad()
         {
@@ -28,8 +29,10 @@ namespace Medieval.Game.Tests
             run.Frames(2);
 
             Assert.Equal("To the mill", sign.Components.Get<MySignpostComponent>().Text);
-            var saved = sign.GetObjectBuilder();
+            var file = System.IO.Path.Combine(run.UserDataPath, "Signpost.xml");
+            Assert.True(MyObjectBuilderSerializer.SerializeXML(file, false, sign.GetObjectBuilder()));
             sign.Close();
+            Assert.True(MyObjectBuilderSerializer.DeserializeXML(file, out MyObjectBuilder_EntityBase saved));
             var loaded = MySession.Static.Scene.LoadEntity(saved);
             Assert.Equal("To the mill", loaded.Components.Get<MySignpostComponent>().Text);
         }
