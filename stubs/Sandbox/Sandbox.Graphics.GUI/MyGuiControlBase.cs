@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Graphics.GUI: a control keeps its position, size, text, user data, visibility, enabled state and owner; a parent updates, hands input to and draws its child controls (kept when it is removed without disposal, to be added again).
+// Stand-in for the engine's Sandbox.Graphics.GUI: a control keeps its position, size, text, user data, visibility, enabled state and owner; a parent updates, hands input to and draws its child controls (kept when it is removed, to be added again).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -499,12 +499,5 @@ namespace Sandbox.Graphics.GUI
         public virtual void RefreshLayout() { }
 
         public MyGuiControlBase GetControlByName(string name) => Controls.GetControlByName(name);
-
-        public override void OnRemoving(bool cleanUp = true)
-        {
-            if (cleanUp)
-                Controls.Clear();
-            base.OnRemoving(cleanUp);
-        }
     }
 }
