@@ -1,5 +1,16 @@
 using System;
 using System.Linq;
+using Medieval.Inventory.Items;
+using Sandbox.Entities.Components;
+using Medieval.ObjectBuilders.Definitions.Inventory;
+using Sandbox.Game.Entities.Character;
+using Sandbox.Game.Entities.Planet;
+using Sandbox.Game.Inventory;
+using Sandbox.Game.WorldEnvironment;
+using VRage.Game.Models;
+using VRage.Input.Input;
+using VRage.Utils;
+using VRageRender.Import;
 using Sandbox.Engine.Utils;
 using Sandbox.Game.Entities;
 using Sandbox.Game.EntityComponents.Character;
@@ -36,6 +47,36 @@ namespace Medieval.Game.Tests
             Assert.Empty(MySession.Static.Scene.Entities.OfType<MyFloatingObject>());
             Assert.Equal(3, character.GetInventory().GetItemAmount(log));
             Assert.Single(character.GetInventory().Items);
+        }
+
+        // A stone set down on soil (an item of the planet's environment sector) is looked at; tapping Use gathers it:
+        // its yield is in the character's inventory and the item is gone from the sector.
+        [Fact]
+        public void TappingUseOnAGatherableItemGathersIt()
+        {
+            using var run = GameRun.Start(new[] { "Gather.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var model = MyModels.GetModel(@"Models\Stone.mwm");
+            model.BoundingBox = new BoundingBox(-0.5f * Vector3.One, 0.5f * Vector3.One);
+            model.Dummies["gatherable"] = new MyModelDummy { Name = "gatherable", Matrix = Matrix.Identity };
+            var character = MySession.Static.LocalCharacter;
+            character.Components.Get<MyCharacterMovementComponent>().HeadPitch = -MathHelper.PiOver4;
+            run.Frames(1);
+            var planet = (MyPlanet)character.Components.Get<MyTargetingComponentBase>().Detected.Entity;
+            var target = character.Components.Get<MyTargetingComponentBase>().Detected.Position;
+            var bag = new MyDefinitionId(typeof(MyObjectBuilder_SeedBagHandItem), "StoneBag");
+            character.GetInventory().AddItems(bag, 1);
+            Assert.True(character.Components.Get<MyEntityEquipmentComponent>().EquipItem((MyHandItem)character.GetInventory().FindItem(bag)));
+            var handItems = character.Components.Get<MyCharacterHandItemsComponent>();
+            handItems.FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
+            character.Components.Get<MyEntityEquipmentComponent>().UnequipItem(handItems.MainHand);
+            var sector = planet.Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(target);
+
+            run.Frames(1);
+            Gui.InGameScreensTests.Tap(run, MyKeys.E);
+
+            Assert.Equal(2, character.GetInventory().GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Stone")));
+            Assert.False(sector.DataView.LogicalSectors[0].SupportsAction(0, MyStringHash.GetOrCompute("Gather")));
         }
     }
 }

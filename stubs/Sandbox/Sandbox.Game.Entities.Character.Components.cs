@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Entities.Character.Components: the character pickup, detector and death components (plain); the shapecast detector, the character's targeting component, made from its builder, that finds on each tick what its character looks at within reach (a planet's surface, a grid's block, an environment item's model box, an entity's box) and the use object of it aimed at.
+// Stand-in for the engine's Sandbox.Game.Entities.Character.Components: the character pickup, detector and death components (plain); the shapecast detector, the character's targeting component, made from its builder, that finds on each tick what its character looks at within reach (a planet's surface, a grid's block, an environment item's model box, an entity's box) and the use object aimed at (of it, or of an entity with no body).
 using System;
 using Sandbox.Game.Entities.Character;
 using VRage.Components.Entity.CubeGrid;
@@ -172,12 +172,17 @@ namespace Sandbox.Game.Entities.Character.Components
             // Of the entity found, the use object whose dummy (a unit box in its activation matrix) the aim enters first.
             var useObjects = new System.Collections.Generic.List<IMyUseObject>();
             found.Entity?.Components.Get<MyUseObjectsComponentBase>()?.GetInteractiveObjects(useObjects);
+            // And those of entities with no body (as a gatherable item's), found by their use objects alone.
+            foreach (var scene in VRage.Scene.MyScene.ActiveScenes)
+                foreach (var entity in scene.Entities)
+                    if (entity.Physics == null && entity.Parent == null && entity != found.Entity)
+                        entity.Components.Get<MyUseObjectsComponentBase>()?.GetInteractiveObjects(useObjects);
             UseObject = null;
             var nearestUse = double.MaxValue;
             foreach (var useObject in useObjects)
             {
                 var local = Local(MatrixD.Invert(useObject.ActivationMatrix));
-                if (new BoundingBoxD(-0.5 * Vector3D.One, 0.5 * Vector3D.One).Intersects(ref local, out var distance) && distance < nearestUse)
+                if (new BoundingBoxD(-0.5 * Vector3D.One, 0.5 * Vector3D.One).Intersects(ref local, out var distance) && distance < nearestUse && distance <= line.Length)
                 {
                     nearestUse = distance;
                     UseObject = useObject;

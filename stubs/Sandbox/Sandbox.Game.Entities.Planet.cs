@@ -267,6 +267,7 @@ namespace Sandbox.Game.Entities.Planet
             var created = new MyEnvironmentSector { SectorId = id, SectorCenter = center, HasPhysics = true, DataView = new MyEnvironmentDataView { Items = storage.Items } };
             AddLogicalSector(storage);
             created.DataView.LogicalSectors.Add(storage);
+            storage.ItemAdded = created.AddProxyItem;
             AddSector(created);
             // A sector is an entity of the planet's scene (not saved: it is made again from the logical sector).
             created.Save = false;

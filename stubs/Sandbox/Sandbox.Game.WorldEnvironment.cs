@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.WorldEnvironment: environment sectors (which make the proxy modules their items' types name), their data view and logical storage; the storage keeps the items added to it, its modules (a new one is given the items there) and its action listeners.
+// Stand-in for the engine's Sandbox.Game.WorldEnvironment: environment sectors (which make the proxy modules their items' types name), their data view and logical storage; the storage keeps the items added to it (and tells its sector, whose proxy modules hear of them), its modules (a new one is given the items there) and its action listeners.
 using System;
 using System.Collections.Generic;
 using Sandbox.Game.WorldEnvironment.Definitions;
@@ -109,6 +109,24 @@ namespace Sandbox.Game.WorldEnvironment
             }
         }
 
+        // An item added to its logical sector: the proxy modules its type names are told of it (made, at the sector's lod, when new).
+        public void AddProxyItem(int item)
+        {
+            foreach (var type in GetDefinitionOfItem(item)?.Type?.ProxyModules ?? Array.Empty<MyItemTypeDefinition.Module>())
+            {
+                var module = m_modules.Find(x => x.GetType() == type.Type);
+                if (module != null)
+                {
+                    module.OnItemAdd(item);
+                    continue;
+                }
+                module = (MyEnvironmentModuleBase)Activator.CreateInstance(type.Type);
+                m_modules.Add(module);
+                module.Init(this, new List<int> { item });
+                module.CommitLodChange(-1, LodLevel);
+            }
+        }
+
         public MyEnvironmentItemDefinition? GetDefinitionOfItem(int itemIndex)
         {
             if (DataView == null || itemIndex < 0 || itemIndex >= DataView.Items.Count)
@@ -214,6 +232,8 @@ namespace Sandbox.Game.WorldEnvironment
         public int MinViewedLod;
         public IMyEnvironmentOwner Owner;
         public readonly List<ItemInfo> Items = new List<ItemInfo>();
+        // The sector that views this logical sector, told of each item added.
+        public Action<int> ItemAdded;
 
         public T GetModule<T>() where T : MyEnvironmentStorageModule
         {
@@ -305,6 +325,7 @@ namespace Sandbox.Game.WorldEnvironment
             int item = Items.Count - 1;
             foreach (var module in m_modules)
                 module.AddItemToModule(item, definitionIndex);
+            ItemAdded?.Invoke(item);
             return item;
         }
 
