@@ -26,6 +26,19 @@ namespace Medieval.Game.Tests
 {
     public class PickupTests
     {
+        // The items lie on the ground before the character, which looks at them (the detector sees them on the next
+        // frame) and taps the Use key.
+        internal static MyEntity PickUpBeforeCharacter(GameRun run, MyDefinitionId item, int amount)
+        {
+            var character = MySession.Static.LocalCharacter;
+            var head = MyCameraHeadHelper.GetHeadMatrix(character);
+            var floating = MyFloatingObjects.Instance.Spawn(MyInventoryItem.Create(item, amount), head.Translation + head.Forward * 1.5 - head.Up, head.Forward, head.Up, null);
+            character.Components.Get<MyCharacterMovementComponent>().HeadPitch = (float)Math.Asin(Vector3D.Dot(Vector3D.Normalize(floating.PositionComp.GetPosition() - head.Translation), head.Up));
+            run.Frames(1);
+            Gui.InGameScreensTests.Tap(run, MyKeys.E);
+            return floating;
+        }
+
         // Logs lie on the ground before the character, which looks at them and taps the Use key: the character's pickup
         // component takes them into its inventory, on the stack of logs there, and they are gone from the world.
         [Fact]
@@ -36,12 +49,7 @@ namespace Medieval.Game.Tests
             var character = MySession.Static.LocalCharacter;
             var log = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Log");
             character.GetInventory().AddItems(log, 1);
-            var head = MyCameraHeadHelper.GetHeadMatrix(character);
-            var floating = MyFloatingObjects.Instance.Spawn(MyInventoryItem.Create(log, 2), head.Translation + head.Forward * 1.5 - head.Up, head.Forward, head.Up, null);
-            character.Components.Get<MyCharacterMovementComponent>().HeadPitch = (float)Math.Asin(Vector3D.Dot(Vector3D.Normalize(floating.PositionComp.GetPosition() - head.Translation), head.Up));
-
-            run.Frames(1);
-            Gui.InGameScreensTests.Tap(run, MyKeys.E);
+            var floating = PickUpBeforeCharacter(run, log, 2);
 
             Assert.True(floating.Closed);
             Assert.Empty(MySession.Static.Scene.Entities.OfType<MyFloatingObject>());

@@ -1,18 +1,12 @@
-using System;
 using System.Linq;
 using Medieval.Entities.Components.Quests;
 using Medieval.GUI.Hud;
-using Sandbox.Engine.Utils;
-using Sandbox.Game.Entities;
-using Sandbox.Game.EntityComponents.Character;
 using Sandbox.Graphics.GUI;
 using VRage.Game;
-using VRage.Game.Entity;
 using VRage.Input.Devices.Keyboard;
 using VRage.ObjectBuilders.Inventory;
 using VRage.Session;
 using VRage.Utils;
-using VRageMath;
 using Xunit;
 
 namespace Medieval.Game.Tests
@@ -46,11 +40,7 @@ namespace Medieval.Game.Tests
             Assert.Equal(1, quest.CurrentStepIndex);
             Assert.Contains("First log", HudTexts());
             Assert.Contains("Gather two logs", HudTexts());
-            var head = MyCameraHeadHelper.GetHeadMatrix(character);
-            var floating = MyFloatingObjects.Instance.Spawn(MyInventoryItem.Create(log, 1), head.Translation + head.Forward * 1.5 - head.Up, head.Forward, head.Up, null);
-            character.Components.Get<MyCharacterMovementComponent>().HeadPitch = (float)Math.Asin(Vector3D.Dot(Vector3D.Normalize(floating.PositionComp.GetPosition() - head.Translation), head.Up));
-            run.Frames(1);
-            Gui.InGameScreensTests.Tap(run, MyKeys.E);
+            PickupTests.PickUpBeforeCharacter(run, log, 1);
 
             Assert.True(quest.IsSuccessful);
             Assert.Contains(MyStringHash.GetOrCompute("GatherLogs"), quests.CompletedQuests);

@@ -38,6 +38,21 @@ namespace VRage.Components.Entity.CubeGrid
         public event Action<MyBlock, MyGridDataComponent> BlockAdded;
         public event Action<MyBlock, MyGridDataComponent> BeforeBlockRemoved;
         public event Action<MyBlock, MyGridDataComponent> BlockRemoved;
+
+        // A grid component's following of the blocks: told of each block there and of each added or removed later.
+        internal void Follow(Action<MyBlock, MyGridDataComponent> added, Action<MyBlock, MyGridDataComponent> removed)
+        {
+            BlockAdded += added;
+            BlockRemoved += removed;
+            foreach (var block in Blocks)
+                added(block, this);
+        }
+
+        internal void Unfollow(Action<MyBlock, MyGridDataComponent> added, Action<MyBlock, MyGridDataComponent> removed)
+        {
+            BlockAdded -= added;
+            BlockRemoved -= removed;
+        }
         public event MyGridMergeHandler BeforeMerge;
         public event MyGridMergeHandler AfterMerge;
 
@@ -410,22 +425,13 @@ namespace VRage.Components.Entity.CubeGrid
         {
             base.OnAddedToContainer();
             m_gridData = Container.Get<MyGridDataComponent>();
-            if (m_gridData == null)
-                return;
-            m_gridData.BlockAdded += OnBlockAdded;
-            m_gridData.BlockRemoved += OnBlockRemoved;
-            foreach (var block in m_gridData.Blocks)
-                OnBlockAdded(block, m_gridData);
+            m_gridData?.Follow(OnBlockAdded, OnBlockRemoved);
         }
 
         public override void OnBeforeRemovedFromContainer()
         {
-            if (m_gridData != null)
-            {
-                m_gridData.BlockAdded -= OnBlockAdded;
-                m_gridData.BlockRemoved -= OnBlockRemoved;
-                m_gridData = null;
-            }
+            m_gridData?.Unfollow(OnBlockAdded, OnBlockRemoved);
+            m_gridData = null;
             m_adjacency.Clear();
             base.OnBeforeRemovedFromContainer();
         }
@@ -523,21 +529,12 @@ namespace VRage.Components.Entity.CubeGrid
         {
             base.OnAddedToContainer();
             m_gridData = Container.Get<MyGridDataComponent>();
-            if (m_gridData == null)
-                return;
-            m_gridData.BlockAdded += OnBlockAdded;
-            m_gridData.BlockRemoved += OnBlockRemoved;
-            foreach (var block in m_gridData.Blocks)
-                OnBlockAdded(block, m_gridData);
+            m_gridData?.Follow(OnBlockAdded, OnBlockRemoved);
         }
 
         public override void OnBeforeRemovedFromContainer()
         {
-            if (m_gridData != null)
-            {
-                m_gridData.BlockAdded -= OnBlockAdded;
-                m_gridData.BlockRemoved -= OnBlockRemoved;
-            }
+            m_gridData?.Unfollow(OnBlockAdded, OnBlockRemoved);
             base.OnBeforeRemovedFromContainer();
         }
 
