@@ -22,5 +22,19 @@ namespace Medieval.Game.Tests
 
             Assert.Null(MyScreenManager.GetFirstScreenOfType<MyContextMenuScreen>());
         }
+
+        // A menu open for a frame (shown) closes on Escape.
+        [Fact]
+        public void EscapeClosesAContextMenu()
+        {
+            using var run = GameRun.Start(new[] { "ContextMenu.xml" }, "-quicklaunch");
+            run.Frames(1);
+
+            MyContextMenuScreen.OpenMenu(null, "Closing");
+            run.Frames(1);
+            Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.Escape);
+
+            Assert.Null(MyScreenManager.GetFirstScreenOfType<MyContextMenuScreen>());
+        }
     }
 }

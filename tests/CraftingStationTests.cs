@@ -39,7 +39,7 @@ namespace Medieval.Game.Tests
 
         // The character looks at a workbench and taps the Use key: the bench's crafting screen shows; a double click on a recipe
         // starts nothing while the character lacks its input, then takes that input from the character into the bench, which
-        // crafts it into the output on the session's clock.
+        // crafts it into the output on the session's clock. Escape closes the screen.
         [Fact]
         public void UsingAStationOpensItsScreenWhoseRecipeCraftsFromInputToOutputOnTheClock()
         {
@@ -65,6 +65,8 @@ namespace Medieval.Game.Tests
             run.Frames(2 * 60);
             Assert.Equal(4, crafting.OutputInventory.GetItemAmount(Item("Plank")));
             Assert.Null(crafting.ActiveRecipe);
+            Gui.InGameScreensTests.Tap(run, MyKeys.Escape);
+            Assert.Null(MyScreenManager.GetFirstScreenOfType<MyCraftingScreen>());
         }
     }
 }

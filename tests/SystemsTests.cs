@@ -110,7 +110,8 @@ namespace Medieval.Game.Tests
             var hue = Descendants(menu).OfType<MyGuiControlSlider>().First();
             hue.Value = 120;
             run.Frames(2);
-            editor.CloseScreenNow();
+            Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.Escape);
+            Assert.Null(MyScreenManager.GetFirstScreenOfType<MyBannerEditorScreen>());
 
             var banner = MyBannerComponent.Static.TryGetBanner(MySession.Static.LocalIdentityId);
             Assert.NotNull(banner);

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Game.Input: input contexts holding actions and their handlers (an action bound for all key states is raised on each), pushed on a focus stack that raises an action from the top down until one captures it.
+// Stand-in for the engine's VRage.Game.Input: input contexts holding actions and their handlers (an action bound for all key states is raised on each), pushed on a focus stack that raises a key's actions from the top down until one captures them.
 using System;
 using System.Collections.Generic;
 using VRage.Input;
@@ -109,12 +109,16 @@ namespace VRage.Game.Input
             return null;
         }
 
-        public bool Raise(MyStringHash action, MyInputStateFlags flags, float analogValue = 0f)
+        // The actions of one key, from the top context down: the first context that captures one of them ends it.
+        public bool Raise(IList<MyStringHash> actions, MyInputStateFlags flags, float analogValue = 0f)
         {
             for (var i = m_stack.Count - 1; i >= 0; i--)
             {
                 var context = m_stack[i];
-                if (context.Raise(action, flags, analogValue) || context.ConsumesAllInput)
+                foreach (var action in actions)
+                    if (context.Raise(action, flags, analogValue))
+                        return true;
+                if (context.ConsumesAllInput)
                     return true;
             }
             return false;

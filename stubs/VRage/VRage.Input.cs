@@ -224,17 +224,27 @@ namespace VRage.Input
 
         public readonly MyInputFocusManager FocusManager = new MyInputFocusManager();
 
-        // Each bound action whose shortcut is held or was just let go is raised through the focus manager with the state of its shortcut.
+        // Each bound action whose shortcut is held or was just let go is raised through the focus manager with the state of its shortcut;
+        // the actions of one shortcut go together, so the topmost context that takes one of them takes the key (Escape closes a screen, not also opening the menu below).
         public void HandleInput(MyInput input)
         {
-            foreach (var pair in System.Linq.Enumerable.ToArray(Shortcuts.ActionsToShortcuts))
+            var pressed = new Dictionary<MyShortcut, List<MyStringHash>>();
+            var states = new Dictionary<MyShortcut, MyInputStateFlags>();
+            foreach (var pair in Shortcuts.ActionsToShortcuts)
             {
-                var flags = input.GetShortcutState(pair.Value.First);
+                var shortcut = pair.Value.First;
+                var flags = input.GetShortcutState(shortcut);
                 if ((flags & (MyInputStateFlags.Pressed | MyInputStateFlags.WasPressed)) == 0)
-                    flags = input.GetShortcutState(pair.Value.Second);
-                if ((flags & (MyInputStateFlags.Pressed | MyInputStateFlags.WasPressed)) != 0)
-                    FocusManager.Raise(pair.Key, flags);
+                    flags = input.GetShortcutState(shortcut = pair.Value.Second);
+                if ((flags & (MyInputStateFlags.Pressed | MyInputStateFlags.WasPressed)) == 0)
+                    continue;
+                if (!pressed.TryGetValue(shortcut, out var actions))
+                    pressed[shortcut] = actions = new List<MyStringHash>();
+                actions.Add(pair.Key);
+                states[shortcut] = flags;
             }
+            foreach (var pair in pressed)
+                FocusManager.Raise(pair.Value, states[pair.Key]);
         }
     }
 

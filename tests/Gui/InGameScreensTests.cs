@@ -51,7 +51,9 @@ namespace Medieval.Game.Tests.Gui
 
             Tap(run, MyKeys.F10);
             Assert.NotNull(MyScreenManager.GetFirstScreenOfType<MyMedievalMasterScreen>());
-            MyScreenManager.GetFirstScreenOfType<MyMedievalMasterScreen>().CloseScreen();
+            Tap(run, MyKeys.Escape);
+            Assert.Null(MyScreenManager.GetFirstScreenOfType<MyMedievalMasterScreen>());
+            Assert.Null(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>());
 
             // Leaving the world (main menu key, Exit to main menu, don't save) brings the main menu back.
             Tap(run, MyKeys.Escape);

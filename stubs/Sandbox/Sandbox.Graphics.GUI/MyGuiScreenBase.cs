@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Graphics.GUI: a screen keeps its controls, focused control and state, hands input to its controls and draws them (plainly); its input context is pushed when it is put up; closing takes it off the screen stack.
+// Stand-in for the engine's Sandbox.Graphics.GUI: a screen keeps its controls, focused control and state, hands input to its controls and draws them (plainly); its input context (with the close screen action where it closes on Escape) is pushed when it is put up; closing takes it off the screen stack.
 using System;
 using System.Text;
 using VRage.Game.Input;
@@ -115,7 +115,12 @@ namespace Sandbox.Graphics.GUI
 
         public virtual void UnloadData() { }
 
-        protected virtual void SetupInput() { }
+        // A screen that closes on Escape takes the close screen action.
+        protected virtual void SetupInput()
+        {
+            if (m_closeOnEsc)
+                m_inputContext.RegisterAction(MyGuiConstants.ACTION_CLOSE_SCREEN, CloseWindow);
+        }
 
         public virtual bool Update(bool hasFocus)
         {
