@@ -1,32 +1,69 @@
+using System.Linq;
 using Medieval.GameSystems;
+using Medieval.GUI.Ingame.Map;
 using Sandbox.Game.Entities;
 using Sandbox.Game.Entities.Entity.Stats;
 using Sandbox.Game.World;
+using Sandbox.Graphics;
+using Sandbox.Graphics.GUI;
+using VRage.Input;
+using VRage.Input.Devices.Keyboard;
+using VRage.Input.Devices.Mouse;
+using VRageMath;
 using Xunit;
 
 namespace Medieval.Game.Tests
 {
     public class FastTravelTests
     {
-        // The local character travels from its area to the next one, as the map's travel click does, paying food for the distance.
+        // The mouse moved over a cell of the map's current view and the left button clicked there.
+        private static void ClickCell(GameRun run, MyPlanetMapControl map, Vector2I cell)
+        {
+            var cellSize = map.MapSize / new Vector2(map.CurrentView.Size.X, map.CurrentView.Size.Y);
+            var at = MyGuiManager.GetScreenCoordinateFromNormalizedCoordinate(map.GetPositionAbsoluteTopLeft() + map.MapOffset + (new Vector2(cell.X, cell.Y) + 0.5f) * cellSize);
+            MyInput.Static.SetMousePosition((int)at.X, (int)at.Y);
+            run.Frames(1);
+            MyInput.Static.SetMouseButton(MyMouseButtons.Left, true);
+            run.Frames(1);
+            MyInput.Static.SetMouseButton(MyMouseButtons.Left, false);
+            run.Frames(1);
+        }
+
+        // The map key opens the map; a click selects the character's region and a double click zooms into it; the fast travel
+        // button shows the travel layer, and a click on the next area, confirmed, takes the character there for its food.
         [Fact]
-        public void CharacterTravelsToTheNextArea()
+        public void CharacterTravelsToTheNextAreaFromTheMap()
         {
             using var run = GameRun.Start(null, "-quicklaunch");
-            run.Frames(3);
+            run.Frames(15); // a quarter second: the map takes a click within 250 ms of the game clock's start for a double click
 
             var character = MySession.Static.LocalCharacter;
             var planet = MyGamePruningStructureSandbox.GetClosestPlanet(character.GetPosition());
             var areas = planet.Components.Get<MyPlanetAreasComponent>();
             MyPlanetAreasComponent.UnpackAreaId(areas.GetArea(character.GetPosition() - planet.GetPosition()), out int face, out int x, out int y);
-            var target = MyPlanetAreasComponent.PackAreaId(x == 0 ? 1 : x - 1, y, face);
+            var target = MyPlanetAreasComponent.PackAreaId(x % areas.AreasPerRegionCount == 0 ? x + 1 : x - 1, y, face);
             var food = character.Components.Get<MyEntityStatComponent>().GetFood();
             var foodBefore = food.Current;
 
-            Assert.True(MySession.Static.Components.Get<MyFastTravelSystem>().TravelTo(character, target, out var distance));
+            Gui.InGameScreensTests.Tap(run, MyKeys.M);
+            var screen = MyScreenManager.GetFirstScreenOfType<MyMapScreen>();
+            var map = screen.MapControl;
+            var region = new Vector2I(x, y) / areas.AreasPerRegionCount;
+            ClickCell(run, map, region);
+            Assert.Equal(region, map.SelectedCell);
+            ClickCell(run, map, region);
+            Assert.Same(map.RegionView, map.CurrentView);
+
+            Gui.InGameScreensTests.Descendants(screen).OfType<MyGuiControlParentWithTitle>().Single(p => p.Title == VRage.MyTexts.GetString(MyMedievalTexts.MapWindow_FastTravelTitle))
+                .Controls.OfType<MyGuiControlImageButton>().Single().PressButton();
+            Assert.True(map.RegionView.GetLayer("FastTravel").Visible);
+            run.Frames(1);
+            Assert.True(map.CurrentView.TryGetCellIdPosition(target, out var cell));
+            ClickCell(run, map, cell);
+            Gui.InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), VRage.MyTexts.GetString(MyCommonTexts.Yes));
+
             Assert.Equal(target, areas.GetArea(character.GetPosition() - planet.GetPosition()));
-            Assert.Equal(2, distance);
-            Assert.Equal(foodBefore - distance, food.Current);
+            Assert.Equal(foodBefore - 2, food.Current);
         }
     }
 }

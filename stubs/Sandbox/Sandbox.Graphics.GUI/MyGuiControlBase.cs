@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Graphics.GUI: a control keeps its position, size, text, user data, visibility, enabled state and owner; a parent updates, hands input to and draws its child controls (kept when it is removed, to be added again).
+// Stand-in for the engine's Sandbox.Graphics.GUI: a control keeps its position, size, text, user data, visibility, enabled state, owner and the mouse buttons' state as it handles input; a parent updates, hands input to and draws its child controls (kept when it is removed, to be added again).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -263,7 +263,15 @@ namespace Sandbox.Graphics.GUI
 
         public StyleDefinition Style { get; private set; }
 
-        public virtual MyGuiControlBase HandleInput() => null;
+        // The mouse buttons as they are this frame, and as they were the frame before.
+        public virtual MyGuiControlBase HandleInput()
+        {
+            m_mouseButtonPressedPrev = m_mouseButtonPressed;
+            m_mouseButtonPressed = VRage.Input.MyInput.Static.IsMouseDown(VRage.Input.Devices.Mouse.MyMouseButtons.Left);
+            m_rightMouseButtonPressedPrev = m_rightMouseButtonPressed;
+            m_rightMouseButtonPressed = VRage.Input.MyInput.Static.IsMouseDown(VRage.Input.Devices.Mouse.MyMouseButtons.Right);
+            return null;
+        }
 
         public GuiSounds? MouseOverSound { get; set; }
 

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Graphics: GUI coordinate arithmetic over a fixed 1600x1200 screen; nothing is drawn.
+// Stand-in for the engine's Sandbox.Graphics: GUI coordinate arithmetic over a fixed 1600x1200 screen (the mouse cursor where the input's mouse is); nothing is drawn.
 using System.Text;
 using VRage.Utils;
 using VRageMath;
@@ -9,7 +9,8 @@ namespace Sandbox.Graphics
     {
         private static readonly Vector2 ScreenSize = new Vector2(1600f, 1200f);
 
-        public static Vector2 MouseCursorPosition { get; set; } = new Vector2(0.5f, 0.5f);
+        // The input's mouse position (in screen pixels) in GUI coordinates.
+        public static Vector2 MouseCursorPosition => GetNormalizedCoordinateFromScreenCoordinate(VRage.Input.MyInput.Static.GetMousePosition());
         public static float LanguageTextScale { get; set; } = 1f;
 
         public static Vector2 GetCoordTopLeftFromAligned(Vector2 position, Vector2 size, MyGuiDrawAlignEnum align)
