@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Gui.Controls: item grids, listboxes, tabs and scrollable panels keep their items, selection and children; drags are reported to listeners.
+// Stand-in for the engine's Sandbox.Gui.Controls: item grids, listboxes, tabs and scrollable panels keep their items, selection and children; clicks (press and release, with their button) and drags are reported to listeners.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -130,13 +130,18 @@ namespace Sandbox.Gui.Controls
 
         public void HideToolTip() { }
 
-        public void ClickItem(int index, MyStringHash action) => ItemClicked?.Invoke(this, new EventArgs { ItemIndex = index, RowIndex = index / ColumnsCount, ColumnIndex = index % ColumnsCount, Action = action });
+        // A click on an item with a mouse button (its action): the button goes down on it, then comes up.
+        public void ClickItem(int index, MyStringHash action)
+        {
+            ItemClicked?.Invoke(this, new EventArgs { ItemIndex = index, RowIndex = index / ColumnsCount, ColumnIndex = index % ColumnsCount, Action = action });
+            ReleaseItem(index, action);
+        }
 
         public void DoubleClickItem(int index) => ItemDoubleClicked?.Invoke(this, new EventArgs { ItemIndex = index });
 
         public void DragItem(int index) => ItemDragged?.Invoke(this, new EventArgs { ItemIndex = index });
 
-        public void ReleaseItem(int index) => ItemReleased?.Invoke(this, new EventArgs { ItemIndex = index });
+        public void ReleaseItem(int index, MyStringHash action) => ItemReleased?.Invoke(this, new EventArgs { ItemIndex = index, RowIndex = index / ColumnsCount, ColumnIndex = index % ColumnsCount, Action = action });
 
         public void SetMouseOverIndex(int index)
         {

@@ -67,5 +67,24 @@ namespace Medieval.Game.Tests.Gui
             Assert.Equal(2, dropped.Item.Amount);
             Assert.InRange((dropped.PositionComp.GetPosition() - character.PositionComp.GetPosition()).Length(), 0.5, 2.5);
         }
+
+        // The inventory key opens the inventory screen; an item right-clicked there goes on the toolbar.
+        [Fact]
+        public void AnItemRightClickedInTheInventoryScreenGoesOnTheToolbar()
+        {
+            using var run = GameRun.Start(new[] { "Inventory.xml" }, "-quicklaunch");
+            run.Frames(3);
+            var stone = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Stone");
+            var character = MySession.Static.LocalCharacter;
+            character.GetInventory().AddItems(stone, 1);
+
+            InGameScreensTests.Tap(run, MyKeys.I);
+            var screen = MyScreenManager.GetFirstScreenOfType<MyInventoryScreen>();
+            var mine = InGameScreensTests.Descendants(screen).OfType<MyInventoryControl>().Single(c => c.Inventory == character.GetInventory()).InventoryGrid;
+            mine.ClickItem(character.GetInventory().Items.ToList().FindIndex(i => i.DefinitionId == stone), MyGuiConstants.ACTION_SECONDARY_CLICK);
+
+            var toolbar = Sandbox.Game.Screens.Helpers.MyLocalToolbar.Current;
+            Assert.Contains(Enumerable.Range(0, toolbar.ItemCount).Select(toolbar.GetItemAtIndex).OfType<Sandbox.Game.Screens.Helpers.MyToolbarItemDefinition>(), item => item.DefinitionId == stone);
+        }
     }
 }
