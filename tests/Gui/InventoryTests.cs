@@ -1,5 +1,6 @@
 using System.Linq;
 using Medieval;
+using Medieval.Entities.Inventory;
 using Medieval.GUI.Ingame.Inventory;
 using Sandbox.Game.Entities;
 using Sandbox.Graphics.GUI;
@@ -67,5 +68,34 @@ namespace Medieval.Game.Tests.Gui
             Assert.Equal(2, dropped.Item.Amount);
             Assert.InRange((dropped.PositionComp.GetPosition() - character.PositionComp.GetPosition()).Length(), 0.5, 2.5);
         }
-    }
+    
+
+        // Logs lie on the ground beside the character: the inventory key shows them in the screen's ground inventory, and
+        // dragged across onto the character's inventory they are taken from the ground into it.
+        [Fact]
+        public void TheInventoryScreenShowsTheItemsOnTheGroundAndTakesThem()
+        {
+            using var run = GameRun.Start(new[] { "Inventory.xml" }, "-quicklaunch");
+            run.Frames(3);
+            var log = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Log");
+            var character = MySession.Static.LocalCharacter;
+            var at = character.WorldMatrix;
+            var floating = MyFloatingObjects.Instance.Spawn(MyInventoryItem.Create(log, 2), at.Translation + at.Forward * 2, at.Forward, at.Up, null);
+            run.Frames(1);
+
+            InGameScreensTests.Tap(run, MyKeys.I);
+            run.Frames(10);
+            var screen = MyScreenManager.GetFirstScreenOfType<MyInventoryScreen>();
+            var controls = InGameScreensTests.Descendants(screen).OfType<MyInventoryControl>().ToArray();
+            var ground = controls.Single(c => c.Inventory is MyGroundInventory).InventoryGrid;
+            var mine = controls.Single(c => c.Inventory == character.GetInventory()).InventoryGrid;
+            Assert.Equal(log, ((MyInventoryItem)ground.GetItemAt(0).UserData).DefinitionId);
+
+            ground.DragItem(0);
+            InGameScreensTests.Descendants(screen).OfType<MyGuiControlGridDragAndDrop>().Single().Drop(new MyDragAndDropInfo { Grid = mine, ItemIndex = 0 }, ground.GetItemAt(0));
+            run.Frames(1);
+            Assert.Equal(2, character.GetInventory().GetItemAmount(log));
+            Assert.True(floating.Closed);
+        }
+}
 }

@@ -148,6 +148,7 @@ namespace Medieval.GUI.Ingame.Inventory
 
             CreateInventoryPanel();
             CreateAdditionalPanels();
+            CreateSidePanels();
 
             if (m_leftPanel.Controls.Count == 0)
             {
@@ -1040,9 +1041,7 @@ namespace Medieval.GUI.Ingame.Inventory
                 return false;
             }
 
-            var inv1 = inventory as MyInventory;
-            var inv2 = otherInventory as MyInventory;
-            return inv1 != null && inv2 != null && MyInventory.Transfer(inv1, inv2, item.ItemId, index, currentTransferAmount);
+            return MyInventory.Transfer(inventory, otherInventory, item, index, currentTransferAmount);
         }
 
         private void DropItem(MyInventoryControl inventory, MyInventoryItem item)
