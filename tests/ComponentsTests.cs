@@ -1,4 +1,12 @@
 using System;
+using System.Linq;
+using Medieval.GUI.Ingame.Inventory;
+using Sandbox.Game.Entities;
+using Sandbox.Game.World;
+using Sandbox.Graphics.GUI;
+using Sandbox.Gui.Controls;
+using VRage;
+using VRage.ObjectBuilders.Inventory;
 using VRage.ObjectBuilders;
 using Sandbox.Game.Entities.Entity.Stats;
 using Sandbox.Game.EntityComponents;
@@ -43,15 +51,27 @@ namespace Medieval.Game.Tests
             Assert.InRange(health.Current, 76, 80);
         }
 
+        // Stone dragged out of the inventory screen and the drop confirmed lies on the ground; its decay component (from
+        // the floating object's container definition) fades it after 30 s and it is gone 5 s later.
         [Fact]
         public void DroppedItemDecaysAndIsRemoved()
         {
-            using var run = GameRun.Start(new[] { "Components.xml" }, "-quicklaunch");
-            var item = GameRun.Spawn("DroppedItem");
-            run.Frames(540);
+            using var run = GameRun.Start(new[] { "Inventory.xml" }, "-quicklaunch");
+            run.Frames(3);
+            MySession.Static.LocalCharacter.GetInventory().AddItems(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Stone"), 2);
+            Gui.InGameScreensTests.Tap(run, MyKeys.I);
+            var screen = MyScreenManager.GetFirstScreenOfType<MyInventoryScreen>();
+            var mine = Gui.InGameScreensTests.Descendants(screen).OfType<MyInventoryControl>().Single(c => c.Inventory == MySession.Static.LocalCharacter.GetInventory()).InventoryGrid;
+            mine.DragItem(0);
+            Gui.InGameScreensTests.Descendants(screen).OfType<MyGuiControlGridDragAndDrop>().Single().Drop(new MyDragAndDropInfo(), mine.GetItemAt(0));
+            Gui.InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), MyTexts.GetString(MyCommonTexts.Yes));
+            Gui.InGameScreensTests.Tap(run, MyKeys.I);
+            var item = MySession.Static.Scene.Entities.OfType<MyFloatingObject>().Single();
+
+            run.Frames(30 * 60);
             Assert.False(item.MarkedForClose);
-            run.Frames(240);
-            Assert.True(item.MarkedForClose);
+            run.Frames(6 * 60);
+            Assert.True(item.Closed);
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Entities: floating objects, entities that each hold one item lying in the world, spawned with a body and a half-metre box into the first active scene.
+// Stand-in for the engine's Sandbox.Game.Entities: floating objects, entities that each hold one item lying in the world, made from their container definition (FloatingObject) and spawned with a body and a half-metre box into the first active scene.
 using System.Linq;
 using VRage.Components.Physics;
 using VRage.Game.Entity;
@@ -21,7 +21,8 @@ namespace Sandbox.Game.Entities
             var scene = MyScene.ActiveScenes.FirstOrDefault();
             if (item == null || scene == null)
                 return null;
-            var floating = new MyFloatingObject { Item = item };
+            var floating = new MyFloatingObject { Item = item, Scene = scene };
+            floating.InitFromDefinition(VRage.Game.MyDefinitionManager.Get<VRage.Game.MyContainerDefinition>(new VRage.Game.MyDefinitionId(typeof(VRage.ObjectBuilders.MyObjectBuilder_FloatingObject)), false), null);
             floating.PositionComp.SetWorldMatrix(worldMatrix);
             // A body and a box (half a metre) by which it lies in the world and is seen.
             floating.PositionComp.LocalAABB = new BoundingBox(new Vector3(-0.25f), new Vector3(0.25f));
