@@ -6,7 +6,6 @@ using Sandbox.Game.Gui;
 using Sandbox.Game.World;
 using Sandbox.Graphics.GUI;
 using VRage.Game.Entity;
-using VRageMath;
 
 namespace Medieval.GUI.Ingame.Inventory
 {
