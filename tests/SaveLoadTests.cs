@@ -90,5 +90,49 @@ namespace Medieval.Game.Tests
             Assert.Equal(3, MySession.Static.LocalCharacter.GetInventory().GetItemAmount(log));
             Assert.NotNull(MyGamePruningStructureSandbox.GetClosestPlanet(MySession.Static.LocalCharacter.GetPosition()));
         }
+
+        // Two chests with their gold, saved and left by Exit to main menu (not saved again), come back on Continue
+        // and again from Load World, which first leaves the running world.
+        [Fact]
+        public void ChestsOfASavedWorldComeBackAfterLeavingIt()
+        {
+            using var run = GameRun.Start(new[] { "TreasureMap.xml" }, "-quicklaunch");
+            var gold = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Gold");
+            var chests = new[] { GameRun.Spawn("Chest"), GameRun.Spawn("Chest") };
+            for (var i = 0; i < 2; i++)
+            {
+                chests[i].PositionComp.SetPosition(MySession.Static.LocalCharacter.GetPosition() + new VRageMath.Vector3D(2, 0, i));
+                chests[i].GetInventory().AddItems(gold, i + 1);
+            }
+            run.Frames(30);
+            PressMenuButton(run, MyCommonTexts.ScreenMenuButtonSave);
+            ((MyMessageBox)MyScreenManager.GetScreenWithFocus()).Answer(MyDialogResult.Yes);
+            var saved = MySession.Static.CurrentPath;
+
+            void AssertChestsBack()
+            {
+                Assert.True(MySession.Static.Ready);
+                Assert.Equal(saved, MySession.Static.CurrentPath);
+                run.Frames(3);
+                for (var i = 0; i < 2; i++)
+                {
+                    Assert.True(MySession.Static.Scene.TryGetEntity(chests[i].Id, out var chest));
+                    Assert.Equal(i + 1, chest.GetInventory().GetItemAmount(gold));
+                }
+            }
+
+            PressMenuButton(run, MyCommonTexts.ScreenMenuButtonExitToMainMenu);
+            ((MyMessageBox)MyScreenManager.GetScreenWithFocus()).Answer(MyDialogResult.No);
+            run.Frames(3);
+            var menu = MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>();
+            Descendants(menu).OfType<MyGuiControlImageButton>().Single(b => b.Text == MyTexts.GetString(MyMedievalTexts.MainMenu_Continue)).PressButton();
+            AssertChestsBack();
+
+            PressMenuButton(run, MyCommonTexts.LoadScreenButtonLoad);
+            var load = MyScreenManager.GetFirstScreenOfType<MyLoadWorldScreen>();
+            load.Controls.OfType<MyGuiControlListbox>().Single().SelectByUserData(saved);
+            load.Controls.OfType<MyGuiControlButton>().Single().PressButton();
+            AssertChestsBack();
+        }
     }
 }

@@ -164,8 +164,6 @@ namespace Medieval.Game.Tests
             run.Frames(60);
             Assert.True(MySession.Static.Save());
             var saved = MySession.Static.CurrentPath;
-            // Saved as another world too (Save As), so that leaving this one doesn't take its entities with it.
-            Assert.True(MySession.Static.Save(saved + " copy"));
 
             VRage.Session.MySession.Load(saved);
             run.Frames(3);

@@ -245,6 +245,7 @@ namespace VRage.Session
 
         private readonly HashSet<long> m_adminIdentities = new HashSet<long>();
         private readonly List<MySessionComponent> m_loadedComponents = new List<MySessionComponent>();
+        private bool m_unloading;
 
         public NamedLogger Log { get; } = new NamedLogger("Session");
         public string Name { get; set; }
@@ -415,9 +416,12 @@ namespace VRage.Session
             }
         }
 
-        // The loaded persistence components, each told in turn (a failure is logged).
+        // The loaded persistence components, each told in turn (a failure is logged); not while the session unloads,
+        // as an entity closed because the world is left stays in the save.
         private void ForPersistence(Action<IMyPersistenceComponent> action)
         {
+            if (m_unloading)
+                return;
             foreach (var component in m_loadedComponents)
                 if (component is IMyPersistenceComponent persistence)
                     Guard(component, "tracking the scene", () => action(persistence));
@@ -558,6 +562,7 @@ namespace VRage.Session
             OnBeginUnload?.Invoke();
             Sandbox.Game.Gui.MyGuiScreenGamePlay.OnSessionUnloading();
             VRage.Input.MyGameInput.Static.FocusManager.Clear();
+            m_unloading = true;
             Scene?.Unload();
             VRage.Systems.CoordinateSystem.MyCoordinateSystem.Static.Clear();
             for (int i = m_loadedComponents.Count - 1; i >= 0; i--)
