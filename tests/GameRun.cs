@@ -23,12 +23,27 @@ namespace Medieval.Game.Tests
             MyFileSystem.CopyAll(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Content"), run.ContentPath);
             foreach (var file in testData ?? Array.Empty<string>())
                 File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", file), Path.Combine(run.ContentPath, "Data", "Test." + Path.GetFileName(file)), true);
-            MyFileSystem.Init(run.ContentPath, run.UserDataPath);
+            run.Launch(commandLine);
+            return run;
+        }
+
+        // The program started (again, after Stop) on this run's content and user data folders.
+        public void Launch(params string[] commandLine)
+        {
+            MyFileSystem.Init(ContentPath, UserDataPath);
             MyMedievalGame.SetupBasicGameInfo();
             MyMedievalGame.SetupPerGameSettings();
-            run.Game = new MyMedievalGame();
-            run.Game.Start(commandLine);
-            return run;
+            Game = new MyMedievalGame();
+            Game.Start(commandLine);
+        }
+
+        // The program ended; its folders stay for the next Launch.
+        public void Stop()
+        {
+            Game.Stop();
+            Game = null;
+            MyScreenManager.CloseAllScreensNowExcept(null);
+            VRage.Game.MyDefinitionManager.Unload();
         }
 
         // An entity made from its container definition (EntityBase/<container>) and put into the world's scene.
@@ -48,9 +63,8 @@ namespace Medieval.Game.Tests
 
         public void Dispose()
         {
-            Game?.Stop();
-            MyScreenManager.CloseAllScreensNowExcept(null);
-            VRage.Game.MyDefinitionManager.Unload();
+            if (Game != null)
+                Stop();
             if (Directory.Exists(m_root))
                 Directory.Delete(m_root, true);
         }

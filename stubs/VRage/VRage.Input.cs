@@ -171,9 +171,20 @@ namespace VRage.Input
             public MyShortcut Second;
         }
 
+        // A saved binding: the action's name and its shortcuts.
+        public class SavedBinding
+        {
+            public string Action;
+            public MyShortcut First;
+            public MyShortcut Second;
+        }
+
+        private static readonly System.Xml.Serialization.XmlSerializer Serializer = new System.Xml.Serialization.XmlSerializer(typeof(List<SavedBinding>));
+
         private readonly Dictionary<MyStringHash, ShortcutMapping> m_actions = new Dictionary<MyStringHash, ShortcutMapping>(MyStringHash.Comparer);
 
-        public int SaveCount { get; private set; }
+        // The saved bindings' file in the user data folder.
+        public static string FilePath => System.IO.Path.Combine(VRage.FileSystem.MyFileSystem.UserDataPath, "Bindings.xml");
 
         public DictionaryReader<MyStringHash, ShortcutMapping> ActionsToShortcuts => m_actions;
 
@@ -213,7 +224,24 @@ namespace VRage.Input
                 AssignShortcut(control.ActionId, control.DefaultShortcut, 0);
         }
 
-        public void Save() => SaveCount++;
+        public void Save()
+        {
+            var bindings = new List<SavedBinding>();
+            foreach (var pair in m_actions)
+                bindings.Add(new SavedBinding { Action = pair.Key.String, First = pair.Value.First, Second = pair.Value.Second });
+            using (var stream = System.IO.File.Create(FilePath))
+                Serializer.Serialize(stream, bindings);
+        }
+
+        // The saved bindings (if any were saved) over those there are.
+        public void Load()
+        {
+            if (!System.IO.File.Exists(FilePath))
+                return;
+            using (var stream = System.IO.File.OpenRead(FilePath))
+                foreach (var binding in (List<SavedBinding>)Serializer.Deserialize(stream))
+                    m_actions[MyStringHash.GetOrCompute(binding.Action)] = new ShortcutMapping { First = binding.First, Second = binding.Second };
+        }
     }
 
     public class MyGameInput

@@ -146,7 +146,8 @@ namespace Medieval.Game.Tests.Gui
             Assert.Equal(before + 7, inventory.GetItemAmount(id));
         }
 
-        // Options → Bindings lists the controls of the data; the inventory's key is rebound by pressing another, and stored (and saved) when the screen closes.
+        // Options → Bindings lists the controls of the data; the inventory's key is rebound by pressing another, saved when
+        // the screen closes, and after a restart that key opens the inventory.
         [Fact]
         public void ABindingIsReboundByPressingAKey()
         {
@@ -155,15 +156,16 @@ namespace Medieval.Game.Tests.Gui
             Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), VRage.MyTexts.GetString(MyCommonTexts.ScreenMenuButtonOptions));
             Press(MyScreenManager.GetFirstScreenOfType<Medieval.GUI.MainMenu.Options.MyOptionsScreen>(), VRage.MyTexts.GetString(MyCommonTexts.ScreenOptionsButtonBindings));
             var bindings = MyScreenManager.GetFirstScreenOfType<Medieval.GUI.MainMenu.Options.MyBindingsScreen>();
-            var saves = MyGameInput.Static.Shortcuts.SaveCount;
 
             Press(bindings, "I");
             Tap(run, MyKeys.K);
             bindings.CloseScreen();
 
-            var inventory = MyGameInput.Static.Shortcuts.ActionsToShortcuts[VRage.Utils.MyStringHash.GetOrCompute("InventoryScreen")];
-            Assert.Equal((byte)MyKeys.K, inventory.First.Input.KeyCode);
-            Assert.Equal(saves + 1, MyGameInput.Static.Shortcuts.SaveCount);
+            run.Stop();
+            run.Launch("-quicklaunch");
+            run.Frames(3);
+            Tap(run, MyKeys.K);
+            Assert.NotNull(MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Ingame.Inventory.MyInventoryScreen>());
         }
 
         private sealed class Reports : Sandbox.Engine.Analytics.IMyAnalytics

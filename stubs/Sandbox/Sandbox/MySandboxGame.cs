@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox: the program's game class, which initialises (config, command line, compat helper, input, workshop, GUI, [PreloadRequired] classes), loads the definitions from the content folder (and the default key bindings from them), shows the main menu and runs update frames until asked to exit.
+// Stand-in for the engine's Sandbox: the program's game class, which initialises (config, command line, compat helper, input, workshop, GUI, [PreloadRequired] classes), loads the definitions from the content folder (and the default key bindings from them, the saved ones over them), shows the main menu and runs update frames until asked to exit.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -87,6 +87,7 @@ namespace Sandbox
             Log.WriteLine("Loading the definitions from " + MyFileSystem.ContentPath);
             LoadDefinitions();
             VRage.Input.MyGameInput.Static.Shortcuts.LoadDefaultControls();
+            VRage.Input.MyGameInput.Static.Shortcuts.Load();
         }
 
         protected virtual void InitInput() { }
