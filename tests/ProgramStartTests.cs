@@ -31,5 +31,23 @@ namespace Medieval.Game.Tests
 
             Assert.NotNull(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>());
         }
+
+        // An old config (no game version) in the user data folder is reset at start: the player's mouse sensitivity
+        // and inverted Y, which the input took from it, are kept in the config saved by the reset.
+        [Fact]
+        public void AnOldConfigsMouseSettingsSurviveItsReset()
+        {
+            using var run = GameRun.Start();
+            run.Stop();
+            File.WriteAllText(Path.Combine(run.UserDataPath, Sandbox.MySandboxGame.ConfigFileName),
+                "<MyConfig><FirstTimeRun>false</FirstTimeRun><ControlsMouseSensitivity>1.35</ControlsMouseSensitivity><ControlsMouseInvertY>true</ControlsMouseInvertY></MyConfig>");
+            run.Launch();
+
+            Assert.Equal(VRage.MyTexts.GetString(MyMedievalTexts.StartGame_Notification), MyScreenManager.GetFirstScreenOfType<Medieval.GUI.MyMedievalMessageBox>().Text);
+            var saved = new Sandbox.MyConfig(Sandbox.MySandboxGame.ConfigFileName);
+            saved.Load();
+            Assert.Equal(1.35f, saved.ControlsMouseSensitivity);
+            Assert.True(saved.ControlsMouseInvertY);
+        }
     }
 }

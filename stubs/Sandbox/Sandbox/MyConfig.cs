@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox: MyConfig, the player's settings, saved to and loaded from an XML file in the user data folder.
+// Stand-in for the engine's Sandbox: MyConfig, the player's settings, saved to and loaded from an XML file in the user data folder; the input takes its controls' settings.
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
@@ -81,6 +81,19 @@ namespace Sandbox
 
         public void SetToLowQuality() => LowQuality = true;
 
+        // The input takes the controls' settings from the config: at the game's start and whenever they are saved.
+        internal void SetInputControls()
+        {
+            var input = VRage.Input.MyInput.Static;
+            input.MouseSensitivity = ControlsMouseSensitivity;
+            input.MouseXInversion = ControlsMouseInvertX;
+            input.MouseYInversion = ControlsMouseInvertY;
+            input.JoystickInstanceName = ControlsJoystickName;
+            input.JoystickSensitivity = ControlsJoystickSensitivity;
+            input.JoystickExponent = ControlsJoystickExponent;
+            input.JoystickDeadzone = ControlsJoystickDeadzone;
+        }
+
         public void Save()
         {
             var path = FilePath;
@@ -90,6 +103,7 @@ namespace Sandbox
             using (var stream = File.Create(path))
                 Serializer.Serialize(stream, this);
             SaveCount++;
+            SetInputControls();
         }
 
         public bool Load()

@@ -90,7 +90,7 @@ namespace Sandbox
             VRage.Input.MyGameInput.Static.Shortcuts.Load();
         }
 
-        protected virtual void InitInput() { }
+        protected virtual void InitInput() => Config.SetInputControls();
 
         protected virtual void InitSteamWorkshop() { }
 
