@@ -15,7 +15,7 @@ namespace Medieval.Game.Tests
     public class OldSaveTests
     {
         // A save of 0.6.0 (identities and the character in the sector) loaded from Load World is upgraded by the game's
-        // compat helper: the identity joins the collection and the character comes back as the player's, through its storage.
+        // compat helper: the identity joins the collection and the character comes back as the player's, through its storage, where it stood.
         [Fact]
         public void OldSaveIsUpgradedAsItLoads()
         {
@@ -30,6 +30,7 @@ namespace Medieval.Game.Tests
 
             Assert.Equal("Player", MyIdentities.Static.GetIdentity(5).DisplayName);
             Assert.Equal(77L, (long)MySession.Static.LocalCharacter.EntityId);
+            Assert.InRange(VRageMath.Vector3D.Distance(new VRageMath.Vector3D(0, 1002, 0), MySession.Static.LocalCharacter.GetPosition()), 0, 0.1);
             Assert.Equal(TimeSpan.FromMinutes(1), MySession.Static.ElapsedGameTime);
         }
     }
