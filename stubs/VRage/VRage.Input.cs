@@ -184,7 +184,7 @@ namespace VRage.Input
         private readonly Dictionary<MyStringHash, ShortcutMapping> m_actions = new Dictionary<MyStringHash, ShortcutMapping>(MyStringHash.Comparer);
 
         // The saved bindings' file in the user data folder.
-        public static string FilePath => System.IO.Path.Combine(VRage.FileSystem.MyFileSystem.UserDataPath, "Bindings.xml");
+        private static string FilePath => System.IO.Path.Combine(VRage.FileSystem.MyFileSystem.UserDataPath, "Bindings.xml");
 
         public DictionaryReader<MyStringHash, ShortcutMapping> ActionsToShortcuts => m_actions;
 
