@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using Medieval.Definitions;
 using Medieval.Entities.Components;
 using ObjectBuilders.GameSystems;
@@ -12,7 +13,7 @@ using VRageMath;
 
 namespace Medieval.GameSystems
 {
-    [MySessionComponent]
+    [MySessionComponent(typeof(MyObjectBuilder_BannerComponent))]
     public class MyBannerComponent : MySessionComponent
     {
         public const int LAYER_NUMBER = 3;
@@ -47,7 +48,6 @@ namespace Medieval.GameSystems
             }
 
             public long Id { get; }
-            public int BannerId { get; private set; }
             public Color BackgroundColor { get; private set; }
             public Color BonusColor { get; private set; }
             public int BonusPattern { get; private set; }
@@ -57,11 +57,22 @@ namespace Medieval.GameSystems
 
             public BannerLayer GetLayer(int index) => m_layers[MathHelper.Clamp(index, 0, LAYER_NUMBER)];
 
-            public MyObjectBuilder_BannerComponent.BannerBuilder GetBannerBuilder() => new MyObjectBuilder_BannerComponent.BannerBuilder { BannerId = BannerId };
+            public MyObjectBuilder_BannerComponent.BannerBuilder GetBannerBuilder() => new MyObjectBuilder_BannerComponent.BannerBuilder
+            {
+                BannerId = Id,
+                BackgroundColor = BackgroundColor,
+                BonusColor = BonusColor,
+                BonusPattern = BonusPattern,
+                Layers = m_layers.Skip(1).Select(l => new MyObjectBuilder_BannerComponent.LayerBuilder { Pattern = l.Pattern.String, Color = l.Color }).ToList(),
+            };
 
             public void Init(MyObjectBuilder_BannerComponent.BannerBuilder builder)
             {
-                BannerId = builder.BannerId;
+                BackgroundColor = builder.BackgroundColor;
+                BonusColor = builder.BonusColor;
+                BonusPattern = builder.BonusPattern;
+                for (int i = 0; i < Math.Min(builder.Layers.Count, LAYER_NUMBER); i++)
+                    m_layers[i + 1] = new BannerLayer { Pattern = MyStringId.GetOrCompute(builder.Layers[i].Pattern), Color = builder.Layers[i].Color };
                 Changed();
             }
 
@@ -91,8 +102,21 @@ namespace Medieval.GameSystems
                 if (!m_changed)
                     return;
                 m_changed = false;
+                Texture3D = TextureName();
                 TexturesDirty = false;
                 m_owner.OnBannerChanged?.Invoke(this);
+                if (m_owner.m_registered.TryGetValue(Id, out var registered))
+                    foreach (var component in registered.ToArray())
+                        component.UpdateBanner(Id);
+            }
+
+            // Nothing is drawn, so the texture made of the banner is known by what it is made of.
+            private string TextureName()
+            {
+                var name = new StringBuilder("Banner_").Append(BackgroundColor.PackedValue.ToString("X8"));
+                for (int i = 1; i <= LAYER_NUMBER; i++)
+                    name.Append('_').Append(m_layers[i].Pattern.String).Append('_').Append(m_layers[i].Color.PackedValue.ToString("X8"));
+                return name.Append('_').Append(BonusPattern).ToString();
             }
 
             public void DrawBannerSprite(Vector2 size, Vector2 position, Vector2 origin, Color color, float scale) { }
@@ -114,10 +138,32 @@ namespace Medieval.GameSystems
         public event Action<Banner> OnBannerChanged;
         public event Action<long> BannerCreated;
 
+        protected override bool IsSerialized => true;
+
+        protected override void Deserialize(MyObjectBuilder_SessionComponent objectBuilder)
+        {
+            base.Deserialize(objectBuilder);
+            foreach (var builder in ((MyObjectBuilder_BannerComponent)objectBuilder).Banners)
+            {
+                var banner = TryGetOrCreateBanner(builder.BannerId);
+                banner.Init(builder);
+                banner.SynchronizeIfChanged();
+            }
+        }
+
+        protected override MyObjectBuilder_SessionComponent Serialize()
+        {
+            var builder = (MyObjectBuilder_BannerComponent)base.Serialize();
+            builder.Banners = m_banners.Values.Select(b => b.GetBannerBuilder()).ToList();
+            return builder;
+        }
+
         protected override void OnLoad()
         {
             base.OnLoad();
             Static = this;
+            foreach (var pattern in GetLayerPatterns(LAYER_NUMBER + 1))
+                m_bonusPatterns.Add(new BonusPatternDefinition { Icon = pattern.Path.String, Description = pattern.Description });
         }
 
         protected override void OnUnload()
@@ -125,6 +171,7 @@ namespace Medieval.GameSystems
             m_banners.Clear();
             m_registered.Clear();
             m_toReregister.Clear();
+            m_bonusPatterns.Clear();
             if (Static == this)
                 Static = null;
             base.OnUnload();
