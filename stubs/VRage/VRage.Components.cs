@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Components: component dependency and update attributes, the component event bus (made from its builder), the update scheduler that runs fixed updates and timed callbacks as the clock advances, plain render, attachment animation, terrain provider and effect components (the animation and effect components made from their builders), and per-type debug draw switches.
+// Stand-in for the engine's VRage.Components: component dependency and update attributes, the component event bus (made from its builder), the update scheduler that runs fixed updates and timed callbacks as the clock advances, plain render (a render object while in the scene), attachment animation, terrain provider and effect components (the animation and effect components made from their builders), and per-type debug draw switches.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -152,6 +152,12 @@ namespace VRage.Components
         public uint[] RenderObjectIDs { get; } = { uint.MaxValue };
 
         public uint GetRenderObjectID() => RenderObjectIDs[0];
+
+        // The entity has a render object while it is in the scene.
+        public override void OnAddedToScene() => RenderObjectIDs[0] = VRageRender.MyRenderProxy.CreateRenderEntity();
+
+        public override void OnRemovedFromScene() => VRageRender.MyRenderProxy.RemoveRenderObject(ref RenderObjectIDs[0]);
+
         public void UpdateRenderObject(bool visible, bool forceRemove = false) => Visible = visible;
         public float Dithering { get; private set; }
 

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRageRender: MyRenderProxy takes draw and render-object calls and draws nothing; render object ids are handed out and kept until removed.
+// Stand-in for the engine's VRageRender: MyRenderProxy takes draw and render-object calls and draws nothing; render object ids are handed out and kept until removed, and the texture given to each one's material kept.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -27,6 +27,7 @@ namespace VRageRender
         private static readonly MyRenderProfiler Profiler = new MyRenderProfiler();
         private static readonly HashSet<uint> m_objects = new HashSet<uint>();
         private static uint m_nextId = 1;
+        private static readonly Dictionary<(uint, string), string> m_materialTextures = new Dictionary<(uint, string), string>();
 
         public static IReadOnlyCollection<uint> RenderObjects => m_objects;
 
@@ -45,6 +46,8 @@ namespace VRageRender
 
         public static void UpdateLineBasedObject(uint id, Vector3D worldPointA, Vector3D worldPointB, LineObjectUvLayout layout = default) { }
 
+        internal static uint CreateRenderEntity() => NewObject();
+
         public static void RemoveRenderObject(uint id) => m_objects.Remove(id);
 
         public static void RemoveRenderObject(ref uint id)
@@ -59,7 +62,10 @@ namespace VRageRender
 
         public static void UpdateModelProperties(uint id, int lod, int instanceIndex, string materialName, bool? enabled, Color? diffuseColor, float? emissivity) { }
 
-        public static void ChangeMaterialTexture(uint id, string materialName, string textureName, MyTextureType textureType) { }
+        // The texture last given to each render object's material.
+        public static IReadOnlyDictionary<(uint Id, string Material), string> MaterialTextures => m_materialTextures;
+
+        public static void ChangeMaterialTexture(uint id, string materialName, string textureName, MyTextureType textureType) => m_materialTextures[(id, materialName)] = textureName;
 
         public static void CreateGeneratedTexture(string textureName, int width, int height, MyGeneratedTextureType type, int numMipLevels) { }
 
