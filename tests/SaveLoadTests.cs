@@ -28,7 +28,7 @@ namespace Medieval.Game.Tests
         }
 
         // The in-game menu (Escape) and one of its buttons pressed.
-        private static void PressMenuButton(GameRun run, VRage.Utils.MyStringId text)
+        internal static void PressMenuButton(GameRun run, VRage.Utils.MyStringId text)
         {
             if (MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>() == null)
                 Tap(run, MyKeys.Escape);
@@ -39,7 +39,7 @@ namespace Medieval.Game.Tests
         internal static System.Collections.Generic.IEnumerable<MyGuiControlBase> Descendants(IMyGuiControlsParent parent) =>
             parent.Controls.SelectMany(c => new[] { c }.Concat(c is IMyGuiControlsParent p ? Descendants(p) : Enumerable.Empty<MyGuiControlBase>()));
 
-        private static void SaveAs(string name)
+        internal static void SaveAs(string name)
         {
             var dialog = MyScreenManager.GetFirstScreenOfType<MyTextInputDialog>();
             dialog.Controls.OfType<MyGuiControlTextbox>().Single().Text = name;

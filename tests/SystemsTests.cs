@@ -9,7 +9,9 @@ using Medieval.GameSystems.Factions;
 using Medieval.GameSystems.TrashRemoval;
 using Sandbox.Game.Entities.Entity.Stats;
 using Sandbox.Game.GameSystems.Chat;
+using Sandbox.Game.GUI;
 using Sandbox.Game.Players;
+using Sandbox.Game.Screens;
 using Sandbox.Game.World;
 using Sandbox.Graphics.GUI;
 using VRage;
@@ -17,6 +19,7 @@ using VRage.Components.Entity.CubeGrid;
 using VRage.DevConsole;
 using VRage.Game;
 using VRage.Game.Entity;
+using VRage.Game.Entity.EntityComponents;
 using VRage.Network;
 using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Block;
@@ -106,15 +109,65 @@ namespace Medieval.Game.Tests
 
             var editor = MyScreenManager.GetFirstScreenOfType<MyBannerEditorScreen>();
             Assert.NotNull(editor);
-            var menu = editor.Controls.OfType<MyContextMenu>().Single(m => m.Visible);
-            var hue = Descendants(menu).OfType<MyGuiControlSlider>().First();
-            hue.Value = 120;
+            var menus = editor.Controls.OfType<MyContextMenu>().ToList();
+            var sliders = Descendants(menus[0]).OfType<MyGuiControlSlider>().ToList();
+            sliders[0].Value = 120;
+            sliders[1].Ratio = 1;
+            // The first layer's button (after its menu), then its second pattern.
+            ((MyGuiControlImageButton)editor.Controls[editor.Controls.IndexOf(menus[1]) + 1]).PressButton();
+            Descendants(menus[1]).OfType<Sandbox.Gui.Controls.MyGrid>().Single().SelectedIndex = 1;
             run.Frames(2);
             editor.CloseScreenNow();
 
             var banner = MyBannerComponent.Static.TryGetBanner(MySession.Static.LocalIdentityId);
             Assert.NotNull(banner);
-            Assert.NotEqual(Color.White, banner.BackgroundColor);
+            Assert.Equal(new Color(0, 255, 0), banner.BackgroundColor);
+            Assert.Equal("Chevron", banner.GetLayer(1).Pattern.String);
+        }
+
+        // A banner of the player's stands in the world: the colour edited at the workstation shows on it, also once
+        // the world is saved from the in-game menu and loaded back.
+        [Fact]
+        public void ABannerEditShowsOnThePlayersBannerAndIsKeptWithTheWorld()
+        {
+            using var run = GameRun.Start(new[] { "BannerWorkstation.xml" }, "-quicklaunch");
+            run.Frames(3);
+            var me = MySession.Static.LocalIdentityId;
+            // Owned by the player, as a banner they built is.
+            var placed = MySession.Static.Scene.CreateEntity(new MyDefinitionId(typeof(MyObjectBuilder_EntityBase), "Banner"));
+            placed.Get<MyEntityOwnershipComponent>().OwnerId = me;
+            placed.PositionComp.SetPosition(MySession.Static.LocalCharacter.GetPosition() + new Vector3D(2, 0, 0));
+            MySession.Static.Scene.ActivateEntity(placed);
+            CraftingStationTests.InSight("BannerWorkstation", @"Models\BannerWorkstation.mwm", "bannerworkstation");
+            Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.E);
+            var editor = MyScreenManager.GetFirstScreenOfType<MyBannerEditorScreen>();
+            Descendants(editor.Controls.OfType<MyContextMenu>().First()).OfType<MyGuiControlSlider>().ElementAt(1).Ratio = 1;
+            editor.CloseScreenNow();
+            run.Frames(2);
+            var texture = MyBannerComponent.Static.TryGetBanner(me).Texture3D;
+            Assert.Equal(texture, ShownOnBanner());
+
+            run.Frames(60);
+            SaveLoadTests.PressMenuButton(run, MyCommonTexts.ScreenMenuButtonSave);
+            ((MyMessageBox)MyScreenManager.GetScreenWithFocus()).Answer(MyDialogResult.Yes);
+            var saved = MySession.Static.CurrentPath;
+            // Saved as another world too, so that leaving this one doesn't take its entities with it.
+            SaveLoadTests.PressMenuButton(run, MyCommonTexts.LoadScreenButtonSaveAs);
+            SaveLoadTests.SaveAs("Banner copy");
+            SaveLoadTests.PressMenuButton(run, MyCommonTexts.LoadScreenButtonLoad);
+            var load = MyScreenManager.GetFirstScreenOfType<MyLoadWorldScreen>();
+            load.Controls.OfType<MyGuiControlListbox>().Single().SelectByUserData(saved);
+            load.Controls.OfType<MyGuiControlButton>().Single().PressButton();
+            run.Frames(3);
+
+            Assert.Equal(new Color(255, 0, 0), MyBannerComponent.Static.TryGetBanner(me).BackgroundColor);
+            Assert.Equal(texture, ShownOnBanner());
+        }
+
+        private static string ShownOnBanner()
+        {
+            var banner = MySession.Static.Scene.Entities.Single(e => e.Definition?.Id.SubtypeName == "Banner" && !e.MarkedForClose);
+            return VRageRender.MyRenderProxy.MaterialTextures.TryGetValue((banner.Render.GetRenderObjectID(), "Banner"), out var texture) ? texture : null;
         }
 
         [Fact]
