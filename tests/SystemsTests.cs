@@ -143,8 +143,7 @@ namespace Medieval.Game.Tests
             Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.E);
             var editor = MyScreenManager.GetFirstScreenOfType<MyBannerEditorScreen>();
             Descendants(editor.Controls.OfType<MyContextMenu>().First()).OfType<MyGuiControlSlider>().ElementAt(1).Ratio = 1;
-            editor.CloseScreenNow();
-            run.Frames(2);
+            Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.Escape);
             var texture = MyBannerComponent.Static.TryGetBanner(me).Texture3D;
             Assert.Equal(texture, ShownOnBanner());
 
@@ -152,9 +151,6 @@ namespace Medieval.Game.Tests
             SaveLoadTests.PressMenuButton(run, MyCommonTexts.ScreenMenuButtonSave);
             ((MyMessageBox)MyScreenManager.GetScreenWithFocus()).Answer(MyDialogResult.Yes);
             var saved = MySession.Static.CurrentPath;
-            // Saved as another world too, so that leaving this one doesn't take its entities with it.
-            SaveLoadTests.PressMenuButton(run, MyCommonTexts.LoadScreenButtonSaveAs);
-            SaveLoadTests.SaveAs("Banner copy");
             SaveLoadTests.PressMenuButton(run, MyCommonTexts.LoadScreenButtonLoad);
             var load = MyScreenManager.GetFirstScreenOfType<MyLoadWorldScreen>();
             load.Controls.OfType<MyGuiControlListbox>().Single().SelectByUserData(saved);

@@ -160,13 +160,13 @@ namespace Medieval.Game.Tests.Gui
             var bindings = MyScreenManager.GetFirstScreenOfType<Medieval.GUI.MainMenu.Options.MyBindingsScreen>();
 
             Press(bindings, "I");
-            Tap(run, MyKeys.K);
+            Tap(run, MyKeys.N);
             bindings.CloseScreen();
 
             run.Stop();
             run.Launch("-quicklaunch");
             run.Frames(3);
-            Tap(run, MyKeys.K);
+            Tap(run, MyKeys.N);
             Assert.NotNull(MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Ingame.Inventory.MyInventoryScreen>());
         }
 
