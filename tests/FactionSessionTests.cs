@@ -1,12 +1,22 @@
 using System;
 using System.IO;
-using System.Reflection;
+using System.Linq;
+using Medieval.Definitions.GameSystems.Factions;
 using Medieval.GameSystems.Factions;
+using Medieval.GUI.Ingame.Common;
+using Medieval.GUI.Ingame.Faction;
+using Sandbox.Game.GUI;
+using Sandbox.Game.GUI.Controls;
+using Sandbox.Game.Players;
 using Sandbox.Game.World;
+using Sandbox.Graphics.GUI;
+using VRage;
 using VRage.FileSystem;
 using VRage.Game;
-using VRage.Network;
+using VRage.Input.Devices.Keyboard;
+using VRage.Utils;
 using Xunit;
+using static Medieval.Game.Tests.Gui.InGameScreensTests;
 
 namespace Medieval.Game.Tests
 {
@@ -21,27 +31,66 @@ namespace Medieval.Game.Tests
                 Directory.Delete(m_userData, true);
         }
 
+        // The houses key (H) opens the handbook's houses: the player joins a stranger's house (which
+        // takes members as they come) and leaves it, founds a house (a two-letter tag refused) and
+        // declares the stranger's house hostile, each from the pages' buttons and a Yes.
         [Fact]
-        public void HouseRequestedThroughTheServerEventExistsWithItsCreatorAsMember()
+        public void HousesAreJoinedLeftFoundedAndDeclaredHostileFromTheScreens()
         {
-            MyFileSystem.Init(AppDomain.CurrentDomain.BaseDirectory, m_userData);
-            VRage.Session.MySession.Start("Houses", "", "", new MyObjectBuilder_SessionSettings(), null, null, default);
-            var creator = MySession.Static.LocalIdentityId;
+            using var run = GameRun.Start(null, "-quicklaunch");
+            run.Frames(3);
+            var me = MySession.Static.LocalIdentityId;
             var manager = MyFactionManager.Instance;
-            Assert.NotNull(manager);
+            var stranger = MyPlayers.Static.CreatePlayer(new MyPlayer.PlayerId(1002), MyIdentities.Static.CreateIdentity("Stranger")).Identity.Id;
+            manager.RequestCreateFaction(stranger, "ELM", "House of Elm");
+            var elm = manager.GetFactionByTag("ELM");
+            elm.SetAcceptsMembers(stranger, true);
+            elm.SetAutoAcceptMembers(stranger, true);
 
-            var method = typeof(MyFactionManager).GetMethod("RequestCreateFaction_Server", BindingFlags.Static | BindingFlags.NonPublic);
-            var request = (Action<long, string, string>)Delegate.CreateDelegate(typeof(Action<long, string, string>), method);
-            MyMultiplayer.RaiseStaticEvent(x => request, creator, "OAK", "House of Oak");
+            Tap(run, MyKeys.H);
+            var handbook = MyScreenManager.GetFirstScreenOfType<MyHandbookScreen>();
+            var list = Descendants(handbook).OfType<MyHouseListPage>().Single();
+            void Select(MyFaction house)
+            {
+                var table = Descendants(list).OfType<MyGuiControlTable>().Single();
+                table.SelectRow(table.FindIndex(r => r.UserData == house));
+            }
+            void Answer(MyDialogResult result) => ((MyMessageBox)MyScreenManager.GetScreenWithFocus()).Answer(result);
+            var overview = Descendants(handbook).OfType<MyHouseOverviewPage>().Single();
 
-            var house = manager.GetFactionByTag("OAK");
-            Assert.NotNull(house);
-            Assert.Equal("House of Oak", house.FactionName);
-            Assert.True(house.IsMember(creator));
-            Assert.Same(house, MyFactionManager.GetPlayerFaction(creator));
-            Assert.Equal(MyFactionManager.FactionCreationResult.DuplicateTag, manager.RequestCreateFaction(creator + 1, "OAK", "House of Elm"));
+            Select(elm);
+            Press(overview, MyTexts.GetString(MyMedievalTexts.ScreenFaction_Join));
+            Answer(MyDialogResult.Yes);
+            Assert.True(elm.IsMember(me));
+            Answer(MyDialogResult.OK);
+            Press(overview, MyTexts.GetString(MyMedievalTexts.ScreenFaction_Leave));
+            Answer(MyDialogResult.Yes);
+            Assert.False(elm.IsMember(me));
+            Answer(MyDialogResult.OK);
+
+            Press(list, MyTexts.GetString(MyMedievalTexts.ScreenFaction_CreateLong));
+            var edit = MyScreenManager.GetFirstScreenOfType<MyHouseEditScreen>();
+            MyGuiControlTextbox Box(MyStringId label) => (MyGuiControlTextbox)Descendants(edit).OfType<MyLabelledControl>().Single(c => c.Label == MyTexts.GetString(label)).Child;
+            Box(MyMedievalTexts.ScreenCreateFaction_CreateFactionTag).Text = "OK";
+            Box(MyMedievalTexts.ScreenCreateFaction_CreateFactionName).Text = "House of Oak";
+            Press(edit, MyTexts.GetString(MyCommonTexts.Ok));
+            var refused = (MyMessageBox)MyScreenManager.GetScreenWithFocus();
+            Assert.Equal(MyTexts.GetString(MyCommonTexts.MessageBoxErrorFactionsTag), refused.Text);
+            refused.Answer(MyDialogResult.OK);
+            Assert.Null(manager.GetFactionByTag("OK"));
+            Box(MyMedievalTexts.ScreenCreateFaction_CreateFactionTag).Text = "OAK";
+            Press(edit, MyTexts.GetString(MyCommonTexts.Ok));
+            var oak = MyFactionManager.GetPlayerFaction(me);
+            Assert.Equal("House of Oak", oak?.FactionName);
+
+            Select(elm);
+            Descendants(handbook).OfType<MyGuiControlImageButton>().Single(b => b.UserData is MyBookmark m && m.BookmarkIdentifier.String == "HouseDiplomacy").PressButton();
+            var diplomacy = Descendants(handbook).OfType<MyHouseDiplomacyPage>().Single();
+            Descendants(diplomacy).OfType<MyGuiControlImageButton>().Single(b => b.UserData is MyDiplomaticStatusDefinition.Transition t && t.Target.String == "Hostile").PressButton();
+            Answer(MyDialogResult.Yes);
+            Assert.Equal("Hostile", MyDiplomacyManager.GetDiplomaticRelationshipBetweenParties(new MyDiplomaticParty(oak), new MyDiplomaticParty(elm)).Status.String);
         }
-    
+
         [Fact]
         public void HouseRequestsBreakingTheRulesAreRefused()
         {

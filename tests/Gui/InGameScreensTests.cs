@@ -93,7 +93,7 @@ namespace Medieval.Game.Tests.Gui
             }
         }
 
-        internal static void Press(MyGuiScreenBase screen, string text) =>
+        internal static void Press(IMyGuiControlsParent screen, string text) =>
             Descendants(screen).OfType<MyGuiControlImageButton>().First(b => b.Text == text).PressButton();
 
         [Fact]

@@ -45,8 +45,8 @@ namespace Sandbox.Graphics.GUI
             public MyStringHash Font = MyGuiConstants.DEFAULT_FONT;
             public Color TextColor = Color.White;
             public MyStringId? LabelStyle;
-            public MyFontStyle RowFontNormal;
-            public MyFontStyle RowFontHighlight;
+            public MyFontStyle RowFontNormal = new MyFontStyle(MyGuiConstants.DEFAULT_FONT, 1f, Color.White);
+            public MyFontStyle RowFontHighlight = new MyFontStyle(MyGuiConstants.DEFAULT_FONT, 1f, Color.White);
             public MyGuiBorderThickness Padding;
             public MyGuiBorderThickness? TextMargin;
             public Vector2 IconSize;
