@@ -1,6 +1,9 @@
+using System.IO;
 using System.Linq;
 using Medieval.GUI.MainMenu;
+using Medieval.GUI.MainMenu.ScenarioPresets;
 using Medieval.ObjectBuilders;
+using Sandbox.Game.GUI;
 using Sandbox.Game.World;
 using Sandbox.Graphics.GUI;
 using VRage;
@@ -29,6 +32,53 @@ namespace Medieval.Game.Tests
             var settings = Assert.IsType<MyObjectBuilder_MedievalSessionSettings>(MySession.Static.Settings);
             Assert.Equal(3, settings.MaximumBots);
             Assert.Equal(5f, settings.InventorySizeMultiplier);
+        }
+
+        // Customize (Creative) → Save Preset: an empty name is refused; saved under a name, the
+        // preset is listed in New game and its Play starts a world with its settings.
+        [Fact]
+        public void APresetSavedFromCustomizeStartsAWorldWithItsSettings()
+        {
+            using var run = GameRun.Start();
+            run.Frames(1);
+            Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), MyTexts.GetString(MyCommonTexts.ScreenMenuButtonNewWorld));
+            run.Frames(1);
+            Assert.IsType<MyGuiControlImageButton>(MyScreenManager.GetFirstScreenOfType<MyNewGameScreen>().FocusedControl).PressButton();
+            run.Frames(1);
+            var customize = MyScreenManager.GetFirstScreenOfType<MyCustomizeSettingsScreen>();
+            Gui.InGameScreensTests.Press(customize, MyTexts.GetString(MyCommonTexts.WorldSettings_GameModeCreative));
+            Gui.InGameScreensTests.Press(customize, MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_Button_SavePreset));
+            run.Frames(1);
+            var save = MyScreenManager.GetFirstScreenOfType<MySavePresetScreen>();
+            var name = Gui.InGameScreensTests.Descendants(save).OfType<MyGuiControlTextbox>().Single();
+            var path = Path.Combine(MyScenarioPresetManager.PresetsFolder, "My preset.sbp");
+            try
+            {
+                name.Text = "";
+                Gui.InGameScreensTests.Press(save, MyTexts.GetString(MyCommonTexts.ScreenMenuButtonSave));
+                var refused = (MyMessageBox)MyScreenManager.GetScreenWithFocus();
+                Assert.Equal(MyTexts.GetString(MyMedievalTexts.SavePresetsScreen_EmptyName), refused.Text);
+                refused.Answer(MyDialogResult.OK);
+                name.Text = "My preset";
+                Gui.InGameScreensTests.Press(save, MyTexts.GetString(MyCommonTexts.ScreenMenuButtonSave));
+                Assert.True(File.Exists(path));
+                // The save screen fades out for a second (of the clock) before it closes.
+                for (var i = 0; i < 30 && MyScreenManager.GetFirstScreenOfType<MySavePresetScreen>() != null; i++)
+                {
+                    System.Threading.Thread.Sleep(100);
+                    run.Frames(1);
+                }
+                var preset = Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyNewGameScreen>()).OfType<MyScenarioPresetControl>().Single(c => c.Visible && c.Title == "My preset");
+                preset.StartButton.PressButton();
+                run.Frames(3);
+
+                Assert.True(MySession.Static.Ready);
+                Assert.Equal(VRage.Library.Utils.MyGameModeEnum.Creative, MySession.Static.Settings.GameMode);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
     }
 }

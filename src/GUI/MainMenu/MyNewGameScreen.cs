@@ -770,11 +770,11 @@ namespace Medieval.GUI.MainMenu
         {
             MyScenarioPreset preset = (MyScenarioPreset)scenarioControl.UserData;
 
-            // Official presets start a local session behind a loading screen. The session only
-            // starts from OnShown, so the loading screen is drawn before the work begins. When the
-            // scenario has no background of its own, a random numbered loading background from the
-            // configured range is used, padded to three digits.
-            if (preset.ModType.GetValueOrDefault() == MyScenarioPreset.ModTypes.Official)
+            // Presets other than workshop worlds start a local session behind a loading screen. The
+            // session only starts from OnShown, so the loading screen is drawn before the work
+            // begins. When the scenario has no background of its own, a random numbered loading
+            // background from the configured range is used, padded to three digits.
+            if (preset.ModType.GetValueOrDefault() != MyScenarioPreset.ModTypes.World)
             {
                 string loadingScreenImage = MySessionLoadingHelper.GetLoadingScreenBackgroundScenario(preset.BaseScenario);
 
@@ -791,7 +791,7 @@ namespace Medieval.GUI.MainMenu
             }
             else
             {
-                // Non-official presets need a workshop item id. The world is loaded only if the
+                // Workshop world presets need a workshop item id. The world is loaded only if the
                 // query returns an item with that id.
                 if (!preset.ModId.HasValue)
                     return;

@@ -456,13 +456,10 @@ namespace Sandbox.Graphics.GUI
                 m_text.Clear();
                 if (value != null)
                     m_text.Append(value);
-                OnTextChanged();
             }
         }
 
         public event Action<MyGuiControlBase, string> OnLinkClicked;
-
-        protected virtual void OnTextChanged() { }
 
         public MyGuiControlMultilineText AppendText(string text)
         {
@@ -511,9 +508,8 @@ namespace Sandbox.Graphics.GUI
         {
         }
 
+        // Raised by typed text, not by Text set from code.
         public event Action<MyGuiControlMultilineEditableText, StringBuilder> TextChanged;
-
-        protected override void OnTextChanged() => TextChanged?.Invoke(this, Text);
 
         public void RefreshText(bool useEnum = false) { }
     }
