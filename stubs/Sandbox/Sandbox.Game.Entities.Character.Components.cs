@@ -120,7 +120,7 @@ namespace Sandbox.Game.Entities.Character.Components
             foreach (var scene in VRage.Scene.MyScene.ActiveScenes)
                 foreach (var entity in scene.Entities)
                 {
-                    if (entity == Entity || entity.Parent != null)
+                    if (entity == Entity || entity.Parent != null && entity is not MyEnvironmentSector)
                         continue;
                     if (entity is MyPlanet planet)
                     {

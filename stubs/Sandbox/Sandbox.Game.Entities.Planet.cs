@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Entities.Planet: the list of planets that exist, cube-face math over a planet's surface, a planet's environment (made from its definition, sectors made in its scene for the cells asked for) and gravity components.
+// Stand-in for the engine's Sandbox.Game.Entities.Planet: the list of planets that exist, cube-face math over a planet's surface, a planet's environment (made from its definition, sectors made as its children for the cells asked for) and gravity components.
 using System;
 using System.Collections.Generic;
 using Sandbox.Engine.Voxels.Shape;
@@ -269,8 +269,14 @@ namespace Sandbox.Game.Entities.Planet
             created.DataView.LogicalSectors.Add(storage);
             storage.ItemAdded = created.AddProxyItem;
             AddSector(created);
-            // A sector is an entity of the planet's scene (not saved: it is made again from the logical sector).
+            // A sector is a child entity of the planet, with the box of its cell (not saved: it is made again from the logical sector).
             created.Save = false;
+            created.PositionComp.LocalAABB = new BoundingBox(new Vector3((float)(-size / 2)), new Vector3((float)(size / 2)));
+            if (Entity != null)
+            {
+                Entity.Hierarchy.AddChild(created);
+                created.PositionComp.SetPosition(Vector3D.Transform(center, Entity.PositionComp.WorldMatrix));
+            }
             Entity?.Scene?.ActivateEntity(created);
             return created;
         }

@@ -67,8 +67,9 @@ namespace VRage.Game.Entity
         public event Action<MyEntity> OnClose;
 
         public MyPositionComponentBase PositionComp => Components.Get<MyPositionComponentBase>() ?? Components.GetOrAdd<MyPositionComponent>();
-        public MyHierarchyComponent Hierarchy => Components.Get<MyHierarchyComponent>();
-        public MyEntity Parent => Hierarchy?.Parent?.Entity;
+        // Every entity has a hierarchy (made when first asked for).
+        public MyHierarchyComponent Hierarchy => Components.GetOrAdd<MyHierarchyComponent>();
+        public MyEntity Parent => Components.Get<MyHierarchyComponent>()?.Parent?.Entity;
         public bool IsTopLevel => Parent == null;
         public CollectionReader<MyStringHash> Tags => Definition?.Tags ?? s_noTags;
 
