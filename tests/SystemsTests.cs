@@ -1,22 +1,27 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 using Medieval.GUI.Banner;
 using Medieval.GUI.ContextMenu;
 using Medieval.GameSystems;
 using Medieval.GameSystems.Building;
 using Medieval.GameSystems.Factions;
 using Medieval.GameSystems.TrashRemoval;
+using Sandbox.Game.Entities;
+using Sandbox.Game.Entities.Character;
 using Sandbox.Game.Entities.Entity.Stats;
+using Sandbox.Game.Entities.Planet;
+using Sandbox.Game.EntityComponents.Character;
+using Sandbox.Game.Gui;
 using Sandbox.Game.GameSystems.Chat;
 using Sandbox.Game.Players;
 using Sandbox.Game.World;
 using Sandbox.Graphics.GUI;
 using VRage;
 using VRage.Components.Entity.CubeGrid;
-using VRage.DevConsole;
 using VRage.Game;
 using VRage.Game.Entity;
+using VRage.Input;
+using VRage.Input.Devices.Mouse;
 using VRage.Network;
 using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Block;
@@ -84,16 +89,69 @@ namespace Medieval.Game.Tests
             }
         }
 
+        // The console key opens the console: a line typed and Enter runs it, its answer shown.
         [Fact]
         public void ConsoleRunsARegisteredCommandAndRefusesAnUnknownOne()
         {
             using var run = GameRun.Start(null, "-quicklaunch");
             run.Frames(3);
+            Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.OemTilde);
+            var console = MyScreenManager.GetFirstScreenOfType<MyGuiScreenConsole>();
 
-            Assert.True(MyConsole.TryExecute("Profiler.Extended true", out StringBuilder result), "the profiler commands registered at the start");
-            Assert.Equal("Extended profiling enabled.", result.ToString());
+            console.Input.Text = "Profiler.Extended true";
+            Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.Enter);
+            Assert.Equal("Extended profiling enabled.", console.Answer.Text);
             Assert.True(MySession.Static.GameUpdateScheduler.ExtendedProfiling);
-            Assert.False(MyConsole.TryExecute("Nonsense.Command 1", out _));
+            console.Input.Text = "Nonsense.Command 1";
+            Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.Enter);
+            Assert.Equal("Unknown command: Nonsense.Command 1", console.Answer.Text);
+        }
+
+        // The debug key lists the game's debug screens; each opens from its button.
+        [Fact]
+        public void EachDebugScreenOpensFromTheList()
+        {
+            using var run = GameRun.Start(null, "-quicklaunch");
+            run.Frames(3);
+            Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.F4);
+            var list = MyScreenManager.GetFirstScreenOfType<MyGuiScreenDebugScreens>();
+            var buttons = list.Controls.OfType<MyGuiControlButton>().ToArray();
+            Assert.Equal(16, buttons.Length);
+
+            foreach (var button in buttons)
+            {
+                button.PressButton();
+                run.Frames(2);
+                var screen = MyScreenManager.Screens.Last();
+                Assert.IsAssignableFrom<MyGuiScreenDebugBase>(screen);
+                screen.CloseScreen();
+            }
+        }
+
+        // The Env. items debug screen (the list's "Env. items") adds an item of the chosen type
+        // where the player looks down at the ground, on a click of the primary button.
+        [Fact]
+        public void TheEnvironmentItemsScreenAddsAnItemWhereThePlayerLooks()
+        {
+            using var run = GameRun.Start(new[] { "SeedBag.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var character = MySession.Static.LocalCharacter;
+            character.Components.Get<MyCharacterMovementComponent>().HeadPitch = -MathHelper.PiOver4;
+            run.Frames(1);
+            var detected = character.Components.Get<MyTargetingComponentBase>().Detected;
+            Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.F4);
+            MyScreenManager.GetFirstScreenOfType<MyGuiScreenDebugScreens>().Controls.OfType<MyGuiControlButton>().Single(b => b.Text == "Medieval / Env. items").PressButton();
+            run.Frames(1);
+            MyScreenManager.Screens.Last().Controls.OfType<MyGuiControlCombobox>().Single().SelectItemByIndex(0);
+
+            MyInput.Static.SetMouseButton(MyMouseButtons.Left, true);
+            run.Frames(1);
+            MyInput.Static.SetMouseButton(MyMouseButtons.Left, false);
+            run.Frames(1);
+
+            var planet = (MyPlanet)detected.Entity;
+            var storage = planet.Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(detected.Position - planet.PositionComp.GetPosition()).DataView.LogicalSectors[0];
+            Assert.InRange(storage.GetClosestItemInside(detected.Position, 2f), 0, storage.Items.Count - 1);
         }
 
         [Fact]

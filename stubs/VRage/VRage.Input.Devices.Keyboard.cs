@@ -48,5 +48,6 @@ namespace VRage.Input.Devices.Keyboard
         D7,
         D8,
         D9,
+        OemTilde,
     }
 }

@@ -171,7 +171,7 @@ namespace Sandbox
             }
         }
 
-        // One frame: queued invocations, input to the focused screen and the input contexts, the screens' updates, the session and its clock, the entities marked for close closed, then the visible screens drawn.
+        // One frame: queued invocations, the developer keys, input to the focused screen and the input contexts, the screens' updates, the session and its clock, the entities marked for close closed, then the visible screens drawn.
         public virtual void Update(TimeSpan elapsed)
         {
             FrameCount++;
@@ -185,6 +185,7 @@ namespace Sandbox
             }
             foreach (var action in actions)
                 action();
+            Sandbox.Game.Gui.MyDeveloperKeys.HandleInput();
             MyScreenManager.HandleInput();
             MyScreenManager.Update();
             var session = VRage.Session.MySession.Static;
