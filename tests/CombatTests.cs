@@ -1,10 +1,11 @@
+using Medieval.ObjectBuilders.Definitions.Inventory;
 using Sandbox.Entities.Components;
 using Sandbox.Game.Entities.Entity.Stats;
 using Sandbox.Game.EntityComponents.Character;
 using Sandbox.Game.Inventory;
 using VRage.Game;
 using VRage.Game.Entity;
-using VRage.Input.Input;
+using VRage.Game.Models;
 using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Inventory;
 using VRageMath;
@@ -24,11 +25,9 @@ namespace Medieval.Game.Tests
             return handItem;
         }
 
-        private static void Swing(MyEntity attacker, GameRun run)
+        private static void Swing(GameRun run)
         {
-            var handItems = attacker.Components.Get<MyCharacterHandItemsComponent>();
-            handItems.FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.IsNewPressed);
-            handItems.FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.IsNewReleased);
+            ToolsTests.Click(run);
             run.Frames(10);
         }
 
@@ -49,12 +48,44 @@ namespace Medieval.Game.Tests
 
             // The player's swings alternate: from its left onto the opponent's right, then from its right onto
             // the opponent's left, where the shield is held.
-            Swing(player, run);
+            Swing(run);
             Assert.Equal(75, health.Current, 0);
             Assert.Equal(100, shield.Durability);
-            Swing(player, run);
+            Swing(run);
             Assert.Equal(75, health.Current, 0);
             Assert.Equal(75, shield.Durability);
+        }
+
+        // A crossbow's bolt, shot at another character standing before the player, lowers its Health.
+        [Fact]
+        public void ACrossbowBoltLowersTheHealthOfTheCharacterItHits()
+        {
+            // The character's model (no art here) stands from its feet to above its eyes.
+            var model = MyModels.GetModel(@"Models\Character.mwm");
+            model.BoundingBox = new BoundingBox(new Vector3(-0.4f, 0, -0.4f), new Vector3(0.4f, 1.8f, 0.4f));
+            try
+            {
+                using var run = GameRun.Start(new[] { "Crossbow.xml" }, "-quicklaunch");
+                run.Frames(2);
+                var player = Sandbox.Game.World.MySession.Static.LocalCharacter;
+                var at = player.PositionComp.WorldMatrix;
+                var scene = VRage.Session.MySession.Static.Scene;
+                var opponent = scene.CreateEntity(new MyDefinitionId(typeof(MyObjectBuilder_EntityBase), "Character"));
+                opponent.PositionComp.SetWorldMatrix(MatrixD.CreateWorld(at.Translation + at.Forward * 5, -at.Forward, at.Up));
+                scene.ActivateEntity(opponent);
+                var health = opponent.Components.Get<MyEntityStatComponent>().GetHealth();
+                player.GetInventory().AddItems(new MyDefinitionId(typeof(MyObjectBuilder_ProjectileItem), "Bolt"), 1);
+                Equip<MyObjectBuilder_HandItem>(player, "Crossbow");
+                run.Frames(60);
+
+                ToolsTests.Click(run);
+                run.Frames(30);
+                Assert.True(health.Current < 100);
+            }
+            finally
+            {
+                model.BoundingBox = default;
+            }
         }
     }
 }

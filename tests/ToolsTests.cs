@@ -103,13 +103,19 @@ namespace Medieval.Game.Tests
             Gui.InGameScreensTests.Tap(run, MyKeys.D1);
         }
 
-        // The primary button, clicked; the placed grid (not the placer's ghost), if any.
-        private static MyGridDataComponent Click(GameRun run)
+        // A mouse button clicked as a player clicks it: pressed for a frame, let go the next.
+        internal static void Click(GameRun run, MyMouseButtons button = MyMouseButtons.Left)
         {
-            MyInput.Static.SetMouseButton(MyMouseButtons.Left, true);
+            MyInput.Static.SetMouseButton(button, true);
             run.Frames(1);
-            MyInput.Static.SetMouseButton(MyMouseButtons.Left, false);
+            MyInput.Static.SetMouseButton(button, false);
             run.Frames(1);
+        }
+
+        // The primary button, clicked; the placed grid (not the placer's ghost), if any.
+        private static MyGridDataComponent ClickPlace(GameRun run)
+        {
+            Click(run);
             return Sandbox.Game.World.MySession.Static.Scene.Entities.Where(e => !e.HasTag(VRage.Definitions.Grid.MyGridFamilyDefinition.GhostGridTag))
                 .Select(e => e.Components.Get<MyGridDataComponent>()).LastOrDefault(g => g != null);
         }
@@ -126,7 +132,7 @@ namespace Medieval.Game.Tests
             var placer = Sandbox.Game.World.MySession.Static.Components.Get<MyGridPlacer>();
             Assert.True(placer.IsActive);
             run.Frames(2);
-            var grid = Click(run);
+            var grid = ClickPlace(run);
             var block = grid.GetFirstBlock();
             // It rests on the ground where the character looks (sunk no more than its grid allows).
             var center = grid.GetBlockWorldMatrix(block).Translation;
@@ -144,24 +150,18 @@ namespace Medieval.Game.Tests
             var integrity = state.BuildIntegrity;
             Assert.False(state.IsFullyBuilt);
 
-            var handItems = worker.Components.Get<MyCharacterHandItemsComponent>();
-            Assert.NotNull(handItems.GetBehavior<MyBuilderToolBehavior>());
-            handItems.FireAction(MyHandItemActionEnum.Primary, VRage.Input.Input.MyInputStateFlags.IsNewPressed);
-            handItems.FireAction(MyHandItemActionEnum.Primary, VRage.Input.Input.MyInputStateFlags.IsNewReleased);
+            Assert.NotNull(worker.Components.Get<MyCharacterHandItemsComponent>().GetBehavior<MyBuilderToolBehavior>());
+            Click(run);
             Assert.True(state.BuildIntegrity > integrity);
             Assert.Equal(2, worker.GetInventory().GetItemAmount(Timber));
-            handItems.FireAction(MyHandItemActionEnum.Primary, VRage.Input.Input.MyInputStateFlags.IsNewPressed);
+            Click(run);
             var left = worker.GetInventory().GetItemAmount(Timber);
             var gridEntity = grid.Entity;
             Assert.True(left < 2);
 
             for (var i = 0; i < 100 && grid.BlockCount > 0; i++)
-            {
-                handItems.FireAction(MyHandItemActionEnum.Secondary, VRage.Input.Input.MyInputStateFlags.IsNewPressed);
-                handItems.FireAction(MyHandItemActionEnum.Secondary, VRage.Input.Input.MyInputStateFlags.IsNewReleased);
-            }
+                Click(run, MyMouseButtons.Right);
             Assert.Equal(0, grid.BlockCount);
-            run.Frames(1);
             Assert.True(gridEntity.Closed);
             Assert.True(worker.GetInventory().GetItemAmount(Timber) > left);
         }
@@ -179,11 +179,11 @@ namespace Medieval.Game.Tests
             worker.GetInventory().AddItems(Timber, 6);
             SelectBlock(run, "timber frame");
             run.Frames(2);
-            var grid = Click(run);
+            var grid = ClickPlace(run);
             Assert.True(grid.Entity.Physics.IsStatic);
 
             run.Frames(2);
-            Assert.Same(grid, Click(run));
+            Assert.Same(grid, ClickPlace(run));
             Assert.Equal(2, grid.BlockCount);
             var cells = grid.Blocks.Select(b => grid.GetBlockWorldMatrix(b).Translation).ToArray();
             Assert.Equal(1, Vector3D.Distance(cells[0], cells[1]), 3);
@@ -221,11 +221,11 @@ namespace Medieval.Game.Tests
             crate.PositionComp.SetWorldMatrix(MatrixD.CreateWorld(ghost.WorldBoundingBox.Center, worker.WorldMatrix.Forward, worker.WorldMatrix.Up));
             scene.ActivateEntity(crate);
             run.Frames(2);
-            Assert.Null(Click(run));
+            Assert.Null(ClickPlace(run));
 
             crate.Close();
             run.Frames(2);
-            Assert.NotNull(Click(run));
+            Assert.NotNull(ClickPlace(run));
         }
 
         [Fact]
@@ -236,22 +236,17 @@ namespace Medieval.Game.Tests
             var worker = Sandbox.Game.World.MySession.Static.LocalCharacter;
             SelectBlock(run, "timber frame");
             run.Frames(2);
-            Assert.Null(Click(run));
+            Assert.Null(ClickPlace(run));
 
             worker.GetInventory().AddItems(Timber, 1);
             run.Frames(2);
-            var grid = Click(run);
+            var grid = ClickPlace(run);
             var state = grid.Entity.Get<MyGridBuildingComponent>().GetBlockState(grid.GetFirstBlock().Id);
             Gui.InGameScreensTests.Tap(run, MyKeys.D1);
             WalkUpTo(run, worker, grid.GetBlockWorldMatrix(grid.GetFirstBlock()).Translation);
             worker.Components.Get<MyEntityEquipmentComponent>().EquipItem(Give(worker, "Hammer"));
-            run.Frames(1);
-            var handItems = worker.Components.Get<MyCharacterHandItemsComponent>();
             for (var i = 0; i < 10; i++)
-            {
-                handItems.FireAction(MyHandItemActionEnum.Primary, VRage.Input.Input.MyInputStateFlags.IsNewPressed);
-                handItems.FireAction(MyHandItemActionEnum.Primary, VRage.Input.Input.MyInputStateFlags.IsNewReleased);
-            }
+                Click(run);
             Assert.True(state.BuildIntegrity < state.MaxIntegrity / 3);
         }
 

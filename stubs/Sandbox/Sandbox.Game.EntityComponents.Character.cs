@@ -223,6 +223,22 @@ namespace Sandbox.Game.EntityComponents.Character
     {
         private readonly List<MyHandItemBehaviorBase> m_behaviors = new List<MyHandItemBehaviorBase>();
 
+        // The local character's held tools take the primary and secondary buttons: a context on the tools layer, on the
+        // stack while a behaviour is held, fires the action on a new press (while the game's screen has focus) and a new release.
+        private readonly VRage.Game.Input.MyInputContext m_inputContext = new VRage.Game.Input.MyInputContext("Hand items") { Layer = VRage.Game.Input.MyInputContextLayer.LayerTools };
+
+        public MyCharacterHandItemsComponent()
+        {
+            m_inputContext.RegisterAction(MyStringHash.GetOrCompute(VRage.Input.MyControlsGeneral.PRIMARY_TOOL_ACTION.String), VRage.Input.Input.MyInputStateFlags.AllKeysFlag, (ref VRage.Game.Input.MyInputContext.ActionEvent e) => OnToolInput(MyHandItemActionEnum.Primary, e.Flags));
+            m_inputContext.RegisterAction(MyStringHash.GetOrCompute(VRage.Input.MyControlsGeneral.SECONDARY_TOOL_ACTION.String), VRage.Input.Input.MyInputStateFlags.AllKeysFlag, (ref VRage.Game.Input.MyInputContext.ActionEvent e) => OnToolInput(MyHandItemActionEnum.Secondary, e.Flags));
+        }
+
+        private void OnToolInput(MyHandItemActionEnum action, VRage.Input.Input.MyInputStateFlags flags)
+        {
+            if (flags == VRage.Input.Input.MyInputStateFlags.IsNewReleased || flags == VRage.Input.Input.MyInputStateFlags.IsNewPressed && Sandbox.Graphics.GUI.MyScreenManager.GetScreenWithFocus() is Sandbox.Game.Gui.MyGuiScreenGamePlay)
+                FireAction(action, flags);
+        }
+
         public MyCharacterHandItemsComponentDefinition Definition { get; private set; }
         public MyHandItem MainHand { get; private set; }
         public MyHandItem OffHand { get; private set; }
@@ -235,6 +251,7 @@ namespace Sandbox.Game.EntityComponents.Character
 
         public override void OnRemovedFromScene()
         {
+            m_inputContext.Pop();
             foreach (var behavior in m_behaviors)
                 behavior.Deactivate();
             base.OnRemovedFromScene();
@@ -254,6 +271,8 @@ namespace Sandbox.Game.EntityComponents.Character
             behavior.Init(Entity, item, definition);
             m_behaviors.Add(behavior);
             behavior.Activate();
+            if (Entity == VRage.Session.MySession.Static?.LocalCharacter)
+                m_inputContext.Push();
             return behavior;
         }
 
@@ -269,11 +288,14 @@ namespace Sandbox.Game.EntityComponents.Character
                     behavior.Deactivate();
                     m_behaviors.Remove(behavior);
                 }
+            if (m_behaviors.Count == 0)
+                m_inputContext.Pop();
         }
 
         // A closed holder's behaviours are put away.
         public override void OnBeforeRemovedFromContainer()
         {
+            m_inputContext.Pop();
             foreach (var behavior in m_behaviors)
                 behavior.Deactivate();
             base.OnBeforeRemovedFromContainer();

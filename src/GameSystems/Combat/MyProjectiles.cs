@@ -21,7 +21,7 @@ namespace Medieval.GameSystems.Combat
 
 		public void Add(MyProjectileAmmoDefinition ammoDefinition, Vector3D origin, Vector3 directionNormalized, MyEntity weapon, MyEntity ignoreEntity, Vector3 additionalVelocity)
 		{
-			var projectile = new MyProjectile();
+			var projectile = new MyProjectile { OwnerEntity = weapon, OwnerEntityAbsolute = weapon };
 			projectile.Start(ammoDefinition, ignoreEntity, origin, directionNormalized, weapon, additionalVelocity);
 			m_projectiles.Add(projectile);
 		}

@@ -1,9 +1,15 @@
-// Stand-in for the engine's Sandbox.Game.SessionComponents.Clipboard: the clipboard session component, which keeps the copied scene and the floating object to paste, and offers the copy, cut and blueprint events.
+// Stand-in for the engine's Sandbox.Game.SessionComponents.Clipboard: the clipboard session component, which keeps the copied scene and the floating object to paste (pasted by the next primary click where the local character looks), and offers the copy, cut and blueprint events.
 using System;
+using Sandbox.Game.Entities;
+using Sandbox.Game.Entities.Character;
 using VRage.Game.Entity;
+using VRage.Game.Input;
+using VRage.Input;
+using VRage.Input.Input;
 using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Scene;
 using VRage.Session;
+using VRage.Utils;
 using VRageMath;
 
 namespace Sandbox.Game.SessionComponents.Clipboard
@@ -35,6 +41,28 @@ namespace Sandbox.Game.SessionComponents.Clipboard
             base.OnUnload();
         }
 
-        public void ActivateFloatingObjectClipboard(MyObjectBuilder_EntityBase floatingObject, Vector3 offset, float scale) => CopiedFloatingObject = floatingObject;
+        // The floating object waits for the next primary click, which its context (on the tools layer, on top) takes.
+        private readonly MyInputContext m_pasteContext = new MyInputContext("Clipboard") { Layer = MyInputContextLayer.LayerTools };
+
+        public void ActivateFloatingObjectClipboard(MyObjectBuilder_EntityBase floatingObject, Vector3 offset, float scale)
+        {
+            CopiedFloatingObject = floatingObject;
+            m_pasteContext.RegisterAction(MyStringHash.GetOrCompute(MyControlsGeneral.PRIMARY_TOOL_ACTION.String), MyInputStateFlags.IsNewPressed, PasteFloatingObject);
+            m_pasteContext.Push();
+        }
+
+        // Its item lies where the local character looks: at what its detector finds, or as far ahead as it reaches.
+        private void PasteFloatingObject()
+        {
+            m_pasteContext.Pop();
+            var item = (CopiedFloatingObject as MyObjectBuilder_FloatingObject)?.Item;
+            CopiedFloatingObject = null;
+            var targeting = MySession.Static.LocalCharacter?.Components.Get<MyTargetingComponentBase>();
+            if (item == null || targeting == null)
+                return;
+            var aim = targeting.AimTransform.TransformMatrix;
+            var at = targeting.Detected.Entity != null ? targeting.Detected.Position : aim.Translation + aim.Forward * targeting.GetDetectionDistance();
+            MyFloatingObjects.Instance.Spawn(MyInventoryItem.Create(item), at, aim.Forward, aim.Up, null);
+        }
     }
 }
