@@ -27,18 +27,14 @@ namespace Medieval.Game.Tests
             var session = MySession.Static;
             var worker = session.LocalCharacter;
             worker.GetInventory().AddItems(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Timber"), 10);
-            var position = ToolsTests.InFront(2);
-            var grid = ToolsTests.Place("ClaimBlock", position);
+            var grid = ToolsTests.PlaceFromToolbar(run, "claim block");
+            var position = grid.GetBlockWorldMatrix(grid.GetFirstBlock()).Translation;
 
-            worker.Components.Get<MyEntityEquipmentComponent>().EquipItem(ToolsTests.Give(worker, "Hammer"));
-            run.Frames(1);
-            var handItems = worker.Components.Get<MyCharacterHandItemsComponent>();
+            ToolsTests.TakeUp(run, worker, "Hammer");
+            ToolsTests.WalkUpTo(run, worker, position);
             var state = grid.Entity.Get<MyGridBuildingComponent>().GetBlockState(grid.GetFirstBlock().Id);
             for (var i = 0; i < 100 && !state.IsFunctional; i++)
-            {
-                handItems.FireAction(MyHandItemActionEnum.Primary, VRage.Input.Input.MyInputStateFlags.IsNewPressed);
-                handItems.FireAction(MyHandItemActionEnum.Primary, VRage.Input.Input.MyInputStateFlags.IsNewReleased);
-            }
+                ToolsTests.Click(run);
             Assert.True(state.IsFunctional);
 
             var claims = session.Components.Get<MyAreaOwnershipSystem>();

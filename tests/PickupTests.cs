@@ -8,7 +8,6 @@ using Sandbox.Game.Entities.Planet;
 using Sandbox.Game.Inventory;
 using Sandbox.Game.WorldEnvironment;
 using VRage.Game.Models;
-using VRage.Input.Input;
 using VRage.Utils;
 using VRageRender.Import;
 using Sandbox.Engine.Utils;
@@ -76,7 +75,7 @@ namespace Medieval.Game.Tests
             character.GetInventory().AddItems(bag, 1);
             Assert.True(character.Components.Get<MyEntityEquipmentComponent>().EquipItem((MyHandItem)character.GetInventory().FindItem(bag)));
             var handItems = character.Components.Get<MyCharacterHandItemsComponent>();
-            handItems.FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
+            ToolsTests.Click(run);
             character.Components.Get<MyEntityEquipmentComponent>().UnequipItem(handItems.MainHand);
             var sector = planet.Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(target);
 

@@ -19,7 +19,7 @@ using VRage;
 using VRage.Game;
 using VRage.Game.Entity;
 using VRage.Game.Models;
-using VRage.Input.Input;
+using VRage.Input.Devices.Mouse;
 using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Inventory;
 using VRage.Models;
@@ -73,18 +73,17 @@ namespace Medieval.Game.Tests
             run.Frames(2);
             var (character, planet, target) = EquipAndAim(run, "Shovel");
             run.Frames(30);
-            var handItems = character.Components.Get<MyCharacterHandItemsComponent>();
             var dirt = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Dirt");
             character.GetInventory().AddItems(dirt, 10);
             var content = ContentAt(planet, target);
 
-            handItems.FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
+            ToolsTests.Click(run);
             var dug = ContentAt(planet, target);
             var dugDirt = character.GetInventory().GetItemAmount(dirt);
             Assert.True(dug < content);
             Assert.True(dugDirt > 10);
 
-            handItems.FireAction(MyHandItemActionEnum.Secondary, MyInputStateFlags.Pressed);
+            ToolsTests.Click(run, MyMouseButtons.Right);
             Assert.True(ContentAt(planet, target) > dug);
             Assert.True(character.GetInventory().GetItemAmount(dirt) < dugDirt);
         }
@@ -98,7 +97,7 @@ namespace Medieval.Game.Tests
             run.Frames(30);
             var content = ContentAt(planet, target);
 
-            character.Components.Get<MyCharacterHandItemsComponent>().FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
+            ToolsTests.Click(run);
 
             Assert.True(ContentAt(planet, target) < content);
             Assert.True(character.GetInventory().GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Ore")) > 0);
@@ -150,7 +149,7 @@ namespace Medieval.Game.Tests
             var (character, planet, target) = EquipAndAim(run, "Plow");
             Assert.Equal("Soil", MaterialAt(planet, target));
 
-            character.Components.Get<MyCharacterHandItemsComponent>().FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
+            ToolsTests.Click(run);
 
             Assert.Equal("PlowedSoil", MaterialAt(planet, target));
         }
@@ -161,11 +160,11 @@ namespace Medieval.Game.Tests
             run.Frames(2);
             var (character, planet, target) = EquipAndAim(run, "Plow");
             var handItems = character.Components.Get<MyCharacterHandItemsComponent>();
-            handItems.FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
+            ToolsTests.Click(run);
             character.Components.Get<MyEntityEquipmentComponent>().UnequipItem(handItems.MainHand);
             Equip(character, new MyDefinitionId(typeof(MyObjectBuilder_SeedBagHandItem), "WheatSeeds"));
 
-            handItems.FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
+            ToolsTests.Click(run);
 
             var field = planet.Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(target).DataView.LogicalSectors[0];
             var gather = MyStringHash.GetOrCompute("Gather");
@@ -195,7 +194,7 @@ namespace Medieval.Game.Tests
             var equipment = character.Components.Get<MyEntityEquipmentComponent>();
             equipment.UnequipItem(axe);
             Equip(character, new MyDefinitionId(typeof(MyObjectBuilder_SeedBagHandItem), "OakSapling"));
-            handItems.FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
+            ToolsTests.Click(run);
             equipment.UnequipItem(handItems.MainHand);
             Assert.True(equipment.EquipItem(axe));
             // The character looks straight ahead at the oak, then at the felled trunk, then down at the stump.
@@ -205,7 +204,7 @@ namespace Medieval.Game.Tests
             var targeting = character.Components.Get<MyTargetingComponentBase>();
             var sector = Assert.IsType<MyEnvironmentSector>(targeting.Detected.Entity);
 
-            handItems.FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
+            ToolsTests.Click(run);
 
             var pieces = MySession.Static.Scene.Entities.Where(x => x.Get<MyCuttableTreeComponent>() != null).ToList();
             Assert.Equal(2, pieces.Count);
@@ -219,7 +218,7 @@ namespace Medieval.Game.Tests
                 movement.HeadPitch = headPitch;
                 run.Frames(1);
                 Assert.Same(piece, targeting.Detected.Entity);
-                handItems.FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
+                ToolsTests.Click(run);
             }
             run.Frames(1);
             Assert.True(trunk.Closed && stump.Closed);

@@ -14,6 +14,7 @@ using Sandbox.Game.EntityComponents.Character;
 using Sandbox.Game.Inventory;
 using VRage;
 using VRage.Components.Entity.CubeGrid;
+using VRage.Entity.Block;
 using VRage.Game;
 using VRage.Game.Entity;
 using VRage.ObjectBuilders;
@@ -40,15 +41,8 @@ namespace Medieval.Game.Tests
             return (MyHandItem)inventory.FindItem(new MyDefinitionId(typeof(MyObjectBuilder_HandItem), item));
         }
 
-        // A point the local character looks at, this far in front of its head.
-        internal static Vector3D InFront(double distance)
-        {
-            var head = Sandbox.Engine.Utils.MyCameraHeadHelper.GetLocalCharacterHeadMatrix();
-            return head.Translation + head.Forward * distance;
-        }
-
         // The character turns to the point and pitches its head to look at it, as a player aims.
-        private static void LookAt(MyEntity character, Vector3D point)
+        internal static void LookAt(MyEntity character, Vector3D point)
         {
             var at = character.PositionComp.WorldMatrix;
             var look = Vector3D.Normalize(point - Sandbox.Engine.Utils.MyCameraHeadHelper.GetHeadMatrix(character).Translation);
@@ -57,7 +51,7 @@ namespace Medieval.Game.Tests
         }
 
         // The character walks toward the point until it is in reach, then looks at it.
-        private static void WalkUpTo(GameRun run, MyEntity character, Vector3D point)
+        internal static void WalkUpTo(GameRun run, MyEntity character, Vector3D point)
         {
             var movement = character.Components.Get<MyCharacterMovementComponent>();
             movement.MoveIndicator = Vector3.Forward;
@@ -72,7 +66,7 @@ namespace Medieval.Game.Tests
         private static MyDefinitionId Timber => new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Timber");
 
         // The grid placer's build request, as the placer sends it for a ghost grid of one block (its first cell centred at the position).
-        internal static MyGridDataComponent Place(string block, Vector3D position) => Place(position, (block, Vector3I.Zero));
+        private static MyGridDataComponent Place(string block, Vector3D position) => Place(position, (block, Vector3I.Zero));
 
         private static MyGridDataComponent Place(Vector3D position, params (string Block, Vector3I Min)[] blocks)
         {
@@ -90,7 +84,7 @@ namespace Medieval.Game.Tests
 
         // As a player picks a block: the search key's handbook finds it by name, its right click puts it on the toolbar, and
         // the slot's key (1) selects it: the grid placer's ghost follows the camera, looking down at the ground where the block goes (its building distance, 10 m, away).
-        private static void SelectBlock(GameRun run, string name)
+        private static void SelectBlock(GameRun run, string name, MyKeys slot = MyKeys.D1)
         {
             var character = Sandbox.Game.World.MySession.Static.LocalCharacter;
             LookAt(character, character.PositionComp.GetPosition() + character.WorldMatrix.Forward * 9.8);
@@ -100,7 +94,22 @@ namespace Medieval.Game.Tests
             Gui.InGameScreensTests.Descendants(handbook).OfType<Sandbox.Gui.Controls.MyGrid>().First(g => g.TryGetItemAt(0)?.UserData is VRage.Definitions.Block.MyBlockDefinition)
                 .ClickItem(0, MyGuiConstants.ACTION_SECONDARY_CLICK);
             Gui.InGameScreensTests.Tap(run, MyKeys.G);
-            Gui.InGameScreensTests.Tap(run, MyKeys.D1);
+            Gui.InGameScreensTests.Tap(run, slot);
+        }
+
+        // A block picked as a player picks it (on the toolbar's first slot) and placed by a click where the character looks down ahead.
+        internal static MyGridDataComponent PlaceFromToolbar(GameRun run, string name)
+        {
+            SelectBlock(run, name);
+            run.Frames(2);
+            return ClickPlace(run);
+        }
+
+        // An item from the inventory put on the toolbar's next slot (the block's being the first) and taken up by that slot's key.
+        internal static void TakeUp(GameRun run, MyEntity character, string item)
+        {
+            Assert.True(Sandbox.Game.Screens.Helpers.MyToolbarHelper.AddItemToToolbar(Sandbox.Game.Screens.Helpers.MyLocalToolbar.Current, Give(character, item)));
+            Gui.InGameScreensTests.Tap(run, MyKeys.D2);
         }
 
         // A mouse button clicked as a player clicks it: pressed for a frame, let go the next.
@@ -112,12 +121,14 @@ namespace Medieval.Game.Tests
             run.Frames(1);
         }
 
-        // The primary button, clicked; the placed grid (not the placer's ghost), if any.
+        // The primary button, clicked; the grid (not the placer's ghost) that got a block, if any.
         private static MyGridDataComponent ClickPlace(GameRun run)
         {
+            IEnumerable<MyGridDataComponent> Grids() => Sandbox.Game.World.MySession.Static.Scene.Entities.Where(e => !e.HasTag(VRage.Definitions.Grid.MyGridFamilyDefinition.GhostGridTag))
+                .Select(e => e.Components.Get<MyGridDataComponent>()).Where(g => g != null);
+            var before = Grids().ToDictionary(g => g, g => g.BlockCount);
             Click(run);
-            return Sandbox.Game.World.MySession.Static.Scene.Entities.Where(e => !e.HasTag(VRage.Definitions.Grid.MyGridFamilyDefinition.GhostGridTag))
-                .Select(e => e.Components.Get<MyGridDataComponent>()).LastOrDefault(g => g != null);
+            return Grids().FirstOrDefault(g => !before.TryGetValue(g, out var count) || g.BlockCount > count);
         }
 
         [Fact]
@@ -140,8 +151,7 @@ namespace Medieval.Game.Tests
             Assert.InRange(Vector3D.Distance(center, planet.WorldMatrix.Translation) - planet.AverageRadius, 0.3, 0.5);
             Assert.True(Vector3D.Dot(center - worker.PositionComp.GetPosition(), worker.WorldMatrix.Forward) > 5);
             // The hammer, put on the toolbar's next slot from the inventory, is taken up by its key instead.
-            Assert.True(Sandbox.Game.Screens.Helpers.MyToolbarHelper.AddItemToToolbar(Sandbox.Game.Screens.Helpers.MyLocalToolbar.Current, Give(worker, "Hammer")));
-            Gui.InGameScreensTests.Tap(run, MyKeys.D2);
+            TakeUp(run, worker, "Hammer");
             Assert.False(placer.IsActive);
             WalkUpTo(run, worker, center);
 
@@ -278,6 +288,7 @@ namespace Medieval.Game.Tests
             Assert.True(low.Power > 0);
         }
 
+        // Two posts placed from the toolbar, ahead and to the right; the character walks up to each with the rope tool and ties them.
         [Fact]
         public void ARopeToolTiesTwoPosts()
         {
@@ -285,26 +296,24 @@ namespace Medieval.Game.Tests
             run.Frames(2);
             var character = Sandbox.Game.World.MySession.Static.LocalCharacter;
             character.GetInventory().AddItems(Timber, 2);
-            MyMechanicalRopeAttachmentComponent Post(Vector3D position)
-            {
-                var grid = Place("Post", position);
-                return grid.Entity.Get<MyGridHierarchyComponent>().GetBlockEntity(grid.GetFirstBlock().Id).Get<MyMechanicalRopeAttachmentComponent>();
-            }
-            var first = Post(character.PositionComp.GetPosition() + new Vector3D(3, 0, 0));
-            var second = Post(character.PositionComp.GetPosition() + new Vector3D(0, 0, 3));
-            character.Components.Get<MyEntityEquipmentComponent>().EquipItem(Give(character, "Rope"));
-            var handItems = character.Components.Get<MyCharacterHandItemsComponent>();
+            var at = character.PositionComp.WorldMatrix;
+            var first = PlaceFromToolbar(run, "post");
+            LookAt(character, at.Translation + at.Right * 9.8);
+            run.Frames(2);
+            var second = ClickPlace(run);
+            TakeUp(run, character, "Rope");
 
             foreach (var post in new[] { first, second })
             {
-                LookAt(character, post.Entity.PositionComp.GetPosition());
-                run.Frames(1);
-                handItems.FireAction(MyHandItemActionEnum.Primary, VRage.Input.Input.MyInputStateFlags.IsNewPressed);
-                handItems.FireAction(MyHandItemActionEnum.Primary, VRage.Input.Input.MyInputStateFlags.IsNewReleased);
+                var center = post.GetBlockWorldMatrix(post.GetFirstBlock()).Translation;
+                LookAt(character, center);
+                WalkUpTo(run, character, center);
+                Click(run);
             }
 
-            Assert.True(first.IsAttachedTo(second));
-            Assert.False(first.CanConnectRope());
+            MyMechanicalRopeAttachmentComponent Attachment(MyGridDataComponent post) => post.Entity.Get<MyGridHierarchyComponent>().GetBlockEntity(post.GetFirstBlock().Id).Get<MyMechanicalRopeAttachmentComponent>();
+            Assert.True(Attachment(first).IsAttachedTo(Attachment(second)));
+            Assert.False(Attachment(first).CanConnectRope());
         }
 
         [Fact]
@@ -313,16 +322,16 @@ namespace Medieval.Game.Tests
             using var run = GameRun.Start(new[] { "Building.xml", "Bow.xml" }, "-quicklaunch");
             run.Frames(2);
             var character = Sandbox.Game.World.MySession.Static.LocalCharacter;
-            character.GetInventory().AddItems(Timber, 1);
+            character.GetInventory().AddItems(Timber, 3);
             character.GetInventory().AddItems(new MyDefinitionId(typeof(MyObjectBuilder_ProjectileItem), "Arrow"), 2);
-            var head = Sandbox.Engine.Utils.MyCameraHeadHelper.GetLocalCharacterHeadMatrix();
-            var grid = Place("TimberFrame", head.Translation + head.Forward * 8);
+            var grid = PlaceFromToolbar(run, "timber frame");
             var hits = new List<VRage.Components.Interfaces.MyDamageInformation>();
             grid.Entity.Get<MyGridDestructionComponent>().DamageTaken += hits.Add;
 
-            character.Components.Get<MyEntityEquipmentComponent>().EquipItem(Give(character, "Bow"));
+            TakeUp(run, character, "Bow");
+            LookAt(character, grid.GetBlockWorldMatrix(grid.GetFirstBlock()).Translation);
             run.Frames(60);
-            character.Components.Get<MyCharacterHandItemsComponent>().FireAction(MyHandItemActionEnum.Primary, VRage.Input.Input.MyInputStateFlags.IsNewPressed);
+            Click(run);
             run.Frames(60);
 
             Assert.Equal(1, character.GetInventory().GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_ProjectileItem), "Arrow")));

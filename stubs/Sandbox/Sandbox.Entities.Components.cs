@@ -36,8 +36,8 @@ namespace Sandbox.Entities.Components
             if (Entity?.Scene != null && !m_itemEntities.ContainsKey(item))
             {
                 var itemEntity = Entity.Scene.CreateEntity(MyDefinitionManager.Get<MyContainerDefinition>(item.DefinitionId, false)?.Id ?? default);
-                itemEntity.PositionComp.SetWorldMatrix(Sandbox.Engine.Utils.MyCameraHeadHelper.GetHeadMatrix(Entity));
                 Entity.Components.GetOrAdd<MyHierarchyComponent>().AddChild(itemEntity);
+                itemEntity.PositionComp.SetWorldMatrix(Sandbox.Engine.Utils.MyCameraHeadHelper.GetHeadMatrix(Entity));
                 Entity.Scene.ActivateEntity(itemEntity);
                 m_itemEntities[item] = itemEntity;
             }

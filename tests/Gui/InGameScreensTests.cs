@@ -119,7 +119,7 @@ namespace Medieval.Game.Tests.Gui
             Assert.Null(MyScreenManager.GetFirstScreenOfType<MyCustomizeSettingsScreen>());
         }
 
-        // As an admin (admin mode switched on in the admin menu), the spawn-item key's screen adds the chosen amount of an item to the character's inventory; an amount of 0 adds none.
+        // As an admin (admin mode switched on in the admin menu), the spawn-item key's screen adds the chosen amount of an item to the character's inventory (an amount of 0 adds none), and spawns a stack into the world where the next click aims.
         [Fact]
         public void SpawnItemScreenAddsTheAmountToTheInventory()
         {
@@ -143,6 +143,18 @@ namespace Medieval.Game.Tests.Gui
             Assert.Equal(before + 7, inventory.GetItemAmount(id));
             amount.Text = "0";
             Press(spawn, VRage.MyTexts.GetString(MyMedievalTexts.ScreenSpawn_AddToInventory));
+            Assert.Equal(before + 7, inventory.GetItemAmount(id));
+
+            // Spawn hands the stack to the clipboard; the next primary click lays it where the character looks down ahead.
+            amount.Text = "5";
+            Press(spawn, VRage.MyTexts.GetString(MyMedievalTexts.ScreenSpawn_Spawn));
+            var character = Sandbox.Game.World.MySession.Static.LocalCharacter;
+            character.Components.Get<Sandbox.Game.EntityComponents.Character.MyCharacterMovementComponent>().HeadPitch = -VRageMath.MathHelper.PiOver4;
+            run.Frames(1);
+            ToolsTests.Click(run);
+            var spawned = Sandbox.Game.World.MySession.Static.Scene.Entities.OfType<Sandbox.Game.Entities.MyFloatingObject>().Single();
+            Assert.Equal(5, spawned.Item.Amount);
+            Assert.InRange(VRageMath.Vector3D.Distance(spawned.PositionComp.GetPosition(), character.PositionComp.GetPosition()), 1, 3);
             Assert.Equal(before + 7, inventory.GetItemAmount(id));
         }
 
