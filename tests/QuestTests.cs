@@ -16,12 +16,12 @@ namespace Medieval.Game.Tests
         // The character's quest component starts its initial quest once the player controls it, the HUD's tracker
         // shows its first step and the quest log key lists it; a log in the inventory meets the first step's gather
         // condition, its notification shows and the tracker moves to the second step; a log picked up from the ground
-        // with Use meets that one, its notification shows, the quest is completed
-        // and its success action starts the next quest.
+        // with Use meets that one and its notification shows; a hammer taken up by its toolbar key meets the last,
+        // the quest is completed and its success action starts the next quest.
         [Fact]
         public void InitialQuestStartsAndCompletesWhenItsItemsAreGathered()
         {
-            using var run = GameRun.Start(new[] { "Pickup.xml", "Quest.xml" }, "-quicklaunch");
+            using var run = GameRun.Start(new[] { "Pickup.xml", "Quest.xml", "Tools.xml" }, "-quicklaunch");
             run.Frames(3);
             var character = MySession.Static.LocalCharacter;
             var quests = character.Components.Get<MyQuestEntityComponent>();
@@ -41,12 +41,15 @@ namespace Medieval.Game.Tests
             Assert.Contains("First log", HudTexts());
             Assert.Contains("Gather two logs", HudTexts());
             PickupTests.PickUpBeforeCharacter(run, log, 1);
+            Assert.Contains("Equip the hammer", HudTexts());
+            Assert.True(Sandbox.Game.Screens.Helpers.MyToolbarHelper.AddItemToToolbar(Sandbox.Game.Screens.Helpers.MyLocalToolbar.Current, ToolsTests.Give(character, "Hammer")));
+            Gui.InGameScreensTests.Tap(run, MyKeys.D1);
 
             Assert.True(quest.IsSuccessful);
             Assert.Contains(MyStringHash.GetOrCompute("GatherLogs"), quests.CompletedQuests);
             Assert.Equal("Next", Assert.Single(quests.ActiveQuests).Definition.Id.SubtypeName);
             Assert.Contains("Logs gathered", HudTexts());
-            Assert.DoesNotContain("Gather two logs", HudTexts());
+            Assert.DoesNotContain("Equip the hammer", HudTexts());
         }
 
         private static string[] HudTexts() => Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyGuiScreenHudMedieval>())

@@ -18,17 +18,17 @@ namespace Sandbox.Entities.Components
     [MyComponent(typeof(MyObjectBuilder_EntityEquipmentComponent))]
     public class MyEntityEquipmentComponent : MyEntityComponent
     {
-        private readonly List<MyHandItem> m_equipped = new List<MyHandItem>();
-        private readonly Dictionary<MyHandItem, MyEntity> m_itemEntities = new Dictionary<MyHandItem, MyEntity>();
+        private readonly List<MyEquipmentItem> m_equipped = new List<MyEquipmentItem>();
+        private readonly Dictionary<MyEquipmentItem, MyEntity> m_itemEntities = new Dictionary<MyEquipmentItem, MyEntity>();
 
         public event Action<MyEquipmentItem> ItemEquipped;
         public event Action<MyEquipmentItem> ItemUnequipped;
 
         public bool AllowEquipmentChange { get; set; } = true;
-        public IReadOnlyList<MyHandItem> EquippedItems => m_equipped;
+        public IReadOnlyList<MyEquipmentItem> EquippedItems => m_equipped;
         public MyInventory Inventory => Entity?.GetInventory() as MyInventory;
 
-        public bool EquipItem(MyHandItem item)
+        public bool EquipItem(MyEquipmentItem item)
         {
             if (item == null || !AllowEquipmentChange || m_equipped.Contains(item))
                 return false;
@@ -41,39 +41,38 @@ namespace Sandbox.Entities.Components
                 Entity.Scene.ActivateEntity(itemEntity);
                 m_itemEntities[item] = itemEntity;
             }
-            var handItems = Entity?.Components.Get<MyCharacterHandItemsComponent>();
+            var handItems = item is MyHandItem ? Entity?.Components.Get<MyCharacterHandItemsComponent>() : null;
             var behaviors = item.GetDefinition()?.Behaviors;
             if (handItems != null && (behaviors == null || behaviors.Count == 0))
-                handItems.Equip(item, null);
+                handItems.Equip((MyHandItem)item, null);
             else if (handItems != null)
                 foreach (var behavior in behaviors)
-                    handItems.Equip(item, behavior);
-            if (item is MyEquipmentItem equipment)
-                ItemEquipped?.Invoke(equipment);
+                    handItems.Equip((MyHandItem)item, behavior);
+            ItemEquipped?.Invoke(item);
             return true;
         }
 
-        public bool UnequipItem(MyHandItem item, bool force = false)
+        public bool UnequipItem(MyEquipmentItem item, bool force = false)
         {
             if (item == null || (!AllowEquipmentChange && !force) || !m_equipped.Remove(item))
                 return false;
             if (m_itemEntities.TryGetValue(item, out var equippedEntity))
                 equippedEntity.Close();
             m_itemEntities.Remove(item);
-            Entity?.Components.Get<MyCharacterHandItemsComponent>()?.Unequip(item);
-            if (item is MyEquipmentItem equipment)
-                ItemUnequipped?.Invoke(equipment);
+            if (item is MyHandItem handItem)
+                Entity?.Components.Get<MyCharacterHandItemsComponent>()?.Unequip(handItem);
+            ItemUnequipped?.Invoke(item);
             return true;
         }
 
-        public bool IsEquipped(MyHandItem item) => m_equipped.Contains(item);
+        public bool IsEquipped(MyEquipmentItem item) => m_equipped.Contains(item);
 
         public bool IsEquipped(VRage.Game.MyDefinitionId itemId) => m_equipped.Exists(x => x.DefinitionId == itemId);
 
         public bool IsEquipped(MyEntity itemEntity) => itemEntity != null && m_itemEntities.ContainsValue(itemEntity);
 
-        public void SetEquippedItemEntity(MyHandItem item, MyEntity entity) => m_itemEntities[item] = entity;
+        public void SetEquippedItemEntity(MyEquipmentItem item, MyEntity entity) => m_itemEntities[item] = entity;
 
-        public MyEntity GetEquippedItemEntity(MyHandItem item) => item != null && m_itemEntities.TryGetValue(item, out var entity) ? entity : null;
+        public MyEntity GetEquippedItemEntity(MyEquipmentItem item) => item != null && m_itemEntities.TryGetValue(item, out var entity) ? entity : null;
     }
 }

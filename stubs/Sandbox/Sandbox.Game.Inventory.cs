@@ -1,17 +1,23 @@
-// Stand-in for the engine's Sandbox.Game.Inventory: hand items, durable items (with a durability kept and saved), equipment items, consumable and schematic items.
+// Stand-in for the engine's Sandbox.Game.Inventory: equipment items (with a durability), hand items, durable items (their durability set from the definition and saved), consumable and schematic items.
 using Sandbox.Definitions.Inventory;
 using VRage.Game.Entity;
 using VRage.ObjectBuilders.Inventory;
 
 namespace Sandbox.Game.Inventory
 {
-    [MyInventoryItemType(typeof(MyObjectBuilder_HandItem))]
-    public class MyHandItem : MyInventoryItem
+    [MyInventoryItemType(typeof(MyObjectBuilder_EquipmentItem))]
+    public class MyEquipmentItem : MyInventoryItem
     {
         public int Durability { get; set; }
 
         public bool HandlesInput => GetDefinition() is MyHandItemDefinition;
 
+        public new MyEquipmentItemDefinition GetDefinition() => base.GetDefinition() as MyEquipmentItemDefinition;
+    }
+
+    [MyInventoryItemType(typeof(MyObjectBuilder_HandItem))]
+    public class MyHandItem : MyEquipmentItem
+    {
         public new MyHandItemDefinition GetDefinition() => base.GetDefinition() as MyHandItemDefinition;
     }
 
@@ -43,11 +49,6 @@ namespace Sandbox.Game.Inventory
             if (builder is MyObjectBuilder_DurableItem durable)
                 Durability = durable.Durability;
         }
-    }
-
-    [MyInventoryItemType(typeof(MyObjectBuilder_EquipmentItem))]
-    public class MyEquipmentItem : MyDurableItem
-    {
     }
 
     [MyInventoryItemType(typeof(MyObjectBuilder_ConsumableItem))]

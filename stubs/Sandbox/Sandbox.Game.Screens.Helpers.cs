@@ -81,7 +81,7 @@ namespace Sandbox.Game.Screens.Helpers
         protected bool RequestUnequipping(Action onUnequipped)
         {
             var equipment = OwningToolbar?.Entity?.Components.Get<Sandbox.Entities.Components.MyEntityEquipmentComponent>();
-            foreach (var item in equipment?.EquippedItems.ToList() ?? new List<Sandbox.Game.Inventory.MyHandItem>())
+            foreach (var item in equipment?.EquippedItems.ToList() ?? new List<Sandbox.Game.Inventory.MyEquipmentItem>())
                 equipment.UnequipItem(item, true);
             onUnequipped?.Invoke();
             return true;
