@@ -157,7 +157,7 @@ namespace Medieval.Game.Tests
         [Fact]
         public void ASeedBagPlantsOnPlowedSoilAndTheCropGrows()
         {
-            using var run = GameRun.Start(new[] { "Plow.xml", "SeedBag.xml" }, "-quicklaunch");
+            using var run = GameRun.Start(new[] { "Plow.xml", "SeedBag.xml", "Gather.xml" }, "-quicklaunch");
             run.Frames(2);
             var (character, planet, target) = EquipAndAim(run, "Plow");
             var handItems = character.Components.Get<MyCharacterHandItemsComponent>();
@@ -171,8 +171,15 @@ namespace Medieval.Game.Tests
             var gather = MyStringHash.GetOrCompute("Gather");
             Assert.Single(field.Items);
             Assert.False(field.SupportsAction(0, gather));
+            // The ripe crop's model, filled here: a box and its use dummy.
+            var model = MyModels.GetModel(@"Models\Wheat.mwm");
+            model.BoundingBox = new BoundingBox(-0.5f * Vector3.One, 0.5f * Vector3.One);
+            model.Dummies["gatherable"] = new VRageRender.Import.MyModelDummy { Name = "gatherable", Matrix = Matrix.Identity };
             run.Game.Update(TimeSpan.FromSeconds(61));
             Assert.True(field.SupportsAction(0, gather));
+            // Ripe, the crop looked at is harvested with Use.
+            Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.E);
+            Assert.Equal(2, character.GetInventory().GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Wheat")));
         }
         // A planted oak (a tree item of the planet's environment sector) is cut through by an axe at the character's
         // height: the game's cutting splits its trunk off its stump; the stump stays fixed, the trunk falls free.
