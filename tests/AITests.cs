@@ -1,9 +1,8 @@
 using System.Linq;
 using Medieval.GameSystems;
-using Medieval.WorldEnvironment.Modules;
+using Sandbox.Game.Entities;
 using Sandbox.Game.Entities.Planet;
 using Sandbox.Game.WorldEnvironment;
-using Sandbox.Game.WorldEnvironment.Definitions;
 using Sandbox.Game.World;
 using VRage.Utils;
 using VRageMath;
@@ -13,7 +12,7 @@ namespace Medieval.Game.Tests
 {
     public class AITests
     {
-        // An environment sector by the player with a deer spawner item: its bot spawning module spawns deer from
+        // A deer spawner item (the planet environment's bot spawner type) in the player's sector: its bot spawning module spawns deer from
         // their definitions up to the session's bot cap; they wander on the session clock.
         [Fact]
         public void SpawnedDeerMoveAndTheBotCapHolds()
@@ -21,11 +20,10 @@ namespace Medieval.Game.Tests
             using var run = GameRun.Start(new[] { "AI.xml" }, "-quicklaunch");
             run.Frames(3);
             ((Medieval.ObjectBuilders.MyObjectBuilder_MedievalSessionSettings)MySession.Static.Settings).MaximumBots = 2;
-            var environment = new MyPlanetEnvironmentComponent();
-            var spawner = new MyEnvironmentItemDefinition(new MyItemTypeDefinition { ProxyModules = new[] { new MyItemTypeDefinition.Module { Type = typeof(MyMedievalBotSpawningEnvironmentModule) } } }, MyStringHash.GetOrCompute("Deer"));
-            var sector = new MyEnvironmentSector { SectorCenter = MySession.Static.LocalCharacter.GetPosition(), Owner = environment, DataView = new MyEnvironmentDataView() };
-            sector.DataView.Items.Add(new ItemInfo { Position = new Vector3(10, 0, 0), DefinitionIndex = environment.GetItemDefinitionIndex(ref spawner) });
-            sector.LoadModules();
+            var position = MySession.Static.LocalCharacter.GetPosition() + new Vector3D(10, 0, 0);
+            var environment = MyGamePruningStructureSandbox.GetClosestPlanet(position).Components.Get<MyPlanetEnvironmentComponent>();
+            var spawner = new MyEnvironmentItemDefinition(environment.EnvironmentDefinition.Types.TryGetTypeDefinition("BotSpawner"), MyStringHash.GetOrCompute("Deer"));
+            environment.GetSectorForPosition(position).DataView.LogicalSectors[0].AddItem(position, Quaternion.Identity, environment.GetItemDefinitionIndex(ref spawner));
 
             run.Frames(60 * 16);
             var deer = MyAIManager.Instance.ActiveAI.ToList();

@@ -90,25 +90,6 @@ namespace Sandbox.Game.WorldEnvironment
             return created;
         }
 
-        // Makes the proxy modules that the types of its items name, each given the items of those types, as the sector loads.
-        public void LoadModules()
-        {
-            var itemsByModule = new Dictionary<Type, List<int>>();
-            for (int item = 0; item < (DataView?.Items.Count ?? 0); item++)
-                foreach (var module in GetDefinitionOfItem(item)?.Type?.ProxyModules ?? Array.Empty<MyItemTypeDefinition.Module>())
-                {
-                    if (!itemsByModule.TryGetValue(module.Type, out var items))
-                        itemsByModule[module.Type] = items = new List<int>();
-                    items.Add(item);
-                }
-            foreach (var pair in itemsByModule)
-            {
-                var module = (MyEnvironmentModuleBase)Activator.CreateInstance(pair.Key);
-                m_modules.Add(module);
-                module.Init(this, pair.Value);
-            }
-        }
-
         // An item added to its logical sector: the proxy modules its type names are told of it (made, at the sector's lod, when new).
         public void AddProxyItem(int item)
         {
