@@ -23,11 +23,11 @@ namespace Medieval.Game.Tests
     {
         private static MyDefinitionId Item(string subtype) => new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), subtype);
 
-        // An entity made from its container, whose model is a 1 m box with one use dummy filling it, set 1.5 m before the
-        // character, which looks at it.
-        internal static MyEntity InSight(string container, string model, string dummy)
+        // An entity made from its container, whose model is a box 1 m wide (and 1 m or this tall) with one use dummy filling
+        // its lowest metre, set 1.5 m before the character, which looks at it.
+        internal static MyEntity InSight(string container, string model, string dummy, float height = 1)
         {
-            MyModels.GetModel(model).BoundingBox = new BoundingBox(new Vector3(-0.5f, 0, -0.5f), new Vector3(0.5f, 1, 0.5f));
+            MyModels.GetModel(model).BoundingBox = new BoundingBox(new Vector3(-0.5f, 0, -0.5f), new Vector3(0.5f, height, 0.5f));
             MyModels.GetModel(model).Dummies[dummy] = new MyModelDummy { Name = dummy, Matrix = Matrix.CreateTranslation(0, 0.5f, 0) };
             var character = MySession.Static.LocalCharacter;
             var head = MyCameraHeadHelper.GetHeadMatrix(character);
@@ -65,6 +65,41 @@ namespace Medieval.Game.Tests
             run.Frames(2 * 60);
             Assert.Equal(4, crafting.OutputInventory.GetItemAmount(Item("Plank")));
             Assert.Null(crafting.ActiveRecipe);
+        }
+
+        // A spinning wheel given its recipe at its screen (its upper use dummy) waits for power; its treadle (the lower one),
+        // looked at and trodden once with Use, powers it for a burst in which the yarn is spun.
+        [Fact]
+        public void ASpinningWheelTroddenOnceSpinsDuringTheBurst()
+        {
+            using var run = GameRun.Start(new[] { "CraftingStation.xml" }, "-quicklaunch");
+            run.Frames(3);
+            MyModels.GetModel(@"Models\SpinningWheel.mwm").Dummies["inventory"] = new MyModelDummy { Name = "inventory", Matrix = Matrix.CreateTranslation(0, 1.5f, 0) };
+            var wheel = InSight("SpinningWheel", @"Models\SpinningWheel.mwm", "generic_treadle", 2);
+            var character = MySession.Static.LocalCharacter;
+            var crafting = wheel.Components.Get<MyCraftingComponent>();
+            void LookAt(double height)
+            {
+                var head = MyCameraHeadHelper.GetHeadMatrix(character).Translation;
+                character.Components.Get<MyCharacterMovementComponent>().HeadPitch = (float)Math.Asin(Vector3D.Dot(Vector3D.Normalize(wheel.WorldMatrix.Translation + wheel.WorldMatrix.Up * height - head), character.WorldMatrix.Up));
+                run.Frames(1);
+            }
+
+            character.GetInventory().AddItems(Item("Wool"), 1);
+            LookAt(1.5);
+            Gui.InGameScreensTests.Tap(run, MyKeys.E);
+            var screen = MyScreenManager.GetFirstScreenOfType<MyCraftingScreen>();
+            run.Frames(1);
+            Gui.InGameScreensTests.Descendants(screen).OfType<MyList>().First(list => list.Items.Count > 0).Items[0].DoubleClick();
+            screen.CloseScreen();
+            run.Frames(6 * 60);
+            Assert.Equal("Yarn", crafting.ActiveRecipe.Id.SubtypeName);
+            Assert.False(crafting.IsWorking);
+
+            LookAt(0.5);
+            Gui.InGameScreensTests.Tap(run, MyKeys.E);
+            run.Frames(6 * 60);
+            Assert.Equal(1, crafting.OutputInventory.GetItemAmount(Item("Yarn")));
         }
     }
 }

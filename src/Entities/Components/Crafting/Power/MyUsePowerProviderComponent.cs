@@ -139,8 +139,8 @@ namespace Medieval.Entities.Components.Crafting.Power
 			else
 			{
 				m_remainingTime -= delta;
-				// Above WindDownTime (a burst still inside ProvidedPower), efficiency stays
-				// unchanged.
+				// Above WindDownTime (a burst still inside ProvidedPower), efficiency stays at the
+				// burst's full power.
 				if(m_remainingTime <= m_definition.WindDownTime)
 				{
 					// A zero WindDownTime stops power at once and avoids dividing by zero.
@@ -281,6 +281,9 @@ namespace Medieval.Entities.Components.Crafting.Power
 				if(m_remainingTime <= ZeroTime)
 				{
 					m_remainingTime = m_definition.ProvidedPower + m_definition.WindDownTime;
+					m_powerEfficiency = 1;
+					OnPowerChanged?.Invoke(this, true);
+					m_animationComponent?.SetPlaybackSpeed(m_powerEfficiency);
 					AddFixedUpdate(UpdatePower);
 					m_eventBus?.Invoke(m_definition.StartPowerEvent, false);
 				}
