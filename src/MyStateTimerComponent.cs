@@ -109,12 +109,13 @@ namespace Medieval
         [Update(false)]
         void Update(long deltaMs)
         {
-            if (m_stateComponent != null)
-                m_stateComponent.TransitionTo(m_targetState);
+            var targetState = m_targetState;
             // An empty target means no timer is pending, which Serialize and OnAddedToScene both
-            // check.
+            // check. Cleared before the transition, whose state change may schedule the next timer.
             m_targetState = VRage.Utils.MyStringHash.NullOrEmpty;
             m_triggerAt = TimeSpan.FromTicks(0);
+            if (m_stateComponent != null)
+                m_stateComponent.TransitionTo(targetState);
         }
     }
 }

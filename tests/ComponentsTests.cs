@@ -14,7 +14,7 @@ namespace Medieval.Game.Tests
     // Entities made from container definitions in a quick-launched world, on the session's clock.
     public class ComponentsTests
     {
-        // The character looks at a closed door and taps the Use key: the door opens, and its timer closes it again.
+        // The character looks at a closed door and taps the Use key: the door opens, and its two timers swing it and close it again.
         [Fact]
         public void DoorStateTimerSwitchesTheStateAfterItsDelay()
         {
@@ -27,6 +27,8 @@ namespace Medieval.Game.Tests
             run.Frames(120);
             Assert.Equal("Open", state.CurrentState.String);
             run.Frames(90);
+            Assert.Equal("Swinging", state.CurrentState.String);
+            run.Frames(60);
             Assert.Equal("Closed", state.CurrentState.String);
         }
 
