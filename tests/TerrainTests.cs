@@ -156,7 +156,7 @@ namespace Medieval.Game.Tests
         [Fact]
         public void ASeedBagPlantsOnPlowedSoilAndTheCropGrows()
         {
-            using var run = GameRun.Start(new[] { "Plow.xml", "SeedBag.xml", "Gather.xml" }, "-quicklaunch");
+            using var run = GameRun.Start(new[] { "Plow.xml", "SeedBag.xml" }, "-quicklaunch");
             run.Frames(2);
             var (character, planet, target) = EquipAndAim(run, "Plow");
             var handItems = character.Components.Get<MyCharacterHandItemsComponent>();
