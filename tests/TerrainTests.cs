@@ -19,6 +19,9 @@ using VRage;
 using VRage.Game;
 using VRage.Game.Entity;
 using VRage.Game.Models;
+using VRage.Entities.Gravity;
+using VRage.Input;
+using VRage.Input.Devices.Keyboard;
 using VRage.Input.Input;
 using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Inventory;
@@ -141,6 +144,30 @@ namespace Medieval.Game.Tests
             var chest = MySession.Static.Scene.Entities.Single(x => x.Definition?.Id.SubtypeName == "Chest");
             Assert.Equal(5, chest.GetInventory().GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Gold")));
             Assert.Null(character.GetInventory().FindItem(mapId));
+        }
+        // Holding the forward key, the character walks over the planet's curve on its surface (as it would to a treasure map's
+        // place), its up against the gravity where it stands; it stops when the key is let go.
+        [Fact]
+        public void AWalkingCharacterStaysOnTheGround()
+        {
+            using var run = GameRun.Start(null, "-quicklaunch");
+            run.Frames(2);
+            var character = MySession.Static.LocalCharacter;
+            var planet = MyGamePruningStructureSandbox.GetClosestPlanet(character.GetPosition());
+            double Height() => Vector3D.Distance(character.GetPosition(), planet.GetPosition()) - planet.AverageRadius;
+            var start = character.GetPosition();
+
+            MyInput.Static.SetKey(MyKeys.W, true);
+            run.Frames(600);
+            MyInput.Static.SetKey(MyKeys.W, false);
+            run.Frames(1);
+            var stop = character.GetPosition();
+            run.Frames(10);
+
+            Assert.True(Vector3D.Distance(start, stop) > 30);
+            Assert.Equal(stop, character.GetPosition());
+            Assert.Equal(0, Height(), 3);
+            Assert.Equal(-1, Vector3D.Dot(character.WorldMatrix.Up, Vector3D.Normalize(MyGravityProviderSystem.CalculateNaturalGravityInPoint(stop))), 5);
         }
         [Fact]
         public void APlowPlowsTheSoil()

@@ -383,7 +383,9 @@ namespace Sandbox.Game.EntityComponents.Character
     }
 
     // Moves its entity each fixed update: it turns to the forward its rotation handlers force and goes
-    // along its move indicator at the speed of its gait (no physics: the entity is placed).
+    // along its move indicator at the speed of its gait (no physics: the entity is placed), set down on
+    // a planet's surface with its up against the gravity where it stands. The movement controls on its
+    // controller's input context set the move indicator while their keys are held.
     [MyComponent(typeof(MyObjectBuilder_CharacterMovementComponent))]
     public class MyCharacterMovementComponent : MyEntityComponent
     {
@@ -443,16 +445,34 @@ namespace Sandbox.Game.EntityComponents.Character
 
         public void RegisterSpeedMultiplier(IMyMovementSpeedMultiplier multiplier) => m_speedMultipliers.Add(multiplier);
 
+        private static readonly (MyStringHash Action, Vector3 Direction)[] s_moveControls =
+        {
+            (MyStringHash.GetOrCompute("MoveForward"), Vector3.Forward), (MyStringHash.GetOrCompute("MoveBackward"), Vector3.Backward),
+            (MyStringHash.GetOrCompute("StrafeLeft"), Vector3.Left), (MyStringHash.GetOrCompute("StrafeRight"), Vector3.Right),
+        };
+
         public override void OnAddedToScene()
         {
             base.OnAddedToScene();
             AddFixedUpdate(Move);
+            foreach (var control in s_moveControls)
+                Container.Get<MyEntityControllerComponent>()?.InputContext.RegisterAction(control.Action, VRage.Input.Input.MyInputStateFlags.AllKeysFlag, (ref VRage.Game.Input.MyInputContext.ActionEvent action) => OnMoveInput(control.Direction, action.Flags));
         }
 
         public override void OnRemovedFromScene()
         {
+            foreach (var control in s_moveControls)
+                Container.Get<MyEntityControllerComponent>()?.InputContext.UnregisterAction(control.Action);
             RemoveFixedUpdate(Move);
             base.OnRemovedFromScene();
+        }
+
+        private void OnMoveInput(Vector3 direction, VRage.Input.Input.MyInputStateFlags flags)
+        {
+            if ((flags & VRage.Input.Input.MyInputStateFlags.IsNewPressed) == VRage.Input.Input.MyInputStateFlags.IsNewPressed)
+                MoveIndicator += direction;
+            else if ((flags & VRage.Input.Input.MyInputStateFlags.IsNewReleased) == VRage.Input.Input.MyInputStateFlags.IsNewReleased)
+                MoveIndicator -= direction;
         }
 
         private void Move()
@@ -472,6 +492,12 @@ namespace Sandbox.Game.EntityComponents.Character
                 SetMovement(new MyCharacterMovement { Modifier = modifier, State = m_state });
             var speed = modifier == MyCharacterMovementModifier.Sprinting ? 8f : modifier == MyCharacterMovementModifier.Walking ? 1.5f : 4f;
             matrix.Translation += Vector3D.TransformNormal(Vector3.Normalize(move), matrix) * speed * (float)Sandbox.MySandboxGame.FrameTime.TotalSeconds;
+            var planet = Sandbox.Game.Entities.MyGamePruningStructureSandbox.GetClosestPlanet(matrix.Translation);
+            if (planet != null)
+            {
+                var up = -Vector3D.Normalize(VRage.Entities.Gravity.MyGravityProviderSystem.CalculateNaturalGravityInPoint(matrix.Translation));
+                matrix = MatrixD.CreateWorld(planet.GetClosestSurfacePointGlobal(matrix.Translation), Vector3D.Normalize(Vector3D.Reject(matrix.Forward, up)), up);
+            }
             Entity.PositionComp.SetWorldMatrix(matrix);
         }
 

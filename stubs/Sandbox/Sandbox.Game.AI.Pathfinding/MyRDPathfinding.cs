@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.AI.Pathfinding: the navmesh pathfinding session component and its layers (plain: no navmesh, so a path goes straight to its destination and points stay where they are).
+// Stand-in for the engine's Sandbox.Game.AI.Pathfinding: the navmesh pathfinding session component and its layers (plain: no navmesh, so a path goes straight to its destination and a point's nearest point on the navmesh is the ground of the planet it is over).
 using System;
 using System.Collections.Generic;
 using VRage.Game;
@@ -24,7 +24,7 @@ namespace Sandbox.Game.AI.Pathfinding
 
         public void FindPathGlobal(Vector3D begin, IMyDestinationShape end, Action<IMyPath> onPathFound) => onPathFound?.Invoke(new MyStraightPath(end));
 
-        public Vector3D GetNearestPointOnNavmesh(Vector3D point) => point;
+        public Vector3D GetNearestPointOnNavmesh(Vector3D point) => Sandbox.Game.Entities.MyGamePruningStructureSandbox.GetClosestPlanet(point)?.GetClosestSurfacePointGlobal(point) ?? point;
     }
 
     // With no navmesh, the way to a destination is the straight line to its closest point.
