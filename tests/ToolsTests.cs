@@ -205,6 +205,41 @@ namespace Medieval.Game.Tests
             Assert.DoesNotContain(near, grid.Blocks);
         }
 
+        // Two claim blocks placed on the ground a cell apart (the second snapped to the first one's cells) stand in two grids; a third
+        // placed between them joins them into one grid, where each block keeps its state and its entity.
+        [Fact]
+        public void ABlockPlacedBetweenTwoGridsJoinsThemKeepingEachBlockWhole()
+        {
+            using var run = GameRun.Start(new[] { "Building.xml", "Claims.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var worker = Sandbox.Game.World.MySession.Static.LocalCharacter;
+            worker.GetInventory().AddItems(Timber, 3);
+            var at = worker.PositionComp.WorldMatrix;
+            SelectBlock(run, "claim block");
+            run.Frames(2);
+            var first = Click(run);
+            LookAt(worker, at.Translation + at.Forward * 9.8 + at.Right * 2);
+            run.Frames(2);
+            var second = Click(run);
+            Assert.NotSame(first, second);
+            var entities = new[] { first, second }.Select(g => g.Entity.Get<MyGridHierarchyComponent>().GetBlockEntity(g.GetFirstBlock().Id)).ToList();
+
+            LookAt(worker, at.Translation + at.Forward * 9.8 + at.Right);
+            run.Frames(2);
+            var grid = Click(run);
+            Assert.Equal(3, grid.BlockCount);
+            Assert.Single(Sandbox.Game.World.MySession.Static.Scene.Entities, e => e.Components.Get<MyGridDataComponent>() != null && !e.HasTag(VRage.Definitions.Grid.MyGridFamilyDefinition.GhostGridTag));
+            foreach (var block in grid.Blocks)
+            {
+                Assert.NotNull(grid.Entity.Get<MyGridBuildingComponent>().GetBlockState(block.Id));
+                var entity = grid.Entity.Get<MyGridHierarchyComponent>().GetBlockEntity(block.Id);
+                Assert.False(entity.MarkedForClose);
+                Assert.Same(grid, entity.Get<VRage.Components.Block.MyBlockComponent>().GridData);
+                entities.Remove(entity);
+            }
+            Assert.Empty(entities);
+        }
+
         // A ghost that overlaps another entity (a crate put where it is) is refused; the crate gone, the block is placed.
         [Fact]
         public void ABlockAimedWhereACrateLiesIsNotPlaced()

@@ -326,14 +326,26 @@ namespace VRage.Components.Entity.CubeGrid
             var otherBlocks = new List<MyBlock>(other.m_blocks.Values);
             BeforeMerge?.Invoke(this, other, thisBlocks, otherBlocks);
             // The other grid's blocks keep their place in the world: their cells and orientation are taken into this grid's.
+            // A block's entity goes with it, whole: a child of this grid, its block components moved to this grid's block.
             var relative = (Matrix)(other.WorldMatrix * MatrixD.Invert(WorldMatrix));
+            var otherHierarchy = other.Container.Get<MyGridHierarchyComponent>();
             foreach (var block in otherBlocks)
             {
+                var blockEntity = otherHierarchy?.GetBlockEntity(block.Id);
+                if (blockEntity != null)
+                    otherHierarchy.RemoveChild(blockEntity);
                 other.RemoveBlock(block);
                 block.Orientation.GetMatrix(out var orientation);
                 block.Orientation = new MyBlockOrientation(Base6Directions.GetClosestDirection(Vector3.TransformNormal(orientation.Forward, relative)), Base6Directions.GetClosestDirection(Vector3.TransformNormal(orientation.Up, relative)));
                 block.Position = Vector3I.Floor(Vector3.Transform(((Vector3)block.Position + 0.5f) * other.Size, relative) / Size);
+                if (blockEntity != null)
+                    Container.Get<MyGridHierarchyComponent>().AddChild(blockEntity);
                 AddBlock(block);
+                if (blockEntity == null)
+                    continue;
+                blockEntity.PositionComp.SetWorldMatrix(GetBlockWorldMatrix(block));
+                foreach (var blockComponent in blockEntity.Components.OfType<MyBlockComponent>())
+                    blockComponent.SetBlock(this, block);
             }
             AfterMerge?.Invoke(this, other, thisBlocks, otherBlocks);
         }

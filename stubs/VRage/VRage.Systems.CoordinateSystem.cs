@@ -92,8 +92,9 @@ namespace VRage.Systems.CoordinateSystem
                 return new CoordSystemData { SnappedTransform = new MyTransformD(worldPos, Quaternion.Identity) };
             MatrixD origin = closest.Origin.TransformMatrix;
             Vector3D local = Vector3D.Transform(worldPos, MatrixD.Invert(origin));
+            // A system's origin is a cell corner of its lattice; the point snaps to the centre of the cell that holds it.
             if (size > 0)
-                local = Vector3D.Round(local / size) * size;
+                local = (Vector3D.Floor(local / size) + 0.5) * size;
             return new CoordSystemData { Id = closest.Id, SnappedTransform = new MyTransformD(Vector3D.Transform(local, origin), closest.Origin.Rotation) };
         }
 
