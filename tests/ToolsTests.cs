@@ -205,6 +205,24 @@ namespace Medieval.Game.Tests
             Assert.DoesNotContain(near, grid.Blocks);
         }
 
+        // Looking down at the ground near by (the ghost's point at the building distance along the view is under the ground), the
+        // block is placed resting on the ground, not sunk into it.
+        [Fact]
+        public void ABlockAimedAtTheGroundNearByRestsOnIt()
+        {
+            using var run = GameRun.Start(new[] { "Building.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var worker = Sandbox.Game.World.MySession.Static.LocalCharacter;
+            worker.GetInventory().AddItems(Timber, 3);
+            SelectBlock(run, "timber frame");
+            LookAt(worker, worker.PositionComp.GetPosition() + worker.WorldMatrix.Forward * 5);
+            run.Frames(2);
+            var grid = Click(run);
+            var center = grid.GetBlockWorldMatrix(grid.GetFirstBlock()).Translation;
+            var planet = Sandbox.Game.Entities.MyGamePruningStructureSandbox.GetClosestPlanet(center);
+            Assert.InRange(Vector3D.Distance(center, planet.WorldMatrix.Translation) - planet.AverageRadius, 0.3, 0.5);
+        }
+
         // Two claim blocks placed on the ground a cell apart (the second snapped to the first one's cells) stand in two grids; a third
         // placed between them joins them into one grid, where each block keeps its state and its entity.
         [Fact]

@@ -54,7 +54,7 @@ namespace Sandbox.Engine.Physics
 
         // A shape (a point for none) moved from the transform to a point meets the bodies whose bounds, grown by its reach, its centre's
         // path enters from outside, and the voxel maps where a point of its hull (a box's corners, a sphere's point ahead) first meets
-        // their content; nearest first, each body once.
+        // their content, a ray where it crosses their surface (out of the content when it starts inside); nearest first, each body once.
         private static List<HitInfo> Sweep(Vector3D to, HkShape shape, ref MatrixD transform)
         {
             var from = transform.Translation;
@@ -85,7 +85,7 @@ namespace Sandbox.Engine.Physics
                         {
                             var path = new LineD(point, point + move);
                             Vector3D? contact = null;
-                            if (voxel.GetIntersectionWithLine(ref path, ref contact) && (first == null || Vector3D.Distance(point, contact.Value) < first.Value.HkHitInfo.HitFraction * move.Length()))
+                            if ((reach > 0 ? voxel.GetIntersectionWithLine(ref path, ref contact) : voxel.GetSurfaceCrossing(ref path, ref contact)) && (first == null || Vector3D.Distance(point, contact.Value) < first.Value.HkHitInfo.HitFraction * move.Length()))
                                 first = new HitInfo(new HkHitInfo { Body = new HkRigidBody { UserObject = voxel }, Position = (Vector3)contact.Value, Normal = -(Vector3)Vector3D.Normalize(move), HitFraction = (float)(Vector3D.Distance(point, contact.Value) / move.Length()) }, contact.Value);
                         }
                         if (first != null)

@@ -49,7 +49,17 @@ namespace Sandbox.Game.Entities
 
         // The first point along the line where its storage's content, read between the voxels around it, is more than half full
         // (found in quarter-metre steps, then narrowed to a thousandth of a step).
-        public bool GetIntersectionWithLine(ref LineD line, ref Vector3D? result, bool ignoreMaterials = false)
+        public bool GetIntersectionWithLine(ref LineD line, ref Vector3D? result, bool ignoreMaterials = false) => FindAlongLine(ref line, ref result, true);
+
+        // Where the line crosses the surface: into the content from outside, or out of it when the line starts inside.
+        internal bool GetSurfaceCrossing(ref LineD line, ref Vector3D? result)
+        {
+            result = null;
+            return Storage != null && FindAlongLine(ref line, ref result, !IsFull(new VRage.Voxels.MyStorageData(), line.From));
+        }
+
+        // The first point along the line whose content is full, or (full false) not full.
+        private bool FindAlongLine(ref LineD line, ref Vector3D? result, bool full)
         {
             result = null;
             if (Storage == null)
@@ -57,13 +67,13 @@ namespace Sandbox.Game.Entities
             var data = new VRage.Voxels.MyStorageData();
             for (double distance = 0, last = 0; distance <= line.Length + 0.25; last = distance, distance += 0.25)
             {
-                if (!IsFull(data, line.From + line.Direction * Math.Min(distance, line.Length)))
+                if (IsFull(data, line.From + line.Direction * Math.Min(distance, line.Length)) != full)
                     continue;
                 double inside = Math.Min(distance, line.Length), outside = Math.Min(last, inside);
                 for (int i = 0; i < 10 && distance > 0; i++)
                 {
                     var middle = (inside + outside) / 2;
-                    if (IsFull(data, line.From + line.Direction * middle))
+                    if (IsFull(data, line.From + line.Direction * middle) == full)
                         inside = middle;
                     else
                         outside = middle;
