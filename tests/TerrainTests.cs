@@ -194,6 +194,7 @@ namespace Medieval.Game.Tests
 
             handItems.FireAction(MyHandItemActionEnum.Primary, MyInputStateFlags.Pressed);
 
+            Assert.Equal("PlantedSoil", MaterialAt(planet, target));
             var field = planet.Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(target).DataView.LogicalSectors[0];
             var gather = MyStringHash.GetOrCompute("Gather");
             Assert.Single(field.Items);
