@@ -227,7 +227,7 @@ namespace Medieval.Game.Tests
             SelectBlock(run, "timber frame");
             LookAt(worker, worker.PositionComp.GetPosition() + worker.WorldMatrix.Forward * 5);
             run.Frames(2);
-            var grid = Click(run);
+            var grid = ClickPlace(run);
             var center = grid.GetBlockWorldMatrix(grid.GetFirstBlock()).Translation;
             var planet = Sandbox.Game.Entities.MyGamePruningStructureSandbox.GetClosestPlanet(center);
             Assert.InRange(Vector3D.Distance(center, planet.WorldMatrix.Translation) - planet.AverageRadius, 0.3, 0.5);
@@ -245,16 +245,16 @@ namespace Medieval.Game.Tests
             var at = worker.PositionComp.WorldMatrix;
             SelectBlock(run, "claim block");
             run.Frames(2);
-            var first = Click(run);
+            var first = ClickPlace(run);
             LookAt(worker, at.Translation + at.Forward * 9.8 + at.Right * 2);
             run.Frames(2);
-            var second = Click(run);
+            var second = ClickPlace(run);
             Assert.NotSame(first, second);
             var entities = new[] { first, second }.Select(g => g.Entity.Get<MyGridHierarchyComponent>().GetBlockEntity(g.GetFirstBlock().Id)).ToList();
 
             LookAt(worker, at.Translation + at.Forward * 9.8 + at.Right);
             run.Frames(2);
-            var grid = Click(run);
+            var grid = ClickPlace(run);
             Assert.Equal(3, grid.BlockCount);
             Assert.Single(Sandbox.Game.World.MySession.Static.Scene.Entities, e => e.Components.Get<MyGridDataComponent>() != null && !e.HasTag(VRage.Definitions.Grid.MyGridFamilyDefinition.GhostGridTag));
             foreach (var block in grid.Blocks)
