@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.EntityComponents.Character: hand item behaviors (made by [MyHandItemBehavior] from their definition; a tool follows its holder's targeting, and an action that starts gets its hit at once, there being no animation), the hand items component (made from its builder) that holds them, fires their actions and deactivates them when it leaves the scene, the character movement (made from its builder, with its speed multipliers; it moves its entity on the clock), damage, sound and animation controller components, and the AI detector (plain).
+// Stand-in for the engine's Sandbox.Game.EntityComponents.Character: hand item behaviors (made by [MyHandItemBehavior] from their definition; a tool follows its holder's targeting, and an action that starts gets its hit at once, there being no animation), the hand items component (made from its builder) that holds them, fires their actions and deactivates them when it leaves the scene, the character movement (made from its builder, with its speed multipliers; it moves its entity on the clock and turns it and its head by the controlled character's mouse or a handler's forced forward), damage, sound and animation controller components, and the AI detector (plain).
 using System;
 using System.Collections.Generic;
 using VRage.Audio;
@@ -476,6 +476,7 @@ namespace Sandbox.Game.EntityComponents.Character
         public override void OnAddedToScene()
         {
             base.OnAddedToScene();
+            m_lastMousePosition = VRage.Input.MyInput.Static.GetMousePosition();
             AddFixedUpdate(Move);
             foreach (var control in s_moveControls)
                 Container.Get<MyEntityControllerComponent>()?.InputContext.RegisterAction(control.Action, VRage.Input.Input.MyInputStateFlags.AllKeysFlag, (ref VRage.Game.Input.MyInputContext.ActionEvent action) => OnMoveInput(control.Direction, action.Flags));
@@ -497,18 +498,45 @@ namespace Sandbox.Game.EntityComponents.Character
                 MoveIndicator -= direction;
         }
 
+        // Radians per unit of the rotation indicator, as the target tracking's handler turns it.
+        private const float RotationRatio = 0.0025f;
+
+        private Vector2 m_lastMousePosition;
+
+        // The controlled character (its controller's context on the stack, the game's screen focused) is turned by the mouse's
+        // movement times the sensitivity: the indicator's Y turns it about its up (positive to the right), its X its head (positive down).
+        private Vector2 ReadRotationIndicator()
+        {
+            var input = VRage.Input.MyInput.Static;
+            var delta = input.GetMousePosition() - m_lastMousePosition;
+            m_lastMousePosition = input.GetMousePosition();
+            if (Container.Get<MyEntityControllerComponent>()?.InputContext.InStack != true || !(Sandbox.Graphics.GUI.MyScreenManager.GetScreenWithFocus() is Sandbox.Game.Gui.MyGuiScreenGamePlay))
+                return Vector2.Zero;
+            return new Vector2(input.GetMouseYInversion() ? -delta.Y : delta.Y, input.GetMouseXInversion() ? -delta.X : delta.X) * input.GetMouseSensitivity();
+        }
+
         private void Move()
         {
-            var rotation = Vector2.Zero;
+            var rotation = ReadRotationIndicator();
             Vector3? forward = null;
             RotationIndicatorHandler?.Invoke(this, ref rotation, ref forward);
             var matrix = Entity.PositionComp.WorldMatrix;
-            if (forward is Vector3 f && f.LengthSquared() > 1e-6f)
-                matrix = MatrixD.CreateWorld(matrix.Translation, Vector3.Normalize(f), matrix.Up);
+            var turned = true;
+            if (forward is Vector3 f && Vector3D.Reject(f, matrix.Up).LengthSquared() > 1e-6)
+                matrix = MatrixD.CreateWorld(matrix.Translation, Vector3D.Normalize(Vector3D.Reject(f, matrix.Up)), matrix.Up);
+            else if (rotation.Y != 0)
+                matrix = MatrixD.CreateWorld(matrix.Translation, Vector3D.TransformNormal(matrix.Forward, MatrixD.CreateFromAxisAngle(matrix.Up, -rotation.Y * RotationRatio)), matrix.Up);
+            else
+                turned = false;
+            HeadPitch = MathHelper.Clamp(HeadPitch - rotation.X * RotationRatio, -MathHelper.PiOver2, MathHelper.PiOver2);
             var move = MoveIndicator;
             MovementIndicatorHandler?.Invoke(this, ref move);
             if (move == Vector3.Zero)
+            {
+                if (turned)
+                    Entity.PositionComp.SetWorldMatrix(matrix);
                 return;
+            }
             var modifier = WantsSprint ? MyCharacterMovementModifier.Sprinting : WantsWalk ? MyCharacterMovementModifier.Walking : MyCharacterMovementModifier.Running;
             if (m_movement.Modifier != modifier)
                 SetMovement(new MyCharacterMovement { Modifier = modifier, State = m_state });
