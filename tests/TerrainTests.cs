@@ -169,6 +169,28 @@ namespace Medieval.Game.Tests
             Assert.Equal(0, Height(), 3);
             Assert.Equal(-1, Vector3D.Dot(character.WorldMatrix.Up, Vector3D.Normalize(MyGravityProviderSystem.CalculateNaturalGravityInPoint(stop))), 5);
         }
+        // Moving the mouse right turns the character to its right (at 0.0025 radians a pixel), moving it down pitches its head
+        // down; with the Y inverted, down pitches it up.
+        [Fact]
+        public void TheMouseTurnsTheCharacterAndItsHead()
+        {
+            using var run = GameRun.Start(null, "-quicklaunch");
+            run.Frames(2);
+            var character = MySession.Static.LocalCharacter;
+            var movement = character.Components.Get<MyCharacterMovementComponent>();
+            var right = character.WorldMatrix.Right;
+            var pitch = movement.HeadPitch;
+
+            MyInput.Static.MousePosition += new Vector2(MathHelper.PiOver2 / 0.0025f, 100);
+            run.Frames(1);
+            Assert.Equal(1, Vector3D.Dot(character.WorldMatrix.Forward, right), 5);
+            Assert.Equal(pitch - 0.25f, movement.HeadPitch, 5);
+
+            MyInput.Static.MouseYInversion = true;
+            MyInput.Static.MousePosition += new Vector2(0, 100);
+            run.Frames(1);
+            Assert.Equal(pitch, movement.HeadPitch, 5);
+        }
         [Fact]
         public void APlowPlowsTheSoil()
         {

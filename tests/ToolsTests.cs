@@ -41,13 +41,18 @@ namespace Medieval.Game.Tests
             return (MyHandItem)inventory.FindItem(new MyDefinitionId(typeof(MyObjectBuilder_HandItem), item));
         }
 
-        // The character turns to the point and pitches its head to look at it, as a player aims.
+        // The player turns the (controlled) character to the point and pitches its head to look at it: the mouse moves by the
+        // yaw (right) and pitch (down) needed, at the game's 0.0025 radians per unit of the rotation indicator times the
+        // sensitivity, and a frame runs.
         internal static void LookAt(MyEntity character, Vector3D point)
         {
             var at = character.PositionComp.WorldMatrix;
             var look = Vector3D.Normalize(point - Sandbox.Engine.Utils.MyCameraHeadHelper.GetHeadMatrix(character).Translation);
-            character.PositionComp.SetWorldMatrix(MatrixD.CreateWorld(at.Translation, Vector3D.Normalize(Vector3D.Reject(look, at.Up)), at.Up));
-            character.Components.Get<MyCharacterMovementComponent>().HeadPitch = (float)Math.Asin(Vector3D.Dot(look, at.Up));
+            var yaw = Math.Atan2(Vector3D.Dot(look, at.Right), Vector3D.Dot(look, at.Forward));
+            var pitch = Math.Asin(Vector3D.Dot(look, at.Up)) - character.Components.Get<MyCharacterMovementComponent>().HeadPitch;
+            var units = 0.0025 * MyInput.Static.GetMouseSensitivity();
+            MyInput.Static.MousePosition += new Vector2((float)(yaw / units) * (MyInput.Static.GetMouseXInversion() ? -1 : 1), (float)(-pitch / units) * (MyInput.Static.GetMouseYInversion() ? -1 : 1));
+            Sandbox.MySandboxGame.Static.Update(Sandbox.MySandboxGame.FrameTime);
         }
 
         // The character walks toward the point until it is in reach, then looks at it.
