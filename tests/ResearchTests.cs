@@ -1,49 +1,86 @@
+using System.Linq;
 using Medieval.Definitions.Crafting;
 using Medieval.Entities.Components.Crafting;
-using Medieval.ObjectBuilders.Definitions.Crafting;
+using Medieval.GUI.Controls;
+using Medieval.GUI.Ingame.Common;
+using Medieval.GUI.Ingame.Crafting;
+using Medieval.GUI.Ingame.Research;
 using Sandbox.Game.EntityComponents.Character;
-using Sandbox.ObjectBuilders.Definitions;
+using Sandbox.Game.GUI;
+using Sandbox.Graphics.GUI;
+using VRage;
 using VRage.Game;
-using VRage.Game.Entity;
-using VRage.ObjectBuilders;
+using VRage.Input.Devices.Keyboard;
 using VRage.ObjectBuilders.Inventory;
+using VRage.Session;
+using VRageMath;
 using Xunit;
-using Responses = Medieval.Entities.Components.Crafting.MyCraftingScheduler.ScheduleCraftResponses;
 
 namespace Medieval.Game.Tests
 {
     public class ResearchTests
     {
+        // At a workbench the character's crafting screen lists no Planks while Carpentry, which locks it, is not researched.
+        // The research key opens the handbook's research page on the first tree (the shipped one); the Woodworking tree,
+        // double-clicked, lists its Carpentry node, whose double click starts its quest; two logs picked up (the character
+        // turned round) meet the quest's step, whose action unlocks Carpentry; the bench's screen then lists Planks, which craft. The research is saved
+        // with the character and back when the world is continued.
         [Fact]
-        public void RecipeLockedByResearchCraftsOnlyOnceUnlocked()
+        public void ALockedRecipeCraftsOnceItsResearchQuestUnlocksIt()
         {
             using var run = GameRun.Start(new[] { "CraftingStation.xml", "Research.xml" }, "-quicklaunch");
-            var bench = GameRun.Spawn("ResearchBench");
-            var crafter = GameRun.Spawn("Crafter");
+            run.Frames(3);
+            var bench = CraftingStationTests.InSight("Workbench", @"Models\Workbench.mwm", "inventory");
+            var character = MySession.Static.LocalCharacter;
+            var movement = character.Components.Get<MyCharacterMovementComponent>();
+            var pitch = movement.HeadPitch;
             var log = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Log");
-            crafter.GetInventory().AddItems(log, 2);
-            var scheduler = bench.Components.Get<MyCraftingScheduler>();
-            var recipe = MyDefinitionManager.Get<MyCraftingRecipeDefinition>(new MyDefinitionId(typeof(MyObjectBuilder_CraftingRecipeDefinition), "Planks"));
-            var response = Responses.None;
-            string unlocked = null;
-            System.Action<long, string, int> onUnlocked = (identity, research, count) => unlocked = research;
-            MyResearchComponent.OnResearchUnlocked += onUnlocked;
+            MyGuiControlBase[] Recipes()
+            {
+                Gui.InGameScreensTests.Tap(run, MyKeys.E);
+                run.Frames(1);
+                return Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyCraftingScreen>()).OfType<MyList>()
+                    .SelectMany(list => list.Items).Where(item => item.UserData is MyCraftingRecipeDefinition).ToArray();
+            }
+            Assert.Empty(Recipes());
+            Gui.InGameScreensTests.Tap(run, MyKeys.Escape);
 
-            scheduler.TryScheduleCraft(crafter, recipe, (s, r) => response = r);
-            Assert.Equal(Responses.RecipeLocked, response);
+            Gui.InGameScreensTests.Tap(run, MyKeys.K);
+            var handbook = MyScreenManager.GetFirstScreenOfType<MyHandbookScreen>();
+            var index = Assert.IsType<MyResearchIndexPage>(handbook.LeftPage);
+            Assert.Equal("Research", Gui.InGameScreensTests.Descendants(Assert.IsType<MyResearchTreeDetailPage>(handbook.RightPage)).OfType<MyGuiControlLabel>().First().Text);
+            var table = Gui.InGameScreensTests.Descendants(index).OfType<MyGuiControlTable>().Single();
+            string[] Rows() => Enumerable.Range(0, table.RowsCount).Select(i => ((VRage.Game.Definitions.MyVisualDefinitionBase)table.GetRow(i).UserData).DisplayNameText).ToArray();
+            Assert.Equal(new[] { "Research", "Woodworking" }, Rows());
+            table.DoubleClickRow(1);
+            Assert.Contains("Carpentry", Rows());
+            table.DoubleClickRow(System.Array.IndexOf(Rows(), "Carpentry"));
+            Gui.InGameScreensTests.Tap(run, MyKeys.Escape);
 
-            crafter.Components.Get<MyResearchComponent>().Unlock(new MyDefinitionId(typeof(MyObjectBuilder_ResearchDefinition), "Carpentry"));
-            MyResearchComponent.OnResearchUnlocked -= onUnlocked;
-            Assert.Equal("Carpentry", unlocked);
-            scheduler.TryScheduleCraft(crafter, recipe, null);
+            var facing = character.WorldMatrix;
+            character.PositionComp.SetWorldMatrix(MatrixD.CreateWorld(facing.Translation, facing.Backward, facing.Up));
+            movement.HeadPitch = 0;
+            PickupTests.PickUpBeforeCharacter(run, log, 2);
+            var carpentry = new MyDefinitionId(typeof(Sandbox.ObjectBuilders.Definitions.MyObjectBuilder_ResearchDefinition), "Carpentry");
+            Assert.True(character.Components.Get<MyResearchComponent>().IsUnlocked(carpentry));
+            character.PositionComp.SetWorldMatrix(facing);
+            movement.HeadPitch = pitch;
+            run.Frames(1);
+            var planks = Assert.Single(Recipes());
+            planks.DoubleClick();
             run.Frames(6 * 60);
-            Assert.Equal(0, crafter.GetInventory().GetItemAmount(log));
+            Assert.Equal(0, character.GetInventory().GetItemAmount(log));
             Assert.Equal(4, bench.Components.Get<MyCraftingComponent>().OutputInventory.GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Plank")));
+            Gui.InGameScreensTests.Tap(run, MyKeys.Escape);
 
-            // The research is saved with its entity and holds when it is loaded back.
-            var saved = crafter.GetObjectBuilder();
-            saved.EntityId = 0;
-            Assert.True(VRage.Session.MySession.Static.Scene.LoadEntity(saved).Components.Get<MyResearchComponent>().CanUse(recipe.Id));
+            SaveLoadTests.PressMenuButton(run, MyCommonTexts.ScreenMenuButtonSave);
+            ((MyMessageBox)MyScreenManager.GetScreenWithFocus()).Answer(MyDialogResult.Yes);
+            SaveLoadTests.PressMenuButton(run, MyCommonTexts.ScreenMenuButtonExitToMainMenu);
+            ((MyMessageBox)MyScreenManager.GetScreenWithFocus()).Answer(MyDialogResult.No);
+            run.Frames(3);
+            Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<Medieval.GUI.MainMenu.MyMainMenuScreen>(), MyTexts.GetString(MyMedievalTexts.MainMenu_Continue));
+            run.Frames(3);
+            Assert.True(MySession.Static.LocalCharacter.Components.Get<MyResearchComponent>().IsUnlocked(carpentry));
         }
     }
 }
