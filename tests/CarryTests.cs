@@ -5,6 +5,7 @@ using Sandbox.Game.Entities;
 using Sandbox.Game.EntityComponents.Character;
 using VRage.Game;
 using VRage.Input;
+using VRage.Input.Devices.Keyboard;
 using VRage.Input.Devices.Mouse;
 using VRage.ObjectBuilders;
 using VRage.Session;
@@ -40,7 +41,7 @@ namespace Medieval.Game.Tests
             Assert.False(crate.Physics.Enabled);
 
             movement.HeadPitch = 0;
-            movement.MoveIndicator = Vector3.Forward;
+            MyInput.Static.SetKey(MyKeys.W, true);
             run.Frames(30);
             var released = crate.PositionComp.GetPosition();
             head = MyCameraHeadHelper.GetHeadMatrix(character);
@@ -49,7 +50,7 @@ namespace Medieval.Game.Tests
 
             MyInput.Static.SetMouseButton(MyMouseButtons.Left, false);
             run.Frames(1);
-            movement.MoveIndicator = Vector3.Zero;
+            MyInput.Static.SetKey(MyKeys.W, false);
             Assert.False(manipulation.IsManipulating(MySession.Static.LocalHumanPlayer.Id));
             Assert.True(crate.Physics.Enabled);
             run.Frames(60);

@@ -30,7 +30,7 @@ namespace Medieval.Game.Tests
             var grid = ToolsTests.PlaceFromToolbar(run, "claim block");
             var position = grid.GetBlockWorldMatrix(grid.GetFirstBlock()).Translation;
 
-            ToolsTests.TakeUp(run, worker, "Hammer");
+            ToolsTests.TakeUp(run, "Hammer");
             ToolsTests.WalkUpTo(run, worker, position);
             var state = grid.Entity.Get<MyGridBuildingComponent>().GetBlockState(grid.GetFirstBlock().Id);
             for (var i = 0; i < 100 && !state.IsFunctional; i++)

@@ -16,15 +16,6 @@ namespace Medieval.Game.Tests
     // The quick-launched player's character fights another character made from the same shipped definition.
     public class CombatTests
     {
-        private static MyHandItem Equip<T>(MyEntity holder, string item) where T : MyObjectBuilder_HandItem
-        {
-            var id = new MyDefinitionId(typeof(T), item);
-            holder.GetInventory().AddItems(id, 1);
-            var handItem = (MyHandItem)holder.GetInventory().FindItem(id);
-            holder.Components.Get<MyEntityEquipmentComponent>().EquipItem(handItem);
-            return handItem;
-        }
-
         private static void Swing(GameRun run)
         {
             ToolsTests.Click(run);
@@ -43,8 +34,11 @@ namespace Medieval.Game.Tests
             opponent.PositionComp.SetWorldMatrix(MatrixD.CreateWorld(at.Translation + at.Forward * 1.2, -at.Forward, at.Up));
             scene.ActivateEntity(opponent);
             var health = opponent.Components.Get<MyEntityStatComponent>().GetHealth();
-            Equip<MyObjectBuilder_HandItem>(player, "Sword");
-            var shield = (MyDurableItem)Equip<MyObjectBuilder_DurableItem>(opponent, "Shield");
+            var shieldId = new MyDefinitionId(typeof(MyObjectBuilder_DurableItem), "Shield");
+            opponent.GetInventory().AddItems(shieldId, 1);
+            var shield = (MyDurableItem)opponent.GetInventory().FindItem(shieldId);
+            opponent.Components.Get<MyEntityEquipmentComponent>().EquipItem(shield);
+            ToolsTests.TakeUp(run, "Sword");
 
             // The player's swings alternate: from its left onto the opponent's right, then from its right onto
             // the opponent's left, where the shield is held.
@@ -75,7 +69,7 @@ namespace Medieval.Game.Tests
                 scene.ActivateEntity(opponent);
                 var health = opponent.Components.Get<MyEntityStatComponent>().GetHealth();
                 player.GetInventory().AddItems(new MyDefinitionId(typeof(MyObjectBuilder_ProjectileItem), "Bolt"), 1);
-                Equip<MyObjectBuilder_HandItem>(player, "Crossbow");
+                ToolsTests.TakeUp(run, "Crossbow");
                 run.Frames(60);
 
                 ToolsTests.Click(run);

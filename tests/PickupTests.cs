@@ -72,11 +72,9 @@ namespace Medieval.Game.Tests
             var planet = (MyPlanet)character.Components.Get<MyTargetingComponentBase>().Detected.Entity;
             var target = character.Components.Get<MyTargetingComponentBase>().Detected.Position;
             var bag = new MyDefinitionId(typeof(MyObjectBuilder_SeedBagHandItem), "StoneBag");
-            character.GetInventory().AddItems(bag, 1);
-            Assert.True(character.Components.Get<MyEntityEquipmentComponent>().EquipItem((MyHandItem)character.GetInventory().FindItem(bag)));
-            var handItems = character.Components.Get<MyCharacterHandItemsComponent>();
+            var key = ToolsTests.TakeUp(run, bag);
             ToolsTests.Click(run);
-            character.Components.Get<MyEntityEquipmentComponent>().UnequipItem(handItems.MainHand);
+            Gui.InGameScreensTests.Tap(run, key);
             var sector = planet.Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(target);
 
             run.Frames(1);

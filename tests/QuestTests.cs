@@ -42,8 +42,7 @@ namespace Medieval.Game.Tests
             Assert.Contains("Gather two logs", HudTexts());
             PickupTests.PickUpBeforeCharacter(run, log, 1);
             Assert.Contains("Equip the hammer", HudTexts());
-            Assert.True(Sandbox.Game.Screens.Helpers.MyToolbarHelper.AddItemToToolbar(Sandbox.Game.Screens.Helpers.MyLocalToolbar.Current, ToolsTests.Give(character, "Hammer")));
-            Gui.InGameScreensTests.Tap(run, MyKeys.D1);
+            ToolsTests.TakeUp(run, "Hammer");
 
             Assert.True(quest.IsSuccessful);
             Assert.Contains(MyStringHash.GetOrCompute("GatherLogs"), quests.CompletedQuests);

@@ -39,19 +39,11 @@ namespace Medieval.Game.Tests
         private static (MyEntity Character, MyPlanet Planet, Vector3D Target) EquipAndAim(GameRun run, string handItem)
         {
             var character = MySession.Static.LocalCharacter;
-            Equip(character, new MyDefinitionId(typeof(MyObjectBuilder_HandItem), handItem));
+            ToolsTests.TakeUp(run, handItem);
             character.Components.Get<MyCharacterMovementComponent>().HeadPitch = -MathHelper.PiOver4;
             run.Frames(1);
             var detected = character.Components.Get<MyTargetingComponentBase>().Detected;
             return (character, Assert.IsType<MyPlanet>(detected.Entity), detected.Position);
-        }
-
-        private static MyHandItem Equip(MyEntity character, MyDefinitionId id)
-        {
-            character.GetInventory().AddItems(id, 1);
-            var item = (MyHandItem)character.GetInventory().FindItem(id);
-            Assert.True(character.Components.Get<MyEntityEquipmentComponent>().EquipItem(item));
-            return item;
         }
 
         private static string MaterialAt(MyPlanet planet, Vector3D world)
@@ -126,7 +118,8 @@ namespace Medieval.Game.Tests
             var character = MySession.Static.LocalCharacter;
             var planet = MyGamePruningStructureSandbox.GetClosestPlanet(character.GetPosition());
             var mapId = new MyDefinitionId(typeof(MyObjectBuilder_TreasureMapItem), "TreasureMap");
-            var map = (MyTreasureMapItem)Equip(character, mapId);
+            ToolsTests.TakeUp(run, mapId);
+            var map = (MyTreasureMapItem)character.GetInventory().FindItem(mapId);
 
             run.Frames(15);
             Assert.Equal(planet.AverageRadius, (map.TreasureLocation.Value - planet.GetPosition()).Length(), 1);
@@ -187,10 +180,8 @@ namespace Medieval.Game.Tests
             using var run = GameRun.Start(new[] { "Plow.xml", "SeedBag.xml" }, "-quicklaunch");
             run.Frames(2);
             var (character, planet, target) = EquipAndAim(run, "Plow");
-            var handItems = character.Components.Get<MyCharacterHandItemsComponent>();
             ToolsTests.Click(run);
-            character.Components.Get<MyEntityEquipmentComponent>().UnequipItem(handItems.MainHand);
-            Equip(character, new MyDefinitionId(typeof(MyObjectBuilder_SeedBagHandItem), "WheatSeeds"));
+            ToolsTests.TakeUp(run, new MyDefinitionId(typeof(MyObjectBuilder_SeedBagHandItem), "WheatSeeds"));
 
             ToolsTests.Click(run);
 
@@ -225,14 +216,10 @@ namespace Medieval.Game.Tests
                 oak.ModelParts.Add(new MyModelPart(part, Matrix.Identity));
             }
             var (character, _, _) = EquipAndAim(run, "Axe");
-            var handItems = character.Components.Get<MyCharacterHandItemsComponent>();
-            var axe = handItems.MainHand;
-            var equipment = character.Components.Get<MyEntityEquipmentComponent>();
-            equipment.UnequipItem(axe);
-            Equip(character, new MyDefinitionId(typeof(MyObjectBuilder_SeedBagHandItem), "OakSapling"));
+            // The sapling bag's slot key puts the axe away; the axe's (the first slot's) takes it up again.
+            ToolsTests.TakeUp(run, new MyDefinitionId(typeof(MyObjectBuilder_SeedBagHandItem), "OakSapling"));
             ToolsTests.Click(run);
-            equipment.UnequipItem(handItems.MainHand);
-            Assert.True(equipment.EquipItem(axe));
+            Gui.InGameScreensTests.Tap(run, MyKeys.D1);
             // The character looks straight ahead at the oak, then at the felled trunk, then down at the stump.
             var movement = character.Components.Get<MyCharacterMovementComponent>();
             movement.HeadPitch = 0;

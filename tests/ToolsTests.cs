@@ -34,13 +34,6 @@ namespace Medieval.Game.Tests
 {
     public class ToolsTests
     {
-        internal static MyHandItem Give(MyEntity holder, string item)
-        {
-            var inventory = holder.GetInventory();
-            inventory.AddItems(new MyDefinitionId(typeof(MyObjectBuilder_HandItem), item), 1);
-            return (MyHandItem)inventory.FindItem(new MyDefinitionId(typeof(MyObjectBuilder_HandItem), item));
-        }
-
         // The character turns to the point and pitches its head to look at it, as a player aims.
         internal static void LookAt(MyEntity character, Vector3D point)
         {
@@ -50,14 +43,13 @@ namespace Medieval.Game.Tests
             character.Components.Get<MyCharacterMovementComponent>().HeadPitch = (float)Math.Asin(Vector3D.Dot(look, at.Up));
         }
 
-        // The character walks toward the point until it is in reach, then looks at it.
+        // The character walks toward the point, the forward key (W) held until it is in reach, then looks at it.
         internal static void WalkUpTo(GameRun run, MyEntity character, Vector3D point)
         {
-            var movement = character.Components.Get<MyCharacterMovementComponent>();
-            movement.MoveIndicator = Vector3.Forward;
+            MyInput.Static.SetKey(MyKeys.W, true);
             for (var i = 0; i < 600 && Vector3D.Distance(character.PositionComp.GetPosition(), point) > 2; i++)
                 run.Frames(1);
-            movement.MoveIndicator = Vector3.Zero;
+            MyInput.Static.SetKey(MyKeys.W, false);
             run.Frames(1);
             LookAt(character, point);
             run.Frames(1);
@@ -105,12 +97,26 @@ namespace Medieval.Game.Tests
             return ClickPlace(run);
         }
 
-        // An item from the inventory put on the toolbar's next slot (the block's being the first) and taken up by that slot's key.
-        internal static void TakeUp(GameRun run, MyEntity character, string item)
+        // As a player takes up an item (given to the character here): the inventory key (I) opens the inventory, the item right-clicked
+        // there goes on the toolbar's next free slot, the key closes the screen again and that slot's key, returned, takes the item up
+        // (tapped again, or another slot's key, puts it away).
+        internal static MyKeys TakeUp(GameRun run, MyDefinitionId id)
         {
-            Assert.True(Sandbox.Game.Screens.Helpers.MyToolbarHelper.AddItemToToolbar(Sandbox.Game.Screens.Helpers.MyLocalToolbar.Current, Give(character, item)));
-            Gui.InGameScreensTests.Tap(run, MyKeys.D2);
+            var inventory = Sandbox.Game.World.MySession.Static.LocalCharacter.GetInventory();
+            inventory.AddItems(id, 1);
+            Gui.InGameScreensTests.Tap(run, MyKeys.I);
+            var screen = MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Ingame.Inventory.MyInventoryScreen>();
+            Gui.InGameScreensTests.Descendants(screen).OfType<Medieval.GUI.Ingame.Inventory.MyInventoryControl>().Single(c => c.Inventory == inventory).InventoryGrid
+                .ClickItem(inventory.Items.ToList().FindIndex(i => i.DefinitionId == id), MyGuiConstants.ACTION_SECONDARY_CLICK);
+            Gui.InGameScreensTests.Tap(run, MyKeys.I);
+            var toolbar = Sandbox.Game.Screens.Helpers.MyLocalToolbar.Current;
+            var slot = Enumerable.Range(0, Sandbox.Game.Screens.Helpers.MyToolbar.SlotCount).Single(s => toolbar.GetSlotItem(s) is Sandbox.Game.Screens.Helpers.MyToolbarItemDefinition item && item.DefinitionId == id);
+            var key = (MyKeys)Enum.Parse(typeof(MyKeys), "D" + (slot + 1));
+            Gui.InGameScreensTests.Tap(run, key);
+            return key;
         }
+
+        internal static MyKeys TakeUp(GameRun run, string handItem) => TakeUp(run, new MyDefinitionId(typeof(MyObjectBuilder_HandItem), handItem));
 
         // A mouse button clicked as a player clicks it: pressed for a frame, let go the next.
         internal static void Click(GameRun run, MyMouseButtons button = MyMouseButtons.Left)
@@ -151,7 +157,7 @@ namespace Medieval.Game.Tests
             Assert.InRange(Vector3D.Distance(center, planet.WorldMatrix.Translation) - planet.AverageRadius, 0.3, 0.5);
             Assert.True(Vector3D.Dot(center - worker.PositionComp.GetPosition(), worker.WorldMatrix.Forward) > 5);
             // The hammer, put on the toolbar's next slot from the inventory, is taken up by its key instead.
-            TakeUp(run, worker, "Hammer");
+            TakeUp(run, "Hammer");
             Assert.False(placer.IsActive);
             WalkUpTo(run, worker, center);
 
@@ -305,9 +311,8 @@ namespace Medieval.Game.Tests
             run.Frames(2);
             var grid = ClickPlace(run);
             var state = grid.Entity.Get<MyGridBuildingComponent>().GetBlockState(grid.GetFirstBlock().Id);
-            Gui.InGameScreensTests.Tap(run, MyKeys.D1);
+            TakeUp(run, "Hammer");
             WalkUpTo(run, worker, grid.GetBlockWorldMatrix(grid.GetFirstBlock()).Translation);
-            worker.Components.Get<MyEntityEquipmentComponent>().EquipItem(Give(worker, "Hammer"));
             for (var i = 0; i < 10; i++)
                 Click(run);
             Assert.True(state.BuildIntegrity < state.MaxIntegrity / 3);
@@ -354,7 +359,7 @@ namespace Medieval.Game.Tests
             LookAt(character, at.Translation + at.Right * 9.8);
             run.Frames(2);
             var second = ClickPlace(run);
-            TakeUp(run, character, "Rope");
+            TakeUp(run, "Rope");
 
             foreach (var post in new[] { first, second })
             {
@@ -381,7 +386,7 @@ namespace Medieval.Game.Tests
             var hits = new List<VRage.Components.Interfaces.MyDamageInformation>();
             grid.Entity.Get<MyGridDestructionComponent>().DamageTaken += hits.Add;
 
-            TakeUp(run, character, "Bow");
+            TakeUp(run, "Bow");
             LookAt(character, grid.GetBlockWorldMatrix(grid.GetFirstBlock()).Translation);
             run.Frames(60);
             Click(run);
@@ -398,17 +403,16 @@ namespace Medieval.Game.Tests
             using var run = GameRun.Start(new[] { "Tools.xml" }, "-quicklaunch");
             run.Frames(2);
             var worker = Sandbox.Game.World.MySession.Static.LocalCharacter;
-            var hammer = Give(worker, "Hammer");
             var handItems = worker.Components.Get<MyCharacterHandItemsComponent>();
-            var toolbar = Sandbox.Game.Screens.Helpers.MyLocalToolbar.Current;
 
-            Assert.True(Sandbox.Game.Screens.Helpers.MyToolbarHelper.AddItemToToolbar(toolbar, hammer, activate: true));
+            var key = TakeUp(run, "Hammer");
+            var hammer = (MyHandItem)worker.GetInventory().FindItem(new MyDefinitionId(typeof(MyObjectBuilder_HandItem), "Hammer"));
             var behavior = handItems.GetBehavior<MyBuilderToolBehavior>();
             Assert.True(behavior.IsActive);
             Assert.Same(hammer, handItems.MainHand);
             Assert.True(worker.Components.Get<MyEntityEquipmentComponent>().IsEquipped(hammer));
 
-            toolbar.DeactivateItemAtSlot(toolbar.SelectedSlot.Value);
+            Gui.InGameScreensTests.Tap(run, key);
             Assert.Null(handItems.GetBehavior<MyBuilderToolBehavior>());
             Assert.False(behavior.IsActive);
         }
