@@ -333,13 +333,11 @@ namespace VRage.Components.Entity.CubeGrid
             {
                 var blockEntity = otherHierarchy?.GetBlockEntity(block.Id);
                 if (blockEntity != null)
-                    otherHierarchy.RemoveChild(blockEntity);
+                    Container.Get<MyGridHierarchyComponent>().AddChild(blockEntity);
                 other.RemoveBlock(block);
                 block.Orientation.GetMatrix(out var orientation);
                 block.Orientation = new MyBlockOrientation(Base6Directions.GetClosestDirection(Vector3.TransformNormal(orientation.Forward, relative)), Base6Directions.GetClosestDirection(Vector3.TransformNormal(orientation.Up, relative)));
                 block.Position = Vector3I.Floor(Vector3.Transform(((Vector3)block.Position + 0.5f) * other.Size, relative) / Size);
-                if (blockEntity != null)
-                    Container.Get<MyGridHierarchyComponent>().AddChild(blockEntity);
                 AddBlock(block);
                 if (blockEntity == null)
                     continue;

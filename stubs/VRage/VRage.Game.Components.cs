@@ -488,7 +488,9 @@ namespace VRage.Game.Components
         {
             var hierarchy = child.Hierarchy ?? child.Components.GetOrAdd<MyHierarchyComponent>();
             var old = hierarchy.Parent;
-            old?.RemoveChild(child);
+            // Moved from another parent, its parent changes once: from that one to this.
+            if (old != null && old.m_children.Remove(hierarchy))
+                old.OnChildRemoved?.Invoke(hierarchy);
             hierarchy.Parent = this;
             m_children.Add(hierarchy);
             OnChildAdded?.Invoke(hierarchy);
