@@ -12,16 +12,11 @@ using Sandbox.Game.Players;
 using Sandbox.Entities.Components;
 using Sandbox.Game.EntityComponents.Character;
 using Sandbox.Game.Inventory;
-using VRage;
 using VRage.Components.Entity.CubeGrid;
 using VRage.Entity.Block;
 using VRage.Game;
 using VRage.Game.Entity;
 using VRage.ObjectBuilders;
-using VRage.ObjectBuilders.Block;
-using VRage.ObjectBuilders.Components.Entity.Grid;
-using VRage.Network;
-using VRage.ObjectBuilders.Scene;
 using VRageMath;
 using VRage.ObjectBuilders.Inventory;
 using Sandbox.Graphics.GUI;
@@ -56,23 +51,6 @@ namespace Medieval.Game.Tests
         }
 
         private static MyDefinitionId Timber => new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Timber");
-
-        // The grid placer's build request, as the placer sends it for a ghost grid of one block (its first cell centred at the position).
-        private static MyGridDataComponent Place(string block, Vector3D position) => Place(position, (block, Vector3I.Zero));
-
-        private static MyGridDataComponent Place(Vector3D position, params (string Block, Vector3I Min)[] blocks)
-        {
-            var grid = new MyObjectBuilder_EntityBase { SubtypeName = "LargeGrid", PositionAndOrientation = new MyPositionAndOrientation(position - new Vector3D(0.5), Vector3.Forward, Vector3.Up), ComponentContainer = new MyObjectBuilder_ComponentContainer() };
-            var data = new MyObjectBuilder_GridDataComponent();
-            foreach (var block in blocks)
-                data.Blocks.Add(new MyObjectBuilder_Block { DefinitionId = new MyDefinitionId(typeof(MyObjectBuilder_Block), block.Block), Min = block.Min });
-            grid.ComponentContainer.AddComponent(data);
-            var scene = new MyObjectBuilder_Scene();
-            scene.Entities.Add(grid);
-            var placer = Sandbox.Game.World.MySession.Static.Components.Get<MyGridPlacer>();
-            MyMultiplayer.RaiseEvent(placer, x => x.Server_BuildRequest, new MyGridPlacer.MyBuildServerRequest { Scenes = new List<MyObjectBuilder_Scene> { scene } });
-            return Sandbox.Game.World.MySession.Static.Scene.Entities.Select(e => e.Components.Get<MyGridDataComponent>()).LastOrDefault(g => g != null);
-        }
 
         // As a player picks a block: the search key's handbook finds it by name, its right click puts it on the toolbar, and
         // the slot's key (1) selects it: the grid placer's ghost follows the camera, looking down at the ground where the block goes (its building distance, 10 m, away).
@@ -318,30 +296,42 @@ namespace Medieval.Game.Tests
             Assert.True(state.BuildIntegrity < state.MaxIntegrity / 3);
         }
 
+        // A windmill placed (by an admin, whole) on the ground ahead on the left, a second on top of it and a grindstone against the
+        // second's right face, where their axles meet: the higher windmill gives more power and powers the grindstone.
         [Fact]
         public void AWindmillPowersTheMachineOnItsAxleAndGivesMorePowerHigherUp()
         {
-            // The blocks' models (no art here) have their axle dummies where the two blocks meet.
-            VRage.Game.Models.MyModels.GetModel(@"Models\Windmill.mwm").Dummies["axle"] = new VRageRender.Import.MyModelDummy { Name = "axle", Matrix = Matrix.CreateTranslation(0.5f, 0, 0) };
-            VRage.Game.Models.MyModels.GetModel(@"Models\Grindstone.mwm").Dummies["axle"] = new VRageRender.Import.MyModelDummy { Name = "axle", Matrix = Matrix.CreateTranslation(-0.5f, 0, 0) };
+            // The blocks' models (no art here) fill their cells and have their axle dummies on their right and left faces.
+            foreach (var (model, axle) in new[] { (@"Models\Windmill.mwm", 0.5f), (@"Models\Grindstone.mwm", -0.5f) })
+            {
+                VRage.Game.Models.MyModels.GetModel(model).BoundingBox = new BoundingBox(new Vector3(-0.5f), new Vector3(0.5f));
+                VRage.Game.Models.MyModels.GetModel(model).Dummies["axle"] = new VRageRender.Import.MyModelDummy { Name = "axle", Matrix = Matrix.CreateTranslation(axle, 0, 0) };
+            }
             using var run = GameRun.Start(new[] { "Building.xml", "Power.xml" }, "-quicklaunch");
             run.Frames(2);
-            var session = Sandbox.Game.World.MySession.Static;
-            session.EnableAdminMode(Sandbox.Game.Multiplayer.Sync.MyId, true);
-            var position = session.LocalCharacter.PositionComp.GetPosition();
-            var planet = Sandbox.Game.Entities.MyGamePruningStructureSandbox.GetClosestPlanet(position);
-            var surface = planet.GetClosestSurfacePointGlobal(position);
-            var up = Vector3D.Normalize(surface - planet.WorldMatrix.Translation);
-            MyEntity BlockEntity(MyGridDataComponent grid, Vector3I cell) => grid.Entity.Get<MyGridHierarchyComponent>().GetBlockEntity(grid.GetAnyBlock(cell).Id);
+            Sandbox.Game.World.MySession.Static.EnableAdminMode(Sandbox.Game.Multiplayer.Sync.MyId, true);
+            var worker = Sandbox.Game.World.MySession.Static.LocalCharacter;
+            worker.GetInventory().AddItems(Timber, 3);
+            var at = worker.PositionComp.WorldMatrix;
+            MyGridDataComponent mill = null;
+            T Placed<T>(Vector3D target) where T : VRage.Game.Components.MyEntityComponent
+            {
+                LookAt(worker, target);
+                run.Frames(2);
+                mill = ClickPlace(run);
+                return mill.Entity.Get<MyGridHierarchyComponent>().GetBlockEntity(mill.Blocks.Last().Id).Get<T>();
+            }
 
-            var mill = Place(surface + up * 12, ("Windmill", Vector3I.Zero), ("Grindstone", new Vector3I(1, 0, 0)));
-            var grindstone = BlockEntity(mill, new Vector3I(1, 0, 0)).Get<MyMechanicalSinkComponent>();
-            Assert.False(grindstone.IsPowered);
+            SelectBlock(run, "windmill");
+            var low = Placed<MyBlockWindmillComponent>(at.Translation + at.Forward * 6 + at.Left * 4);
+            var top = low.Entity.WorldMatrix.Translation + at.Up * 0.5;
+            var high = Placed<MyBlockWindmillComponent>(top + at.Forward * 0.3);
+            SelectBlock(run, "grindstone", MyKeys.D2);
+            var grindstone = Placed<MyMechanicalSinkComponent>(top + at.Up * 0.5 + at.Right * 0.4);
+            Assert.Equal(3, mill.BlockCount);
             run.Frames(30);
-            Assert.True(grindstone.IsPowered);
 
-            var high = BlockEntity(mill, Vector3I.Zero).Get<MyBlockWindmillComponent>();
-            var low = BlockEntity(Place("Windmill", surface + up * 4), Vector3I.Zero).Get<MyBlockWindmillComponent>();
+            Assert.True(grindstone.IsPowered);
             Assert.True(high.Power > low.Power);
             Assert.True(low.Power > 0);
         }
