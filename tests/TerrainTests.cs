@@ -125,14 +125,13 @@ namespace Medieval.Game.Tests
             Assert.Equal(planet.AverageRadius, (map.TreasureLocation.Value - planet.GetPosition()).Length(), 1);
             Assert.NotEmpty(MyHud.Notifications.Shown);
 
-            // The character walks there in strides the persistence's viewer keeps up with (a jump would leave it unloaded).
-            var from = character.GetPosition();
-            var steps = (int)Math.Ceiling((map.TreasureLocation.Value - from).Length() / 400);
-            for (var i = 1; i <= steps; i++)
-            {
-                character.PositionComp.SetPosition(Vector3D.Lerp(from, map.TreasureLocation.Value, (double)i / steps));
-                run.Frames(7);
-            }
+            // The character turns toward the place and walks there (up to half the planet's round, some 40000 frames), the forward key
+            // held until the map is used up.
+            ToolsTests.LookAt(character, map.TreasureLocation.Value);
+            MyInput.Static.SetKey(MyKeys.W, true);
+            for (var i = 0; i < 60000 && character.GetInventory().FindItem(mapId) != null; i++)
+                run.Frames(1);
+            MyInput.Static.SetKey(MyKeys.W, false);
             run.Frames(15);
             var chest = MySession.Static.Scene.Entities.Single(x => x.Definition?.Id.SubtypeName == "Chest");
             Assert.Equal(5, chest.GetInventory().GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Gold")));
