@@ -3,7 +3,6 @@ using System.Linq;
 using Medieval.GUI.Banner;
 using Medieval.GUI.ContextMenu;
 using Medieval.GameSystems;
-using Medieval.GameSystems.Building;
 using Medieval.GameSystems.Factions;
 using Medieval.GameSystems.TrashRemoval;
 using Sandbox.Game.Entities;
@@ -19,18 +18,15 @@ using Sandbox.Game.Screens;
 using Sandbox.Game.World;
 using Sandbox.Graphics.GUI;
 using VRage;
-using VRage.Components.Entity.CubeGrid;
 using VRage.Game;
 using VRage.Game.Entity;
 using VRage.Game.Entity.EntityComponents;
 using VRage.Input;
 using VRage.Input.Devices.Mouse;
-using VRage.Network;
 using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Block;
 using VRage.ObjectBuilders.Components.Entity.Grid;
 using VRage.ObjectBuilders.Inventory;
-using VRage.ObjectBuilders.Scene;
 using VRage.Utils;
 using VRageMath;
 using Xunit;
@@ -242,10 +238,10 @@ namespace Medieval.Game.Tests
         {
             using var run = GameRun.Start(new[] { "Building.xml" }, "-quicklaunch");
             run.Frames(3);
-            var here = MySession.Static.LocalCharacter.GetPosition();
-            MySession.Static.LocalCharacter.GetInventory().AddItems(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Timber"), 2);
-            var near = Place(here + new Vector3D(0, 0, 5));
-            var far = Place(here + new Vector3D(0, 0, 500));
+            MySession.Static.LocalCharacter.GetInventory().AddItems(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Timber"), 3);
+            var near = ToolsTests.PlaceFromToolbar(run, "timber frame").Entity;
+            // A grid far from the player (where none could place it), as the world holds one of a single block.
+            var far = Grid(MySession.Static.LocalCharacter.GetPosition() + new Vector3D(0, 0, 500));
             run.Frames(10);
             Assert.False(far.MarkedForClose);
 
@@ -279,18 +275,13 @@ namespace Medieval.Game.Tests
             Assert.Single(MySession.Static.Scene.Entities, e => e.Definition?.Id.SubtypeName == "Portal" && !e.MarkedForClose);
         }
 
-        // A grid of one block, as the grid placer's build request makes it.
-        private static MyEntity Place(Vector3D position)
+        private static MyEntity Grid(Vector3D position)
         {
-            var grid = new MyObjectBuilder_EntityBase { SubtypeName = "LargeGrid", PositionAndOrientation = new MyPositionAndOrientation(position, Vector3.Forward, Vector3.Up), ComponentContainer = new MyObjectBuilder_ComponentContainer() };
-            var data = new MyObjectBuilder_GridDataComponent();
+            var grid = new MyObjectBuilder_EntityBase { EntityDefinitionId = new SerializableDefinitionId(typeof(MyObjectBuilder_EntityBase), "LargeGrid"), PositionAndOrientation = new MyPositionAndOrientation(position, Vector3.Forward, Vector3.Up), ComponentContainer = new MyObjectBuilder_ComponentContainer() };
+            var data = new MyObjectBuilder_GridDataComponent { SubtypeName = "Large" };
             data.Blocks.Add(new MyObjectBuilder_Block { DefinitionId = new MyDefinitionId(typeof(MyObjectBuilder_Block), "TimberFrame") });
             grid.ComponentContainer.AddComponent(data);
-            var scene = new MyObjectBuilder_Scene();
-            scene.Entities.Add(grid);
-            var placer = MySession.Static.Components.Get<MyGridPlacer>();
-            MyMultiplayer.RaiseEvent(placer, x => x.Server_BuildRequest, new MyGridPlacer.MyBuildServerRequest { Scenes = new List<MyObjectBuilder_Scene> { scene } });
-            return MySession.Static.Scene.Entities.Last(e => e.Components.Get<MyGridDataComponent>() != null);
+            return MySession.Static.Scene.LoadEntity(grid);
         }
 
         private static IEnumerable<MyGuiControlBase> Descendants(MyGuiControlParent parent)
