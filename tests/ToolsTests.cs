@@ -12,16 +12,11 @@ using Sandbox.Game.Players;
 using Sandbox.Entities.Components;
 using Sandbox.Game.EntityComponents.Character;
 using Sandbox.Game.Inventory;
-using VRage;
 using VRage.Components.Entity.CubeGrid;
 using VRage.Entity.Block;
 using VRage.Game;
 using VRage.Game.Entity;
 using VRage.ObjectBuilders;
-using VRage.ObjectBuilders.Block;
-using VRage.ObjectBuilders.Components.Entity.Grid;
-using VRage.Network;
-using VRage.ObjectBuilders.Scene;
 using VRageMath;
 using VRage.ObjectBuilders.Inventory;
 using Sandbox.Graphics.GUI;
@@ -34,13 +29,6 @@ namespace Medieval.Game.Tests
 {
     public class ToolsTests
     {
-        internal static MyHandItem Give(MyEntity holder, string item)
-        {
-            var inventory = holder.GetInventory();
-            inventory.AddItems(new MyDefinitionId(typeof(MyObjectBuilder_HandItem), item), 1);
-            return (MyHandItem)inventory.FindItem(new MyDefinitionId(typeof(MyObjectBuilder_HandItem), item));
-        }
-
         // The player turns the (controlled) character to the point and pitches its head to look at it: the mouse moves by the
         // yaw (right) and pitch (down) needed, at the game's 0.0025 radians per unit of the rotation indicator times the
         // sensitivity, and a frame runs.
@@ -55,37 +43,19 @@ namespace Medieval.Game.Tests
             Sandbox.MySandboxGame.Static.Update(Sandbox.MySandboxGame.FrameTime);
         }
 
-        // The character walks toward the point until it is in reach, then looks at it.
+        // The character walks toward the point, the forward key (W) held until it is in reach, then looks at it.
         internal static void WalkUpTo(GameRun run, MyEntity character, Vector3D point)
         {
-            var movement = character.Components.Get<MyCharacterMovementComponent>();
-            movement.MoveIndicator = Vector3.Forward;
+            MyInput.Static.SetKey(MyKeys.W, true);
             for (var i = 0; i < 600 && Vector3D.Distance(character.PositionComp.GetPosition(), point) > 2; i++)
                 run.Frames(1);
-            movement.MoveIndicator = Vector3.Zero;
+            MyInput.Static.SetKey(MyKeys.W, false);
             run.Frames(1);
             LookAt(character, point);
             run.Frames(1);
         }
 
         private static MyDefinitionId Timber => new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Timber");
-
-        // The grid placer's build request, as the placer sends it for a ghost grid of one block (its first cell centred at the position).
-        private static MyGridDataComponent Place(string block, Vector3D position) => Place(position, (block, Vector3I.Zero));
-
-        private static MyGridDataComponent Place(Vector3D position, params (string Block, Vector3I Min)[] blocks)
-        {
-            var grid = new MyObjectBuilder_EntityBase { SubtypeName = "LargeGrid", PositionAndOrientation = new MyPositionAndOrientation(position - new Vector3D(0.5), Vector3.Forward, Vector3.Up), ComponentContainer = new MyObjectBuilder_ComponentContainer() };
-            var data = new MyObjectBuilder_GridDataComponent();
-            foreach (var block in blocks)
-                data.Blocks.Add(new MyObjectBuilder_Block { DefinitionId = new MyDefinitionId(typeof(MyObjectBuilder_Block), block.Block), Min = block.Min });
-            grid.ComponentContainer.AddComponent(data);
-            var scene = new MyObjectBuilder_Scene();
-            scene.Entities.Add(grid);
-            var placer = Sandbox.Game.World.MySession.Static.Components.Get<MyGridPlacer>();
-            MyMultiplayer.RaiseEvent(placer, x => x.Server_BuildRequest, new MyGridPlacer.MyBuildServerRequest { Scenes = new List<MyObjectBuilder_Scene> { scene } });
-            return Sandbox.Game.World.MySession.Static.Scene.Entities.Select(e => e.Components.Get<MyGridDataComponent>()).LastOrDefault(g => g != null);
-        }
 
         // As a player picks a block: the search key's handbook finds it by name, its right click puts it on the toolbar, and
         // the slot's key (1) selects it: the grid placer's ghost follows the camera, looking down at the ground where the block goes (its building distance, 10 m, away).
@@ -110,12 +80,26 @@ namespace Medieval.Game.Tests
             return ClickPlace(run);
         }
 
-        // An item from the inventory put on the toolbar's next slot (the block's being the first) and taken up by that slot's key.
-        internal static void TakeUp(GameRun run, MyEntity character, string item)
+        // As a player takes up an item (given to the character here): the inventory key (I) opens the inventory, the item right-clicked
+        // there goes on the toolbar's next free slot, the key closes the screen again and that slot's key, returned, takes the item up
+        // (tapped again, or another slot's key, puts it away).
+        internal static MyKeys TakeUp(GameRun run, MyDefinitionId id)
         {
-            Assert.True(Sandbox.Game.Screens.Helpers.MyToolbarHelper.AddItemToToolbar(Sandbox.Game.Screens.Helpers.MyLocalToolbar.Current, Give(character, item)));
-            Gui.InGameScreensTests.Tap(run, MyKeys.D2);
+            var inventory = Sandbox.Game.World.MySession.Static.LocalCharacter.GetInventory();
+            inventory.AddItems(id, 1);
+            Gui.InGameScreensTests.Tap(run, MyKeys.I);
+            var screen = MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Ingame.Inventory.MyInventoryScreen>();
+            Gui.InGameScreensTests.Descendants(screen).OfType<Medieval.GUI.Ingame.Inventory.MyInventoryControl>().Single(c => c.Inventory == inventory).InventoryGrid
+                .ClickItem(inventory.Items.ToList().FindIndex(i => i.DefinitionId == id), MyGuiConstants.ACTION_SECONDARY_CLICK);
+            Gui.InGameScreensTests.Tap(run, MyKeys.I);
+            var toolbar = Sandbox.Game.Screens.Helpers.MyLocalToolbar.Current;
+            var slot = Enumerable.Range(0, Sandbox.Game.Screens.Helpers.MyToolbar.SlotCount).Single(s => toolbar.GetSlotItem(s) is Sandbox.Game.Screens.Helpers.MyToolbarItemDefinition item && item.DefinitionId == id);
+            var key = (MyKeys)Enum.Parse(typeof(MyKeys), "D" + (slot + 1));
+            Gui.InGameScreensTests.Tap(run, key);
+            return key;
         }
+
+        internal static MyKeys TakeUp(GameRun run, string handItem) => TakeUp(run, new MyDefinitionId(typeof(MyObjectBuilder_HandItem), handItem));
 
         // A mouse button clicked as a player clicks it: pressed for a frame, let go the next.
         internal static void Click(GameRun run, MyMouseButtons button = MyMouseButtons.Left)
@@ -156,7 +140,7 @@ namespace Medieval.Game.Tests
             Assert.InRange(Vector3D.Distance(center, planet.WorldMatrix.Translation) - planet.AverageRadius, 0.3, 0.5);
             Assert.True(Vector3D.Dot(center - worker.PositionComp.GetPosition(), worker.WorldMatrix.Forward) > 5);
             // The hammer, put on the toolbar's next slot from the inventory, is taken up by its key instead.
-            TakeUp(run, worker, "Hammer");
+            TakeUp(run, "Hammer");
             Assert.False(placer.IsActive);
             WalkUpTo(run, worker, center);
 
@@ -310,38 +294,49 @@ namespace Medieval.Game.Tests
             run.Frames(2);
             var grid = ClickPlace(run);
             var state = grid.Entity.Get<MyGridBuildingComponent>().GetBlockState(grid.GetFirstBlock().Id);
-            Gui.InGameScreensTests.Tap(run, MyKeys.D1);
+            TakeUp(run, "Hammer");
             WalkUpTo(run, worker, grid.GetBlockWorldMatrix(grid.GetFirstBlock()).Translation);
-            worker.Components.Get<MyEntityEquipmentComponent>().EquipItem(Give(worker, "Hammer"));
             for (var i = 0; i < 10; i++)
                 Click(run);
             Assert.True(state.BuildIntegrity < state.MaxIntegrity / 3);
         }
 
+        // A windmill placed (by an admin, whole) on the ground ahead on the left, a second on top of it and a grindstone against the
+        // second's right face, where their axles meet: the higher windmill gives more power and powers the grindstone.
         [Fact]
         public void AWindmillPowersTheMachineOnItsAxleAndGivesMorePowerHigherUp()
         {
-            // The blocks' models (no art here) have their axle dummies where the two blocks meet.
-            VRage.Game.Models.MyModels.GetModel(@"Models\Windmill.mwm").Dummies["axle"] = new VRageRender.Import.MyModelDummy { Name = "axle", Matrix = Matrix.CreateTranslation(0.5f, 0, 0) };
-            VRage.Game.Models.MyModels.GetModel(@"Models\Grindstone.mwm").Dummies["axle"] = new VRageRender.Import.MyModelDummy { Name = "axle", Matrix = Matrix.CreateTranslation(-0.5f, 0, 0) };
+            // The blocks' models (no art here) fill their cells and have their axle dummies on their right and left faces.
+            foreach (var (model, axle) in new[] { (@"Models\Windmill.mwm", 0.5f), (@"Models\Grindstone.mwm", -0.5f) })
+            {
+                VRage.Game.Models.MyModels.GetModel(model).BoundingBox = new BoundingBox(new Vector3(-0.5f), new Vector3(0.5f));
+                VRage.Game.Models.MyModels.GetModel(model).Dummies["axle"] = new VRageRender.Import.MyModelDummy { Name = "axle", Matrix = Matrix.CreateTranslation(axle, 0, 0) };
+            }
             using var run = GameRun.Start(new[] { "Building.xml", "Power.xml" }, "-quicklaunch");
             run.Frames(2);
-            var session = Sandbox.Game.World.MySession.Static;
-            session.EnableAdminMode(Sandbox.Game.Multiplayer.Sync.MyId, true);
-            var position = session.LocalCharacter.PositionComp.GetPosition();
-            var planet = Sandbox.Game.Entities.MyGamePruningStructureSandbox.GetClosestPlanet(position);
-            var surface = planet.GetClosestSurfacePointGlobal(position);
-            var up = Vector3D.Normalize(surface - planet.WorldMatrix.Translation);
-            MyEntity BlockEntity(MyGridDataComponent grid, Vector3I cell) => grid.Entity.Get<MyGridHierarchyComponent>().GetBlockEntity(grid.GetAnyBlock(cell).Id);
+            Sandbox.Game.World.MySession.Static.EnableAdminMode(Sandbox.Game.Multiplayer.Sync.MyId, true);
+            var worker = Sandbox.Game.World.MySession.Static.LocalCharacter;
+            worker.GetInventory().AddItems(Timber, 3);
+            var at = worker.PositionComp.WorldMatrix;
+            MyGridDataComponent mill = null;
+            T Placed<T>(Vector3D target) where T : VRage.Game.Components.MyEntityComponent
+            {
+                LookAt(worker, target);
+                run.Frames(2);
+                mill = ClickPlace(run);
+                return mill.Entity.Get<MyGridHierarchyComponent>().GetBlockEntity(mill.Blocks.Last().Id).Get<T>();
+            }
 
-            var mill = Place(surface + up * 12, ("Windmill", Vector3I.Zero), ("Grindstone", new Vector3I(1, 0, 0)));
-            var grindstone = BlockEntity(mill, new Vector3I(1, 0, 0)).Get<MyMechanicalSinkComponent>();
-            Assert.False(grindstone.IsPowered);
+            SelectBlock(run, "windmill");
+            var low = Placed<MyBlockWindmillComponent>(at.Translation + at.Forward * 6 + at.Left * 4);
+            var top = low.Entity.WorldMatrix.Translation + at.Up * 0.5;
+            var high = Placed<MyBlockWindmillComponent>(top + at.Forward * 0.3);
+            SelectBlock(run, "grindstone", MyKeys.D2);
+            var grindstone = Placed<MyMechanicalSinkComponent>(top + at.Up * 0.5 + at.Right * 0.4);
+            Assert.Equal(3, mill.BlockCount);
             run.Frames(30);
-            Assert.True(grindstone.IsPowered);
 
-            var high = BlockEntity(mill, Vector3I.Zero).Get<MyBlockWindmillComponent>();
-            var low = BlockEntity(Place("Windmill", surface + up * 4), Vector3I.Zero).Get<MyBlockWindmillComponent>();
+            Assert.True(grindstone.IsPowered);
             Assert.True(high.Power > low.Power);
             Assert.True(low.Power > 0);
         }
@@ -359,7 +354,7 @@ namespace Medieval.Game.Tests
             LookAt(character, at.Translation + at.Right * 9.8);
             run.Frames(2);
             var second = ClickPlace(run);
-            TakeUp(run, character, "Rope");
+            TakeUp(run, "Rope");
 
             foreach (var post in new[] { first, second })
             {
@@ -386,7 +381,7 @@ namespace Medieval.Game.Tests
             var hits = new List<VRage.Components.Interfaces.MyDamageInformation>();
             grid.Entity.Get<MyGridDestructionComponent>().DamageTaken += hits.Add;
 
-            TakeUp(run, character, "Bow");
+            TakeUp(run, "Bow");
             LookAt(character, grid.GetBlockWorldMatrix(grid.GetFirstBlock()).Translation);
             run.Frames(60);
             Click(run);
@@ -403,17 +398,16 @@ namespace Medieval.Game.Tests
             using var run = GameRun.Start(new[] { "Tools.xml" }, "-quicklaunch");
             run.Frames(2);
             var worker = Sandbox.Game.World.MySession.Static.LocalCharacter;
-            var hammer = Give(worker, "Hammer");
             var handItems = worker.Components.Get<MyCharacterHandItemsComponent>();
-            var toolbar = Sandbox.Game.Screens.Helpers.MyLocalToolbar.Current;
 
-            Assert.True(Sandbox.Game.Screens.Helpers.MyToolbarHelper.AddItemToToolbar(toolbar, hammer, activate: true));
+            var key = TakeUp(run, "Hammer");
+            var hammer = (MyHandItem)worker.GetInventory().FindItem(new MyDefinitionId(typeof(MyObjectBuilder_HandItem), "Hammer"));
             var behavior = handItems.GetBehavior<MyBuilderToolBehavior>();
             Assert.True(behavior.IsActive);
             Assert.Same(hammer, handItems.MainHand);
             Assert.True(worker.Components.Get<MyEntityEquipmentComponent>().IsEquipped(hammer));
 
-            toolbar.DeactivateItemAtSlot(toolbar.SelectedSlot.Value);
+            Gui.InGameScreensTests.Tap(run, key);
             Assert.Null(handItems.GetBehavior<MyBuilderToolBehavior>());
             Assert.False(behavior.IsActive);
         }
