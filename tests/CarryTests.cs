@@ -31,20 +31,18 @@ namespace Medieval.Game.Tests
             crate.PositionComp.SetWorldMatrix(MatrixD.CreateWorld(ground + character.WorldMatrix.Up * 0.5, character.WorldMatrix.Forward, character.WorldMatrix.Up));
             MySession.Static.Scene.ActivateEntity(crate);
             var manipulation = MySession.Static.Components.Get<MyManipulationComponent>();
-            var movement = character.Components.Get<MyCharacterMovementComponent>();
-            var head = MyCameraHeadHelper.GetHeadMatrix(character);
-            movement.HeadPitch = (float)Math.Asin(Vector3D.Dot(Vector3D.Normalize(crate.PositionComp.GetPosition() - head.Translation), head.Up));
+            ToolsTests.LookAt(character, crate.PositionComp.GetPosition());
 
             MyInput.Static.SetMouseButton(MyMouseButtons.Left, true);
             run.Frames(1);
             Assert.True(manipulation.IsManipulating(MySession.Static.LocalHumanPlayer.Id));
             Assert.False(crate.Physics.Enabled);
 
-            movement.HeadPitch = 0;
+            ToolsTests.Turn(character, 0, 0);
             MyInput.Static.SetKey(MyKeys.W, true);
             run.Frames(30);
             var released = crate.PositionComp.GetPosition();
-            head = MyCameraHeadHelper.GetHeadMatrix(character);
+            var head = MyCameraHeadHelper.GetHeadMatrix(character);
             Assert.Equal(0, Vector3D.Dot(released - head.Translation, head.Up), 1);
             Assert.True(Vector3D.Dot(released - ground, character.WorldMatrix.Forward) > 1.5);
 

@@ -33,7 +33,7 @@ namespace Medieval.Game.Tests
             var head = MyCameraHeadHelper.GetHeadMatrix(character);
             var entity = GameRun.Spawn(container);
             entity.PositionComp.SetWorldMatrix(MatrixD.CreateWorld(head.Translation + head.Forward * 1.5 - head.Up, head.Backward, head.Up));
-            character.Components.Get<MyCharacterMovementComponent>().HeadPitch = (float)Math.Asin(Vector3D.Dot(Vector3D.Normalize(entity.PositionComp.GetPosition() + head.Up * 0.5 - head.Translation), head.Up));
+            ToolsTests.LookAt(character, entity.PositionComp.GetPosition() + head.Up * 0.5);
             return entity;
         }
 
@@ -82,8 +82,7 @@ namespace Medieval.Game.Tests
             var crafting = wheel.Components.Get<MyCraftingComponent>();
             void LookAt(double height)
             {
-                var head = MyCameraHeadHelper.GetHeadMatrix(character).Translation;
-                character.Components.Get<MyCharacterMovementComponent>().HeadPitch = (float)Math.Asin(Vector3D.Dot(Vector3D.Normalize(wheel.WorldMatrix.Translation + wheel.WorldMatrix.Up * height - head), character.WorldMatrix.Up));
+                ToolsTests.LookAt(character, wheel.WorldMatrix.Translation + wheel.WorldMatrix.Up * height);
                 run.Frames(1);
             }
 

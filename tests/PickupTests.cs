@@ -32,7 +32,7 @@ namespace Medieval.Game.Tests
             var character = MySession.Static.LocalCharacter;
             var head = MyCameraHeadHelper.GetHeadMatrix(character);
             var floating = MyFloatingObjects.Instance.Spawn(MyInventoryItem.Create(item, amount), head.Translation + head.Forward * 1.5 - head.Up, head.Forward, head.Up, null);
-            character.Components.Get<MyCharacterMovementComponent>().HeadPitch = (float)Math.Asin(Vector3D.Dot(Vector3D.Normalize(floating.PositionComp.GetPosition() - head.Translation), head.Up));
+            ToolsTests.LookAt(character, floating.PositionComp.GetPosition());
             run.Frames(1);
             Gui.InGameScreensTests.Tap(run, MyKeys.E);
             return floating;
@@ -67,7 +67,7 @@ namespace Medieval.Game.Tests
             model.BoundingBox = new BoundingBox(-0.5f * Vector3.One, 0.5f * Vector3.One);
             model.Dummies["gatherable"] = new MyModelDummy { Name = "gatherable", Matrix = Matrix.Identity };
             var character = MySession.Static.LocalCharacter;
-            character.Components.Get<MyCharacterMovementComponent>().HeadPitch = -MathHelper.PiOver4;
+            ToolsTests.Turn(character, 0, -MathHelper.PiOver4);
             run.Frames(1);
             var planet = (MyPlanet)character.Components.Get<MyTargetingComponentBase>().Detected.Entity;
             var target = character.Components.Get<MyTargetingComponentBase>().Detected.Position;

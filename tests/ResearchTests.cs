@@ -57,14 +57,11 @@ namespace Medieval.Game.Tests
             table.DoubleClickRow(System.Array.IndexOf(Rows(), "Carpentry"));
             Gui.InGameScreensTests.Tap(run, MyKeys.Escape);
 
-            var facing = character.WorldMatrix;
-            character.PositionComp.SetWorldMatrix(MatrixD.CreateWorld(facing.Translation, facing.Backward, facing.Up));
-            movement.HeadPitch = 0;
+            ToolsTests.Turn(character, System.Math.PI, 0);
             PickupTests.PickUpBeforeCharacter(run, log, 2);
             var carpentry = new MyDefinitionId(typeof(Sandbox.ObjectBuilders.Definitions.MyObjectBuilder_ResearchDefinition), "Carpentry");
             Assert.True(character.Components.Get<MyResearchComponent>().IsUnlocked(carpentry));
-            character.PositionComp.SetWorldMatrix(facing);
-            movement.HeadPitch = pitch;
+            ToolsTests.Turn(character, System.Math.PI, pitch);
             run.Frames(1);
             var planks = Assert.Single(Recipes());
             planks.DoubleClick();

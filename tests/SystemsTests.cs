@@ -135,7 +135,7 @@ namespace Medieval.Game.Tests
             using var run = GameRun.Start(new[] { "SeedBag.xml" }, "-quicklaunch");
             run.Frames(2);
             var character = MySession.Static.LocalCharacter;
-            character.Components.Get<MyCharacterMovementComponent>().HeadPitch = -MathHelper.PiOver4;
+            ToolsTests.Turn(character, 0, -MathHelper.PiOver4);
             run.Frames(1);
             var detected = character.Components.Get<MyTargetingComponentBase>().Detected;
             Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.F4);

@@ -40,7 +40,7 @@ namespace Medieval.Game.Tests
         {
             var character = MySession.Static.LocalCharacter;
             ToolsTests.TakeUp(run, handItem);
-            character.Components.Get<MyCharacterMovementComponent>().HeadPitch = -MathHelper.PiOver4;
+            ToolsTests.Turn(character, 0, -MathHelper.PiOver4);
             run.Frames(1);
             var detected = character.Components.Get<MyTargetingComponentBase>().Detected;
             return (character, Assert.IsType<MyPlanet>(detected.Entity), detected.Position);
@@ -242,9 +242,7 @@ namespace Medieval.Game.Tests
             ToolsTests.Click(run);
             Gui.InGameScreensTests.Tap(run, MyKeys.D1);
             // The character looks straight ahead at the oak, then at the felled trunk, then down at the stump.
-            var movement = character.Components.Get<MyCharacterMovementComponent>();
-            movement.HeadPitch = 0;
-            run.Frames(1);
+            ToolsTests.Turn(character, 0, 0);
             var targeting = character.Components.Get<MyTargetingComponentBase>();
             var sector = Assert.IsType<MyEnvironmentSector>(targeting.Detected.Entity);
 
@@ -259,7 +257,7 @@ namespace Medieval.Game.Tests
 
             foreach (var (piece, headPitch) in new[] { (trunk, 0.3f), (stump, -MathHelper.PiOver4) })
             {
-                movement.HeadPitch = headPitch;
+                ToolsTests.Turn(character, 0, headPitch);
                 run.Frames(1);
                 Assert.Same(piece, targeting.Detected.Entity);
                 ToolsTests.Click(run);

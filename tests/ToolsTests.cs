@@ -29,15 +29,19 @@ namespace Medieval.Game.Tests
 {
     public class ToolsTests
     {
-        // The player turns the (controlled) character to the point and pitches its head to look at it: the mouse moves by the
-        // yaw (right) and pitch (down) needed, at the game's 0.0025 radians per unit of the rotation indicator times the
-        // sensitivity, and a frame runs.
+        // The player turns the (controlled) character to the point and pitches its head to look at it.
         internal static void LookAt(MyEntity character, Vector3D point)
         {
             var at = character.PositionComp.WorldMatrix;
             var look = Vector3D.Normalize(point - Sandbox.Engine.Utils.MyCameraHeadHelper.GetHeadMatrix(character).Translation);
-            var yaw = Math.Atan2(Vector3D.Dot(look, at.Right), Vector3D.Dot(look, at.Forward));
-            var pitch = Math.Asin(Vector3D.Dot(look, at.Up)) - character.Components.Get<MyCharacterMovementComponent>().HeadPitch;
+            Turn(character, Math.Atan2(Vector3D.Dot(look, at.Right), Vector3D.Dot(look, at.Forward)), Math.Asin(Vector3D.Dot(look, at.Up)));
+        }
+
+        // The player turns the character by the yaw (right) and its head to the pitch (up): the mouse moves by what is needed, at
+        // the game's 0.0025 radians per unit of the rotation indicator times the sensitivity, and a frame runs.
+        internal static void Turn(MyEntity character, double yaw, double pitch)
+        {
+            pitch -= character.Components.Get<MyCharacterMovementComponent>().HeadPitch;
             var units = 0.0025 * MyInput.Static.GetMouseSensitivity();
             MyInput.Static.MousePosition += new Vector2((float)(yaw / units) * (MyInput.Static.GetMouseXInversion() ? -1 : 1), (float)(-pitch / units) * (MyInput.Static.GetMouseYInversion() ? -1 : 1));
             Sandbox.MySandboxGame.Static.Update(Sandbox.MySandboxGame.FrameTime);

@@ -160,7 +160,7 @@ namespace Medieval.Game.Tests.Gui
             amount.Text = "5";
             Press(spawn, VRage.MyTexts.GetString(MyMedievalTexts.ScreenSpawn_Spawn));
             var character = Sandbox.Game.World.MySession.Static.LocalCharacter;
-            character.Components.Get<Sandbox.Game.EntityComponents.Character.MyCharacterMovementComponent>().HeadPitch = -VRageMath.MathHelper.PiOver4;
+            ToolsTests.Turn(character, 0, -VRageMath.MathHelper.PiOver4);
             run.Frames(1);
             ToolsTests.Click(run);
             var spawned = Sandbox.Game.World.MySession.Static.Scene.Entities.OfType<Sandbox.Game.Entities.MyFloatingObject>().Single();
