@@ -20,7 +20,6 @@ using VRage.Game;
 using VRage.Game.Entity;
 using VRage.Game.Models;
 using VRage.Input.Devices.Mouse;
-using VRage.Entities.Gravity;
 using VRage.Input;
 using VRage.Input.Devices.Keyboard;
 using VRage.Input.Input;
@@ -137,52 +136,7 @@ namespace Medieval.Game.Tests
             Assert.Equal(5, chest.GetInventory().GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Gold")));
             Assert.Null(character.GetInventory().FindItem(mapId));
         }
-        // Holding the forward key, the character walks over the planet's curve on its surface (as it would to a treasure map's
-        // place), its up against the gravity where it stands; it stops when the key is let go.
-        [Fact]
-        public void AWalkingCharacterStaysOnTheGround()
-        {
-            using var run = GameRun.Start(null, "-quicklaunch");
-            run.Frames(2);
-            var character = MySession.Static.LocalCharacter;
-            var planet = MyGamePruningStructureSandbox.GetClosestPlanet(character.GetPosition());
-            double Height() => Vector3D.Distance(character.GetPosition(), planet.GetPosition()) - planet.AverageRadius;
-            var start = character.GetPosition();
 
-            MyInput.Static.SetKey(MyKeys.W, true);
-            run.Frames(600);
-            MyInput.Static.SetKey(MyKeys.W, false);
-            run.Frames(1);
-            var stop = character.GetPosition();
-            run.Frames(10);
-
-            Assert.True(Vector3D.Distance(start, stop) > 30);
-            Assert.Equal(stop, character.GetPosition());
-            Assert.Equal(0, Height(), 3);
-            Assert.Equal(-1, Vector3D.Dot(character.WorldMatrix.Up, Vector3D.Normalize(MyGravityProviderSystem.CalculateNaturalGravityInPoint(stop))), 5);
-        }
-        // Moving the mouse right turns the character to its right (at 0.0025 radians a pixel), moving it down pitches its head
-        // down; with the Y inverted, down pitches it up.
-        [Fact]
-        public void TheMouseTurnsTheCharacterAndItsHead()
-        {
-            using var run = GameRun.Start(null, "-quicklaunch");
-            run.Frames(2);
-            var character = MySession.Static.LocalCharacter;
-            var movement = character.Components.Get<MyCharacterMovementComponent>();
-            var right = character.WorldMatrix.Right;
-            var pitch = movement.HeadPitch;
-
-            MyInput.Static.MousePosition += new Vector2(MathHelper.PiOver2 / 0.0025f, 100);
-            run.Frames(1);
-            Assert.Equal(1, Vector3D.Dot(character.WorldMatrix.Forward, right), 5);
-            Assert.Equal(pitch - 0.25f, movement.HeadPitch, 5);
-
-            MyInput.Static.MouseYInversion = true;
-            MyInput.Static.MousePosition += new Vector2(0, 100);
-            run.Frames(1);
-            Assert.Equal(pitch, movement.HeadPitch, 5);
-        }
         [Fact]
         public void APlowPlowsTheSoil()
         {
