@@ -22,17 +22,23 @@ namespace Medieval.Game.Tests
             run.Frames(10);
         }
 
+        // Another character, made from the shipped character's definition, facing the player at that distance before it.
+        private static MyEntity Opponent(double distance)
+        {
+            var at = Sandbox.Game.World.MySession.Static.LocalCharacter.PositionComp.WorldMatrix;
+            var scene = VRage.Session.MySession.Static.Scene;
+            var opponent = scene.CreateEntity(new MyDefinitionId(typeof(MyObjectBuilder_EntityBase), "Character"));
+            opponent.PositionComp.SetWorldMatrix(MatrixD.CreateWorld(at.Translation + at.Forward * distance, -at.Forward, at.Up));
+            scene.ActivateEntity(opponent);
+            return opponent;
+        }
+
         [Fact]
         public void ThePlayersSwordLowersTheOpponentsHealthOnItsRightAndIsBlockedByTheShieldOnItsLeft()
         {
             using var run = GameRun.Start(new[] { "Melee.xml" }, "-quicklaunch");
             run.Frames(2);
-            var player = Sandbox.Game.World.MySession.Static.LocalCharacter;
-            var at = player.PositionComp.WorldMatrix;
-            var scene = VRage.Session.MySession.Static.Scene;
-            var opponent = scene.CreateEntity(new MyDefinitionId(typeof(MyObjectBuilder_EntityBase), "Character"));
-            opponent.PositionComp.SetWorldMatrix(MatrixD.CreateWorld(at.Translation + at.Forward * 1.2, -at.Forward, at.Up));
-            scene.ActivateEntity(opponent);
+            var opponent = Opponent(1.2);
             var health = opponent.Components.Get<MyEntityStatComponent>().GetHealth();
             var shieldId = new MyDefinitionId(typeof(MyObjectBuilder_DurableItem), "Shield");
             opponent.GetInventory().AddItems(shieldId, 1);
@@ -62,11 +68,7 @@ namespace Medieval.Game.Tests
                 using var run = GameRun.Start(new[] { "Crossbow.xml" }, "-quicklaunch");
                 run.Frames(2);
                 var player = Sandbox.Game.World.MySession.Static.LocalCharacter;
-                var at = player.PositionComp.WorldMatrix;
-                var scene = VRage.Session.MySession.Static.Scene;
-                var opponent = scene.CreateEntity(new MyDefinitionId(typeof(MyObjectBuilder_EntityBase), "Character"));
-                opponent.PositionComp.SetWorldMatrix(MatrixD.CreateWorld(at.Translation + at.Forward * 5, -at.Forward, at.Up));
-                scene.ActivateEntity(opponent);
+                var opponent = Opponent(5);
                 var health = opponent.Components.Get<MyEntityStatComponent>().GetHealth();
                 player.GetInventory().AddItems(new MyDefinitionId(typeof(MyObjectBuilder_ProjectileItem), "Bolt"), 1);
                 ToolsTests.TakeUp(run, "Crossbow");
