@@ -33,7 +33,8 @@ namespace Medieval.Game.Tests
         }
 
         // An old config (no game version) in the user data folder is reset at start: the player's mouse sensitivity
-        // and inverted Y, which the input took from it, are kept in the config saved by the reset.
+        // and inverted Y, which the input took from it, are kept in the config saved by the reset, which the next start
+        // doesn't reset again.
         [Fact]
         public void AnOldConfigsMouseSettingsSurviveItsReset()
         {
@@ -48,6 +49,9 @@ namespace Medieval.Game.Tests
             saved.Load();
             Assert.Equal(1.35f, saved.ControlsMouseSensitivity);
             Assert.True(saved.ControlsMouseInvertY);
+            run.Stop();
+            run.Launch();
+            Assert.Null(MyScreenManager.GetFirstScreenOfType<Medieval.GUI.MyMedievalMessageBox>());
         }
     }
 }

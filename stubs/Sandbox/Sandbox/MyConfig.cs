@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox: MyConfig, the player's settings, saved to and loaded from an XML file in the user data folder; the input takes its controls' settings.
+// Stand-in for the engine's Sandbox: MyConfig, the player's settings, saved to and loaded from an XML file in the user data folder (a saved config is no first run's and carries the game's version); the input takes its controls' settings.
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
@@ -94,8 +94,11 @@ namespace Sandbox
             input.JoystickDeadzone = ControlsJoystickDeadzone;
         }
 
+        // A saved config is past the first run and was saved by this version of the game.
         public void Save()
         {
+            FirstTimeRun = false;
+            GameVersion = VRage.Game.MyFinalBuildConstants.GAME_VERSION.ToString();
             var path = FilePath;
             var dir = Path.GetDirectoryName(path);
             if (!string.IsNullOrEmpty(dir))
