@@ -45,6 +45,7 @@ namespace Medieval.Game.Tests
         {
             using var run = GameRun.Start(new[] { "Components.xml" }, "-quicklaunch");
             var target = GameRun.Spawn("Dummy");
+            target.PositionComp.SetPosition(MySession.Static.LocalCharacter.GetPosition() + new VRageMath.Vector3D(2, 0, 0));
             var health = target.Components.Get<MyEntityStatComponent>().GetHealth();
 
             target.Components.Get<IMyDamageReceiver>().DoDamage(new MyDamageInformation(30, MyStringHash.GetOrCompute("Melee")));

@@ -1,6 +1,8 @@
 using System.IO;
 using Sandbox.Game.World;
 using VRage.Game;
+using VRage.Input;
+using VRage.Input.Devices.Keyboard;
 using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Inventory;
 using VRage.Scene;
@@ -11,7 +13,8 @@ namespace Medieval.Game.Tests
 {
     public class PersistenceTests
     {
-        // A saved entity is written to its file and leaves the world when no viewer is near, and comes back when one returns.
+        // A saved entity is written to its file and leaves the world when the player walks far from it (the forward key
+        // held), and comes back when the player turns round and walks back.
         [Fact]
         public void EntityFarFromThePlayerIsUnloadedAndComesBackWhenThePlayerReturns()
         {
@@ -27,13 +30,21 @@ namespace Medieval.Game.Tests
             run.Frames(60);
             Assert.True(session.Scene.TryGetEntity(bench.Id, out _));
 
-            character.PositionComp.SetPosition(home + new Vector3D(5000, 0, 0));
-            run.Frames(60);
+            void WalkWhile(System.Func<bool> condition)
+            {
+                MyInput.Static.SetKey(MyKeys.W, true);
+                for (var i = 0; i < 60000 && condition(); i++)
+                    run.Frames(1);
+                MyInput.Static.SetKey(MyKeys.W, false);
+                run.Frames(1);
+            }
+
+            WalkWhile(() => session.Scene.TryGetEntity(bench.Id, out _));
             Assert.False(session.Scene.TryGetEntity(bench.Id, out _));
             Assert.NotEmpty(Directory.GetFiles(Path.Combine(session.CurrentPath, "Entities"), bench.Id + ".entity", SearchOption.AllDirectories));
 
-            character.PositionComp.SetPosition(home);
-            run.Frames(60);
+            ToolsTests.Turn(character, System.Math.PI, 0);
+            WalkWhile(() => !session.Scene.TryGetEntity(bench.Id, out _));
             Assert.True(session.Scene.TryGetEntity(bench.Id, out var back));
             Assert.Equal(4, back.GetInventory().GetItemAmount(log));
         }

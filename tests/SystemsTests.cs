@@ -149,7 +149,9 @@ namespace Medieval.Game.Tests
             run.Frames(1);
 
             var planet = (MyPlanet)detected.Entity;
-            var storage = planet.Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(detected.Position - planet.PositionComp.GetPosition()).DataView.LogicalSectors[0];
+            // The screen stores it in the sector of the camera (at the character's eyes).
+            var eyes = Sandbox.Engine.Utils.MyCameraHeadHelper.GetHeadMatrix(character).Translation;
+            var storage = planet.Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(eyes - planet.PositionComp.GetPosition()).DataView.LogicalSectors[0];
             Assert.InRange(storage.GetClosestItemInside(detected.Position, 2f), 0, storage.Items.Count - 1);
         }
 
