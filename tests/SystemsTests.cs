@@ -57,7 +57,11 @@ namespace Medieval.Game.Tests
             run.Frames(3);
             var (_, _, friend, _) = TwoHouses();
 
-            MyChatSystem.Static.SendMessage("/h hello");
+            // Enter opens the HUD's chat; the line typed in its text box is sent by Enter.
+            Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.Enter);
+            run.Frames(2);
+            Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Hud.MyGuiScreenHudMedieval>()).OfType<MyGuiControlTextbox>().Single(t => t.HasFocus).Text = "/h hello";
+            Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.Enter);
 
             var house = MyStringHash.GetOrCompute("House");
             Assert.Contains(MyChatSystem.Static.ReceivedMessages, m => m.Channel == house && m.Message == "hello");

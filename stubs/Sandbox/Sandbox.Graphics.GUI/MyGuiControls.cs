@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Graphics.GUI: labels, buttons, checkboxes, sliders, comboboxes, text boxes and images keep their values and raise their changed events.
+// Stand-in for the engine's Sandbox.Graphics.GUI: labels, buttons, checkboxes, sliders, comboboxes, text boxes and images keep their values and raise their changed events (a focused text box its Enter).
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -594,7 +594,15 @@ namespace Sandbox.Graphics.GUI
 
         public void SelectAll() { }
 
-        public void PressEnter() => EnterPressed?.Invoke(this);
+        // A focused text box takes a new press of Enter.
+        public override MyGuiControlBase HandleInput()
+        {
+            base.HandleInput();
+            if (!HasFocus || !VRage.Input.MyInput.Static.IsNewKeyPressed(VRage.Input.Devices.Keyboard.MyKeys.Enter))
+                return null;
+            EnterPressed?.Invoke(this);
+            return this;
+        }
     }
 
     public class MyGuiControlImage : MyGuiControlBase
