@@ -71,8 +71,6 @@ namespace Sandbox.Entities.Components
 
         public bool IsEquipped(MyEntity itemEntity) => itemEntity != null && m_itemEntities.ContainsValue(itemEntity);
 
-        public void SetEquippedItemEntity(MyEquipmentItem item, MyEntity entity) => m_itemEntities[item] = entity;
-
         public MyEntity GetEquippedItemEntity(MyEquipmentItem item) => item != null && m_itemEntities.TryGetValue(item, out var entity) ? entity : null;
     }
 }

@@ -257,7 +257,6 @@ namespace VRage.Input
         public void HandleInput(MyInput input)
         {
             var pressed = new Dictionary<MyShortcut, List<MyStringHash>>();
-            var states = new Dictionary<MyShortcut, MyInputStateFlags>();
             foreach (var pair in Shortcuts.ActionsToShortcuts)
             {
                 var shortcut = pair.Value.First;
@@ -269,10 +268,9 @@ namespace VRage.Input
                 if (!pressed.TryGetValue(shortcut, out var actions))
                     pressed[shortcut] = actions = new List<MyStringHash>();
                 actions.Add(pair.Key);
-                states[shortcut] = flags;
             }
             foreach (var pair in pressed)
-                FocusManager.Raise(pair.Value, states[pair.Key]);
+                FocusManager.Raise(pair.Value, input.GetShortcutState(pair.Key));
         }
     }
 
