@@ -209,7 +209,7 @@ namespace Medieval.Game.Tests
         }
 
         // Looking down at the ground near by (the ghost's point at the building distance along the view is under the ground), the
-        // block is placed resting on the ground, not sunk into it.
+        // block is placed resting on the ground, not sunk into it, in a (shipped) large grid that the planet's area counts.
         [Fact]
         public void ABlockAimedAtTheGroundNearByRestsOnIt()
         {
@@ -224,6 +224,11 @@ namespace Medieval.Game.Tests
             var center = grid.GetBlockWorldMatrix(grid.GetFirstBlock()).Translation;
             var planet = Sandbox.Game.Entities.MyGamePruningStructureSandbox.GetClosestPlanet(center);
             Assert.InRange(Vector3D.Distance(center, planet.WorldMatrix.Translation) - planet.AverageRadius, 0.3, 0.5);
+
+            Assert.Equal("LargeGrid", grid.Entity.Definition.Id.SubtypeName);
+            run.Frames(15);
+            var area = planet.Components.Get<MyPlanetAreasComponent>().GetArea(center - planet.WorldMatrix.Translation);
+            Assert.Contains(grid, planet.Components.Get<Medieval.Entities.Components.Planet.MyPlanetAreaContentsComponent>().GetAreaContents(area).LargeGrids);
         }
 
         // Two claim blocks placed on the ground a cell apart (the second snapped to the first one's cells) stand in two grids; a third

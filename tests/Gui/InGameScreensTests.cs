@@ -31,14 +31,16 @@ namespace Medieval.Game.Tests.Gui
             Assert.NotNull(MyGuiScreenGamePlay.Static);
             Assert.NotNull(MyScreenManager.GetFirstScreenOfType<MyGuiScreenHudMedieval>());
             Assert.Null(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>());
-            // A bar for each of the character's stats; Food's filled part (the bar's only image that follows the value) shrinks as Food drops.
+            // A bar for each of the character's stats; Food falls by itself (hunger) and its filled part (the bar's only image that
+            // follows the value) shrinks with it.
             var bars = MyScreenManager.GetFirstScreenOfType<MyGuiScreenHudMedieval>().StatsControl.Controls.Where(c => c.ToolTip != null).ToList();
             Assert.Equal(new[] { "Health", "Food", "Stamina" }, bars.Select(b => b.ToolTip.Title));
             float Filled() => Descendants((MyGuiControlParent)bars[1]).OfType<MyGuiControlImage>().Sum(i => i.Size.X);
             var full = Filled();
             var food = Sandbox.Game.World.MySession.Static.LocalCharacter.Components.Get<Sandbox.Game.Entities.Entity.Stats.MyEntityStatComponent>().GetFood();
-            food.SetCurrent(food.Current / 2);
-            run.Frames(1);
+            var before = food.Current;
+            run.Frames(120);
+            Assert.True(food.Current < before);
             Assert.True(Filled() < full);
 
             Tap(run, MyKeys.I);
