@@ -71,14 +71,14 @@ namespace Medieval.Game.Tests
             Press(list, MyTexts.GetString(MyMedievalTexts.ScreenFaction_CreateLong));
             var edit = MyScreenManager.GetFirstScreenOfType<MyHouseEditScreen>();
             MyGuiControlTextbox Box(MyStringId label) => (MyGuiControlTextbox)Descendants(edit).OfType<MyLabelledControl>().Single(c => c.Label == MyTexts.GetString(label)).Child;
-            Box(MyMedievalTexts.ScreenCreateFaction_CreateFactionTag).Text = "OK";
-            Box(MyMedievalTexts.ScreenCreateFaction_CreateFactionName).Text = "House of Oak";
+            Gui.InGameScreensTests.Type(run, "OK");
+            Box(MyMedievalTexts.ScreenCreateFaction_CreateFactionName).Text = "House of Oak"; // TODO click to focus
             Press(edit, MyTexts.GetString(MyCommonTexts.Ok));
             var refused = (MyMessageBox)MyScreenManager.GetScreenWithFocus();
             Assert.Equal(MyTexts.GetString(MyCommonTexts.MessageBoxErrorFactionsTag), refused.Text);
             refused.Answer(MyDialogResult.OK);
             Assert.Null(manager.GetFactionByTag("OK"));
-            Box(MyMedievalTexts.ScreenCreateFaction_CreateFactionTag).Text = "OAK";
+            Gui.InGameScreensTests.Type(run, "\b\bOAK");
             Press(edit, MyTexts.GetString(MyCommonTexts.Ok));
             var oak = MyFactionManager.GetPlayerFaction(me);
             Assert.Equal("House of Oak", oak?.FactionName);

@@ -54,12 +54,12 @@ namespace Medieval.Game.Tests
             var path = Path.Combine(MyScenarioPresetManager.PresetsFolder, "My preset.sbp");
             try
             {
-                name.Text = "";
+                Gui.InGameScreensTests.Type(run, new string('\b', name.Text.Length));
                 Gui.InGameScreensTests.Press(save, MyTexts.GetString(MyCommonTexts.ScreenMenuButtonSave));
                 var refused = (MyMessageBox)MyScreenManager.GetScreenWithFocus();
                 Assert.Equal(MyTexts.GetString(MyMedievalTexts.SavePresetsScreen_EmptyName), refused.Text);
                 refused.Answer(MyDialogResult.OK);
-                name.Text = "My preset";
+                Gui.InGameScreensTests.Type(run, "My preset");
                 Gui.InGameScreensTests.Press(save, MyTexts.GetString(MyCommonTexts.ScreenMenuButtonSave));
                 Assert.True(File.Exists(path));
                 // The save screen fades out for a second (of the clock) before it closes.

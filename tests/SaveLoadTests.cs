@@ -39,11 +39,12 @@ namespace Medieval.Game.Tests
         internal static System.Collections.Generic.IEnumerable<MyGuiControlBase> Descendants(IMyGuiControlsParent parent) =>
             parent.Controls.SelectMany(c => new[] { c }.Concat(c is IMyGuiControlsParent p ? Descendants(p) : Enumerable.Empty<MyGuiControlBase>()));
 
-        internal static void SaveAs(string name)
+        // The Save As dialog's name (the world's, in its focused box) erased and the new one typed; Enter answers.
+        internal static void SaveAs(GameRun run, string name)
         {
             var dialog = MyScreenManager.GetFirstScreenOfType<MyTextInputDialog>();
-            dialog.Controls.OfType<MyGuiControlTextbox>().Single().Text = name;
-            dialog.Controls.OfType<MyGuiControlButton>().Single().PressButton();
+            Gui.InGameScreensTests.Type(run, new string('\b', dialog.Controls.OfType<MyGuiControlTextbox>().Single().Text.Length) + name);
+            Tap(run, MyKeys.Enter);
         }
 
         [Fact]
@@ -65,13 +66,13 @@ namespace Medieval.Game.Tests
             Assert.NotEmpty(Directory.GetFiles(Path.Combine(first, "Entities"), "*.entity", SearchOption.AllDirectories));
 
             PressMenuButton(run, MyCommonTexts.LoadScreenButtonSaveAs);
-            SaveAs("abc");
+            SaveAs(run, "abc");
             var refused = ((MyMessageBox)MyScreenManager.GetScreenWithFocus());
             Assert.Equal(MyTexts.GetString(MyCommonTexts.ErrorNameTooShort), refused.Text);
             refused.Answer(MyDialogResult.Yes);
             Assert.False(Directory.Exists(Path.Combine(run.UserDataPath, "Saves", "abc")));
             PressMenuButton(run, MyCommonTexts.LoadScreenButtonSaveAs);
-            SaveAs("Second world");
+            SaveAs(run, "Second world");
             Assert.True(File.Exists(Path.Combine(run.UserDataPath, "Saves", "Second world", "Sandbox.sbc")));
 
             PressMenuButton(run, MyCommonTexts.LoadScreenButtonLoad);

@@ -24,7 +24,7 @@ namespace Medieval.Game.Tests
             Gui.InGameScreensTests.Tap(run, MyKeys.E);
             var screen = MyScreenManager.GetFirstScreenOfType<MyContextMenuScreen>();
             Assert.NotNull(screen);
-            SaveLoadTests.Descendants(screen).OfType<MyGuiControlTextbox>().Single().SetText(new StringBuilder("To the mill"));
+            SaveLoadTests.Descendants(screen).OfType<MyGuiControlTextbox>().Single().SetText(new StringBuilder("To the mill")); // TODO click to focus
             SaveLoadTests.Descendants(screen).OfType<MyGuiControlImageButton>().Single(b => b.Text == "Set").PressButton();
             run.Frames(2);
 

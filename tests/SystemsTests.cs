@@ -60,7 +60,7 @@ namespace Medieval.Game.Tests
             // Enter opens the HUD's chat; the line typed in its text box is sent by Enter.
             Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.Enter);
             run.Frames(2);
-            Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Hud.MyGuiScreenHudMedieval>()).OfType<MyGuiControlTextbox>().Single(t => t.HasFocus).Text = "/h hello";
+            Gui.InGameScreensTests.Type(run, "/h hello");
             Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.Enter);
 
             var house = MyStringHash.GetOrCompute("House");
@@ -101,11 +101,11 @@ namespace Medieval.Game.Tests
             Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.OemTilde);
             var console = MyScreenManager.GetFirstScreenOfType<MyGuiScreenConsole>();
 
-            console.Input.Text = "Profiler.Extended true";
+            Gui.InGameScreensTests.Type(run, "Profiler.Extended true");
             Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.Enter);
             Assert.Equal("Extended profiling enabled.", console.Answer.Text);
             Assert.True(MySession.Static.GameUpdateScheduler.ExtendedProfiling);
-            console.Input.Text = "Nonsense.Command 1";
+            Gui.InGameScreensTests.Type(run, "Nonsense.Command 1");
             Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.Enter);
             Assert.Equal("Unknown command: Nonsense.Command 1", console.Answer.Text);
         }

@@ -69,7 +69,7 @@ namespace Medieval.Game.Tests
             LookAt(character, character.PositionComp.GetPosition() + character.WorldMatrix.Forward * 9.8);
             Gui.InGameScreensTests.Tap(run, MyKeys.G);
             var handbook = MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Ingame.Common.MyHandbookScreen>();
-            Gui.InGameScreensTests.Descendants(handbook).OfType<Medieval.GUI.Controls.MySearchBox>().Single().TextBox.Text = name;
+            Gui.InGameScreensTests.Descendants(handbook).OfType<Medieval.GUI.Controls.MySearchBox>().Single().TextBox.Text = name; // TODO click to focus
             Gui.InGameScreensTests.Descendants(handbook).OfType<Sandbox.Gui.Controls.MyGrid>().First(g => g.TryGetItemAt(0)?.UserData is VRage.Definitions.Block.MyBlockDefinition)
                 .ClickItem(0, MyGuiConstants.ACTION_SECONDARY_CLICK);
             Gui.InGameScreensTests.Tap(run, MyKeys.G);

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Game.Input: input contexts holding actions and their handlers (an action bound for all key states is raised on each), pushed on a focus stack that raises a key's actions from the top down until one captures them.
+// Stand-in for the engine's VRage.Game.Input: input contexts holding actions and their handlers (an action bound for all key states is raised on each), pushed on a focus stack that raises a key's actions from the top down until one captures them or a context that consumes all input holds them back.
 using System;
 using System.Collections.Generic;
 using VRage.Input;
@@ -64,12 +64,17 @@ namespace VRage.Game.Input
 
         internal void RaisePopped() => Popped?.Invoke();
 
-        public bool Raise(MyStringHash action, MyInputStateFlags flags, float analogValue = 0f)
+        public bool Raise(MyStringHash action, MyInputStateFlags flags, float analogValue = 0f) => Raise(action, flags, analogValue, out _);
+
+        // passedOn: a handler took the action and left it uncaptured, for the contexts below.
+        internal bool Raise(MyStringHash action, MyInputStateFlags flags, float analogValue, out bool passedOn)
         {
+            passedOn = false;
             if (!m_actions.TryGetValue(action, out var binding) || binding.Flags != MyInputStateFlags.AllKeysFlag && (binding.Flags & flags) != binding.Flags)
                 return false;
             var evt = new ActionEvent { Action = action, Flags = flags, AnalogValue = analogValue, Captured = true };
             binding.Handler(ref evt);
+            passedOn = !evt.Captured;
             return evt.Captured;
         }
     }
@@ -109,16 +114,21 @@ namespace VRage.Game.Input
             return null;
         }
 
-        // The actions of one key, from the top context down: the first context that captures one of them ends it.
+        // The actions of one key, from the top context down: the first context that captures one of them ends it, and so does
+        // a context that consumes all input, unless its handler passed the action on (a text box's Escape goes on to its screen).
         public bool Raise(IList<MyStringHash> actions, MyInputStateFlags flags, float analogValue = 0f)
         {
             for (var i = m_stack.Count - 1; i >= 0; i--)
             {
                 var context = m_stack[i];
+                var passedOn = false;
                 foreach (var action in actions)
-                    if (context.Raise(action, flags, analogValue))
+                {
+                    if (context.Raise(action, flags, analogValue, out var passed))
                         return true;
-                if (context.ConsumesAllInput)
+                    passedOn |= passed;
+                }
+                if (context.ConsumesAllInput && !passedOn)
                     return true;
             }
             return false;

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Input.Devices.Keyboard: the keyboard keys.
+// Stand-in for the engine's VRage.Input.Devices.Keyboard: the keyboard keys (those that type text after the others, keeping their values).
 namespace VRage.Input.Devices.Keyboard
 {
     public enum MyKeys : byte
@@ -49,5 +49,22 @@ namespace VRage.Input.Devices.Keyboard
         D8,
         D9,
         OemTilde,
+        C,
+        F,
+        J,
+        O,
+        P,
+        Q,
+        U,
+        V,
+        X,
+        Z,
+        D0,
+        Space,
+        Back,
+        OemPeriod,
+        OemComma,
+        OemMinus,
+        OemQuestion,
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Input: input state that a test can set (keys, mouse, analog values; the frame rolls it on), the game's input with its shortcut storage (defaults from the control definitions) raising bound actions through the input contexts, and control ids.
+// Stand-in for the engine's VRage.Input: input state that a test can set (keys, mouse, analog values; the frame rolls it on; the characters new key presses type, and keys a control took), the game's input with its shortcut storage (defaults from the control definitions) raising bound actions through the input contexts, and control ids.
 using System.Collections.Generic;
 using VRage.Collections;
 using VRage.Game.Input;
@@ -34,6 +34,14 @@ namespace VRage.Input
         public float JoystickDeadzone;
         public readonly List<string> JoystickNames = new List<string>();
 
+        private readonly HashSet<MyKeys> m_takenKeys = new HashSet<MyKeys>();
+
+        // The punctuation keys' characters, without and with Shift.
+        private static readonly Dictionary<MyKeys, string> s_punctuation = new Dictionary<MyKeys, string>
+        {
+            [MyKeys.Space] = "  ", [MyKeys.OemPeriod] = ".>", [MyKeys.OemComma] = ",<", [MyKeys.OemMinus] = "-_", [MyKeys.OemQuestion] = "/?",
+        };
+
         public void SetKey(MyKeys key, bool down)
         {
             if (down)
@@ -62,7 +70,30 @@ namespace VRage.Input
             m_previousMouseButtons.UnionWith(m_mouseButtons);
             m_previousScrollWheel = m_scrollWheel;
             m_analog.Clear();
+            m_takenKeys.Clear();
         }
+
+        // The characters the keys newly pressed this frame type: letters (capitals with Shift), digits (their signs with Shift), punctuation.
+        internal void GetTypedCharacters(List<char> characters)
+        {
+            characters.Clear();
+            var shift = IsAnyShiftKeyDown();
+            foreach (var key in m_keys)
+            {
+                if (m_previousKeys.Contains(key))
+                    continue;
+                var name = key.ToString();
+                if (name.Length == 1)
+                    characters.Add(shift ? name[0] : char.ToLowerInvariant(name[0]));
+                else if (name.Length == 2 && name[0] == 'D')
+                    characters.Add(shift ? ")!@#$%^&*("[name[1] - '0'] : name[1]);
+                else if (s_punctuation.TryGetValue(key, out var typed))
+                    characters.Add(typed[shift ? 1 : 0]);
+            }
+        }
+
+        // A key a control took this frame (Enter in a text box) raises no action through the input contexts.
+        internal void TakeKey(MyKeys key) => m_takenKeys.Add(key);
 
         public bool IsKeyPressed(MyKeys key) => m_keys.Contains(key);
 
@@ -84,6 +115,8 @@ namespace VRage.Input
             bool now, before;
             if (shortcut.Input.Source == MyInputSource.Keyboard)
             {
+                if (m_takenKeys.Contains((MyKeys)shortcut.Input.KeyCode))
+                    return MyInputStateFlags.None;
                 now = m_keys.Contains((MyKeys)shortcut.Input.KeyCode);
                 before = m_previousKeys.Contains((MyKeys)shortcut.Input.KeyCode);
             }

@@ -22,6 +22,23 @@ namespace Medieval.Game.Tests.Gui
             run.Frames(1);
         }
 
+        // Text typed as a player types it: a key tapped for each character, Shift held for capitals and '!'; '\b' is Backspace.
+        internal static void Type(GameRun run, string text)
+        {
+            foreach (var c in text)
+            {
+                var shift = char.IsUpper(c) || c == '!';
+                var key = c switch
+                {
+                    ' ' => MyKeys.Space, '.' => MyKeys.OemPeriod, '/' => MyKeys.OemQuestion, '!' => MyKeys.D1, '\b' => MyKeys.Back,
+                    _ => (MyKeys)System.Enum.Parse(typeof(MyKeys), char.IsDigit(c) ? "D" + c : char.ToUpperInvariant(c).ToString()),
+                };
+                MyInput.Static.SetKey(MyKeys.Shift, shift);
+                Tap(run, key);
+                MyInput.Static.SetKey(MyKeys.Shift, false);
+            }
+        }
+
         [Fact]
         public void QuickLaunchShowsTheHudAndItsKeysOpenScreens()
         {
@@ -87,10 +104,40 @@ namespace Medieval.Game.Tests.Gui
                 .SelectMany(g => Enumerable.Range(0, g.GetItemsCount()).Select(g.GetItemAt))
                 .Select(item => (item?.UserData as VRage.Game.MyDefinitionBase)?.Id.SubtypeName).Where(name => name != null).ToArray();
 
-            search.TextBox.Text = "reed";
+            search.TextBox.Text = "reed"; // TODO click to focus
             Assert.Equal(new[] { "Reed" }, Found());
-            search.TextBox.Text = "!reed";
+            search.TextBox.Text = "!reed"; // TODO click to focus
             Assert.Equal(new[] { "Basket" }, Found());
+        }
+
+        // The forward key typed into the chat goes into its text box, and pressed with the inventory open it stays the screen's:
+        // the character doesn't move until the chat is sent and the inventory closed.
+        [Fact]
+        public void AScreenWithFocusKeepsTheMovementKeysFromTheCharacter()
+        {
+            using var run = GameRun.Start(null, "-quicklaunch");
+            run.Frames(3);
+            var character = Sandbox.Game.World.MySession.Static.LocalCharacter;
+            var start = character.PositionComp.GetPosition();
+            void Walk()
+            {
+                MyInput.Static.SetKey(MyKeys.W, true);
+                run.Frames(3);
+                MyInput.Static.SetKey(MyKeys.W, false);
+                run.Frames(1);
+            }
+
+            Tap(run, MyKeys.Enter);
+            run.Frames(2);
+            Type(run, "wow");
+            Assert.Equal("wow", Descendants(MyScreenManager.GetFirstScreenOfType<MyGuiScreenHudMedieval>()).OfType<MyGuiControlTextbox>().Single(t => t.HasFocus).Text);
+            Tap(run, MyKeys.Enter);
+            Tap(run, MyKeys.I);
+            Walk();
+            Assert.Equal(start, character.PositionComp.GetPosition());
+            Tap(run, MyKeys.I);
+            Walk();
+            Assert.NotEqual(start, character.PositionComp.GetPosition());
         }
 
         internal static System.Collections.Generic.IEnumerable<MyGuiControlBase> Descendants(IMyGuiControlsParent parent)
@@ -149,15 +196,15 @@ namespace Medieval.Game.Tests.Gui
             var inventory = Sandbox.Game.World.MySession.Static.LocalCharacter.GetInventory();
             var before = inventory.GetItemAmount(id);
 
-            amount.Text = "7";
+            amount.Text = "7"; // TODO click to focus
             Press(spawn, VRage.MyTexts.GetString(MyMedievalTexts.ScreenSpawn_AddToInventory));
             Assert.Equal(before + 7, inventory.GetItemAmount(id));
-            amount.Text = "0";
+            amount.Text = "0"; // TODO click to focus
             Press(spawn, VRage.MyTexts.GetString(MyMedievalTexts.ScreenSpawn_AddToInventory));
             Assert.Equal(before + 7, inventory.GetItemAmount(id));
 
             // Spawn hands the stack to the clipboard; the next primary click lays it where the character looks down ahead.
-            amount.Text = "5";
+            amount.Text = "5"; // TODO click to focus
             Press(spawn, VRage.MyTexts.GetString(MyMedievalTexts.ScreenSpawn_Spawn));
             var character = Sandbox.Game.World.MySession.Static.LocalCharacter;
             ToolsTests.Turn(character, 0, -VRageMath.MathHelper.PiOver4);

@@ -20,7 +20,7 @@ namespace Medieval.Game.Tests.Gui
         // The character looks at a woodpile that takes only logs and taps Use: the inventory screen shows the character's
         // inventory beside the woodpile's. Logs dragged onto the woodpile's grid go there, onto the stack already there, and
         // a shift-click there takes them all back (the transfer request); stone dragged there is refused; stone dragged out
-        // of the screen, confirmed, lies on the ground before the character.
+        // of the screen with Shift asks the amount (one typed), and without, confirmed; it lies on the ground before the character.
         [Fact]
         public void ItemsDraggedInTheInventoryScreenMoveStackAreRefusedByAConstraintAndDropToTheGround()
         {
@@ -61,12 +61,18 @@ namespace Medieval.Game.Tests.Gui
             Assert.Equal(2, character.GetInventory().GetItemAmount(stone));
             Assert.Equal(0, pile.GetInventory().GetItemAmount(stone));
 
+            MyInput.Static.SetKey(MyKeys.Shift, true);
+            Drag(0, null);
+            MyInput.Static.SetKey(MyKeys.Shift, false);
+            InGameScreensTests.Type(run, "\b1");
+            InGameScreensTests.Tap(run, MyKeys.Enter);
+            Assert.Equal(1, character.GetInventory().GetItemAmount(stone));
             Drag(0, null);
             InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), VRage.MyTexts.GetString(MyCommonTexts.Yes));
             Assert.Equal(0, character.GetInventory().GetItemAmount(stone));
-            var dropped = MySession.Static.Scene.Entities.OfType<MyFloatingObject>().Single();
-            Assert.Equal(2, dropped.Item.Amount);
-            Assert.InRange((dropped.PositionComp.GetPosition() - character.PositionComp.GetPosition()).Length(), 0.5, 2.5);
+            var dropped = MySession.Static.Scene.Entities.OfType<MyFloatingObject>().ToArray();
+            Assert.Equal(new[] { 1, 1 }, dropped.Select(d => d.Item.Amount));
+            Assert.All(dropped, d => Assert.InRange((d.PositionComp.GetPosition() - character.PositionComp.GetPosition()).Length(), 0.5, 2.5));
         }
 
         // The inventory key opens the inventory screen; an item right-clicked there goes on the toolbar.

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.GUI.Dialogs: input dialogs keep their caption, range and value and call their callback when answered; the text dialog has its text box and OK button.
+// Stand-in for the engine's Sandbox.Game.GUI.Dialogs: input dialogs keep their caption, range and value and call their callback when answered; the text and amount dialogs have their focused text box (the amount's takes digits) and OK button.
 using System;
 using System.Collections.Generic;
 using Sandbox.Graphics.GUI;
@@ -31,6 +31,21 @@ namespace Sandbox.Game.GUI.Dialogs
             ResultCallback?.Invoke(Value);
             CloseScreen();
         }
+
+        // The value is typed in a focused text box; OK, or Enter in the box, answers with the text read as a value.
+        protected void AddTextbox(string text, int maxLength, MyGuiControlTextboxType type, Func<string, T> read)
+        {
+            var textbox = new MyGuiControlTextbox(defaultText: text, maxLength: maxLength, type: type);
+            void Answer()
+            {
+                Value = read(textbox.Text);
+                Confirm();
+            }
+            textbox.EnterPressed += _ => Answer();
+            Controls.Add(textbox);
+            Controls.Add(new MyGuiControlButton(text: "OK", onButtonClick: _ => Answer()));
+            FocusedControl = textbox;
+        }
     }
 
     public class MyFloatInputDialog : MyInputDialog<float>
@@ -54,6 +69,9 @@ namespace Sandbox.Game.GUI.Dialogs
         {
             MinValue = minValue;
             MaxValue = maxValue;
+            // The amount is typed in digits; what is out of the range (or none) answers with the nearest end of it.
+            AddTextbox(defaultValue.ToString(), 10, MyGuiControlTextboxType.DigitsOnly,
+                text => long.TryParse(text, out var amount) ? (int)Math.Min(Math.Max(amount, MinValue), MaxValue) : MinValue);
         }
 
         public int MinValue { get; }
@@ -66,10 +84,7 @@ namespace Sandbox.Game.GUI.Dialogs
             : base(caption, defaultText ?? string.Empty)
         {
             MaxLength = maxLength;
-            // The text is typed in its box; OK answers with it.
-            var textbox = new MyGuiControlTextbox(defaultText: Value, maxLength: maxLength);
-            Controls.Add(textbox);
-            Controls.Add(new MyGuiControlButton(text: "OK", onButtonClick: _ => { Value = textbox.Text; Confirm(); }));
+            AddTextbox(Value, maxLength, MyGuiControlTextboxType.Normal, text => text);
         }
 
         public int MaxLength { get; }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Graphics.GUI: labels, buttons, checkboxes, sliders, comboboxes, text boxes and images keep their values and raise their changed events (a focused text box its Enter).
+// Stand-in for the engine's Sandbox.Graphics.GUI: labels, buttons, checkboxes, sliders, comboboxes, text boxes and images keep their values and raise their changed events (a focused text box takes Enter and the keys typed into it).
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -554,7 +554,17 @@ namespace Sandbox.Graphics.GUI
             Type = type;
             if (defaultText != null)
                 SetText(new StringBuilder(defaultText));
+            // While focused, the box's context keeps the keys typed into it from the screen's and the game's actions; Escape goes on to the screen.
+            InputContext.ConsumesAllInput = true;
+            InputContext.RegisterAction(MyGuiConstants.ACTION_CLOSE_SCREEN, (ref MyInputContext.ActionEvent action) => action.Captured = false);
+            FocusChanged += (_, focus) =>
+            {
+                if (!focus)
+                    InputContext.Pop();
+            };
         }
+
+        private static readonly List<char> s_typed = new List<char>();
 
         public int MaxLength { get; set; }
         public float TextScale { get; set; }
@@ -594,13 +604,32 @@ namespace Sandbox.Graphics.GUI
 
         public void SelectAll() { }
 
-        // A focused text box takes a new press of Enter.
+        // A focused text box (its context pushed over its screen's) takes a new press of Enter (no action raised by it),
+        // Backspace (deletes the last character) and the characters typed (digits only in a digits box), as an edit of its text.
         public override MyGuiControlBase HandleInput()
         {
             base.HandleInput();
-            if (!HasFocus || !VRage.Input.MyInput.Static.IsNewKeyPressed(VRage.Input.Devices.Keyboard.MyKeys.Enter))
+            if (!HasFocus)
                 return null;
-            EnterPressed?.Invoke(this);
+            InputContext.Push();
+            var input = VRage.Input.MyInput.Static;
+            if (input.IsNewKeyPressed(MyKeys.Enter))
+            {
+                input.TakeKey(MyKeys.Enter);
+                EnterPressed?.Invoke(this);
+                return this;
+            }
+            var text = m_text;
+            if (input.IsNewKeyPressed(MyKeys.Back) && text.Length > 0)
+                text = text.Substring(0, text.Length - 1);
+            input.GetTypedCharacters(s_typed);
+            foreach (var typed in s_typed)
+                if (Type != MyGuiControlTextboxType.DigitsOnly || char.IsDigit(typed))
+                    text += typed;
+            if (text == m_text)
+                return null;
+            Text = text;
+            MoveCarriageToEnd();
             return this;
         }
     }

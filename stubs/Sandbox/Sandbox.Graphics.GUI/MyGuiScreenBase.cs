@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Graphics.GUI: a screen keeps its controls, focused control and state, hands input to its controls and draws them (plainly); its input context (with the close screen action where it closes on Escape) is pushed when it is put up; closing takes it off the screen stack.
+// Stand-in for the engine's Sandbox.Graphics.GUI: a screen keeps its controls, focused control and state, hands input to its controls and draws them (plainly); its input context (with the close screen action where it closes on Escape; holding back the keys below where it grabs the input focus) is pushed when it is put up or shown, popped when hidden; closing takes it off the screen stack.
 using System;
 using System.Text;
 using VRage.Game.Input;
@@ -162,6 +162,7 @@ namespace Sandbox.Graphics.GUI
         public virtual bool HideScreen()
         {
             State = MyGuiScreenState.HIDDEN;
+            m_inputContext?.Pop();
             OnHide();
             VisibleChanged?.Invoke(this, false);
             return true;
@@ -170,6 +171,7 @@ namespace Sandbox.Graphics.GUI
         public virtual bool UnhideScreen()
         {
             State = MyGuiScreenState.OPENED;
+            m_inputContext?.Push();
             OnShow();
             VisibleChanged?.Invoke(this, true);
             return true;
@@ -193,6 +195,9 @@ namespace Sandbox.Graphics.GUI
             State = MyGuiScreenState.OPENED;
             if (!IsLoaded)
                 LoadContent();
+            // A screen that grabs the input focus keeps the keys it doesn't take from the contexts below (the game's).
+            if (m_inputContext is { InStack: false })
+                m_inputContext.ConsumesAllInput = m_grabInputFocus;
             m_inputContext?.Push();
             OnShow();
         }

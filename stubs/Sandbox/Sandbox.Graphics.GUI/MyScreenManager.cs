@@ -37,6 +37,8 @@ namespace Sandbox.Graphics.GUI
                 return;
             if (screen.State != MyGuiScreenState.CLOSING && screen.State != MyGuiScreenState.CLOSED)
                 screen.CloseScreen();
+            // A text box focused on it stops taking the keys.
+            (screen.FocusedControl as MyGuiControlTextbox)?.InputContext.Pop();
             screen.UnloadContent();
             UpdateFocus();
         }
