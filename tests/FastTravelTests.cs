@@ -6,6 +6,7 @@ using Sandbox.Game.Entities.Entity.Stats;
 using Sandbox.Game.World;
 using Sandbox.Graphics;
 using Sandbox.Graphics.GUI;
+using VRage.Components.Entity.Camera;
 using VRage.Input;
 using VRage.Input.Devices.Keyboard;
 using VRage.Input.Devices.Mouse;
@@ -16,23 +17,26 @@ namespace Medieval.Game.Tests
 {
     public class FastTravelTests
     {
-        // The mouse moved over a cell of the map's current view and the left button clicked there.
-        private static void ClickCell(GameRun run, MyPlanetMapControl map, Vector2I cell)
+        // The mouse moved over a cell of the map's current view and the button (the left one) clicked there.
+        private static void ClickCell(GameRun run, MyPlanetMapControl map, Vector2I cell, MyMouseButtons button = MyMouseButtons.Left)
         {
             var cellSize = map.MapSize / new Vector2(map.CurrentView.Size.X, map.CurrentView.Size.Y);
             var at = MyGuiManager.GetScreenCoordinateFromNormalizedCoordinate(map.GetPositionAbsoluteTopLeft() + map.MapOffset + (new Vector2(cell.X, cell.Y) + 0.5f) * cellSize);
             MyInput.Static.SetMousePosition((int)at.X, (int)at.Y);
             run.Frames(1);
-            MyInput.Static.SetMouseButton(MyMouseButtons.Left, true);
+            MyInput.Static.SetMouseButton(button, true);
             run.Frames(1);
-            MyInput.Static.SetMouseButton(MyMouseButtons.Left, false);
+            MyInput.Static.SetMouseButton(button, false);
             run.Frames(1);
         }
 
         // The map key opens the map; a click selects the character's region and a double click zooms into it; the fast travel
         // button shows the travel layer, and a click on the next area, confirmed, takes the character there for its food.
+        // Then to the face's far corner, past the world loaded around the player, and back: the map opened again, a right click
+        // shows the face's regions, a double click zooms into the corner's region and one on the corner area offers the travel;
+        // the character arrives for its food and stays there, controlled, with the camera.
         [Fact]
-        public void CharacterTravelsToTheNextAreaFromTheMap()
+        public void CharacterTravelsToTheNextAreaAndAcrossTheFaceFromTheMap()
         {
             using var run = GameRun.Start(null, "-quicklaunch");
             run.Frames(15); // a quarter second: the map takes a click within 250 ms of the game clock's start for a double click
@@ -64,6 +68,31 @@ namespace Medieval.Game.Tests
 
             Assert.Equal(target, areas.GetArea(character.GetPosition() - planet.GetPosition()));
             Assert.Equal(foodBefore - 2, food.Current);
+
+            void TravelFar(long area)
+            {
+                run.Frames(30);
+                Gui.InGameScreensTests.Tap(run, MyKeys.M);
+                ClickCell(run, map, Vector2I.Zero, MyMouseButtons.Right);
+                MyPlanetAreasComponent.UnpackAreaId(area, out _, out int toX, out int toY);
+                MyPlanetAreasComponent.UnpackAreaId(areas.GetArea(character.GetPosition() - planet.GetPosition()), out _, out int fromX, out int fromY);
+                ClickCell(run, map, new Vector2I(toX, toY) / areas.AreasPerRegionCount);
+                ClickCell(run, map, new Vector2I(toX, toY) / areas.AreasPerRegionCount);
+                Assert.True(map.CurrentView.TryGetCellIdPosition(area, out var at));
+                ClickCell(run, map, at);
+                ClickCell(run, map, at);
+                foodBefore = food.Current;
+                Gui.InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), VRage.MyTexts.GetString(MyCommonTexts.Yes));
+                Assert.Equal(foodBefore - 2 * (System.Math.Abs(toX - fromX) + System.Math.Abs(toY - fromY)), food.Current);
+                run.Frames(180);
+                Assert.False(character.Closed);
+                Assert.Same(character, MySession.Static.LocalCharacter);
+                Assert.Equal(area, areas.GetArea(character.GetPosition() - planet.GetPosition()));
+                Assert.InRange(Vector3D.Distance(MyCameraComponent.ActiveCamera.GetPosition(), character.GetPosition()), 0, 2);
+            }
+            int Far(int i) => i < areas.AreaCount / 2 ? areas.AreaCount - 1 : 0;
+            TravelFar(MyPlanetAreasComponent.PackAreaId(Far(x), Far(y), face));
+            TravelFar(MyPlanetAreasComponent.PackAreaId(x, y, face));
         }
     }
 }
