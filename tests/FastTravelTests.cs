@@ -47,7 +47,6 @@ namespace Medieval.Game.Tests
             MyPlanetAreasComponent.UnpackAreaId(areas.GetArea(character.GetPosition() - planet.GetPosition()), out int face, out int x, out int y);
             var target = MyPlanetAreasComponent.PackAreaId(x % areas.AreasPerRegionCount == 0 ? x + 1 : x - 1, y, face);
             var food = character.Components.Get<MyEntityStatComponent>().GetFood();
-            var foodBefore = food.Current;
 
             Gui.InGameScreensTests.Tap(run, MyKeys.M);
             var screen = MyScreenManager.GetFirstScreenOfType<MyMapScreen>();
@@ -64,6 +63,7 @@ namespace Medieval.Game.Tests
             run.Frames(1);
             Assert.True(map.CurrentView.TryGetCellIdPosition(target, out var cell));
             ClickCell(run, map, cell);
+            var foodBefore = food.Current;
             Gui.InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), VRage.MyTexts.GetString(MyCommonTexts.Yes));
 
             Assert.Equal(target, areas.GetArea(character.GetPosition() - planet.GetPosition()));
