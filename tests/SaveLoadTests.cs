@@ -13,6 +13,13 @@ using VRage.Game;
 using VRage.ObjectBuilders.Inventory;
 using VRage.Input;
 using VRage.Input.Devices.Keyboard;
+using VRage.Components.Entity.CubeGrid;
+using VRage.Game.Entity;
+using VRage.Game.Models;
+using Medieval.GUI.Ingame.Inventory;
+using Sandbox.Gui.Controls;
+using VRageMath;
+using VRageRender.Import;
 using Xunit;
 
 namespace Medieval.Game.Tests
@@ -91,48 +98,75 @@ namespace Medieval.Game.Tests
             Assert.NotNull(MyGamePruningStructureSandbox.GetClosestPlanet(MySession.Static.LocalCharacter.GetPosition()));
         }
 
-        // Two chests with their gold, saved and left by Exit to main menu (not saved again), come back on Continue
-        // and again from Load World, which first leaves the running world.
-        [Fact]
-        public void ChestsOfASavedWorldComeBackAfterLeavingIt()
+        private static readonly MyDefinitionId Flint = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Flint");
+
+        // A chest placed from the toolbar (Building.xml, ChestBlock.xml) as a player places it; the character walks up to it, opens it
+        // with Use (the block put away by its slot's key) and drags 9 flints from its own inventory onto the chest's. The chest's block entity.
+        internal static MyEntity PlaceChestWithFlints(GameRun run)
         {
-            using var run = GameRun.Start(new[] { "TreasureMap.xml" }, "-quicklaunch");
-            var gold = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Gold");
-            var chests = new[] { GameRun.Spawn("Chest"), GameRun.Spawn("Chest") };
-            for (var i = 0; i < 2; i++)
-            {
-                chests[i].PositionComp.SetPosition(MySession.Static.LocalCharacter.GetPosition() + new VRageMath.Vector3D(2, 0, i));
-                chests[i].GetInventory().AddItems(gold, i + 1);
-            }
-            run.Frames(30);
+            MyModels.GetModel(@"Models\Chest.mwm").Dummies["inventory"] = new MyModelDummy { Name = "inventory", Matrix = Matrix.Identity };
+            var character = MySession.Static.LocalCharacter;
+            character.GetInventory().AddItems(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Timber"), 1);
+            character.GetInventory().AddItems(Flint, 9);
+            var grid = ToolsTests.PlaceFromToolbar(run, "chest");
+            var chest = grid.Entity.Get<MyGridHierarchyComponent>().GetBlockEntity(grid.GetFirstBlock().Id);
+            Tap(run, MyKeys.D1);
+            ToolsTests.WalkUpTo(run, character, chest.GetPosition());
+            Tap(run, MyKeys.E);
+            var screen = MyScreenManager.GetFirstScreenOfType<MyInventoryScreen>();
+            var controls = Descendants(screen).OfType<MyInventoryControl>().ToArray();
+            var mine = controls.Single(c => c.Inventory == character.GetInventory()).InventoryGrid;
+            var index = character.GetInventory().Items.ToList().FindIndex(i => i.DefinitionId == Flint);
+            mine.DragItem(index);
+            Descendants(screen).OfType<MyGuiControlGridDragAndDrop>().Single()
+                .Drop(new MyDragAndDropInfo { Grid = controls.Single(c => c.Inventory == chest.GetInventory()).InventoryGrid, ItemIndex = 0 }, mine.GetItemAt(index));
+            Tap(run, MyKeys.Escape);
+            Assert.Equal(9, chest.GetInventory().GetItemAmount(Flint));
+            return chest;
+        }
+
+        // The chest (its block entity) is in the world again, where it was, with its 9 flints.
+        internal static void AssertChestBack(MyEntity chest, Vector3D place)
+        {
+            Assert.True(MySession.Static.Scene.TryGetEntity(chest.Id, out var back));
+            Assert.Equal(9, back.GetInventory().GetItemAmount(Flint));
+            Assert.True(Vector3D.Distance(place, back.GetPosition()) < 0.01);
+        }
+
+        // A chest placed with its flints, saved, saved again as a typed name and left by Exit to main menu (not saved again), comes
+        // back on Continue (the typed name's world); Load World lists both names and brings it back from the first save too.
+        [Fact]
+        public void APlacedChestWithItsFlintsComesBackAfterLeavingTheWorld()
+        {
+            using var run = GameRun.Start(new[] { "Building.xml", "ChestBlock.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var chest = PlaceChestWithFlints(run);
+            var place = chest.GetPosition();
             PressMenuButton(run, MyCommonTexts.ScreenMenuButtonSave);
             ((MyMessageBox)MyScreenManager.GetScreenWithFocus()).Answer(MyDialogResult.Yes);
             var saved = MySession.Static.CurrentPath;
-
-            void AssertChestsBack()
-            {
-                Assert.True(MySession.Static.Ready);
-                Assert.Equal(saved, MySession.Static.CurrentPath);
-                run.Frames(3);
-                for (var i = 0; i < 2; i++)
-                {
-                    Assert.True(MySession.Static.Scene.TryGetEntity(chests[i].Id, out var chest));
-                    Assert.Equal(i + 1, chest.GetInventory().GetItemAmount(gold));
-                }
-            }
+            var name = MySession.Static.Name;
+            PressMenuButton(run, MyCommonTexts.LoadScreenButtonSaveAs);
+            SaveAs("Chest world");
 
             PressMenuButton(run, MyCommonTexts.ScreenMenuButtonExitToMainMenu);
             ((MyMessageBox)MyScreenManager.GetScreenWithFocus()).Answer(MyDialogResult.No);
             run.Frames(3);
             var menu = MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>();
             Descendants(menu).OfType<MyGuiControlImageButton>().Single(b => b.Text == MyTexts.GetString(MyMedievalTexts.MainMenu_Continue)).PressButton();
-            AssertChestsBack();
+            Assert.Equal(Path.Combine(run.UserDataPath, "Saves", "Chest world"), MySession.Static.CurrentPath);
+            run.Frames(3);
+            AssertChestBack(chest, place);
 
             PressMenuButton(run, MyCommonTexts.LoadScreenButtonLoad);
             var load = MyScreenManager.GetFirstScreenOfType<MyLoadWorldScreen>();
-            load.Controls.OfType<MyGuiControlListbox>().Single().SelectByUserData(saved);
+            var saves = load.Controls.OfType<MyGuiControlListbox>().Single();
+            Assert.Equal(new[] { "Chest world", name }, saves.Items.Select(i => i.Text.ToString()));
+            saves.SelectByUserData(saved);
             load.Controls.OfType<MyGuiControlButton>().Single().PressButton();
-            AssertChestsBack();
+            Assert.Equal(saved, MySession.Static.CurrentPath);
+            run.Frames(3);
+            AssertChestBack(chest, place);
         }
     }
 }

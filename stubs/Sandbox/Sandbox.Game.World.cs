@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.World: [PreloadRequired] classes' static constructors run at the start, the game's view of the session, the world generator and its operations found by attribute, a plain spherical planet made from its container definition, the session compat helper, and loading/leaving a session from the menus (workshop worlds only from a folder already there).
+// Stand-in for the engine's Sandbox.Game.World: [PreloadRequired] classes' static constructors run at the start, the game's view of the session, the world generator and its operations found by attribute, a plain spherical planet made from its container definition, the session compat helper, saving (as another name, which the session takes), and loading/leaving a session from the menus (workshop worlds only from a folder already there).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -142,6 +142,9 @@ namespace Sandbox.Game.World
         public static void Start(Action<bool> callback = null, string customName = null)
         {
             var session = VRage.Session.MySession.Static;
+            // Saved under another name, the session takes that name.
+            if (session != null && customName != null)
+                session.Name = Path.GetFileName(customName);
             bool saved = session != null && session.Save(customName == null || Path.IsPathRooted(customName) ? customName : Sandbox.Engine.Networking.MyLocalCache.GetSessionSavesPath(customName, false, false));
             callback?.Invoke(saved);
         }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Components.Entity.CubeGrid: the grid components (made from their builders by [MyComponent]); the grid data component, which keeps a grid's blocks by id and by cell (cell p spans p to p + 1 cell sizes from the grid's origin) and finds their neighbours and changes their models, the grid's bounds following its blocks (a grid closed with its last block when asked; a merged grid's blocks keep their place in the world, their entities going with them); the connectivity component, which connects neighbouring blocks as they are added and drops their connections as they go; the grid's block entities (made from the block's container definition, if it has one, their block components given the grid and block) among its children; per-block visibility and physics flags kept as set; fracturing plain.
+// Stand-in for the engine's VRage.Components.Entity.CubeGrid: the grid components (made from their builders by [MyComponent]); the grid data component, which keeps a grid's blocks by id and by cell (cell p spans p to p + 1 cell sizes from the grid's origin) and finds their neighbours and changes their models, the grid's bounds following its blocks (a grid closed with its last block when asked; a merged grid's blocks keep their place in the world, their entities going with them); the connectivity component, which connects neighbouring blocks as they are added and drops their connections as they go; the grid's block entities (made from the block's container definition, if it has one, their block components given the grid and block) among its children, saved with the grid and restored with their blocks; per-block visibility and physics flags kept as set; fracturing plain.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,6 +12,7 @@ using VRage.Game;
 using VRage.Game.Components;
 using VRage.Game.Entity;
 using VRage.Game.ObjectBuilders.ComponentSystem;
+using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Block;
 using VRage.ObjectBuilders.Components.Entity.Grid;
 using VRage.Scene;
@@ -352,7 +353,8 @@ namespace VRage.Components.Entity.CubeGrid
 
         public override MyObjectBuilder_EntityComponent Serialize(bool copy = false)
         {
-            var builder = new MyObjectBuilder_GridDataComponent { CoordinateSystem = CoordinateSystem };
+            var builder = (MyObjectBuilder_GridDataComponent)base.Serialize(copy);
+            builder.CoordinateSystem = CoordinateSystem;
             foreach (var block in m_blocks.Values)
                 builder.Blocks.Add(block.Serialize());
             return builder;
@@ -533,6 +535,7 @@ namespace VRage.Components.Entity.CubeGrid
     [MyComponent(typeof(MyObjectBuilder_GridHierarchyComponent))]
     public class MyGridHierarchyComponent : MyHierarchyComponent
     {
+        private readonly Dictionary<BlockId, MyObjectBuilder_EntityBase> m_savedEntities = new Dictionary<BlockId, MyObjectBuilder_EntityBase>();
         private MyGridDataComponent m_gridData;
 
         public override void OnAddedToContainer()
@@ -556,15 +559,18 @@ namespace VRage.Components.Entity.CubeGrid
                     Entity.Scene.ActivateEntity(child.Entity);
         }
 
-        // A block whose definition names a container of its own is an entity too: a child of its grid, at the block's place.
+        // A block whose definition names a container of its own is an entity too: a child of its grid, at the block's place;
+        // the one saved with the grid for the block, if any, comes back with its state.
         private void OnBlockAdded(MyBlock block, MyGridDataComponent gridData)
         {
             var definition = MyDefinitionManager.Get<MyContainerDefinition>(block.DefinitionId, false);
             if (Entity?.Scene == null || GetBlockEntity(block.Id) != null || definition == null)
                 return;
+            m_savedEntities.TryGetValue(block.Id, out var saved);
+            m_savedEntities.Remove(block.Id);
             var blockEntity = new MyEntity { Scene = Entity.Scene };
             blockEntity.Components.GetOrAdd<MyBlockComponent>().SetBlock(gridData, block);
-            blockEntity.InitFromDefinition(definition, null);
+            blockEntity.InitFromDefinition(definition, saved);
             foreach (var blockComponent in blockEntity.Components.OfType<MyBlockComponent>())
                 blockComponent.SetBlock(gridData, block);
             AddChild(blockEntity);
@@ -574,6 +580,38 @@ namespace VRage.Components.Entity.CubeGrid
         }
 
         private void OnBlockRemoved(MyBlock block, MyGridDataComponent gridData) => GetBlockEntity(block.Id)?.Close();
+
+        public override bool IsSerialized => true;
+
+        // The block entities, each with its block's id.
+        public override MyObjectBuilder_EntityComponent Serialize(bool copy = false)
+        {
+            var builder = (MyObjectBuilder_GridHierarchyComponent)base.Serialize(copy);
+            foreach (var child in Children)
+                if (child.Entity?.Components.Get<MyBlockComponent>() is { } blockComponent)
+                    builder.BlockToEntityMap.Add(new MyObjectBuilder_GridHierarchyComponent.BlockToEntity { BlockId = blockComponent.BlockId.Value, Entity = child.Entity.GetObjectBuilder(copy) });
+            return builder;
+        }
+
+        // The saved block entities are kept for their blocks; one made new for a block already in the grid gives way to the saved one.
+        public override void Deserialize(MyObjectBuilder_EntityComponent builder)
+        {
+            if (!(builder is MyObjectBuilder_GridHierarchyComponent ob))
+                return;
+            foreach (var entry in ob.BlockToEntityMap)
+            {
+                var blockId = new BlockId(entry.BlockId);
+                m_savedEntities[blockId] = entry.Entity;
+                if (m_gridData?.GetBlock(blockId) is not { } block)
+                    continue;
+                if (GetBlockEntity(blockId) is { } made)
+                {
+                    made.Close();
+                    RemoveChild(made);
+                }
+                OnBlockAdded(block, m_gridData);
+            }
+        }
 
         public MyEntity GetBlockEntity(BlockId blockId)
         {

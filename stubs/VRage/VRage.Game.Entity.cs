@@ -161,12 +161,13 @@ namespace VRage.Game.Entity
                 m_groups[type] = group;
         }
 
-        // Makes the components the container definition lists, reads their saved state from builder when given,
-        // and adds them in dependency order.
+        // Makes the components the container definition lists, adds them in dependency order, and has each read its
+        // saved state from builder, when given, once it is in place.
         internal void InitFromDefinition(MyContainerDefinition definition, MyObjectBuilder_EntityBase builder)
         {
             Definition = definition;
             var components = new List<MyEntityComponent>();
+            var restored = new Dictionary<MyEntityComponent, MyObjectBuilder_EntityComponent>();
             var saved = builder?.ComponentContainer?.Components.ToList() ?? new List<MyObjectBuilder_EntityComponent>();
             if (definition != null)
                 foreach (var entry in definition.Components)
@@ -178,7 +179,7 @@ namespace VRage.Game.Entity
                     if (state != null)
                     {
                         saved.Remove(state);
-                        component.Deserialize(state);
+                        restored[component] = state;
                     }
                     components.Add(component);
                 }
@@ -198,6 +199,9 @@ namespace VRage.Game.Entity
                 Name = builder.Name;
             }
             Components.AddRange(components);
+            foreach (var component in Components.ToList())
+                if (restored.TryGetValue(component, out var state))
+                    component.Deserialize(state);
             if (builder?.PositionAndOrientation is MyPositionAndOrientation position)
                 PositionComp.SetWorldMatrix(position.GetMatrix());
         }

@@ -47,7 +47,8 @@ namespace VRage.Scene
         public override bool Equals(object obj) => obj is EntityId other && Equals(other);
         public override int GetHashCode() => Value.GetHashCode();
         public int CompareTo(EntityId other) => Value.CompareTo(other.Value);
-        public override string ToString() => Value.ToString();
+        // Hexadecimal, as the persistence's entity file names are read.
+        public override string ToString() => Value.ToString("X");
     }
 
     public struct GroupId : IEquatable<GroupId>, IComparable<GroupId>, IMyObjectIdentifier

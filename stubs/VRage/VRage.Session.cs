@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Session: the session (settings, clock, players, components, scene; on ready the local player without an entity is respawned and the gameplay screen with the HUD put up; on unload the world's screens, input contexts and coordinate systems go), its components made from [MySessionComponent]/[MySessionComponentDescriptor] in dependency order, and its files.
+// Stand-in for the engine's VRage.Session: the session (settings, clock, players, components, scene; on ready the local player without an entity is respawned and the gameplay screen with the HUD put up; on unload the persistence closes before the scene goes, and the world's screens, input contexts and coordinate systems go), its components made from [MySessionComponent]/[MySessionComponentDescriptor] in dependency order, and its files.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -563,6 +563,13 @@ namespace VRage.Session
             Sandbox.Game.Gui.MyGuiScreenGamePlay.OnSessionUnloading();
             VRage.Input.MyGameInput.Static.FocusManager.Clear();
             m_unloading = true;
+            // The persistence closes first, while the entities it keeps are still in the scene.
+            foreach (var component in m_loadedComponents.Where(c => c is IMyPersistenceComponent).ToList())
+            {
+                Scheduler.UnregisterAttributed(component);
+                Guard(component, "unloading", component.CallOnUnload);
+                m_loadedComponents.Remove(component);
+            }
             Scene?.Unload();
             VRage.Systems.CoordinateSystem.MyCoordinateSystem.Static.Clear();
             for (int i = m_loadedComponents.Count - 1; i >= 0; i--)
