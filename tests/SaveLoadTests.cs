@@ -148,7 +148,7 @@ namespace Medieval.Game.Tests
             var saved = MySession.Static.CurrentPath;
             var name = MySession.Static.Name;
             PressMenuButton(run, MyCommonTexts.LoadScreenButtonSaveAs);
-            SaveAs("Chest world");
+            SaveAs(run, "Chest world");
 
             PressMenuButton(run, MyCommonTexts.ScreenMenuButtonExitToMainMenu);
             ((MyMessageBox)MyScreenManager.GetScreenWithFocus()).Answer(MyDialogResult.No);
