@@ -74,7 +74,8 @@ namespace VRage.Scene
         public override bool Equals(object obj) => obj is GroupId other && Equals(other);
         public override int GetHashCode() => Value.GetHashCode();
         public int CompareTo(GroupId other) => Value.CompareTo(other.Value);
-        public override string ToString() => Value.ToString();
+        // Hexadecimal, as the persistence's group file names are read.
+        public override string ToString() => Value.ToString("X");
     }
 
     public enum SceneObjectType
