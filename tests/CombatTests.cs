@@ -5,7 +5,6 @@ using Sandbox.Game.EntityComponents.Character;
 using Sandbox.Game.Inventory;
 using VRage.Game;
 using VRage.Game.Entity;
-using VRage.Game.Models;
 using VRage.ObjectBuilders;
 using VRage.ObjectBuilders.Inventory;
 using VRageMath;
@@ -56,32 +55,26 @@ namespace Medieval.Game.Tests
             Assert.Equal(75, shield.Durability);
         }
 
-        // A crossbow's bolt, shot at another character standing before the player, lowers its Health.
+        // The player walks toward another character standing ahead, stops and shoots a crossbow's bolt at its chest: the bolt
+        // lowers its Health.
         [Fact]
         public void ACrossbowBoltLowersTheHealthOfTheCharacterItHits()
         {
-            // The character's model (no art here) stands from its feet to above its eyes.
-            var model = MyModels.GetModel(@"Models\Character.mwm");
-            model.BoundingBox = new BoundingBox(new Vector3(-0.4f, 0, -0.4f), new Vector3(0.4f, 1.8f, 0.4f));
-            try
-            {
-                using var run = GameRun.Start(new[] { "Crossbow.xml" }, "-quicklaunch");
-                run.Frames(2);
-                var player = Sandbox.Game.World.MySession.Static.LocalCharacter;
-                var opponent = Opponent(5);
-                var health = opponent.Components.Get<MyEntityStatComponent>().GetHealth();
-                player.GetInventory().AddItems(new MyDefinitionId(typeof(MyObjectBuilder_ProjectileItem), "Bolt"), 1);
-                ToolsTests.TakeUp(run, "Crossbow");
-                run.Frames(60);
+            using var run = GameRun.Start(new[] { "Crossbow.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var player = Sandbox.Game.World.MySession.Static.LocalCharacter;
+            var at = player.PositionComp.WorldMatrix;
+            var opponent = Opponent(9);
+            var health = opponent.Components.Get<MyEntityStatComponent>().GetHealth();
+            player.GetInventory().AddItems(new MyDefinitionId(typeof(MyObjectBuilder_ProjectileItem), "Bolt"), 1);
+            ToolsTests.TakeUp(run, "Crossbow");
+            run.Frames(60);
 
-                ToolsTests.Click(run);
-                run.Frames(30);
-                Assert.True(health.Current < 100);
-            }
-            finally
-            {
-                model.BoundingBox = default;
-            }
+            ToolsTests.WalkUpTo(run, player, at.Translation + at.Forward * 4);
+            ToolsTests.LookAt(player, opponent.PositionComp.GetPosition() + opponent.WorldMatrix.Up * 1.3);
+            ToolsTests.Click(run);
+            run.Frames(30);
+            Assert.True(health.Current < 100);
         }
     }
 }

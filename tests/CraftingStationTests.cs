@@ -24,15 +24,15 @@ namespace Medieval.Game.Tests
         private static MyDefinitionId Item(string subtype) => new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), subtype);
 
         // An entity made from its container, whose model is a box 1 m wide (and 1 m or this tall) with one use dummy filling
-        // its lowest metre, set 1.5 m before the character, which looks at it.
-        internal static MyEntity InSight(string container, string model, string dummy, float height = 1)
+        // its lowest metre (or scaled down about its middle), set 1.5 m (or that far) before the character, which looks at it.
+        internal static MyEntity InSight(string container, string model, string dummy, float height = 1, double distance = 1.5, float scale = 1)
         {
             MyModels.GetModel(model).BoundingBox = new BoundingBox(new Vector3(-0.5f, 0, -0.5f), new Vector3(0.5f, height, 0.5f));
-            MyModels.GetModel(model).Dummies[dummy] = new MyModelDummy { Name = dummy, Matrix = Matrix.CreateTranslation(0, 0.5f, 0) };
+            MyModels.GetModel(model).Dummies[dummy] = new MyModelDummy { Name = dummy, Matrix = Matrix.CreateScale(scale) * Matrix.CreateTranslation(0, 0.5f, 0) };
             var character = MySession.Static.LocalCharacter;
             var head = MyCameraHeadHelper.GetHeadMatrix(character);
             var entity = GameRun.Spawn(container);
-            entity.PositionComp.SetWorldMatrix(MatrixD.CreateWorld(head.Translation + head.Forward * 1.5 - head.Up, head.Backward, head.Up));
+            entity.PositionComp.SetWorldMatrix(MatrixD.CreateWorld(head.Translation + head.Forward * distance - head.Up, head.Backward, head.Up));
             ToolsTests.LookAt(character, entity.PositionComp.GetPosition() + head.Up * 0.5);
             return entity;
         }
@@ -69,15 +69,15 @@ namespace Medieval.Game.Tests
             Assert.Null(MyScreenManager.GetFirstScreenOfType<MyCraftingScreen>());
         }
 
-        // A spinning wheel given its recipe at its screen (its upper use dummy) waits for power; its treadle (the lower one),
-        // looked at and trodden once with Use, powers it for a burst in which the yarn is spun.
+        // A spinning wheel 3 m away, given its recipe at its screen (its upper use dummy), waits for power; its treadle (the lower
+        // one, a small part scaled down), looked at from there and trodden once with Use, powers it for a burst in which the yarn is spun.
         [Fact]
         public void ASpinningWheelTroddenOnceSpinsDuringTheBurst()
         {
             using var run = GameRun.Start(new[] { "CraftingStation.xml" }, "-quicklaunch");
             run.Frames(3);
             MyModels.GetModel(@"Models\SpinningWheel.mwm").Dummies["inventory"] = new MyModelDummy { Name = "inventory", Matrix = Matrix.CreateTranslation(0, 1.5f, 0) };
-            var wheel = InSight("SpinningWheel", @"Models\SpinningWheel.mwm", "generic_treadle", 2);
+            var wheel = InSight("SpinningWheel", @"Models\SpinningWheel.mwm", "generic_treadle", 2, 3, 0.35f);
             var character = MySession.Static.LocalCharacter;
             var crafting = wheel.Components.Get<MyCraftingComponent>();
             void LookAt(double height)

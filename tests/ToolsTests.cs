@@ -261,7 +261,8 @@ namespace Medieval.Game.Tests
             Assert.Empty(entities);
         }
 
-        // A ghost that overlaps another entity (a crate put where it is) is refused; the crate gone, the block is placed.
+        // A ghost that overlaps another entity (a crate put where it is) is refused; the crate gone, the block is placed. A block
+        // placed in the air ahead rests on nothing: looked at, the ghost stands in its cell and is refused, taking no timber.
         [Fact]
         public void ABlockAimedWhereACrateLiesIsNotPlaced()
         {
@@ -282,6 +283,15 @@ namespace Medieval.Game.Tests
             crate.Close();
             run.Frames(2);
             Assert.NotNull(ClickPlace(run));
+
+            var head = Sandbox.Engine.Utils.MyCameraHeadHelper.GetHeadMatrix(worker).Translation;
+            LookAt(worker, head + worker.WorldMatrix.Forward * 10 + worker.WorldMatrix.Up * 2);
+            run.Frames(2);
+            var air = ClickPlace(run);
+            LookAt(worker, air.GetBlockWorldMatrix(air.GetFirstBlock()).Translation);
+            run.Frames(2);
+            Assert.Null(ClickPlace(run));
+            Assert.Equal(1, worker.GetInventory().GetItemAmount(Timber));
         }
 
         [Fact]

@@ -114,7 +114,7 @@ namespace Sandbox.Game.Entities.Character.Components
                 nearest = distance;
                 found = new MyDetectedEntityProperties { Entity = entity, Block = block, ShapeKey = shapeKey, Position = line.From + line.Direction * distance, Normal = (Vector3)normal, HitDistance = (float)distance };
             }
-            // The line in a frame that is turned and moved (not scaled): distances along it are the same.
+            // The line in a frame that is turned and moved (not scaled): distances along it are the same as in the world.
             LineD Local(MatrixD inverse) => new LineD(Vector3D.Transform(line.From, inverse), Vector3D.Transform(line.To, inverse));
 
             foreach (var scene in VRage.Scene.MyScene.ActiveScenes)
@@ -181,8 +181,12 @@ namespace Sandbox.Game.Entities.Character.Components
             var nearestUse = double.MaxValue;
             foreach (var useObject in useObjects)
             {
+                // Its matrix may be scaled: the point where the aim enters is measured in the world, in metres.
                 var local = Local(MatrixD.Invert(useObject.ActivationMatrix));
-                if (new BoundingBoxD(-0.5 * Vector3D.One, 0.5 * Vector3D.One).Intersects(ref local, out var distance) && distance < nearestUse && distance <= line.Length)
+                if (!new BoundingBoxD(-0.5 * Vector3D.One, 0.5 * Vector3D.One).Intersects(ref local, out var entry))
+                    continue;
+                var distance = Vector3D.Distance(line.From, Vector3D.Transform(local.From + local.Direction * entry, useObject.ActivationMatrix));
+                if (distance < nearestUse && distance <= line.Length)
                 {
                     nearestUse = distance;
                     UseObject = useObject;

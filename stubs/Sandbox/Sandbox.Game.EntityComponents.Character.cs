@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.EntityComponents.Character: hand item behaviors (made by [MyHandItemBehavior] from their definition; a tool follows its holder's targeting, and an action that starts gets its hit at once, there being no animation), the hand items component (made from its builder) that holds them, fires their actions and deactivates them when it leaves the scene, the character movement (made from its builder, with its speed multipliers; it moves its entity on the clock and turns it and its head by the controlled character's mouse or a handler's forced forward), damage, sound and animation controller components, and the AI detector (plain).
+// Stand-in for the engine's Sandbox.Game.EntityComponents.Character: hand item behaviors (made by [MyHandItemBehavior] from their definition; a tool follows its holder's targeting, and an action that starts gets its hit at once, there being no animation), the hand items component (made from its builder) that holds them, fires their actions and deactivates them when it leaves the scene, the character movement (made from its builder, with its speed multipliers; it gives a character without model data a standing person's box; it moves its entity on the clock (running ends when it stops) and turns it and its head by the controlled character's mouse or a handler's forced forward), damage, sound and animation controller components, and the AI detector (plain).
 using System;
 using System.Collections.Generic;
 using VRage.Audio;
@@ -467,6 +467,21 @@ namespace Sandbox.Game.EntityComponents.Character
 
         public void RegisterSpeedMultiplier(IMyMovementSpeedMultiplier multiplier) => m_speedMultipliers.Add(multiplier);
 
+        // Where its model gives no box (no art here), the character has a standing person's: 1.8 m tall from its feet, as wide as the
+        // collision radius that its components' data give (a combat component's), else 0.4 m.
+        public override void OnAddedToContainer()
+        {
+            base.OnAddedToContainer();
+            var model = Container.Get<MyModelComponent>()?.Model;
+            if (model != null && model.BoundingBox.Min != model.BoundingBox.Max)
+                return;
+            var radius = 0.4f;
+            foreach (var component in Container)
+                if (component.Definition?.GetType().GetField("CollisionRadius")?.GetValue(component.Definition) is float r && r > 0)
+                    radius = r;
+            Entity.PositionComp.LocalAABB = new BoundingBox(new Vector3(-radius, 0, -radius), new Vector3(radius, 1.8f, radius));
+        }
+
         private static readonly (MyStringHash Action, Vector3 Direction)[] s_moveControls =
         {
             (MyStringHash.GetOrCompute("MoveForward"), Vector3.Forward), (MyStringHash.GetOrCompute("MoveBackward"), Vector3.Backward),
@@ -533,6 +548,9 @@ namespace Sandbox.Game.EntityComponents.Character
             MovementIndicatorHandler?.Invoke(this, ref move);
             if (move == Vector3.Zero)
             {
+                // Standing still, it no longer runs or sprints.
+                if (IsRunning || IsSprinting)
+                    SetMovement(new MyCharacterMovement { Modifier = MyCharacterMovementModifier.Walking, State = m_state });
                 if (turned)
                     Entity.PositionComp.SetWorldMatrix(matrix);
                 return;

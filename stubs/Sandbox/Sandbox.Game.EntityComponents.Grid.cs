@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.EntityComponents.Grid: a grid's rigid body (made from its builder) (static or dynamic, as set) and its voxel support component (made from its builder: a grid with a corner of its box in a voxel map rests on it and is made static; nothing is in voxels block by block, support is compacted at once and updates are announced).
+// Stand-in for the engine's Sandbox.Game.EntityComponents.Grid: a grid's rigid body component (made from its builder) (static or dynamic, as set), whose body in the scene is the box of the grid's blocks, and its voxel support component (made from its builder: a grid with a corner of its box in a voxel map rests on it and is made static; nothing is in voxels block by block, support is compacted at once and updates are announced).
 using System;
 using System.ComponentModel;
 using Havok;
@@ -13,6 +13,30 @@ namespace Sandbox.Game.EntityComponents.Grid
     [MyComponent(typeof(MyObjectBuilder_GridRigidBodyComponent))]
     public class MyGridRigidBodyComponent : MyPhysicsComponentBase
     {
+        // In the scene the grid has a body: the box of its blocks where the grid stands, fixed while the grid is static.
+        public override void OnAddedToScene()
+        {
+            base.OnAddedToScene();
+            RigidBody ??= new HkRigidBody { UserObject = this };
+            Entity.PositionComp.OnLocalAABBChanged += FitBody;
+            Entity.PositionComp.OnPositionChanged += FitBody;
+            FitBody(Entity.PositionComp);
+        }
+
+        public override void OnRemovedFromScene()
+        {
+            Entity.PositionComp.OnLocalAABBChanged -= FitBody;
+            Entity.PositionComp.OnPositionChanged -= FitBody;
+            base.OnRemovedFromScene();
+        }
+
+        private void FitBody(MyPositionComponentBase position)
+        {
+            RigidBody.SetShape(new HkBoxShape(position.LocalAABB.HalfExtents));
+            RigidBody.SetWorldMatrix((Matrix)MatrixD.CreateWorld(position.WorldAABB.Center, position.WorldMatrix.Forward, position.WorldMatrix.Up));
+            RigidBody.MotionType = IsStatic ? HkMotionType.Fixed : HkMotionType.Dynamic;
+        }
+
         public void ConvertToStatic()
         {
             IsStatic = true;
