@@ -22,16 +22,18 @@ namespace Medieval.Game.Tests
             using var run = GameRun.Start();
             MyFileSystem.CopyAll(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "OldWorld"), Path.Combine(run.UserDataPath, "Saves", "Old World"));
 
-            var menu = MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>();
-            SaveLoadTests.Descendants(menu).OfType<MyGuiControlImageButton>().Single(b => b.Text == MyTexts.GetString(MyCommonTexts.ScreenMenuButtonLoadWorld)).PressButton();
+            run.Frames(1);
+            Gui.InGameScreensTests.AnswerStartQuestions();
+            Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), MyTexts.GetString(MyCommonTexts.ScreenMenuButtonLoadWorld));
             var load = MyScreenManager.GetFirstScreenOfType<MyLoadWorldScreen>();
             Assert.Equal("Old World", load.Controls.OfType<MyGuiControlListbox>().Single().SelectedItems.Single().Text.ToString());
-            load.Controls.OfType<MyGuiControlButton>().Single().PressButton();
+            Gui.InGameScreensTests.Click(load.Controls.OfType<MyGuiControlButton>().Single());
 
             Assert.Equal("Player", MyIdentities.Static.GetIdentity(5).DisplayName);
             Assert.Equal(77L, (long)MySession.Static.LocalCharacter.EntityId);
             Assert.InRange(VRageMath.Vector3D.Distance(new VRageMath.Vector3D(0, 1002, 0), MySession.Static.LocalCharacter.GetPosition()), 0, 0.1);
-            Assert.Equal(TimeSpan.FromMinutes(1), MySession.Static.ElapsedGameTime);
+            // The saved minute, and the frame of the click on Load since.
+            Assert.InRange(MySession.Static.ElapsedGameTime - TimeSpan.FromMinutes(1), TimeSpan.Zero, Sandbox.MySandboxGame.FrameTime);
         }
     }
 }

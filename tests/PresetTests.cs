@@ -19,14 +19,13 @@ namespace Medieval.Game.Tests
         {
             using var run = GameRun.Start(new[] { "Preset.xml" });
             run.Frames(1);
-            var menu = MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>();
-            SaveLoadTests.Descendants(menu).OfType<MyGuiControlImageButton>().Single(b => b.Text == MyTexts.GetString(MyCommonTexts.ScreenMenuButtonNewWorld)).PressButton();
+            Gui.InGameScreensTests.AnswerStartQuestions();
+            Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), MyTexts.GetString(MyCommonTexts.ScreenMenuButtonNewWorld));
             run.Frames(1);
             // The presets sorted by name, the second (this one) selected and its button focused.
-            Assert.IsType<MyGuiControlImageButton>(MyScreenManager.GetFirstScreenOfType<MyNewGameScreen>().FocusedControl).PressButton();
+            Gui.InGameScreensTests.Click(Assert.IsType<MyGuiControlImageButton>(MyScreenManager.GetFirstScreenOfType<MyNewGameScreen>().FocusedControl));
             run.Frames(1);
-            var customize = MyScreenManager.GetFirstScreenOfType<MyCustomizeSettingsScreen>();
-            SaveLoadTests.Descendants(customize).OfType<MyGuiControlImageButton>().Single(b => b.Text == MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_Button_Play)).PressButton();
+            Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<MyCustomizeSettingsScreen>(), MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_Button_Play));
             run.Frames(3);
 
             var settings = Assert.IsType<MyObjectBuilder_MedievalSessionSettings>(MySession.Static.Settings);
@@ -41,9 +40,10 @@ namespace Medieval.Game.Tests
         {
             using var run = GameRun.Start();
             run.Frames(1);
+            Gui.InGameScreensTests.AnswerStartQuestions();
             Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), MyTexts.GetString(MyCommonTexts.ScreenMenuButtonNewWorld));
             run.Frames(1);
-            Assert.IsType<MyGuiControlImageButton>(MyScreenManager.GetFirstScreenOfType<MyNewGameScreen>().FocusedControl).PressButton();
+            Gui.InGameScreensTests.Click(Assert.IsType<MyGuiControlImageButton>(MyScreenManager.GetFirstScreenOfType<MyNewGameScreen>().FocusedControl));
             run.Frames(1);
             var customize = MyScreenManager.GetFirstScreenOfType<MyCustomizeSettingsScreen>();
             Gui.InGameScreensTests.Press(customize, MyTexts.GetString(MyCommonTexts.WorldSettings_GameModeCreative));
@@ -58,7 +58,7 @@ namespace Medieval.Game.Tests
                 Gui.InGameScreensTests.Press(save, MyTexts.GetString(MyCommonTexts.ScreenMenuButtonSave));
                 var refused = (MyMessageBox)MyScreenManager.GetScreenWithFocus();
                 Assert.Equal(MyTexts.GetString(MyMedievalTexts.SavePresetsScreen_EmptyName), refused.Text);
-                refused.Answer(MyDialogResult.OK);
+                Gui.InGameScreensTests.Press(refused, MyTexts.GetString(MyCommonTexts.Ok));
                 name.Text = "My preset";
                 Gui.InGameScreensTests.Press(save, MyTexts.GetString(MyCommonTexts.ScreenMenuButtonSave));
                 Assert.True(File.Exists(path));
@@ -69,7 +69,7 @@ namespace Medieval.Game.Tests
                     run.Frames(1);
                 }
                 var preset = Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyNewGameScreen>()).OfType<MyScenarioPresetControl>().Single(c => c.Visible && c.Title == "My preset");
-                preset.StartButton.PressButton();
+                Gui.InGameScreensTests.Click(preset.StartButton);
                 run.Frames(3);
 
                 Assert.True(MySession.Static.Ready);

@@ -52,9 +52,9 @@ namespace Medieval.Game.Tests
             var table = Gui.InGameScreensTests.Descendants(index).OfType<MyGuiControlTable>().Single();
             string[] Rows() => Enumerable.Range(0, table.RowsCount).Select(i => ((VRage.Game.Definitions.MyVisualDefinitionBase)table.GetRow(i).UserData).DisplayNameText).ToArray();
             Assert.Equal(new[] { "Research", "Woodworking" }, Rows());
-            table.DoubleClickRow(1);
+            Gui.InGameScreensTests.ClickRow(table, 1, clicks: 2);
             Assert.Contains("Carpentry", Rows());
-            table.DoubleClickRow(System.Array.IndexOf(Rows(), "Carpentry"));
+            Gui.InGameScreensTests.ClickRow(table, System.Array.IndexOf(Rows(), "Carpentry"), clicks: 2);
             Gui.InGameScreensTests.Tap(run, MyKeys.Escape);
 
             ToolsTests.Turn(character, System.Math.PI, 0);
@@ -64,16 +64,17 @@ namespace Medieval.Game.Tests
             ToolsTests.Turn(character, System.Math.PI, pitch);
             run.Frames(1);
             var planks = Assert.Single(Recipes());
-            planks.DoubleClick();
+            Gui.InGameScreensTests.Click(planks);
+            Gui.InGameScreensTests.Click(planks);
             run.Frames(6 * 60);
             Assert.Equal(0, character.GetInventory().GetItemAmount(log));
             Assert.Equal(4, bench.Components.Get<MyCraftingComponent>().OutputInventory.GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Plank")));
             Gui.InGameScreensTests.Tap(run, MyKeys.Escape);
 
             SaveLoadTests.PressMenuButton(run, MyCommonTexts.ScreenMenuButtonSave);
-            ((MyMessageBox)MyScreenManager.GetScreenWithFocus()).Answer(MyDialogResult.Yes);
+            Gui.InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), MyTexts.GetString(MyCommonTexts.Yes));
             SaveLoadTests.PressMenuButton(run, MyCommonTexts.ScreenMenuButtonExitToMainMenu);
-            ((MyMessageBox)MyScreenManager.GetScreenWithFocus()).Answer(MyDialogResult.No);
+            Gui.InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), MyTexts.GetString(MyCommonTexts.No));
             run.Frames(3);
             Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<Medieval.GUI.MainMenu.MyMainMenuScreen>(), MyTexts.GetString(MyMedievalTexts.MainMenu_Continue));
             run.Frames(3);

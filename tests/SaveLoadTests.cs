@@ -32,8 +32,8 @@ namespace Medieval.Game.Tests
         {
             if (MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>() == null)
                 Tap(run, MyKeys.Escape);
-            var menu = MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>();
-            Descendants(menu).OfType<MyGuiControlImageButton>().Single(b => b.Text == MyTexts.GetString(text)).PressButton();
+            Gui.InGameScreensTests.AnswerStartQuestions();
+            Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), MyTexts.GetString(text));
         }
 
         internal static System.Collections.Generic.IEnumerable<MyGuiControlBase> Descendants(IMyGuiControlsParent parent) =>
@@ -43,7 +43,7 @@ namespace Medieval.Game.Tests
         {
             var dialog = MyScreenManager.GetFirstScreenOfType<MyTextInputDialog>();
             dialog.Controls.OfType<MyGuiControlTextbox>().Single().Text = name;
-            dialog.Controls.OfType<MyGuiControlButton>().Single().PressButton();
+            Gui.InGameScreensTests.Click(dialog.Controls.OfType<MyGuiControlButton>().Single());
         }
 
         [Fact]
@@ -59,7 +59,7 @@ namespace Medieval.Game.Tests
             var played = MySession.Static.ElapsedGameTime;
 
             PressMenuButton(run, MyCommonTexts.ScreenMenuButtonSave);
-            ((MyMessageBox)MyScreenManager.GetScreenWithFocus()).Answer(MyDialogResult.Yes);
+            Gui.InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), MyTexts.GetString(MyCommonTexts.Yes));
             var first = MySession.Static.CurrentPath;
             Assert.True(File.Exists(Path.Combine(first, "Sandbox.sbc")));
             Assert.NotEmpty(Directory.GetFiles(Path.Combine(first, "Entities"), "*.entity", SearchOption.AllDirectories));
@@ -68,7 +68,7 @@ namespace Medieval.Game.Tests
             SaveAs("abc");
             var refused = ((MyMessageBox)MyScreenManager.GetScreenWithFocus());
             Assert.Equal(MyTexts.GetString(MyCommonTexts.ErrorNameTooShort), refused.Text);
-            refused.Answer(MyDialogResult.Yes);
+            Gui.InGameScreensTests.Press(refused, MyTexts.GetString(MyCommonTexts.Ok));
             Assert.False(Directory.Exists(Path.Combine(run.UserDataPath, "Saves", "abc")));
             PressMenuButton(run, MyCommonTexts.LoadScreenButtonSaveAs);
             SaveAs("Second world");
@@ -78,13 +78,14 @@ namespace Medieval.Game.Tests
             var load = MyScreenManager.GetFirstScreenOfType<MyLoadWorldScreen>();
             var saves = load.Controls.OfType<MyGuiControlListbox>().Single();
             Assert.Equal(2, saves.Items.Count);
-            saves.SelectByUserData(first);
-            load.Controls.OfType<MyGuiControlButton>().Single().PressButton();
+            Gui.InGameScreensTests.ClickRow(saves, saves.Items.FindIndex(i => (string)i.UserData == first));
+            Gui.InGameScreensTests.Click(load.Controls.OfType<MyGuiControlButton>().Single());
 
             Assert.True(MySession.Static.Ready);
             Assert.Equal(first, MySession.Static.CurrentPath);
             Assert.Equal(7, ((MyObjectBuilder_MedievalSessionSettings)MySession.Static.Settings).MaximumBots);
-            Assert.Equal(played, MySession.Static.ElapsedGameTime);
+            // The played time, and the frame of the click on Load since.
+            Assert.InRange(MySession.Static.ElapsedGameTime - played, System.TimeSpan.Zero, Sandbox.MySandboxGame.FrameTime);
             run.Frames(3);
             Assert.Equal(characterId, MySession.Static.LocalCharacter.EntityId);
             Assert.Equal(3, MySession.Static.LocalCharacter.GetInventory().GetItemAmount(log));
@@ -106,7 +107,7 @@ namespace Medieval.Game.Tests
             }
             run.Frames(30);
             PressMenuButton(run, MyCommonTexts.ScreenMenuButtonSave);
-            ((MyMessageBox)MyScreenManager.GetScreenWithFocus()).Answer(MyDialogResult.Yes);
+            Gui.InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), MyTexts.GetString(MyCommonTexts.Yes));
             var saved = MySession.Static.CurrentPath;
 
             void AssertChestsBack()
@@ -122,16 +123,15 @@ namespace Medieval.Game.Tests
             }
 
             PressMenuButton(run, MyCommonTexts.ScreenMenuButtonExitToMainMenu);
-            ((MyMessageBox)MyScreenManager.GetScreenWithFocus()).Answer(MyDialogResult.No);
+            Gui.InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), MyTexts.GetString(MyCommonTexts.No));
             run.Frames(3);
-            var menu = MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>();
-            Descendants(menu).OfType<MyGuiControlImageButton>().Single(b => b.Text == MyTexts.GetString(MyMedievalTexts.MainMenu_Continue)).PressButton();
+            Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), MyTexts.GetString(MyMedievalTexts.MainMenu_Continue));
             AssertChestsBack();
 
+            // Load World's save, double-clicked, loads.
             PressMenuButton(run, MyCommonTexts.LoadScreenButtonLoad);
-            var load = MyScreenManager.GetFirstScreenOfType<MyLoadWorldScreen>();
-            load.Controls.OfType<MyGuiControlListbox>().Single().SelectByUserData(saved);
-            load.Controls.OfType<MyGuiControlButton>().Single().PressButton();
+            var saves = MyScreenManager.GetFirstScreenOfType<MyLoadWorldScreen>().Controls.OfType<MyGuiControlListbox>().Single();
+            Gui.InGameScreensTests.ClickRow(saves, saves.Items.FindIndex(i => (string)i.UserData == saved), clicks: 2);
             AssertChestsBack();
         }
     }

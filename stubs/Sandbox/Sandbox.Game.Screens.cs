@@ -16,7 +16,8 @@ namespace Sandbox.Game.Screens
     {
         private readonly MyGuiControlListbox m_saves = new MyGuiControlListbox();
 
-        // The saves of the user data folder, the most recently saved first and selected; Load loads the selected one.
+        // The saves of the user data folder listed, the most recently saved first and selected, with Load under the list: Load (or a
+        // double click on a save) loads the selected one.
         public MyLoadWorldScreen()
         {
             var saves = new MyLoadWorldInfoListResult();
@@ -25,8 +26,10 @@ namespace Sandbox.Game.Screens
                 m_saves.Add(new MyGuiControlListbox.Item(new StringBuilder(save.Item2.SessionName), userData: save.Item1));
             if (m_saves.Items.Count > 0)
                 m_saves.SelectSingleItem(m_saves.Items[0]);
+            m_saves.Position = new VRageMath.Vector2(0f, -0.1f);
+            m_saves.ItemDoubleClicked += _ => OnLoadClicked(null);
             Controls.Add(m_saves);
-            Controls.Add(new MyGuiControlButton(text: "Load", onButtonClick: OnLoadClicked));
+            Controls.Add(new MyGuiControlButton(new VRageMath.Vector2(0f, 0.15f), text: "Load", onButtonClick: OnLoadClicked));
         }
 
         public override string GetFriendlyName() => "MyLoadWorldScreen";

@@ -148,6 +148,51 @@ namespace Sandbox.Gui.Controls
             MouseOverIndex = index;
             MouseOverIndexChanged?.Invoke(this, new EventArgs { ItemIndex = index });
         }
+
+        private int m_pressedIndex = -1;
+        private int m_lastClickedIndex = -1;
+
+        // The item under the cursor: the grid's size shared by its columns and rows (its style's item size when it has none); -1 for none.
+        private int ItemIndexAt(Vector2 cursor)
+        {
+            var itemSize = Size.X > 0 && Size.Y > 0 ? Size / new Vector2(Math.Max(1, ColumnsCount), Math.Max(1, RowsCount)) : (Style as MyGridStyle)?.ItemSize ?? new MyGridStyle().ItemSize;
+            var at = (cursor - GetPositionAbsoluteTopLeft()) / itemSize;
+            if (at.X < 0 || at.Y < 0 || at.X >= ColumnsCount)
+                return -1;
+            int index = (int)at.Y * ColumnsCount + (int)at.X;
+            return IsValidIndex(index) ? index : -1;
+        }
+
+        // A mouse button pressed on an item raises its click (with the button's action) and, where selection is enabled, selects a
+        // filled slot; let go on that item, its release, and a second left click on it soon after, its double click.
+        public override MyGuiControlBase HandleInput()
+        {
+            var handled = base.HandleInput();
+            var cursor = Sandbox.Graphics.MyGuiManager.MouseCursorPosition;
+            int index = IsMouseOver ? ItemIndexAt(cursor) : -1;
+            if (index != MouseOverIndex)
+                SetMouseOverIndex(index);
+            if (!Enabled || index < 0)
+                return handled;
+            bool press = m_mouseDownOver && !m_mouseButtonPressedPrev, rightPress = m_rightMouseDownOver && !m_rightMouseButtonPressedPrev;
+            var args = new EventArgs { ItemIndex = index, RowIndex = index / ColumnsCount, ColumnIndex = index % ColumnsCount,
+                Action = press || m_clicked ? MyGuiConstants.ACTION_PRIMARY_CLICK : MyGuiConstants.ACTION_SECONDARY_CLICK };
+            if (press || rightPress)
+            {
+                m_pressedIndex = index;
+                if (SelectionEnabled && m_items[index] != null)
+                    SelectedIndex = index;
+                ItemClicked?.Invoke(this, args);
+                return this;
+            }
+            if (!(m_clicked || m_rightClicked) || index != m_pressedIndex)
+                return handled;
+            ItemReleased?.Invoke(this, args);
+            if (m_clicked && m_doubleClicked && index == m_lastClickedIndex)
+                ItemDoubleClicked?.Invoke(this, args);
+            m_lastClickedIndex = m_clicked ? index : -1;
+            return this;
+        }
     }
 
     public class MyAdvancedGrid : MyGrid
@@ -223,6 +268,25 @@ namespace Sandbox.Gui.Controls
         public Constraint ConstraintType { get; set; }
         public uint ConstraintValue { get; set; }
         public string Title { get; set; }
+
+        // Its children in cells of the item size (resized to them where forced, else centred in them), so many columns (or rows)
+        // filled from the top left.
+        public override void RefreshLayout()
+        {
+            base.RefreshLayout();
+            if (ConstraintValue == 0 || ItemSize.X <= 0 || ItemSize.Y <= 0)
+                return;
+            int count = (int)ConstraintValue, index = 0;
+            foreach (var control in Controls)
+            {
+                var cell = ConstraintType == Constraint.RowCount ? new Vector2(index / count, index % count) : new Vector2(index % count, index / count);
+                if (ForceItemResize)
+                    control.Size = ItemSize;
+                control.Position = -Size / 2 + cell * ItemSize + (ItemSize - control.Size) / 2
+                    - Sandbox.Graphics.MyGuiManager.GetCoordTopLeftFromAligned(Vector2.Zero, control.Size, control.OriginAlign);
+                index++;
+            }
+        }
 
         public event Action<MyGridLayoutPanel> OnTopRightButtonClicked;
     }

@@ -38,6 +38,61 @@ namespace Sandbox.Gui.Layouts
         }
 
         public abstract void Apply(MyGuiControlParent parent);
+
+        // The control's position (its aligned point) for its top left corner at the point.
+        protected static void Place(MyGuiControlBase control, Vector2 topLeft) =>
+            control.Position = topLeft - Sandbox.Graphics.MyGuiManager.GetCoordTopLeftFromAligned(Vector2.Zero, control.Size, control.OriginAlign);
+
+        private static float Dim(Vector2 v, int axis) => axis == 0 ? v.X : v.Y;
+
+        private static Vector2 With(Vector2 v, int axis, float value) => axis == 0 ? new Vector2(value, v.Y) : new Vector2(v.X, value);
+
+        // The child containers that had no size along an axis when first laid out, which fill the space there.
+        private readonly System.Collections.Generic.HashSet<MyGuiControlBase> m_fillAcross = new System.Collections.Generic.HashSet<MyGuiControlBase>();
+        private readonly System.Collections.Generic.HashSet<MyGuiControlBase> m_fillAlong = new System.Collections.Generic.HashSet<MyGuiControlBase>();
+
+        // The visible children one after another along the axis (0 across, 1 down) from the start of the space within the margin,
+        // spaced, and aligned across it (0 start, 1 centre, 2 end). A child container without a size along an axis fills it: across,
+        // the space's width; along, a share of the space the others leave.
+        protected void Stack(MyGuiControlParent parent, int axis, int align)
+        {
+            int across = 1 - axis;
+            var start = -parent.Size / 2 + new Vector2(Margin.Left, Margin.Top);
+            var space = parent.Size - new Vector2(Margin.Left + Margin.Right, Margin.Top + Margin.Bottom);
+            var visible = parent.Controls.GetVisibleControls();
+            float used = 0f;
+            foreach (var control in visible)
+            {
+                if (control is MyGuiControlParent && Dim(control.Size, across) <= 0)
+                    m_fillAcross.Add(control);
+                if (control is MyGuiControlParent && Dim(control.Size, axis) <= 0)
+                    m_fillAlong.Add(control);
+                if (!m_fillAlong.Contains(control))
+                    used += Dim(control.Size, axis);
+            }
+            int fillers = visible.FindAll(m_fillAlong.Contains).Count;
+            float share = fillers == 0 ? 0f : System.Math.Max(0f, (Dim(space, axis) - used - Spacing * (visible.Count - 1)) / fillers);
+            float at = 0f, extent = 0f;
+            foreach (var control in visible)
+            {
+                var size = control.Size;
+                if (m_fillAcross.Contains(control) && Dim(space, across) > 0)
+                    size = With(size, across, Dim(space, across));
+                if (m_fillAlong.Contains(control) && share > 0)
+                    size = With(size, axis, share);
+                control.Size = size;
+                var topLeft = start;
+                topLeft = With(topLeft, axis, Dim(start, axis) + at);
+                topLeft = With(topLeft, across, Dim(start, across) + (Dim(space, across) - Dim(size, across)) * align / 2f);
+                Place(control, topLeft);
+                at += Dim(size, axis) + Spacing;
+                extent = System.Math.Max(extent, Dim(size, across));
+            }
+            var computed = Vector2.Zero;
+            computed = With(computed, axis, at);
+            computed = With(computed, across, extent);
+            ComputedSize = computed;
+        }
     }
 
     public class MyVerticalLayoutBehavior : MyLayoutBehavior
@@ -53,20 +108,8 @@ namespace Sandbox.Gui.Layouts
             Spacing = size ?? contentSpacing ?? spacingVertical ?? spacing;
         }
 
-        public override void Apply(MyGuiControlParent parent)
-        {
-            float y = -parent.Size.Y / 2f + Margin.Top;
-            float width = 0f;
-            foreach (var control in parent.Controls)
-            {
-                if (!control.Visible)
-                    continue;
-                control.Position = new Vector2(control.Position.X, y + control.Size.Y / 2f);
-                y += control.Size.Y + Spacing;
-                width = System.Math.Max(width, control.Size.X);
-            }
-            ComputedSize = new Vector2(width, y + parent.Size.Y / 2f - Margin.Top);
-        }
+        // The visible children one under the other from the top (within the margin), aligned across.
+        public override void Apply(MyGuiControlParent parent) => Stack(parent, 1, (int)HorizontalAlignment);
     }
 
     public class MyHorizontalLayoutBehavior : MyLayoutBehavior
@@ -81,17 +124,8 @@ namespace Sandbox.Gui.Layouts
             Spacing = spacing + size;
         }
 
-        public override void Apply(MyGuiControlParent parent)
-        {
-            float x = -parent.Size.X / 2f + Margin.Left;
-            foreach (var control in parent.Controls)
-            {
-                if (!control.Visible)
-                    continue;
-                control.Position = new Vector2(x + control.Size.X / 2f, control.Position.Y);
-                x += control.Size.X + Spacing;
-            }
-        }
+        // The visible children side by side from the left (within the margin), aligned up and down.
+        public override void Apply(MyGuiControlParent parent) => Stack(parent, 0, (int)VerticalAlignment);
     }
 
     public class MyLayoutVertical

@@ -174,7 +174,7 @@ namespace VRage.Game.Entity
                     var component = MyComponentFactory.CreateInstance(entry.Type, entry.Definition);
                     if (component == null)
                         continue;
-                    var state = saved.FirstOrDefault(s => s.GetType() == entry.Type && (string.IsNullOrEmpty(entry.Subtype) || s.SubtypeName == entry.Subtype));
+                    var state = saved.FirstOrDefault(s => s.GetType() == entry.Type && (string.IsNullOrEmpty(entry.Subtype) || string.IsNullOrEmpty(s.SubtypeName) || s.SubtypeName == entry.Subtype));
                     if (state != null)
                     {
                         saved.Remove(state);

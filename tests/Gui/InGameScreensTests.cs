@@ -4,9 +4,12 @@ using Medieval.GUI.Hud;
 using Medieval.GUI.Ingame.Common;
 using Medieval.GUI.MainMenu;
 using Sandbox.Game.Gui;
+using Sandbox.Graphics;
 using Sandbox.Graphics.GUI;
 using VRage.Input;
 using VRage.Input.Devices.Keyboard;
+using VRage.Input.Devices.Mouse;
+using VRageMath;
 using Xunit;
 
 namespace Medieval.Game.Tests.Gui
@@ -66,6 +69,7 @@ namespace Medieval.Game.Tests.Gui
 
             // Leaving the world (main menu key, Exit to main menu, don't save) brings the main menu back.
             Tap(run, MyKeys.Escape);
+            AnswerStartQuestions();
             Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), VRage.MyTexts.GetString(MyCommonTexts.ScreenMenuButtonExitToMainMenu));
             Press(MyScreenManager.GetScreenWithFocus(), VRage.MyTexts.GetString(MyCommonTexts.No));
             Assert.Null(MyGuiScreenGamePlay.Static);
@@ -104,18 +108,74 @@ namespace Medieval.Game.Tests.Gui
             }
         }
 
+        // The button with the text, clicked.
         internal static void Press(IMyGuiControlsParent screen, string text) =>
-            Descendants(screen).OfType<MyGuiControlImageButton>().First(b => b.Text == text).PressButton();
+            Click(Descendants(screen).OfType<MyGuiControlImageButton>().First(b => b.Text == text));
+
+        // The questions the main menu asks on its first update (consent to data collection; lower settings for low memory), answered No.
+        internal static void AnswerStartQuestions()
+        {
+            while (MyScreenManager.GetScreenWithFocus() is Sandbox.Game.GUI.MyMessageBox box)
+                Press(box, VRage.MyTexts.GetString(MyCommonTexts.No));
+        }
+
+        // The mouse moved over the control's centre, the button pressed for a frame and let go the next.
+        internal static void Click(MyGuiControlBase control, MyMouseButtons button = MyMouseButtons.Left) => Click(control, new Vector2(0.5f), button);
+
+        // The mouse moved to a point of the control (its fraction across and down from the top left), the button pressed there for a
+        // frame and let go the next.
+        internal static void Click(MyGuiControlBase control, Vector2 at, MyMouseButtons button = MyMouseButtons.Left)
+        {
+            MoveTo(control, at);
+            MyInput.Static.SetMouseButton(button, true);
+            Sandbox.MySandboxGame.Static.Update(Sandbox.MySandboxGame.FrameTime);
+            MyInput.Static.SetMouseButton(button, false);
+            Sandbox.MySandboxGame.Static.Update(Sandbox.MySandboxGame.FrameTime);
+        }
+
+        // The left button pressed at one point of the control, the mouse moved (a frame) to the other and the button let go there.
+        internal static void Drag(MyGuiControlBase control, Vector2 from, Vector2 to)
+        {
+            MoveTo(control, from);
+            MyInput.Static.SetMouseButton(MyMouseButtons.Left, true);
+            Sandbox.MySandboxGame.Static.Update(Sandbox.MySandboxGame.FrameTime);
+            MoveTo(control, to);
+            Sandbox.MySandboxGame.Static.Update(Sandbox.MySandboxGame.FrameTime);
+            MyInput.Static.SetMouseButton(MyMouseButtons.Left, false);
+            Sandbox.MySandboxGame.Static.Update(Sandbox.MySandboxGame.FrameTime);
+        }
+
+        private static void MoveTo(MyGuiControlBase control, Vector2 at) =>
+            MyInput.Static.MousePosition = MyGuiManager.GetScreenCoordinateFromNormalizedCoordinate(control.GetPositionAbsoluteTopLeft() + control.Size * at);
+
+        // A grid's slot clicked at its centre: the grid's columns and rows share its size.
+        internal static void ClickSlot(Sandbox.Gui.Controls.MyGrid grid, int index, MyMouseButtons button = MyMouseButtons.Left) =>
+            Click(grid, new Vector2(index % grid.ColumnsCount + 0.5f, index / grid.ColumnsCount + 0.5f) / new Vector2(grid.ColumnsCount, grid.RowsCount), button);
+
+        // A row of a list or table clicked (twice for a double click) at its middle: a table's rows are RowHeight high under its
+        // header, a list box's share its height among its visible rows, a spawn list's are its style's item high.
+        internal static void ClickRow(MyGuiControlBase list, int row, int clicks = 1)
+        {
+            var y = list switch
+            {
+                MyGuiControlTable table => (row + (table.HeaderVisible ? 1.5f : 0.5f)) * table.RowHeight,
+                MyGuiControlListbox listbox => (row + 0.5f) * listbox.Size.Y / listbox.VisibleRowsCount,
+                _ => (row + 0.5f) * ((Sandbox.Gui.Styles.MyListboxStyle)list.Style).ItemSize.Y,
+            };
+            for (var i = 0; i < clicks; i++)
+                Click(list, new Vector2(0.5f, y / list.Size.Y));
+        }
 
         [Fact]
         public void NewGameCustomizedPlayStartsTheWorldWithTheChosenSettings()
         {
             using var run = GameRun.Start();
             run.Frames(1);
+            AnswerStartQuestions();
             Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), VRage.MyTexts.GetString(MyCommonTexts.ScreenMenuButtonNewWorld));
             run.Frames(1);
             // The preset's button (focused) opens its settings to customize.
-            Assert.IsType<MyGuiControlImageButton>(MyScreenManager.GetFirstScreenOfType<MyNewGameScreen>().FocusedControl).PressButton();
+            Click(Assert.IsType<MyGuiControlImageButton>(MyScreenManager.GetFirstScreenOfType<MyNewGameScreen>().FocusedControl));
             run.Frames(1);
             var customize = MyScreenManager.GetFirstScreenOfType<MyCustomizeSettingsScreen>();
             Press(customize, VRage.MyTexts.GetString(MyCommonTexts.WorldSettings_GameModeCreative));
@@ -138,13 +198,13 @@ namespace Medieval.Game.Tests.Gui
             run.Frames(1);
             Tap(run, MyKeys.F10);
             var admin = MyScreenManager.GetFirstScreenOfType<MyMedievalMasterScreen>();
-            Assert.IsType<MyGuiControlCheckbox>(admin.FocusedControl).IsChecked = true;
+            Click(Assert.IsType<MyGuiControlCheckbox>(admin.FocusedControl));
             admin.CloseScreen();
             Tap(run, MyKeys.F11);
             var spawn = MyScreenManager.GetFirstScreenOfType<MySpawnItemScreen>();
             var items = Descendants(spawn).OfType<MyListbox>().Single();
             var amount = Descendants(spawn).OfType<MyGuiControlTextbox>().Single();
-            items.SelectItem(items.Items[0]);
+            ClickRow(items, 0);
             var id = ((VRage.Game.MyDefinitionBase)items.Items[0].UserData).Id;
             var inventory = Sandbox.Game.World.MySession.Static.LocalCharacter.GetInventory();
             var before = inventory.GetItemAmount(id);
@@ -176,6 +236,7 @@ namespace Medieval.Game.Tests.Gui
         {
             using var run = GameRun.Start();
             run.Frames(1);
+            AnswerStartQuestions();
             Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), VRage.MyTexts.GetString(MyCommonTexts.ScreenMenuButtonOptions));
             Press(MyScreenManager.GetFirstScreenOfType<Medieval.GUI.MainMenu.Options.MyOptionsScreen>(), VRage.MyTexts.GetString(MyCommonTexts.ScreenOptionsButtonBindings));
             var bindings = MyScreenManager.GetFirstScreenOfType<Medieval.GUI.MainMenu.Options.MyBindingsScreen>();

@@ -12,20 +12,20 @@ namespace Medieval.Game.Tests.Gui
     public class JoinWorldTests
     {
         private static void PressJoinWorld() =>
-            SaveLoadTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>()).OfType<MyGuiControlImageButton>()
-                .Single(b => b.Text == MyTexts.GetString(MyCommonTexts.ScreenMenuButtonJoinWorld)).PressButton();
+            InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), MyTexts.GetString(MyCommonTexts.ScreenMenuButtonJoinWorld));
 
         [Fact]
         public void JoinWorldOfflineTellsTheServiceIsOfflineAndOnlineListsNoServers()
         {
             using var run = GameRun.Start(new string[0]);
             run.Frames(3);
+            InGameScreensTests.AnswerStartQuestions();
 
             PressJoinWorld();
             var box = Assert.IsAssignableFrom<MyMessageBox>(MyScreenManager.Screens.Last());
             Assert.Equal(MyTexts.GetString(MyCommonTexts.SteamIsOfflinePleaseRestart), box.Text);
             Assert.Null(MyScreenManager.GetFirstScreenOfType<MyJoinWorldScreen>());
-            box.Answer(MyDialogResult.OK);
+            InGameScreensTests.Press(box, MyTexts.GetString(MyCommonTexts.Ok));
 
             MyGameService.IsOnline = true;
             try

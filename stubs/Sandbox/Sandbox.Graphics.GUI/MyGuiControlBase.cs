@@ -263,14 +263,57 @@ namespace Sandbox.Graphics.GUI
 
         public StyleDefinition Style { get; private set; }
 
-        // The mouse buttons as they are this frame, and as they were the frame before.
+        private const int DoubleClickDelay = 250;
+        private int m_lastClickTime = int.MinValue / 2;
+        // A mouse button pressed over the control and held since; a click: pressed over the control and let go over it (this frame).
+        protected bool m_mouseDownOver;
+        protected bool m_rightMouseDownOver;
+        protected bool m_clicked;
+        protected bool m_rightClicked;
+        protected bool m_doubleClicked;
+
+        // The mouse buttons as they are this frame and as they were the frame before, the cursor over the control, and its clicks:
+        // a left press on a control that can take focus focuses it; an active control raises its click (and, a second click soon
+        // after, its double click) events and, if they are listened to, takes the input.
         public virtual MyGuiControlBase HandleInput()
         {
-            m_mouseButtonPressedPrev = m_mouseButtonPressed;
-            m_mouseButtonPressed = VRage.Input.MyInput.Static.IsMouseDown(VRage.Input.Devices.Mouse.MyMouseButtons.Left);
-            m_rightMouseButtonPressedPrev = m_rightMouseButtonPressed;
-            m_rightMouseButtonPressed = VRage.Input.MyInput.Static.IsMouseDown(VRage.Input.Devices.Mouse.MyMouseButtons.Right);
-            return null;
+            var input = VRage.Input.MyInput.Static;
+            m_mouseButtonPressedPrev = MyScreenManager.WasMouseDown(VRage.Input.Devices.Mouse.MyMouseButtons.Left);
+            m_mouseButtonPressed = input.IsMouseDown(VRage.Input.Devices.Mouse.MyMouseButtons.Left);
+            m_rightMouseButtonPressedPrev = MyScreenManager.WasMouseDown(VRage.Input.Devices.Mouse.MyMouseButtons.Right);
+            m_rightMouseButtonPressed = input.IsMouseDown(VRage.Input.Devices.Mouse.MyMouseButtons.Right);
+            bool over = IsHitTestVisible && CheckMouseOver();
+            if (over != IsMouseOver)
+                SetMouseOver(over);
+            m_mouseDownOver = TrackClick(m_mouseDownOver, m_mouseButtonPressed, m_mouseButtonPressedPrev, over, out m_clicked);
+            m_rightMouseDownOver = TrackClick(m_rightMouseDownOver, m_rightMouseButtonPressed, m_rightMouseButtonPressedPrev, over, out m_rightClicked);
+            m_doubleClicked = false;
+            if (!Enabled)
+            {
+                m_clicked = m_rightClicked = false;
+                return null;
+            }
+            if (m_mouseDownOver && !m_mouseButtonPressedPrev && CanHaveFocus && GetTopMostOwnerScreen() is MyGuiScreenBase screen)
+                screen.FocusedControl = this;
+            if (m_clicked)
+            {
+                var now = Sandbox.MySandboxGame.TotalTimeInMilliseconds;
+                m_doubleClicked = now - m_lastClickTime < DoubleClickDelay;
+                m_lastClickTime = m_doubleClicked ? int.MinValue / 2 : now;
+            }
+            if (!IsActiveControl || !(m_clicked || m_rightClicked) || OnMouseClicked == null && OnMouseDoubleClicked == null)
+                return null;
+            OnMouseClicked?.Invoke(this, m_clicked);
+            if (m_doubleClicked)
+                OnMouseDoubleClicked?.Invoke(this, true);
+            return this;
+        }
+
+        // Whether the button is held since it was pressed over the control; a click when it is let go over the control.
+        private static bool TrackClick(bool downOver, bool down, bool wasDown, bool over, out bool click)
+        {
+            click = downOver && wasDown && !down && over;
+            return down && (wasDown ? downOver : over);
         }
 
         public GuiSounds? MouseOverSound { get; set; }
@@ -279,7 +322,7 @@ namespace Sandbox.Graphics.GUI
         {
             if (m_elements == null)
                 return null;
-            foreach (var element in m_elements)
+            foreach (var element in m_elements.GetVisibleControls())
             {
                 var handled = element.HandleInput();
                 if (handled != null)
@@ -300,7 +343,8 @@ namespace Sandbox.Graphics.GUI
 
         public virtual MyGuiControlBase GetFocusControl(bool forwardMovement) => CanHaveFocus ? this : null;
 
-        public virtual bool CheckMouseOver() => IsMouseOver;
+        // Whether the cursor is on the control's rectangle.
+        public virtual bool CheckMouseOver() => Rectangle.Contains(MyGuiManager.MouseCursorPosition);
 
         public MyGuiControlBase GetMouseOverControl()
         {
@@ -352,7 +396,8 @@ namespace Sandbox.Graphics.GUI
             return new Color(color);
         }
 
-        public Vector2 GetPositionAbsolute() => (Owner?.GetPositionAbsolute() ?? Vector2.Zero) + m_position;
+        // A child's position is from its parent's centre (a screen's position is its centre).
+        public Vector2 GetPositionAbsolute() => (Owner is MyGuiControlBase parent ? parent.GetPositionAbsoluteCenter() : Owner?.GetPositionAbsolute() ?? Vector2.Zero) + m_position;
 
         public Vector2 GetPositionAbsoluteTopLeft() => MyGuiManager.GetCoordTopLeftFromAligned(GetPositionAbsolute(), m_size, m_originAlign);
 
@@ -475,17 +520,35 @@ namespace Sandbox.Graphics.GUI
             : base(position, size, backgroundColor, toolTip, null, true, false, false, MyGuiControlHighlightType.WHEN_ACTIVE, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER)
         {
             Controls = new MyGuiControls(this);
+            Controls.Changed += _ => RefreshLayout();
         }
 
         public MyGuiControls Controls { get; }
         private MyLayoutBehavior m_layout;
-        public MyLayoutBehavior Layout { get => m_layout; set { m_layout = value; if (value != null) value.Owner = this; } }
+        public MyLayoutBehavior Layout
+        {
+            get => m_layout;
+            set
+            {
+                m_layout = value;
+                if (value != null)
+                    value.Owner = this;
+                RefreshLayout();
+            }
+        }
         public virtual MyGuiBorderThickness Padding { get; set; }
 
         public virtual void Insert(MyGuiControlBase control) => Controls.Add(control);
 
+        protected override void OnSizeChanged()
+        {
+            base.OnSizeChanged();
+            RefreshLayout();
+        }
+
         public override void Update()
         {
+            RefreshLayout();
             foreach (var control in Controls.GetList().ToArray())
                 control.Update();
         }
@@ -495,7 +558,7 @@ namespace Sandbox.Graphics.GUI
             foreach (var control in Controls.GetVisibleControls())
                 if (control.HandleInput() is MyGuiControlBase handled)
                     return handled;
-            return null;
+            return base.HandleInput();
         }
 
         public override void Draw(float transitionAlpha, float backgroundTransitionAlpha)
@@ -504,7 +567,8 @@ namespace Sandbox.Graphics.GUI
                 control.Draw(transitionAlpha, backgroundTransitionAlpha);
         }
 
-        public virtual void RefreshLayout() { }
+        // Its layout (if it has one) places its children.
+        public virtual void RefreshLayout() => m_layout?.Apply(this);
 
         public MyGuiControlBase GetControlByName(string name) => Controls.GetControlByName(name);
     }

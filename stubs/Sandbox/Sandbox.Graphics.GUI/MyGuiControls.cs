@@ -98,7 +98,7 @@ namespace Sandbox.Graphics.GUI
     {
         public MyGuiControlButton(Vector2? position = null, Vector2? size = null, Vector4? colorMask = null, string text = null,
             string toolTip = null, Action<MyGuiControlButton> onButtonClick = null, MyGuiDrawAlignEnum originAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER)
-            : base(position, size, colorMask, toolTip, null, true, true, false, MyGuiControlHighlightType.WHEN_CURSOR_OVER, originAlign)
+            : base(position, size ?? MyGuiConstants.BACK_BUTTON_SIZE, colorMask, toolTip, null, true, true, false, MyGuiControlHighlightType.WHEN_CURSOR_OVER, originAlign)
         {
             Text = text;
             if (onButtonClick != null)
@@ -114,6 +114,16 @@ namespace Sandbox.Graphics.GUI
         {
             if (Enabled)
                 ButtonClicked?.Invoke(this);
+        }
+
+        // A left click presses it.
+        public override MyGuiControlBase HandleInput()
+        {
+            var handled = base.HandleInput();
+            if (!m_clicked)
+                return handled;
+            PressButton();
+            return this;
         }
     }
 
@@ -146,7 +156,7 @@ namespace Sandbox.Graphics.GUI
             GuiSounds cueEnum = GuiSounds.MouseClick, int? buttonIndex = null, bool activateOnMouseRelease = false, object userData = null,
             StyleDefinition style = null, bool autoFitSizes = true, Vector4? colorMask = null, MyGuiControlHighlightType? textureVariant = null,
             MyGuiDrawAlignEnum? textAlignmentOnButton = null, bool enabled = true)
-            : base(position, size, color ?? colorMask, toolTip, null, true, true, false, highlightType, originAlign)
+            : base(position, size ?? MyGuiConstants.BACK_BUTTON_SIZE, color ?? colorMask, toolTip, null, true, true, false, highlightType, originAlign)
         {
             Enabled = enabled;
             if (name != null)
@@ -213,6 +223,19 @@ namespace Sandbox.Graphics.GUI
 
         protected virtual void OnButtonClicked() => ButtonClicked?.Invoke(this);
 
+        // A left click presses it, a right click presses it secondarily.
+        public override MyGuiControlBase HandleInput()
+        {
+            var handled = base.HandleInput();
+            if (m_clicked)
+                PressButton();
+            else if (m_rightClicked)
+                PressButtonSecondary();
+            else
+                return handled;
+            return this;
+        }
+
         public void SetIcon(string icon) => Icon = new ButtonIcon { Normal = icon };
 
         public void SetIcon(MyStringId icon) => SetIcon(icon.String);
@@ -262,6 +285,16 @@ namespace Sandbox.Graphics.GUI
 
         public Action<MyGuiControlCheckbox> IsCheckedChanged;
         public event Action<MyGuiControlCheckbox> OnCheckedChanged;
+
+        // A left click toggles it.
+        public override MyGuiControlBase HandleInput()
+        {
+            var handled = base.HandleInput();
+            if (!m_clicked)
+                return handled;
+            IsChecked = !IsChecked;
+            return this;
+        }
     }
 
     public enum MyGuiControlSliderStyleEnum
@@ -342,6 +375,22 @@ namespace Sandbox.Graphics.GUI
         public Func<MyGuiControlSliderBase, bool> SliderDoubleClicked;
 
         protected virtual void OnValueChange() => ValueChanged?.Invoke(this);
+
+        // A left press on the rail raises the click (which may take it, as a Ctrl-click does to type a value); otherwise the value
+        // follows the cursor along the rail while the button is held.
+        public override MyGuiControlBase HandleInput()
+        {
+            var handled = base.HandleInput();
+            if (!Enabled || !m_mouseDownOver)
+                return handled;
+            if (!m_mouseButtonPressedPrev && SliderClicked != null && SliderClicked(this))
+            {
+                m_mouseDownOver = false;
+                return this;
+            }
+            Ratio = (MyGuiManager.MouseCursorPosition.X - GetPositionAbsoluteTopLeft().X) / Size.X;
+            return this;
+        }
 
         public void ApplyLabelStyle(string style) { }
 
@@ -464,7 +513,7 @@ namespace Sandbox.Graphics.GUI
         public MyGuiControlCombobox(Vector2? position = null, Vector2? size = null, Vector4? backgroundColor = null, Vector2? textOffset = null,
             int openAreaItemsCount = 10, Vector2? iconSize = null, bool useScrollBarOffset = false, string toolTip = null,
             MyGuiDrawAlignEnum originAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, Vector4? textColor = null)
-            : base(position, size, backgroundColor, toolTip, null, true, true, false, MyGuiControlHighlightType.WHEN_ACTIVE, originAlign)
+            : base(position, size ?? new Vector2(0.25f, 0.04f), backgroundColor, toolTip, null, true, true, false, MyGuiControlHighlightType.WHEN_ACTIVE, originAlign)
         {
         }
 
@@ -532,6 +581,38 @@ namespace Sandbox.Graphics.GUI
         public StringBuilder GetSelectedValue() => m_selected?.Value;
 
         public Item GetSelectedItem() => m_selected;
+
+        public bool IsOpen { get; private set; }
+
+        // Open, its items lie one under another below it, each as high as it.
+        public override bool CheckMouseOver()
+        {
+            var rectangle = Rectangle;
+            if (IsOpen)
+                rectangle.Height *= 1 + m_items.Count;
+            return rectangle.Contains(MyGuiManager.MouseCursorPosition);
+        }
+
+        // A left click opens the list, and a click on one of its items then selects it; any other click closes it. Open, it takes
+        // the presses over its items.
+        public override MyGuiControlBase HandleInput()
+        {
+            var handled = base.HandleInput();
+            if (!m_clicked)
+            {
+                if (IsOpen && m_mouseButtonPressedPrev && !m_mouseButtonPressed)
+                    IsOpen = false;
+                return IsOpen && m_mouseDownOver ? this : handled;
+            }
+            if (IsOpen)
+            {
+                int index = (int)((MyGuiManager.MouseCursorPosition.Y - GetPositionAbsoluteTopLeft().Y) / Size.Y) - 1;
+                if (index >= 0)
+                    Select(GetItemByIndex(index), true);
+            }
+            IsOpen = !IsOpen;
+            return this;
+        }
     }
 
     public enum MyGuiControlTextboxType
@@ -547,7 +628,7 @@ namespace Sandbox.Graphics.GUI
 
         public MyGuiControlTextbox(Vector2? position = null, string defaultText = null, int maxLength = 512, Vector4? textColor = null,
             float textScale = 1f, MyGuiControlTextboxType type = MyGuiControlTextboxType.Normal)
-            : base(position, null, textColor, null, null, true, true, false, MyGuiControlHighlightType.WHEN_ACTIVE, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER)
+            : base(position, new Vector2(0.25f, 0.04f), textColor, null, null, true, true, false, MyGuiControlHighlightType.WHEN_ACTIVE, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER)
         {
             MaxLength = maxLength;
             TextScale = textScale;

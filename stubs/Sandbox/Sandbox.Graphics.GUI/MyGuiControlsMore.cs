@@ -177,6 +177,22 @@ namespace Sandbox.Graphics.GUI
 
         public void ConfirmRow(int index) => ItemConfirmed?.Invoke(this, new EventArgs { RowIndex = index });
 
+        // A left click on a row (under the header, each row as high as RowHeight) selects it, and a second click soon after raises
+        // its double click.
+        public override MyGuiControlBase HandleInput()
+        {
+            var handled = base.HandleInput();
+            if (!m_clicked)
+                return handled;
+            int index = (int)((MyGuiManager.MouseCursorPosition.Y - GetPositionAbsoluteTopLeft().Y) / RowHeight) - (HeaderVisible ? 1 : 0);
+            if (index < 0 || index >= m_rows.Count)
+                return handled;
+            SelectRow(index);
+            if (m_doubleClicked)
+                DoubleClickRow(index);
+            return this;
+        }
+
         public void SetColumnName(int colIdx, StringBuilder name) => m_columnNames[colIdx] = name?.ToString();
 
         public void SetColumnName(int colIdx, string name) => m_columnNames[colIdx] = name;
@@ -251,9 +267,38 @@ namespace Sandbox.Graphics.GUI
         public readonly List<Item> Items = new List<Item>();
         public readonly List<Item> SelectedItems = new List<Item>();
 
+        private int m_visibleRowsCount = 10;
+
+        // As wide as its style's item and as high as its visible rows.
         public MyGuiControlListbox(Vector2? position = null)
             : base(position, null, null, null, null, true, true, false, MyGuiControlHighlightType.WHEN_ACTIVE, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER)
         {
+            Size = ItemSize * new Vector2(1, m_visibleRowsCount);
+        }
+
+        private Vector2 ItemSize => (Style as MyListboxStyle)?.ItemSize ?? new MyListboxStyle().ItemSize;
+
+        public override void ApplyStyle(StyleDefinition style)
+        {
+            base.ApplyStyle(style);
+            Size = ItemSize * new Vector2(1, m_visibleRowsCount);
+        }
+
+        // A left click on a shown item's row selects that item alone, and a second click soon after raises the double click.
+        public override MyGuiControlBase HandleInput()
+        {
+            var handled = base.HandleInput();
+            if (!m_clicked)
+                return handled;
+            int row = (int)((MyGuiManager.MouseCursorPosition.Y - GetPositionAbsoluteTopLeft().Y) / (Size.Y / m_visibleRowsCount));
+            var item = Items.FindAll(i => i.Visible).ElementAtOrDefault(row);
+            if (item == null)
+                return handled;
+            SelectSingleItem(item);
+            ItemClicked?.Invoke(this);
+            if (m_doubleClicked)
+                ItemDoubleClicked?.Invoke(this);
+            return this;
         }
 
         public bool MultiSelect { get; set; }
@@ -267,7 +312,15 @@ namespace Sandbox.Graphics.GUI
                     SelectedItems.Add(Items[i]);
             ItemsSelected?.Invoke(this);
         }
-        public int VisibleRowsCount { get; set; } = 10;
+        public int VisibleRowsCount
+        {
+            get => m_visibleRowsCount;
+            set
+            {
+                m_visibleRowsCount = Math.Max(1, value);
+                Size = new Vector2(Size.X, ItemSize.Y * m_visibleRowsCount);
+            }
+        }
 
         public event Action<MyGuiControlListbox> ItemClicked;
         public event Action<MyGuiControlListbox> ItemDoubleClicked;
@@ -386,6 +439,14 @@ namespace Sandbox.Graphics.GUI
                 if (value != null)
                     Controls.Add(value);
             }
+        }
+
+        public override MyGuiControlBase HandleInput()
+        {
+            foreach (var control in Controls.GetVisibleControls())
+                if (control.HandleInput() is MyGuiControlBase handled)
+                    return handled;
+            return base.HandleInput();
         }
 
         public bool ScrollbarVEnabled { get; set; }

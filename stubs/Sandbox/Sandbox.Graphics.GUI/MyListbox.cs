@@ -77,6 +77,23 @@ namespace Sandbox.Graphics.GUI
             ItemDoubleClicked?.Invoke(this);
         }
 
+        // A left click on an item's row (each as high as its style's item) selects it (with Ctrl, where many can be, as well as the others), and a second click soon after raises the double click.
+        public override MyGuiControlBase HandleInput()
+        {
+            var handled = base.HandleInput();
+            if (!m_clicked)
+                return handled;
+            int row = (int)((MyGuiManager.MouseCursorPosition.Y - GetPositionAbsoluteTopLeft().Y) / ((Style as MyListboxStyle)?.ItemSize ?? new MyListboxStyle().ItemSize).Y);
+            if (row < 0 || row >= Items.Count)
+                return handled;
+            if (!MultiSelect || !VRage.Input.MyInput.Static.IsAnyCtrlKeyDown())
+                SelectedItems.Clear();
+            SelectItem(Items[row]);
+            if (m_doubleClicked)
+                ItemDoubleClicked?.Invoke(this);
+            return this;
+        }
+
         public void ScrollToolbarToTop() { }
 
         public void ApplyScrollbarStyle(MyGuiCompositeTexture thumb, MyGuiCompositeTexture thumbHighlight, MyGuiCompositeTexture background, Color? color = null) { }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using VRage.Input.Devices.Mouse;
 
 namespace Sandbox.Graphics.GUI
 {
@@ -82,7 +83,15 @@ namespace Sandbox.Graphics.GUI
                 focus.HandleInput(received);
             }
             VRage.Input.MyGameInput.Static.HandleInput(VRage.Input.MyInput.Static);
+            m_leftWasDown = VRage.Input.MyInput.Static.IsMouseDown(MyMouseButtons.Left);
+            m_rightWasDown = VRage.Input.MyInput.Static.IsMouseDown(MyMouseButtons.Right);
         }
+
+        private static bool m_leftWasDown;
+        private static bool m_rightWasDown;
+
+        // Whether the mouse button was down when the input was last handled (the frame before), from which controls tell its presses and releases.
+        internal static bool WasMouseDown(MyMouseButtons button) => button == MyMouseButtons.Left ? m_leftWasDown : button == MyMouseButtons.Right && m_rightWasDown;
 
         // Visible screens draw (plainly: nothing is rendered), bottom up; screens below the focused one only if they draw without focus.
         public static void Draw()

@@ -29,10 +29,11 @@ namespace Sandbox.Graphics
             }
         }
 
+        // The point of the screen, inset by the offset (in pixels), at the alignment (the bottom left corner for left and bottom).
         public static Vector2 ComputeFullscreenGuiCoordinate(MyGuiDrawAlignEnum alignment, int offsetX = 54, int offsetY = 54)
         {
             var offset = new Vector2(offsetX, offsetY) / ScreenSize;
-            return GetCoordTopLeftFromAligned(new Vector2(0.5f), Vector2.One - 2 * offset, alignment);
+            return offset - GetCoordTopLeftFromAligned(Vector2.Zero, Vector2.One - 2 * offset, alignment);
         }
 
         public static Vector2 GetScreenSizeFromNormalizedSize(Vector2 normalizedSize, bool useFullClientArea = false) => normalizedSize * ScreenSize.X;
