@@ -17,7 +17,7 @@ namespace Medieval.Game.Tests
             var menu = MyContextMenuScreen.OpenMenu(null, "Closing");
             Assert.NotNull(menu);
             var screen = MyScreenManager.GetFirstScreenOfType<MyContextMenuScreen>();
-            SaveLoadTests.Descendants(screen).OfType<MyGuiControlImageButton>().Single(b => b.Text == "Close").PressButton();
+            Gui.InGameScreensTests.Press(screen, "Close");
             run.Frames(2);
 
             Assert.Null(MyScreenManager.GetFirstScreenOfType<MyContextMenuScreen>());

@@ -55,10 +55,11 @@ namespace Medieval.Game.Tests
             run.Frames(1);
             var recipes = Gui.InGameScreensTests.Descendants(screen).OfType<MyList>().First(list => list.Items.Count > 0);
             Assert.Equal("Planks", ((MyCraftingRecipeDefinition)recipes.Items[0].UserData).Id.SubtypeName);
-            recipes.Items[0].DoubleClick();
+            Gui.InGameScreensTests.DoubleClick(recipes.Items[0]);
             Assert.Null(crafting.ActiveRecipe);
             character.GetInventory().AddItems(Item("Log"), 3);
-            recipes.Items[0].DoubleClick();
+            run.Frames(1);
+            Gui.InGameScreensTests.DoubleClick(recipes.Items[0]);
             Assert.Equal(1, character.GetInventory().GetItemAmount(Item("Log")));
             run.Frames(4 * 60);
             Assert.Equal(0, crafting.OutputInventory.GetItemAmount(Item("Plank")));
@@ -91,7 +92,7 @@ namespace Medieval.Game.Tests
             Gui.InGameScreensTests.Tap(run, MyKeys.E);
             var screen = MyScreenManager.GetFirstScreenOfType<MyCraftingScreen>();
             run.Frames(1);
-            Gui.InGameScreensTests.Descendants(screen).OfType<MyList>().First(list => list.Items.Count > 0).Items[0].DoubleClick();
+            Gui.InGameScreensTests.DoubleClick(Gui.InGameScreensTests.Descendants(screen).OfType<MyList>().First(list => list.Items.Count > 0).Items[0]);
             screen.CloseScreen();
             run.Frames(6 * 60);
             Assert.Equal("Yarn", crafting.ActiveRecipe.Id.SubtypeName);

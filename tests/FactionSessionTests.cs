@@ -53,20 +53,20 @@ namespace Medieval.Game.Tests
             void Select(MyFaction house)
             {
                 var table = Descendants(list).OfType<MyGuiControlTable>().Single();
-                table.SelectRow(table.FindIndex(r => r.UserData == house));
+                ClickRow(table, table.FindIndex(r => r.UserData == house));
             }
-            void Answer(MyDialogResult result) => ((MyMessageBox)MyScreenManager.GetScreenWithFocus()).Answer(result);
+            void Answer(MyStringId button) => Press(MyScreenManager.GetScreenWithFocus(), MyTexts.GetString(button));
             var overview = Descendants(handbook).OfType<MyHouseOverviewPage>().Single();
 
             Select(elm);
             Press(overview, MyTexts.GetString(MyMedievalTexts.ScreenFaction_Join));
-            Answer(MyDialogResult.Yes);
+            Answer(MyCommonTexts.Yes);
             Assert.True(elm.IsMember(me));
-            Answer(MyDialogResult.OK);
+            Answer(MyCommonTexts.Ok);
             Press(overview, MyTexts.GetString(MyMedievalTexts.ScreenFaction_Leave));
-            Answer(MyDialogResult.Yes);
+            Answer(MyCommonTexts.Yes);
             Assert.False(elm.IsMember(me));
-            Answer(MyDialogResult.OK);
+            Answer(MyCommonTexts.Ok);
 
             Press(list, MyTexts.GetString(MyMedievalTexts.ScreenFaction_CreateLong));
             var edit = MyScreenManager.GetFirstScreenOfType<MyHouseEditScreen>();
@@ -76,7 +76,7 @@ namespace Medieval.Game.Tests
             Press(edit, MyTexts.GetString(MyCommonTexts.Ok));
             var refused = (MyMessageBox)MyScreenManager.GetScreenWithFocus();
             Assert.Equal(MyTexts.GetString(MyCommonTexts.MessageBoxErrorFactionsTag), refused.Text);
-            refused.Answer(MyDialogResult.OK);
+            Press(refused, MyTexts.GetString(MyCommonTexts.Ok));
             Assert.Null(manager.GetFactionByTag("OK"));
             Box(MyMedievalTexts.ScreenCreateFaction_CreateFactionTag).Text = "OAK";
             Press(edit, MyTexts.GetString(MyCommonTexts.Ok));
@@ -84,10 +84,10 @@ namespace Medieval.Game.Tests
             Assert.Equal("House of Oak", oak?.FactionName);
 
             Select(elm);
-            Descendants(handbook).OfType<MyGuiControlImageButton>().Single(b => b.UserData is MyBookmark m && m.BookmarkIdentifier.String == "HouseDiplomacy").PressButton();
+            Click(Descendants(handbook).OfType<MyGuiControlImageButton>().Single(b => b.UserData is MyBookmark m && m.BookmarkIdentifier.String == "HouseDiplomacy"));
             var diplomacy = Descendants(handbook).OfType<MyHouseDiplomacyPage>().Single();
-            Descendants(diplomacy).OfType<MyGuiControlImageButton>().Single(b => b.UserData is MyDiplomaticStatusDefinition.Transition t && t.Target.String == "Hostile").PressButton();
-            Answer(MyDialogResult.Yes);
+            Click(Descendants(diplomacy).OfType<MyGuiControlImageButton>().Single(b => b.UserData is MyDiplomaticStatusDefinition.Transition t && t.Target.String == "Hostile"));
+            Answer(MyCommonTexts.Yes);
             Assert.Equal("Hostile", MyDiplomacyManager.GetDiplomaticRelationshipBetweenParties(new MyDiplomaticParty(oak), new MyDiplomaticParty(elm)).Status.String);
         }
 

@@ -54,8 +54,8 @@ namespace Medieval.Game.Tests
             ClickCell(run, map, region);
             Assert.Same(map.RegionView, map.CurrentView);
 
-            Gui.InGameScreensTests.Descendants(screen).OfType<MyGuiControlParentWithTitle>().Single(p => p.Title == VRage.MyTexts.GetString(MyMedievalTexts.MapWindow_FastTravelTitle))
-                .Controls.OfType<MyGuiControlImageButton>().Single().PressButton();
+            Gui.InGameScreensTests.Click(Gui.InGameScreensTests.Descendants(screen).OfType<MyGuiControlParentWithTitle>().Single(p => p.Title == VRage.MyTexts.GetString(MyMedievalTexts.MapWindow_FastTravelTitle))
+                .Controls.OfType<MyGuiControlImageButton>().Single());
             Assert.True(map.RegionView.GetLayer("FastTravel").Visible);
             run.Frames(1);
             Assert.True(map.CurrentView.TryGetCellIdPosition(target, out var cell));

@@ -64,8 +64,7 @@ namespace Medieval.Game.Tests
             ToolsTests.Turn(character, System.Math.PI, pitch);
             run.Frames(1);
             var planks = Assert.Single(Recipes());
-            Gui.InGameScreensTests.Click(planks);
-            Gui.InGameScreensTests.Click(planks);
+            Gui.InGameScreensTests.DoubleClick(planks);
             run.Frames(6 * 60);
             Assert.Equal(0, character.GetInventory().GetItemAmount(log));
             Assert.Equal(4, bench.Components.Get<MyCraftingComponent>().OutputInventory.GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Plank")));

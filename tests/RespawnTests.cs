@@ -37,28 +37,17 @@ namespace Medieval.Game.Tests
             var choices = MyMedievalPlanetRespawnComponent.Static.ClientData.RespawnLocations;
             Assert.Equal(2, choices.Count);
             var chosen = choices.Single(c => c.Value.SpawnMatrix.Translation.X > 500).Key;
-            MyMedievalPlanetRespawnComponent.Static.ClientData.SetRespawnLocation(chosen);
-            Press(MyScreenManager.GetFirstScreenOfType<MyContextMenuScreen>(), "Respawn");
+            // The safe zones' list: the chosen one's row clicked, then its Respawn button.
+            var menu = MyScreenManager.GetFirstScreenOfType<MyContextMenuScreen>();
+            var safezones = Gui.InGameScreensTests.Descendants(menu).OfType<MyGuiControlListbox>().Single(l => l.Items.Count == 2);
+            Gui.InGameScreensTests.ClickRow(safezones, MyMedievalPlanetRespawnComponent.Static.ClientData.GetAllRespawns<Medieval.Entities.Components.MySafezoneRespawnLocation>().IndexOf(chosen));
+            Gui.InGameScreensTests.Press((IMyGuiControlsParent)safezones.Parent, "Respawn");
             run.Frames(1);
 
             var character = session.LocalCharacter;
             Assert.NotNull(character);
             Assert.NotSame(dead, character);
             Assert.True(Vector3D.Distance(new Vector3D(1000, 0, 0), character.GetPosition()) < 10);
-        }
-
-        private static void Press(IMyGuiControlsParent parent, string text)
-        {
-            foreach (var control in parent.Controls)
-            {
-                if (control is MyGuiControlImageButton button && button.Text == text)
-                {
-                    button.PressButton();
-                    return;
-                }
-                if (control is IMyGuiControlsParent child)
-                    Press(child, text);
-            }
         }
     }
 }

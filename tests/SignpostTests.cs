@@ -25,7 +25,7 @@ namespace Medieval.Game.Tests
             var screen = MyScreenManager.GetFirstScreenOfType<MyContextMenuScreen>();
             Assert.NotNull(screen);
             SaveLoadTests.Descendants(screen).OfType<MyGuiControlTextbox>().Single().SetText(new StringBuilder("To the mill"));
-            SaveLoadTests.Descendants(screen).OfType<MyGuiControlImageButton>().Single(b => b.Text == "Set").PressButton();
+            Gui.InGameScreensTests.Press(screen, "Set");
             run.Frames(2);
 
             Assert.Equal("To the mill", sign.Components.Get<MySignpostComponent>().Text);

@@ -123,7 +123,7 @@ namespace Medieval.Game.Tests
 
             foreach (var button in buttons)
             {
-                button.PressButton();
+                Gui.InGameScreensTests.Click(button);
                 run.Frames(2);
                 var screen = MyScreenManager.Screens.Last();
                 Assert.IsAssignableFrom<MyGuiScreenDebugBase>(screen);
@@ -143,9 +143,13 @@ namespace Medieval.Game.Tests
             run.Frames(1);
             var detected = character.Components.Get<MyTargetingComponentBase>().Detected;
             Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.F4);
-            MyScreenManager.GetFirstScreenOfType<MyGuiScreenDebugScreens>().Controls.OfType<MyGuiControlButton>().Single(b => b.Text == "Medieval / Env. items").PressButton();
+            Gui.InGameScreensTests.Click(MyScreenManager.GetFirstScreenOfType<MyGuiScreenDebugScreens>().Controls.OfType<MyGuiControlButton>().Single(b => b.Text == "Medieval / Env. items"));
             run.Frames(1);
-            MyScreenManager.Screens.Last().Controls.OfType<MyGuiControlCombobox>().Single().SelectItemByIndex(0);
+            // The item type list opened and its first type picked.
+            var types = MyScreenManager.Screens.Last().Controls.OfType<MyGuiControlCombobox>().Single();
+            Gui.InGameScreensTests.Click(types);
+            Gui.InGameScreensTests.Click(types, new Vector2(0.5f, 1.5f));
+            Assert.Equal(0, types.GetSelectedIndex());
 
             MyInput.Static.SetMouseButton(MyMouseButtons.Left, true);
             run.Frames(1);
@@ -171,19 +175,23 @@ namespace Medieval.Game.Tests
             Assert.NotNull(editor);
             var menus = editor.Controls.OfType<MyContextMenu>().ToList();
             var sliders = Descendants(menus[0]).OfType<MyGuiControlSlider>().ToList();
-            sliders[0].Value = 120;
-            sliders[1].Ratio = 1;
-            // The first layer's button (after its menu), then its second pattern.
-            ((MyGuiControlImageButton)editor.Controls[editor.Controls.IndexOf(menus[1]) + 1]).PressButton();
-            Descendants(menus[1]).OfType<Sandbox.Gui.Controls.MyGrid>().Single().SelectedIndex = 1;
+            // Hue (0-360) dragged from its thumb to a third of its rail, saturation's thumb dragged past the end of its rail.
+            Gui.InGameScreensTests.Drag(sliders[0], new Vector2(sliders[0].Ratio, 0.5f), new Vector2(1 / 3f, 0.5f));
+            Gui.InGameScreensTests.Drag(sliders[1], new Vector2(sliders[1].Ratio, 0.5f), new Vector2(1.2f, 0.5f));
+            // The first layer's button (after its menu), its first pattern clicked, then the next by the pattern key (D), which moves
+            // only the shown layer's.
+            var banner = MyBannerComponent.Static.TryGetBanner(MySession.Static.LocalIdentityId);
+            var second = banner.GetLayer(2).Pattern;
+            Gui.InGameScreensTests.Click(editor.Controls[editor.Controls.IndexOf(menus[1]) + 1]);
+            Gui.InGameScreensTests.ClickSlot(Descendants(menus[1]).OfType<Sandbox.Gui.Controls.MyGrid>().Single(), 0);
+            Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.D);
             run.Frames(2);
             Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.Escape);
             Assert.Null(MyScreenManager.GetFirstScreenOfType<MyBannerEditorScreen>());
 
-            var banner = MyBannerComponent.Static.TryGetBanner(MySession.Static.LocalIdentityId);
-            Assert.NotNull(banner);
             Assert.Equal(new Color(0, 255, 0), banner.BackgroundColor);
             Assert.Equal("Chevron", banner.GetLayer(1).Pattern.String);
+            Assert.Equal(second, banner.GetLayer(2).Pattern);
         }
 
         // A banner of the player's stands in the world: the colour edited at the workstation shows on it, also once
@@ -202,19 +210,19 @@ namespace Medieval.Game.Tests
             CraftingStationTests.InSight("BannerWorkstation", @"Models\BannerWorkstation.mwm", "bannerworkstation");
             Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.E);
             var editor = MyScreenManager.GetFirstScreenOfType<MyBannerEditorScreen>();
-            Descendants(editor.Controls.OfType<MyContextMenu>().First()).OfType<MyGuiControlSlider>().ElementAt(1).Ratio = 1;
+            var saturation = Descendants(editor.Controls.OfType<MyContextMenu>().First()).OfType<MyGuiControlSlider>().ElementAt(1);
+            Gui.InGameScreensTests.Drag(saturation, new Vector2(saturation.Ratio, 0.5f), new Vector2(1.2f, 0.5f));
             Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.Escape);
             var texture = MyBannerComponent.Static.TryGetBanner(me).Texture3D;
             Assert.Equal(texture, ShownOnBanner());
 
             run.Frames(60);
             SaveLoadTests.PressMenuButton(run, MyCommonTexts.ScreenMenuButtonSave);
-            ((MyMessageBox)MyScreenManager.GetScreenWithFocus()).Answer(MyDialogResult.Yes);
+            Gui.InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), MyTexts.GetString(MyCommonTexts.Yes));
             var saved = MySession.Static.CurrentPath;
             SaveLoadTests.PressMenuButton(run, MyCommonTexts.LoadScreenButtonLoad);
-            var load = MyScreenManager.GetFirstScreenOfType<MyLoadWorldScreen>();
-            load.Controls.OfType<MyGuiControlListbox>().Single().SelectByUserData(saved);
-            load.Controls.OfType<MyGuiControlButton>().Single().PressButton();
+            var saves = MyScreenManager.GetFirstScreenOfType<MyLoadWorldScreen>().Controls.OfType<MyGuiControlListbox>().Single();
+            Gui.InGameScreensTests.ClickRow(saves, saves.Items.FindIndex(i => (string)i.UserData == saved), clicks: 2);
             run.Frames(3);
 
             Assert.Equal(new Color(255, 0, 0), MyBannerComponent.Static.TryGetBanner(me).BackgroundColor);
@@ -246,9 +254,11 @@ namespace Medieval.Game.Tests
             run.Frames(3);
             MySession.Static.LocalCharacter.GetInventory().AddItems(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Timber"), 3);
             var near = ToolsTests.PlaceFromToolbar(run, "timber frame").Entity;
-            // A grid far from the player (where none could place it), as the world holds one of a single block.
-            var far = Grid(MySession.Static.LocalCharacter.GetPosition() + new Vector3D(0, 0, 500));
-            run.Frames(10);
+            // A grid far from the player (where none could place it), as the world holds one of a single block: beyond the
+            // removal's distance (100 m here), within the world's loaded range.
+            MyTrashRemoval.Static.PreviewSettings.PlayerDistanceThreshold = 100f;
+            var far = Grid(MySession.Static.LocalCharacter.GetPosition() + new Vector3D(0, 0, 140));
+            run.Frames(30);
             Assert.False(far.MarkedForClose);
 
             MyTrashRemoval.Static.PreviewSettings.Flags |= MyTrashRemovalFlags.Enabled;

@@ -70,8 +70,8 @@ namespace Medieval.Game.Tests
             Gui.InGameScreensTests.Tap(run, MyKeys.G);
             var handbook = MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Ingame.Common.MyHandbookScreen>();
             Gui.InGameScreensTests.Descendants(handbook).OfType<Medieval.GUI.Controls.MySearchBox>().Single().TextBox.Text = name;
-            Gui.InGameScreensTests.Descendants(handbook).OfType<Sandbox.Gui.Controls.MyGrid>().First(g => g.TryGetItemAt(0)?.UserData is VRage.Definitions.Block.MyBlockDefinition)
-                .ClickItem(0, MyGuiConstants.ACTION_SECONDARY_CLICK);
+            Gui.InGameScreensTests.ClickSlot(Gui.InGameScreensTests.Descendants(handbook).OfType<Sandbox.Gui.Controls.MyGrid>().First(g => g.TryGetItemAt(0)?.UserData is VRage.Definitions.Block.MyBlockDefinition),
+                0, MyMouseButtons.Right);
             Gui.InGameScreensTests.Tap(run, MyKeys.G);
             Gui.InGameScreensTests.Tap(run, slot);
         }
@@ -93,8 +93,8 @@ namespace Medieval.Game.Tests
             inventory.AddItems(id, 1);
             Gui.InGameScreensTests.Tap(run, MyKeys.I);
             var screen = MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Ingame.Inventory.MyInventoryScreen>();
-            Gui.InGameScreensTests.Descendants(screen).OfType<Medieval.GUI.Ingame.Inventory.MyInventoryControl>().Single(c => c.Inventory == inventory).InventoryGrid
-                .ClickItem(inventory.Items.ToList().FindIndex(i => i.DefinitionId == id), MyGuiConstants.ACTION_SECONDARY_CLICK);
+            Gui.InGameScreensTests.ClickSlot(Gui.InGameScreensTests.Descendants(screen).OfType<Medieval.GUI.Ingame.Inventory.MyInventoryControl>().Single(c => c.Inventory == inventory).InventoryGrid,
+                inventory.Items.ToList().FindIndex(i => i.DefinitionId == id), MyMouseButtons.Right);
             Gui.InGameScreensTests.Tap(run, MyKeys.I);
             var toolbar = Sandbox.Game.Screens.Helpers.MyLocalToolbar.Current;
             var slot = Enumerable.Range(0, Sandbox.Game.Screens.Helpers.MyToolbar.SlotCount).Single(s => toolbar.GetSlotItem(s) is Sandbox.Game.Screens.Helpers.MyToolbarItemDefinition item && item.DefinitionId == id);

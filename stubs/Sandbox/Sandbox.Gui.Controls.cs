@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Gui.Controls: item grids, listboxes, tabs and scrollable panels keep their items, selection and children; clicks (press and release, with their button) and drags are reported to listeners.
+// Stand-in for the engine's Sandbox.Gui.Controls: item grids, listboxes, tabs and scrollable panels keep their items, selection and children; a mouse button pressed on a grid's item raises its click (with the button's action), the left one selecting it, let go there its release (a second left click its double click); drags are reported to listeners; a grid layout panel places its children in cells.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -130,18 +130,7 @@ namespace Sandbox.Gui.Controls
 
         public void HideToolTip() { }
 
-        // A click on an item with a mouse button (its action): the button goes down on it, then comes up.
-        public void ClickItem(int index, MyStringHash action)
-        {
-            ItemClicked?.Invoke(this, new EventArgs { ItemIndex = index, RowIndex = index / ColumnsCount, ColumnIndex = index % ColumnsCount, Action = action });
-            ReleaseItem(index, action);
-        }
-
-        public void DoubleClickItem(int index) => ItemDoubleClicked?.Invoke(this, new EventArgs { ItemIndex = index });
-
         public void DragItem(int index) => ItemDragged?.Invoke(this, new EventArgs { ItemIndex = index });
-
-        public void ReleaseItem(int index, MyStringHash action) => ItemReleased?.Invoke(this, new EventArgs { ItemIndex = index, RowIndex = index / ColumnsCount, ColumnIndex = index % ColumnsCount, Action = action });
 
         public void SetMouseOverIndex(int index)
         {
@@ -163,8 +152,8 @@ namespace Sandbox.Gui.Controls
             return IsValidIndex(index) ? index : -1;
         }
 
-        // A mouse button pressed on an item raises its click (with the button's action) and, where selection is enabled, selects a
-        // filled slot; let go on that item, its release, and a second left click on it soon after, its double click.
+        // A mouse button pressed on an item raises its click (with the button's action) and, the left one where selection is enabled,
+        // selects a filled slot; let go on that item, its release, and a second left click on it soon after, its double click.
         public override MyGuiControlBase HandleInput()
         {
             var handled = base.HandleInput();
@@ -180,7 +169,7 @@ namespace Sandbox.Gui.Controls
             if (press || rightPress)
             {
                 m_pressedIndex = index;
-                if (SelectionEnabled && m_items[index] != null)
+                if (press && SelectionEnabled && m_items[index] != null)
                     SelectedIndex = index;
                 ItemClicked?.Invoke(this, args);
                 return this;

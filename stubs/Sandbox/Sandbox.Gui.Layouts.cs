@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Gui.Layouts: layout behaviours and cursors keep their alignment, margin and spacing and place controls in a row or column.
+// Stand-in for the engine's Sandbox.Gui.Layouts: layout behaviours and cursors keep their alignment, margin and spacing and place controls in a row or column (a child container without a size filling the space).
 using Sandbox.Graphics.GUI;
 using VRage.Utils;
 using VRageMath;

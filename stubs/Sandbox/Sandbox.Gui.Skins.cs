@@ -34,10 +34,11 @@ namespace Sandbox.Gui.Skins
             public MyGuiCompositeTexture Avatar = new MyGuiCompositeTexture(string.Empty);
         }
 
+        // Blank, a button list's buttons are as big as the game's own default (75 pixels square).
         public class MyButtonListStyleDefinition
         {
             public MyStringId ButtonStyleId;
-            public Vector2 ButtonSize;
+            public Vector2 ButtonSize = new Vector2(75f, 75f);
             public Vector2 ButtonMargin;
         }
 

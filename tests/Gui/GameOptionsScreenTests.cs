@@ -1,75 +1,41 @@
-using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
+using Medieval.GUI.MainMenu;
 using Medieval.GUI.MainMenu.Options;
 using Sandbox;
 using Sandbox.Graphics.GUI;
 using VRage;
-using VRage.FileSystem;
 using Xunit;
 
 namespace Medieval.Game.Tests.Gui
 {
-    [Collection("Gui")]
-    public class GameOptionsScreenTests : IDisposable
+    public class GameOptionsScreenTests
     {
-        private readonly string m_userData = Path.Combine(Path.GetTempPath(), "options-" + Guid.NewGuid().ToString("N"));
-
-        public GameOptionsScreenTests()
-        {
-            MyScreenManager.CloseAllScreensNowExcept(null);
-            MyFileSystem.Init(MyFileSystem.ContentPath, m_userData);
-            MySandboxGame.Config = new MyConfig { GDPRConsent = false };
-        }
-
-        public void Dispose()
-        {
-            MyScreenManager.CloseAllScreensNowExcept(null);
-            if (Directory.Exists(m_userData))
-                Directory.Delete(m_userData, true);
-        }
-
-        private static IEnumerable<MyGuiControlBase> Descendants(IMyGuiControlsParent parent)
-        {
-            foreach (var control in parent.Controls)
-            {
-                yield return control;
-                if (control is IMyGuiControlsParent child)
-                    foreach (var inner in Descendants(child))
-                        yield return inner;
-            }
-        }
-
         // As the main menu's Options button opens the options menu, then its Game button (the first one, focused).
-        private static MyGameOptionsScreen OpenGameOptions()
+        private static MyGameOptionsScreen OpenGameOptions(GameRun run)
         {
-            var options = MyScreenManager.GetFirstScreenOfType<MyOptionsScreen>();
-            if (options == null)
-            {
-                MyGuiSandbox.AddScreen(MyGuiSandbox.CreateScreen<MyOptionsScreen>());
-                options = MyScreenManager.GetFirstScreenOfType<MyOptionsScreen>();
-            }
-            Assert.IsType<MyGuiControlImageButton>(options.FocusedControl).PressButton();
+            run.Frames(1);
+            InGameScreensTests.AnswerStartQuestions();
+            InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), MyTexts.GetString(MyCommonTexts.ScreenMenuButtonOptions));
+            InGameScreensTests.Click(Assert.IsType<MyGuiControlImageButton>(MyScreenManager.GetFirstScreenOfType<MyOptionsScreen>().FocusedControl));
             var screen = MyScreenManager.GetFirstScreenOfType<MyGameOptionsScreen>();
             Assert.Same(screen, MyScreenManager.GetScreenWithFocus());
             return screen;
         }
 
-        private static void PressOk(MyGuiScreenBase screen) =>
-            Descendants(screen).OfType<MyGuiControlImageButton>().Single(b => b.Text == MyTexts.GetString(MyCommonTexts.Ok)).PressButton();
+        private static void PressOk(MyGuiScreenBase screen) => InGameScreensTests.Press(screen, MyTexts.GetString(MyCommonTexts.Ok));
 
         [Fact]
         public void Changing_a_setting_and_pressing_ok_stores_and_saves_it()
         {
-            var screen = OpenGameOptions();
+            using var run = GameRun.Start();
+            var screen = OpenGameOptions(run);
             var options = MyScreenManager.GetFirstScreenOfType<MyOptionsScreen>();
 
             // The first checkbox is "show crosshair".
             bool before = MySandboxGame.Config.ShowCrosshair;
-            var showCrosshair = Descendants(screen).OfType<MyGuiControlCheckbox>().First();
+            var showCrosshair = InGameScreensTests.Descendants(screen).OfType<MyGuiControlCheckbox>().First();
             Assert.Equal(before, showCrosshair.IsChecked);
-            showCrosshair.IsChecked = !before;
+            InGameScreensTests.Click(showCrosshair);
 
             PressOk(screen);
 
@@ -77,7 +43,7 @@ namespace Medieval.Game.Tests.Gui
             Assert.Null(MyScreenManager.GetFirstScreenOfType<MyGameOptionsScreen>());
             Assert.Same(options, MyScreenManager.GetScreenWithFocus());
 
-            var saved = new MyConfig();
+            var saved = new MyConfig(MySandboxGame.ConfigFileName);
             Assert.True(saved.Load());
             Assert.Equal(!before, saved.ShowCrosshair);
         }
@@ -85,8 +51,10 @@ namespace Medieval.Game.Tests.Gui
         [Fact]
         public void Pressing_ok_with_nothing_changed_saves_nothing()
         {
+            using var run = GameRun.Start();
+            var screen = OpenGameOptions(run);
             int saves = MySandboxGame.Config.SaveCount;
-            PressOk(OpenGameOptions());
+            PressOk(screen);
             Assert.Null(MyScreenManager.GetFirstScreenOfType<MyGameOptionsScreen>());
             Assert.Equal(saves, MySandboxGame.Config.SaveCount);
         }

@@ -133,6 +133,13 @@ namespace Medieval.Game.Tests.Gui
             Sandbox.MySandboxGame.Static.Update(Sandbox.MySandboxGame.FrameTime);
         }
 
+        // Two clicks on the control's centre, soon one after the other.
+        internal static void DoubleClick(MyGuiControlBase control)
+        {
+            Click(control);
+            Click(control);
+        }
+
         // The left button pressed at one point of the control, the mouse moved (a frame) to the other and the button let go there.
         internal static void Drag(MyGuiControlBase control, Vector2 from, Vector2 to)
         {
@@ -179,6 +186,21 @@ namespace Medieval.Game.Tests.Gui
             run.Frames(1);
             var customize = MyScreenManager.GetFirstScreenOfType<MyCustomizeSettingsScreen>();
             Press(customize, VRage.MyTexts.GetString(MyCommonTexts.WorldSettings_GameModeCreative));
+            // Advanced: the inventory multiplier (1x-10x) dragged to 5x, the bots (1-30) to 10; OK.
+            Press(customize, VRage.MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_Button_Advanced));
+            var advanced = MyScreenManager.GetFirstScreenOfType<MyAdvancedWorldSettingsScreen>();
+            MyGuiControlSlider Slider(VRage.Utils.MyStringId tooltip) => Descendants(advanced).OfType<MyGuiControlSlider>().Single(s => s.ToolTip?.ToolTips[0].Text == VRage.MyTexts.GetString(tooltip));
+            var inventory = Slider(MyMedievalTexts.ToolTipWorldSettings_InventoryMultiplier);
+            Drag(inventory, new Vector2(inventory.Ratio, 0.5f), new Vector2(4 / 9f, 0.5f));
+            var bots = Slider(MyMedievalTexts.WorldSettings_MaxBots_Tooltip);
+            Drag(bots, new Vector2(bots.Ratio, 0.5f), new Vector2(9.2f / 29, 0.5f));
+            // A Ctrl-click on a slider asks for its value instead (Escape leaves it).
+            MyInput.Static.SetKey(MyKeys.LeftControl, true);
+            Click(bots, new Vector2(0.9f, 0.5f));
+            MyInput.Static.SetKey(MyKeys.LeftControl, false);
+            Assert.NotNull(MyScreenManager.GetFirstScreenOfType<Sandbox.Game.GUI.Dialogs.MyFloatInputDialog>());
+            Tap(run, MyKeys.Escape);
+            Press(advanced, VRage.MyTexts.GetString(MyCommonTexts.Ok));
             Press(customize, VRage.MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_Button_Play));
             run.Frames(3);
 
@@ -186,6 +208,8 @@ namespace Medieval.Game.Tests.Gui
             Assert.True(session.Ready);
             Assert.IsType<Medieval.ObjectBuilders.MyObjectBuilder_MedievalSessionSettings>(session.Settings);
             Assert.Equal(VRage.Library.Utils.MyGameModeEnum.Creative, session.Settings.GameMode);
+            Assert.Equal(5f, ((Medieval.ObjectBuilders.MyObjectBuilder_MedievalSessionSettings)session.Settings).InventorySizeMultiplier);
+            Assert.Equal(10, ((Medieval.ObjectBuilders.MyObjectBuilder_MedievalSessionSettings)session.Settings).MaximumBots);
             Assert.NotNull(MyScreenManager.GetFirstScreenOfType<MyGuiScreenHudMedieval>());
             Assert.Null(MyScreenManager.GetFirstScreenOfType<MyCustomizeSettingsScreen>());
         }
@@ -209,6 +233,8 @@ namespace Medieval.Game.Tests.Gui
             var inventory = Sandbox.Game.World.MySession.Static.LocalCharacter.GetInventory();
             var before = inventory.GetItemAmount(id);
 
+            Click(amount);
+            Assert.True(amount.HasFocus);
             amount.Text = "7";
             Press(spawn, VRage.MyTexts.GetString(MyMedievalTexts.ScreenSpawn_AddToInventory));
             Assert.Equal(before + 7, inventory.GetItemAmount(id));

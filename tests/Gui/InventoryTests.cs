@@ -52,7 +52,7 @@ namespace Medieval.Game.Tests.Gui
             Assert.Equal(4, pile.GetInventory().GetItemAmount(log));
             Assert.Single(pile.GetInventory().Items);
             MyInput.Static.SetKey(MyKeys.LeftShift, true);
-            theirs.ClickItem(0, MyGuiConstants.ACTION_PRIMARY_CLICK);
+            InGameScreensTests.ClickSlot(theirs, 0);
             MyInput.Static.SetKey(MyKeys.LeftShift, false);
             Assert.Equal(4, character.GetInventory().GetItemAmount(log));
             Assert.Empty(pile.GetInventory().Items);
@@ -82,7 +82,7 @@ namespace Medieval.Game.Tests.Gui
             InGameScreensTests.Tap(run, MyKeys.I);
             var screen = MyScreenManager.GetFirstScreenOfType<MyInventoryScreen>();
             var mine = InGameScreensTests.Descendants(screen).OfType<MyInventoryControl>().Single(c => c.Inventory == character.GetInventory()).InventoryGrid;
-            mine.ClickItem(character.GetInventory().Items.ToList().FindIndex(i => i.DefinitionId == stone), MyGuiConstants.ACTION_SECONDARY_CLICK);
+            InGameScreensTests.ClickSlot(mine, character.GetInventory().Items.ToList().FindIndex(i => i.DefinitionId == stone), VRage.Input.Devices.Mouse.MyMouseButtons.Right);
 
             var toolbar = Sandbox.Game.Screens.Helpers.MyLocalToolbar.Current;
             Assert.Contains(Enumerable.Range(0, toolbar.ItemCount).Select(toolbar.GetItemAtIndex).OfType<Sandbox.Game.Screens.Helpers.MyToolbarItemDefinition>(), item => item.DefinitionId == stone);

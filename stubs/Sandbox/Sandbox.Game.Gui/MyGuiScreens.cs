@@ -16,6 +16,8 @@ namespace Sandbox.Game.Gui
             CanHideOthers = false;
             m_closeOnEsc = false;
             m_drawEvenWithoutFocus = true;
+            // The game's keys go on to the controlled entity's and the tools' contexts.
+            m_grabInputFocus = false;
         }
 
         public override string GetFriendlyName() => "MyGuiScreenGamePlay";

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Graphics.GUI: a control keeps its position, size, text, user data, visibility, enabled state, owner and the mouse buttons' state as it handles input; a parent updates, hands input to and draws its child controls (kept when it is removed, to be added again).
+// Stand-in for the engine's Sandbox.Graphics.GUI: a control keeps its position (from its parent's centre), size, text, user data, visibility, enabled state and owner, and as it handles input the mouse buttons' state, the cursor over it and its clicks (a button pressed and let go over it; a focusable control focused by a left press, an active one raising its click events); a parent updates, hands input to and draws its visible child controls (kept when it is removed, to be added again), its layout placing them.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -377,10 +377,6 @@ namespace Sandbox.Graphics.GUI
 
         protected virtual void OnHasHighlightChanged() { }
 
-        public void Click(bool isPrimary = true) => OnMouseClicked?.Invoke(this, isPrimary);
-
-        public void DoubleClick(bool isPrimary = true) => OnMouseDoubleClicked?.Invoke(this, isPrimary);
-
         public void SetMouseOver(bool isOver)
         {
             IsMouseOver = isOver;
@@ -549,7 +545,7 @@ namespace Sandbox.Graphics.GUI
         public override void Update()
         {
             RefreshLayout();
-            foreach (var control in Controls.GetList().ToArray())
+            foreach (var control in Controls.GetVisibleControls())
                 control.Update();
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Graphics.GUI: labels, buttons, checkboxes, sliders, comboboxes, text boxes and images keep their values and raise their changed events (a focused text box its Enter).
+// Stand-in for the engine's Sandbox.Graphics.GUI: labels, buttons, checkboxes, sliders, comboboxes, text boxes and images keep their values and raise their changed events (a focused text box its Enter); a click presses a button and toggles a check box, a slider's value follows the cursor on its rail, a drop-down list opens and picks the item clicked.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -96,6 +96,7 @@ namespace Sandbox.Graphics.GUI
 
     public class MyGuiControlButton : MyGuiControlBase
     {
+        // Given no size, as big as the back button (the skin's styles, blank here, size none).
         public MyGuiControlButton(Vector2? position = null, Vector2? size = null, Vector4? colorMask = null, string text = null,
             string toolTip = null, Action<MyGuiControlButton> onButtonClick = null, MyGuiDrawAlignEnum originAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER)
             : base(position, size ?? MyGuiConstants.BACK_BUTTON_SIZE, colorMask, toolTip, null, true, true, false, MyGuiControlHighlightType.WHEN_CURSOR_OVER, originAlign)
@@ -149,6 +150,7 @@ namespace Sandbox.Graphics.GUI
             };
         }
 
+        // Given no size, as big as the back button (the skin's styles, blank here, size none).
         public MyGuiControlImageButton(string name = null, Vector2? position = null, Vector2? size = null, Vector4? color = null,
             MyGuiDrawAlignEnum originAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, string toolTip = null,
             StringBuilder text = null, float textScale = 1f, MyGuiDrawAlignEnum textAlignment = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER,
@@ -258,10 +260,11 @@ namespace Sandbox.Graphics.GUI
     {
         private bool m_isChecked;
 
+        // 40 pixels square (the skin's styles, blank here, size none).
         public MyGuiControlCheckbox(Vector2? position = null, Vector4? color = null, string toolTip = null, bool isChecked = false,
             MyGuiControlCheckboxStyleEnum visualStyle = MyGuiControlCheckboxStyleEnum.Default,
             MyGuiDrawAlignEnum originAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER)
-            : base(position, null, color, toolTip, null, true, true, false, MyGuiControlHighlightType.WHEN_ACTIVE, originAlign)
+            : base(position, new Vector2(40f) / MyGuiConstants.GUI_OPTIMAL_SIZE, color, toolTip, null, true, true, false, MyGuiControlHighlightType.WHEN_ACTIVE, originAlign)
         {
             m_isChecked = isChecked;
             VisualStyle = visualStyle;
@@ -510,6 +513,7 @@ namespace Sandbox.Graphics.GUI
         private readonly List<Item> m_items = new List<Item>();
         private Item m_selected;
 
+        // Given no size, a text box's (the skin's styles, blank here, size none).
         public MyGuiControlCombobox(Vector2? position = null, Vector2? size = null, Vector4? backgroundColor = null, Vector2? textOffset = null,
             int openAreaItemsCount = 10, Vector2? iconSize = null, bool useScrollBarOffset = false, string toolTip = null,
             MyGuiDrawAlignEnum originAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, Vector4? textColor = null)
@@ -626,6 +630,7 @@ namespace Sandbox.Graphics.GUI
     {
         private string m_text = string.Empty;
 
+        // A quarter of the screen wide, a line high (the skin's styles, blank here, size none).
         public MyGuiControlTextbox(Vector2? position = null, string defaultText = null, int maxLength = 512, Vector4? textColor = null,
             float textScale = 1f, MyGuiControlTextboxType type = MyGuiControlTextboxType.Normal)
             : base(position, new Vector2(0.25f, 0.04f), textColor, null, null, true, true, false, MyGuiControlHighlightType.WHEN_ACTIVE, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER)

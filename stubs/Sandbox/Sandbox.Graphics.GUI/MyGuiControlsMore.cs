@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Graphics.GUI: tables, listboxes, grids, panels, progress bars and text areas keep their rows, items, selection and text.
+// Stand-in for the engine's Sandbox.Graphics.GUI: tables, listboxes, grids, panels, progress bars and text areas keep their rows, items, selection and text; a click on a table's or listbox's row selects it, a second one soon after raises its double click.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -174,8 +174,6 @@ namespace Sandbox.Graphics.GUI
         }
 
         public void DoubleClickRow(int index) => ItemDoubleClicked?.Invoke(this, new EventArgs { RowIndex = index });
-
-        public void ConfirmRow(int index) => ItemConfirmed?.Invoke(this, new EventArgs { RowIndex = index });
 
         // A left click on a row (under the header, each row as high as RowHeight) selects it, and a second click soon after raises
         // its double click.
@@ -353,8 +351,6 @@ namespace Sandbox.Graphics.GUI
                 SelectedItems.Add(item);
             ItemsSelected?.Invoke(this);
         }
-
-        public void SelectByUserData(object data) => SelectSingleItem(Items.Find(i => Equals(i.UserData, data)));
     }
 
     public class MyGuiControlGrid : MyGuiControlBase

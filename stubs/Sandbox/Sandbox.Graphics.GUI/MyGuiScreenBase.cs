@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Graphics.GUI: a screen keeps its controls, focused control and state, hands input to its controls and draws them (plainly); its input context (with the close screen action where it closes on Escape) is pushed when it is put up; closing takes it off the screen stack.
+// Stand-in for the engine's Sandbox.Graphics.GUI: a screen keeps its controls, focused control and state, updates and hands input to its visible controls and draws them (plainly); its input context (with the close screen action where it closes on Escape) is pushed when it is put up; closing takes it off the screen stack.
 using System;
 using System.Text;
 using VRage.Game.Input;
@@ -122,9 +122,10 @@ namespace Sandbox.Graphics.GUI
                 m_inputContext.RegisterAction(MyGuiConstants.ACTION_CLOSE_SCREEN, CloseWindow);
         }
 
+        // Its visible controls update (a hidden one reads no input).
         public virtual bool Update(bool hasFocus)
         {
-            foreach (var control in Controls)
+            foreach (var control in Controls.GetVisibleControls())
                 control.Update();
             return true;
         }
@@ -193,6 +194,9 @@ namespace Sandbox.Graphics.GUI
             State = MyGuiScreenState.OPENED;
             if (!IsLoaded)
                 LoadContent();
+            // A screen that grabs the input focus keeps the keys it doesn't take from the contexts below (the game's).
+            if (m_inputContext is { InStack: false })
+                m_inputContext.ConsumesAllInput = m_grabInputFocus;
             m_inputContext?.Push();
             OnShow();
         }

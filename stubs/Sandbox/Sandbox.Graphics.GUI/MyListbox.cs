@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Graphics.GUI: a listbox keeps its items and selection.
+// Stand-in for the engine's Sandbox.Graphics.GUI: a listbox keeps its items and selection; a click on an item's row selects it, a second one soon after raises its double click.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -69,12 +69,6 @@ namespace Sandbox.Graphics.GUI
                 SelectedItems.Clear();
             SelectedItems.Add(item);
             ItemsSelected?.Invoke(this);
-        }
-
-        public void DoubleClickItem(Item item)
-        {
-            SelectItem(item);
-            ItemDoubleClicked?.Invoke(this);
         }
 
         // A left click on an item's row (each as high as its style's item) selects it (with Ctrl, where many can be, as well as the others), and a second click soon after raises the double click.

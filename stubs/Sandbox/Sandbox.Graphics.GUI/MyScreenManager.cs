@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Graphics.GUI: the screen stack (add (its data loaded), remove, close (all from the top), focus, first screen of a type; the focused screen's input handled and the visible screens drawn each frame) and the sandbox's front door to it.
+// Stand-in for the engine's Sandbox.Graphics.GUI: the screen stack (add (its data loaded), remove, close (all from the top), focus, first screen of a type; the focused screen's input handled, the mouse buttons' state kept for the next frame, and the visible screens drawn each frame) and the sandbox's front door to it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
