@@ -39,8 +39,8 @@ namespace Medieval.Game.Tests
         {
             if (MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>() == null)
                 Tap(run, MyKeys.Escape);
-            var menu = MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>();
-            Descendants(menu).OfType<MyGuiControlImageButton>().Single(b => b.Text == MyTexts.GetString(text)).PressButton();
+            Gui.InGameScreensTests.AnswerStartQuestions();
+            Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), MyTexts.GetString(text));
         }
 
         internal static System.Collections.Generic.IEnumerable<MyGuiControlBase> Descendants(IMyGuiControlsParent parent) =>
@@ -67,7 +67,7 @@ namespace Medieval.Game.Tests
             var played = MySession.Static.ElapsedGameTime;
 
             PressMenuButton(run, MyCommonTexts.ScreenMenuButtonSave);
-            ((MyMessageBox)MyScreenManager.GetScreenWithFocus()).Answer(MyDialogResult.Yes);
+            Gui.InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), MyTexts.GetString(MyCommonTexts.Yes));
             var first = MySession.Static.CurrentPath;
             Assert.True(File.Exists(Path.Combine(first, "Sandbox.sbc")));
             Assert.NotEmpty(Directory.GetFiles(Path.Combine(first, "Entities"), "*.entity", SearchOption.AllDirectories));
@@ -76,7 +76,7 @@ namespace Medieval.Game.Tests
             SaveAs(run, "abc");
             var refused = ((MyMessageBox)MyScreenManager.GetScreenWithFocus());
             Assert.Equal(MyTexts.GetString(MyCommonTexts.ErrorNameTooShort), refused.Text);
-            refused.Answer(MyDialogResult.Yes);
+            Gui.InGameScreensTests.Press(refused, MyTexts.GetString(MyCommonTexts.Ok));
             Assert.False(Directory.Exists(Path.Combine(run.UserDataPath, "Saves", "abc")));
             PressMenuButton(run, MyCommonTexts.LoadScreenButtonSaveAs);
             SaveAs(run, "Second world");
@@ -86,13 +86,14 @@ namespace Medieval.Game.Tests
             var load = MyScreenManager.GetFirstScreenOfType<MyLoadWorldScreen>();
             var saves = load.Controls.OfType<MyGuiControlListbox>().Single();
             Assert.Equal(2, saves.Items.Count);
-            saves.SelectByUserData(first);
-            load.Controls.OfType<MyGuiControlButton>().Single().PressButton();
+            Gui.InGameScreensTests.ClickRow(saves, saves.Items.FindIndex(i => (string)i.UserData == first));
+            Gui.InGameScreensTests.Click(load.Controls.OfType<MyGuiControlButton>().Single());
 
             Assert.True(MySession.Static.Ready);
             Assert.Equal(first, MySession.Static.CurrentPath);
             Assert.Equal(7, ((MyObjectBuilder_MedievalSessionSettings)MySession.Static.Settings).MaximumBots);
-            Assert.Equal(played, MySession.Static.ElapsedGameTime);
+            // The played time, and the frame of the click on Load since.
+            Assert.InRange(MySession.Static.ElapsedGameTime - played, System.TimeSpan.Zero, Sandbox.MySandboxGame.FrameTime);
             run.Frames(3);
             Assert.Equal(characterId, MySession.Static.LocalCharacter.EntityId);
             Assert.Equal(3, MySession.Static.LocalCharacter.GetInventory().GetItemAmount(log));
@@ -144,27 +145,25 @@ namespace Medieval.Game.Tests
             var chest = PlaceChestWithFlints(run);
             var place = chest.GetPosition();
             PressMenuButton(run, MyCommonTexts.ScreenMenuButtonSave);
-            ((MyMessageBox)MyScreenManager.GetScreenWithFocus()).Answer(MyDialogResult.Yes);
+            Gui.InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), MyTexts.GetString(MyCommonTexts.Yes));
             var saved = MySession.Static.CurrentPath;
             var name = MySession.Static.Name;
             PressMenuButton(run, MyCommonTexts.LoadScreenButtonSaveAs);
             SaveAs(run, "Chest world");
 
             PressMenuButton(run, MyCommonTexts.ScreenMenuButtonExitToMainMenu);
-            ((MyMessageBox)MyScreenManager.GetScreenWithFocus()).Answer(MyDialogResult.No);
+            Gui.InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), MyTexts.GetString(MyCommonTexts.No));
             run.Frames(3);
-            var menu = MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>();
-            Descendants(menu).OfType<MyGuiControlImageButton>().Single(b => b.Text == MyTexts.GetString(MyMedievalTexts.MainMenu_Continue)).PressButton();
+            Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), MyTexts.GetString(MyMedievalTexts.MainMenu_Continue));
             Assert.Equal(Path.Combine(run.UserDataPath, "Saves", "Chest world"), MySession.Static.CurrentPath);
             run.Frames(3);
             AssertChestBack(chest, place);
 
+            // Load World's save, double-clicked, loads.
             PressMenuButton(run, MyCommonTexts.LoadScreenButtonLoad);
-            var load = MyScreenManager.GetFirstScreenOfType<MyLoadWorldScreen>();
-            var saves = load.Controls.OfType<MyGuiControlListbox>().Single();
+            var saves = MyScreenManager.GetFirstScreenOfType<MyLoadWorldScreen>().Controls.OfType<MyGuiControlListbox>().Single();
             Assert.Equal(new[] { "Chest world", name }, saves.Items.Select(i => i.Text.ToString()));
-            saves.SelectByUserData(saved);
-            load.Controls.OfType<MyGuiControlButton>().Single().PressButton();
+            Gui.InGameScreensTests.ClickRow(saves, saves.Items.FindIndex(i => (string)i.UserData == saved), clicks: 2);
             Assert.Equal(saved, MySession.Static.CurrentPath);
             run.Frames(3);
             AssertChestBack(chest, place);

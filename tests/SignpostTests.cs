@@ -24,8 +24,9 @@ namespace Medieval.Game.Tests
             Gui.InGameScreensTests.Tap(run, MyKeys.E);
             var screen = MyScreenManager.GetFirstScreenOfType<MyContextMenuScreen>();
             Assert.NotNull(screen);
-            SaveLoadTests.Descendants(screen).OfType<MyGuiControlTextbox>().Single().SetText(new StringBuilder("To the mill")); // TODO click to focus
-            SaveLoadTests.Descendants(screen).OfType<MyGuiControlImageButton>().Single(b => b.Text == "Set").PressButton();
+            Gui.InGameScreensTests.Click(SaveLoadTests.Descendants(screen).OfType<MyGuiControlTextbox>().Single());
+            Gui.InGameScreensTests.Type(run, "To the mill");
+            Gui.InGameScreensTests.Press(screen, "Set");
             run.Frames(2);
 
             Assert.Equal("To the mill", sign.Components.Get<MySignpostComponent>().Text);

@@ -1,4 +1,5 @@
-// Stand-in for the engine's Sandbox.Definitions: a player shown among searchable definitions.
+// Stand-in for the engine's Sandbox.Definitions: a player shown among searchable definitions, its id the player's type and name.
+using VRage.Game;
 using VRage.Game.Definitions;
 
 namespace Sandbox.Definitions
@@ -14,6 +15,8 @@ namespace Sandbox.Definitions
             SteamId = steamId;
             IdentityId = identityId;
             Name = name;
+            Id = new MyDefinitionId(typeof(MyObjectBuilder_Player), name);
+            DisplayNameText = name;
         }
     }
 }

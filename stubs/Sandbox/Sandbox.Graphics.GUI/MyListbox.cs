@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Graphics.GUI: a listbox keeps its items and selection.
+// Stand-in for the engine's Sandbox.Graphics.GUI: a listbox keeps its items and selection; a click on an item's row selects it, a second one soon after raises its double click.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -71,10 +71,21 @@ namespace Sandbox.Graphics.GUI
             ItemsSelected?.Invoke(this);
         }
 
-        public void DoubleClickItem(Item item)
+        // A left click on an item's row (each as high as its style's item) selects it (with Ctrl, where many can be, as well as the others), and a second click soon after raises the double click.
+        public override MyGuiControlBase HandleInput()
         {
-            SelectItem(item);
-            ItemDoubleClicked?.Invoke(this);
+            var handled = base.HandleInput();
+            if (!m_clicked)
+                return handled;
+            int row = (int)((MyGuiManager.MouseCursorPosition.Y - GetPositionAbsoluteTopLeft().Y) / ((Style as MyListboxStyle)?.ItemSize ?? new MyListboxStyle().ItemSize).Y);
+            if (row < 0 || row >= Items.Count)
+                return handled;
+            if (!MultiSelect || !VRage.Input.MyInput.Static.IsAnyCtrlKeyDown())
+                SelectedItems.Clear();
+            SelectItem(Items[row]);
+            if (m_doubleClicked)
+                ItemDoubleClicked?.Invoke(this);
+            return this;
         }
 
         public void ScrollToolbarToTop() { }

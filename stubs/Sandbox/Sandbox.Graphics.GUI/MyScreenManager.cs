@@ -1,7 +1,8 @@
-// Stand-in for the engine's Sandbox.Graphics.GUI: the screen stack (add (its data loaded), remove, close (all from the top), focus, first screen of a type; the focused screen's input handled and the visible screens drawn each frame) and the sandbox's front door to it.
+// Stand-in for the engine's Sandbox.Graphics.GUI: the screen stack (add (its data loaded), remove, close (all from the top), focus, first screen of a type; the focused screen's input handled, the mouse buttons' state kept for the next frame, and the visible screens drawn each frame) and the sandbox's front door to it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using VRage.Input.Devices.Mouse;
 
 namespace Sandbox.Graphics.GUI
 {
@@ -84,7 +85,15 @@ namespace Sandbox.Graphics.GUI
                 focus.HandleInput(received);
             }
             VRage.Input.MyGameInput.Static.HandleInput(VRage.Input.MyInput.Static);
+            m_leftWasDown = VRage.Input.MyInput.Static.IsMouseDown(MyMouseButtons.Left);
+            m_rightWasDown = VRage.Input.MyInput.Static.IsMouseDown(MyMouseButtons.Right);
         }
+
+        private static bool m_leftWasDown;
+        private static bool m_rightWasDown;
+
+        // Whether the mouse button was down when the input was last handled (the frame before), from which controls tell its presses and releases.
+        internal static bool WasMouseDown(MyMouseButtons button) => button == MyMouseButtons.Left ? m_leftWasDown : button == MyMouseButtons.Right && m_rightWasDown;
 
         // Visible screens draw (plainly: nothing is rendered), bottom up; screens below the focused one only if they draw without focus.
         public static void Draw()
