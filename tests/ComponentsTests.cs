@@ -65,8 +65,7 @@ namespace Medieval.Game.Tests
             Gui.InGameScreensTests.Tap(run, MyKeys.I);
             var screen = MyScreenManager.GetFirstScreenOfType<MyInventoryScreen>();
             var mine = Gui.InGameScreensTests.Descendants(screen).OfType<MyInventoryControl>().Single(c => c.Inventory == MySession.Static.LocalCharacter.GetInventory()).InventoryGrid;
-            mine.DragItem(0);
-            Gui.InGameScreensTests.Descendants(screen).OfType<MyGuiControlGridDragAndDrop>().Single().Drop(new MyDragAndDropInfo(), mine.GetItemAt(0));
+            Gui.InGameScreensTests.DragSlot(mine, 0);
             Gui.InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), MyTexts.GetString(MyCommonTexts.Yes));
             Gui.InGameScreensTests.Tap(run, MyKeys.I);
             var item = MySession.Static.Scene.Entities.OfType<MyFloatingObject>().Single();

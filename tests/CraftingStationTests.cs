@@ -93,7 +93,7 @@ namespace Medieval.Game.Tests
             var screen = MyScreenManager.GetFirstScreenOfType<MyCraftingScreen>();
             run.Frames(1);
             Gui.InGameScreensTests.DoubleClick(Gui.InGameScreensTests.Descendants(screen).OfType<MyList>().First(list => list.Items.Count > 0).Items[0]);
-            screen.CloseScreen();
+            Gui.InGameScreensTests.Tap(run, MyKeys.Escape);
             run.Frames(6 * 60);
             Assert.Equal("Yarn", crafting.ActiveRecipe.Id.SubtypeName);
             Assert.False(crafting.IsWorking);

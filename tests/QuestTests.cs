@@ -31,8 +31,7 @@ namespace Medieval.Game.Tests
             Gui.InGameScreensTests.Tap(run, MyKeys.L);
             var questLog = MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Ingame.Common.MyHandbookScreen>();
             Assert.Contains("Gather logs", Gui.InGameScreensTests.Descendants(questLog).OfType<MyGuiControlImageButton>().Select(b => b.Text));
-            questLog.CloseScreen();
-            run.Frames(1);
+            Gui.InGameScreensTests.Tap(run, MyKeys.Escape);
 
             var log = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Log");
             character.GetInventory().AddItems(log, 1);

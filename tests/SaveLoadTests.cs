@@ -119,9 +119,7 @@ namespace Medieval.Game.Tests
             var controls = Descendants(screen).OfType<MyInventoryControl>().ToArray();
             var mine = controls.Single(c => c.Inventory == character.GetInventory()).InventoryGrid;
             var index = character.GetInventory().Items.ToList().FindIndex(i => i.DefinitionId == Flint);
-            mine.DragItem(index);
-            Descendants(screen).OfType<MyGuiControlGridDragAndDrop>().Single()
-                .Drop(new MyDragAndDropInfo { Grid = controls.Single(c => c.Inventory == chest.GetInventory()).InventoryGrid, ItemIndex = 0 }, mine.GetItemAt(index));
+            Gui.InGameScreensTests.DragSlot(mine, index, controls.Single(c => c.Inventory == chest.GetInventory()).InventoryGrid);
             Tap(run, MyKeys.Escape);
             Assert.Equal(9, chest.GetInventory().GetItemAmount(Flint));
             return chest;

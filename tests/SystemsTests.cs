@@ -127,7 +127,7 @@ namespace Medieval.Game.Tests
                 run.Frames(2);
                 var screen = MyScreenManager.Screens.Last();
                 Assert.IsAssignableFrom<MyGuiScreenDebugBase>(screen);
-                screen.CloseScreen();
+                Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.Escape);
             }
         }
 
@@ -247,6 +247,8 @@ namespace Medieval.Game.Tests
             Assert.Contains(MyChatSystem.Static.ReceivedMessages, m => m.Channel == MyChatSystem.SystemChannel && m.Sender == 0 && m.Message == MyTexts.GetString(MyMedievalTexts.DeathMessage_General, MyPlayers.Static.LocalPlayer.DisplayName));
         }
 
+        // In the admin menu (F10, admin mode ticked), the page list's Trash page: the player distance typed (100 m); a grid beyond it
+        // stays until removal is ticked there (the menu opens again on that page), and goes then; the one near the player stays.
         [Fact]
         public void TrashRemovalTakesSmallGridsFarFromPlayersOnceEnabled()
         {
@@ -254,14 +256,27 @@ namespace Medieval.Game.Tests
             run.Frames(3);
             MySession.Static.LocalCharacter.GetInventory().AddItems(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Timber"), 3);
             var near = ToolsTests.PlaceFromToolbar(run, "timber frame").Entity;
+            Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.F10);
+            var admin = MyScreenManager.GetFirstScreenOfType<Medieval.GUI.MyMedievalMasterScreen>();
+            Gui.InGameScreensTests.Click(admin.FocusedControl);
+            var pages = Gui.InGameScreensTests.Descendants(admin).OfType<MyGuiControlCombobox>().First();
+            Gui.InGameScreensTests.Click(pages);
+            Gui.InGameScreensTests.Click(pages, new Vector2(0.5f, 3.5f));
+            var distance = Gui.InGameScreensTests.Descendants(admin).OfType<MyGuiControlTextbox>().Last();
+            Gui.InGameScreensTests.Click(distance);
+            Gui.InGameScreensTests.Type(run, new string('\b', distance.Text.Length) + "100");
+            Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.Escape);
             // A grid far from the player (where none could place it), as the world holds one of a single block: beyond the
-            // removal's distance (100 m here), within the world's loaded range.
-            MyTrashRemoval.Static.PreviewSettings.PlayerDistanceThreshold = 100f;
+            // removal's distance, within the world's loaded range.
             var far = Grid(MySession.Static.LocalCharacter.GetPosition() + new Vector3D(0, 0, 140));
             run.Frames(30);
             Assert.False(far.MarkedForClose);
 
-            MyTrashRemoval.Static.PreviewSettings.Flags |= MyTrashRemovalFlags.Enabled;
+            Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.F10);
+            var enabled = string.Format(MyTrashRemoval.GetName(MyTrashRemovalFlags.Enabled), string.Empty);
+            Gui.InGameScreensTests.Click(Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<Medieval.GUI.MyMedievalMasterScreen>())
+                .OfType<Sandbox.Game.GUI.Controls.MyHorizontalAnchoredControlParent>().Single(p => ((MyGuiControlLabel)p.LeftControl).Text == enabled).RightControl);
+            Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.Escape);
             run.Frames(10);
 
             Assert.True(far.MarkedForClose);

@@ -200,7 +200,8 @@ namespace Medieval.Game.Tests
             var near = grid.Blocks.Last();
             foreach (var admin in new[] { false, true })
             {
-                Sandbox.Game.World.MySession.Static.EnableAdminMode(Sandbox.Game.Multiplayer.Sync.MyId, admin);
+                if (admin)
+                    Gui.InGameScreensTests.ToggleAdminMode(run);
                 MyInput.Static.SetMouseButton(MyMouseButtons.Right, true);
                 run.Frames(1);
                 MyInput.Static.SetMouseButton(MyMouseButtons.Right, false);
@@ -335,7 +336,7 @@ namespace Medieval.Game.Tests
             }
             using var run = GameRun.Start(new[] { "Building.xml", "Power.xml" }, "-quicklaunch");
             run.Frames(2);
-            Sandbox.Game.World.MySession.Static.EnableAdminMode(Sandbox.Game.Multiplayer.Sync.MyId, true);
+            Gui.InGameScreensTests.ToggleAdminMode(run);
             var worker = Sandbox.Game.World.MySession.Static.LocalCharacter;
             worker.GetInventory().AddItems(Timber, 3);
             var at = worker.PositionComp.WorldMatrix;

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Gui.Controls: item grids, listboxes, tabs and scrollable panels keep their items, selection and children; a mouse button pressed on a grid's item raises its click (with the button's action), the left one selecting it, let go there its release (a second left click its double click); drags are reported to listeners; a grid layout panel places its children in cells.
+// Stand-in for the engine's Sandbox.Gui.Controls: item grids, listboxes, tabs and scrollable panels keep their items, selection and children; a mouse button pressed on a grid's item raises its click (with the button's action), the left one selecting it; the cursor moved with the button held, its drag; let go there, its release (a second left click its double click); a grid layout panel places its children in cells.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -130,8 +130,6 @@ namespace Sandbox.Gui.Controls
 
         public void HideToolTip() { }
 
-        public void DragItem(int index) => ItemDragged?.Invoke(this, new EventArgs { ItemIndex = index });
-
         public void SetMouseOverIndex(int index)
         {
             MouseOverIndex = index;
@@ -140,20 +138,30 @@ namespace Sandbox.Gui.Controls
 
         private int m_pressedIndex = -1;
         private int m_lastClickedIndex = -1;
+        private Vector2 m_pressedAt;
 
-        // The item under the cursor: the grid's size shared by its columns and rows (its style's item size when it has none); -1 for none.
+        // The slot under the cursor, filled or not: the grid's size shared by its columns and rows (its style's item size when it
+        // has none); -1 off the grid.
+        internal int SlotAt(Vector2 cursor)
+        {
+            bool sized = Size.X > 0 && Size.Y > 0;
+            var itemSize = sized ? Size / new Vector2(Math.Max(1, ColumnsCount), Math.Max(1, RowsCount)) : (Style as MyGridStyle)?.ItemSize ?? new MyGridStyle().ItemSize;
+            var at = (cursor - GetPositionAbsoluteTopLeft()) / itemSize;
+            if (at.X < 0 || at.Y < 0 || at.X >= ColumnsCount || sized && at.Y >= RowsCount)
+                return -1;
+            return (int)at.Y * ColumnsCount + (int)at.X;
+        }
+
+        // The item under the cursor; -1 for none.
         private int ItemIndexAt(Vector2 cursor)
         {
-            var itemSize = Size.X > 0 && Size.Y > 0 ? Size / new Vector2(Math.Max(1, ColumnsCount), Math.Max(1, RowsCount)) : (Style as MyGridStyle)?.ItemSize ?? new MyGridStyle().ItemSize;
-            var at = (cursor - GetPositionAbsoluteTopLeft()) / itemSize;
-            if (at.X < 0 || at.Y < 0 || at.X >= ColumnsCount)
-                return -1;
-            int index = (int)at.Y * ColumnsCount + (int)at.X;
+            int index = SlotAt(cursor);
             return IsValidIndex(index) ? index : -1;
         }
 
         // A mouse button pressed on an item raises its click (with the button's action) and, the left one where selection is enabled,
-        // selects a filled slot; let go on that item, its release, and a second left click on it soon after, its double click.
+        // selects a filled slot; the cursor then moved with the button held, its drag (with the button's action); else let go on that
+        // item, its release, and a second left click on it soon after, its double click.
         public override MyGuiControlBase HandleInput()
         {
             var handled = base.HandleInput();
@@ -161,14 +169,27 @@ namespace Sandbox.Gui.Controls
             int index = IsMouseOver ? ItemIndexAt(cursor) : -1;
             if (index != MouseOverIndex)
                 SetMouseOverIndex(index);
+            bool press = m_mouseDownOver && !m_mouseButtonPressedPrev, rightPress = m_rightMouseDownOver && !m_rightMouseButtonPressedPrev;
+            if (press || rightPress)
+                m_pressedIndex = -1;
+            if (Enabled && m_pressedIndex >= 0 && (m_mouseDownOver || m_rightMouseDownOver) && cursor != m_pressedAt)
+            {
+                var dragged = m_pressedIndex;
+                m_pressedIndex = -1;
+                if (TryGetItemAt(dragged) == null)
+                    return handled;
+                ItemDragged?.Invoke(this, new EventArgs { ItemIndex = dragged, RowIndex = dragged / ColumnsCount, ColumnIndex = dragged % ColumnsCount,
+                    Action = m_mouseDownOver ? MyGuiConstants.ACTION_PRIMARY_CLICK : MyGuiConstants.ACTION_SECONDARY_CLICK });
+                return this;
+            }
             if (!Enabled || index < 0)
                 return handled;
-            bool press = m_mouseDownOver && !m_mouseButtonPressedPrev, rightPress = m_rightMouseDownOver && !m_rightMouseButtonPressedPrev;
             var args = new EventArgs { ItemIndex = index, RowIndex = index / ColumnsCount, ColumnIndex = index % ColumnsCount,
                 Action = press || m_clicked ? MyGuiConstants.ACTION_PRIMARY_CLICK : MyGuiConstants.ACTION_SECONDARY_CLICK };
             if (press || rightPress)
             {
                 m_pressedIndex = index;
+                m_pressedAt = cursor;
                 if (press && SelectionEnabled && m_items[index] != null)
                     SelectedIndex = index;
                 ItemClicked?.Invoke(this, args);

@@ -78,7 +78,8 @@ namespace Medieval.Game.Tests.Gui
             Tap(run, MyKeys.G);
             var handbook = MyScreenManager.GetFirstScreenOfType<MyHandbookScreen>();
             Assert.NotNull(handbook);
-            handbook.CloseScreen();
+            Tap(run, MyKeys.Escape);
+            Assert.Null(MyScreenManager.GetFirstScreenOfType<MyHandbookScreen>());
 
             Tap(run, MyKeys.F10);
             Assert.NotNull(MyScreenManager.GetFirstScreenOfType<MyMedievalMasterScreen>());
@@ -162,6 +163,14 @@ namespace Medieval.Game.Tests.Gui
         internal static void Press(IMyGuiControlsParent screen, string text) =>
             Click(Descendants(screen).OfType<MyGuiControlImageButton>().First(b => b.Text == text));
 
+        // Admin mode switched (on, from off) as a player does: the admin menu's key, its focused check box clicked, Escape.
+        internal static void ToggleAdminMode(GameRun run)
+        {
+            Tap(run, MyKeys.F10);
+            Click(MyScreenManager.GetFirstScreenOfType<MyMedievalMasterScreen>().FocusedControl);
+            Tap(run, MyKeys.Escape);
+        }
+
         // The questions the main menu asks on its first update (consent to data collection; lower settings for low memory), answered No.
         internal static void AnswerStartQuestions()
         {
@@ -205,9 +214,28 @@ namespace Medieval.Game.Tests.Gui
         private static void MoveTo(MyGuiControlBase control, Vector2 at) =>
             MyInput.Static.MousePosition = MyGuiManager.GetScreenCoordinateFromNormalizedCoordinate(control.GetPositionAbsoluteTopLeft() + control.Size * at);
 
-        // A grid's slot clicked at its centre: the grid's columns and rows share its size.
-        internal static void ClickSlot(Sandbox.Gui.Controls.MyGrid grid, int index, MyMouseButtons button = MyMouseButtons.Left) =>
-            Click(grid, new Vector2(index % grid.ColumnsCount + 0.5f, index / grid.ColumnsCount + 0.5f) / new Vector2(grid.ColumnsCount, grid.RowsCount), button);
+        // A grid's slot centre (a fraction of the grid): the grid's columns and rows share its size.
+        private static Vector2 Slot(Sandbox.Gui.Controls.MyGrid grid, int index) =>
+            new Vector2(index % grid.ColumnsCount + 0.5f, index / grid.ColumnsCount + 0.5f) / new Vector2(grid.ColumnsCount, grid.RowsCount);
+
+        // A grid's slot clicked at its centre.
+        internal static void ClickSlot(Sandbox.Gui.Controls.MyGrid grid, int index, MyMouseButtons button = MyMouseButtons.Left) => Click(grid, Slot(grid, index), button);
+
+        // A grid's item dragged by the mouse: the left button pressed on its slot, the mouse moved (a frame) onto the other grid's
+        // slot, or with no grid given to the top left corner, off the screen's panels, and the button let go there.
+        internal static void DragSlot(Sandbox.Gui.Controls.MyGrid grid, int index, Sandbox.Gui.Controls.MyGrid to = null, int toIndex = 0)
+        {
+            MoveTo(grid, Slot(grid, index));
+            MyInput.Static.SetMouseButton(MyMouseButtons.Left, true);
+            Sandbox.MySandboxGame.Static.Update(Sandbox.MySandboxGame.FrameTime);
+            if (to != null)
+                MoveTo(to, Slot(to, toIndex));
+            else
+                MyInput.Static.MousePosition = MyGuiManager.GetScreenCoordinateFromNormalizedCoordinate(new Vector2(0.01f));
+            Sandbox.MySandboxGame.Static.Update(Sandbox.MySandboxGame.FrameTime);
+            MyInput.Static.SetMouseButton(MyMouseButtons.Left, false);
+            Sandbox.MySandboxGame.Static.Update(Sandbox.MySandboxGame.FrameTime);
+        }
 
         // A row of a list or table clicked (twice for a double click) at its middle: a table's rows are RowHeight high under its
         // header, a list box's share its height among its visible rows, a spawn list's are its style's item high.
@@ -270,10 +298,7 @@ namespace Medieval.Game.Tests.Gui
         {
             using var run = GameRun.Start(new[] { "SpawnItem.xml" }, "-quicklaunch");
             run.Frames(1);
-            Tap(run, MyKeys.F10);
-            var admin = MyScreenManager.GetFirstScreenOfType<MyMedievalMasterScreen>();
-            Click(Assert.IsType<MyGuiControlCheckbox>(admin.FocusedControl));
-            admin.CloseScreen();
+            ToggleAdminMode(run);
             Tap(run, MyKeys.F11);
             var spawn = MyScreenManager.GetFirstScreenOfType<MySpawnItemScreen>();
             var items = Descendants(spawn).OfType<MyListbox>().Single();
@@ -321,7 +346,7 @@ namespace Medieval.Game.Tests.Gui
 
             Press(bindings, "I");
             Tap(run, MyKeys.N);
-            bindings.CloseScreen();
+            Tap(run, MyKeys.Escape);
 
             run.Stop();
             run.Launch("-quicklaunch");

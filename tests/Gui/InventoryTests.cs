@@ -40,12 +40,7 @@ namespace Medieval.Game.Tests.Gui
             var controls = InGameScreensTests.Descendants(screen).OfType<MyInventoryControl>().ToArray();
             var mine = controls.Single(c => c.Inventory == character.GetInventory()).InventoryGrid;
             var theirs = controls.Single(c => c.Inventory == pile.GetInventory()).InventoryGrid;
-            var dragAndDrop = InGameScreensTests.Descendants(screen).OfType<MyGuiControlGridDragAndDrop>().Single();
-            void Drag(int index, MyGrid to)
-            {
-                mine.DragItem(index);
-                dragAndDrop.Drop(new MyDragAndDropInfo { Grid = to, ItemIndex = 0 }, mine.GetItemAt(index));
-            }
+            void Drag(int index, MyGrid to) => InGameScreensTests.DragSlot(mine, index, to);
 
             Drag(0, theirs);
             Assert.Equal(0, character.GetInventory().GetItemAmount(log));
@@ -115,8 +110,7 @@ namespace Medieval.Game.Tests.Gui
             var mine = controls.Single(c => c.Inventory == character.GetInventory()).InventoryGrid;
             Assert.Equal(log, ((MyInventoryItem)ground.GetItemAt(0).UserData).DefinitionId);
 
-            ground.DragItem(0);
-            InGameScreensTests.Descendants(screen).OfType<MyGuiControlGridDragAndDrop>().Single().Drop(new MyDragAndDropInfo { Grid = mine, ItemIndex = 0 }, ground.GetItemAt(0));
+            InGameScreensTests.DragSlot(ground, 0, mine);
             run.Frames(1);
             Assert.Equal(2, character.GetInventory().GetItemAmount(log));
             Assert.True(floating.Closed);

@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using Sandbox.Gui.Layouts;
 using Sandbox.Gui.Styles;
@@ -248,6 +249,9 @@ namespace Sandbox.Graphics.GUI
         public virtual void SetToolTip(MyTooltip toolTip) => m_toolTip = toolTip;
 
         protected MyGuiControls Elements => m_elements ??= new MyGuiControls(this);
+
+        // Its child controls and elements.
+        internal IEnumerable<MyGuiControlBase> Children => ((this as IMyGuiControlsParent)?.Controls ?? Enumerable.Empty<MyGuiControlBase>()).Concat(m_elements ?? Enumerable.Empty<MyGuiControlBase>());
 
         // The skin's style of the name, or a blank one where the skin has none.
         public virtual void ApplyStyle(MyStringId style)

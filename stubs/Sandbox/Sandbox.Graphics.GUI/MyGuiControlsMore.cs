@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Graphics.GUI: tables, listboxes, grids, panels, progress bars and text areas keep their rows, items, selection and text; a click on a table's or listbox's row selects it, a second one soon after raises its double click.
+// Stand-in for the engine's Sandbox.Graphics.GUI: tables, listboxes, grids, panels, progress bars and text areas keep their rows, items, selection and text; a click on a table's or listbox's row selects it, a second one soon after raises its double click; an item dragged is dropped, as its button is let go, on the grid slot under the cursor.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -631,16 +631,36 @@ namespace Sandbox.Graphics.GUI
             IsActive = true;
             m_dragFrom = draggingFrom;
             m_dragAction = action;
+            m_item = item;
         }
 
         private MyStringHash m_dragAction;
 
         private MyDragAndDropInfo m_dragFrom;
 
-        public void Drop(MyDragAndDropInfo dropTo, Sandbox.Gui.Controls.MyGrid.Item item)
+        private Sandbox.Gui.Controls.MyGrid.Item m_item;
+
+        // Dragging, the button it was dragged with let go drops the item on the slot under the cursor of the visible grid there on
+        // its screen, or on no grid where none is.
+        public override MyGuiControlBase HandleInput()
         {
+            var button = m_dragAction == MyGuiConstants.ACTION_SECONDARY_CLICK ? VRage.Input.Devices.Mouse.MyMouseButtons.Right : VRage.Input.Devices.Mouse.MyMouseButtons.Left;
+            if (!IsActive || VRage.Input.MyInput.Static.IsMouseDown(button))
+                return null;
+            var cursor = MyGuiManager.MouseCursorPosition;
+            var grid = GridAt(GetTopMostOwnerScreen()?.Controls ?? Enumerable.Empty<MyGuiControlBase>(), cursor);
             IsActive = false;
-            ItemDropped?.Invoke(this, new MyDragAndDropEventArgs { DragFrom = m_dragFrom, DropTo = dropTo, Item = item, DragAction = m_dragAction });
+            ItemDropped?.Invoke(this, new MyDragAndDropEventArgs { DragFrom = m_dragFrom, DropTo = new MyDragAndDropInfo { Grid = grid, ItemIndex = grid?.SlotAt(cursor) }, Item = m_item, DragAction = m_dragAction });
+            return this;
+        }
+
+        // The grid under the cursor among the visible controls and their children, the last drawn (on top) first.
+        private static Sandbox.Gui.Controls.MyGrid GridAt(IEnumerable<MyGuiControlBase> controls, Vector2 cursor)
+        {
+            foreach (var control in controls.Where(c => c.Visible).Reverse())
+                if ((control is Sandbox.Gui.Controls.MyGrid grid && grid.SlotAt(cursor) >= 0 ? grid : GridAt(control.Children, cursor)) is { } found)
+                    return found;
+            return null;
         }
     }
 }
