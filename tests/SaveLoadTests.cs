@@ -135,8 +135,10 @@ namespace Medieval.Game.Tests
             Assert.True(Vector3D.Distance(place, back.GetPosition()) < 0.01);
         }
 
-        // A chest placed with its flints, saved, saved again as a typed name and left by Exit to main menu (not saved again), comes
-        // back on Continue (the typed name's world); Load World lists both names and brings it back from the first save too.
+        // A chest placed with its flints, saved, saved again as a typed name and, right after a few steps back, left by Exit to main
+        // menu (not saved again): leaving deletes none of the saved entities' files (the persistence, which takes in moves every
+        // 200 ms, closes while they are in the world), and the chest comes back on Continue (the typed name's world). Load World
+        // lists both names and brings it back from the first save too.
         [Fact]
         public void APlacedChestWithItsFlintsComesBackAfterLeavingTheWorld()
         {
@@ -150,9 +152,14 @@ namespace Medieval.Game.Tests
             var name = MySession.Static.Name;
             PressMenuButton(run, MyCommonTexts.LoadScreenButtonSaveAs);
             SaveAs(run, "Chest world");
+            var files = Directory.GetFiles(Path.Combine(MySession.Static.CurrentPath, "Entities"), "*.entity", SearchOption.AllDirectories);
 
+            MyInput.Static.SetKey(MyKeys.S, true);
+            run.Frames(20);
+            MyInput.Static.SetKey(MyKeys.S, false);
             PressMenuButton(run, MyCommonTexts.ScreenMenuButtonExitToMainMenu);
             Gui.InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), MyTexts.GetString(MyCommonTexts.No));
+            Assert.All(files, f => Assert.True(File.Exists(f), f));
             run.Frames(3);
             Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), MyTexts.GetString(MyMedievalTexts.MainMenu_Continue));
             Assert.Equal(Path.Combine(run.UserDataPath, "Saves", "Chest world"), MySession.Static.CurrentPath);
