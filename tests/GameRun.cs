@@ -30,6 +30,8 @@ namespace Medieval.Game.Tests
         // The program started (again, after Stop) on this run's content and user data folders.
         public void Launch(params string[] commandLine)
         {
+            // The game's own web requests (the data consent answer it posts) go to a closed port of this machine, never out.
+            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy("http://127.0.0.1:9");
             MyFileSystem.Init(ContentPath, UserDataPath);
             MyMedievalGame.SetupBasicGameInfo();
             MyMedievalGame.SetupPerGameSettings();

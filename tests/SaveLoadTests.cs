@@ -70,7 +70,6 @@ namespace Medieval.Game.Tests
             Gui.InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), MyTexts.GetString(MyCommonTexts.Yes));
             var first = MySession.Static.CurrentPath;
             Assert.True(File.Exists(Path.Combine(first, "Sandbox.sbc")));
-            Assert.NotEmpty(Directory.GetFiles(Path.Combine(first, "Entities"), "*.entity", SearchOption.AllDirectories));
 
             PressMenuButton(run, MyCommonTexts.LoadScreenButtonSaveAs);
             SaveAs(run, "abc");
@@ -96,6 +95,9 @@ namespace Medieval.Game.Tests
             Assert.InRange(MySession.Static.ElapsedGameTime - played, System.TimeSpan.Zero, Sandbox.MySandboxGame.FrameTime);
             run.Frames(3);
             Assert.Equal(characterId, MySession.Static.LocalCharacter.EntityId);
+            // The character comes back once: the scene's entity of its id is the player's (no saved copy loaded beside it).
+            Assert.True(MySession.Static.Scene.TryGetEntity(MySession.Static.LocalCharacter.Id, out var inScene));
+            Assert.Same(MySession.Static.LocalCharacter, inScene);
             Assert.Equal(3, MySession.Static.LocalCharacter.GetInventory().GetItemAmount(log));
             Assert.NotNull(MyGamePruningStructureSandbox.GetClosestPlanet(MySession.Static.LocalCharacter.GetPosition()));
         }

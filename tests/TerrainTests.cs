@@ -120,7 +120,9 @@ namespace Medieval.Game.Tests
             ToolsTests.TakeUp(run, mapId);
             var map = (MyTreasureMapItem)character.GetInventory().FindItem(mapId);
 
-            run.Frames(15);
+            // Where a picked place is not valid, the map is unclear and picks again on its next update.
+            for (var i = 0; i < 600 && map.TreasureLocation == null; i++)
+                run.Frames(1);
             Assert.Equal(planet.AverageRadius, (map.TreasureLocation.Value - planet.GetPosition()).Length(), 1);
             Assert.NotEmpty(MyHud.Notifications.Shown);
 

@@ -56,7 +56,21 @@ namespace VRage.Game.Entity
         public bool InScene { get; internal set; }
         public bool MarkedForClose { get; private set; }
         public bool Closed { get; private set; }
-        public bool Save { get; set; } = true;
+        private bool m_save = true;
+
+        // Whether the world's persistence keeps the entity; switched while in the scene, the scene tells it.
+        public bool Save
+        {
+            get => m_save;
+            set
+            {
+                if (m_save == value)
+                    return;
+                m_save = value;
+                if (InScene && Parent == null)
+                    Scene?.OnEntitySaveChanged(this);
+            }
+        }
         public EntityFlags Flags { get; set; } = EntityFlags.Default;
         public string Name { get; set; }
         public string DisplayName { get; set; }

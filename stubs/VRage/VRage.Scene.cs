@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Scene: entity, group and block ids (one counter), groups (made from their saved state by [MyGroup]), id remapping, and the scene that creates entities from container definitions, activates, finds, merges and destroys them.
+// Stand-in for the engine's VRage.Scene: entity, group and block ids (one counter), groups (made from their saved state by [MyGroup]), id remapping, and the scene that creates entities from container definitions, activates, finds, merges and destroys them, and tells of a top-level entity whose saving is switched.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -296,6 +296,9 @@ namespace VRage.Scene
 
         public event Action<MyEntity> EntityActivated;
         public event Action<MyEntity> EntityDeactivated;
+        public event Action<MyEntity> EntitySaveChanged;
+
+        internal void OnEntitySaveChanged(MyEntity entity) => EntitySaveChanged?.Invoke(entity);
         public event Action<MyPositionComponentBase> TopLevelEntityMoved;
         public event Action<MyPositionComponentBase> TopLevelEntityResized;
         public event Action<MyEntity, Type, MyGroup, MyGroup> EntityGroupChanged;

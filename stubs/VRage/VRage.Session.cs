@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Session: the session (settings, clock, players, components, scene; on ready the local player without an entity is respawned and the gameplay screen with the HUD put up; on unload the persistence closes before the scene goes, and the world's screens, input contexts and coordinate systems go), its components made from [MySessionComponent]/[MySessionComponentDescriptor] in dependency order, and its files.
+// Stand-in for the engine's VRage.Session: the session (settings, clock, players, components, scene; on ready the local player without an entity is respawned and the gameplay screen with the HUD put up; on unload the persistence closes before the scene goes, and the world's screens, input contexts and coordinate systems go), an entity switched to unsaved leaves the persistence; its components made from [MySessionComponent]/[MySessionComponentDescriptor] in dependency order, and its files.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -356,6 +356,7 @@ namespace VRage.Session
             session.Scene = new MyScene(checkpoint.SessionName);
             session.Scene.EntityActivated += entity => { if (entity.Parent == null) session.ForPersistence(p => p.AddEntity(entity)); };
             session.Scene.EntityDeactivated += entity => session.ForPersistence(p => p.RemoveEntity(entity));
+            session.Scene.EntitySaveChanged += entity => session.ForPersistence(p => { if (entity.Save) p.AddEntity(entity); else p.RemoveEntity(entity); });
             session.Scene.EntityGroupChanged += (entity, type, previous, group) =>
             {
                 if (group != null && group.EntityCount == 1)
