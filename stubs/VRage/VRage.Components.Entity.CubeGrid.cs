@@ -262,25 +262,49 @@ namespace VRage.Components.Entity.CubeGrid
             result.UnionWith(list);
         }
 
+        // The line walked from cell to cell across their faces: the first cell holding a block, and the distance to where the line enters it.
         public MyBlock GetFirstBlockInLine(LineD localLine, ref double distance)
         {
-            MyBlock best = null;
             var direction = localLine.To - localLine.From;
             var length = direction.Length();
             if (length <= 0)
                 return null;
-            var step = Size * 0.25;
-            for (double t = 0; t <= length; t += step)
+            direction /= length;
+            var from = localLine.From / Size;
+            var cell = Vector3I.Floor(from);
+            var step = new Vector3I(Math.Sign(direction.X), Math.Sign(direction.Y), Math.Sign(direction.Z));
+            // Along each axis, the distance to the cell's next face and between two faces.
+            double Next(double at, int index, int sign, double along) => sign == 0 ? double.PositiveInfinity : ((sign > 0 ? index + 1 : index) - at) * Size / along;
+            double Across(double along) => along == 0 ? double.PositiveInfinity : Size / Math.Abs(along);
+            var next = new Vector3D(Next(from.X, cell.X, step.X, direction.X), Next(from.Y, cell.Y, step.Y, direction.Y), Next(from.Z, cell.Z, step.Z, direction.Z));
+            var across = new Vector3D(Across(direction.X), Across(direction.Y), Across(direction.Z));
+            for (double t = 0; t <= length;)
             {
-                var point = localLine.From + direction * (t / length);
-                var cell = Vector3I.Floor(point / Size);
                 if (m_cells.TryGetValue(cell, out var list) && list.Count > 0)
                 {
                     distance = t;
                     return list[0];
                 }
+                if (next.X <= next.Y && next.X <= next.Z)
+                {
+                    t = next.X;
+                    cell.X += step.X;
+                    next.X += across.X;
+                }
+                else if (next.Y <= next.Z)
+                {
+                    t = next.Y;
+                    cell.Y += step.Y;
+                    next.Y += across.Y;
+                }
+                else
+                {
+                    t = next.Z;
+                    cell.Z += step.Z;
+                    next.Z += across.Z;
+                }
             }
-            return best;
+            return null;
         }
 
         public Matrix GetGridPositionLocalMatrix(Vector3I position, MyBlockOrientation orientation)
