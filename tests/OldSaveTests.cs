@@ -14,12 +14,14 @@ namespace Medieval.Game.Tests
 {
     public class OldSaveTests
     {
-        // A save of 0.6.0 (identities and the character in the sector) loaded from Load World is upgraded by the game's
-        // compat helper: the identity joins the collection and the character comes back as the player's, through its storage, where it stood.
+        // A save of 0.6.0 (identities, the character and a large grid of two timber frames in the sector) loaded from Load World is
+        // upgraded by the game's compat helper: the identity joins the collection and the character comes back as the player's, through
+        // its storage, where it stood; the grid comes back as a large grid, its corner half a cell from the old centre, with its blocks
+        // in their cells and the half-built one at half of its integrity.
         [Fact]
         public void OldSaveIsUpgradedAsItLoads()
         {
-            using var run = GameRun.Start();
+            using var run = GameRun.Start(new[] { "Building.xml" });
             MyFileSystem.CopyAll(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "OldWorld"), Path.Combine(run.UserDataPath, "Saves", "Old World"));
 
             run.Frames(1);
@@ -34,6 +36,13 @@ namespace Medieval.Game.Tests
             Assert.InRange(VRageMath.Vector3D.Distance(new VRageMath.Vector3D(0, 1002, 0), MySession.Static.LocalCharacter.GetPosition()), 0, 0.1);
             // The saved minute, and the frame of the click on Load since.
             Assert.InRange(MySession.Static.ElapsedGameTime - TimeSpan.FromMinutes(1), TimeSpan.Zero, Sandbox.MySandboxGame.FrameTime);
+
+            Assert.True(MySession.Static.Scene.TryGetEntity(90L, out var grid));
+            Assert.Equal("LargeGrid", grid.Definition.Id.SubtypeName);
+            Assert.InRange(VRageMath.Vector3D.Distance(new VRageMath.Vector3D(10, 1000, 0), grid.GetPosition()), 0, 0.01);
+            var data = grid.Get<VRage.Components.Entity.CubeGrid.MyGridDataComponent>();
+            Assert.Equal(new[] { "TimberFrame 0 0 0", "TimberFrame 0 1 0" }, data.Blocks.Select(b => $"{b.DefinitionId.SubtypeName} {b.Position.X} {b.Position.Y} {b.Position.Z}").OrderBy(b => b));
+            Assert.Equal(150u, grid.Get<Medieval.Entities.Components.Grid.MyGridBuildingComponent>().GetBlockState(92u).BuildIntegrity);
         }
     }
 }

@@ -125,7 +125,7 @@ namespace VRage.Entity.Block
             return Vector3I.Round(Vector3.TransformNormal((Vector3)(gridCoords - blockPosition), Matrix.Transpose(matrix)));
         }
 
-        public HkShape GetCollisionShapeSafe() => default;
+        public HkShape GetCollisionShapeSafe() => HkShape.Empty;
 
         public override string ToString() => $"{DefinitionId} #{Id}";
     }

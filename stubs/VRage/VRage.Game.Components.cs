@@ -310,12 +310,14 @@ namespace VRage.Game.Components
             return component;
         }
 
-        public static MyEntityComponent CreateInstance(MyObjectBuilder_EntityComponent builder)
+        // The component reads its state from builder at once, or (deserialize false) once its entity has it in place.
+        public static MyEntityComponent CreateInstance(MyObjectBuilder_EntityComponent builder, bool deserialize = true)
         {
             var definition = string.IsNullOrEmpty(builder.SubtypeName) ? null
                 : MyDefinitionManager.Get<MyEntityComponentDefinition>(new MyDefinitionId(builder.GetType(), builder.SubtypeName), false);
             var component = CreateInstance(builder.GetType(), definition);
-            component?.Deserialize(builder);
+            if (deserialize)
+                component?.Deserialize(builder);
             return component;
         }
 

@@ -199,9 +199,12 @@ namespace VRage.Game.Entity
                 }
             foreach (var state in saved)
             {
-                var component = MyComponentFactory.CreateInstance(state);
+                var component = MyComponentFactory.CreateInstance(state, false);
                 if (component != null)
+                {
                     components.Add(component);
+                    restored[component] = state;
+                }
             }
             if (!components.OfType<MyComponentEventBus>().Any() && components.Any(c => c.GetType().GetCustomAttributes(typeof(MyDependencyAttribute), true).Cast<MyDependencyAttribute>().Any(d => d.Dependency == typeof(MyComponentEventBus))))
                 components.Add(new MyComponentEventBus());

@@ -338,9 +338,10 @@ namespace VRage.Scene
             return entity;
         }
 
+        // A builder without a definition id that names a subtype is of the container of its own type and subtype.
         public MyEntity LoadEntity(MyObjectBuilder_EntityBase builder, MyEntity parent = null, bool activate = true)
         {
-            var entity = CreateEntity(builder.DefinitionId ?? default, builder);
+            var entity = CreateEntity(builder.DefinitionId ?? (builder.SubtypeName != null ? builder.GetId() : default), builder);
             if (entity == null)
                 return null;
             if (parent != null)
