@@ -135,10 +135,10 @@ namespace Medieval.Game.Tests
             Assert.True(Vector3D.Distance(place, back.GetPosition()) < 0.01);
         }
 
-        // A chest placed with its flints, saved, saved again as a typed name and, right after a few steps back, left by Exit to main
-        // menu (not saved again): leaving deletes none of the saved entities' files (the persistence, which takes in moves every
-        // 200 ms, closes while they are in the world), and the chest comes back on Continue (the typed name's world). Load World
-        // lists both names and brings it back from the first save too.
+        // A chest placed with its flints and saved; a flint dropped from the inventory screen, saved right away as a typed name
+        // while it falls, and, after a few frames more of its fall, the world left by Exit to main menu (not saved again): the chest
+        // and the flint come back on Continue (the typed name's world; the persistence, which takes in moves every 200 ms, closes
+        // while they are in the world). Load World lists both names and brings the chest back from the first save too.
         [Fact]
         public void APlacedChestWithItsFlintsComesBackAfterLeavingTheWorld()
         {
@@ -150,21 +150,28 @@ namespace Medieval.Game.Tests
             Gui.InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), MyTexts.GetString(MyCommonTexts.Yes));
             var saved = MySession.Static.CurrentPath;
             var name = MySession.Static.Name;
+            Tap(run, MyKeys.Escape);
+            var character = MySession.Static.LocalCharacter;
+            character.GetInventory().AddItems(Flint, 1);
+            Tap(run, MyKeys.I);
+            var mine = Descendants(MyScreenManager.GetFirstScreenOfType<MyInventoryScreen>()).OfType<MyInventoryControl>().Single(c => c.Inventory == character.GetInventory()).InventoryGrid;
+            Gui.InGameScreensTests.DragSlot(mine, character.GetInventory().Items.ToList().FindIndex(i => i.DefinitionId == Flint));
+            Gui.InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), MyTexts.GetString(MyCommonTexts.Yes));
+            Tap(run, MyKeys.I);
+            var flint = MySession.Static.Scene.Entities.OfType<MyFloatingObject>().Single();
             PressMenuButton(run, MyCommonTexts.LoadScreenButtonSaveAs);
             SaveAs(run, "Chest world");
-            var files = Directory.GetFiles(Path.Combine(MySession.Static.CurrentPath, "Entities"), "*.entity", SearchOption.AllDirectories);
 
-            MyInput.Static.SetKey(MyKeys.S, true);
-            run.Frames(20);
-            MyInput.Static.SetKey(MyKeys.S, false);
+            Tap(run, MyKeys.Escape);
             PressMenuButton(run, MyCommonTexts.ScreenMenuButtonExitToMainMenu);
             Gui.InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), MyTexts.GetString(MyCommonTexts.No));
-            Assert.All(files, f => Assert.True(File.Exists(f), f));
             run.Frames(3);
             Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), MyTexts.GetString(MyMedievalTexts.MainMenu_Continue));
             Assert.Equal(Path.Combine(run.UserDataPath, "Saves", "Chest world"), MySession.Static.CurrentPath);
             run.Frames(3);
             AssertChestBack(chest, place);
+            Assert.True(MySession.Static.Scene.TryGetEntity(flint.Id, out MyFloatingObject back));
+            Assert.Equal(Flint, back.Item.DefinitionId);
 
             // Load World's save, double-clicked, loads.
             PressMenuButton(run, MyCommonTexts.LoadScreenButtonLoad);

@@ -228,6 +228,9 @@ namespace Sandbox.Engine.Physics
         private VRage.Components.MyFixedUpdate m_step;
         private Vector3D? m_followed;
 
+        // Let go where it is: a dynamic body falls to the planet's surface.
+        internal void Release() => VRage.Components.MyUpdateScheduler.Static.AddFixedUpdate(m_step ??= Step, VRage.Components.MyUpdatePriorityManager.Instance.GetPriority(typeof(VRage.Components.MyPhysicsUpdateProxy)));
+
         // One physics step of a body that was taken out of the simulation: while out, its velocity is the motion that its entity
         // is given; back in, it moves with its velocity and natural gravity until its box comes down on the planet's surface.
         private void Step()

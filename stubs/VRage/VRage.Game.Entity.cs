@@ -220,16 +220,17 @@ namespace VRage.Game.Entity
                 PositionComp.SetWorldMatrix(position.GetMatrix());
         }
 
+        // The builder the entity is saved in: a kind of entity that keeps more than its components has its own.
+        protected virtual MyObjectBuilder_EntityBase CreateObjectBuilder() => new MyObjectBuilder_EntityBase();
+
         public MyObjectBuilder_EntityBase GetObjectBuilder(bool copy = false)
         {
-            var builder = new MyObjectBuilder_EntityBase
-            {
-                EntityId = Id,
-                Name = Name,
-                PositionAndOrientation = new MyPositionAndOrientation(WorldMatrix),
-                EntityDefinitionId = Definition != null ? (SerializableDefinitionId?)Definition.Id : null,
-                ComponentContainer = new MyObjectBuilder_ComponentContainer(),
-            };
+            var builder = CreateObjectBuilder();
+            builder.EntityId = Id;
+            builder.Name = Name;
+            builder.PositionAndOrientation = new MyPositionAndOrientation(WorldMatrix);
+            builder.EntityDefinitionId = Definition != null ? (SerializableDefinitionId?)Definition.Id : null;
+            builder.ComponentContainer = new MyObjectBuilder_ComponentContainer();
             if (Definition != null)
                 builder.SubtypeName = Definition.Id.SubtypeName;
             foreach (var component in Components)

@@ -333,7 +333,9 @@ namespace VRage.Scene
                     return null;
                 }
             }
-            var entity = new MyEntity { Scene = this };
+            // A floating object comes with its item.
+            var entity = builder is MyObjectBuilder_FloatingObject floating ? new Sandbox.Game.Entities.MyFloatingObject { Item = MyInventoryItem.Create(floating.Item) } : new MyEntity();
+            entity.Scene = this;
             entity.InitFromDefinition(definition, builder);
             return entity;
         }

@@ -2989,6 +2989,9 @@ namespace Medieval.World.Persistence
 
 		public void Save()
 		{
+			// Moves and loads still queued are taken in first, as on closing, so that each saved
+			// object is in the chunks saved with it.
+			UpdateBlocking();
 			// The chunk index is written last, after entity and group saves that may change chunk
 			// membership.
 			Entities.PersistAllLoaded();

@@ -1,7 +1,8 @@
-// Stand-in for the engine's Sandbox.Game.Entities: floating objects, entities that each hold one item lying in the world, made from their container definition (FloatingObject) and spawned with a body and a half-metre box into the first active scene.
+// Stand-in for the engine's Sandbox.Game.Entities: floating objects, entities that each hold one item lying in the world, made from their container definition (FloatingObject) with a body and a half-metre box, spawned into the first active scene, and saved and loaded with their item.
 using System.Linq;
 using VRage.Components.Physics;
 using VRage.Game.Entity;
+using VRage.ObjectBuilders;
 using VRage.Scene;
 using VRageMath;
 
@@ -9,7 +10,16 @@ namespace Sandbox.Game.Entities
 {
     public class MyFloatingObject : MyEntity
     {
+        // A body and a box (half a metre) by which it lies in the world and is seen.
+        public MyFloatingObject()
+        {
+            PositionComp.LocalAABB = new BoundingBox(new Vector3(-0.25f), new Vector3(0.25f));
+            Physics = new Sandbox.Engine.Physics.MyPhysicsBody(this, RigidBodyFlag.RBF_DEFAULT);
+        }
+
         public MyInventoryItem Item { get; set; }
+
+        protected override MyObjectBuilder_EntityBase CreateObjectBuilder() => new MyObjectBuilder_FloatingObject { Item = Item.Serialize() };
     }
 
     public class MyFloatingObjects
@@ -24,9 +34,8 @@ namespace Sandbox.Game.Entities
             var floating = new MyFloatingObject { Item = item, Scene = scene };
             floating.InitFromDefinition(VRage.Game.MyDefinitionManager.Get<VRage.Game.MyContainerDefinition>(new VRage.Game.MyDefinitionId(typeof(VRage.ObjectBuilders.MyObjectBuilder_FloatingObject)), false), null);
             floating.PositionComp.SetWorldMatrix(worldMatrix);
-            // A body and a box (half a metre) by which it lies in the world and is seen.
-            floating.PositionComp.LocalAABB = new BoundingBox(new Vector3(-0.25f), new Vector3(0.25f));
-            floating.Physics = physics ?? new Sandbox.Engine.Physics.MyPhysicsBody(floating, VRage.Components.Physics.RigidBodyFlag.RBF_DEFAULT);
+            if (physics != null)
+                floating.Physics = physics;
             scene.ActivateEntity(floating);
             return floating;
         }

@@ -185,13 +185,13 @@ namespace VRage.Game.Entity
 
         public bool AddOrSpawnItem(MyDefinitionId id, int amount) => AddItems(id, Math.Min(amount, ComputeAmountThatFits(id)));
 
-        // The amount taken out lies as a floating object a metre before and above the inventory's entity.
+        // The amount taken out is let go as a floating object a metre before and above the inventory's entity, and falls to the ground.
         public bool SpawnItem(uint itemId, int amount)
         {
             if (!(FindItem(itemId) is MyInventoryItem item) || !Remove(item, amount))
                 return false;
             var at = Entity.WorldMatrix;
-            Sandbox.Game.Entities.MyFloatingObjects.Instance.Spawn(item.Clone(amount), at.Translation + at.Forward + at.Up, at.Forward, at.Up, null);
+            ((Sandbox.Engine.Physics.MyPhysicsBody)Sandbox.Game.Entities.MyFloatingObjects.Instance.Spawn(item.Clone(amount), at.Translation + at.Forward + at.Up, at.Forward, at.Up, null).Physics).Release();
             return true;
         }
 
