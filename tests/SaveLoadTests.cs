@@ -61,9 +61,17 @@ namespace Medieval.Game.Tests
             var log = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Log");
             MySession.Static.LocalCharacter.GetInventory().AddItems(log, 3);
             var characterId = MySession.Static.LocalCharacter.EntityId;
-            var settings = (MyObjectBuilder_MedievalSessionSettings)MySession.Static.Settings;
-            settings.MaximumBots = 7;
             run.Frames(30);
+            // A world setting changed as a player: the admin menu's Sun page (admin mode ticked), its sun rotation unticked.
+            Tap(run, MyKeys.F10);
+            var admin = MyScreenManager.GetFirstScreenOfType<Medieval.GUI.MyMedievalMasterScreen>();
+            Gui.InGameScreensTests.Click(admin.FocusedControl);
+            var pages = Descendants(admin).OfType<MyGuiControlCombobox>().First();
+            Gui.InGameScreensTests.Click(pages);
+            Gui.InGameScreensTests.Click(pages, new Vector2(0.5f, 4.5f));
+            Gui.InGameScreensTests.Click(Descendants(admin).OfType<Sandbox.Game.GUI.Controls.MyHorizontalAnchoredControlParent>().Single(p => ((MyGuiControlLabel)p.LeftControl).Text == "Enable Sun Rotation").RightControl);
+            Tap(run, MyKeys.Escape);
+            Assert.False(MySession.Static.Settings.EnableSunRotation);
             var played = MySession.Static.ElapsedGameTime;
 
             PressMenuButton(run, MyCommonTexts.ScreenMenuButtonSave);
@@ -90,7 +98,7 @@ namespace Medieval.Game.Tests
 
             Assert.True(MySession.Static.Ready);
             Assert.Equal(first, MySession.Static.CurrentPath);
-            Assert.Equal(7, ((MyObjectBuilder_MedievalSessionSettings)MySession.Static.Settings).MaximumBots);
+            Assert.False(MySession.Static.Settings.EnableSunRotation);
             // The played time, and the frame of the click on Load since.
             Assert.InRange(MySession.Static.ElapsedGameTime - played, System.TimeSpan.Zero, Sandbox.MySandboxGame.FrameTime);
             run.Frames(3);
