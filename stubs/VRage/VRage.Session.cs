@@ -564,21 +564,21 @@ namespace VRage.Session
             Sandbox.Game.Gui.MyGuiScreenGamePlay.OnSessionUnloading();
             VRage.Input.MyGameInput.Static.FocusManager.Clear();
             m_unloading = true;
-            // The persistence closes first, while the entities it keeps are still in the scene.
-            foreach (var component in m_loadedComponents.Where(c => c is IMyPersistenceComponent).ToList())
+            void UnloadComponent(MySessionComponent component)
             {
                 Scheduler.UnregisterAttributed(component);
                 Guard(component, "unloading", component.CallOnUnload);
+            }
+            // The persistence closes first, while the entities it keeps are still in the scene.
+            foreach (var component in m_loadedComponents.Where(c => c is IMyPersistenceComponent).ToList())
+            {
+                UnloadComponent(component);
                 m_loadedComponents.Remove(component);
             }
             Scene?.Unload();
             VRage.Systems.CoordinateSystem.MyCoordinateSystem.Static.Clear();
             for (int i = m_loadedComponents.Count - 1; i >= 0; i--)
-            {
-                var component = m_loadedComponents[i];
-                Scheduler.UnregisterAttributed(component);
-                Guard(component, "unloading", component.CallOnUnload);
-            }
+                UnloadComponent(m_loadedComponents[i]);
             m_loadedComponents.Clear();
             Scheduler.Clear();
             VRage.Game.Entity.MyEntity.CloseMarked();

@@ -199,17 +199,20 @@ namespace Medieval.Game.Tests.Gui
             Click(control);
         }
 
-        // The left button pressed at one point of the control, the mouse moved (a frame) to the other and the button let go there.
-        internal static void Drag(MyGuiControlBase control, Vector2 from, Vector2 to)
+        // The left button pressed where the mouse is moved first, the mouse moved (a frame) to where it is moved then, the button let go there.
+        private static void Drag(System.Action from, System.Action to)
         {
-            MoveTo(control, from);
+            from();
             MyInput.Static.SetMouseButton(MyMouseButtons.Left, true);
             Sandbox.MySandboxGame.Static.Update(Sandbox.MySandboxGame.FrameTime);
-            MoveTo(control, to);
+            to();
             Sandbox.MySandboxGame.Static.Update(Sandbox.MySandboxGame.FrameTime);
             MyInput.Static.SetMouseButton(MyMouseButtons.Left, false);
             Sandbox.MySandboxGame.Static.Update(Sandbox.MySandboxGame.FrameTime);
         }
+
+        // The left button pressed at one point of the control, the mouse moved (a frame) to the other and the button let go there.
+        internal static void Drag(MyGuiControlBase control, Vector2 from, Vector2 to) => Drag(() => MoveTo(control, from), () => MoveTo(control, to));
 
         private static void MoveTo(MyGuiControlBase control, Vector2 at) =>
             MyInput.Static.MousePosition = MyGuiManager.GetScreenCoordinateFromNormalizedCoordinate(control.GetPositionAbsoluteTopLeft() + control.Size * at);
@@ -223,19 +226,14 @@ namespace Medieval.Game.Tests.Gui
 
         // A grid's item dragged by the mouse: the left button pressed on its slot, the mouse moved (a frame) onto the other grid's
         // slot, or with no grid given to the top left corner, off the screen's panels, and the button let go there.
-        internal static void DragSlot(Sandbox.Gui.Controls.MyGrid grid, int index, Sandbox.Gui.Controls.MyGrid to = null, int toIndex = 0)
-        {
-            MoveTo(grid, Slot(grid, index));
-            MyInput.Static.SetMouseButton(MyMouseButtons.Left, true);
-            Sandbox.MySandboxGame.Static.Update(Sandbox.MySandboxGame.FrameTime);
-            if (to != null)
-                MoveTo(to, Slot(to, toIndex));
-            else
-                MyInput.Static.MousePosition = MyGuiManager.GetScreenCoordinateFromNormalizedCoordinate(new Vector2(0.01f));
-            Sandbox.MySandboxGame.Static.Update(Sandbox.MySandboxGame.FrameTime);
-            MyInput.Static.SetMouseButton(MyMouseButtons.Left, false);
-            Sandbox.MySandboxGame.Static.Update(Sandbox.MySandboxGame.FrameTime);
-        }
+        internal static void DragSlot(Sandbox.Gui.Controls.MyGrid grid, int index, Sandbox.Gui.Controls.MyGrid to = null, int toIndex = 0) =>
+            Drag(() => MoveTo(grid, Slot(grid, index)), () =>
+            {
+                if (to != null)
+                    MoveTo(to, Slot(to, toIndex));
+                else
+                    MyInput.Static.MousePosition = MyGuiManager.GetScreenCoordinateFromNormalizedCoordinate(new Vector2(0.01f));
+            });
 
         // A row of a list or table clicked (twice for a double click) at its middle: a table's rows are RowHeight high under its
         // header, a list box's share its height among its visible rows, a spawn list's are its style's item high.
