@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Gui.Layouts: layout behaviours and cursors keep their alignment, margin and spacing and place controls in a row or column (a child container without a size filling the space).
+// Stand-in for the engine's Sandbox.Gui.Layouts: layout behaviours and cursors keep their alignment, margin and spacing and place controls in a row or column (a child container without a size filling the space; an anchored child kept where its code puts it).
 using Sandbox.Graphics.GUI;
 using VRage.Utils;
 using VRageMath;
@@ -51,7 +51,7 @@ namespace Sandbox.Gui.Layouts
         private readonly System.Collections.Generic.HashSet<MyGuiControlBase> m_fillAcross = new System.Collections.Generic.HashSet<MyGuiControlBase>();
         private readonly System.Collections.Generic.HashSet<MyGuiControlBase> m_fillAlong = new System.Collections.Generic.HashSet<MyGuiControlBase>();
 
-        // The visible children one after another along the axis (0 across, 1 down) from the start of the space within the margin,
+        // The visible children (but the anchored ones, which keep the place their code gives them) one after another along the axis (0 across, 1 down) from the start of the space within the margin,
         // spaced, and aligned across it (0 start, 1 centre, 2 end). A child container without a size along an axis fills it: across,
         // the space's width; along, a share of the space the others leave.
         protected void Stack(MyGuiControlParent parent, int axis, int align)
@@ -59,7 +59,7 @@ namespace Sandbox.Gui.Layouts
             int across = 1 - axis;
             var start = -parent.Size / 2 + new Vector2(Margin.Left, Margin.Top);
             var space = parent.Size - new Vector2(Margin.Left + Margin.Right, Margin.Top + Margin.Bottom);
-            var visible = parent.Controls.GetVisibleControls();
+            var visible = parent.Controls.GetVisibleControls().FindAll(c => c.LayoutStyle != MyGuiControlLayoutStyle.Anchored);
             float used = 0f;
             foreach (var control in visible)
             {

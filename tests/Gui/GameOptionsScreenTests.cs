@@ -48,6 +48,28 @@ namespace Medieval.Game.Tests.Gui
             Assert.Equal(!before, saved.ShowCrosshair);
         }
     
+        // OK and Cancel stand at the panel's foot, under its settings, OK on the left and Cancel on the right; Cancel, clicked
+        // there, closes the screen.
+        [Fact]
+        public void Ok_and_cancel_stand_at_the_panels_foot()
+        {
+            using var run = GameRun.Start();
+            var screen = OpenGameOptions(run);
+            var panel = InGameScreensTests.Descendants(screen).OfType<Sandbox.Game.GUI.Controls.MyDecoratedPanel>().Single();
+            var buttons = panel.Controls.OfType<MyGuiControlImageButton>().ToList();
+            var ok = buttons.Single(b => b.Text == MyTexts.GetString(MyCommonTexts.Ok));
+            var cancel = buttons.Single(b => b.Text == MyTexts.GetString(MyCommonTexts.Cancel));
+            float Top(MyGuiControlBase c) => c.GetPositionAbsoluteTopLeft().Y;
+            float settingsBottom = panel.Controls.Except(buttons).Max(c => Top(c) + c.Size.Y);
+            var panelCentre = panel.GetPositionAbsoluteTopLeft() + panel.Size / 2;
+            foreach (var button in buttons)
+                Assert.InRange(Top(button), settingsBottom, Top(panel) + panel.Size.Y - button.Size.Y);
+            Assert.True(ok.GetPositionAbsoluteTopLeft().X + ok.Size.X < panelCentre.X && cancel.GetPositionAbsoluteTopLeft().X > panelCentre.X);
+
+            InGameScreensTests.Click(cancel);
+            Assert.Null(MyScreenManager.GetFirstScreenOfType<MyGameOptionsScreen>());
+        }
+
         [Fact]
         public void Pressing_ok_with_nothing_changed_saves_nothing()
         {

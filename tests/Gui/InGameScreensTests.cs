@@ -270,12 +270,22 @@ namespace Medieval.Game.Tests.Gui
             Drag(inventory, new Vector2(inventory.Ratio, 0.5f), new Vector2(4 / 9f, 0.5f));
             var bots = Slider(MyMedievalTexts.WorldSettings_MaxBots_Tooltip);
             Drag(bots, new Vector2(bots.Ratio, 0.5f), new Vector2(9.2f / 29, 0.5f));
-            // A Ctrl-click on a slider asks for its value instead (Escape leaves it).
-            MyInput.Static.SetKey(MyKeys.LeftControl, true);
-            Click(bots, new Vector2(0.9f, 0.5f));
-            MyInput.Static.SetKey(MyKeys.LeftControl, false);
+            // A Ctrl-click on a slider asks for its value instead (Escape leaves it); the solar altitude's asks in real degrees, 30 typed and OK store 60.
+            void CtrlClick(MyGuiControlSlider slider)
+            {
+                MyInput.Static.SetKey(MyKeys.LeftControl, true);
+                Click(slider, new Vector2(0.9f, 0.5f));
+                MyInput.Static.SetKey(MyKeys.LeftControl, false);
+            }
+            CtrlClick(bots);
             Assert.NotNull(MyScreenManager.GetFirstScreenOfType<Sandbox.Game.GUI.Dialogs.MyFloatInputDialog>());
             Tap(run, MyKeys.Escape);
+            var altitude = Slider(MyMedievalTexts.WorldSettings_SolarAltitude_Tooltip);
+            CtrlClick(altitude);
+            var dialog = MyScreenManager.GetFirstScreenOfType<Sandbox.Game.GUI.Dialogs.MyFloatInputDialog>();
+            Type(run, new string('\b', dialog.Controls.OfType<MyGuiControlTextbox>().Single().Text.Length) + "30");
+            Click(dialog.Controls.OfType<MyGuiControlButton>().Single());
+            Assert.Equal(60f, altitude.Value);
             Press(advanced, VRage.MyTexts.GetString(MyCommonTexts.Ok));
             Press(customize, VRage.MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_Button_Play));
             run.Frames(3);
@@ -286,6 +296,7 @@ namespace Medieval.Game.Tests.Gui
             Assert.Equal(VRage.Library.Utils.MyGameModeEnum.Creative, session.Settings.GameMode);
             Assert.Equal(5f, ((Medieval.ObjectBuilders.MyObjectBuilder_MedievalSessionSettings)session.Settings).InventorySizeMultiplier);
             Assert.Equal(10, ((Medieval.ObjectBuilders.MyObjectBuilder_MedievalSessionSettings)session.Settings).MaximumBots);
+            Assert.Equal(VRageMath.MathHelper.ToRadians(30f), ((Medieval.ObjectBuilders.MyObjectBuilder_MedievalSessionSettings)session.Settings).MaxSolarAltitude, 4);
             Assert.NotNull(MyScreenManager.GetFirstScreenOfType<MyGuiScreenHudMedieval>());
             Assert.Null(MyScreenManager.GetFirstScreenOfType<MyCustomizeSettingsScreen>());
         }

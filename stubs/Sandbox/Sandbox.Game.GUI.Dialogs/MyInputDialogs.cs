@@ -1,8 +1,10 @@
-// Stand-in for the engine's Sandbox.Game.GUI.Dialogs: input dialogs keep their caption, range and value and call their callback when answered; the text and amount dialogs have their focused text box (the amount's takes digits) and OK button.
+// Stand-in for the engine's Sandbox.Game.GUI.Dialogs: input dialogs keep their caption, range and value and call their callback when answered; the text, amount and float dialogs have their focused text box (the amount's takes digits, the float's a number) and an OK button under it.
 using System;
 using System.Collections.Generic;
 using Sandbox.Graphics.GUI;
 using Sandbox.Gui.Styles;
+using VRage.Utils;
+using VRageMath;
 
 namespace Sandbox.Game.GUI.Dialogs
 {
@@ -32,10 +34,10 @@ namespace Sandbox.Game.GUI.Dialogs
             CloseScreen();
         }
 
-        // The value is typed in a focused text box; OK, or Enter in the box, answers with the text read as a value.
+        // The value is typed in a focused text box; OK (under the box), or Enter in the box, answers with the text read as a value.
         protected void AddTextbox(string text, int maxLength, MyGuiControlTextboxType type, Func<string, T> read)
         {
-            var textbox = new MyGuiControlTextbox(defaultText: text, maxLength: maxLength, type: type);
+            var textbox = new MyGuiControlTextbox(new Vector2(0f, -0.02f), text, maxLength, type: type);
             void Answer()
             {
                 Value = read(textbox.Text);
@@ -43,7 +45,7 @@ namespace Sandbox.Game.GUI.Dialogs
             }
             textbox.EnterPressed += _ => Answer();
             Controls.Add(textbox);
-            Controls.Add(new MyGuiControlButton(text: "OK", onButtonClick: _ => Answer()));
+            Controls.Add(new MyGuiControlButton(new Vector2(0f, 0.01f), text: "OK", onButtonClick: _ => Answer(), originAlign: MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_TOP));
             FocusedControl = textbox;
         }
     }
@@ -56,6 +58,10 @@ namespace Sandbox.Game.GUI.Dialogs
         {
             MinValue = min ?? minValue;
             MaxValue = max ?? maxValue;
+            // A number (a point before its decimals) kept within the range; what isn't one leaves the value as it was.
+            AddTextbox(Value.ToString(System.Globalization.CultureInfo.InvariantCulture), 20, MyGuiControlTextboxType.Normal,
+                text => float.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var value)
+                    ? MathHelper.Clamp(value, MinValue, MaxValue) : Value);
         }
 
         public float MinValue { get; }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Graphics.GUI: tables, listboxes, grids, panels, progress bars and text areas keep their rows, items, selection and text; a click on a table's or listbox's row selects it, a second one soon after raises its double click; an item dragged is dropped, as its button is let go, on the grid slot under the cursor.
+// Stand-in for the engine's Sandbox.Graphics.GUI: tables, listboxes, grids, panels, progress bars and text areas keep their rows, items, selection and text; a click on a table's or listbox's row selects it, a second one soon after raises its double click; a click on a table's sortable column header sorts its rows by it (again the other way); an item dragged is dropped, as its button is let go, on the grid slot under the cursor.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -94,6 +94,9 @@ namespace Sandbox.Graphics.GUI
         private int? m_selectedRowIndex;
         private readonly Dictionary<int, Comparison<Cell>> m_comparisons = new Dictionary<int, Comparison<Cell>>();
         private readonly Dictionary<int, string> m_columnNames = new Dictionary<int, string>();
+        private float[] m_columnWidths;
+        private int? m_sortColumn;
+        private SortStateEnum m_sortState;
 
         public MyGuiControlTable()
             : base(null, null, null, null, null, true, true, false, MyGuiControlHighlightType.WHEN_ACTIVE, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER)
@@ -176,13 +179,24 @@ namespace Sandbox.Graphics.GUI
         public void DoubleClickRow(int index) => ItemDoubleClicked?.Invoke(this, new EventArgs { RowIndex = index });
 
         // A left click on a row (under the header, each row as high as RowHeight) selects it, and a second click soon after raises
-        // its double click.
+        // its double click. A click on the header sorts by the column under it (its share of the width, the custom widths' or even):
+        // the other way if it is the column sorted by, ascending otherwise.
         public override MyGuiControlBase HandleInput()
         {
             var handled = base.HandleInput();
             if (!m_clicked)
                 return handled;
-            int index = (int)((MyGuiManager.MouseCursorPosition.Y - GetPositionAbsoluteTopLeft().Y) / RowHeight) - (HeaderVisible ? 1 : 0);
+            var at = MyGuiManager.MouseCursorPosition - GetPositionAbsoluteTopLeft();
+            int index = (int)(at.Y / RowHeight) - (HeaderVisible ? 1 : 0);
+            if (index == -1 && HeaderVisible)
+            {
+                int column = 0;
+                float x = at.X / Size.X;
+                while (column < ColumnsCount - 1 && (x -= m_columnWidths?[column] ?? 1f / ColumnsCount) > 0)
+                    column++;
+                SortByColumn(column, column == m_sortColumn ? Switched() : SortStateEnum.Ascending);
+                return this;
+            }
             if (index < 0 || index >= m_rows.Count)
                 return handled;
             SelectRow(index);
@@ -199,22 +213,33 @@ namespace Sandbox.Graphics.GUI
 
         public void SetColumnAlign(int colIdx, MyGuiDrawAlignEnum align = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_CENTER) { }
 
-        public void SetCustomColumnWidths(params float[] p) { }
+        public void SetCustomColumnWidths(params float[] p) => m_columnWidths = p;
 
+        // The rows sorted by the column's comparison (a column without one isn't sortable) in the given direction (ascending when
+        // none is given, or the table's direction so far when it is to be kept); the column and direction are kept for Sort.
         public void SortByColumn(int columnIdx, SortStateEnum? defaultSortingState = null, bool keepPreviousSortDirection = false)
         {
             if (!m_comparisons.TryGetValue(columnIdx, out var comparison))
                 return;
+            m_sortColumn = columnIdx;
+            m_sortState = keepPreviousSortDirection && m_sortState != SortStateEnum.Unsorted ? m_sortState : defaultSortingState ?? SortStateEnum.Ascending;
             var selected = SelectedRow;
             var sorted = m_rows.OrderBy(r => r, Comparer<Row>.Create((a, b) => comparison(a.GetCell(columnIdx), b.GetCell(columnIdx)))).ToList();
-            if (defaultSortingState == SortStateEnum.Descending)
+            if (m_sortState == SortStateEnum.Descending)
                 sorted.Reverse();
             m_rows.Clear();
             m_rows.AddRange(sorted);
             SelectedRow = selected;
         }
 
-        public void Sort(bool switchSort = true) { }
+        // Sorted again by the column last chosen, the other way when switched.
+        public void Sort(bool switchSort = true)
+        {
+            if (m_sortColumn.HasValue)
+                SortByColumn(m_sortColumn.Value, switchSort ? Switched() : m_sortState);
+        }
+
+        private SortStateEnum Switched() => m_sortState == SortStateEnum.Ascending ? SortStateEnum.Descending : SortStateEnum.Ascending;
 
         public void ScrollToTop() { }
 
