@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Screens.Helpers: toolbars keeping items in paged slots (an inventory item's activation equips it on the toolbar's entity; the local toolbar is the controlled character's; its input context, pushed when it becomes current, selects slots by their keys), toolbar items made from builders by [MyToolbarItemDescriptor], the local toolbar and the toolbar control; nothing is drawn.
+// Stand-in for the engine's Sandbox.Game.Screens.Helpers: toolbars keeping items in paged slots (an inventory item's activation equips a hand item on the toolbar's entity, activates another for it; the local toolbar is the controlled character's; its input context, pushed when it becomes current, selects slots by their keys), toolbar items made from builders by [MyToolbarItemDescriptor], the local toolbar and the toolbar control (as big as its slots); nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -157,12 +157,18 @@ namespace Sandbox.Game.Screens.Helpers
 
         public override UpdateResult Update(MyToolbar toolbar) => UpdateResult.None;
 
-        // Activating the item equips it on the toolbar's entity; deactivating takes it off.
+        // Activating a hand item equips it on the toolbar's entity (deactivating takes it off); another item is activated for the
+        // entity (a consumable eaten) and stays inactive.
         public override bool Activate()
         {
             var entity = OwningToolbar?.Entity;
             var inventory = entity?.GetInventory();
             var item = (ItemId.HasValue ? inventory?.FindItem(ItemId.Value) : null) ?? inventory?.FindItem(DefinitionId);
+            if (item != null && !(item is Sandbox.Game.Inventory.MyHandItem))
+            {
+                Sandbox.Game.Inventory.MyItemActivateHelper.ActivateItem(entity, inventory, item);
+                return false;
+            }
             var equipment = entity?.Components.Get<Sandbox.Entities.Components.MyEntityEquipmentComponent>();
             if (!(item is Sandbox.Game.Inventory.MyHandItem handItem) || equipment == null || !(equipment.IsEquipped(handItem) || equipment.EquipItem(handItem)))
                 return false;
@@ -455,7 +461,8 @@ namespace Sandbox.Game.Screens.Helpers
     {
         public MyGuiControlToolbar()
         {
-            ToolbarGrid = new MyGrid { ColumnsCount = MyToolbar.SlotCount, RowsCount = 1 };
+            ToolbarGrid = new MyGrid { ColumnsCount = MyToolbar.SlotCount, RowsCount = 1, Size = new Sandbox.Gui.Styles.MyGridStyle().ItemSize * new Vector2(MyToolbar.SlotCount, 1) };
+            Size = ToolbarGrid.Size;
             Controls.Add(ToolbarGrid);
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Graphics.GUI: tables, listboxes, grids, panels, progress bars and text areas keep their rows, items, selection and text; a click on a table's or listbox's row selects it, a second one soon after raises its double click; an item dragged is dropped, as its button is let go, on the grid slot under the cursor.
+// Stand-in for the engine's Sandbox.Graphics.GUI: tables, listboxes, grids, panels, progress bars and text areas keep their rows, items, selection and text; a click on a table's or listbox's row selects it, a second one soon after raises its double click; an item dragged is dropped, as its button is let go, on the grid slot under the cursor (none of a disabled control).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -641,7 +641,7 @@ namespace Sandbox.Graphics.GUI
         private Sandbox.Gui.Controls.MyGrid.Item m_item;
 
         // Dragging, the button it was dragged with let go drops the item on the slot under the cursor of the visible grid there on
-        // its screen, or on no grid where none is.
+        // its screen (on no slot of a grid that is, or is in, a disabled control), or on no grid where none is.
         public override MyGuiControlBase HandleInput()
         {
             var button = m_dragAction == MyGuiConstants.ACTION_SECONDARY_CLICK ? VRage.Input.Devices.Mouse.MyMouseButtons.Right : VRage.Input.Devices.Mouse.MyMouseButtons.Left;
@@ -650,9 +650,11 @@ namespace Sandbox.Graphics.GUI
             var cursor = MyGuiManager.MouseCursorPosition;
             var grid = GridAt(GetTopMostOwnerScreen()?.Controls ?? Enumerable.Empty<MyGuiControlBase>(), cursor);
             IsActive = false;
-            ItemDropped?.Invoke(this, new MyDragAndDropEventArgs { DragFrom = m_dragFrom, DropTo = new MyDragAndDropInfo { Grid = grid, ItemIndex = grid?.SlotAt(cursor) }, Item = m_item, DragAction = m_dragAction });
+            ItemDropped?.Invoke(this, new MyDragAndDropEventArgs { DragFrom = m_dragFrom, DropTo = new MyDragAndDropInfo { Grid = grid, ItemIndex = Takes(grid) ? grid?.SlotAt(cursor) : null }, Item = m_item, DragAction = m_dragAction });
             return this;
         }
+
+        private static bool Takes(MyGuiControlBase control) => control == null || control.Enabled && Takes(control.Parent);
 
         // The grid under the cursor among the visible controls and their children, the last drawn (on top) first.
         private static Sandbox.Gui.Controls.MyGrid GridAt(IEnumerable<MyGuiControlBase> controls, Vector2 cursor)
