@@ -75,5 +75,29 @@ namespace Medieval.Game.Tests
             run.Frames(6 * 60);
             Assert.True(item.Closed);
         }
+
+        // A fracture piece (made as world setup, tests/Data/Wear.xml) lies in the world, its decay 10 minutes off: the admin menu's
+        // Trash page (admin mode ticked) 'Fractures' button decays it at once, and it is gone when its fading ends.
+        [Fact]
+        public void TheAdminMenusFracturesButtonClearsTheFracturePieces()
+        {
+            using var run = GameRun.Start(new[] { "Wear.xml" }, "-quicklaunch");
+            run.Frames(3);
+            var piece = GameRun.Spawn("FracturePiece");
+            piece.PositionComp.SetPosition(MySession.Static.LocalCharacter.GetPosition() + new VRageMath.Vector3D(2, 0, 0));
+            run.Frames(6 * 60);
+            Assert.False(piece.MarkedForClose);
+
+            Gui.InGameScreensTests.Tap(run, MyKeys.F10);
+            var admin = MyScreenManager.GetFirstScreenOfType<Medieval.GUI.MyMedievalMasterScreen>();
+            Gui.InGameScreensTests.Click(admin.FocusedControl);
+            var pages = Gui.InGameScreensTests.Descendants(admin).OfType<MyGuiControlCombobox>().First();
+            Gui.InGameScreensTests.Click(pages);
+            Gui.InGameScreensTests.Click(pages, new VRageMath.Vector2(0.5f, 3.5f));
+            Gui.InGameScreensTests.Press(admin, MyTexts.GetString(MyMedievalTexts.ScreenGameplayOptions_Fractures));
+            Gui.InGameScreensTests.Tap(run, MyKeys.Escape);
+            run.Frames(6 * 60);
+            Assert.True(piece.Closed);
+        }
     }
 }

@@ -433,5 +433,65 @@ namespace Medieval.Game.Tests
             Assert.Null(handItems.GetBehavior<MyBuilderToolBehavior>());
             Assert.False(behavior.IsActive);
         }
+
+        // Worn tools (tests/Data/Wear.xml). A seed bag of 6, taken up, sows on the soil where the character looks, turned a sixth of a
+        // round each time: it is there after five sowings and gone after the sixth.
+        [Fact]
+        public void ASeedBagOfSixSowsSixTimesAndIsGone()
+        {
+            using var run = GameRun.Start(new[] { "SeedBag.xml", "Wear.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var character = Sandbox.Game.World.MySession.Static.LocalCharacter;
+            var bag = new MyDefinitionId(typeof(MyObjectBuilder_SeedBagHandItem), "SixSeeds");
+            TakeUp(run, bag);
+            for (var i = 0; i < 6; i++)
+            {
+                Assert.NotNull(character.GetInventory().FindItem(bag));
+                Turn(character, Math.PI / 3, -MathHelper.PiOver4);
+                run.Frames(1);
+                Click(run);
+            }
+            Assert.Null(character.GetInventory().FindItem(bag));
+        }
+
+        // A hoe of durability 2 plows twice: worn to 0, it leaves the hand and the inventory, and its broken hoe is in the inventory.
+        [Fact]
+        public void AToolWornOutLeavesTheHandForItsBrokenItem()
+        {
+            using var run = GameRun.Start(new[] { "Plow.xml", "Wear.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var character = Sandbox.Game.World.MySession.Static.LocalCharacter;
+            var hoe = new MyDefinitionId(typeof(MyObjectBuilder_DurableItem), "Hoe");
+            TakeUp(run, hoe);
+            for (var i = 0; i < 2; i++)
+            {
+                Turn(character, Math.PI / 3, -MathHelper.PiOver4);
+                run.Frames(1);
+                Click(run);
+            }
+            Assert.Null(character.GetInventory().FindItem(hoe));
+            Assert.Equal(1, character.GetInventory().GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "BrokenHoe")));
+            Assert.Null(character.Components.Get<MyCharacterHandItemsComponent>().MainHand);
+            Assert.Empty(character.Components.Get<MyEntityEquipmentComponent>().EquippedItems);
+        }
+
+        // A torch of 3 taken up burns a tick a second: after 2.5 s it is still held, after 3.5 s it is gone from the inventory and the hand.
+        [Fact]
+        public void ATorchBurnsForItsDurabilityThenLeavesTheInventoryAndTheHand()
+        {
+            using var run = GameRun.Start(new[] { "Wear.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var character = Sandbox.Game.World.MySession.Static.LocalCharacter;
+            var handItems = character.Components.Get<MyCharacterHandItemsComponent>();
+            var torch = new MyDefinitionId(typeof(MyObjectBuilder_HandItem), "Torch");
+            TakeUp(run, torch);
+            run.Frames(150);
+            Assert.NotNull(character.GetInventory().FindItem(torch));
+            Assert.NotNull(handItems.GetBehavior<Medieval.Entities.Components.MyTimedDurabilityBehavior>());
+            run.Frames(60);
+            Assert.Null(character.GetInventory().FindItem(torch));
+            Assert.Null(handItems.MainHand);
+            Assert.Null(handItems.GetBehavior<Medieval.Entities.Components.MyTimedDurabilityBehavior>());
+        }
     }
 }

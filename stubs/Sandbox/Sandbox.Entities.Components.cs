@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Entities.Components: the equipment component (made from its builder), which keeps the items an entity has equipped and the entity of each in its hand (from the item's container definition, if any; held at the head, no hand bone), hands them to the hand items component (which makes their behaviours) and raises events when they change.
+// Stand-in for the engine's Sandbox.Entities.Components: the equipment component (made from its builder), which keeps the items an entity has equipped and the entity of each in its hand (from the item's container definition, if any; held at the head, no hand bone), hands them to the hand items component (which makes their behaviours), unequips one taken out of the inventory and raises events when they change.
 using System;
 using System.Collections.Generic;
 using Sandbox.Game;
@@ -33,6 +33,11 @@ namespace Sandbox.Entities.Components
             if (item == null || !AllowEquipmentChange || m_equipped.Contains(item))
                 return false;
             m_equipped.Add(item);
+            if (Inventory is { } inventory)
+            {
+                inventory.ItemRemoved -= OnItemRemoved;
+                inventory.ItemRemoved += OnItemRemoved;
+            }
             if (Entity?.Scene != null && !m_itemEntities.ContainsKey(item))
             {
                 var itemEntity = Entity.Scene.CreateEntity(MyDefinitionManager.Get<MyContainerDefinition>(item.DefinitionId, false)?.Id ?? default);
@@ -63,6 +68,13 @@ namespace Sandbox.Entities.Components
                 Entity?.Components.Get<MyCharacterHandItemsComponent>()?.Unequip(handItem);
             ItemUnequipped?.Invoke(item);
             return true;
+        }
+
+        // An equipped item taken out of the inventory is unequipped.
+        private void OnItemRemoved(MyInventoryBase inventory, MyInventoryItem item, int amount)
+        {
+            if (item is MyEquipmentItem equipped && !inventory.Contains(item))
+                UnequipItem(equipped, true);
         }
 
         public bool IsEquipped(MyEquipmentItem item) => m_equipped.Contains(item);

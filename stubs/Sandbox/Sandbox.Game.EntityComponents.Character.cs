@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.EntityComponents.Character: hand item behaviors (made by [MyHandItemBehavior] from their definition; a tool follows its holder's targeting, and an action that starts gets its hit at once, there being no animation), the hand items component (made from its builder) that holds them, fires their actions and deactivates them when it leaves the scene, the character movement (made from its builder, with its speed multipliers; it gives a character without model data a standing person's box; it moves its entity on the clock (running ends when it stops) and turns it and its head by the controlled character's mouse or a handler's forced forward), damage, sound and animation controller components, and the AI detector (plain).
+// Stand-in for the engine's Sandbox.Game.EntityComponents.Character: hand item behaviors (made by [MyHandItemBehavior] from their definition; an item worn to 0 leaves the inventory for its broken item; a tool follows its holder's targeting, and an action that starts gets its hit at once, there being no animation), the hand items component (made from its builder) that holds them, fires their actions and deactivates them when it leaves the scene, the character movement (made from its builder, with its speed multipliers; it gives a character without model data a standing person's box; it moves its entity on the clock (running ends when it stops) and turns it and its head by the controlled character's mouse or a handler's forced forward), damage, sound and animation controller components, and the AI detector (plain).
 using System;
 using System.Collections.Generic;
 using VRage.Audio;
@@ -127,10 +127,15 @@ namespace Sandbox.Game.EntityComponents.Character
 
         public MyEntity GetItemEntity() => Equipment?.GetEquippedItemEntity(Item);
 
+        // Worn to 0, the item is taken from its holder's inventory and its definition's broken item, if any, given in its place.
         public void UpdateDurability(int change)
         {
-            if (Item is MyDurableItem durable)
-                durable.Durability = Math.Max(0, durable.Durability + change);
+            Item.Durability = Math.Max(0, Item.Durability + change);
+            if (Item.Durability > 0)
+                return;
+            var inventory = Holder.GetInventory();
+            if (inventory.Remove(Item, 1) && Item.GetDefinition() is Sandbox.Definitions.Inventory.MyDurableItemDefinition { BrokenItem: { } broken })
+                inventory.AddItems(broken, 1);
         }
     }
 

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Inventory: equipment items (with a durability), hand items, durable items (their durability set from the definition and saved), consumable and schematic items.
+// Stand-in for the engine's Sandbox.Game.Inventory: equipment items (with a durability), hand items (their durability set from the definition), durable items (theirs saved), consumable and schematic items.
 using Sandbox.Definitions.Inventory;
 using VRage.Game.Entity;
 using VRage.ObjectBuilders.Inventory;
@@ -19,19 +19,19 @@ namespace Sandbox.Game.Inventory
     public class MyHandItem : MyEquipmentItem
     {
         public new MyHandItemDefinition GetDefinition() => base.GetDefinition() as MyHandItemDefinition;
+
+        public override void Init(VRage.Game.MyDefinitionId id, int amount)
+        {
+            base.Init(id, amount);
+            if (GetDefinition() is MyHandItemDefinition definition)
+                Durability = definition.MaxDurability;
+        }
     }
 
     [MyInventoryItemType(typeof(MyObjectBuilder_DurableItem))]
     public class MyDurableItem : MyHandItem
     {
         public new MyDurableItemDefinition GetDefinition() => base.GetDefinition() as MyDurableItemDefinition;
-
-        public override void Init(VRage.Game.MyDefinitionId id, int amount)
-        {
-            base.Init(id, amount);
-            if (GetDefinition() is MyDurableItemDefinition definition)
-                Durability = definition.MaxDurability;
-        }
 
         public override bool CanStack(MyInventoryItem other) => base.CanStack(other) && ((MyDurableItem)other).Durability == Durability;
 

@@ -11,6 +11,7 @@ using VRage.Input;
 using VRage.Input.Devices.Keyboard;
 using VRage.ObjectBuilders.Inventory;
 using VRage.Session;
+using VRageMath;
 using Xunit;
 
 namespace Medieval.Game.Tests.Gui
@@ -114,6 +115,48 @@ namespace Medieval.Game.Tests.Gui
             run.Frames(1);
             Assert.Equal(2, character.GetInventory().GetItemAmount(log));
             Assert.True(floating.Closed);
+        }
+
+        // With no container open, half the logs Ctrl-clicked (20: 10 left), a stone Alt-clicked (3: 2 left) and the other logs dragged
+        // onto the ground's grid lie in the world before the character, where the ground lists them; dragged back, they are taken.
+        [Fact]
+        public void ItemsMovedToTheGroundLieBeforeTheCharacterAndAreTakenBack()
+        {
+            using var run = GameRun.Start(new[] { "Inventory.xml" }, "-quicklaunch");
+            run.Frames(3);
+            MyDefinitionId log = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Log"), stone = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Stone");
+            var character = MySession.Static.LocalCharacter;
+            var inventory = character.GetInventory();
+            inventory.Clear();
+            inventory.AddItems(log, 20);
+            inventory.AddItems(stone, 3);
+
+            InGameScreensTests.Tap(run, MyKeys.I);
+            var controls = InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyInventoryScreen>()).OfType<MyInventoryControl>().ToArray();
+            var ground = controls.Single(c => c.Inventory is MyGroundInventory).InventoryGrid;
+            var mine = controls.Single(c => c.Inventory == inventory).InventoryGrid;
+            foreach (var (key, slot) in new[] { (MyKeys.LeftControl, 0), (MyKeys.LeftAlt, 1) })
+            {
+                MyInput.Static.SetKey(key, true);
+                InGameScreensTests.ClickSlot(mine, slot);
+                MyInput.Static.SetKey(key, false);
+            }
+            Assert.Equal(10, inventory.GetItemAmount(log));
+            Assert.Equal(2, inventory.GetItemAmount(stone));
+            InGameScreensTests.DragSlot(mine, 0, ground);
+            Assert.Equal(0, inventory.GetItemAmount(log));
+            run.Frames(60);
+
+            var lying = MySession.Static.Scene.Entities.OfType<MyFloatingObject>().ToArray();
+            Assert.Equal(21, lying.Sum(d => d.Item.Amount));
+            Assert.All(lying, d => Assert.InRange(Vector3D.Dot(d.PositionComp.GetPosition() - character.PositionComp.GetPosition(), character.WorldMatrix.Forward), 0.5, 1.5));
+            var listed = Enumerable.Range(0, ground.GetItemsCount(true)).Select(i => (MyInventoryItem)ground.GetItemAt(i).UserData).ToArray();
+            Assert.Equal(20, listed.Where(i => i.DefinitionId == log).Sum(i => i.Amount));
+            Assert.Equal(1, listed.Where(i => i.DefinitionId == stone).Sum(i => i.Amount));
+            foreach (var item in listed)
+                InGameScreensTests.DragSlot(ground, 0, mine);
+            Assert.Equal(20, inventory.GetItemAmount(log));
+            Assert.Equal(3, inventory.GetItemAmount(stone));
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.SessionComponents: MyPlayerAdministrationSystem, the promotion level of each player and the banned players, kept as set.
+// Stand-in for the engine's Sandbox.Game.SessionComponents: MyPlayerAdministrationSystem, the promotion level of each player (the host of this offline game an admin) and the banned players, kept as set.
 using System;
 using System.Collections.Generic;
 
@@ -21,7 +21,7 @@ namespace Sandbox.Game.SessionComponents
         public event Action<PromotionData> OnPlayerPromoted;
 
         public static PromotionLevel GetPromotionLevel(ulong userId) =>
-            Static != null && Static.m_levels.TryGetValue(userId, out var level) ? level : PromotionLevel.None;
+            Static != null && Static.m_levels.TryGetValue(userId, out var level) ? level : userId == Sandbox.Game.Multiplayer.Sync.MyId ? PromotionLevel.Admin : PromotionLevel.None;
 
         public static bool IsElevatedUser(ulong userId) => GetPromotionLevel(userId) != PromotionLevel.None;
 

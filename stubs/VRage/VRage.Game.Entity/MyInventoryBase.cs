@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Game.Entity: MyInventoryBase, the inventory component: stacks of items counted, found (also by tag), added, removed and transferred, dropped into the world as a floating object, filled from a loot table, with a contents-changed event.
+// Stand-in for the engine's VRage.Game.Entity: MyInventoryBase, the inventory component: stacks of items counted, found (also by tag), added (what doesn't fit put into the world), removed and transferred, dropped into the world as a floating object, filled from a loot table, with a contents-changed event.
 using System;
 using System.Collections.Generic;
 using VRage.Collections;
@@ -183,7 +183,15 @@ namespace VRage.Game.Entity
             return true;
         }
 
-        public bool AddOrSpawnItem(MyDefinitionId id, int amount) => AddItems(id, Math.Min(amount, ComputeAmountThatFits(id)));
+        // What fits is added; the rest is put into the world before the inventory's entity.
+        public bool AddOrSpawnItem(MyDefinitionId id, int amount)
+        {
+            var fits = Math.Min(amount, ComputeAmountThatFits(id));
+            MyEntity spawned = null;
+            if (amount > fits)
+                MyInventoryItem.Create(id, amount - fits).SpawnInWorldOrLootBag(Entity, ref spawned);
+            return AddItems(id, fits);
+        }
 
         // The amount taken out is let go as a floating object a metre before and above the inventory's entity, and falls to the ground.
         public bool SpawnItem(uint itemId, int amount)
