@@ -4,6 +4,7 @@ using Sandbox.Engine.Utils;
 using Sandbox.Game.Entities;
 using Sandbox.Game.EntityComponents.Character;
 using VRage.Game;
+using VRage.Game.Entity;
 using VRage.Input;
 using VRage.Input.Devices.Keyboard;
 using VRage.Input.Devices.Mouse;
@@ -16,6 +17,18 @@ namespace Medieval.Game.Tests
 {
     public class CarryTests
     {
+        // An entity of the container (a unit box) laid on the ground 1.2 m before the character.
+        internal static MyEntity Lay(string container)
+        {
+            var character = MySession.Static.LocalCharacter;
+            var planet = MyGamePruningStructureSandbox.GetClosestPlanet(character.PositionComp.GetPosition());
+            var ground = planet.GetClosestSurfacePointGlobal(character.PositionComp.GetPosition() + character.WorldMatrix.Forward * 1.2);
+            var entity = MySession.Static.Scene.CreateEntity(new MyDefinitionId(typeof(MyObjectBuilder_EntityBase), container));
+            entity.PositionComp.SetWorldMatrix(MatrixD.CreateWorld(ground + character.WorldMatrix.Up * 0.5, character.WorldMatrix.Forward, character.WorldMatrix.Up));
+            MySession.Static.Scene.ActivateEntity(entity);
+            return entity;
+        }
+
         // With no tool on the toolbar, the primary action's button (as a player presses it) picks up the crate that the character
         // looks down at; looking up, the character carries it before its eyes as it walks, lets go while walking, and the crate
         // flies on and comes down on the ground beyond the point of release.
@@ -26,10 +39,8 @@ namespace Medieval.Game.Tests
             run.Frames(3);
             var character = MySession.Static.LocalCharacter;
             var planet = MyGamePruningStructureSandbox.GetClosestPlanet(character.PositionComp.GetPosition());
-            var ground = planet.GetClosestSurfacePointGlobal(character.PositionComp.GetPosition() + character.WorldMatrix.Forward * 1.2);
-            var crate = MySession.Static.Scene.CreateEntity(new MyDefinitionId(typeof(MyObjectBuilder_EntityBase), "Crate"));
-            crate.PositionComp.SetWorldMatrix(MatrixD.CreateWorld(ground + character.WorldMatrix.Up * 0.5, character.WorldMatrix.Forward, character.WorldMatrix.Up));
-            MySession.Static.Scene.ActivateEntity(crate);
+            var crate = Lay("Crate");
+            var ground = crate.PositionComp.GetPosition() - character.WorldMatrix.Up * 0.5;
             var manipulation = MySession.Static.Components.Get<MyManipulationComponent>();
             ToolsTests.LookAt(character, crate.PositionComp.GetPosition());
 
@@ -55,6 +66,41 @@ namespace Medieval.Game.Tests
             Assert.Equal(Vector3.Zero, crate.Physics.LinearVelocity);
             Assert.InRange(Vector3D.Distance(crate.PositionComp.GetPosition(), planet.WorldMatrix.Translation) - planet.AverageRadius, 0.5, 0.5 * Math.Sqrt(2));
             Assert.True(Vector3D.Dot(crate.PositionComp.GetPosition() - released, character.WorldMatrix.Forward) > 1);
+        }
+
+        // With nothing in hand, a right click on the crate ties a rope to it (manipulated, not held); walking away pulls it along
+        // after the character, and a second right click lets it go.
+        [Fact]
+        public void ARightClickTiesARopeThatPullsTheCrateAlong()
+        {
+            using var run = GameRun.Start(new[] { "Crate.xml" }, "-quicklaunch");
+            run.Frames(3);
+            var character = MySession.Static.LocalCharacter;
+            var crate = Lay("Crate");
+            var manipulation = MySession.Static.Components.Get<MyManipulationComponent>();
+            var player = MySession.Static.LocalHumanPlayer.Id;
+            ToolsTests.LookAt(character, crate.PositionComp.GetPosition());
+
+            ToolsTests.Click(run, MyMouseButtons.Right);
+            Assert.True(manipulation.IsManipulating(player));
+            Assert.True(crate.Physics.Enabled);
+            var start = crate.PositionComp.GetPosition();
+            ToolsTests.Turn(character, Math.PI, 0);
+            MyInput.Static.SetKey(MyKeys.W, true);
+            run.Frames(60);
+            MyInput.Static.SetKey(MyKeys.W, false);
+            var distance = Vector3D.Distance(crate.PositionComp.GetPosition(), character.PositionComp.GetPosition());
+            Assert.True(Vector3D.Dot(crate.PositionComp.GetPosition() - start, character.WorldMatrix.Forward) > 3);
+            Assert.InRange(distance, 1, 2);
+
+            ToolsTests.Click(run, MyMouseButtons.Right);
+            Assert.False(manipulation.IsManipulating(player));
+            var pulled = crate.PositionComp.GetPosition();
+            MyInput.Static.SetKey(MyKeys.W, true);
+            run.Frames(30);
+            MyInput.Static.SetKey(MyKeys.W, false);
+            Assert.Equal(pulled, crate.PositionComp.GetPosition());
+            Assert.True(Vector3D.Distance(pulled, character.PositionComp.GetPosition()) > distance + 1);
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Engine.Physics: ray and shape casts against the bounds of entities that have a body, entered from outside, and against voxel maps' content, and the physics body (a character's too) that keeps its rigid body (a box of its entity when made from a container definition); the only motion simulated is a dynamic body's: taken out of the simulation, it follows what moves its entity, and put back it flies on and falls under natural gravity until its box rests on the planet's surface.
+// Stand-in for the engine's Sandbox.Engine.Physics: ray and shape casts against the bounds of entities that have a body, entered from outside, and against voxel maps' content, and the physics body (a character's too) that keeps its rigid body (a box of its entity when made from a container definition); the only motion simulated is a dynamic body's: taken out of the simulation, it follows what moves its entity, and put back it flies on and falls under natural gravity until its box rests on the planet's surface or on top of another body's box; a rope that a body holds pulls the dynamic body tied to it along once stretched.
 using System.Collections.Generic;
 using System.Linq;
 using Havok;
@@ -152,9 +152,18 @@ namespace Sandbox.Engine.Physics
     [VRage.Game.Components.MyComponent(typeof(MyObjectBuilder_PhysicsBodyComponent))]
     public class MyPhysicsBody : MyPhysicsComponentBase
     {
+        // Made for an entity: it is that entity's body (its Entity) before it is added to any container.
         public MyPhysicsBody(MyEntity entity, RigidBodyFlag flags)
         {
             Flags = flags;
+            Container = entity?.Components;
+        }
+
+        // Its definition from the container (a character's physics definition) is the body's Definition.
+        public override void Init(VRage.Game.MyEntityComponentDefinition definition)
+        {
+            base.Init(definition);
+            Definition = definition;
         }
 
         // Made from a container definition: a default body.
@@ -165,9 +174,45 @@ namespace Sandbox.Engine.Physics
 
         private readonly List<HkConstraint> m_constraints = new List<HkConstraint>();
 
-        public void AddConstraint(HkConstraint constraint) => m_constraints.Add(constraint);
+        public void AddConstraint(HkConstraint constraint)
+        {
+            m_constraints.Add(constraint);
+            constraint.InWorld = true;
+            VRage.Components.MyUpdateScheduler.Static.AddFixedUpdate(m_pull ??= Pull, VRage.Components.MyUpdatePriorityManager.Instance.GetPriority(typeof(VRage.Components.MyPhysicsUpdateProxy)));
+        }
 
-        public void RemoveConstraint(HkConstraint constraint) => m_constraints.Remove(constraint);
+        public void RemoveConstraint(HkConstraint constraint)
+        {
+            m_constraints.Remove(constraint);
+            constraint.InWorld = false;
+        }
+
+        private VRage.Components.MyFixedUpdate m_pull;
+
+        // A rope held by this body pulls the dynamic body at its other end (A) along once it is stretched past its limit: that
+        // body is moved along the rope back to the limit, the planet's surface holding it up.
+        private void Pull()
+        {
+            if (m_constraints.Count == 0)
+                VRage.Components.MyUpdateScheduler.Static.RemoveFixedUpdate(m_pull);
+            foreach (var constraint in m_constraints)
+            {
+                var rope = constraint.ConstraintData as HkRopeConstraintData ?? (constraint.ConstraintData as HkMalleableConstraintData)?.Data as HkRopeConstraintData;
+                if (rope == null || !(constraint.RigidBodyA.UserObject is MyPhysicsBody pulled) || pulled.Entity == null || !pulled.Enabled || constraint.RigidBodyA.MotionType != HkMotionType.Dynamic)
+                    continue;
+                var matrix = pulled.Entity.PositionComp.WorldMatrix;
+                var end = Vector3D.Transform(rope.PivotA, matrix);
+                var anchor = Vector3D.Transform(rope.PivotB, ((MyPhysicsComponentBase)constraint.RigidBodyB.UserObject).GetWorldMatrix());
+                var stretch = Vector3D.Distance(end, anchor) - rope.LinearLimit;
+                if (stretch <= 0)
+                    continue;
+                matrix.Translation += Vector3D.Normalize(anchor - end) * stretch;
+                var planet = Sandbox.Game.Entities.MyGamePruningStructureSandbox.GetClosestPlanet(matrix.Translation);
+                if (planet != null && pulled.HeightAboveSurface(planet, matrix) < 0)
+                    matrix.Translation -= Vector3D.Normalize(matrix.Translation - planet.WorldMatrix.Translation) * pulled.HeightAboveSurface(planet, matrix);
+                pulled.Entity.PositionComp.SetWorldMatrix(matrix);
+            }
+        }
 
         public virtual void Close()
         {
@@ -255,17 +300,43 @@ namespace Sandbox.Engine.Physics
             var height = planet != null ? HeightAboveSurface(planet, matrix) : double.MaxValue;
             matrix.Translation += LinearVelocity * dt;
             var landed = height <= 0 || (planet != null && HeightAboveSurface(planet, matrix) <= 0);
-            if (landed)
+            // A box that was above the surface comes to rest on it; one that was not is left where it is.
+            if (landed && height > 0)
+                matrix.Translation -= Vector3D.Normalize(matrix.Translation - planet.WorldMatrix.Translation) * HeightAboveSurface(planet, matrix);
+            // A box in another body's box comes to rest on top of it.
+            var rise = planet != null && height > 0 ? OutOfBodies(planet, matrix) : Vector3D.Zero;
+            matrix.Translation += rise;
+            if (landed || rise != Vector3D.Zero)
             {
-                // A box that was above the surface comes to rest on it; one that was not is left where it is.
-                if (height > 0)
-                    matrix.Translation -= Vector3D.Normalize(matrix.Translation - planet.WorldMatrix.Translation) * HeightAboveSurface(planet, matrix);
                 LinearVelocity = Vector3.Zero;
                 AngularVelocity = Vector3.Zero;
                 VRage.Components.MyUpdateScheduler.Static.RemoveFixedUpdate(m_step);
             }
             if (height > 0)
                 entity.PositionComp.SetWorldMatrix(matrix);
+        }
+
+        // How far up the entity's box at the matrix must rise to be on top of the boxes of the other bodies (in the simulation,
+        // not triggers, voxel maps aside) that it is in.
+        private Vector3D OutOfBodies(Sandbox.Game.Entities.MyPlanet planet, MatrixD matrix)
+        {
+            var box = new OrientedBoundingBoxD((BoundingBoxD)Entity.PositionComp.LocalAABB, matrix);
+            var up = Vector3D.Normalize(box.Center - planet.WorldMatrix.Translation);
+            double Extent(OrientedBoundingBoxD b)
+            {
+                var axes = MatrixD.CreateFromQuaternion(b.Orientation);
+                return System.Math.Abs(Vector3D.Dot(axes.Right, up)) * b.HalfExtent.X + System.Math.Abs(Vector3D.Dot(axes.Up, up)) * b.HalfExtent.Y + System.Math.Abs(Vector3D.Dot(axes.Backward, up)) * b.HalfExtent.Z;
+            }
+            double rise = 0;
+            foreach (var other in Entity.Scene.Entities)
+            {
+                if (other == Entity || other is Sandbox.Game.Entities.MyVoxelBase || other.Physics is not { Enabled: true, RigidBody: not null } || (other.Physics.Flags & RigidBodyFlag.RBF_TRIGGER) != 0)
+                    continue;
+                var body = new OrientedBoundingBoxD((BoundingBoxD)other.PositionComp.LocalAABB, other.PositionComp.WorldMatrix);
+                if (box.Intersects(body))
+                    rise = System.Math.Max(rise, Vector3D.Dot(body.Center - box.Center, up) + Extent(body) + Extent(box));
+            }
+            return up * rise;
         }
 
         // How far the lowest point of the entity's box is above the planet's surface below it.

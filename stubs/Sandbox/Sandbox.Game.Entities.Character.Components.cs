@@ -159,7 +159,7 @@ namespace Sandbox.Game.Entities.Character.Components
                                 Hit(distance, sector, null, -line.Direction, (uint)item);
                         }
                     }
-                    else if (entity.Physics != null)
+                    else if (entity.Physics is { Enabled: true })
                     {
                         // Its own box, turned as the entity is.
                         var local = Local(entity.PositionComp.WorldMatrixNormalizedInv);

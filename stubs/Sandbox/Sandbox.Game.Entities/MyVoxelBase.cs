@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Entities: voxel maps and planets, entities over a voxel storage that keeps what is written; a line meets a voxel map where its storage's content (weighed between voxels) is over half full.
+// Stand-in for the engine's Sandbox.Game.Entities: voxel maps and planets, entities over a voxel storage that keeps what is written (a planet with a static body); a line meets a voxel map where its storage's content (weighed between voxels) is over half full.
 using System;
 using System.Collections.Generic;
 using Sandbox.Engine.Voxels;
@@ -192,6 +192,7 @@ namespace Sandbox.Game.Entities
             Provider.Shape.Radius = averageRadius;
             int size = (int)Math.Ceiling(maximumRadius) * 2;
             Init(storageName, new MyPlanetStorage(Provider, new Vector3I(size, size, size)), positionMinCorner);
+            Physics = new Sandbox.Engine.Physics.MyPhysicsBody(this, VRage.Components.Physics.RigidBodyFlag.RBF_STATIC);
         }
 
         public Vector3D GetClosestSurfacePointLocal(Vector3D localPos)
