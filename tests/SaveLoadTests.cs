@@ -20,6 +20,14 @@ using Medieval.GUI.Ingame.Inventory;
 using Sandbox.Gui.Controls;
 using VRageMath;
 using VRageRender.Import;
+using Sandbox.Game.Entities.Character;
+using VRage.Input.Devices.Mouse;
+using Medieval.Entities.Components.Grid;
+using Medieval.GameSystems;
+using Medieval.ObjectBuilders.Definitions.Inventory;
+using Medieval.WorldEnvironment.Modules;
+using Sandbox.Game.Entities.Planet;
+using VRage.Utils;
 using Xunit;
 
 namespace Medieval.Game.Tests
@@ -189,6 +197,107 @@ namespace Medieval.Game.Tests
             Assert.Equal(saved, MySession.Static.CurrentPath);
             run.Frames(3);
             AssertChestBack(chest, place);
+        }
+
+        // Saved (Save, Yes) and loaded (Load World, the save's row, Load); then saved as another name and, after Exit to main menu,
+        // continued: each time, the check holds in the world loaded.
+        private static void SaveLoadAndContinue(GameRun run, System.Action check)
+        {
+            PressMenuButton(run, MyCommonTexts.ScreenMenuButtonSave);
+            Gui.InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), MyTexts.GetString(MyCommonTexts.Yes));
+            var saved = MySession.Static.CurrentPath;
+            PressMenuButton(run, MyCommonTexts.LoadScreenButtonLoad);
+            var load = MyScreenManager.GetFirstScreenOfType<MyLoadWorldScreen>();
+            var saves = load.Controls.OfType<MyGuiControlListbox>().Single();
+            Gui.InGameScreensTests.ClickRow(saves, saves.Items.FindIndex(i => (string)i.UserData == saved));
+            Gui.InGameScreensTests.Click(load.Controls.OfType<MyGuiControlButton>().Single());
+            run.Frames(3);
+            check();
+            PressMenuButton(run, MyCommonTexts.LoadScreenButtonSaveAs);
+            SaveAs(run, "Planet world");
+            Tap(run, MyKeys.Escape);
+            PressMenuButton(run, MyCommonTexts.ScreenMenuButtonExitToMainMenu);
+            Gui.InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), MyTexts.GetString(MyCommonTexts.No));
+            run.Frames(3);
+            Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), MyTexts.GetString(MyMedievalTexts.MainMenu_Continue));
+            Assert.Equal(Path.Combine(run.UserDataPath, "Saves", "Planet world"), MySession.Static.CurrentPath);
+            run.Frames(3);
+            check();
+        }
+
+        // The planet keeps what the player did to it: an area claimed (a claim block hammered up); away from it, an oak planted and felled
+        // (cut through, its trunk cut into logs, its stump cut out), a field plowed and sown, ground dug and ground filled with a shovel.
+        [Fact]
+        public void ThePlanetKeepsItsClaimsGroundFieldsAndFelledTrees()
+        {
+            using var run = GameRun.Start(new[] { "Tools.xml", "Building.xml", "Claims.xml", "Shovel.xml", "Plow.xml", "SeedBag.xml", "Trees.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var character = MySession.Static.LocalCharacter;
+            character.GetInventory().AddItems(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Timber"), 10);
+            var claim = ToolsTests.PlaceFromToolbar(run, "claim block");
+            var position = claim.GetBlockWorldMatrix(claim.GetFirstBlock()).Translation;
+            ToolsTests.TakeUp(run, "Hammer");
+            ToolsTests.WalkUpTo(run, character, position);
+            var state = claim.Entity.Get<MyGridBuildingComponent>().GetBlockState(claim.GetFirstBlock().Id);
+            for (var i = 0; i < 100 && !state.IsFunctional; i++)
+                ToolsTests.Click(run);
+            ToolsTests.Turn(character, MathHelper.Pi, 0);
+            MyInput.Static.SetKey(MyKeys.W, true);
+            run.Frames(60);
+            MyInput.Static.SetKey(MyKeys.W, false);
+            run.Frames(10);
+
+            // The character turns left by a quarter (or as given) and looks down at the ground before it.
+            Vector3D TurnLeft(float yaw = -MathHelper.PiOver2)
+            {
+                ToolsTests.Turn(character, yaw, -MathHelper.PiOver4);
+                run.Frames(1);
+                return character.Components.Get<MyTargetingComponentBase>().Detected.Position;
+            }
+            TerrainTests.FillOakModel();
+            var axe = ToolsTests.TakeUp(run, "Axe");
+            var oak = TurnLeft(0);
+            ToolsTests.TakeUp(run, new MyDefinitionId(typeof(MyObjectBuilder_SeedBagHandItem), "OakSapling"));
+            ToolsTests.Click(run);
+            Tap(run, axe);
+            foreach (var pitch in new[] { 0, 0.3f, -MathHelper.PiOver4 })
+            {
+                ToolsTests.Turn(character, 0, pitch);
+                run.Frames(1);
+                ToolsTests.Click(run);
+            }
+            ToolsTests.TakeUp(run, "Plow");
+            var sown = TurnLeft();
+            ToolsTests.Click(run);
+            ToolsTests.TakeUp(run, new MyDefinitionId(typeof(MyObjectBuilder_SeedBagHandItem), "WheatSeeds"));
+            ToolsTests.Click(run);
+            ToolsTests.TakeUp(run, "Shovel");
+            var dug = TurnLeft();
+            ToolsTests.Click(run);
+            var filled = TurnLeft();
+            character.GetInventory().AddItems(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Dirt"), 10);
+            ToolsTests.Click(run, MyMouseButtons.Right);
+            var planet = MyGamePruningStructureSandbox.GetClosestPlanet(dug);
+            var (dugContent, filledContent) = (TerrainTests.ContentAt(planet, dug), TerrainTests.ContentAt(planet, filled));
+
+            SaveLoadAndContinue(run, () =>
+            {
+                var back = MyGamePruningStructureSandbox.GetClosestPlanet(dug);
+                Assert.Equal(MySession.Static.LocalIdentityId, MySession.Static.Components.Get<MyAreaOwnershipSystem>().GetAreaInfo(position).Owner);
+                Assert.Equal(dugContent, TerrainTests.ContentAt(back, dug));
+                Assert.Equal(filledContent, TerrainTests.ContentAt(back, filled));
+                Assert.Equal("PlantedSoil", TerrainTests.MaterialAt(back, sown));
+                var sector = back.Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(oak).DataView.LogicalSectors[0];
+                var tree = sector.GetClosestItemInside(oak, 0.5f);
+                Assert.NotEqual(-1, tree);
+                Assert.False(sector.SupportsAction(tree, MyCuttableEnvironmentModule.CutAction));
+            });
+            // The crop, sown before, ripens.
+            var field = MyGamePruningStructureSandbox.GetClosestPlanet(dug).Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(sown).DataView.LogicalSectors[0];
+            var crop = field.GetClosestItemInside(sown, 0.5f);
+            Assert.False(field.SupportsAction(crop, MyStringHash.GetOrCompute("Gather")));
+            run.Game.Update(System.TimeSpan.FromSeconds(61));
+            Assert.True(field.SupportsAction(crop, MyStringHash.GetOrCompute("Gather")));
         }
     }
 }

@@ -45,14 +45,14 @@ namespace Medieval.Game.Tests
             return (character, Assert.IsType<MyPlanet>(detected.Entity), detected.Position);
         }
 
-        private static string MaterialAt(MyPlanet planet, Vector3D world)
+        internal static string MaterialAt(MyPlanet planet, Vector3D world)
         {
             var local = world - planet.PositionLeftBottomCorner;
             return planet.Storage.GetMaterialAt(ref local)?.Id.SubtypeName;
         }
 
         // The ground's content around a point: the voxels next to the nearest one and itself.
-        private static int ContentAt(MyPlanet planet, Vector3D world)
+        internal static int ContentAt(MyPlanet planet, Vector3D world)
         {
             var min = new Vector3I(Vector3D.Round(world - planet.PositionLeftBottomCorner)) - 1;
             var max = min + 2;
@@ -177,6 +177,20 @@ namespace Medieval.Game.Tests
             Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.E);
             Assert.Equal(2, character.GetInventory().GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Wheat")));
         }
+        // The oak's model (Trees.xml), filled here (again, as models stay loaded): a stump and a trunk.
+        internal static void FillOakModel()
+        {
+            var oak = MyModels.GetModel(@"Models\Oak.mwm");
+            oak.BoundingBox = new BoundingBox(new Vector3(-0.5f, -1, -0.5f), new Vector3(0.5f, 8, 0.5f));
+            oak.ModelParts.Clear();
+            foreach (var (name, bottom, top) in new[] { (@"Models\OakStump.mwm", -1f, 1.5f), (@"Models\OakTrunk.mwm", 1.5f, 8f) })
+            {
+                var part = MyModels.GetModel(name);
+                part.BoundingBox = new BoundingBox(new Vector3(-0.5f, bottom, -0.5f), new Vector3(0.5f, top, 0.5f));
+                oak.ModelParts.Add(new MyModelPart(part, Matrix.Identity));
+            }
+        }
+
         // A planted oak (a tree item of the planet's environment sector) is cut through by an axe at the character's
         // height: the game's cutting splits its trunk off its stump; the stump stays fixed, the trunk falls free.
         [Fact]
@@ -184,14 +198,7 @@ namespace Medieval.Game.Tests
         {
             using var run = GameRun.Start(new[] { "Trees.xml" }, "-quicklaunch");
             run.Frames(2);
-            var oak = MyModels.GetModel(@"Models\Oak.mwm");
-            oak.BoundingBox = new BoundingBox(new Vector3(-0.5f, -1, -0.5f), new Vector3(0.5f, 8, 0.5f));
-            foreach (var (name, bottom, top) in new[] { (@"Models\OakStump.mwm", -1f, 1.5f), (@"Models\OakTrunk.mwm", 1.5f, 8f) })
-            {
-                var part = MyModels.GetModel(name);
-                part.BoundingBox = new BoundingBox(new Vector3(-0.5f, bottom, -0.5f), new Vector3(0.5f, top, 0.5f));
-                oak.ModelParts.Add(new MyModelPart(part, Matrix.Identity));
-            }
+            FillOakModel();
             var (character, _, _) = EquipAndAim(run, "Axe");
             // The sapling bag's slot key puts the axe away; the axe's (the first slot's) takes it up again.
             ToolsTests.TakeUp(run, new MyDefinitionId(typeof(MyObjectBuilder_SeedBagHandItem), "OakSapling"));

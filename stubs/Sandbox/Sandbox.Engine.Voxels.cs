@@ -1,6 +1,7 @@
-// Stand-in for the engine's Sandbox.Engine.Voxels: voxel storage that keeps every voxel written to it over its original voxels (a planet's: full inside its radius, its generator's material layers by depth, which its ore scanner reports), shape and material providers, and the voxel manipulator.
+// Stand-in for the engine's Sandbox.Engine.Voxels: voxel storage that keeps every voxel written to it over its original voxels (a planet's: full inside its radius, its generator's material layers by depth, which its ore scanner reports) and saves them to a file and reads them back, shape and material providers, and the voxel manipulator.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Sandbox.Engine.Voxels.Planet;
 using Sandbox.Engine.Voxels.Shape;
 using Sandbox.Game.Entities;
@@ -74,6 +75,26 @@ namespace Sandbox.Engine.Voxels
                         byte material = (dataToWrite & MyStorageDataTypeFlags.Material) != 0 ? source.Material(src) : old.Material(dst);
                         m_written[voxelRangeMin + local] = (ushort)(content | material << 8);
                     }
+        }
+
+        // The voxels written, saved to a file (each one's coordinates, content and material) and read back over the storage.
+        internal void Save(string path)
+        {
+            using (var writer = new BinaryWriter(File.Create(path)))
+                foreach (var voxel in m_written)
+                {
+                    writer.Write(voxel.Key.X);
+                    writer.Write(voxel.Key.Y);
+                    writer.Write(voxel.Key.Z);
+                    writer.Write(voxel.Value);
+                }
+        }
+
+        internal void Load(string path)
+        {
+            using (var reader = new BinaryReader(File.OpenRead(path)))
+                while (reader.BaseStream.Position < reader.BaseStream.Length)
+                    m_written[new Vector3I(reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32())] = reader.ReadUInt16();
         }
 
         public MyVoxelMaterialDefinition GetMaterialAt(ref Vector3D localCoords)

@@ -1,6 +1,7 @@
-// Stand-in for the engine's Sandbox.Game.Entities.Planet: the list of planets that exist, cube-face math over a planet's surface, a planet's environment (made from its definition, sectors made as its children for the cells asked for) and gravity components.
+// Stand-in for the engine's Sandbox.Game.Entities.Planet: the list of planets that exist, cube-face math over a planet's surface, a planet's environment (made from its definition, sectors made as its children for the cells asked for; saved with their items and storage modules and made again on load) and gravity components.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Sandbox.Engine.Voxels.Shape;
 using Sandbox.Game.WorldEnvironment;
 using Sandbox.Game.WorldEnvironment.Definitions;
@@ -147,6 +148,16 @@ namespace Sandbox.Game.Entities.Planet
 
     public class MyObjectBuilder_PlanetEnvironmentComponent : VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent
     {
+        public class ItemDefinition
+        {
+            [System.Xml.Serialization.XmlAttribute] public string Type;
+            [System.Xml.Serialization.XmlAttribute] public string Subtype;
+        }
+
+        // The item definitions and models that items name by their index, and the logical sectors.
+        public List<ItemDefinition> ItemDefinitions = new List<ItemDefinition>();
+        public List<VRage.ObjectBuilders.SerializableDefinitionId> Models = new List<VRage.ObjectBuilders.SerializableDefinitionId>();
+        public List<MyObjectBuilder_EnvironmentSector> Sectors = new List<MyObjectBuilder_EnvironmentSector>();
     }
 
     public class MyObjectBuilder_PlanetEnvironmentComponentDefinition : VRage.Game.MyObjectBuilder_EntityComponentDefinition
@@ -183,6 +194,37 @@ namespace Sandbox.Game.Entities.Planet
         private readonly List<MyPhysicalModelDefinition> m_models = new List<MyPhysicalModelDefinition>();
 
         public MyWorldEnvironmentDefinition EnvironmentDefinition { get; set; }
+
+        private List<MyObjectBuilder_EnvironmentSector> m_savedSectors = new List<MyObjectBuilder_EnvironmentSector>();
+
+        public override bool IsSerialized => true;
+
+        public override VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent Serialize(bool copy = false)
+        {
+            var builder = (MyObjectBuilder_PlanetEnvironmentComponent)base.Serialize(copy);
+            builder.ItemDefinitions = m_definitions.Select(d => new MyObjectBuilder_PlanetEnvironmentComponent.ItemDefinition { Type = d.Type.Name.String, Subtype = d.Subtype.String }).ToList();
+            builder.Models = m_models.Select(m => (VRage.ObjectBuilders.SerializableDefinitionId)m.Id).ToList();
+            builder.Sectors = m_logicalSectors.Values.Select(s => s.GetObjectBuilder()).ToList();
+            return builder;
+        }
+
+        public override void Deserialize(VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent builder)
+        {
+            var saved = (MyObjectBuilder_PlanetEnvironmentComponent)builder;
+            m_definitions.AddRange(saved.ItemDefinitions.Select(d => new MyEnvironmentItemDefinition(EnvironmentDefinition.Types.ItemTypes[d.Type], VRage.Utils.MyStringHash.GetOrCompute(d.Subtype))));
+            m_models.AddRange(saved.Models.Select(m => VRage.Game.MyDefinitionManager.Get<MyPhysicalModelDefinition>(m)));
+            m_savedSectors = saved.Sectors;
+        }
+
+        // The saved sectors are made again with their items and modules once the planet is in the scene.
+        public override void OnAddedToScene()
+        {
+            base.OnAddedToScene();
+            foreach (var saved in m_savedSectors)
+                GetSectorForPosition(saved.Position).DataView.LogicalSectors[0].Load(saved);
+            m_savedSectors.Clear();
+        }
+
         public readonly MyEnvironmentSectorProvider[] PerFaceProviders = new MyEnvironmentSectorProvider[6];
 
         public MyPlanetEnvironmentComponent()

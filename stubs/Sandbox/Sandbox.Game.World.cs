@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.World: [PreloadRequired] classes' static constructors run at the start, the game's view of the session, the world generator and its operations found by attribute, a plain spherical planet made from its container definition, the session compat helper, saving (as another name, which the session takes), and loading/leaving a session from the menus (workshop worlds only from a folder already there).
+// Stand-in for the engine's Sandbox.Game.World: [PreloadRequired] classes' static constructors run at the start, the game's view of the session, the world generator and its operations found by attribute, a plain spherical planet made from its container definition (a saved one with its components' saved state), the session compat helper, saving (as another name, which the session takes), and loading/leaving a session from the menus (workshop worlds only from a folder already there).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -100,12 +100,13 @@ namespace Sandbox.Game.World
 
         // The plain planet: a sphere of the given diameter, with the components that its container
         // definition (Planet, the generator's subtype) names, active in the session's scene.
-        public static MyEntity CreatePlanet(string storageName, string planetName, ref Vector3D positionMinCorner, int seed, float size, long entityId, MyPlanetGeneratorDefinition generatorDef, bool addGPS, bool userCreated = false)
+        // A saved planet is made with its saved components' state.
+        public static MyEntity CreatePlanet(string storageName, string planetName, ref Vector3D positionMinCorner, int seed, float size, long entityId, MyPlanetGeneratorDefinition generatorDef, bool addGPS, bool userCreated = false, MyObjectBuilder_Planet saved = null)
         {
             var session = VRage.Session.MySession.Static;
             var planet = new Sandbox.Game.Entities.MyPlanet { Scene = session.Scene, Generator = generatorDef };
             planet.InitPlanet(storageName, positionMinCorner, size / 2, size / 2, size / 2);
-            planet.InitFromDefinition(MyDefinitionManager.Get<MyContainerDefinition>(new MyDefinitionId(typeof(MyObjectBuilder_Planet), generatorDef.Id.SubtypeName), false), entityId != 0 ? new MyObjectBuilder_Planet { EntityId = entityId } : null);
+            planet.InitFromDefinition(MyDefinitionManager.Get<MyContainerDefinition>(new MyDefinitionId(typeof(MyObjectBuilder_Planet), generatorDef.Id.SubtypeName), false), saved ?? (entityId != 0 ? new MyObjectBuilder_Planet { EntityId = entityId } : null));
             session.VoxelMaps.Add(planet);
             session.Scene.ActivateEntity(planet);
             return planet;

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.WorldEnvironment.ObjectBuilders: builders of environment modules, of a saved environment sector, of the world environment definition (its item types) and of growable and farmable item definitions (their growth steps).
+// Stand-in for the engine's Sandbox.Game.WorldEnvironment.ObjectBuilders: builders of environment modules, of a saved environment sector (its items and its storage modules' state), of the world environment definition (its item types) and of growable and farmable item definitions (their growth steps).
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using VRage.Game;
@@ -77,10 +77,15 @@ namespace Sandbox.Game.WorldEnvironment.ObjectBuilders
     {
         public struct Module
         {
+            // The storage module's class (assembly-qualified name).
+            [XmlAttribute] public string Type;
             public MyObjectBuilder_EnvironmentModuleBase Builder;
         }
 
         public long SectorId;
         public List<Module> SavedModules;
+        // Where the sector is, and its items in their order.
+        public VRageMath.Vector3D Position;
+        public List<ItemInfo> Items;
     }
 }

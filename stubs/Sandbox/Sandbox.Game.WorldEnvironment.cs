@@ -1,6 +1,7 @@
-// Stand-in for the engine's Sandbox.Game.WorldEnvironment: environment sectors (which make the proxy modules their items' types name), their data view and logical storage; the storage keeps the items added to it (and tells its sector, whose proxy modules hear of them), its modules (a new one is given the items there) and its action listeners.
+// Stand-in for the engine's Sandbox.Game.WorldEnvironment: environment sectors (which make the proxy modules their items' types name), their data view and logical storage; the storage keeps the items added to it (and tells its sector, whose proxy modules hear of them), its modules (a new one is given the items there) and its action listeners, and it is saved with its items and its modules' state and loaded back.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Sandbox.Game.WorldEnvironment.Definitions;
 using Sandbox.Game.WorldEnvironment.ObjectBuilders;
 using VRage.Definitions;
@@ -178,6 +179,7 @@ namespace Sandbox.Game.WorldEnvironment
 
         internal void InitModule(MyEnvironmentStorage sector, MyObjectBuilder_Base ob, MyDefinitionId definition) => Init(sector, ob, definition);
         internal void CloseModule() => Close();
+        internal MyObjectBuilder_EnvironmentModuleBase GetModuleObjectBuilder() => GetObjectBuilder();
         internal void AddItemToModule(int item, short definitionIndex) => AddItem(item, definitionIndex);
         internal void AddItemsToModule(Dictionary<short, List<int>> itemsByDefinition) => AddItems(itemsByDefinition);
         internal void RemoveItemFromModule(int item) => RemoveItem(item);
@@ -228,21 +230,44 @@ namespace Sandbox.Game.WorldEnvironment
         {
             var module = GetModule<T>();
             if (module == null)
-            {
-                module = new T();
-                m_modules.Add(module);
-                module.InitModule(this, null, default);
-                var items = new Dictionary<short, List<int>>();
-                for (int i = 0; i < Items.Count; i++)
-                    if (Items[i].DefinitionIndex >= 0)
-                    {
-                        if (!items.TryGetValue(Items[i].DefinitionIndex, out var list))
-                            items[Items[i].DefinitionIndex] = list = new List<int>();
-                        list.Add(i);
-                    }
-                module.AddItemsToModule(items);
-            }
+                AddModule(module = new T(), null);
             return module;
+        }
+
+        // A module made with its saved state, if any, and given the items there.
+        private void AddModule(MyEnvironmentStorageModule module, MyObjectBuilder_Base saved)
+        {
+            m_modules.Add(module);
+            module.InitModule(this, saved, default);
+            var items = new Dictionary<short, List<int>>();
+            for (int i = 0; i < Items.Count; i++)
+                if (Items[i].DefinitionIndex >= 0)
+                {
+                    if (!items.TryGetValue(Items[i].DefinitionIndex, out var list))
+                        items[Items[i].DefinitionIndex] = list = new List<int>();
+                    list.Add(i);
+                }
+            module.AddItemsToModule(items);
+        }
+
+        // Saved: its items and the state of its modules that have any.
+        internal MyObjectBuilder_EnvironmentSector GetObjectBuilder() => new MyObjectBuilder_EnvironmentSector
+        {
+            SectorId = Id,
+            Position = RelativePos,
+            Items = new List<ItemInfo>(Items),
+            SavedModules = m_modules.Select(m => new MyObjectBuilder_EnvironmentSector.Module { Type = m.GetType().AssemblyQualifiedName, Builder = m.GetModuleObjectBuilder() }).Where(m => m.Builder != null).ToList(),
+        };
+
+        // A saved sector's items put back, its modules made again with their state, and the sector that views it told of each item.
+        internal void Load(MyObjectBuilder_EnvironmentSector saved)
+        {
+            Items.AddRange(saved.Items);
+            foreach (var module in saved.SavedModules)
+                AddModule((MyEnvironmentStorageModule)Activator.CreateInstance(Type.GetType(module.Type)), module.Builder);
+            for (int i = 0; i < Items.Count; i++)
+                if (Items[i].DefinitionIndex >= 0)
+                    ItemAdded?.Invoke(i);
         }
 
         public MyEnvironmentItemDefinition? GetDefinitionForItem(int item)

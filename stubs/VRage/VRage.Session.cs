@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Session: the session (settings, clock, players, components, scene; on ready the local player without an entity is respawned and the gameplay screen with the HUD put up; on unload the persistence closes before the scene goes, and the world's screens, input contexts and coordinate systems go), an entity switched to unsaved leaves the persistence; its components made from [MySessionComponent]/[MySessionComponentDescriptor] in dependency order, and its files.
+// Stand-in for the engine's VRage.Session: the session (settings, clock, players, components, scene, its planets saved with their components and written voxels and made again on load; on ready the local player without an entity is respawned and the gameplay screen with the HUD put up; on unload the persistence closes before the scene goes, and the world's screens, input contexts and coordinate systems go), an entity switched to unsaved leaves the persistence; its components made from [MySessionComponent]/[MySessionComponentDescriptor] in dependency order, and its files.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -379,7 +379,9 @@ namespace VRage.Session
                 if (entity is MyObjectBuilder_Planet planet && planet.PlanetGenerator.HasValue)
                 {
                     var minCorner = (planet.PositionAndOrientation?.Position ?? Vector3D.Zero) - new Vector3D(planet.Radius);
-                    MyWorldGenerator.CreatePlanet(planet.StorageName, null, ref minCorner, 0, planet.Radius * 2, planet.EntityId, MyDefinitionManager.Get<Sandbox.Definitions.MyPlanetGeneratorDefinition>(planet.PlanetGenerator.Value), false);
+                    var made = (Sandbox.Game.Entities.MyPlanet)MyWorldGenerator.CreatePlanet(planet.StorageName, null, ref minCorner, 0, planet.Radius * 2, planet.EntityId, MyDefinitionManager.Get<Sandbox.Definitions.MyPlanetGeneratorDefinition>(planet.PlanetGenerator.Value), false, saved: planet);
+                    if (File.Exists(VoxelsFile(path, made)))
+                        made.Storage.Load(VoxelsFile(path, made));
                 }
                 else
                     session.Scene.LoadEntity(entity);
@@ -519,7 +521,7 @@ namespace VRage.Session
             return checkpoint;
         }
 
-        // The sector holds the voxel maps (planets), which the persistence chunks don't.
+        // The sector holds the voxel maps (planets, with their components), which the persistence chunks don't.
         public MyObjectBuilder_Sector GetSector()
         {
             var sector = new MyObjectBuilder_Sector();
@@ -531,11 +533,15 @@ namespace VRage.Session
                     Radius = planet.AverageRadius,
                     PositionAndOrientation = new MyPositionAndOrientation(planet.WorldMatrix),
                     PlanetGenerator = planet.Generator?.Id,
+                    ComponentContainer = planet.GetObjectBuilder().ComponentContainer,
                 });
             return sector;
         }
 
-        // Saves the checkpoint and sector into the session folder (or the folder given).
+        // The file in the session folder that keeps the voxels written to a planet's storage.
+        private static string VoxelsFile(string path, Sandbox.Game.Entities.MyPlanet planet) => Path.Combine(path, planet.StorageName + ".voxels");
+
+        // Saves the checkpoint and sector (with its planets' written voxels) into the session folder (or the folder given).
         public bool Save(string path = null)
         {
             Saving = true;
@@ -549,6 +555,8 @@ namespace VRage.Session
                     Persistence.Root = path;
                 }
                 ForPersistence(p => p.Save());
+                foreach (var planet in VoxelMaps.Instances.OfType<Sandbox.Game.Entities.MyPlanet>())
+                    planet.Storage.Save(VoxelsFile(CurrentPath, planet));
                 var checkpoint = GetCheckpoint();
                 return MyLocalCache.SaveSector(GetSector(), CurrentPath, checkpoint.CurrentSector) && MyObjectBuilderSerializer.SerializeXML(Path.Combine(CurrentPath, CheckpointFile), false, checkpoint);
             }
