@@ -69,18 +69,63 @@ namespace Medieval.Game.Tests
             var (character, planet, target) = EquipAndAim(run, "Shovel");
             run.Frames(30);
             var dirt = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Dirt");
-            character.GetInventory().AddItems(dirt, 10);
+            character.GetInventory().AddItems(dirt, 50);
             var content = ContentAt(planet, target);
 
             ToolsTests.Click(run);
             var dug = ContentAt(planet, target);
             var dugDirt = character.GetInventory().GetItemAmount(dirt);
             Assert.True(dug < content);
-            Assert.True(dugDirt > 10);
+            Assert.True(dugDirt > 50);
 
             ToolsTests.Click(run, MyMouseButtons.Right);
             Assert.True(ContentAt(planet, target) > dug);
             Assert.True(character.GetInventory().GetItemAmount(dirt) < dugDirt);
+        }
+
+        // On ground of ore, a shovel's fill and then its dig at the same aim: the aim meets the mound, and the soil laid is dug back.
+        [Fact]
+        public void AShovelDigsBackTheSoilItFilled()
+        {
+            using var run = GameRun.Start(new[] { "OrePlanet.xml", "Shovel.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var (character, _, _) = EquipAndAim(run, "Shovel");
+            run.Frames(30);
+            var dirt = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Dirt");
+            character.GetInventory().AddItems(dirt, 50);
+
+            ToolsTests.Click(run, MyMouseButtons.Right);
+            var left = character.GetInventory().GetItemAmount(dirt);
+            ToolsTests.Click(run);
+
+            Assert.True(left < 50);
+            Assert.True(character.GetInventory().GetItemAmount(dirt) > left);
+        }
+
+        // Two digs at the same aim: the second meets the first one's hole and takes content from under it, from voxels that
+        // the first could not reach (2 m: the shovel's radius and the metre of soft edge round it).
+        [Fact]
+        public void ASecondDigDigsUnderTheFirstOnesHole()
+        {
+            using var run = GameRun.Start(new[] { "Shovel.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var (_, planet, target) = EquipAndAim(run, "Shovel");
+            run.Frames(30);
+            int Beyond()
+            {
+                var min = new Vector3I(Vector3D.Round(target - planet.PositionLeftBottomCorner)) - 4;
+                var max = min + 8;
+                var data = new MyStorageData();
+                planet.Storage.ReadRange(data, MyStorageDataTypeFlags.Content, 0, ref min, ref max);
+                var voxels = from x in Enumerable.Range(0, 9) from y in Enumerable.Range(0, 9) from z in Enumerable.Range(0, 9) select new Vector3I(x, y, z);
+                return voxels.Where(v => Vector3D.Distance(planet.PositionLeftBottomCorner + min + v, target) >= 2).Sum(v => data.Content(data.ComputeLinear(ref v)));
+            }
+
+            ToolsTests.Click(run);
+            var content = Beyond();
+            ToolsTests.Click(run);
+
+            Assert.True(Beyond() < content);
         }
 
         [Fact]

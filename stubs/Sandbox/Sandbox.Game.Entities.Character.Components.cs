@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Entities.Character.Components: the character pickup, detector and death components (plain); the shapecast detector, the character's targeting component, made from its builder, that finds on each tick what its character looks at within reach (a planet's surface, a grid's block, an environment item's model box, an entity's box) and the use object aimed at (of it, or of an entity with no body).
+// Stand-in for the engine's Sandbox.Game.Entities.Character.Components: the character pickup, detector and death components (plain); the shapecast detector, the character's targeting component, made from its builder, that finds on each tick what its character looks at within reach (a planet's ground, where the aim meets its voxel content, a grid's block, an environment item's model box, an entity's box) and the use object aimed at (of it, or of an entity with no body).
 using System;
 using Sandbox.Game.Entities.Character;
 using VRage.Components.Entity.CubeGrid;
@@ -11,6 +11,7 @@ using VRage.Game.Entity;
 using VRage.Game.Entity.UseObject;
 using VRage.Game.Models;
 using VRage.Game.ObjectBuilders.ComponentSystem;
+using VRage.Voxels;
 using VRageMath;
 
 namespace Sandbox.Game.Entities.Character.Components
@@ -99,7 +100,7 @@ namespace Sandbox.Game.Entities.Character.Components
             base.OnRemovedFromScene();
         }
 
-        // The nearest thing along the aim within reach: a planet's surface, a grid's block (as its block entity
+        // The nearest thing along the aim within reach: a planet's ground, a grid's block (as its block entity
         // where it has one), or the box of another entity with a body that the aim enters from outside.
         public override void DoDetection()
         {
@@ -124,13 +125,24 @@ namespace Sandbox.Game.Entities.Character.Components
                         continue;
                     if (entity is MyPlanet planet)
                     {
-                        // The ray's entry into the sphere of the planet's surface (seen from outside).
-                        var center = planet.WorldMatrix.Translation;
-                        var along = Vector3D.Dot(center - line.From, line.Direction);
-                        var across = (center - line.From - line.Direction * along).LengthSquared();
-                        var entry = along - Math.Sqrt(Math.Max(0, (double)planet.AverageRadius * planet.AverageRadius - across));
-                        if (across <= (double)planet.AverageRadius * planet.AverageRadius && entry >= 0)
-                            Hit(entry, planet, null, Vector3D.Normalize(line.From + line.Direction * entry - center));
+                        // Where the aim meets its voxel content (the ground as dug and filled), and that ground's normal: away from
+                        // the content's weight in the voxels around the point, weighed by their nearness.
+                        Vector3D? point = null;
+                        if (!planet.GetIntersectionWithLine(ref line, ref point))
+                            continue;
+                        var local = point.Value - planet.PositionLeftBottomCorner;
+                        var min = new Vector3I(Vector3D.Round(local)) - 2;
+                        var max = min + 4;
+                        var data = new MyStorageData();
+                        planet.Storage.ReadRange(data, MyStorageDataTypeFlags.Content, 0, ref min, ref max);
+                        var normal = Vector3D.Zero;
+                        var size = max - min;
+                        for (var voxel = new Vector3I_RangeIterator(ref Vector3I.Zero, ref size); voxel.IsValid(); voxel.MoveNext())
+                        {
+                            var offset = local - (min + voxel.Current);
+                            normal += offset * data.Content(data.ComputeLinear(ref voxel.Current)) * Math.Exp(-offset.LengthSquared());
+                        }
+                        Hit(Vector3D.Distance(line.From, point.Value), planet, null, Vector3D.Normalize(normal));
                     }
                     else if (entity.Components.Get<MyGridDataComponent>() is { } grid)
                     {
