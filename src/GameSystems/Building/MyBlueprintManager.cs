@@ -252,8 +252,7 @@ namespace Medieval.GameSystems.Building
                     }
                 }
 
-                // The file path is joined with a backslash rather than Path.Combine.
-                filePath = folderPath + $"\\{BlueprintFileName}";
+                filePath = Path.Combine(folderPath, BlueprintFileName);
                 
                 // A failed write shows an error box, removes the folder that was just created, and
                 // returns an empty string, the same failure value used by the catch below.

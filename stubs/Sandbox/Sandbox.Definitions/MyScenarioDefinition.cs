@@ -108,7 +108,7 @@ namespace Sandbox.Definitions
             ob.ModType = (MyObjectBuilder_ScenarioPreset.ModTypes?)ModType;
             ob.Settings = Settings;
             ob.Mods = Mods != null ? new List<SerializableModReference>(Mods) : new List<SerializableModReference>();
-            ob.Package = Package;
+            ob.Package = Package as MyModContext ?? MyModContext.BaseGame;
             return ob;
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Entities.Inventory: finding an item by its definition, the amount of an item or tag over several inventories, and the loot bag's container definition id.
+// Stand-in for the engine's Sandbox.Game.Entities.Inventory: finding an item by its definition or tag (as the inventory finds it), the amount of an item or tag over several inventories, and the loot bag's container definition id.
 using System.Collections.Generic;
 using System.Linq;
 using VRage.Game;
@@ -9,7 +9,7 @@ namespace Sandbox.Game.Entities.Inventory
     public static class MyInventoryTagExtensions
     {
         public static MyInventoryItem FindItemFuzzy(this MyInventoryBase inventory, MyDefinitionId id)
-            => inventory?.Items.FirstOrDefault(item => item.DefinitionId == id);
+            => inventory?.FindItemFuzzy(id);
 
         public static int GetItemAmountCombined(this IEnumerable<MyInventoryBase> inventories, MyDefinitionId id)
             => inventories.Sum(inventory => inventory?.GetItemAmountFuzzy(id) ?? 0);

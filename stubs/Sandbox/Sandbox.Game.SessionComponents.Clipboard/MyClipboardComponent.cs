@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.SessionComponents.Clipboard: the clipboard session component, which keeps the copied scene and the floating object to paste (pasted by the next primary click where the local character looks), and offers the copy, cut and blueprint events.
+// Stand-in for the engine's Sandbox.Game.SessionComponents.Clipboard: the clipboard session component, which keeps the copied scene and the floating object to paste (pasted by the next primary click where the local character looks), and offers the copy, cut and blueprint events: its keys copy the grid the local character looks at (raising the copy events) and make the copied grid a blueprint.
 using System;
 using Sandbox.Game.Entities;
 using Sandbox.Game.Entities.Character;
@@ -28,17 +28,38 @@ namespace Sandbox.Game.SessionComponents.Clipboard
         public MyObjectBuilder_Scene CopiedScene { get; set; }
         public MyObjectBuilder_EntityBase CopiedFloatingObject { get; private set; }
 
+        // The copy and blueprint keys (bound by their control definitions) go to the clipboard while the game has the input.
+        private readonly MyInputContext m_keysContext = new MyInputContext("ClipboardKeys");
+
         protected override void OnLoad()
         {
             base.OnLoad();
             Static = this;
+            m_keysContext.RegisterAction(MyStringHash.GetOrCompute("CopyGrid"), CopyGrid);
+            m_keysContext.RegisterAction(MyStringHash.GetOrCompute("CreateBlueprint"), () => { if (CopiedScene != null) OnBlueprintCreated?.Invoke(CopiedScene); });
+            m_keysContext.Push();
         }
 
         protected override void OnUnload()
         {
+            m_keysContext.Pop();
             if (Static == this)
                 Static = null;
             base.OnUnload();
+        }
+
+        // The grid the local character looks at, as it is saved, in a scene (with fresh ids, so the copy stands beside it): its listeners filter it before it is kept and take it up after.
+        private void CopyGrid()
+        {
+            var grid = MySession.Static.LocalCharacter?.Components.Get<MyTargetingComponentBase>()?.Detected.Entity?.GetTopMostParent();
+            if (grid?.Components.Get<VRage.Components.Entity.CubeGrid.MyGridDataComponent>() == null)
+                return;
+            var scene = new MyObjectBuilder_Scene();
+            scene.Entities.Add(grid.GetObjectBuilder(true));
+            grid.Scene.RemapObject(scene);
+            OnBeforeGridCopied?.Invoke(scene);
+            CopiedScene = scene;
+            OnAfterGridCopied?.Invoke(scene);
         }
 
         // The floating object waits for the next primary click, which its context (on the tools layer, on top) takes.

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Graphics.GUI: the screen stack (add (its data loaded), remove, close (all from the top), focus, first screen of a type; the focused screen's input handled, the mouse buttons' state kept for the next frame, and the visible screens drawn each frame) and the sandbox's front door to it.
+// Stand-in for the engine's Sandbox.Graphics.GUI: the screen stack (add (its data loaded), remove, close (all from the top), focus, first screen of a type; the focused screen's input handled (input it closed on going no further), the mouse buttons' state kept for the next frame, and the visible screens drawn each frame) and the sandbox's front door to it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -84,7 +84,9 @@ namespace Sandbox.Graphics.GUI
                 m_inputFocus = focus;
                 focus.HandleInput(received);
             }
-            VRage.Input.MyGameInput.Static.HandleInput(VRage.Input.MyInput.Static);
+            // A screen that closed on its input (a click on its button) took that input: the game's contexts don't get it as well.
+            if (focus?.State != MyGuiScreenState.CLOSED)
+                VRage.Input.MyGameInput.Static.HandleInput(VRage.Input.MyInput.Static);
             m_leftWasDown = VRage.Input.MyInput.Static.IsMouseDown(MyMouseButtons.Left);
             m_rightWasDown = VRage.Input.MyInput.Static.IsMouseDown(MyMouseButtons.Right);
         }

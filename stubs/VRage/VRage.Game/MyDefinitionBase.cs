@@ -21,7 +21,7 @@ namespace VRage.Game
         public string[] Icons;
         public bool Public = true;
         public bool Enabled = true;
-        public MyModContext Package = MyModContext.BaseGame;
+        public MyPackage Package = MyPackage.BaseGame;
 
         internal void InitFromBuilder(MyObjectBuilder_DefinitionBase builder) => Init(builder);
 

@@ -1,13 +1,19 @@
-// Stand-in for the engine's VRage.Game: MyModContext, the package (base game or a mod) a definition came from.
+// Stand-in for the engine's VRage.Game: the package a definition came from (the base game's), and MyModContext, a mod's package (also the base game's context for presets).
 namespace VRage.Game
 {
-    public class MyModContext
+    public class MyPackage
     {
-        public static readonly MyModContext BaseGame = new MyModContext { Id = "BaseGame", Name = "BaseGame", IsMain = true };
+        public static readonly MyPackage BaseGame = new MyPackage { Id = "BaseGame", Name = "BaseGame", IsMain = true };
 
         public string Id;
         public string Name;
         public bool IsMain;
+    }
+
+    public class MyModContext : MyPackage
+    {
+        public static readonly new MyModContext BaseGame = new MyModContext { Id = "BaseGame", Name = "BaseGame", IsMain = true };
+
         public int Index;
         public VRage.GameServices.MyWorkshopItem WorkshopItem;
     }

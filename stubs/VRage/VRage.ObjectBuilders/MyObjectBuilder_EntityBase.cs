@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.ObjectBuilders: the saved entity (its ids remapped with its components') and its component container.
+// Stand-in for the engine's VRage.ObjectBuilders: the saved entity (its ids remapped with its components'; morphed into another container with the state of that container's components) and its component container.
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
@@ -42,7 +42,11 @@ namespace VRage.ObjectBuilders
         {
             var result = (MyObjectBuilder_EntityBase)source.Clone();
             if (container != null)
+            {
                 result.EntityDefinitionId = container.Id;
+                // It keeps the state of the components that its new container has.
+                result.ComponentContainer?.Components.RemoveAll(component => !container.Components.Exists(entry => entry.Type == component.GetType()));
+            }
             return result;
         }
     }

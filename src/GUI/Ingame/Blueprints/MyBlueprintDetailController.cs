@@ -254,7 +254,7 @@ namespace Medieval.GUI.Ingame.Blueprints
 			}
 			if (File.Exists(Path.Combine(Folder, "bp.sbc")))
 			{
-				string[] array = localFolder.Split('\\');
+				string[] array = localFolder.Split(Path.DirectorySeparatorChar);
 				string title = array[array.Length - 1];
 				Title = title;
 			}

@@ -1,0 +1,65 @@
+using System.Linq;
+using Medieval.GUI.ContextMenu;
+using Sandbox.Entities.Components;
+using Sandbox.Graphics.GUI;
+using VRage.Components.Entity.Camera;
+using Sandbox.Game.World;
+using VRage.Game;
+using VRage.Input.Devices.Keyboard;
+using VRage.ObjectBuilders.Inventory;
+using VRageMath;
+using Xunit;
+
+namespace Medieval.Game.Tests
+{
+    public class CharacterTests
+    {
+        // A quick-equip key (X, QuickEquip.xml) mapped to an item tag (Blade): tapped, it equips the inventory's knife, which
+        // carries the tag, and puts it on the toolbar; tapped again, it puts the knife away.
+        [Fact]
+        public void ATagMappedQuickEquipKeyEquipsAndUnequipsTheTaggedItem()
+        {
+            using var run = GameRun.Start(new[] { "QuickEquip.xml" }, "-quicklaunch");
+            run.Frames(3);
+            var character = MySession.Static.LocalCharacter;
+            var knife = new MyDefinitionId(typeof(MyObjectBuilder_HandItem), "Knife");
+            character.GetInventory().AddItems(knife, 1);
+            var equipment = character.Components.Get<MyEntityEquipmentComponent>();
+
+            Gui.InGameScreensTests.Tap(run, MyKeys.X);
+            Assert.True(equipment.IsEquipped(knife));
+            Assert.Contains(Enumerable.Range(0, Sandbox.Game.Screens.Helpers.MyToolbar.SlotCount), s =>
+                Sandbox.Game.Screens.Helpers.MyLocalToolbar.Current.GetSlotItem(s) is Sandbox.Game.Screens.Helpers.MyToolbarItemDefinition item && item.DefinitionId == knife);
+            Gui.InGameScreensTests.Tap(run, MyKeys.X);
+            Assert.False(equipment.IsEquipped(knife));
+        }
+
+        // Use on a wardrobe (Wardrobe.xml) opens its menu and shows the character from behind; the knight's row clicked makes
+        // the knight's model the character's, the hue slider set colours it; Escape closes the menu (a tap for each of its panels, the sliders', the models'), back to the
+        // first-person view.
+        [Fact]
+        public void AWardrobeShowsTheCharacterFromBehindAndMakesTheChosenModelAndColourItsOwn()
+        {
+            using var run = GameRun.Start(new[] { "Wardrobe.xml" }, "-quicklaunch");
+            run.Frames(3);
+            var character = MySession.Static.LocalCharacter;
+            var firstPerson = MyCameraComponent.ActiveCamera;
+            CraftingStationTests.InSight("Wardrobe", @"Models\Wardrobe.mwm", "wardrobe");
+            Gui.InGameScreensTests.Tap(run, MyKeys.E);
+
+            var menu = MyScreenManager.GetFirstScreenOfType<MyContextMenuScreen>();
+            var behind = MyCameraComponent.ActiveCamera.GetPosition() - Sandbox.Engine.Utils.MyCameraHeadHelper.GetHeadMatrix(character).Translation;
+            Assert.True(Vector3D.Dot(behind, character.WorldMatrix.Forward) < -1);
+            Gui.InGameScreensTests.ClickRow(Gui.InGameScreensTests.Descendants(menu).OfType<MyGuiControlListbox>().Single(), 1);
+            Assert.Equal(@"Models\Knight.mwm", character.Model.AssetName);
+            run.Frames(70); // the change's progress screen closes
+            var hue = Gui.InGameScreensTests.Descendants(menu).OfType<MyGuiControlSlider>().First();
+            Gui.InGameScreensTests.Drag(hue, new Vector2(hue.Ratio, 0.5f), new Vector2(0.5f, 0.5f));
+            Assert.Equal(0.5f, character.ModelComp.ColorMask.X, 2);
+            Gui.InGameScreensTests.Tap(run, MyKeys.Escape);
+            Gui.InGameScreensTests.Tap(run, MyKeys.Escape);
+            Assert.Null(MyScreenManager.GetFirstScreenOfType<MyContextMenuScreen>());
+            Assert.Same(firstPerson, MyCameraComponent.ActiveCamera);
+        }
+    }
+}
