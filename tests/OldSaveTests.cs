@@ -16,8 +16,8 @@ namespace Medieval.Game.Tests
     {
         // A save of 0.6.0 (identities, the character and a large grid of two timber frames in the sector) loaded from Load World is
         // upgraded by the game's compat helper: the identity joins the collection and the character comes back as the player's, through
-        // its storage, where it stood; the grid comes back as a large grid, its corner half a cell from the old centre, with its blocks
-        // in their cells and the half-built one at half of its integrity.
+        // its storage, where it stood; the grid comes back as a large grid with its blocks in their cells, where they stood and as far apart,
+        // and the half-built one at half of its integrity.
         [Fact]
         public void OldSaveIsUpgradedAsItLoads()
         {
@@ -39,9 +39,12 @@ namespace Medieval.Game.Tests
 
             Assert.True(MySession.Static.Scene.TryGetEntity(90L, out var grid));
             Assert.Equal("LargeGrid", grid.Definition.Id.SubtypeName);
-            Assert.InRange(VRageMath.Vector3D.Distance(new VRageMath.Vector3D(10, 1000, 0), grid.GetPosition()), 0, 0.01);
             var data = grid.Get<VRage.Components.Entity.CubeGrid.MyGridDataComponent>();
             Assert.Equal(new[] { "TimberFrame 0 0 0", "TimberFrame 0 1 0" }, data.Blocks.Select(b => $"{b.DefinitionId.SubtypeName} {b.Position.X} {b.Position.Y} {b.Position.Z}").OrderBy(b => b));
+            // The first block stands where the old grid's position put it (the centre of its cell), the second a cell of 2.5 m above it.
+            var centres = data.Blocks.OrderBy(b => b.Position.Y).Select(b => data.GetBlockWorldMatrix(b).Translation).ToArray();
+            Assert.InRange(VRageMath.Vector3D.Distance(new VRageMath.Vector3D(11.25, 1001.25, 1.25), centres[0]), 0, 0.03);
+            Assert.Equal(2.5, VRageMath.Vector3D.Distance(centres[0], centres[1]), 3);
             Assert.Equal(150u, grid.Get<Medieval.Entities.Components.Grid.MyGridBuildingComponent>().GetBlockState(92u).BuildIntegrity);
         }
     }

@@ -143,7 +143,7 @@ namespace Medieval.Game.Tests
             // It rests on the ground where the character looks (sunk no more than its grid allows).
             var center = grid.GetBlockWorldMatrix(block).Translation;
             var planet = Sandbox.Game.Entities.MyGamePruningStructureSandbox.GetClosestPlanet(center);
-            Assert.InRange(Vector3D.Distance(center, planet.WorldMatrix.Translation) - planet.AverageRadius, 0.3, 0.5);
+            Assert.InRange(Vector3D.Distance(center, planet.WorldMatrix.Translation) - planet.AverageRadius, 1.05, 1.25);
             Assert.True(Vector3D.Dot(center - worker.PositionComp.GetPosition(), worker.WorldMatrix.Forward) > 5);
             // The hammer, put on the toolbar's next slot from the inventory, is taken up by its key instead.
             TakeUp(run, "Hammer");
@@ -177,7 +177,7 @@ namespace Medieval.Game.Tests
         public void ABlockPlacedAgainstAPlacedBlockJoinsItsGridAndAnAdminRemovesIt()
         {
             // The block's model (no art here) fills its cell.
-            VRage.Game.Models.MyModels.GetModel(@"Models\TimberFrame.mwm").BoundingBox = new BoundingBox(new Vector3(-0.5f), new Vector3(0.5f));
+            VRage.Game.Models.MyModels.GetModel(@"Models\TimberFrame.mwm").BoundingBox = new BoundingBox(new Vector3(-1.25f), new Vector3(1.25f));
             using var run = GameRun.Start(new[] { "Building.xml" }, "-quicklaunch");
             run.Frames(2);
             var worker = Sandbox.Game.World.MySession.Static.LocalCharacter;
@@ -191,7 +191,7 @@ namespace Medieval.Game.Tests
             Assert.Same(grid, ClickPlace(run));
             Assert.Equal(2, grid.BlockCount);
             var cells = grid.Blocks.Select(b => grid.GetBlockWorldMatrix(b).Translation).ToArray();
-            Assert.Equal(1, Vector3D.Distance(cells[0], cells[1]), 3);
+            Assert.Equal(2.5, Vector3D.Distance(cells[0], cells[1]), 3);
             Assert.True(Vector3D.Distance(cells[1], worker.PositionComp.GetPosition()) < Vector3D.Distance(cells[0], worker.PositionComp.GetPosition()));
             Assert.Equal(4, worker.GetInventory().GetItemAmount(Timber));
 
@@ -226,7 +226,7 @@ namespace Medieval.Game.Tests
             var grid = ClickPlace(run);
             var center = grid.GetBlockWorldMatrix(grid.GetFirstBlock()).Translation;
             var planet = Sandbox.Game.Entities.MyGamePruningStructureSandbox.GetClosestPlanet(center);
-            Assert.InRange(Vector3D.Distance(center, planet.WorldMatrix.Translation) - planet.AverageRadius, 0.3, 0.5);
+            Assert.InRange(Vector3D.Distance(center, planet.WorldMatrix.Translation) - planet.AverageRadius, 1.05, 1.25);
 
             Assert.Equal("LargeGrid", grid.Entity.Definition.Id.SubtypeName);
             run.Frames(15);
@@ -247,13 +247,13 @@ namespace Medieval.Game.Tests
             SelectBlock(run, "claim block");
             run.Frames(2);
             var first = ClickPlace(run);
-            LookAt(worker, at.Translation + at.Forward * 9.8 + at.Right * 2);
+            LookAt(worker, at.Translation + at.Forward * 9.8 + at.Right * 5);
             run.Frames(2);
             var second = ClickPlace(run);
             Assert.NotSame(first, second);
             var entities = new[] { first, second }.Select(g => g.Entity.Get<MyGridHierarchyComponent>().GetBlockEntity(g.GetFirstBlock().Id)).ToList();
 
-            LookAt(worker, at.Translation + at.Forward * 9.8 + at.Right);
+            LookAt(worker, at.Translation + at.Forward * 9.8 + at.Right * 2.5);
             run.Frames(2);
             var grid = ClickPlace(run);
             Assert.Equal(3, grid.BlockCount);
@@ -293,7 +293,7 @@ namespace Medieval.Game.Tests
             Assert.NotNull(ClickPlace(run));
 
             var head = Sandbox.Engine.Utils.MyCameraHeadHelper.GetHeadMatrix(worker).Translation;
-            LookAt(worker, head + worker.WorldMatrix.Forward * 10 + worker.WorldMatrix.Up * 2);
+            LookAt(worker, head + worker.WorldMatrix.Forward * 10 + worker.WorldMatrix.Up * 4);
             run.Frames(2);
             var air = ClickPlace(run);
             LookAt(worker, air.GetBlockWorldMatrix(air.GetFirstBlock()).Translation);
@@ -329,9 +329,9 @@ namespace Medieval.Game.Tests
         public void AWindmillPowersTheMachineOnItsAxleAndGivesMorePowerHigherUp()
         {
             // The blocks' models (no art here) fill their cells and have their axle dummies on their right and left faces.
-            foreach (var (model, axle) in new[] { (@"Models\Windmill.mwm", 0.5f), (@"Models\Grindstone.mwm", -0.5f) })
+            foreach (var (model, axle) in new[] { (@"Models\Windmill.mwm", 1.25f), (@"Models\Grindstone.mwm", -1.25f) })
             {
-                VRage.Game.Models.MyModels.GetModel(model).BoundingBox = new BoundingBox(new Vector3(-0.5f), new Vector3(0.5f));
+                VRage.Game.Models.MyModels.GetModel(model).BoundingBox = new BoundingBox(new Vector3(-1.25f), new Vector3(1.25f));
                 VRage.Game.Models.MyModels.GetModel(model).Dummies["axle"] = new VRageRender.Import.MyModelDummy { Name = "axle", Matrix = Matrix.CreateTranslation(axle, 0, 0) };
             }
             using var run = GameRun.Start(new[] { "Building.xml", "Power.xml" }, "-quicklaunch");
@@ -350,11 +350,11 @@ namespace Medieval.Game.Tests
             }
 
             SelectBlock(run, "windmill");
-            var low = Placed<MyBlockWindmillComponent>(at.Translation + at.Forward * 6 + at.Left * 4);
-            var top = low.Entity.WorldMatrix.Translation + at.Up * 0.5;
-            var high = Placed<MyBlockWindmillComponent>(top + at.Forward * 0.3);
+            var low = Placed<MyBlockWindmillComponent>(at.Translation + at.Forward * 8.5 + at.Left * 4.5);
+            var above = low.Entity.WorldMatrix.Translation + at.Up * 2.5; // its cell above, aimed in the air (its top is above the eyes)
+            var high = Placed<MyBlockWindmillComponent>(above);
             SelectBlock(run, "grindstone", MyKeys.D2);
-            var grindstone = Placed<MyMechanicalSinkComponent>(top + at.Up * 0.5 + at.Right * 0.4);
+            var grindstone = Placed<MyMechanicalSinkComponent>(above + at.Right * 1);
             Assert.Equal(3, mill.BlockCount);
             run.Frames(30);
 

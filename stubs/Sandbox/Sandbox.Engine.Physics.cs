@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Engine.Physics: ray and shape casts against the bounds of entities that have a body, entered from outside, and against voxel maps' content, and the physics body (a character's too) that keeps its rigid body (a box of its entity when made from a container definition); the only motion simulated is a dynamic body's: taken out of the simulation, it follows what moves its entity, and put back it flies on and falls under natural gravity until its box rests on the planet's surface.
+// Stand-in for the engine's Sandbox.Engine.Physics: ray and shape casts against the bounds of entities that have a body (a shape's and a single ray's against their boxes turned as they are), entered from outside, and against voxel maps' content, and the physics body (a character's too) that keeps its rigid body (a box of its entity when made from a container definition); the only motion simulated is a dynamic body's: taken out of the simulation, it follows what moves its entity, and put back it flies on and falls under natural gravity until its box rests on the planet's surface.
 using System.Collections.Generic;
 using System.Linq;
 using Havok;
@@ -52,7 +52,7 @@ namespace Sandbox.Engine.Physics
             return hitInfo.HkHitInfo.Body != null;
         }
 
-        // A shape (a point for none) moved from the transform to a point meets the bodies whose bounds, grown by its reach, its centre's
+        // A shape (a point for none) moved from the transform to a point meets the bodies whose boxes (turned as they are), grown by its reach, its centre's
         // path enters from outside, and the voxel maps where a point of its hull (a box's corners, a sphere's point ahead) first meets
         // their content, a ray where it crosses their surface (out of the content when it starts inside); nearest first, each body once.
         private static List<HitInfo> Sweep(Vector3D to, HkShape shape, ref MatrixD transform)
@@ -92,9 +92,11 @@ namespace Sandbox.Engine.Physics
                             hits.Add((first.Value.HkHitInfo.HitFraction, first.Value));
                         continue;
                     }
-                    var bounds = entity.PositionComp.WorldAABB.Inflate(reach);
+                    var bounds = ((BoundingBoxD)entity.PositionComp.LocalAABB).Inflate(reach);
                     var line = new LineD(from, to);
-                    if (entity.Physics == null || bounds.Contains(from) != ContainmentType.Disjoint || !bounds.Intersects(ref line, out var distance))
+                    var inv = entity.PositionComp.WorldMatrixNormalizedInv;
+                    var local = new LineD(Vector3D.Transform(from, inv), Vector3D.Transform(to, inv));
+                    if (entity.Physics == null || bounds.Contains(local.From) != ContainmentType.Disjoint || !bounds.Intersects(ref local, out var distance))
                         continue;
                     var position = from + line.Direction * distance;
                     hits.Add((distance / line.Length, new HitInfo(new HkHitInfo { Body = new HkRigidBody { UserObject = entity.Physics }, Position = (Vector3)position, Normal = (Vector3)(-line.Direction), HitFraction = (float)(distance / line.Length) }, position)));

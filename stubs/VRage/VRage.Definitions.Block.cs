@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Definitions.Block: the block definition (model, grid data, size box in cells from its first cell's corner) and block side names.
+// Stand-in for the engine's VRage.Definitions.Block: the block definition (model, grid data, size box in cells from its first cell's corner; its fallback shape that box in metres of its grid's cells) and block side names.
 using System.Collections.Generic;
 using VRage.Components.Entity.CubeGrid;
 using VRage.Entity.Block;
@@ -26,7 +26,7 @@ namespace VRage.Definitions.Block
         public BoundingBox BoundingBox;
         public Vector3I Size = Vector3I.One;
 
-        public Havok.HkShape GetFallbackShape() => new Havok.HkBoxShape(BoundingBox.HalfExtents);
+        public Havok.HkShape GetFallbackShape() => new Havok.HkBoxShape(BoundingBox.HalfExtents * MyDefinitionManager.Get<VRage.Definitions.Components.Entity.CubeGrid.MyGridDataComponentDefinition>(GridDataDefinitionId).Size);
         public bool Visible = true;
         public List<Vector3I> Positions = new List<Vector3I> { Vector3I.Zero };
         public float Mass;
