@@ -19,11 +19,11 @@ namespace Medieval.Game.Tests
     public class PlacingTests
     {
         // A barrel stand placed from the toolbar (its placement spot over the middle of its top); a barrel lying before the character
-        // is picked up (the primary button held), carried to the stand and set on its spot by Use: let go there, it rests on the stand.
+        // is picked up (the primary button held), carried to the stand, looked up at its spot and set on it by Use: let go there, it rests on the stand.
         [Fact]
         public void ABarrelSetOnAPlacementSpotRestsOnTheBlock()
         {
-            MyModels.GetModel(@"Models\BarrelStand.mwm").Dummies["placement"] = new MyModelDummy { Name = "placement", Matrix = Matrix.CreateTranslation(0, 0.5f, 0) };
+            MyModels.GetModel(@"Models\BarrelStand.mwm").Dummies["placement"] = new MyModelDummy { Name = "placement", Matrix = Matrix.CreateTranslation(0, 1.25f, 0) };
             using var run = GameRun.Start(new[] { "Building.xml", "Placing.xml" }, "-quicklaunch");
             run.Frames(2);
             var character = MySession.Static.LocalCharacter;
@@ -35,15 +35,16 @@ namespace Medieval.Game.Tests
 
             ToolsTests.LookAt(character, barrel.PositionComp.GetPosition());
             MyInput.Static.SetMouseButton(MyMouseButtons.Left, true);
-            ToolsTests.WalkUpTo(run, character, stand.PositionComp.GetPosition() + stand.WorldMatrix.Up * 0.5);
+            ToolsTests.WalkUpTo(run, character, stand.PositionComp.GetPosition());
+            ToolsTests.LookAt(character, stand.PositionComp.GetPosition() + stand.WorldMatrix.Up * 1.25);
             Assert.True(MySession.Static.Components.Get<MyManipulationComponent>().IsManipulating(MySession.Static.LocalHumanPlayer.Id));
             Gui.InGameScreensTests.Tap(run, MyKeys.E);
             MyInput.Static.SetMouseButton(MyMouseButtons.Left, false);
             run.Frames(60);
             Assert.True(barrel.Physics.Enabled);
             Assert.Equal(Vector3.Zero, barrel.Physics.LinearVelocity);
-            // Its box (a unit cube, turned as it was carried) stands on the stand's top, half a metre over the stand's centre.
-            Assert.InRange(Vector3D.Dot(barrel.PositionComp.GetPosition() - stand.PositionComp.GetPosition(), stand.WorldMatrix.Up), 1, 0.5 + 0.5 * System.Math.Sqrt(3));
+            // Its box (a unit cube, turned as it was carried) stands on the stand's top, its cell's half (1.25 m) over the stand's centre.
+            Assert.InRange(Vector3D.Dot(barrel.PositionComp.GetPosition() - stand.PositionComp.GetPosition(), stand.WorldMatrix.Up), 1.75, 1.25 + 0.5 * System.Math.Sqrt(3));
         }
 
         // A scarecrow kit taken up (two in the inventory) and clicked at the ground before the character places a scarecrow where it
