@@ -47,6 +47,32 @@ namespace Medieval.Game.Tests
             Assert.InRange(Vector3D.Dot(barrel.PositionComp.GetPosition() - stand.PositionComp.GetPosition(), stand.WorldMatrix.Up), 1.75, 1.25 + 0.5 * System.Math.Sqrt(3));
         }
 
+        // With nothing carried, Use on the stand's spot (looked up at from beside it) loads a projectile from the inventory: one fewer
+        // there, its entity comes to rest on the stand's top.
+        [Fact]
+        public void APlacementSpotLoadsAProjectileFromTheInventory()
+        {
+            MyModels.GetModel(@"Models\BarrelStand.mwm").Dummies["placement"] = new MyModelDummy { Name = "placement", Matrix = Matrix.CreateTranslation(0, 1.25f, 0) };
+            using var run = GameRun.Start(new[] { "Building.xml", "Placing.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var character = MySession.Static.LocalCharacter;
+            var projectile = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "ProjectileCatapult");
+            character.GetInventory().AddItems(projectile, 2);
+            character.GetInventory().AddItems(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Timber"), 1);
+            var grid = ToolsTests.PlaceFromToolbar(run, "barrel stand");
+            var stand = grid.Entity.Get<MyGridHierarchyComponent>().GetBlockEntity(grid.GetFirstBlock().Id);
+            Gui.InGameScreensTests.Tap(run, MyKeys.D1);
+
+            ToolsTests.WalkUpTo(run, character, stand.PositionComp.GetPosition());
+            ToolsTests.LookAt(character, stand.PositionComp.GetPosition() + stand.WorldMatrix.Up * 1.25);
+            Gui.InGameScreensTests.Tap(run, MyKeys.E);
+            run.Frames(60);
+            Assert.Equal(1, character.GetInventory().GetItemAmount(projectile));
+            var loaded = MySession.Static.Scene.Entities.OfType<MyFloatingObject>().Single(e => e.Item.DefinitionId == projectile);
+            // Its box (half a metre) stands on the stand's top, its cell's half (1.25 m) over the stand's centre.
+            Assert.Equal(1.5, Vector3D.Dot(loaded.PositionComp.GetPosition() - stand.PositionComp.GetPosition(), stand.WorldMatrix.Up), 1);
+        }
+
         // A scarecrow kit taken up (two in the inventory) and clicked at the ground before the character places a scarecrow where it
         // is aimed, standing upright; one kit is used.
         [Fact]

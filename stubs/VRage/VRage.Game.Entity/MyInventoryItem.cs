@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Game.Entity: MyInventoryItem, a stack of one item definition with an amount, whose entity is made where it is put into the world (a floating object); item classes are found by [MyInventoryItemType].
+// Stand-in for the engine's VRage.Game.Entity: MyInventoryItem, a stack of one item definition with an amount, whose entity is made where it is put into the world (a floating object) and let go there to fall; item classes are found by [MyInventoryItemType].
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -48,15 +48,20 @@ namespace VRage.Game.Entity
 
         public static MyInventoryItemDefinition GetDefinition(MyDefinitionId id) => MyInventoryItemAdapter.GetDefinition(id);
 
-        // An item's entity is made where it is put: an adapted item's own (a block's), else a floating object of it.
-        public MyEntity SpawnEntity(MatrixD worldMatrix) => MyInventoryItemAdapter.SpawnEntity(this, worldMatrix) ?? Sandbox.Game.Entities.MyFloatingObjects.Instance.Spawn(this, worldMatrix, null);
+        // An item's entity is made where it is put: an adapted item's own (a block's), else a floating object of it; let go there, it
+        // falls to the ground or onto a body (out of one it is put in).
+        public MyEntity SpawnEntity(MatrixD worldMatrix)
+        {
+            var spawned = MyInventoryItemAdapter.SpawnEntity(this, worldMatrix) ?? Sandbox.Game.Entities.MyFloatingObjects.Instance.Spawn(this, worldMatrix, null);
+            (spawned?.Physics as Sandbox.Engine.Physics.MyPhysicsBody)?.Release();
+            return spawned;
+        }
 
         // Put into the world a metre before and above its owner, it falls to the ground.
         public void SpawnInWorldOrLootBag(MyEntity owner, ref MyEntity spawned)
         {
             var at = owner.WorldMatrix;
             spawned = SpawnEntity(MatrixD.CreateWorld(at.Translation + at.Forward + at.Up, at.Forward, at.Up));
-            (spawned?.Physics as Sandbox.Engine.Physics.MyPhysicsBody)?.Release();
         }
 
         public bool HasTag(MyStringHash tag) => GetDefinition()?.Tags.Contains(tag) ?? false;
