@@ -32,6 +32,8 @@ namespace Medieval.Game.Tests
         {
             // The game's own web requests (the data consent answer it posts) go to a closed port of this machine, never out.
             System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy("http://127.0.0.1:9");
+            // A new start has its own input, as a new process has: no key or button left down by an earlier run.
+            VRage.Input.MyInput.Static = new VRage.Input.MyInput();
             MyFileSystem.Init(ContentPath, UserDataPath);
             MyMedievalGame.SetupBasicGameInfo();
             MyMedievalGame.SetupPerGameSettings();
