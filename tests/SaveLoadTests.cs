@@ -71,13 +71,7 @@ namespace Medieval.Game.Tests
             var characterId = MySession.Static.LocalCharacter.EntityId;
             run.Frames(30);
             // A world setting changed as a player: the admin menu's Sun page (admin mode ticked), its sun rotation unticked.
-            Tap(run, MyKeys.F10);
-            var admin = MyScreenManager.GetFirstScreenOfType<Medieval.GUI.MyMedievalMasterScreen>();
-            Gui.InGameScreensTests.Click(admin.FocusedControl);
-            var pages = Descendants(admin).OfType<MyGuiControlCombobox>().First();
-            Gui.InGameScreensTests.Click(pages);
-            Gui.InGameScreensTests.Click(pages, new Vector2(0.5f, 4.5f));
-            Gui.InGameScreensTests.Click(Descendants(admin).OfType<Sandbox.Game.GUI.Controls.MyHorizontalAnchoredControlParent>().Single(p => ((MyGuiControlLabel)p.LeftControl).Text == "Enable Sun Rotation").RightControl);
+            TimeOfDayTests.OpenSunPage(run);
             Tap(run, MyKeys.Escape);
             Assert.False(MySession.Static.Settings.EnableSunRotation);
             var played = MySession.Static.ElapsedGameTime;

@@ -32,13 +32,9 @@ namespace Medieval.Game.Tests
             Assert.Equal(-morning.SolarElevation, evening.SolarElevation, 0.05);
         }
 
-        // In the admin menu (F10, admin mode ticked) the page list's Sun page: sun rotation unticked, the time-of-day slider
-        // (a full day along its rail) dragged to its middle sets the sun at noon, which the environment rules observe.
-        [Fact]
-        public void TheAdminMenusSunPageSetsTheTimeOfDay()
+        // The admin menu (F10) with admin mode ticked, its page list's Sun page chosen and sun rotation unticked: its time-of-day slider.
+        internal static MyGuiControlSlider OpenSunPage(GameRun run)
         {
-            using var run = GameRun.Start(null, "-quicklaunch");
-            run.Frames(70);
             Tap(run, MyKeys.F10);
             var admin = MyScreenManager.GetFirstScreenOfType<MyMedievalMasterScreen>();
             Click(admin.FocusedControl);
@@ -47,7 +43,17 @@ namespace Medieval.Game.Tests
             Click(pages, new Vector2(0.5f, 4.5f));
             Assert.Equal(3, pages.GetSelectedKey());
             Click(Descendants(admin).OfType<MyHorizontalAnchoredControlParent>().Single(p => ((MyGuiControlLabel)p.LeftControl).Text == "Enable Sun Rotation").RightControl);
-            var time = Descendants(admin).OfType<MyGuiControlSlider>().First();
+            return Descendants(admin).OfType<MyGuiControlSlider>().First();
+        }
+
+        // In the admin menu (F10, admin mode ticked) the page list's Sun page: sun rotation unticked, the time-of-day slider
+        // (a full day along its rail) dragged to its middle sets the sun at noon, which the environment rules observe.
+        [Fact]
+        public void TheAdminMenusSunPageSetsTheTimeOfDay()
+        {
+            using var run = GameRun.Start(null, "-quicklaunch");
+            run.Frames(70);
+            var time = OpenSunPage(run);
             Drag(time, new Vector2(time.Ratio, 0.5f), new Vector2(0.5f, 0.5f));
             Tap(run, MyKeys.Escape);
             run.Frames(70);

@@ -22,14 +22,7 @@ namespace Medieval.Game.Tests.Gui
         {
             using var run = GameRun.Start(null, "-quicklaunch");
             run.Frames(3);
-            Tap(run, MyKeys.F10);
-            var admin = MyScreenManager.GetFirstScreenOfType<MyMedievalMasterScreen>();
-            Click(admin.FocusedControl);
-            var pages = Descendants(admin).OfType<MyGuiControlCombobox>().First();
-            Click(pages);
-            Click(pages, new Vector2(0.5f, 4.5f));
-            Click(Descendants(admin).OfType<MyHorizontalAnchoredControlParent>().Single(p => ((MyGuiControlLabel)p.LeftControl).Text == "Enable Sun Rotation").RightControl);
-            var time = Descendants(admin).OfType<MyGuiControlSlider>().First();
+            var time = TimeOfDayTests.OpenSunPage(run);
 
             MyInput.Static.SetKey(MyKeys.LeftControl, true);
             Click(time);
