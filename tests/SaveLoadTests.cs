@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Medieval.GUI.MainMenu;
@@ -28,6 +29,8 @@ using Medieval.ObjectBuilders.Definitions.Inventory;
 using Medieval.WorldEnvironment.Modules;
 using Sandbox.Game.Entities.Planet;
 using VRage.Utils;
+using Medieval.Entities.Components.Trees;
+using VRage.Models;
 using Xunit;
 
 namespace Medieval.Game.Tests
@@ -225,8 +228,12 @@ namespace Medieval.Game.Tests
             check();
         }
 
+        // The tree pieces in the world: for each, its parts left, whether it is fixed, and where it is.
+        private static List<(string, bool, Vector3D)> TreePieces() => MySession.Static.Scene.Entities.Where(x => x.Get<MyCuttableTreeComponent>() != null)
+            .Select(x => (string.Join(",", ((MyFracturedCompoundModel)x.Model).ModelPartsList.Select(p => p.Model?.AssetName)), x.Physics.IsStatic, x.PositionComp.GetPosition())).OrderBy(x => x.Item1).ToList();
+
         // The planet keeps what the player did to it: an area claimed (a claim block hammered up); away from it, an oak planted and felled
-        // (cut through, its trunk cut into logs, its stump cut out), a field plowed and sown, ground dug and ground filled with a shovel.
+        // (cut through, its trunk cut into logs, its stump cut out) and one cut through once, a field plowed and sown, ground dug and ground filled with a shovel.
         [Fact]
         public void ThePlanetKeepsItsClaimsGroundFieldsAndFelledTrees()
         {
@@ -257,17 +264,32 @@ namespace Medieval.Game.Tests
             TerrainTests.FillOakModel();
             var axe = ToolsTests.TakeUp(run, "Axe");
             var oak = TurnLeft(0);
-            ToolsTests.TakeUp(run, new MyDefinitionId(typeof(MyObjectBuilder_SeedBagHandItem), "OakSapling"));
+            var sapling = ToolsTests.TakeUp(run, new MyDefinitionId(typeof(MyObjectBuilder_SeedBagHandItem), "OakSapling"));
             ToolsTests.Click(run);
             Tap(run, axe);
-            foreach (var pitch in new[] { 0, 0.3f, -MathHelper.PiOver4 })
+            foreach (var pitch in new[] { 0, 0.3f })
             {
                 ToolsTests.Turn(character, 0, pitch);
                 run.Frames(1);
                 ToolsTests.Click(run);
             }
+            // Its stump looked at a metre up its axis, above the ground before its foot (as TerrainTests.AnAxeFellsATree).
+            ToolsTests.LookAt(character, Vector3D.Transform(Vector3D.Up, MySession.Static.Scene.Entities.Single(x => x.Get<MyCuttableTreeComponent>() != null).WorldMatrix));
+            run.Frames(1);
+            ToolsTests.Click(run);
+            // Another oak, an eighth round to the left, cut through once: its trunk split off, its stump standing.
+            var cutOnce = TurnLeft(-MathHelper.PiOver4);
+            Tap(run, sapling);
+            ToolsTests.Click(run);
+            Tap(run, axe);
+            ToolsTests.Turn(character, 0, 0);
+            run.Frames(1);
+            ToolsTests.Click(run);
+            var pieces = TreePieces();
+            Assert.Equal(2, pieces.Count);
+            var origin = MyGamePruningStructureSandbox.GetClosestPlanet(cutOnce).Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(cutOnce).Id;
             ToolsTests.TakeUp(run, "Plow");
-            var sown = TurnLeft();
+            var sown = TurnLeft(-MathHelper.PiOver4);
             ToolsTests.Click(run);
             ToolsTests.TakeUp(run, new MyDefinitionId(typeof(MyObjectBuilder_SeedBagHandItem), "WheatSeeds"));
             ToolsTests.Click(run);
@@ -291,6 +313,14 @@ namespace Medieval.Game.Tests
                 var tree = sector.GetClosestItemInside(oak, 0.5f);
                 Assert.NotEqual(-1, tree);
                 Assert.False(sector.SupportsAction(tree, MyCuttableEnvironmentModule.CutAction));
+                // The oak cut once stays felled: no standing oak, its stump fixed and its trunk loose where they were
+                // (and the sector they came from, where the stump's cut ends the item, is there).
+                var felled = back.Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(cutOnce);
+                Assert.Equal(origin, felled.Id);
+                var standing = felled.DataView.LogicalSectors[0].GetClosestItemInside(cutOnce, 0.5f);
+                Assert.True(felled.DataView.LogicalSectors[0].SupportsAction(standing, MyCuttableEnvironmentModule.CutAction));
+                Assert.Equal(-1, felled.DataView.Items[standing].ModelIndex);
+                Assert.Equal(pieces, TreePieces());
             });
             // The crop, sown before, ripens.
             var field = MyGamePruningStructureSandbox.GetClosestPlanet(dug).Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(sown).DataView.LogicalSectors[0];

@@ -263,9 +263,10 @@ namespace Medieval.Game.Tests
             Assert.False(trunk.Physics.IsStatic);
             Assert.True(stump.Physics.IsStatic);
 
-            foreach (var (piece, headPitch) in new[] { (trunk, 0.3f), (stump, -MathHelper.PiOver4) })
+            // Each looked at on its axis, the stump a metre up (the ground before its foot can stand higher than the foot).
+            foreach (var (piece, height) in new[] { (trunk, 2.5), (stump, 1.0) })
             {
-                ToolsTests.Turn(character, 0, headPitch);
+                ToolsTests.LookAt(character, Vector3D.Transform(new Vector3D(0, height, 0), piece.WorldMatrix));
                 run.Frames(1);
                 Assert.Same(piece, targeting.Detected.Entity);
                 ToolsTests.Click(run);

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Engine.Physics: ray and shape casts against the bounds of entities that have a body (a shape's and a single ray's against their boxes turned as they are), entered from outside, and against voxel maps' content, and the physics body (a character's too) that keeps its rigid body (a box of its entity when made from a container definition); the only motion simulated is a dynamic body's: taken out of the simulation, it follows what moves its entity, and put back it flies on and falls under natural gravity until its box rests on the planet's surface or on top of another body's box; a rope that a body holds pulls the dynamic body tied to it along once stretched.
+// Stand-in for the engine's Sandbox.Engine.Physics: ray and shape casts against the bounds of entities that have a body (a shape's and a single ray's against their boxes turned as they are), entered from outside, and against voxel maps' content, and the physics body (a character's too) that keeps its rigid body (a box of its entity when made from a container definition) and is saved fixed or not; the only motion simulated is a dynamic body's: taken out of the simulation, it follows what moves its entity, and put back it flies on and falls under natural gravity until its box rests on the planet's surface or on top of another body's box; a rope that a body holds pulls the dynamic body tied to it along once stretched.
 using System.Collections.Generic;
 using System.Linq;
 using Havok;
@@ -149,6 +149,7 @@ namespace Sandbox.Engine.Physics
 
     public class MyObjectBuilder_PhysicsBodyComponent : VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent
     {
+        public bool IsStatic;
     }
 
     [VRage.Game.Components.MyComponent(typeof(MyObjectBuilder_PhysicsBodyComponent))]
@@ -170,6 +171,22 @@ namespace Sandbox.Engine.Physics
 
         // Made from a container definition: a default body.
         protected MyPhysicsBody() : this(null, RigidBodyFlag.RBF_DEFAULT) { }
+
+        // Saved, it keeps whether it is fixed: a fixed one is made fixed again.
+        public override bool IsSerialized => true;
+
+        public override VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent Serialize(bool copy = false)
+        {
+            var builder = (MyObjectBuilder_PhysicsBodyComponent)base.Serialize(copy);
+            builder.IsStatic = IsStatic;
+            return builder;
+        }
+
+        public override void Deserialize(VRage.Game.ObjectBuilders.ComponentSystem.MyObjectBuilder_EntityComponent builder)
+        {
+            if (((MyObjectBuilder_PhysicsBodyComponent)builder).IsStatic)
+                Flags |= RigidBodyFlag.RBF_STATIC;
+        }
 
         public HkSolverDeactivation InitialSolverDeactivation { get; set; }
         public HkRigidBody RigidBody2 { get; protected set; }

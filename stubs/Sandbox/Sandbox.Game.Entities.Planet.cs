@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Entities.Planet: the list of planets that exist, cube-face math over a planet's surface, a planet's environment (made from its definition, sectors made as its children for the cells asked for; saved with their items and storage modules and made again on load) and gravity components.
+// Stand-in for the engine's Sandbox.Game.Entities.Planet: the list of planets that exist, cube-face math over a planet's surface, a planet's environment (made from its definition, sectors made as its children for the cells asked for; saved with their items and storage modules and made again on load, with their entity ids) and gravity components.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -204,7 +204,7 @@ namespace Sandbox.Game.Entities.Planet
             var builder = (MyObjectBuilder_PlanetEnvironmentComponent)base.Serialize(copy);
             builder.ItemDefinitions = m_definitions.Select(d => new MyObjectBuilder_PlanetEnvironmentComponent.ItemDefinition { Type = d.Type.Name.String, Subtype = d.Subtype.String }).ToList();
             builder.Models = m_models.Select(m => (VRage.ObjectBuilders.SerializableDefinitionId)m.Id).ToList();
-            builder.Sectors = m_logicalSectors.Values.Select(s => s.GetObjectBuilder()).ToList();
+            builder.Sectors = m_sectors.Select(s => s.DataView.LogicalSectors[0].GetObjectBuilder(s.Id)).ToList();
             return builder;
         }
 
@@ -307,6 +307,8 @@ namespace Sandbox.Game.Entities.Planet
             var id = m_sectors.Count + 1;
             var storage = new MyEnvironmentStorage { Id = id, RelativePos = center };
             var created = new MyEnvironmentSector { SectorId = id, SectorCenter = center, HasPhysics = true, DataView = new MyEnvironmentDataView { Items = storage.Items } };
+            // A saved sector is made again with its entity id.
+            created.InitFromDefinition(null, new VRage.ObjectBuilders.MyObjectBuilder_EntityBase { EntityId = m_savedSectors.Find(s => s.Position == center)?.EntityId ?? 0 });
             AddLogicalSector(storage);
             created.DataView.LogicalSectors.Add(storage);
             storage.ItemAdded = created.AddProxyItem;

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.WorldEnvironment.ObjectBuilders: builders of environment modules, of a saved environment sector (its items and its storage modules' state), of the world environment definition (its item types) and of growable and farmable item definitions (their growth steps).
+// Stand-in for the engine's Sandbox.Game.WorldEnvironment.ObjectBuilders: builders of environment modules, of a saved environment sector (its items, its storage modules' state and its sector's entity id), of the world environment definition (its item types) and of growable and farmable item definitions (their growth steps).
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using VRage.Game;
@@ -83,6 +83,8 @@ namespace Sandbox.Game.WorldEnvironment.ObjectBuilders
         }
 
         public long SectorId;
+        // The entity id of the sector that views it (which tree pieces name as their origin).
+        public long EntityId;
         public List<Module> SavedModules;
         // Where the sector is, and its items in their order.
         public VRageMath.Vector3D Position;

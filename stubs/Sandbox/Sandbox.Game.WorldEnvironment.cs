@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.WorldEnvironment: environment sectors (which make the proxy modules their items' types name), their data view and logical storage; the storage keeps the items added to it (and tells its sector, whose proxy modules hear of them), its modules (a new one is given the items there) and its action listeners, and it is saved with its items and its modules' state and loaded back.
+// Stand-in for the engine's Sandbox.Game.WorldEnvironment: environment sectors (which make the proxy modules their items' types name), their data view and logical storage; the storage keeps the items added to it (and tells its sector, whose proxy modules hear of them), its modules (a new one is given the items there) and its action listeners, and it is saved with its items and its modules' state and loaded back (its items shown as they were).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -251,9 +251,10 @@ namespace Sandbox.Game.WorldEnvironment
         }
 
         // Saved: its items and the state of its modules that have any.
-        internal MyObjectBuilder_EnvironmentSector GetObjectBuilder() => new MyObjectBuilder_EnvironmentSector
+        internal MyObjectBuilder_EnvironmentSector GetObjectBuilder(long sectorEntityId) => new MyObjectBuilder_EnvironmentSector
         {
             SectorId = Id,
+            EntityId = sectorEntityId,
             Position = RelativePos,
             Items = new List<ItemInfo>(Items),
             SavedModules = m_modules.Select(m => new MyObjectBuilder_EnvironmentSector.Module { Type = m.GetType().AssemblyQualifiedName, Builder = m.GetModuleObjectBuilder() }).Where(m => m.Builder != null).ToList(),
@@ -265,6 +266,9 @@ namespace Sandbox.Game.WorldEnvironment
             Items.AddRange(saved.Items);
             foreach (var module in saved.SavedModules)
                 AddModule((MyEnvironmentStorageModule)Activator.CreateInstance(Type.GetType(module.Type)), module.Builder);
+            // The items shown as they were (an item whose tree entity was made for its cut stays hidden).
+            for (int i = 0; i < Items.Count; i++)
+                Items[i] = saved.Items[i];
             for (int i = 0; i < Items.Count; i++)
                 if (Items[i].DefinitionIndex >= 0)
                     ItemAdded?.Invoke(i);

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Components.Entity.Destruction: the fracturing component, which takes pieces out of its entity's fractured model and splits pieces off into a copy of its entity.
+// Stand-in for the engine's VRage.Components.Entity.Destruction: the fracturing component, which takes pieces out of its entity's fractured model and splits pieces off into a copy of its entity, and is saved with the pieces taken out (loaded, its entity's model is fractured without them).
 using System.Collections.Generic;
 using VRage.Game.Components;
 using VRage.Game.Entity;
@@ -10,6 +10,7 @@ namespace VRage.Components.Entity.Destruction
 {
     public class MyObjectBuilder_EntityFracturingComponent : MyObjectBuilder_EntityComponent
     {
+        public List<uint> RemovedPieces = new List<uint>();
     }
 
     [MyComponent(typeof(MyObjectBuilder_EntityFracturingComponent))]
@@ -18,6 +19,26 @@ namespace VRage.Components.Entity.Destruction
         private readonly HashSet<uint> m_removedPieces = new HashSet<uint>();
 
         public IReadOnlyCollection<uint> RemovedPieces => m_removedPieces;
+
+        public override bool IsSerialized => true;
+
+        public override MyObjectBuilder_EntityComponent Serialize(bool copy = false)
+        {
+            var builder = (MyObjectBuilder_EntityFracturingComponent)base.Serialize(copy);
+            builder.RemovedPieces.AddRange(m_removedPieces);
+            return builder;
+        }
+
+        // Loaded with pieces taken out, its entity's model is fractured without them.
+        public override void Deserialize(MyObjectBuilder_EntityComponent builder)
+        {
+            var removed = ((MyObjectBuilder_EntityFracturingComponent)builder).RemovedPieces;
+            if (removed.Count == 0)
+                return;
+            var model = (MyFracturedCompoundModel)MyFracturedModelFactory.Static.Create(this, Entity.Model, false);
+            RemovePieces(model, removed.Contains);
+            Entity.Components.Get<MyModelComponent>().SetModel(model);
+        }
 
         // A piece's shape key is its index among the model's parts; a removed part keeps its place with no model.
         public void RemoveFracturedPiecesSync(List<uint> shapeKeys)
@@ -38,14 +59,14 @@ namespace VRage.Components.Entity.Destruction
             builder.EntityId = 0;
             entity = Entity.Scene.CreateEntity(Entity.Definition?.Id ?? default, builder);
             var split = (MyFracturedCompoundModel)MyFracturedModelFactory.Static.Create(this, model.OriginalModel, false);
-            RemovePieces(split, key => !shapeKeys.Contains(key));
+            entity.Components.Get<MyEntityFracturingComponent>().RemovePieces(split, key => !shapeKeys.Contains(key));
             entity.Components.GetOrAdd<MyModelComponent>().SetModel(split);
             RemoveFracturedPiecesSync(shapeKeys);
             Entity.Scene.ActivateEntity(entity);
         }
 
-        // The model's box is that of the parts left.
-        private static void RemovePieces(MyFracturedCompoundModel model, System.Func<uint, bool> removed)
+        // The model's box is that of the parts left; the pieces taken out are kept.
+        private void RemovePieces(MyFracturedCompoundModel model, System.Func<uint, bool> removed)
         {
             var box = BoundingBox.CreateInvalid();
             for (var i = 0; i < model.ModelPartCount; i++)
@@ -53,6 +74,7 @@ namespace VRage.Components.Entity.Destruction
                 var part = model.ModelPartsList[i];
                 if (part.Model != null && removed((uint)i))
                 {
+                    m_removedPieces.Add((uint)i);
                     model.ModelPartsList[i] = new MyModelPart(null, part.Matrix);
                     model.SetPartEnabled(i, false);
                 }

@@ -108,6 +108,8 @@ namespace VRage.Components.Physics
         public void ConvertToDynamic()
         {
             IsStatic = false;
+            if (RigidBody != null)
+                RigidBody.MotionType = HkMotionType.Dynamic;
             OnPhysicsChanged?.Invoke(this);
         }
 
