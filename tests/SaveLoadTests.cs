@@ -172,16 +172,7 @@ namespace Medieval.Game.Tests
             Gui.InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), MyTexts.GetString(MyCommonTexts.Yes));
             Tap(run, MyKeys.I);
             var flint = MySession.Static.Scene.Entities.OfType<MyFloatingObject>().Single();
-            PressMenuButton(run, MyCommonTexts.LoadScreenButtonSaveAs);
-            SaveAs(run, "Chest world");
-
-            Tap(run, MyKeys.Escape);
-            PressMenuButton(run, MyCommonTexts.ScreenMenuButtonExitToMainMenu);
-            Gui.InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), MyTexts.GetString(MyCommonTexts.No));
-            run.Frames(3);
-            Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), MyTexts.GetString(MyMedievalTexts.MainMenu_Continue));
-            Assert.Equal(Path.Combine(run.UserDataPath, "Saves", "Chest world"), MySession.Static.CurrentPath);
-            run.Frames(3);
+            SaveAsAndContinue(run, "Chest world");
             AssertChestBack(chest, place);
             Assert.True(MySession.Static.Scene.TryGetEntity(flint.Id, out MyFloatingObject back));
             Assert.Equal(Flint, back.Item.DefinitionId);
@@ -210,16 +201,23 @@ namespace Medieval.Game.Tests
             Gui.InGameScreensTests.Click(load.Controls.OfType<MyGuiControlButton>().Single());
             run.Frames(3);
             check();
+            SaveAsAndContinue(run, "Planet world");
+            check();
+        }
+
+        // Saved as the typed name (Save As), left by Exit to main menu (not saved again: No) and continued from the main menu: the
+        // world of that name is loaded.
+        private static void SaveAsAndContinue(GameRun run, string name)
+        {
             PressMenuButton(run, MyCommonTexts.LoadScreenButtonSaveAs);
-            SaveAs(run, "Planet world");
+            SaveAs(run, name);
             Tap(run, MyKeys.Escape);
             PressMenuButton(run, MyCommonTexts.ScreenMenuButtonExitToMainMenu);
             Gui.InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), MyTexts.GetString(MyCommonTexts.No));
             run.Frames(3);
             Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), MyTexts.GetString(MyMedievalTexts.MainMenu_Continue));
-            Assert.Equal(Path.Combine(run.UserDataPath, "Saves", "Planet world"), MySession.Static.CurrentPath);
+            Assert.Equal(Path.Combine(run.UserDataPath, "Saves", name), MySession.Static.CurrentPath);
             run.Frames(3);
-            check();
         }
 
         // The tree pieces in the world: for each, its parts left, whether it is fixed, and where it is.
