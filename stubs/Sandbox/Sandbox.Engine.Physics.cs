@@ -227,8 +227,9 @@ namespace Sandbox.Engine.Physics
                     continue;
                 matrix.Translation += Vector3D.Normalize(anchor - end) * stretch;
                 var planet = Sandbox.Game.Entities.MyGamePruningStructureSandbox.GetClosestPlanet(matrix.Translation);
-                if (planet != null && pulled.HeightAboveSurface(planet, matrix) < 0)
-                    matrix.Translation -= Vector3D.Normalize(matrix.Translation - planet.WorldMatrix.Translation) * pulled.HeightAboveSurface(planet, matrix);
+                var height = planet != null ? pulled.HeightAboveSurface(planet, matrix) : 0;
+                if (height < 0)
+                    matrix.Translation -= Vector3D.Normalize(matrix.Translation - planet.WorldMatrix.Translation) * height;
                 pulled.Entity.PositionComp.SetWorldMatrix(matrix);
             }
         }
