@@ -1,4 +1,4 @@
-// Stand-in for the engine's Havok: shapes, rigid bodies, constraints and worlds as plain data; nothing is simulated.
+// Stand-in for the engine's Havok: shapes, rigid bodies, constraints and worlds as plain data; nothing is simulated (a ray is cast against a list shape's boxes; a phantom shape is told of the bodies that enter and leave it).
 using System;
 using System.Collections.Generic;
 using VRage.Game.Entity;
@@ -39,7 +39,31 @@ namespace Havok
         public void RemoveReference() { }
         public void Dispose() { }
 
-        public bool CastRay(Vector3 from, Vector3 to, uint collisionFilter, ref ShapeHitInfo hitInfo) => false;
+        public virtual bool CastRay(Vector3 from, Vector3 to, uint collisionFilter, ref ShapeHitInfo hitInfo) => false;
+
+        // Whether a box (in its own frame, placed by its matrix) comes into the shape placed by its matrix.
+        internal virtual bool Overlaps(MatrixD matrix, BoundingBoxD box, MatrixD boxMatrix) => false;
+    }
+
+    // Boxes in the shape's frame (a block's pieces), each hit under its index as the shape key; a piece gone keeps its index empty.
+    public class HkListShape : HkShape
+    {
+        public HkListShape(List<BoundingBox?> children) { Children = children; }
+
+        public List<BoundingBox?> Children { get; }
+
+        public override bool CastRay(Vector3 from, Vector3 to, uint collisionFilter, ref ShapeHitInfo hitInfo)
+        {
+            var line = new Line(from, to);
+            var nearest = float.MaxValue;
+            for (var i = 0; i < Children.Count; i++)
+                if (Children[i] is BoundingBox box && box.Intersects(ref line, out var distance) && distance < nearest)
+                {
+                    nearest = distance;
+                    hitInfo = new ShapeHitInfo { Position = from + line.Direction * distance, Normal = -line.Direction, HitFraction = distance / line.Length, ShapeKey = (uint)i };
+                }
+            return nearest < float.MaxValue;
+        }
     }
 
     public class HkSphereShape : HkShape
@@ -49,6 +73,8 @@ namespace Havok
         public HkSphereShape(float radius) { Radius = radius; }
 
         public float Radius { get; set; }
+
+        internal override bool Overlaps(MatrixD matrix, BoundingBoxD box, MatrixD boxMatrix) => box.Intersects(new BoundingSphereD(Vector3D.Transform(matrix.Translation, MatrixD.Invert(boxMatrix)), Radius));
     }
 
     public class HkBoxShape : HkShape
@@ -58,6 +84,8 @@ namespace Havok
         public HkBoxShape(Vector3 halfExtents) { HalfExtents = halfExtents; }
 
         public Vector3 HalfExtents { get; set; }
+
+        internal override bool Overlaps(MatrixD matrix, BoundingBoxD box, MatrixD boxMatrix) => new OrientedBoundingBoxD(box, boxMatrix).Intersects(new OrientedBoundingBoxD(new BoundingBoxD(-HalfExtents, HalfExtents), matrix));
     }
 
     public delegate void HkPhantomHandler(HkPhantomCallbackShape shape, HkRigidBody body);
@@ -68,6 +96,19 @@ namespace Havok
 
         public HkPhantomHandler Enter { get; }
         public HkPhantomHandler Leave { get; }
+
+        private readonly HashSet<HkRigidBody> m_inside = new HashSet<HkRigidBody>();
+
+        // The bodies now inside: each new one enters, each no longer there leaves.
+        internal void SetInside(ICollection<HkRigidBody> bodies)
+        {
+            foreach (var body in new List<HkRigidBody>(m_inside))
+                if (!bodies.Contains(body) && m_inside.Remove(body))
+                    Leave?.Invoke(this, body);
+            foreach (var body in bodies)
+                if (m_inside.Add(body))
+                    Enter?.Invoke(this, body);
+        }
     }
 
     public class HkBvShape : HkShape

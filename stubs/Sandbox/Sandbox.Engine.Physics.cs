@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Engine.Physics: ray and shape casts against the bounds of entities that have a body (a shape's and a single ray's against their boxes turned as they are), entered from outside, and against voxel maps' content, and the physics body (a character's too) that keeps its rigid body (a box of its entity when made from a container definition) and is saved fixed or not; the only motion simulated is a dynamic body's: taken out of the simulation, it follows what moves its entity, and put back it flies on and falls under natural gravity until its box rests on the planet's surface or on top of another body's box; a rope that a body holds pulls the dynamic body tied to it along once stretched.
+// Stand-in for the engine's Sandbox.Engine.Physics: ray and shape casts against the bounds of entities that have a body (a shape's and a single ray's against their boxes turned as they are), entered from outside, and against voxel maps' content, and the physics body (a character's too) that keeps its rigid body (a box of its entity when made from a container definition) and is saved fixed or not; the only motion simulated is a dynamic body's: taken out of the simulation, it follows what moves its entity, and put back it flies on and falls under natural gravity until its box rests on the planet's surface or on top of another body's box; a rope that a body holds pulls the dynamic body tied to it along once stretched; a phantom's body is entered by each body whose box comes into its volume, and left as it goes out.
 using System.Collections.Generic;
 using System.Linq;
 using Havok;
@@ -254,6 +254,29 @@ namespace Sandbox.Engine.Physics
             RigidBody = new HkRigidBody(info) { UserObject = this, Layer = collisionFilter };
             Mass = info.Mass;
             IsStatic = info.MotionType == HkMotionType.Fixed;
+            if (shape is HkBvShape { Child: HkPhantomCallbackShape })
+                VRage.Components.MyUpdateScheduler.Static.AddFixedUpdate(m_detect ??= Detect, VRage.Components.MyUpdatePriorityManager.Instance.GetPriority(typeof(VRage.Components.MyPhysicsUpdateProxy)));
+        }
+
+        private VRage.Components.MyFixedUpdate m_detect;
+
+        // A phantom (a bounding volume around a phantom callback shape) in the simulation: each other body (not a trigger nor a voxel
+        // map) whose entity's box comes into the volume where the phantom's entity stands enters it, and leaves it when out again.
+        private void Detect()
+        {
+            if (!(RigidBody?.GetShape() is HkBvShape { Child: HkPhantomCallbackShape phantom } volume) || Entity == null || Entity.Closed)
+            {
+                VRage.Components.MyUpdateScheduler.Static.RemoveFixedUpdate(m_detect);
+                return;
+            }
+            var inside = new HashSet<HkRigidBody>();
+            if (Enabled)
+                foreach (var scene in VRage.Scene.MyScene.ActiveScenes)
+                    foreach (var other in scene.Entities)
+                        if (other.Physics is { Enabled: true, RigidBody: { } body } physics && physics != this && other is not Sandbox.Game.Entities.MyVoxelBase && (physics.Flags & RigidBodyFlag.RBF_TRIGGER) == 0
+                            && volume.BoundingVolume.Overlaps(Entity.PositionComp.WorldMatrix, other.PositionComp.LocalAABB, other.PositionComp.WorldMatrix))
+                            inside.Add(body);
+            phantom.SetInside(inside);
         }
 
         public void ConvertToStatic()

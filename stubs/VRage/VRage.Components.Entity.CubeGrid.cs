@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Components.Entity.CubeGrid: the grid components (made from their builders by [MyComponent]); the grid data component, which keeps a grid's blocks by id and by cell (cell p spans p to p + 1 cell sizes from the grid's origin) and finds their neighbours and changes their models, the grid's bounds following its blocks (a grid closed with its last block when asked; a merged grid's blocks keep their place in the world, their entities going with them); the connectivity component, which connects neighbouring blocks as they are added and drops their connections as they go; the grid's block entities (made from the block's container definition, if it has one, their block components given the grid and block) among its children, saved with the grid and restored with their blocks; per-block visibility and physics flags kept as set; fracturing plain.
+// Stand-in for the engine's VRage.Components.Entity.CubeGrid: the grid components (made from their builders by [MyComponent]); the grid data component, which keeps a grid's blocks by id and by cell (cell p spans p to p + 1 cell sizes from the grid's origin) and finds their neighbours and changes their models, the grid's bounds following its blocks (a grid closed with its last block when asked; a merged grid's blocks keep their place in the world, their entities going with them); the connectivity component, which connects neighbouring blocks as they are added and drops their connections as they go; the grid's block entities (made from the block's container definition, if it has one, their block components given the grid and block) among its children, saved with the grid and restored with their blocks; per-block visibility and physics flags kept as set; a block's fracturing into its model's pieces, chipped off as loose pieces or removed (the block leaving the grid with its last).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -659,32 +659,68 @@ namespace VRage.Components.Entity.CubeGrid
         }
     }
 
+    // A block made fractured has its model's parts as its pieces (a piece's index its shape key): a piece chipped off is let go as a
+    // loose piece (its part's model where it was, with a dynamic body), one removed is gone; the block leaves the grid with its last piece.
     [MyComponent(typeof(VRage.ObjectBuilders.Components.Grid.MyObjectBuilder_GridBlockFracturingComponent))]
     public class MyGridBlockFracturingComponent : MyEntityComponent
     {
         public void ConvertToFracturedBlock(MyBlock block)
         {
+            if (!(block.Model is VRage.Models.MyFracturedCompoundModel))
+                Container.Get<MyGridDataComponent>().ChangeModel(block, VRage.Models.MyFracturedModelFactory.Static.Create(this, block.Model, false));
         }
 
-        public void ChipOffFracturedPieces(MyBlock block, List<int> pieces, bool tryNoCollide, out bool wasRemoved) => wasRemoved = false;
+        public void ChipOffFracturedPieces(MyBlock block, List<int> pieces, bool tryNoCollide, out bool wasRemoved) => ChipOffFracturedPieces(block, pieces, tryNoCollide, out wasRemoved, null);
 
-        public void ChipOffFracturedPieces(MyBlock block, List<int> pieces, bool storeAsJetpackTool, out bool wasRemoved, List<MyEntity> chippedPieces) => wasRemoved = false;
+        // No pieces named: all of them (a block with none goes).
+        public void ChipOffFracturedPieces(MyBlock block, List<int> pieces, bool storeAsJetpackTool, out bool wasRemoved, List<MyEntity> chippedPieces)
+        {
+            wasRemoved = false;
+            foreach (var index in pieces ?? Enumerable.Range(0, (block.Model as VRage.Models.MyFracturedCompoundModel)?.ModelPartCount ?? 0).ToList())
+            {
+                if (ChipOffFracturedPiece(block, index, storeAsJetpackTool, out var removed) is { } piece)
+                    chippedPieces?.Add(piece);
+                wasRemoved |= removed;
+            }
+            if (pieces == null && !wasRemoved)
+                wasRemoved = Container.Get<MyGridDataComponent>().RemoveBlock(block);
+        }
 
         public MyEntity ChipOffFracturedPiece(MyBlock block, int fpIndex, bool tryNoCollide, out bool wasRemoved)
         {
             wasRemoved = false;
-            return null;
+            if (!HasPiece(block, fpIndex, out var model) || Entity.Scene is not { } scene)
+                return null;
+            var part = model.ModelPartsList[fpIndex];
+            var piece = scene.CreateEntity(default);
+            piece.Components.GetOrAdd<MyModelComponent>().SetModel(part.Model);
+            piece.PositionComp.SetWorldMatrix((MatrixD)part.Matrix * Container.Get<MyGridDataComponent>().GetBlockWorldMatrix(block));
+            var body = new Sandbox.Engine.Physics.MyPhysicsBody(piece, VRage.Components.Physics.RigidBodyFlag.RBF_DEFAULT);
+            piece.Physics = body;
+            scene.ActivateEntity(piece);
+            body.Release();
+            wasRemoved = RemoveFracturedPiece(block, fpIndex, tryNoCollide);
+            return piece;
         }
 
-        public MyEntity ChipOffFracturedPiece(MyBlock block, uint shapeKey, bool storeAsJetpackTool, out bool wasRemoved)
+        public MyEntity ChipOffFracturedPiece(MyBlock block, uint shapeKey, bool storeAsJetpackTool, out bool wasRemoved) => ChipOffFracturedPiece(block, (int)shapeKey, storeAsJetpackTool, out wasRemoved);
+
+        public bool RemoveFracturedPiece(MyBlock block, int fpIndex, bool tryNoCollide)
         {
-            wasRemoved = false;
-            return null;
+            if (!HasPiece(block, fpIndex, out var model))
+                return false;
+            model.ModelPartsList[fpIndex] = new VRage.Models.MyModelPart(null, model.ModelPartsList[fpIndex].Matrix);
+            model.SetPartEnabled(fpIndex, false);
+            return model.EnabledModelPartsCount == 0 && Container.Get<MyGridDataComponent>().RemoveBlock(block);
         }
 
-        public bool RemoveFracturedPiece(MyBlock block, int fpIndex, bool tryNoCollide) => false;
+        public bool RemoveFracturedPiece(MyBlock block, uint shapeKey) => RemoveFracturedPiece(block, (int)shapeKey, false);
 
-        public bool RemoveFracturedPiece(MyBlock block, uint shapeKey) => false;
+        private static bool HasPiece(MyBlock block, int index, out VRage.Models.MyFracturedCompoundModel model)
+        {
+            model = block.Model as VRage.Models.MyFracturedCompoundModel;
+            return model != null && index >= 0 && index < model.ModelPartCount && model.ModelPartsList[index].Model != null;
+        }
 
         public void RemoveInvalidGridConnections(MyBlock block)
         {

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Entity.Block: blocks of a grid (id, definition, position, orientation, model: its definition's until changed), block ids, and block classes found by [MyBlockType].
+// Stand-in for the engine's VRage.Entity.Block: blocks of a grid (id, definition, position, orientation, model: its definition's until changed; its collision shape the boxes of its model or of its fractured model's pieces), block ids, and block classes found by [MyBlockType].
 using System;
 using System.Collections.Generic;
 using Havok;
@@ -125,7 +125,10 @@ namespace VRage.Entity.Block
             return Vector3I.Round(Vector3.TransformNormal((Vector3)(gridCoords - blockPosition), Matrix.Transpose(matrix)));
         }
 
-        public HkShape GetCollisionShapeSafe() => HkShape.Empty;
+        // In the block's frame: its fractured model's pieces' boxes (a piece's index its shape key), or its model's box.
+        public HkShape GetCollisionShapeSafe() => Model is VRage.Models.MyFracturedCompoundModel fractured
+            ? new HkListShape(fractured.ModelPartsList.ConvertAll(p => p.Model?.BoundingBox.Transform(p.Matrix)))
+            : Model != null ? new HkListShape(new List<BoundingBox?> { Model.BoundingBox }) : HkShape.Empty;
 
         public override string ToString() => $"{DefinitionId} #{Id}";
     }

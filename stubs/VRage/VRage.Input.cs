@@ -127,7 +127,10 @@ namespace VRage.Input
             }
             else
                 return MyInputStateFlags.None;
-            var modifiers = shortcut.Control == IsAnyCtrlKeyDown() && shortcut.Shift == IsAnyShiftKeyDown() && shortcut.Alt == IsAnyAltKeyDown();
+            var modifiers = shortcut.Control == IsAnyCtrlKeyDown() && shortcut.Shift == IsAnyShiftKeyDown() && shortcut.Alt == IsAnyAltKeyDown()
+                // A key alone's shortcut takes the key pressed with modifiers that no shortcut of the key with them takes.
+                || !shortcut.Control && !shortcut.Shift && !shortcut.Alt && now
+                && MyGameInput.Static.Shortcuts.GetShortcutActions(new MyShortcut { Input = shortcut.Input, Control = IsAnyCtrlKeyDown(), Shift = IsAnyShiftKeyDown(), Alt = IsAnyAltKeyDown() }).Count == 0;
             return ((now && modifiers) ? MyInputStateFlags.Pressed : MyInputStateFlags.Released) | (before ? MyInputStateFlags.WasPressed : MyInputStateFlags.WasReleased);
         }
 
