@@ -93,6 +93,41 @@ namespace Medieval.Game.Tests
             Assert.Equal("Hostile", MyDiplomacyManager.GetDiplomaticRelationshipBetweenParties(new MyDiplomaticParty(oak), new MyDiplomaticParty(elm)).Status.String);
         }
 
+        // As an admin (admin mode ticked), on a house's members and ranks page: a member's row clicked, Promote lists the
+        // house's ranks; the officers' row clicked and OK give the member that rank.
+        [Fact]
+        public void AMemberIsPromotedFromTheMembersPage()
+        {
+            using var run = GameRun.Start(null, "-quicklaunch");
+            run.Frames(3);
+            var manager = MyFactionManager.Instance;
+            var stranger = MyPlayers.Static.CreatePlayer(new MyPlayer.PlayerId(1002), MyIdentities.Static.CreateIdentity("Stranger")).Identity.Id;
+            var squire = MyPlayers.Static.CreatePlayer(new MyPlayer.PlayerId(1003), MyIdentities.Static.CreateIdentity("Squire")).Identity.Id;
+            manager.RequestCreateFaction(stranger, "ELM", "House of Elm");
+            var elm = manager.GetFactionByTag("ELM");
+            elm.SetAcceptsMembers(stranger, true);
+            elm.SetAutoAcceptMembers(stranger, true);
+            elm.ApplyForFaction(squire);
+            ToggleAdminMode(run);
+
+            Tap(run, MyKeys.H);
+            var handbook = MyScreenManager.GetFirstScreenOfType<MyHandbookScreen>();
+            var houses = Descendants(Descendants(handbook).OfType<MyHouseListPage>().Single()).OfType<MyGuiControlTable>().Single();
+            ClickRow(houses, houses.FindIndex(r => r.UserData == elm));
+            Click(Descendants(handbook).OfType<MyGuiControlImageButton>().Single(b => b.UserData is MyBookmark m && m.BookmarkIdentifier.String == "HouseMembers"));
+            var page = Descendants(handbook).OfType<MyHouseMembersAndRanksPage>().Single();
+            var members = Descendants(page).OfType<MyGuiControlTable>().Single();
+            ClickRow(members, members.FindIndex(r => r.UserData is long id && id == squire));
+            Press(page, MyTexts.GetString(MyMedievalTexts.ScreenFaction_Promote));
+            var dialog = Assert.IsType<Sandbox.Game.GUI.Dialogs.MySelectionDialog>(MyScreenManager.GetScreenWithFocus());
+            var ranks = dialog.Controls.OfType<MyGuiControlListbox>().Single();
+            Assert.Equal(elm.Ranks.Select(r => r.Title), ranks.Items.Select(i => i.Text.ToString()));
+            ClickRow(ranks, 1);
+            Click(dialog.Controls.OfType<MyGuiControlButton>().Single());
+
+            Assert.Equal(elm.Ranks[1], elm.GetMemberRank(squire));
+        }
+
         [Fact]
         public void HouseRequestsBreakingTheRulesAreRefused()
         {

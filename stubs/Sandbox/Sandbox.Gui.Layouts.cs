@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Gui.Layouts: layout behaviours and cursors keep their alignment, margin and spacing and place controls in a row or column (a child container without a size filling the space; an anchored child kept where its code puts it).
+// Stand-in for the engine's Sandbox.Gui.Layouts: layout behaviours and cursors keep their alignment, margin and spacing and place controls in a row or column (a child container or table without a size filling the space; an anchored child kept where its code puts it).
 using Sandbox.Graphics.GUI;
 using VRage.Utils;
 using VRageMath;
@@ -47,12 +47,12 @@ namespace Sandbox.Gui.Layouts
 
         private static Vector2 With(Vector2 v, int axis, float value) => axis == 0 ? new Vector2(value, v.Y) : new Vector2(v.X, value);
 
-        // The child containers that had no size along an axis when first laid out, which fill the space there.
+        // The child containers and tables that had no size along an axis when first laid out, which fill the space there.
         private readonly System.Collections.Generic.HashSet<MyGuiControlBase> m_fillAcross = new System.Collections.Generic.HashSet<MyGuiControlBase>();
         private readonly System.Collections.Generic.HashSet<MyGuiControlBase> m_fillAlong = new System.Collections.Generic.HashSet<MyGuiControlBase>();
 
         // The visible children (but the anchored ones, which keep the place their code gives them) one after another along the axis (0 across, 1 down) from the start of the space within the margin,
-        // spaced, and aligned across it (0 start, 1 centre, 2 end). A child container without a size along an axis fills it: across,
+        // spaced, and aligned across it (0 start, 1 centre, 2 end). A child container or table without a size along an axis fills it: across,
         // the space's width; along, a share of the space the others leave.
         protected void Stack(MyGuiControlParent parent, int axis, int align)
         {
@@ -63,9 +63,9 @@ namespace Sandbox.Gui.Layouts
             float used = 0f;
             foreach (var control in visible)
             {
-                if (control is MyGuiControlParent && Dim(control.Size, across) <= 0)
+                if (control is MyGuiControlParent or MyGuiControlTable && Dim(control.Size, across) <= 0)
                     m_fillAcross.Add(control);
-                if (control is MyGuiControlParent && Dim(control.Size, axis) <= 0)
+                if (control is MyGuiControlParent or MyGuiControlTable && Dim(control.Size, axis) <= 0)
                     m_fillAlong.Add(control);
                 if (!m_fillAlong.Contains(control))
                     used += Dim(control.Size, axis);

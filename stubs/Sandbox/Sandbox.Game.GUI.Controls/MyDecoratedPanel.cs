@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.GUI.Controls: decorated panels, labelled controls and anchored parents keep their title, child controls and values.
+// Stand-in for the engine's Sandbox.Game.GUI.Controls: decorated panels, labelled controls and anchored parents keep their title, child controls and values; a decorated panel's top corner buttons (shown while listened to) raise its events, and an anchored parent sets its left and right controls at its edges.
 using System;
 using Sandbox.Graphics.GUI;
 using Sandbox.Gui.Styles;
@@ -44,10 +44,36 @@ namespace Sandbox.Game.GUI.Controls
             WoodenBackground = 1 << 28,
         }
 
+        private readonly MyGuiControlImageButton m_topLeftButton;
+        private readonly MyGuiControlImageButton m_topRightButton;
+        private Action<MyDecoratedPanel> m_topLeftClicked;
+        private Action<MyDecoratedPanel> m_topRightClicked;
+
         public MyDecoratedPanel(PanelStyle style = PanelStyle.Default)
         {
             Style = style;
             Padding = new MyGuiBorderThickness(0.01f);
+            m_topLeftButton = AddCornerButton(MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP, PressTopLeftButton);
+            m_topRightButton = AddCornerButton(MyGuiDrawAlignEnum.HORISONTAL_RIGHT_AND_VERTICAL_TOP, PressTopRightButton);
+        }
+
+        // A button in a top corner (40 pixels square, anchored there), shown while its event is listened to.
+        private MyGuiControlImageButton AddCornerButton(MyGuiDrawAlignEnum corner, Action press)
+        {
+            var button = new MyGuiControlImageButton(size: new Vector2(40f) / MyGuiConstants.GUI_OPTIMAL_SIZE, originAlign: corner, onButtonClick: _ => press())
+            {
+                LayoutStyle = MyGuiControlLayoutStyle.Anchored,
+                Visible = false,
+            };
+            Controls.Add(button);
+            return button;
+        }
+
+        protected override void OnSizeChanged()
+        {
+            base.OnSizeChanged();
+            m_topLeftButton.Position = -Size / 2f;
+            m_topRightButton.Position = new Vector2(Size.X, -Size.Y) / 2f;
         }
 
         public new PanelStyle Style { get; }
@@ -58,22 +84,31 @@ namespace Sandbox.Game.GUI.Controls
         public float TitleFixedWidth { get; set; }
         public int DecorationLayer => 0;
 
-        public event Action<MyDecoratedPanel> OnTopRightButtonClicked;
-        public event Action<MyDecoratedPanel> OnTopLeftButtonClicked;
+        public event Action<MyDecoratedPanel> OnTopRightButtonClicked
+        {
+            add { m_topRightClicked += value; m_topRightButton.Visible = true; }
+            remove { m_topRightClicked -= value; m_topRightButton.Visible = m_topRightClicked != null; }
+        }
 
-        public void PressTopRightButton() => OnTopRightButtonClicked?.Invoke(this);
+        public event Action<MyDecoratedPanel> OnTopLeftButtonClicked
+        {
+            add { m_topLeftClicked += value; m_topLeftButton.Visible = true; }
+            remove { m_topLeftClicked -= value; m_topLeftButton.Visible = m_topLeftClicked != null; }
+        }
 
-        public void PressTopLeftButton() => OnTopLeftButtonClicked?.Invoke(this);
+        public void PressTopRightButton() => m_topRightClicked?.Invoke(this);
 
-        public void ApplyTopRightButtonStyle(StyleDefinition style) { }
+        public void PressTopLeftButton() => m_topLeftClicked?.Invoke(this);
 
-        public void ApplyTopRightButtonStyle(string style) { }
+        public void ApplyTopRightButtonStyle(StyleDefinition style) => m_topRightButton.ApplyStyle(style);
 
-        public void ApplyTopLeftButtonStyle(string style) { }
+        public void ApplyTopRightButtonStyle(string style) => m_topRightButton.ApplyStyle(style);
 
-        public void SetTopRightButtonTooltip(string tooltip) { }
+        public void ApplyTopLeftButtonStyle(string style) => m_topLeftButton.ApplyStyle(style);
 
-        public void SetTopLeftButtonTooltip(string tooltip) { }
+        public void SetTopRightButtonTooltip(string tooltip) => m_topRightButton.SetToolTip(tooltip);
+
+        public void SetTopLeftButtonTooltip(string tooltip) => m_topLeftButton.SetToolTip(tooltip);
 
         public void SetTopRightButtonTooltip(MyStringId tooltip) => SetTopRightButtonTooltip(VRage.MyTexts.GetString(tooltip));
 
@@ -173,5 +208,18 @@ namespace Sandbox.Game.GUI.Controls
             if (value != null)
                 Controls.Add(value);
         }
+
+        // The left control at its left edge, the right control at its right edge (within its padding), both at its middle.
+        public override void RefreshLayout()
+        {
+            base.RefreshLayout();
+            if (m_left != null)
+                Place(m_left, -Size.X / 2f + Padding.Left);
+            if (m_right != null)
+                Place(m_right, Size.X / 2f - Padding.Right - m_right.Size.X);
+        }
+
+        private static void Place(MyGuiControlBase control, float left) =>
+            control.Position = new Vector2(left, -control.Size.Y / 2f) - Sandbox.Graphics.MyGuiManager.GetCoordTopLeftFromAligned(Vector2.Zero, control.Size, control.OriginAlign);
     }
 }

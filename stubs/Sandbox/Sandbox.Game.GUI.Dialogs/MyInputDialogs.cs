@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.GUI.Dialogs: input dialogs keep their caption, range and value and call their callback when answered; the text, amount and float dialogs have their focused text box (the amount's takes digits, the float's a number) and an OK button under it.
+// Stand-in for the engine's Sandbox.Game.GUI.Dialogs: input dialogs keep their caption, range and value and call their callback when answered; the text, amount and float dialogs have their focused text box (the amount's takes digits, the float's a number) and an OK button under it; the selection dialog lists its entries above its OK.
 using System;
 using System.Collections.Generic;
 using Sandbox.Graphics.GUI;
@@ -98,10 +98,19 @@ namespace Sandbox.Game.GUI.Dialogs
 
     public class MySelectionDialog : MyInputDialog<long>
     {
+        private readonly MyGuiControlListbox m_list = new MyGuiControlListbox(new Vector2(0f, -0.02f)) { OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_BOTTOM };
+
+        // The entries (value, text, tooltip) listed, the selected value's row selected; a row clicked selects its value, and OK (under the list) answers with it.
         public MySelectionDialog(List<Tuple<long, string, string>> entries)
             : base(null, -1)
         {
             Entries = entries;
+            m_list.VisibleRowsCount = entries.Count;
+            foreach (var entry in entries)
+                m_list.Add(new MyGuiControlListbox.Item(new System.Text.StringBuilder(entry.Item2), entry.Item3, userData: entry.Item1));
+            m_list.ItemsSelected += list => Value = list.SelectedItems.Count > 0 ? (long)list.SelectedItems[0].UserData : -1;
+            Controls.Add(m_list);
+            Controls.Add(new MyGuiControlButton(new Vector2(0f, 0.01f), text: "OK", onButtonClick: _ => Confirm(), originAlign: MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_TOP));
         }
 
         public List<Tuple<long, string, string>> Entries { get; }
@@ -109,7 +118,7 @@ namespace Sandbox.Game.GUI.Dialogs
         public long SelectedValue
         {
             get => Value;
-            set => Value = value;
+            set => m_list.SelectSingleItem(m_list.Items.Find(i => (long)i.UserData == value));
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Graphics.GUI: a progress screen keeps its message and cancel token; an old-style message box keeps its result.
+// Stand-in for the engine's Sandbox.Graphics.GUI: a progress screen keeps its message and cancel token and, shown, closes on the update after its hooked task is done (its finish called); an old-style message box keeps its result.
 using System;
 using ParallelTasks;
 using VRage;
@@ -10,12 +10,9 @@ namespace Sandbox.Graphics.GUI
     {
         public static Type InstanceType { get; set; } = typeof(MyProgressScreen);
 
-        public static MyProgressScreen Create(string message, CancelToken cancelToken = null)
-        {
-            var screen = (MyProgressScreen)Activator.CreateInstance(InstanceType, message, cancelToken);
-            MyGuiSandbox.AddScreen(screen);
-            return screen;
-        }
+        // Made, not yet shown: its caller adds it.
+        public static MyProgressScreen Create(string message, CancelToken cancelToken = null) =>
+            (MyProgressScreen)Activator.CreateInstance(InstanceType, message, cancelToken);
 
         public MyProgressScreen(string message, CancelToken cancelToken)
         {
@@ -31,11 +28,26 @@ namespace Sandbox.Graphics.GUI
 
         public virtual void SetProgressMessage(string message) => ProgressMessage = message;
 
+        private IMyAsyncResult m_task;
+        private Action<IMyAsyncResult> m_finish;
+
+        // The task started now; once it is done, its finish is called on the screen's update and the screen closes.
         public void HookTask(Func<IMyAsyncResult> start, Action<IMyAsyncResult> finish)
         {
-            var result = start();
-            finish(result);
-            CloseScreen();
+            m_task = start();
+            m_finish = finish;
+        }
+
+        public override bool Update(bool hasFocus)
+        {
+            if (m_finish != null && m_task.IsCompleted)
+            {
+                var finish = m_finish;
+                m_finish = null;
+                finish(m_task);
+                CloseScreen();
+            }
+            return base.Update(hasFocus);
         }
 
         public virtual void SetPanelSize(Vector2 panelSize) => Size = panelSize;
