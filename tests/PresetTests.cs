@@ -81,5 +81,44 @@ namespace Medieval.Game.Tests
                 File.Delete(path);
             }
         }
+
+        // A preset saved from Customize: its card's top-right button (its tooltip Delete) asks first; No keeps the card and
+        // its file, Yes removes both.
+        [Fact]
+        public void ASavedPresetIsDeletedFromItsCard()
+        {
+            using var run = GameRun.Start();
+            run.Frames(1);
+            Gui.InGameScreensTests.AnswerStartQuestions();
+            Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), MyTexts.GetString(MyCommonTexts.ScreenMenuButtonNewWorld));
+            run.Frames(1);
+            Gui.InGameScreensTests.Click(MyScreenManager.GetFirstScreenOfType<MyNewGameScreen>().FocusedControl);
+            run.Frames(1);
+            Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<MyCustomizeSettingsScreen>(), MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_Button_SavePreset));
+            run.Frames(1);
+            var save = MyScreenManager.GetFirstScreenOfType<MySavePresetScreen>();
+            Gui.InGameScreensTests.Type(run, new string('\b', Gui.InGameScreensTests.Descendants(save).OfType<MyGuiControlTextbox>().Single().Text.Length) + "Spare");
+            Gui.InGameScreensTests.Press(save, MyTexts.GetString(MyCommonTexts.ScreenMenuButtonSave));
+            for (var i = 0; i < 30 && MyScreenManager.GetFirstScreenOfType<MySavePresetScreen>() != null; i++)
+            {
+                System.Threading.Thread.Sleep(100);
+                run.Frames(1);
+            }
+            var path = Path.Combine(MyScenarioPresetManager.PresetsFolder, "Spare.sbp");
+            MyScenarioPresetControl Card() => Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyNewGameScreen>()).OfType<MyScenarioPresetControl>().SingleOrDefault(c => c.Visible && c.Title == "Spare");
+            var delete = Gui.InGameScreensTests.Descendants(Card()).OfType<MyGuiControlImageButton>().Single(b => b.ToolTip?.ToolTips[0].Text == MyTexts.GetString(MyMedievalTexts.NewGameScreen_Preset_Delete));
+            void Answer(VRage.Utils.MyStringId button)
+            {
+                Gui.InGameScreensTests.Click(delete);
+                Gui.InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), MyTexts.GetString(button));
+            }
+
+            Answer(MyCommonTexts.No);
+            Assert.NotNull(Card());
+            Assert.True(File.Exists(path));
+            Answer(MyCommonTexts.Yes);
+            Assert.Null(Card());
+            Assert.False(File.Exists(path));
+        }
     }
 }

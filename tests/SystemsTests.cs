@@ -283,6 +283,28 @@ namespace Medieval.Game.Tests
             Assert.False(near.MarkedForClose);
         }
 
+        // The admin menu's Grids page (F10, admin mode ticked, its page list): First visits the first of three grids of one block (the spectator
+        // camera bound to it), Next the one after it.
+        [Fact]
+        public void TheGridsPageStepsForwardByNext()
+        {
+            using var run = GameRun.Start(new[] { "Building.xml" }, "-quicklaunch");
+            run.Frames(3);
+            var grids = new[] { 20, 40, 60 }.Select(z => Grid(MySession.Static.LocalCharacter.GetPosition() + new Vector3D(0, 0, z))).ToArray();
+            run.Frames(1);
+            Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.F10);
+            var admin = MyScreenManager.GetFirstScreenOfType<Medieval.GUI.MyMedievalMasterScreen>();
+            Gui.InGameScreensTests.Click(admin.FocusedControl);
+            var pages = Gui.InGameScreensTests.Descendants(admin).OfType<MyGuiControlCombobox>().First();
+            Gui.InGameScreensTests.Click(pages);
+            Gui.InGameScreensTests.Click(pages, new Vector2(0.5f, 2.5f));
+
+            Gui.InGameScreensTests.Press(admin, "First");
+            Assert.Equal(grids[0], Sandbox.Game.SessionComponents.MySessionComponentSpectator.Static.BoundEntity);
+            Gui.InGameScreensTests.Press(admin, "Next");
+            Assert.Equal(grids[1], Sandbox.Game.SessionComponents.MySessionComponentSpectator.Static.BoundEntity);
+        }
+
         [Fact]
         public void OfTwoUniqueEntitiesOnlyOneIsLeftWhenTheWorldLoads()
         {
