@@ -301,6 +301,36 @@ namespace Medieval.Game.Tests.Gui
             Assert.Null(MyScreenManager.GetFirstScreenOfType<MyCustomizeSettingsScreen>());
         }
 
+        // Customize → Mods shows its lists in front once they are loaded: a local mod (a folder of the user's Mods) is available;
+        // its row clicked and moved to the active list (the right arrow), OK, then Offline and Play start the world with it.
+        [Fact]
+        public void ALocalModChosenInModsIsTheWorlds()
+        {
+            using var run = GameRun.Start();
+            var mod = System.IO.Path.Combine(run.UserDataPath, "Mods", "Banners");
+            System.IO.Directory.CreateDirectory(mod);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(mod, "Readme.txt"), "Banners");
+            run.Frames(1);
+            AnswerStartQuestions();
+            Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), VRage.MyTexts.GetString(MyCommonTexts.ScreenMenuButtonNewWorld));
+            run.Frames(1);
+            Click(MyScreenManager.GetFirstScreenOfType<MyNewGameScreen>().FocusedControl);
+            run.Frames(1);
+            var customize = MyScreenManager.GetFirstScreenOfType<MyCustomizeSettingsScreen>();
+            Press(customize, VRage.MyTexts.GetString(MyCommonTexts.WorldSettings_Mods));
+            run.Frames(1);
+            var mods = Assert.IsType<Medieval.GUI.MainMenu.WorldOptions.MyModsScreen>(MyScreenManager.GetScreenWithFocus());
+            var available = Descendants(mods).OfType<MyGuiControlTable>().First();
+            ClickRow(available, 0);
+            Click(Descendants(mods).OfType<MyGuiControlImageButton>().Single(b => b.ToolTip?.ToolTips[0].Text == VRage.MyTexts.GetString(MyCommonTexts.ToolTipScreenMods_MoveRight)));
+            Press(mods, VRage.MyTexts.GetString(MyCommonTexts.Ok));
+            Press(customize, VRage.MyTexts.GetString(MyCommonTexts.WorldSettings_OnlineModeOffline));
+            Press(customize, VRage.MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_Button_Play));
+            run.Frames(3);
+
+            Assert.Equal("Banners", Assert.Single(Sandbox.Game.World.MySession.Static.ModReferences).Name);
+        }
+
         // As an admin (admin mode switched on in the admin menu), the spawn-item key's screen adds the chosen amount of an item to the character's inventory (an amount of 0 adds none), and spawns a stack into the world where the next click aims.
         [Fact]
         public void SpawnItemScreenAddsTheAmountToTheInventory()
