@@ -56,7 +56,7 @@ namespace Medieval.Game.Tests.Gui
             using var run = GameRun.Start();
             var screen = OpenGameOptions(run);
             var panel = InGameScreensTests.Descendants(screen).OfType<Sandbox.Game.GUI.Controls.MyDecoratedPanel>().Single();
-            var buttons = panel.Controls.OfType<MyGuiControlImageButton>().ToList();
+            var buttons = panel.Controls.OfType<MyGuiControlImageButton>().Where(b => b.Text.Length > 0).ToList();
             var ok = buttons.Single(b => b.Text == MyTexts.GetString(MyCommonTexts.Ok));
             var cancel = buttons.Single(b => b.Text == MyTexts.GetString(MyCommonTexts.Cancel));
             float Top(MyGuiControlBase c) => c.GetPositionAbsoluteTopLeft().Y;
