@@ -50,6 +50,29 @@ namespace Medieval.Game.Tests
             Assert.DoesNotContain("Equip the hammer", HudTexts());
         }
 
+        // The initial quest starts a second (QuestLog.xml); the quest log key lists both, the first shown beside. The second's name
+        // row clicked shows it; its Track button clicked unticks it (no longer tracked), clicked again ticks it.
+        [Fact]
+        public void QuestLogRowShowsItsQuestAndTrackButtonTogglesTracking()
+        {
+            using var run = GameRun.Start(new[] { "QuestLog.xml" }, "-quicklaunch");
+            run.Frames(3);
+            var fire = MySession.Static.LocalCharacter.Components.Get<MyQuestEntityComponent>().ActiveQuests.Single(q => q.Definition.Id.SubtypeName == "LightAFire");
+            Gui.InGameScreensTests.Tap(run, MyKeys.L);
+            var book = Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Ingame.Common.MyHandbookScreen>()).ToArray();
+            var info = book.OfType<Medieval.GUI.Ingame.QuestLog.MyQuestInformationPage>().Single();
+            string[] Shown() => Gui.InGameScreensTests.Descendants(info).OfType<MyGuiControlLabel>().Select(l => l.Text).ToArray();
+            Assert.Contains("Find the well", Shown());
+            var buttons = book.OfType<MyGuiControlImageButton>().Where(b => b.UserData is System.Tuple<Definitions.Quests.MyQuestDefinition, MyQuest> t && t.Item2 == fire).ToArray();
+            Gui.InGameScreensTests.Click(buttons.Single(b => b.Text == "Light a fire"));
+            Assert.Contains("Light a fire", Shown());
+            var track = buttons.Single(b => b.Text == "");
+            Gui.InGameScreensTests.Click(track);
+            Assert.False(fire.IsTracked);
+            Gui.InGameScreensTests.Click(track);
+            Assert.True(fire.IsTracked);
+        }
+
         private static string[] HudTexts() => Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyGuiScreenHudMedieval>())
             .OfType<MyGuiControlLabel>().Where(l => l.Visible).Select(l => l.Text).ToArray();
     }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Gui.Styles: control states (a plain font and a blank texture), borders and grid/listbox styles kept as data.
+// Stand-in for the engine's Sandbox.Gui.Styles: control states (a plain font and a blank texture, an icon's 32 pixels square), borders and grid/listbox styles kept as data.
 using Sandbox.Graphics.GUI;
 using VRageMath;
 
@@ -7,7 +7,7 @@ namespace Sandbox.Gui.Styles
     public class MyStateBase
     {
         public MyFontStyle Font = new MyFontStyle(MyGuiConstants.DEFAULT_FONT, 1f, Color.White);
-        public MyGuiCompositeTexture Texture = new MyGuiCompositeTexture(string.Empty);
+        public MyGuiCompositeTexture Texture = new MyGuiCompositeTexture(string.Empty) { Center = new MyGuiSizedTexture(string.Empty, new Vector2(32f)) };
     }
 
     public class MyBorderStyle

@@ -192,7 +192,7 @@ namespace Medieval.GUI.Ingame.QuestLog
 			m_list.Controls.Clear(true);
 			// Each row is 40 units high in optimal-size GUI units. For example, 5 quests give 200
 			// / GUI_OPTIMAL_SIZE.Y.
-			m_list.Size = new Vector2(m_list.Size.X, 40 * list.Count / MyGuiConstants.GUI_OPTIMAL_SIZE.Y);
+			m_list.Size = new Vector2(base.Size.X, 40 * list.Count / MyGuiConstants.GUI_OPTIMAL_SIZE.Y);
 			m_questButtons.Clear();
 			// Controls are placed relative to the list's centre, so rows start from its top-left
 			// corner.
