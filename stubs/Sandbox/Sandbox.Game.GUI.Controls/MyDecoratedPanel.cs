@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.GUI.Controls: decorated panels, labelled controls and anchored parents keep their title, child controls and values; a decorated panel's top corner buttons (shown while listened to) raise its events, and an anchored parent sets its left and right controls at its edges.
+// Stand-in for the engine's Sandbox.Game.GUI.Controls: decorated panels, labelled controls and anchored parents keep their title, child controls and values; a decorated panel's top corner buttons (shown while listened to) raise its events, a labelled control has its label at its top and its child filling the rest, and an anchored parent sets its left and right controls at its edges.
 using System;
 using Sandbox.Graphics.GUI;
 using Sandbox.Gui.Styles;
@@ -153,6 +153,23 @@ namespace Sandbox.Game.GUI.Controls
             field = value;
             if (value != null)
                 Controls.Add(value);
+        }
+
+        // Its label at its top left, its child under the label filling the rest.
+        public override void RefreshLayout()
+        {
+            base.RefreshLayout();
+            var topLeft = -Size / 2f;
+            if (m_label != null)
+            {
+                m_label.Position = topLeft - Sandbox.Graphics.MyGuiManager.GetCoordTopLeftFromAligned(Vector2.Zero, m_label.Size, m_label.OriginAlign);
+                topLeft.Y += m_label.Size.Y;
+            }
+            if (m_child != null)
+            {
+                m_child.Size = Size / 2f - topLeft;
+                m_child.Position = topLeft - Sandbox.Graphics.MyGuiManager.GetCoordTopLeftFromAligned(Vector2.Zero, m_child.Size, m_child.OriginAlign);
+            }
         }
 
         public void SetLabelStyle(string style) => m_label?.ApplyStyle(style);

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Graphics.GUI: tables, listboxes, grids, panels, progress bars and text areas keep their rows, items, selection and text; a click on a table's or listbox's row selects it, a second one soon after raises its double click; a click on a table's sortable column header sorts its rows by it (again the other way); an item dragged is dropped, as its button is let go, on the grid slot under the cursor (none of a disabled control).
+// Stand-in for the engine's Sandbox.Graphics.GUI: tables, listboxes, grids, panels, progress bars and text areas keep their rows, items, selection and text (an editable one, focused, takes the keys typed); a click on a table's or listbox's row selects it, a second one soon after raises its double click; a click on a table's sortable column header sorts its rows by it (again the other way); an item dragged is dropped, as its button is let go, on the grid slot under the cursor (none of a disabled control).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -588,10 +588,46 @@ namespace Sandbox.Graphics.GUI
             string toolTip = null)
             : base(position, size, backgroundColor, font, null, 1f, MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP, toolTip, true, MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP)
         {
+            // As a text box's: while focused, its context keeps the keys typed into it from the screen's and the game's actions; Escape goes on to the screen.
+            m_inputContext.ConsumesAllInput = true;
+            m_inputContext.RegisterAction(MyGuiConstants.ACTION_CLOSE_SCREEN, (ref VRage.Game.Input.MyInputContext.ActionEvent action) => action.Captured = false);
+            FocusChanged += (_, focus) =>
+            {
+                if (!focus)
+                    m_inputContext.Pop();
+            };
         }
+
+        private static readonly List<char> s_typed = new List<char>();
+        private readonly VRage.Game.Input.MyInputContext m_inputContext = new VRage.Game.Input.MyInputContext("Textbox");
 
         // Raised by typed text, not by Text set from code.
         public event Action<MyGuiControlMultilineEditableText, StringBuilder> TextChanged;
+
+        // Focused (its context pushed over its screen's), it takes a new press of Enter (a new line), Backspace (deletes the last
+        // character) and the characters typed, as an edit of its text.
+        public override MyGuiControlBase HandleInput()
+        {
+            base.HandleInput();
+            if (!HasFocus)
+                return null;
+            m_inputContext.Push();
+            var input = VRage.Input.MyInput.Static;
+            var text = Text.ToString();
+            if (input.IsNewKeyPressed(VRage.Input.Devices.Keyboard.MyKeys.Enter))
+            {
+                input.TakeKey(VRage.Input.Devices.Keyboard.MyKeys.Enter);
+                Text.Append('\n');
+            }
+            if (input.IsNewKeyPressed(VRage.Input.Devices.Keyboard.MyKeys.Back) && Text.Length > 0)
+                Text.Length--;
+            input.GetTypedCharacters(s_typed);
+            Text.Append(s_typed.ToArray());
+            if (Text.ToString() == text)
+                return null;
+            TextChanged?.Invoke(this, Text);
+            return this;
+        }
 
         public void RefreshText(bool useEnum = false) { }
     }
