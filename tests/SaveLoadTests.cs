@@ -29,6 +29,7 @@ using Medieval.ObjectBuilders.Definitions.Inventory;
 using Medieval.WorldEnvironment.Modules;
 using Sandbox.Game.Entities.Planet;
 using VRage.Utils;
+using VRage.Logging;
 using Medieval.Entities.Components.Trees;
 using VRage.Models;
 using Xunit;
@@ -280,10 +281,24 @@ namespace Medieval.Game.Tests
             var pieces = TreePieces();
             Assert.Equal(2, pieces.Count);
             var origin = MyGamePruningStructureSandbox.GetClosestPlanet(cutOnce).Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(cutOnce).Id;
-            ToolsTests.TakeUp(run, "Plow");
+            var plow = ToolsTests.TakeUp(run, "Plow");
             var sown = TurnLeft(-MathHelper.PiOver4);
             ToolsTests.Click(run);
-            ToolsTests.TakeUp(run, new MyDefinitionId(typeof(MyObjectBuilder_SeedBagHandItem), "WheatSeeds"));
+            var seeds = ToolsTests.TakeUp(run, new MyDefinitionId(typeof(MyObjectBuilder_SeedBagHandItem), "WheatSeeds"));
+            ToolsTests.Click(run);
+            // Ripe (its model filled as in TerrainTests), the crop is harvested with Use; ground further out is plowed and sown again.
+            var model = MyModels.GetModel(@"Models\Wheat.mwm");
+            model.BoundingBox = new BoundingBox(-0.5f * Vector3.One, 0.5f * Vector3.One);
+            model.Dummies["gatherable"] = new MyModelDummy { Name = "gatherable", Matrix = Matrix.Identity };
+            run.Game.Update(System.TimeSpan.FromSeconds(61));
+            Tap(run, MyKeys.E);
+            Assert.Equal(2, character.GetInventory().GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Wheat")));
+            Tap(run, plow);
+            ToolsTests.Turn(character, 0, -0.5);
+            run.Frames(1);
+            var again = character.Components.Get<MyTargetingComponentBase>().Detected.Position;
+            ToolsTests.Click(run);
+            Tap(run, seeds);
             ToolsTests.Click(run);
             ToolsTests.TakeUp(run, "Shovel");
             var dug = TurnLeft();
@@ -294,13 +309,22 @@ namespace Medieval.Game.Tests
             var planet = MyGamePruningStructureSandbox.GetClosestPlanet(dug);
             var (dugContent, filledContent) = (TerrainTests.ContentAt(planet, dug), TerrainTests.ContentAt(planet, filled));
 
+            var errors = new List<string>();
+            System.Action<MyLogSeverity, string> onLine = (severity, message) => { if (severity >= MyLogSeverity.Error) errors.Add(message); };
+            MyLog.Default.LineWritten += onLine;
             SaveLoadAndContinue(run, () =>
             {
                 var back = MyGamePruningStructureSandbox.GetClosestPlanet(dug);
                 Assert.Equal(MySession.Static.LocalIdentityId, MySession.Static.Components.Get<MyAreaOwnershipSystem>().GetAreaInfo(position).Owner);
                 Assert.Equal(dugContent, TerrainTests.ContentAt(back, dug));
                 Assert.Equal(filledContent, TerrainTests.ContentAt(back, filled));
-                Assert.Equal("PlantedSoil", TerrainTests.MaterialAt(back, sown));
+                // Both sown spots keep their soil and crop.
+                var field = back.Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(sown).DataView.LogicalSectors[0];
+                foreach (var spot in new[] { sown, again })
+                {
+                    Assert.Equal("PlantedSoil", TerrainTests.MaterialAt(back, spot));
+                    Assert.NotEqual(-1, field.GetClosestItemInside(spot, 0.5f));
+                }
                 var sector = back.Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(oak).DataView.LogicalSectors[0];
                 var tree = sector.GetClosestItemInside(oak, 0.5f);
                 Assert.NotEqual(-1, tree);
@@ -314,9 +338,11 @@ namespace Medieval.Game.Tests
                 Assert.Equal(-1, felled.DataView.Items[standing].ModelIndex);
                 Assert.Equal(pieces, TreePieces());
             });
-            // The crop, sown before, ripens.
-            var field = MyGamePruningStructureSandbox.GetClosestPlanet(dug).Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(sown).DataView.LogicalSectors[0];
-            var crop = field.GetClosestItemInside(sown, 0.5f);
+            MyLog.Default.LineWritten -= onLine;
+            Assert.Empty(errors);
+            // The crop sown again ripens.
+            var field = MyGamePruningStructureSandbox.GetClosestPlanet(dug).Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(again).DataView.LogicalSectors[0];
+            var crop = field.GetClosestItemInside(again, 0.5f);
             Assert.False(field.SupportsAction(crop, MyStringHash.GetOrCompute("Gather")));
             run.Game.Update(System.TimeSpan.FromSeconds(61));
             Assert.True(field.SupportsAction(crop, MyStringHash.GetOrCompute("Gather")));

@@ -216,13 +216,21 @@ namespace Sandbox.Game.Entities.Planet
             m_savedSectors = saved.Sectors;
         }
 
-        // The saved sectors are made again with their items and modules once the planet is in the scene.
+        // The saved sectors are made again, with their items and modules, once the session runs (its components ready), not while it makes the world.
         public override void OnAddedToScene()
         {
             base.OnAddedToScene();
-            foreach (var saved in m_savedSectors)
-                GetSectorForPosition(saved.Position).DataView.LogicalSectors[0].Load(saved);
-            m_savedSectors.Clear();
+            if (VRage.Session.MySession.Static.Ready)
+                MakeSavedSectors();
+            else
+                VRage.Session.MySession.Static.OnReady += MakeSavedSectors;
+        }
+
+        private void MakeSavedSectors()
+        {
+            VRage.Session.MySession.Static.OnReady -= MakeSavedSectors;
+            foreach (var saved in m_savedSectors.ToList())
+                GetSectorForPosition(saved.Position);
         }
 
         public readonly MyEnvironmentSectorProvider[] PerFaceProviders = new MyEnvironmentSectorProvider[6];
@@ -307,8 +315,9 @@ namespace Sandbox.Game.Entities.Planet
             var id = m_sectors.Count + 1;
             var storage = new MyEnvironmentStorage { Id = id, RelativePos = center };
             var created = new MyEnvironmentSector { SectorId = id, SectorCenter = center, HasPhysics = true, DataView = new MyEnvironmentDataView { Items = storage.Items } };
-            // A saved sector is made again with its entity id.
-            created.InitFromDefinition(null, new VRage.ObjectBuilders.MyObjectBuilder_EntityBase { EntityId = m_savedSectors.Find(s => s.Position == center)?.EntityId ?? 0 });
+            // A saved sector is made again with its entity id, its items and modules.
+            var saved = m_savedSectors.Find(s => s.Position == center);
+            created.InitFromDefinition(null, new VRage.ObjectBuilders.MyObjectBuilder_EntityBase { EntityId = saved?.EntityId ?? 0 });
             AddLogicalSector(storage);
             created.DataView.LogicalSectors.Add(storage);
             storage.ItemAdded = created.AddProxyItem;
@@ -322,6 +331,8 @@ namespace Sandbox.Game.Entities.Planet
                 created.PositionComp.SetPosition(Vector3D.Transform(center, Entity.PositionComp.WorldMatrix));
             }
             Entity?.Scene?.ActivateEntity(created);
+            if (saved != null && m_savedSectors.Remove(saved))
+                storage.Load(saved);
             return created;
         }
 
