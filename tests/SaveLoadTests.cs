@@ -30,6 +30,8 @@ using Medieval.WorldEnvironment.Modules;
 using Sandbox.Game.Entities.Planet;
 using VRage.Utils;
 using VRage.Logging;
+using Medieval.GameSystems.Building;
+using Sandbox.Entities.Components;
 using Medieval.Entities.Components.Trees;
 using VRage.Models;
 using Xunit;
@@ -152,14 +154,17 @@ namespace Medieval.Game.Tests
         // A chest placed with its flints and saved; a flint dropped from the inventory screen, saved right away as a typed name
         // while it falls, and, after a few frames more of its fall, the world left by Exit to main menu (not saved again): the chest
         // and the flint come back on Continue (the typed name's world; the persistence, which takes in moves every 200 ms, closes
-        // while they are in the world). Load World lists both names and brings the chest back from the first save too.
+        // while they are in the world). Load World lists both names and brings the chest back from the first save too, and the
+        // toolbar saved with it: the chest block's key selects it for placing, a shovel's takes the shovel up.
         [Fact]
         public void APlacedChestWithItsFlintsComesBackAfterLeavingTheWorld()
         {
-            using var run = GameRun.Start(new[] { "Building.xml", "ChestBlock.xml" }, "-quicklaunch");
+            using var run = GameRun.Start(new[] { "Building.xml", "ChestBlock.xml", "Shovel.xml" }, "-quicklaunch");
             run.Frames(2);
             var chest = PlaceChestWithFlints(run);
             var place = chest.GetPosition();
+            var shovel = ToolsTests.TakeUp(run, "Shovel");
+            Tap(run, shovel);
             PressMenuButton(run, MyCommonTexts.ScreenMenuButtonSave);
             Gui.InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), MyTexts.GetString(MyCommonTexts.Yes));
             var saved = MySession.Static.CurrentPath;
@@ -186,6 +191,11 @@ namespace Medieval.Game.Tests
             Assert.Equal(saved, MySession.Static.CurrentPath);
             run.Frames(3);
             AssertChestBack(chest, place);
+            Tap(run, MyKeys.D1);
+            Assert.True(MySession.Static.Components.Get<MyGridPlacer>().IsActive);
+            Tap(run, shovel);
+            Assert.False(MySession.Static.Components.Get<MyGridPlacer>().IsActive);
+            Assert.Equal("Shovel", MySession.Static.LocalCharacter.Get<MyEntityEquipmentComponent>().EquippedItems.Single().DefinitionId.SubtypeName);
         }
 
         // Saved (Save, Yes) and loaded (Load World, the save's row, Load); then saved as another name and, after Exit to main menu,

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Players: players and identities of the session, the local player among them; taking control of an entity raises its controller's ControlTaken (the local player's input goes to its controller's input context); a controlled character that dies is released and its player respawned; a player's controlled entity is the stored one, else a new character from the container definition EntityBase/Character.
+// Stand-in for the engine's Sandbox.Game.Players: players and identities of the session, the local player among them (saved with its toolbar); taking control of an entity raises its controller's ControlTaken (the local player's input goes to its controller's input context); a controlled character that dies is released and its player respawned; a player's controlled entity is the stored one, else a new character from the container definition EntityBase/Character.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -59,6 +59,8 @@ namespace Sandbox.Game.Players
         public string DisplayName => Identity?.DisplayName;
         public MyEntity ControlledEntity => Identity?.ControlledEntity;
         public bool IsLocalPlayer => Id.SteamId == Sync.MyId;
+        // The toolbar saved with the player, for its character's toolbar once loaded.
+        internal List<MyObjectBuilder_Player.ToolbarSlot> SavedToolbar;
 
         public MyPlayer(PlayerId id, MyIdentity identity)
         {
@@ -187,7 +189,7 @@ namespace Sandbox.Game.Players
             {
                 var identity = MyIdentities.Static.GetIdentity(builder.IdentityId) ?? MyIdentities.Static.CreateIdentity(builder.DisplayName);
                 var id = new MyPlayer.PlayerId(builder.Id.ClientId, builder.Id.SerialId);
-                m_players[id] = new MyPlayer(id, identity);
+                m_players[id] = new MyPlayer(id, identity) { SavedToolbar = builder.Toolbar };
             }
         }
 
@@ -196,6 +198,7 @@ namespace Sandbox.Game.Players
             Id = new MyObjectBuilder_Player.PlayerId { ClientId = p.Id.SteamId, SerialId = p.Id.SerialId },
             IdentityId = p.Identity?.Id ?? 0,
             DisplayName = p.DisplayName,
+            Toolbar = p == LocalPlayer ? Sandbox.Game.Screens.Helpers.MyLocalToolbar.Current?.GetObjectBuilder() : null,
         }).ToList();
 
         // The local player: found again in a loaded session, else made with a new identity.

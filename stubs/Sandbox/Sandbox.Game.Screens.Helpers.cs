@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Screens.Helpers: toolbars keeping items in paged slots (an inventory item's activation equips a hand item on the toolbar's entity, activates another for it; the local toolbar is the controlled character's; its input context, pushed when it becomes current, selects slots by their keys), toolbar items made from builders by [MyToolbarItemDescriptor], the local toolbar and the toolbar control (as big as its slots); nothing is drawn.
+// Stand-in for the engine's Sandbox.Game.Screens.Helpers: toolbars keeping items in paged slots (an inventory item's activation equips a hand item on the toolbar's entity, activates another for it; the local toolbar is the controlled character's, saved with the local player and given back to its loaded character; its input context, pushed when it becomes current, selects slots by their keys), toolbar items made from builders by [MyToolbarItemDescriptor], the local toolbar and the toolbar control (as big as its slots); nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -53,7 +53,8 @@ namespace Sandbox.Game.Screens.Helpers
             return true;
         }
 
-        public virtual MyObjectBuilder_ToolbarItem GetObjectBuilder() => m_builder;
+        // The builder it was made from, else a new one of its descriptor's type.
+        public virtual MyObjectBuilder_ToolbarItem GetObjectBuilder() => m_builder ?? (MyObjectBuilder_ToolbarItem)Activator.CreateInstance(GetType().GetCustomAttribute<MyToolbarItemDescriptorAttribute>().ObjectBuilderType);
 
         public virtual bool Activate() => true;
 
@@ -297,6 +298,15 @@ namespace Sandbox.Game.Screens.Helpers
             foreach (var item in m_items)
                 item?.Update(this);
         }
+
+        // Its items by their index, as saved with the player, and put back from there.
+        internal List<VRage.Game.MyObjectBuilder_Player.ToolbarSlot> GetObjectBuilder() => m_items.Select((item, index) => new VRage.Game.MyObjectBuilder_Player.ToolbarSlot { Index = index, Data = item?.GetObjectBuilder() }).Where(slot => slot.Data != null).ToList();
+
+        internal void Init(List<VRage.Game.MyObjectBuilder_Player.ToolbarSlot> slots)
+        {
+            foreach (var slot in slots ?? new List<VRage.Game.MyObjectBuilder_Player.ToolbarSlot>())
+                SetItemAtIndex(slot.Index, MyToolbarItemFactory.CreateToolbarItem(slot.Data));
+        }
     }
 
     public class MyLocalToolbar
@@ -312,7 +322,7 @@ namespace Sandbox.Game.Screens.Helpers
             {
                 var character = VRage.Session.MySession.Static?.LocalCharacter;
                 if (character != null && m_current?.Entity != character)
-                    Current = new MyToolbar(character);
+                    Current = Create(character);
                 return m_current;
             }
             set
@@ -328,6 +338,16 @@ namespace Sandbox.Game.Screens.Helpers
         }
 
         public static event Action<MyToolbar, MyToolbar> CurrentToolbarChanged;
+
+        // A toolbar for the local player's character: the first one made in a loaded session has the items saved with the player.
+        internal static MyToolbar Create(MyEntity character)
+        {
+            var toolbar = new MyToolbar(character);
+            var player = Sandbox.Game.Players.MyPlayers.Static.LocalPlayer;
+            toolbar.Init(player.SavedToolbar);
+            player.SavedToolbar = null;
+            return toolbar;
+        }
 
         public MyInputContext InputContext { get; } = CreateInputContext();
 

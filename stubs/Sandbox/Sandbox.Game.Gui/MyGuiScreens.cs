@@ -40,7 +40,7 @@ namespace Sandbox.Game.Gui
                 MyScreenManager.AddScreen((MyGuiScreenBase)Activator.CreateInstance(MyPerGameSettings.GUI.HUDScreen));
             // The local player's toolbar, of the entity it controls.
             if (session.ControlledEntity != null)
-                Sandbox.Game.Screens.Helpers.MyLocalToolbar.Current = new Sandbox.Game.Screens.Helpers.MyToolbar(session.ControlledEntity);
+                Sandbox.Game.Screens.Helpers.MyLocalToolbar.Current = Sandbox.Game.Screens.Helpers.MyLocalToolbar.Create(session.ControlledEntity);
             // A failed report (a game's data over settings it doesn't expect) does not stop the world.
             try
             {

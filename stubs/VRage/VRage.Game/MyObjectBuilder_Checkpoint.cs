@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Game: the session's saved state (checkpoint, sector, identities, players, session components, world generator operations).
+// Stand-in for the engine's VRage.Game: the session's saved state (checkpoint, sector, identities, players with their toolbars, session components, world generator operations).
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
@@ -42,9 +42,17 @@ namespace VRage.Game
             public int SerialId;
         }
 
+        // A toolbar item by its index.
+        public struct ToolbarSlot
+        {
+            [XmlAttribute] public int Index;
+            public MyObjectBuilder_ToolbarItem Data;
+        }
+
         public PlayerId Id;
         public long IdentityId;
         public string DisplayName;
+        public List<ToolbarSlot> Toolbar = new List<ToolbarSlot>();
     }
 
     [MyObjectBuilderDefinition]
