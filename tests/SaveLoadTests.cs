@@ -236,7 +236,8 @@ namespace Medieval.Game.Tests
             .Select(x => (string.Join(",", ((MyFracturedCompoundModel)x.Model).ModelPartsList.Select(p => p.Model?.AssetName)), x.Physics.IsStatic, x.PositionComp.GetPosition())).OrderBy(x => x.Item1).ToList();
 
         // The planet keeps what the player did to it: an area claimed (a claim block hammered up); away from it, an oak planted and felled
-        // (cut through, its trunk cut into logs, its stump cut out) and one cut through once, a field plowed and sown, ground dug and ground filled with a shovel.
+        // (cut through, its trunk cut into logs, its stump cut out) and one cut through once, a field plowed and sown (its ripe crop harvested, a
+        // second spot sown: a sector of several crops), ground dug and ground filled with a shovel; it loads with no error logged and the new crop ripens.
         [Fact]
         public void ThePlanetKeepsItsClaimsGroundFieldsAndFelledTrees()
         {

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Entities.Planet: the list of planets that exist, cube-face math over a planet's surface, a planet's environment (made from its definition, sectors made as its children for the cells asked for; saved with their items and storage modules and made again on load, with their entity ids) and gravity components.
+// Stand-in for the engine's Sandbox.Game.Entities.Planet: the list of planets that exist, cube-face math over a planet's surface, a planet's environment (made from its definition, sectors made as its children for the cells asked for; saved with their items and storage modules and made again, with their entity ids, once a loaded session runs) and gravity components.
 using System;
 using System.Collections.Generic;
 using System.Linq;
