@@ -29,6 +29,9 @@ using Medieval.ObjectBuilders.Definitions.Inventory;
 using Medieval.WorldEnvironment.Modules;
 using Sandbox.Game.Entities.Planet;
 using VRage.Utils;
+using VRage.Logging;
+using Medieval.GameSystems.Building;
+using Sandbox.Entities.Components;
 using Medieval.Entities.Components.Trees;
 using VRage.Models;
 using Xunit;
@@ -151,14 +154,17 @@ namespace Medieval.Game.Tests
         // A chest placed with its flints and saved; a flint dropped from the inventory screen, saved right away as a typed name
         // while it falls, and, after a few frames more of its fall, the world left by Exit to main menu (not saved again): the chest
         // and the flint come back on Continue (the typed name's world; the persistence, which takes in moves every 200 ms, closes
-        // while they are in the world). Load World lists both names and brings the chest back from the first save too.
+        // while they are in the world). Load World lists both names and brings the chest back from the first save too, and the
+        // toolbar saved with it: the chest block's key selects it for placing, a shovel's takes the shovel up.
         [Fact]
         public void APlacedChestWithItsFlintsComesBackAfterLeavingTheWorld()
         {
-            using var run = GameRun.Start(new[] { "Building.xml", "ChestBlock.xml" }, "-quicklaunch");
+            using var run = GameRun.Start(new[] { "Building.xml", "ChestBlock.xml", "Shovel.xml" }, "-quicklaunch");
             run.Frames(2);
             var chest = PlaceChestWithFlints(run);
             var place = chest.GetPosition();
+            var shovel = ToolsTests.TakeUp(run, "Shovel");
+            Tap(run, shovel);
             PressMenuButton(run, MyCommonTexts.ScreenMenuButtonSave);
             Gui.InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), MyTexts.GetString(MyCommonTexts.Yes));
             var saved = MySession.Static.CurrentPath;
@@ -185,6 +191,11 @@ namespace Medieval.Game.Tests
             Assert.Equal(saved, MySession.Static.CurrentPath);
             run.Frames(3);
             AssertChestBack(chest, place);
+            Tap(run, MyKeys.D1);
+            Assert.True(MySession.Static.Components.Get<MyGridPlacer>().IsActive);
+            Tap(run, shovel);
+            Assert.False(MySession.Static.Components.Get<MyGridPlacer>().IsActive);
+            Assert.Equal("Shovel", MySession.Static.LocalCharacter.Get<MyEntityEquipmentComponent>().EquippedItems.Single().DefinitionId.SubtypeName);
         }
 
         // Saved (Save, Yes) and loaded (Load World, the save's row, Load); then saved as another name and, after Exit to main menu,
@@ -225,7 +236,8 @@ namespace Medieval.Game.Tests
             .Select(x => (string.Join(",", ((MyFracturedCompoundModel)x.Model).ModelPartsList.Select(p => p.Model?.AssetName)), x.Physics.IsStatic, x.PositionComp.GetPosition())).OrderBy(x => x.Item1).ToList();
 
         // The planet keeps what the player did to it: an area claimed (a claim block hammered up); away from it, an oak planted and felled
-        // (cut through, its trunk cut into logs, its stump cut out) and one cut through once, a field plowed and sown, ground dug and ground filled with a shovel.
+        // (cut through, its trunk cut into logs, its stump cut out) and one cut through once, a field plowed and sown (its ripe crop harvested, a
+        // second spot sown: a sector of several crops), ground dug and ground filled with a shovel; it loads with no error logged and the new crop ripens.
         [Fact]
         public void ThePlanetKeepsItsClaimsGroundFieldsAndFelledTrees()
         {
@@ -280,10 +292,24 @@ namespace Medieval.Game.Tests
             var pieces = TreePieces();
             Assert.Equal(2, pieces.Count);
             var origin = MyGamePruningStructureSandbox.GetClosestPlanet(cutOnce).Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(cutOnce).Id;
-            ToolsTests.TakeUp(run, "Plow");
+            var plow = ToolsTests.TakeUp(run, "Plow");
             var sown = TurnLeft(-MathHelper.PiOver4);
             ToolsTests.Click(run);
-            ToolsTests.TakeUp(run, new MyDefinitionId(typeof(MyObjectBuilder_SeedBagHandItem), "WheatSeeds"));
+            var seeds = ToolsTests.TakeUp(run, new MyDefinitionId(typeof(MyObjectBuilder_SeedBagHandItem), "WheatSeeds"));
+            ToolsTests.Click(run);
+            // Ripe (its model filled as in TerrainTests), the crop is harvested with Use; ground further out is plowed and sown again.
+            var model = MyModels.GetModel(@"Models\Wheat.mwm");
+            model.BoundingBox = new BoundingBox(-0.5f * Vector3.One, 0.5f * Vector3.One);
+            model.Dummies["gatherable"] = new MyModelDummy { Name = "gatherable", Matrix = Matrix.Identity };
+            run.Game.Update(System.TimeSpan.FromSeconds(61));
+            Tap(run, MyKeys.E);
+            Assert.Equal(2, character.GetInventory().GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Wheat")));
+            Tap(run, plow);
+            ToolsTests.Turn(character, 0, -0.5);
+            run.Frames(1);
+            var again = character.Components.Get<MyTargetingComponentBase>().Detected.Position;
+            ToolsTests.Click(run);
+            Tap(run, seeds);
             ToolsTests.Click(run);
             ToolsTests.TakeUp(run, "Shovel");
             var dug = TurnLeft();
@@ -294,13 +320,22 @@ namespace Medieval.Game.Tests
             var planet = MyGamePruningStructureSandbox.GetClosestPlanet(dug);
             var (dugContent, filledContent) = (TerrainTests.ContentAt(planet, dug), TerrainTests.ContentAt(planet, filled));
 
+            var errors = new List<string>();
+            System.Action<MyLogSeverity, string> onLine = (severity, message) => { if (severity >= MyLogSeverity.Error) errors.Add(message); };
+            MyLog.Default.LineWritten += onLine;
             SaveLoadAndContinue(run, () =>
             {
                 var back = MyGamePruningStructureSandbox.GetClosestPlanet(dug);
                 Assert.Equal(MySession.Static.LocalIdentityId, MySession.Static.Components.Get<MyAreaOwnershipSystem>().GetAreaInfo(position).Owner);
                 Assert.Equal(dugContent, TerrainTests.ContentAt(back, dug));
                 Assert.Equal(filledContent, TerrainTests.ContentAt(back, filled));
-                Assert.Equal("PlantedSoil", TerrainTests.MaterialAt(back, sown));
+                // Both sown spots keep their soil and crop.
+                var field = back.Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(sown).DataView.LogicalSectors[0];
+                foreach (var spot in new[] { sown, again })
+                {
+                    Assert.Equal("PlantedSoil", TerrainTests.MaterialAt(back, spot));
+                    Assert.NotEqual(-1, field.GetClosestItemInside(spot, 0.5f));
+                }
                 var sector = back.Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(oak).DataView.LogicalSectors[0];
                 var tree = sector.GetClosestItemInside(oak, 0.5f);
                 Assert.NotEqual(-1, tree);
@@ -314,9 +349,11 @@ namespace Medieval.Game.Tests
                 Assert.Equal(-1, felled.DataView.Items[standing].ModelIndex);
                 Assert.Equal(pieces, TreePieces());
             });
-            // The crop, sown before, ripens.
-            var field = MyGamePruningStructureSandbox.GetClosestPlanet(dug).Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(sown).DataView.LogicalSectors[0];
-            var crop = field.GetClosestItemInside(sown, 0.5f);
+            MyLog.Default.LineWritten -= onLine;
+            Assert.Empty(errors);
+            // The crop sown again ripens.
+            var field = MyGamePruningStructureSandbox.GetClosestPlanet(dug).Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(again).DataView.LogicalSectors[0];
+            var crop = field.GetClosestItemInside(again, 0.5f);
             Assert.False(field.SupportsAction(crop, MyStringHash.GetOrCompute("Gather")));
             run.Game.Update(System.TimeSpan.FromSeconds(61));
             Assert.True(field.SupportsAction(crop, MyStringHash.GetOrCompute("Gather")));
