@@ -1,10 +1,16 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Medieval.Entities.Components.Grid;
+using Medieval.GameSystems.Building;
 using Medieval.GUI.Ingame.Blueprints;
 using Sandbox.Game.World;
 using Sandbox.Graphics.GUI;
 using VRage.Components.Entity.CubeGrid;
 using VRage.Input.Devices.Keyboard;
+using VRage.Logging;
+using VRage.Utils;
 using VRageMath;
 using Xunit;
 
@@ -48,6 +54,72 @@ namespace Medieval.Game.Tests
             var pasted = Grids().Single(g => g != frame);
             Assert.True(Vector3D.Distance(pasted.Entity.PositionComp.GetPosition(), aim) < 2 * pasted.Size);
             Directory.Delete(card.Blueprint.Folder, true);
+        }
+
+        // Three blueprints made in one session (N, their screens closed by Escape) get three folders of their own. One picked from B
+        // has Place enabled and is pasted where aimed; picked again, it is pasted elsewhere: both grids stand, each block with its
+        // building state, and no error is logged. Renamed (title typed, Save) and deleted (Yes), B no longer lists it.
+        [Fact]
+        public void BlueprintsAreMadeAndPlacedAgainThenRenamedAndDeleted()
+        {
+            using var run = GameRun.Start(new[] { "Building.xml" }, "-quicklaunch");
+            run.Frames(2);
+            Gui.InGameScreensTests.ToggleAdminMode(run);
+            var character = MySession.Static.LocalCharacter;
+            var frame = ToolsTests.PlaceFromToolbar(run, "timber");
+            Gui.InGameScreensTests.Tap(run, MyKeys.D1);
+            ToolsTests.WalkUpTo(run, character, frame.GetBlockWorldMatrix(frame.GetFirstBlock()).Translation);
+            Gui.InGameScreensTests.Tap(run, MyKeys.C);
+            var folders = new List<string>();
+            for (var i = 0; i < 3; i++)
+            {
+                Gui.InGameScreensTests.Tap(run, MyKeys.N);
+                folders.Add(MyScreenManager.GetFirstScreenOfType<MyBlueprintDetailScreen>().Blueprint.Folder);
+                Gui.InGameScreensTests.Tap(run, MyKeys.Escape);
+                Gui.InGameScreensTests.Tap(run, MyKeys.Escape);
+            }
+            Assert.Equal(3, folders.Distinct().Count(f => File.Exists(Path.Combine(f, "bp.sbc"))));
+            Assert.Null(MyScreenManager.GetFirstScreenOfType<MyBlueprintScreen>());
+
+            MyBlueprintDetailScreen Pick()
+            {
+                Gui.InGameScreensTests.Tap(run, MyKeys.B);
+                Gui.InGameScreensTests.Click(Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyBlueprintScreen>()).OfType<MyBlueprintControl>().Single(c => c.Blueprint.Folder == folders[0]));
+                return MyScreenManager.GetFirstScreenOfType<MyBlueprintDetailScreen>();
+            }
+            var errors = new List<string>();
+            Action<MyLogSeverity, string> onLine = (severity, message) => { if (severity >= MyLogSeverity.Error) errors.Add(message); };
+            MyLog.Default.LineWritten += onLine;
+            var here = character.WorldMatrix;
+            foreach (var side in new[] { here.Right, here.Left })
+            {
+                var place = Gui.InGameScreensTests.Descendants(Pick()).OfType<MyGuiControlImageButton>().Single(b => b.Text == VRage.MyTexts.GetString(MyMedievalTexts.BlueprintDetailScreen_PlaceButton));
+                Assert.True(place.Enabled);
+                Gui.InGameScreensTests.Click(place);
+                ToolsTests.LookAt(character, here.Translation + here.Backward * 8 + side * 5);
+                run.Frames(2);
+                ToolsTests.Click(run);
+            }
+            MyLog.Default.LineWritten -= onLine;
+            Assert.Empty(errors);
+            var grids = MySession.Static.Scene.Entities.Where(e => !e.HasTag(VRage.Definitions.Grid.MyGridFamilyDefinition.GhostGridTag))
+                .Select(e => e.Components.Get<MyGridDataComponent>()).Where(g => g != null && g != frame).ToArray();
+            Assert.Equal(2, grids.Length);
+            Assert.True(Vector3D.Distance(grids[0].Entity.PositionComp.GetPosition(), grids[1].Entity.PositionComp.GetPosition()) > 5);
+            Assert.All(grids, g => Assert.All(g.Blocks, b => Assert.NotNull(g.Entity.Components.Get<MyGridBuildingComponent>().GetBlockState(b.Id))));
+
+            var detail = Pick();
+            var title = Gui.InGameScreensTests.Descendants(detail).OfType<MyGuiControlTextbox>().First(t => t.Text == detail.Blueprint.Title);
+            Gui.InGameScreensTests.Click(title);
+            Gui.InGameScreensTests.Type(run, new string('\b', title.Text.Length) + "Tower");
+            Gui.InGameScreensTests.Press(detail, VRage.MyTexts.GetString(MyCommonTexts.ScreenMenuButtonSave));
+            Gui.InGameScreensTests.Press(detail, VRage.MyTexts.GetString(MyCommonTexts.Blueprint_Delete));
+            Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<Sandbox.Game.GUI.MyMessageBox>(), VRage.MyTexts.GetString(MyCommonTexts.Yes));
+            Gui.InGameScreensTests.Tap(run, MyKeys.Escape);
+            Gui.InGameScreensTests.Tap(run, MyKeys.B);
+            Assert.Equal(new[] { folders[1], folders[2] }, Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyBlueprintScreen>()).OfType<MyBlueprintControl>()
+                .Select(c => c.Blueprint.Folder).OrderBy(f => f));
+            Directory.Delete(MyBlueprintManager.LocalBlueprintFolder, true);
         }
     }
 }

@@ -199,12 +199,12 @@ namespace Medieval.GameSystems.Building
                     Directory.Delete(bpFolder, true);
                 }
 
-                // Success is judged by the folder being gone afterwards, and only then is the
-                // entry dropped from the cache.
+                // Success is judged by the folder being gone afterwards, and only then are the
+                // entries of that folder dropped from the cache.
                 bool success = !Directory.Exists(bpFolder);
                 if(success)
                 {
-                    m_cachedLocalBlueprints.Remove(blueprint);
+                    m_cachedLocalBlueprints.RemoveAll(x => x.Folder == blueprint.Folder);
                 }
                 return success;
             }

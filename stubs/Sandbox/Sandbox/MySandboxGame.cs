@@ -70,11 +70,12 @@ namespace Sandbox
 
         public void UpdateMouseCapture() { }
 
-        // The config from the user data folder, the command line, the session compat helper of the
+        // The config from the user data folder, the texts, the command line, the session compat helper of the
         // game, then input, workshop and GUI, and the definitions (which a quick launch needs).
         protected virtual void Initialize()
         {
             Config.Load();
+            VRage.MyTexts.LoadTexts(Path.Combine(MyFileSystem.ContentPath, "Data", "Localization"));
             CommandLine = m_startCommandLine ?? Environment.GetCommandLineArgs().Skip(1).ToArray();
             m_quicklaunch = CommandLine.Any(a => string.Equals(a, "-quicklaunch", StringComparison.OrdinalIgnoreCase));
             SessionCompatHelper = (MySessionCompatHelper)Activator.CreateInstance(MyPerGameSettings.CompatHelperType ?? typeof(MySessionCompatHelper));

@@ -1,5 +1,7 @@
-// Stand-in for the engine's VRage: MyTexts, the loaded text of an id (else the id's name), and the languages.
+// Stand-in for the engine's VRage: MyTexts, the text of an id loaded from the content's .resx files (else the id's name), and the languages.
 using System.Collections.Generic;
+using System.IO;
+using System.Xml.Linq;
 using System.Text;
 using VRage.Utils;
 
@@ -28,6 +30,16 @@ namespace VRage
         public static void Set(MyStringId id, string text) => m_texts[id] = text;
 
         public static void Clear() => m_texts.Clear();
+
+        // Each <data name="id"><value>text</value></data> of the .resx files in the folder.
+        public static void LoadTexts(string folder)
+        {
+            if (!Directory.Exists(folder))
+                return;
+            foreach (var file in Directory.GetFiles(folder, "*.resx"))
+                foreach (var data in XDocument.Load(file).Root.Elements("data"))
+                    Set(MyStringId.GetOrCompute((string)data.Attribute("name")), (string)data.Element("value"));
+        }
 
         public static StringBuilder Get(MyStringId id) => new StringBuilder(GetString(id));
 

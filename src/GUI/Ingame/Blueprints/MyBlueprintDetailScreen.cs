@@ -109,6 +109,9 @@ namespace Medieval.GUI.Ingame.Blueprints
             m_localBlueprintsDataSource.OnBlueprintUpdateRequested += this.UpdateActiveBlueprint;
 
             RecreateControls(true);
+            // Data already loaded raises no update, so the screen takes it now.
+            if (Blueprint.BlueprintData != null)
+                OnBlueprintUpdated(Blueprint, BlueprintRequestResult.OK);
         }
 
         public override void RecreateControls(bool constructor)

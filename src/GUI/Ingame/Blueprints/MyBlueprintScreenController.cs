@@ -483,8 +483,8 @@ namespace Medieval.GUI.Ingame.Blueprints
             {
                 if (session.IsAdminModeEnabled(session.LocalIdentityId) || session.CreativeMode)
                 {
-                    // The subscene is also put on the clipboard so it can be pasted again.
-                    VRage.Session.MySession.Static.Components.Get<MyGridPlacer>().Activate(blueprint.BlueprintData.SubScene);
+                    // The placer gets a copy, as pasting renumbers its scene; the subscene is also put on the clipboard so it can be pasted again.
+                    VRage.Session.MySession.Static.Components.Get<MyGridPlacer>().Activate(blueprint.BlueprintData.SubScene.Clone() as VRage.ObjectBuilders.Scene.MyObjectBuilder_Scene);
                     MyClipboardComponent.Static.CopiedScene = blueprint.BlueprintData.SubScene;
                 }
                 else
