@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Medieval.Entities.Components.Grid;
-using Medieval.GameSystems.Building;
 using Medieval.GUI.Ingame.Blueprints;
 using Sandbox.Game.World;
 using Sandbox.Graphics.GUI;
@@ -119,7 +118,7 @@ namespace Medieval.Game.Tests
             Gui.InGameScreensTests.Tap(run, MyKeys.B);
             Assert.Equal(new[] { folders[1], folders[2] }, Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyBlueprintScreen>()).OfType<MyBlueprintControl>()
                 .Select(c => c.Blueprint.Folder).OrderBy(f => f));
-            Directory.Delete(MyBlueprintManager.LocalBlueprintFolder, true);
+            Directory.Delete(Path.GetDirectoryName(folders[1]), true);
         }
     }
 }
