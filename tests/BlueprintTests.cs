@@ -112,6 +112,7 @@ namespace Medieval.Game.Tests
             Gui.InGameScreensTests.Click(title);
             Gui.InGameScreensTests.Type(run, new string('\b', title.Text.Length) + "Tower");
             Gui.InGameScreensTests.Press(detail, VRage.MyTexts.GetString(MyCommonTexts.ScreenMenuButtonSave));
+            Assert.Equal("Tower", Path.GetFileName(detail.Blueprint.Folder));
             Gui.InGameScreensTests.Press(detail, VRage.MyTexts.GetString(MyCommonTexts.Blueprint_Delete));
             Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<Sandbox.Game.GUI.MyMessageBox>(), VRage.MyTexts.GetString(MyCommonTexts.Yes));
             Gui.InGameScreensTests.Tap(run, MyKeys.Escape);

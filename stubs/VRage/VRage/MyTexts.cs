@@ -1,8 +1,8 @@
 // Stand-in for the engine's VRage: MyTexts, the text of an id loaded from the content's .resx files (else the id's name), and the languages.
 using System.Collections.Generic;
 using System.IO;
-using System.Xml.Linq;
 using System.Text;
+using System.Xml.Linq;
 using VRage.Utils;
 
 namespace VRage
