@@ -19,8 +19,8 @@ namespace Medieval.Game.Tests
     {
         // A timber frame placed by an admin (Building.xml) is walked up to and copied by the copy key (C); its paste ghost follows
         // the aim to the ground behind. The blueprint key (N) saves the copy in the local blueprint folder, and the Blueprints
-        // screen lists it by its name, its details on top. Their Place click pastes nothing yet; the blueprint is pasted where
-        // the player then aims and clicks.
+        // screen lists it by its name, its details on top; a description typed there and saved is in its file. Their Place click
+        // pastes nothing yet; the blueprint is pasted where the player then aims and clicks.
         [Fact]
         public void AGridCopiedAndMadeABlueprintIsListedByItsNameAndPastedWhereAimed()
         {
@@ -41,6 +41,11 @@ namespace Medieval.Game.Tests
             Assert.True(File.Exists(Path.Combine(card.Blueprint.Folder, "bp.sbc")));
             Assert.Equal(Path.GetFileName(card.Blueprint.Folder), card.Blueprint.Title);
             run.Frames(3); // its data loaded
+            var detail = MyScreenManager.GetFirstScreenOfType<MyBlueprintDetailScreen>();
+            Gui.InGameScreensTests.Click(Gui.InGameScreensTests.Descendants(detail).OfType<MyGuiControlMultilineEditableText>().Single());
+            Gui.InGameScreensTests.Type(run, "Four posts");
+            Gui.InGameScreensTests.Press(detail, VRage.MyTexts.GetString(MyCommonTexts.ScreenMenuButtonSave));
+            Assert.Contains("<Description>Four posts</Description>", File.ReadAllText(Path.Combine(card.Blueprint.Folder, "bp.sbc")));
             MyGridDataComponent[] Grids() => MySession.Static.Scene.Entities.Where(e => !e.HasTag(VRage.Definitions.Grid.MyGridFamilyDefinition.GhostGridTag))
                 .Select(e => e.Components.Get<MyGridDataComponent>()).Where(g => g != null).ToArray();
             Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<MyBlueprintDetailScreen>(), VRage.MyTexts.GetString(MyMedievalTexts.BlueprintDetailScreen_PlaceButton));

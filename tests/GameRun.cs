@@ -8,13 +8,16 @@ namespace Medieval.Game.Tests
 {
     // The program as a player starts it (Program.Main's steps), on a copy of its content to which a
     // test may add its own data files (from tests/Data), with a fresh user data folder; then frames.
+    // The user data folder is at one path for the whole test process, as a program's is for its process
+    // (the game keeps paths made from it in static fields), removed after each run.
     internal sealed class GameRun : IDisposable
     {
+        private static readonly string s_userData = Path.Combine(Path.GetTempPath(), "user-" + Guid.NewGuid().ToString("N"));
         private readonly string m_root = Path.Combine(Path.GetTempPath(), "run-" + Guid.NewGuid().ToString("N"));
 
         public MyMedievalGame Game { get; private set; }
         public string ContentPath => Path.Combine(m_root, "Content");
-        public string UserDataPath => Path.Combine(m_root, "User");
+        public string UserDataPath => s_userData;
 
         // testData: file names under tests/Data added to the content's Data folder.
         public static GameRun Start(string[] testData = null, params string[] commandLine)
@@ -69,8 +72,9 @@ namespace Medieval.Game.Tests
         {
             if (Game != null)
                 Stop();
-            if (Directory.Exists(m_root))
-                Directory.Delete(m_root, true);
+            foreach (var folder in new[] { m_root, UserDataPath })
+                if (Directory.Exists(folder))
+                    Directory.Delete(folder, true);
         }
     }
 }
