@@ -10,7 +10,9 @@ namespace Medieval.Game.Tests
     // test may add its own data files (from tests/Data), with a fresh user data folder; then frames.
     internal sealed class GameRun : IDisposable
     {
-        private readonly string m_root = Path.Combine(Path.GetTempPath(), "run-" + Guid.NewGuid().ToString("N"));
+        // One folder for every run of this test process (runs come one at a time): paths the game keeps in statics from its first
+        // start, such as the local blueprint folder, stay this process's user data folder, as they are in the program's one start.
+        private readonly string m_root = Path.Combine(Path.GetTempPath(), "run-" + System.Diagnostics.Process.GetCurrentProcess().Id);
 
         public MyMedievalGame Game { get; private set; }
         public string ContentPath => Path.Combine(m_root, "Content");
@@ -20,6 +22,8 @@ namespace Medieval.Game.Tests
         public static GameRun Start(string[] testData = null, params string[] commandLine)
         {
             var run = new GameRun();
+            if (Directory.Exists(run.m_root))
+                Directory.Delete(run.m_root, true);
             MyFileSystem.CopyAll(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Content"), run.ContentPath);
             foreach (var file in testData ?? Array.Empty<string>())
                 File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", file), Path.Combine(run.ContentPath, "Data", "Test." + Path.GetFileName(file)), true);
