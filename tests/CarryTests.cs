@@ -48,6 +48,17 @@ namespace Medieval.Game.Tests
             run.Frames(1);
             Assert.True(manipulation.IsManipulating(MySession.Static.LocalHumanPlayer.Id));
             Assert.False(crate.Physics.Enabled);
+            // A rotate key (Home) held for half a second turns it a quarter turn (180° a second); the other of the pair (End) turns it back.
+            var before = crate.WorldMatrix;
+            foreach (var key in new[] { MyKeys.Home, MyKeys.End })
+            {
+                MyInput.Static.SetKey(key, true);
+                run.Frames(30);
+                MyInput.Static.SetKey(key, false);
+                var now = crate.WorldMatrix;
+                // The trace of the turn: 1 + 2 cos of its angle.
+                Assert.Equal(key == MyKeys.Home ? 1 : 3, Vector3D.Dot(before.Right, now.Right) + Vector3D.Dot(before.Up, now.Up) + Vector3D.Dot(before.Forward, now.Forward), 2);
+            }
 
             ToolsTests.Turn(character, 0, 0);
             MyInput.Static.SetKey(MyKeys.W, true);

@@ -283,6 +283,31 @@ namespace Medieval.Game.Tests
             Assert.False(near.MarkedForClose);
         }
 
+        // On the admin menu's Grids page (F10, admin mode ticked), its filter's "Large only" and "Small only" each go to the world's grid of that size
+        // (the spectator bound to it).
+        [Fact]
+        public void TheAdminMenusGridsPageFindsLargeAndSmallGrids()
+        {
+            using var run = GameRun.Start(new[] { "Building.xml" }, "-quicklaunch");
+            run.Frames(3);
+            var at = MySession.Static.LocalCharacter.GetPosition();
+            var grids = new[] { Grid(at + new Vector3D(0, 0, 20)), Grid(at + new Vector3D(0, 0, -20), "Small") };
+            run.Frames(2);
+            Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.F10);
+            var admin = MyScreenManager.GetFirstScreenOfType<Medieval.GUI.MyMedievalMasterScreen>();
+            Gui.InGameScreensTests.Click(admin.FocusedControl);
+            var pages = Gui.InGameScreensTests.Descendants(admin).OfType<MyGuiControlCombobox>().First();
+            Gui.InGameScreensTests.Click(pages);
+            Gui.InGameScreensTests.Click(pages, new Vector2(0.5f, 2.5f));
+            var filter = Gui.InGameScreensTests.Descendants(admin).OfType<MyGuiControlCombobox>().ElementAt(1);
+            for (var i = 0; i < 2; i++)
+            {
+                Gui.InGameScreensTests.Click(filter);
+                Gui.InGameScreensTests.Click(filter, new Vector2(0.5f, 2.5f + i));
+                Assert.Same(grids[i], Sandbox.Game.SessionComponents.MySessionComponentSpectator.Static.BoundEntity);
+            }
+        }
+
         [Fact]
         public void OfTwoUniqueEntitiesOnlyOneIsLeftWhenTheWorldLoads()
         {
@@ -306,10 +331,10 @@ namespace Medieval.Game.Tests
             Assert.Single(MySession.Static.Scene.Entities, e => e.Definition?.Id.SubtypeName == "Portal" && !e.MarkedForClose);
         }
 
-        private static MyEntity Grid(Vector3D position)
+        private static MyEntity Grid(Vector3D position, string size = "Large")
         {
-            var grid = new MyObjectBuilder_EntityBase { EntityDefinitionId = new SerializableDefinitionId(typeof(MyObjectBuilder_EntityBase), "LargeGrid"), PositionAndOrientation = new MyPositionAndOrientation(position, Vector3.Forward, Vector3.Up), ComponentContainer = new MyObjectBuilder_ComponentContainer() };
-            var data = new MyObjectBuilder_GridDataComponent { SubtypeName = "Large" };
+            var grid = new MyObjectBuilder_EntityBase { EntityDefinitionId = new SerializableDefinitionId(typeof(MyObjectBuilder_EntityBase), size + "Grid"), PositionAndOrientation = new MyPositionAndOrientation(position, Vector3.Forward, Vector3.Up), ComponentContainer = new MyObjectBuilder_ComponentContainer() };
+            var data = new MyObjectBuilder_GridDataComponent { SubtypeName = size };
             data.Blocks.Add(new MyObjectBuilder_Block { DefinitionId = new MyDefinitionId(typeof(MyObjectBuilder_Block), "TimberFrame") });
             grid.ComponentContainer.AddComponent(data);
             return MySession.Static.Scene.LoadEntity(grid);

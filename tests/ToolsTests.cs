@@ -269,6 +269,40 @@ namespace Medieval.Game.Tests
             Assert.Empty(entities);
         }
 
+        // While a block is placed, a rotate key tapped (Home) turns it a quarter turn, and the other of its pair (End) turns it back:
+        // the block placed after Home stands turned 90° from the first, the one after End as the first.
+        [Fact]
+        public void ARotateKeyTurnsTheBlockBeingPlacedAQuarterTurn()
+        {
+            using var run = GameRun.Start(new[] { "Building.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var worker = Sandbox.Game.World.MySession.Static.LocalCharacter;
+            worker.GetInventory().AddItems(Timber, 6);
+            var at = worker.PositionComp.WorldMatrix;
+            SelectBlock(run, "timber frame");
+            run.Frames(2);
+            var first = ClickPlace(run);
+            Gui.InGameScreensTests.Tap(run, MyKeys.Home);
+            run.Frames(10);
+            LookAt(worker, at.Translation + at.Forward * 9.8 + at.Right * 5);
+            run.Frames(2);
+            var second = ClickPlace(run);
+            Gui.InGameScreensTests.Tap(run, MyKeys.End);
+            run.Frames(10);
+            LookAt(worker, at.Translation + at.Forward * 9.8 - at.Right * 5);
+            run.Frames(2);
+            var third = ClickPlace(run);
+            // The trace of the turn between two blocks: 1 + 2 cos of its angle.
+            double Trace(MyGridDataComponent from, MyGridDataComponent to)
+            {
+                var a = from.GetBlockWorldMatrix(from.GetFirstBlock());
+                var b = to.GetBlockWorldMatrix(to.GetFirstBlock());
+                return Vector3D.Dot(a.Right, b.Right) + Vector3D.Dot(a.Up, b.Up) + Vector3D.Dot(a.Forward, b.Forward);
+            }
+            Assert.Equal(1, Trace(first, second), 2);
+            Assert.Equal(3, Trace(first, third), 2);
+        }
+
         // A ghost that overlaps another entity (a crate put where it is) is refused; the crate gone, the block is placed. A block
         // placed in the air ahead rests on nothing: looked at, the ghost stands in its cell and is refused, taking no timber.
         [Fact]

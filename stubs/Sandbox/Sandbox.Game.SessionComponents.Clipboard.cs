@@ -15,11 +15,12 @@ namespace Sandbox.Game.SessionComponents.Clipboard
         PitchNegative,
         RollPositive,
         RollNegative,
-        CUBE_ROTATE_VERTICAL_POSITIVE,
-        CUBE_ROTATE_VERTICAL_NEGATIVE,
-        CUBE_ROTATE_HORISONTAL_POSITIVE,
-        CUBE_ROTATE_HORISONTAL_NEGATIVE,
-        CUBE_ROTATE_ROLL_POSITIVE,
-        CUBE_ROTATE_ROLL_NEGATIVE,
+        // The cube rotate controls' axes are the directions the placer turns by (about the view's up, right and forward).
+        CUBE_ROTATE_VERTICAL_POSITIVE = Up,
+        CUBE_ROTATE_VERTICAL_NEGATIVE = Down,
+        CUBE_ROTATE_HORISONTAL_POSITIVE = Left,
+        CUBE_ROTATE_HORISONTAL_NEGATIVE = Right,
+        CUBE_ROTATE_ROLL_POSITIVE = Forward,
+        CUBE_ROTATE_ROLL_NEGATIVE = Backward,
     }
 }

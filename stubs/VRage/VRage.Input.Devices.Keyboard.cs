@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Input.Devices.Keyboard: the keyboard keys (those that type text after the others, keeping their values).
+// Stand-in for the engine's VRage.Input.Devices.Keyboard: the keyboard keys (those that type text after the others, then the editing and arrow keys, keeping their values).
 namespace VRage.Input.Devices.Keyboard
 {
     public enum MyKeys : byte
@@ -66,5 +66,16 @@ namespace VRage.Input.Devices.Keyboard
         OemComma,
         OemMinus,
         OemQuestion,
+        PageUp,
+        PageDown,
+        Home,
+        End,
+        Insert,
+        Delete,
+        Tab,
+        Left,
+        Right,
+        Up,
+        Down,
     }
 }

@@ -36,6 +36,9 @@ namespace VRage.Input
 
         private readonly HashSet<MyKeys> m_takenKeys = new HashSet<MyKeys>();
 
+        // The frames each key down was down before this one; held, a key repeats after 30 frames (half a second), then every 6.
+        private readonly Dictionary<MyKeys, int> m_heldFrames = new Dictionary<MyKeys, int>();
+
         // The punctuation keys' characters, without and with Shift.
         private static readonly Dictionary<MyKeys, string> s_punctuation = new Dictionary<MyKeys, string>
         {
@@ -64,6 +67,11 @@ namespace VRage.Input
 
         public void NextFrame()
         {
+            foreach (var key in new List<MyKeys>(m_heldFrames.Keys))
+                if (!m_keys.Contains(key))
+                    m_heldFrames.Remove(key);
+            foreach (var key in m_keys)
+                m_heldFrames[key] = m_heldFrames.TryGetValue(key, out var frames) ? frames + 1 : 1;
             m_previousKeys.Clear();
             m_previousKeys.UnionWith(m_keys);
             m_previousMouseButtons.Clear();
@@ -128,8 +136,14 @@ namespace VRage.Input
             else
                 return MyInputStateFlags.None;
             var modifiers = shortcut.Control == IsAnyCtrlKeyDown() && shortcut.Shift == IsAnyShiftKeyDown() && shortcut.Alt == IsAnyAltKeyDown();
-            return ((now && modifiers) ? MyInputStateFlags.Pressed : MyInputStateFlags.Released) | (before ? MyInputStateFlags.WasPressed : MyInputStateFlags.WasReleased);
+            var flags = ((now && modifiers) ? MyInputStateFlags.Pressed : MyInputStateFlags.Released) | (before ? MyInputStateFlags.WasPressed : MyInputStateFlags.WasReleased);
+            // A key's new press, and its repeat while held, is a press or its first repeat, which allows a block's free rotation.
+            if ((flags & MyInputStateFlags.Pressed) != 0 && shortcut.Input.Source == MyInputSource.Keyboard && IsPressOrRepeat((MyKeys)shortcut.Input.KeyCode))
+                flags |= MyInputStateFlags.FirstRepeat | MyInputStateFlags.AllowFreeRotation;
+            return flags;
         }
+
+        private bool IsPressOrRepeat(MyKeys key) => !m_heldFrames.TryGetValue(key, out var frames) || frames >= 30 && (frames - 30) % 6 == 0;
 
         public bool IsKeyValid(MyKeys key) => key != MyKeys.None;
 
