@@ -103,5 +103,29 @@ namespace Medieval.Game.Tests
             run.Frames(6 * 60);
             Assert.Equal(1, crafting.OutputInventory.GetItemAmount(Item("Yarn")));
         }
+
+        // A saw bench's screen open, a saw blade dragged from the character's inventory onto the bench's toolhead slot: the
+        // bench offers the blade's recipe, and the open screen lists it.
+        [Fact]
+        public void ABladeDraggedOntoTheOpenSawBenchsToolheadSlotListsItsRecipe()
+        {
+            using var run = GameRun.Start(new[] { "CraftingStation.xml" }, "-quicklaunch");
+            run.Frames(3);
+            InSight("SawBench", @"Models\SawBench.mwm", "inventory");
+            var inventory = MySession.Static.LocalCharacter.GetInventory();
+            inventory.Clear();
+            inventory.AddItems(new MyDefinitionId(typeof(Medieval.ObjectBuilders.Definitions.Inventory.MyObjectBuilder_ToolheadItem), "SawBlade"), 1);
+
+            Gui.InGameScreensTests.Tap(run, MyKeys.E);
+            var screen = MyScreenManager.GetFirstScreenOfType<MyCraftingScreen>();
+            run.Frames(1);
+            var recipes = Gui.InGameScreensTests.Descendants(screen).OfType<MyList>().First();
+            Assert.Empty(recipes.Items);
+            var grids = Gui.InGameScreensTests.Descendants(screen).OfType<Medieval.GUI.Ingame.Inventory.MyInventoryControl>().ToArray();
+            Gui.InGameScreensTests.DragSlot(grids.Single(c => c.Inventory == inventory).InventoryGrid, 0, grids.Single(c => c.Inventory != inventory).InventoryGrid);
+            run.Frames(1);
+            Assert.Equal(0, inventory.ItemCount);
+            Assert.Equal("Boards", ((MyCraftingRecipeDefinition)recipes.Items.Single().UserData).Id.SubtypeName);
+        }
     }
 }

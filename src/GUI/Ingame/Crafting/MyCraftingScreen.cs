@@ -392,6 +392,7 @@ namespace Medieval.GUI.Ingame.Crafting
 
     private void OnRecipesChanged()
     {
+      (m_recipeList.Datasource as RecipeListDatasource).RefreshRecipes();
       m_recipeList.RefreshList(false);
       RefreshSelectedRecipePanel();
     }
