@@ -127,5 +127,50 @@ namespace Medieval.Game.Tests
             Assert.Equal(0, inventory.ItemCount);
             Assert.Equal("Boards", ((MyCraftingRecipeDefinition)recipes.Items.Single().UserData).Id.SubtypeName);
         }
+
+        // A legacy queued station: Use opens its crafting screen with its categories' recipes; Planks, then Boards double-clicked
+        // take their logs and are crafted one after the other, in that order.
+        [Fact]
+        public void ALegacyQueuedStationCraftsTheRecipesQueuedInOrder()
+        {
+            using var run = GameRun.Start(new[] { "CraftingStation.xml" }, "-quicklaunch");
+            run.Frames(3);
+            var output = InSight("OldBench", @"Models\OldStation.mwm", "inventory").GetInventory(VRage.Utils.MyStringHash.GetOrCompute("Output"));
+            MySession.Static.LocalCharacter.GetInventory().AddItems(Item("Log"), 3);
+
+            Gui.InGameScreensTests.Tap(run, MyKeys.E);
+            var screen = MyScreenManager.GetFirstScreenOfType<MyCraftingScreen>();
+            run.Frames(1);
+            var recipes = Gui.InGameScreensTests.Descendants(screen).OfType<MyList>().First().Items;
+            Assert.Equal(new[] { "Boards", "Planks" }, recipes.Select(r => ((MyCraftingRecipeDefinition)r.UserData).Id.SubtypeName));
+            Gui.InGameScreensTests.DoubleClick(recipes[1]);
+            Gui.InGameScreensTests.DoubleClick(recipes[0]);
+            Assert.Equal(0, MySession.Static.LocalCharacter.GetInventory().GetItemAmount(Item("Log")));
+            run.Frames(5 * 60 + 10);
+            Assert.Equal(new[] { 4, 0 }, new[] { output.GetItemAmount(Item("Plank")), output.GetItemAmount(Item("Board")) });
+            run.Frames(2 * 60);
+            Assert.Equal(2, output.GetItemAmount(Item("Board")));
+        }
+
+        // A legacy autonomous saw holding its blade: Use opens the inventory screen with its inventories, and a log dragged into
+        // its input is sawn into boards by itself.
+        [Fact]
+        public void ALegacyAutonomousStationCraftsByItself()
+        {
+            using var run = GameRun.Start(new[] { "CraftingStation.xml" }, "-quicklaunch");
+            run.Frames(3);
+            var saw = InSight("OldSaw", @"Models\OldStation.mwm", "inventory");
+            saw.GetInventory(VRage.Utils.MyStringHash.GetOrCompute("Toolhead")).AddItems(new MyDefinitionId(typeof(Medieval.ObjectBuilders.Definitions.Inventory.MyObjectBuilder_ToolheadItem), "SawBlade"), 1);
+            var inventory = MySession.Static.LocalCharacter.GetInventory();
+            inventory.Clear();
+            inventory.AddItems(Item("Log"), 1);
+
+            Gui.InGameScreensTests.Tap(run, MyKeys.E);
+            var grids = Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Ingame.Inventory.MyInventoryScreen>())
+                .OfType<Medieval.GUI.Ingame.Inventory.MyInventoryControl>().ToArray();
+            Gui.InGameScreensTests.DragSlot(grids.Single(c => c.Inventory == inventory).InventoryGrid, 0, grids.Single(c => c.Inventory == saw.GetInventory(VRage.Utils.MyStringHash.GetOrCompute("Input"))).InventoryGrid);
+            run.Frames(2 * 60 + 10);
+            Assert.Equal(2, saw.GetInventory(VRage.Utils.MyStringHash.GetOrCompute("Output")).GetItemAmount(Item("Board")));
+        }
     }
 }

@@ -130,7 +130,7 @@ namespace Medieval.Entities.Components.Crafting
                 {
                     return m_craftingComponent.OutputInventory;
                 }
-                if (m_legacyCraftingComponent != null && m_legacyCraftingComponent is MyCraftingComponentAutonomous)
+                if (m_legacyCraftingComponent != null)
                 {
                     return m_legacyCraftingComponent.OutputInventory;
                 }
@@ -142,9 +142,7 @@ namespace Medieval.Entities.Components.Crafting
         {
             get
             {
-                // m_scheduler is dereferenced without a check, so reading this on a legacy-only
-                // controller throws.
-                if (!m_scheduler.ManuallyActivated)
+                if (m_scheduler != null && !m_scheduler.ManuallyActivated)
                 {
                     return false;
                 }
