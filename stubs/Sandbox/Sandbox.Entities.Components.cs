@@ -32,6 +32,9 @@ namespace Sandbox.Entities.Components
         {
             if (item == null || !AllowEquipmentChange || m_equipped.Contains(item))
                 return false;
+            // A hand item goes into the main hand, taking the place of the one held there.
+            if (item is MyHandItem && Entity?.Components.Get<MyCharacterHandItemsComponent>()?.MainHand is MyHandItem held)
+                UnequipItem(held);
             m_equipped.Add(item);
             if (Inventory is { } inventory)
             {

@@ -127,5 +127,31 @@ namespace Medieval.Game.Tests.Gui
             InGameScreensTests.ClickSlot(grid, slot, MyMouseButtons.Right);
             Assert.Contains(MyStringHash.GetOrCompute("Hunger"), quests.CompletedQuests);
         }
+
+        // A hammer, then a pickaxe right-clicked in a workbench's crafting screen go on the toolbar and into the hand, the pickaxe
+        // in place of the hammer; the slot keys switch between them.
+        [Fact]
+        public void ASecondToolRightClickedReplacesTheFirstInTheHand()
+        {
+            using var run = GameRun.Start(new[] { "Tools.xml", "Pickaxe.xml", "CraftingStation.xml" }, "-quicklaunch");
+            MyDefinitionId hammer = new MyDefinitionId(typeof(MyObjectBuilder_HandItem), "Hammer"), pickaxe = new MyDefinitionId(typeof(MyObjectBuilder_HandItem), "Pickaxe");
+            Setup(run, hammer, pickaxe);
+            CraftingStationTests.InSight("Workbench", @"Models\Workbench.mwm", "inventory");
+            InGameScreensTests.Tap(run, MyKeys.E);
+            var screen = MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Ingame.Crafting.MyCraftingScreen>();
+            foreach (var tool in new[] { hammer, pickaxe })
+                InGameScreensTests.ClickSlot(Grid(screen, tool, out var slot), slot, MyMouseButtons.Right);
+            var equipment = MySession.Static.LocalCharacter.Components.Get<MyEntityEquipmentComponent>();
+            Assert.Equal(new[] { pickaxe }, equipment.EquippedItems.Select(i => i.DefinitionId));
+            InGameScreensTests.Tap(run, MyKeys.Escape);
+
+            foreach (var tool in new[] { hammer, pickaxe })
+            {
+                var slot = Enumerable.Range(0, MyToolbar.SlotCount).Single(s => (MyLocalToolbar.Current.GetSlotItem(s) as MyToolbarItemDefinition)?.DefinitionId == tool);
+                InGameScreensTests.Tap(run, (MyKeys)Enum.Parse(typeof(MyKeys), "D" + (slot + 1)));
+                Assert.Equal(new[] { tool }, equipment.EquippedItems.Select(i => i.DefinitionId));
+                Assert.Equal(tool, MySession.Static.LocalCharacter.Components.Get<Sandbox.Game.EntityComponents.Character.MyCharacterHandItemsComponent>().MainHand.DefinitionId);
+            }
+        }
     }
 }
