@@ -172,5 +172,27 @@ namespace Medieval.Game.Tests
             run.Frames(2 * 60 + 10);
             Assert.Equal(2, saw.GetInventory(VRage.Utils.MyStringHash.GetOrCompute("Output")).GetItemAmount(Item("Board")));
         }
+
+        // On the planet's ground (its blocks not along the world's axes, so their world-aligned boxes swell), the spinning wheel 3 m
+        // away stands behind the corner of a workbench on its left: its treadle, looked at past that corner and Use held, is trodden.
+        [Fact]
+        public void ATreadleBehindABlocksCornerIsTroddenByAHeldUse()
+        {
+            using var run = GameRun.Start(new[] { "CraftingStation.xml" }, "-quicklaunch");
+            run.Frames(3);
+            var wheel = InSight("SpinningWheel", @"Models\SpinningWheel.mwm", "generic_treadle", 2, 3, 0.35f);
+            var at = wheel.WorldMatrix;
+            var eye = MyCameraHeadHelper.GetHeadMatrix(MySession.Static.LocalCharacter).Translation;
+            MyModels.GetModel(@"Models\Workbench.mwm").BoundingBox = new BoundingBox(new Vector3(-0.5f, 0, -0.5f), new Vector3(0.5f, 1, 0.5f));
+            GameRun.Spawn("Workbench").PositionComp.SetWorldMatrix(MatrixD.CreateWorld((eye + at.Translation) / 2 - at.Up * 0.5 + at.Right * 0.75, at.Forward, at.Up));
+            run.Frames(1);
+
+            VRage.Input.MyInput.Static.SetKey(MyKeys.E, true);
+            for (var held = System.Diagnostics.Stopwatch.StartNew(); held.ElapsedMilliseconds < 300;)
+                run.Frames(1);
+            VRage.Input.MyInput.Static.SetKey(MyKeys.E, false);
+            run.Frames(1);
+            Assert.Equal(1, wheel.Components.Get<Medieval.Entities.Components.Crafting.Power.MyUsePowerProviderComponent>().PowerEfficiency);
+        }
     }
 }

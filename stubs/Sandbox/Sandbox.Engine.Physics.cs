@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Engine.Physics: ray and shape casts against the bounds of entities that have a body (a shape's and a single ray's against their boxes turned as they are), entered from outside, and against voxel maps' content, and the physics body (a character's too) that keeps its rigid body (a box of its entity when made from a container definition) and is saved fixed or not; the only motion simulated is a dynamic body's: taken out of the simulation, it follows what moves its entity, and put back it flies on and falls under natural gravity until its box rests on the planet's surface or on top of another body's box; a rope that a body holds pulls the dynamic body tied to it along once stretched.
+// Stand-in for the engine's Sandbox.Engine.Physics: ray and shape casts against the bounds of entities that have a body (shapes' and rays' against their boxes turned as they are), entered from outside, and against voxel maps' content, and the physics body (a character's too) that keeps its rigid body (a box of its entity when made from a container definition) and is saved fixed or not; the only motion simulated is a dynamic body's: taken out of the simulation, it follows what moves its entity, and put back it flies on and falls under natural gravity until its box rests on the planet's surface or on top of another body's box; a rope that a body holds pulls the dynamic body tied to it along once stretched.
 using System.Collections.Generic;
 using System.Linq;
 using Havok;
@@ -22,7 +22,7 @@ namespace Sandbox.Engine.Physics
             }
         }
 
-        // The bodies of the active scenes' entities whose bounds the ray enters (from outside), nearest first.
+        // The bodies of the active scenes' entities whose boxes (turned as they are) the ray enters (from outside), nearest first.
         public static void CastRay(Vector3D from, Vector3D to, List<HitInfo> toList, int raycastFilterLayer = 0)
         {
             toList.Clear();
@@ -31,8 +31,10 @@ namespace Sandbox.Engine.Physics
             foreach (var scene in VRage.Scene.MyScene.ActiveScenes)
                 foreach (var entity in scene.Entities)
                 {
-                    var box = entity.PositionComp.WorldAABB;
-                    if (entity.Physics == null || box.Contains(from) != ContainmentType.Disjoint || !box.Intersects(ref line, out var distance))
+                    var box = (BoundingBoxD)entity.PositionComp.LocalAABB;
+                    var inv = entity.PositionComp.WorldMatrixNormalizedInv;
+                    var local = new LineD(Vector3D.Transform(from, inv), Vector3D.Transform(to, inv));
+                    if (entity.Physics == null || box.Contains(local.From) != ContainmentType.Disjoint || !box.Intersects(ref local, out var distance))
                         continue;
                     var position = from + line.Direction * distance;
                     hits.Add((distance, new HitInfo(new HkHitInfo { Body = new HkRigidBody { UserObject = entity.Physics }, Position = (Vector3)position, Normal = (Vector3)(-line.Direction), HitFraction = (float)(distance / line.Length) }, position)));
