@@ -2,17 +2,22 @@ using System;
 using System.Linq;
 using Medieval.Definitions.Crafting;
 using Medieval.Entities.Components.Crafting;
+using Medieval.Entities.Components.Crafting.Power;
 using Medieval.GUI.Controls;
 using Medieval.GUI.Ingame.Crafting;
+using Medieval.GUI.Ingame.Inventory;
+using Medieval.ObjectBuilders.Definitions.Inventory;
 using Sandbox.Engine.Utils;
 using Sandbox.Game.EntityComponents.Character;
 using Sandbox.Graphics.GUI;
 using VRage.Game;
 using VRage.Game.Entity;
 using VRage.Game.Models;
+using VRage.Input;
 using VRage.Input.Devices.Keyboard;
 using VRage.ObjectBuilders.Inventory;
 using VRage.Session;
+using VRage.Utils;
 using VRageMath;
 using VRageRender.Import;
 using Xunit;
@@ -22,6 +27,8 @@ namespace Medieval.Game.Tests
     public class CraftingStationTests
     {
         private static MyDefinitionId Item(string subtype) => new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), subtype);
+        private static readonly MyDefinitionId Blade = new MyDefinitionId(typeof(MyObjectBuilder_ToolheadItem), "SawBlade");
+        private static MyInventoryBase Inventory(MyEntity entity, string name) => entity.GetInventory(MyStringHash.GetOrCompute(name));
 
         // An entity made from its container, whose model is a box 1 m wide (and 1 m or this tall) with one use dummy filling
         // its lowest metre (or scaled down about its middle), set 1.5 m (or that far) before the character, which looks at it.
@@ -114,14 +121,14 @@ namespace Medieval.Game.Tests
             InSight("SawBench", @"Models\SawBench.mwm", "inventory");
             var inventory = MySession.Static.LocalCharacter.GetInventory();
             inventory.Clear();
-            inventory.AddItems(new MyDefinitionId(typeof(Medieval.ObjectBuilders.Definitions.Inventory.MyObjectBuilder_ToolheadItem), "SawBlade"), 1);
+            inventory.AddItems(Blade, 1);
 
             Gui.InGameScreensTests.Tap(run, MyKeys.E);
             var screen = MyScreenManager.GetFirstScreenOfType<MyCraftingScreen>();
             run.Frames(1);
             var recipes = Gui.InGameScreensTests.Descendants(screen).OfType<MyList>().First();
             Assert.Empty(recipes.Items);
-            var grids = Gui.InGameScreensTests.Descendants(screen).OfType<Medieval.GUI.Ingame.Inventory.MyInventoryControl>().ToArray();
+            var grids = Gui.InGameScreensTests.Descendants(screen).OfType<MyInventoryControl>().ToArray();
             Gui.InGameScreensTests.DragSlot(grids.Single(c => c.Inventory == inventory).InventoryGrid, 0, grids.Single(c => c.Inventory != inventory).InventoryGrid);
             run.Frames(1);
             Assert.Equal(0, inventory.ItemCount);
@@ -135,7 +142,7 @@ namespace Medieval.Game.Tests
         {
             using var run = GameRun.Start(new[] { "CraftingStation.xml" }, "-quicklaunch");
             run.Frames(3);
-            var output = InSight("OldBench", @"Models\OldStation.mwm", "inventory").GetInventory(VRage.Utils.MyStringHash.GetOrCompute("Output"));
+            var output = Inventory(InSight("OldBench", @"Models\OldStation.mwm", "inventory"), "Output");
             MySession.Static.LocalCharacter.GetInventory().AddItems(Item("Log"), 3);
 
             Gui.InGameScreensTests.Tap(run, MyKeys.E);
@@ -160,17 +167,16 @@ namespace Medieval.Game.Tests
             using var run = GameRun.Start(new[] { "CraftingStation.xml" }, "-quicklaunch");
             run.Frames(3);
             var saw = InSight("OldSaw", @"Models\OldStation.mwm", "inventory");
-            saw.GetInventory(VRage.Utils.MyStringHash.GetOrCompute("Toolhead")).AddItems(new MyDefinitionId(typeof(Medieval.ObjectBuilders.Definitions.Inventory.MyObjectBuilder_ToolheadItem), "SawBlade"), 1);
+            Inventory(saw, "Toolhead").AddItems(Blade, 1);
             var inventory = MySession.Static.LocalCharacter.GetInventory();
             inventory.Clear();
             inventory.AddItems(Item("Log"), 1);
 
             Gui.InGameScreensTests.Tap(run, MyKeys.E);
-            var grids = Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Ingame.Inventory.MyInventoryScreen>())
-                .OfType<Medieval.GUI.Ingame.Inventory.MyInventoryControl>().ToArray();
-            Gui.InGameScreensTests.DragSlot(grids.Single(c => c.Inventory == inventory).InventoryGrid, 0, grids.Single(c => c.Inventory == saw.GetInventory(VRage.Utils.MyStringHash.GetOrCompute("Input"))).InventoryGrid);
+            var grids = Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyInventoryScreen>()).OfType<MyInventoryControl>().ToArray();
+            Gui.InGameScreensTests.DragSlot(grids.Single(c => c.Inventory == inventory).InventoryGrid, 0, grids.Single(c => c.Inventory == Inventory(saw, "Input")).InventoryGrid);
             run.Frames(2 * 60 + 10);
-            Assert.Equal(2, saw.GetInventory(VRage.Utils.MyStringHash.GetOrCompute("Output")).GetItemAmount(Item("Board")));
+            Assert.Equal(2, Inventory(saw, "Output").GetItemAmount(Item("Board")));
         }
 
         // On the planet's ground (its blocks not along the world's axes, so their world-aligned boxes swell), the spinning wheel 3 m
@@ -187,12 +193,12 @@ namespace Medieval.Game.Tests
             GameRun.Spawn("Workbench").PositionComp.SetWorldMatrix(MatrixD.CreateWorld((eye + at.Translation) / 2 - at.Up * 0.5 + at.Right * 0.75, at.Forward, at.Up));
             run.Frames(1);
 
-            VRage.Input.MyInput.Static.SetKey(MyKeys.E, true);
+            MyInput.Static.SetKey(MyKeys.E, true);
             for (var held = System.Diagnostics.Stopwatch.StartNew(); held.ElapsedMilliseconds < 300;)
                 run.Frames(1);
-            VRage.Input.MyInput.Static.SetKey(MyKeys.E, false);
+            MyInput.Static.SetKey(MyKeys.E, false);
             run.Frames(1);
-            Assert.Equal(1, wheel.Components.Get<Medieval.Entities.Components.Crafting.Power.MyUsePowerProviderComponent>().PowerEfficiency);
+            Assert.Equal(1, wheel.Components.Get<MyUsePowerProviderComponent>().PowerEfficiency);
         }
     }
 }
