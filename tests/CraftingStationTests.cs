@@ -2,17 +2,22 @@ using System;
 using System.Linq;
 using Medieval.Definitions.Crafting;
 using Medieval.Entities.Components.Crafting;
+using Medieval.Entities.Components.Crafting.Power;
 using Medieval.GUI.Controls;
 using Medieval.GUI.Ingame.Crafting;
+using Medieval.GUI.Ingame.Inventory;
+using Medieval.ObjectBuilders.Definitions.Inventory;
 using Sandbox.Engine.Utils;
 using Sandbox.Game.EntityComponents.Character;
 using Sandbox.Graphics.GUI;
 using VRage.Game;
 using VRage.Game.Entity;
 using VRage.Game.Models;
+using VRage.Input;
 using VRage.Input.Devices.Keyboard;
 using VRage.ObjectBuilders.Inventory;
 using VRage.Session;
+using VRage.Utils;
 using VRageMath;
 using VRageRender.Import;
 using Xunit;
@@ -22,6 +27,8 @@ namespace Medieval.Game.Tests
     public class CraftingStationTests
     {
         private static MyDefinitionId Item(string subtype) => new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), subtype);
+        private static readonly MyDefinitionId Blade = new MyDefinitionId(typeof(MyObjectBuilder_ToolheadItem), "SawBlade");
+        private static MyInventoryBase Inventory(MyEntity entity, string name) => entity.GetInventory(MyStringHash.GetOrCompute(name));
 
         // An entity made from its container, whose model is a box 1 m wide (and 1 m or this tall) with one use dummy filling
         // its lowest metre (or scaled down about its middle), set 1.5 m (or that far) before the character, which looks at it.
@@ -102,6 +109,96 @@ namespace Medieval.Game.Tests
             Gui.InGameScreensTests.Tap(run, MyKeys.E);
             run.Frames(6 * 60);
             Assert.Equal(1, crafting.OutputInventory.GetItemAmount(Item("Yarn")));
+        }
+
+        // A saw bench's screen open, a saw blade dragged from the character's inventory onto the bench's toolhead slot: the
+        // bench offers the blade's recipe, and the open screen lists it.
+        [Fact]
+        public void ABladeDraggedOntoTheOpenSawBenchsToolheadSlotListsItsRecipe()
+        {
+            using var run = GameRun.Start(new[] { "CraftingStation.xml" }, "-quicklaunch");
+            run.Frames(3);
+            InSight("SawBench", @"Models\SawBench.mwm", "inventory");
+            var inventory = MySession.Static.LocalCharacter.GetInventory();
+            inventory.Clear();
+            inventory.AddItems(Blade, 1);
+
+            Gui.InGameScreensTests.Tap(run, MyKeys.E);
+            var screen = MyScreenManager.GetFirstScreenOfType<MyCraftingScreen>();
+            run.Frames(1);
+            var recipes = Gui.InGameScreensTests.Descendants(screen).OfType<MyList>().First();
+            Assert.Empty(recipes.Items);
+            var grids = Gui.InGameScreensTests.Descendants(screen).OfType<MyInventoryControl>().ToArray();
+            Gui.InGameScreensTests.DragSlot(grids.Single(c => c.Inventory == inventory).InventoryGrid, 0, grids.Single(c => c.Inventory != inventory).InventoryGrid);
+            run.Frames(1);
+            Assert.Equal(0, inventory.ItemCount);
+            Assert.Equal("Boards", ((MyCraftingRecipeDefinition)recipes.Items.Single().UserData).Id.SubtypeName);
+        }
+
+        // A legacy queued station: Use opens its crafting screen with its categories' recipes; Planks, then Boards double-clicked
+        // take their logs and are crafted one after the other, in that order.
+        [Fact]
+        public void ALegacyQueuedStationCraftsTheRecipesQueuedInOrder()
+        {
+            using var run = GameRun.Start(new[] { "CraftingStation.xml" }, "-quicklaunch");
+            run.Frames(3);
+            var output = Inventory(InSight("OldBench", @"Models\OldStation.mwm", "inventory"), "Output");
+            MySession.Static.LocalCharacter.GetInventory().AddItems(Item("Log"), 3);
+
+            Gui.InGameScreensTests.Tap(run, MyKeys.E);
+            var screen = MyScreenManager.GetFirstScreenOfType<MyCraftingScreen>();
+            run.Frames(1);
+            var recipes = Gui.InGameScreensTests.Descendants(screen).OfType<MyList>().First().Items;
+            Assert.Equal(new[] { "Boards", "Planks" }, recipes.Select(r => ((MyCraftingRecipeDefinition)r.UserData).Id.SubtypeName));
+            Gui.InGameScreensTests.DoubleClick(recipes[1]);
+            Gui.InGameScreensTests.DoubleClick(recipes[0]);
+            Assert.Equal(0, MySession.Static.LocalCharacter.GetInventory().GetItemAmount(Item("Log")));
+            run.Frames(5 * 60 + 10);
+            Assert.Equal(new[] { 4, 0 }, new[] { output.GetItemAmount(Item("Plank")), output.GetItemAmount(Item("Board")) });
+            run.Frames(2 * 60);
+            Assert.Equal(2, output.GetItemAmount(Item("Board")));
+        }
+
+        // A legacy autonomous saw holding its blade: Use opens the inventory screen with its inventories, and a log dragged into
+        // its input is sawn into boards by itself.
+        [Fact]
+        public void ALegacyAutonomousStationCraftsByItself()
+        {
+            using var run = GameRun.Start(new[] { "CraftingStation.xml" }, "-quicklaunch");
+            run.Frames(3);
+            var saw = InSight("OldSaw", @"Models\OldStation.mwm", "inventory");
+            Inventory(saw, "Toolhead").AddItems(Blade, 1);
+            var inventory = MySession.Static.LocalCharacter.GetInventory();
+            inventory.Clear();
+            inventory.AddItems(Item("Log"), 1);
+
+            Gui.InGameScreensTests.Tap(run, MyKeys.E);
+            var grids = Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyInventoryScreen>()).OfType<MyInventoryControl>().ToArray();
+            Gui.InGameScreensTests.DragSlot(grids.Single(c => c.Inventory == inventory).InventoryGrid, 0, grids.Single(c => c.Inventory == Inventory(saw, "Input")).InventoryGrid);
+            run.Frames(2 * 60 + 10);
+            Assert.Equal(2, Inventory(saw, "Output").GetItemAmount(Item("Board")));
+        }
+
+        // On the planet's ground (its blocks not along the world's axes, so their world-aligned boxes swell), the spinning wheel 3 m
+        // away stands behind the corner of a workbench on its left: its treadle, looked at past that corner and Use held, is trodden.
+        [Fact]
+        public void ATreadleBehindABlocksCornerIsTroddenByAHeldUse()
+        {
+            using var run = GameRun.Start(new[] { "CraftingStation.xml" }, "-quicklaunch");
+            run.Frames(3);
+            var wheel = InSight("SpinningWheel", @"Models\SpinningWheel.mwm", "generic_treadle", 2, 3, 0.35f);
+            var at = wheel.WorldMatrix;
+            var eye = MyCameraHeadHelper.GetHeadMatrix(MySession.Static.LocalCharacter).Translation;
+            MyModels.GetModel(@"Models\Workbench.mwm").BoundingBox = new BoundingBox(new Vector3(-0.5f, 0, -0.5f), new Vector3(0.5f, 1, 0.5f));
+            GameRun.Spawn("Workbench").PositionComp.SetWorldMatrix(MatrixD.CreateWorld((eye + at.Translation) / 2 - at.Up * 0.5 + at.Right * 0.75, at.Forward, at.Up));
+            run.Frames(1);
+
+            MyInput.Static.SetKey(MyKeys.E, true);
+            for (var held = System.Diagnostics.Stopwatch.StartNew(); held.ElapsedMilliseconds < 300;)
+                run.Frames(1);
+            MyInput.Static.SetKey(MyKeys.E, false);
+            run.Frames(1);
+            Assert.Equal(1, wheel.Components.Get<MyUsePowerProviderComponent>().PowerEfficiency);
         }
     }
 }
