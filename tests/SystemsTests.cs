@@ -66,6 +66,16 @@ namespace Medieval.Game.Tests
             var house = MyStringHash.GetOrCompute("House");
             Assert.Contains(MyChatSystem.Static.ReceivedMessages, m => m.Channel == house && m.Message == "hello");
             Assert.Equal(new[] { friend.Id.SteamId }, MyChatSystem.Static.SentToOtherPlayers.Where(m => m.Message.Message == "hello").Select(m => m.Target));
+
+            // The house's message of the day set by /hmotd and its text shown back by /hmotd alone.
+            foreach (var line in new[] { "/hmotd Gather at the sawmill", "/hmotd" })
+            {
+                Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.Enter);
+                run.Frames(2);
+                Gui.InGameScreensTests.Type(run, line);
+                Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.Enter);
+            }
+            Assert.Contains(MyChatSystem.Static.ReceivedMessages, m => m.Channel == MyChatSystem.SystemChannel && m.Message == "Gather at the sawmill");
         }
 
         [Fact]

@@ -501,7 +501,7 @@ namespace Medieval.GameSystems.Factions
 				MyChatSystem.Static.SendMessageToClient(sender, MyChatSystem.SystemChannel, 0uL, VRage.MyTexts.GetString(MyMedievalTexts.ScreenFaction_Overview_NotInAHouse));
 				return true;
 			}
-			message = message.Substring(6);
+			message = message.Substring(6).Trim();
 			if (string.IsNullOrEmpty(message))
 			{
 				MyChatSystem.Static.SendMessageToClient(sender, MyChatSystem.SystemChannel, 0uL, factionForPlayer.PrivateInformation);
