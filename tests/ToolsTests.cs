@@ -363,7 +363,7 @@ namespace Medieval.Game.Tests
             Assert.True(low.Power > 0);
         }
 
-        // Two posts placed from the toolbar, ahead and to the right; the character walks up to each with the rope tool and ties them.
+        // Two posts placed from the toolbar, ahead and to the right; the character walks up to each with the rope tool (two ropes) and ties them with one.
         [Fact]
         public void ARopeToolTiesTwoPosts()
         {
@@ -376,6 +376,8 @@ namespace Medieval.Game.Tests
             LookAt(character, at.Translation + at.Right * 9.8);
             run.Frames(2);
             var second = ClickPlace(run);
+            var rope = new MyDefinitionId(typeof(MyObjectBuilder_HandItem), "Rope");
+            character.GetInventory().AddItems(rope, 1);
             TakeUp(run, "Rope");
 
             foreach (var post in new[] { first, second })
@@ -389,6 +391,7 @@ namespace Medieval.Game.Tests
             MyMechanicalRopeAttachmentComponent Attachment(MyGridDataComponent post) => post.Entity.Get<MyGridHierarchyComponent>().GetBlockEntity(post.GetFirstBlock().Id).Get<MyMechanicalRopeAttachmentComponent>();
             Assert.True(Attachment(first).IsAttachedTo(Attachment(second)));
             Assert.False(Attachment(first).CanConnectRope());
+            Assert.Equal(1, character.GetInventory().GetItemAmount(rope)); // one of the two ropes tied
         }
 
         [Fact]

@@ -366,7 +366,7 @@ namespace Medieval.GameSystems.Tools
 					behavior.Equipment.Inventory.Remove(behavior.Item, 1);
 				
 				var sender = MyEventContext.Current.Sender;
-				if(sender.IsValid)
+				if(sender.IsValid && !MyEventContext.Current.IsLocallyInvoked)
 					MyMultiplayer.RaiseStaticEvent(x => AddRopeSuccess, holder, MyEventContext.Current.Sender);
 			}
 		}
