@@ -363,6 +363,24 @@ namespace Medieval.Game.Tests
             Assert.True(low.Power > 0);
         }
 
+        // A crank placed from the toolbar makes its wheel, a block on a small grid of its own, on its model's wheel dummy (1.4 m to its
+        // right) and joins it to the crank by a hinge: measured at their dummies the two are joined, and past the hinge's pull time the wheel stays.
+        [Fact]
+        public void ACrankWheelStaysJoinedToItsCrank()
+        {
+            VRage.Game.Models.MyModels.GetModel(@"Models\Crank.mwm").BoundingBox = new BoundingBox(new Vector3(-1.25f), new Vector3(1.25f));
+            VRage.Game.Models.MyModels.GetModel(@"Models\Crank.mwm").Dummies["wheel"] = new VRageRender.Import.MyModelDummy { Name = "wheel", Matrix = Matrix.CreateTranslation(1.4f, 0, 0) };
+            using var run = GameRun.Start(new[] { "Building.xml", "Crank.xml" }, "-quicklaunch");
+            run.Frames(2);
+            Sandbox.Game.World.MySession.Static.LocalCharacter.GetInventory().AddItems(Timber, 1);
+            PlaceFromToolbar(run, "crank");
+            MyGridDataComponent Wheel() => Sandbox.Game.World.MySession.Static.Scene.Entities.Select(e => e.Components.Get<MyGridDataComponent>())
+                .SingleOrDefault(g => g != null && g.BlockCount == 1 && g.GetFirstBlock().Definition.Id.SubtypeName == "CrankWheel");
+            Assert.NotNull(Wheel());
+            run.Frames(5 * 60);
+            Assert.NotNull(Wheel());
+        }
+
         // Two posts placed from the toolbar, ahead and to the right; the character walks up to each with the rope tool (two ropes) and ties them with one.
         [Fact]
         public void ARopeToolTiesTwoPosts()

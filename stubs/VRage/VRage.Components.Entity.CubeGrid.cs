@@ -583,7 +583,7 @@ namespace VRage.Components.Entity.CubeGrid
                     Entity.Scene.ActivateEntity(child.Entity);
         }
 
-        // A block whose definition names a container of its own is an entity too: a child of its grid, at the block's place;
+        // A block whose definition names a container of its own is an entity too: a child of its grid, at the block's place, with the block's model;
         // the one saved with the grid for the block, if any, comes back with its state.
         private void OnBlockAdded(MyBlock block, MyGridDataComponent gridData)
         {
@@ -595,6 +595,9 @@ namespace VRage.Components.Entity.CubeGrid
             var blockEntity = new MyEntity { Scene = Entity.Scene };
             blockEntity.Components.GetOrAdd<MyBlockComponent>().SetBlock(gridData, block);
             blockEntity.InitFromDefinition(definition, saved);
+            // Its model component, given no model of its own, shows the block's.
+            if (blockEntity.Components.Get<VRage.Game.Components.MyModelComponent>() is { Model: null } modelComponent)
+                modelComponent.SetModel(block.Model);
             foreach (var blockComponent in blockEntity.Components.OfType<MyBlockComponent>())
                 blockComponent.SetBlock(gridData, block);
             AddChild(blockEntity);

@@ -129,8 +129,8 @@ namespace Medieval.Entities.Components.Mechanical
 
             // Left and Right must be set whenever the constraint is not broken, because they are
             // used here without null checks.
-            var posA = Left.GetAttachmentPositionWorld(null);
-            var posB = Right.GetAttachmentPositionWorld(null);
+            var posA = Left.GetAttachmentPositionWorld(Right);
+            var posB = Right.GetAttachmentPositionWorld(Left);
 
             var distSq = Vector3D.DistanceSquared(posA, posB);
             // Compared squared to avoid a square root; a 0.5 m limit is stored as 0.25.
