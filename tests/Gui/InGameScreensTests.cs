@@ -118,6 +118,23 @@ namespace Medieval.Game.Tests.Gui
             Assert.Equal(new[] { "Basket" }, Found());
         }
 
+        // The handbook's help button, then its Advanced bookmark: a search prefix's row double-clicked is written into the search box.
+        [Fact]
+        public void AnAdvancedSearchPrefixDoubleClickedGoesIntoTheSearchBox()
+        {
+            using var run = GameRun.Start(null, "-quicklaunch");
+            run.Frames(1);
+            Tap(run, MyKeys.G);
+            var handbook = MyScreenManager.GetFirstScreenOfType<MyHandbookScreen>();
+            Click(Descendants(handbook).OfType<MyGuiControlImageButton>().Single(b => b.ToolTip?.ToolTips.FirstOrDefault()?.Text.ToString() == "Inventory_ContextualHelp_Tooltip"));
+            Click(Descendants(handbook).OfType<MyGuiControlImageButton>().Single(b => b.UserData is MyBookmark m && m.BookmarkIdentifier.String == "SearchAdvanced"));
+            var table = Descendants(handbook).OfType<MyGuiControlTable>().Single();
+            ClickRow(table, 1, 2);
+
+            var prefix = table.GetRow(1).GetCell(0).Text.ToString();
+            Assert.Equal(prefix, Descendants(handbook).OfType<Medieval.GUI.Controls.MySearchBox>().Single().TextBox.Text);
+        }
+
         // The forward key typed into the chat goes into its text box, and pressed with the inventory open it stays the screen's:
         // the character doesn't move until the chat is sent and the inventory closed.
         [Fact]

@@ -176,7 +176,7 @@ namespace Sandbox.Graphics.GUI
                 ItemSelected?.Invoke(this, new EventArgs { RowIndex = index });
         }
 
-        public void DoubleClickRow(int index) => ItemDoubleClicked?.Invoke(this, new EventArgs { RowIndex = index });
+        public void DoubleClickRow(int index) => ItemDoubleClicked?.Invoke(this, new EventArgs { RowIndex = index, Action = MyGuiConstants.ACTION_PRIMARY_CLICK });
 
         // A left click on a row (under the header, each row as high as RowHeight) selects it, and a second click soon after raises
         // its double click. A click on the header sorts by the column under it (its share of the width, the custom widths' or even):
