@@ -135,6 +135,24 @@ namespace Medieval.Game.Tests.Gui
             Assert.Equal(prefix, Descendants(handbook).OfType<Medieval.GUI.Controls.MySearchBox>().Single().TextBox.Text);
         }
 
+        // Use (E) on a credits board opens the credits screen with the game's credits, its departments and their persons; Escape closes it.
+        [Fact]
+        public void ACreditsBoardUsedShowsTheGamesCredits()
+        {
+            using var run = GameRun.Start(new[] { "Credits.xml" }, "-quicklaunch");
+            run.Frames(3);
+            CraftingStationTests.InSight("CreditsBoard", @"Models\CreditsBoard.mwm", "credits");
+            run.Frames(1);
+            Tap(run, MyKeys.E);
+
+            var lines = Descendants(MyScreenManager.GetFirstScreenOfType<MyGuiScreenGameCredits>()).OfType<MyGuiControlLabel>().Select(label => label.Text).ToList();
+            var department = Sandbox.Game.MyPerGameSettings.Credits.Departments.Last();
+            Assert.Contains(department.Header, lines);
+            Assert.Contains(department.SubDepartments[0].Persons.Last().Name, lines);
+            Tap(run, MyKeys.Escape);
+            Assert.Null(MyScreenManager.GetFirstScreenOfType<MyGuiScreenGameCredits>());
+        }
+
         // The forward key typed into the chat goes into its text box, and pressed with the inventory open it stays the screen's:
         // the character doesn't move until the chat is sent and the inventory closed.
         [Fact]

@@ -1,5 +1,7 @@
-// Stand-in for the engine's Sandbox.Game.Gui: the gameplay screen (put up with the game's HUD and the local player's toolbar when a world becomes ready, the screens before it gone; taken down with the world's other screens when the world unloads; its keys open the character's inventory), the credits screen, and where the audio statistics screen is registered.
+// Stand-in for the engine's Sandbox.Game.Gui: the gameplay screen (put up with the game's HUD and the local player's toolbar when a world becomes ready, the screens before it gone; taken down with the world's other screens when the world unloads; its keys open the character's inventory), the credits screen (the game's credits, a label a line), and where the audio statistics screen is registered.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Sandbox.Engine.Analytics;
 using Sandbox.Graphics.GUI;
 using VRage.Utils;
@@ -61,8 +63,29 @@ namespace Sandbox.Game.Gui
         }
     }
 
+    // The game's credits (MyPerGameSettings.Credits), a label a line: each department's header, its sub-departments' headers and
+    // persons, then the notices' lines.
     public class MyGuiScreenGameCredits : MyGuiScreenBase
     {
+        public MyGuiScreenGameCredits()
+        {
+            var lines = new List<string>();
+            foreach (var department in MyPerGameSettings.Credits.Departments)
+            {
+                lines.Add(department.Header);
+                foreach (var sub in department.SubDepartments)
+                {
+                    if (!string.IsNullOrEmpty(sub.Header))
+                        lines.Add(sub.Header);
+                    lines.AddRange(sub.Persons.Select(person => person.Name));
+                }
+            }
+            foreach (var notice in MyPerGameSettings.Credits.CreditNotices)
+                lines.AddRange(notice.CreditNoticeLines.Select(line => line.ToString()));
+            foreach (var line in lines)
+                Controls.Add(new MyGuiControlLabel(text: line));
+        }
+
         public override string GetFriendlyName() => "MyGuiScreenGameCredits";
     }
 
