@@ -34,9 +34,9 @@ namespace Medieval.Game.Tests
             Assert.False(equipment.IsEquipped(knife));
         }
 
-        // Use on a wardrobe (Wardrobe.xml) opens its menu and shows the character from behind; the knight's row clicked makes
-        // the knight's model the character's, the hue slider set colours it; Escape closes the menu (a tap for each of its panels, the sliders', the models'), back to the
-        // first-person view.
+        // Use on a wardrobe (Wardrobe.xml) opens its shipped menu and shows the character from behind; the Maiden row clicked makes
+        // the character of the Maiden definition with its model, the hue slider set colours it; Escape closes the menu (a tap for each of its panels, the sliders', the models'), back to the
+        // first-person view. Use again: the Maiden row is selected, and the Character row clicked makes it of the Character definition again.
         [Fact]
         public void AWardrobeShowsTheCharacterFromBehindAndMakesTheChosenModelAndColourItsOwn()
         {
@@ -51,7 +51,8 @@ namespace Medieval.Game.Tests
             var behind = MyCameraComponent.ActiveCamera.GetPosition() - Sandbox.Engine.Utils.MyCameraHeadHelper.GetHeadMatrix(character).Translation;
             Assert.True(Vector3D.Dot(behind, character.WorldMatrix.Forward) < -1);
             Gui.InGameScreensTests.ClickRow(Gui.InGameScreensTests.Descendants(menu).OfType<MyGuiControlListbox>().Single(), 1);
-            Assert.Equal(@"Models\Knight.mwm", character.Model.AssetName);
+            Assert.Equal("Maiden", character.DefinitionId.Value.SubtypeName);
+            Assert.Equal(@"Models\Maiden.mwm", character.Model.AssetName);
             run.Frames(70); // the change's progress screen closes
             var hue = Gui.InGameScreensTests.Descendants(menu).OfType<MyGuiControlSlider>().First();
             Gui.InGameScreensTests.Drag(hue, new Vector2(hue.Ratio, 0.5f), new Vector2(0.5f, 0.5f));
@@ -60,6 +61,13 @@ namespace Medieval.Game.Tests
             Gui.InGameScreensTests.Tap(run, MyKeys.Escape);
             Assert.Null(MyScreenManager.GetFirstScreenOfType<MyContextMenuScreen>());
             Assert.Same(firstPerson, MyCameraComponent.ActiveCamera);
+
+            Gui.InGameScreensTests.Tap(run, MyKeys.E);
+            var models = Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyContextMenuScreen>()).OfType<MyGuiControlListbox>().Single();
+            Assert.Equal(new[] { models.Items[1] }, models.SelectedItems);
+            Gui.InGameScreensTests.ClickRow(models, 0);
+            Assert.Equal("Character", character.DefinitionId.Value.SubtypeName);
+            Assert.Equal(@"Models\Character.mwm", character.Model.AssetName);
         }
     }
 }

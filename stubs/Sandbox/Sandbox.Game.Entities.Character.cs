@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Game.Entities.Character: what a character detects, the targeting component base (aiming from the head the way its entity faces, pitched by the head pitch; a change of what is detected raised to its listeners), the character tag and colour-change event, the change of a character's model to another character definition's, and character hit info (plain).
+// Stand-in for the engine's Sandbox.Game.Entities.Character: what a character detects, the targeting component base (aiming from the head the way its entity faces, pitched by the head pitch; a change of what is detected raised to its listeners), the character tag and colour-change event, the change of a character into another character definition (its definition and model), and character hit info (plain).
 using System;
 using VRage.Game;
 using VRage.Game.Components;
@@ -65,10 +65,11 @@ namespace Sandbox.Game.Entities.Character
 
         public static void ChangeModelColor(this MyEntity character, Vector3 color) => OnColorChanged?.Invoke(character);
 
-        // The character takes the model of the chosen character (its container definition's model component), then the change is finished.
+        // The character becomes of the chosen character definition and takes its model (its model component's), then the change is finished.
         public static void ChangeCharacter(this MyEntity character, MyDefinitionId model, Action onFinished)
         {
-            foreach (var component in MyDefinitionManager.Get<MyContainerDefinition>(model).Components)
+            character.Definition = MyDefinitionManager.Get<MyContainerDefinition>(model);
+            foreach (var component in character.Definition.Components)
                 if (component.Definition is VRage.Definitions.Components.Entity.MyModelComponentDefinition definition)
                     character.ModelComp.SetModel(definition.Model);
             onFinished?.Invoke();

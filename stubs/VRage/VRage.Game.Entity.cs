@@ -50,7 +50,7 @@ namespace VRage.Game.Entity
         public MyEntityComponentContainer Container => Components;
         public EntityId Id { get; private set; }
         public long EntityId => Id.Value;
-        public MyContainerDefinition Definition { get; private set; }
+        public MyContainerDefinition Definition { get; internal set; }
         public MyDefinitionId? DefinitionId => Definition?.Id;
         public MyScene Scene { get; internal set; }
         public bool InScene { get; internal set; }

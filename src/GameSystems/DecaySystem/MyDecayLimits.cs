@@ -28,7 +28,10 @@ namespace Medieval.GameSystems.DecaySystem
 		internal void SetMaxLimit(MyDefinitionId typeDef, short maxLimit)
 		{
 			m_limitsPerType[typeDef] = maxLimit;
-			if (!m_currentCountPerType.ContainsKey(typeDef)) m_currentCountPerType.Add(typeDef, 0);
+			if (!m_currentCountPerType.ContainsKey(typeDef))
+			{
+				m_currentCountPerType.Add(typeDef, 0);
+			}
 		}
 
 		internal void IncreaseCount(MyDefinitionId typeDef)
