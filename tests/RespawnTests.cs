@@ -6,8 +6,10 @@ using Sandbox.Game.World;
 using Sandbox.Graphics.GUI;
 using VRage;
 using VRage.Game;
+using VRage.Game.Models;
 using VRage.ObjectBuilders;
 using VRageMath;
+using VRageRender.Import;
 using Xunit;
 
 namespace Medieval.Game.Tests
@@ -48,6 +50,36 @@ namespace Medieval.Game.Tests
             Assert.NotNull(character);
             Assert.NotSame(dead, character);
             Assert.True(Vector3D.Distance(new Vector3D(1000, 0, 0), character.GetPosition()) < 10);
+        }
+
+        // A bed placed from the toolbar and used (E) is the player's; with a safe zone in the world too, the dead player chooses the
+        // bed on the respawn menu's bed part (Next bed, then Respawn) and gets the new character there.
+        [Fact]
+        public void AfterDeathThePlayerChoosesTheirBedAndRespawnsThere()
+        {
+            using var run = GameRun.Start(new[] { "Building.xml", "Respawn.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var session = MySession.Static;
+            session.LocalCharacter.GetInventory().AddItems(new MyDefinitionId(typeof(VRage.ObjectBuilders.Inventory.MyObjectBuilder_InventoryItem), "Timber"), 1);
+            MyModels.GetModel(@"Models\Bed.mwm").Dummies["ownership"] = new MyModelDummy { Name = "ownership", Matrix = Matrix.Identity };
+            var grid = ToolsTests.PlaceFromToolbar(run, "bed");
+            var bed = grid.GetBlockWorldMatrix(grid.GetFirstBlock()).Translation;
+            ToolsTests.WalkUpTo(run, session.LocalCharacter, bed);
+            Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.E);
+            session.Scene.LoadEntity(new MyObjectBuilder_EntityBase
+            {
+                EntityDefinitionId = new SerializableDefinitionId(typeof(MyObjectBuilder_EntityBase), "Safezone"),
+                PositionAndOrientation = new MyPositionAndOrientation(new Vector3D(0, 1000, 0), Vector3.Forward, Vector3.Up),
+            });
+
+            session.LocalCharacter.Components.Get<MyEntityStatComponent>().GetHealth().Current = 0;
+            run.Frames(1);
+            Assert.Equal(2, MyMedievalPlanetRespawnComponent.Static.ClientData.RespawnLocations.Count);
+            var next = Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyContextMenuScreen>()).OfType<MyGuiControlImageButton>().Single(b => b.Text == "Next bed");
+            Gui.InGameScreensTests.Click(next);
+            Gui.InGameScreensTests.Press((IMyGuiControlsParent)next.Parent, "Respawn");
+            run.Frames(1);
+            Assert.True(Vector3D.Distance(bed, session.LocalCharacter.GetPosition()) < 10);
         }
     }
 }
