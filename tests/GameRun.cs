@@ -8,21 +8,22 @@ namespace Medieval.Game.Tests
 {
     // The program as a player starts it (Program.Main's steps), on a copy of its content to which a
     // test may add its own data files (from tests/Data), with a fresh user data folder; then frames.
-    // The user data folder is at one path for the whole test process, as a program's is for its process
-    // (the game keeps paths made from it in static fields), removed after each run.
     internal sealed class GameRun : IDisposable
     {
-        private static readonly string s_userData = Path.Combine(Path.GetTempPath(), "user-" + Guid.NewGuid().ToString("N"));
-        private readonly string m_root = Path.Combine(Path.GetTempPath(), "run-" + Guid.NewGuid().ToString("N"));
+        // One folder for every run of this test process (runs come one at a time): paths the game keeps in statics from its first
+        // start, such as the local blueprint folder, stay this process's user data folder, as they are in the program's one start.
+        private readonly string m_root = Path.Combine(Path.GetTempPath(), "run-" + System.Diagnostics.Process.GetCurrentProcess().Id);
 
         public MyMedievalGame Game { get; private set; }
         public string ContentPath => Path.Combine(m_root, "Content");
-        public string UserDataPath => s_userData;
+        public string UserDataPath => Path.Combine(m_root, "User");
 
         // testData: file names under tests/Data added to the content's Data folder.
         public static GameRun Start(string[] testData = null, params string[] commandLine)
         {
             var run = new GameRun();
+            if (Directory.Exists(run.m_root))
+                Directory.Delete(run.m_root, true);
             MyFileSystem.CopyAll(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Content"), run.ContentPath);
             foreach (var file in testData ?? Array.Empty<string>())
                 File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", file), Path.Combine(run.ContentPath, "Data", "Test." + Path.GetFileName(file)), true);
@@ -72,9 +73,8 @@ namespace Medieval.Game.Tests
         {
             if (Game != null)
                 Stop();
-            foreach (var folder in new[] { m_root, UserDataPath })
-                if (Directory.Exists(folder))
-                    Directory.Delete(folder, true);
+            if (Directory.Exists(m_root))
+                Directory.Delete(m_root, true);
         }
     }
 }

@@ -66,6 +66,16 @@ namespace Medieval.Game.Tests
             var house = MyStringHash.GetOrCompute("House");
             Assert.Contains(MyChatSystem.Static.ReceivedMessages, m => m.Channel == house && m.Message == "hello");
             Assert.Equal(new[] { friend.Id.SteamId }, MyChatSystem.Static.SentToOtherPlayers.Where(m => m.Message.Message == "hello").Select(m => m.Target));
+
+            // The house's message of the day set by /hmotd and its text shown back by /hmotd alone.
+            foreach (var line in new[] { "/hmotd Gather at the sawmill", "/hmotd" })
+            {
+                Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.Enter);
+                run.Frames(2);
+                Gui.InGameScreensTests.Type(run, line);
+                Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.Enter);
+            }
+            Assert.Contains(MyChatSystem.Static.ReceivedMessages, m => m.Channel == MyChatSystem.SystemChannel && m.Message == "Gather at the sawmill");
         }
 
         [Fact]
@@ -283,15 +293,16 @@ namespace Medieval.Game.Tests
             Assert.False(near.MarkedForClose);
         }
 
-        // The admin menu's Grids page (F10, admin mode ticked, its page list): First visits the first of three grids of one block (the spectator
-        // camera bound to it), Next the one after it.
+        // The admin menu's Grids page (F10, admin mode ticked, its page list): First visits the first of three large grids of one block (the
+        // spectator camera bound to it), Next the one after it; its filter's "Large only" and "Small only" each go to a grid of that size.
         [Fact]
-        public void TheGridsPageStepsForwardByNext()
+        public void TheGridsPageStepsForwardByNextAndFiltersBySize()
         {
             using var run = GameRun.Start(new[] { "Building.xml" }, "-quicklaunch");
             run.Frames(3);
-            var grids = new[] { 20, 40, 60 }.Select(z => Grid(MySession.Static.LocalCharacter.GetPosition() + new Vector3D(0, 0, z))).ToArray();
-            run.Frames(1);
+            var at = MySession.Static.LocalCharacter.GetPosition();
+            var grids = new[] { 20, 40, 60, -20 }.Select(z => Grid(at + new Vector3D(0, 0, z), z < 0 ? "Small" : "Large")).ToArray();
+            run.Frames(2);
             Gui.InGameScreensTests.Tap(run, VRage.Input.Devices.Keyboard.MyKeys.F10);
             var admin = MyScreenManager.GetFirstScreenOfType<Medieval.GUI.MyMedievalMasterScreen>();
             Gui.InGameScreensTests.Click(admin.FocusedControl);
@@ -303,6 +314,13 @@ namespace Medieval.Game.Tests
             Assert.Equal(grids[0], Sandbox.Game.SessionComponents.MySessionComponentSpectator.Static.BoundEntity);
             Gui.InGameScreensTests.Press(admin, "Next");
             Assert.Equal(grids[1], Sandbox.Game.SessionComponents.MySessionComponentSpectator.Static.BoundEntity);
+            var filter = Gui.InGameScreensTests.Descendants(admin).OfType<MyGuiControlCombobox>().ElementAt(1);
+            for (var i = 0; i < 2; i++)
+            {
+                Gui.InGameScreensTests.Click(filter);
+                Gui.InGameScreensTests.Click(filter, new Vector2(0.5f, 2.5f + i));
+                Assert.Contains(Sandbox.Game.SessionComponents.MySessionComponentSpectator.Static.BoundEntity, i == 0 ? grids.Take(3) : grids.Skip(3));
+            }
         }
 
         [Fact]
@@ -328,10 +346,10 @@ namespace Medieval.Game.Tests
             Assert.Single(MySession.Static.Scene.Entities, e => e.Definition?.Id.SubtypeName == "Portal" && !e.MarkedForClose);
         }
 
-        private static MyEntity Grid(Vector3D position)
+        private static MyEntity Grid(Vector3D position, string size = "Large")
         {
-            var grid = new MyObjectBuilder_EntityBase { EntityDefinitionId = new SerializableDefinitionId(typeof(MyObjectBuilder_EntityBase), "LargeGrid"), PositionAndOrientation = new MyPositionAndOrientation(position, Vector3.Forward, Vector3.Up), ComponentContainer = new MyObjectBuilder_ComponentContainer() };
-            var data = new MyObjectBuilder_GridDataComponent { SubtypeName = "Large" };
+            var grid = new MyObjectBuilder_EntityBase { EntityDefinitionId = new SerializableDefinitionId(typeof(MyObjectBuilder_EntityBase), size + "Grid"), PositionAndOrientation = new MyPositionAndOrientation(position, Vector3.Forward, Vector3.Up), ComponentContainer = new MyObjectBuilder_ComponentContainer() };
+            var data = new MyObjectBuilder_GridDataComponent { SubtypeName = size };
             data.Blocks.Add(new MyObjectBuilder_Block { DefinitionId = new MyDefinitionId(typeof(MyObjectBuilder_Block), "TimberFrame") });
             grid.ComponentContainer.AddComponent(data);
             return MySession.Static.Scene.LoadEntity(grid);

@@ -269,6 +269,40 @@ namespace Medieval.Game.Tests
             Assert.Empty(entities);
         }
 
+        // While a block is placed, a rotate key tapped (Home) turns it a quarter turn, and the other of its pair (End) turns it back:
+        // the block placed after Home stands turned 90° from the first, the one after End as the first.
+        [Fact]
+        public void ARotateKeyTurnsTheBlockBeingPlacedAQuarterTurn()
+        {
+            using var run = GameRun.Start(new[] { "Building.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var worker = Sandbox.Game.World.MySession.Static.LocalCharacter;
+            worker.GetInventory().AddItems(Timber, 6);
+            var at = worker.PositionComp.WorldMatrix;
+            SelectBlock(run, "timber frame");
+            run.Frames(2);
+            var first = ClickPlace(run);
+            Gui.InGameScreensTests.Tap(run, MyKeys.Home);
+            run.Frames(10);
+            LookAt(worker, at.Translation + at.Forward * 9.8 + at.Right * 5);
+            run.Frames(2);
+            var second = ClickPlace(run);
+            Gui.InGameScreensTests.Tap(run, MyKeys.End);
+            run.Frames(10);
+            LookAt(worker, at.Translation + at.Forward * 9.8 - at.Right * 5);
+            run.Frames(2);
+            var third = ClickPlace(run);
+            // The trace of the turn between two blocks: 1 + 2 cos of its angle.
+            double Trace(MyGridDataComponent from, MyGridDataComponent to)
+            {
+                var a = from.GetBlockWorldMatrix(from.GetFirstBlock());
+                var b = to.GetBlockWorldMatrix(to.GetFirstBlock());
+                return Vector3D.Dot(a.Right, b.Right) + Vector3D.Dot(a.Up, b.Up) + Vector3D.Dot(a.Forward, b.Forward);
+            }
+            Assert.Equal(1, Trace(first, second), 2);
+            Assert.Equal(3, Trace(first, third), 2);
+        }
+
         // A ghost that overlaps another entity (a crate put where it is) is refused; the crate gone, the block is placed. A block
         // placed in the air ahead rests on nothing: looked at, the ghost stands in its cell and is refused, taking no timber.
         [Fact]
@@ -363,7 +397,25 @@ namespace Medieval.Game.Tests
             Assert.True(low.Power > 0);
         }
 
-        // Two posts placed from the toolbar, ahead and to the right; the character walks up to each with the rope tool and ties them.
+        // A crank placed from the toolbar makes its wheel, a block on a small grid of its own, on its model's wheel dummy (1.4 m to its
+        // right) and joins it to the crank by a hinge: measured at their dummies the two are joined, and past the hinge's pull time the wheel stays.
+        [Fact]
+        public void ACrankWheelStaysJoinedToItsCrank()
+        {
+            VRage.Game.Models.MyModels.GetModel(@"Models\Crank.mwm").BoundingBox = new BoundingBox(new Vector3(-1.25f), new Vector3(1.25f));
+            VRage.Game.Models.MyModels.GetModel(@"Models\Crank.mwm").Dummies["wheel"] = new VRageRender.Import.MyModelDummy { Name = "wheel", Matrix = Matrix.CreateTranslation(1.4f, 0, 0) };
+            using var run = GameRun.Start(new[] { "Building.xml", "Crank.xml" }, "-quicklaunch");
+            run.Frames(2);
+            Sandbox.Game.World.MySession.Static.LocalCharacter.GetInventory().AddItems(Timber, 1);
+            PlaceFromToolbar(run, "crank");
+            MyGridDataComponent Wheel() => Sandbox.Game.World.MySession.Static.Scene.Entities.Select(e => e.Components.Get<MyGridDataComponent>())
+                .SingleOrDefault(g => g != null && g.BlockCount == 1 && g.GetFirstBlock().Definition.Id.SubtypeName == "CrankWheel");
+            Assert.NotNull(Wheel());
+            run.Frames(5 * 60);
+            Assert.NotNull(Wheel());
+        }
+
+        // Two posts placed from the toolbar, ahead and to the right; the character walks up to each with the rope tool (two ropes) and ties them with one.
         [Fact]
         public void ARopeToolTiesTwoPosts()
         {
@@ -376,6 +428,8 @@ namespace Medieval.Game.Tests
             LookAt(character, at.Translation + at.Right * 9.8);
             run.Frames(2);
             var second = ClickPlace(run);
+            var rope = new MyDefinitionId(typeof(MyObjectBuilder_HandItem), "Rope");
+            character.GetInventory().AddItems(rope, 1);
             TakeUp(run, "Rope");
 
             foreach (var post in new[] { first, second })
@@ -389,6 +443,7 @@ namespace Medieval.Game.Tests
             MyMechanicalRopeAttachmentComponent Attachment(MyGridDataComponent post) => post.Entity.Get<MyGridHierarchyComponent>().GetBlockEntity(post.GetFirstBlock().Id).Get<MyMechanicalRopeAttachmentComponent>();
             Assert.True(Attachment(first).IsAttachedTo(Attachment(second)));
             Assert.False(Attachment(first).CanConnectRope());
+            Assert.Equal(1, character.GetInventory().GetItemAmount(rope)); // one of the two ropes tied
         }
 
         [Fact]
