@@ -82,6 +82,14 @@ namespace VRage.Components.Entity.CubeGrid
             GridFamilyId = definition?.Id ?? default;
         }
 
+        // A grid is drawn by a grid render component.
+        public override void OnAddedToContainer()
+        {
+            base.OnAddedToContainer();
+            if (Container.Get<MyRenderComponentBase>() == null)
+                Container.Add(new MyRenderComponentGrid());
+        }
+
         public void SetCoordSystem(long coordSystemId) => CoordinateSystem = coordSystemId;
 
         public bool AddBlock(MyBlock block, bool raiseBuilt = false, bool standAlone = false)
@@ -550,7 +558,7 @@ namespace VRage.Components.Entity.CubeGrid
         public void Highlight(Color? color, float thickness)
         {
             if (color.HasValue)
-                Highlight(color.Value, thickness);
+                base.Highlight(color.Value, thickness);
         }
 
         public uint GetBlockRenderObjectID(MyBlock block) => GetRenderObjectID();

@@ -163,7 +163,8 @@ namespace VRage.Game.Entity
 
         public bool HasTag(MyStringHash tag) => Definition != null && Definition.Tags.Contains(tag);
 
-        public T GetGroup<T>() where T : MyGroup => m_groups.TryGetValue(typeof(T), out var group) ? (T)group : null;
+        public T GetGroup<T>() where T : MyGroup => (T)GetGroup(typeof(T));
+        internal MyGroup GetGroup(Type type) => m_groups.TryGetValue(type, out var group) ? group : null;
 
         public IEnumerable<MyGroup> GetGroups() => m_groups.Values;
 
@@ -293,6 +294,8 @@ namespace VRage.Game.Entity
                     child.Entity?.CloseNow();
             Parent?.Hierarchy.RemoveChild(this);
             Scene?.DeactivateEntity(this);
+            foreach (var group in m_groups.ToList())
+                Scene?.SetGroup(group.Key, this, null);
             foreach (var component in Components.Reverse().ToList())
                 Components.Remove(component);
             Closed = true;

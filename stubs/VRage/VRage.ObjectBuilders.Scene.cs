@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.ObjectBuilders.Scene: the saved scene with its entities and groups (constraint groups with their constraints).
+// Stand-in for the engine's VRage.ObjectBuilders.Scene: the saved scene with its entities and groups (their entities and edges; constraint groups with their constraints).
 using System.Collections.Generic;
 using VRage;
 using VRage.ObjectBuilders;
@@ -8,6 +8,10 @@ namespace VRage.ObjectBuilders.Scene
     public class MyObjectBuilder_Group : MyObjectBuilder_Base
     {
         public ulong Id;
+        // Its entities (with the component of each that is its node) and the edges linking them.
+        public List<SerializableDefinitionId> Components;
+        public List<ulong> Entities;
+        public List<SerializableEdge> Edges;
     }
 
     public class MyObjectBuilder_PhysicsConstraintGroup : MyObjectBuilder_Group

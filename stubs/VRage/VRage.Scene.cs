@@ -213,6 +213,7 @@ namespace VRage.Scene
         }
 
         internal bool AddEntity(MyEntity entity) => m_entities.Add(entity);
+        internal void Activate() => OnActivate();
         internal bool RemoveEntity(MyEntity entity) => m_entities.Remove(entity);
 
         protected internal virtual void OnLinked(MyEntityComponent left, MyEntityComponent right, object linkData) { }
@@ -358,6 +359,12 @@ namespace VRage.Scene
             var remapper = new MyRemapperEditable(IdAllocator);
             foreach (var entity in scene.Entities)
                 entity.Remap(remapper);
+            foreach (var group in scene.Groups)
+            {
+                group.Id = remapper.RemapObject(SceneObjectTypeId.Group, group.Id);
+                group.Entities = group.Entities?.Select(id => remapper.RemapObject(SceneObjectTypeId.Entity, id)).ToList();
+                group.Edges = group.Edges?.Select(e => new SerializableEdge(remapper.RemapObject(SceneObjectTypeId.Entity, e.From), remapper.RemapObject(SceneObjectTypeId.Entity, e.To))).ToList();
+            }
         }
 
         public void Load(MyObjectBuilder_Scene scene, List<MyEntity> loadedEntities, MyEntity parent)
@@ -368,6 +375,8 @@ namespace VRage.Scene
                 if (entity != null)
                     loadedEntities?.Add(entity);
             }
+            foreach (var group in scene.Groups)
+                LoadGroup(group);
         }
 
         public void ActivateEntity(MyEntity entity)
@@ -443,20 +452,24 @@ namespace VRage.Scene
             return group;
         }
 
-        internal void SetGroup<T>(MyEntity entity, T group) where T : MyGroup
+        internal void SetGroup<T>(MyEntity entity, T group) where T : MyGroup => SetGroup(typeof(T), entity, group);
+
+        // The entity's group of the type set (none: it leaves it); a group left with no entity goes from the scene.
+        internal void SetGroup(Type type, MyEntity entity, MyGroup group)
         {
-            var previous = entity.GetGroup<T>();
+            var previous = entity.GetGroup(type);
             if (previous == group)
                 return;
             previous?.RemoveEntity(entity);
             if (previous != null && previous.EntityCount == 0)
                 m_groups.Remove(previous.Id);
-            entity.SetGroup(typeof(T), group);
+            entity.SetGroup(type, group);
             group?.AddEntity(entity);
-            EntityGroupChanged?.Invoke(entity, typeof(T), previous, group);
+            EntityGroupChanged?.Invoke(entity, type, previous, group);
         }
 
-        // Makes a group from its saved state, with its id; activate also puts it among the scene's groups.
+        // Makes a group from its saved state, with its id, among the scene's groups; the entities it names (and its edges join) in the
+        // scene are its members, and activate activates it.
         public MyGroup LoadGroup(MyObjectBuilder_Group builder, bool activate = true)
         {
             var type = MyGroupFactory.GetGroupType(builder.GetType());
@@ -468,6 +481,11 @@ namespace VRage.Scene
             if (group.Id.Value == 0)
                 group.Id = new GroupId(AllocateId().Value);
             m_groups[group.Id] = group;
+            foreach (var id in (builder.Entities ?? new List<ulong>()).Concat(builder.Edges?.SelectMany(e => new[] { e.From, e.To }) ?? new ulong[0]))
+                if (TryGetEntity((EntityId)id, out var entity))
+                    SetGroup(type, entity, group);
+            if (activate)
+                group.Activate();
             return group;
         }
 

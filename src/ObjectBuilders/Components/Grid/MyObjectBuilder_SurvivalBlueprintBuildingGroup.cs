@@ -12,9 +12,6 @@ namespace Medieval.ObjectBuilders.Components.Grid
   public class MyObjectBuilder_SurvivalBlueprintBuildingGroup : MyObjectBuilder_Group
   {
     public bool NeedsConverting;
-    public List<SerializableDefinitionId> Components;
-    public List<ulong> Entities;
-    public List<SerializableEdge> Edges;
     public MySerializableList<MyObjectBuilder_EntityBase> OriginalEntities;
     public MySerializableList<MyObjectBuilder_Group> OriginalGroups;
     public EntityId ControlBlockId;

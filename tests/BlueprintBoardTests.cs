@@ -1,0 +1,120 @@
+using System.IO;
+using System.Linq;
+using Medieval.Entities.Components.Blocks;
+using Medieval.Entities.Components.Grid;
+using Medieval.GUI.Ingame.Blueprints;
+using Sandbox.Game.Gui;
+using Sandbox.Game.World;
+using Sandbox.Graphics.GUI;
+using VRage;
+using VRage.Components.Entity.CubeGrid;
+using VRage.Game;
+using VRage.Game.Models;
+using VRage.Input.Devices.Keyboard;
+using VRage.ObjectBuilders.Inventory;
+using VRageMath;
+using VRageRender.Import;
+using Xunit;
+
+namespace Medieval.Game.Tests
+{
+    public class BlueprintBoardTests
+    {
+        // An admin's post with two beams over it (aimed in the air, in the cells above) is copied (C) and made a blueprint (N). In
+        // survival, a blueprint board is placed from the toolbar and used (E): the blueprint picked there and placed by a click is a
+        // site tied to the board, none of its blocks built, and E on the board shows its progress. The mallet builds nothing without
+        // planks (the HUD tells they are missing); with them, each click builds the next layer, from the ground up, and progress
+        // follows. The last one built, the site is a plain built grid and the board offers the Blueprints screen again.
+        [Fact]
+        public void ABlueprintPlacedFromABoardIsBuiltLayerByLayerWithTheMallet()
+        {
+            MyModels.GetModel(@"Models\BlueprintBoard.mwm").Dummies["board"] = new MyModelDummy { Name = "board", Matrix = Matrix.CreateScale(2.5f) };
+            using var run = GameRun.Start(new[] { "BlueprintBoard.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var character = MySession.Static.LocalCharacter;
+            var at = character.WorldMatrix;
+            Gui.InGameScreensTests.ToggleAdminMode(run);
+            var model = ToolsTests.PlaceFromToolbar(run, "post");
+            var bottom = model.GetBlockWorldMatrix(model.GetFirstBlock()).Translation;
+            ToolsTests.SelectBlock(run, "beam", MyKeys.D2);
+            foreach (var side in new[] { 0, 2.5 })
+            {
+                ToolsTests.LookAt(character, bottom + at.Up * 2.5 + at.Right * side);
+                run.Frames(2);
+                ToolsTests.Click(run);
+            }
+            foreach (var g in MySession.Static.Scene.Entities.Select(e => e.Get<MyGridDataComponent>()).Where(g => g != null))
+                foreach (var b in g.Blocks)
+                    System.IO.File.AppendAllText("/tmp/dbg.txt", $"{g.Entity} {b.DefinitionId} {Vector3D.Dot(g.GetBlockWorldMatrix(b).Translation - bottom, at.Up)} {Vector3D.Dot(g.GetBlockWorldMatrix(b).Translation - bottom, at.Forward)} {Vector3D.Dot(g.GetBlockWorldMatrix(b).Translation - bottom, at.Right)} {Sandbox.Game.Entities.MyGamePruningStructureSandbox.GetClosestPlanet(bottom).WorldMatrix.Translation}\n");
+            Assert.Equal(3, model.BlockCount);
+            Gui.InGameScreensTests.Tap(run, MyKeys.D2); // the beam put away
+            ToolsTests.LookAt(character, bottom);
+            ToolsTests.WalkUpTo(run, character, bottom);
+            Gui.InGameScreensTests.Tap(run, MyKeys.C);
+            run.Frames(2);
+            Gui.InGameScreensTests.Tap(run, MyKeys.N);
+            System.IO.File.AppendAllText("/tmp/dbg.txt", "N: " + Vector3D.Distance(character.PositionComp.GetPosition(), bottom) + " " + character.Components.Get<Sandbox.Game.Entities.Character.MyTargetingComponentBase>()?.Detected.Entity + " " + Sandbox.Game.SessionComponents.Clipboard.MyClipboardComponent.Static.CopiedScene + " " + string.Join(",", MySession.Static.Scene.Entities.Where(e => e.Get<MyGridDataComponent>() != null)) + " " + string.Join(",", MyScreenManager.Screens.Select(x => x.GetType().Name)) + "\n");
+            var blueprint = Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyBlueprintScreen>()).OfType<MyBlueprintControl>().Single().Blueprint;
+            run.Stop(); // a game later
+            run.Launch("-quicklaunch");
+            run.Frames(2);
+            character = MySession.Static.LocalCharacter;
+            at = character.WorldMatrix;
+
+            var plank = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Plank");
+            character.GetInventory().AddItems(plank, 1);
+            ToolsTests.SelectBlock(run, "blueprint board");
+            ToolsTests.LookAt(character, at.Translation + at.Forward * 6 + at.Right * 5);
+            run.Frames(2);
+            var boardGrid = ToolsTests.ClickPlace(run);
+            var board = boardGrid.Entity.Get<MyGridHierarchyComponent>().GetBlockEntity(boardGrid.GetFirstBlock().Id);
+            Gui.InGameScreensTests.Tap(run, MyKeys.D1);
+            ToolsTests.LookAt(character, board.PositionComp.GetPosition());
+            ToolsTests.WalkUpTo(run, character, board.PositionComp.GetPosition());
+            Gui.InGameScreensTests.Tap(run, MyKeys.E);
+            System.IO.File.AppendAllText("/tmp/dbg.txt", "E: " + string.Join(",", MyScreenManager.Screens.Select(x => x.GetType().Name)) + " " + MySession.Static.LocalCharacter.Components.Get<Sandbox.Game.Entities.Character.Components.MyCharacterDetectorComponent>()?.UseObject + "\n");
+            Gui.InGameScreensTests.Click(Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyBlueprintScreen>()).OfType<MyBlueprintControl>().Single());
+            run.Frames(3); // its data loaded
+            Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<MyBlueprintDetailScreen>(), MyTexts.GetString(MyMedievalTexts.BlueprintDetailScreen_PlaceButton));
+            ToolsTests.LookAt(character, at.Translation + at.Forward * 6 + at.Left * 6);
+            run.Frames(2);
+            var placer = MySession.Static.Components.Get<Medieval.GameSystems.Building.MyGridPlacer>();
+            System.IO.File.AppendAllText("/tmp/dbg.txt", "V: " + typeof(Medieval.GameSystems.Building.MyGridPlacer).GetField("m_lastValid", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(placer) + " " + string.Join(",", MySession.Static.Scene.Entities.Where(e => e.Get<MyGridDataComponent>() != null).Select(e => e.Definition?.Id.SubtypeName + "@" + Vector3D.Distance(e.PositionComp.GetPosition(), character.PositionComp.GetPosition()) + "/" + Vector3D.Dot(e.PositionComp.GetPosition() - character.PositionComp.GetPosition(), at.Up))) + "\n");
+            ToolsTests.Click(run);
+
+            System.IO.File.AppendAllText("/tmp/dbg.txt", "P: " + string.Join(",", MySession.Static.Scene.Entities.Where(e => e.Get<MyGridDataComponent>() != null).Select(e => e.Definition?.Id.SubtypeName + "/" + e.Get<MyGridDataComponent>().BlockCount)) + " " + string.Join(",", MyScreenManager.Screens.Select(x => x.GetType().Name)) + "\n");
+            var control = board.Get<MyBlueprintControlBlockComponent>();
+            var site = Assert.Single(control.Group.Components).GridData;
+            Assert.Equal(3, site.BlockCount);
+            MyGridDataComponent[] Built() => MySession.Static.Scene.Entities.Where(e => e.Definition?.Id.SubtypeName == "LargeGrid").Select(e => e.Get<MyGridDataComponent>()).Except(new[] { model, boardGrid }).ToArray();
+            Assert.Empty(Built());
+            Gui.InGameScreensTests.Tap(run, MyKeys.E);
+            Assert.NotNull(MyScreenManager.GetFirstScreenOfType<MyBlueprintProgressScreen>());
+            Gui.InGameScreensTests.Tap(run, MyKeys.Escape);
+
+            ToolsTests.TakeUp(run, "Mallet");
+            var top = site.GetBlockWorldMatrix(site.Blocks.OrderBy(b => Vector3D.Dot(site.GetBlockWorldMatrix(b).Translation, at.Up)).Last()).Translation;
+            ToolsTests.WalkUpTo(run, character, top);
+            ToolsTests.Click(run);
+            Assert.Empty(Built());
+            Assert.Contains(MyTexts.GetString(MyMedievalTexts.NotificationNotEnoughConstructComponents), MyHud.Notifications.Shown.Select(n => n.GetText()));
+
+            character.GetInventory().AddItems(plank, 3);
+            for (var layer = 1; layer <= 3; layer++)
+            {
+                var progress = control.Progress.Progress;
+                ToolsTests.Click(run);
+                Assert.Equal(3 - layer, character.GetInventory().GetItemAmount(plank));
+                Assert.True(control.Progress.Progress > progress || layer == 3);
+            }
+            run.Frames(2);
+            Assert.Null(control.Group);
+            Assert.True(site.Entity.Closed);
+            var built = Assert.Single(Built());
+            Assert.Equal(3, built.BlockCount);
+            Gui.InGameScreensTests.Tap(run, MyKeys.E);
+            Assert.NotNull(MyScreenManager.GetFirstScreenOfType<MyBlueprintScreen>());
+            Directory.Delete(blueprint.Folder, true);
+        }
+    }
+}
