@@ -10,6 +10,7 @@ using VRage;
 using VRage.Components.Entity.CubeGrid;
 using VRage.Game;
 using VRage.Game.Models;
+using VRage.Input;
 using VRage.Input.Devices.Keyboard;
 using VRage.ObjectBuilders.Inventory;
 using VRageMath;
@@ -39,13 +40,13 @@ namespace Medieval.Game.Tests
             ToolsTests.SelectBlock(run, "beam", MyKeys.D2);
             foreach (var side in new[] { 0, 2.5 })
             {
+                if (side > 0) // the beam put away and taken up again
+                    foreach (var _ in new[] { 1, 2 })
+                        Gui.InGameScreensTests.Tap(run, MyKeys.D2);
                 ToolsTests.LookAt(character, bottom + at.Up * 2.5 + at.Right * side);
                 run.Frames(2);
                 ToolsTests.Click(run);
             }
-            foreach (var g in MySession.Static.Scene.Entities.Select(e => e.Get<MyGridDataComponent>()).Where(g => g != null))
-                foreach (var b in g.Blocks)
-                    System.IO.File.AppendAllText("/tmp/dbg.txt", $"{g.Entity} {b.DefinitionId} {Vector3D.Dot(g.GetBlockWorldMatrix(b).Translation - bottom, at.Up)} {Vector3D.Dot(g.GetBlockWorldMatrix(b).Translation - bottom, at.Forward)} {Vector3D.Dot(g.GetBlockWorldMatrix(b).Translation - bottom, at.Right)} {Sandbox.Game.Entities.MyGamePruningStructureSandbox.GetClosestPlanet(bottom).WorldMatrix.Translation}\n");
             Assert.Equal(3, model.BlockCount);
             Gui.InGameScreensTests.Tap(run, MyKeys.D2); // the beam put away
             ToolsTests.LookAt(character, bottom);
@@ -53,7 +54,7 @@ namespace Medieval.Game.Tests
             Gui.InGameScreensTests.Tap(run, MyKeys.C);
             run.Frames(2);
             Gui.InGameScreensTests.Tap(run, MyKeys.N);
-            System.IO.File.AppendAllText("/tmp/dbg.txt", "N: " + Vector3D.Distance(character.PositionComp.GetPosition(), bottom) + " " + character.Components.Get<Sandbox.Game.Entities.Character.MyTargetingComponentBase>()?.Detected.Entity + " " + Sandbox.Game.SessionComponents.Clipboard.MyClipboardComponent.Static.CopiedScene + " " + string.Join(",", MySession.Static.Scene.Entities.Where(e => e.Get<MyGridDataComponent>() != null)) + " " + string.Join(",", MyScreenManager.Screens.Select(x => x.GetType().Name)) + "\n");
+            Assert.True(MyScreenManager.GetFirstScreenOfType<MyBlueprintScreen>() != null, "N " + Vector3D.Distance(character.PositionComp.GetPosition(), bottom));
             var blueprint = Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyBlueprintScreen>()).OfType<MyBlueprintControl>().Single().Blueprint;
             run.Stop(); // a game later
             run.Launch("-quicklaunch");
@@ -64,37 +65,46 @@ namespace Medieval.Game.Tests
             var plank = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Plank");
             character.GetInventory().AddItems(plank, 1);
             ToolsTests.SelectBlock(run, "blueprint board");
-            ToolsTests.LookAt(character, at.Translation + at.Forward * 6 + at.Right * 5);
+            ToolsTests.LookAt(character, at.Translation + at.Forward * 5);
             run.Frames(2);
             var boardGrid = ToolsTests.ClickPlace(run);
             var board = boardGrid.Entity.Get<MyGridHierarchyComponent>().GetBlockEntity(boardGrid.GetFirstBlock().Id);
             Gui.InGameScreensTests.Tap(run, MyKeys.D1);
-            ToolsTests.LookAt(character, board.PositionComp.GetPosition());
-            ToolsTests.WalkUpTo(run, character, board.PositionComp.GetPosition());
+            // The character walks up to a point (within 2 m of the ground 2 m before it, coming from where it stands) and looks at it.
+            void Near(Vector3D point)
+            {
+                var ground = point - at.Up * Vector3D.Dot(point - character.PositionComp.GetPosition(), at.Up);
+                ToolsTests.LookAt(character, ground);
+                ToolsTests.WalkUpTo(run, character, ground + Vector3D.Normalize(character.PositionComp.GetPosition() - ground) * 2);
+                ToolsTests.LookAt(character, point);
+                run.Frames(2);
+            }
+            Near(board.PositionComp.GetPosition());
             Gui.InGameScreensTests.Tap(run, MyKeys.E);
-            System.IO.File.AppendAllText("/tmp/dbg.txt", "E: " + string.Join(",", MyScreenManager.Screens.Select(x => x.GetType().Name)) + " " + MySession.Static.LocalCharacter.Components.Get<Sandbox.Game.Entities.Character.Components.MyCharacterDetectorComponent>()?.UseObject + "\n");
+            Assert.True(MyScreenManager.GetFirstScreenOfType<MyBlueprintScreen>() != null, "E " + Vector3D.Distance(character.PositionComp.GetPosition(), board.PositionComp.GetPosition()));
             Gui.InGameScreensTests.Click(Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyBlueprintScreen>()).OfType<MyBlueprintControl>().Single());
             run.Frames(3); // its data loaded
             Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<MyBlueprintDetailScreen>(), MyTexts.GetString(MyMedievalTexts.BlueprintDetailScreen_PlaceButton));
-            ToolsTests.LookAt(character, at.Translation + at.Forward * 6 + at.Left * 6);
+            ToolsTests.LookAt(character, character.PositionComp.GetPosition() + character.WorldMatrix.Backward * 5);
             run.Frames(2);
-            var placer = MySession.Static.Components.Get<Medieval.GameSystems.Building.MyGridPlacer>();
-            System.IO.File.AppendAllText("/tmp/dbg.txt", "V: " + typeof(Medieval.GameSystems.Building.MyGridPlacer).GetField("m_lastValid", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(placer) + " " + string.Join(",", MySession.Static.Scene.Entities.Where(e => e.Get<MyGridDataComponent>() != null).Select(e => e.Definition?.Id.SubtypeName + "@" + Vector3D.Distance(e.PositionComp.GetPosition(), character.PositionComp.GetPosition()) + "/" + Vector3D.Dot(e.PositionComp.GetPosition() - character.PositionComp.GetPosition(), at.Up))) + "\n");
             ToolsTests.Click(run);
 
-            System.IO.File.AppendAllText("/tmp/dbg.txt", "P: " + string.Join(",", MySession.Static.Scene.Entities.Where(e => e.Get<MyGridDataComponent>() != null).Select(e => e.Definition?.Id.SubtypeName + "/" + e.Get<MyGridDataComponent>().BlockCount)) + " " + string.Join(",", MyScreenManager.Screens.Select(x => x.GetType().Name)) + "\n");
             var control = board.Get<MyBlueprintControlBlockComponent>();
             var site = Assert.Single(control.Group.Components).GridData;
+            var siteEntity = site.Entity;
             Assert.Equal(3, site.BlockCount);
             MyGridDataComponent[] Built() => MySession.Static.Scene.Entities.Where(e => e.Definition?.Id.SubtypeName == "LargeGrid").Select(e => e.Get<MyGridDataComponent>()).Except(new[] { model, boardGrid }).ToArray();
             Assert.Empty(Built());
+            Near(board.PositionComp.GetPosition());
             Gui.InGameScreensTests.Tap(run, MyKeys.E);
             Assert.NotNull(MyScreenManager.GetFirstScreenOfType<MyBlueprintProgressScreen>());
             Gui.InGameScreensTests.Tap(run, MyKeys.Escape);
 
             ToolsTests.TakeUp(run, "Mallet");
-            var top = site.GetBlockWorldMatrix(site.Blocks.OrderBy(b => Vector3D.Dot(site.GetBlockWorldMatrix(b).Translation, at.Up)).Last()).Translation;
-            ToolsTests.WalkUpTo(run, character, top);
+            // The beam built last (the farthest from the post) is aimed at.
+            Vector3D Center(VRage.Entity.Block.MyBlock b) => site.GetBlockWorldMatrix(b).Translation;
+            var post = site.Blocks.OrderBy(b => Vector3D.Dot(Center(b), at.Up)).First();
+            Near(Center(site.Blocks.OrderBy(b => Vector3D.Distance(Center(b), Center(post))).Last()));
             ToolsTests.Click(run);
             Assert.Empty(Built());
             Assert.Contains(MyTexts.GetString(MyMedievalTexts.NotificationNotEnoughConstructComponents), MyHud.Notifications.Shown.Select(n => n.GetText()));
@@ -109,9 +119,10 @@ namespace Medieval.Game.Tests
             }
             run.Frames(2);
             Assert.Null(control.Group);
-            Assert.True(site.Entity.Closed);
+            Assert.True(siteEntity.Closed);
             var built = Assert.Single(Built());
             Assert.Equal(3, built.BlockCount);
+            Near(board.PositionComp.GetPosition());
             Gui.InGameScreensTests.Tap(run, MyKeys.E);
             Assert.NotNull(MyScreenManager.GetFirstScreenOfType<MyBlueprintScreen>());
             Directory.Delete(blueprint.Folder, true);
