@@ -1,7 +1,9 @@
+using System;
 using System.IO;
 using System.Linq;
 using Medieval.Entities.Components.Blocks;
 using Medieval.Entities.Components.Grid;
+using Medieval.GameSystems.Building;
 using Medieval.GUI.Ingame.Blueprints;
 using Sandbox.Game.Gui;
 using Sandbox.Game.World;
@@ -10,7 +12,7 @@ using VRage;
 using VRage.Components.Entity.CubeGrid;
 using VRage.Game;
 using VRage.Game.Models;
-using VRage.Input;
+using VRage.FileSystem;
 using VRage.Input.Devices.Keyboard;
 using VRage.ObjectBuilders.Inventory;
 using VRageMath;
@@ -21,53 +23,38 @@ namespace Medieval.Game.Tests
 {
     public class BlueprintBoardTests
     {
-        // An admin's post with two beams over it (aimed in the air, in the cells above) is copied (C) and made a blueprint (N). In
-        // survival, a blueprint board is placed from the toolbar and used (E): the blueprint picked there and placed by a click is a
-        // site tied to the board, none of its blocks built, and E on the board shows its progress. The mallet builds nothing without
-        // planks (the HUD tells they are missing); with them, each click builds the next layer, from the ground up, and progress
-        // follows. The last one built, the site is a plain built grid and the board offers the Blueprints screen again.
+        // A three-layer blueprint (a post with a beam over it and one beside that, tests/Data/ThreeLayers) is in the local
+        // blueprints folder. A blueprint board is placed from the toolbar and used (E): the blueprint picked there and placed by a
+        // click is a site tied to the board, none of its blocks built, and E on the board shows its progress. The mallet builds
+        // nothing without planks (the HUD tells they are missing); with them, each click builds the next layer, from the ground up,
+        // and progress follows. The last one built, the site is a plain built grid and the board offers the Blueprints screen again.
         [Fact]
         public void ABlueprintPlacedFromABoardIsBuiltLayerByLayerWithTheMallet()
         {
             MyModels.GetModel(@"Models\BlueprintBoard.mwm").Dummies["board"] = new MyModelDummy { Name = "board", Matrix = Matrix.CreateScale(2.5f) };
-            using var run = GameRun.Start(new[] { "BlueprintBoard.xml" }, "-quicklaunch");
-            run.Frames(2);
+            using var run = GameRun.Start(new[] { "BlueprintBoard.xml" });
+            var folder = Path.Combine(MyBlueprintManager.LocalBlueprintFolder, "Three layers");
+            MyFileSystem.CopyAll(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "ThreeLayers"), folder);
+            try
+            {
+                run.Stop();
+                run.Launch("-quicklaunch");
+                run.Frames(2);
+                Build(run);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        private static void Build(GameRun run)
+        {
             var character = MySession.Static.LocalCharacter;
             var at = character.WorldMatrix;
-            Gui.InGameScreensTests.ToggleAdminMode(run);
-            var model = ToolsTests.PlaceFromToolbar(run, "post");
-            var bottom = model.GetBlockWorldMatrix(model.GetFirstBlock()).Translation;
-            ToolsTests.SelectBlock(run, "beam", MyKeys.D2);
-            foreach (var side in new[] { 0, 2.5 })
-            {
-                if (side > 0) // the beam put away and taken up again
-                    foreach (var _ in new[] { 1, 2 })
-                        Gui.InGameScreensTests.Tap(run, MyKeys.D2);
-                ToolsTests.LookAt(character, bottom + at.Up * 2.5 + at.Right * side);
-                run.Frames(2);
-                ToolsTests.Click(run);
-            }
-            Assert.Equal(3, model.BlockCount);
-            Gui.InGameScreensTests.Tap(run, MyKeys.D2); // the beam put away
-            ToolsTests.LookAt(character, bottom);
-            ToolsTests.WalkUpTo(run, character, bottom);
-            Gui.InGameScreensTests.Tap(run, MyKeys.C);
-            run.Frames(2);
-            Gui.InGameScreensTests.Tap(run, MyKeys.N);
-            Assert.True(MyScreenManager.GetFirstScreenOfType<MyBlueprintScreen>() != null, "N " + Vector3D.Distance(character.PositionComp.GetPosition(), bottom));
-            var blueprint = Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyBlueprintScreen>()).OfType<MyBlueprintControl>().Single().Blueprint;
-            run.Stop(); // a game later
-            run.Launch("-quicklaunch");
-            run.Frames(2);
-            character = MySession.Static.LocalCharacter;
-            at = character.WorldMatrix;
-
             var plank = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Plank");
             character.GetInventory().AddItems(plank, 1);
-            ToolsTests.SelectBlock(run, "blueprint board");
-            ToolsTests.LookAt(character, at.Translation + at.Forward * 5);
-            run.Frames(2);
-            var boardGrid = ToolsTests.ClickPlace(run);
+            var boardGrid = ToolsTests.PlaceFromToolbar(run, "blueprint board");
             var board = boardGrid.Entity.Get<MyGridHierarchyComponent>().GetBlockEntity(boardGrid.GetFirstBlock().Id);
             Gui.InGameScreensTests.Tap(run, MyKeys.D1);
             // The character walks up to a point (within 2 m of the ground 2 m before it, coming from where it stands) and looks at it.
@@ -81,7 +68,6 @@ namespace Medieval.Game.Tests
             }
             Near(board.PositionComp.GetPosition());
             Gui.InGameScreensTests.Tap(run, MyKeys.E);
-            Assert.True(MyScreenManager.GetFirstScreenOfType<MyBlueprintScreen>() != null, "E " + Vector3D.Distance(character.PositionComp.GetPosition(), board.PositionComp.GetPosition()));
             Gui.InGameScreensTests.Click(Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyBlueprintScreen>()).OfType<MyBlueprintControl>().Single());
             run.Frames(3); // its data loaded
             Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<MyBlueprintDetailScreen>(), MyTexts.GetString(MyMedievalTexts.BlueprintDetailScreen_PlaceButton));
@@ -93,7 +79,7 @@ namespace Medieval.Game.Tests
             var site = Assert.Single(control.Group.Components).GridData;
             var siteEntity = site.Entity;
             Assert.Equal(3, site.BlockCount);
-            MyGridDataComponent[] Built() => MySession.Static.Scene.Entities.Where(e => e.Definition?.Id.SubtypeName == "LargeGrid").Select(e => e.Get<MyGridDataComponent>()).Except(new[] { model, boardGrid }).ToArray();
+            MyGridDataComponent[] Built() => MySession.Static.Scene.Entities.Where(e => e.Definition?.Id.SubtypeName == "LargeGrid").Select(e => e.Get<MyGridDataComponent>()).Where(g => g != boardGrid).ToArray();
             Assert.Empty(Built());
             Near(board.PositionComp.GetPosition());
             Gui.InGameScreensTests.Tap(run, MyKeys.E);
@@ -115,17 +101,17 @@ namespace Medieval.Game.Tests
                 var progress = control.Progress.Progress;
                 ToolsTests.Click(run);
                 Assert.Equal(3 - layer, character.GetInventory().GetItemAmount(plank));
+                Assert.Equal(layer, Built().Sum(g => g.BlockCount));
                 Assert.True(control.Progress.Progress > progress || layer == 3);
             }
             run.Frames(2);
             Assert.Null(control.Group);
             Assert.True(siteEntity.Closed);
             var built = Assert.Single(Built());
-            Assert.Equal(3, built.BlockCount);
+            Assert.All(built.Blocks, b => Assert.True(built.Entity.Get<MyGridBuildingComponent>().GetBlockState(b.Id).IsFullyBuilt));
             Near(board.PositionComp.GetPosition());
             Gui.InGameScreensTests.Tap(run, MyKeys.E);
             Assert.NotNull(MyScreenManager.GetFirstScreenOfType<MyBlueprintScreen>());
-            Directory.Delete(blueprint.Folder, true);
         }
     }
 }

@@ -63,7 +63,7 @@ namespace Medieval.Game.Tests
 
         // As a player picks a block: the search key's handbook finds it by name, its right click puts it on the toolbar, and
         // the slot's key (1) selects it: the grid placer's ghost follows the camera, looking down at the ground where the block goes (its building distance, 10 m, away).
-        internal static void SelectBlock(GameRun run, string name, MyKeys slot = MyKeys.D1)
+        private static void SelectBlock(GameRun run, string name, MyKeys slot = MyKeys.D1)
         {
             var character = Sandbox.Game.World.MySession.Static.LocalCharacter;
             LookAt(character, character.PositionComp.GetPosition() + character.WorldMatrix.Forward * 9.8);
@@ -117,7 +117,7 @@ namespace Medieval.Game.Tests
         }
 
         // The primary button, clicked; the grid (not the placer's ghost) that got a block, if any.
-        internal static MyGridDataComponent ClickPlace(GameRun run)
+        private static MyGridDataComponent ClickPlace(GameRun run)
         {
             IEnumerable<MyGridDataComponent> Grids() => Sandbox.Game.World.MySession.Static.Scene.Entities.Where(e => !e.HasTag(VRage.Definitions.Grid.MyGridFamilyDefinition.GhostGridTag))
                 .Select(e => e.Components.Get<MyGridDataComponent>()).Where(g => g != null);
