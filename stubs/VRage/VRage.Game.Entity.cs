@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Game.Entity: the entity, which holds its components, position, hierarchy, groups and scene, is built from its container definition, and on Close is marked for close and closed when the frame's updates end.
+// Stand-in for the engine's VRage.Game.Entity: the entity, which holds its components, position, hierarchy, groups and scene, is built from its container definition, and on Close is marked for close and closed when the frame's updates end (leaving its groups).
 using System;
 using System.Collections.Generic;
 using System.Linq;

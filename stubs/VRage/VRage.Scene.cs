@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Scene: entity, group and block ids (one counter), groups (made from their saved state by [MyGroup]), id remapping, and the scene that creates entities from container definitions, activates, finds, merges and destroys them, and tells of a top-level entity whose saving is switched.
+// Stand-in for the engine's VRage.Scene: entity, group and block ids (one counter), groups (made from their saved state by [MyGroup], with the entities they name, and activated), id remapping (a saved scene's groups too), and the scene that creates entities from container definitions, loads a saved scene's entities and groups, activates, finds, merges and destroys them, and tells of a top-level entity whose saving is switched.
 using System;
 using System.Collections.Generic;
 using System.Linq;
