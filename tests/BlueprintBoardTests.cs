@@ -102,6 +102,8 @@ namespace Medieval.Game.Tests
                 ToolsTests.Click(run);
                 Assert.Equal(3 - layer, character.GetInventory().GetItemAmount(plank));
                 Assert.Equal(layer, Built().Sum(g => g.BlockCount));
+                if (layer == 1) // the post, on the ground
+                    Assert.True(Vector3D.Distance(Built()[0].GetBlockWorldMatrix(Built()[0].GetFirstBlock()).Translation, Center(post)) < 0.01);
                 Assert.True(control.Progress.Progress > progress || layer == 3);
             }
             run.Frames(2);
