@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Components.Entity.CubeGrid: the grid components (made from their builders by [MyComponent]); the grid data component, which keeps a grid's blocks by id and by cell (cell p spans p to p + 1 cell sizes from the grid's origin) and finds their neighbours and changes their models, the grid's bounds following its blocks (a grid closed with its last block when asked; a merged grid's blocks keep their place in the world, their entities going with them); the connectivity component, which connects neighbouring blocks as they are added and drops their connections as they go; the grid's block entities (made from the block's container definition, if it has one, their block components given the grid and block) among its children, saved with the grid and restored with their blocks; per-block visibility and physics flags kept as set; a block's fracturing into its model's pieces, chipped off as loose pieces or removed (the block leaving the grid with its last).
+// Stand-in for the engine's VRage.Components.Entity.CubeGrid: the grid components (made from their builders by [MyComponent]); the grid data component, which keeps a grid's blocks by id and by cell (cell p spans p to p + 1 cell sizes from the grid's origin) and finds their neighbours and changes their models, the grid's bounds following its blocks (a grid closed with its last block when asked; a merged grid's blocks keep their place in the world, their entities going with them); the connectivity component, which connects neighbouring blocks as they are added and drops their connections as they go; the grid's block entities (made from the block's container definition, if it has one, their block components given the grid and block, their model components the block's model) among its children, saved with the grid and restored with their blocks; a grid drawn by its grid render component, which keeps per-block visibility as set; per-block physics flags kept as set; a block's fracturing into its model's pieces, chipped off as loose pieces or removed (the block leaving the grid with its last).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -80,6 +80,14 @@ namespace VRage.Components.Entity.CubeGrid
             Definition = definition as MyGridDataComponentDefinition;
             // A grid's family is found by its grid data definition's id.
             GridFamilyId = definition?.Id ?? default;
+        }
+
+        // A grid is drawn by a grid render component.
+        public override void OnAddedToContainer()
+        {
+            base.OnAddedToContainer();
+            if (Container.Get<MyRenderComponentBase>() == null)
+                Container.Add(new MyRenderComponentGrid());
         }
 
         public void SetCoordSystem(long coordSystemId) => CoordinateSystem = coordSystemId;
@@ -550,7 +558,7 @@ namespace VRage.Components.Entity.CubeGrid
         public void Highlight(Color? color, float thickness)
         {
             if (color.HasValue)
-                Highlight(color.Value, thickness);
+                base.Highlight(color.Value, thickness);
         }
 
         public uint GetBlockRenderObjectID(MyBlock block) => GetRenderObjectID();

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Game.Entity: the entity, which holds its components, position, hierarchy, groups and scene, is built from its container definition, and on Close is marked for close and closed when the frame's updates end.
+// Stand-in for the engine's VRage.Game.Entity: the entity, which holds its components, position, hierarchy, groups and scene, is built from its container definition, and on Close is marked for close and closed when the frame's updates end (leaving its groups).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -163,7 +163,8 @@ namespace VRage.Game.Entity
 
         public bool HasTag(MyStringHash tag) => Definition != null && Definition.Tags.Contains(tag);
 
-        public T GetGroup<T>() where T : MyGroup => m_groups.TryGetValue(typeof(T), out var group) ? (T)group : null;
+        public T GetGroup<T>() where T : MyGroup => (T)GetGroup(typeof(T));
+        internal MyGroup GetGroup(Type type) => m_groups.TryGetValue(type, out var group) ? group : null;
 
         public IEnumerable<MyGroup> GetGroups() => m_groups.Values;
 
@@ -293,6 +294,8 @@ namespace VRage.Game.Entity
                     child.Entity?.CloseNow();
             Parent?.Hierarchy.RemoveChild(this);
             Scene?.DeactivateEntity(this);
+            foreach (var group in m_groups.ToList())
+                Scene?.SetGroup(group.Key, this, null);
             foreach (var component in Components.Reverse().ToList())
                 Components.Remove(component);
             Closed = true;
