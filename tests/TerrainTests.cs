@@ -128,6 +128,73 @@ namespace Medieval.Game.Tests
             Assert.True(Beyond() < content);
         }
 
+        // Three stakes laid round the aim and tied by rope (the last tie after the spade has filled a mound there): inside their
+        // loop the spade's digs take the mound down to the stakes' plane and no deeper.
+        [Fact]
+        public void InsideALoopOfStakesTheSpadeDigsDownToTheirPlane()
+        {
+            using var run = GameRun.Start(new[] { "Shovel.xml", "Rope.xml", "Landscaping.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var character = MySession.Static.LocalCharacter;
+            var at = character.WorldMatrix;
+            var stakeKit = new MyDefinitionId(typeof(MyObjectBuilder_HandItem), "Stake");
+            character.GetInventory().AddItems(stakeKit, 2);
+            ToolsTests.TakeUp(run, stakeKit);
+            // Behind on the right and left, and ahead beyond the aim.
+            var stakes = new[] { at.Right * 3 - at.Forward, -at.Right * 3 - at.Forward, at.Forward * 4.5 }.Select(offset =>
+            {
+                ToolsTests.LookAt(character, at.Translation + offset);
+                run.Frames(1);
+                ToolsTests.Click(run);
+                return MySession.Static.Scene.Entities.Where(e => e.Definition?.Id.SubtypeName == "Stake").OrderBy(e => Vector3D.Distance(e.PositionComp.GetPosition(), at.Translation + offset)).First();
+            }).ToArray();
+            character.GetInventory().AddItems(new MyDefinitionId(typeof(MyObjectBuilder_HandItem), "Rope"), 4);
+            var rope = ToolsTests.TakeUp(run, "Rope");
+            void Tie(params MyEntity[] ends)
+            {
+                foreach (var end in ends)
+                {
+                    ToolsTests.LookAt(character, end.PositionComp.GetPosition() + at.Up * 0.25);
+                    run.Frames(1);
+                    ToolsTests.Click(run);
+                }
+            }
+            Tie(stakes[2], stakes[0]);
+            Tie(stakes[2], stakes[1]);
+            var shovel = ToolsTests.TakeUp(run, "Shovel");
+            ToolsTests.LookAt(character, at.Translation + at.Forward * 1.6);
+            run.Frames(30);
+            var planet = MyGamePruningStructureSandbox.GetClosestPlanet(at.Translation);
+            var target = character.Components.Get<MyTargetingComponentBase>().Detected.Position;
+            character.GetInventory().AddItems(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Dirt"), 50);
+            ToolsTests.Click(run, MyMouseButtons.Right);
+            // The ground's content more than 1.1 m (the spade's soft metre) below the aimed ground, level with the stakes' plane through the
+            // ground they stand on; each voxel at the centre of its cell, as the spade's cut at a plane takes it.
+            int Below()
+            {
+                var min = new Vector3I(Vector3D.Round(target - planet.PositionLeftBottomCorner)) - 4;
+                var data = new MyStorageData();
+                var max = min + 8;
+                planet.Storage.ReadRange(data, MyStorageDataTypeFlags.Content, 0, ref min, ref max);
+                var voxels = from x in Enumerable.Range(0, 9) from y in Enumerable.Range(0, 9) from z in Enumerable.Range(0, 9) select new Vector3I(x, y, z);
+                return voxels.Where(v => Vector3D.Dot(planet.PositionLeftBottomCorner + min + v + 0.5 - target, at.Up) < -1.1).Sum(v => data.Content(data.ComputeLinear(ref v)));
+            }
+            var below = Below();
+            Assert.True(ContentAt(planet, target + at.Up) > 0);
+
+            Gui.InGameScreensTests.Tap(run, rope);
+            Tie(stakes[0], stakes[1]);
+            Gui.InGameScreensTests.Tap(run, shovel);
+            ToolsTests.LookAt(character, at.Translation + at.Forward * 1.6);
+            run.Frames(1);
+            for (var i = 0; i < 6; i++)
+                ToolsTests.Click(run);
+
+            // The mound that the aim met 1.4 m up is dug away down to the plane (the aim meets the ground no higher); the ground below is whole.
+            Assert.True(Vector3D.Dot(character.Components.Get<MyTargetingComponentBase>().Detected.Position - target, at.Up) < 0.2);
+            Assert.Equal(below, Below());
+        }
+
         [Fact]
         public void APickaxeMinesTheOreItIsAimedAt()
         {

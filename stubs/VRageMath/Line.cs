@@ -66,7 +66,7 @@ namespace VRageMath
             if (Math.Abs(denominator) < 1e-12)
                 return null;
             double distance = -(Vector3D.Dot(plane.Normal, Position) + plane.D) / denominator;
-            return distance < 0 ? (double?)null : distance;
+            return distance;
         }
 
         public double? Intersects(BoundingSphereD sphere)
