@@ -208,8 +208,8 @@ namespace Sandbox.Engine.Physics
 
         private VRage.Components.MyFixedUpdate m_pull;
 
-        // A rope held by this body pulls the dynamic body at its other end (A) along once it is stretched past its limit: that
-        // body is moved along the rope back to the limit, the planet's surface holding it up.
+        // A rope held by this body pulls the dynamic body at its other end (A), a loose object's or a grid's, along once it is stretched
+        // past its limit: that body is moved along the rope back to the limit, the planet's surface holding it up.
         private void Pull()
         {
             if (m_constraints.Count == 0)
@@ -217,7 +217,7 @@ namespace Sandbox.Engine.Physics
             foreach (var constraint in m_constraints)
             {
                 var rope = constraint.ConstraintData as HkRopeConstraintData ?? (constraint.ConstraintData as HkMalleableConstraintData)?.Data as HkRopeConstraintData;
-                if (rope == null || !(constraint.RigidBodyA.UserObject is MyPhysicsBody pulled) || pulled.Entity == null || !pulled.Enabled || constraint.RigidBodyA.MotionType != HkMotionType.Dynamic)
+                if (rope == null || !(constraint.RigidBodyA.UserObject is MyPhysicsComponentBase pulled) || pulled.Entity == null || !pulled.Enabled || constraint.RigidBodyA.MotionType != HkMotionType.Dynamic)
                     continue;
                 var matrix = pulled.Entity.PositionComp.WorldMatrix;
                 var end = Vector3D.Transform(rope.PivotA, matrix);
@@ -227,7 +227,7 @@ namespace Sandbox.Engine.Physics
                     continue;
                 matrix.Translation += Vector3D.Normalize(anchor - end) * stretch;
                 var planet = Sandbox.Game.Entities.MyGamePruningStructureSandbox.GetClosestPlanet(matrix.Translation);
-                var height = planet != null ? pulled.HeightAboveSurface(planet, matrix) : 0;
+                var height = planet != null ? HeightAboveSurface(pulled.Entity, planet, matrix) : 0;
                 if (height < 0)
                     matrix.Translation -= Vector3D.Normalize(matrix.Translation - planet.WorldMatrix.Translation) * height;
                 pulled.Entity.PositionComp.SetWorldMatrix(matrix);
@@ -360,9 +360,11 @@ namespace Sandbox.Engine.Physics
         }
 
         // How far the lowest point of the entity's box is above the planet's surface below it.
-        private double HeightAboveSurface(Sandbox.Game.Entities.MyPlanet planet, MatrixD matrix)
+        private double HeightAboveSurface(Sandbox.Game.Entities.MyPlanet planet, MatrixD matrix) => HeightAboveSurface(Entity, planet, matrix);
+
+        private static double HeightAboveSurface(MyEntity entity, Sandbox.Game.Entities.MyPlanet planet, MatrixD matrix)
         {
-            var box = Entity.PositionComp.LocalAABB;
+            var box = entity.PositionComp.LocalAABB;
             var center = Vector3D.Transform((Vector3D)box.Center, matrix);
             var up = Vector3D.Normalize(center - planet.WorldMatrix.Translation);
             var half = box.HalfExtents;
