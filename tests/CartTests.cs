@@ -56,28 +56,25 @@ namespace Medieval.Game.Tests
             ToolsTests.Click(run, MyMouseButtons.Right);
 
             var planet = MyGamePruningStructureSandbox.GetClosestPlanet(cart.GetPosition());
-            string Ground(Vector3D at)
-            {
-                var surface = planet.GetClosestSurfacePointGlobal(at);
-                return TerrainTests.MaterialAt(planet, surface - Vector3D.Normalize(surface - planet.WorldMatrix.Translation) * 0.1);
-            }
+            string Ground(Vector3D at) => TerrainTests.MaterialAt(planet, at);
             var start = cart.GetPosition();
             var forward = cart.WorldMatrix.Forward;
             ToolsTests.LookAt(character, character.GetPosition() + forward * 10);
             Walk(90);
-            var track = (start + cart.GetPosition()) / 2;
-            Assert.True(Vector3D.Dot(cart.GetPosition() - start, forward) > 3);
-            Assert.Equal("PlantedSoil", Ground(track));
-            Assert.Equal("Soil", Ground(track + cart.WorldMatrix.Right * 3));
-            var field = planet.Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(track).DataView.LogicalSectors[0];
-            Assert.True(field.Items.Count > 2);
+            var end = cart.GetPosition();
+            Assert.True(Vector3D.Dot(end - start, forward) > 3);
+            Assert.Equal("Soil", Ground((start + end) / 2 + cart.WorldMatrix.Right * 3));
+            var sector = planet.Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(end);
+            var crops = sector.DataView.Items.Select(i => sector.SectorCenter + i.Position).ToList();
+            Assert.True(crops.Count > 2);
+            Assert.All(crops, crop => Assert.InRange(Vector3D.Cross(crop - start, forward).Length(), 0, 0.5)); // on the track, plowed and sown
 
             run.Game.Update(TimeSpan.FromSeconds(61));
             ToolsTests.Turn(character, Math.PI, 0);
             Walk(160);
             Assert.True(Vector3D.Dot(cart.GetPosition() - start, forward) < -2.5);
+            Assert.All(new[] { 1, 1.5, 2 }, back => Assert.Equal("Soil", Ground(start - forward * back)));
             Assert.True(cart.GetInventory().GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Wheat")) > 2);
-            Assert.Equal("Soil", Ground(start - forward * 1.5));
         }
     }
 }

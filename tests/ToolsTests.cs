@@ -63,7 +63,7 @@ namespace Medieval.Game.Tests
 
         // As a player picks a block: the search key's handbook finds it by name, its right click puts it on the toolbar, and
         // the slot's key (1) selects it: the grid placer's ghost follows the camera, looking down at the ground where the block goes (its building distance, 10 m, away).
-        internal static void SelectBlock(GameRun run, string name, MyKeys slot = MyKeys.D1)
+        private static void SelectBlock(GameRun run, string name, MyKeys slot = MyKeys.D1)
         {
             var character = Sandbox.Game.World.MySession.Static.LocalCharacter;
             LookAt(character, character.PositionComp.GetPosition() + character.WorldMatrix.Forward * 9.8);
