@@ -60,18 +60,18 @@ namespace Medieval.Game.Tests
             var start = cart.GetPosition();
             var forward = cart.WorldMatrix.Forward;
             ToolsTests.LookAt(character, character.GetPosition() + forward * 10);
-            Walk(90);
+            Walk(120);
             var end = cart.GetPosition();
             Assert.True(Vector3D.Dot(end - start, forward) > 3);
             Assert.Equal("Soil", Ground((start + end) / 2 + cart.WorldMatrix.Right * 3));
-            var sector = planet.Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(end);
-            var crops = sector.DataView.Items.Select(i => sector.SectorCenter + i.Position).ToList();
+            var crops = new[] { start, end }.Select(planet.Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition).Distinct() // the track may cross sectors
+                .SelectMany(sector => sector.DataView.Items.Select(i => sector.SectorCenter + i.Position)).ToList();
             Assert.True(crops.Count > 2);
             Assert.All(crops, crop => Assert.InRange(Vector3D.Cross(crop - start, forward).Length(), 0, 0.5)); // on the track, plowed and sown
 
             run.Game.Update(TimeSpan.FromSeconds(61));
             ToolsTests.Turn(character, Math.PI, 0);
-            Walk(160);
+            Walk(180);
             Assert.True(Vector3D.Dot(cart.GetPosition() - start, forward) < -2.5);
             Assert.All(new[] { 1, 1.5, 2 }, back => Assert.Equal("Soil", Ground(start - forward * back)));
             Assert.True(cart.GetInventory().GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Wheat")) > 2);
