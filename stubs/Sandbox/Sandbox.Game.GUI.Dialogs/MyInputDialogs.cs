@@ -45,9 +45,13 @@ namespace Sandbox.Game.GUI.Dialogs
             }
             textbox.EnterPressed += _ => Answer();
             Controls.Add(textbox);
-            Controls.Add(new MyGuiControlButton(new Vector2(0f, 0.01f), text: "OK", onButtonClick: _ => Answer(), originAlign: MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_TOP));
+            AddOkButton(Answer);
             FocusedControl = textbox;
         }
+
+        // OK, under the value's control, answers.
+        protected void AddOkButton(Action answer) =>
+            Controls.Add(new MyGuiControlButton(new Vector2(0f, 0.01f), text: "OK", onButtonClick: _ => answer(), originAlign: MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_TOP));
     }
 
     public class MyFloatInputDialog : MyInputDialog<float>
@@ -110,7 +114,7 @@ namespace Sandbox.Game.GUI.Dialogs
                 m_list.Add(new MyGuiControlListbox.Item(new System.Text.StringBuilder(entry.Item2), entry.Item3, userData: entry.Item1));
             m_list.ItemsSelected += list => Value = list.SelectedItems.Count > 0 ? (long)list.SelectedItems[0].UserData : -1;
             Controls.Add(m_list);
-            Controls.Add(new MyGuiControlButton(new Vector2(0f, 0.01f), text: "OK", onButtonClick: _ => Confirm(), originAlign: MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_TOP));
+            AddOkButton(Confirm);
         }
 
         public List<Tuple<long, string, string>> Entries { get; }

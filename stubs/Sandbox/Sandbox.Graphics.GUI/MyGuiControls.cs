@@ -640,14 +640,33 @@ namespace Sandbox.Graphics.GUI
             Type = type;
             if (defaultText != null)
                 SetText(new StringBuilder(defaultText));
-            // While focused, the box's context keeps the keys typed into it from the screen's and the game's actions; Escape goes on to the screen.
-            InputContext.ConsumesAllInput = true;
-            InputContext.RegisterAction(MyGuiConstants.ACTION_CLOSE_SCREEN, (ref MyInputContext.ActionEvent action) => action.Captured = false);
-            FocusChanged += (_, focus) =>
+            TakeKeysWhileFocused(this, InputContext);
+        }
+
+        // While the box is focused, its context keeps the keys typed into it from the screen's and the game's actions; Escape goes on
+        // to the screen; the context is popped as the box loses focus.
+        internal static void TakeKeysWhileFocused(MyGuiControlBase box, MyInputContext context)
+        {
+            context.ConsumesAllInput = true;
+            context.RegisterAction(MyGuiConstants.ACTION_CLOSE_SCREEN, (ref MyInputContext.ActionEvent action) => action.Captured = false);
+            box.FocusChanged += (_, focus) =>
             {
                 if (!focus)
-                    InputContext.Pop();
+                    context.Pop();
             };
+        }
+
+        // The text edited by a new press of Backspace (its last character deleted) and the characters typed that the box takes.
+        internal static string Typed(string text, Func<char, bool> takes)
+        {
+            var input = VRage.Input.MyInput.Static;
+            if (input.IsNewKeyPressed(MyKeys.Back) && text.Length > 0)
+                text = text.Substring(0, text.Length - 1);
+            input.GetTypedCharacters(s_typed);
+            foreach (var typed in s_typed)
+                if (takes(typed))
+                    text += typed;
+            return text;
         }
 
         private static readonly List<char> s_typed = new List<char>();
@@ -705,13 +724,7 @@ namespace Sandbox.Graphics.GUI
                 EnterPressed?.Invoke(this);
                 return this;
             }
-            var text = m_text;
-            if (input.IsNewKeyPressed(MyKeys.Back) && text.Length > 0)
-                text = text.Substring(0, text.Length - 1);
-            input.GetTypedCharacters(s_typed);
-            foreach (var typed in s_typed)
-                if (Type != MyGuiControlTextboxType.DigitsOnly || char.IsDigit(typed))
-                    text += typed;
+            var text = Typed(m_text, typed => Type != MyGuiControlTextboxType.DigitsOnly || char.IsDigit(typed));
             if (text == m_text)
                 return null;
             Text = text;

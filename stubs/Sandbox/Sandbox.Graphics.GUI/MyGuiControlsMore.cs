@@ -588,17 +588,9 @@ namespace Sandbox.Graphics.GUI
             string toolTip = null)
             : base(position, size, backgroundColor, font, null, 1f, MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP, toolTip, true, MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP)
         {
-            // As a text box's: while focused, its context keeps the keys typed into it from the screen's and the game's actions; Escape goes on to the screen.
-            m_inputContext.ConsumesAllInput = true;
-            m_inputContext.RegisterAction(MyGuiConstants.ACTION_CLOSE_SCREEN, (ref VRage.Game.Input.MyInputContext.ActionEvent action) => action.Captured = false);
-            FocusChanged += (_, focus) =>
-            {
-                if (!focus)
-                    m_inputContext.Pop();
-            };
+            MyGuiControlTextbox.TakeKeysWhileFocused(this, m_inputContext);
         }
 
-        private static readonly List<char> s_typed = new List<char>();
         private readonly VRage.Game.Input.MyInputContext m_inputContext = new VRage.Game.Input.MyInputContext("Textbox");
 
         // Raised by typed text, not by Text set from code.
@@ -614,17 +606,16 @@ namespace Sandbox.Graphics.GUI
             m_inputContext.Push();
             var input = VRage.Input.MyInput.Static;
             var text = Text.ToString();
+            var edited = text;
             if (input.IsNewKeyPressed(VRage.Input.Devices.Keyboard.MyKeys.Enter))
             {
                 input.TakeKey(VRage.Input.Devices.Keyboard.MyKeys.Enter);
-                Text.Append('\n');
+                edited += '\n';
             }
-            if (input.IsNewKeyPressed(VRage.Input.Devices.Keyboard.MyKeys.Back) && Text.Length > 0)
-                Text.Length--;
-            input.GetTypedCharacters(s_typed);
-            Text.Append(s_typed.ToArray());
-            if (Text.ToString() == text)
+            edited = MyGuiControlTextbox.Typed(edited, _ => true);
+            if (edited == text)
                 return null;
+            Text.Clear().Append(edited);
             TextChanged?.Invoke(this, Text);
             return this;
         }
