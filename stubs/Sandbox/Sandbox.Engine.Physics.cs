@@ -1,4 +1,4 @@
-// Stand-in for the engine's Sandbox.Engine.Physics: ray and shape casts against the bounds of entities that have a body (shapes' and rays' against their boxes turned as they are), entered from outside, and against voxel maps' content, and the physics body (a character's too) that keeps its rigid body (a box of its entity when made from a container definition) and is saved fixed or not; the only motion simulated is a dynamic body's: taken out of the simulation, it follows what moves its entity, and put back it flies on and falls under natural gravity until its box rests on the planet's surface or on top of another body's box; a rope that a body holds pulls the dynamic body tied to it along once stretched; a phantom's body is entered by each body whose box comes into its volume, and left as it goes out.
+// Stand-in for the engine's Sandbox.Engine.Physics: ray and shape casts against the bounds of entities that have a body (shapes' and rays' against their boxes turned as they are), entered from outside, and against voxel maps' content, and the physics body (a character's too) that keeps its rigid body (a box of its entity when made from a container definition) and is saved fixed or not; the only motion simulated is a dynamic body's: taken out of the simulation, it follows what moves its entity, and put back it flies on and falls under natural gravity until its box rests on the planet's surface or on top of another body's box; a rope that a body holds drags the dynamic body tied to it along the ground once stretched; a phantom's body is entered by each body whose box comes into its volume, and left as it goes out.
 using System.Collections.Generic;
 using System.Linq;
 using Havok;
@@ -211,7 +211,7 @@ namespace Sandbox.Engine.Physics
         private VRage.Components.MyFixedUpdate m_pull;
 
         // A rope held by this body pulls the dynamic body at its other end (A), a loose object's or a grid's, along once it is stretched
-        // past its limit: that body is moved along the rope back to the limit, the planet's surface holding it up.
+        // past its limit: that body is moved along the rope back to the limit, dragged over the planet's surface (resting on it).
         private void Pull()
         {
             if (m_constraints.Count == 0)
@@ -229,9 +229,8 @@ namespace Sandbox.Engine.Physics
                     continue;
                 matrix.Translation += Vector3D.Normalize(anchor - end) * stretch;
                 var planet = Sandbox.Game.Entities.MyGamePruningStructureSandbox.GetClosestPlanet(matrix.Translation);
-                var height = planet != null ? HeightAboveSurface(pulled.Entity, planet, matrix) : 0;
-                if (height < 0)
-                    matrix.Translation -= Vector3D.Normalize(matrix.Translation - planet.WorldMatrix.Translation) * height;
+                if (planet != null)
+                    matrix.Translation -= Vector3D.Normalize(matrix.Translation - planet.WorldMatrix.Translation) * HeightAboveSurface(pulled.Entity, planet, matrix);
                 pulled.Entity.PositionComp.SetWorldMatrix(matrix);
             }
         }
