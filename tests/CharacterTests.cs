@@ -1,13 +1,18 @@
 using System.Linq;
+using Medieval.GameSystems;
 using Medieval.GUI.ContextMenu;
+using Sandbox.Game.Players;
 using Sandbox.Entities.Components;
 using Sandbox.Graphics.GUI;
 using VRage.Components.Entity.Camera;
 using Sandbox.Game.World;
 using VRage.Game;
+using VRage.Game.Entity;
+using VRage.Game.Models;
 using VRage.Input.Devices.Keyboard;
 using VRage.ObjectBuilders.Inventory;
 using VRageMath;
+using VRageRender.Import;
 using Xunit;
 
 namespace Medieval.Game.Tests
@@ -68,6 +73,42 @@ namespace Medieval.Game.Tests
             Gui.InGameScreensTests.ClickRow(models, 0);
             Assert.Equal("Character", character.DefinitionId.Value.SubtypeName);
             Assert.Equal(@"Models\Character.mwm", character.Model.AssetName);
+        }
+
+        // The character model's "character" use dummy (art) round its body. Another player's character 2 m ahead (made, placed
+        // and taken control of as its spawn does): Use opens the shipped CharacterMenu, whose keychain 1 clicked puts that player
+        // on the player's first keychain, clicked again takes it off. Use on a character that is nobody's opens nothing.
+        [Fact]
+        public void UseOnAnotherPlayersCharacterOpensItsMenuWhoseKeychainGivesAndTakesBackTheKey()
+        {
+            MyModels.GetModel(@"Models\Character.mwm").Dummies["character"] = new MyModelDummy { Name = "character", Matrix = Matrix.CreateScale(0.6f, 1.8f, 0.6f) * Matrix.CreateTranslation(0, 0.9f, 0) };
+            using var run = GameRun.Start(null, "-quicklaunch");
+            run.Frames(3);
+            var player = MySession.Static.LocalCharacter;
+            MyEntity CharacterAt(Vector3D offset)
+            {
+                var at = player.PositionComp.WorldMatrix;
+                var character = GameRun.Spawn("Character");
+                character.PositionComp.SetWorldMatrix(MatrixD.CreateWorld(at.Translation + Vector3D.TransformNormal(offset, at), -at.Forward, at.Up));
+                ToolsTests.LookAt(player, character.PositionComp.GetPosition() + at.Up * 1.3);
+                return character;
+            }
+            var neighbour = MyPlayers.Static.CreatePlayer(new MyPlayer.PlayerId(1002), MyIdentities.Static.CreateIdentity("Neighbour")).Identity;
+            MyIdentities.Static.SetControlledEntity(neighbour, CharacterAt(2 * Vector3D.Forward));
+
+            Gui.InGameScreensTests.Tap(run, MyKeys.E);
+            var menu = MyScreenManager.GetFirstScreenOfType<MyContextMenuScreen>();
+            Assert.NotNull(MyContextMenuScreen.GetContextMenu("CharacterMenu"));
+            Gui.InGameScreensTests.Press(menu, "1");
+            Assert.True(MyKeychainSystem.Static.HasPermission(MySession.Static.LocalIdentityId, 0, neighbour.Id));
+            Gui.InGameScreensTests.Press(menu, "1");
+            Assert.False(MyKeychainSystem.Static.HasPermission(MySession.Static.LocalIdentityId, 0, neighbour.Id));
+            Gui.InGameScreensTests.Tap(run, MyKeys.Escape);
+            Assert.Null(MyScreenManager.GetFirstScreenOfType<MyContextMenuScreen>());
+
+            CharacterAt(2 * Vector3D.Left);
+            Gui.InGameScreensTests.Tap(run, MyKeys.E);
+            Assert.Null(MyScreenManager.GetFirstScreenOfType<MyContextMenuScreen>());
         }
     }
 }
