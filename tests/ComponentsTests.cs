@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Medieval.GUI.Ingame.Inventory;
 using Sandbox.Game.Entities;
@@ -14,6 +15,7 @@ using VRage.Components.Interfaces;
 using VRage.Game;
 using VRage.Game.Entity;
 using VRage.Input.Devices.Keyboard;
+using VRage.Logging;
 using VRage.Utils;
 using Xunit;
 
@@ -54,39 +56,32 @@ namespace Medieval.Game.Tests
             Assert.InRange(health.Current, 76, 80);
         }
 
-        // Stone dragged out of the inventory screen and the drop confirmed lies on the ground; its decay component (from
-        // the floating object's container definition) fades it after 30 s and it is gone 5 s later.
+        // A masonry block (tests/Data/Jackhammer.xml) chipped to loose pieces by the jackhammer, Ctrl held: the pieces (made from the
+        // content's fracture piece container) still lie there 6 s on. The admin menu's Trash page (admin mode ticked) 'Fractures'
+        // button decays them at once, gone when their fading ends. Stone dragged out of the inventory screen after it, the drop
+        // confirmed, lies on the ground; its decay (from the floating object's container) fades it after 30 s, gone 5 s later. No error.
         [Fact]
-        public void DroppedItemDecaysAndIsRemoved()
+        public void TheAdminMenusFracturesButtonClearsTheFracturePiecesAndADroppedItemStillDecays()
         {
-            using var run = GameRun.Start(new[] { "Inventory.xml" }, "-quicklaunch");
-            run.Frames(3);
-            MySession.Static.LocalCharacter.GetInventory().AddItems(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Stone"), 2);
-            Gui.InGameScreensTests.Tap(run, MyKeys.I);
-            var screen = MyScreenManager.GetFirstScreenOfType<MyInventoryScreen>();
-            var mine = Gui.InGameScreensTests.Descendants(screen).OfType<MyInventoryControl>().Single(c => c.Inventory == MySession.Static.LocalCharacter.GetInventory()).InventoryGrid;
-            Gui.InGameScreensTests.DragSlot(mine, 0);
-            Gui.InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), MyTexts.GetString(MyCommonTexts.Yes));
-            Gui.InGameScreensTests.Tap(run, MyKeys.I);
-            var item = MySession.Static.Scene.Entities.OfType<MyFloatingObject>().Single();
-
-            run.Frames(30 * 60);
-            Assert.False(item.MarkedForClose);
+            JackhammerTests.Masonry();
+            using var run = GameRun.Start(new[] { "Building.xml", "Jackhammer.xml", "Inventory.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var errors = new List<string>();
+            Action<MyLogSeverity, string> onLine = (severity, message) => { if (severity >= MyLogSeverity.Error) errors.Add(message); };
+            MyLog.Default.LineWritten += onLine;
+            var character = MySession.Static.LocalCharacter;
+            var inventory = character.GetInventory();
+            inventory.AddItems(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Timber"), 1);
+            var grid = ToolsTests.PlaceFromToolbar(run, "masonry");
+            ToolsTests.TakeUp(run, "Jackhammer");
+            ToolsTests.WalkUpTo(run, character, grid.GetBlockWorldMatrix(grid.GetFirstBlock()).Translation);
+            VRage.Input.MyInput.Static.SetKey(MyKeys.LeftControl, true);
+            ToolsTests.Click(run);
+            VRage.Input.MyInput.Static.SetKey(MyKeys.LeftControl, false);
+            var pieces = MySession.Static.Scene.Entities.Where(e => e.Model?.AssetName.StartsWith(@"Models\Masonry") == true && e.Physics is { IsStatic: false }).ToList();
+            Assert.Equal(4, pieces.Count);
             run.Frames(6 * 60);
-            Assert.True(item.Closed);
-        }
-
-        // A fracture piece (made as world setup, tests/Data/Wear.xml) lies in the world, its decay 10 minutes off: the admin menu's
-        // Trash page (admin mode ticked) 'Fractures' button decays it at once, and it is gone when its fading ends.
-        [Fact]
-        public void TheAdminMenusFracturesButtonClearsTheFracturePieces()
-        {
-            using var run = GameRun.Start(new[] { "Wear.xml" }, "-quicklaunch");
-            run.Frames(3);
-            var piece = GameRun.Spawn("FracturePiece");
-            piece.PositionComp.SetPosition(MySession.Static.LocalCharacter.GetPosition() + new VRageMath.Vector3D(2, 0, 0));
-            run.Frames(6 * 60);
-            Assert.False(piece.MarkedForClose);
+            Assert.DoesNotContain(pieces, p => p.MarkedForClose);
 
             Gui.InGameScreensTests.Tap(run, MyKeys.F10);
             var admin = MyScreenManager.GetFirstScreenOfType<Medieval.GUI.MyMedievalMasterScreen>();
@@ -97,7 +92,23 @@ namespace Medieval.Game.Tests
             Gui.InGameScreensTests.Press(admin, MyTexts.GetString(MyMedievalTexts.ScreenGameplayOptions_Fractures));
             Gui.InGameScreensTests.Tap(run, MyKeys.Escape);
             run.Frames(6 * 60);
-            Assert.True(piece.Closed);
+            Assert.All(pieces, p => Assert.True(p.Closed));
+
+            var stone = new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Stone");
+            inventory.AddItems(stone, 2);
+            Gui.InGameScreensTests.Tap(run, MyKeys.I);
+            var screen = MyScreenManager.GetFirstScreenOfType<MyInventoryScreen>();
+            var mine = Gui.InGameScreensTests.Descendants(screen).OfType<MyInventoryControl>().Single(c => c.Inventory == inventory).InventoryGrid;
+            Gui.InGameScreensTests.DragSlot(mine, inventory.Items.ToList().FindIndex(i => i.DefinitionId == stone));
+            Gui.InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), MyTexts.GetString(MyCommonTexts.Yes));
+            Gui.InGameScreensTests.Tap(run, MyKeys.I);
+            var item = MySession.Static.Scene.Entities.OfType<MyFloatingObject>().Single();
+            run.Frames(30 * 60);
+            Assert.False(item.MarkedForClose);
+            run.Frames(6 * 60);
+            Assert.True(item.Closed);
+            MyLog.Default.LineWritten -= onLine;
+            Assert.Empty(errors);
         }
     }
 }

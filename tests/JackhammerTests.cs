@@ -20,14 +20,7 @@ namespace Medieval.Game.Tests
         [Fact]
         public void AJackhammerChipsPiecesOffABlock()
         {
-            var model = MyModels.GetModel(@"Models\Masonry.mwm");
-            model.ModelParts.Clear();
-            for (var i = 0; i < 4; i++)
-            {
-                var piece = MyModels.GetModel($@"Models\Masonry{i}.mwm");
-                piece.BoundingBox = new BoundingBox(new Vector3(-1.25f + 0.25f * i), new Vector3(1.25f - 0.25f * i));
-                model.ModelParts.Add(new MyModelPart(piece, Matrix.Identity));
-            }
+            var model = Masonry();
             using var run = GameRun.Start(new[] { "Building.xml", "Jackhammer.xml" }, "-quicklaunch");
             run.Frames(2);
             var character = MySession.Static.LocalCharacter;
@@ -54,6 +47,20 @@ namespace Medieval.Game.Tests
             MyInput.Static.SetKey(MyKeys.LeftControl, false);
             Assert.Equal((3, 0), (Loose(), Left()));
             Assert.Equal(0, grid.BlockCount);
+        }
+
+        // The masonry block's model: four pieces, each inside the one before.
+        internal static MyModel Masonry()
+        {
+            var model = MyModels.GetModel(@"Models\Masonry.mwm");
+            model.ModelParts.Clear();
+            for (var i = 0; i < 4; i++)
+            {
+                var piece = MyModels.GetModel($@"Models\Masonry{i}.mwm");
+                piece.BoundingBox = new BoundingBox(new Vector3(-1.25f + 0.25f * i), new Vector3(1.25f - 0.25f * i));
+                model.ModelParts.Add(new MyModelPart(piece, Matrix.Identity));
+            }
+            return model;
         }
     }
 }

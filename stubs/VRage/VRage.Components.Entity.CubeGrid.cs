@@ -671,7 +671,8 @@ namespace VRage.Components.Entity.CubeGrid
     }
 
     // A block made fractured has its model's parts as its pieces (a piece's index its shape key): a piece chipped off is let go as a
-    // loose piece (its part's model where it was, with a dynamic body), one removed is gone; the block leaves the grid with its last piece.
+    // loose piece (made from the container EntityBase/FracturePiece, its part's model where it was, with a dynamic body), one removed
+    // is gone; the block leaves the grid with its last piece.
     [MyComponent(typeof(VRage.ObjectBuilders.Components.Grid.MyObjectBuilder_GridBlockFracturingComponent))]
     public class MyGridBlockFracturingComponent : MyEntityComponent
     {
@@ -703,7 +704,7 @@ namespace VRage.Components.Entity.CubeGrid
             if (!HasPiece(block, fpIndex, out var model) || Entity.Scene is not { } scene)
                 return null;
             var part = model.ModelPartsList[fpIndex];
-            var piece = scene.CreateEntity(default);
+            var piece = scene.CreateEntity(new MyDefinitionId(typeof(MyObjectBuilder_EntityBase), "FracturePiece"));
             piece.Components.GetOrAdd<MyModelComponent>().SetModel(part.Model);
             piece.PositionComp.SetWorldMatrix((MatrixD)part.Matrix * Container.Get<MyGridDataComponent>().GetBlockWorldMatrix(block));
             var body = new Sandbox.Engine.Physics.MyPhysicsBody(piece, VRage.Components.Physics.RigidBodyFlag.RBF_DEFAULT);

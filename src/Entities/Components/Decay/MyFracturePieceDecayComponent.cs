@@ -10,7 +10,7 @@ namespace Medieval.Entities.Components.Decay;
 public class MyFracturePieceDecayComponent : MySimpleDecayComponent
 {
     /// <inheritdoc />
-    protected override bool ShouldBeRegistered => true;
+    protected override bool ShouldBeRegistered => Entity.InScene;
 
     /// <inheritdoc />
     protected override void ResetInternal()
