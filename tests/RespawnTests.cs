@@ -17,6 +17,7 @@ namespace Medieval.Game.Tests
     public class RespawnTests
     {
         // Two safe zones in the world: the character dies, the respawn menu offers both, and the chosen one gets the new character.
+        // The player lives a while there (the other zone's area unloads), dies again, and chooses the other zone: a new living character there.
         [Fact]
         public void AfterDeathThePlayerChoosesASafezoneAndRespawnsThere()
         {
@@ -29,27 +30,30 @@ namespace Medieval.Game.Tests
                     EntityDefinitionId = new SerializableDefinitionId(typeof(MyObjectBuilder_EntityBase), "Safezone"),
                     PositionAndOrientation = new MyPositionAndOrientation(position, Vector3.Forward, Vector3.Up),
                 });
-            var dead = session.LocalCharacter;
+            foreach (var zone in new[] { new Vector3D(1000, 0, 0), new Vector3D(0, 1000, 0) })
+            {
+                var dead = session.LocalCharacter;
+                dead.Components.Get<MyEntityStatComponent>().GetHealth().Current = 0;
+                run.Frames(1);
 
-            dead.Components.Get<MyEntityStatComponent>().GetHealth().Current = 0;
-            run.Frames(1);
+                Assert.Null(session.LocalCharacter);
+                Assert.NotNull(MyContextMenuScreen.GetContextMenu("RespawnMenu"));
+                var choices = MyMedievalPlanetRespawnComponent.Static.ClientData.RespawnLocations;
+                Assert.Equal(2, choices.Count);
+                var chosen = choices.Single(c => Vector3D.Distance(zone, c.Value.SpawnMatrix.Translation) < 10).Key;
+                // The safe zones' list: the chosen one's row clicked, then its Respawn button.
+                var menu = MyScreenManager.GetFirstScreenOfType<MyContextMenuScreen>();
+                var safezones = Gui.InGameScreensTests.Descendants(menu).OfType<MyGuiControlListbox>().Single(l => l.Items.Count == 2);
+                Gui.InGameScreensTests.ClickRow(safezones, MyMedievalPlanetRespawnComponent.Static.ClientData.GetAllRespawns<Medieval.Entities.Components.MySafezoneRespawnLocation>().IndexOf(chosen));
+                Gui.InGameScreensTests.Press((IMyGuiControlsParent)safezones.Parent, "Respawn");
+                run.Frames(1);
 
-            Assert.Null(session.LocalCharacter);
-            Assert.NotNull(MyContextMenuScreen.GetContextMenu("RespawnMenu"));
-            var choices = MyMedievalPlanetRespawnComponent.Static.ClientData.RespawnLocations;
-            Assert.Equal(2, choices.Count);
-            var chosen = choices.Single(c => c.Value.SpawnMatrix.Translation.X > 500).Key;
-            // The safe zones' list: the chosen one's row clicked, then its Respawn button.
-            var menu = MyScreenManager.GetFirstScreenOfType<MyContextMenuScreen>();
-            var safezones = Gui.InGameScreensTests.Descendants(menu).OfType<MyGuiControlListbox>().Single(l => l.Items.Count == 2);
-            Gui.InGameScreensTests.ClickRow(safezones, MyMedievalPlanetRespawnComponent.Static.ClientData.GetAllRespawns<Medieval.Entities.Components.MySafezoneRespawnLocation>().IndexOf(chosen));
-            Gui.InGameScreensTests.Press((IMyGuiControlsParent)safezones.Parent, "Respawn");
-            run.Frames(1);
-
-            var character = session.LocalCharacter;
-            Assert.NotNull(character);
-            Assert.NotSame(dead, character);
-            Assert.True(Vector3D.Distance(new Vector3D(1000, 0, 0), character.GetPosition()) < 10);
+                var character = session.LocalCharacter;
+                Assert.NotSame(dead, character);
+                Assert.True(character.Components.Get<MyEntityStatComponent>().GetHealth().Current > 0);
+                Assert.True(Vector3D.Distance(zone, character.GetPosition()) < 10);
+                run.Frames(100);
+            }
         }
 
         // A bed placed from the toolbar and used (E) is the player's; with a safe zone in the world too, the dead player chooses the
