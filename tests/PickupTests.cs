@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using Medieval.Entities.Components.Grid;
+using Medieval.GUI.ContextMenu;
 using Medieval.Inventory.Items;
 using Sandbox.Entities.Components;
 using Medieval.ObjectBuilders.Definitions.Inventory;
@@ -13,9 +15,14 @@ using VRageRender.Import;
 using Sandbox.Engine.Utils;
 using Sandbox.Game.Entities;
 using Sandbox.Game.EntityComponents.Character;
+using Sandbox.Game.Gui;
+using Sandbox.Graphics.GUI;
+using VRage;
+using VRage.Components.Entity.CubeGrid;
 using VRage.Game;
 using VRage.Game.Entity;
 using VRage.Input.Devices.Keyboard;
+using VRage.ObjectBuilders.Block;
 using VRage.ObjectBuilders.Inventory;
 using VRage.Session;
 using VRageMath;
@@ -82,6 +89,52 @@ namespace Medieval.Game.Tests
 
             Assert.Equal(2, character.GetInventory().GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Stone")));
             Assert.False(sector.DataView.LogicalSectors[0].SupportsAction(0, MyStringHash.GetOrCompute("Gather")));
+        }
+
+        // A stool (Stool.xml: a small block of one timber) placed from the toolbar: Use tapped on it, unfinished, leaves it and the HUD
+        // says why; hammered up, Use tapped takes it into the inventory as its block item and it is gone. A crank's wheel, E tapped on it,
+        // opens its shipped TurnWheelMenu, whose Pick up takes the wheel off its axle into the inventory.
+        [Fact]
+        public void UseTappedOnABuiltBlockAndTheWheelMenusPickUpTakeItIntoTheInventory()
+        {
+            MyModels.GetModel(@"Models\Crank.mwm").Dummies["wheel"] = new MyModelDummy { Name = "wheel", Matrix = Matrix.CreateTranslation(1.4f, 0, 0) };
+            MyModels.GetModel(@"Models\CrankWheel.mwm").Dummies["wheel"] = new MyModelDummy { Name = "wheel", Matrix = Matrix.Identity };
+            using var run = GameRun.Start(new[] { "Tools.xml", "Building.xml", "Crank.xml", "Stool.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var character = MySession.Static.LocalCharacter;
+            var inventory = character.GetInventory();
+            inventory.AddItems(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Timber"), 3);
+            var grid = ToolsTests.PlaceFromToolbar(run, "stool");
+            var stool = grid.Entity;
+            var state = stool.Get<MyGridBuildingComponent>().GetBlockState(grid.GetFirstBlock().Id);
+            ToolsTests.TakeUp(run, "Hammer");
+            ToolsTests.WalkUpTo(run, character, grid.GetBlockWorldMatrix(grid.GetFirstBlock()).Translation);
+            Gui.InGameScreensTests.Tap(run, MyKeys.E);
+            Assert.Equal(1, grid.BlockCount);
+            Assert.Contains(MyTexts.GetString(MyMedievalTexts.Notification_Pickup_Damaged), MyHud.Notifications.Shown.Select(n => n.GetText()));
+
+            for (var i = 0; i < 100 && !state.IsFullyBuilt; i++)
+                ToolsTests.Click(run);
+            ToolsTests.Turn(character, 0.01, character.Components.Get<MyCharacterMovementComponent>().HeadPitch); // seen anew
+            Gui.InGameScreensTests.Tap(run, MyKeys.E);
+            Assert.Equal(1, inventory.GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_Block), "Stool")));
+            Assert.True(stool.Closed);
+
+            var crank = ToolsTests.PlaceFromToolbar(run, "crank", MyKeys.D3); // the slot after the stool's and the hammer's
+            MyGridDataComponent Wheel() => MySession.Static.Scene.Entities.Select(e => e.Components.Get<MyGridDataComponent>())
+                .SingleOrDefault(g => g != null && g.BlockCount == 1 && g.GetFirstBlock().Definition.Id.SubtypeName == "CrankWheel");
+            var wheel = Wheel().GetBlockWorldMatrix(Wheel().GetFirstBlock()).Translation;
+            // Walked up beside the wheel, away from the crank, the character looks at it.
+            var side = wheel + Vector3D.Normalize(wheel - crank.GetBlockWorldMatrix(crank.GetFirstBlock()).Translation) * 2.5;
+            ToolsTests.LookAt(character, side);
+            ToolsTests.WalkUpTo(run, character, side);
+            ToolsTests.LookAt(character, wheel);
+            run.Frames(1);
+            Gui.InGameScreensTests.Tap(run, MyKeys.E);
+            Assert.NotNull(MyContextMenuScreen.GetContextMenu("TurnWheelMenu"));
+            Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<MyContextMenuScreen>(), "Pick up");
+            Assert.Equal(1, inventory.GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_Block), "CrankWheel")));
+            Assert.Null(Wheel());
         }
     }
 }

@@ -78,10 +78,10 @@ namespace Medieval.Game.Tests
             Gui.InGameScreensTests.Tap(run, slot);
         }
 
-        // A block picked as a player picks it (on the toolbar's first slot) and placed by a click where the character looks down ahead.
-        internal static MyGridDataComponent PlaceFromToolbar(GameRun run, string name)
+        // A block picked as a player picks it (on the toolbar's first slot, or the slot given) and placed by a click where the character looks down ahead.
+        internal static MyGridDataComponent PlaceFromToolbar(GameRun run, string name, MyKeys slot = MyKeys.D1)
         {
-            SelectBlock(run, name);
+            SelectBlock(run, name, slot);
             run.Frames(2);
             return ClickPlace(run);
         }

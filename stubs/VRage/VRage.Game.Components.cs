@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Game.Components: entity components and their container (added in dependency order, [Automatic] fields filled, life-cycle calls), components made from definitions by [MyComponent], the position, hierarchy (made from its builder too; a closing child is let go without a parent change) and model components (the entity's box is its model's), and the animation controller that keeps its variables and calls back on their change.
+// Stand-in for the engine's VRage.Game.Components: entity components and their container (added in dependency order, [Automatic] fields filled, life-cycle calls), components made from definitions by [MyComponent] (each initialised, with no definition where its builder names none), the position, hierarchy (made from its builder too; a closing child is let go without a parent change) and model components (the entity's box is its model's), and the animation controller that keeps its variables and calls back on their change.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -305,8 +305,7 @@ namespace VRage.Game.Components
                 return null;
             }
             var component = (MyEntityComponent)Activator.CreateInstance(type, true);
-            if (definition != null)
-                component.Init(definition);
+            component.Init(definition);
             return component;
         }
 

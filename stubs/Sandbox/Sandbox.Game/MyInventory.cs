@@ -1,10 +1,13 @@
-// Stand-in for the engine's Sandbox.Game: MyInventory, an inventory of item stacks keyed by definition id, bounded by a stack count and a constraint; it takes in an entity that stands for an item (a picked-up floating object goes from the world).
+// Stand-in for the engine's Sandbox.Game: MyInventory, an inventory of item stacks keyed by definition id, bounded by a stack count and a constraint; it takes in an entity that stands for an item (a picked-up floating object goes from the world; a block, its block item, leaves its grid).
 using System;
 using System.Collections.Generic;
 using Sandbox.Game.Entities.Inventory;
 using Sandbox.Game.Entities.Inventory.Constraints;
 using VRage;
 using VRage.Collections;
+using VRage.Components.Entity.CubeGrid;
+using VRage.Definitions.Inventory;
+using VRage.Entity.Block;
 using VRage.Game;
 using VRage.Game.Components;
 using VRage.Game.Entity;
@@ -220,27 +223,41 @@ namespace Sandbox.Game
         public static bool Transfer(MyInventoryBase source, MyInventoryBase destination, uint itemId, int destinationIndex = -1, int? amount = null)
             => source?.FindItem(itemId) is MyInventoryItem item && Transfer(source, destination, item, destinationIndex, amount);
 
-        // An entity that stands for an item (a floating object, an item component) can be picked up when its item fits.
+        // An entity that stands for an item (a floating object, an item component, a block) can be picked up when its item fits.
         public MyEntity TestEntityForPickup(MyEntity entity, Vector3D? hitPosition, out MyDefinitionId itemDefinition, bool blockManipulatedEntity = true, bool checkTreasures = false, bool checkAmount = true)
         {
-            var item = ItemOf(entity);
+            var item = ItemOf(entity, hitPosition, out _, out _);
             itemDefinition = item?.DefinitionId ?? default;
             return item != null && (!checkAmount || CanAddItems(item.DefinitionId, item.Amount)) ? entity : null;
         }
 
-        // The entity's item goes in (stacking with what is there); a floating object is then gone from the world.
+        // The entity's item goes in (stacking with what is there); a floating object is then gone from the world, a block from its
+        // grid (the grid with it when it was its last; of a grid, the block its owner's detector hits).
         public bool AddEntity(MyEntity entity)
         {
-            var item = ItemOf(entity);
-            if (item == null || !Add(item.Clone(item.Amount)))
+            var item = ItemOf(entity, Entity?.Components.Get<Sandbox.Game.Entities.Character.Components.MyCharacterDetectorComponent>()?.HitPosition, out var grid, out var block);
+            if (item == null || !Add(grid != null ? item : item.Clone(item.Amount))) // a block's item is its own
                 return false;
             if (entity is Sandbox.Game.Entities.MyFloatingObject floating)
                 Sandbox.Game.Entities.MyFloatingObjects.Instance.RemoveFloatingObject(floating);
+            grid?.RemoveBlock(block, close: true);
             return true;
         }
 
-        private static MyInventoryItem ItemOf(MyEntity entity) =>
-            (entity as Sandbox.Game.Entities.MyFloatingObject)?.Item ?? entity?.Components?.Get<VRage.Components.MyInventoryItemComponent>()?.Item;
+        // A block (a block's entity, or a grid's block at the hit position, its only one without) stands for its block item, the one
+        // the game makes for it (small blocks).
+        private static MyInventoryItem ItemOf(MyEntity entity, Vector3D? hit, out MyGridDataComponent grid, out MyBlock block)
+        {
+            var component = entity?.Components.Get<VRage.Components.Block.MyBlockComponent>();
+            grid = component?.GridData ?? entity?.Components.Get<MyGridDataComponent>();
+            block = component?.Block;
+            if (block == null && grid != null)
+                Sandbox.Game.Entities.MyItemsCollector.TryGetAsComponent(grid, out block, false, hit);
+            if (block == null || !(MyInventoryItem.GetDefinition(block.DefinitionId) is MyBlockItemDefinition))
+                grid = null;
+            return (entity as Sandbox.Game.Entities.MyFloatingObject)?.Item ?? entity?.Components?.Get<VRage.Components.MyInventoryItemComponent>()?.Item
+                ?? (grid != null ? MyInventoryItem.Create(block.DefinitionId) : null);
+        }
 
         public void Clear(bool sync = true)
         {
