@@ -59,6 +59,16 @@ namespace Medieval.Game.Tests
                 // The trace of the turn: 1 + 2 cos of its angle.
                 Assert.Equal(key == MyKeys.Home ? 1 : 3, Vector3D.Dot(before.Right, now.Right) + Vector3D.Dot(before.Up, now.Up) + Vector3D.Dot(before.Forward, now.Forward), 2);
             }
+            // The distance keys held for a second carry it further from the eyes (OemPeriod), then back (OemComma), at 0.15 m a second.
+            double Away() => Vector3D.Distance(crate.PositionComp.GetPosition(), MyCameraHeadHelper.GetHeadMatrix(character).Translation);
+            var away = Away();
+            foreach (var key in new[] { MyKeys.OemPeriod, MyKeys.OemComma })
+            {
+                MyInput.Static.SetKey(key, true);
+                run.Frames(60);
+                MyInput.Static.SetKey(key, false);
+                Assert.Equal(key == MyKeys.OemPeriod ? away + 0.15 : away, Away(), 3);
+            }
 
             ToolsTests.Turn(character, 0, 0);
             MyInput.Static.SetKey(MyKeys.W, true);

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Input: input state that a test can set (keys, mouse, analog values; the frame rolls it on; the characters new key presses type, and keys a control took), the game's input with its shortcut storage (defaults from the control definitions) raising bound actions through the input contexts, and control ids.
+// Stand-in for the engine's VRage.Input: input state that a test can set (keys, mouse, analog values; the frame rolls it on; the characters new key presses type, and keys a control took), the game's input with its shortcut storage (defaults from the control definitions) raising bound actions (with a key's or button's analog value, 1 while pressed) through the input contexts, and control ids.
 using System.Collections.Generic;
 using VRage.Collections;
 using VRage.Game.Input;
@@ -302,7 +302,7 @@ namespace VRage.Input
 
         public readonly MyInputFocusManager FocusManager = new MyInputFocusManager();
 
-        // Each bound action whose shortcut is held or was just let go is raised through the focus manager with the state of its shortcut;
+        // Each bound action whose shortcut is held or was just let go is raised through the focus manager with the state of its shortcut and its analog value (a key's or button's: 1 while pressed, 0 let go);
         // the actions of one shortcut go together, so the topmost context that takes one of them takes the key (Escape closes a screen, not also opening the menu below).
         public void HandleInput(MyInput input)
         {
@@ -320,7 +320,10 @@ namespace VRage.Input
                 actions.Add(pair.Key);
             }
             foreach (var pair in pressed)
-                FocusManager.Raise(pair.Value, input.GetShortcutState(pair.Key));
+            {
+                var flags = input.GetShortcutState(pair.Key);
+                FocusManager.Raise(pair.Value, flags, (flags & MyInputStateFlags.Pressed) != 0 ? 1f : 0f);
+            }
         }
     }
 
