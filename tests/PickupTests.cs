@@ -93,7 +93,8 @@ namespace Medieval.Game.Tests
 
         // A stool (Stool.xml: a small block of one timber) placed from the toolbar: Use tapped on it, unfinished, leaves it and the HUD
         // says why; hammered up, Use tapped takes it into the inventory as its block item and it is gone. A crank's wheel, E tapped on it,
-        // opens its shipped TurnWheelMenu, whose Pick up takes the wheel off its axle into the inventory.
+        // opens its shipped TurnWheelMenu, whose Pick up takes the wheel off its axle into the inventory. The world saved, loaded
+        // and continued, the stool is still its block's item.
         [Fact]
         public void UseTappedOnABuiltBlockAndTheWheelMenusPickUpTakeItIntoTheInventory()
         {
@@ -135,6 +136,7 @@ namespace Medieval.Game.Tests
             Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<MyContextMenuScreen>(), "Pick up");
             Assert.Equal(1, inventory.GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_Block), "CrankWheel")));
             Assert.Null(Wheel());
+            SaveLoadTests.SaveLoadAndContinue(run, () => Assert.Equal(1, MySession.Static.LocalCharacter.GetInventory().GetItemAmount(new MyDefinitionId(typeof(MyObjectBuilder_Block), "Stool"))));
         }
     }
 }

@@ -200,7 +200,7 @@ namespace Medieval.Game.Tests
 
         // Saved (Save, Yes) and loaded (Load World, the save's row, Load); then saved as another name and, after Exit to main menu,
         // continued: each time, the check holds in the world loaded.
-        private static void SaveLoadAndContinue(GameRun run, System.Action check)
+        internal static void SaveLoadAndContinue(GameRun run, System.Action check)
         {
             PressMenuButton(run, MyCommonTexts.ScreenMenuButtonSave);
             Gui.InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), MyTexts.GetString(MyCommonTexts.Yes));

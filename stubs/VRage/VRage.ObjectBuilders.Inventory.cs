@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.ObjectBuilders.Inventory: object builders of inventory items (an id, an amount and an item id) and of inventory constraints.
+// Stand-in for the engine's VRage.ObjectBuilders.Inventory: object builders of inventory items (an id, an amount and an item id; a block item's also names its block's builder type) and of inventory constraints.
 using System.Xml.Serialization;
 using ProtoBuf;
 using VRage.Game;
@@ -52,9 +52,6 @@ namespace VRage.ObjectBuilders.Inventory
     public class MyObjectBuilder_BlockItem : MyObjectBuilder_InventoryItem
     {
         [ProtoMember(1)]
-        public SerializableDefinitionId BlockDefId;
-
-        [XmlIgnore]
         public string ObjectBuilderType;
     }
 

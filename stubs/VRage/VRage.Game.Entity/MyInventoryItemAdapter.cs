@@ -1,10 +1,12 @@
-// Stand-in for the engine's VRage.Game.Entity: item adapters found by [MyInventoryItemAdapter], which turn other definitions (e.g. blocks) into inventory items, and the block item.
+// Stand-in for the engine's VRage.Game.Entity: item adapters found by [MyInventoryItemAdapter], which turn other definitions (e.g. blocks) into inventory items, and the block item (saved and cloned with its block's id).
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using VRage.Core;
 using VRage.Definitions.Inventory;
+using VRage.ObjectBuilder;
+using VRage.ObjectBuilders.Inventory;
 using VRageMath;
 
 namespace VRage.Game.Entity
@@ -61,11 +63,26 @@ namespace VRage.Game.Entity
         public static MyEntity SpawnEntity(MyInventoryItem item, MatrixD worldMatrix) => item == null ? null : Find(item.DefinitionId.TypeId)?.TryMakeEntity(item, worldMatrix);
     }
 
+    // Its builder keeps the block's id: the block's subtype and the name of its builder type.
+    [MyInventoryItemType(typeof(MyObjectBuilder_BlockItem))]
     public class MyInventoryBlockItem : MyInventoryItem
     {
         private static readonly Dictionary<MyDefinitionId, MyBlockItemDefinition> s_definitions = new Dictionary<MyDefinitionId, MyBlockItemDefinition>();
 
         public void Init(MyDefinitionId blockId) => Init(blockId, 1);
+
+        public override MyObjectBuilder_InventoryItem Serialize()
+        {
+            var builder = (MyObjectBuilder_BlockItem)base.Serialize();
+            builder.ObjectBuilderType = DefinitionId.TypeId.ToString();
+            return builder;
+        }
+
+        public override void Deserialize(MyObjectBuilder_InventoryItem builder)
+        {
+            base.Deserialize(builder);
+            Init(new MyDefinitionId(MyObjectBuilderType.Parse(((MyObjectBuilder_BlockItem)builder).ObjectBuilderType), builder.SubtypeName), builder.Amount);
+        }
 
         public static MyInventoryItemDefinition GetOrCreateDefinition(MyDefinitionId blockId)
         {
