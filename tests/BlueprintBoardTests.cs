@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using Medieval.Entities.Components.Blocks;
 using Medieval.Entities.Components.Grid;
-using Medieval.GameSystems.Building;
 using Medieval.GUI.Ingame.Blueprints;
 using Sandbox.Game.Gui;
 using Sandbox.Game.World;
@@ -27,13 +26,16 @@ namespace Medieval.Game.Tests
         // blueprints folder. A blueprint board is placed from the toolbar and used (E): the blueprint picked there and placed by a
         // click is a site tied to the board, none of its blocks built, and E on the board shows its progress. The mallet builds
         // nothing without planks (the HUD tells they are missing); with them, each click builds the next layer, from the ground up,
-        // and progress follows. The last one built, the site is a plain built grid and the board offers the Blueprints screen again.
+        // and progress follows (the world saved and loaded after the first: the site comes back part-way). The last one built, the
+        // site is a plain built grid and the board offers the Blueprints screen again. The placer stays after a site is placed: a
+        // second click places another site, not a built grid.
         [Fact]
         public void ABlueprintPlacedFromABoardIsBuiltLayerByLayerWithTheMallet()
         {
             MyModels.GetModel(@"Models\BlueprintBoard.mwm").Dummies["board"] = new MyModelDummy { Name = "board", Matrix = Matrix.CreateScale(2.5f) };
             using var run = GameRun.Start(new[] { "BlueprintBoard.xml" });
-            var folder = Path.Combine(MyBlueprintManager.LocalBlueprintFolder, "Three layers");
+            // The local blueprint folder of the run (not read from the game's static, which the JIT may fill before the run sets the user folder).
+            var folder = Path.Combine(run.UserDataPath, "Blueprints", "local", "Three layers");
             MyFileSystem.CopyAll(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "ThreeLayers"), folder);
             try
             {
@@ -71,26 +73,34 @@ namespace Medieval.Game.Tests
             Gui.InGameScreensTests.Click(Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyBlueprintScreen>()).OfType<MyBlueprintControl>().Single());
             run.Frames(3); // its data loaded
             Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<MyBlueprintDetailScreen>(), MyTexts.GetString(MyMedievalTexts.BlueprintDetailScreen_PlaceButton));
-            ToolsTests.LookAt(character, character.PositionComp.GetPosition() + character.WorldMatrix.Backward * 5);
-            run.Frames(2);
-            ToolsTests.Click(run);
+            // A site placed aside, then the one built (the board is tied to the last placed).
+            var facing = character.WorldMatrix;
+            foreach (var aim in new[] { facing.Left * 6, facing.Backward * 5 })
+            {
+                ToolsTests.LookAt(character, character.PositionComp.GetPosition() + aim);
+                run.Frames(2);
+                ToolsTests.Click(run);
+            }
 
             var control = board.Get<MyBlueprintControlBlockComponent>();
             var site = Assert.Single(control.Group.Components).GridData;
             var siteEntity = site.Entity;
             Assert.Equal(3, site.BlockCount);
-            MyGridDataComponent[] Built() => MySession.Static.Scene.Entities.Where(e => e.Definition?.Id.SubtypeName == "LargeGrid").Select(e => e.Get<MyGridDataComponent>()).Where(g => g != boardGrid).ToArray();
+            Assert.Equal(2, MySession.Static.Scene.Entities.Count(e => e.Definition?.Id.SubtypeName == "LargeGridBlueprint"));
+            var boardGridId = boardGrid.Entity.Id;
+            MyGridDataComponent[] Built() => MySession.Static.Scene.Entities.Where(e => e.Definition?.Id.SubtypeName == "LargeGrid" && e.Id != boardGridId).Select(e => e.Get<MyGridDataComponent>()).ToArray();
             Assert.Empty(Built());
             Near(board.PositionComp.GetPosition());
             Gui.InGameScreensTests.Tap(run, MyKeys.E);
             Assert.NotNull(MyScreenManager.GetFirstScreenOfType<MyBlueprintProgressScreen>());
             Gui.InGameScreensTests.Tap(run, MyKeys.Escape);
 
-            ToolsTests.TakeUp(run, "Mallet");
+            var mallet = ToolsTests.TakeUp(run, "Mallet");
             // The beam built last (the farthest from the post) is aimed at.
             Vector3D Center(VRage.Entity.Block.MyBlock b) => site.GetBlockWorldMatrix(b).Translation;
             var post = site.Blocks.OrderBy(b => Vector3D.Dot(Center(b), at.Up)).First();
-            Near(Center(site.Blocks.OrderBy(b => Vector3D.Distance(Center(b), Center(post))).Last()));
+            var beam = Center(site.Blocks.OrderBy(b => Vector3D.Distance(Center(b), Center(post))).Last());
+            Near(beam);
             ToolsTests.Click(run);
             Assert.Empty(Built());
             Assert.Contains(MyTexts.GetString(MyMedievalTexts.NotificationNotEnoughConstructComponents), MyHud.Notifications.Shown.Select(n => n.GetText()));
@@ -102,9 +112,26 @@ namespace Medieval.Game.Tests
                 ToolsTests.Click(run);
                 Assert.Equal(3 - layer, character.GetInventory().GetItemAmount(plank));
                 Assert.Equal(layer, Built().Sum(g => g.BlockCount));
-                if (layer == 1) // the post, on the ground
-                    Assert.True(Vector3D.Distance(Built()[0].GetBlockWorldMatrix(Built()[0].GetFirstBlock()).Translation, Center(post)) < 0.01);
                 Assert.True(control.Progress.Progress > progress || layer == 3);
+                if (layer != 1)
+                    continue;
+                // The post, on the ground. Saved (Save, Yes) and loaded (Load World, its row double-clicked): the site is back with it built, tied to the board.
+                Assert.True(Vector3D.Distance(Built()[0].GetBlockWorldMatrix(Built()[0].GetFirstBlock()).Translation, Center(post)) < 0.01);
+                SaveLoadTests.PressMenuButton(run, MyCommonTexts.ScreenMenuButtonSave);
+                Gui.InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), MyTexts.GetString(MyCommonTexts.Yes));
+                var saved = MySession.Static.CurrentPath;
+                SaveLoadTests.PressMenuButton(run, MyCommonTexts.LoadScreenButtonLoad);
+                var saves = MyScreenManager.GetFirstScreenOfType<Sandbox.Game.Screens.MyLoadWorldScreen>().Controls.OfType<MyGuiControlListbox>().Single();
+                Gui.InGameScreensTests.ClickRow(saves, saves.Items.FindIndex(i => (string)i.UserData == saved), clicks: 2);
+                run.Frames(3);
+                character = MySession.Static.LocalCharacter;
+                Assert.True(MySession.Static.Scene.TryGetEntity(board.Id, out board));
+                Assert.True(MySession.Static.Scene.TryGetEntity(siteEntity.Id, out siteEntity));
+                control = board.Get<MyBlueprintControlBlockComponent>();
+                Assert.Same(siteEntity, Assert.Single(control.Group.Components).Entity);
+                Assert.Equal(1, Built().Sum(g => g.BlockCount));
+                Gui.InGameScreensTests.Tap(run, mallet);
+                Near(beam);
             }
             run.Frames(2);
             Assert.Null(control.Group);

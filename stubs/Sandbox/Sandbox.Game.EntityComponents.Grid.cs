@@ -1,10 +1,11 @@
-// Stand-in for the engine's Sandbox.Game.EntityComponents.Grid: a grid's rigid body component (made from its builder) (static or dynamic, as set), whose body in the scene is the box of the grid's blocks, and its voxel support component (made from its builder: a grid with a corner of its box in a voxel map rests on it and is made static; nothing is in voxels block by block, support is compacted at once and updates are announced).
+// Stand-in for the engine's Sandbox.Game.EntityComponents.Grid: a grid's rigid body component (made from its builder) (static or dynamic, as set, and saved so), whose body in the scene is the box of the grid's blocks, and its voxel support component (made from its builder: a grid with a corner of its box in a voxel map rests on it and is made static; nothing is in voxels block by block, support is compacted at once and updates are announced).
 using System;
 using System.ComponentModel;
 using Havok;
 using VRage.Components.Physics;
 using VRage.Entity.Block;
 using VRage.Game.Components;
+using VRage.Game.ObjectBuilders.ComponentSystem;
 using VRage.ObjectBuilders.Components.Grid;
 using VRageMath;
 
@@ -43,6 +44,18 @@ namespace Sandbox.Game.EntityComponents.Grid
             if (RigidBody != null)
                 RigidBody.MotionType = HkMotionType.Fixed;
         }
+
+        // Saved, it keeps whether it is static.
+        public override bool IsSerialized => true;
+
+        public override MyObjectBuilder_EntityComponent Serialize(bool copy = false)
+        {
+            var builder = (MyObjectBuilder_GridRigidBodyComponent)base.Serialize(copy);
+            builder.IsStatic = IsStatic;
+            return builder;
+        }
+
+        public override void Deserialize(MyObjectBuilder_EntityComponent builder) => IsStatic = ((MyObjectBuilder_GridRigidBodyComponent)builder).IsStatic;
     }
 
     [MyComponent(typeof(MyObjectBuilder_GridVoxelSupportComponent))]

@@ -1,8 +1,11 @@
-// Stand-in for the engine's VRage.Network: event attributes and MyMultiplayer, which calls a raised [Event] method in place as a single-player game where this machine is the server.
+// Stand-in for the engine's VRage.Network: event attributes and MyMultiplayer, which calls a raised [Event] method in place as a single-player game where this machine is the server, a server method getting copies of the object builders in its arguments (as a network delivers them).
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Sandbox.Game.Multiplayer;
 using VRage.GameServices;
+using VRage.ObjectBuilders;
 using VRageMath;
 
 namespace VRage.Network
@@ -138,12 +141,27 @@ namespace VRage.Network
                 return;
             try
             {
-                handler.DynamicInvoke(args);
+                handler.DynamicInvoke(method.IsDefined(typeof(ServerAttribute), false) ? args.Select(Delivered).ToArray() : args);
             }
             catch (TargetInvocationException e) when (e.InnerException != null)
             {
                 System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
             }
+        }
+
+        // What a network delivers to a server method: a list of object builders (as an argument or a struct argument's field) as a copy.
+        private static object Delivered(object arg)
+        {
+            if (arg is IEnumerable<MyObjectBuilder_Base> builders)
+            {
+                var copy = (System.Collections.IList)Activator.CreateInstance(arg.GetType());
+                foreach (var item in builders)
+                    copy.Add(item.Clone());
+                return copy;
+            }
+            foreach (var field in arg?.GetType().IsValueType == true ? arg.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public).Where(f => !f.FieldType.IsValueType) : [])
+                field.SetValue(arg, Delivered(field.GetValue(arg)));
+            return arg;
         }
 
         public static void RaiseStaticEvent(Func<IMyEventOwner, Action> action, EndpointId targetEndpoint = default, Vector3D? position = null)

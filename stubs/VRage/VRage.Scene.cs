@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Scene: entity, group and block ids (one counter), groups (made from their saved state by [MyGroup], with the entities they name, and activated), id remapping (a saved scene's groups too), and the scene that creates entities from container definitions, loads a saved scene's entities and groups, activates, finds, merges and destroys them, and tells of a top-level entity whose saving is switched.
+// Stand-in for the engine's VRage.Scene: entity, group and block ids (one counter), groups (saved as their [MyGroup]'s object builder with the entities in them, made from that state, and activated, also when a loaded one joins the scene), id remapping (a saved scene's groups too), and the scene that creates entities from container definitions, loads a saved scene's entities and groups, activates, finds, merges and destroys them, and tells of a top-level entity whose saving is switched.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -225,7 +225,14 @@ namespace VRage.Scene
 
         public virtual void Deserialize(MyObjectBuilder_Group groupData) { Id = groupData.Id; }
 
-        public virtual MyObjectBuilder_Group Serialize() => new MyObjectBuilder_Group { Id = Id };
+        // Its state as its own object builder (its [MyGroup]'s type), with its id and the entities in it.
+        public virtual MyObjectBuilder_Group Serialize()
+        {
+            var builder = (MyObjectBuilder_Group)Activator.CreateInstance((GetType().GetCustomAttributes(typeof(MyGroupAttribute), false).FirstOrDefault() as MyGroupAttribute)?.ObjectBuilderType ?? typeof(MyObjectBuilder_Group));
+            builder.Id = Id;
+            builder.Entities = m_entities.Select(e => (ulong)e.Id.Value).ToList();
+            return builder;
+        }
     }
 
     public abstract class MyComponentGroup<TComponent> : MyGroup where TComponent : MyEntityComponent
@@ -303,6 +310,8 @@ namespace VRage.Scene
         public event Action<MyPositionComponentBase> TopLevelEntityMoved;
         public event Action<MyPositionComponentBase> TopLevelEntityResized;
         public event Action<MyEntity, Type, MyGroup, MyGroup> EntityGroupChanged;
+        // A loaded group that joins the scene (its entities in it already).
+        public event Action<MyGroup> GroupLoaded;
 
         public MyScene(string name = null)
         {
@@ -489,7 +498,7 @@ namespace VRage.Scene
             return group;
         }
 
-        // Moves the entities and groups of other into this scene; activate puts the entities in the scene.
+        // Moves the entities and groups of other into this scene; activate puts the entities in the scene, and the groups (told of, then activated) unless this is a staging scene.
         public void Merge(MyScene other, bool activate)
         {
             foreach (var entity in other.m_entities.Values.ToList())
@@ -506,6 +515,11 @@ namespace VRage.Scene
             {
                 group.Scene = this;
                 m_groups[group.Id] = group;
+                if (activate && !(this is MyStagingScene))
+                {
+                    GroupLoaded?.Invoke(group);
+                    group.Activate();
+                }
             }
             other.m_groups.Clear();
         }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Session: the session (settings, clock, players, components, scene, its planets saved with their components and written voxels and made again on load; on ready the local player without an entity is respawned and the gameplay screen with the HUD put up; on unload the persistence closes before the scene goes, and the world's screens, input contexts and coordinate systems go), an entity switched to unsaved leaves the persistence; its components made from [MySessionComponent]/[MySessionComponentDescriptor] in dependency order, and its files.
+// Stand-in for the engine's VRage.Session: the session (settings, clock, players, components, scene, its planets saved with their components and written voxels and made again on load; on ready the local player without an entity is respawned and the gameplay screen with the HUD put up; on unload the persistence closes before the scene goes, and the world's screens, input contexts and coordinate systems go), an entity switched to unsaved leaves the persistence, a loaded group joining the scene enters it; its components made from [MySessionComponent]/[MySessionComponentDescriptor] in dependency order, and its files.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -364,6 +364,7 @@ namespace VRage.Session
                 if (previous != null && previous.EntityCount == 0)
                     session.ForPersistence(p => p.RemoveGroup(previous));
             };
+            session.Scene.GroupLoaded += group => session.ForPersistence(p => p.AddGroup(group));
             OnLoading?.Invoke();
             MyIdentities.Static = new MyIdentities();
             MyPlayers.Static = new MyPlayers();
