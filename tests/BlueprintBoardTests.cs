@@ -68,25 +68,28 @@ namespace Medieval.Game.Tests
                 ToolsTests.LookAt(character, point);
                 run.Frames(2);
             }
-            Near(board.PositionComp.GetPosition());
-            Gui.InGameScreensTests.Tap(run, MyKeys.E);
-            Gui.InGameScreensTests.Click(Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyBlueprintScreen>()).OfType<MyBlueprintControl>().Single());
-            run.Frames(3); // its data loaded
-            Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<MyBlueprintDetailScreen>(), MyTexts.GetString(MyMedievalTexts.BlueprintDetailScreen_PlaceButton));
-            // A site placed aside, then the one built (the board is tied to the last placed).
-            var facing = character.WorldMatrix;
-            foreach (var aim in new[] { facing.Left * 6, facing.Backward * 5 })
+            // The board used (E), the blueprint picked on its Blueprints screen, Place, and a click at each aim (turned as the character faces).
+            void Place(params Vector3D[] aims)
             {
-                ToolsTests.LookAt(character, character.PositionComp.GetPosition() + aim);
-                run.Frames(2);
-                ToolsTests.Click(run);
+                Near(board.PositionComp.GetPosition());
+                Gui.InGameScreensTests.Tap(run, MyKeys.E);
+                Gui.InGameScreensTests.Click(Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyBlueprintScreen>()).OfType<MyBlueprintControl>().Single());
+                run.Frames(3); // its data loaded
+                Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<MyBlueprintDetailScreen>(), MyTexts.GetString(MyMedievalTexts.BlueprintDetailScreen_PlaceButton));
+                var facing = character.WorldMatrix;
+                foreach (var aim in aims)
+                {
+                    ToolsTests.LookAt(character, character.PositionComp.GetPosition() + Vector3D.TransformNormal(aim, facing));
+                    run.Frames(2);
+                    ToolsTests.Click(run);
+                }
             }
+            Place(Vector3D.Backward * 5);
 
             var control = board.Get<MyBlueprintControlBlockComponent>();
             var site = Assert.Single(control.Group.Components).GridData;
             var siteEntity = site.Entity;
             Assert.Equal(3, site.BlockCount);
-            Assert.Equal(2, MySession.Static.Scene.Entities.Count(e => e.Definition?.Id.SubtypeName == "LargeGridBlueprint"));
             var boardGridId = boardGrid.Entity.Id;
             MyGridDataComponent[] Built() => MySession.Static.Scene.Entities.Where(e => e.Definition?.Id.SubtypeName == "LargeGrid" && e.Id != boardGridId).Select(e => e.Get<MyGridDataComponent>()).ToArray();
             Assert.Empty(Built());
@@ -138,9 +141,10 @@ namespace Medieval.Game.Tests
             Assert.True(siteEntity.Closed);
             var built = Assert.Single(Built());
             Assert.All(built.Blocks, b => Assert.True(built.Entity.Get<MyGridBuildingComponent>().GetBlockState(b.Id).IsFullyBuilt));
-            Near(board.PositionComp.GetPosition());
-            Gui.InGameScreensTests.Tap(run, MyKeys.E);
-            Assert.NotNull(MyScreenManager.GetFirstScreenOfType<MyBlueprintScreen>());
+            // The board offers the Blueprints screen again; two clicks place two sites, no built grid.
+            Place(Vector3D.Left * 6, Vector3D.Right * 6);
+            Assert.Equal(2, MySession.Static.Scene.Entities.Count(e => e.Definition?.Id.SubtypeName == "LargeGridBlueprint"));
+            Assert.Single(Built());
         }
     }
 }
