@@ -236,7 +236,7 @@ namespace Sandbox.Game
         public bool AddEntity(MyEntity entity)
         {
             var item = ItemOf(entity, Entity?.Components.Get<Sandbox.Game.Entities.Character.Components.MyCharacterDetectorComponent>()?.HitPosition, out var grid, out var block);
-            if (item == null || !Add(grid != null ? item : item.Clone(item.Amount))) // a block's item is its own
+            if (item == null || !Add(item.Clone(item.Amount)))
                 return false;
             if (entity is Sandbox.Game.Entities.MyFloatingObject floating)
                 Sandbox.Game.Entities.MyFloatingObjects.Instance.RemoveFloatingObject(floating);
