@@ -329,12 +329,11 @@ namespace Medieval.Game.Tests
                 Assert.Equal(MySession.Static.LocalIdentityId, MySession.Static.Components.Get<MyAreaOwnershipSystem>().GetAreaInfo(position).Owner);
                 Assert.Equal(dugContent, TerrainTests.ContentAt(back, dug));
                 Assert.Equal(filledContent, TerrainTests.ContentAt(back, filled));
-                // Both sown spots keep their soil and crop.
-                var field = back.Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(sown).DataView.LogicalSectors[0];
+                // Both sown spots keep their soil and crop (each in its own sector's items: the spawn is random, and the two may lie either side of a sector's edge).
                 foreach (var spot in new[] { sown, again })
                 {
                     Assert.Equal("PlantedSoil", TerrainTests.MaterialAt(back, spot));
-                    Assert.NotEqual(-1, field.GetClosestItemInside(spot, 0.5f));
+                    Assert.NotEqual(-1, back.Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(spot).DataView.LogicalSectors[0].GetClosestItemInside(spot, 0.5f));
                 }
                 var sector = back.Components.Get<MyPlanetEnvironmentComponent>().GetSectorForPosition(oak).DataView.LogicalSectors[0];
                 var tree = sector.GetClosestItemInside(oak, 0.5f);
