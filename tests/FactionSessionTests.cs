@@ -22,7 +22,8 @@ namespace Medieval.Game.Tests
 {
     public class FactionSessionTests : IDisposable
     {
-        private readonly string m_userData = Path.Combine(Path.GetTempPath(), "factions-" + Guid.NewGuid().ToString("N"));
+        // This process's user data folder (GameRun's): the game keeps paths such as the local blueprint folder in statics from the first session.
+        private readonly string m_userData = new GameRun().UserDataPath;
 
         public void Dispose()
         {

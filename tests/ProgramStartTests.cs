@@ -9,7 +9,8 @@ namespace Medieval.Game.Tests
 {
     public class ProgramStartTests : IDisposable
     {
-        private readonly string m_userData = Path.Combine(Path.GetTempPath(), "start-" + Guid.NewGuid().ToString("N"));
+        // This process's user data folder (GameRun's), as every start of the test process has (see FactionSessionTests).
+        private readonly string m_userData = new GameRun().UserDataPath;
 
         public void Dispose()
         {
