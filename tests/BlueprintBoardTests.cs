@@ -58,6 +58,9 @@ namespace Medieval.Game.Tests
             character.GetInventory().AddItems(plank, 1);
             var boardGrid = ToolsTests.PlaceFromToolbar(run, "blueprint board");
             var board = boardGrid.Entity.Get<MyGridHierarchyComponent>().GetBlockEntity(boardGrid.GetFirstBlock().Id);
+            // The blueprint's saved grid has the id that the board's grid has in this world: its ghost must not take the board's place.
+            var blueprintFile = Path.Combine(run.UserDataPath, "Blueprints", "local", "Three layers", "bp.sbc");
+            File.WriteAllText(blueprintFile, File.ReadAllText(blueprintFile).Replace("<EntityId>18</EntityId>", $"<EntityId>{boardGrid.Entity.Id.Value}</EntityId>"));
             Gui.InGameScreensTests.Tap(run, MyKeys.D1);
             // The character walks up to a point (within 2 m of the ground 2 m before it, coming from where it stands) and looks at it.
             void Near(Vector3D point)

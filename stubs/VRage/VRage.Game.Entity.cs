@@ -48,7 +48,7 @@ namespace VRage.Game.Entity
 
         public MyEntityComponentContainer Components { get; }
         public MyEntityComponentContainer Container => Components;
-        public EntityId Id { get; private set; }
+        public EntityId Id { get; internal set; }
         public long EntityId => Id.Value;
         public MyContainerDefinition Definition { get; internal set; }
         public MyDefinitionId? DefinitionId => Definition?.Id;

@@ -393,6 +393,9 @@ namespace VRage.Scene
             if (entity.InScene)
                 return;
             entity.Scene = this;
+            // An entity whose id another of the scene holds (a ghost loaded from a blueprint's saved builders) takes a new one.
+            while (m_entities.TryGetValue(entity.Id, out var holder) && holder != entity)
+                entity.Id = AllocateId();
             m_entities[entity.Id] = entity;
             entity.InScene = true;
             if (!(this is MyStagingScene))
