@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Scene: entity, group and block ids (one counter), groups (saved as their [MyGroup]'s object builder with the entities in them, made from that state, and activated, also when a loaded one joins the scene), id remapping (a saved scene's groups too), and the scene that creates entities from container definitions, loads a saved scene's entities and groups, activates, finds, merges and destroys them, and tells of a top-level entity whose saving is switched.
+// Stand-in for the engine's VRage.Scene: entity, group and block ids (one counter), groups (saved as their [MyGroup]'s object builder with the entities in them, made from that state, and activated, also when a loaded one joins the scene), id remapping (a saved scene's groups too), and the scene that creates entities from container definitions, loads a saved scene's entities and groups, activates (an entity whose id another of the scene holds taking a new one), finds, merges and destroys them, and tells of a top-level entity whose saving is switched.
 using System;
 using System.Collections.Generic;
 using System.Linq;
