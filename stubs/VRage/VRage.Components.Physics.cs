@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Components.Physics: the physics component and its rigid body, plain (it keeps velocities, mass and flags and simulates nothing), and constraints between two entities made by [MyConstraint] from their definitions.
+// Stand-in for the engine's VRage.Components.Physics: the physics component and its rigid body, plain (it keeps velocities, mass and flags and simulates nothing), constraints between two entities made by [MyConstraint] from their definitions (or their saved builders), and the constraint group, saved with its constraints and, loaded, linking each again between its two entities' attachments.
 using System;
 using Havok;
 using VRage.Game.Components;
@@ -127,6 +127,7 @@ namespace VRage.Components.Physics
     using VRage.Game.Entity;
     using VRage.Library.Collections;
     using VRage.ObjectBuilders.Components.Physics;
+    using VRage.ObjectBuilders.Scene;
     using VRage.Scene;
 
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
@@ -413,9 +414,44 @@ namespace VRage.Components.Physics
 
     // Entities joined by constraints; linking two attachments with a constraint as link data attaches it.
     // Seen from the bodies, the entities' top-most physics are the nodes and the constraints between their attachments the edges.
+    // Saved with its constraints' builders; a loaded one links each constraint, made again, between its two entities' attachments once both are in it (as it activates or an awaited entity joins).
+    [MyGroup(typeof(MyObjectBuilder_PhysicsConstraintGroup), true)]
     public class MyPhysicsConstraintGroup : MyComponentGroup<MyConstraintAttachmentComponent>
     {
         private readonly Dictionary<ConstraintId, MyConstraint> m_constraints = new Dictionary<ConstraintId, MyConstraint>();
+        private List<MyObjectBuilder_Constraint> m_loadedConstraints = new List<MyObjectBuilder_Constraint>();
+
+        public override void Deserialize(MyObjectBuilder_Group groupData)
+        {
+            base.Deserialize(groupData);
+            m_loadedConstraints = ((MyObjectBuilder_PhysicsConstraintGroup)groupData).Constraints.ToList();
+        }
+
+        // With its constraints, and the loaded ones still waiting for an entity.
+        public override MyObjectBuilder_Group Serialize()
+        {
+            var builder = (MyObjectBuilder_PhysicsConstraintGroup)base.Serialize();
+            builder.Constraints = m_constraints.Values.Select(c => c.Serialize()).Concat(m_loadedConstraints).ToList();
+            return builder;
+        }
+
+        protected override void OnActivate() => LinkLoaded();
+
+        protected internal override void OnAwaitedJoined() => LinkLoaded();
+
+        // Each loaded constraint whose two entities are in it is made again and linked between their attachments.
+        private void LinkLoaded()
+        {
+            foreach (var saved in m_loadedConstraints.ToList())
+            {
+                var left = Entities.FirstOrDefault(e => e.Id == saved.Left)?.Components.Get<MyConstraintAttachmentComponent>();
+                var right = Entities.FirstOrDefault(e => e.Id == saved.Right)?.Components.Get<MyConstraintAttachmentComponent>();
+                if (left == null || right == null)
+                    continue;
+                m_loadedConstraints.Remove(saved);
+                OnLinked(left, right, MyConstraint.Factory.CreateInstance(saved));
+            }
+        }
 
         public IReadOnlyDictionary<ConstraintId, MyConstraint> Constraints => m_constraints;
 

@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Scene: entity, group and block ids (one counter), groups (saved as their [MyGroup]'s object builder with the entities in them, made from that state, and activated, also when a loaded one joins the scene), id remapping (a saved scene's groups too), and the scene that creates entities from container definitions, loads a saved scene's entities and groups, activates (an entity whose id another of the scene holds taking a new one), finds, merges and destroys them, and tells of a top-level entity whose saving is switched.
+// Stand-in for the engine's VRage.Scene: entity, group and block ids (one counter), groups (saved as their [MyGroup]'s object builder with the entities in them, made from that state, the entities named that are not in the scene yet joining as they come in, and activated, also when a loaded one joins the scene), id remapping (a saved scene's groups too, their constraints' entities), and the scene that creates entities from container definitions, loads a saved scene's entities and groups, activates (an entity whose id another of the scene holds taking a new one), finds, merges and destroys them, and tells of a top-level entity whose saving is switched.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -203,6 +203,8 @@ namespace VRage.Scene
         public int EntityCount => m_entities.Count;
         public bool Active => Scene != null && m_entities.Count > 0;
         public bool Save { get; set; } = true;
+        // The ids of entities a loaded group names that its scene did not hold yet: each joins it when it comes into the scene.
+        internal readonly HashSet<ulong> Awaited = new HashSet<ulong>();
 
         public BoundingBoxD GetWorldBounds()
         {
@@ -222,6 +224,8 @@ namespace VRage.Scene
         protected virtual void OnSplit(MyGroup split) { }
         protected virtual void OnActivate() { }
         protected virtual void OnDeactivate() { }
+        // An entity it awaited joined it in a live scene.
+        protected internal virtual void OnAwaitedJoined() { }
 
         public virtual void Deserialize(MyObjectBuilder_Group groupData) { Id = groupData.Id; }
 
@@ -373,6 +377,11 @@ namespace VRage.Scene
                 group.Id = remapper.RemapObject(SceneObjectTypeId.Group, group.Id);
                 group.Entities = group.Entities?.Select(id => remapper.RemapObject(SceneObjectTypeId.Entity, id)).ToList();
                 group.Edges = group.Edges?.Select(e => new SerializableEdge(remapper.RemapObject(SceneObjectTypeId.Entity, e.From), remapper.RemapObject(SceneObjectTypeId.Entity, e.To))).ToList();
+                foreach (var constraint in (group as MyObjectBuilder_PhysicsConstraintGroup)?.Constraints ?? new List<VRage.ObjectBuilders.Components.Physics.MyObjectBuilder_Constraint>())
+                {
+                    constraint.Left = remapper.RemapEntityId(constraint.Left);
+                    constraint.Right = remapper.RemapEntityId(constraint.Right);
+                }
             }
         }
 
@@ -400,6 +409,12 @@ namespace VRage.Scene
             entity.InScene = true;
             if (!(this is MyStagingScene))
                 entity.Components.OnAddedToScene();
+            foreach (var group in m_groups.Values.Where(g => g.Awaited.Remove((ulong)entity.Id.Value)).ToList())
+            {
+                SetGroup(group.GetType(), entity, group);
+                if (!(this is MyStagingScene))
+                    group.OnAwaitedJoined();
+            }
             entity.PositionComp.OnPositionChanged += OnEntityMoved;
             entity.PositionComp.OnLocalAABBChanged += OnEntityResized;
             EntityActivated?.Invoke(entity);
@@ -466,8 +481,8 @@ namespace VRage.Scene
 
         internal void SetGroup<T>(MyEntity entity, T group) where T : MyGroup => SetGroup(typeof(T), entity, group);
 
-        // The entity's group of the type set (none: it leaves it); a group left with no entity goes from the scene.
-        internal void SetGroup(Type type, MyEntity entity, MyGroup group)
+        // The entity's group of the type set (none: it leaves it), the change told unless not to; a group left with no entity goes from the scene.
+        internal void SetGroup(Type type, MyEntity entity, MyGroup group, bool tell = true)
         {
             var previous = entity.GetGroup(type);
             if (previous == group)
@@ -477,7 +492,8 @@ namespace VRage.Scene
                 m_groups.Remove(previous.Id);
             entity.SetGroup(type, group);
             group?.AddEntity(entity);
-            EntityGroupChanged?.Invoke(entity, type, previous, group);
+            if (tell)
+                EntityGroupChanged?.Invoke(entity, type, previous, group);
         }
 
         // Makes a group from its saved state, with its id, among the scene's groups; the entities it names (and its edges join) in the
@@ -493,12 +509,22 @@ namespace VRage.Scene
             if (group.Id.Value == 0)
                 group.Id = new GroupId(AllocateId().Value);
             m_groups[group.Id] = group;
-            foreach (var id in (builder.Entities ?? new List<ulong>()).Concat(builder.Edges?.SelectMany(e => new[] { e.From, e.To }) ?? new ulong[0]))
-                if (TryGetEntity((EntityId)id, out var entity))
-                    SetGroup(type, entity, group);
+            group.Awaited.UnionWith((builder.Entities ?? new List<ulong>()).Concat(builder.Edges?.SelectMany(e => new[] { e.From, e.To }) ?? new ulong[0]));
+            JoinAwaited(group, true);
             if (activate)
                 group.Activate();
             return group;
+        }
+
+        // The entities the group awaits that this scene holds join it (each change told, or not: as members it came with).
+        private void JoinAwaited(MyGroup group, bool tell)
+        {
+            foreach (var id in group.Awaited.ToList())
+                if (TryGetEntity((EntityId)id, out var entity))
+                {
+                    group.Awaited.Remove(id);
+                    SetGroup(group.GetType(), entity, group, tell);
+                }
         }
 
         // Moves the entities and groups of other into this scene; activate puts the entities in the scene, and the groups (told of, then activated) unless this is a staging scene.
@@ -518,6 +544,7 @@ namespace VRage.Scene
             {
                 group.Scene = this;
                 m_groups[group.Id] = group;
+                JoinAwaited(group, false);
                 if (activate && !(this is MyStagingScene))
                 {
                     GroupLoaded?.Invoke(group);
