@@ -33,6 +33,7 @@ using VRage.Logging;
 using Medieval.GameSystems.Building;
 using Sandbox.Entities.Components;
 using Medieval.Entities.Components.Trees;
+using Medieval.Entities.Components.Mechanical;
 using VRage.Models;
 using Xunit;
 
@@ -229,6 +230,72 @@ namespace Medieval.Game.Tests
             Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), MyTexts.GetString(MyMedievalTexts.MainMenu_Continue));
             Assert.Equal(Path.Combine(run.UserDataPath, "Saves", name), MySession.Static.CurrentPath);
             run.Frames(3);
+        }
+
+        // Four posts placed from the toolbar (ahead, right, behind, left), the first two and the last two tied by the rope tool, and a crank
+        // ahead-left with its wheel (a sub-block on a small grid of its own, held by a hinge): saved and loaded back, each pair is tied by
+        // one rope as long as before, the crank has one wheel, held by the hinge its attachment shares with the crank, and no error is logged.
+        [Fact]
+        public void TiedPostsAndACrankWithItsWheelComeBackAsTheyWere()
+        {
+            MyModels.GetModel(@"Models\Crank.mwm").BoundingBox = new BoundingBox(new Vector3(-1.25f), new Vector3(1.25f));
+            MyModels.GetModel(@"Models\Crank.mwm").Dummies["wheel"] = new MyModelDummy { Name = "wheel", Matrix = Matrix.CreateTranslation(1.4f, 0, 0) };
+            using var run = GameRun.Start(new[] { "Building.xml", "Rope.xml", "Crank.xml" }, "-quicklaunch");
+            run.Frames(2);
+            var character = MySession.Static.LocalCharacter;
+            character.GetInventory().AddItems(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Timber"), 5);
+            character.GetInventory().AddItems(new MyDefinitionId(typeof(MyObjectBuilder_HandItem), "Rope"), 2);
+            var at = character.PositionComp.WorldMatrix;
+            var grids = new List<MyGridDataComponent> { ToolsTests.PlaceFromToolbar(run, "post") };
+            foreach (var direction in new[] { at.Right, at.Backward, at.Left })
+            {
+                ToolsTests.LookAt(character, at.Translation + direction * 9.8);
+                run.Frames(2);
+                grids.Add(ToolsTests.ClickPlace(run));
+            }
+            ToolsTests.LookAt(character, at.Translation + Vector3D.Normalize(at.Forward + at.Left) * 9.8);
+            var crank = ToolsTests.PlaceFromToolbar(run, "crank", MyKeys.D2);
+            var ids = grids.Concat(new[] { crank }).Select(g => g.Entity.Get<MyGridHierarchyComponent>().GetBlockEntity(g.GetFirstBlock().Id).Id).ToList();
+            ToolsTests.TakeUp(run, "Rope");
+            foreach (var post in grids)
+            {
+                var center = post.GetBlockWorldMatrix(post.GetFirstBlock()).Translation;
+                ToolsTests.LookAt(character, center);
+                ToolsTests.WalkUpTo(run, character, center);
+                ToolsTests.Click(run);
+            }
+
+            MyEntity Block(int i)
+            {
+                Assert.True(MySession.Static.Scene.TryGetEntity(ids[i], out var entity));
+                return entity;
+            }
+            // Each pair's one rope and its length; the crank's wheels.
+            float Rope(int i)
+            {
+                var rope = Assert.IsType<MyRopeConstraint>(Assert.Single(Block(i).Get<MyMechanicalRopeAttachmentComponent>().Constraints));
+                Assert.Same(rope, Assert.Single(Block(i + 1).Get<MyMechanicalRopeAttachmentComponent>().Constraints));
+                return rope.MaxRopeLength;
+            }
+            List<MyEntity> Wheels() => MySession.Static.Scene.Entities.Where(e => e.Components.Get<MyGridDataComponent>() is { BlockCount: 1 } g && g.GetFirstBlock().Definition.Id.SubtypeName == "CrankWheel").ToList();
+            var lengths = new[] { Rope(0), Rope(2) };
+            Assert.Single(Wheels());
+
+            var errors = new List<string>();
+            System.Action<MyLogSeverity, string> onLine = (severity, message) => { if (severity >= MyLogSeverity.Error) errors.Add(message); };
+            MyLog.Default.LineWritten += onLine;
+            SaveLoadAndContinue(run, () =>
+            {
+                Assert.Equal(lengths, new[] { Rope(0), Rope(2) });
+                var wheel = Assert.Single(Wheels());
+                var axle = Block(4).Get<MyMechanicalSubBlockComponent>();
+                var hinge = Assert.IsType<MyHingeConstraint>(Assert.Single(axle.Constraints));
+                var attachment = wheel.Get<MyGridHierarchyComponent>().GetBlockEntity(wheel.Get<MyGridDataComponent>().GetFirstBlock().Id).Get<MyMechanicalAttachmentComponent>();
+                Assert.Same(hinge, Assert.Single(attachment.Constraints));
+                Assert.Contains(wheel, axle.GetGroup().Entities.Select(e => e.GetTopMostParent()));
+            });
+            MyLog.Default.LineWritten -= onLine;
+            Assert.Empty(errors);
         }
 
         // The tree pieces in the world: for each, its parts left, whether it is fixed, and where it is.

@@ -117,7 +117,7 @@ namespace Medieval.Game.Tests
         }
 
         // The primary button, clicked; the grid (not the placer's ghost) that got a block, if any.
-        private static MyGridDataComponent ClickPlace(GameRun run)
+        internal static MyGridDataComponent ClickPlace(GameRun run)
         {
             IEnumerable<MyGridDataComponent> Grids() => Sandbox.Game.World.MySession.Static.Scene.Entities.Where(e => !e.HasTag(VRage.Definitions.Grid.MyGridFamilyDefinition.GhostGridTag))
                 .Select(e => e.Components.Get<MyGridDataComponent>()).Where(g => g != null);
