@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.Game.Entity: the entity, which holds its components, position, hierarchy, groups and scene, is built from its container definition, and on Close is marked for close and closed when the frame's updates end (leaving its groups).
+// Stand-in for the engine's VRage.Game.Entity: the entity, which holds its components, position, hierarchy, groups and scene, is built from its container definition (but for the components that its saved builder names as having left it: saved, it names those of its definition it no longer has), and on Close is marked for close and closed when the frame's updates end (leaving its groups).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -39,6 +39,7 @@ namespace VRage.Game.Entity
     public class MyEntity
     {
         private readonly Dictionary<Type, MyGroup> m_groups = new Dictionary<Type, MyGroup>();
+        private readonly Dictionary<MyContainerDefinition.Component, MyEntityComponent> m_fromDefinition = new Dictionary<MyContainerDefinition.Component, MyEntityComponent>();
 
         public MyEntity()
         {
@@ -176,20 +177,28 @@ namespace VRage.Game.Entity
                 m_groups[type] = group;
         }
 
-        // Makes the components the container definition lists, adds them in dependency order, and has each read its
-        // saved state from builder, when given, once it is in place.
+        // Makes the components the container definition lists (but those the builder, when given, names as having left
+        // the entity), adds them in dependency order, and has each read its saved state from builder once it is in place.
         internal void InitFromDefinition(MyContainerDefinition definition, MyObjectBuilder_EntityBase builder)
         {
             Definition = definition;
             var components = new List<MyEntityComponent>();
             var restored = new Dictionary<MyEntityComponent, MyObjectBuilder_EntityComponent>();
             var saved = builder?.ComponentContainer?.Components.ToList() ?? new List<MyObjectBuilder_EntityComponent>();
+            var removed = builder?.ComponentContainer?.Removed ?? new List<SerializableDefinitionId>();
+            var left = new List<MyEntityComponent>();
             if (definition != null)
                 foreach (var entry in definition.Components)
                 {
                     var component = MyComponentFactory.CreateInstance(entry.Type, entry.Definition);
                     if (component == null)
                         continue;
+                    // One that had left leaves again: the components that depended on it joined while it was there.
+                    if (removed.Any(id => (MyDefinitionId)id == entry.DefinitionId))
+                    {
+                        left.Add(component);
+                        continue;
+                    }
                     var state = saved.FirstOrDefault(s => s.GetType() == entry.Type && (string.IsNullOrEmpty(entry.Subtype) || string.IsNullOrEmpty(s.SubtypeName) || s.SubtypeName == entry.Subtype));
                     if (state != null)
                     {
@@ -197,6 +206,7 @@ namespace VRage.Game.Entity
                         restored[component] = state;
                     }
                     components.Add(component);
+                    m_fromDefinition[entry] = component;
                 }
             foreach (var state in saved)
             {
@@ -209,7 +219,7 @@ namespace VRage.Game.Entity
             }
             if (!components.OfType<MyComponentEventBus>().Any() && components.Any(c => c.GetType().GetCustomAttributes(typeof(MyDependencyAttribute), true).Cast<MyDependencyAttribute>().Any(d => d.Dependency == typeof(MyComponentEventBus))))
                 components.Add(new MyComponentEventBus());
-            components.RemoveAll(c => !MyComponentFactory.HasCriticalDependencies(c, components));
+            components.RemoveAll(c => !MyComponentFactory.HasCriticalDependencies(c, components.Concat(left)));
             if (builder != null)
             {
                 if (builder.EntityId != 0)
@@ -240,6 +250,11 @@ namespace VRage.Game.Entity
             foreach (var component in Components)
                 if (component.IsSerialized && component.Serialize(copy) is MyObjectBuilder_EntityComponent state)
                     builder.ComponentContainer.Components.Add(state);
+            // Saved (not copied into another entity), a component of its container definition that the entity no longer has
+            // (one that left it) is named as removed.
+            foreach (var entry in Definition?.Components ?? new List<MyContainerDefinition.Component>())
+                if (!copy && (!m_fromDefinition.TryGetValue(entry, out var made) || !Components.Contains(made)))
+                    (builder.ComponentContainer.Removed ??= new List<SerializableDefinitionId>()).Add(entry.DefinitionId);
             return builder;
         }
 

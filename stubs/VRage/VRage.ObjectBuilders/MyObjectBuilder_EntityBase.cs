@@ -1,4 +1,4 @@
-// Stand-in for the engine's VRage.ObjectBuilders: the saved entity (its ids remapped with its components'; morphed into another container with the state of that container's components) and its component container.
+// Stand-in for the engine's VRage.ObjectBuilders: the saved entity (its ids remapped with its components'; morphed into another container with the state of that container's components) and its component container (the components' states, and the container definition's components that had left the entity).
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
@@ -55,6 +55,10 @@ namespace VRage.ObjectBuilders
     {
         [XmlArrayItem("Component")]
         public List<MyObjectBuilder_EntityComponent> Components = new List<MyObjectBuilder_EntityComponent>();
+
+        // The components of the entity's container definition that had left it when it was saved (their builder type and subtype).
+        [XmlArrayItem("Component")]
+        public List<SerializableDefinitionId> Removed;
 
         public T GetComponent<T>() where T : MyObjectBuilder_EntityComponent => Components.OfType<T>().FirstOrDefault();
 
