@@ -140,8 +140,8 @@ namespace Medieval.Game.Tests
             var stakeKit = new MyDefinitionId(typeof(MyObjectBuilder_HandItem), "Stake");
             character.GetInventory().AddItems(stakeKit, 2);
             ToolsTests.TakeUp(run, stakeKit);
-            // Behind on the right and left, and ahead beyond the aim.
-            var stakes = new[] { at.Right * 3 - at.Forward, -at.Right * 3 - at.Forward, at.Forward * 4.5 }.Select(offset =>
+            // Behind on the right and left, and ahead beyond the aim (the ground there within the 5 m reach from the eyes).
+            var stakes = new[] { at.Right * 3 - at.Forward, -at.Right * 3 - at.Forward, at.Forward * 4 }.Select(offset =>
             {
                 ToolsTests.LookAt(character, at.Translation + offset);
                 run.Frames(1);
