@@ -153,6 +153,8 @@ namespace Medieval.AI
 						// A block without a definition counts as valid. One with a definition is
 						// valid only when the stored weapon hardness is strictly greater than its
 						// material hardness.
+						if (bBlock == null)
+							return false;
 						if (bBlock.Definition == null)
 							return true;
 						if (bBlock.Definition != null && targetMemory.WeaponHardness > bBlock.Definition.PhysicalMaterial.Hardness)
@@ -412,9 +414,8 @@ namespace Medieval.AI
 				{
 					continue;
 				}
-				// This stores the rounded world centre of the voxel, not the voxel coordinate
-				// taken from the set.
-				foundTargetGrid = new Vector3I(worldAABB.Center);
+				// This stores the voxel coordinate taken from the set.
+				foundTargetGrid = coord;
 				foundTargetInCache = true;
 				break;
 			}
