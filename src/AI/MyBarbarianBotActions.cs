@@ -495,8 +495,8 @@ namespace Medieval.AI
 		[MyBehaviorTreeAction("SwitchToShootingWeapon", MyBehaviorTreeActionType.INIT)]
 		protected void Init_SwitchToShootingWeapon()
 		{
-			// Equips nothing; a target is set only when a melee item is already equipped,
-			// otherwise SwitchToWeapon fails.
+			// Equips a ranged item from the inventory; with none, no target is set and
+			// SwitchToWeapon fails.
 			m_switchingToWeapon = null;
 			m_switchingDelayCounter = SWITCHING_WEAPON_DELAY_MS;
             foreach (var item in m_bot.AgentEntity.GetInventory().Items)
@@ -504,7 +504,7 @@ namespace Medieval.AI
                 var handItem = item.GetDefinition() as MyHandItemDefinition;
                 if (handItem != null)
                 {
-                    if (handItem.GetBehavior<MyMeleeWeaponBehaviorDefinition>() != null)
+                    if (handItem.GetBehavior<MyRangedWeaponBehaviorDefinition>() != null)
                     {
                         var itemDefId = handItem.Id;
 
@@ -512,6 +512,11 @@ namespace Medieval.AI
                         {
                             m_switchingToWeapon = itemDefId;
                             m_switchingDelayCounter = 0;
+                        }
+                        else
+                        {
+                            m_equipment.EquipItem((MyHandItem)item);
+                            m_switchingToWeapon = itemDefId;
                         }
                     }
                 }
