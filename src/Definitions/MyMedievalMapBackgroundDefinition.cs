@@ -211,6 +211,10 @@ namespace Medieval.Definitions
 					// a log.
 					if (biomeSprite.Biome < 0 || biomeSprite.Biome > byte.MaxValue)
 						continue;
+					// Like a height entry, one without sprites is skipped: an empty variant list
+					// cannot be drawn from.
+					if (biomeSprite.Sprites == null || biomeSprite.Sprites.Length == 0)
+						continue;
 
 					for (int j = 0; j < biomeSprite.Sprites.Length; ++j)
 					{
