@@ -63,7 +63,7 @@ namespace Medieval.Definitions.Quests.Conditions
 
 			if (CompletedDescription != MyStringId.NullOrEmpty)
 				list.Add(MyTexts.GetString(CompletedDescription));
-			else
+			else if (m_children != null)
 			{
 				// Hidden children add nothing to the completed summary.
 				foreach (var child in m_children)
