@@ -201,10 +201,10 @@ namespace Medieval.Definitions.Quests.Conditions
 			var list = base.GetCompletedDescription();
 			if (QuestSubtypeId != MyStringHash.NullOrEmpty)
 			{
-				// Lookup passes false, and the result's DisplayNameText is read without a null
-				// check.
+				// Lookup passes false; a quest that is not loaded is named by the unspecified quest
+				// text, as in the condition's active description.
 				var questDef = MyDefinitionManager.Get<MyQuestDefinition>(QuestSubtypeId, false);
-				list.Add(string.Format(MyTexts.GetString(MyMedievalTexts.QuestCondition_QuestCompleted_Completed), questDef.DisplayNameText));
+				list.Add(string.Format(MyTexts.GetString(MyMedievalTexts.QuestCondition_QuestCompleted_Completed), questDef?.DisplayNameText ?? MyTexts.GetString(MyMedievalTexts.QuestCondition_UnspecifiedQuest)));
 			}
 			return list;
 		}
@@ -236,7 +236,7 @@ namespace Medieval.Definitions.Quests.Conditions
 			if (QuestSubtypeId != MyStringHash.NullOrEmpty)
 			{
 				var questDef = MyDefinitionManager.Get<MyQuestDefinition>(QuestSubtypeId, false);
-				list.Add(string.Format(MyTexts.GetString(MyMedievalTexts.QuestCondition_QuestFailed_Completed), questDef.DisplayNameText));
+				list.Add(string.Format(MyTexts.GetString(MyMedievalTexts.QuestCondition_QuestFailed_Completed), questDef?.DisplayNameText ?? MyTexts.GetString(MyMedievalTexts.QuestCondition_UnspecifiedQuest)));
 			}
 			return list;
 		}
@@ -269,7 +269,7 @@ namespace Medieval.Definitions.Quests.Conditions
 			if (QuestSubtypeId != MyStringHash.NullOrEmpty)
 			{
 				var questDef = MyDefinitionManager.Get<MyQuestDefinition>(QuestSubtypeId, false);
-				list.Add(string.Format(MyTexts.GetString(MyMedievalTexts.QuestCondition_QuestStarted_Completed), questDef.DisplayNameText));
+				list.Add(string.Format(MyTexts.GetString(MyMedievalTexts.QuestCondition_QuestStarted_Completed), questDef?.DisplayNameText ?? MyTexts.GetString(MyMedievalTexts.QuestCondition_UnspecifiedQuest)));
 			}
 			return list;
 		}
