@@ -131,7 +131,8 @@ namespace Medieval.EngineSystems.Discord
             else if (!m_isEnabled && MySandboxGame.Config.EnableDiscord)
             {
                 InitDiscord();
-                DiscordRpc.UpdatePresence(ref m_presence);
+                try { DiscordRpc.UpdatePresence(ref m_presence); }
+                catch { }
             }
 
             if (m_isEnabled)
