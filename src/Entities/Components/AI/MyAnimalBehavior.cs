@@ -62,11 +62,11 @@ namespace Medieval.Entities.Components.AI
         protected virtual IEnumerator FindFood()
         {
             // Hunger grows by 10% every three seconds of game time until it reaches the sated
-            // threshold, e.g. 10 becomes 11, then 12.1. A value of zero or below never grows, so
-            // the loop would not end.
+            // threshold, e.g. 10 becomes 11, then 12.1. A value of zero or below instead rises
+            // by 5 each step until it is positive.
             while (Hunger < Definition.SatedThreshold)
             {
-                Hunger.SetCurrent(Hunger * 1.1f, true);
+                Hunger.SetCurrent(Hunger > 0 ? Hunger * 1.1f : Hunger + 5, true);
                 yield return new VRage.Components.Entity.WaitForGameTime(TimeSpan.FromSeconds(3));
             }
 
