@@ -226,6 +226,11 @@ namespace Medieval.Entities.Components.AI
 
             // unregister ourselves from the target's on death event
             ActiveTarget.Get<MyEntityStatComponent>().UnregisterOnDiedEvent(OnTargetDied);
+            var targetPosComp = ActiveTarget.Get<MyPositionComponent>();
+            if (targetPosComp != null)
+            {
+                targetPosComp.OnPositionChanged -= OnTargetMoved;
+            }
             ActiveTarget = null;
             m_coroutineComponent.StopAllCoroutines();
             m_coroutineComponent.StartCoroutine(WanderAround());
