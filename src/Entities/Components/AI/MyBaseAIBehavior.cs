@@ -319,7 +319,7 @@ namespace Medieval.Entities.Components.AI
 			{
 				return false;
 			}
-			if (Vector3D.Dot(worldPosition2 - worldPosition, base.Entity.PositionComp.WorldMatrix.Forward) < (double)AIDefinition.VisionCone)
+			if (Vector3D.Dot(Vector3D.Normalize(worldPosition2 - worldPosition), base.Entity.PositionComp.WorldMatrix.Forward) < (double)AIDefinition.VisionCone)
 			{
 				return false;
 			}
