@@ -337,15 +337,15 @@ namespace Medieval.Entities.Components.AI
                             continue;
 
                         // GetStorage is given the sector item index and returns a storage-local
-                        // index. The support and data checks below pass the sector index i.
+                        // index. The support and data checks below pass that storage-local index.
                         sector.DataView.GetStorage(i, out int index, out var storage);
 
-                        if (!storage.SupportsAction(i, MyGatherableEnvironmentModule.GatherAction))
+                        if (!storage.SupportsAction(index, MyGatherableEnvironmentModule.GatherAction))
                             continue;
 
                         var growableModule = storage.GetModule<MyGrowableEnvironmentStorageModule>();
 
-                        if (!growableModule.TryGetActionData(i, MyGatherableEnvironmentModule.GatherAction, out var data))
+                        if (!growableModule.TryGetActionData(index, MyGatherableEnvironmentModule.GatherAction, out var data))
                             continue;
 
                         float value = GetFoodValue(data.Id);
