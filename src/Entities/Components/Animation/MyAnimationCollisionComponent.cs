@@ -75,10 +75,12 @@ namespace Medieval.Entities.Components.Animation
         public override void OnRemovedFromScene()
         {
             ((IMyAnimationDynamicOffset)this).Enabled = false;
-            m_animationComponent.Callbacks.UnregisterCallback(m_strIdEnableCollision, AnimEngineRequestedEnable);
+            if (m_animationComponent != null)
+                m_animationComponent.Callbacks.UnregisterCallback(m_strIdEnableCollision, AnimEngineRequestedEnable);
             m_animationComponent = null;
-            foreach (var pt in m_bones)
-                pt.Dispose();
+            if (m_bones != null)
+                foreach (var pt in m_bones)
+                    pt.Dispose();
             m_bones = null;
         }
 
