@@ -130,7 +130,7 @@ namespace Medieval.Entities.Components.Blocks
 		{
 			if (m_observedPlanet != null)
 			{
-				m_observedPlanet.Components?.Get<MyPlanetaryWaypointComponent>().RemoveWaypointProvider(this);
+				m_observedPlanet.Components?.Get<MyPlanetaryWaypointComponent>()?.RemoveWaypointProvider(this);
 				m_observedPlanet = null;
 			}
 
