@@ -160,6 +160,7 @@ namespace Medieval.Entities.Components.Character
             }
 
             // Check if item is equipped
+            if (m_equipment != null)
             foreach (var equipment in m_equipment.EquippedItems)
             {
                 // A match by definition means the hotkey acts as a toggle and takes the item off.
