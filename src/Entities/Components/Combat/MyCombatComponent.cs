@@ -1249,7 +1249,7 @@ namespace Medieval.Entities.Components.Combat
                         {
                             var player = MyPlayers.Static.GetControllingPlayer(Entity);
                             if (player != null)
-                                MyMultiplayer.RaiseStaticEvent(x => PlaySound, cueId.Hash.String, player);
+                                MyMultiplayer.RaiseEvent(this, x => x.PlaySound, cueId.Hash.String, player);
                         }
                     }
                 }
