@@ -378,7 +378,7 @@ namespace Medieval.Entities.Components.Combat
 					angleDeg = MathHelper.ToDegrees(angle);
 					// Relocking checks the detector's range, not UnlockingDistance, so a target
 					// can be reacquired from farther away than where it unlocks.
-					if (distance > m_targeting.GetDetectionDistance() || angleDeg > UnlockingAngle || height > UnlockingHeight)
+					if (distance > m_targeting.GetDetectionDistance() || Math.Abs(angleDeg) > UnlockingAngle || height > UnlockingHeight)
 					{
 						return false;
 					}
