@@ -429,7 +429,7 @@ namespace Medieval.Entities.Components.Crafting
                 allItems.AddRange(m_productInventory.Items);
                 foreach (MyInventoryItem item in allItems)
                 {
-                    var flags = m_definition.MergeStacks ? MyInventoryBase.NewItemParams.None : MyInventoryBase.NewItemParams.TryMerge;
+                    var flags = m_definition.MergeStacks ? MyInventoryBase.NewItemParams.TryMerge : MyInventoryBase.NewItemParams.None;
                     bool? maxTransfer = m_outputInventory?.AddItems(item.DefinitionId, item.Amount, flags);
 
                     if (maxTransfer != null)
@@ -763,7 +763,7 @@ namespace Medieval.Entities.Components.Crafting
                 // t is the game time the craft can be powered in this step.
                 var t = CraftingExtensions.Min(powerCanSustain, timeNeeded);
 
-                if (ms < endTime && m_progressedTime >= recipeDuration)
+                if (ms < endTime && powerCanSustain >= timeNeeded)
                 {
                     HandleCompletedCraft(0);
                     totalTimePowered += t;
@@ -826,7 +826,7 @@ namespace Medieval.Entities.Components.Crafting
             allItems.AddRange(m_productInventory.Items);
             foreach (var item in allItems)
             {
-                var flags = m_definition.MergeStacks ? MyInventoryBase.NewItemParams.None : MyInventoryBase.NewItemParams.TryMerge;
+                var flags = m_definition.MergeStacks ? MyInventoryBase.NewItemParams.TryMerge : MyInventoryBase.NewItemParams.None;
                 bool? maxTransfer = m_outputInventory?.AddItems(item.DefinitionId, item.Amount, flags);
                 if (maxTransfer != null)
                     transferWasSuccessful &= maxTransfer.Value;
