@@ -200,7 +200,7 @@ namespace Medieval.Entities.Components.Crafting
         return false;
       // The current toolhead is kept while it is still in the inventory, so its durability keeps
       // running down.
-      if (this.m_currentToolhead != null && this.ToolheadInventory.Contains((MyInventoryItem) this.m_currentToolhead))
+      if (this.m_currentToolhead != null && this.ToolheadInventory.Contains((MyInventoryItem) this.m_currentToolhead) && this.m_craftingCategories.Count != 0)
         return true;
       this.m_currentToolhead = this.ToolheadInventory.FindItem(new Func<MyInventoryItem, bool>(this.ToolheadFilter)) as MyToolheadItem;
       if (this.m_currentToolhead == null)
@@ -209,7 +209,7 @@ namespace Medieval.Entities.Components.Crafting
       // toolhead's category.
       this.m_craftingCategories.Clear();
       MyToolheadItemDefinition definition = this.m_currentToolhead.GetDefinition();
-      if (definition == null)
+      if (definition == null || definition.CraftingCategory == null)
         return false;
       this.m_craftingCategories.Add(definition.CraftingCategory);
       return true;
