@@ -159,6 +159,8 @@ namespace Medieval.Entities.Components.Crafting
                 m_timeAtCraftCompletion = MySession.Static.ElapsedGameTime + m_remainingCraftingTime;
                 if (Sync.IsServer)
                     AddScheduledCallback(Update, (long)m_remainingCraftingTime.TotalMilliseconds);
+                m_remainingCraftingTime = new TimeSpan(0);
+                m_scheduleUpdateAfterDeserialize = false;
             }
 
             if (m_definition.PowerRequired != MyObjectBuilder_CraftingComponentBaseDefinition.MyPowerProviderRequired.None)
@@ -400,7 +402,8 @@ namespace Medieval.Entities.Components.Crafting
             if (!TryStartPowerProviders())
                 return;
 
-            RemovePrerequisitesFromInventory(recipe, 1);
+            if (!RemovePrerequisitesFromInventory(recipe, 1))
+                return;
             StartCraft_Internal(recipe, crafterId);
 
             if (m_currentProduction == null)
