@@ -253,9 +253,16 @@ namespace Medieval.Entities.Components.Crafting
 					return;
 				}
 			}
-			RecipeEntry item = new RecipeEntry(recipe);
-			item.AddEntry(crafterId, amount);
-			m_productionQueue.Add(item);
+			if (m_productionQueue.Count > 0 && m_productionQueue[m_productionQueue.Count - 1].Recipe == recipe)
+			{
+				m_productionQueue[m_productionQueue.Count - 1].AddEntry(crafterId, amount);
+			}
+			else
+			{
+				RecipeEntry item = new RecipeEntry(recipe);
+				item.AddEntry(crafterId, amount);
+				m_productionQueue.Add(item);
+			}
 			if (this.ProductionQueueChanged != null)
 			{
 				this.ProductionQueueChanged(this);
