@@ -385,6 +385,11 @@ namespace Medieval.Entities.Components.Crafting
 
 				CraftingComponent.StartCrafting(recipe, author, Prereqs);
 
+				if (callback != null)
+				{
+					callback(this, ScheduleCraftResponses.None);
+				}
+
 				PoolManager.Return(ref Prereqs);
 			}
 		}
