@@ -96,10 +96,12 @@ namespace Medieval.Entities.Components.Crafting.Power {
 
     public override void OnAddedToContainer() {
       base.OnAddedToContainer();
-      // With no fuel inventory named, inventory 0 is used without constraints. The early return
-      // also skips the ContentsChanged subscription, so OnInventoryChanged never runs for it.
+      // With no fuel inventory named, inventory 0 is used without constraints. It is subscribed
+      // to ContentsChanged before the early return.
       if (this.m_definition.FuelInventory == MyStringHash.NullOrEmpty) {
         this.m_fuelInventory = this.Entity.GetInventory(0);
+        if (Sync.IsServer && this.m_fuelInventory != null)
+          this.m_fuelInventory.ContentsChanged += new Action<MyInventoryBase>(this.OnInventoryChanged);
         return;
       } else {
         if (!(this.Entity.GetInventory(this.m_definition.FuelInventory) is MyInventory inventory))
@@ -552,7 +554,10 @@ namespace Medieval.Entities.Components.Crafting.Power {
       // Start from the requested time minus the burn already banked. Example: 90 s requested with
       // 30 s banked leaves 60 s to cover from stacked items.
       TimeSpan timeSpan1 = consumedTime - this.m_remainingFuelTime;
+      this.m_remainingFuelTime = timeSpan1 < MyFuelComponent.ZeroTime ? TimeSpan.FromTicks(-timeSpan1.Ticks) : MyFuelComponent.ZeroTime;
       foreach (MyInventoryItem myInventoryItem in this.m_fuelInventory.Items) {
+        if (timeSpan1.Ticks <= 0L)
+          break;
         TimeSpan fuelTime = this.GetFuelTime(myInventoryItem.DefinitionId);
         for (int index = 0; index < myInventoryItem.Amount; ++index) {
           if (!myDefinitionIdIntDictionary.ContainsKey(myInventoryItem.DefinitionId))
