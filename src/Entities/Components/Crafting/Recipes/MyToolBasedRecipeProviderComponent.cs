@@ -222,10 +222,10 @@ namespace Medieval.Entities.Components.Crafting.Recipes
 			// inventory, so the sets describe what the station could ever craft.
 			foreach (var toolhead in MyDefinitionManager.GetOfType<MyToolheadItemDefinition>())
 			{
-				if (m_definition.ToolheadConstraint == null || m_definition.ToolheadConstraint.Check(toolhead.Id))
+				if ((m_definition.ToolheadConstraint == null || m_definition.ToolheadConstraint.Check(toolhead.Id)) && toolhead.CraftingCategory != null)
 				{
-					// Assumes each allowed toolhead has a crafting category; a toolhead without
-					// one throws here.
+					// Allowed toolheads without a crafting category are skipped, as they add no
+					// recipes.
 					foreach (var recipe in toolhead.CraftingCategory.Recipes)
 					{
 						foreach (var p in recipe.Prerequisites)
