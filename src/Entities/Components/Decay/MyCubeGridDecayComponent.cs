@@ -161,18 +161,19 @@ public class MyCubeGridDecayComponent : MyDecayComponentBase
 
         foreach (MyBlock block in m_gridDataComponent.Blocks)
         {
-            // The first block is taken without being scored, so it is returned when no other block
+            // The first block is taken and scored, so it is returned when no other block
             // scores higher.
             if (maxBlock == null)
             {
                 maxBlock = block;
+                maxDot = (float)-Vector3D.Dot(Vector3D.Transform(m_gridDataComponent.GetBlockWorldMatrix(block).Translation, Entity.PositionComp.WorldMatrixNormalizedInv), gravityDir);
             }
             else
             {
                 MatrixD blockWm = m_gridDataComponent.GetBlockWorldMatrix(block);
                 // The negated dot product is the height against gravity, so the block with the
                 // largest value is the highest one.
-                var dot = (float)-Vector3D.Dot(blockWm.Translation, gravityDir);
+                var dot = (float)-Vector3D.Dot(Vector3D.Transform(blockWm.Translation, Entity.PositionComp.WorldMatrixNormalizedInv), gravityDir);
                 if (dot > maxDot)
                 {
                     maxDot = dot;
