@@ -67,7 +67,7 @@ namespace Medieval.Entities.Components.Farming
 				{
 					foreach (Vector3 v in m_seedingOffets)
 					{
-						if ((v - seedOffset).LengthSquared() < m_farming.MinFarmDistanceSq)
+						if (m_farming != null && (v - seedOffset).LengthSquared() < m_farming.MinFarmDistanceSq)
 						{
 							add = false;
 							break;
@@ -86,6 +86,7 @@ namespace Medieval.Entities.Components.Farming
 		{
 			base.OnAddedToScene();
 			
+			m_farming = MySession.Static.Components.Get<MyFarmingSystem>();
 			if (m_farming == null)
 				return;
 			
@@ -177,7 +178,7 @@ namespace Medieval.Entities.Components.Farming
 					Vector3.TransformNormal(localSeedingPos, Entity.PositionComp.WorldMatrix);
 				// The ray points two metres straight down from the offset along the entity's own
 				// up axis.
-				MyPhysicsSandbox.CastRay(seedingPos, Entity.PositionComp.WorldMatrix.Up * -2.0,
+				MyPhysicsSandbox.CastRay(seedingPos, seedingPos + Entity.PositionComp.WorldMatrix.Up * -2.0,
 					out hit, 28u, true);
 
 				// The first failed plant ends the whole pass, and the remaining offsets are
