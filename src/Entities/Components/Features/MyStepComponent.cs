@@ -172,7 +172,7 @@ namespace Medieval.Entities.Components.Features
                         {
                             var footPrintType = m_definition.IsLeftFoot(bone.Name) ? footprintDecal.Item1 : footprintDecal.Item2;
                             var terrainHitInfo = m_entityTerrainProvider.GetTerrainHitInfo(bone.Index, bonePos);
-                            MyVoxelBase voxelBase = terrainHitInfo.Value.LastHitEntity as MyVoxelBase;
+                            MyVoxelBase voxelBase = terrainHitInfo.HasValue ? terrainHitInfo.Value.LastHitEntity as MyVoxelBase : null;
 
                             var decalId = MyDecals.HandleAddDecal(footPrintType, (decalHandler) =>
                             {
