@@ -101,7 +101,7 @@ namespace Medieval.Entities.Components.Grid
 					m_totalBuiltBlocks++;
 				}
 			}
-			else if (Remove(m_missingResourcesDictionary, requiredItem.ItemDefinitionId, requiredItem.ItemAmount))
+			else if (requiredItem.ItemAmount == 0 || Remove(m_missingResourcesDictionary, requiredItem.ItemDefinitionId, requiredItem.ItemAmount))
 			{
 				m_totalBuiltBlocks++;
 			}
