@@ -151,7 +151,7 @@ namespace Medieval.Entities.Components.Grid
                 Quaternion q = Quaternion.CreateFromRotationMatrix(matrix.GetOrientation());
 
                 var hits = PoolManager.Get<List<HkBodyCollision>>();
-                MyPhysics.GetPenetrationsShape(shape, ref pos, ref q, hits, MyEntityQueryType.Dynamic);
+                MyPhysics.GetPenetrationsShape(shape, ref pos, ref q, hits, MyEntityQueryType.Static);
 
                 foreach (var hit in hits)
                 {
