@@ -368,7 +368,7 @@ namespace Medieval.Entities.Components.Grid
                     if (MyDestructionHelper.ShouldSpawnFp(includeFixed: false, m_definition.FPCountSoftLimit, tryNoCollide: true))
                     {
                         MyEntity myEntity = m_gridBlockFracturingComp.ChipOffFracturedPiece(block, fpNode.FpIndex, tryNoCollide: true, out wasRemoved);
-                        if (di.HitInfo.HasValue)
+                        if (myEntity != null && di.HitInfo.HasValue)
                         {
                             TransferEnergyToFracturePiece(myEntity, di.HitInfo.Value.Position, di.HitInfo.Value.Velocity);
                         }
