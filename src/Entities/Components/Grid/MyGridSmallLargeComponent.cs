@@ -294,10 +294,10 @@ namespace Medieval.Entities.Components.Grid
 						MyEntity otherEnt;
 						Scene.TryGetEntity(connection.GridId, out otherEnt);
 
-						MyGridSmallLargeComponent otherConnection = otherEnt.Get<MyGridSmallLargeComponent>();
+						MyGridSmallLargeComponent otherConnection = otherEnt?.Get<MyGridSmallLargeComponent>();
 
 						// The original grid always drops the reference. If the partner is gone,
-						// the reference just added for the split grid is taken back too, so the
+						// any reference the split grid holds for it is taken back too, so the
 						// counters stay balanced.
 						originalEntityComponent.RemoveReference(connection, otherConnection);
 						if(otherConnection == null || otherConnection.Entity == null || otherConnection.Entity.MarkedForClose)
@@ -305,7 +305,8 @@ namespace Medieval.Entities.Components.Grid
 
 
                             //Rollback for missing connections
-                            splitEntityComponent.RemoveReference(connection, otherConnection);
+                            if (splitEntityComponent.m_connCounter.ContainsKey(connection.GridId))
+                                splitEntityComponent.RemoveReference(connection, otherConnection);
                             MyLog.Default.Error("Missing small large component connected to original grid. Aborting and removing reference");
                             continue;
                         }
@@ -801,7 +802,7 @@ namespace Medieval.Entities.Components.Grid
 						// A smaller Size value means a finer grid. So when this grid's size is
 						// less, this block is the small one and the candidate owns the mount
 						// points; the larger/smaller names below follow that rule.
-						if (m_gridData.Size < otherGridData.Size)
+						if (m_gridData.Size > otherGridData.Size)
 						{
 							largerGrid = m_gridData;
 							smallerGrid = otherGridData;
