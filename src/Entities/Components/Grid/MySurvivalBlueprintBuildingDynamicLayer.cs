@@ -250,7 +250,7 @@ namespace Medieval.Entities.Components.Grid
 
                 ob = ob.DeepClone();
                 ob.Remap(m_blueprintGroup.RemapperGroups);
-                MyPositionAndOrientation? posAndOrientationOb = new MyPositionAndOrientation(blockId.GetGrid(realScene).WorldMatrix);
+                MyPositionAndOrientation? posAndOrientationOb = new MyPositionAndOrientation(blockId.GetGrid(Scene).WorldMatrix);
                 ob.PositionAndOrientation = posAndOrientationOb;
 
                 MyEntity loaded = realScene.LoadEntity(ob);
