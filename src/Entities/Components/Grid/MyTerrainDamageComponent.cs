@@ -159,6 +159,7 @@ namespace Medieval.Entities.Components.Grid
             // Converts world-space extents into voxel units and shifts from centred coordinates to
             // storage coordinates, then widens by half a voxel.
             localBlock.HalfExtent *= 1f / Data.Scale;
+            localBlock.Center *= 1f / Data.Scale;
             localBlock.Center += Data.CenterOffset;
             localBlock.HalfExtent += Data.Scale / 2;
 
