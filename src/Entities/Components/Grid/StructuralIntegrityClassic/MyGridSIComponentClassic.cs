@@ -62,7 +62,8 @@ namespace Medieval.Entities.Components.Grid.StructuralIntegrityClassic
     {
       if (m_voxelSupport.IsCompated)
       {
-        EnableSI();
+        if (StructuralIntegrity == null && Entity.Physics.IsStatic)
+          EnableSI();
         // Removes itself once support is settled so EnableSI runs only once from this wait.
         RemoveFixedUpdate(WaitForCompat);
       }
@@ -85,8 +86,7 @@ namespace Medieval.Entities.Components.Grid.StructuralIntegrityClassic
 
     void EnableSI()
     {
-        // Reuses the existing instance when one is present, so re-enabling after a return to
-        // static keeps its object rather than building a new one.
+        // Builds a new instance when none is present, as DisableSI releases the previous one.
         if(StructuralIntegrity == null)
             StructuralIntegrity = new MyStructuralIntegrity(m_grid);
 
@@ -104,6 +104,7 @@ namespace Medieval.Entities.Components.Grid.StructuralIntegrityClassic
       StructuralIntegrity.Enabled = false;
       m_voxelSupport.OnVoxelSupportUpdated -= OnVoxelSupportUpdated;
       StructuralIntegrity.Close();
+      StructuralIntegrity = null;
     }
 
     void OnVoxelSupportUpdated()
@@ -114,11 +115,8 @@ namespace Medieval.Entities.Components.Grid.StructuralIntegrityClassic
     public override void OnRemovedFromScene()
     {
       if (StructuralIntegrity != null)
-      {
-        // The physics handler is unsubscribed only when simulation exists.
         DisableSI();
-        m_rigidBody.OnPhysicsChanged -= OnPhysicsChanged;
-      }
+      m_rigidBody.OnPhysicsChanged -= OnPhysicsChanged;
       base.OnRemovedFromScene();
     }
 
