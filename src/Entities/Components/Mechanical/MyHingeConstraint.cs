@@ -43,7 +43,7 @@ namespace Medieval.Entities.Components.Mechanical
                 {
                     return HkLimitedHingeConstraintData.GetCurrentAngle(Constraint);
                 }
-                if(Left != null)
+                if(Left != null && float.IsNaN(m_angle))
                 {
                     return CalculateWorldAngle();
                 }
