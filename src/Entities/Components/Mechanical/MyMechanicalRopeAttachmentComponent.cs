@@ -51,7 +51,7 @@ namespace Medieval.Entities.Components.Mechanical
 
             // Any neighbour in the constraint group counts as a rope, so an attachment holds at
             // most one rope while CanConnectRope is checked.
-            return group is not null && group.GetNeighbors(Entity).Count > 0;
+            return group is not null && group.GetNeighbors(this).Count > 0;
         }
 
         /// <inheritdoc />
