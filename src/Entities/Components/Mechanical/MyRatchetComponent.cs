@@ -146,9 +146,8 @@ namespace Medieval.Entities.Components.Mechanical
 
         public MyActionDescription GetActionInfo(string dummyName, UseActionEnum actionEnum)
         {
-            // This dereferences m_constraint with no null check, so it needs an active ratchet
-            // constraint.
-            var textLockUnlock = MyTexts.GetString(m_constraint.Locked ? MyMedievalTexts.Action_Unlock : MyMedievalTexts.Action_Lock);
+            // Without an active ratchet constraint the hint shows the lock action.
+            var textLockUnlock = MyTexts.GetString(m_constraint?.Locked == true ? MyMedievalTexts.Action_Unlock : MyMedievalTexts.Action_Lock);
             var displayName = GetDisplayName();
 
             var controlName = MyKeysToString.GetLocalizedShortcut(MyGameInput.Static, MyStringHash.GetOrCompute("CharacterUse"));
