@@ -241,9 +241,13 @@ namespace Medieval.Entities.Components.Mechanical
 		{
 			Vector3 drumDirection = Vector3.Transform(Vector3.Up, m_drumSpace);
 			drumDirection = Vector3.TransformNormal(drumDirection, Entity.PositionComp.WorldMatrix);
-			// Only X and Y of the world direction are used. If the direction lies along Z, the
-			// vector is zero and normalizing it gives NaN.
-			return Vector2.Normalize(new Vector2(drumDirection.X, drumDirection.Y));
+			// The direction is measured in the plane around the world winding axis, using a basis
+			// that depends only on that axis, so it does not turn with the drum.
+			Vector3 drumAxis = Vector3.TransformNormal(m_drumSpace.Forward, Entity.PositionComp.WorldMatrix);
+			Vector3 reference = Math.Abs(drumAxis.Y) < 0.9f ? Vector3.Up : Vector3.Right;
+			Vector3 basisX = Vector3.Normalize(Vector3.Cross(reference, drumAxis));
+			Vector3 basisY = Vector3.Cross(drumAxis, basisX);
+			return Vector2.Normalize(new Vector2(Vector3.Dot(drumDirection, basisX), Vector3.Dot(drumDirection, basisY)));
 		}
 
 		/// <inheritdoc/>
