@@ -1,5 +1,6 @@
 using ObjectBuilders.Components;
 using Sandbox.Game.EntityComponents;
+using Sandbox.Game.Players;
 using Sandbox.Game.World;
 using System.Collections.Generic;
 using VRage.Components;
@@ -97,6 +98,8 @@ namespace Medieval.Entities.Components
 		[Event, Broadcast, Reliable, Server]
 		private void ChangeKeychainStatus_Implementation(int index, bool active)
 		{
+			if (!IsSenderAllowed())
+				return;
 			m_permissions.ChangeKeychainStatus(index, active);
 		}
 
@@ -104,6 +107,8 @@ namespace Medieval.Entities.Components
 		[Event, Broadcast, Reliable, Server]
 		private void ChangeFactionSharing_Implementation(bool newFactionSharing)
 		{
+			if (!IsSenderAllowed())
+				return;
 			m_permissions.FactionSharing = newFactionSharing;
 		}
 
@@ -111,7 +116,25 @@ namespace Medieval.Entities.Components
 		[Event, Broadcast, Reliable, Server]
 		private void ChangeIndividualAccess_Implementation(List<long> newIndividualList)
 		{
+			if (!IsSenderAllowed())
+				return;
 			m_permissions.ChangeIndividualAccess(newIndividualList);
+		}
+
+		/// <summary>
+		/// The sender needs what opens the menu that raises these (MyStateUseObjectComponent's
+		/// share check): the permission of the area the entity stands in, which admins have.
+		/// </summary>
+		private bool IsSenderAllowed()
+		{
+			if (MyEventContext.Current.IsLocallyInvoked)
+				return true;
+			var ownershipSystem = MySession.Static.Components.Get<MyAreaOwnershipSystem>();
+			if (ownershipSystem == null)
+				return true;
+			long identityId = MyPlayers.Static.GetPlayer(MyEventContext.Current.Sender)?.Identity?.Id ?? 0;
+			var areaPermissions = ownershipSystem.GetAreaPermissions(Entity.GetPosition());
+			return areaPermissions.HasValue && areaPermissions.Value.HasPermission(identityId);
 		}
 
 		#endregion
