@@ -9,6 +9,7 @@ using VRage;
 using VRage.Collections;
 using VRage.Components;
 using VRage.Components.Block;
+using VRage.Components.Entity.CubeGrid;
 using VRage.Definitions;
 using VRage.Engine;
 using VRage.Entity.Block;
@@ -221,7 +222,18 @@ namespace Medieval.Entities.Components
         {
             if (Entity == null) return;
 
-            uint renderObjectID = Entity.Render.GetRenderObjectID();
+            uint renderObjectID;
+
+            // A block on a grid is rendered as part of the grid, so its render id comes from the
+            // grid's render component.
+            if (m_blockComponent != null)
+            {
+                renderObjectID = m_blockComponent.GridData.Entity.Get<MyRenderComponentGrid>().GetBlockRenderObjectID(m_blockComponent.Block);
+            }
+            else
+            {
+                renderObjectID = Entity.Render.GetRenderObjectID();
+            }
 
             // uint.MaxValue means there is no render object to retexture, so the entry stays
             // uninitialized and is retried later.
@@ -260,7 +272,10 @@ namespace Medieval.Entities.Components
             // look up the banner already registered there.
             if (registrationCount == 1)
             {
-                return m_bannerComp.RegisterBannerEntityComponent(bannerId, this);
+                var banner = m_bannerComp.RegisterBannerEntityComponent(bannerId, this);
+                if (banner == null)
+                    m_registrationCounts.Remove(bannerId);
+                return banner;
             }
             else
             {
@@ -457,7 +472,7 @@ namespace Medieval.Entities.Components
                 var data = m_bannerData[index];
                 if (data.m_waitingForBanner.HasValue && data.m_waitingForBanner.Value == bannerId)
                 {
-                    TryRegisterInSessionComponent(index);
+                    ReregisterBannerComponent(index);
                 }
             }
         }
