@@ -219,6 +219,8 @@ namespace Medieval.Entities.Components
             Scene.ActivateEntity(containerEntity);
 
             var g2 = MyGravityProviderSystem.CalculateNaturalGravityInPoint(worldMatrix.Translation);
+            if (g2 == Vector3.Zero)
+                g2 = Vector3.Down;
             g2.Normalize();
             // Gives the container a small upward push and sets its collision filter and layer to
             // 30.
