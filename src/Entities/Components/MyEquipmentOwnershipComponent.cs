@@ -25,7 +25,7 @@ namespace Medieval.Entities.Components
             base.OnAddedToScene();
 
             MyInventoryItemComponent item = Container.Get<MyInventoryItemComponent>();
-            if (item == null)
+            if (item == null || item.ItemContainer == null)
                 return;
             MyPlayer controllingPlayer = MyPlayers.Static.GetControllingPlayer(item.ItemContainer.Entity);
             if (controllingPlayer == null)
