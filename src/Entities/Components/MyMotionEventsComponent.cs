@@ -114,6 +114,9 @@ namespace Medieval.Entities.Components
        
         private void PositionComp_OnPositionChanged(MyPositionComponentBase myPositionComponentBase)
         {
+            if (m_physics == null)
+                return;
+
             if (m_velocity != null)
             {
                 // Squared speed avoids a square root; thresholds are stored squared, so 3 m/s
