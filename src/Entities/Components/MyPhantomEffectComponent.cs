@@ -42,10 +42,12 @@ namespace Medieval.Entities.Components
         /// before they finish.
         /// </summary>
         private readonly CachingList<MyEntityStatComponent.DelayedEffect> m_registeredOnExitEffects = new CachingList<MyEntityStatComponent.DelayedEffect>();
+        private bool m_lastPowered;
 
         public override void OnAddedToScene()
         {
             base.OnAddedToScene();
+            m_lastPowered = IsPowered();
 
             var definition = (Definition as MyPhantomEffectComponentDefinition);
             // Power subscriptions are made only when the definition asks for power, and the same
@@ -151,13 +153,17 @@ namespace Medieval.Entities.Components
             return true;
         }
         /// <summary>
-        /// On any power or state change, every contained entity is sent through enter or exit
-        /// again. Calling enter twice cancels the entity's pending exit effects before adding the
+        /// When a power or state change flips whether the zone is powered, every contained entity
+        /// is sent through enter or exit. Calling enter twice cancels the entity's pending exit effects before adding the
         /// enter effects again.
         /// </summary>
         private void HandlePowerUp()
         {
             bool powered = IsPowered();
+            if(powered == m_lastPowered)
+                return;
+            if(powered)
+                m_lastPowered = true;
             foreach(var entity in base.ContainedEntities)
             {
                 if(powered)
@@ -169,6 +175,7 @@ namespace Medieval.Entities.Components
                     HandlePhantomExited(entity);
                 }
             }
+            m_lastPowered = powered;
         }
         protected override void HandlePhantomEntered(MyEntity enteredEntity)
         {
@@ -215,13 +222,17 @@ namespace Medieval.Entities.Components
             if(Sync.IsServer == false) //effects should only be dealt on the server
                 return;
 
+            if(m_lastPowered == false)
+                return;
+
             var stats = exitedEntity.Components.Get<MyEntityStatComponent>();
             if(stats == null || stats.IsDead())
                 return;
 
             var definition = (Definition as MyPhantomEffectComponentDefinition);
             // This is the mirror of enter: cancel what entering started, then start the exit
-            // effects. Exit effects are not gated on IsPowered, so a power loss still runs them.
+            // effects. Exit effects are gated on the last recorded power state rather than IsPowered,
+            // so a power loss still runs them.
             m_registeredOnEnterEffects.ApplyChanges();
             foreach(var registered in m_registeredOnEnterEffects)
             {
