@@ -393,7 +393,18 @@ namespace Medieval.Entities.Components
             if(Entity == null || MySession.Static.IsDedicated)
                 return;
 
-            uint renderObjectId = Entity.Render.GetRenderObjectID();
+            uint renderObjectId;
+
+            // A block on a grid is rendered as part of the grid, so its render id comes from the
+            // grid's render component.
+            if(m_blockComponent != null)
+            {
+                renderObjectId = m_blockComponent.GridData.Entity.Get<MyRenderComponentGrid>().GetBlockRenderObjectID(m_blockComponent.Block);
+            }
+            else
+            {
+                renderObjectId = Entity.Render.GetRenderObjectID();
+            }
 
             // uint.MaxValue means there is no render object yet, so there is nothing to draw onto.
             if(renderObjectId == uint.MaxValue)
