@@ -54,6 +54,7 @@ namespace Medieval.Entities.Components
                 }
             }
 
+            OnPositionChanged(Entity.PositionComp);
             Entity.PositionComp.OnPositionChanged += OnPositionChanged;
         }
 
