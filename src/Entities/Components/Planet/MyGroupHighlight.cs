@@ -92,7 +92,7 @@ namespace Medieval.Entities.Components.Planet
                     // past, so progress is 0.75 and alpha is 1 - 0.75.
                     if (now - m_fadeStart < FadeOutTime)
                     {
-                        m_fadeStart = now + diff - FadeOutTime;
+                        m_fadeStart = now - diff - FadeOutTime;
                     }
                     else
                     {
@@ -241,14 +241,18 @@ namespace Medieval.Entities.Components.Planet
             // Generate local area color
             m_vertices.Clear();
 
-            Color ownerRelationColor =
-                GetRelationColor(relativeToPlayer, Group.Owner, def);
+            Color ownerRelationColor = Group != null ?
+                GetRelationColor(relativeToPlayer, Group.Owner, def) : default(Color);
 
             foreach (Int64 areaId in m_areaCache)
             {
                 MyPlanetAreasComponent.UnpackAreaId(
                     areaId, out Int32 lat, out Int32 lon, out Int32 lod);
                 
+                if (Group == null)
+                    ownerRelationColor = GetRelationColor(relativeToPlayer,
+                        ownership != null ? ownership.GetAreaOwner(areaId) : 0, def);
+
                 Vector3D[] corners = null;
 
                 for (Int32 i = 0; i < 4; i++)
@@ -353,7 +357,8 @@ namespace Medieval.Entities.Components.Planet
             {
                 m_meshId = MyRenderProxy.DebugDrawCreateMesh("Area group highlight", m_vertices, 
                     m_areas.Entity.WorldMatrix, 0f, true, true, false);
-                Fade = FadeState.FadeIn;
+                m_fade = FadeState.FadeIn;
+                m_fadeStart = DateTime.Now.Ticks;
             }
             else
             {
