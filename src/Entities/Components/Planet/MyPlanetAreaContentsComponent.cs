@@ -104,6 +104,8 @@ namespace Medieval.Entities.Components.Planet
 
 				if ( IsGridInteresting( gridData ) )
 					WatchGrid( gridData );
+
+				m_gridEntities.Enqueue( gridData );
 			}
 
 			MyEntities.OnEntityAdd += CheckEntityForAdd;
@@ -189,6 +191,7 @@ namespace Medieval.Entities.Components.Planet
 				DismissGrid( gridData );
 
 			m_gridEntities.Remove( gridData );
+			m_physicsWatchedGrids.Remove( gridData );
 		}
 
 		[Event, Reliable, Broadcast]
@@ -247,6 +250,7 @@ namespace Medieval.Entities.Components.Planet
 		}
 
 		private readonly HashSet<MyGridDataComponent> m_changedGrids = new HashSet<MyGridDataComponent>();
+		private readonly HashSet<MyGridDataComponent> m_physicsWatchedGrids = new HashSet<MyGridDataComponent>();
 		private Dictionary<long, int> m_attempts = new Dictionary<long, int>();
 
 		private void WatchGrid( MyGridDataComponent gridData )
@@ -254,7 +258,7 @@ namespace Medieval.Entities.Components.Planet
 			if ( gridData.Entity == null || gridData.Entity.MarkedForClose || gridData.Entity.Closed )
 				return;
 
-			if ( gridData.Entity.Physics != null )
+			if ( gridData.Entity.Physics != null && m_physicsWatchedGrids.Add( gridData ) )
 			{
 				// Any physics change, including becoming dynamic, removes the grid from its areas.
 				// Grids that become static again return only through BlockBuilt or re-adding.
@@ -308,7 +312,7 @@ namespace Medieval.Entities.Components.Planet
 				if ( ent.Get<MyGridDataComponent>() == null )
 					continue;
 
-				if ( AreasComponent.GetArea( ent.WorldMatrix.Translation ) == areaId )
+				if ( AreasComponent.GetArea( ent.WorldMatrix.Translation - Entity.GetPosition() ) == areaId )
 					return true;
 			}
 
@@ -512,7 +516,7 @@ namespace Medieval.Entities.Components.Planet
 				if ( MyDefinitionManager.Get<MyGridFamilyDefinition>( gridData.GridFamilyId )?.SizeTag == MyGridFamilyDefinition.LargeGridTag )
 					continue;
 
-				long area = AreasComponent.GetArea( ent.WorldMatrix.Translation );
+				long area = AreasComponent.GetArea( ent.WorldMatrix.Translation - Entity.GetPosition() );
 
 				if ( toRemove.Contains( area ) )
 					toRemove.Remove( area );
@@ -582,7 +586,7 @@ namespace Medieval.Entities.Components.Planet
 		/// </summary>
 		private void ProcessGrid( MyGridDataComponent gridData, MyPlanet owningPlanet, TimeSpan timespanSinceLastVisit, List<MyGridDataComponent> listToPopulate )
 		{
-			var areaId = AreasComponent.GetArea( gridData.Entity.WorldMatrix.Translation );
+			var areaId = AreasComponent.GetArea( gridData.Entity.WorldMatrix.Translation - Entity.GetPosition() );
 
 			// Retrieve area information
 			AreaContents area = null;
@@ -617,7 +621,7 @@ namespace Medieval.Entities.Components.Planet
 				area.LastVisit = MySession.Static.ElapsedGameTime;
 
 				// Make sure static container is free before adding
-				if ( gridData.Entity.Physics != null && gridData.Entity.Definition.Id == InterestingContainerId )
+				if ( IsGridInteresting( gridData ) )
 				{
 					area.LargeGridsInternal.Add( gridData );
 
@@ -645,10 +649,9 @@ namespace Medieval.Entities.Components.Planet
 			TimeSpan timespan = new TimeSpan( timeSinceLastVisit );
 
 			var planet = Entity as MyPlanet;
-			// Each call cycles exactly 10 grids: dequeued, processed, then re-enqueued at the
-			// back. With fewer than 10 queued, the same grid is processed more than once in a call
-			// and can be added to the list repeatedly.
-			for ( int i = 0; i < 10; i++ ) // Only process 10 entities at a time, to not dig up performance at once
+			// Each call cycles up to 10 grids: dequeued, processed, then re-enqueued at the
+			// back. With fewer than 10 queued, each grid is processed once in a call.
+			for ( int i = 0, count = Math.Min( 10, m_gridEntities.Count ); i < count; i++ ) // Only process 10 entities at a time, to not dig up performance at once
 			{
 				MyGridDataComponent gridData = m_gridEntities.Dequeue();
 
