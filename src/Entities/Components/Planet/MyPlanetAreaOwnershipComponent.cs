@@ -384,6 +384,12 @@ namespace Medieval.Entities.Components.Planet
         [Event, Reliable, Server, Broadcast]
         void ChangeState_Implementation(long areaId, MyObjectBuilder_PlanetAreaOwnershipComponent.AreaState state, long ownerId = 0)
         {
+            if (Sync.IsServer && !MyEventContext.Current.IsLocallyInvoked)
+            {
+                MyEventContext.ValidationFailed();
+                return;
+            }
+
             AreaInfo info;
             MyObjectBuilder_PlanetAreaOwnershipComponent.AreaState oldState = MyObjectBuilder_PlanetAreaOwnershipComponent.AreaState.Unclaimed;
             bool isNewArea = false;
@@ -478,6 +484,12 @@ namespace Medieval.Entities.Components.Planet
         [Event, Reliable, Server, Broadcast]
         void ChangeFactionSharing_Implementation(long areaId, bool factionSharing)
         {
+            if (!HasSenderAreaPermission(areaId))
+            {
+                MyEventContext.ValidationFailed();
+                return;
+            }
+
             var permissionHelper = GetOrCreateAreaPermissions(areaId);
             permissionHelper.FactionSharing = factionSharing;
         }
@@ -490,6 +502,12 @@ namespace Medieval.Entities.Components.Planet
         [Event, Reliable, Server, Broadcast]
         void ChangeKeychainSharing_Implementation(long areaId, int keychainId, bool keychainActive)
         {
+            if (!HasSenderAreaPermission(areaId))
+            {
+                MyEventContext.ValidationFailed();
+                return;
+            }
+
             var permissionHelper = GetOrCreateAreaPermissions(areaId);
             permissionHelper.ChangeKeychainStatus(keychainId, keychainActive);
         }
@@ -502,8 +520,27 @@ namespace Medieval.Entities.Components.Planet
         [Event, Reliable, Server, Broadcast]
         void ChangeIndividualAccess_Implementation(long areaId, List<long> allowedPlayers)
         {
+            if (!HasSenderAreaPermission(areaId))
+            {
+                MyEventContext.ValidationFailed();
+                return;
+            }
+
             var permissionHelper = GetOrCreateAreaPermissions(areaId);
             permissionHelper.ChangeIndividualAccess(allowedPlayers);
+        }
+
+        /// <summary>
+        /// The sender needs what opens the claim block's menu that raises these: the area's
+        /// permission (its owner, whom it is shared with, an admin). An unowned area is open.
+        /// </summary>
+        private bool HasSenderAreaPermission(long areaId)
+        {
+            if (!Sync.IsServer || MyEventContext.Current.IsLocallyInvoked || GetAreaOwner(areaId) == 0)
+                return true;
+
+            long identityId = MyPlayers.Static.GetPlayer(MyEventContext.Current.Sender)?.Identity?.Id ?? 0;
+            return GetAreaPermissions(areaId).HasPermission(identityId);
         }
 
         #endregion
