@@ -228,9 +228,9 @@ namespace Medieval.Entities.Components.Planet
 				}
 
 				// Example: 2 points per item, 5 items, 3 points per time unit and a time unit of
-				// 1000 ms add 2*5*3*1000 = 30000 ms. The product is an int and can overflow for
-				// large amounts.
-				int extraTime = points * amount * m_upkeepSystem.PointsPerTimeUnit * m_upkeepSystem.TimeUnit;
+				// 1000 ms add 2*5*3*1000 = 30000 ms. The product is computed as a long so large
+				// amounts fit.
+				long extraTime = (long)points * amount * m_upkeepSystem.PointsPerTimeUnit * m_upkeepSystem.TimeUnit;
 				UpdateUpkeep(areaId, expirationTime + extraTime);
 			}
 		}
