@@ -67,7 +67,7 @@ namespace Medieval.Game.Tests
             Gui.InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), VRage.MyTexts.GetString(MyCommonTexts.Yes));
 
             Assert.Equal(target, areas.GetArea(character.GetPosition() - planet.GetPosition()));
-            Assert.Equal(foodBefore - 2, food.Current);
+            Assert.Equal(foodBefore - 1, food.Current);
 
             void TravelFar(long area)
             {
@@ -83,7 +83,7 @@ namespace Medieval.Game.Tests
                 ClickCell(run, map, at);
                 foodBefore = food.Current;
                 Gui.InGameScreensTests.Press(MyScreenManager.GetScreenWithFocus(), VRage.MyTexts.GetString(MyCommonTexts.Yes));
-                Assert.Equal(foodBefore - 2 * (System.Math.Abs(toX - fromX) + System.Math.Abs(toY - fromY)), food.Current);
+                Assert.Equal(foodBefore - (System.Math.Abs(toX - fromX) + System.Math.Abs(toY - fromY)), food.Current);
                 run.Frames(180);
                 Assert.False(character.Closed);
                 Assert.Same(character, MySession.Static.LocalCharacter);

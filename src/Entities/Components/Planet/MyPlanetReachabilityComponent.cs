@@ -242,10 +242,10 @@ namespace Medieval.Entities.Components.Planet
 
 				// This overwrites any QueuedForCalculation mark left when the area was queued.
 				m_grids[next.Item2][index].m_state = MyReachabilityState.AvailableForTravel;
-				distance = m_grids[next.Item2][index].m_distance + 1;
+				distance = m_grids[next.Item2][index].m_distance;
 
-				// A neighbour is recorded at the current area's distance plus two, so the
-				// distances go 0 at the origin, then 2, 4, 6 outward.
+				// A neighbour is recorded at the current area's distance plus one, so the
+				// distances go 0 at the origin, then 1, 2, 3 outward.
 				int queueingDist = distance + 1;
 
 				// With a blocked origin, only the origin's block flags are kept and the fill stops
@@ -275,8 +275,8 @@ namespace Medieval.Entities.Components.Planet
 				// fill ends.
 				if (m_grids[faceIndex][n].m_state == MyReachabilityState.OutOfRange)
 				{
-					// The range test is strict. With m_maxRange 5, areas at distance 2 and 4 are
-					// queued but not 6. A negative m_maxRange means no food limit.
+					// The range test is strict. With m_maxRange 5, areas at distance 1 to 4 are
+					// queued but not 5. A negative m_maxRange means no food limit.
 					if (m_maxRange < 0 || queueingDist < m_maxRange)
 					{
 						m_grids[faceIndex][n].m_state = MyReachabilityState.QueuedForCalculation;
