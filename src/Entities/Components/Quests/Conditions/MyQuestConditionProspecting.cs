@@ -393,7 +393,7 @@ namespace Medieval.Entities.Components.Quests.Conditions
             {
                 var comp = m_observedPlanet.Components.Get<MyPlanetaryWaypointComponent>();
 
-                if (comp != null)
+                if (comp != null && conditionDefinition.WaypointDefinition.HasValue)
                 {
                     comp.AddWaypointProvider(this);
 
