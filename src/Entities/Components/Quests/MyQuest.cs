@@ -79,9 +79,9 @@ namespace Medieval.Entities.Components.Quests
 
             SuccessConditionsEnabled = Definition.SuccessConditionsEnabled;
 
-            // If the first step has no Condition, this line dereferences null. A quest with no
-            // steps leaves m_currentStepCondition null.
-            if (Definition.Steps != null && Definition.Steps.Count != 0)
+            // A quest with no steps, or whose first step has no Condition, leaves
+            // m_currentStepCondition null.
+            if (Definition.Steps != null && Definition.Steps.Count != 0 && Definition.Steps[0].Condition != null)
             {
                 m_currentStepCondition = MyQuestConditionBase.Factory.CreateInstance(Definition.Steps[0].Condition.SerializedTypeId);
                 m_currentStepCondition.Init(Definition.Steps[0].Condition);
@@ -370,7 +370,7 @@ namespace Medieval.Entities.Components.Quests
         {
             if (m_currentStepCondition != null)
             {
-                // Unsubscribed on every peer because line 356 subscribes on every peer.
+                // Unsubscribed on every peer; removing a handler that was never added is harmless.
                 m_currentStepCondition.OnCompleted -= OnCurrentStepConditionMet;
                 m_currentStepCondition.Deactivate();
                 m_currentStepCondition = null;
@@ -408,12 +408,11 @@ namespace Medieval.Entities.Components.Quests
             {
                 m_currentStepCondition = MyQuestConditionBase.Factory.CreateInstance(definition.Condition.SerializedTypeId);
                 m_currentStepCondition.Init(definition.Condition);
-                // The subscription is made on clients too, but only the server activates the new
-                // condition.
-                m_currentStepCondition.OnCompleted += OnCurrentStepConditionMet;
-
+                // Only the server subscribes, but every peer activates the new condition.
                 if(Sync.IsServer)
-                    m_currentStepCondition.Activate(Owner, this);
+                    m_currentStepCondition.OnCompleted += OnCurrentStepConditionMet;
+
+                m_currentStepCondition.Activate(Owner, this);
             }
 
             // The update is raised before a step without a condition is chained, so listeners see
