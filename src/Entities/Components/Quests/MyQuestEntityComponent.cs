@@ -160,7 +160,11 @@ public class MyQuestEntityComponent : MyEntityComponent, IMyWaypointProvider, IM
         controller.ControlTaken -= controller_OnTakeControl;
             
         foreach (MyQuest quest in m_activeQuests)
+        {
+            quest.OnQuestCompleted -= HandleQuestCompletion;
+            quest.OnQuestUpdated -= HandleQuestUpdate;
             quest.Deactivate();
+        }
 
         MyEntityStatComponent stats = Entity.Components.Get<MyEntityStatComponent>();
         if (stats != null)
