@@ -226,9 +226,9 @@ namespace Medieval.Entities.Components.Shovel
             }
 
             /// <summary>
-            /// Rotates Vertices so that the shared edge lies at the ends: v0 at index 0 and v1
-            /// last. If v1 precedes v0, the list is also reversed. The swap loop cycles elements by
-            /// index, and relies on the merge case having at most four vertices.
+            /// Rotates Vertices so that the shared edge lies at the ends: v1 at index 0 and v0
+            /// last, the other vertices between them in loop order. If v1 precedes v0, the list is
+            /// also reversed.
             /// </summary>
             public void RotateVertices(int v0, int v1)
             {
@@ -260,14 +260,8 @@ namespace Medieval.Entities.Components.Shovel
                 }
 
                 // index will now be 0 and flip will denote if we have to reverse the array contents later.
-                int swapTimes = (vertices.Count - index);
-                for (int i = 0; i < swapTimes; i++)
-                {
-                    int j = (i + index) % vertices.Count;
-                    int tmp = vertices[i];
-                    vertices[i] = vertices[j];
-                    vertices[j] = tmp;
-                }
+                vertices.AddRange(vertices.GetRange(0, index));
+                vertices.RemoveRange(0, index);
 
                 if (flip)
                 {
@@ -583,7 +577,7 @@ namespace Medieval.Entities.Components.Shovel
         }
 
         /// <summary>
-        /// Casts a ray along the direction from this entity to the position, treating that as
+        /// Casts a ray along the direction from the position to this entity, treating that as
         /// gravity toward a planet centre, through each triangle whose proxy box contains the
         /// point. A triangle containing the hit is preferred over any nearby one. Otherwise the
         /// closest edge within the padding wins, and 0.25 is used when no definition is present.
@@ -591,7 +585,7 @@ namespace Medieval.Entities.Components.Shovel
         private TriangleReference? FindBestTriangle(Vector3D position)
         {
             List<TriangleReference> sampleBuffer;
-            Vector3D gravity = Vector3D.Normalize(position - Entity.PositionComp.GetPosition());
+            Vector3D gravity = Vector3D.Normalize(Entity.PositionComp.GetPosition() - position);
             using (PoolManager.Get(out sampleBuffer))
             {
                 if (sampleBuffer == null)
