@@ -115,7 +115,7 @@ namespace Medieval.Entities.Components.Stats.Effects
 				m_vigorLossStat.OnValueChanged -= OnVigorGainChanged;
 			}
 
-			ApplyDelta(-m_cachedVigor);
+			ApplyDelta(0f);
 
 			base.Deactivate();
 		}
