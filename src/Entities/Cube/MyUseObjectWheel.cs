@@ -122,6 +122,7 @@ namespace Medieval.Entities.Cube
             {
                 case UseActionEnum.Manipulate:
                 case UseActionEnum.InteractRelease:
+                case UseActionEnum.InteractCancel:
                     {
                         // Holding shift reverses the direction. Clients forward the request to the
                         // server, and the server applies it directly.
