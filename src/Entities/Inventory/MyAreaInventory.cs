@@ -430,9 +430,12 @@ namespace Medieval.Entities.Inventory
 			int latestAmount = amount;
 			foreach (var inventory in m_inventories)
 			{
-				// Each container either removes the full remaining amount or nothing. The total is
-				// reduced only on full success.
-				latestAmount -= inventory.RemoveItems(id, latestAmount) ? latestAmount : 0;
+				// Each container gives up as much of the remaining amount as it holds. The total is
+				// reduced only when that removal succeeds.
+				int held = inventory.GetItemAmount(id);
+				int take = held < latestAmount ? held : latestAmount;
+				if (take > 0 && inventory.RemoveItems(id, take))
+					latestAmount -= take;
 			}
 			return latestAmount == 0;
 		}
