@@ -249,6 +249,7 @@ namespace Medieval.Entities.Inventory
 				if ( entity is MyFloatingObject )
 				{
 					remainingData = default( SpawnRemainingData );
+					MyFloatingObjects.Instance.RemoveFloatingObject( ( MyFloatingObject )entity );
 					return true;
 				}
 
@@ -781,7 +782,8 @@ namespace Medieval.Entities.Inventory
 						ItemId = item.ItemId,
 						SourceOwnerId = sourceInventory.Entity.EntityId,
 						SourceInventoryId = sourceInventory.InventoryId,
-						DestinationOwnerId = base.Entity.EntityId
+						DestinationOwnerId = base.Entity.EntityId,
+						DestinationInventoryId = InventoryId
 					};
 					MyMultiplayer.RaiseStaticEvent<MyInventoryTransferEventContent>( ( IMyEventOwner s ) => InventoryBaseTransferItem_Implementation, arg );
 				}
