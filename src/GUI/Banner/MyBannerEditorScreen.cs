@@ -352,7 +352,7 @@ namespace Medieval.GUI.Banner
 
             // Each row moves yPos down by the button height plus a 0.01 gap, for example a height
             // of 0.05 advances 0.06.
-            yPos -= buttonControl.Size.Y + LAYER_BUTTON_OFFSET;
+            yPos += buttonControl.Size.Y + LAYER_BUTTON_OFFSET;
         }
 
         /// <summary>
