@@ -107,6 +107,8 @@ namespace Medieval.GUI.ContextMenu.Controllers
             this.SelectionChanged();
             this.m_listboxAction.Run();
           });
+        else
+          this.m_listboxControl.ItemsSelected += (Action<MyGuiControlListbox>) (listbox => this.m_listboxAction.Run());
       }
       else if (definition.Listbox.AutoCommit)
         this.m_listboxControl.ItemsSelected += (Action<MyGuiControlListbox>) (listbox => this.SelectionChanged());
