@@ -195,22 +195,22 @@ namespace Medieval.GUI.ContextMenu.Controllers
                 return;
             }
 
-            if (MyInput.Static.IsKeyPressed(MyKeys.D))
+            if (MyInput.Static.IsNewKeyPressed(MyKeys.D))
             {
                 // A null selection stays null after the arithmetic, so "?? 0" starts selection at
                 // the first slot; the result is not clamped here.
                 m_grid.SelectedIndex = m_grid.SelectedIndex + 1 ?? 0;
             }
-            else if (MyInput.Static.IsKeyPressed(MyKeys.A))
+            else if (MyInput.Static.IsNewKeyPressed(MyKeys.A))
             {
                 m_grid.SelectedIndex = m_grid.SelectedIndex - 1 ?? 0;
             }
-            else if (MyInput.Static.IsKeyPressed(MyKeys.S))
+            else if (MyInput.Static.IsNewKeyPressed(MyKeys.S))
             {
                 // S and W move by one row, which is ColumnsCount slots in a row-major grid.
                 m_grid.SelectedIndex = m_grid.SelectedIndex + m_grid.ColumnsCount ?? 0;
             }
-            else if (MyInput.Static.IsKeyPressed(MyKeys.W))
+            else if (MyInput.Static.IsNewKeyPressed(MyKeys.W))
             {
                 m_grid.SelectedIndex = m_grid.SelectedIndex - m_grid.ColumnsCount ?? 0;
             }
