@@ -269,9 +269,9 @@ namespace Medieval.GUI.ContextMenu.Controllers
 
 		public void CommitDataSource()
 		{
-			// Starts false and only becomes true after an auto-commit Update. Commits before then
-			// are dropped, as are commits raised while Update itself refreshes the sliders.
-			if (!m_commitPermitted)
+			// In auto-commit mode the flag starts false and only becomes true after an Update. Commits
+			// before then are dropped, as are commits raised while Update itself refreshes the sliders.
+			if (m_autoCommit && !m_commitPermitted)
 				return;
 
 			if (DataSource == null)
