@@ -31,7 +31,7 @@ namespace Medieval.GUI.ContextMenu.DataSources
             get => m_selectedIndex;
             set
             {
-                if (value != m_selectedIndex)
+                if (value != m_selectedIndex && Length > 0)
                 {
                     // Wraps into range, e.g. with Length 4 a value of -1 becomes 3.
                     m_selectedIndex = (Length + value) % Length;
