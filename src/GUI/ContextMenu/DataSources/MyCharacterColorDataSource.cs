@@ -124,7 +124,8 @@ namespace Medieval.GUI.ContextMenu.DataSources
 
         public void ResetColor()
         {
-            // Only the mask is restored; the slider values stay where they were.
+            // Restores the stored colour and the mask to the original colour.
+            m_color = m_originalColor;
             ChangeColor(m_originalColor);
         }
 
