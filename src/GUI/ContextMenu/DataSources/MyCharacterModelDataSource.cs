@@ -90,6 +90,7 @@ namespace Medieval.GUI.ContextMenu.DataSources
 
                 m_index = i;
                 ChangeCharacterModel(m_availableModels[i].Item1);
+                break;
             }
         }
 
