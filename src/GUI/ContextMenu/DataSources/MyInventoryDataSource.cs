@@ -86,7 +86,8 @@ namespace Medieval.GUI.ContextMenu.DataSources
         public void Close()
         {
             // Unsubscribe first so a late change event cannot reach the cleared state.
-            m_inventory.ContentsChanged -= OnContentsChanged;
+            if (m_inventory != null)
+                m_inventory.ContentsChanged -= OnContentsChanged;
             m_inventory = null;
             m_tmpItems.Clear();
             m_itemFilter = null;
