@@ -37,7 +37,8 @@ namespace Medieval.GUI.ContextMenu.DataSources
             // (0.5+1)*0.5 = 0.75. Hue passes through unchanged.
             Vector3 hsvcolor = (m_color + new Vector3(0, 1, 1)) * new Vector3(1.0f, 0.5f, 0.5f );
 
-            m_sign.Font = m_sign.Font.Clone(null, null, hsvcolor.HSVtoColor(), null);
+            if (m_sign.Font != null)
+                m_sign.Font = m_sign.Font.Clone(null, null, hsvcolor.HSVtoColor(), null);
         }
 
         public override void Close()
