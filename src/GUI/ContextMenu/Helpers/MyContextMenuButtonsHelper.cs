@@ -138,8 +138,8 @@ namespace Medieval.GUI.ContextMenu.Helpers
             // If the button has a condition, check it.
             if (data.Condition != null)
             {
-                // The button is only ever disabled here, never enabled again, even when the
-                // condition later becomes true.
+                // The button is disabled while the condition is false and enabled again once it
+                // becomes true.
                 if (!(bool)data.Condition)
                 {
                     data.Button.Enabled = false;
@@ -159,6 +159,11 @@ namespace Medieval.GUI.ContextMenu.Helpers
                     if (!string.IsNullOrWhiteSpace(descr))
                         tooltip += "\n\n" + descr;
                     data.Button.SetToolTip(tooltip);
+                }
+                else
+                {
+                    data.Button.Enabled = true;
+                    data.Button.SetToolTip(MyTexts.GetString(data.Definition.TooltipId));
                 }
             }
         }
