@@ -62,9 +62,9 @@ namespace Medieval.GUI.ContextMenu
 
 			MyGuiSkinDefinition skin = MyGuiSkinManager.Skin;
 			MyGuiSkinDefinition.MyContextMenuStyleDefinition styleDef = null;
-			// definition is dereferenced here and again for CanBeClosed, so a null definition
-			// throws even though the parameter defaults to null.
-			bool hasStyle = (skin != null && skin.ContextMenuStyles.TryGetValue(definition.StyleName, out styleDef));
+			// definition is read here and again for CanBeClosed; a null definition leaves the
+			// menu unstyled.
+			bool hasStyle = (skin != null && definition != null && skin.ContextMenuStyles.TryGetValue(definition.StyleName, out styleDef));
 
 			// Fallback margin of 5 pixels each way, converted to normalized GUI units by dividing
 			// by the optimal screen size.
@@ -91,7 +91,7 @@ namespace Medieval.GUI.ContextMenu
 			Controls.Add(m_backgroundImage);
 
 			Context = context;
-			CanBeClosed = definition.CanBeClosed;
+			CanBeClosed = definition != null && definition.CanBeClosed;
 			m_controllerStack = new List<MyContextMenuController>();
 			m_controlStack = new List<MyGuiControlParent>();
 			m_fadeOutStack = new List<MyGuiControlParent>();
