@@ -337,7 +337,7 @@ namespace Medieval.GUI.Controls
                 {
                     case MyHorizontalAlignment.LEFT:
                         if (scaleHAlign == MyHorizontalAlignment.LEFT)
-                            posX += sizeDelta.X;
+                            posX -= sizeDelta.X;
                         break;
                     case MyHorizontalAlignment.CENTER:
                         if (scaleHAlign == MyHorizontalAlignment.LEFT)
@@ -347,7 +347,7 @@ namespace Medieval.GUI.Controls
                         break;
                     case MyHorizontalAlignment.RIGHT:
                         if (scaleHAlign == MyHorizontalAlignment.RIGHT)
-                            posX += -sizeDelta.X;
+                            posX += sizeDelta.X;
                         break;
                 }
 
@@ -431,7 +431,7 @@ namespace Medieval.GUI.Controls
                     m_dragControl.Size = new Vector2(m_controlSize, Size.Y);
                     break;
                 case MyGuiDrawAlignEnum.HORISONTAL_RIGHT_AND_VERTICAL_CENTER:
-                    m_dragControl.Position = new Vector2(-Size.X / 2.0f, 0.0f);
+                    m_dragControl.Position = new Vector2(Size.X / 2.0f, 0.0f);
                     m_dragControl.Size = new Vector2(m_controlSize, Size.Y);
                     break;
             }
