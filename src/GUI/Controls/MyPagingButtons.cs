@@ -120,7 +120,7 @@ namespace Medieval.GUI.Controls
             // CurrentPage.
             Controls.Clear(true);
             m_buttons.Clear();
-            float offset = m_buttonSpacing / MyGuiConstants.GUI_OPTIMAL_SIZE.X;
+            float offset = m_buttonSpacing;
             // How many slots fit, less one; e.g. a width of 0.3 with button plus gap of 0.05 gives
             // 6 - 1 = 5.
             int numPageNavButtons = (int)Math.Ceiling(Size.X / (m_buttonSize.X + offset)) - 1;
