@@ -175,6 +175,7 @@ namespace Medieval.GUI.Controls
             m_customButton.Text = "Custom";
             m_customButton.SetToolTip("Click here to enter a custom value.");
             m_customButton.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_RIGHT_AND_VERTICAL_CENTER;
+            m_customButton.ButtonClicked += button => m_customHandler?.Invoke(this);
         }
 
         /// <summary>
