@@ -9,6 +9,7 @@ using Sandbox.Graphics.GUI;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using VRage.Definitions.Inventory;
@@ -283,8 +284,8 @@ namespace Medieval.GUI.DebugScreens
                 foreach (var entry in entries)
                 {
                     // A missing crafting time is written as 0. The float is formatted with the
-                    // current culture.
-                    string line = string.Format("\"{0}\",{1},{2},{3}", entry.Id, entry.Stacksize, (entry.CraftingTime.HasValue ? entry.CraftingTime.Value.ToString() : "0"), entry.CraftingOutput);
+                    // invariant culture.
+                    string line = string.Format("\"{0}\",{1},{2},{3}", entry.Id, entry.Stacksize, (entry.CraftingTime.HasValue ? entry.CraftingTime.Value.ToString(CultureInfo.InvariantCulture) : "0"), entry.CraftingOutput);
 
                     // Exactly 15 resource column pairs are written to match the header. Resources
                     // past the fifteenth are dropped, and unused pairs are filled with ",," so
