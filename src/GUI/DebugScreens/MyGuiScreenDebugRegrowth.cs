@@ -178,7 +178,7 @@ namespace Medieval.GUI.DebugScreens
                 {
                     // Stops at the first logical sector that fails, so only one message is ever
                     // shown.
-                    if (!dataView.LogicalSectors[i].GetModule<MyGrowableEnvironmentStorageModule>().VerifyModelConsistency())
+                    if (dataView.LogicalSectors[i].GetModule<MyGrowableEnvironmentStorageModule>()?.VerifyModelConsistency() == false)
                     {
                         MyMessageBox.Show("Sector's steps don't match models.", "Sector test");
                         return;
