@@ -115,7 +115,7 @@ namespace Medieval.GUI.Helpers
                 var statDefinition = MyDefinitionManager.Get<MyEntityStatDefinition>(statValue.Name, false);
                 // Only public stats are listed, and their values use one decimal place, so 2.25
                 // reads as "2.3" or "2.2" depending on rounding.
-                if (statDefinition.Public)
+                if (statDefinition != null && statDefinition.Public)
                     statsLines.Add($"{statDefinition.DisplayNameText}: {statValue.Value.ToString("0.0")}");
             }
 
