@@ -342,6 +342,7 @@ namespace Medieval.GUI.Hud
             if (m_channelSelectorPanel != null)
             {
                 CloseChannelSelectorPanel();
+                MySession.Static.GameUpdateScheduler.RemoveScheduledUpdate(FocusTextbox);
             }
         }
 
@@ -672,11 +673,9 @@ namespace Medieval.GUI.Hud
                 int channel = m_selectedChannel - 1;
                 if (channel < 0)
                     channel = m_channelDefinitions.Count - 1;
-                // Steps back over non-public channels. The index is only wrapped once, before the
-                // loop, so the loop relies on an earlier public channel being found before the
-                // index drops below zero.
+                // Steps back over non-public channels, wrapping past index 0 to the last channel.
                 while (m_channelDefinitions[channel % m_channelDefinitions.Count].Public == false)
-                    --channel;
+                    channel = (channel - 1 + m_channelDefinitions.Count) % m_channelDefinitions.Count;
 
                 SetSelectedChannel(channel);
             }
