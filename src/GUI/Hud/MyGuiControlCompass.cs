@@ -72,8 +72,8 @@ namespace Medieval.GUI.Hud
             public static bool ComparePosition(double position, CompassElement other)
             {
                 bool thisIsNaN = double.IsNaN(position), otherIsNaN = double.IsNaN(other.Position);
-                if (thisIsNaN && !otherIsNaN) return true;
-                if (!thisIsNaN && otherIsNaN) return false;
+                if (thisIsNaN && !otherIsNaN) return false;
+                if (!thisIsNaN && otherIsNaN) return true;
                 if (thisIsNaN) return false;
                 return position - other.Position > 0;
             }
@@ -650,7 +650,7 @@ this.GetCardinalWaypoint("CompassCardinal_NorthWest", 7);
                 var distancePlane = new PlaneD(relativePos + planetPosition, forward);
                 // North is projected onto the plane through the player that is perpendicular to
                 // the radius, which gives a horizontal direction towards it.
-                Vector3D projectedN = distancePlane.ProjectPoint(ref posLocal) - relativePos + planetPosition;
+                Vector3D projectedN = distancePlane.ProjectPoint(ref posLocal) - (relativePos + planetPosition);
                 projectedN.Normalize();
 
                 // Sideways and mixed directions are unit offsets from the player's position, built
