@@ -237,11 +237,13 @@ namespace Medieval.GUI.Hud
             }
             else
             {
-                // The indexer throws KeyNotFoundException if an untrack event arrives for a target
-                // that was never tracked here.
-                MyHudControlStats stats = m_trackedEntityStats[target];
-                m_trackedEntityStats.Remove(target);
-                Controls.Remove(stats);
+                // An untrack event for a target that was never tracked here is ignored.
+                MyHudControlStats stats;
+                if (m_trackedEntityStats.TryGetValue(target, out stats))
+                {
+                    m_trackedEntityStats.Remove(target);
+                    Controls.Remove(stats);
+                }
             }
 
             //unless the screen is top, it'll be hidden again with the screenop event
@@ -401,8 +403,10 @@ namespace Medieval.GUI.Hud
                 var compassDef = MyDefinitionManager.Get<MyCompassDefinition>("Compass", false);
 
                 if (compassDef != null)
+                {
                     m_compass = new MyGuiControlCompass(compassDef);
-                Controls.Add(m_compass);
+                    Controls.Add(m_compass);
+                }
 
                 m_areaHighlight = new MyHudAreaHighlightControl();
                 Controls.Add(m_areaHighlight);
