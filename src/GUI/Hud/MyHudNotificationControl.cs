@@ -110,6 +110,10 @@ namespace Medieval.GUI.Hud
                 // outside the threshold.
                 m_cachedAreas.Add(areaId);
             }
+            else
+            {
+                m_cachedAreas.Remove(areaId);
+            }
         }
     }
 }
