@@ -51,6 +51,12 @@ namespace Medieval.GUI.Hud
             Unregister();
         }
 
+        public override void OnRemoving(bool cleanUp = true)
+        {
+            Unregister();
+            base.OnRemoving(cleanUp);
+        }
+
         public void Register()
         {
             MyQuestActionShowNotification.OnShowNotification += MyQuestActionShowNotification_OnShowNotification;
