@@ -240,7 +240,7 @@ namespace Medieval.GUI.Ingame.Blueprints
             var blueprintVersion = new Version(Blueprint.Version.Major, Blueprint.Version.Minor);
             var meVersion = new Version(MyMedievalGame.ME_VERSION.Major, MyMedievalGame.ME_VERSION.Minor);
 
-            if (blueprintVersion > MyMedievalGame.ME_VERSION)
+            if (blueprintVersion >= meVersion)
             {
                 m_gridVersionButton.SetIcon(MyStringId.GetOrCompute("Blueprint_Version_UpToDate"));
                 m_gridVersionButton.SetToolTip(MyMedievalTexts.Blueprint_Version_UpToDate);
