@@ -332,8 +332,13 @@ namespace Medieval.GUI.Ingame.Blueprints
 					continue;
 				}
 				// A container without a grid data component makes GetComponent yield null here,
-				// which would throw and end the load on the worker.
-				foreach (MyObjectBuilder_Block block in entity.ComponentContainer.GetComponent<VRage.ObjectBuilders.Components.Entity.Grid.MyObjectBuilder_GridDataComponent>().Blocks)
+				// and that entity is skipped.
+				VRage.ObjectBuilders.Components.Entity.Grid.MyObjectBuilder_GridDataComponent gridData = entity.ComponentContainer.GetComponent<VRage.ObjectBuilders.Components.Entity.Grid.MyObjectBuilder_GridDataComponent>();
+				if (gridData == null)
+				{
+					continue;
+				}
+				foreach (MyObjectBuilder_Block block in gridData.Blocks)
 				{
 					MyBuildableBlockDefinition myBuildableBlockDefinition = MyDefinitionManager.Get<MyBuildableBlockDefinition>(block.DefinitionId);
 					// Generated blocks are skipped before the null check, so they add no cost,
