@@ -720,7 +720,7 @@ namespace Medieval.GUI.Ingame.Blueprints
         void HandleDeleteClicked(MyGuiControlImageButton obj)
         {
             MyMessageBox.Show(
-                MyTexts.GetString(MyMedievalTexts.BlueprintDetailScreen_PublishConfirmationMessage),
+                MyTexts.GetString(MyCommonTexts.Blueprint_Delete),
                 MyTexts.GetString(MyCommonTexts.MessageBoxCaptionPleaseConfirm),
                 MyMessageBoxButtons.YesNo,
                 MyMessageBoxIcon.Question,
