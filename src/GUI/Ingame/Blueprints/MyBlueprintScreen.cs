@@ -616,6 +616,12 @@ namespace Medieval.GUI.Ingame.Blueprints
 		{
 			if (visible)
 			{
+				if (m_wheel != null)
+				{
+					m_mainPanel.Controls.Remove(m_wheel, true);
+					m_mainPanel.Controls.Remove(m_loadingLabel, true);
+				}
+
 				// A new wheel and label are created each time the spinner is shown. m_wheel being
 				// non-null is also what marks a query as running.
 				m_wheel = new MyGuiControlRotatingWheel(Vector2.Zero, MyGuiConstants.ROTATING_WHEEL_COLOR, 0.36f, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, @"Textures\GUI\screens\screen_loading_wheel_loading_screen.dds", true, MyPerGameSettings.GUI.MultipleSpinningWheels, null, 1.5f);
