@@ -68,9 +68,10 @@ namespace Medieval.GUI.Ingame.Common
         public void SetPosition(Vector2 position)
         {
             Position = position;
-            // Reading Button here builds it if needed; with Style Bottom it stays null and this
-            // line throws.
-            Button.Position = position;
+            // Reading Button here builds it if needed; with Style Bottom it stays null and is
+            // skipped.
+            if (Button != null)
+                Button.Position = position;
         }
 
         private MyGuiControlImageButton CreateButton()
