@@ -909,7 +909,7 @@ namespace Medieval.GUI.Ingame.Crafting
         bool flag = true;
         foreach (MyCraftingRecipeDefinition.Item prerequisite in m_selectedRecipe.Prerequisites)
         {
-          if (m_controller.LocalInventory.GetItemAmountFuzzy(prerequisite.Id) + m_controller.OutputInventory.GetItemAmountFuzzy(prerequisite.Id) < prerequisite.Amount)
+          if (m_controller.LocalInventory.GetItemAmountFuzzy(prerequisite.Id) + (m_controller.OutputInventory?.GetItemAmountFuzzy(prerequisite.Id) ?? 0) < prerequisite.Amount)
           {
             flag = false;
             break;
