@@ -402,6 +402,9 @@ namespace Medieval.GUI.Ingame.Inventory
 
 		private void RefreshLabels()
 		{
+			if (Inventory == null)
+				return;
+
 			m_nameLabel.Text = GetInventoryGuiName();
 
 			// Above 256 slots only the count is shown, with no "count / max".
