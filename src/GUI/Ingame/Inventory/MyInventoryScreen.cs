@@ -1018,9 +1018,9 @@ namespace Medieval.GUI.Ingame.Inventory
             // No space in the inventory, no transfer possible
             if (otherInventory is MyInventory && otherInventory != inventory)
             {
-                if (otherInventory.CanAddItems(item.DefinitionId, item.Amount))
+                if (otherInventory.CanAddItems(item.DefinitionId, transferAmount))
                 {
-                    maxAmount = item.Amount;
+                    maxAmount = transferAmount;
                 }
                 else
                 {
