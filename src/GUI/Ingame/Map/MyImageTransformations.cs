@@ -266,7 +266,7 @@ namespace Medieval.GUI.Ingame.Map
                     normal = normal * 0.5f + 0.5f;
                     // The output is indexed with x as the outer coordinate, the same order as the
                     // heightmap reads.
-                    image[x * width + z] = new Pixel((byte)(normal.X * 255 + 0.5f), (byte)(normal.Y * 255 + 0.5f), (byte)(normal.Z * 255 + 0.5f), (byte)255);
+                    image[x * height + z] = new Pixel((byte)(normal.X * 255 + 0.5f), (byte)(normal.Y * 255 + 0.5f), (byte)(normal.Z * 255 + 0.5f), (byte)255);
                 }
             }
         }
@@ -325,6 +325,10 @@ namespace Medieval.GUI.Ingame.Map
             if (r == 0)
                 return;
 
+            for (int i = 0; i < h; i++)
+                for (int j = 0; j < w; j++)
+                    tcl[i * s + j] = scl[i * s + j];
+
             boxBlurH_4(tcl, scl, s, w, h, r);
             boxBlurT_4(scl, tcl, s, w, h, r);
         }
@@ -336,28 +340,28 @@ namespace Medieval.GUI.Ingame.Map
         /// </summary>
         unsafe static void boxBlurH_4(MyImageTransformations.Pixel* scl, MyImageTransformations.Pixel* tcl, int s, int w, int h, int r)
         {
-            int iarr = r + r + 1;
+            float iarr = 1f / (r + r + 1);
             for (int i = 0; i < h; i++)
             {
                 int ti = i * s, li = ti, ri = ti + r;
-                MyImageTransformations.Pixel fv = scl[ti], lv = scl[ti + w - 1];
-                MyImageTransformations.Pixel val = (r + 1) * fv;
+                VRageMath.Vector4 fv = (VRageMath.Vector4)(scl[ti]), lv = (VRageMath.Vector4)(scl[ti + w - 1]);
+                VRageMath.Vector4 val = (r + 1) * fv;
                 for (int j = 0; j < r; j++)
-                    val += scl[ti + j];
+                    val += (VRageMath.Vector4)(scl[ti + j]);
                 for (int j = 0; j <= r; j++)
                 {
-                    val += scl[ri++] - fv;
-                    tcl[ti++] = val / iarr;
+                    val += (VRageMath.Vector4)(scl[ri++]) - fv;
+                    tcl[ti++] = (MyImageTransformations.Pixel)(val * iarr);
                 }
                 for (int j = r + 1; j < w - r; j++)
                 {
-                    val += scl[ri++] - scl[li++];
-                    tcl[ti++] = val / iarr;
+                    val += (VRageMath.Vector4)(scl[ri++]) - (VRageMath.Vector4)(scl[li++]);
+                    tcl[ti++] = (MyImageTransformations.Pixel)(val * iarr);
                 }
                 for (int j = w - r; j < w; j++)
                 {
-                    val += lv - scl[li++];
-                    tcl[ti++] = val / iarr;
+                    val += lv - (VRageMath.Vector4)(scl[li++]);
+                    tcl[ti++] = (MyImageTransformations.Pixel)(val * iarr);
                 }
             }
         }
