@@ -154,7 +154,6 @@ namespace Medieval.GUI.Ingame.Map {
 			MapControl.CellClick += OnCellClick;
 			MapControl.CellDoubleClick += OnCellDoubleClick;
 			MapControl.RightClick += OnRightClick;
-			string currentViewDescription = MapControl.GetCurrentViewDescription();
 			MyEntity localCharacter = MySession.Static.LocalCharacter;
 			if (localCharacter != null) {
 				// The character's offset from the planet centre picks the cube face, which is then
@@ -163,7 +162,7 @@ namespace Medieval.GUI.Ingame.Map {
 				int direction = MyEnvironmentCubemapHelper.FindCubeFace(ref vector3D);
 				MapControl.SetKingdomView((Base6Directions.Direction)(byte)direction);
 			}
-			m_mapParentControl.Title = currentViewDescription;
+			m_mapParentControl.Title = MapControl.GetCurrentViewDescription();
 			m_mapParentControl.Controls.Add(MapControl);
 			Controls.Add(m_mapParentControl);
 		}
@@ -183,12 +182,13 @@ namespace Medieval.GUI.Ingame.Map {
 				MapControl.SetRegionView(MapControl.CurrentFace, selectedCell);
 				return;
 			}
-			// A double click in region view turns fast travel mode on and recomputes reachability
-			// from the character's current area. It then handles the cell as a fast travel click.
+			// A double click in region view, when fast travel is enabled and there is a local
+			// character, turns fast travel mode on and recomputes reachability from the
+			// character's current area. It then handles the cell as a fast travel click.
 			// Reachability must be computed before FastTravelMapClick reads it.
-			if (MapControl.CurrentZoomLevel == MyPlanetMapZoomLevel.Region) {
+			if (MapControl.CurrentZoomLevel == MyPlanetMapZoomLevel.Region && m_fastTravelEnabled && MySession.Static.LocalCharacter != null) {
 				SetFastTravelEnabled(true);
-				long area = MapControl.PlanetAreaComponent.GetArea(MySession.Static.LocalCharacter.PositionComp.GetPosition());
+				long area = MapControl.PlanetAreaComponent.GetArea(MySession.Static.LocalCharacter.PositionComp.GetPosition() - MapControl.Planet.PositionComp.GetPosition());
 				m_fastTravelSystem.Reachability.CalculateReachability(MySession.Static.LocalCharacter, area);
 				FastTravelMapClick(selectedCell);
 			}
@@ -265,7 +265,7 @@ namespace Medieval.GUI.Ingame.Map {
 		private void OnYouButtonClicked(MyGuiControlImageButton button) {
 			MyEntity localCharacter = MySession.Static.LocalCharacter;
 			if (localCharacter != null) {
-				long area = MapControl.PlanetAreaComponent.GetArea(localCharacter.PositionComp.GetPosition());
+				long area = MapControl.PlanetAreaComponent.GetArea(localCharacter.PositionComp.GetPosition() - MapControl.Planet.PositionComp.GetPosition());
 				MapControl.SetAreaView(area, true);
 				UpdateGlobeButtons(MapControl.CurrentFace);
 				string currentViewDescription = MapControl.GetCurrentViewDescription();
@@ -349,7 +349,6 @@ namespace Medieval.GUI.Ingame.Map {
 				MyMessageBox.Show(MyMedievalTexts.FastTravel_Negative, MyCommonTexts.MessageBoxCaptionError, MyMessageBoxButtons.OK, MyMessageBoxIcon.Error);
 				return;
 			}
-			m_actionTracker.Entity.Components.Get<MyPlanetAreasComponent>();
 			int distance = m_fastTravelSystem.Reachability.GetDistance(id);
 			// Travel is free when the multiplier is zero or negative, when stats are locked, or
 			// when the local identity is in admin mode. A cost of 0 selects the plain confirmation
@@ -418,7 +417,7 @@ namespace Medieval.GUI.Ingame.Map {
 					// time left is at or under NotifyThreshold. Already-expired areas give a
 					// negative remainder and are counted too. Expiration and elapsed game time are
 					// both in milliseconds: expiring at 600000 with 540000 elapsed leaves 60000.
-					if (expirationTime != 0L && expirationTime - (int)(MySession.Static.ElapsedGameTime.Ticks / TimeSpan.TicksPerMillisecond) <= m_areaUpkeepSystem.NotifyThreshold) {
+					if (expirationTime != 0L && expirationTime - MySession.Static.ElapsedGameTime.Ticks / TimeSpan.TicksPerMillisecond <= m_areaUpkeepSystem.NotifyThreshold) {
 						list.Add(area);
 					}
 				}
@@ -598,7 +597,7 @@ namespace Medieval.GUI.Ingame.Map {
 		/// </summary>
 		public override bool Update(bool hasFocus) {
 			bool result = base.Update(hasFocus);
-			m_actionButton.Text = $"{m_actionTracker.AreasWithAction.Count}x";
+			m_actionButton.Text = $"{m_actionTracker?.AreasWithAction.Count ?? 0}x";
 			UpdateFastTravelButton();
 			UpdateUpkeepButton();
 			return result;
@@ -626,7 +625,7 @@ namespace Medieval.GUI.Ingame.Map {
 					long expirationTime = m_areaUpkeepSystem.GetExpirationTime(MapControl.Planet.EntityId, area);
 					// Must use the same test as OnUpkeepButtonClicked, so the count on the button
 					// matches the number of areas that button cycles through.
-					if (expirationTime != 0L && expirationTime - (int)(MySession.Static.ElapsedGameTime.Ticks / TimeSpan.TicksPerMillisecond) <= m_areaUpkeepSystem.NotifyThreshold) {
+					if (expirationTime != 0L && expirationTime - MySession.Static.ElapsedGameTime.Ticks / TimeSpan.TicksPerMillisecond <= m_areaUpkeepSystem.NotifyThreshold) {
 						num++;
 					}
 				}
