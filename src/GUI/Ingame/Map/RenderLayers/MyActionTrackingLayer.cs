@@ -22,8 +22,10 @@ namespace Medieval.GUI.Ingame.Map.RenderLayers
 
         public override void Draw(float transitionAlpha)
         {
-            // Requires the planet to have an action tracking component; Init does not check for
+            // Draws nothing when the planet has no action tracking component; Init does not check for
             // it.
+            if (m_actionTracker == null)
+                return;
             foreach(var area in m_actionTracker.AreasWithAction)
             {
                 DrawActionIcon(area, transitionAlpha);
