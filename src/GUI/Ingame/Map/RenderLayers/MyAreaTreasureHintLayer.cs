@@ -62,6 +62,8 @@ namespace Medieval.GUI.Ingame.Map.RenderLayers
             bool drawWholeMap = false;
             var cellsToDraw = new HashSet<Tuple<int, int>>();
             var character = MySession.Static.LocalCharacter;
+            if (character == null)
+                return;
             var equipment = character.Components.Get<MyEntityEquipmentComponent>(); 
 
             foreach(var item in equipment.EquippedItems)
@@ -70,25 +72,24 @@ namespace Medieval.GUI.Ingame.Map.RenderLayers
                 if (treasureMap == null || !treasureMap.TreasureLocation.HasValue)
                     continue;
 
-                var currentPlayerAreaId = Map.PlanetAreaComponent.GetArea(character.PositionComp.GetPosition());
+                var currentPlayerAreaId = Map.PlanetAreaComponent.GetArea(character.PositionComp.GetPosition() - Map.Planet.PositionComp.GetPosition());
                 // Packed id parts: Z holds the face, while X and Y hold area coordinates across
                 // the whole face.
                 var playerPos = Vector3I.Zero; //FullArea pos
                 MyPlanetAreasComponent.UnpackAreaId(currentPlayerAreaId, out playerPos.Z, out playerPos.X, out playerPos.Y);
 
-                var currentTreasureAreaId = Map.PlanetAreaComponent.GetArea(treasureMap.TreasureLocation.Value);
+                var currentTreasureAreaId = Map.PlanetAreaComponent.GetArea(treasureMap.TreasureLocation.Value - Map.Planet.PositionComp.GetPosition());
                 var treasurePos = Vector3I.Zero; //FullArea pos
                 MyPlanetAreasComponent.UnpackAreaId(currentTreasureAreaId, out treasurePos.Z, out treasurePos.X, out treasurePos.Y);
 
-                // Uses a fixed 10 areas per region instead of AreasPerRegionCount. Both must stay
-                // equal or the region comparison drifts.
-                int xPlayerReg = playerPos.X / 10;
-                int yPlayerReg = playerPos.Y / 10;
+                // The planet's areas-per-region count maps areas to regions.
+                int xPlayerReg = playerPos.X / areasPerReg;
+                int yPlayerReg = playerPos.Y / areasPerReg;
 
                 VRageMath.Vector2I regionPlayer = new VRageMath.Vector2I(xPlayerReg, yPlayerReg);
 
-                int xTreasureReg = treasurePos.X / 10;
-                int yTreasureReg = treasurePos.Y / 10;
+                int xTreasureReg = treasurePos.X / areasPerReg;
+                int yTreasureReg = treasurePos.Y / areasPerReg;
 
                 VRageMath.Vector2I regionTreasure = new VRageMath.Vector2I(xTreasureReg, yTreasureReg);
 
@@ -113,9 +114,9 @@ namespace Medieval.GUI.Ingame.Map.RenderLayers
                     {
                         playerStartingAreaY = Map.CurrentView.Size.Y / 2;
                     }
-                    // Width and height are half the view minus one. Rectangle.Contains excludes
-                    // the far edge, so the last row and column of the quarter do not match.
-                    var boundsQuart = new VRageMath.Rectangle(playerStartingAreaX, playerStartingAreaY, Map.CurrentView.Size.X / 2 - 1, Map.CurrentView.Size.Y / 2 - 1);
+                    // Width and height are half the view. Rectangle.Contains excludes the far
+                    // edge, so every row and column of the quarter matches.
+                    var boundsQuart = new VRageMath.Rectangle(playerStartingAreaX, playerStartingAreaY, Map.CurrentView.Size.X / 2, Map.CurrentView.Size.Y / 2);
 
                     // Later maps overwrite this flag. Only the last map that reaches this branch
                     // decides it.
