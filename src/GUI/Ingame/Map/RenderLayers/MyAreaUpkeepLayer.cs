@@ -61,9 +61,9 @@ namespace Medieval.GUI.Ingame.Map.RenderLayers
                     if (expTime == 0)
                         continue; // Means we do not even have record that the area exists, which means it was not paid
 
-                    // Converts ticks to milliseconds (10000 ticks = 1 ms). The cast to int wraps
-                    // after about 24.8 days of elapsed game time.
-                    long timeToExpire = expTime - (int)(MySession.Static.ElapsedGameTime.Ticks / 10000);
+                    // Converts ticks to milliseconds (10000 ticks = 1 ms). The result is kept
+                    // as a long.
+                    long timeToExpire = expTime - (MySession.Static.ElapsedGameTime.Ticks / 10000);
                     
                     if (timeToExpire > m_areaUpkeepSystem.NotifyThreshold)
                         continue;
