@@ -50,6 +50,8 @@ namespace Medieval.GUI.Ingame.Map.RenderLayers
             bool drawWholeMap = false;
 
             var character = MySession.Static.LocalCharacter;
+            if (character == null)
+                return;
             var equipment = character.Components.Get<MyEntityEquipmentComponent>();
             foreach (var item in equipment.EquippedItems)
             {
@@ -58,24 +60,23 @@ namespace Medieval.GUI.Ingame.Map.RenderLayers
                     continue;
 
                 // Set local values - Player
-                var currentPlayerAreaId = Map.PlanetAreaComponent.GetArea(character.PositionComp.GetPosition());
+                var currentPlayerAreaId = Map.PlanetAreaComponent.GetArea(character.PositionComp.GetPosition() - Map.Planet.PositionComp.GetPosition());
                 var playerPos = Vector3I.Zero;
                 MyPlanetAreasComponent.UnpackAreaId(currentPlayerAreaId, out playerPos.Z, out playerPos.X, out playerPos.Y);
 
-                // A fixed 10 is assumed as the areas-per-region count, the same as in the area
-                // hint layer.
-                int xPlayerReg = playerPos.X / 10;
-                int yPlayerReg = playerPos.Y / 10;
+                // The planet's areas-per-region count maps areas to regions.
+                int xPlayerReg = playerPos.X / areasPerReg;
+                int yPlayerReg = playerPos.Y / areasPerReg;
 
                 var stage1PlayerInSChema = new Vector2I(xPlayerReg, yPlayerReg);
 
                 // Set local values - Target
-                var currentTreasureAreaId = Map.PlanetAreaComponent.GetArea(treasureMap.TreasureLocation.Value);
+                var currentTreasureAreaId = Map.PlanetAreaComponent.GetArea(treasureMap.TreasureLocation.Value - Map.Planet.PositionComp.GetPosition());
                 var treasurePos = Vector3I.Zero;
                 MyPlanetAreasComponent.UnpackAreaId(currentTreasureAreaId, out treasurePos.Z, out treasurePos.X, out treasurePos.Y);
 
-                int xTreasureReg = treasurePos.X / 10;
-                int yTreasureReg = treasurePos.Y / 10;
+                int xTreasureReg = treasurePos.X / areasPerReg;
+                int yTreasureReg = treasurePos.Y / areasPerReg;
 
                 var stage1TreasureInSChema = new Vector2I(xTreasureReg, yTreasureReg);
 
