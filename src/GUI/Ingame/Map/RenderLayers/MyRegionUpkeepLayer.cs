@@ -89,9 +89,8 @@ namespace Medieval.GUI.Ingame.Map.RenderLayers
                         if (expTime == 0)
                             continue; // Means we do not even have record that the area exists, which means it was not paid
 
-                        // Ticks are converted to milliseconds, with the same int truncation as in
-                        // the area upkeep layer.
-                        long timeToExpire = expTime - (int)(MySession.Static.ElapsedGameTime.Ticks / 10000);
+                        // Ticks are converted to milliseconds, kept as long.
+                        long timeToExpire = expTime - MySession.Static.ElapsedGameTime.Ticks / 10000;
                         if (timeToExpire <= m_areaUpkeepSystem.NotifyThreshold)
                         {
                             return true;
