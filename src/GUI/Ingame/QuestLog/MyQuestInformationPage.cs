@@ -130,9 +130,9 @@ namespace Medieval.GUI.Ingame.QuestLog
                     ClearQuest();
                 }
             }
-            else
+            else if (m_displayedQuestDefinition != null && m_displayedQuestDefinition.Id.SubtypeId == questSubtypeId)
             {
-                // For any other cause, on any quest, the quest instance is dropped but the
+                // For any other cause, on the displayed quest, the quest instance is dropped but the
                 // definition stays. The page then shows every step as completed and hides the
                 // abandon button.
                 m_displayedQuest = null;
