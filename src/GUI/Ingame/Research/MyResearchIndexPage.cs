@@ -170,10 +170,12 @@ namespace Medieval.GUI.Ingame.Research
 
         public override IReadOnlyList<MyBookmark> GetBookmarks()
         {
-            // Clears the index bookmark each time, so the book gets an empty set after the first
-            // call.
+            // Resets the set to the index bookmark each time, so the book always shows it. It is
+            // not the default: selecting it would replace the tree page that OnPageOpened shows
+            // with the node page.
             DefaultBookmark = null;
             m_bookmarks.Clear();
+            m_bookmarks.Add(m_indexBookmark);
             return m_bookmarks;
         }
 
