@@ -408,6 +408,7 @@ namespace Medieval.GUI.Ingame.Research
                 if (isResearched || isActiveQuest)
                 {
                     m_interactButton.SetTextAndTooltip(MyMedievalTexts.DisplayName_ResearchDetail_GoToQuest);
+                    m_interactButton.Enabled = true;
                 }
                 else
                 {
