@@ -160,6 +160,13 @@ namespace Medieval.GUI.Ingame.Search
             
             if(m_displayedDefinition != null)  //Basic case = only one block
             {
+                foreach (var blockInfo in m_blockInfos)
+                {
+                    blockInfo.Grid.ItemDoubleClicked -= OnRequirementsDoubleClicked;
+                    m_list.Controls.Remove(blockInfo, true);
+                }
+                m_blockInfos.Clear();
+
                 base.SetDisplayedDefinition(definition);
                 return;
             }
@@ -171,7 +178,7 @@ namespace Medieval.GUI.Ingame.Search
                 return;
 
             // The first entry is handled on its own and the loop below starts at index 1. If this
-            // cast fails, the control is created with a null definition.
+            // cast fails, no control is created for it.
             m_displayedDefinition = blocksDefinition.Blocks[0] as MyBuildableBlockDefinition;
 
             // Unsubscribe before removing the old controls so that discarded grids no longer hold
@@ -183,12 +190,15 @@ namespace Medieval.GUI.Ingame.Search
             }
             m_blockInfos.Clear();
 
-            MySingleBlockInfoControl blockInfoControl = new MySingleBlockInfoControl(m_displayedDefinition, m_background, m_parent.Settings.ShowAdvancedTooltips);
-            blockInfoControl.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP;
-            blockInfoControl.Grid.ItemDoubleClicked += OnRequirementsDoubleClicked;
+            if (m_displayedDefinition != null)
+            {
+                MySingleBlockInfoControl blockInfoControl = new MySingleBlockInfoControl(m_displayedDefinition, m_background, m_parent.Settings.ShowAdvancedTooltips);
+                blockInfoControl.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP;
+                blockInfoControl.Grid.ItemDoubleClicked += OnRequirementsDoubleClicked;
 
-            m_blockInfos.Add(blockInfoControl);
-            m_list.Controls.Add(blockInfoControl);
+                m_blockInfos.Add(blockInfoControl);
+                m_list.Controls.Add(blockInfoControl);
+            }
 
             for (int i=1; i< blocksDefinition.Blocks.Count;++i)
             {
