@@ -553,7 +553,7 @@ namespace Medieval.GUI.Ingame.Search
 
             MyGuiScreenHudMedieval hud = MyScreenManager.GetFirstScreenOfType<MyGuiScreenHudMedieval>();
             if (hud != null)
-                hud.Toolbar.Visible = false;
+                hud.Toolbar.Visible = true;
 
             if (m_toolbarControl != null)
                 m_toolbarControl.ToolbarGrid.ItemDragged -= OnToolbarItemDragged;
