@@ -239,11 +239,12 @@ namespace Medieval.GUI.MainMenu.JoinWorld
         if (Server != null)
         {
           string gameTagByPrefix = Server.GetGameTagByPrefix("version");
-          if (gameTagByPrefix.Length > 0 && !gameTagByPrefix.Contains("."))
+          int major, minor, build;
+          if (gameTagByPrefix.Length >= 7 && !gameTagByPrefix.Contains(".")
+              && int.TryParse(gameTagByPrefix.Substring(0, 1), out major)
+              && int.TryParse(gameTagByPrefix.Substring(1, 3), out minor)
+              && int.TryParse(gameTagByPrefix.Substring(4, 3), out build))
           {
-            int major = int.Parse(gameTagByPrefix.Substring(0, 1));
-            int minor = int.Parse(gameTagByPrefix.Substring(1, 3));
-            int build = int.Parse(gameTagByPrefix.Substring(4, 3));
             return string.Format("0.{0}.{1}.{2}", (object) major, (object) minor, (object) build);
           }
           Version result = new Version(0, 0);
