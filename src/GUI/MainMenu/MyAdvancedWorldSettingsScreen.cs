@@ -117,21 +117,21 @@ namespace Medieval.GUI.MainMenu
 
             // Each scrollbar texture falls back to the built-in default when the current skin does
             // not define the book-style variant.
-            if (!MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarThumb"), out texture))
+            if (MyGuiSkinManager.Skin == null || !MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarThumb"), out texture))
             {
                 texture = MyGuiConstants.TEXTURE_SCROLLBAR_V_THUMB;
             }
 
             MyGuiCompositeTexture texture2 = null;
 
-            if (!MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarThumbHighlight"), out texture2))
+            if (MyGuiSkinManager.Skin == null || !MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarThumbHighlight"), out texture2))
             {
                 texture2 = MyGuiConstants.TEXTURE_SCROLLBAR_V_THUMB_HIGHLIGHT;
             }
 
             MyGuiCompositeTexture texture3 = null;
 
-            if (!MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarBackground"), out texture3))
+            if (MyGuiSkinManager.Skin == null || !MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarBackground"), out texture3))
             {
                 texture3 = MyGuiConstants.TEXTURE_SCROLLBAR_V_BACKGROUND;
             }
