@@ -736,18 +736,18 @@ namespace Medieval.GUI.MainMenu
             }
             // Local mods are checked against the online mode. They are allowed only when the
             // session is offline.
-            if (!MyWorkshop.CheckLocalModsAllowed(preset.Mods, myObjectBuilder_SessionSettings.OnlineMode == MyOnlineModeEnum.OFFLINE))
+            if (!MyWorkshop.CheckLocalModsAllowed(myModSetup, myObjectBuilder_SessionSettings.OnlineMode == MyOnlineModeEnum.OFFLINE))
             {
                 MyMessageBox.Show(MyCommonTexts.DialogTextLocalModsDisabledInMultiplayer, MyCommonTexts.MessageBoxCaptionError, MyMessageBoxButtons.OK, MyMessageBoxIcon.Error, MyMessageBoxDefaultButton.Button1, null);
             }
             else
             {
-                MyWorkshop.ResolveAndDownloadModSetupAsync(preset.Mods, delegate(MyWorkshop.ResultData result)
+                MyWorkshop.ResolveAndDownloadModSetupAsync(myModSetup, delegate(MyWorkshop.ResultData result)
                 {
                     // The session continues if downloading succeeded, or if it is offline and the
                     // mods can run without downloading. Otherwise the callback does nothing and no
                     // message is shown.
-                    if (result.Success || (myObjectBuilder_SessionSettings.OnlineMode == MyOnlineModeEnum.OFFLINE && MyWorkshop.CanRunOffline(preset.Mods)))
+                    if (result.Success || (myObjectBuilder_SessionSettings.OnlineMode == MyOnlineModeEnum.OFFLINE && MyWorkshop.CanRunOffline(myModSetup)))
                     {
                         MySessionLoadingHelper.CheckMismatchmods(result.MismatchMods, delegate(ResultEnum val)
                         {
@@ -759,7 +759,7 @@ namespace Medieval.GUI.MainMenu
                             }
                             else
                             {
-                                StartSession(preset, loadingScreenImage, myObjectBuilder_SessionSettings, result.Mods);
+                                StartSession(preset, loadingScreenImage, myObjectBuilder_SessionSettings, myModSetup, result.Mods);
                             }
                         });
                     }
@@ -767,7 +767,7 @@ namespace Medieval.GUI.MainMenu
             }
         }
 
-        private void StartSession(MyScenarioPreset preset, string loadingScreenImage, MyObjectBuilder_SessionSettings settings, List<MyWorkshopItem> mods)
+        private void StartSession(MyScenarioPreset preset, string loadingScreenImage, MyObjectBuilder_SessionSettings settings, MyModSetup modSetup, List<MyWorkshopItem> mods)
         {
             // Every screen, including this one and the blank loading backdrop, is removed before
             // loading begins.
@@ -778,7 +778,7 @@ namespace Medieval.GUI.MainMenu
                 MyAnalyticsHelper.Instance.SetEntry(MyGameEntryEnum.Custom);
                 // The session is named after the preset plus the local start time, for example "My
                 // Preset 2020-01-31 14:05".
-                MySession.Start(string.Format("{0} {1}", preset.DisplayName, DateTime.Now.ToString("yyyy-MM-dd HH:mm")), "", "", settings, preset.Mods, mods, new MyWorldGenerator.Args
+                MySession.Start(string.Format("{0} {1}", preset.DisplayName, DateTime.Now.ToString("yyyy-MM-dd HH:mm")), "", "", settings, modSetup, mods, new MyWorldGenerator.Args
                 {
                     Scenario = preset.BaseScenario
                 });
@@ -807,7 +807,7 @@ namespace Medieval.GUI.MainMenu
             m_preset.ModType = MyObjectBuilder_ScenarioPreset.ModTypes.None;
             // Only workshop worlds are tagged as world mods. Planets and built-in scenarios stay
             // None.
-            if (m_selectedEntry.EntryType == ScenarioEntry.EntryTypes.World)
+            if (m_selectedEntry != null && m_selectedEntry.EntryType == ScenarioEntry.EntryTypes.World)
             {
                 m_preset.ModType = MyObjectBuilder_ScenarioPreset.ModTypes.World;
             }
@@ -975,7 +975,7 @@ namespace Medieval.GUI.MainMenu
         {
             // Workshop worlds load as a saved world and skip preset setup. If the entry has no
             // item, nothing happens.
-            if (m_selectedEntry.EntryType == ScenarioEntry.EntryTypes.World)
+            if (m_selectedEntry != null && m_selectedEntry.EntryType == ScenarioEntry.EntryTypes.World)
             {
                 if (m_selectedEntry.m_workshopItem != null)
                 {
@@ -1049,7 +1049,7 @@ namespace Medieval.GUI.MainMenu
             else if (scenarioEntry.m_scenarioDefinition != null)
             {
                 myScenarioListElement = new MyScenarioListElement(scenarioEntry.m_scenarioDefinition);
-                myScenarioListElement.Selected = (m_preset.BaseScenario == scenarioEntry.m_scenarioDefinition.Id);
+                myScenarioListElement.Selected = (m_preset.BaseScenario == scenarioEntry.m_scenarioDefinition.Id) && !m_preset.ModId.HasValue;
             }
             // If an entry has neither a workshop item nor a scenario definition, the element is
             // still null at this point. ScenarioEntry's constructor accepts both as null.
