@@ -235,9 +235,10 @@ namespace Medieval.GUI.MainMenu
                 SelectedPreset = m_data.Count - 1;
             }
 
-            // Subscribed on every show and removed in OnClosed. Each OnShow adds one subscription,
-            // so showing again without closing in between would deliver each event to the handler
-            // more than once.
+            // Subscribed on every show and removed in OnClosed. Any earlier subscription is removed
+            // first, so showing again without closing in between keeps a single subscription.
+            MyScenarioPresetManager.Static.OnPresetAdded -= HandlePresetCreated;
+            MyScenarioPresetManager.Static.OnPresetRemoved -= HandlePresetRemoved;
             MyScenarioPresetManager.Static.OnPresetAdded += HandlePresetCreated;
             MyScenarioPresetManager.Static.OnPresetRemoved += HandlePresetRemoved;
         }
@@ -588,7 +589,7 @@ namespace Medieval.GUI.MainMenu
 
             // Moves the selection to the previous item when the removed preset was selected.
             if (SelectedPreset == removedIndex)
-                SelectedPreset = removedIndex - 1;
+                SelectedPreset = Math.Max(removedIndex - 1, 0);
 
             if (m_data.Count == 3)
                 SelectedPreset = 1;
@@ -833,18 +834,18 @@ namespace Medieval.GUI.MainMenu
             if (preset.ModId.HasValue && mods.Mods.All(x => x.PublishedFileId != preset.ModId.Value))
                 mods.Mods.Add(new SerializableModReference(preset.ModId.Value));
 
-            if (!MyWorkshop.CheckLocalModsAllowed(preset.Mods, settings.OnlineMode == MyOnlineModeEnum.OFFLINE))
+            if (!MyWorkshop.CheckLocalModsAllowed(mods, settings.OnlineMode == MyOnlineModeEnum.OFFLINE))
             {
                 MyMessageBox.Show(MyCommonTexts.DialogTextLocalModsDisabledInMultiplayer, MyCommonTexts.MessageBoxCaptionError);
                 return;
             }
 
-            MyWorkshop.ResolveAndDownloadModSetupAsync(preset.Mods, delegate(MyWorkshop.ResultData result)
+            MyWorkshop.ResolveAndDownloadModSetupAsync(mods, delegate(MyWorkshop.ResultData result)
             {
                 // Starts the session if the download succeeded, or if it failed but the game is
                 // offline and the mods can run offline. Otherwise nothing happens. Declining the
                 // mismatched-mods prompt exits to the menu.
-                if (result.Success || (settings.OnlineMode == MyOnlineModeEnum.OFFLINE && MyWorkshop.CanRunOffline(preset.Mods)))
+                if (result.Success || (settings.OnlineMode == MyOnlineModeEnum.OFFLINE && MyWorkshop.CanRunOffline(mods)))
                 {
                     MySessionLoadingHelper.CheckMismatchmods(result.MismatchMods, delegate(ResultEnum val)
                     {
@@ -853,7 +854,7 @@ namespace Medieval.GUI.MainMenu
                             MySessionLoadingHelper.UnloadAndExitToMenu();
                             return;
                         }
-                        StartSession(preset, loadingScreenImage, settings, result.Mods);
+                        StartSession(preset, loadingScreenImage, settings, mods, result.Mods);
                     });
                 }
 
@@ -861,7 +862,7 @@ namespace Medieval.GUI.MainMenu
             }, null);
         }
 
-        private void StartSession(MyScenarioPreset preset, string loadingScreenImage, MyObjectBuilder_SessionSettings settings, List<MyWorkshopItem> mods)
+        private void StartSession(MyScenarioPreset preset, string loadingScreenImage, MyObjectBuilder_SessionSettings settings, MyModSetup modSetup, List<MyWorkshopItem> mods)
         {
             // Removes every screen, including this one, before loading starts.
             MyScreenManager.RemoveAllScreensExcept(null);
@@ -870,7 +871,7 @@ namespace Medieval.GUI.MainMenu
                 Workers.ClearCallbacks();
                 MyAnalyticsHelper.Instance.SetEntry(MyGameEntryEnum.Custom);
                 // The world name is the preset name followed by the current local date and time.
-                MySession.Start($"{preset.DisplayName} {DateTime.Now:yyyy-MM-dd HH:mm}", "", "", settings, preset.Mods, mods, new MyWorldGenerator.Args
+                MySession.Start($"{preset.DisplayName} {DateTime.Now:yyyy-MM-dd HH:mm}", "", "", settings, modSetup, mods, new MyWorldGenerator.Args
                 {
                     Scenario = preset.BaseScenario
                 });
