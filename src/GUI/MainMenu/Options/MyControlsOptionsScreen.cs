@@ -89,7 +89,7 @@ namespace Medieval.GUI.MainMenu.Options
                     settings.InvertMouseY = MySandboxGame.Config.ControlsMouseInvertY;
 
                 if (m_selectedControllerCombobox != null)
-                    settings.SelectedController = m_selectedControllerCombobox.GetSelectedValue()?.ToString();
+                    settings.SelectedController = m_selectedControllerCombobox.GetSelectedKey() == 0 ? null : m_selectedControllerCombobox.GetSelectedValue()?.ToString();
                 else
                     settings.SelectedController = MySandboxGame.Config.ControlsJoystickName;
 
