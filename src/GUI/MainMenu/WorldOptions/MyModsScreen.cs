@@ -769,8 +769,7 @@ namespace Medieval.GUI.MainMenu.WorldOptions
 		/// </summary>
 		private void OnMoveRightAllClick(MyGuiControlImageButton sender)
 		{
-			m_cachedActiveMods.Clear();
-			m_cachedActiveMods.AddRange(m_cachedAvailableMods);
+			m_cachedActiveMods.AddRange(m_cachedAvailableMods.Where(item => !IsActiveMod(item)).ToList());
 			RefreshLists();
 		}
 
