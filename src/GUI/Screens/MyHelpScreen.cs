@@ -92,19 +92,19 @@ namespace Medieval.GUI.Screens
 			base.RecreateControls(constructor);
 
 			MyGuiCompositeTexture scrollBarThumbStyle = null;
-			if (!MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarThumb"), out scrollBarThumbStyle))
+			if (MyGuiSkinManager.Skin == null || !MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarThumb"), out scrollBarThumbStyle))
 			{
 				scrollBarThumbStyle = MyGuiConstants.TEXTURE_SCROLLBAR_V_THUMB;
 			}
 
 			MyGuiCompositeTexture scrollBarThumbHighlightStyle = null;
-			if (!MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarThumbHighlight"), out scrollBarThumbHighlightStyle))
+			if (MyGuiSkinManager.Skin == null || !MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarThumbHighlight"), out scrollBarThumbHighlightStyle))
 			{
 				scrollBarThumbHighlightStyle = MyGuiConstants.TEXTURE_SCROLLBAR_V_THUMB_HIGHLIGHT;
 			}
 
 			MyGuiCompositeTexture scrollBarBackground = null;
-			if (!MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarBackground"), out scrollBarBackground))
+			if (MyGuiSkinManager.Skin == null || !MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarBackground"), out scrollBarBackground))
 			{
 				scrollBarBackground = MyGuiConstants.TEXTURE_SCROLLBAR_V_BACKGROUND;
 			}
@@ -269,19 +269,19 @@ namespace Medieval.GUI.Screens
 				};
 
 				MyGuiCompositeTexture scrollBarThumbStyle = null;
-				if (!MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarThumb"), out scrollBarThumbStyle))
+				if (MyGuiSkinManager.Skin == null || !MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarThumb"), out scrollBarThumbStyle))
 				{
 					scrollBarThumbStyle = MyGuiConstants.TEXTURE_SCROLLBAR_V_THUMB;
 				}
 
 				MyGuiCompositeTexture scrollBarThumbHighlightStyle = null;
-				if (!MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarThumbHighlight"), out scrollBarThumbHighlightStyle))
+				if (MyGuiSkinManager.Skin == null || !MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarThumbHighlight"), out scrollBarThumbHighlightStyle))
 				{
 					scrollBarThumbHighlightStyle = MyGuiConstants.TEXTURE_SCROLLBAR_V_THUMB_HIGHLIGHT;
 				}
 
 				MyGuiCompositeTexture scrollBarBackground = null;
-				if (!MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarBackground"), out scrollBarBackground))
+				if (MyGuiSkinManager.Skin == null || !MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarBackground"), out scrollBarBackground))
 				{
 					scrollBarBackground = MyGuiConstants.TEXTURE_SCROLLBAR_V_BACKGROUND;
 				}
