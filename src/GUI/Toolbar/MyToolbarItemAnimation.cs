@@ -24,13 +24,13 @@ namespace Medieval.GUI.Toolbar
 
             // Emotes are refused while the character wants combat mode; a character without a
             // combat component is not blocked.
-            var combatComponent = MySession.Static.LocalCharacter.Get<MyCombatComponent>();
+            var combatComponent = MySession.Static.LocalCharacter?.Get<MyCombatComponent>();
             if (combatComponent != null && combatComponent.WantsCombatMode)
             {
                 return false;
             }
 
-            var handItemsComponent = MySession.Static.LocalCharacter.Get<MyCharacterHandItemsComponent>();
+            var handItemsComponent = MySession.Static.LocalCharacter?.Get<MyCharacterHandItemsComponent>();
             if (handItemsComponent != null)
             {
                 // Either hand holding an item whose definition disallows emotes blocks the emote,
