@@ -148,9 +148,8 @@ namespace Medieval.GUI.Toolbar
             if (!MySession.Static.IsDedicated)
                 gridPlacer.Activate(((MyBlockDefinition)Definition).Id);
 
-            // entity is dereferenced without a check here, so OwningToolbar.Entity must not be
-            // null when this point is reached.
-            var animController = entity.Components.Get<MyAnimationControllerComponent>();
+            // entity may be null here, in which case no animation is triggered.
+            var animController = entity?.Components.Get<MyAnimationControllerComponent>();
             if (animController != null)
                 animController.TriggerActionSynced("building");
 
@@ -209,7 +208,7 @@ namespace Medieval.GUI.Toolbar
 
             MyGridPlacer gridPlacer = MySession.Static.Components.Get<MyGridPlacer>();
             // Selection is updated only while the placer is active; otherwise it stays as it was.
-            if (gridPlacer.IsActive)
+            if (gridPlacer != null && gridPlacer.IsActive)
             {
                 result |= ChangeSelection(gridPlacer.ActiveDefinitionId.HasValue && gridPlacer.ActiveDefinitionId.Value == this.DefinitionId);
             }
