@@ -279,10 +279,9 @@ namespace Medieval.GameSystems.Ambience
 
         private void PlayMusicCue(MyPlayableSound nextTrack)
         {
-            // TimeSpan.Milliseconds is only the 0–999 millisecond part, not the total, so 2.5 s
-            // gives 500. The minimum crossfade then raises it, and with the default 3 s it becomes
-            // 3000.
-            int transitionDuration = (int)nextTrack.TransitionDuration.Milliseconds;
+            // The whole duration is taken in milliseconds, so 2.5 s gives 2500. The minimum
+            // crossfade raises shorter values, and with the default 3 s 2500 becomes 3000.
+            int transitionDuration = (int)((TimeSpan)nextTrack.TransitionDuration).TotalMilliseconds;
             if (transitionDuration < m_definition.MinimumCrossfadeDuration.TotalMilliseconds)
             {
                 transitionDuration = (int)m_definition.MinimumCrossfadeDuration.TotalMilliseconds;
@@ -398,8 +397,8 @@ namespace Medieval.GameSystems.Ambience
 
         private void PlayAmbienceCue(MyPlayableSound nextTrack)
         {
-            // Same millisecond-part and minimum-duration rule as PlayMusicCue.
-            int transitionDuration = (int)nextTrack.TransitionDuration.Milliseconds;
+            // Same total-millisecond and minimum-duration rule as PlayMusicCue.
+            int transitionDuration = (int)((TimeSpan)nextTrack.TransitionDuration).TotalMilliseconds;
             if (transitionDuration < m_definition.MinimumCrossfadeDuration.TotalMilliseconds)
             {
                 transitionDuration = (int)m_definition.MinimumCrossfadeDuration.TotalMilliseconds;
