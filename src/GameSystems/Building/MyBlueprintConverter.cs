@@ -52,6 +52,8 @@ namespace Medieval.GameSystems.Building
 			foreach (MyObjectBuilder_EntityBase entity in scene.Entities)
 			{
 				MyContainerDefinition entityContainerDef = VRage.Game.MyDefinitionManager.Get<MyContainerDefinition>(entity.GetId());
+				if (entityContainerDef == null)
+					return null;
 				VRage.Definitions.Components.Entity.CubeGrid.MyGridDataComponentDefinition gridDataDef = null;
 				foreach (MyContainerDefinition.Component item in entityContainerDef.Components)
 				{
@@ -167,7 +169,7 @@ namespace Medieval.GameSystems.Building
 				{
 					MyContainerDefinition targetGridDef = VRage.Game.MyDefinitionManager.Get<MyContainerDefinition>(se.GetId());
 
-					targetIsBlueprint |= targetGridDef.Tags.Contains(VRage.Definitions.Grid.MyGridFamilyDefinition.BlueprintGridTag);
+					targetIsBlueprint |= targetGridDef != null && targetGridDef.Tags.Contains(VRage.Definitions.Grid.MyGridFamilyDefinition.BlueprintGridTag);
 					// Once one blueprint-tagged entity is found, the rest of the current scene's
 					// entities are skipped, but bounds from every scene are still included.
 					if (targetIsBlueprint)
