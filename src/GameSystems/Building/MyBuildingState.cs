@@ -284,6 +284,7 @@ namespace Medieval.GameSystems.Building
       // The flag is cleared here and never set again in the shown code, so none of the shapes
       // assigned below are released by Dispose.
       m_customShape = false;
+      m_sceneShape = HkShape.Empty;
 
       // Shape sources in order of preference: the model's collision shape, then the definition's
       // fallback, then the bounding box. In scene mode CurrentBlockDefinition can still hold the
@@ -446,15 +447,15 @@ namespace Medieval.GameSystems.Building
       // the result is dropped and IsDataReady stays false.
       if (m_primaryScene.FirstGhostGrid == null || m_primaryScene.FirstGhostGrid.MarkedForClose) return;
       if (CurrentBlockDefinition == null) return;
-      // Results are kept only if the block did not change during the pass. The ghost is still
-      // shown and marked ready either way.
+      // Results are kept only if the block did not change during the pass. The ghost is shown
+      // and marked ready only by the pass for the current block.
       if (CurrentBlockDefinition == workData.BlockDefinition)
       {
         m_neighbours = workData.Neighbours;
         m_mountPoints = workData.MountPoints;
+        m_primaryScene.SetVisible(true);
+        IsDataReady = true;
       }
-      m_primaryScene.SetVisible(true);
-      IsDataReady = true;
     }
 
     private void GenerateNeighbours(WorkData workData)
