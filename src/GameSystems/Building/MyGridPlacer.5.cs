@@ -219,7 +219,7 @@ namespace Medieval.GameSystems.Building
 
                 // The extent counts the origin cell as well, so a local offset of (2,0,0) gives a
                 // gap of (3,1,1).
-                var gap = localGridPos + Vector3I.One;
+                var gap = new Vector3I(Math.Abs(localGridPos.X), Math.Abs(localGridPos.Y), Math.Abs(localGridPos.Z)) + Vector3I.One;
                 int gapSize = gap.Size;
                 // Once the gap reaches MAX_GRIDS_PLACE, one shared budget is spent on X first,
                 // then Y, then Z, keeping each sign. For example, with a budget of 10 and X = 7, Y
@@ -489,6 +489,10 @@ namespace Medieval.GameSystems.Building
 
                     if (m_lastBoomerangData.SelectedGridData != null && (m_lastBoomerangData.SelectedGridData.Entity == null || m_lastBoomerangData.SelectedGridData.Entity.MarkedForClose))
                     {
+                        if (shape.IsConvex)
+                        {
+                            shape.ConvexRadius = radius;
+                        }
                         return;
                     }
 
