@@ -65,12 +65,13 @@ namespace Medieval.GameSystems.Building
 
                         double blockDistance = 0;
                         var block = gridData.GetFirstBlockInLine(localLine, ref blockDistance);
+                        MyBlock firstSlot = null;
                         // A generated block stands in for part of a larger block; the parent is
                         // what gets highlighted and recorded, while the slot actually hit is kept
                         // separately.
                         if (block is MyGeneratedBlock genBlock)
                         {
-                            hitBlockFirstSlot = block;
+                            firstSlot = block;
                             block = gridData.GetBlock(genBlock.ParentBlock);
 
                         }
@@ -81,6 +82,7 @@ namespace Medieval.GameSystems.Building
                         {
                             hitEntity = entity.Element;
                             hitBlock = block;
+                            hitBlockFirstSlot = firstSlot;
 
                             minDistance = blockDistance;
                             // blockDistance is measured along the local ray; reusing it along the
@@ -101,6 +103,7 @@ namespace Medieval.GameSystems.Building
                             {
                                 hitEntity = entity.Element;
                                 hitBlock = null;
+                                hitBlockFirstSlot = null;
 
                                 minDistance = voxelDist;
                                 worldPos = voxelIntersect.Value.IntersectionPointInWorldSpace;
