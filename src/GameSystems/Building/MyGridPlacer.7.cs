@@ -286,6 +286,7 @@ namespace Medieval.GameSystems.Building
 				}
 
 			}
+			invalidOrientations.Clear();
 			PoolManager.Return(ref invalidOrientations);
 			return matchingFound;
 		}
