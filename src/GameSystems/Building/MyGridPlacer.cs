@@ -289,10 +289,13 @@ namespace Medieval.GameSystems.Building
             if (OnPlacerActivated != null)
                 OnPlacerActivated(blockDefinitionId);
 
-            // The handler is added on every activation. Deactivate removes it only once, through
-            // m_activeController.
+            // A handler left by an earlier activation is removed before it is added again, so
+            // Deactivate has only one to remove.
+            if (m_activeController != null)
+                m_activeController.OnRotationIndicatorChanged -= OnRotationIndicatorChanged;
             m_activeController = MySession.Static.LocalCharacter.Components.Get<MyEntityControllerComponent>();
             m_activeController.OnRotationIndicatorChanged += OnRotationIndicatorChanged;
+            MySessionComponentSpectator.Static.OnRotationIndicatorChanged -= OnRotationIndicatorChanged;
             MySessionComponentSpectator.Static.OnRotationIndicatorChanged += OnRotationIndicatorChanged;
         }
 
@@ -333,8 +336,11 @@ namespace Medieval.GameSystems.Building
             if (OnPlacerActivated != null)
                 OnPlacerActivated(VRage.Game.MyObjectBuilderExtensions.GetId(copyOrBlueprintGrids));
 
+            if (m_activeController != null)
+                m_activeController.OnRotationIndicatorChanged -= OnRotationIndicatorChanged;
             m_activeController = MySession.Static.LocalCharacter.Components.Get<MyEntityControllerComponent>();
             m_activeController.OnRotationIndicatorChanged += OnRotationIndicatorChanged;
+            MySessionComponentSpectator.Static.OnRotationIndicatorChanged -= OnRotationIndicatorChanged;
             MySessionComponentSpectator.Static.OnRotationIndicatorChanged += OnRotationIndicatorChanged;
         }
 
