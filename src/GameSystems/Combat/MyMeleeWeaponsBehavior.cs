@@ -70,6 +70,7 @@ namespace Medieval.GameSystems.Combat
 
         private TimeSpan m_chargeTimeAt;
         private TimeSpan m_swingTimeAt;
+        private bool m_blockRaised;
         private const float m_chargeDelay = 0.4f;
         private const float m_chargeDuration = 0.6f;
 
@@ -505,7 +506,7 @@ namespace Medieval.GameSystems.Combat
         {
             // The block region is refreshed every fixed update so it follows the current attack
             // direction while the guard is held.
-            if (ActiveAction == MyHandItemActionEnum.Secondary)
+            if (ActiveAction == MyHandItemActionEnum.Secondary && m_blockRaised)
             {
                 var region = HitRegionFlags.Center | HitRegionFlags.Head;
 
@@ -832,13 +833,13 @@ namespace Medieval.GameSystems.Combat
                     var dist = hitInfo.Position - m_combat.AimPosition;
 
                     // Out of range.
-                    if (appliedEffects != null && appliedEffects.Count > 0)
-                        if (dist.LengthSquared() > ActiveSwing.RangeSquared)
-                        {
+                    if (dist.LengthSquared() > ActiveSwing.RangeSquared)
+                    {
+                        if (appliedEffects != null && appliedEffects.Count > 0)
                             HandleEffect(hitTarget, appliedEffects, MyWeaponEffect.ContactTypes.NoHit, MyWeaponEffect.HitRegions.None);
-                            m_combat.IsAttacking = false;
-                            return;
-                        }
+                        m_combat.IsAttacking = false;
+                        return;
+                    }
 
                     // Lockable targets take direct damage instead of the structure path.
                     if (hitTarget.Get<MyTargetLockableEntityComponent>() != null)
@@ -1204,6 +1205,7 @@ namespace Medieval.GameSystems.Combat
 
             // The guard becomes active only after the raise time, and only if still blocking by
             // then.
+            m_blockRaised = false;
             MyUpdateComponent.Static.Schedule(OnBlockRaised, (long)raiseTime);
             MyUpdateComponent.Static.RemoveFromUpdate(StartChargeEffect);
         }
@@ -1236,6 +1238,7 @@ namespace Medieval.GameSystems.Combat
                     m_animationController.Variables.SetValue(WeaponDefinition.BlockAnimation, 0);
             }
 
+            m_blockRaised = false;
             m_combat.StopBlocking(this);
 
             if (WeaponDefinition.BlockEffect != null)
@@ -1269,6 +1272,7 @@ namespace Medieval.GameSystems.Combat
                     break;
             }
 
+            m_blockRaised = true;
             m_combat.StartBlocking(region, this, HandleBlock);
 
             if (m_targetTracking != null)
