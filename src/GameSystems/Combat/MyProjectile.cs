@@ -369,7 +369,7 @@ namespace Medieval.GameSystems.Combat
 				}
 				i++;
 			}
-			while (i < m_entityRaycastResult.Count);
+			while (i < m_raycastResult.Count);
 		}
 
 		private void DoDamage(float damage, MyHitInfo hitInfo, object customdata, MyEntity damagedEntity)
