@@ -329,7 +329,8 @@ namespace Medieval.GameSystems.Combat
 
 			HitRegionFlags coverage = HitRegionFlags.Left;
 
-			switch(m_targetTracking.CurrentSwingDirection)
+			// A holder without target tracking keeps the Left fallback.
+			switch(m_targetTracking?.CurrentSwingDirection)
 			{
 				case SwingDirection.Left:
 				coverage = ShieldDefinition.LeftSwing.Coverage;
