@@ -92,6 +92,7 @@ namespace Medieval.GameSystems.DecaySystem
       if (Decay() == DecayState.DECAY_DONE)
       {
         EndDecay();
+        return DecayState.DECAY_DONE;
       }
 
       return DecayState.DECAY_IN_PROGRESS;
@@ -171,7 +172,8 @@ namespace Medieval.GameSystems.DecaySystem
           Container.Entity.Physics.OnPhysicsChanged -= Entity_OnPhysicsChanged;
       }
 
-      CheckRegistration();
+      if (m_isRegistered)
+        UnregisterFromSystem();
     }
 
     /// <summary>
