@@ -27,7 +27,21 @@ namespace Medieval.GameSystems.DecaySystem
 
 		internal void SetMaxLimit(MyDefinitionId typeDef, short maxLimit)
 		{
+			short count;
+			m_currentCountPerType.TryGetValue(typeDef, out count);
+
+			short oldLimit;
+			if (m_limitsPerType.TryGetValue(typeDef, out oldLimit) && count > oldLimit)
+			{
+				m_overLimitCtr -= count - oldLimit;
+			}
+
 			m_limitsPerType[typeDef] = maxLimit;
+
+			if (count > maxLimit)
+			{
+				m_overLimitCtr += count - maxLimit;
+			}
 			if (!m_currentCountPerType.ContainsKey(typeDef))
 			{
 				m_currentCountPerType.Add(typeDef, 0);
