@@ -23,7 +23,7 @@ namespace Medieval.GameSystems.DynamicEnvironment.DynamicProperties.Atmosphere
 	public class MyDynamicAtmosphereDefinition : MyDynamicPropertyDefinitionBase
 	{
         /// <summary>
-        /// Handlers receive the data object itself and may change it before it is copied into the
+        /// Handlers receive a copy of the data and may change it before it is copied into the
         /// renderer settings.
         /// </summary>
         public delegate void ModifierHandler(AtmosphereData data);
@@ -97,7 +97,7 @@ namespace Medieval.GameSystems.DynamicEnvironment.DynamicProperties.Atmosphere
 		/// </summary>
 		public static void Apply(MyKeyedData value)
         {
-            AtmosphereData data = value as AtmosphereData;
+            AtmosphereData data = (value as AtmosphereData)?.Clone();
             // Raised before the copy so handler changes reach the renderer settings.
             BeforeApplication?.Invoke(data);
 
