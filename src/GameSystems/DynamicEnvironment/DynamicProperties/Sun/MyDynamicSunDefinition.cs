@@ -145,12 +145,12 @@ namespace Medieval.GameSystems.DynamicEnvironment.DynamicProperties.Sun
         }
 
         /// <summary>
-        /// Handlers of BeforeApplication get the instance itself, so changes they make reach the
-        /// renderer. A non-SunData value gives null here, and the property reads then throw.
+        /// Handlers of BeforeApplication get a copy of the instance, so changes they make reach the
+        /// renderer only. A non-SunData value gives null here, and the property reads then throw.
         /// </summary>
         public static void Apply(MyKeyedData value)
         {
-            SunData sunData = value as SunData;
+            SunData sunData = (value as SunData)?.Clone();
 
             BeforeApplication?.Invoke(sunData);
 
