@@ -153,7 +153,7 @@ namespace Medieval.GameSystems.DynamicEnvironment.DynamicProperties.Tonemapping
 		/// </summary>
 		public static void Apply(MyKeyedData value)
 		{
-			TonemapData tonemapData = value as TonemapData;
+			TonemapData tonemapData = (value as TonemapData).Clone();
 			MyDynamicTonemappingDefinition.BeforeApplication?.Invoke(tonemapData);
 			MyPostprocessSettingsWrapper.Settings.Data.ConstantLuminance = tonemapData.LuminanceConstant;
 			MyPostprocessSettingsWrapper.Settings.Data.LuminanceExposure = tonemapData.LuminanceExposure;
