@@ -310,8 +310,7 @@ namespace Medieval.GameSystems.Factions
             // If the changer is stored as Party1 of the relationship, we are Party1, otherwise Party2.
 
             MyDiplomaticStatusDefinition.PartyIndex existingIdx = MyDiplomaticStatusDefinition.PartyIndex.Party1;
-            // Reference inequality is used here, so a changer that matches by value but is a
-            // different instance is treated as Party2.
+            // Parties are compared by value, so a different instance of the same party matches.
             if (currentRel.Party1 != changer)
             {
                 // Relationships from player fallback still hold the player party, so a player
