@@ -1576,7 +1576,8 @@ namespace Medieval.GameSystems.Factions
                     // This is rather complicated, we need to find if we're assigning leader,
                     // or if we're passing the leadership along.
                     long previouslyLeader = faction.FactionLeaderId;
-                    faction.m_members[previouslyLeader] = 1; // 0 = leader
+                    if (previouslyLeader != -1)
+                        faction.m_members[previouslyLeader] = 1; // 0 = leader
                     faction.m_members[memberId] = 0; // At this point, it may be guaranteed to exist, but whether there were more 'master' flags can't be known
                 }
             }
@@ -1738,8 +1739,7 @@ namespace Medieval.GameSystems.Factions
                 if (OnAddRank != null)
                     OnAddRank.Invoke(faction, result, faction.m_ranks.IndexOf(rank));
             }
-
-            if (OnAddRank != null)
+            else if (OnAddRank != null)
                 OnAddRank.Invoke(faction, result, -1);
         }
 
@@ -1924,8 +1924,7 @@ namespace Medieval.GameSystems.Factions
                 if (OnEditRank != null)
                     OnEditRank.Invoke(faction, result, rankIndex);
             }
-
-            if (OnEditRank != null)
+            else if (OnEditRank != null)
                 OnEditRank.Invoke(faction, result, -1);
         }
 
