@@ -149,8 +149,8 @@ namespace Medieval.GameSystems
 					return;
 
 				// Area lookup takes a position relative to the planet centre, as in GetAreaInfo.
-				// IsAreaFreeForClaim and the claim and release methods pass the world position
-				// unchanged.
+				// IsAreaFreeForClaim and the claim and release methods subtract the planet position
+				// the same way.
 				var localPosition = m_lastPlanet.WorldMatrix.Translation;
 				var relativePosition = cameraPosition - localPosition;
 				var areaId = areas.GetArea(relativePosition);
@@ -289,7 +289,7 @@ namespace Medieval.GameSystems
 			if (ownershipComp == null)
 				return true;
 
-			var areaId = areas.GetArea(position);
+			var areaId = areas.GetArea(position - planet.PositionComp.GetPosition());
 			return ownershipComp.GetAreaState(areaId) == MyObjectBuilder_PlanetAreaOwnershipComponent.AreaState.None;
 		}
 
@@ -317,7 +317,7 @@ namespace Medieval.GameSystems
 			if (ownershipComp == null)
 				return;
 
-			var areaId = areas.GetArea(position);
+			var areaId = areas.GetArea(position - planet.PositionComp.GetPosition());
 			var planetAreaId = new PlanetAreaId{PlanetId = planet.EntityId, AreaId = areaId};
 
 			var areaInfo = ownershipComp.GetAreaInfo(areaId);
@@ -353,7 +353,7 @@ namespace Medieval.GameSystems
 			var ownershipComp = planet.Components.Get<MyPlanetAreaOwnershipComponent>();
 			if (ownershipComp == null)
 				return;
-			var areaId = areas.GetArea(position);
+			var areaId = areas.GetArea(position - planet.PositionComp.GetPosition());
 			var planetAreaId = new PlanetAreaId(planet.EntityId, areaId);
 
 			EntityId claimantId;
@@ -403,7 +403,7 @@ namespace Medieval.GameSystems
 					if (hasWaiting)
 					{
 						// new queued claimant has enough time to claim before fight back starts
-						ownershipComp.TryClaimArea(areaId, claimant.OwnerId);
+						ownershipComp.TryClaimArea(areaId, queuedClaimant.ClaimantOwnerId);
 						m_claimants[planetAreaId] = queuedClaimant.ClaimantEntityId;
 					}
 					else
@@ -634,7 +634,7 @@ namespace Medieval.GameSystems
 			if (ownershipComp == null)
 				return false;
 
-			var areaId = areas.GetArea(position);
+			var areaId = areas.GetArea(position - planet.PositionComp.GetPosition());
 			var planetAreaId = new PlanetAreaId(planet.EntityId, areaId);
 
 			EntityId claimantId;
