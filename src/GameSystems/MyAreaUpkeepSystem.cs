@@ -191,12 +191,12 @@ namespace Medieval.GameSystems
 		public static void ShowUpkeepPaymentDialog(MyInventoryItem item, MyFixedPoint amount, Action<bool> onConfirmed)
 		{
 			var itemDef = item.GetDefinition();
-			var timeToPay = m_instance.GetTime(item.DefinitionId, item.Amount);
+			var timeToPay = m_instance.GetTime(item.DefinitionId, amount);
 			string formattedTime = String.Format(
 				MyTexts.GetString(MyMedievalTexts.ContextMenu_TaxPaymentTimeFormat),
 				timeToPay.Days, timeToPay.Hours, timeToPay.Minutes, timeToPay.Seconds
 			);
-			var message = MyTexts.GetString(MyMedievalTexts.AreaUpkeep_Confirm, item.Amount, itemDef.DisplayNameText, formattedTime);
+			var message = MyTexts.GetString(MyMedievalTexts.AreaUpkeep_Confirm, amount, itemDef.DisplayNameText, formattedTime);
 			MyMessageBox.Show(
 				message,
 				MyTexts.GetString(MyCommonTexts.MessageBoxCaptionPleaseConfirm),
