@@ -390,14 +390,14 @@ namespace Medieval.GameSystems {
                     m_ropeData = null;
                 }
 
-                if(Sync.IsServer) {
+                if(m_draggedEntity != null && Sync.IsServer) {
                     m_draggedEntity.OnMarkForClose -= StopDraggingSynced;
                     m_draggedEntity.OnClosing -= StopDraggingSynced;
                     if(m_draggedEntity.Physics != null) {
                         m_draggedEntity.Physics.OnPhysicsChanged -= StopDraggingSyncedPhys;
                     }
                 }
-                else {
+                else if(m_draggedEntity != null) {
                     m_draggedEntity.OnMarkForClose -= StopDraggingImmediate;
                     m_draggedEntity.OnClosing -= StopDraggingImmediate;
                     if(m_draggedEntity.Physics != null) {
@@ -570,7 +570,7 @@ namespace Medieval.GameSystems {
                 return false;
 
             CalculateRotationAndDistanceInfos(data.Objects, m_manipulationDistDelta, m_rotationInput, false, m_rotationInput != MatrixD.Identity, Sync.MyId);
-            SendRotationAndDistanceData(m_rotationInput, m_manipulationDistDelta);
+            SendRotationAndDistanceData(m_rotationInput, 0);
             return true;
         }
 
@@ -665,7 +665,7 @@ namespace Medieval.GameSystems {
 
             CalculateRotationAndDistanceInfos(data.Objects, m_manipulationDistDelta, m_rotationInput, true, false, Sync.MyId);
             //sync to all clients
-            SendRotationAndDistanceData(m_rotationInput, m_manipulationDistDelta);
+            SendRotationAndDistanceData(MatrixD.Identity, m_manipulationDistDelta);
         }
 
         protected override MyObjectBuilder_SessionComponent Serialize() {
@@ -710,7 +710,7 @@ namespace Medieval.GameSystems {
                     list.Add(new ManipulationInfo(in info));
                 }
 
-                StartManipulationInternal_Implementation(playerId, list, playerInfo.Ropes);
+                StartManipulationInternal_Implementation(playerId, new List<ManipulationInfo>(list), playerInfo.Ropes);
                 PoolManager.Return(ref list);
             }
 
@@ -815,6 +815,8 @@ namespace Medieval.GameSystems {
             if(anigmaticComputed) {
                 for(int i = 0; i < infos.Count; i++) {
                     var saved = infos[i];
+                    if(saved.Entity == null || saved.Entity.Closed || !saved.Entity.InScene)
+                        continue;
                     var headMatrix = entityMatrix;
                     headMatrix.Translation = Vector3D.Zero;
                     var resultMatrix = MatrixD.Multiply(saved.ManipulationMatrix, headMatrix);
@@ -885,7 +887,7 @@ namespace Medieval.GameSystems {
                 return;
             }
 
-            CalculateRotationAndDistanceInfos(data.Objects, distanceDelta, rotationMatrix, true, true, playerId.SteamId);
+            CalculateRotationAndDistanceInfos(data.Objects, distanceDelta, rotationMatrix, distanceDelta != 0, rotationMatrix != MatrixD.Identity, playerId.SteamId);
         }
 
         private void StartManipulationSynced(MyEntity manipulated, Vector3 holdPoint, bool holding) {
@@ -1046,6 +1048,7 @@ namespace Medieval.GameSystems {
                     continue;
                 }
 
+                infos[i] = info;
                 if(player.Identity.ControlledEntity != null) {
                     StartManipulatingEntity(playerId, player.Identity.ControlledEntity, info.Entity, info.HoldPoint, info.Holding);
                 }
@@ -1055,7 +1058,7 @@ namespace Medieval.GameSystems {
                 MyConstraint constraint = null;
                 if(ropes[i].TryGetObject(Scene, ref constraint)) {
                     if(constraint is MyRopeConstraint rope) {
-                        data.Ropes.Add(rope);
+                        data.AddRopes(new HashSet<MyRopeConstraint> { rope });
                     }
                 }
             }
@@ -1574,6 +1577,7 @@ namespace Medieval.GameSystems {
                 //cast a penetration sphere between the item's AABB and the character's head
                 HkSphereShape shape = new HkSphereShape((float)wrapSphere.Value.Radius);
                 retVal = MyPhysicsSandbox.CastShape(wrapSphere.Value.Center, shape, ref matrix, 30);
+                ((HkShape)shape).RemoveReference();
             }
 
             //each grid has a defined space, that must not be penetrated to hold it, this should simulate contact radius AKA making sure the holder
