@@ -733,8 +733,8 @@ namespace Medieval.GameSystems
             {
                 var unvisited = PoolManager.Get<Queue<MyMechanicalComponentBase>>();
                 unvisited.Clear();
-                // The traversal starts from the sources, breadth first; the sources keep the
-                // rotation that was reset to None, so they spread None.
+                // The traversal starts from the sources, breadth first; a source keeps its own
+                // rotation, which is None where its data gives neither Left nor Right.
                 foreach (var node in this.Sources)
                     unvisited.Enqueue(node);
 
@@ -761,8 +761,8 @@ namespace Medieval.GameSystems
                         }
                         else
                         {
-                            // Each node is enqueued once, when its rotation is first assigned, so
-                            // the traversal ends even with cycles.
+                            // Each node is enqueued once, when it is first given a rotation other
+                            // than None, so the traversal ends even with cycles and None sources.
                             if (!pl.Inverted)
                             {
                                 child.Rotation = node.Rotation;
@@ -776,7 +776,8 @@ namespace Medieval.GameSystems
                                     : MechanicalPowerRotation.Left;
                             }
 
-                            unvisited.Enqueue(child);
+                            if (child.Rotation != MechanicalPowerRotation.None)
+                                unvisited.Enqueue(child);
                         }
                     }
                 }
