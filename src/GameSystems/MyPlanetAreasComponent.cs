@@ -121,8 +121,8 @@ namespace Medieval.GameSystems
 			if ( string.IsNullOrWhiteSpace(kingdom) || string.IsNullOrWhiteSpace(region) || string.IsNullOrWhiteSpace(area) )
 				return -1;
 
-			// Region and Area params are always 2 chars long
-			if ( region.Length != 2 || area.Length != 2 )
+			// Region and Area params are 2 or 3 chars long (column letter and row number)
+			if ( region.Length < 2 || region.Length > 3 || area.Length < 2 || area.Length > 3 )
 				return -1;
 
 			var kingdomIndex = -1;
@@ -137,13 +137,13 @@ namespace Medieval.GameSystems
 				return -1;
 
 			var regionCol = region[0] - 'A' + 1;
-			if ( !int.TryParse(region[1].ToString(), out var regionRow) )
+			if ( !int.TryParse(region.Substring(1), out var regionRow) )
 				return -1;
 			if ( regionCol < 1 || regionCol > 10 || regionRow < 1 || regionRow > 10 )
 				return -1;
 
 			var areaCol = area[0] - 'A' + 1;
-			if ( !int.TryParse(area[1].ToString(), out var areaRow) )
+			if ( !int.TryParse(area.Substring(1), out var areaRow) )
 				return -1;
 			if ( areaCol < 1 || areaCol > 10 || areaRow < 1 || areaRow > 10 )
 				return -1;
@@ -163,11 +163,11 @@ namespace Medieval.GameSystems
 			return CalculateAreaCenter(x, y, face);
 		}
 
-		// u = ((2x – S) + 0.5) / S
+		// u = ((2x – S) + 1) / S
 		public Vector3D CalculateAreaCenter(int x, int y, int face)
 		{
 			MyEnvironmentCubemapHelper.TexcoordToWorld(
-				new Vector2D((2.0 * x - m_areaCount + 0.5) / m_areaCount, (2.0 * y - m_areaCount + 0.5) / m_areaCount),
+				new Vector2D((2.0 * x - m_areaCount + 1.0) / m_areaCount, (2.0 * y - m_areaCount + 1.0) / m_areaCount),
 				face, m_planetRadius, out var result);
 			return result;
 		}
