@@ -131,6 +131,7 @@ namespace Medieval.GameSystems
             }
 
             m_grids.Clear();
+            m_queued = false;
         }
     }
 }
