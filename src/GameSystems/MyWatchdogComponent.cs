@@ -209,7 +209,7 @@ namespace Medieval.GameSystems
 			}
 
 			// Monitor is keyed by SteamId. If a player takes control of a new entity, the
-			// dictionary entry is overwritten, but the old entity's position hook stays attached.
+			// dictionary entry is overwritten, and the old entity's position hook is removed.
 			this.Monitor(player.Id.SteamId, entity);
 		}
 
@@ -482,7 +482,15 @@ namespace Medieval.GameSystems
 		{
 			if (myEntity != null && myEntity.PositionComp != null)
 			{
+				// Detach the hook from any entity this player was monitored through before.
+				MyEntity previousEntity;
+				if (m_monitoredPlayers.TryGetValue(steamId, out previousEntity) && previousEntity.PositionComp != null)
+				{
+					previousEntity.PositionComp.OnPositionChanged -= PositionComp_OnPositionChanged;
+				}
+
 				// Add a hook so we can track position changes, then track the player as being monitored.
+				myEntity.PositionComp.OnPositionChanged -= PositionComp_OnPositionChanged;
 				myEntity.PositionComp.OnPositionChanged += PositionComp_OnPositionChanged;
 				m_monitoredPlayers[steamId] = myEntity;
 
