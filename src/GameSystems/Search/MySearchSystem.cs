@@ -45,8 +45,8 @@ namespace Medieval.GameSystems.Search
         private readonly HashSet<MyBlockDefinition> m_cubeBlocks = new HashSet<MyBlockDefinition>(Comparer);
         private readonly HashSet<MyBlockGroupDefinition> m_blockGroups = new HashSet<MyBlockGroupDefinition>(Comparer);
         /// <summary>
-        /// Maps a block id to every group that lists it. It is not cleared in LoadData or
-        /// UnloadData, so entries survive into the next session and are merged there.
+        /// Maps a block id to every group that lists it. It is cleared in LoadData and
+        /// UnloadData, so it only holds the current session's groups.
         /// </summary>
         private Dictionary<MyDefinitionId, HashSet<MyBlockGroupDefinition>> m_blockToGroupMapping = new Dictionary<MyDefinitionId, HashSet<MyBlockGroupDefinition>>(MyDefinitionId.Comparer);
         private readonly HashSet<MyInventoryItemDefinition> m_items = new HashSet<MyInventoryItemDefinition>(Comparer);
@@ -67,6 +67,7 @@ namespace Medieval.GameSystems.Search
 
             m_cubeBlocks.Clear();
             m_blockGroups.Clear();
+            m_blockToGroupMapping.Clear();
             m_items.Clear();
             m_itemUsage.Clear();
             m_itemCreatedBy.Clear();
@@ -109,6 +110,7 @@ namespace Medieval.GameSystems.Search
 
             m_cubeBlocks.Clear();
             m_blockGroups.Clear();
+            m_blockToGroupMapping.Clear();
             m_items.Clear();
             m_itemUsage.Clear();
             m_itemCreatedBy.Clear();
