@@ -18,10 +18,10 @@ namespace Medieval.GameSystems.Search
 
         public void Init(string searchString)
         {
-            // Consecutive spaces yield empty words. Contains on an empty string is true, so such a
-            // query matches every definition with a non-empty name.
-            m_names = !string.IsNullOrEmpty(searchString) 
-                ? searchString.Split(' ') 
+            // Empty words from leading, trailing or consecutive spaces are dropped, since Contains
+            // on an empty string is true and would match every definition with a non-empty name.
+            m_names = !string.IsNullOrWhiteSpace(searchString) 
+                ? searchString.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries) 
                 : null;
         } 
         
