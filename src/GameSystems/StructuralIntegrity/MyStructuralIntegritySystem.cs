@@ -160,8 +160,11 @@ namespace Medieval.GameSystems.StructuralIntegrity
             UpdateRigidBodyData();
 
             // The next step is scheduled before the frame counter below updates.
-            if (!m_close)
-                m_simulationWorkHandle = Workers.Do(Update);
+            lock (this)
+            {
+                if (!m_close)
+                    m_simulationWorkHandle = Workers.Do(Update);
+            }
 
             m_msPassed = m_timer.ElapsedMilliseconds;
             m_frameCtr++;
@@ -312,7 +315,16 @@ namespace Medieval.GameSystems.StructuralIntegrity
             {
                 m_siEntityToRigidBody.Remove((ulong)secondIdInt);
                 m_rigidBodyToRbData.Remove(secondaryRiD.RigidBody);
-                // The anchor is not removed from its job here.
+                // The anchor is also removed from its job.
+                MyStructuralIntegrityJob anchorJob;
+                if (m_siEntityCompToRbBodyData.TryGetValue(secondaryRiD.ParentSIComponent, out anchorJob))
+                {
+                    anchorJob.RemoveRigidBodyData(secondaryRiD);
+                    if (anchorJob.IsEmpty)
+                    {
+                        m_siEntityCompToRbBodyData.Remove(secondaryRiD.ParentSIComponent);
+                    }
+                }
                 m_siWorld.RemoveRigidBody(secondaryRiD.RigidBody);
                 secondaryRiD.RigidBody.Dispose();
             }
@@ -464,11 +476,14 @@ namespace Medieval.GameSystems.StructuralIntegrity
         }
 
         /// <summary>
-        /// Reads the map without taking the lock, while the worker thread may be changing it.
+        /// Reads the map under the lock that the worker thread holds while changing it.
         /// </summary>
         public bool IsSIEntityRegistered(ulong siEntityId)
         {
-            return m_siEntityToRigidBody.ContainsKey(siEntityId);
+            lock (this)
+            {
+                return m_siEntityToRigidBody.ContainsKey(siEntityId);
+            }
         }
 
         public void RegisterSIEntity(MySIEntityPairRequest entityPairReq)
@@ -534,12 +549,15 @@ namespace Medieval.GameSystems.StructuralIntegrity
         /// </summary>
         public HkRigidBody GetRigidBody(BlockId siEntityId)
         {
-            MyRigidBodyData rBodyData;
-            if (!m_siEntityToRigidBody.TryGetValue(siEntityId.Value, out rBodyData))
+            lock (this)
             {
-                return null;
+                MyRigidBodyData rBodyData;
+                if (!m_siEntityToRigidBody.TryGetValue(siEntityId.Value, out rBodyData))
+                {
+                    return null;
+                }
+                return rBodyData.RigidBody;
             }
-            return rBodyData.RigidBody;
         }
 
         public MyRigidBodyData GetSIRigidBodyData(HkRigidBody rb)
