@@ -473,6 +473,11 @@ namespace Medieval.GameSystems.Tools
 			{
 				return;
 			}
+			MyPlayer agentPlayer = MyPlayers.Static.GetControllingPlayer(agent);
+			if (!MyEventContext.Current.IsLocallyInvoked && (agentPlayer == null || !((EndpointId)agentPlayer).Equals(MyEventContext.Current.Sender)))
+			{
+				return;
+			}
 			float detectionDistance = behavior.TargetingComponent.GetDetectionDistance();
 			Vector3D targetWorldPos = Vector3D.Transform(data.Position - target.SizeInMetresHalf, target.WorldMatrix);
 			if (!HasDigPermissionAt(agent, targetWorldPos))
