@@ -38,6 +38,7 @@ namespace Medieval.GameSystems.Tools
 		private MyWaypoint m_waypoint;
 		private MyPlanet m_observedPlanet;
 		private long m_holderId;
+		private SearchWork m_activeSearch;
 
 		private new MyProspectingToolBehaviorDefinition Definition => base.Definition as MyProspectingToolBehaviorDefinition;
 
@@ -79,6 +80,7 @@ namespace Medieval.GameSystems.Tools
 
 			// The search runs on a worker thread; OnSearchCompleted receives the same SearchWork
 			// afterwards.
+			m_activeSearch = searchWork;
 			VRage.ParallelWorkers.Workers.Do(searchWork, SearchOre, OnSearchCompleted, null, 1);
 		}
 
@@ -109,6 +111,9 @@ namespace Medieval.GameSystems.Tools
 			var planetDepositHelperComponent = m_observedPlanet.Components.Get<MyPlanetDepositHelperComponent>();
 			if (planetDepositHelperComponent != null)
 				planetDepositHelperComponent.EnqueueDepositHelper(searchWork.DepositHelper);
+
+			if (searchWork != m_activeSearch)
+				return;
 
 			if (searchWork == null || searchWork.Deposit == null)
 			{
@@ -147,6 +152,7 @@ namespace Medieval.GameSystems.Tools
 		{
 			base.Deactivate();
 
+			m_activeSearch = null;
 			MyUpdateComponent.Static.RemoveFromUpdate(UpdateInfo);
 			if (m_observedPlanet != null)
 				m_observedPlanet.Components.Get<MyPlanetaryWaypointComponent>()
