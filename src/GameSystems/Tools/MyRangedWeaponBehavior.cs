@@ -674,11 +674,18 @@ namespace Medieval.GameSystems.Tools
             {
                 MySession.Static.GameUpdateScheduler.AddScheduledCallback(x =>
                 {
-                    BroadcastReloadStartFx(holderEntityId);
+                    RetryReloadStartFx(holderEntityId);
                 }, 100);
                 return;
             }
             rangedWeapon.HandleReloadStartFx();
+        }
+
+        private static void RetryReloadStartFx(long holderEntityId)
+        {
+            var rangedWeapon = GetEquippedRangedWeaponBehavior(holderEntityId);
+            if (rangedWeapon != null)
+                rangedWeapon.HandleReloadStartFx();
         }
 
         private void HandleReloadStartFx()
@@ -807,6 +814,10 @@ namespace Medieval.GameSystems.Tools
                 return;
 
             Vector3 shootDirectionNonDeviated = Vector3.Normalize(shootDirection);
+            shootDirection = shootDirectionNonDeviated;
+            MyEntity itemEntity = rangedWeapon.GetItemEntity();
+            if (itemEntity != null)
+                shootOrigin = itemEntity.PositionComp.WorldAABB.Center;
             float percentageOfMovement = rangedWeapon.ComputeDeviationRatio();
             if (percentageOfMovement > 0.0f)
             {
