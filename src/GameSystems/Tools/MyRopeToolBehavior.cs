@@ -21,6 +21,7 @@ using Sandbox.Game.EntityComponents.Character;
 using Sandbox.Game.Gui;
 using Sandbox.Game.Inventory;
 using Sandbox.Game.Multiplayer;
+using Sandbox.Game.Players;
 using Sandbox.Game.World;
 using Sandbox.Graphics.GUI;
 using VRage.Engine;
@@ -299,7 +300,7 @@ namespace Medieval.GameSystems.Tools
 		public static void RemoveAllRopesRequest(long holder, long hookId)
 		{
 			MyRopeToolBehavior behavior;
-			if (!TryGetRope(holder, out behavior))
+			if (!TryGetRope(holder, out behavior) || !IsRequestedByHolder(behavior))
 			{
 				return;
 			}
@@ -317,7 +318,7 @@ namespace Medieval.GameSystems.Tools
 		public static void RemoveRopeRequest(long holder, long entityA, long entityB)
 		{
 			MyRopeToolBehavior behavior;
-			if (!TryGetRope(holder, out behavior))
+			if (!TryGetRope(holder, out behavior) || !IsRequestedByHolder(behavior))
 			{
 				return;
 			}
@@ -358,6 +359,15 @@ namespace Medieval.GameSystems.Tools
 				return;
 			}
 
+			if (!IsRequestedByHolder(behavior))
+				return;
+
+			if (!entityAttacherA.CanConnectRope(entityAttacherB) || !entityAttacherB.CanConnectRope(entityAttacherA))
+				return;
+
+			if ((float) Vector3D.Distance(entityAttacherA.WorldAttachmentPosition, entityAttacherB.WorldAttachmentPosition) > behavior.m_ropeDefinition.MaximumLength)
+				return;
+
 			if (entityAttacherA.AttachRope(entityAttacherB, behavior.m_ropeDefinition))
 			{
 				if (behavior.Item.Amount <= 1)
@@ -382,6 +392,19 @@ namespace Medieval.GameSystems.Tools
 
 			if (behavior.Item.Amount <= 1)
 				behavior.UpdateDurability(-1);
+		}
+
+		/// <summary>
+		/// A request from the network counts only when its sender is the player who controls the
+		/// rope's holder.
+		/// </summary>
+		private static bool IsRequestedByHolder(MyRopeToolBehavior behavior)
+		{
+			if (MyEventContext.Current.IsLocallyInvoked)
+				return true;
+
+			var controllingPlayer = MyPlayers.Static.GetControllingPlayer(behavior.Holder);
+			return controllingPlayer != null && controllingPlayer.Id.SteamId == MyEventContext.Current.Sender.Value;
 		}
 
 		private static bool TryGetRope(long holderId, out MyRopeToolBehavior behavior)
