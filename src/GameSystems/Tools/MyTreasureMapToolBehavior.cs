@@ -245,8 +245,8 @@ namespace Medieval.GameSystems.Tools
 				Vector3I myAreaPosition = default(Vector3I);
 				// The X component of the unpacked area id is compared as the kingdom; a different
 				// kingdom gets only its name and no distance or direction.
-				MyPlanetAreasComponent.UnpackAreaId(areaComponent.GetArea(holderPosition), out myAreaPosition.X, out myAreaPosition.Y, out myAreaPosition.Z);
-				long targetArea = areaComponent.GetArea(position);
+				MyPlanetAreasComponent.UnpackAreaId(areaComponent.GetArea(holderPosition - planet.PositionComp.GetPosition()), out myAreaPosition.X, out myAreaPosition.Y, out myAreaPosition.Z);
+				long targetArea = areaComponent.GetArea(position - planet.PositionComp.GetPosition());
 				Vector3I targetAreaPosition = default(Vector3I);
 				MyPlanetAreasComponent.UnpackAreaId(targetArea, out targetAreaPosition.X, out targetAreaPosition.Y, out targetAreaPosition.Z);
 				if(myAreaPosition.X != targetAreaPosition.X)
@@ -390,10 +390,10 @@ namespace Medieval.GameSystems.Tools
 			Vector3I xyz;
 			// This unpacks in Z, X, Y order, unlike UpdateInfo; Z is then used as the kingdom face
 			// and X and Y as cells.
-			MyPlanetAreasComponent.UnpackAreaId(currentPlanetAreaComponent.GetArea(holderPosition), out xyz.Z, out xyz.X, out xyz.Y);
+			MyPlanetAreasComponent.UnpackAreaId(currentPlanetAreaComponent.GetArea(holderPosition - currentPlanet.PositionComp.GetPosition()), out xyz.Z, out xyz.X, out xyz.Y);
 			Vector3I xyz_目的地;
 			{
-				var areaId = currentPlanetAreaComponent.GetArea(treasureItem.TreasureLocation.Value);
+				var areaId = currentPlanetAreaComponent.GetArea(treasureItem.TreasureLocation.Value - currentPlanet.PositionComp.GetPosition());
 				MyPlanetAreasComponent.UnpackAreaId(areaId, out xyz_目的地.Z, out xyz_目的地.X, out xyz_目的地.Y);
 			}
 
@@ -421,12 +421,12 @@ namespace Medieval.GameSystems.Tools
 				mapGui.MapScreen.MapControl.SetRegionView((Base6Directions.Direction)(byte)xyz_目的地.Z, mapCell: vec2I2);
 
 			if(xyz == xyz_目的地)
-				mapGui.MapScreen.MapControl.SetAreaView(currentPlanetAreaComponent.GetArea(treasureItem.TreasureLocation.Value), true);
+				mapGui.MapScreen.MapControl.SetAreaView(currentPlanetAreaComponent.GetArea(treasureItem.TreasureLocation.Value - currentPlanet.PositionComp.GetPosition()), true);
 		}
 
 		/// <summary>
 		/// Only the server sends the message, to the holder's client. A listen server also shows it
-		/// locally, because the event only goes to that endpoint.
+		/// locally when the holder is its own character, because the event only goes to that endpoint.
 		/// </summary>
 		protected void ShowMessage(string message, int duration = 2500, string playHintSound = null)
 		{
@@ -442,7 +442,7 @@ namespace Medieval.GameSystems.Tools
 				return;
 
 			MyMultiplayer.RaiseStaticEvent(x => ShowMessageClient, message, duration, playHintSound ?? "", (EndpointId)playerByIdenity);
-			if(MySession.Static.IsDedicated)
+			if(MySession.Static.IsDedicated || Holder != MySession.Static.LocalCharacter)
 				return;
 
 			//Just do it local
@@ -500,11 +500,11 @@ namespace Medieval.GameSystems.Tools
 		{
 			const int RETRIES = 10;
 
-			var position = planet.PositionComp.WorldVolume.Center;
+			var position = Holder.PositionComp.GetPosition();
 			Vector3D result = Vector3D.Zero;
 			for(int i = 0; i < RETRIES; i++)
 			{
-				result = position + MyUtils.GetRandomVector3Normalized();
+				result = position + MyUtils.GetRandomVector3Normalized() * MyUtils.GetRandomFloat(0, 4000);
 				result = planet.GetClosestSurfacePointGlobal(ref result);
 				if(IsLocationValid(result, planet))
 					break;
@@ -531,7 +531,7 @@ namespace Medieval.GameSystems.Tools
 			var areaOwnership = planet.Components.Get<MyPlanetAreaOwnershipComponent>();
 			if(areaOwnership != null)
 			{
-				var targetArea = areaComponent.GetArea(location);
+				var targetArea = areaComponent.GetArea(location - planetCenter);
 				var targetAreaInfo = areaOwnership.GetAreaInfo(targetArea);
 
 				// If target area is not unclaimed, it cannot contain treasure
