@@ -200,9 +200,12 @@ namespace Medieval.GameSystems.TrashRemoval
 			MyGridDataComponent myGridDataComponent = obj.Get<MyGridDataComponent>();
 			if (myGridDataComponent != null)
 			{
-				// Each activation enqueues once more, so a grid that is activated again can appear
-				// in the queue twice.
-				m_gridQueue.Enqueue(myGridDataComponent);
+				// A deactivated grid keeps its queue entry, so it is enqueued only when not
+				// already queued.
+				if (!m_gridQueue.Contains(myGridDataComponent))
+				{
+					m_gridQueue.Enqueue(myGridDataComponent);
+				}
 				m_grids.Add(myGridDataComponent);
 			}
 		}
@@ -415,7 +418,7 @@ namespace Medieval.GameSystems.TrashRemoval
 			{
 				return;
 			}
-			// Draws the queue, so a grid queued twice is drawn twice.
+			// Draws every grid in the queue.
 			foreach (MyGridDataComponent item in m_gridQueue)
 			{
 				DrawTrashAdminView(item);
