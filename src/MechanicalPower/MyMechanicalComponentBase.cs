@@ -222,7 +222,7 @@ namespace Medieval.MechanicalPower
 
             m_blockComponent.Move -= OnBlockMove;
 
-            if (Entity != null)
+            if (Entity != null && m_buildingComponent != null)
                 m_buildingComponent.UnregisterFromWatching(m_blockComponent.Block.Id, OnIsWorkingChanged);
 
             if (System != null)
