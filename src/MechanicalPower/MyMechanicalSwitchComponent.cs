@@ -83,9 +83,9 @@ namespace Medieval.MechanicalPower
         [Update(false)]
         void StartMechanicalAnimations(long deltaFrames)
         {
-            // Reads PowerGroup without a null check, so this runs only when the block is in a
-            // powered group.
-            SetPlaybackSpeed(PowerGroup.RelativePower);
+            // if group is null then the block is unpowered
+            if (PowerGroup != null)
+                SetPlaybackSpeed(PowerGroup.RelativePower);
             UpdateAnimations();
         }
 
