@@ -210,7 +210,27 @@ namespace Sandbox.Game.Multiplayer
         static void UseSuccessCallback(ref UseObject_UseMsg msg, MyNetworkClient sender)
         {
             MyEntity entity;
-            if (MyEntities.TryGetEntityById(msg.EntityId, out entity))
+            if (msg.ParentEntityId != 0)
+            {
+                MyEntities.TryGetEntityById(msg.ParentEntityId, out entity);
+                if (entity != null)
+                {
+                    foreach (var child in entity.Components.Get<MyHierarchyComponent>().Children)
+                    {
+                        if (child.Entity.EntityId == msg.EntityId)
+                        {
+                            entity = child.Entity;
+                            break;
+                        }
+                    }
+                }
+            }
+            else
+            {
+                MyEntities.TryGetEntityById(msg.EntityId, out entity);
+            }
+
+            if (entity != null)
             {
                 IMyMedievalUseObject useObject = null;
                 MyUseObjectsComponentBase useObjectsComponent;
