@@ -392,7 +392,10 @@ namespace Medieval.World
 				}
 				foreach (MyObjectBuilder_GridHierarchyComponent.BlockToEntity item in myObjectBuilder_GridHierarchyComponent.BlockToEntityMap) {
 					// Inventories of converted block entities live inside the hierarchy map
-					// entries. This step assumes every mapped entity has a component container.
+					// entries. Mapped entities without a component container are skipped.
+					if (item.Entity.ComponentContainer == null) {
+						continue;
+					}
 					foreach (MyObjectBuilder_EntityComponent component4 in item.Entity.ComponentContainer.Components) {
 						MyObjectBuilder_Inventory myObjectBuilder_Inventory4 = component4 as MyObjectBuilder_Inventory;
 						if (myObjectBuilder_Inventory4 != null) {
