@@ -181,10 +181,13 @@ namespace Medieval.World
                         SerializableDefinitionId fixedBlockDef = new SerializableDefinitionId(blockDef.TypeId, newId.SubtypeName);
                         fixedBlockDefinitions.Add(fixedBlockDef);
                     }
+                    else
+                    {
+                        fixedBlockDefinitions.Add(blockDef);
+                    }
                 }
-                // Only block definitions found in the replacement map are kept; a definition with
-                // no replacement is dropped from the piece, and an empty map leaves every piece
-                // with no definitions.
+                // Block definitions found in the replacement map are renamed; a definition with
+                // no replacement is kept as it is.
                 fracture.BlockDefinitions.Clear();
                 fracture.BlockDefinitions.AddRange(fixedBlockDefinitions);
             }
