@@ -130,7 +130,10 @@ namespace Medieval.World
 
             MyObjectBuilder_QuestEntityComponent questEntity = playerStorage.Entity.ComponentContainer.Components.Find(x => x is MyObjectBuilder_QuestEntityComponent) as MyObjectBuilder_QuestEntityComponent;
 
-            // Assumes a quest entity component is present. A storage without one throws here.
+            // A storage without a quest entity component has no quest or tutorial research to add.
+            if (questEntity == null)
+                return;
+
             if (questEntity.CompletedQuests != null)
             {
                 foreach (var quest in questEntity.CompletedQuests)
