@@ -42,6 +42,7 @@ namespace Medieval.Entities.Components.Quests.Conditions
             Operator = compositeDefinition.Operator;
             m_children = new List<MyQuestConditionBase>();
 
+            if (compositeDefinition.Children != null)
             foreach (var childDef in compositeDefinition.Children)
             {
                 // Each child is built from its definition's serialized type and wired to report
