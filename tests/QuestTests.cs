@@ -73,6 +73,28 @@ namespace Medieval.Game.Tests
             Assert.True(fire.IsTracked);
         }
 
+        // A step's condition of either a log gathered, a quest that is not loaded completed, or a composite with no conditions
+        // (QuestComposite.xml): the quest starts, a log in the inventory meets the step, and the quest log key shows the done step
+        // with its completed conditions, the quest not loaded named as unspecified.
+        [Fact]
+        public void AStepOfAnyOfItsConditionsIsShownDoneInTheQuestLog()
+        {
+            using var run = GameRun.Start(new[] { "Pickup.xml", "QuestComposite.xml" }, "-quicklaunch");
+            run.Frames(3);
+            var character = MySession.Static.LocalCharacter;
+            var quest = Assert.Single(character.Components.Get<MyQuestEntityComponent>().ActiveQuests);
+            character.GetInventory().AddItems(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Log"), 1);
+            run.Frames(1);
+            Assert.Equal(1, quest.CurrentStepIndex);
+            Gui.InGameScreensTests.Tap(run, MyKeys.L);
+            var info = Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Ingame.Common.MyHandbookScreen>())
+                .OfType<Medieval.GUI.Ingame.QuestLog.MyQuestInformationPage>().Single();
+            var shown = Gui.InGameScreensTests.Descendants(info).OfType<MyGuiControlLabel>().Select(l => l.Text).ToArray();
+            Assert.Contains("Gather a log or wait", shown);
+            Assert.Contains(string.Format(VRage.MyTexts.GetString(MyMedievalTexts.QuestCondition_QuestCompleted_Completed),
+                VRage.MyTexts.GetString(MyMedievalTexts.QuestCondition_UnspecifiedQuest)), shown.SelectMany(t => t.Split('\n')));
+        }
+
         private static string[] HudTexts() => Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyGuiScreenHudMedieval>())
             .OfType<MyGuiControlLabel>().Where(l => l.Visible).Select(l => l.Text).ToArray();
     }
