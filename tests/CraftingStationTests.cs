@@ -111,6 +111,36 @@ namespace Medieval.Game.Tests
             Assert.Equal(1, crafting.OutputInventory.GetItemAmount(Item("Yarn")));
         }
 
+        // A furnace whose fuel component names no fuel inventory (it burns what is in the furnace's first one): its recipe, started
+        // at its screen without fuel, waits; a plank dragged from the character's inventory onto its fuel slot there powers it, and
+        // the yarn is spun.
+        [Fact]
+        public void AFurnaceWaitingForFuelCraftsOnceAPlankIsDraggedOntoItsFuelSlot()
+        {
+            using var run = GameRun.Start(new[] { "CraftingStation.xml" }, "-quicklaunch");
+            run.Frames(3);
+            var furnace = InSight("Furnace", @"Models\Furnace.mwm", "inventory");
+            var crafting = furnace.Components.Get<MyCraftingComponent>();
+            var inventory = MySession.Static.LocalCharacter.GetInventory();
+            inventory.Clear();
+            inventory.AddItems(Item("Wool"), 1);
+            inventory.AddItems(Item("Plank"), 1);
+
+            Gui.InGameScreensTests.Tap(run, MyKeys.E);
+            var screen = MyScreenManager.GetFirstScreenOfType<MyCraftingScreen>();
+            run.Frames(1);
+            Gui.InGameScreensTests.DoubleClick(Gui.InGameScreensTests.Descendants(screen).OfType<MyList>().First(list => list.Items.Count > 0).Items[0]);
+            run.Frames(6 * 60);
+            Assert.Equal("Yarn", crafting.ActiveRecipe.Id.SubtypeName);
+            Assert.Equal(Item("Plank"), Assert.Single(inventory.Items).DefinitionId);
+
+            var fuel = furnace.Components.Get<MyFuelComponent>().Inventory;
+            var grids = Gui.InGameScreensTests.Descendants(screen).OfType<MyInventoryControl>().ToArray();
+            Gui.InGameScreensTests.DragSlot(grids.Single(c => c.Inventory == inventory).InventoryGrid, 0, grids.First(c => c.Inventory == fuel).InventoryGrid);
+            run.Frames(6 * 60);
+            Assert.Equal(1, crafting.OutputInventory.GetItemAmount(Item("Yarn")));
+        }
+
         // A saw bench's screen open, a saw blade dragged from the character's inventory onto the bench's toolhead slot: the
         // bench offers the blade's recipe, and the open screen lists it.
         [Fact]
