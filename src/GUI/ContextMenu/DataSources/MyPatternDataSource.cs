@@ -30,10 +30,10 @@ namespace Medieval.GUI.ContextMenu.DataSources
             }
             set
             {
-                if (m_selectedIndex != value)
+                if (m_selectedIndex != value && Length > 0)
                 {
-                    // Wraps into range, so -1 selects the last pattern. The setter divides by
-                    // Length, so it needs at least one pattern.
+                    // Wraps into range, so -1 selects the last pattern. With no patterns the
+                    // selection is left as it is.
                     m_selectedIndex = ((Length + value) % Length);
                     OnSelectionChanged();
                 }
