@@ -71,10 +71,10 @@ namespace Medieval.GUI.ContextMenu.DataSources
             get => m_selectedIndex;
             set
             {
-                if (value != m_selectedIndex)
+                if (value != m_selectedIndex && Length > 0)
                 {
                     // Wraps the index into range, e.g. with Length 5 a value of -1 becomes 4. A
-                    // null value stays null, and with Length 0 it becomes null.
+                    // null value stays null; with Length 0 the selection is left as it is.
                     m_selectedIndex = (Length + value) % Length;
                     OnSelectionChanged();
                 }
