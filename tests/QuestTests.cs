@@ -17,7 +17,7 @@ namespace Medieval.Game.Tests
         // shows its first step and the quest log key lists it; a log in the inventory meets the first step's gather
         // condition, its notification shows and the tracker moves to the second step; a log picked up from the ground
         // with Use meets that one and its notification shows; a hammer taken up by its toolbar key meets the last,
-        // the quest is completed and its success action starts the next quest.
+        // the quest is completed and its success action starts the next quest, whose first step has no condition and is shown.
         [Fact]
         public void InitialQuestStartsAndCompletesWhenItsItemsAreGathered()
         {
@@ -48,6 +48,7 @@ namespace Medieval.Game.Tests
             Assert.Equal("Next", Assert.Single(quests.ActiveQuests).Definition.Id.SubtypeName);
             Assert.Contains("Logs gathered", HudTexts());
             Assert.DoesNotContain("Equip the hammer", HudTexts());
+            Assert.Contains("Rest a while", HudTexts());
         }
 
         // The initial quest starts a second (QuestLog.xml); the quest log key lists both, the first shown beside. The second's name
