@@ -68,7 +68,7 @@ namespace Medieval.Entities.Components.Crafting
             // output meet a requirement of 5.
             foreach (MyCraftingRecipeDefinition.Item prerequisite in recipe.Prerequisites)
             {
-                if (LocalInventory.GetItemAmountFuzzy(prerequisite.Id) + OutputInventory.GetItemAmountFuzzy(prerequisite.Id) <
+                if (LocalInventory.GetItemAmountFuzzy(prerequisite.Id) + (OutputInventory?.GetItemAmountFuzzy(prerequisite.Id) ?? 0) <
                     prerequisite.Amount)
                 {
                     result = false;
