@@ -62,7 +62,8 @@ namespace Medieval.Game.Tests
 
         // Three blueprints made in one session (N, their screens closed by Escape) get three folders of their own. One picked from B
         // has Place enabled and is pasted where aimed; picked again, it is pasted elsewhere: both grids stand, each block with its
-        // building state, and no error is logged. Renamed (title typed, Save) and deleted (Yes), B no longer lists it.
+        // building state, and no error is logged. Renamed (title typed, Save) and deleted (Yes), B no longer lists it;
+        // the others, made by this game, it shows as up to date.
         [Fact]
         public void BlueprintsAreMadeAndPlacedAgainThenRenamedAndDeleted()
         {
@@ -124,6 +125,8 @@ namespace Medieval.Game.Tests
             Gui.InGameScreensTests.Tap(run, MyKeys.B);
             Assert.Equal(new[] { folders[1], folders[2] }, Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyBlueprintScreen>()).OfType<MyBlueprintControl>()
                 .Select(c => c.Blueprint.Folder).OrderBy(f => f));
+            Assert.All(Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyBlueprintScreen>()).OfType<MyBlueprintControl>(),
+                c => Assert.Contains(Gui.InGameScreensTests.Descendants(c).OfType<MyGuiControlImageButton>(), b => b.Icon.Normal == "Blueprint_Version_UpToDate"));
             Directory.Delete(Path.GetDirectoryName(folders[1]), true);
         }
     }
