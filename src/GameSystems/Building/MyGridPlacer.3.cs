@@ -65,6 +65,12 @@ namespace Medieval.GameSystems.Building
 					{
 						myObjectBuilder_Scene.Groups.Remove(myObjectBuilder_SurvivalBlueprintBuildingGroup);
 						MyObjectBuilder_Scene item = MyBlueprintConverter.ConvertToBlueprintGridsServerSide(myObjectBuilder_Scene, myObjectBuilder_SurvivalBlueprintBuildingGroup.ControlBlockId, myObjectBuilder_SurvivalBlueprintBuildingGroup.Descriptor, myObjectBuilder_SurvivalBlueprintBuildingGroup.OwnerIdentityId);
+						// A scene that cannot be converted fails the whole request.
+						if (item == null)
+						{
+							PoolManager.Return(ref convertedScenes);
+							return;
+						}
 						convertedScenes.Add(item);
 						anyConverted = true;
 					}
