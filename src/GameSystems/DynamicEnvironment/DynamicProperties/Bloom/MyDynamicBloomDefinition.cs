@@ -164,7 +164,7 @@ namespace Medieval.GameSystems.DynamicEnvironment.DynamicProperties.Bloom
 		/// </summary>
 		public static void Apply(MyKeyedData value)
 		{
-			BloomData bloomData = value as BloomData;
+			BloomData bloomData = (value as BloomData)?.Clone();
 			BeforeApplication?.Invoke(bloomData);
 			// The renderer takes bloom size as an integer, so blended sizes round to the nearest
 			// whole number. For example, 4.6 becomes 5, and 4.5 becomes 4 because Math.Round
