@@ -131,7 +131,7 @@ namespace Medieval.GameSystems.DynamicEnvironment.DynamicProperties.Fog
 		/// </summary>
 		public static void Apply(MyKeyedData value)
 		{
-			FogData fogData = value as FogData;
+			FogData fogData = (value as FogData)?.Clone();
 			MyDynamicFogDefinition.BeforeApplication?.Invoke(fogData);
 			MySector.FogProperties.FogMultiplier = fogData.Multiplier;
 			MySector.FogProperties.FogDensity = fogData.Density;
