@@ -68,7 +68,7 @@ namespace Medieval.GameSystems.DynamicEnvironment.DynamicProperties.Sepia
 		/// </summary>
 		public static void Apply(MyKeyedData value)
         {
-			SepiaData data = value as SepiaData;
+			SepiaData data = (value as SepiaData)?.Clone();
             // Handlers may change data before it is written to the renderer.
             BeforeApplication?.Invoke(data);
 
