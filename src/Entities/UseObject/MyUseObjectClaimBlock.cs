@@ -87,7 +87,7 @@ namespace Medieval.Entities.UseObject
                 if (!planet.Components.TryGet(out MyPlanetAreaOwnershipComponent reqOwn))
                     return;
 
-                long areaId = req.GetArea(worldPos);
+                long areaId = req.GetArea(worldPos - planet.PositionComp.GetPosition());
 
                 MyBlockComponent blockComp = Owner.Components.Get<MyBlockComponent>();
                 if (reqOwn.GetAreaState(areaId) != MyObjectBuilder_PlanetAreaOwnershipComponent.AreaState.Owned)
