@@ -33,7 +33,7 @@ namespace Medieval.Entities.Components
             if (planetAreaOwner == null)
                 return 0;
 
-            long area = planetAreas.GetArea(gpos);
+            long area = planetAreas.GetArea(gpos - closestPlanet.PositionComp.GetPosition());
             return planetAreaOwner.GetAreaOwner(area);
         }
     }
