@@ -264,7 +264,7 @@ namespace Medieval.GameSystems
                 }
             }
 
-            long fromArea = areasComponent.GetArea(entityPosition);
+            long fromArea = areasComponent.GetArea(entityPosition - planet.PositionComp.GetPosition());
             // fromArea uses entityPosition, which was captured before the move, so it is the
             // departure area, not the arrival one.
             MyMultiplayer.RaiseStaticEvent(x => ReplyFastTravelSuccess, entity.EntityId, fromArea, areaId, distance, new EndpointId());
