@@ -61,7 +61,7 @@ namespace Medieval.GameSystems
 
 			// This throws if no planet with a reachability component exists, because this path has
 			// no null check.
-			long originId = ((MyPlanet)Reachability.Container.Entity).Components.Get<MyPlanetAreasComponent>().GetArea(entity.PositionComp.GetPosition());
+			long originId = ((MyPlanet)Reachability.Container.Entity).Components.Get<MyPlanetAreasComponent>().GetArea(entity.PositionComp.GetPosition() - Reachability.Container.Entity.PositionComp.GetPosition());
 			CalculateReachability(entity, originId);
 			return Reachability.IsReachable(areaId) == MyReachabilityState.AvailableForTravel;
 		}
