@@ -53,7 +53,7 @@ namespace Medieval.GUI.Ingame.Map.RenderLayers
         {
             var reach = Map.Planet.Components.Get<MyPlanetReachabilityComponent>();
             var player = MySession.Static.LocalCharacter;
-            var area = Map.PlanetAreaComponent.GetArea(player.PositionComp.GetPosition());
+            var area = Map.PlanetAreaComponent.GetArea(player.PositionComp.GetPosition() - Map.Planet.PositionComp.GetPosition());
             // Either a reachability change or a pending request forces a rebuild; the calculation
             // always runs before the OR.
             m_needsUpdate = reach.CalculateReachability(player, area) || m_needsUpdate;
