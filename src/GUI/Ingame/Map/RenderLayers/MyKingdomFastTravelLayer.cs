@@ -37,7 +37,7 @@ namespace Medieval.GUI.Ingame.Map.RenderLayers
             // a local character must exist while this layer draws.
             var reach = Map.Planet.Components.Get<MyPlanetReachabilityComponent>();
             var player = MySession.Static.LocalCharacter;
-            var area = Map.PlanetAreaComponent.GetArea(player.PositionComp.GetPosition());
+            var area = Map.PlanetAreaComponent.GetArea(player.PositionComp.GetPosition() - Map.Planet.PositionComp.GetPosition());
             reach.CalculateReachability(player, area);
             Vector2I area2;
             int face;
