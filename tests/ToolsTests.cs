@@ -397,6 +397,38 @@ namespace Medieval.Game.Tests
             Assert.True(low.Power > 0);
         }
 
+        // A source whose data names no rotation (a waterwheel) and a grindstone against its right face, where their axles meet: the
+        // power group is worked out (the game goes on) and the grindstone is powered.
+        [Fact]
+        public void ASourceWithNoRotationInItsDataPowersTheMachineOnItsAxle()
+        {
+            foreach (var (model, axle) in new[] { (@"Models\Windmill.mwm", 1.25f), (@"Models\Grindstone.mwm", -1.25f) })
+            {
+                VRage.Game.Models.MyModels.GetModel(model).BoundingBox = new BoundingBox(new Vector3(-1.25f), new Vector3(1.25f));
+                VRage.Game.Models.MyModels.GetModel(model).Dummies["axle"] = new VRageRender.Import.MyModelDummy { Name = "axle", Matrix = Matrix.CreateTranslation(axle, 0, 0) };
+            }
+            using var run = GameRun.Start(new[] { "Building.xml", "Power.xml", "Waterwheel.xml" }, "-quicklaunch");
+            run.Frames(2);
+            Gui.InGameScreensTests.ToggleAdminMode(run);
+            var worker = Sandbox.Game.World.MySession.Static.LocalCharacter;
+            worker.GetInventory().AddItems(Timber, 2);
+            var at = worker.PositionComp.WorldMatrix;
+            SelectBlock(run, "waterwheel");
+            LookAt(worker, at.Translation + at.Forward * 8.5 + at.Left * 4.5);
+            run.Frames(2);
+            var grid = ClickPlace(run);
+            var wheel = grid.Entity.Get<MyGridHierarchyComponent>().GetBlockEntity(grid.Blocks.Last().Id).Get<MyBlockWindmillComponent>();
+            SelectBlock(run, "grindstone", MyKeys.D2);
+            LookAt(worker, wheel.Entity.WorldMatrix.Translation + at.Right * 1);
+            run.Frames(2);
+            grid = ClickPlace(run);
+            var grindstone = grid.Entity.Get<MyGridHierarchyComponent>().GetBlockEntity(grid.Blocks.Last().Id).Get<MyMechanicalSinkComponent>();
+            Assert.Equal(2, grid.BlockCount);
+            run.Frames(30);
+
+            Assert.True(grindstone.IsPowered);
+        }
+
         // A crank placed from the toolbar makes its wheel, a block on a small grid of its own, on its model's wheel dummy (1.4 m to its
         // right) and joins it to the crank by a hinge: measured at their dummies the two are joined, and past the hinge's pull time the wheel stays.
         [Fact]
