@@ -22,7 +22,7 @@ namespace Medieval.Game.Tests
     {
         // At a workbench the character's crafting screen lists no Planks while Carpentry, which locks it, is not researched.
         // The research key opens the handbook's research page on the first tree (the shipped one); the Woodworking tree,
-        // double-clicked, lists its Carpentry node, whose double click starts its quest; two logs picked up (the character
+        // double-clicked, lists its Carpentry node (the index bookmark lists the trees again), whose double click starts its quest; two logs picked up (the character
         // turned round) meet the quest's step, whose action unlocks Carpentry; the bench's screen then lists Planks, which craft. The research is saved
         // with the character and back when the world is continued.
         [Fact]
@@ -54,6 +54,10 @@ namespace Medieval.Game.Tests
             Assert.Equal(new[] { "Research", "Woodworking" }, Rows());
             Gui.InGameScreensTests.ClickRow(table, 1, clicks: 2);
             Assert.Contains("Carpentry", Rows());
+            Gui.InGameScreensTests.Click(Gui.InGameScreensTests.Descendants(handbook).OfType<MyGuiControlImageButton>()
+                .Single(b => b.UserData is MyBookmark bookmark && bookmark.BookmarkIdentifier.ToString() == "Index"));
+            Assert.Equal(new[] { "Research", "Woodworking" }, Rows());
+            Gui.InGameScreensTests.ClickRow(table, 1, clicks: 2);
             Gui.InGameScreensTests.ClickRow(table, System.Array.IndexOf(Rows(), "Carpentry"), clicks: 2);
             Gui.InGameScreensTests.Tap(run, MyKeys.Escape);
 
