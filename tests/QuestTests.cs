@@ -17,7 +17,7 @@ namespace Medieval.Game.Tests
         // shows its first step and the quest log key lists it; a log in the inventory meets the first step's gather
         // condition, its notification shows and the tracker moves to the second step; a log picked up from the ground
         // with Use meets that one and its notification shows; a hammer taken up by its toolbar key meets the last,
-        // the quest is completed and its success action starts the next quest.
+        // the quest is completed and its success action starts the next quest, whose first step has no condition and is shown.
         [Fact]
         public void InitialQuestStartsAndCompletesWhenItsItemsAreGathered()
         {
@@ -48,6 +48,7 @@ namespace Medieval.Game.Tests
             Assert.Equal("Next", Assert.Single(quests.ActiveQuests).Definition.Id.SubtypeName);
             Assert.Contains("Logs gathered", HudTexts());
             Assert.DoesNotContain("Equip the hammer", HudTexts());
+            Assert.Contains("Rest a while", HudTexts());
         }
 
         // The initial quest starts a second (QuestLog.xml); the quest log key lists both, the first shown beside. The second's name
@@ -71,6 +72,28 @@ namespace Medieval.Game.Tests
             Assert.False(fire.IsTracked);
             Gui.InGameScreensTests.Click(track);
             Assert.True(fire.IsTracked);
+        }
+
+        // A step's condition of either a log gathered, a quest that is not loaded completed, or a composite with no conditions
+        // (QuestComposite.xml): the quest starts, a log in the inventory meets the step, and the quest log key shows the done step
+        // with its completed conditions, the quest not loaded named as unspecified.
+        [Fact]
+        public void AStepOfAnyOfItsConditionsIsShownDoneInTheQuestLog()
+        {
+            using var run = GameRun.Start(new[] { "Pickup.xml", "QuestComposite.xml" }, "-quicklaunch");
+            run.Frames(3);
+            var character = MySession.Static.LocalCharacter;
+            var quest = Assert.Single(character.Components.Get<MyQuestEntityComponent>().ActiveQuests);
+            character.GetInventory().AddItems(new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Log"), 1);
+            run.Frames(1);
+            Assert.Equal(1, quest.CurrentStepIndex);
+            Gui.InGameScreensTests.Tap(run, MyKeys.L);
+            var info = Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Ingame.Common.MyHandbookScreen>())
+                .OfType<Medieval.GUI.Ingame.QuestLog.MyQuestInformationPage>().Single();
+            var shown = Gui.InGameScreensTests.Descendants(info).OfType<MyGuiControlLabel>().Select(l => l.Text).ToArray();
+            Assert.Contains("Gather a log or wait", shown);
+            Assert.Contains(string.Format(VRage.MyTexts.GetString(MyMedievalTexts.QuestCondition_QuestCompleted_Completed),
+                VRage.MyTexts.GetString(MyMedievalTexts.QuestCondition_UnspecifiedQuest)), shown.SelectMany(t => t.Split('\n')));
         }
 
         private static string[] HudTexts() => Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyGuiScreenHudMedieval>())
