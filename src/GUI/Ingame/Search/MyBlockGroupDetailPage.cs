@@ -160,13 +160,7 @@ namespace Medieval.GUI.Ingame.Search
             
             if(m_displayedDefinition != null)  //Basic case = only one block
             {
-                foreach (var blockInfo in m_blockInfos)
-                {
-                    blockInfo.Grid.ItemDoubleClicked -= OnRequirementsDoubleClicked;
-                    m_list.Controls.Remove(blockInfo, true);
-                }
-                m_blockInfos.Clear();
-
+                ClearBlockInfos();
                 base.SetDisplayedDefinition(definition);
                 return;
             }
@@ -181,14 +175,7 @@ namespace Medieval.GUI.Ingame.Search
             // cast fails, no control is created for it.
             m_displayedDefinition = blocksDefinition.Blocks[0] as MyBuildableBlockDefinition;
 
-            // Unsubscribe before removing the old controls so that discarded grids no longer hold
-            // a handler on this page.
-            foreach (var blockInfo in m_blockInfos)
-            {
-                blockInfo.Grid.ItemDoubleClicked -= OnRequirementsDoubleClicked;
-                m_list.Controls.Remove(blockInfo, true);
-            }
-            m_blockInfos.Clear();
+            ClearBlockInfos();
 
             if (m_displayedDefinition != null)
             {
@@ -217,6 +204,18 @@ namespace Medieval.GUI.Ingame.Search
             base.SetDisplayedDefinition(definition);
             // Run layout now, because the set of controls has just been replaced.
             RefreshInternals();
+        }
+
+        private void ClearBlockInfos()
+        {
+            // Unsubscribe before removing the old controls so that discarded grids no longer hold
+            // a handler on this page.
+            foreach (var blockInfo in m_blockInfos)
+            {
+                blockInfo.Grid.ItemDoubleClicked -= OnRequirementsDoubleClicked;
+                m_list.Controls.Remove(blockInfo, true);
+            }
+            m_blockInfos.Clear();
         }
     
         private MyVisualDefinitionBase GetSelectedDefinition(MyGrid controlGrid, MyGrid.EventArgs args)
