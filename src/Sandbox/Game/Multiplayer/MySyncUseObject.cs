@@ -105,7 +105,8 @@ namespace Sandbox.Game.Multiplayer
             MySession.Static.SyncLayer.SendMessageToServer(ref msg, MyTransportMessageEnum.Request);
         }
 
-        static void UseRequestCallback(ref UseObject_UseMsg msg, MyNetworkClient sender)
+        // With a parent id, the parent's child of the message's entity id; else the entity of that id.
+        static MyEntity GetUsedEntity(ref UseObject_UseMsg msg)
         {
             MyEntity entity;
             if (msg.ParentEntityId != 0)
@@ -127,6 +128,12 @@ namespace Sandbox.Game.Multiplayer
             {
                 MyEntities.TryGetEntityById(msg.EntityId, out entity);
             }
+            return entity;
+        }
+
+        static void UseRequestCallback(ref UseObject_UseMsg msg, MyNetworkClient sender)
+        {
+            MyEntity entity = GetUsedEntity(ref msg);
 
             if (entity != null)
             {
@@ -209,26 +216,7 @@ namespace Sandbox.Game.Multiplayer
 
         static void UseSuccessCallback(ref UseObject_UseMsg msg, MyNetworkClient sender)
         {
-            MyEntity entity;
-            if (msg.ParentEntityId != 0)
-            {
-                MyEntities.TryGetEntityById(msg.ParentEntityId, out entity);
-                if (entity != null)
-                {
-                    foreach (var child in entity.Components.Get<MyHierarchyComponent>().Children)
-                    {
-                        if (child.Entity.EntityId == msg.EntityId)
-                        {
-                            entity = child.Entity;
-                            break;
-                        }
-                    }
-                }
-            }
-            else
-            {
-                MyEntities.TryGetEntityById(msg.EntityId, out entity);
-            }
+            MyEntity entity = GetUsedEntity(ref msg);
 
             if (entity != null)
             {
