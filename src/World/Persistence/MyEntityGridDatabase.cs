@@ -369,9 +369,7 @@ namespace Medieval.World.Persistence
 				lock (SyncObject)
 				{
 					PendingLoad.Remove(key);
-					// A failed load deletes the object's file as well as clearing its pending
-					// state.
-					Persistence.Delete(GetPath(key));
+					// A failed load only clears the object's pending state; its file is kept.
 				}
 			}
 			
@@ -1109,7 +1107,7 @@ namespace Medieval.World.Persistence
 				{
 					foreach (var loadedChunk in Loaded.Keys)
 					{
-						if (range.Contains(loadedChunk.Position))
+						if (loadedChunk.Lod == lod && range.Contains(loadedChunk.Position))
 							return true;
 					}
 				}
@@ -1823,7 +1821,7 @@ namespace Medieval.World.Persistence
 				lock (Loaded)
 				{
 					if (TryLoadAuxGroup(key))
-						return true;
+						return false;
 
 					return base.EnqueueLoad(key);
 				}
@@ -1831,19 +1829,22 @@ namespace Medieval.World.Persistence
 
 			public override void Unload(GroupId key)
 			{
-				// If the group is still only queued, the load is cancelled and nothing is saved.
-				if (ToLoadNext.Contains(key))
+				lock (SyncObject)
 				{
-					ToLoadNext.Remove(key);
-					PendingLoad.Remove(key);
-					return;
+					// If the group is still only queued, the load is cancelled and nothing is saved.
+					if (ToLoadNext.Contains(key))
+					{
+						ToLoadNext.Remove(key);
+						PendingLoad.Remove(key);
+						return;
+					}
+
+					if (!Loaded.ContainsKey(key))
+						return;
+
+					// Unloading is deferred to UnloadQueued during Update.
+					m_toUnload.Add(key);
 				}
-
-				if (!Loaded.ContainsKey(key))
-					return;
-
-				// Unloading is deferred to UnloadQueued during Update.
-				m_toUnload.Add(key);
 			}
 
 			public override void Update()
@@ -2539,7 +2540,7 @@ namespace Medieval.World.Persistence
 				var groupData = groupTracker.LoadSerialized(groupId);
 				if (groupData == null)
 				{
-					// A group that cannot be read is dropped, and FailLoading deletes its file.
+					// A group that cannot be read is dropped from the pending loads.
 					groupTracker.FailLoading(groupId);
 					return true;
 				}
