@@ -152,10 +152,12 @@ namespace Medieval.WorldEnvironment.Modules
 
       // Only the first logical sector is used as storage. Planting, plowing and gathering all go
       // through it.
+      if (m_storage != null)
+        m_storage.RemoveActionListener(GatherAction, OnGather);
       m_storage = logicalSectors[0];
       m_growableModule = m_storage.GetOrCreateModule<MyGrowableEnvironmentStorageModule>();
-      // Each call adds a listener, so a later call from CommitLodChange or EnvironmentExists can
-      // register OnGather again.
+      // Any earlier listener is removed above, so a later call from CommitLodChange or
+      // EnvironmentExists keeps OnGather registered only once.
       m_storage.AddActionListener(GatherAction, OnGather);
     }
 
