@@ -139,6 +139,7 @@ namespace Medieval.WorldEnvironment.Modules
                             if (step != -1)
                                 UpdateStep(ref step, ref totalTime, definition);
 
+                            m_futureGrowthTimes.Remove(growthStep.Position);
                             if (step != -1)
                             {
                                 // Turns the time relative to the change back into an absolute game
@@ -216,7 +217,7 @@ namespace Medieval.WorldEnvironment.Modules
 
         protected override void Close()
         {
-            MySession.Static.Components.Get<MyEnvironmentRegrowthSystem>().UnregisterGrowableModule(this);
+            MySession.Static.Components.Get<MyEnvironmentRegrowthSystem>()?.UnregisterGrowableModule(this);
         }
 
         protected override MyObjectBuilder_EnvironmentModuleBase GetObjectBuilder()
