@@ -142,6 +142,11 @@ namespace edieval.GUI.Toolbar
         /// </summary>
         void SelectNextBlockVariant(MyInputStateFlags flags, float p1)
         {
+            if (m_availableBlockDefinitions.Count == 0)
+            {
+                return;
+            }
+
             if(p1 > 0)
             {
                 m_selectedBlockVariantIdx++;
