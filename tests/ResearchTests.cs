@@ -82,6 +82,19 @@ namespace Medieval.Game.Tests
             Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<Medieval.GUI.MainMenu.MyMainMenuScreen>(), MyTexts.GetString(MyMedievalTexts.MainMenu_Continue));
             run.Frames(3);
             Assert.True(MySession.Static.LocalCharacter.Components.Get<MyResearchComponent>().IsUnlocked(carpentry));
+
+            // The handbook set to show what is not researched too (its help button, settings bookmark and check box): the Palisades
+            // variants, all locked, put on the toolbar from it and taken up by the slot key; the next-variant key (R) finds none
+            // to step to, and the game goes on (the slot key puts them away). A stack overflow fails here, not killing the run.
+            Gui.InGameScreensTests.Tap(run, MyKeys.G);
+            var book = MyScreenManager.GetFirstScreenOfType<MyHandbookScreen>();
+            Gui.InGameScreensTests.Click(Gui.InGameScreensTests.Descendants(book).OfType<MyGuiControlImageButton>().Single(b => b.ToolTip?.ToolTips.FirstOrDefault()?.Text.ToString() == "Inventory_ContextualHelp_Tooltip"));
+            Gui.InGameScreensTests.Click(Gui.InGameScreensTests.Descendants(book).OfType<MyGuiControlImageButton>().Single(b => b.UserData is MyBookmark m && m.BookmarkIdentifier.String == "SearchSettings"));
+            Gui.InGameScreensTests.Click(Gui.InGameScreensTests.Descendants(book).OfType<MyGuiControlCheckbox>().Single(c => c.ToolTip?.ToolTips.FirstOrDefault()?.Text.ToString() == "ScreenSearch_Settings_OnlyShowAvailable_Tooltip"));
+            Gui.InGameScreensTests.Tap(run, MyKeys.Escape);
+            ToolsTests.SelectBlock(run, "palisades");
+            Assert.Null(Record.Exception(() => Gui.InGameScreensTests.Tap(run, MyKeys.R)));
+            Gui.InGameScreensTests.Tap(run, MyKeys.D1);
         }
     }
 }

@@ -63,7 +63,7 @@ namespace Medieval.Game.Tests
 
         // As a player picks a block: the search key's handbook finds it by name, its right click puts it on the toolbar, and
         // the slot's key (1) selects it: the grid placer's ghost follows the camera, looking down at the ground where the block goes (its building distance, 10 m, away).
-        private static void SelectBlock(GameRun run, string name, MyKeys slot = MyKeys.D1)
+        internal static void SelectBlock(GameRun run, string name, MyKeys slot = MyKeys.D1)
         {
             var character = Sandbox.Game.World.MySession.Static.LocalCharacter;
             LookAt(character, character.PositionComp.GetPosition() + character.WorldMatrix.Forward * 9.8);
@@ -72,7 +72,7 @@ namespace Medieval.Game.Tests
             var search = Gui.InGameScreensTests.Descendants(handbook).OfType<Medieval.GUI.Controls.MySearchBox>().Single().TextBox;
             Gui.InGameScreensTests.Click(search, new Vector2(0.1f, 0.5f)); // its left, away from the clear button
             Gui.InGameScreensTests.Type(run, new string('\b', search.Text.Length) + name);
-            Gui.InGameScreensTests.ClickSlot(Gui.InGameScreensTests.Descendants(handbook).OfType<Sandbox.Gui.Controls.MyGrid>().First(g => g.TryGetItemAt(0)?.UserData is VRage.Definitions.Block.MyBlockDefinition),
+            Gui.InGameScreensTests.ClickSlot(Gui.InGameScreensTests.Descendants(handbook).OfType<Sandbox.Gui.Controls.MyGrid>().First(g => g.TryGetItemAt(0)?.UserData is VRage.Definitions.Block.MyBlockDefinition or VRage.Definitions.Block.MyBlockVariantsDefinition),
                 0, MyMouseButtons.Right);
             Gui.InGameScreensTests.Tap(run, MyKeys.Escape); // G would go into the search box
             Gui.InGameScreensTests.Tap(run, slot);
