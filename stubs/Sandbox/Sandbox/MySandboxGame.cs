@@ -173,7 +173,7 @@ namespace Sandbox
             }
         }
 
-        // One frame: queued invocations, the developer keys, input to the focused screen and the input contexts, the screens' updates, the session and its clock, the entities marked for close closed, then the visible screens drawn.
+        // One frame: queued invocations, the developer keys, input to the focused screen and the input contexts, the screens' updates, the session and its clock, the work given to the workers, the entities marked for close closed, then the visible screens drawn.
         public virtual void Update(TimeSpan elapsed)
         {
             FrameCount++;
@@ -198,6 +198,7 @@ namespace Sandbox
             }
             else if (session == null || !session.Ready)
                 VRage.Components.MyUpdateScheduler.Static.Advance(elapsed);
+            Workers.RunQueued();
             VRage.Game.Entity.MyEntity.CloseMarked();
             MyScreenManager.Draw();
             VRage.Input.MyInput.Static.NextFrame();
