@@ -9,7 +9,7 @@ namespace Medieval.Game.Tests
     public class PersistenceTests
     {
         // A chest placed with its flints is written to its grid's file and leaves the world when the player walks far from it
-        // (the forward key held), and comes back in place with them when the player turns round and walks back.
+        // (the forward key held), and comes back in place with them when the player turns round and walks back; three times.
         [Fact]
         public void APlacedChestFarFromThePlayerIsUnloadedAndComesBackWhenThePlayerReturns()
         {
@@ -30,14 +30,17 @@ namespace Medieval.Game.Tests
                 run.Frames(1);
             }
 
-            ToolsTests.Turn(character, System.Math.PI, 0);
-            WalkWhile(() => session.Scene.TryGetEntity(chest.Id, out _));
-            Assert.False(session.Scene.TryGetEntity(chest.Id, out _));
-            Assert.NotEmpty(Directory.GetFiles(Path.Combine(session.CurrentPath, "Entities"), grid + ".entity", SearchOption.AllDirectories));
+            for (var trip = 0; trip < 3; trip++)
+            {
+                ToolsTests.Turn(character, System.Math.PI, 0);
+                WalkWhile(() => session.Scene.TryGetEntity(chest.Id, out _));
+                Assert.False(session.Scene.TryGetEntity(chest.Id, out _));
+                Assert.NotEmpty(Directory.GetFiles(Path.Combine(session.CurrentPath, "Entities"), grid + ".entity", SearchOption.AllDirectories));
 
-            ToolsTests.Turn(character, System.Math.PI, 0);
-            WalkWhile(() => !session.Scene.TryGetEntity(chest.Id, out _));
-            SaveLoadTests.AssertChestBack(chest, place);
+                ToolsTests.Turn(character, System.Math.PI, 0);
+                WalkWhile(() => !session.Scene.TryGetEntity(chest.Id, out _));
+                SaveLoadTests.AssertChestBack(chest, place);
+            }
         }
     }
 }
