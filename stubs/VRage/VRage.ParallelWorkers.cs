@@ -161,6 +161,13 @@ namespace VRage.ParallelWorkers
                 job.Run();
         }
 
+        // The program's end: the work not yet run ends with the workers.
+        internal static void DropQueued()
+        {
+            lock (s_queued)
+                s_queued.Clear();
+        }
+
         public static WorkHandle Do(IWork work, int priority = 0) => Queue(work.DoWork);
 
         public static WorkHandle Do(Action work, int priority = 0) => Queue(work);

@@ -142,6 +142,7 @@ namespace Sandbox
             IsRunning = false;
             VRage.Session.MySession.Static?.Unload();
             MyEngineSystems.Shutdown();
+            Workers.DropQueued();
             Config?.Save();
         }
 
