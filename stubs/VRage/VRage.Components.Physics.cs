@@ -439,6 +439,17 @@ namespace VRage.Components.Physics
 
         protected internal override void OnAwaitedJoined() => LinkLoaded();
 
+        // A member unloaded: its constraints are saved ones again, made again once it is back.
+        protected internal override void OnAwaitedLeft(MyEntity entity)
+        {
+            foreach (var constraint in m_constraints.Values.Where(c => c.Left?.Entity == entity || c.Right?.Entity == entity).ToList())
+            {
+                m_loadedConstraints.Add(constraint.Serialize());
+                m_constraints.Remove(constraint.Id);
+                constraint.Detach();
+            }
+        }
+
         // Each loaded constraint whose two entities are in it is made again and linked between their attachments.
         private void LinkLoaded()
         {

@@ -304,13 +304,18 @@ namespace VRage.Game.Entity
             lock (s_markedForClose)
                 s_markedForClose.Remove(this);
             OnClosing?.Invoke(this);
+            // Taken before it leaves its parent: an entity the persistence unloads (with its top-most parent) leaves its groups as one they await.
+            var unloading = VRage.Session.MySession.Static?.IsUnloading(this) == true;
             if (Hierarchy != null)
                 foreach (var child in Hierarchy.Children.ToList())
                     child.Entity?.CloseNow();
             Parent?.Hierarchy.RemoveChild(this);
             Scene?.DeactivateEntity(this);
             foreach (var group in m_groups.ToList())
-                Scene?.SetGroup(group.Key, this, null);
+                if (unloading)
+                    Scene?.UnloadFromGroup(group.Key, this);
+                else
+                    Scene?.SetGroup(group.Key, this, null);
             foreach (var component in Components.Reverse().ToList())
                 Components.Remove(component);
             Closed = true;

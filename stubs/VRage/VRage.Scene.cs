@@ -226,6 +226,8 @@ namespace VRage.Scene
         protected virtual void OnDeactivate() { }
         // An entity it awaited joined it in a live scene.
         protected internal virtual void OnAwaitedJoined() { }
+        // A member left it to be awaited again (unloaded).
+        protected internal virtual void OnAwaitedLeft(MyEntity entity) { }
 
         public virtual void Deserialize(MyObjectBuilder_Group groupData) { Id = groupData.Id; }
 
@@ -234,7 +236,7 @@ namespace VRage.Scene
         {
             var builder = (MyObjectBuilder_Group)Activator.CreateInstance((GetType().GetCustomAttributes(typeof(MyGroupAttribute), false).FirstOrDefault() as MyGroupAttribute)?.ObjectBuilderType ?? typeof(MyObjectBuilder_Group));
             builder.Id = Id;
-            builder.Entities = m_entities.Select(e => (ulong)e.Id.Value).ToList();
+            builder.Entities = m_entities.Select(e => (ulong)e.Id.Value).Concat(Awaited).ToList();
             return builder;
         }
     }
@@ -488,12 +490,20 @@ namespace VRage.Scene
             if (previous == group)
                 return;
             previous?.RemoveEntity(entity);
-            if (previous != null && previous.EntityCount == 0)
+            if (previous != null && previous.EntityCount == 0 && previous.Awaited.Count == 0)
                 m_groups.Remove(previous.Id);
             entity.SetGroup(type, group);
             group?.AddEntity(entity);
             if (tell)
                 EntityGroupChanged?.Invoke(entity, type, previous, group);
+        }
+
+        // An entity the persistence unloads leaves its group as one it awaits: saved naming it, it joins it again as it comes back in.
+        internal void UnloadFromGroup(Type type, MyEntity entity)
+        {
+            entity.GetGroup(type).OnAwaitedLeft(entity);
+            entity.GetGroup(type).Awaited.Add((ulong)entity.Id.Value);
+            SetGroup(type, entity, null);
         }
 
         // Makes a group from its saved state, with its id, among the scene's groups; the entities it names (and its edges join) in the

@@ -56,6 +56,7 @@ namespace VRage.Session
         void AddGroup(MyGroup group);
         void RemoveGroup(MyGroup group);
         void Save();
+        VRage.Collections.HashSetReader<MyEntity> UnloadingEntities { get; }
     }
 
     public class MySessionSimulation
@@ -361,7 +362,7 @@ namespace VRage.Session
             {
                 if (group != null && group.EntityCount == 1)
                     session.ForPersistence(p => p.AddGroup(group));
-                if (previous != null && previous.EntityCount == 0)
+                if (previous != null && previous.EntityCount == 0 && previous.Awaited.Count == 0)
                     session.ForPersistence(p => p.RemoveGroup(previous));
             };
             session.Scene.GroupLoaded += group => session.ForPersistence(p => p.AddGroup(group));
@@ -419,6 +420,9 @@ namespace VRage.Session
                 Log.Error($"Session component {component.GetType().Name} failed {what}: {e}");
             }
         }
+
+        // Whether a persistence component is unloading the entity (its top-most parent) this frame, not removing it from the world.
+        internal bool IsUnloading(MyEntity entity) => m_loadedComponents.OfType<IMyPersistenceComponent>().Any(p => p.UnloadingEntities.Contains(entity.GetTopMostParent()));
 
         // The loaded persistence components, each told in turn (a failure is logged); not while the session unloads,
         // as an entity closed because the world is left stays in the save.
