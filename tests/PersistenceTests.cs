@@ -66,13 +66,7 @@ namespace Medieval.Game.Tests
             var posts = new[] { first, ToolsTests.ClickPlace(run) };
             var ids = posts.Select(p => p.Entity.Get<MyGridHierarchyComponent>().GetBlockEntity(p.GetFirstBlock().Id).Id).ToList();
             ToolsTests.TakeUp(run, "Rope");
-            foreach (var post in posts)
-            {
-                var center = post.GetBlockWorldMatrix(post.GetFirstBlock()).Translation;
-                ToolsTests.LookAt(character, center);
-                ToolsTests.WalkUpTo(run, character, center);
-                ToolsTests.Click(run);
-            }
+            SaveLoadTests.TieEach(run, posts);
             MyEntity Block(int i) => session.Scene.TryGetEntity(ids[i], out var entity) ? entity : null;
 
             ToolsTests.Turn(character, System.Math.PI, 0);

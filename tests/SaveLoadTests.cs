@@ -201,6 +201,19 @@ namespace Medieval.Game.Tests
 
         // Saved (Save, Yes) and loaded (Load World, the save's row, Load); then saved as another name and, after Exit to main menu,
         // continued: each time, the check holds in the world loaded.
+        // The rope tool in hand, the player walks up to each grid's first block and clicks it, tying them in pairs.
+        internal static void TieEach(GameRun run, IEnumerable<MyGridDataComponent> grids)
+        {
+            var character = MySession.Static.LocalCharacter;
+            foreach (var post in grids)
+            {
+                var center = post.GetBlockWorldMatrix(post.GetFirstBlock()).Translation;
+                ToolsTests.LookAt(character, center);
+                ToolsTests.WalkUpTo(run, character, center);
+                ToolsTests.Click(run);
+            }
+        }
+
         internal static void SaveLoadAndContinue(GameRun run, System.Action check)
         {
             PressMenuButton(run, MyCommonTexts.ScreenMenuButtonSave);
@@ -257,13 +270,7 @@ namespace Medieval.Game.Tests
             var crank = ToolsTests.PlaceFromToolbar(run, "crank", MyKeys.D2);
             var ids = grids.Concat(new[] { crank }).Select(g => g.Entity.Get<MyGridHierarchyComponent>().GetBlockEntity(g.GetFirstBlock().Id).Id).ToList();
             ToolsTests.TakeUp(run, "Rope");
-            foreach (var post in grids)
-            {
-                var center = post.GetBlockWorldMatrix(post.GetFirstBlock()).Translation;
-                ToolsTests.LookAt(character, center);
-                ToolsTests.WalkUpTo(run, character, center);
-                ToolsTests.Click(run);
-            }
+            TieEach(run, grids);
 
             MyEntity Block(int i)
             {
