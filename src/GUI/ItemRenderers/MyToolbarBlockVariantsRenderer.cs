@@ -1,4 +1,4 @@
-using edieval.GUI.Toolbar;
+using Medieval.GUI.Toolbar;
 using Sandbox.Game.GUI.ItemRenderers;
 using Sandbox.Graphics;
 using Sandbox.Graphics.GUI;

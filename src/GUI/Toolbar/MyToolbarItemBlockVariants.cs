@@ -18,7 +18,7 @@ using Sandbox.Entities.Components;
 using Sandbox.Engine.Utils;
 using VRage.Game.Components;
 
-namespace edieval.GUI.Toolbar
+namespace Medieval.GUI.Toolbar
 {
     /// <summary>
     /// Toolbar slot for a block variants family. Scrolling moves through the family's Blocks list,
