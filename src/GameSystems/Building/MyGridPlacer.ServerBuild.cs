@@ -53,25 +53,25 @@ namespace Medieval.GameSystems.Building
 				bool anyConverted = false;
 				bool anyUnconverted = false;
 				List<MyObjectBuilder_Scene> convertedScenes = PoolManager.Get<List<MyObjectBuilder_Scene>>();
-				foreach (MyObjectBuilder_Scene myObjectBuilder_Scene in buildRequest.Scenes)
+				foreach (MyObjectBuilder_Scene sceneToConvert in buildRequest.Scenes)
 				{
-					MyObjectBuilder_SurvivalBlueprintBuildingGroup myObjectBuilder_SurvivalBlueprintBuildingGroup = myObjectBuilder_Scene.Groups.ElementAtOrDefault(0) as MyObjectBuilder_SurvivalBlueprintBuildingGroup;
-					if (myObjectBuilder_SurvivalBlueprintBuildingGroup == null || !myObjectBuilder_SurvivalBlueprintBuildingGroup.NeedsConverting)
+					MyObjectBuilder_SurvivalBlueprintBuildingGroup blueprintGroup = sceneToConvert.Groups.ElementAtOrDefault(0) as MyObjectBuilder_SurvivalBlueprintBuildingGroup;
+					if (blueprintGroup == null || !blueprintGroup.NeedsConverting)
 					{
-						convertedScenes.Add(myObjectBuilder_Scene);
+						convertedScenes.Add(sceneToConvert);
 						anyUnconverted = true;
 					}
 					else
 					{
-						myObjectBuilder_Scene.Groups.Remove(myObjectBuilder_SurvivalBlueprintBuildingGroup);
-						MyObjectBuilder_Scene item = MyBlueprintConverter.ConvertToBlueprintGridsServerSide(myObjectBuilder_Scene, myObjectBuilder_SurvivalBlueprintBuildingGroup.ControlBlockId, myObjectBuilder_SurvivalBlueprintBuildingGroup.Descriptor, myObjectBuilder_SurvivalBlueprintBuildingGroup.OwnerIdentityId);
+						sceneToConvert.Groups.Remove(blueprintGroup);
+						MyObjectBuilder_Scene convertedScene = MyBlueprintConverter.ConvertToBlueprintGridsServerSide(sceneToConvert, blueprintGroup.ControlBlockId, blueprintGroup.Descriptor, blueprintGroup.OwnerIdentityId);
 						// A scene that cannot be converted fails the whole request.
-						if (item == null)
+						if (convertedScene == null)
 						{
 							PoolManager.Return(ref convertedScenes);
 							return;
 						}
-						convertedScenes.Add(item);
+						convertedScenes.Add(convertedScene);
 						anyConverted = true;
 					}
 				}
@@ -106,8 +106,8 @@ namespace Medieval.GameSystems.Building
 						return;
 					}
 					bool freeBuilding = true;
-					MyObjectBuilder_MedievalSessionSettings myObjectBuilder_MedievalSessionSettings = MySession.Static.Settings as MyObjectBuilder_MedievalSessionSettings;
-					if (myObjectBuilder_MedievalSessionSettings != null && myObjectBuilder_MedievalSessionSettings.BuildingRequiresResources && !isAdmin)
+					MyObjectBuilder_MedievalSessionSettings medievalSettings = MySession.Static.Settings as MyObjectBuilder_MedievalSessionSettings;
+					if (medievalSettings != null && medievalSettings.BuildingRequiresResources && !isAdmin)
 					{
 						freeBuilding = false;
 					}
@@ -116,26 +116,26 @@ namespace Medieval.GameSystems.Building
 						toAdd = new List<MyObjectBuilder_Scene>();
 						foreach (MyObjectBuilder_Scene requestedScene in buildRequest.Scenes)
 						{
-							MyObjectBuilder_GridDataComponent myObjectBuilder_GridDataComponent = null;
-							using (List<MyObjectBuilder_EntityComponent>.Enumerator enumerator3 = requestedScene.Entities[0].ComponentContainer.Components.GetEnumerator())
+							MyObjectBuilder_GridDataComponent gridDataBuilder = null;
+							using (List<MyObjectBuilder_EntityComponent>.Enumerator componentEnumerator = requestedScene.Entities[0].ComponentContainer.Components.GetEnumerator())
 							{
-								while (enumerator3.MoveNext())
+								while (componentEnumerator.MoveNext())
 								{
-									if (enumerator3.Current is MyObjectBuilder_GridDataComponent)
+									if (componentEnumerator.Current is MyObjectBuilder_GridDataComponent)
 									{
-										myObjectBuilder_GridDataComponent = (enumerator3.Current as MyObjectBuilder_GridDataComponent);
+										gridDataBuilder = (componentEnumerator.Current as MyObjectBuilder_GridDataComponent);
 										break;
 									}
 								}
 							}
-							foreach (MyObjectBuilder_EntityBase myObjectBuilder_EntityBase in requestedScene.Entities)
+							foreach (MyObjectBuilder_EntityBase requestedEntity in requestedScene.Entities)
 							{
-								if (!IsPermissionsValid(identityId, requestedScene.Entities[0].PositionAndOrientation.Value.Position, new MyDefinitionId?(myObjectBuilder_GridDataComponent.Blocks[0].DefinitionId)))
+								if (!IsPermissionsValid(identityId, requestedScene.Entities[0].PositionAndOrientation.Value.Position, new MyDefinitionId?(gridDataBuilder.Blocks[0].DefinitionId)))
 								{
 									return;
 								}
 							}
-							if (myObjectBuilder_GridDataComponent != null)
+							if (gridDataBuilder != null)
 							{
 								if (!myCharacter.Components.GetComponents<MyInventoryBase>().Any<MyInventoryBase>())
 								{
@@ -144,7 +144,7 @@ namespace Medieval.GameSystems.Building
 								IEnumerable<MyInventoryBase> availableInventories = myCharacter.Components.GetComponents<MyInventoryBase>();
 								MyBlockRequirements.ItemAndAmount itemAmount;
 								bool isGenerated;
-								MyBlockRequirements.GetRequiredConstructionItem(myObjectBuilder_GridDataComponent.Blocks[0].DefinitionId, out itemAmount, out isGenerated);
+								MyBlockRequirements.GetRequiredConstructionItem(gridDataBuilder.Blocks[0].DefinitionId, out itemAmount, out isGenerated);
 								generatedNotStone |= isGenerated;
 								if (MyBlockRequirements.RemoveRequiredItem(availableInventories, itemAmount))
 								{
@@ -164,8 +164,8 @@ namespace Medieval.GameSystems.Building
 					BoundingBoxD blueprintSize = MyBlueprintConverter.GetBlueprintSize(buildRequest.Scenes, ref checkSize);
 					if (checkSize && !isAdmin)
 					{
-						MyPlanetAreasComponent myPlanetAreasComponent = MyGamePruningStructureSandbox.GetClosestPlanet(blueprintSize.Center)?.Get<MyPlanetAreasComponent>();
-						if (myPlanetAreasComponent != null && blueprintSize.Size.Max() > (double)myPlanetAreasComponent.ApproximateSectorSize * 0.8)
+						MyPlanetAreasComponent planetAreas = MyGamePruningStructureSandbox.GetClosestPlanet(blueprintSize.Center)?.Get<MyPlanetAreasComponent>();
+						if (planetAreas != null && blueprintSize.Size.Max() > planetAreas.ApproximateSectorSize * 0.8)
 						{
 							serverResponseReason = new ServerResponseReason?(ServerResponseReason.PastingFailedTooBig);
 							return;
@@ -216,8 +216,7 @@ namespace Medieval.GameSystems.Building
 						serverResponseReason = new ServerResponseReason?(ServerResponseReason.BlockPlacingSuccess);
 					}
 				}
-				MyBuildServerResponse myBuildServerResponse = default(MyBuildServerResponse);
-				MyBuildServerResponse arg = myBuildServerResponse;
+				MyBuildServerResponse response = default(MyBuildServerResponse);
 				List<MyGridDataComponent> grids = createdGrids;
 				ulong[] entityIds;
 				if (grids == null)
@@ -230,7 +229,7 @@ namespace Medieval.GameSystems.Building
 					select (ulong)x.Entity.Id.Value;
 					entityIds = ((entityIdQuery != null) ? entityIdQuery.ToArray<ulong>() : null);
 				}
-				arg.EntityIds = entityIds;
+				response.EntityIds = entityIds;
 				List<BlockId> blocks = createdBlocks;
 				ulong[] blockIds;
 				if (blocks == null)
@@ -243,16 +242,16 @@ namespace Medieval.GameSystems.Building
 					select (ulong)x.Value;
 					blockIds = ((blockIdQuery != null) ? blockIdQuery.ToArray<ulong>() : null);
 				}
-				arg.BlockIds = blockIds;
-				arg.RefNum = buildRequest.RefNum;
-				arg.Reason = serverResponseReason.Value;
+				response.BlockIds = blockIds;
+				response.RefNum = buildRequest.RefNum;
+				response.Reason = serverResponseReason.Value;
 				if (MyEventContext.Current.IsLocallyInvoked)
 				{
-					Client_BuildRequestResponse(arg);
+					Client_BuildRequestResponse(response);
 				}
 				else
 				{
-					MyMultiplayer.RaiseStaticEvent<MyBuildServerResponse>((IMyEventOwner e) => Client_BuildRequestResponse, arg, MyEventContext.Current.Sender);
+					MyMultiplayer.RaiseStaticEvent<MyBuildServerResponse>((IMyEventOwner e) => Client_BuildRequestResponse, response, MyEventContext.Current.Sender);
 				}
 				PoolManager.Return(ref createdBlocks);
 				PoolManager.Return(ref createdGrids);
@@ -261,28 +260,28 @@ namespace Medieval.GameSystems.Building
 
 		private void UpdatePosToWorld(in MyBuildServerRequest buildRequest, List<MyObjectBuilder_Scene> toAdd)
 		{
-			MyEntity myEntity;
-			if (!base.Scene.TryGetEntity(buildRequest.ParentRelativeEntId.Value, out myEntity))
+			MyEntity parentEntity;
+			if (!base.Scene.TryGetEntity(buildRequest.ParentRelativeEntId.Value, out parentEntity))
 			{
 				return;
 			}
-			MatrixD worldMatrix = myEntity.PositionComp.WorldMatrix;
-			using (List<MyObjectBuilder_Scene>.Enumerator enumerator = toAdd.GetEnumerator())
+			MatrixD worldMatrix = parentEntity.PositionComp.WorldMatrix;
+			using (List<MyObjectBuilder_Scene>.Enumerator sceneEnumerator = toAdd.GetEnumerator())
 			{
-				while (enumerator.MoveNext())
+				while (sceneEnumerator.MoveNext())
 				{
-					MyObjectBuilder_Scene myObjectBuilder_Scene = enumerator.Current;
-					using (List<MyObjectBuilder_EntityBase>.Enumerator enumerator2 = myObjectBuilder_Scene.Entities.GetEnumerator())
+					MyObjectBuilder_Scene sceneToAdd = sceneEnumerator.Current;
+					using (List<MyObjectBuilder_EntityBase>.Enumerator entityEnumerator = sceneToAdd.Entities.GetEnumerator())
 					{
-						while (enumerator2.MoveNext())
+						while (entityEnumerator.MoveNext())
 						{
-							MyObjectBuilder_EntityBase myObjectBuilder_EntityBase = enumerator2.Current;
-							MyPositionAndOrientation? positionAndOrientation = myObjectBuilder_EntityBase.PositionAndOrientation;
+							MyObjectBuilder_EntityBase entityBuilder = entityEnumerator.Current;
+							MyPositionAndOrientation? positionAndOrientation = entityBuilder.PositionAndOrientation;
 							Vector3D localPosition = positionAndOrientation.Value.Position;
 							Vector3D position = Vector3D.Transform(ref localPosition, ref worldMatrix);
 							Vector3D forward = Vector3D.TransformNormal((Vector3)positionAndOrientation.Value.Forward, worldMatrix);
 							Vector3D up = Vector3D.TransformNormal((Vector3)positionAndOrientation.Value.Up, worldMatrix);
-							myObjectBuilder_EntityBase.PositionAndOrientation = new MyPositionAndOrientation?(new MyPositionAndOrientation(position, (Vector3)forward, (Vector3)up));
+							entityBuilder.PositionAndOrientation = new MyPositionAndOrientation?(new MyPositionAndOrientation(position, (Vector3)forward, (Vector3)up));
 						}
 					}
 				}
@@ -298,83 +297,83 @@ namespace Medieval.GameSystems.Building
 			{
 				isStatic = parent.Physics.IsStatic;
 			}
-			using (List<MyObjectBuilder_Scene>.Enumerator enumerator = toAdd.GetEnumerator())
+			using (List<MyObjectBuilder_Scene>.Enumerator sceneEnumerator = toAdd.GetEnumerator())
 			{
-				while (enumerator.MoveNext())
+				while (sceneEnumerator.MoveNext())
 				{
-					MyObjectBuilder_Scene myObjectBuilder_Scene = enumerator.Current;
-					base.Scene.RemapObject(myObjectBuilder_Scene);
-					MyObjectBuilder_EntityBase myObjectBuilder_EntityBase = myObjectBuilder_Scene.Entities[0];
-					MyObjectBuilder_GridDataComponent component = myObjectBuilder_EntityBase.ComponentContainer.GetComponent<MyObjectBuilder_GridDataComponent>();
-					MyContainerDefinition myContainerDefinition = MyDefinitionManager.Get<MyContainerDefinition>(myObjectBuilder_EntityBase.GetId());
-					MyGridDataComponentDefinition myGridDataComponentDefinition = null;
-					foreach (MyContainerDefinition.Component containerComponent in myContainerDefinition.Components)
+					MyObjectBuilder_Scene sceneToAdd = sceneEnumerator.Current;
+					base.Scene.RemapObject(sceneToAdd);
+					MyObjectBuilder_EntityBase entityBuilder = sceneToAdd.Entities[0];
+					MyObjectBuilder_GridDataComponent gridDataBuilder = entityBuilder.ComponentContainer.GetComponent<MyObjectBuilder_GridDataComponent>();
+					MyContainerDefinition containerDefinition = MyDefinitionManager.Get<MyContainerDefinition>(entityBuilder.GetId());
+					MyGridDataComponentDefinition foundGridDataDefinition = null;
+					foreach (MyContainerDefinition.Component containerComponent in containerDefinition.Components)
 					{
 						MyGridDataComponentDefinition gridDataDefinition = containerComponent.Definition as MyGridDataComponentDefinition;
 						if (gridDataDefinition != null)
 						{
-							myGridDataComponentDefinition = gridDataDefinition;
+							foundGridDataDefinition = gridDataDefinition;
 							break;
 						}
 					}
-					if (myGridDataComponentDefinition != null)
+					if (foundGridDataDefinition != null)
 					{
-						MyGridFamilyDefinition myGridFamilyDefinition;
-						if (!MyDefinitionManager.TryGet<MyGridFamilyDefinition>(myGridDataComponentDefinition.Id, out myGridFamilyDefinition))
+						MyGridFamilyDefinition gridFamily;
+						if (!MyDefinitionManager.TryGet<MyGridFamilyDefinition>(foundGridDataDefinition.Id, out gridFamily))
 						{
 							MyLog.Default.Error("Grid Family does not exist. Cant create grid for type {0}", new object[]
 							{
-								component.GetId()
+								gridDataBuilder.GetId()
 							});
 						}
 						else
 						{
-							MyEntity myEntity = base.Scene.CreateEntity(myGridFamilyDefinition.FinalGridDefinitionId, null);
-							MatrixD worldMatrix = MatrixD.CreateWorld(myObjectBuilder_EntityBase.PositionAndOrientation.Value.Position, myObjectBuilder_EntityBase.PositionAndOrientation.Value.Forward, myObjectBuilder_EntityBase.PositionAndOrientation.Value.Up);
-							myEntity.PositionComp.SetWorldMatrix(worldMatrix, null, false);
-							MyGridDataComponent myGridDataComponent = myEntity.Get<MyGridDataComponent>();
-							foreach (MyObjectBuilder_Block myObjectBuilder_Block in component.Blocks)
+							MyEntity gridEntity = base.Scene.CreateEntity(gridFamily.FinalGridDefinitionId, null);
+							MatrixD worldMatrix = MatrixD.CreateWorld(entityBuilder.PositionAndOrientation.Value.Position, entityBuilder.PositionAndOrientation.Value.Forward, entityBuilder.PositionAndOrientation.Value.Up);
+							gridEntity.PositionComp.SetWorldMatrix(worldMatrix, null, false);
+							MyGridDataComponent newGridData = gridEntity.Get<MyGridDataComponent>();
+							foreach (MyObjectBuilder_Block blockBuilder in gridDataBuilder.Blocks)
 							{
-								MyBlock myBlock = MyObjectFactoryExtensions.CreateAndDeserialize<MyBlockTypeAttribute, MyBlock>(MyBlock.Factory, myObjectBuilder_Block);
-								MyAdditionalBlocksGeneratorComponent myAdditionalBlocksGeneratorComponent = myEntity.Get<MyAdditionalBlocksGeneratorComponent>();
-								if (myAdditionalBlocksGeneratorComponent != null)
+								MyBlock newBlock = MyObjectFactoryExtensions.CreateAndDeserialize<MyBlockTypeAttribute, MyBlock>(MyBlock.Factory, blockBuilder);
+								MyAdditionalBlocksGeneratorComponent blocksGenerator = gridEntity.Get<MyAdditionalBlocksGeneratorComponent>();
+								if (blocksGenerator != null)
 								{
-									myAdditionalBlocksGeneratorComponent.SuspendGeneration();
+									blocksGenerator.SuspendGeneration();
 								}
-								myGridDataComponent.AddBlock(myBlock, false);
+								newGridData.AddBlock(newBlock, false);
 								if (createdBlocks != null)
 								{
-									createdBlocks.Add(myBlock.Id);
+									createdBlocks.Add(newBlock.Id);
 								}
-								if (myAdditionalBlocksGeneratorComponent != null)
+								if (blocksGenerator != null)
 								{
-									myAdditionalBlocksGeneratorComponent.ResumeGeneration();
+									blocksGenerator.ResumeGeneration();
 								}
 							}
 							MyEntity smallToLargeEntity;
-							if (buildRequest.SmallToLargeId == null || (base.Scene.TryGetEntity((EntityId)buildRequest.SmallToLargeId.Value, out smallToLargeEntity) && smallToLargeEntity.Get<MyGridDataComponent>() != null && myGridDataComponent != null))
+							if (buildRequest.SmallToLargeId == null || (base.Scene.TryGetEntity((EntityId)buildRequest.SmallToLargeId.Value, out smallToLargeEntity) && smallToLargeEntity.Get<MyGridDataComponent>() != null && newGridData != null))
 							{
-								anyLargeCreated |= PostProcessGrid(base.Scene, myEntity, builderIdentityId, buildWithMinimumIntegrity, isStatic);
-								MyGridDataComponent placedGrid = myEntity.Get<MyGridDataComponent>();
+								anyLargeCreated |= PostProcessGrid(base.Scene, gridEntity, builderIdentityId, buildWithMinimumIntegrity, isStatic);
+								MyGridDataComponent placedGrid = gridEntity.Get<MyGridDataComponent>();
 								createdScenes.Add(new MergeScene(placedGrid));
-								MyGridHierarchyComponent myGridHierarchyComponent = myEntity.Get<MyGridHierarchyComponent>();
-								if (myGridHierarchyComponent != null)
+								MyGridHierarchyComponent gridHierarchy = gridEntity.Get<MyGridHierarchyComponent>();
+								if (gridHierarchy != null)
 								{
 									MyBlock firstBlock = placedGrid.GetFirstBlock();
 									if (firstBlock != null)
 									{
-										MyEntity blockEntity = myGridHierarchyComponent.GetBlockEntity(firstBlock.Id);
+										MyEntity blockEntity = gridHierarchy.GetBlockEntity(firstBlock.Id);
 										if (blockEntity != null)
 										{
-											MyMechanicalSubBlockComponent myMechanicalSubBlockComponent = blockEntity.Get<MyMechanicalSubBlockComponent>();
-											if (myMechanicalSubBlockComponent != null)
+											MyMechanicalSubBlockComponent subBlockComponent = blockEntity.Get<MyMechanicalSubBlockComponent>();
+											if (subBlockComponent != null)
 											{
-												MyPhysicsConstraintGroup group = myMechanicalSubBlockComponent.GetGroup<MyPhysicsConstraintGroup>();
+												MyPhysicsConstraintGroup group = subBlockComponent.GetGroup<MyPhysicsConstraintGroup>();
 												if (group != null)
 												{
-													foreach (MyPhysicsComponentBase myPhysicsComponentBase in group.ParentEntities)
+													foreach (MyPhysicsComponentBase connectedPhysics in group.ParentEntities)
 													{
-														MyGridDataComponent connectedGrid = myPhysicsComponentBase.Entity.Get<MyGridDataComponent>();
+														MyGridDataComponent connectedGrid = connectedPhysics.Entity.Get<MyGridDataComponent>();
 														if (connectedGrid != placedGrid)
 														{
 															createdScenes.Add(new MergeScene(connectedGrid));
@@ -387,7 +386,7 @@ namespace Medieval.GameSystems.Building
 								}
 								if (OnBlockPlaced != null)
 								{
-									foreach (MyObjectBuilder_Block placedBlock in component.Blocks)
+									foreach (MyObjectBuilder_Block placedBlock in gridDataBuilder.Blocks)
 									{
 										OnBlockPlaced.Invoke(builderEntity, placedBlock.DefinitionId);
 									}
@@ -420,8 +419,8 @@ namespace Medieval.GameSystems.Building
 				MatrixD worldMatrix = grid.WorldMatrix;
 				if (!MyCoordinateSystem.Static.IsTransformAlignedToAnyLCS(ref worldMatrix, (double)gridData.Size, ref coordSystemId))
 				{
-					MatrixD worldMatrix2 = grid.WorldMatrix;
-					MyTransformD transformation = new MyTransformD(ref worldMatrix2);
+					MatrixD gridWorldMatrix = grid.WorldMatrix;
+					MyTransformD transformation = new MyTransformD(ref gridWorldMatrix);
 					coordSystemId = MyCoordinateSystem.Static.CreateCoordSys(transformation, gridData.Size, 0L, true).Id;
 				}
 				if (grid.InScene)
@@ -442,32 +441,32 @@ namespace Medieval.GameSystems.Building
 			{
 				isStatic = parent.Physics.IsStatic;
 			}
-			using (List<MyObjectBuilder_Scene>.Enumerator enumerator = toAdd.GetEnumerator())
+			using (List<MyObjectBuilder_Scene>.Enumerator sceneEnumerator = toAdd.GetEnumerator())
 			{
-				while (enumerator.MoveNext())
+				while (sceneEnumerator.MoveNext())
 				{
-					MyObjectBuilder_Scene myObjectBuilder_Scene = enumerator.Current;
-					base.Scene.RemapObject(myObjectBuilder_Scene);
+					MyObjectBuilder_Scene sceneToAdd = sceneEnumerator.Current;
+					base.Scene.RemapObject(sceneToAdd);
 					MyGridPlacer.MergeScene mergeScene = new MyGridPlacer.MergeScene
 					{
 						Grids = new List<MyGridDataComponent>()
 					};
-					base.Scene.Load(myObjectBuilder_Scene, loadedEntities, null);
-					using (List<MyEntity>.Enumerator enumerator2 = loadedEntities.GetEnumerator())
+					base.Scene.Load(sceneToAdd, loadedEntities, null);
+					using (List<MyEntity>.Enumerator entityEnumerator = loadedEntities.GetEnumerator())
 					{
-						while (enumerator2.MoveNext())
+						while (entityEnumerator.MoveNext())
 						{
-							MyEntity myEntity = enumerator2.Current;
-							MyGridDataComponent myGridDataComponent;
-							if (myEntity.Components.TryGet<MyGridDataComponent>(out myGridDataComponent))
+							MyEntity loadedEntity = entityEnumerator.Current;
+							MyGridDataComponent loadedGridData;
+							if (loadedEntity.Components.TryGet<MyGridDataComponent>(out loadedGridData))
 							{
-								PostProcessGrid(base.Scene, myEntity, builderIdentityId, buildWithMinimumIntegrity, isStatic);
-								MyGridRigidBodyComponent myGridRigidBodyComponent = myEntity.Components.Get<MyGridRigidBodyComponent>();
-								if (myGridRigidBodyComponent != null && myGridRigidBodyComponent.IsStatic)
+								PostProcessGrid(base.Scene, loadedEntity, builderIdentityId, buildWithMinimumIntegrity, isStatic);
+								MyGridRigidBodyComponent rigidBody = loadedEntity.Components.Get<MyGridRigidBodyComponent>();
+								if (rigidBody != null && rigidBody.IsStatic)
 								{
-									MyGridPlacer.UpdateGridLCS(myEntity, myGridDataComponent);
+									MyGridPlacer.UpdateGridLCS(loadedEntity, loadedGridData);
 								}
-								mergeScene.Grids.Add(myGridDataComponent);
+								mergeScene.Grids.Add(loadedGridData);
 							}
 						}
 					}
