@@ -60,16 +60,16 @@ namespace Medieval.GameSystems.Building
 		[Client]
 		public static void Client_BuildRequestResponse(MyBuildServerResponse response)
 		{
-			MyGridPlacer session = Sandbox.Game.World.MySession.Static.Components.Get<MyGridPlacer>();
-			if (session == null)
+			MyGridPlacer gridPlacer = Sandbox.Game.World.MySession.Static.Components.Get<MyGridPlacer>();
+			if (gridPlacer == null)
 				return;
 
 			MyBuildServerRequest request;
-			if (session.m_serverResponseList.TryGetValue(response.RefNum, out request))
+			if (gridPlacer.m_serverResponseList.TryGetValue(response.RefNum, out request))
 			{
 				// The pending request is removed before anything else, so a second response with
 				// the same RefNum is ignored.
-				session.m_serverResponseList.Remove(response.RefNum);
+				gridPlacer.m_serverResponseList.Remove(response.RefNum);
 				switch (response.Reason)
 				{
 					case ServerResponseReason.BlockPlacingSuccess:
@@ -115,7 +115,7 @@ namespace Medieval.GameSystems.Building
 									// One grid effect is spawned for each valid adjacency
 									// connection, so a block touching several neighbours can get
 									// several effects.
-									if (gridConnectivity != null && session.GridPlacerDefinition.PlacementEffectGrid != MyStringHash.NullOrEmpty)
+									if (gridConnectivity != null && gridPlacer.GridPlacerDefinition.PlacementEffectGrid != MyStringHash.NullOrEmpty)
 									{
 										foreach (MyGridConnectivityComponent.BlockAdjacencyConnection connection in gridConnectivity.GetBlockAdjacency(block).Connections)
 										{
@@ -134,7 +134,7 @@ namespace Medieval.GameSystems.Building
 												Vector3D direction = Vector3D.Normalize(worldCenter - blockWorldMatrix.Translation);
 												Vector3D normalDirection = -gravityNormalized;
 												MatrixD effectMat = MatrixD.CreateWorld(worldCenter, direction, normalDirection);
-												if (MyParticlesManager.TryCreateParticleEffect(session.GridPlacerDefinition.PlacementEffectGrid, out MyParticleEffect effect))
+												if (MyParticlesManager.TryCreateParticleEffect(gridPlacer.GridPlacerDefinition.PlacementEffectGrid, out MyParticleEffect effect))
 												{
 													// All three kinds of placement effect use half
 													// scale.
@@ -148,7 +148,7 @@ namespace Medieval.GameSystems.Building
 									}
 
 									// particle effects from blocks being built into the voxel
-									if (gridVoxelSupport != null && session.GridPlacerDefinition.PlacementEffectVoxel != MyStringHash.NullOrEmpty && gridVoxelSupport.IsInVoxel(id))
+									if (gridVoxelSupport != null && gridPlacer.GridPlacerDefinition.PlacementEffectVoxel != MyStringHash.NullOrEmpty && gridVoxelSupport.IsInVoxel(id))
 									{
 										// The forward vector is perpendicular to gravity and to
 										// the block's right axis, so the effect lies flat against
@@ -156,7 +156,7 @@ namespace Medieval.GameSystems.Building
 										Vector3D direction = Vector3D.Cross((-gravityNormalized), blockWorldMatrix.Right);
 										Vector3D normalDirection = -gravityNormalized;
 										MatrixD effectMat = MatrixD.CreateWorld(blockWorldMatrix.Translation, direction, normalDirection);
-										if (MyParticlesManager.TryCreateParticleEffect(session.GridPlacerDefinition.PlacementEffectVoxel, out MyParticleEffect effect))
+										if (MyParticlesManager.TryCreateParticleEffect(gridPlacer.GridPlacerDefinition.PlacementEffectVoxel, out MyParticleEffect effect))
 										{
 											effect.UserScale = 0.5f;
 											effect.WorldMatrix = effectMat;
@@ -166,7 +166,7 @@ namespace Medieval.GameSystems.Building
 									}
 
 									// fallback particle effect on blocks not connected to anything
-									if (!effectSpawned && session.GridPlacerDefinition.PlacementEffectAir != MyStringHash.NullOrEmpty)
+									if (!effectSpawned && gridPlacer.GridPlacerDefinition.PlacementEffectAir != MyStringHash.NullOrEmpty)
 									{
 										// Only reached when neither a grid nor a voxel effect was
 										// created, so a block gets the air effect only when it
@@ -174,7 +174,7 @@ namespace Medieval.GameSystems.Building
 										Vector3D direction = Vector3D.Cross((-gravityNormalized), blockWorldMatrix.Right);
 										Vector3D normalDirection = -gravityNormalized;
 										MatrixD effectMat = MatrixD.CreateWorld(blockWorldMatrix.Translation, direction, normalDirection);
-										if (MyParticlesManager.TryCreateParticleEffect(session.GridPlacerDefinition.PlacementEffectAir, out MyParticleEffect effect))
+										if (MyParticlesManager.TryCreateParticleEffect(gridPlacer.GridPlacerDefinition.PlacementEffectAir, out MyParticleEffect effect))
 										{
 											effect.UserScale = 0.5f;
 											effect.WorldMatrix = effectMat;

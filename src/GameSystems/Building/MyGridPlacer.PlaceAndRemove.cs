@@ -80,7 +80,7 @@ namespace Medieval.GameSystems.Building
 			// Removal only works on a grid of the same family as the held block definition. With
 			// no current definition, the comparison is against null, so any family mismatch
 			// returns.
-			if (m_gridDataRemBlocks == null || (MyDefinitionId?)m_gridDataRemBlocks.GridFamilyId != CurrentBlockDefinition?.GridDataDefinitionId)
+			if (m_gridDataRemBlocks == null || m_gridDataRemBlocks.GridFamilyId != CurrentBlockDefinition?.GridDataDefinitionId)
 				return;
 
 			if (action.Flags.HasFlag(MyInputStateFlags.Pressed) && m_lastHitData.Block != null)
