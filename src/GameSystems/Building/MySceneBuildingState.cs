@@ -86,33 +86,33 @@ internal class MySceneBuildingState
 	/// </summary>
 	internal void CreateScene(MyDefinitionId blockDefinitionId, MyScene parentScene)
 	{
-		MyBlock myBlock = MyBlock.Create<MyBlock>(blockDefinitionId, parentScene);
-		if (!MyDefinitionManager.TryGet<MyGridFamilyDefinition>(myBlock.Definition.GridDataDefinitionId, out var definition))
+		MyBlock block = MyBlock.Create<MyBlock>(blockDefinitionId, parentScene);
+		if (!MyDefinitionManager.TryGet<MyGridFamilyDefinition>(block.Definition.GridDataDefinitionId, out var definition))
 		{
-			MyLog.Default.Error("Grid Family does not exist. Cant create grid for block {0}", myBlock.DefinitionId);
+			MyLog.Default.Error("Grid Family does not exist. Cant create grid for block {0}", block.DefinitionId);
 			return;
 		}
-		MyEntity myEntity = m_gridPlacer.Scene.CreateEntity(definition.GhostGridDefinitionId);
-		myEntity.Render.CastShadows = false;
+		MyEntity ghostGrid = m_gridPlacer.Scene.CreateEntity(definition.GhostGridDefinitionId);
+		ghostGrid.Render.CastShadows = false;
 		// Ghosts are kept out of saves.
-		myEntity.Save = false;
-		MyGridDataComponent myGridDataComponent = myEntity.Components.Get<MyGridDataComponent>();
-		myGridDataComponent.AddBlock(myBlock, false);
-		m_gridPlacer.Scene.ActivateEntity(myEntity);
-		MyGridBuildingState myGridBuildingState = new MyGridBuildingState();
-		myGridBuildingState.GhostGrid = myEntity;
-		m_ghostGridStates.Add(myGridBuildingState);
-		myEntity.Render.UpdateDithering(0.5f, force: true);
-		MyObjectBuilder_EntityBase objectBuilder = myEntity.GetObjectBuilder(true);
-		myGridBuildingState.OriginalGridOb = objectBuilder;
+		ghostGrid.Save = false;
+		MyGridDataComponent gridData = ghostGrid.Components.Get<MyGridDataComponent>();
+		gridData.AddBlock(block, false);
+		m_gridPlacer.Scene.ActivateEntity(ghostGrid);
+		MyGridBuildingState gridState = new MyGridBuildingState();
+		gridState.GhostGrid = ghostGrid;
+		m_ghostGridStates.Add(gridState);
+		ghostGrid.Render.UpdateDithering(0.5f, force: true);
+		MyObjectBuilder_EntityBase objectBuilder = ghostGrid.GetObjectBuilder(true);
+		gridState.OriginalGridOb = objectBuilder;
 		m_originalSceneOb = new MyObjectBuilder_Scene();
 		m_originalSceneOb.Entities.Add(objectBuilder);
 		m_originalSceneOb.BoundingBox = new SerializableBoundingBoxD
 		{
-			Min = (Vector3D)myGridDataComponent.LocalBoundingBox.Min,
-			Max = (Vector3D)myGridDataComponent.LocalBoundingBox.Max
+			Min = (Vector3D)gridData.LocalBoundingBox.Min,
+			Max = (Vector3D)gridData.LocalBoundingBox.Max
 		};
-		m_originalSceneOb.BoundingSphere = BoundingSphereD.CreateFromBoundingBox(myGridDataComponent.LocalBoundingBox);
+		m_originalSceneOb.BoundingSphere = BoundingSphereD.CreateFromBoundingBox(gridData.LocalBoundingBox);
 	}
 
 	/// <summary>
@@ -124,30 +124,30 @@ internal class MySceneBuildingState
 		m_originalSceneOb = sceneOb;
 		foreach (MyObjectBuilder_EntityBase entity in m_originalSceneOb.Entities)
 		{
-			MyObjectBuilder_GridDataComponent myObjectBuilder_GridDataComponent = entity.ComponentContainer.GetComponent<MyObjectBuilder_GridDataComponent>();
-			if (myObjectBuilder_GridDataComponent == null)
+			MyObjectBuilder_GridDataComponent gridDataOb = entity.ComponentContainer.GetComponent<MyObjectBuilder_GridDataComponent>();
+			if (gridDataOb == null)
 			{
 				continue;
 			}
-			MyContainerDefinition myContainerDefinition = MyDefinitionManager.Get<MyContainerDefinition>(entity.GetId());
-			if (myContainerDefinition == null)
+			MyContainerDefinition containerDefinition = MyDefinitionManager.Get<MyContainerDefinition>(entity.GetId());
+			if (containerDefinition == null)
 			{
 				break;
 			}
-			MyGridDataComponentDefinition myGridDataComponentDefinition;
-			if ((myGridDataComponentDefinition = myContainerDefinition.Components.Find((MyContainerDefinition.Component x) => x.Definition is MyGridDataComponentDefinition)?.Definition as MyGridDataComponentDefinition) == null)
+			MyGridDataComponentDefinition gridDataDefinition;
+			if ((gridDataDefinition = containerDefinition.Components.Find((MyContainerDefinition.Component x) => x.Definition is MyGridDataComponentDefinition)?.Definition as MyGridDataComponentDefinition) == null)
 			{
 				break;
 			}
-			if (!MyDefinitionManager.TryGet<MyGridFamilyDefinition>(myGridDataComponentDefinition.Id, out var definition))
+			if (!MyDefinitionManager.TryGet<MyGridFamilyDefinition>(gridDataDefinition.Id, out var definition))
 			{
-				MyLog.Default.Error("Grid Family does not exist. Cant create grid for type {0}", myObjectBuilder_GridDataComponent.GetId());
+				MyLog.Default.Error("Grid Family does not exist. Cant create grid for type {0}", gridDataOb.GetId());
 				break;
 			}
 			MyDefinitionId definitionId;
 			// Blueprint grids always use the blueprint ghost; others use the pasting ghost unless
 			// ignoreShape asks for the plain one.
-			if (myContainerDefinition.Tags.Contains(MyGridFamilyDefinition.BlueprintGridTag))
+			if (containerDefinition.Tags.Contains(MyGridFamilyDefinition.BlueprintGridTag))
 			{
 				definitionId = definition.BlueprintGhostGridDefinitionId;
 			}
@@ -157,24 +157,24 @@ internal class MySceneBuildingState
 			}
 			MyContainerDefinition ghostContainerDefinition = MyDefinitionManager.Get<MyContainerDefinition>(definitionId);
 			// Cleared so the ghost is not bound to any existing coordinate system.
-			myObjectBuilder_GridDataComponent.CoordinateSystem = MyCoordinateSystem.UNASSIGNED;
+			gridDataOb.CoordinateSystem = MyCoordinateSystem.UNASSIGNED;
 			MyObjectBuilder_EntityBase morphedOb = MyObjectBuilder_EntityBase.MorphContainer(entity, ghostContainerDefinition);
-			MyEntity myEntity = m_gridPlacer.Scene.LoadEntity(morphedOb);
-			myEntity.Render.CastShadows = false;
-			myEntity.Save = false;
-			MyGridSmallLargeComponent myGridSmallLargeComponent = myEntity.Get<MyGridSmallLargeComponent>();
-			MyGridBuildingState myGridBuildingState = new MyGridBuildingState
+			MyEntity ghostGrid = m_gridPlacer.Scene.LoadEntity(morphedOb);
+			ghostGrid.Render.CastShadows = false;
+			ghostGrid.Save = false;
+			MyGridSmallLargeComponent smallLargeComponent = ghostGrid.Get<MyGridSmallLargeComponent>();
+			MyGridBuildingState gridState = new MyGridBuildingState
 			{
 				OriginalGridOb = entity,
-				GhostGrid = myEntity,
-				CanBeSupported = myGridSmallLargeComponent?.CanBeSupported() ?? false
+				GhostGrid = ghostGrid,
+				CanBeSupported = smallLargeComponent?.CanBeSupported() ?? false
 			};
-			m_gridPlacer.Scene.ActivateEntity(myEntity);
-			m_ghostGridStates.Add(myGridBuildingState);
-			myEntity.Render.UpdateDithering(0.5f, force: true);
+			m_gridPlacer.Scene.ActivateEntity(ghostGrid);
+			m_ghostGridStates.Add(gridState);
+			ghostGrid.Render.UpdateDithering(0.5f, force: true);
 			// The scene can be supported only if every grid can; a grid without the small/large
 			// component counts as unsupported.
-			CanBeSupported &= myGridBuildingState.CanBeSupported;
+			CanBeSupported &= gridState.CanBeSupported;
 		}
 	}
 
@@ -185,14 +185,14 @@ internal class MySceneBuildingState
 	internal void SetTransform(MatrixD newTransform)
 	{
 		// Read before the first grid moves, since the delta needs its old inverse.
-		MatrixD matrix = m_ghostGridStates[0].GhostGrid.PositionComp.WorldMatrixInvScaled;
+		MatrixD oldInverse = m_ghostGridStates[0].GhostGrid.PositionComp.WorldMatrixInvScaled;
 		m_ghostGridStates[0].GhostGrid.PositionComp.SetWorldMatrix(newTransform);
 		if (m_ghostGridStates.Count >= 2)
 		{
 			for (int i = 1; i < m_ghostGridStates.Count; i++)
 			{
-				MatrixD matrixD = matrix * newTransform;
-				MatrixD newWorldMatrix = m_ghostGridStates[i].GhostGrid.WorldMatrix * matrixD;
+				MatrixD delta = oldInverse * newTransform;
+				MatrixD newWorldMatrix = m_ghostGridStates[i].GhostGrid.WorldMatrix * delta;
 				m_ghostGridStates[i].GhostGrid.PositionComp.SetWorldMatrix(newWorldMatrix);
 			}
 		}
