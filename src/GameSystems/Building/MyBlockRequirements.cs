@@ -70,10 +70,10 @@ namespace Medieval.GameSystems.Building
 				return;
 			}
 
-			MyBlockItemDefinition blockItemDefinition2 = MyDefinitionManager.Get<MyBlockItemDefinition>(blockDefinitionId);
-			if (blockItemDefinition2 != null)
+			MyBlockItemDefinition ownBlockItemDefinition = MyDefinitionManager.Get<MyBlockItemDefinition>(blockDefinitionId);
+			if (ownBlockItemDefinition != null)
 			{
-				item = new ItemAndAmount(blockItemDefinition2.Id, 1);
+				item = new ItemAndAmount(ownBlockItemDefinition.Id, 1);
 				hasBuildableComponents = false;
 				return;
 			}

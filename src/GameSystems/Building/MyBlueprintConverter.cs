@@ -55,9 +55,9 @@ namespace Medieval.GameSystems.Building
 				if (entityContainerDef == null)
 					return null;
 				VRage.Definitions.Components.Entity.CubeGrid.MyGridDataComponentDefinition gridDataDef = null;
-				foreach (MyContainerDefinition.Component item in entityContainerDef.Components)
+				foreach (MyContainerDefinition.Component containerComponent in entityContainerDef.Components)
 				{
-					if ((gridDataDef = item.Definition as VRage.Definitions.Components.Entity.CubeGrid.MyGridDataComponentDefinition) != null)
+					if ((gridDataDef = containerComponent.Definition as VRage.Definitions.Components.Entity.CubeGrid.MyGridDataComponentDefinition) != null)
 					{
 						break;
 					}
@@ -89,38 +89,38 @@ namespace Medieval.GameSystems.Building
 				bpScene.Groups.Add(group); 
 			}
 
-			Medieval.ObjectBuilders.Components.Grid.MyObjectBuilder_SurvivalBlueprintBuildingGroup group2 = new Medieval.ObjectBuilders.Components.Grid.MyObjectBuilder_SurvivalBlueprintBuildingGroup();
-			group2.NeedsConverting = false;
-			group2.ControlBlockId = (EntityId)controlBlockId.Value;
-			group2.Descriptor = bpDesc;
-			group2.Components = new List<SerializableDefinitionId>(bpScene.Entities.Count);
-			group2.Entities = new List<ulong>(bpScene.Entities.Count);
+			Medieval.ObjectBuilders.Components.Grid.MyObjectBuilder_SurvivalBlueprintBuildingGroup buildingGroup = new Medieval.ObjectBuilders.Components.Grid.MyObjectBuilder_SurvivalBlueprintBuildingGroup();
+			buildingGroup.NeedsConverting = false;
+			buildingGroup.ControlBlockId = (EntityId)controlBlockId.Value;
+			buildingGroup.Descriptor = bpDesc;
+			buildingGroup.Components = new List<SerializableDefinitionId>(bpScene.Entities.Count);
+			buildingGroup.Entities = new List<ulong>(bpScene.Entities.Count);
 			// Capacity n*n covers the n*(n-1)/2 edges actually added. For example, 4 entities get
 			// 6 edges.
-			group2.Edges = new List<SerializableEdge>(bpScene.Entities.Count*bpScene.Entities.Count);
-			group2.OwnerIdentityId = ownerIdentityId;
+			buildingGroup.Edges = new List<SerializableEdge>(bpScene.Entities.Count*bpScene.Entities.Count);
+			buildingGroup.OwnerIdentityId = ownerIdentityId;
 
 			for (int i = 0; i < bpScene.Entities.Count; i++)
 			{
 				MyObjectBuilder_EntityBase entity = bpScene.Entities[i];
 				SerializableDefinitionId componentId = new SerializableDefinitionId(typeof(Medieval.ObjectBuilders.Components.Grid.MyObjectBuilder_SurvivalBlueprintBuildingComponent), string.Empty);
-				group2.Components.Add(componentId);
-				group2.Entities.Add((ulong)entity.EntityId);
+				buildingGroup.Components.Add(componentId);
+				buildingGroup.Entities.Add((ulong)entity.EntityId);
 				// Links every pair of entities once, so the group forms a complete graph.
 				for (int e = i+1; e < bpScene.Entities.Count; e++)
 				{
 					MyObjectBuilder_EntityBase entitiy2 = bpScene.Entities[e];
 					SerializableEdge edge = new SerializableEdge((ulong)entity.EntityId, (ulong)entitiy2.EntityId);
-					group2.Edges.Add(edge);
+					buildingGroup.Edges.Add(edge);
 				}
 			}
 
-			group2.Id = (ulong) MyEntityIdentifier.AllocateId();
+			buildingGroup.Id = (ulong) MyEntityIdentifier.AllocateId();
 
 			// Deep-cloned originals are kept, presumably so the real grids can be restored later.
 			// Their inventories are emptied so the stored copies carry no items.
-			group2.OriginalEntities = new MySerializableList<MyObjectBuilder_EntityBase>();
-			group2.OriginalGroups = new MySerializableList<MyObjectBuilder_Group>();
+			buildingGroup.OriginalEntities = new MySerializableList<MyObjectBuilder_EntityBase>();
+			buildingGroup.OriginalGroups = new MySerializableList<MyObjectBuilder_Group>();
 			foreach (MyObjectBuilder_EntityBase entity in scene.Entities)
 			{
 				MyObjectBuilder_EntityBase clonedEntity = entity.DeepClone();
@@ -137,7 +137,7 @@ namespace Medieval.GameSystems.Building
 						}
 					}
 				}
-				group2.OriginalEntities.Add(clonedEntity);
+				buildingGroup.OriginalEntities.Add(clonedEntity);
 			}
 
 			foreach (MyObjectBuilder_Group group in scene.Groups)
@@ -145,13 +145,13 @@ namespace Medieval.GameSystems.Building
 				// Small-to-large groups are left out of the stored original groups.
 				if (!(group is Medieval.ObjectBuilders.Components.Grid.MyObjectBuilder_SmallToLargeGroup))
 				{
-					group2.OriginalGroups.Add(group.DeepClone());
+					buildingGroup.OriginalGroups.Add(group.DeepClone());
 				}
 			}
 
 			// The only group left in the result is the building group.
 			bpScene.Groups.Clear();
-			bpScene.Groups.Add(group2);
+			bpScene.Groups.Add(buildingGroup);
 
 			return bpScene;
 		}
