@@ -383,9 +383,9 @@ namespace Medieval.GameSystems.Building
         // current transform.
         if (m_secondaryScenes.ContainsKey(offset)) continue;
 
-        Vector3D offsetRight = offset.X * firstGridData.Size * (float)scale.X * worldMatrix.Right;
-        Vector3D offsetUp = offset.Y * firstGridData.Size * (float)scale.Y * worldMatrix.Up;
-        Vector3D offsetBackward = offset.Z * firstGridData.Size * (float)scale.Z * worldMatrix.Backward;
+        Vector3D offsetRight = offset.X * firstGridData.Size * scale.X * worldMatrix.Right;
+        Vector3D offsetUp = offset.Y * firstGridData.Size * scale.Y * worldMatrix.Up;
+        Vector3D offsetBackward = offset.Z * firstGridData.Size * scale.Z * worldMatrix.Backward;
         Vector3D placementPosition = worldMatrix.Translation + offsetRight + offsetUp + offsetBackward;
 
         AddCopy(offset, placementPosition);
@@ -468,7 +468,7 @@ namespace Medieval.GameSystems.Building
       Medieval.ObjectBuilders.Definitions.Block.MyRotationMode rotationMode = Medieval.ObjectBuilders.Definitions.Block.MyRotationMode.AroundAll;
       if (buildableDefinition != null) rotationMode = buildableDefinition.Rotation;
 
-      BoundingBox boundingBox = (BoundingBox)workData.BlockDefinition.BoundingBox;
+      BoundingBox boundingBox = workData.BlockDefinition.BoundingBox;
       // Offsets mount points from cell-corner space to block-centre space. For a one-cell block
       // centred at 0.5, the offset is zero.
       var blockCenterMat = Matrix.CreateWorld(workData.GridDataDefinition.Size * (boundingBox.Center - 0.5f));
@@ -477,18 +477,18 @@ namespace Medieval.GameSystems.Building
 
       // Outer loop picks the up direction and inner loop the forward direction. Axis-limited modes
       // keep a single up direction, which gives 4 orientations instead of 24.
-      foreach (var direction in Base6Directions.EnumDirections)
+      foreach (var upDirection in Base6Directions.EnumDirections)
       {
-        if ((rotationMode == Medieval.ObjectBuilders.Definitions.Block.MyRotationMode.AroundX) && (direction != Base6Directions.Direction.Right)) continue;
-        if ((rotationMode == Medieval.ObjectBuilders.Definitions.Block.MyRotationMode.AroundY) && (direction != Base6Directions.Direction.Up)) continue;
-        if ((rotationMode == Medieval.ObjectBuilders.Definitions.Block.MyRotationMode.AroundZ) && (direction != Base6Directions.Direction.Forward)) continue;
-        foreach (var direction2 in Base6Directions.EnumDirections)
+        if ((rotationMode == Medieval.ObjectBuilders.Definitions.Block.MyRotationMode.AroundX) && (upDirection != Base6Directions.Direction.Right)) continue;
+        if ((rotationMode == Medieval.ObjectBuilders.Definitions.Block.MyRotationMode.AroundY) && (upDirection != Base6Directions.Direction.Up)) continue;
+        if ((rotationMode == Medieval.ObjectBuilders.Definitions.Block.MyRotationMode.AroundZ) && (upDirection != Base6Directions.Direction.Forward)) continue;
+        foreach (var forwardDirection in Base6Directions.EnumDirections)
         {
           // Forward cannot be parallel to up, so only 4 of the 6 forward directions are valid.
-          if (direction2 == direction || direction2 == Base6Directions.GetOppositeDirection(direction))
+          if (forwardDirection == upDirection || forwardDirection == Base6Directions.GetOppositeDirection(upDirection))
             continue;
 
-          MyBlockOrientation blockOrient = new MyBlockOrientation(direction2, direction);
+          MyBlockOrientation blockOrient = new MyBlockOrientation(forwardDirection, upDirection);
 
           // if the block is big, check it's right neighbors
           var isLarge = workData.GridDataDefinition.Size > 0.25f;

@@ -78,7 +78,7 @@ internal class MyRotationHandler
 	/// </summary>
 	public void Add(MatrixD startOrientation, MatrixD endOrientation, double animationTimeS)
 	{
-		RotationStep item = new RotationStep
+		RotationStep newStep = new RotationStep
 		{
 			StartOrientation = startOrientation,
 			EndOrientation = endOrientation,
@@ -88,13 +88,13 @@ internal class MyRotationHandler
 		// running one.
 		if (!IsAnimating)
 		{
-			m_currentRotationStep = item;
+			m_currentRotationStep = newStep;
 		}
 		else
 		{
-			m_animationSteps.Enqueue(item);
+			m_animationSteps.Enqueue(newStep);
 		}
-		m_lastRotationStep = item;
+		m_lastRotationStep = newStep;
 	}
 
 	public void Update(TimeSpan lastElapsedGameTime)
@@ -281,18 +281,18 @@ internal class MyRotationHandler
 		MatrixD rotation = MatrixD.Identity;
 		if ((buildingState.GetRotationMode(ignoreSnap) & MyRotationMode.RandomX) != 0)
 		{
-			int rand = MyRandom.Instance.Next(0, 4);
-			rotation *= MatrixD.CreateRotationX(RandomRotations[rand]);
+			int turnX = MyRandom.Instance.Next(0, 4);
+			rotation *= MatrixD.CreateRotationX(RandomRotations[turnX]);
 		}
 		if ((buildingState.GetRotationMode(ignoreSnap) & MyRotationMode.RandomY) != 0)
 		{
-			int rand2 = MyRandom.Instance.Next(0, 4);
-			rotation *= MatrixD.CreateRotationY(RandomRotations[rand2]);
+			int turnY = MyRandom.Instance.Next(0, 4);
+			rotation *= MatrixD.CreateRotationY(RandomRotations[turnY]);
 		}
 		if ((buildingState.GetRotationMode(ignoreSnap) & MyRotationMode.RandomZ) != 0)
 		{
-			int rand3 = MyRandom.Instance.Next(0, 4);
-			rotation *= MatrixD.CreateRotationZ(RandomRotations[rand3]);
+			int turnZ = MyRandom.Instance.Next(0, 4);
+			rotation *= MatrixD.CreateRotationZ(RandomRotations[turnZ]);
 		}
 		MatrixD.Orthogonalize(rotation);
 		return rotation;
