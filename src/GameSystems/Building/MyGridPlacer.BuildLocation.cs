@@ -495,7 +495,7 @@ namespace Medieval.GameSystems.Building
 			BoundingBox gridsBox = m_currentBuildingState.GetGhostGridsBoundingBox();
 			// Half the ghost box diagonal is the smallest distance that keeps the ghost fully
 			// above the surface it is cast from.
-			float minDistance = (float)gridsBox.HalfExtents.Length();
+			float minDistance = gridsBox.HalfExtents.Length();
 
 			MyGridDataComponent firstGridDataComponent = m_currentBuildingState.FirstGhostGrid.Components.Get<MyGridDataComponent>();
 
@@ -515,7 +515,7 @@ namespace Medieval.GameSystems.Building
 
 			// VoxelOnly limits the casts to layer 6; otherwise layer 13 is used.
 			int collisionLayer = bvs.VoxelOnly ? 6 : 13;
-			MyPhysicsSandbox.HitInfo? submersionRaycast = MyPhysicsSandbox.CastRay(altTransform.Translation - (float)gridsBox.HalfExtents.Y * gravityNormalized, altTransform.Translation + offset, collisionLayer);
+			MyPhysicsSandbox.HitInfo? submersionRaycast = MyPhysicsSandbox.CastRay(altTransform.Translation - gridsBox.HalfExtents.Y * gravityNormalized, altTransform.Translation + offset, collisionLayer);
 			if (submersionRaycast.HasValue == false)
 			{
 				// If nothing is below, the cast is repeated upward in case the origin is already
