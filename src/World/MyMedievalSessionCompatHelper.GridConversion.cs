@@ -31,13 +31,13 @@ namespace Medieval.World
 	{
 		private void FixBlockColorMask (MyObjectBuilder_Checkpoint checkpoint, MyObjectBuilder_Sector sector)
 		{
-			foreach (MyObjectBuilder_CubeBlock item in IterateAllBlocks (sector)) {
+			foreach (MyObjectBuilder_CubeBlock blockOb in IterateAllBlocks (sector)) {
 				// Colour masks are reset to the default on the block and on its model component.
-				item.ColorMaskHSV = default (SerializableVector3);
-				if (item.ComponentContainer != null) {
-					MyObjectBuilder_ModelComponent myObjectBuilder_ModelComponent = item.ComponentContainer.Components.FirstOrDefault ((MyObjectBuilder_EntityComponent x) => x is MyObjectBuilder_ModelComponent) as MyObjectBuilder_ModelComponent;
-					if (myObjectBuilder_ModelComponent != null) {
-						myObjectBuilder_ModelComponent.ColorMask = default (SerializableVector3);
+				blockOb.ColorMaskHSV = default (SerializableVector3);
+				if (blockOb.ComponentContainer != null) {
+					MyObjectBuilder_ModelComponent modelComponentOb = blockOb.ComponentContainer.Components.FirstOrDefault ((MyObjectBuilder_EntityComponent x) => x is MyObjectBuilder_ModelComponent) as MyObjectBuilder_ModelComponent;
+					if (modelComponentOb != null) {
+						modelComponentOb.ColorMask = default (SerializableVector3);
 					}
 				}
 			}
@@ -49,14 +49,14 @@ namespace Medieval.World
 				return;
 			}
 			for (int i = 0; i < subScene.Entities.Count; i++) {
-				MyObjectBuilder_CubeGrid myObjectBuilder_CubeGrid = subScene.Entities [i] as MyObjectBuilder_CubeGrid;
-				if (myObjectBuilder_CubeGrid != null) {
+				MyObjectBuilder_CubeGrid gridOb = subScene.Entities [i] as MyObjectBuilder_CubeGrid;
+				if (gridOb != null) {
 					// Block, component and inventory fixes run on the legacy grid first, because
 					// ConvertPrefab_0_7 later replaces the grid with a new entity.
-					FixBlocks_0_6_0 (myObjectBuilder_CubeGrid);
-					RemoveLegacyComponents (myObjectBuilder_CubeGrid);
-					foreach (MyObjectBuilder_Inventory item in FindInventories (myObjectBuilder_CubeGrid)) {
-						FixInventory_0_6_0 (item);
+					FixBlocks_0_6_0 (gridOb);
+					RemoveLegacyComponents (gridOb);
+					foreach (MyObjectBuilder_Inventory inventoryOb in FindInventories (gridOb)) {
+						FixInventory_0_6_0 (inventoryOb);
 					}
 				}
 			}
@@ -73,16 +73,16 @@ namespace Medieval.World
 		{
 			// Runs backwards and replaces each slot in place, so the list is never resized during
 			// the loop and every index keeps pointing at the same entity.
-			for (int num = scene.Entities.Count - 1; num >= 0; num--) {
+			for (int entityIndex = scene.Entities.Count - 1; entityIndex >= 0; entityIndex--) {
 				MyObjectBuilder_CubeGrid legacyGrid;
-				if ((legacyGrid = (scene.Entities [num] as MyObjectBuilder_CubeGrid)) != null) {
-					MyObjectBuilder_EntityBase myObjectBuilder_EntityBase = ConvertGrid_0_7 (legacyGrid);
+				if ((legacyGrid = (scene.Entities [entityIndex] as MyObjectBuilder_CubeGrid)) != null) {
+					MyObjectBuilder_EntityBase convertedEntity = ConvertGrid_0_7 (legacyGrid);
 					// ConvertGrid_0_7 always adds a rigid body component. Scene entities drop it
 					// here, so prefabs carry no rigid body while grids converted another way keep
 					// it.
-					MyObjectBuilder_GridRigidBodyComponent component = myObjectBuilder_EntityBase.ComponentContainer.GetComponent<MyObjectBuilder_GridRigidBodyComponent> ();
-					myObjectBuilder_EntityBase.ComponentContainer.Components.Remove (component);
-					scene.Entities [num] = myObjectBuilder_EntityBase;
+					MyObjectBuilder_GridRigidBodyComponent component = convertedEntity.ComponentContainer.GetComponent<MyObjectBuilder_GridRigidBodyComponent> ();
+					convertedEntity.ComponentContainer.Components.Remove (component);
+					scene.Entities [entityIndex] = convertedEntity;
 				}
 			}
 		}
@@ -92,7 +92,7 @@ namespace Medieval.World
 			// The block count only sizes the lists up front. Compound children and dropped blocks
 			// make the final counts differ from it.
 			int count = gridToConvert.CubeBlocks.Count;
-			MyObjectBuilder_EntityBase myObjectBuilder_EntityBase = new MyObjectBuilder_EntityBase {
+			MyObjectBuilder_EntityBase gridEntity = new MyObjectBuilder_EntityBase {
 				ComponentContainer = new MyObjectBuilder_ComponentContainer (),
 				SubtypeName = ((gridToConvert.GridSizeEnum == MyCubeSize.Large) ? "LargeGrid" : "SmallGrid"),
 				EntityId = gridToConvert.EntityId,
@@ -100,72 +100,72 @@ namespace Medieval.World
 				EntityDefinitionId = gridToConvert.EntityDefinitionId,
 				Name = gridToConvert.Name
 			};
-			MyObjectBuilder_GridDataComponent myObjectBuilder_GridDataComponent = new MyObjectBuilder_GridDataComponent {
+			MyObjectBuilder_GridDataComponent gridDataOb = new MyObjectBuilder_GridDataComponent {
 				Blocks = new List<MyObjectBuilder_Block> (count),
 				CoordinateSystem = gridToConvert.LocalCoordSys
 			};
-			MyObjectBuilder_GridHierarchyComponent myObjectBuilder_GridHierarchyComponent = new MyObjectBuilder_GridHierarchyComponent {
+			MyObjectBuilder_GridHierarchyComponent gridHierarchyOb = new MyObjectBuilder_GridHierarchyComponent {
 				BlockToEntityMap = new MySerializableList<MyObjectBuilder_GridHierarchyComponent.BlockToEntity> (count)
 			};
-			MyObjectBuilder_GridConnectivityComponent myObjectBuilder_GridConnectivityComponent = new MyObjectBuilder_GridConnectivityComponent ();
-			MyObjectBuilder_GridBlockFracturingComponent myObjectBuilder_GridBlockFracturingComponent = new MyObjectBuilder_GridBlockFracturingComponent ();
-			MyObjectBuilder_GridDestructionComponent myObjectBuilder_GridDestructionComponent = new MyObjectBuilder_GridDestructionComponent ();
-			MyObjectBuilder_GridBuildingComponent myObjectBuilder_GridBuildingComponent = new MyObjectBuilder_GridBuildingComponent {
+			MyObjectBuilder_GridConnectivityComponent connectivityOb = new MyObjectBuilder_GridConnectivityComponent ();
+			MyObjectBuilder_GridBlockFracturingComponent fracturingOb = new MyObjectBuilder_GridBlockFracturingComponent ();
+			MyObjectBuilder_GridDestructionComponent destructionOb = new MyObjectBuilder_GridDestructionComponent ();
+			MyObjectBuilder_GridBuildingComponent gridBuildingOb = new MyObjectBuilder_GridBuildingComponent {
 				StoredStates = new List<MyObjectBuilder_GridBuildingComponent.StoredState> (count)
 			};
 			Dictionary<int, Vector3I> multiblocksData = new Dictionary<int, Vector3I> ();
 			GatherMultiblocksData_0_7 (gridToConvert.CubeBlocks, multiblocksData);
-			ConvertBlocks_0_7 (gridToConvert.CubeBlocks, myObjectBuilder_GridDataComponent, myObjectBuilder_GridHierarchyComponent, myObjectBuilder_GridBuildingComponent, multiblocksData);
-			myObjectBuilder_EntityBase.ComponentContainer.AddComponent (myObjectBuilder_GridDataComponent);
-			myObjectBuilder_EntityBase.ComponentContainer.AddComponent (myObjectBuilder_GridHierarchyComponent);
-			myObjectBuilder_EntityBase.ComponentContainer.AddComponent (new MyObjectBuilder_GridSIComponentClassic ());
-			myObjectBuilder_EntityBase.ComponentContainer.AddComponent (myObjectBuilder_GridConnectivityComponent);
-			myObjectBuilder_EntityBase.ComponentContainer.AddComponent (myObjectBuilder_GridBuildingComponent);
-			myObjectBuilder_EntityBase.ComponentContainer.AddComponent (myObjectBuilder_GridBlockFracturingComponent);
-			myObjectBuilder_EntityBase.ComponentContainer.AddComponent (myObjectBuilder_GridDestructionComponent);
+			ConvertBlocks_0_7 (gridToConvert.CubeBlocks, gridDataOb, gridHierarchyOb, gridBuildingOb, multiblocksData);
+			gridEntity.ComponentContainer.AddComponent (gridDataOb);
+			gridEntity.ComponentContainer.AddComponent (gridHierarchyOb);
+			gridEntity.ComponentContainer.AddComponent (new MyObjectBuilder_GridSIComponentClassic ());
+			gridEntity.ComponentContainer.AddComponent (connectivityOb);
+			gridEntity.ComponentContainer.AddComponent (gridBuildingOb);
+			gridEntity.ComponentContainer.AddComponent (fracturingOb);
+			gridEntity.ComponentContainer.AddComponent (destructionOb);
 			if (gridToConvert.PositionAndOrientation.HasValue) {
-				MyPositionAndOrientation value = gridToConvert.PositionAndOrientation.Value;
+				MyPositionAndOrientation positionAndOrientation = gridToConvert.PositionAndOrientation.Value;
 				// Anchors the world matrix on the saved position, forward and up so the half-cell
 				// offset below is turned into grid space.
-				MatrixD m = MatrixD.CreateWorld (value.Position, (Vector3)value.Forward, (Vector3)value.Up);
+				MatrixD m = MatrixD.CreateWorld (positionAndOrientation.Position, (Vector3)positionAndOrientation.Forward, (Vector3)positionAndOrientation.Up);
 				// Cell edge length per grid size: 2.5 for large grids and 0.25 for small grids.
-				float num = (gridToConvert.GridSizeEnum == MyCubeSize.Large) ? 2.5f : 0.25f;
+				float cellSize = (gridToConvert.GridSizeEnum == MyCubeSize.Large) ? 2.5f : 0.25f;
 				// Half a cell along each axis. Old grids stored the centre of the origin cell and
 				// the new layout expects its corner, so a large grid shifts by (1.25, 1.25, 1.25)
 				// before rotation.
-				Vector3D vector3D = new Vector3D ((double)num * 0.5);
-				vector3D = Vector3D.TransformNormal (vector3D, ref m);
-				value.Position -= vector3D;
-				myObjectBuilder_EntityBase.PositionAndOrientation = value;
+				Vector3D halfCellOffset = new Vector3D (cellSize * 0.5);
+				halfCellOffset = Vector3D.TransformNormal (halfCellOffset, ref m);
+				positionAndOrientation.Position -= halfCellOffset;
+				gridEntity.PositionAndOrientation = positionAndOrientation;
 			}
-			myObjectBuilder_EntityBase.ComponentContainer.AddComponent (new MyObjectBuilder_GridRigidBodyComponent {
+			gridEntity.ComponentContainer.AddComponent (new MyObjectBuilder_GridRigidBodyComponent {
 				IsStatic = gridToConvert.IsStatic
 			});
-			myObjectBuilder_EntityBase.ComponentContainer.AddComponent (new MyObjectBuilder_GridPhysicsShapeComponent ());
-			myObjectBuilder_EntityBase.ComponentContainer.AddComponent (new MyObjectBuilder_GridSmallLargeComponent {
+			gridEntity.ComponentContainer.AddComponent (new MyObjectBuilder_GridPhysicsShapeComponent ());
+			gridEntity.ComponentContainer.AddComponent (new MyObjectBuilder_GridSmallLargeComponent {
 				BlockToBlockConnections = new List<ObBlockConnectionData> (),
 				NeedCompat = true
 			});
-			myObjectBuilder_EntityBase.ComponentContainer.AddComponent (new MyObjectBuilder_GridVoxelSupportComponent {
+			gridEntity.ComponentContainer.AddComponent (new MyObjectBuilder_GridVoxelSupportComponent {
 				BlocksInVoxel = new List<ulong> (),
 				NeedCompat = true
 			});
-			myObjectBuilder_EntityBase.ComponentContainer.AddComponent (new MyObjectBuilder_AdditionalBlocksGeneratorComponent {
+			gridEntity.ComponentContainer.AddComponent (new MyObjectBuilder_AdditionalBlocksGeneratorComponent {
 				NeedsCompat = true
 			});
-			myObjectBuilder_EntityBase.ComponentContainer.AddComponent (new MyObjectBuilder_GridTerrainDamageComponent {
+			gridEntity.ComponentContainer.AddComponent (new MyObjectBuilder_GridTerrainDamageComponent {
 				Regenerate = false
 			});
-			return myObjectBuilder_EntityBase;
+			return gridEntity;
 		}
 
 		private void GatherMultiblocksData_0_7 (List<MyObjectBuilder_CubeBlock> blocks, Dictionary<int, Vector3I> multiblocksData)
 		{
 			foreach (MyObjectBuilder_CubeBlock block in blocks) {
-				MyObjectBuilder_CompoundCubeBlock myObjectBuilder_CompoundCubeBlock;
-				if ((myObjectBuilder_CompoundCubeBlock = (block as MyObjectBuilder_CompoundCubeBlock)) != null) {
-					foreach (MyObjectBuilder_CubeBlock block2 in myObjectBuilder_CompoundCubeBlock.Blocks) {
-						GatherMultblockData_0_7 (block2, multiblocksData);
+				MyObjectBuilder_CompoundCubeBlock compoundBlock;
+				if ((compoundBlock = (block as MyObjectBuilder_CompoundCubeBlock)) != null) {
+					foreach (MyObjectBuilder_CubeBlock childBlock in compoundBlock.Blocks) {
+						GatherMultblockData_0_7 (childBlock, multiblocksData);
 					}
 				} else {
 					GatherMultblockData_0_7 (block, multiblocksData);
@@ -179,24 +179,24 @@ namespace Medieval.World
 			if (block.MultiBlockId == 0) {
 				return;
 			}
-			Vector3I value;
-			if (!multiblocksData.TryGetValue (block.MultiBlockId, out value)) {
+			Vector3I storedMin;
+			if (!multiblocksData.TryGetValue (block.MultiBlockId, out storedMin)) {
 				// Records the component-wise minimum over all parts sharing a MultiBlockId, so the
 				// corner is correct whichever part is listed first.
 				multiblocksData.Add (block.MultiBlockId, (Vector3I)block.Min);
 			} else {
-				multiblocksData [block.MultiBlockId] = Vector3I.Min (value, (Vector3I)block.Min);
+				multiblocksData [block.MultiBlockId] = Vector3I.Min (storedMin, (Vector3I)block.Min);
 			}
 		}
 
 		protected void ConvertBlocks_0_7 (List<MyObjectBuilder_CubeBlock> blocks, MyObjectBuilder_GridDataComponent gridData, MyObjectBuilder_GridHierarchyComponent gridHierarchy, MyObjectBuilder_GridBuildingComponent gridBuilding, Dictionary<int, Vector3I> multiblocksData)
 		{
 			foreach (MyObjectBuilder_CubeBlock block in blocks) {
-				MyObjectBuilder_CompoundCubeBlock myObjectBuilder_CompoundCubeBlock;
-				if ((myObjectBuilder_CompoundCubeBlock = (block as MyObjectBuilder_CompoundCubeBlock)) != null) {
+				MyObjectBuilder_CompoundCubeBlock compoundBlock;
+				if ((compoundBlock = (block as MyObjectBuilder_CompoundCubeBlock)) != null) {
 					// Compound blocks are flattened, and their children join the same grid lists
 					// as top-level blocks.
-					ConvertBlocks_0_7 (myObjectBuilder_CompoundCubeBlock.Blocks, gridData, gridHierarchy, gridBuilding, multiblocksData);
+					ConvertBlocks_0_7 (compoundBlock.Blocks, gridData, gridHierarchy, gridBuilding, multiblocksData);
 					continue;
 				}
 				MyObjectBuilder_Block newBlock;
@@ -215,8 +215,8 @@ namespace Medieval.World
 					if (MyDefinitionManager.TryGet (newBlock.DefinitionId, out definition)) {
 						gridBuilding.StoredStates.Add (new MyObjectBuilder_GridBuildingComponent.StoredState {
 							BlockId = newBlock.Id,
-							ActualIntegrity = (uint)((float)block.IntegrityPercent * (float)definition.MaxIntegrity),
-							BuildIntegrity = (uint)((float)block.BuildPercent * (float)definition.MaxIntegrity),
+							ActualIntegrity = (uint)(block.IntegrityPercent * (float)definition.MaxIntegrity),
+							BuildIntegrity = (uint)(block.BuildPercent * (float)definition.MaxIntegrity),
 							MaxIntegrity = definition.MaxIntegrity
 						});
 					}
@@ -242,11 +242,11 @@ namespace Medieval.World
 			// The legacy subtype is kept as a plain block id when it exists. Multiblock parts are
 			// always mapped, because a part's own subtype is not the merged block.
 			if (!MyDefinitionManager.Contains<MyBlockDefinition> (serializableDefinitionId) || legacyBlock.MultiBlockId != 0) {
-				MyDefinitionId value;
-				if (legacyBlock.MultiBlockId == 0 && m_blockReplacement.TryGetValue (id, out value)) {
-					serializableDefinitionId = value;
-				} else if (legacyBlock.MultiBlockId != 0 && m_multiBlockReplacement.TryGetValue (new MyMultiblockDefIdCompat ((MyDefinitionId)legacyMultiblockId.Value, id), out value)) {
-					serializableDefinitionId = value;
+				MyDefinitionId replacementId;
+				if (legacyBlock.MultiBlockId == 0 && m_blockReplacement.TryGetValue (id, out replacementId)) {
+					serializableDefinitionId = replacementId;
+				} else if (legacyBlock.MultiBlockId != 0 && m_multiBlockReplacement.TryGetValue (new MyMultiblockDefIdCompat ((MyDefinitionId)legacyMultiblockId.Value, id), out replacementId)) {
+					serializableDefinitionId = replacementId;
 				}
 				// If no replacement resolves, the original typed id is tried. When that also has
 				// no definition, the block is discarded rather than loaded with an unknown
@@ -260,13 +260,13 @@ namespace Medieval.World
 					serializableDefinitionId = id;
 				}
 			}
-			Vector3I vector3I = (Vector3I)legacyBlock.Min;
+			Vector3I blockMin = (Vector3I)legacyBlock.Min;
 			if (legacyBlock.MultiBlockId != 0) {
 				// Only the first part of a multiblock that reaches this point takes the stored
 				// minimum and removes the entry. Later parts find no entry and are dropped, so
 				// each multiblock becomes one block placed at the smallest corner of all its
 				// parts.
-				if (multiblocksData.TryGetValue (legacyBlock.MultiBlockId, out vector3I)) {
+				if (multiblocksData.TryGetValue (legacyBlock.MultiBlockId, out blockMin)) {
 					multiblocksData.Remove (legacyBlock.MultiBlockId);
 				} else {
 					newBlock = null;
@@ -278,47 +278,47 @@ namespace Medieval.World
 				Id = (ulong)legacyBlock.EntityId,
 				DefinitionId = serializableDefinitionId,
 				Orientation = legacyBlock.BlockOrientation,
-				Min = (SerializableVector3I)vector3I
+				Min = (SerializableVector3I)blockMin
 			};
 			// These component types are stripped before the container is handed to the new block
 			// entity.
 			legacyBlock.ComponentContainer?.Components.RemoveAll ((MyObjectBuilder_EntityComponent x) => x is MyObjectBuilder_TorsionSpringComponent);
 			legacyBlock.ComponentContainer?.Components.RemoveAll ((MyObjectBuilder_EntityComponent x) => x is MyObjectBuilder_RespawnComponent);
-			MyContainerDefinition value2;
+			MyContainerDefinition blockContainerDefinition;
 			// Only definitions with a container definition get an attached entity. Any other block
 			// is converted with a null entity and left out of the hierarchy map.
-			if (MyDefinitionManager.TryGet (serializableDefinitionId, out value2)) {
+			if (MyDefinitionManager.TryGet (serializableDefinitionId, out blockContainerDefinition)) {
 				entity = new MyObjectBuilder_EntityBase {
 					ComponentContainer = legacyBlock.ComponentContainer,
 					EntityId = legacyBlock.EntityId,
 					EntityDefinitionId = serializableDefinitionId
 				};
-				MyObjectBuilder_MechanicalTransferBlock myObjectBuilder_MechanicalTransferBlock = legacyBlock as MyObjectBuilder_MechanicalTransferBlock;
-				if (myObjectBuilder_MechanicalTransferBlock != null && myObjectBuilder_MechanicalTransferBlock.SubBlocks != null) {
-					MyMechanicalSubBlockComponentDefinition subBlockConstraint = GetSubBlockConstraint (value2);
+				MyObjectBuilder_MechanicalTransferBlock transferBlock = legacyBlock as MyObjectBuilder_MechanicalTransferBlock;
+				if (transferBlock != null && transferBlock.SubBlocks != null) {
+					MyMechanicalSubBlockComponentDefinition subBlockConstraint = GetSubBlockConstraint (blockContainerDefinition);
 					if (subBlockConstraint == null) {
 						// Without a constraint attachment definition the sub-block links are
 						// skipped, but the block itself is still converted.
 						return true;
 					}
-					MyObjectBuilder_MechanicalSubBlockComponent myObjectBuilder_MechanicalSubBlockComponent = new MyObjectBuilder_MechanicalSubBlockComponent ();
-					MyObjectBuilder_CubeBlock.MySubBlockId[] subBlocks = myObjectBuilder_MechanicalTransferBlock.SubBlocks;
+					MyObjectBuilder_MechanicalSubBlockComponent subBlockComponentOb = new MyObjectBuilder_MechanicalSubBlockComponent ();
+					MyObjectBuilder_CubeBlock.MySubBlockId[] subBlocks = transferBlock.SubBlocks;
 					for (int i = 0; i < subBlocks.Length; i++) {
-						MyObjectBuilder_CubeBlock.MySubBlockId mySubBlockId = subBlocks [i];
-						string text = "subblock_" + mySubBlockId.SubGridName;
+						MyObjectBuilder_CubeBlock.MySubBlockId subBlockId = subBlocks [i];
+						string subBlockName = "subblock_" + subBlockId.SubGridName;
 						// Only sub-grid names declared on the constraint definition are kept, each
 						// under the "subblock_" prefix.
-						if (subBlockConstraint.SubBlocks.ContainsKey (text)) {
-							myObjectBuilder_MechanicalSubBlockComponent.CompatList.Add (new MyObjectBuilder_MechanicalSubBlockComponent.Compat (text, mySubBlockId));
+						if (subBlockConstraint.SubBlocks.ContainsKey (subBlockName)) {
+							subBlockComponentOb.CompatList.Add (new MyObjectBuilder_MechanicalSubBlockComponent.Compat (subBlockName, subBlockId));
 						}
 					}
-					if (myObjectBuilder_MechanicalSubBlockComponent.CompatList.Count > 0) {
+					if (subBlockComponentOb.CompatList.Count > 0) {
 						// The legacy block may have had no component container, so one is created
 						// before the compat component is attached.
 						if (entity.ComponentContainer == null) {
 							entity.ComponentContainer = new MyObjectBuilder_ComponentContainer ();
 						}
-						entity.ComponentContainer.AddComponent (myObjectBuilder_MechanicalSubBlockComponent);
+						entity.ComponentContainer.AddComponent (subBlockComponentOb);
 					}
 				}
 			} else {
@@ -341,8 +341,8 @@ namespace Medieval.World
 		private IEnumerable<MyObjectBuilder_Inventory> IterateAllInventories (MyObjectBuilder_Sector sector)
 		{
 			foreach (MyObjectBuilder_EntityBase sectorObject in sector.SectorObjects) {
-				foreach (MyObjectBuilder_Inventory item in FindInventories (sectorObject)) {
-					yield return item;
+				foreach (MyObjectBuilder_Inventory foundInventory in FindInventories (sectorObject)) {
+					yield return foundInventory;
 				}
 			}
 		}
@@ -354,52 +354,52 @@ namespace Medieval.World
 			MyObjectBuilder_CubeGrid g = baseOb as MyObjectBuilder_CubeGrid;
 			if (g != null) {
 				foreach (MyObjectBuilder_CubeBlock cubeBlock in g.CubeBlocks) {
-					MyObjectBuilder_CompoundCubeBlock myObjectBuilder_CompoundCubeBlock = cubeBlock as MyObjectBuilder_CompoundCubeBlock;
-					if (myObjectBuilder_CompoundCubeBlock != null) {
-						foreach (MyObjectBuilder_CubeBlock block in myObjectBuilder_CompoundCubeBlock.Blocks) {
+					MyObjectBuilder_CompoundCubeBlock compoundBlock = cubeBlock as MyObjectBuilder_CompoundCubeBlock;
+					if (compoundBlock != null) {
+						foreach (MyObjectBuilder_CubeBlock block in compoundBlock.Blocks) {
 							if (block.ComponentContainer != null && block.ComponentContainer.Components != null) {
 								foreach (MyObjectBuilder_EntityComponent component in block.ComponentContainer.Components) {
-									MyObjectBuilder_Inventory myObjectBuilder_Inventory = component as MyObjectBuilder_Inventory;
-									if (myObjectBuilder_Inventory != null) {
-										yield return myObjectBuilder_Inventory;
+									MyObjectBuilder_Inventory childInventoryOb = component as MyObjectBuilder_Inventory;
+									if (childInventoryOb != null) {
+										yield return childInventoryOb;
 									}
 								}
 							}
 						}
 					} else if (cubeBlock.ComponentContainer != null && cubeBlock.ComponentContainer.Components != null) {
-						foreach (MyObjectBuilder_EntityComponent component2 in cubeBlock.ComponentContainer.Components) {
-							MyObjectBuilder_Inventory myObjectBuilder_Inventory2 = component2 as MyObjectBuilder_Inventory;
-							if (myObjectBuilder_Inventory2 != null) {
-								yield return myObjectBuilder_Inventory2;
+						foreach (MyObjectBuilder_EntityComponent blockComponent in cubeBlock.ComponentContainer.Components) {
+							MyObjectBuilder_Inventory blockInventoryOb = blockComponent as MyObjectBuilder_Inventory;
+							if (blockInventoryOb != null) {
+								yield return blockInventoryOb;
 							}
 						}
 					}
 				}
 				yield break;
 			}
-			MyObjectBuilder_EntityBase myObjectBuilder_EntityBase = baseOb as MyObjectBuilder_EntityBase;
-			if (myObjectBuilder_EntityBase == null || myObjectBuilder_EntityBase.ComponentContainer == null) {
+			MyObjectBuilder_EntityBase entityOb = baseOb as MyObjectBuilder_EntityBase;
+			if (entityOb == null || entityOb.ComponentContainer == null) {
 				yield break;
 			}
-			foreach (MyObjectBuilder_EntityComponent component3 in myObjectBuilder_EntityBase.ComponentContainer.Components) {
-				MyObjectBuilder_Inventory myObjectBuilder_Inventory3 = component3 as MyObjectBuilder_Inventory;
-				if (myObjectBuilder_Inventory3 != null) {
-					yield return myObjectBuilder_Inventory3;
+			foreach (MyObjectBuilder_EntityComponent entityComponent in entityOb.ComponentContainer.Components) {
+				MyObjectBuilder_Inventory entityInventoryOb = entityComponent as MyObjectBuilder_Inventory;
+				if (entityInventoryOb != null) {
+					yield return entityInventoryOb;
 				}
-				MyObjectBuilder_GridHierarchyComponent myObjectBuilder_GridHierarchyComponent = component3 as MyObjectBuilder_GridHierarchyComponent;
-				if (myObjectBuilder_GridHierarchyComponent == null) {
+				MyObjectBuilder_GridHierarchyComponent hierarchyOb = entityComponent as MyObjectBuilder_GridHierarchyComponent;
+				if (hierarchyOb == null) {
 					continue;
 				}
-				foreach (MyObjectBuilder_GridHierarchyComponent.BlockToEntity item in myObjectBuilder_GridHierarchyComponent.BlockToEntityMap) {
+				foreach (MyObjectBuilder_GridHierarchyComponent.BlockToEntity mapping in hierarchyOb.BlockToEntityMap) {
 					// Inventories of converted block entities live inside the hierarchy map
 					// entries. Mapped entities without a component container are skipped.
-					if (item.Entity.ComponentContainer == null) {
+					if (mapping.Entity.ComponentContainer == null) {
 						continue;
 					}
-					foreach (MyObjectBuilder_EntityComponent component4 in item.Entity.ComponentContainer.Components) {
-						MyObjectBuilder_Inventory myObjectBuilder_Inventory4 = component4 as MyObjectBuilder_Inventory;
-						if (myObjectBuilder_Inventory4 != null) {
-							yield return myObjectBuilder_Inventory4;
+					foreach (MyObjectBuilder_EntityComponent mappedComponent in mapping.Entity.ComponentContainer.Components) {
+						MyObjectBuilder_Inventory mappedInventoryOb = mappedComponent as MyObjectBuilder_Inventory;
+						if (mappedInventoryOb != null) {
+							yield return mappedInventoryOb;
 						}
 					}
 				}
@@ -409,18 +409,18 @@ namespace Medieval.World
 		private IEnumerable<MyObjectBuilder_CubeBlock> IterateAllBlocks (MyObjectBuilder_Sector sector)
 		{
 			foreach (MyObjectBuilder_EntityBase sectorObject in sector.SectorObjects) {
-				MyObjectBuilder_CubeGrid myObjectBuilder_CubeGrid = sectorObject as MyObjectBuilder_CubeGrid;
-				if (myObjectBuilder_CubeGrid == null) {
+				MyObjectBuilder_CubeGrid gridOb = sectorObject as MyObjectBuilder_CubeGrid;
+				if (gridOb == null) {
 					continue;
 				}
-				foreach (MyObjectBuilder_CubeBlock block in myObjectBuilder_CubeGrid.CubeBlocks) {
+				foreach (MyObjectBuilder_CubeBlock block in gridOb.CubeBlocks) {
 					// The compound block itself is yielded before its children, so callers see
 					// both.
 					yield return block;
-					MyObjectBuilder_CompoundCubeBlock myObjectBuilder_CompoundCubeBlock = block as MyObjectBuilder_CompoundCubeBlock;
-					if (myObjectBuilder_CompoundCubeBlock != null) {
-						foreach (MyObjectBuilder_CubeBlock block2 in myObjectBuilder_CompoundCubeBlock.Blocks) {
-							yield return block2;
+					MyObjectBuilder_CompoundCubeBlock compoundBlock = block as MyObjectBuilder_CompoundCubeBlock;
+					if (compoundBlock != null) {
+						foreach (MyObjectBuilder_CubeBlock childBlock in compoundBlock.Blocks) {
+							yield return childBlock;
 						}
 					}
 				}
