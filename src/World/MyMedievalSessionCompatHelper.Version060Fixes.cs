@@ -205,11 +205,11 @@ namespace Medieval.World
                     var compoundBlock = (MyObjectBuilder_CompoundCubeBlock)block;
                     for(int j = 0; j < compoundBlock.Blocks.Count; ++j)
                     {
-                        var fracBlock = compoundBlock.Blocks[j];
+                        var innerBlock = compoundBlock.Blocks[j];
                         MyDefinitionId newId;
-                        if (m_blockReplacement.TryGetValue(fracBlock.GetId(), out newId))
+                        if (m_blockReplacement.TryGetValue(innerBlock.GetId(), out newId))
                         {
-                            fracBlock.SubtypeName = newId.SubtypeName;
+                            innerBlock.SubtypeName = newId.SubtypeName;
                         }
                     }
                 }

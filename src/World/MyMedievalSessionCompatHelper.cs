@@ -80,7 +80,7 @@ namespace Medieval.World
                 List<MyObjectBuilder_EntityComponent> collection = playerStorage.Entity.ComponentContainer.Components.FindAll(x => x is MyObjectBuilder_Inventory);
                 foreach (var item in collection)
                 {
-                    FixInventory_0_6_0((MyObjectBuilder_Inventory)(object)item);
+                    FixInventory_0_6_0((MyObjectBuilder_Inventory)item);
                 }
 
                 FixResearch_0_6_4(playerStorage);
