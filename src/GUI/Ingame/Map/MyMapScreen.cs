@@ -134,20 +134,20 @@ namespace Medieval.GUI.Ingame.Map {
 		}
 
 		public void GenerateMapControl(MyGuiSkinDefinition skin, MyPlanet planet) {
-			Vector2 vector2 = new Vector2(0.55125f, 0.7636f);
-			m_mapParentControl = new MyGuiControlParentWithTitle(new Vector2?(new Vector2(0.165f, 0f)), new Vector2?(vector2), "Kingdom Map", new Vector4?(MyGuiConstants.SCREEN_BACKGROUND_FADE_BLANK_DARK), null, null) {
+			Vector2 mapSize = new Vector2(0.55125f, 0.7636f);
+			m_mapParentControl = new MyGuiControlParentWithTitle(new Vector2?(new Vector2(0.165f, 0f)), new Vector2?(mapSize), "Kingdom Map", new Vector4?(MyGuiConstants.SCREEN_BACKGROUND_FADE_BLANK_DARK), null, null) {
 				TitleBackgroundTexture = m_titleBackground
 			};
 			m_mapParentControl.ApplyLabelStyle(m_categoryLabelStyle);
 			// The map sits 70% of the title height lower so that it clears the title bar.
-			float num = m_mapParentControl.TitleHeight * 0.7f;
+			float mapOffsetY = m_mapParentControl.TitleHeight * 0.7f;
 			MyPlanetMapDefinition definition = MyDefinitionManager.Get<MyPlanetMapDefinition>(MyStringHash.GetOrCompute("Main"), false);
 			// Without a planet, the title frame is built but no map control is created or added,
 			// and MapControl stays null.
 			if (planet == null) {
 				return;
 			}
-			MapControl = new MyPlanetMapControl(definition, planet, new Vector2?(new Vector2(0f, num)), new Vector2?(vector2), null);
+			MapControl = new MyPlanetMapControl(definition, planet, new Vector2?(new Vector2(0f, mapOffsetY)), new Vector2?(mapSize), null);
 			// The Up face is the default. It is replaced below by the cube face under the local
 			// character when a character exists.
 			MapControl.SetKingdomView(Base6Directions.Direction.Up);
@@ -239,26 +239,26 @@ namespace Medieval.GUI.Ingame.Map {
 			};
 			myGuiControlParentWithTitle.ApplyLabelStyle(m_categoryLabelStyle);
 			myGuiControlParentWithTitle.Border = new MyBorderStyle(true, 1, (Color)MyGuiConstants.SCREEN_BACKGROUND_FADE_BLANK_DARK);
-			Vector2 vector = new Vector2(72f, 72f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
-			Vector2 vector2 = new Vector2(10f, 10f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
+			Vector2 buttonSize = new Vector2(72f, 72f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
+			Vector2 buttonGap = new Vector2(10f, 10f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
 			// Width holds three 72-pixel buttons and six 10-pixel gaps, and height holds one
 			// button plus top and bottom gaps. The values are converted from pixels using
 			// GUI_OPTIMAL_SIZE.
-			MyGuiControlParent myGuiControlParent = new MyGuiControlParent(new Vector2?(new Vector2(0f, myGuiControlParentWithTitle.TitleHeight / 2f)), new Vector2?(new Vector2(vector.X * 3f + vector2.X * 6f, vector.Y + vector2.Y * 2f)), null, null);
-			MyLayoutHorizontal myLayoutHorizontal = new MyLayoutHorizontal(myGuiControlParent, 10f);
+			MyGuiControlParent buttonPanel = new MyGuiControlParent(new Vector2?(new Vector2(0f, myGuiControlParentWithTitle.TitleHeight / 2f)), new Vector2?(new Vector2(buttonSize.X * 3f + buttonGap.X * 6f, buttonSize.Y + buttonGap.Y * 2f)), null, null);
+			MyLayoutHorizontal myLayoutHorizontal = new MyLayoutHorizontal(buttonPanel, 10f);
 			myLayoutHorizontal.Advance(10f);
-			m_youButton = AddButton(vector, "MapYouIcon", MyMedievalTexts.ToolTip_Map_YouButton);
+			m_youButton = AddButton(buttonSize, "MapYouIcon", MyMedievalTexts.ToolTip_Map_YouButton);
 			m_youButton.ButtonClicked += OnYouButtonClicked;
 			myLayoutHorizontal.Add(m_youButton, MyAlignV.Center, true);
 			myLayoutHorizontal.Advance(20f);
-			m_actionButton = AddButton(vector, "MapWarIcon", MyMedievalTexts.ToolTip_Map_ActionButton);
+			m_actionButton = AddButton(buttonSize, "MapWarIcon", MyMedievalTexts.ToolTip_Map_ActionButton);
 			m_actionButton.ButtonClicked += OnActionButtonClicked;
 			myLayoutHorizontal.Add(m_actionButton, MyAlignV.Center, true);
 			myLayoutHorizontal.Advance(20f);
-			m_upkeepButton = AddButton(vector, "MapPaymentIcon", MyMedievalTexts.ToolTip_Map_UpkeepButton);
+			m_upkeepButton = AddButton(buttonSize, "MapPaymentIcon", MyMedievalTexts.ToolTip_Map_UpkeepButton);
 			m_upkeepButton.ButtonClicked += OnUpkeepButtonClicked;
 			myLayoutHorizontal.Add(m_upkeepButton, MyAlignV.Center, true);
-			myGuiControlParentWithTitle.Controls.Add(myGuiControlParent);
+			myGuiControlParentWithTitle.Controls.Add(buttonPanel);
 			return myGuiControlParentWithTitle;
 		}
 
@@ -364,9 +364,9 @@ namespace Medieval.GUI.Ingame.Map {
 				distance = Math.Max(distance, 1);
 			}
 			MyPlanetAreaOwnershipComponent.AreaInfo areaInfo = MapControl.PlanetAreaOwnershipComponent.GetAreaInfo(id);
-			string text = MyTexts.GetString(MyMedievalTexts.AreaOwnership_Unclaimed);
+			string areaName = MyTexts.GetString(MyMedievalTexts.AreaOwnership_Unclaimed);
 			if (areaInfo != null) {
-				text = areaInfo.Name;
+				areaName = areaInfo.Name;
 			}
 			int food = 0;
 			MyEntityStatComponent myEntityStatComponent = MySession.Static.LocalCharacter.Components.Get<MyEntityStatComponent>();
@@ -376,18 +376,18 @@ namespace Medieval.GUI.Ingame.Map {
 					food = (int)stat.Current;
 				}
 			}
-			string text2 = string.Empty;
+			string confirmText = string.Empty;
 			// Chooses the message. With no cost, only the destination is shown. With a cost but no
 			// food read (no stat component, no food stat, or a value under 1), the cost is shown.
 			// Otherwise the cost is shown together with the current food.
 			if (distance == 0) {
-				text2 = string.Format(MyTexts.GetString(MyMedievalTexts.FastTravel_Confirm), text);
+				confirmText = string.Format(MyTexts.GetString(MyMedievalTexts.FastTravel_Confirm), areaName);
 			} else if (food == 0) {
-				text2 = string.Format(MyTexts.GetString(MyMedievalTexts.FastTravel_Confirm_FoodCost), text, distance);
+				confirmText = string.Format(MyTexts.GetString(MyMedievalTexts.FastTravel_Confirm_FoodCost), areaName, distance);
 			} else {
-				text2 = string.Format(MyTexts.GetString(MyMedievalTexts.FastTravel_Confirm_FoodCost_WithFood), text, distance, food);
+				confirmText = string.Format(MyTexts.GetString(MyMedievalTexts.FastTravel_Confirm_FoodCost_WithFood), areaName, distance, food);
 			}
-			MyMessageBox.Show(text2, MyTexts.GetString(MyCommonTexts.MessageBoxCaptionPleaseConfirm), MyMessageBoxButtons.YesNo, MyMessageBoxIcon.Question, MyMessageBoxDefaultButton.Button1, delegate(MyDialogResult result) {
+			MyMessageBox.Show(confirmText, MyTexts.GetString(MyCommonTexts.MessageBoxCaptionPleaseConfirm), MyMessageBoxButtons.YesNo, MyMessageBoxIcon.Question, MyMessageBoxDefaultButton.Button1, delegate(MyDialogResult result) {
 				if (result == MyDialogResult.Yes) {
 					m_fastTravelSystem.TravelTo(character, id, out int randKey);
 					// Hiding is handed to the game update scheduler with zero delay, rather than
@@ -406,36 +406,36 @@ namespace Medieval.GUI.Ingame.Map {
 
 		private void OnUpkeepButtonClicked(MyGuiControlImageButton myGuiControlImageButton) {
 			ListReader<MyAreaGroup> areaGroups = MapControl.PlanetAreaOwnershipComponent.AreaGroups;
-			List<long> list = new List<long>();
-			foreach (MyAreaGroup item in areaGroups) {
-				if (!IsUpkeepAccessValid(item)) {
+			List<long> dueAreas = new List<long>();
+			foreach (MyAreaGroup areaGroup in areaGroups) {
+				if (!IsUpkeepAccessValid(areaGroup)) {
 					continue;
 				}
-				foreach (long area in item.Areas) {
+				foreach (long area in areaGroup.Areas) {
 					long expirationTime = m_areaUpkeepSystem.GetExpirationTime(MapControl.Planet.EntityId, area);
 					// Counts an area when its upkeep is tracked (expiration 0 means none) and the
 					// time left is at or under NotifyThreshold. Already-expired areas give a
 					// negative remainder and are counted too. Expiration and elapsed game time are
 					// both in milliseconds: expiring at 600000 with 540000 elapsed leaves 60000.
 					if (expirationTime != 0L && expirationTime - MySession.Static.ElapsedGameTime.Ticks / TimeSpan.TicksPerMillisecond <= m_areaUpkeepSystem.NotifyThreshold) {
-						list.Add(area);
+						dueAreas.Add(area);
 					}
 				}
 			}
 			// Sorting gives a stable order between clicks, so the index walks through the areas
 			// one by one. With three areas and index 2, the third area is shown and the index
 			// wraps to 0.
-			if (list.Count != 0) {
-				list.Sort();
+			if (dueAreas.Count != 0) {
+				dueAreas.Sort();
 				// The set of due areas can shrink between clicks, so an index left from an
 				// earlier, longer list is reset before use.
-				if (m_lastTaxLocationIdx >= list.Count) {
+				if (m_lastTaxLocationIdx >= dueAreas.Count) {
 					m_lastTaxLocationIdx = 0;
 				}
-				MapControl.SetAreaView(list[m_lastTaxLocationIdx], true);
+				MapControl.SetAreaView(dueAreas[m_lastTaxLocationIdx], true);
 				m_mapParentControl.Title = MapControl.GetCurrentViewDescription();
 				m_lastTaxLocationIdx++;
-				if (m_lastTaxLocationIdx >= list.Count) {
+				if (m_lastTaxLocationIdx >= dueAreas.Count) {
 					m_lastTaxLocationIdx = 0;
 				}
 			}
@@ -463,16 +463,16 @@ namespace Medieval.GUI.Ingame.Map {
 		}
 
 		private MyGuiControlParentWithTitle GenerateGlobeMapGroup(Vector2 parentSize, MyGuiSkinDefinition skin) {
-			Vector2 vector = new Vector2(parentSize.X, 252f / MyGuiConstants.GUI_OPTIMAL_SIZE.Y);
-			MyGuiControlParentWithTitle myGuiControlParentWithTitle = new MyGuiControlParentWithTitle(null, new Vector2?(vector), MyTexts.GetString(MyMedievalTexts.MapWindow_GlobeMap), new Vector4?(MyGuiConstants.SCREEN_BACKGROUND_FADE_BLANK_DARK), null, null) {
+			Vector2 groupSize = new Vector2(parentSize.X, 252f / MyGuiConstants.GUI_OPTIMAL_SIZE.Y);
+			MyGuiControlParentWithTitle myGuiControlParentWithTitle = new MyGuiControlParentWithTitle(null, new Vector2?(groupSize), MyTexts.GetString(MyMedievalTexts.MapWindow_GlobeMap), new Vector4?(MyGuiConstants.SCREEN_BACKGROUND_FADE_BLANK_DARK), null, null) {
 				TitleBackgroundTexture = m_titleBackground,
 				TitleAlignment = MyGuiControlLabel.MyTextVerticalAlignment.Center
 			};
 			myGuiControlParentWithTitle.ApplyLabelStyle(m_categoryLabelStyle);
-			float num = myGuiControlParentWithTitle.TitleHeight * 0.36f;
-			Vector2 vector2 = new Vector2(445f, 232f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
-			MyGuiControlImage control = new MyGuiControlImage(new Vector2?(new Vector2(0f, num)), new Vector2?(vector2), null, m_globeMapBackground, null, null, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER);
-			string[] array = new string[6] {
+			float globeOffsetY = myGuiControlParentWithTitle.TitleHeight * 0.36f;
+			Vector2 globeSize = new Vector2(445f, 232f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
+			MyGuiControlImage globeImage = new MyGuiControlImage(new Vector2?(new Vector2(0f, globeOffsetY)), new Vector2?(globeSize), null, m_globeMapBackground, null, null, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER);
+			string[] styleNames = new string[6] {
 				"GlobeMapKingdom_Front",
 				"GlobeMapKingdom_Back",
 				"GlobeMapKingdom_Left",
@@ -480,7 +480,7 @@ namespace Medieval.GUI.Ingame.Map {
 				"GlobeMapKingdom_Top",
 				"GlobeMapKingdom_Bottom"
 			};
-			MyStringId[] array2 = new MyStringId[6] {
+			MyStringId[] kingdomNames = new MyStringId[6] {
 				MyMedievalTexts.World_FrontKingdomName,
 				MyMedievalTexts.World_BackKingdomName,
 				MyMedievalTexts.World_LeftKingdomName,
@@ -491,21 +491,21 @@ namespace Medieval.GUI.Ingame.Map {
 			for (int i = 0; i < 6; i++) {
 				// All six buttons share the same position and size over the globe image. Each
 				// one's style decides which part responds and is drawn.
-				MyGuiControlImageButton myGuiControlImageButton = new MyGuiControlImageButton("Button", new Vector2?(new Vector2(0f, num)), new Vector2?(vector2));
+				MyGuiControlImageButton myGuiControlImageButton = new MyGuiControlImageButton("Button", new Vector2?(new Vector2(0f, globeOffsetY)), new Vector2?(globeSize));
 				// The loop index is cast straight to Base6Directions.Direction, so the style names
 				// and kingdom names must stay in that enum's order.
 				myGuiControlImageButton.UserData = (Base6Directions.Direction)(byte)i;
 				myGuiControlImageButton.ButtonClicked += GlobeButtonPressed;
 				// A style that is missing from the skin leaves the button with its default look
 				// instead of failing.
-				if (skin.ButtonStyles.TryGetValue(MyStringId.GetOrCompute(array[i]), out MyGuiControlImageButton.StyleDefinition value)) {
+				if (skin.ButtonStyles.TryGetValue(MyStringId.GetOrCompute(styleNames[i]), out MyGuiControlImageButton.StyleDefinition value)) {
 					myGuiControlImageButton.ApplyStyle(value);
 				}
-				myGuiControlImageButton.SetToolTip(array2[i]);
+				myGuiControlImageButton.SetToolTip(kingdomNames[i]);
 				m_globeButtons.Add(myGuiControlImageButton);
 				myGuiControlParentWithTitle.Controls.Add(myGuiControlImageButton);
 			}
-			myGuiControlParentWithTitle.Controls.Add(control);
+			myGuiControlParentWithTitle.Controls.Add(globeImage);
 			return myGuiControlParentWithTitle;
 		}
 
@@ -520,8 +520,8 @@ namespace Medieval.GUI.Ingame.Map {
 		}
 
 		private void GenerateKingdomInfoGroup(MyGuiSkinDefinition skin) {
-			Vector2 vector = new Vector2(0.32f, 0.27f);
-			MyGuiControlParentWithTitle myGuiControlParentWithTitle = new MyGuiControlParentWithTitle(new Vector2?(new Vector2(-0.28f, 0.243f)), new Vector2?(vector), MyTexts.GetString(MyMedievalTexts.MapWindow_KingdomInformation), new Vector4?(MyGuiConstants.SCREEN_BACKGROUND_FADE_BLANK_DARK), null, MyTexts.GetString(MyMedievalTexts.MapWindow_KingdomInformationTooltip)) {
+			Vector2 infoGroupSize = new Vector2(0.32f, 0.27f);
+			MyGuiControlParentWithTitle myGuiControlParentWithTitle = new MyGuiControlParentWithTitle(new Vector2?(new Vector2(-0.28f, 0.243f)), new Vector2?(infoGroupSize), MyTexts.GetString(MyMedievalTexts.MapWindow_KingdomInformation), new Vector4?(MyGuiConstants.SCREEN_BACKGROUND_FADE_BLANK_DARK), null, MyTexts.GetString(MyMedievalTexts.MapWindow_KingdomInformationTooltip)) {
 				TitleBackgroundTexture = m_titleBackground
 			};
 			myGuiControlParentWithTitle.ApplyLabelStyle(m_categoryLabelStyle);
@@ -530,56 +530,56 @@ namespace Medieval.GUI.Ingame.Map {
 			// fit inside.
 			size.Y += myGuiControlParentWithTitle.TitleHeight * 1.2f;
 			myGuiControlParentWithTitle.Size = size;
-			float num = myGuiControlParentWithTitle.TitleHeight * 0.7f;
-			float num2 = myGuiControlParentWithTitle.TitleHeight * 0.2f;
-			MyGuiControlParent myGuiControlParent = new MyGuiControlParent(new Vector2?(new Vector2(0f, (0f - vector.Y) * 0.5f + num)), new Vector2?(new Vector2(vector.X, vector.Y * 0.34f)), new Vector4?(MyGuiConstants.SCREEN_BACKGROUND_FADE_BLANK_DARK), null) {
+			float titleOffsetY = myGuiControlParentWithTitle.TitleHeight * 0.7f;
+			float rowGap = myGuiControlParentWithTitle.TitleHeight * 0.2f;
+			MyGuiControlParent bannerPanel = new MyGuiControlParent(new Vector2?(new Vector2(0f, (0f - infoGroupSize.Y) * 0.5f + titleOffsetY)), new Vector2?(new Vector2(infoGroupSize.X, infoGroupSize.Y * 0.34f)), new Vector4?(MyGuiConstants.SCREEN_BACKGROUND_FADE_BLANK_DARK), null) {
 				IsActiveControl = false,
 				OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_TOP,
 				BackgroundTexture = m_defaultBackground
 			};
-			MyGuiCompositeTexture backgroundTexture = new MyGuiCompositeTexture("Textures\\GUI\\ContextualMenus\\FlagRed.dds");
-			MyGuiCompositeTexture backgroundTexture2 = new MyGuiCompositeTexture("Textures\\GUI\\ContextualMenus\\FlagYellow.dds");
-			MyGuiControlLabel control = new MyGuiControlLabel(new Vector2?(new Vector2(0f, myGuiControlParent.Size.Y * 0.5f - num2)), null, "Barbarians", null, 1f, MyGuiConstants.DEFAULT_FONT, null, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_BOTTOM);
+			MyGuiCompositeTexture redFlagTexture = new MyGuiCompositeTexture("Textures\\GUI\\ContextualMenus\\FlagRed.dds");
+			MyGuiCompositeTexture yellowFlagTexture = new MyGuiCompositeTexture("Textures\\GUI\\ContextualMenus\\FlagYellow.dds");
+			MyGuiControlLabel bannerLabel = new MyGuiControlLabel(new Vector2?(new Vector2(0f, bannerPanel.Size.Y * 0.5f - rowGap)), null, "Barbarians", null, 1f, MyGuiConstants.DEFAULT_FONT, null, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_BOTTOM);
 			// The flags sit on either side of the centred label, offset by half the label's width
 			// plus the gap.
-			MyGuiControlImage control2 = new MyGuiControlImage(new Vector2?(new Vector2((0f - control.Size.X) * 0.5f - num2, 0f)), new Vector2?(new Vector2(myGuiControlParent.Size.Y * 0.6f, myGuiControlParent.Size.Y * 0.8f)), null, backgroundTexture, null, null, MyGuiDrawAlignEnum.HORISONTAL_RIGHT_AND_VERTICAL_CENTER);
-			MyGuiControlImage control3 = new MyGuiControlImage(new Vector2?(new Vector2(control.Size.X * 0.5f + num2, 0f)), new Vector2?(new Vector2(myGuiControlParent.Size.Y * 0.6f, myGuiControlParent.Size.Y * 0.8f)), null, backgroundTexture2, null, null, MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_CENTER);
-			myGuiControlParent.Controls.Add(control);
-			myGuiControlParent.Controls.Add(control2);
-			myGuiControlParent.Controls.Add(control3);
+			MyGuiControlImage redFlagImage = new MyGuiControlImage(new Vector2?(new Vector2((0f - bannerLabel.Size.X) * 0.5f - rowGap, 0f)), new Vector2?(new Vector2(bannerPanel.Size.Y * 0.6f, bannerPanel.Size.Y * 0.8f)), null, redFlagTexture, null, null, MyGuiDrawAlignEnum.HORISONTAL_RIGHT_AND_VERTICAL_CENTER);
+			MyGuiControlImage yellowFlagImage = new MyGuiControlImage(new Vector2?(new Vector2(bannerLabel.Size.X * 0.5f + rowGap, 0f)), new Vector2?(new Vector2(bannerPanel.Size.Y * 0.6f, bannerPanel.Size.Y * 0.8f)), null, yellowFlagTexture, null, null, MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_CENTER);
+			bannerPanel.Controls.Add(bannerLabel);
+			bannerPanel.Controls.Add(redFlagImage);
+			bannerPanel.Controls.Add(yellowFlagImage);
 			// Each row is placed just below the previous one's bottom edge plus a small gap, so
 			// the rows stack downward in the order they are built.
-			MyGuiControlParent myGuiControlParent2 = new MyGuiControlParent(new Vector2?(new Vector2(0f, myGuiControlParent.GetPositionAbsoluteBottomLeft().Y + num2)), new Vector2?(new Vector2(vector.X, vector.Y * 0.19f)), new Vector4?(MyGuiConstants.SCREEN_BACKGROUND_FADE_BLANK_DARK), null) {
+			MyGuiControlParent firstRow = new MyGuiControlParent(new Vector2?(new Vector2(0f, bannerPanel.GetPositionAbsoluteBottomLeft().Y + rowGap)), new Vector2?(new Vector2(infoGroupSize.X, infoGroupSize.Y * 0.19f)), new Vector4?(MyGuiConstants.SCREEN_BACKGROUND_FADE_BLANK_DARK), null) {
 				IsActiveControl = false,
 				OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_TOP,
 				BackgroundTexture = m_defaultBackground
 			};
-			MyGuiControlLabel control4 = new MyGuiControlLabel(new Vector2?(new Vector2(0f, 0f)), null, "Barbarians", null, 1f, MyGuiConstants.DEFAULT_FONT, null, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER) {
+			MyGuiControlLabel firstRowLabel = new MyGuiControlLabel(new Vector2?(new Vector2(0f, 0f)), null, "Barbarians", null, 1f, MyGuiConstants.DEFAULT_FONT, null, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER) {
 				TextScale = 0.85f
 			};
-			myGuiControlParent2.Controls.Add(control4);
-			MyGuiControlParent myGuiControlParent3 = new MyGuiControlParent(new Vector2?(new Vector2(0f, myGuiControlParent2.GetPositionAbsoluteBottomLeft().Y + num2)), new Vector2?(new Vector2(vector.X, vector.Y * 0.19f)), new Vector4?(MyGuiConstants.SCREEN_BACKGROUND_FADE_BLANK_DARK), null) {
+			firstRow.Controls.Add(firstRowLabel);
+			MyGuiControlParent secondRow = new MyGuiControlParent(new Vector2?(new Vector2(0f, firstRow.GetPositionAbsoluteBottomLeft().Y + rowGap)), new Vector2?(new Vector2(infoGroupSize.X, infoGroupSize.Y * 0.19f)), new Vector4?(MyGuiConstants.SCREEN_BACKGROUND_FADE_BLANK_DARK), null) {
 				IsActiveControl = false,
 				OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_TOP,
 				BackgroundTexture = m_defaultBackground
 			};
-			MyGuiControlLabel control5 = new MyGuiControlLabel(new Vector2?(new Vector2(0f, 0f)), null, "Barbarians", null, 1f, MyGuiConstants.DEFAULT_FONT, null, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER) {
+			MyGuiControlLabel secondRowLabel = new MyGuiControlLabel(new Vector2?(new Vector2(0f, 0f)), null, "Barbarians", null, 1f, MyGuiConstants.DEFAULT_FONT, null, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER) {
 				TextScale = 0.85f
 			};
-			myGuiControlParent3.Controls.Add(control5);
-			MyGuiControlParent myGuiControlParent4 = new MyGuiControlParent(new Vector2?(new Vector2(0f, myGuiControlParent3.GetPositionAbsoluteBottomLeft().Y + num2)), new Vector2?(new Vector2(vector.X, vector.Y * 0.19f)), new Vector4?(MyGuiConstants.SCREEN_BACKGROUND_FADE_BLANK_DARK), null) {
+			secondRow.Controls.Add(secondRowLabel);
+			MyGuiControlParent thirdRow = new MyGuiControlParent(new Vector2?(new Vector2(0f, secondRow.GetPositionAbsoluteBottomLeft().Y + rowGap)), new Vector2?(new Vector2(infoGroupSize.X, infoGroupSize.Y * 0.19f)), new Vector4?(MyGuiConstants.SCREEN_BACKGROUND_FADE_BLANK_DARK), null) {
 				IsActiveControl = false,
 				OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_TOP,
 				BackgroundTexture = m_defaultBackground
 			};
-			MyGuiControlLabel control6 = new MyGuiControlLabel(new Vector2?(new Vector2(0f, 0f)), null, "Barbarians", null, 1f, MyGuiConstants.DEFAULT_FONT, null, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER) {
+			MyGuiControlLabel thirdRowLabel = new MyGuiControlLabel(new Vector2?(new Vector2(0f, 0f)), null, "Barbarians", null, 1f, MyGuiConstants.DEFAULT_FONT, null, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER) {
 				TextScale = 0.85f
 			};
-			myGuiControlParent4.Controls.Add(control6);
-			myGuiControlParentWithTitle.Controls.Add(myGuiControlParent);
-			myGuiControlParentWithTitle.Controls.Add(myGuiControlParent2);
-			myGuiControlParentWithTitle.Controls.Add(myGuiControlParent3);
-			myGuiControlParentWithTitle.Controls.Add(myGuiControlParent4);
+			thirdRow.Controls.Add(thirdRowLabel);
+			myGuiControlParentWithTitle.Controls.Add(bannerPanel);
+			myGuiControlParentWithTitle.Controls.Add(firstRow);
+			myGuiControlParentWithTitle.Controls.Add(secondRow);
+			myGuiControlParentWithTitle.Controls.Add(thirdRow);
 			Controls.Add(myGuiControlParentWithTitle);
 		}
 
@@ -616,21 +616,21 @@ namespace Medieval.GUI.Ingame.Map {
 
 		private void UpdateUpkeepButton() {
 			ListReader<MyAreaGroup> areaGroups = MapControl.PlanetAreaOwnershipComponent.AreaGroups;
-			int num = 0;
-			foreach (MyAreaGroup item in areaGroups) {
-				if (!IsUpkeepAccessValid(item)) {
+			int expiringAreaCount = 0;
+			foreach (MyAreaGroup upkeepGroup in areaGroups) {
+				if (!IsUpkeepAccessValid(upkeepGroup)) {
 					continue;
 				}
-				foreach (long area in item.Areas) {
+				foreach (long area in upkeepGroup.Areas) {
 					long expirationTime = m_areaUpkeepSystem.GetExpirationTime(MapControl.Planet.EntityId, area);
 					// Must use the same test as OnUpkeepButtonClicked, so the count on the button
 					// matches the number of areas that button cycles through.
 					if (expirationTime != 0L && expirationTime - MySession.Static.ElapsedGameTime.Ticks / TimeSpan.TicksPerMillisecond <= m_areaUpkeepSystem.NotifyThreshold) {
-						num++;
+						expiringAreaCount++;
 					}
 				}
 			}
-			m_upkeepButton.Text = $"{num}x";
+			m_upkeepButton.Text = $"{expiringAreaCount}x";
 		}
 
 		private void UpdateFastTravelButton() {
