@@ -622,17 +622,17 @@ namespace Medieval.GUI.Ingame.Crafting
 
       if (m_controller.ManualActivated)
       {
-        float num = MyGuiManager.GetNormalizedSizeFromScreenSize(new Vector2(5f, 0.0f)).X;
-        Vector2 vector2 = m_queuePanel.Size - m_queuePanel.Padding.SizeChange + new Vector2(0f, 40f / MyGuiConstants.GUI_OPTIMAL_SIZE.Y);
-        vector2.X = 6f * num + 525f / MyGuiConstants.GUI_OPTIMAL_SIZE.X;
+        float queueSpacing = MyGuiManager.GetNormalizedSizeFromScreenSize(new Vector2(5f, 0.0f)).X;
+        Vector2 queueSize = m_queuePanel.Size - m_queuePanel.Padding.SizeChange + new Vector2(0f, 40f / MyGuiConstants.GUI_OPTIMAL_SIZE.Y);
+        queueSize.X = 6f * queueSpacing + 525f / MyGuiConstants.GUI_OPTIMAL_SIZE.X;
         m_craftingQueue = new MyList();
         m_craftingQueue.ScissorContent = true;
         m_craftingQueue.ItemOffset = new Vector2(4f, 2f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
         m_craftingQueue.IsVertical = false;
         m_craftingQueue.Datasource = new QueueListDatasource(m_controller);
-        m_craftingQueue.Padding = num;
+        m_craftingQueue.Padding = queueSpacing;
         m_craftingQueue.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_TOP;
-        m_craftingQueue.Size = vector2;
+        m_craftingQueue.Size = queueSize;
         m_craftingQueue.Position = new Vector2(0f, -0.5f * m_queuePanel.Size.Y + 0.85f * m_queuePanel.Padding.Top);
         m_queuePanel.Insert(m_craftingQueue);
 
@@ -641,20 +641,20 @@ namespace Medieval.GUI.Ingame.Crafting
         m_takeAllButton.Text = (MyTexts.GetString(MyMedievalTexts.CraftingScreen_All));
         m_takeAllButton.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_RIGHT_AND_VERTICAL_TOP;
         m_takeAllButton.Size = new Vector2(50 / MyGuiConstants.GUI_OPTIMAL_SIZE.X, 105 / MyGuiConstants.GUI_OPTIMAL_SIZE.Y);
-        m_takeAllButton.Position = new Vector2(-0.5f * vector2.X - num, m_craftingQueue.Position.Y);
+        m_takeAllButton.Position = new Vector2(-0.5f * queueSize.X - queueSpacing, m_craftingQueue.Position.Y);
         m_takeAllButton.CanHaveFocus = false;
         m_takeAllButton.ButtonClicked += OnTakeAllClicked;
         m_takeAllButton.OnMouseOverChanged += OnTakeAllMouseOverChanged;
         m_queuePanel.Insert(m_takeAllButton);
-        int num2 = 0;
+        int filledQueueItemCount = 0;
         for (int index = 0; index < m_controller.NumberOfQueueItems; ++index)
         {
           var itemNullable = m_controller.GetItemAtIndex(index);
           if (itemNullable.HasValue && itemNullable.Value.Item != null)
-            ++num2;
+            ++filledQueueItemCount;
         }
         
-        m_takeAllButton.Visible = num2 > 1;
+        m_takeAllButton.Visible = filledQueueItemCount > 1;
       }
       else
       {
@@ -906,16 +906,16 @@ namespace Medieval.GUI.Ingame.Crafting
       if (m_selectedRecipe != null)
       {
         m_selectedRecipePanel.Title = m_selectedRecipe.DisplayNameText;
-        bool flag = true;
+        bool canCraft = true;
         foreach (MyCraftingRecipeDefinition.Item prerequisite in m_selectedRecipe.Prerequisites)
         {
           if (m_controller.LocalInventory.GetItemAmountFuzzy(prerequisite.Id) + (m_controller.OutputInventory?.GetItemAmountFuzzy(prerequisite.Id) ?? 0) < prerequisite.Amount)
           {
-            flag = false;
+            canCraft = false;
             break;
           }
         }
-        m_craftButton.Enabled = flag;
+        m_craftButton.Enabled = canCraft;
         m_prereqsList.Datasource = new RequirementsListDatasource(m_controller, m_selectedRecipe);
       }
       else
@@ -930,15 +930,15 @@ namespace Medieval.GUI.Ingame.Crafting
       if (m_craftErrorLabel != null)
         m_craftErrorLabel.Text = string.Empty;
       MyCraftingRecipeDefinition userData = item.UserData as MyCraftingRecipeDefinition;
-      int num = 1;
+      int craftCount = 1;
       if (MyInput.Static.IsAnyShiftKeyDown() && MyInput.Static.IsAnyCtrlKeyDown())
-        num = 15;
+        craftCount = 15;
       else if (MyInput.Static.IsAnyShiftKeyDown())
-        num = 10;
+        craftCount = 10;
       else if (MyInput.Static.IsAnyCtrlKeyDown())
-        num = 5;
+        craftCount = 5;
 
-      for (int index1 = 0; index1 < num; ++index1)
+      for (int repeat = 0; repeat < craftCount; ++repeat)
         m_controller.Craft(userData);
     }
 
@@ -950,15 +950,15 @@ namespace Medieval.GUI.Ingame.Crafting
 
     private void OnCraftButtonClicked(MyGuiControlImageButton obj)
     {
-      int num = 1;
+      int craftAmount = 1;
       if (MyInput.Static.IsAnyShiftKeyDown() && MyInput.Static.IsAnyCtrlKeyDown())
-        num = 15;
+        craftAmount = 15;
       else if (MyInput.Static.IsAnyShiftKeyDown())
-        num = 10;
+        craftAmount = 10;
       else if (MyInput.Static.IsAnyCtrlKeyDown())
-        num = 5;
+        craftAmount = 5;
 
-      for (int index = 0; index < num; ++index)
+      for (int index = 0; index < craftAmount; ++index)
         m_controller.Craft(m_selectedRecipe);
     }
 
@@ -1433,16 +1433,16 @@ namespace Medieval.GUI.Ingame.Crafting
     private bool Transfer(MyInventoryBase inventory, MyInventoryBase otherInventory, MyInventoryItem item, int setAmount, int index = -1)
     {
       int amount = setAmount == 0 ? item.Amount : setAmount;
-      int num2 = amount;
+      int transferLimit = amount;
       if (otherInventory is MyInventory && otherInventory != inventory)
       {
         bool space = otherInventory.CanAddItems(item.DefinitionId, item.Amount);
         if (space)
-          num2 = item.Amount;
+          transferLimit = item.Amount;
       }
       
       // Calculate the maximum amount that can be transferred
-      int amountToTransfer = Math.Min(num2, amount);
+      int amountToTransfer = Math.Min(transferLimit, amount);
       if (amountToTransfer == 0)
       {
         // Generate proper notification
