@@ -138,7 +138,7 @@ namespace Medieval.GUI.Ingame.QuestLog
 				// whichever list is open.
 				m_completedQuests.m_questInformation = m_questInformation;
 			}
-			List<MyBookmark> list = new List<MyBookmark>();
+			List<MyBookmark> bookmarks = new List<MyBookmark>();
 			MyBookmark myBookmark = new MyBookmark(MyStringHash.GetOrCompute("ActiveQuests"));
 			myBookmark.LeftPage = this;
 			myBookmark.RightPage = m_questInformation;
@@ -148,7 +148,7 @@ namespace Medieval.GUI.Ingame.QuestLog
 			myBookmark.Tooltip = MyMedievalTexts.QuestLog_ActiveQuests_Tooltip;
 			myBookmark.ButtonIcon = "Textures/GUI/Book/SideTabIcon_QuestActive.png";
 			DefaultBookmark = myBookmark;
-			list.Add(myBookmark);
+			bookmarks.Add(myBookmark);
 			myBookmark = new MyBookmark(MyStringHash.GetOrCompute("CompletedQuests"));
 			myBookmark.LeftPage = m_completedQuests;
 			myBookmark.RightPage = m_questInformation;
@@ -157,8 +157,8 @@ namespace Medieval.GUI.Ingame.QuestLog
 			myBookmark.ColorMask = new Color(0.7294118f, 1f, 0f, 1f);
 			myBookmark.Tooltip = MyMedievalTexts.QuestLog_CompletedQuests_Tooltip;
 			myBookmark.ButtonIcon = "Textures/GUI/Book/SideTabIcon_QuestComplete.png";
-			list.Add(myBookmark);
-			return list;
+			bookmarks.Add(myBookmark);
+			return bookmarks;
 		}
 
 		public override void RefreshContents()
@@ -170,13 +170,13 @@ namespace Medieval.GUI.Ingame.QuestLog
 				return;
 			}
 			MyQuestEntityComponent myQuestEntityComponent = MySession.Static.LocalCharacter.Components.Get<MyQuestEntityComponent>();
-			List<Tuple<MyQuestDefinition, MyQuest>> list = new List<Tuple<MyQuestDefinition, MyQuest>>();
+			List<Tuple<MyQuestDefinition, MyQuest>> questRows = new List<Tuple<MyQuestDefinition, MyQuest>>();
 			if (DisplayMode == QuestDisplayMode.ActiveQuests)
 			{
 				foreach (MyQuest activeQuest in myQuestEntityComponent.ActiveQuests)
 				{
-					MyQuestDefinition item = activeQuest.Definition;
-					list.Add(new Tuple<MyQuestDefinition, MyQuest>(item, activeQuest));
+					MyQuestDefinition questDefinition = activeQuest.Definition;
+					questRows.Add(new Tuple<MyQuestDefinition, MyQuest>(questDefinition, activeQuest));
 				}
 			}
 			else
@@ -185,71 +185,71 @@ namespace Medieval.GUI.Ingame.QuestLog
 				{
 					// The lookup is made without throwing, so an unknown id yields a null
 					// definition, and that row is skipped when building buttons.
-					MyQuestDefinition item2 = MyDefinitionManager.Get<MyQuestDefinition>(completedQuest, false);
-					list.Add(new Tuple<MyQuestDefinition, MyQuest>(item2, null));
+					MyQuestDefinition completedDefinition = MyDefinitionManager.Get<MyQuestDefinition>(completedQuest, false);
+					questRows.Add(new Tuple<MyQuestDefinition, MyQuest>(completedDefinition, null));
 				}
 			}
 			m_list.Controls.Clear(true);
 			// Each row is 40 units high in optimal-size GUI units. For example, 5 quests give 200
 			// / GUI_OPTIMAL_SIZE.Y.
-			m_list.Size = new Vector2(base.Size.X, 40 * list.Count / MyGuiConstants.GUI_OPTIMAL_SIZE.Y);
+			m_list.Size = new Vector2(base.Size.X, 40 * questRows.Count / MyGuiConstants.GUI_OPTIMAL_SIZE.Y);
 			m_questButtons.Clear();
 			// Controls are placed relative to the list's centre, so rows start from its top-left
 			// corner.
-			Vector2 vector = new Vector2(0f - m_list.Size.X / 2f, 0f - m_list.Size.Y / 2f);
+			Vector2 rowPosition = new Vector2(0f - m_list.Size.X / 2f, 0f - m_list.Size.Y / 2f);
 			if (DisplayMode == QuestDisplayMode.ActiveQuests)
 			{
 				// Active rows are indented 35 units to leave room for the track button on their
 				// left.
-				vector.X += 35f / MyGuiConstants.GUI_OPTIMAL_SIZE.X;
+				rowPosition.X += 35f / MyGuiConstants.GUI_OPTIMAL_SIZE.X;
 			}
-			foreach (Tuple<MyQuestDefinition, MyQuest> item3 in list)
+			foreach (Tuple<MyQuestDefinition, MyQuest> questRow in questRows)
 			{
 				// Entries without a definition get no buttons and take no vertical space.
-				if (item3.Item1 == null)
+				if (questRow.Item1 == null)
 				{
 					continue;
 				}
 				// Only active quests carry a MyQuest instance, so only they get a track button.
 				// Completed entries hold null there.
-				if (item3.Item2 != null)
+				if (questRow.Item2 != null)
 				{
-					MyGuiControlImageButton myGuiControlImageButton = new MyGuiControlImageButton();
-					myGuiControlImageButton.UserData = item3;
-					myGuiControlImageButton.ButtonClicked += trackQuestButton_ButtonClicked;
-					myGuiControlImageButton.OriginAlign = VRage.Utils.MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_CENTER;
-					myGuiControlImageButton.ApplyStyle(m_trackQuestButtonStyle);
-					myGuiControlImageButton.IgnoreMouseOver = true;
-					myGuiControlImageButton.Size = m_trackQuestButtonStyle.Normal.Texture.Center.SizeGui;
+					MyGuiControlImageButton trackButton = new MyGuiControlImageButton();
+					trackButton.UserData = questRow;
+					trackButton.ButtonClicked += trackQuestButton_ButtonClicked;
+					trackButton.OriginAlign = VRage.Utils.MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_CENTER;
+					trackButton.ApplyStyle(m_trackQuestButtonStyle);
+					trackButton.IgnoreMouseOver = true;
+					trackButton.Size = m_trackQuestButtonStyle.Normal.Texture.Center.SizeGui;
 					// The button is vertically centred on its row: 20 is half the 40-unit row
 					// height.
-					myGuiControlImageButton.Position = new Vector2(0f - m_list.Size.X / 2f, vector.Y + 20f / MyGuiConstants.GUI_OPTIMAL_SIZE.Y);
-					myGuiControlImageButton.SetToolTip(MyMedievalTexts.QuestList_TrackQuest_Tooltip);
-					myGuiControlImageButton.ShowTooltipWhenDisabled = true;
-					myGuiControlImageButton.Checked = item3.Item2.IsTracked;
-					m_list.Controls.Add(myGuiControlImageButton);
+					trackButton.Position = new Vector2(0f - m_list.Size.X / 2f, rowPosition.Y + 20f / MyGuiConstants.GUI_OPTIMAL_SIZE.Y);
+					trackButton.SetToolTip(MyMedievalTexts.QuestList_TrackQuest_Tooltip);
+					trackButton.ShowTooltipWhenDisabled = true;
+					trackButton.Checked = questRow.Item2.IsTracked;
+					m_list.Controls.Add(trackButton);
 				}
-				MyGuiControlImageButton myGuiControlImageButton2 = new MyGuiControlImageButton();
-				myGuiControlImageButton2.Text = item3.Item1.DisplayNameText;
-				myGuiControlImageButton2.UserData = item3;
-				myGuiControlImageButton2.ButtonClicked += questButton_ButtonClicked;
-				myGuiControlImageButton2.OriginAlign = VRage.Utils.MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP;
-				myGuiControlImageButton2.ApplyStyle(m_questButtonStyle);
-				myGuiControlImageButton2.AutoFitSizes = false;
+				MyGuiControlImageButton questButton = new MyGuiControlImageButton();
+				questButton.Text = questRow.Item1.DisplayNameText;
+				questButton.UserData = questRow;
+				questButton.ButtonClicked += questButton_ButtonClicked;
+				questButton.OriginAlign = VRage.Utils.MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP;
+				questButton.ApplyStyle(m_questButtonStyle);
+				questButton.AutoFitSizes = false;
 				// The row width leaves room for the vertical scrollbar and the 35-unit
 				// track-button column.
-				Vector2 vector2 = new Vector2(m_list.Size.X - m_listPanel.ScrollbarVSizeX - 35f / MyGuiConstants.GUI_OPTIMAL_SIZE.X, 40f / MyGuiConstants.GUI_OPTIMAL_SIZE.Y);
-				myGuiControlImageButton2.Size = vector2;
-				myGuiControlImageButton2.Position = vector;
-				m_list.Controls.Add(myGuiControlImageButton2);
-				m_questButtons.Add(myGuiControlImageButton2);
-				vector.Y += myGuiControlImageButton2.Size.Y;
+				Vector2 rowSize = new Vector2(m_list.Size.X - m_listPanel.ScrollbarVSizeX - 35f / MyGuiConstants.GUI_OPTIMAL_SIZE.X, 40f / MyGuiConstants.GUI_OPTIMAL_SIZE.Y);
+				questButton.Size = rowSize;
+				questButton.Position = rowPosition;
+				m_list.Controls.Add(questButton);
+				m_questButtons.Add(questButton);
+				rowPosition.Y += questButton.Size.Y;
 			}
-			if (list.Count > 0)
+			if (questRows.Count > 0)
 			{
 				// The first entry is shown on the information page by default whenever the list is
 				// not empty.
-				m_questInformation.DisplayQuest(list[0].Item1, list[0].Item2);
+				m_questInformation.DisplayQuest(questRows[0].Item1, questRows[0].Item2);
 				m_emptyLabel.Visible = false;
 			}
 			else
@@ -261,27 +261,27 @@ namespace Medieval.GUI.Ingame.QuestLog
 			m_listPanel.RefreshInternals();
 		}
 
-		private void trackQuestButton_ButtonClicked(MyGuiControlImageButton obj)
+		private void trackQuestButton_ButtonClicked(MyGuiControlImageButton clickedButton)
 		{
 			// The checked state is flipped here first, and the new value is then sent to the quest
 			// owner.
-			obj.Checked = !obj.Checked;
-			Tuple<MyQuestDefinition, MyQuest> tuple = obj.UserData as Tuple<MyQuestDefinition, MyQuest>;
+			clickedButton.Checked = !clickedButton.Checked;
+			Tuple<MyQuestDefinition, MyQuest> tuple = clickedButton.UserData as Tuple<MyQuestDefinition, MyQuest>;
 			if (tuple != null && tuple.Item2 != null)
 			{
-				MyQuest item = tuple.Item2;
-				item.Owner.SetQuestTracked(item.DefinitionId.SubtypeId, obj.Checked);
+				MyQuest trackedQuest = tuple.Item2;
+				trackedQuest.Owner.SetQuestTracked(trackedQuest.DefinitionId.SubtypeId, clickedButton.Checked);
 			}
 		}
 
-		private void questButton_ButtonClicked(MyGuiControlImageButton obj)
+		private void questButton_ButtonClicked(MyGuiControlImageButton clickedButton)
 		{
-			Tuple<MyQuestDefinition, MyQuest> tuple = obj.UserData as Tuple<MyQuestDefinition, MyQuest>;
+			Tuple<MyQuestDefinition, MyQuest> tuple = clickedButton.UserData as Tuple<MyQuestDefinition, MyQuest>;
 			if (tuple == null || base.Book == null)
 			{
 				// With no quest data or no book there is nothing to show, so this button stops
 				// handling clicks.
-				obj.ButtonClicked -= questButton_ButtonClicked;
+				clickedButton.ButtonClicked -= questButton_ButtonClicked;
 				return;
 			}
 			// Another page may occupy the right side, so the information page is put back before
