@@ -254,8 +254,8 @@ namespace Medieval.GUI.Ingame.Blueprints
 			}
 			if (File.Exists(Path.Combine(Folder, "bp.sbc")))
 			{
-				string[] array = localFolder.Split(Path.DirectorySeparatorChar);
-				string title = array[array.Length - 1];
+				string[] pathParts = localFolder.Split(Path.DirectorySeparatorChar);
+				string title = pathParts[pathParts.Length - 1];
 				Title = title;
 			}
 			Thumbnail = Path.Combine(localFolder, "thumb.png");
@@ -289,14 +289,14 @@ namespace Medieval.GUI.Ingame.Blueprints
 			// The online item's folder wins over Folder, so a subscribed copy is read from where
 			// the download put it rather than from the folder passed in.
 			string path = ((m_workshopItem != null) ? Path.Combine(m_workshopItem.Folder, "bp.sbc") : Path.Combine(Folder, "bp.sbc"));
-			MyObjectBuilder_Blueprint myObjectBuilder_Blueprint = LoadBlueprint(path);
-			if (myObjectBuilder_Blueprint == null)
+			MyObjectBuilder_Blueprint blueprintBuilder = LoadBlueprint(path);
+			if (blueprintBuilder == null)
 			{
 				return;
 			}
-			Title = myObjectBuilder_Blueprint.Name ?? m_workshopItem?.Title;
-			Description = myObjectBuilder_Blueprint.Description ?? m_workshopItem?.Description;
-			AuthorId = myObjectBuilder_Blueprint.CreatorId;
+			Title = blueprintBuilder.Name ?? m_workshopItem?.Title;
+			Description = blueprintBuilder.Description ?? m_workshopItem?.Description;
+			AuthorId = blueprintBuilder.CreatorId;
 			ModMetadataFile modMetadataFile = MyModMetadataLoader.Load(Path.Combine(Folder, "metadata.mod"), true);
 			if (modMetadataFile == null)
 			{
@@ -308,24 +308,24 @@ namespace Medieval.GUI.Ingame.Blueprints
 			}
 			// Keyed by online item id, so a mod used by many blocks is listed once; key 0 is
 			// shared by every block whose definition is missing.
-			Dictionary<ulong, RequiredMod> dictionary = new Dictionary<ulong, RequiredMod>();
-			HashSet<MyDefinitionId> hashSet = new HashSet<MyDefinitionId>(MyDefinitionId.Comparer);
-			IEnumerable<MyBlockVariantsDefinition> ofType = MyDefinitionManager.GetOfType<MyBlockVariantsDefinition>();
+			Dictionary<ulong, RequiredMod> modsById = new Dictionary<ulong, RequiredMod>();
+			HashSet<MyDefinitionId> researchIds = new HashSet<MyDefinitionId>(MyDefinitionId.Comparer);
+			IEnumerable<MyBlockVariantsDefinition> variantsGroups = MyDefinitionManager.GetOfType<MyBlockVariantsDefinition>();
 			if (m_workshopItem != null)
 			{
 				foreach (ulong current in m_workshopItem.Dependencies)
 				{
 					// Dependencies start with a placeholder name; HandleDependenciesQuery later
 					// replaces the whole list with the titles the service returns.
-					dictionary[current] = new RequiredMod
+					modsById[current] = new RequiredMod
 					{
 						Id = current,
 						Name = MyTexts.GetString(MyMedievalTexts.BlueprintDetailScreen_LoadingMod)
 					};
 				}
 			}
-			Dictionary<MyDefinitionId, int> dictionary2 = new Dictionary<MyDefinitionId, int>();
-			foreach (MyObjectBuilder_EntityBase entity in myObjectBuilder_Blueprint.SubScene.Entities)
+			Dictionary<MyDefinitionId, int> resourceCounts = new Dictionary<MyDefinitionId, int>();
+			foreach (MyObjectBuilder_EntityBase entity in blueprintBuilder.SubScene.Entities)
 			{
 				if (entity.ComponentContainer == null)
 				{
@@ -340,96 +340,96 @@ namespace Medieval.GUI.Ingame.Blueprints
 				}
 				foreach (MyObjectBuilder_Block block in gridData.Blocks)
 				{
-					MyBuildableBlockDefinition myBuildableBlockDefinition = MyDefinitionManager.Get<MyBuildableBlockDefinition>(block.DefinitionId);
+					MyBuildableBlockDefinition blockDefinition = MyDefinitionManager.Get<MyBuildableBlockDefinition>(block.DefinitionId);
 					// Generated blocks are skipped before the null check, so they add no cost,
 					// research or mod.
-					if (myBuildableBlockDefinition is MyGeneratedBlockDefinition)
+					if (blockDefinition is MyGeneratedBlockDefinition)
 					{
 						continue;
 					}
-					if (myBuildableBlockDefinition == null)
+					if (blockDefinition == null)
 					{
 						// Any unknown block records one "unknown mod" entry under id 0, no matter
 						// how many such blocks there are.
-						dictionary[0uL] = new RequiredMod
+						modsById[0uL] = new RequiredMod
 						{
 							Id = 0uL,
 							Name = MyTexts.GetString(MyMedievalTexts.BlueprintDetail_UnknownMod)
 						};
 						continue;
 					}
-					List<MyResearchDefinition> list = MyResearchDefinition.IsLockedBy(myBuildableBlockDefinition.Id);
-					if (list != null)
+					List<MyResearchDefinition> lockingResearch = MyResearchDefinition.IsLockedBy(blockDefinition.Id);
+					if (lockingResearch != null)
 					{
-						foreach (MyResearchDefinition item in list)
+						foreach (MyResearchDefinition lockingDefinition in lockingResearch)
 						{
-							hashSet.Add(item.Id);
+							researchIds.Add(lockingDefinition.Id);
 						}
 					}
 					// Blocks whose grid data id contains "Small" are counted as whole blocks, not
 					// split into components; all other blocks add their component counts.
-					if (myBuildableBlockDefinition.GridDataDefinitionId.ToString().Contains("Small"))
+					if (blockDefinition.GridDataDefinitionId.ToString().Contains("Small"))
 					{
-						if (ofType != null)
+						if (variantsGroups != null)
 						{
-							bool flag = false;
-							foreach (MyBlockVariantsDefinition item2 in ofType)
+							bool countedInGroup = false;
+							foreach (MyBlockVariantsDefinition variantsGroup in variantsGroups)
 							{
 								// A small block that belongs to a variants group is counted under
 								// the first block of that group, so for example three blocks from
 								// one group show as one entry with amount 3.
-								if (item2.Blocks.Contains(myBuildableBlockDefinition))
+								if (variantsGroup.Blocks.Contains(blockDefinition))
 								{
 									// Only the first group that holds the block gets the count;
 									// the break stops it from being counted twice.
-									MyDefinitionId id = item2.Blocks[0].Id;
-									if (dictionary2.ContainsKey(id))
+									MyDefinitionId id = variantsGroup.Blocks[0].Id;
+									if (resourceCounts.ContainsKey(id))
 									{
-										dictionary2[id]++;
+										resourceCounts[id]++;
 									}
 									else
 									{
-										dictionary2[id] = 1;
+										resourceCounts[id] = 1;
 									}
-									flag = true;
+									countedInGroup = true;
 									break;
 								}
 							}
 							// Only small blocks in no variants group reach the code after this,
 							// and they are counted under their own id.
-							if (flag)
+							if (countedInGroup)
 							{
 								continue;
 							}
 						}
-						MyDefinitionId id2 = myBuildableBlockDefinition.Id;
-						if (dictionary2.ContainsKey(id2))
+						MyDefinitionId blockId = blockDefinition.Id;
+						if (resourceCounts.ContainsKey(blockId))
 						{
-							dictionary2[id2]++;
+							resourceCounts[blockId]++;
 						}
 						else
 						{
-							dictionary2[id2] = 1;
+							resourceCounts[blockId] = 1;
 						}
 					}
 					else
 					{
-						foreach (MyBuildableBlockDefinition.BlockComponent component in myBuildableBlockDefinition.Components)
+						foreach (MyBuildableBlockDefinition.BlockComponent component in blockDefinition.Components)
 						{
-							if (dictionary2.ContainsKey(component.Id))
+							if (resourceCounts.ContainsKey(component.Id))
 							{
-								dictionary2[component.Id] += component.Count;
+								resourceCounts[component.Id] += component.Count;
 							}
 							else
 							{
-								dictionary2[component.Id] = component.Count;
+								resourceCounts[component.Id] = component.Count;
 							}
 						}
 						// Only non-small blocks add a mod requirement; a small block that comes
 						// from a mod adds none here.
-						if (myBuildableBlockDefinition.Package is MyModContext myModContext)
+						if (blockDefinition.Package is MyModContext myModContext)
 						{
-							dictionary[myModContext.WorkshopItem.Id] = new RequiredMod
+							modsById[myModContext.WorkshopItem.Id] = new RequiredMod
 							{
 								Id = myModContext.WorkshopItem.Id,
 								Name = myModContext.WorkshopItem.Title
@@ -440,32 +440,32 @@ namespace Medieval.GUI.Ingame.Blueprints
 			}
 			// The results are assigned only after the whole scan, so a load that throws part way
 			// leaves the earlier lists in place.
-			BlueprintData = myObjectBuilder_Blueprint;
-			RequiredMods = new List<RequiredMod>(dictionary.Values);
-			RequiredResearch = new List<MyDefinitionId>(hashSet);
-			List<RequiredResource> list2 = new List<RequiredResource>();
-			foreach (KeyValuePair<MyDefinitionId, int> item3 in dictionary2)
+			BlueprintData = blueprintBuilder;
+			RequiredMods = new List<RequiredMod>(modsById.Values);
+			RequiredResearch = new List<MyDefinitionId>(researchIds);
+			List<RequiredResource> requiredResources = new List<RequiredResource>();
+			foreach (KeyValuePair<MyDefinitionId, int> resourceCount in resourceCounts)
 			{
-				MyContainerDefinition myContainerDefinition = MyDefinitionManager.Get<MyContainerDefinition>(item3.Key);
+				MyContainerDefinition myContainerDefinition = MyDefinitionManager.Get<MyContainerDefinition>(resourceCount.Key);
 				// Entries whose container definition carries the sub-block tag are left out,
 				// because they are parts of another block; ids that have no container definition
 				// are always kept.
 				if (myContainerDefinition == null || !myContainerDefinition.Tags.Contains(MyBuildableBlockDefinition.SubBlockTag))
 				{
-					list2.Add(new RequiredResource
+					requiredResources.Add(new RequiredResource
 					{
-						Id = item3.Key,
-						Amount = item3.Value
+						Id = resourceCount.Key,
+						Amount = resourceCount.Value
 					});
 				}
 			}
-			RequiredResources = list2;
+			RequiredResources = requiredResources;
 			// The dependency query only runs when at least one mod is listed, so for a blueprint
 			// with no mods RequiredMods stays empty and HandleDependenciesQuery is never called.
-			if (dictionary.Count > 0)
+			if (modsById.Count > 0)
 			{
 				MyWorkshopQuery myWorkshopQuery = MyGameService.CreateWorkshopQuery();
-				myWorkshopQuery.ItemIds = new List<ulong>(dictionary.Keys);
+				myWorkshopQuery.ItemIds = new List<ulong>(modsById.Keys);
 				myWorkshopQuery.QueryCompleted += HandleDependenciesQuery;
 				myWorkshopQuery.Run();
 				m_dependencyQuery = myWorkshopQuery;
@@ -478,12 +478,12 @@ namespace Medieval.GUI.Ingame.Blueprints
 		private void HandleDependenciesQuery(MyWorkshopQuery query, MyGameServiceCallResult result)
 		{
 			m_dependencyQuery = null;
-			List<RequiredMod> list = new List<RequiredMod>();
+			List<RequiredMod> dependencyMods = new List<RequiredMod>();
 			// On a failed query the whole list becomes a single "unknown mods" entry, dropping the
 			// names gathered during loading.
 			if (result != MyGameServiceCallResult.OK)
 			{
-				list.Add(new RequiredMod
+				dependencyMods.Add(new RequiredMod
 				{
 					Id = 0uL,
 					Name = MyTexts.GetString(MyMedievalTexts.BlueprintDetail_UnknownMods)
@@ -491,16 +491,16 @@ namespace Medieval.GUI.Ingame.Blueprints
 			}
 			else
 			{
-				foreach (MyWorkshopItem item in query.Items)
+				foreach (MyWorkshopItem dependencyItem in query.Items)
 				{
-					list.Add(new RequiredMod
+					dependencyMods.Add(new RequiredMod
 					{
-						Id = item.Id,
-						Name = item.Title
+						Id = dependencyItem.Id,
+						Name = dependencyItem.Title
 					});
 				}
 			}
-			RequiredMods = list;
+			RequiredMods = dependencyMods;
 			MySandboxGame.Static.Invoke(RaiseUpdate);
 		}
 
@@ -760,8 +760,8 @@ namespace Medieval.GUI.Ingame.Blueprints
 						}
 						else
 						{
-							MyStringId text = ((result == MyGameServiceCallResult.AccessDenied) ? MyCommonTexts.MessageBoxTextPublishFailed_AccessDenied : MyCommonTexts.MessageBoxTextWorldPublishFailed);
-							MyMessageBox.Show(text, MyCommonTexts.MessageBoxCaptionWorldPublishFailed, MyMessageBoxButtons.OK, type: MyMessageBoxIcon.Error, defaultButton: MyMessageBoxDefaultButton.Button1, resultCb: null);
+							MyStringId failureText = ((result == MyGameServiceCallResult.AccessDenied) ? MyCommonTexts.MessageBoxTextPublishFailed_AccessDenied : MyCommonTexts.MessageBoxTextWorldPublishFailed);
+							MyMessageBox.Show(failureText, MyCommonTexts.MessageBoxCaptionWorldPublishFailed, MyMessageBoxButtons.OK, type: MyMessageBoxIcon.Error, defaultButton: MyMessageBoxDefaultButton.Button1, resultCb: null);
 						}
 					});
 				}
@@ -787,12 +787,12 @@ namespace Medieval.GUI.Ingame.Blueprints
 			{
 				return SaveResult.FailedToSave;
 			}
-			string text = Path.Combine(MyBlueprintManager.LocalBlueprintFolder, newTitle);
+			string newFolder = Path.Combine(MyBlueprintManager.LocalBlueprintFolder, newTitle);
 			try
 			{
 				// A folder with the target name that is not this blueprint's own folder blocks the
 				// rename; an error while checking is ignored and the rename goes on.
-				if (text != Folder && Directory.Exists(text))
+				if (newFolder != Folder && Directory.Exists(newFolder))
 				{
 					return SaveResult.AlreadyExists;
 				}
@@ -803,7 +803,7 @@ namespace Medieval.GUI.Ingame.Blueprints
 			// Title and description change in memory even when the file save below fails.
 			Title = newTitle;
 			Description = newDescription;
-			bool flag = false;
+			bool saved = false;
 			// With no loaded data, no bp.sbc is written; only the folder and metadata change.
 			if (BlueprintData != null)
 			{
@@ -815,40 +815,40 @@ namespace Medieval.GUI.Ingame.Blueprints
 				Version = MyMedievalGame.ME_VERSION;
 				try
 				{
-					flag = MyObjectBuilderSerializer.SerializeXML(path, false, (MyObjectBuilder_Base)BlueprintData);
+					saved = MyObjectBuilderSerializer.SerializeXML(path, false, (MyObjectBuilder_Base)BlueprintData);
 				}
 				catch
 				{
 				}
-				if (!flag)
+				if (!saved)
 				{
 					MyLog.Default.Error("Failed to save blueprint to " + path);
 					return SaveResult.FailedToSave;
 				}
 			}
-			if (Folder != text)
+			if (Folder != newFolder)
 			{
 				try
 				{
 					// If the move fails, Folder keeps the old path and the metadata is written
 					// there, yet the call still returns OK.
-					Directory.Move(Folder, text);
-					Folder = text;
+					Directory.Move(Folder, newFolder);
+					Folder = newFolder;
 				}
 				catch
 				{
 				}
 			}
 			Thumbnail = Path.Combine(Folder, "thumb.png");
-			string path2 = Path.Combine(Folder, "metadata.mod");
-			MyModMetadata modMetadataFile = (MyModMetadata)MyModMetadataLoader.Load(path2, false);
+			string metadataPath = Path.Combine(Folder, "metadata.mod");
+			MyModMetadata modMetadataFile = (MyModMetadata)MyModMetadataLoader.Load(metadataPath, false);
 			if (modMetadataFile == null)
 			{
 				modMetadataFile = new MyModMetadata(MyMedievalGame.ME_VERSION);
 			}
 			// ModId follows the new title so the metadata matches the folder name.
 			modMetadataFile.ModId = newTitle;
-			MyModMetadataLoader.Save(path2, modMetadataFile);
+			MyModMetadataLoader.Save(metadataPath, modMetadataFile);
 			this.OnUpdated?.Invoke(this, BlueprintRequestResult.OK);
 			return SaveResult.OK;
 		}
