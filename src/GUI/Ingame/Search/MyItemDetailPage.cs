@@ -63,44 +63,44 @@ namespace Medieval.GUI.Ingame.Search
 		protected override void RefreshInternals()
 		{
 			// Same layout as the base page, plus the research block under the description.
-			float num = base.Size.X - m_listPanel.ScrollbarVSizeX - 0.005f;
-			float num2 = 0f;
+			float contentWidth = base.Size.X - m_listPanel.ScrollbarVSizeX - 0.005f;
+			float contentHeight = 0f;
 			if (m_descriptionHeader.Visible)
 			{
-				m_descriptionHeader.Size = new Vector2(num, 0.03f);
-				num2 += m_descriptionHeader.Size.Y;
-				m_descriptionMessage.Size = new Vector2(num, 0.2f);
-				num2 += m_descriptionMessage.Size.Y + 0.01f;
+				m_descriptionHeader.Size = new Vector2(contentWidth, 0.03f);
+				contentHeight += m_descriptionHeader.Size.Y;
+				m_descriptionMessage.Size = new Vector2(contentWidth, 0.2f);
+				contentHeight += m_descriptionMessage.Size.Y + 0.01f;
 			}
-			m_researchHeader.Size = new Vector2(num, 0.03f);
+			m_researchHeader.Size = new Vector2(contentWidth, 0.03f);
 			// The parent is 0.02 taller than the grid to leave padding around the centred grid.
-			m_researchParent.Size = new Vector2(num, m_researchGrid.Size.Y + 0.02f);
+			m_researchParent.Size = new Vector2(contentWidth, m_researchGrid.Size.Y + 0.02f);
 			// Research header and grid height are always counted, even when hidden, so the list
 			// keeps this space for items without research.
-			num2 = num2 + m_researchHeader.Size.Y + m_researchParent.Size.Y + 0.01f;
-			num2 += 0.01f;
-			m_list.Size = new Vector2(num, num2);
-			MyGuiControlBase myGuiControlBase = null;
+			contentHeight = contentHeight + m_researchHeader.Size.Y + m_researchParent.Size.Y + 0.01f;
+			contentHeight += 0.01f;
+			m_list.Size = new Vector2(contentWidth, contentHeight);
+			MyGuiControlBase previousControl = null;
 			if (m_descriptionHeader.Visible)
 			{
 				m_descriptionHeader.Position = new Vector2((0f - m_list.Size.X) / 2f, (0f - m_list.Size.Y) / 2f);
-				myGuiControlBase = m_descriptionHeader;
-				m_descriptionMessage.Position = new Vector2(myGuiControlBase.Position.X, myGuiControlBase.Position.Y + myGuiControlBase.Size.Y);
-				myGuiControlBase = m_descriptionMessage;
+				previousControl = m_descriptionHeader;
+				m_descriptionMessage.Position = new Vector2(previousControl.Position.X, previousControl.Position.Y + previousControl.Size.Y);
+				previousControl = m_descriptionMessage;
 			}
 			// With no visible description, the research header moves up to the top-left corner of
 			// the list.
-			if (myGuiControlBase != null)
+			if (previousControl != null)
 			{
-				m_researchHeader.Position = new Vector2(myGuiControlBase.Position.X, myGuiControlBase.Position.Y + myGuiControlBase.Size.Y + 0.01f);
+				m_researchHeader.Position = new Vector2(previousControl.Position.X, previousControl.Position.Y + previousControl.Size.Y + 0.01f);
 			}
 			else
 			{
 				m_researchHeader.Position = new Vector2((0f - m_list.Size.X) / 2f, (0f - m_list.Size.Y) / 2f);
 			}
-			myGuiControlBase = m_researchHeader;
-			m_researchParent.Position = new Vector2(myGuiControlBase.Position.X, myGuiControlBase.Position.Y + myGuiControlBase.Size.Y);
-			myGuiControlBase = m_researchParent;
+			previousControl = m_researchHeader;
+			m_researchParent.Position = new Vector2(previousControl.Position.X, previousControl.Position.Y + previousControl.Size.Y);
+			previousControl = m_researchParent;
 			m_interactButton.Position = new Vector2(0f, base.Size.Y / 2f);
 			m_listPanel.Size = new Vector2(base.Size.X, base.Size.Y - m_titleLabel.Size.Y - m_interactButton.Size.Y - 0.03f);
 			m_listPanel.RefreshInternals();
@@ -134,26 +134,26 @@ namespace Medieval.GUI.Ingame.Search
 			m_researchGrid.Clear();
 			// m_parent must not be null here, because it is dereferenced without a check; a null
 			// result means no research locks the item.
-			List<MyResearchDefinition> list = m_parent.Research.IsLockedBy(itemDefinition.Id);
-			if (list != null)
+			List<MyResearchDefinition> lockingResearch = m_parent.Research.IsLockedBy(itemDefinition.Id);
+			if (lockingResearch != null)
 			{
-				foreach (MyResearchDefinition item in list)
+				foreach (MyResearchDefinition lockingDefinition in lockingResearch)
 				{
-					IEnumerable<MyResearchNodeDefinition> researchNodes = MyResearchNodeDefinition.GetResearchNodes(item.Id);
+					IEnumerable<MyResearchNodeDefinition> researchNodes = MyResearchNodeDefinition.GetResearchNodes(lockingDefinition.Id);
 					// Research with no nodes adds nothing to the grid.
 					if (researchNodes == null)
 					{
 						continue;
 					}
-					foreach (MyResearchNodeDefinition item2 in researchNodes)
+					foreach (MyResearchNodeDefinition researchNode in researchNodes)
 					{
-						MyGrid.Item item3 = new MyGrid.Item
+						MyGrid.Item gridItem = new MyGrid.Item
 						{
-							Icons = item2.Icons,
-							UserData = item2,
-							Tooltip = MyTooltipHelper.CreateTooltip(item2, MyTooltipHelper.MyTooltipFlags.VisualBase)
+							Icons = researchNode.Icons,
+							UserData = researchNode,
+							Tooltip = MyTooltipHelper.CreateTooltip(researchNode, MyTooltipHelper.MyTooltipFlags.VisualBase)
 						};
-						m_researchGrid.Add(item3);
+						m_researchGrid.Add(gridItem);
 					}
 				}
 			}
