@@ -111,58 +111,58 @@ namespace Medieval.GUI.Ingame.Search
 
 		protected void RefreshInternals()
 		{
-			float num = base.Size.X - m_listPanel.ScrollbarVSizeX - 0.005f;
-			float num2 = 0f;
-			Vector2 size = default(Vector2);
-			size.X = num;
-			size.Y = 0.03f;
-			Vector2 vector = default(Vector2);
-			vector.X = num;
-			vector.Y = 0.2f;
+			float contentWidth = base.Size.X - m_listPanel.ScrollbarVSizeX - 0.005f;
+			float contentHeight = 0f;
+			Vector2 headerSize = default(Vector2);
+			headerSize.X = contentWidth;
+			headerSize.Y = 0.03f;
+			Vector2 boxSize = default(Vector2);
+			boxSize.X = contentWidth;
+			boxSize.Y = 0.2f;
 			// Text height is measured with this style; if the skin lacks it, the default font
 			// style is used, which may measure differently from what is drawn.
-			if (!MyGuiSkinManager.Skin.FontStyles.TryGetValue(MyStringId.GetOrCompute("ResearchInfoText"), out MyFontStyle value))
+			if (!MyGuiSkinManager.Skin.FontStyles.TryGetValue(MyStringId.GetOrCompute("ResearchInfoText"), out MyFontStyle fontStyle))
 			{
-				value = MyGuiSkinManager.Skin.DefaultFontStyle;
+				fontStyle = MyGuiSkinManager.Skin.DefaultFontStyle;
 			}
 			// m_headers and m_descriptions are filled in pairs by AddBox, so index i refers to the
 			// same box in both.
 			for (int i = 0; i < m_headers.Count; i++)
 			{
-				MyGuiControlLabel myGuiControlLabel = m_headers[i];
-				MyGuiControlMultilineText myGuiControlMultilineText = m_descriptions[i];
-				myGuiControlLabel.Size = size;
-				num2 += myGuiControlLabel.Size.Y;
+				MyGuiControlLabel headerLabel = m_headers[i];
+				MyGuiControlMultilineText descriptionBox = m_descriptions[i];
+				headerLabel.Size = headerSize;
+				contentHeight += headerLabel.Size.Y;
 				// Wraps a copy so the control's own text is not changed by measuring.
-				StringBuilder stringBuilder = new StringBuilder(myGuiControlMultilineText.Text.ToString());
+				StringBuilder wrappedText = new StringBuilder(descriptionBox.Text.ToString());
 				// Wrap width excludes the left and right background border widths, so the text
 				// fits inside the frame.
-				stringBuilder.Autowrap(vector.X - myGuiControlMultilineText.BackgroundTexture.LeftCenter.SizeGui.X - myGuiControlMultilineText.BackgroundTexture.RightCenter.SizeGui.X, myGuiControlMultilineText.Font, myGuiControlMultilineText.TextScale);
-				Vector2 normalizedSize = MyFontHelper.MeasureString(value, stringBuilder);
+				wrappedText.Autowrap(boxSize.X - descriptionBox.BackgroundTexture.LeftCenter.SizeGui.X - descriptionBox.BackgroundTexture.RightCenter.SizeGui.X, descriptionBox.Font, descriptionBox.TextScale);
+				Vector2 normalizedSize = MyFontHelper.MeasureString(fontStyle, wrappedText);
 				// Box height is the wrapped text height plus the frame's minimum height top and
 				// bottom; for example 0.1 text with a 0.01 frame gives 0.12.
-				vector.Y = normalizedSize.Y + 2f * myGuiControlMultilineText.BackgroundTexture.MinSizeGui.Y;
-				myGuiControlMultilineText.Size = vector;
+				boxSize.Y = normalizedSize.Y + 2f * descriptionBox.BackgroundTexture.MinSizeGui.Y;
+				descriptionBox.Size = boxSize;
 				// 0.02 is the gap after each box and must match the gap used when positioning
 				// below.
-				num2 += myGuiControlMultilineText.Size.Y + 0.02f;
+				contentHeight += descriptionBox.Size.Y + 0.02f;
 			}
-			num2 += 0.01f;
+			contentHeight += 0.01f;
 			// The list height is the total of all headers, boxes and gaps, which sets the scroll
 			// range.
-			m_list.Size = new Vector2(num, num2);
-			MyGuiControlBase myGuiControlBase = null;
+			m_list.Size = new Vector2(contentWidth, contentHeight);
+			MyGuiControlBase previousControl = null;
 			for (int j = 0; j < m_headers.Count; j++)
 			{
-				MyGuiControlLabel myGuiControlLabel2 = m_headers[j];
+				MyGuiControlLabel rowHeader = m_headers[j];
 				// The first header starts at the list's top-left; each later one goes below the
 				// previous box plus the 0.02 gap.
-				myGuiControlLabel2.Position = ((myGuiControlBase != null) ? new Vector2(myGuiControlBase.Position.X, myGuiControlBase.Position.Y + myGuiControlBase.Size.Y + 0.02f) : new Vector2((0f - m_list.Size.X) / 2f, (0f - m_list.Size.Y) / 2f));
-				myGuiControlBase = myGuiControlLabel2;
-				MyGuiControlMultilineText myGuiControlMultilineText2 = m_descriptions[j];
+				rowHeader.Position = ((previousControl != null) ? new Vector2(previousControl.Position.X, previousControl.Position.Y + previousControl.Size.Y + 0.02f) : new Vector2((0f - m_list.Size.X) / 2f, (0f - m_list.Size.Y) / 2f));
+				previousControl = rowHeader;
+				MyGuiControlMultilineText rowBox = m_descriptions[j];
 				// The description sits right under its header with no gap.
-				myGuiControlMultilineText2.Position = new Vector2(myGuiControlBase.Position.X, myGuiControlBase.Position.Y + myGuiControlBase.Size.Y);
-				myGuiControlBase = myGuiControlMultilineText2;
+				rowBox.Position = new Vector2(previousControl.Position.X, previousControl.Position.Y + previousControl.Size.Y);
+				previousControl = rowBox;
 			}
 			m_listPanel.Size = new Vector2(base.Size.X, base.Size.Y - m_titleLabel.Size.Y - 0.03f);
 			m_listPanel.RefreshInternals();
@@ -174,26 +174,26 @@ namespace Medieval.GUI.Ingame.Search
 		/// </summary>
 		protected void AddBox(MyStringId header, MyStringId description)
 		{
-			MyGuiControlLabel myGuiControlLabel = new MyGuiControlLabel
+			MyGuiControlLabel headerLabel = new MyGuiControlLabel
 			{
 				OriginAlign = MyGuiDrawAlignEnum.VERTICAL_CENTER | MyGuiDrawAlignEnum.HORIZONTAL_LEFT
 			};
-			myGuiControlLabel.ApplyStyle(MyStringId.GetOrCompute("ResearchHeaderLabel"));
-			myGuiControlLabel.ColorMask = MySearchIndexPage.DEFAULT_TEXT_COLOR;
-			myGuiControlLabel.Text = MyTexts.GetString(header);
-			m_headers.Add(myGuiControlLabel);
-			m_list.Controls.Add(myGuiControlLabel);
-			MyGuiControlMultilineText myGuiControlMultilineText = new MyGuiControlMultilineText(null, null, null, MyStringHash.GetOrCompute("ResearchInfoText"), null, 0.8f, MyGuiDrawAlignEnum.VERTICAL_CENTER | MyGuiDrawAlignEnum.HORIZONTAL_LEFT, null, true, MyGuiDrawAlignEnum.VERTICAL_CENTER | MyGuiDrawAlignEnum.HORIZONTAL_CENTER, null, false, false, null, new MyGuiBorderThickness(0.01f, 0.01f, 0.01f, 0.01f));
-			myGuiControlMultilineText.ApplyFontStyle(MyStringId.GetOrCompute("ResearchInfoText"));
-			myGuiControlMultilineText.OriginAlign = MyGuiDrawAlignEnum.VERTICAL_CENTER | MyGuiDrawAlignEnum.HORIZONTAL_LEFT;
+			headerLabel.ApplyStyle(MyStringId.GetOrCompute("ResearchHeaderLabel"));
+			headerLabel.ColorMask = MySearchIndexPage.DEFAULT_TEXT_COLOR;
+			headerLabel.Text = MyTexts.GetString(header);
+			m_headers.Add(headerLabel);
+			m_list.Controls.Add(headerLabel);
+			MyGuiControlMultilineText descriptionBox = new MyGuiControlMultilineText(null, null, null, MyStringHash.GetOrCompute("ResearchInfoText"), null, 0.8f, MyGuiDrawAlignEnum.VERTICAL_CENTER | MyGuiDrawAlignEnum.HORIZONTAL_LEFT, null, true, MyGuiDrawAlignEnum.VERTICAL_CENTER | MyGuiDrawAlignEnum.HORIZONTAL_CENTER, null, false, false, null, new MyGuiBorderThickness(0.01f, 0.01f, 0.01f, 0.01f));
+			descriptionBox.ApplyFontStyle(MyStringId.GetOrCompute("ResearchInfoText"));
+			descriptionBox.OriginAlign = MyGuiDrawAlignEnum.VERTICAL_CENTER | MyGuiDrawAlignEnum.HORIZONTAL_LEFT;
 			// The scrollbar offset and size change keep the box's own scrollbar within its frame.
-			myGuiControlMultilineText.ScrollbarPositionOffset = new Vector2(0f, 0.012f);
-			myGuiControlMultilineText.ScrollbarSizeChange = new Vector2(0f, -0.025f);
-			myGuiControlMultilineText.Text = MyTexts.Get(description);
-			myGuiControlMultilineText.ApplyScrollbarStyle(MyStringId.GetOrCompute("BookVScrollbarThumb"), MyStringId.GetOrCompute("BookVScrollbarThumbHighlight"), MyStringId.GetOrCompute("BookVScrollbarBackground"), new Color(255, 225, 178));
-			myGuiControlMultilineText.BackgroundTexture = m_background;
-			m_descriptions.Add(myGuiControlMultilineText);
-			m_list.Controls.Add(myGuiControlMultilineText);
+			descriptionBox.ScrollbarPositionOffset = new Vector2(0f, 0.012f);
+			descriptionBox.ScrollbarSizeChange = new Vector2(0f, -0.025f);
+			descriptionBox.Text = MyTexts.Get(description);
+			descriptionBox.ApplyScrollbarStyle(MyStringId.GetOrCompute("BookVScrollbarThumb"), MyStringId.GetOrCompute("BookVScrollbarThumbHighlight"), MyStringId.GetOrCompute("BookVScrollbarBackground"), new Color(255, 225, 178));
+			descriptionBox.BackgroundTexture = m_background;
+			m_descriptions.Add(descriptionBox);
+			m_list.Controls.Add(descriptionBox);
 		}
 	}
 }
