@@ -37,12 +37,12 @@ namespace Medieval.GUI.Ingame.Search
                 var definition = MyInventoryItemDefinition.GetItemOrTagDefinition(component.Id);
                 if (definition != null)
                 {
-                    int num = 0;
-                    // TryGetValue leaves num at 0 for a definition seen for the first time, so the
+                    int totalCount = 0;
+                    // TryGetValue leaves totalCount at 0 for a definition seen for the first time, so the
                     // add below works for new and repeated keys alike.
-                    result.TryGetValue(definition, out num);
-                    num += component.Count;
-                    result[definition] = num;
+                    result.TryGetValue(definition, out totalCount);
+                    totalCount += component.Count;
+                    result[definition] = totalCount;
                 }
             }
             return result;
@@ -66,16 +66,16 @@ namespace Medieval.GUI.Ingame.Search
             // Leaves room for the vertical scrollbar plus a small margin, so rows never sit under
             // the scrollbar.
             var listContentWidth = Size.X - m_listPanel.ScrollbarVSizeX - 0.005f;
-            float num = 0f;
+            float listContentHeight = 0f;
 
             if (m_descriptionHeader.Visible)
             {
                 // Update description if we want to preview the description
                 m_descriptionHeader.Size = new Vector2(listContentWidth, 0.03f);
-                num += m_descriptionHeader.Size.Y;
+                listContentHeight += m_descriptionHeader.Size.Y;
 
                 m_descriptionMessage.Size = new Vector2(listContentWidth, 0.2f);
-                num += m_descriptionMessage.Size.Y + 0.02f;
+                listContentHeight += m_descriptionMessage.Size.Y + 0.02f;
             }
 
             // First pass only measures: the list height has to be known before positions can be
@@ -87,13 +87,13 @@ namespace Medieval.GUI.Ingame.Search
                 if(m_parent.Research.CanUse(blockInfo.m_definition.Id) || !m_parent.Settings.ShowAvailableOnly)
                 {
                     blockInfo.Size = new Vector2(listContentWidth, blockInfo.PreferredHeight);
-                    num += blockInfo.Size.Y + 0.02f;
+                    listContentHeight += blockInfo.Size.Y + 0.02f;
                 }
             }
 
             // Bottom padding so the last row is not flush against the end of the scrollable area.
-            num += 0.010f;
-            m_list.Size = new Vector2(listContentWidth, num);
+            listContentHeight += 0.010f;
+            m_list.Size = new Vector2(listContentWidth, listContentHeight);
 
             MyGuiControlBase lastControl = null;
             if (m_descriptionHeader.Visible)
