@@ -82,26 +82,26 @@ namespace Medieval.GUI.Ingame.Search
 		protected virtual void RefreshInternals()
 		{
 			// Content width leaves room for the vertical scrollbar plus a small margin.
-			float num = base.Size.X - m_listPanel.ScrollbarVSizeX - 0.005f;
-			float num2 = 0f;
+			float contentWidth = base.Size.X - m_listPanel.ScrollbarVSizeX - 0.005f;
+			float contentHeight = 0f;
 			if (m_descriptionHeader.Visible)
 			{
-				m_descriptionHeader.Size = new Vector2(num, 0.03f);
-				num2 += m_descriptionHeader.Size.Y;
-				m_descriptionMessage.Size = new Vector2(num, 0.2f);
+				m_descriptionHeader.Size = new Vector2(contentWidth, 0.03f);
+				contentHeight += m_descriptionHeader.Size.Y;
+				m_descriptionMessage.Size = new Vector2(contentWidth, 0.2f);
 				// List height is header 0.03 plus message 0.2 plus 0.01 spacing, so 0.24 with the
 				// trailing 0.01 when a description is shown, and 0.01 when it is not.
-				num2 += m_descriptionMessage.Size.Y + 0.01f;
+				contentHeight += m_descriptionMessage.Size.Y + 0.01f;
 			}
-			num2 += 0.01f;
-			m_list.Size = new Vector2(num, num2);
-			MyGuiControlBase myGuiControlBase = null;
+			contentHeight += 0.01f;
+			m_list.Size = new Vector2(contentWidth, contentHeight);
+			MyGuiControlBase previousControl = null;
 			// Positions start from the list's top-left corner because the list is centred on its
 			// origin.
 			m_descriptionHeader.Position = new Vector2((0f - m_list.Size.X) / 2f, (0f - m_list.Size.Y) / 2f);
-			myGuiControlBase = m_descriptionHeader;
-			m_descriptionMessage.Position = new Vector2(myGuiControlBase.Position.X, myGuiControlBase.Position.Y + myGuiControlBase.Size.Y);
-			myGuiControlBase = m_descriptionMessage;
+			previousControl = m_descriptionHeader;
+			m_descriptionMessage.Position = new Vector2(previousControl.Position.X, previousControl.Position.Y + previousControl.Size.Y);
+			previousControl = m_descriptionMessage;
 			m_interactButton.Position = new Vector2(0f, base.Size.Y / 2f);
 			// The scroll panel gets the page height minus title, button and a 0.03 gap, so the
 			// list scrolls instead of overlapping the button.
