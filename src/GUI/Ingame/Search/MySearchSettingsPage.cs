@@ -108,29 +108,29 @@ namespace Medieval.GUI.Ingame.Search
 			base.OnSizeChanged();
 			// Usable row width: page width minus the vertical scrollbar and a small margin, so
 			// rows never sit under the scrollbar.
-			float num = base.Size.X - m_listPanel.ScrollbarVSizeX - 0.005f;
-			float num2 = 0f;
-			Vector2 size = default(Vector2);
-			size.X = num;
-			size.Y = 0.03f;
-			m_onlyShowAvailableLabel.Size = size;
+			float rowWidth = base.Size.X - m_listPanel.ScrollbarVSizeX - 0.005f;
+			float contentHeight = 0f;
+			Vector2 labelSize = default(Vector2);
+			labelSize.X = rowWidth;
+			labelSize.Y = 0.03f;
+			m_onlyShowAvailableLabel.Size = labelSize;
 			// Each row is as tall as the taller of checkbox and label, plus 0.01 spacing.
-			num2 += MathHelper.Max(m_onlyShowAvailable.Size.Y, m_onlyShowAvailableLabel.Size.Y) + 0.01f;
-			m_showAdvancedTooltipsLabel.Size = size;
-			num2 += MathHelper.Max(m_showAdvancedTooltips.Size.Y, m_showAdvancedTooltipsLabel.Size.Y);
-			num2 += 0.01f;
+			contentHeight += MathHelper.Max(m_onlyShowAvailable.Size.Y, m_onlyShowAvailableLabel.Size.Y) + 0.01f;
+			m_showAdvancedTooltipsLabel.Size = labelSize;
+			contentHeight += MathHelper.Max(m_showAdvancedTooltips.Size.Y, m_showAdvancedTooltipsLabel.Size.Y);
+			contentHeight += 0.01f;
 			// The list height must be the sum of the rows for the panel to know how far it can
 			// scroll.
-			m_list.Size = new Vector2(num, num2);
+			m_list.Size = new Vector2(rowWidth, contentHeight);
 			// Positions are relative to the list center, so the top-left corner is -Size/2.
 			m_onlyShowAvailableLabel.Position = -m_list.Size / 2f + new Vector2(0f, m_onlyShowAvailable.Size.Y / 2f - m_onlyShowAvailableLabel.Size.Y / 2f);
 			// Checkboxes are anchored at the right edge of the list.
 			m_onlyShowAvailable.Position = new Vector2(m_list.Size.X / 2f, (0f - m_list.Size.Y) / 2f);
-			MyGuiControlBase myGuiControlBase = m_onlyShowAvailable;
+			MyGuiControlBase firstCheckbox = m_onlyShowAvailable;
 			// The second row is placed from the first checkbox, moved back by the row width to the
 			// left edge and down by one row plus spacing.
-			m_showAdvancedTooltipsLabel.Position = myGuiControlBase.Position + new Vector2(0f - num, myGuiControlBase.Size.Y + 0.01f + m_showAdvancedTooltipsLabel.Size.Y / 2f);
-			m_showAdvancedTooltips.Position = myGuiControlBase.Position + new Vector2(0f, myGuiControlBase.Size.Y + 0.01f);
+			m_showAdvancedTooltipsLabel.Position = firstCheckbox.Position + new Vector2(0f - rowWidth, firstCheckbox.Size.Y + 0.01f + m_showAdvancedTooltipsLabel.Size.Y / 2f);
+			m_showAdvancedTooltips.Position = firstCheckbox.Position + new Vector2(0f, firstCheckbox.Size.Y + 0.01f);
 			m_resetBookmarks.Position = new Vector2(0f, base.Size.Y / 2f);
 			// The scroll panel fills the page below the title, with 0.03 left as a gap.
 			m_listPanel.Size = new Vector2(base.Size.X, base.Size.Y - m_titleLabel.Size.Y - 0.03f);
