@@ -64,29 +64,29 @@ namespace Medieval.GUI.Ingame.Search
         protected override void RefreshInternals()
         {
 			var listContentWidth = Size.X - m_listPanel.ScrollbarVSizeX - 0.005f;
-            float num = 0f;
+            float listContentHeight = 0f;
 
             if (m_descriptionHeader.Visible)
             {
                 m_descriptionHeader.Size = new Vector2(listContentWidth, 0.03f);
-                num += m_descriptionHeader.Size.Y;
+                listContentHeight += m_descriptionHeader.Size.Y;
 
                 m_descriptionMessage.Size = new Vector2(listContentWidth, 0.2f);
                 // The gap after the description here is 0.01, half the gap used on the block group
                 // page, and it matches the offset applied to the header below.
-                num += m_descriptionMessage.Size.Y + 0.01f;
+                listContentHeight += m_descriptionMessage.Size.Y + 0.01f;
             }
 
             m_requirementsHeader.Size = new Vector2(listContentWidth, 0.03f);
             // The frame is 0.02 taller than the grid to leave a margin around the centred grid.
             m_requirementsParent.Size = new Vector2(listContentWidth, m_requirementsGrid.Size.Y + 0.02f);
 
-            num += m_requirementsHeader.Size.Y + m_requirementsParent.Size.Y + 0.01f;
+            listContentHeight += m_requirementsHeader.Size.Y + m_requirementsParent.Size.Y + 0.01f;
 
             // Extra bottom padding beyond the section gap, so the grid does not touch the end of
             // the scroll area.
-            num += 0.010f;
-            m_list.Size = new Vector2(listContentWidth, num);
+            listContentHeight += 0.010f;
+            m_list.Size = new Vector2(listContentWidth, listContentHeight);
 
             MyGuiControlBase lastControl = null;
             if (m_descriptionHeader.Visible)
