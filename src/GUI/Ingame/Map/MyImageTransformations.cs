@@ -173,12 +173,12 @@ namespace Medieval.GUI.Ingame.Map
 
             public static Pixel operator /(Pixel value1, float divider)
             {
-                float num = 1f / divider;
+                float inverseDivider = 1f / divider;
                 Pixel returnval;
-                returnval.Red = (byte)(value1.Red * num);
-                returnval.Green = (byte)(value1.Green * num);
-                returnval.Blue = (byte)(value1.Blue * num);
-                returnval.Alpha = (byte)(value1.Alpha * num);
+                returnval.Red = (byte)(value1.Red * inverseDivider);
+                returnval.Green = (byte)(value1.Green * inverseDivider);
+                returnval.Blue = (byte)(value1.Blue * inverseDivider);
+                returnval.Alpha = (byte)(value1.Alpha * inverseDivider);
                 return returnval;
             }
 
