@@ -573,10 +573,10 @@ namespace Medieval.GUI.Ingame.Faction
             MyGuiControlTable.Row row = new MyGuiControlTable.Row(faction);
 
             // Tag Cell
-            StringBuilder text = new StringBuilder(faction.FactionTag);
+            StringBuilder tagText = new StringBuilder(faction.FactionTag);
 
             // Faction Cell
-            StringBuilder text2 = new StringBuilder(faction.FactionName);
+            StringBuilder nameText = new StringBuilder(faction.FactionName);
             // The first column always gets a cell, either an empty one or the alert marker, so the
             // tag and name stay in columns 1 and 2 where the comparers are attached.
             if (alert)
@@ -595,8 +595,8 @@ namespace Medieval.GUI.Ingame.Faction
             }
             // Passing the text as the cell's UserData is what CompareFactionTag and
             // CompareFactionName read for their tie-breaks.
-            row.AddCell(new MyGuiControlTable.Cell(text, text, toolTip, statusColor, null, MyGuiDrawAlignEnum.HORISONTAL_RIGHT_AND_VERTICAL_TOP));
-            row.AddCell(new MyGuiControlTable.Cell(text2, text2, toolTip, statusColor, null, MyGuiDrawAlignEnum.HORISONTAL_RIGHT_AND_VERTICAL_TOP));
+            row.AddCell(new MyGuiControlTable.Cell(tagText, tagText, toolTip, statusColor, null, MyGuiDrawAlignEnum.HORISONTAL_RIGHT_AND_VERTICAL_TOP));
+            row.AddCell(new MyGuiControlTable.Cell(nameText, nameText, toolTip, statusColor, null, MyGuiDrawAlignEnum.HORISONTAL_RIGHT_AND_VERTICAL_TOP));
 
             return row;
         }
