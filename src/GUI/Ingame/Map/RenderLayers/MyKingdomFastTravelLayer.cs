@@ -39,7 +39,7 @@ namespace Medieval.GUI.Ingame.Map.RenderLayers
             var player = MySession.Static.LocalCharacter;
             var area = Map.PlanetAreaComponent.GetArea(player.PositionComp.GetPosition() - Map.Planet.PositionComp.GetPosition());
             reach.CalculateReachability(player, area);
-            Vector2I area2;
+            Vector2I regionCoords;
             int face;
             var size = Map.CurrentView.Size;
             for (int y = 0; y < size.Y; y++)
@@ -47,9 +47,9 @@ namespace Medieval.GUI.Ingame.Map.RenderLayers
                 {
                     // At this zoom each cell holds a region id; its unpacked X and Y are region
                     // coordinates, not area coordinates.
-                    MyPlanetAreasComponent.UnpackAreaId(View[x, y], out face, out area2.X, out area2.Y);
+                    MyPlanetAreasComponent.UnpackAreaId(View[x, y], out face, out regionCoords.X, out regionCoords.Y);
                     var c = Color.White;
-                    var reachable = GetRegionReachability(reach, area2, face);
+                    var reachable = GetRegionReachability(reach, regionCoords, face);
                     // Checks run in priority order: travel availability wins over out of range,
                     // which wins over terrain and then enemy blocking. Reordering them changes
                     // which colour a mixed region shows.
@@ -104,9 +104,9 @@ namespace Medieval.GUI.Ingame.Map.RenderLayers
                     // The row index goes into the X-based term and the column into the Y-based
                     // one; since both loops cover the full square, every area in the region is
                     // still visited.
-                    var area2 = MyPlanetAreasComponent.PackAreaId(areaRelY + areaOffset.X, areaRelX + areaOffset.Y, face);
+                    var areaId = MyPlanetAreasComponent.PackAreaId(areaRelY + areaOffset.X, areaRelX + areaOffset.Y, face);
 
-                    result = result | reach.IsReachable(area2);
+                    result = result | reach.IsReachable(areaId);
                 }
             }
             return result;

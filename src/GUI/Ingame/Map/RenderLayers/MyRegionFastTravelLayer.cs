@@ -72,9 +72,9 @@ namespace Medieval.GUI.Ingame.Map.RenderLayers
             for (int y = 0; y < size.Y; y++)
                 for (int x = 0; x < size.X; x++)
                 {
-                    var area2 = View[x, y];
+                    var cellArea = View[x, y];
                     var c = Color.White;
-                    var reachable = reach.IsReachable(area2);
+                    var reachable = reach.IsReachable(cellArea);
                     // This priority order differs from the kingdom layer: here terrain and enemy
                     // blocking outrank out of range.
                     if (reachable.HasReason(MyReachabilityState.AvailableForTravel))
@@ -104,10 +104,10 @@ namespace Medieval.GUI.Ingame.Map.RenderLayers
                     {
                         var rect = Map.GetCellRectangleWithoutGrid(new Vector2I(x, y));
                         if (shadedLayers != null)
-                            shadedLayers.Add(area2);
+                            shadedLayers.Add(cellArea);
                         // Unowned areas get a plain fill; owned areas use the configured texture
                         // so they stay distinct from ownership shading.
-                        if (Map.PlanetAreaOwnershipComponent.GetAreaState(area2) == MyObjectBuilder_PlanetAreaOwnershipComponent.AreaState.Unowned)
+                        if (Map.PlanetAreaOwnershipComponent.GetAreaState(cellArea) == MyObjectBuilder_PlanetAreaOwnershipComponent.AreaState.Unowned)
                             MyGuiManager.DrawSprite("Textures\\GUI\\Blank.dds", rect, c);
                         else
                             MyGuiManager.DrawSprite(m_texture, rect, c);
