@@ -120,25 +120,25 @@ namespace Medieval.GUI.Ingame.Faction
 
             if ((m_permissions & FactionPermission.EditFactionNameAndTag) == FactionPermission.EditFactionNameAndTag)
             {
-                MyLabelledControl labelledControl;
-                CreateTextbox(out labelledControl, out m_textboxShortcut);
-                labelledControl.Label = MyTexts.GetString(MyMedievalTexts.ScreenCreateFaction_CreateFactionTag);
+                MyLabelledControl tagField;
+                CreateTextbox(out tagField, out m_textboxShortcut);
+                tagField.Label = MyTexts.GetString(MyMedievalTexts.ScreenCreateFaction_CreateFactionTag);
                 m_textboxShortcut.Text = m_tag;
                 // The 3-character limit here matches the exact-length check in OnOkClick.
                 m_textboxShortcut.MaxLength = 3;
                 m_textboxShortcut.SetToolTip(MyMedievalTexts.ScreenCreateFaction_CreateFactionTag_Tooltip);
                 m_textboxShortcut.Enabled = (m_permissions & FactionPermission.EditFactionNameAndTag) == FactionPermission.EditFactionNameAndTag;
 
-                creatingControlsSize.Y += labelledControl.Size.Y;
+                creatingControlsSize.Y += tagField.Size.Y;
 
-                MyLabelledControl labelledControl2;
-                CreateTextbox(out labelledControl2, out m_textboxName);
-                labelledControl2.Label = MyTexts.GetString(MyMedievalTexts.ScreenCreateFaction_CreateFactionName);
+                MyLabelledControl nameField;
+                CreateTextbox(out nameField, out m_textboxName);
+                nameField.Label = MyTexts.GetString(MyMedievalTexts.ScreenCreateFaction_CreateFactionName);
                 m_textboxName.Text = m_name;
                 m_textboxName.SetToolTip(MyMedievalTexts.ScreenCreateFaction_CreateFactionName_Tooltip);
                 m_textboxName.Enabled = (m_permissions & FactionPermission.EditFactionNameAndTag) == FactionPermission.EditFactionNameAndTag;
 
-                creatingControlsSize.Y += labelledControl2.Size.Y;
+                creatingControlsSize.Y += nameField.Size.Y;
 
                 numberOfControls += 2;
                 // Focus goes to the first section that was built. The order is tag, then public
@@ -149,28 +149,28 @@ namespace Medieval.GUI.Ingame.Faction
 
             if ((m_permissions & FactionPermission.EditPublicInformation) == FactionPermission.EditPublicInformation)
             {
-                MyLabelledControl labelledControl3;
-                CreateTextbox(out labelledControl3, out m_textboxPublicInfo);
-                labelledControl3.Label = MyTexts.GetString(MyMedievalTexts.ScreenCreateFaction_CreateFactionDescription);
+                MyLabelledControl publicInfoField;
+                CreateTextbox(out publicInfoField, out m_textboxPublicInfo);
+                publicInfoField.Label = MyTexts.GetString(MyMedievalTexts.ScreenCreateFaction_CreateFactionDescription);
                 m_textboxPublicInfo.Text = m_publicInfo;
                 m_textboxPublicInfo.SetToolTip(MyMedievalTexts.ScreenCreateFaction_CreateFactionPublicInfo_Tooltip);
                 m_textboxPublicInfo.Enabled = (m_permissions & FactionPermission.EditPublicInformation) == FactionPermission.EditPublicInformation;
 
-                creatingControlsSize.Y += labelledControl3.Size.Y;
+                creatingControlsSize.Y += publicInfoField.Size.Y;
                 numberOfControls += 1;
                 focusedControl = focusedControl ?? m_textboxPublicInfo;
             }
 
             if ((m_permissions & FactionPermission.EditPrivateInformation) == FactionPermission.EditPrivateInformation)
             {
-                MyLabelledControl labelledControl4;
-                CreateTextbox(out labelledControl4, out m_textboxPrivateInfo);
-                labelledControl4.Label = MyTexts.GetString(MyMedievalTexts.ScreenCreateFaction_CreateFactionPrivateInfo);
+                MyLabelledControl privateInfoField;
+                CreateTextbox(out privateInfoField, out m_textboxPrivateInfo);
+                privateInfoField.Label = MyTexts.GetString(MyMedievalTexts.ScreenCreateFaction_CreateFactionPrivateInfo);
                 m_textboxPrivateInfo.Text = m_privateInfo;
                 m_textboxPrivateInfo.SetToolTip(MyMedievalTexts.ScreenCreateFaction_CreateFactionPrivateInfo_Tooltip);
                 m_textboxPrivateInfo.Enabled = (m_permissions & FactionPermission.EditPrivateInformation) == FactionPermission.EditPrivateInformation;
 
-                creatingControlsSize.Y += labelledControl4.Size.Y;
+                creatingControlsSize.Y += privateInfoField.Size.Y;
                 numberOfControls += 1;
                 focusedControl = focusedControl ?? m_textboxPrivateInfo;
             }
