@@ -25,8 +25,8 @@ namespace Medieval.GUI.Ingame.Common
 
             // The lambdas call the virtual handlers, so subclass overrides run when rows are
             // picked.
-            Table.ItemSelected += (arg1, arg2) => OnTableItemSelected(arg1, arg2);
-            Table.ItemDoubleClicked += (arg1, arg2) => OnTableItemDoubleClicked(arg1, arg2);
+            Table.ItemSelected += (sender, eventArgs) => OnTableItemSelected(sender, eventArgs);
+            Table.ItemDoubleClicked += (sender, eventArgs) => OnTableItemDoubleClicked(sender, eventArgs);
             Controls.Add(Table);
         }
 

@@ -274,9 +274,9 @@ namespace Medieval.GUI.Ingame.Faction
             StringBuilder builderB = factionBCell.UserData as StringBuilder;
             return builderA.CompareToIgnoreCase(builderB);
         }
-        private void OnFactionsTableItemSelected(MyGuiControlTable arg1, MyGuiControlTable.EventArgs arg2)
+        private void OnFactionsTableItemSelected(MyGuiControlTable factionsTable, MyGuiControlTable.EventArgs eventArgs)
         {
-            MyGuiControlTable.Row selectedRow = arg1.GetRow(arg2.RowIndex);
+            MyGuiControlTable.Row selectedRow = factionsTable.GetRow(eventArgs.RowIndex);
 
             // When the row is missing the previous selection is kept and reported again.
             if (selectedRow != null)
@@ -286,9 +286,9 @@ namespace Medieval.GUI.Ingame.Faction
             if (OnFactionSelected != null)
                 OnFactionSelected(m_selectedFaction);
         }
-        private void OnFactionsTableItemDoubleClicked(MyGuiControlTable arg1, MyGuiControlTable.EventArgs arg2)
+        private void OnFactionsTableItemDoubleClicked(MyGuiControlTable factionsTable, MyGuiControlTable.EventArgs eventArgs)
         {
-            MyGuiControlTable.Row selectedRow = arg1.GetRow(arg2.RowIndex);
+            MyGuiControlTable.Row selectedRow = factionsTable.GetRow(eventArgs.RowIndex);
 
             if (selectedRow == null)
                 return;

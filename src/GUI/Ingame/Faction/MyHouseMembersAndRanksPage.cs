@@ -306,9 +306,9 @@ namespace Medieval.GUI.Ingame.Faction
 			m_tableMembers.Add(memberRow);
 		}
 
-		private void OnMembersTableItemSelected(MyGuiControlTable arg1, MyGuiControlTable.EventArgs arg2)
+		private void OnMembersTableItemSelected(MyGuiControlTable membersTable, MyGuiControlTable.EventArgs eventArgs)
 		{
-			MyGuiControlTable.Row row = arg1.GetRow(arg2.RowIndex);
+			MyGuiControlTable.Row row = membersTable.GetRow(eventArgs.RowIndex);
 
 			// Handlers from the previous selection are removed first, so each click runs only the
 			// action for the row now selected. Removing a handler that was never added does
@@ -422,9 +422,9 @@ namespace Medieval.GUI.Ingame.Faction
 			}
 		}
 
-		private void OnMembersTableItemDoubleClicked(MyGuiControlTable arg1, MyGuiControlTable.EventArgs arg2)
+		private void OnMembersTableItemDoubleClicked(MyGuiControlTable membersTable, MyGuiControlTable.EventArgs eventArgs)
 		{
-			MyGuiControlTable.Row row = arg1.GetRow(arg2.RowIndex);
+			MyGuiControlTable.Row row = membersTable.GetRow(eventArgs.RowIndex);
 
 			// The add-rank row is checked first because its UserData is null and would otherwise
 			// hit the return below.

@@ -415,12 +415,12 @@ namespace Medieval.GUI.Ingame.Research
             }
 
             // A tree definition was selected, so show the tree detail page
-            MyGuiControlTable.Row row1 = table.GetRow(args.RowIndex);
-            if (row1 == null)
+            MyGuiControlTable.Row selectedRow = table.GetRow(args.RowIndex);
+            if (selectedRow == null)
                 return;
 
             // Header rows match neither type, so selecting one leaves the right page unchanged.
-            if (row1.UserData is MyResearchTreeDefinition treeDef)
+            if (selectedRow.UserData is MyResearchTreeDefinition treeDef)
             {
                 // Selected a tree
                 if (m_treeDetailPage != null)
@@ -430,7 +430,7 @@ namespace Medieval.GUI.Ingame.Research
                 }
             }
 
-            if (row1.UserData is MyResearchNodeDefinition nodeDef)
+            if (selectedRow.UserData is MyResearchNodeDefinition nodeDef)
             {
                 if (m_nodeDetailPage != null)
                 {
