@@ -659,11 +659,11 @@ namespace Medieval.GUI.Ingame.Research
             return tooltip;
         }
 
-        private void m_requirementsGrid_ItemDoubleClicked(MyGrid arg1, MyGrid.EventArgs arg2)
+        private void m_requirementsGrid_ItemDoubleClicked(MyGrid requirementsGrid, MyGrid.EventArgs eventArgs)
         {
             // Every item in this grid was created with a research node as UserData. If that cast
             // ever yields null, SetDisplayedResearch shows an empty page.
-            var item = arg1.GetItemAt(arg2.ItemIndex);
+            var item = requirementsGrid.GetItemAt(eventArgs.ItemIndex);
             var definition = item.UserData as MyResearchNodeDefinition;
             SetDisplayedResearch(definition);
         }
