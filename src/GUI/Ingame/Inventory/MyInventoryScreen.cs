@@ -992,14 +992,14 @@ namespace Medieval.GUI.Ingame.Inventory
         private void TransferAll(MyInventoryBase inventory, MyInventoryBase otherInventory, MyDefinitionId defId)
         {
             MyInventory inv = inventory as MyInventory;
-            MyInventory inv2 = otherInventory as MyInventory;
+            MyInventory otherInv = otherInventory as MyInventory;
 
-            if (inv == null || inv2 == null)
+            if (inv == null || otherInv == null)
             {
                 return;
             }
 
-            MyMultiplayer.RaiseStaticEvent(s => TransferAll_Request, inv.Entity.EntityId, inv.InventoryId, inv2.Entity.EntityId, inv2.InventoryId, (SerializableDefinitionId)defId);
+            MyMultiplayer.RaiseStaticEvent(s => TransferAll_Request, inv.Entity.EntityId, inv.InventoryId, otherInv.Entity.EntityId, otherInv.InventoryId, (SerializableDefinitionId)defId);
         }
 
         /// <summary>
