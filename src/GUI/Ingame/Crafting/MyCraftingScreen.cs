@@ -892,9 +892,9 @@ namespace Medieval.GUI.Ingame.Crafting
       }
 
       MyGuiControlParent parent = item as MyGuiControlParent;
-      MyGuiControlLabel controlByName1 = parent.Controls.GetControlByName("label") as MyGuiControlLabel;
-      if (controlByName1 != null)
-        controlByName1.ColorMask = Color.White;
+      MyGuiControlLabel nameLabel = parent.Controls.GetControlByName("label") as MyGuiControlLabel;
+      if (nameLabel != null)
+        nameLabel.ColorMask = Color.White;
       m_selectedRecipeItem = parent;
       m_selectedRecipe = item.UserData as MyCraftingRecipeDefinition;
       RefreshSelectedRecipePanel();
