@@ -743,14 +743,14 @@ namespace Medieval.GUI.Ingame.Blueprints
 							WorkshopId = publishedFileId;
 							// Folder is read again here rather than the captured value, so a
 							// rename during the upload changes where the metadata is written.
-							string path2 = Path.Combine(Folder, "metadata.mod");
-							MyModMetadata modMetadataFile = (MyModMetadata)MyModMetadataLoader.Load(path2, false);
+							string metadataFilePath = Path.Combine(Folder, "metadata.mod");
+							MyModMetadata modMetadataFile = (MyModMetadata)MyModMetadataLoader.Load(metadataFilePath, false);
 							if (modMetadataFile == null)
 							{
 								modMetadataFile = new MyModMetadata(MyMedievalGame.ME_VERSION);
 							}
 							modMetadataFile.WorkshopId = publishedFileId;
-							MyModMetadataLoader.Save(path2, modMetadataFile);
+							MyModMetadataLoader.Save(metadataFilePath, modMetadataFile);
 							MyMessageBox.Show(MyCommonTexts.MessageBoxTextWorldPublished, MyCommonTexts.Blueprint_Publish, MyMessageBoxButtons.OK, type: MyMessageBoxIcon.Warning, defaultButton: MyMessageBoxDefaultButton.Button1, resultCb: delegate
 							{
 								MyGameService.OpenOverlayUrl($"http://steamcommunity.com/sharedfiles/filedetails/?id={publishedFileId}");

@@ -1395,16 +1395,16 @@ namespace Medieval.GUI.Ingame.Blueprints
                     
                     // Item definitions are looked up first; only ids that are not items fall back
                     // to tag definitions, which are drawn with the tag renderer and its icon set.
-                    var def2 = MyDefinitionManager.Get<MyInventoryItemDefinition>(resource.Id);
+                    var resourceDefinition = MyDefinitionManager.Get<MyInventoryItemDefinition>(resource.Id);
 
-                    if (def2 != null)
+                    if (resourceDefinition != null)
                     {
                         var item = new MyGrid.Item
                         {
                             Text = GetAmountText(resource.Amount),
-                            Icons = def2.Icons,
+                            Icons = resourceDefinition.Icons,
                             Tooltip = tooltip,
-                            UserData = def2,
+                            UserData = resourceDefinition,
                             Color = (testAmount) ? Color.White : Color.Red,
                         };
 
