@@ -886,9 +886,9 @@ namespace Medieval.GUI.Ingame.Crafting
       MyGuiAudio.PlaySound(MyGuiSounds.HudClick);
       if (m_selectedRecipeItem != null)
       {
-        MyGuiControlLabel controlByName = m_selectedRecipeItem.Controls.GetControlByName("label") as MyGuiControlLabel;
-        if (controlByName != null)
-          controlByName.ColorMask = new Color(60, 32, 0);
+        MyGuiControlLabel previousNameLabel = m_selectedRecipeItem.Controls.GetControlByName("label") as MyGuiControlLabel;
+        if (previousNameLabel != null)
+          previousNameLabel.ColorMask = new Color(60, 32, 0);
       }
 
       MyGuiControlParent parent = item as MyGuiControlParent;
