@@ -52,8 +52,7 @@ namespace Medieval.GUI.Ingame.Map
             /// </summary>
             public static implicit operator Vector3(Pixel pix)
             {
-                Vector3 retVal = new Vector3(pix.Red, pix.Green, pix.Blue) * (1.0f / 255);
-                return retVal;
+                return new Vector3(pix.Red, pix.Green, pix.Blue) * (1.0f / 255);
             }
 
             public static implicit operator VRageMath.Color(Pixel pix)
@@ -81,8 +80,7 @@ namespace Medieval.GUI.Ingame.Map
 
             public static implicit operator Vector4(Pixel pix)
             {
-                Vector4 retVal = new Vector4(pix.Red, pix.Green, pix.Blue, pix.Alpha) * (1.0f / 255);
-                return retVal;
+                return new Vector4(pix.Red, pix.Green, pix.Blue, pix.Alpha) * (1.0f / 255);
             }
 
             /// <summary>
