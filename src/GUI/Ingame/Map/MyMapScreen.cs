@@ -222,44 +222,44 @@ namespace Medieval.GUI.Ingame.Map {
 		private void GenerateNavigationPanel(MyGuiSkinDefinition skin) {
 			Vector2 parentSize = new Vector2(0.32f, 0.7636f);
 			m_mapNavigationPanel = new MyGuiControlParent(new Vector2?(new Vector2(-0.28f, 0f)), new Vector2?(parentSize), null, null);
-			MyLayoutVertical myLayoutVertical = new MyLayoutVertical(m_mapNavigationPanel, 0f);
-			myLayoutVertical.Add(GenerateGlobeMapGroup(parentSize, skin), MyAlignH.Center, true);
-			myLayoutVertical.Advance(20f);
-			myLayoutVertical.Add(GenerateNavigationGroup(parentSize, skin), MyAlignH.Left, false);
-			myLayoutVertical.Add(GenerateFastTravel(parentSize, skin), MyAlignH.Right, true);
+			MyLayoutVertical panelLayout = new MyLayoutVertical(m_mapNavigationPanel, 0f);
+			panelLayout.Add(GenerateGlobeMapGroup(parentSize, skin), MyAlignH.Center, true);
+			panelLayout.Advance(20f);
+			panelLayout.Add(GenerateNavigationGroup(parentSize, skin), MyAlignH.Left, false);
+			panelLayout.Add(GenerateFastTravel(parentSize, skin), MyAlignH.Right, true);
 			Controls.Add(m_mapNavigationPanel);
 		}
 
 		private MyGuiControlParentWithTitle GenerateNavigationGroup(Vector2 parentSize, MyGuiSkinDefinition skin) {
-			MyGuiControlParentWithTitle myGuiControlParentWithTitle = new MyGuiControlParentWithTitle(null, new Vector2?(new Vector2(parentSize.X * 0.65f, 140f / MyGuiConstants.GUI_OPTIMAL_SIZE.Y)), MyTexts.GetString(MyMedievalTexts.MapWindow_NavigationGroupTitle), new Vector4?(MyGuiConstants.SCREEN_BACKGROUND_FADE_BLANK_DARK), null, null) {
+			MyGuiControlParentWithTitle navigationGroup = new MyGuiControlParentWithTitle(null, new Vector2?(new Vector2(parentSize.X * 0.65f, 140f / MyGuiConstants.GUI_OPTIMAL_SIZE.Y)), MyTexts.GetString(MyMedievalTexts.MapWindow_NavigationGroupTitle), new Vector4?(MyGuiConstants.SCREEN_BACKGROUND_FADE_BLANK_DARK), null, null) {
 				OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP,
 				BackgroundTexture = m_defaultBackground,
 				TitleBackgroundTexture = m_titleBackground,
 				TitleAlignment = MyGuiControlLabel.MyTextVerticalAlignment.Center
 			};
-			myGuiControlParentWithTitle.ApplyLabelStyle(m_categoryLabelStyle);
-			myGuiControlParentWithTitle.Border = new MyBorderStyle(true, 1, (Color)MyGuiConstants.SCREEN_BACKGROUND_FADE_BLANK_DARK);
+			navigationGroup.ApplyLabelStyle(m_categoryLabelStyle);
+			navigationGroup.Border = new MyBorderStyle(true, 1, (Color)MyGuiConstants.SCREEN_BACKGROUND_FADE_BLANK_DARK);
 			Vector2 buttonSize = new Vector2(72f, 72f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
 			Vector2 buttonGap = new Vector2(10f, 10f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
 			// Width holds three 72-pixel buttons and six 10-pixel gaps, and height holds one
 			// button plus top and bottom gaps. The values are converted from pixels using
 			// GUI_OPTIMAL_SIZE.
-			MyGuiControlParent buttonPanel = new MyGuiControlParent(new Vector2?(new Vector2(0f, myGuiControlParentWithTitle.TitleHeight / 2f)), new Vector2?(new Vector2(buttonSize.X * 3f + buttonGap.X * 6f, buttonSize.Y + buttonGap.Y * 2f)), null, null);
-			MyLayoutHorizontal myLayoutHorizontal = new MyLayoutHorizontal(buttonPanel, 10f);
-			myLayoutHorizontal.Advance(10f);
+			MyGuiControlParent buttonPanel = new MyGuiControlParent(new Vector2?(new Vector2(0f, navigationGroup.TitleHeight / 2f)), new Vector2?(new Vector2(buttonSize.X * 3f + buttonGap.X * 6f, buttonSize.Y + buttonGap.Y * 2f)), null, null);
+			MyLayoutHorizontal buttonLayout = new MyLayoutHorizontal(buttonPanel, 10f);
+			buttonLayout.Advance(10f);
 			m_youButton = AddButton(buttonSize, "MapYouIcon", MyMedievalTexts.ToolTip_Map_YouButton);
 			m_youButton.ButtonClicked += OnYouButtonClicked;
-			myLayoutHorizontal.Add(m_youButton, MyAlignV.Center, true);
-			myLayoutHorizontal.Advance(20f);
+			buttonLayout.Add(m_youButton, MyAlignV.Center, true);
+			buttonLayout.Advance(20f);
 			m_actionButton = AddButton(buttonSize, "MapWarIcon", MyMedievalTexts.ToolTip_Map_ActionButton);
 			m_actionButton.ButtonClicked += OnActionButtonClicked;
-			myLayoutHorizontal.Add(m_actionButton, MyAlignV.Center, true);
-			myLayoutHorizontal.Advance(20f);
+			buttonLayout.Add(m_actionButton, MyAlignV.Center, true);
+			buttonLayout.Advance(20f);
 			m_upkeepButton = AddButton(buttonSize, "MapPaymentIcon", MyMedievalTexts.ToolTip_Map_UpkeepButton);
 			m_upkeepButton.ButtonClicked += OnUpkeepButtonClicked;
-			myLayoutHorizontal.Add(m_upkeepButton, MyAlignV.Center, true);
-			myGuiControlParentWithTitle.Controls.Add(buttonPanel);
-			return myGuiControlParentWithTitle;
+			buttonLayout.Add(m_upkeepButton, MyAlignV.Center, true);
+			navigationGroup.Controls.Add(buttonPanel);
+			return navigationGroup;
 		}
 
 		private void OnYouButtonClicked(MyGuiControlImageButton button) {
@@ -274,16 +274,16 @@ namespace Medieval.GUI.Ingame.Map {
 		}
 
 		private MyGuiControlParentWithTitle GenerateFastTravel(Vector2 parentSize, MyGuiSkinDefinition skin) {
-			MyGuiControlParentWithTitle myGuiControlParentWithTitle = new MyGuiControlParentWithTitle(null, new Vector2?(new Vector2(parentSize.X * 0.3f, 140f / MyGuiConstants.GUI_OPTIMAL_SIZE.Y)), MyTexts.GetString(MyMedievalTexts.MapWindow_FastTravelTitle), new Vector4?(MyGuiConstants.SCREEN_BACKGROUND_FADE_BLANK_DARK), null, null) {
+			MyGuiControlParentWithTitle fastTravelGroup = new MyGuiControlParentWithTitle(null, new Vector2?(new Vector2(parentSize.X * 0.3f, 140f / MyGuiConstants.GUI_OPTIMAL_SIZE.Y)), MyTexts.GetString(MyMedievalTexts.MapWindow_FastTravelTitle), new Vector4?(MyGuiConstants.SCREEN_BACKGROUND_FADE_BLANK_DARK), null, null) {
 				OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP,
 				BackgroundTexture = m_defaultBackground,
 				TitleBackgroundTexture = m_titleBackground,
 				TitleAlignment = MyGuiControlLabel.MyTextVerticalAlignment.Center
 			};
-			myGuiControlParentWithTitle.ApplyLabelStyle(m_categoryLabelStyle);
-			myGuiControlParentWithTitle.Border = new MyBorderStyle(true, 1, (Color)MyGuiConstants.SCREEN_BACKGROUND_FADE_BLANK_DARK);
+			fastTravelGroup.ApplyLabelStyle(m_categoryLabelStyle);
+			fastTravelGroup.Border = new MyBorderStyle(true, 1, (Color)MyGuiConstants.SCREEN_BACKGROUND_FADE_BLANK_DARK);
 			m_fastTravelButton = AddButton(new Vector2(100f, 100f) / MyGuiConstants.GUI_OPTIMAL_SIZE, "MapFastTravelIcon", MyMedievalTexts.ToolTip_Map_FastTravelButton);
-			m_fastTravelButton.Position = new Vector2(0f, myGuiControlParentWithTitle.TitleHeight / 2f);
+			m_fastTravelButton.Position = new Vector2(0f, fastTravelGroup.TitleHeight / 2f);
 			// Fast travel is usable only when the system exists and the session settings enable
 			// it. Otherwise the button is disabled and keeps its tooltip so the reason is visible.
 			m_fastTravelEnabled = m_fastTravelSystem != null && (MySession.Static.Settings as MyObjectBuilder_MedievalSessionSettings).EnableFastTravel;
@@ -296,14 +296,14 @@ namespace Medieval.GUI.Ingame.Map {
 				m_fastTravelButton.ShowTooltipWhenDisabled = true;
 				m_fastTravelButton.SetToolTip(MyMedievalTexts.ToolTipMap_FastTravelDisabled);
 			}
-			myGuiControlParentWithTitle.Controls.Add(m_fastTravelButton);
+			fastTravelGroup.Controls.Add(m_fastTravelButton);
 			// The label shares the button's position and size, so the cooldown text is drawn
 			// centred over the icon.
 			m_fastTravelLabel = new MyGuiControlLabel(m_fastTravelButton.Position, m_fastTravelButton.Size);
 			m_fastTravelLabel.ApplyStyle(MyStringId.GetOrCompute("MapCooldown"));
 			m_fastTravelLabel.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER;
-			myGuiControlParentWithTitle.Controls.Add(m_fastTravelLabel);
-			return myGuiControlParentWithTitle;
+			fastTravelGroup.Controls.Add(m_fastTravelLabel);
+			return fastTravelGroup;
 		}
 
 		private void ToggleFastTravel() {
@@ -464,12 +464,12 @@ namespace Medieval.GUI.Ingame.Map {
 
 		private MyGuiControlParentWithTitle GenerateGlobeMapGroup(Vector2 parentSize, MyGuiSkinDefinition skin) {
 			Vector2 groupSize = new Vector2(parentSize.X, 252f / MyGuiConstants.GUI_OPTIMAL_SIZE.Y);
-			MyGuiControlParentWithTitle myGuiControlParentWithTitle = new MyGuiControlParentWithTitle(null, new Vector2?(groupSize), MyTexts.GetString(MyMedievalTexts.MapWindow_GlobeMap), new Vector4?(MyGuiConstants.SCREEN_BACKGROUND_FADE_BLANK_DARK), null, null) {
+			MyGuiControlParentWithTitle globeGroup = new MyGuiControlParentWithTitle(null, new Vector2?(groupSize), MyTexts.GetString(MyMedievalTexts.MapWindow_GlobeMap), new Vector4?(MyGuiConstants.SCREEN_BACKGROUND_FADE_BLANK_DARK), null, null) {
 				TitleBackgroundTexture = m_titleBackground,
 				TitleAlignment = MyGuiControlLabel.MyTextVerticalAlignment.Center
 			};
-			myGuiControlParentWithTitle.ApplyLabelStyle(m_categoryLabelStyle);
-			float globeOffsetY = myGuiControlParentWithTitle.TitleHeight * 0.36f;
+			globeGroup.ApplyLabelStyle(m_categoryLabelStyle);
+			float globeOffsetY = globeGroup.TitleHeight * 0.36f;
 			Vector2 globeSize = new Vector2(445f, 232f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
 			MyGuiControlImage globeImage = new MyGuiControlImage(new Vector2?(new Vector2(0f, globeOffsetY)), new Vector2?(globeSize), null, m_globeMapBackground, null, null, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER);
 			string[] styleNames = new string[6] {
@@ -491,26 +491,26 @@ namespace Medieval.GUI.Ingame.Map {
 			for (int i = 0; i < 6; i++) {
 				// All six buttons share the same position and size over the globe image. Each
 				// one's style decides which part responds and is drawn.
-				MyGuiControlImageButton myGuiControlImageButton = new MyGuiControlImageButton("Button", new Vector2?(new Vector2(0f, globeOffsetY)), new Vector2?(globeSize));
+				MyGuiControlImageButton faceButton = new MyGuiControlImageButton("Button", new Vector2?(new Vector2(0f, globeOffsetY)), new Vector2?(globeSize));
 				// The loop index is cast straight to Base6Directions.Direction, so the style names
 				// and kingdom names must stay in that enum's order.
-				myGuiControlImageButton.UserData = (Base6Directions.Direction)(byte)i;
-				myGuiControlImageButton.ButtonClicked += GlobeButtonPressed;
+				faceButton.UserData = (Base6Directions.Direction)(byte)i;
+				faceButton.ButtonClicked += GlobeButtonPressed;
 				// A style that is missing from the skin leaves the button with its default look
 				// instead of failing.
 				if (skin.ButtonStyles.TryGetValue(MyStringId.GetOrCompute(styleNames[i]), out MyGuiControlImageButton.StyleDefinition value)) {
-					myGuiControlImageButton.ApplyStyle(value);
+					faceButton.ApplyStyle(value);
 				}
-				myGuiControlImageButton.SetToolTip(kingdomNames[i]);
-				m_globeButtons.Add(myGuiControlImageButton);
-				myGuiControlParentWithTitle.Controls.Add(myGuiControlImageButton);
+				faceButton.SetToolTip(kingdomNames[i]);
+				m_globeButtons.Add(faceButton);
+				globeGroup.Controls.Add(faceButton);
 			}
-			myGuiControlParentWithTitle.Controls.Add(globeImage);
-			return myGuiControlParentWithTitle;
+			globeGroup.Controls.Add(globeImage);
+			return globeGroup;
 		}
 
-		private void GlobeButtonPressed(MyGuiControlImageButton myGuiControlImageButton) {
-			Base6Directions.Direction direction = (Base6Directions.Direction)myGuiControlImageButton.UserData;
+		private void GlobeButtonPressed(MyGuiControlImageButton pressedButton) {
+			Base6Directions.Direction direction = (Base6Directions.Direction)pressedButton.UserData;
 			if (MapControl != null) {
 				MapControl.SetKingdomView(direction);
 				UpdateGlobeButtons(direction);
@@ -521,17 +521,17 @@ namespace Medieval.GUI.Ingame.Map {
 
 		private void GenerateKingdomInfoGroup(MyGuiSkinDefinition skin) {
 			Vector2 infoGroupSize = new Vector2(0.32f, 0.27f);
-			MyGuiControlParentWithTitle myGuiControlParentWithTitle = new MyGuiControlParentWithTitle(new Vector2?(new Vector2(-0.28f, 0.243f)), new Vector2?(infoGroupSize), MyTexts.GetString(MyMedievalTexts.MapWindow_KingdomInformation), new Vector4?(MyGuiConstants.SCREEN_BACKGROUND_FADE_BLANK_DARK), null, MyTexts.GetString(MyMedievalTexts.MapWindow_KingdomInformationTooltip)) {
+			MyGuiControlParentWithTitle kingdomInfoGroup = new MyGuiControlParentWithTitle(new Vector2?(new Vector2(-0.28f, 0.243f)), new Vector2?(infoGroupSize), MyTexts.GetString(MyMedievalTexts.MapWindow_KingdomInformation), new Vector4?(MyGuiConstants.SCREEN_BACKGROUND_FADE_BLANK_DARK), null, MyTexts.GetString(MyMedievalTexts.MapWindow_KingdomInformationTooltip)) {
 				TitleBackgroundTexture = m_titleBackground
 			};
-			myGuiControlParentWithTitle.ApplyLabelStyle(m_categoryLabelStyle);
-			Vector2 size = myGuiControlParentWithTitle.Size;
+			kingdomInfoGroup.ApplyLabelStyle(m_categoryLabelStyle);
+			Vector2 size = kingdomInfoGroup.Size;
 			// The frame is enlarged by 1.2 title heights so that the rows below the title still
 			// fit inside.
-			size.Y += myGuiControlParentWithTitle.TitleHeight * 1.2f;
-			myGuiControlParentWithTitle.Size = size;
-			float titleOffsetY = myGuiControlParentWithTitle.TitleHeight * 0.7f;
-			float rowGap = myGuiControlParentWithTitle.TitleHeight * 0.2f;
+			size.Y += kingdomInfoGroup.TitleHeight * 1.2f;
+			kingdomInfoGroup.Size = size;
+			float titleOffsetY = kingdomInfoGroup.TitleHeight * 0.7f;
+			float rowGap = kingdomInfoGroup.TitleHeight * 0.2f;
 			MyGuiControlParent bannerPanel = new MyGuiControlParent(new Vector2?(new Vector2(0f, (0f - infoGroupSize.Y) * 0.5f + titleOffsetY)), new Vector2?(new Vector2(infoGroupSize.X, infoGroupSize.Y * 0.34f)), new Vector4?(MyGuiConstants.SCREEN_BACKGROUND_FADE_BLANK_DARK), null) {
 				IsActiveControl = false,
 				OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_TOP,
@@ -576,11 +576,11 @@ namespace Medieval.GUI.Ingame.Map {
 				TextScale = 0.85f
 			};
 			thirdRow.Controls.Add(thirdRowLabel);
-			myGuiControlParentWithTitle.Controls.Add(bannerPanel);
-			myGuiControlParentWithTitle.Controls.Add(firstRow);
-			myGuiControlParentWithTitle.Controls.Add(secondRow);
-			myGuiControlParentWithTitle.Controls.Add(thirdRow);
-			Controls.Add(myGuiControlParentWithTitle);
+			kingdomInfoGroup.Controls.Add(bannerPanel);
+			kingdomInfoGroup.Controls.Add(firstRow);
+			kingdomInfoGroup.Controls.Add(secondRow);
+			kingdomInfoGroup.Controls.Add(thirdRow);
+			Controls.Add(kingdomInfoGroup);
 		}
 
 		private void UpdateGlobeButtons(Base6Directions.Direction direction) {
@@ -668,16 +668,16 @@ namespace Medieval.GUI.Ingame.Map {
 		}
 
 		private MyGuiControlImageButton AddButton(Vector2 size, string icon = null, MyStringId? tooltip = null, MyGuiControlImageButton.StyleDefinition style = null) {
-			MyGuiControlImageButton myGuiControlImageButton = new MyGuiControlImageButton("Button", null, new Vector2?(size));
+			MyGuiControlImageButton newButton = new MyGuiControlImageButton("Button", null, new Vector2?(size));
 			MyGuiSkinDefinition.IconStyleDefinition value;
 			// When the icon name is not in the skin, TryGetValue leaves the default value, and
 			// that is what is cast and assigned.
 			MyGuiSkinManager.Skin.IconStyles.TryGetValue(MyStringId.GetOrCompute(icon), out value);
-			myGuiControlImageButton.Icon = (MyGuiControlImageButton.ButtonIcon)value;
-			myGuiControlImageButton.SetToolTip(tooltip ?? MyStringId.NullOrEmpty);
+			newButton.Icon = (MyGuiControlImageButton.ButtonIcon)value;
+			newButton.SetToolTip(tooltip ?? MyStringId.NullOrEmpty);
 			// A style that is not given falls back to the screen's default button style.
-			myGuiControlImageButton.ApplyStyle(style ?? m_defaultButtonStyle);
-			return myGuiControlImageButton;
+			newButton.ApplyStyle(style ?? m_defaultButtonStyle);
+			return newButton;
 		}
 	}
 }
