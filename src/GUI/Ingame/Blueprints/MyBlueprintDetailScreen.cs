@@ -634,7 +634,7 @@ namespace Medieval.GUI.Ingame.Blueprints
         
         // HANDLES
 
-        private void HandleUpdateClicked(MyGuiControlImageButton obj)
+        private void HandleUpdateClicked(MyGuiControlImageButton editToggleButton)
         {
             // The same button switches between viewing and editing. In editing mode the
             // requirements panel is swapped for the local blueprint list, which supplies the files
@@ -651,7 +651,7 @@ namespace Medieval.GUI.Ingame.Blueprints
                 m_descriptionBox.Selectable = true;
                 m_descriptionBox.CanHaveFocus = true;
                 m_title.Enabled = true;
-                obj.Text = MyTexts.GetString(MyCommonTexts.Cancel);
+                editToggleButton.Text = MyTexts.GetString(MyCommonTexts.Cancel);
 
                 MyBlueprintManager.Static.RefreshLocalBlueprints();
             }
@@ -666,7 +666,7 @@ namespace Medieval.GUI.Ingame.Blueprints
                 m_descriptionBox.CanHaveFocus = false;
                 m_title.Enabled = false;
 
-                obj.Text = MyTexts.GetString(MyMedievalTexts.BlueprintDetailScreen_Update);
+                editToggleButton.Text = MyTexts.GetString(MyMedievalTexts.BlueprintDetailScreen_Update);
             }
         }
 
@@ -926,17 +926,17 @@ namespace Medieval.GUI.Ingame.Blueprints
                 versionLabel.ScrollbarPositionOffset = new Vector2(0.01f, 0.0f);
                 versionLabel.TextBoxAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_CENTER;
 
-                StringBuilder text = new StringBuilder(MyTexts.GetString(MyMedievalTexts.BlueprintDetailScreen_OldBlueprintWarning));
+                StringBuilder warningText = new StringBuilder(MyTexts.GetString(MyMedievalTexts.BlueprintDetailScreen_OldBlueprintWarning));
                 // The text is wrapped to the width left beside the label, and the width is then
                 // fixed to that value, so the measured height matches what is drawn.
-                StringBuilderExtensions.Autowrap(text, scrollSize, versionLabel.Font, versionLabel.TextScale);
-                var newsSize = MyFontHelper.MeasureString(versionLabel.Font, text, versionLabel.TextScale);
+                StringBuilderExtensions.Autowrap(warningText, scrollSize, versionLabel.Font, versionLabel.TextScale);
+                var newsSize = MyFontHelper.MeasureString(versionLabel.Font, warningText, versionLabel.TextScale);
                 newsSize.X = scrollSize;
                 // Extra height is added under the measured, wrapped text so that its last line is
                 // not clipped.
                 newsSize.Y += 0.02f;
                 versionLabel.Size = newsSize;
-                versionLabel.Text = text;
+                versionLabel.Text = warningText;
 
                 researchesLabelled.Size = new Vector2(m_errorPanel.Size.X - m_errorPanel.Padding.HorizontalSum, researchesLabelled.MinSize.Y + versionLabel.Size.Y);
                 researchesLabelled.Child = versionLabel;
@@ -1063,9 +1063,9 @@ namespace Medieval.GUI.Ingame.Blueprints
             
             if (m_descriptionBox != null)
             {
-                StringBuilder text = new StringBuilder(Blueprint.Description);
-                StringBuilderExtensions.Autowrap(text, m_descriptionBox.Size.X, m_descriptionBox.Font, m_descriptionBox.TextScale);
-                m_descriptionBox.Text = text;
+                StringBuilder descriptionText = new StringBuilder(Blueprint.Description);
+                StringBuilderExtensions.Autowrap(descriptionText, m_descriptionBox.Size.X, m_descriptionBox.Font, m_descriptionBox.TextScale);
+                m_descriptionBox.Text = descriptionText;
             }
             
             // Reconstruct the tags
@@ -1229,9 +1229,9 @@ namespace Medieval.GUI.Ingame.Blueprints
                 m_saveButton.Enabled = true;
         }
 
-        private void HandleTitleChanged(MyGuiControlTextbox obj)
+        private void HandleTitleChanged(MyGuiControlTextbox titleBox)
         {
-            if (obj.Text.CompareTo(Blueprint.Title) != 0)
+            if (titleBox.Text.CompareTo(Blueprint.Title) != 0)
                 m_saveButton.Enabled = true;
         }
         
@@ -1496,9 +1496,9 @@ namespace Medieval.GUI.Ingame.Blueprints
                 return button;
             }
             
-            void HandleItemClicked(MyGuiControlImageButton obj)
+            void HandleItemClicked(MyGuiControlImageButton itemButton)
             {
-                var blueprint = obj.UserData as MyBlueprintDetailController;
+                var blueprint = itemButton.UserData as MyBlueprintDetailController;
 
                 if (blueprint == null)
                     return;
