@@ -756,17 +756,17 @@ namespace Medieval.GUI.Ingame.Blueprints
 		/// The new bookmark type will be changed, the title of the page updated and a new query is executed with the new type.
 		/// </summary>
 		/// <param name="obj"></param>
-		private void OnBookmarkButtonClicked(MyGuiControlImageButton obj)
+		private void OnBookmarkButtonClicked(MyGuiControlImageButton clickedBookmark)
 		{
 			// Exactly one bookmark stays checked: the one that was clicked.
 			foreach (MyGuiControlImageButton bookmark in m_bookmarks)
 			{
-				bookmark.Checked = bookmark == obj;
+				bookmark.Checked = bookmark == clickedBookmark;
 			}
 
 			// UserData was set to the BookmarkType in CreateBookmark, so this cast relies on every
 			// bookmark having been created there.
-			m_selectedBookmarkType = (BookmarkType)obj.UserData;
+			m_selectedBookmarkType = (BookmarkType)clickedBookmark.UserData;
 			switch(m_selectedBookmarkType)
 			{
 				case BookmarkType.Default:
