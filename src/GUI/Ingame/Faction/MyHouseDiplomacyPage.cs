@@ -205,7 +205,7 @@ namespace Medieval.GUI.Ingame.Faction
             }
         }
 
-        private void diplomacyButton_ButtonClicked(MyGuiControlImageButton obj)
+        private void diplomacyButton_ButtonClicked(MyGuiControlImageButton clickedButton)
         {
             if (DisplayedFaction == null)
             {
@@ -214,7 +214,7 @@ namespace Medieval.GUI.Ingame.Faction
 
             // The transition was stored in UserData by CreateDiplomacyButton; anything else, or a
             // disabled transition, is ignored.
-            var transition = obj.UserData as MyDiplomaticStatusDefinition.Transition;
+            var transition = clickedButton.UserData as MyDiplomaticStatusDefinition.Transition;
             if (transition == null || !transition.Enabled)
             {
                 return;

@@ -500,7 +500,7 @@ namespace Medieval.GUI.Ingame.Faction
 			}
 		}
 
-		private void OnKickMemberClicked(MyGuiControlImageButton obj)
+		private void OnKickMemberClicked(MyGuiControlImageButton clickedButton)
 		{
 			if (DisplayedFaction == null)
 				return;
@@ -513,14 +513,14 @@ namespace Medieval.GUI.Ingame.Faction
 			// The target id comes from the button, which was set when the row was selected. It is
 			// captured before the confirm box, so a later selection change does not retarget the
 			// action.
-			long playerId = (long)obj.UserData;
+			long playerId = (long)clickedButton.UserData;
 			ShowConfirmBox(MyMedievalTexts.ScreenFaction_ConfirmKickMember, () =>
 			{
 				DisplayedFaction.KickMember(MySession.Static.LocalIdentityId, playerId);
 			});
 		}
 
-		private void OnPromoteMemberClicked(MyGuiControlImageButton obj)
+		private void OnPromoteMemberClicked(MyGuiControlImageButton clickedButton)
 		{
 			if (DisplayedFaction == null)
 				return;
@@ -533,7 +533,7 @@ namespace Medieval.GUI.Ingame.Faction
 					return;
 			}
 
-			long playerId = (long)obj.UserData;
+			long playerId = (long)clickedButton.UserData;
 
 			// Promoting oneself is refused locally, without a request. The result is passed to the
 			// usual result handler so the same error dialog is shown.
@@ -572,7 +572,7 @@ namespace Medieval.GUI.Ingame.Faction
 			MyGuiSandbox.AddScreen(newScreen);
 		}
 
-		private void OnAcceptApplicantClicked(MyGuiControlImageButton obj)
+		private void OnAcceptApplicantClicked(MyGuiControlImageButton clickedButton)
 		{
 			if (DisplayedFaction == null)
 				return;
@@ -582,7 +582,7 @@ namespace Medieval.GUI.Ingame.Faction
 			if (localMembersRank == null || !localMembersRank.HasPermission(FactionPermission.AcceptDeny))
 				return;
 
-			long playerId = (long)obj.UserData;
+			long playerId = (long)clickedButton.UserData;
 
 			ShowConfirmBox(MyMedievalTexts.ScreenFaction_ConfirmAcceptingMember, () =>
 			{
@@ -590,7 +590,7 @@ namespace Medieval.GUI.Ingame.Faction
 			});
 		}
 
-		private void OnRejectApplicantClicked(MyGuiControlImageButton obj)
+		private void OnRejectApplicantClicked(MyGuiControlImageButton clickedButton)
 		{
 			if (DisplayedFaction == null)
 				return;
@@ -600,7 +600,7 @@ namespace Medieval.GUI.Ingame.Faction
 			if (localMembersRank == null || !localMembersRank.HasPermission(FactionPermission.AcceptDeny))
 				return;
 
-			long playerId = (long)obj.UserData;
+			long playerId = (long)clickedButton.UserData;
 
 			ShowConfirmBox(MyMedievalTexts.ScreenFaction_ConfirmRejectMember, () =>
 			{
