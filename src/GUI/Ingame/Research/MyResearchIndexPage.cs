@@ -179,9 +179,9 @@ namespace Medieval.GUI.Ingame.Research
             return m_bookmarks;
         }
 
-        private void m_treeDetailPage_OnShowTreeClicked(MyResearchTreeDefinition obj)
+        private void m_treeDetailPage_OnShowTreeClicked(MyResearchTreeDefinition shownTree)
         {
-            DisplayedResearch = obj;
+            DisplayedResearch = shownTree;
             RefreshContents();
             // First() throws on a tree with no root nodes; the null check covers only a null first
             // entry.
