@@ -723,18 +723,18 @@ namespace Medieval.GUI.Ingame.Blueprints
 			{
 				if (tagsResult == MyGuiScreenMessageBox.ResultEnum.YES)
 				{
-					HashSet<string> hashSet = new HashSet<string>(outTags);
+					HashSet<string> publishTags = new HashSet<string>(outTags);
 					// Exactly one of "Vanilla" or "Modded" is added, based on RequiredMods when
 					// publishing; the set removes duplicates of tags already present.
 					if (RequiredMods.Count == 0)
 					{
-						hashSet.Add("Vanilla");
+						publishTags.Add("Vanilla");
 					}
 					else
 					{
-						hashSet.Add("Modded");
+						publishTags.Add("Modded");
 					}
-					outTags = hashSet.ToArray();
+					outTags = publishTags.ToArray();
 					MyWorkshop.PublishBlueprintAsync(folder, title, description, publishID, outTags, visibility, delegate (MyGameServiceCallResult result, ulong publishedFileId)
 					{
 						if (result == MyGameServiceCallResult.OK)
