@@ -1250,30 +1250,30 @@ namespace Medieval.GUI.Ingame.Search
 
             if (m_failReason != SearchFailReason.None)
             {
-                StringBuilder text = new StringBuilder();
+                StringBuilder errorText = new StringBuilder();
                 switch (m_failReason)
                 {
                     case SearchFailReason.SearchNotAvailable:
-                        text.Append(MyTexts.GetString(MyMedievalTexts.ScreenSearch_Error_SearchSystemUnavailable));
+                        errorText.Append(MyTexts.GetString(MyMedievalTexts.ScreenSearch_Error_SearchSystemUnavailable));
                         break;
 
                     case SearchFailReason.NoResultsReturned:
-                        text.Append(string.Format(MyTexts.GetString(MyMedievalTexts.ScreenSearch_Error_NoResultReturned), m_lastSearch));
+                        errorText.Append(string.Format(MyTexts.GetString(MyMedievalTexts.ScreenSearch_Error_NoResultReturned), m_lastSearch));
                         break;
 
                     case SearchFailReason.NotAvailableInSurvival:
-                        text.Append(MyTexts.GetString(MyMedievalTexts.ScreenSearch_Error_NotAvailableInSurvival));
+                        errorText.Append(MyTexts.GetString(MyMedievalTexts.ScreenSearch_Error_NotAvailableInSurvival));
                         break;
 
                     case SearchFailReason.NotResearched:
-                        text.Append(MyTexts.GetString(MyMedievalTexts.ScreenSearch_Error_NotResearched));
+                        errorText.Append(MyTexts.GetString(MyMedievalTexts.ScreenSearch_Error_NotResearched));
                         break;
                 }
 
                 // The error message is wrapped to the grid width, so long search text cannot spill
                 // outside the page.
-                text.Autowrap(m_itemGrid.Size.X, m_errorLabel.Font, m_errorLabel.TextScale);
-                m_errorLabel.Text = text.ToString();
+                errorText.Autowrap(m_itemGrid.Size.X, m_errorLabel.Font, m_errorLabel.TextScale);
+                m_errorLabel.Text = errorText.ToString();
             }
 
             m_prevButton.Enabled = m_maxPages > 1;
