@@ -69,7 +69,7 @@ namespace Medieval.GUI.Ingame.Map
 			backgroundColor.W *= transitionAlpha;
 			MyGuiManager.DrawSprite("Textures\\GUI\\Blank.dds", topBar, (Color)backgroundColor, true);
 			MyGuiManager.DrawSprite("Textures\\GUI\\Blank.dds", leftBar, (Color)backgroundColor, true);
-			StringBuilder stringBuilder = new StringBuilder("0");
+			StringBuilder labelText = new StringBuilder("0");
 			Vector2 leftStep = (m_leftRulerBottom - m_leftRulerTop) / (float)subdivisions;
 			Vector2 topStep = (m_topRulerRight - m_topRulerLeft) / (float)subdivisions;
 			// The first label sits half a step in from the start, at the centre of its cell; the
@@ -82,14 +82,14 @@ namespace Medieval.GUI.Ingame.Map
 			textColor = textColor.MultiplyAlpha(transitionAlpha);
 			for (int i = 0; i < subdivisions; i++)
 			{
-				stringBuilder.Clear();
-				stringBuilder.Append(i + 1);
-				MyFontHelper.DrawString(MyGuiConstants.DEFAULT_FONT, stringBuilder, leftLabelPos, 0.8f, new Color?(textColor), MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, false);
-				stringBuilder.Clear();
+				labelText.Clear();
+				labelText.Append(i + 1);
+				MyFontHelper.DrawString(MyGuiConstants.DEFAULT_FONT, labelText, leftLabelPos, 0.8f, new Color?(textColor), MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, false);
+				labelText.Clear();
 				// Column letters start at A, matching the column letters in the map's view
 				// description.
-				stringBuilder.Append((char)(65 + i));
-				MyFontHelper.DrawString(MyGuiConstants.DEFAULT_FONT, stringBuilder, topLabelPos, 0.8f, new Color?(textColor), MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, false);
+				labelText.Append((char)(65 + i));
+				MyFontHelper.DrawString(MyGuiConstants.DEFAULT_FONT, labelText, topLabelPos, 0.8f, new Color?(textColor), MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, false);
 				leftLabelPos += leftStep;
 				topLabelPos += topStep;
 			}
