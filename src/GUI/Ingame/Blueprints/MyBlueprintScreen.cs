@@ -755,7 +755,7 @@ namespace Medieval.GUI.Ingame.Blueprints
 		/// We have to deselect the previous button and select the right one.
 		/// The new bookmark type will be changed, the title of the page updated and a new query is executed with the new type.
 		/// </summary>
-		/// <param name="obj"></param>
+		/// <param name="clickedBookmark"></param>
 		private void OnBookmarkButtonClicked(MyGuiControlImageButton clickedBookmark)
 		{
 			// Exactly one bookmark stays checked: the one that was clicked.
