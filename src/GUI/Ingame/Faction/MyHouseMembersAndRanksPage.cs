@@ -306,9 +306,9 @@ namespace Medieval.GUI.Ingame.Faction
 			m_tableMembers.Add(memberRow);
 		}
 
-		private void OnMembersTableItemSelected(MyGuiControlTable arg1, MyGuiControlTable.EventArgs arg2)
+		private void OnMembersTableItemSelected(MyGuiControlTable membersTable, MyGuiControlTable.EventArgs eventArgs)
 		{
-			MyGuiControlTable.Row row = arg1.GetRow(arg2.RowIndex);
+			MyGuiControlTable.Row row = membersTable.GetRow(eventArgs.RowIndex);
 
 			// Handlers from the previous selection are removed first, so each click runs only the
 			// action for the row now selected. Removing a handler that was never added does
@@ -422,9 +422,9 @@ namespace Medieval.GUI.Ingame.Faction
 			}
 		}
 
-		private void OnMembersTableItemDoubleClicked(MyGuiControlTable arg1, MyGuiControlTable.EventArgs arg2)
+		private void OnMembersTableItemDoubleClicked(MyGuiControlTable membersTable, MyGuiControlTable.EventArgs eventArgs)
 		{
-			MyGuiControlTable.Row row = arg1.GetRow(arg2.RowIndex);
+			MyGuiControlTable.Row row = membersTable.GetRow(eventArgs.RowIndex);
 
 			// The add-rank row is checked first because its UserData is null and would otherwise
 			// hit the return below.
@@ -500,7 +500,7 @@ namespace Medieval.GUI.Ingame.Faction
 			}
 		}
 
-		private void OnKickMemberClicked(MyGuiControlImageButton obj)
+		private void OnKickMemberClicked(MyGuiControlImageButton clickedButton)
 		{
 			if (DisplayedFaction == null)
 				return;
@@ -513,14 +513,14 @@ namespace Medieval.GUI.Ingame.Faction
 			// The target id comes from the button, which was set when the row was selected. It is
 			// captured before the confirm box, so a later selection change does not retarget the
 			// action.
-			long playerId = (long)obj.UserData;
+			long playerId = (long)clickedButton.UserData;
 			ShowConfirmBox(MyMedievalTexts.ScreenFaction_ConfirmKickMember, () =>
 			{
 				DisplayedFaction.KickMember(MySession.Static.LocalIdentityId, playerId);
 			});
 		}
 
-		private void OnPromoteMemberClicked(MyGuiControlImageButton obj)
+		private void OnPromoteMemberClicked(MyGuiControlImageButton clickedButton)
 		{
 			if (DisplayedFaction == null)
 				return;
@@ -533,7 +533,7 @@ namespace Medieval.GUI.Ingame.Faction
 					return;
 			}
 
-			long playerId = (long)obj.UserData;
+			long playerId = (long)clickedButton.UserData;
 
 			// Promoting oneself is refused locally, without a request. The result is passed to the
 			// usual result handler so the same error dialog is shown.
@@ -572,7 +572,7 @@ namespace Medieval.GUI.Ingame.Faction
 			MyGuiSandbox.AddScreen(newScreen);
 		}
 
-		private void OnAcceptApplicantClicked(MyGuiControlImageButton obj)
+		private void OnAcceptApplicantClicked(MyGuiControlImageButton clickedButton)
 		{
 			if (DisplayedFaction == null)
 				return;
@@ -582,7 +582,7 @@ namespace Medieval.GUI.Ingame.Faction
 			if (localMembersRank == null || !localMembersRank.HasPermission(FactionPermission.AcceptDeny))
 				return;
 
-			long playerId = (long)obj.UserData;
+			long playerId = (long)clickedButton.UserData;
 
 			ShowConfirmBox(MyMedievalTexts.ScreenFaction_ConfirmAcceptingMember, () =>
 			{
@@ -590,7 +590,7 @@ namespace Medieval.GUI.Ingame.Faction
 			});
 		}
 
-		private void OnRejectApplicantClicked(MyGuiControlImageButton obj)
+		private void OnRejectApplicantClicked(MyGuiControlImageButton clickedButton)
 		{
 			if (DisplayedFaction == null)
 				return;
@@ -600,7 +600,7 @@ namespace Medieval.GUI.Ingame.Faction
 			if (localMembersRank == null || !localMembersRank.HasPermission(FactionPermission.AcceptDeny))
 				return;
 
-			long playerId = (long)obj.UserData;
+			long playerId = (long)clickedButton.UserData;
 
 			ShowConfirmBox(MyMedievalTexts.ScreenFaction_ConfirmRejectMember, () =>
 			{

@@ -52,8 +52,7 @@ namespace Medieval.GUI.Ingame.Map
             /// </summary>
             public static implicit operator Vector3(Pixel pix)
             {
-                Vector3 retVal = new Vector3(pix.Red, pix.Green, pix.Blue) * (1.0f / 255);
-                return retVal;
+                return new Vector3(pix.Red, pix.Green, pix.Blue) * (1.0f / 255);
             }
 
             public static implicit operator VRageMath.Color(Pixel pix)
@@ -81,8 +80,7 @@ namespace Medieval.GUI.Ingame.Map
 
             public static implicit operator Vector4(Pixel pix)
             {
-                Vector4 retVal = new Vector4(pix.Red, pix.Green, pix.Blue, pix.Alpha) * (1.0f / 255);
-                return retVal;
+                return new Vector4(pix.Red, pix.Green, pix.Blue, pix.Alpha) * (1.0f / 255);
             }
 
             /// <summary>
@@ -173,12 +171,12 @@ namespace Medieval.GUI.Ingame.Map
 
             public static Pixel operator /(Pixel value1, float divider)
             {
-                float num = 1f / divider;
+                float inverseDivider = 1f / divider;
                 Pixel returnval;
-                returnval.Red = (byte)(value1.Red * num);
-                returnval.Green = (byte)(value1.Green * num);
-                returnval.Blue = (byte)(value1.Blue * num);
-                returnval.Alpha = (byte)(value1.Alpha * num);
+                returnval.Red = (byte)(value1.Red * inverseDivider);
+                returnval.Green = (byte)(value1.Green * inverseDivider);
+                returnval.Blue = (byte)(value1.Blue * inverseDivider);
+                returnval.Alpha = (byte)(value1.Alpha * inverseDivider);
                 return returnval;
             }
 
