@@ -161,19 +161,19 @@ namespace Medieval.GUI.MainMenu
                 m_icon.SetTextures(scenario.Icons);
                 m_descriptionLabel.Text = scenario.DescriptionText;
                 MyTooltip myTooltip = null;
-                float num = 0f;
+                float tooltipAspect = 0f;
                 // Rewraps the description at widths of 0.2, 0.3 and so on, stopping once the
                 // tooltip's width-to-height ratio reaches 0.75 or the width reaches 1. This keeps
                 // long descriptions from producing tall, narrow tooltips. The last tooltip built
                 // is the one used, even if it never reached 0.75.
-                for (float num2 = 0.2f; num < 0.75f && num2 < 1; num2 += 0.1f)
+                for (float wrapWidth = 0.2f; tooltipAspect < 0.75f && wrapWidth < 1; wrapWidth += 0.1f)
                 {
                     myTooltip = new MyTooltip();
                     StringBuilder stringBuilder = new StringBuilder(scenario.DescriptionText);
-                    stringBuilder.Autowrap(num2, myTooltip.BodyFont.Font, myTooltip.BodyFont.Size);
+                    stringBuilder.Autowrap(wrapWidth, myTooltip.BodyFont.Font, myTooltip.BodyFont.Size);
                     myTooltip.AddTitle(scenario.DisplayNameText);
                     myTooltip.AddLine(stringBuilder.ToString());
-                    num = myTooltip.Size.X / myTooltip.Size.Y;
+                    tooltipAspect = myTooltip.Size.X / myTooltip.Size.Y;
                 }
                 SetToolTip(myTooltip);
             }
@@ -186,7 +186,7 @@ namespace Medieval.GUI.MainMenu
                 m_icon.SetTexture(item.Thumbnail);
                 m_descriptionLabel.Text = item.Description;
                 MyTooltip myTooltip = null;
-                float num = 0f;
+                float tooltipAspect = 0f;
                 string text = item.Description;
                 // Only the first 768 characters of a workshop description are wrapped. Each
                 // attempt in the loop below rebuilds and rewraps the full text, so this limits how
@@ -197,14 +197,14 @@ namespace Medieval.GUI.MainMenu
                 }
                 // Uses the same width search as the scenario constructor: the width grows by 0.1
                 // from 0.2 until the tooltip ratio reaches 0.75.
-                for (float num2 = 0.2f; num < 0.75f && num2 < 1; num2 += 0.1f)
+                for (float wrapWidth = 0.2f; tooltipAspect < 0.75f && wrapWidth < 1; wrapWidth += 0.1f)
                 {
                     myTooltip = new MyTooltip();
                     StringBuilder stringBuilder = new StringBuilder(text);
-                    stringBuilder.Autowrap(num2, myTooltip.BodyFont.Font, myTooltip.BodyFont.Size);
+                    stringBuilder.Autowrap(wrapWidth, myTooltip.BodyFont.Font, myTooltip.BodyFont.Size);
                     myTooltip.AddTitle(item.Title);
                     myTooltip.AddLine(stringBuilder.ToString());
-                    num = myTooltip.Size.X / myTooltip.Size.Y;
+                    tooltipAspect = myTooltip.Size.X / myTooltip.Size.Y;
                 }
                 SetToolTip(myTooltip);
             }
@@ -373,10 +373,10 @@ namespace Medieval.GUI.MainMenu
             // When override settings are supplied, they are edited in place of a fresh object
             // builder from the preset.
             m_preset = (overrideSettings ?? ((MyObjectBuilder_ScenarioPreset)preset.GetObjectBuilder()));
-            IEnumerable<MyScenarioDefinition> ofType = MyDefinitionManager.GetOfType<MyScenarioDefinition>();
-            if (ofType != null)
+            IEnumerable<MyScenarioDefinition> scenarioDefinitions = MyDefinitionManager.GetOfType<MyScenarioDefinition>();
+            if (scenarioDefinitions != null)
             {
-                foreach (MyScenarioDefinition item in ofType)
+                foreach (MyScenarioDefinition item in scenarioDefinitions)
                 {
                     if (item.Public)
                     {
@@ -404,10 +404,10 @@ namespace Medieval.GUI.MainMenu
             m_isTopScreen = true;
             m_checkpoint = checkpoint;
             m_checkpointPath = path;
-            IEnumerable<MyScenarioDefinition> ofType = MyDefinitionManager.GetOfType<MyScenarioDefinition>();
-            if (ofType != null)
+            IEnumerable<MyScenarioDefinition> scenarioDefinitions = MyDefinitionManager.GetOfType<MyScenarioDefinition>();
+            if (scenarioDefinitions != null)
             {
-                foreach (MyScenarioDefinition item in ofType)
+                foreach (MyScenarioDefinition item in scenarioDefinitions)
                 {
                     if (item.Public)
                     {
@@ -433,14 +433,14 @@ namespace Medieval.GUI.MainMenu
         public override void RecreateControls(bool constructor)
         {
             base.RecreateControls(constructor);
-            Vector2 vector = new Vector2(30f, 25f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
+            Vector2 spacing = new Vector2(30f, 25f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
             // Saved-world mode has no scenario column, so its panel is narrower: 840 instead of
             // 1400 optimal-size units.
-            float x = (m_checkpoint != null) ? 840 : 1400;
+            float panelWidth = (m_checkpoint != null) ? 840 : 1400;
             m_panel = new MyDecoratedPanel(MyDecoratedPanel.PanelStyle.PopupPanel);
-            m_panel.Size = new Vector2(x, 1100f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
+            m_panel.Size = new Vector2(panelWidth, 1100f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
             m_panel.OnTopRightButtonClicked += HandleCloseClicked;
-            m_panel.Layout = new MyHorizontalLayoutBehavior(MyVerticalAlignment.TOP, m_panel.Padding + new MyGuiBorderThickness(0f, 0f, 0f, vector.Y * 2f), vector.X);
+            m_panel.Layout = new MyHorizontalLayoutBehavior(MyVerticalAlignment.TOP, m_panel.Padding + new MyGuiBorderThickness(0f, 0f, 0f, spacing.Y * 2f), spacing.X);
             base.Controls.Add(m_panel);
             if (m_sourcePreset != null)
             {
@@ -463,77 +463,77 @@ namespace Medieval.GUI.MainMenu
             {
                 m_panel.Title = MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_Customize);
             }
-            MyLabelledControl myLabelledControl;
+            MyLabelledControl basicSettingsControl;
             // Preset mode shows Save Preset and Play. Saved-world mode shows Save and Cancel
             // instead, because editing a checkpoint only rewrites its settings.
             if (m_checkpoint == null)
             {
-                MyGuiControlImageButton myGuiControlImageButton = new MyGuiControlImageButton();
-                myGuiControlImageButton.ApplyStyle("DecoratedPanel_Button");
-                myGuiControlImageButton.Text = MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_Button_SavePreset);
-                myGuiControlImageButton.LayoutStyle = MyGuiControlLayoutStyle.Fixed;
-                myGuiControlImageButton.Size = new Vector2(300f, 60f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
-                myGuiControlImageButton.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_BOTTOM;
-                myGuiControlImageButton.Position = new Vector2(-0.25f * (m_panel.Size.X - m_panel.Padding.HorizontalSum), 0.5f * m_panel.Size.Y - 0.5f * m_panel.Padding.Bottom);
-                myGuiControlImageButton.ButtonClicked += HandleSavePresetClicked;
-                base.Controls.Add(myGuiControlImageButton);
-                MyGuiControlImageButton myGuiControlImageButton2 = new MyGuiControlImageButton();
-                myGuiControlImageButton2.ApplyStyle("DecoratedPanel_Button");
-                myGuiControlImageButton2.Text = MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_Button_Play);
-                myGuiControlImageButton2.LayoutStyle = MyGuiControlLayoutStyle.Fixed;
-                myGuiControlImageButton2.Size = new Vector2(300f, 60f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
-                myGuiControlImageButton2.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_BOTTOM;
-                myGuiControlImageButton2.Position = new Vector2(0.25f * (m_panel.Size.X - m_panel.Padding.HorizontalSum), 0.5f * m_panel.Size.Y - 0.5f * m_panel.Padding.Bottom);
-                myGuiControlImageButton2.ButtonClicked += HandlePlayPresetClicked;
-                base.Controls.Add(myGuiControlImageButton2);
+                MyGuiControlImageButton savePresetButton = new MyGuiControlImageButton();
+                savePresetButton.ApplyStyle("DecoratedPanel_Button");
+                savePresetButton.Text = MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_Button_SavePreset);
+                savePresetButton.LayoutStyle = MyGuiControlLayoutStyle.Fixed;
+                savePresetButton.Size = new Vector2(300f, 60f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
+                savePresetButton.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_BOTTOM;
+                savePresetButton.Position = new Vector2(-0.25f * (m_panel.Size.X - m_panel.Padding.HorizontalSum), 0.5f * m_panel.Size.Y - 0.5f * m_panel.Padding.Bottom);
+                savePresetButton.ButtonClicked += HandleSavePresetClicked;
+                base.Controls.Add(savePresetButton);
+                MyGuiControlImageButton playButton = new MyGuiControlImageButton();
+                playButton.ApplyStyle("DecoratedPanel_Button");
+                playButton.Text = MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_Button_Play);
+                playButton.LayoutStyle = MyGuiControlLayoutStyle.Fixed;
+                playButton.Size = new Vector2(300f, 60f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
+                playButton.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_BOTTOM;
+                playButton.Position = new Vector2(0.25f * (m_panel.Size.X - m_panel.Padding.HorizontalSum), 0.5f * m_panel.Size.Y - 0.5f * m_panel.Padding.Bottom);
+                playButton.ButtonClicked += HandlePlayPresetClicked;
+                base.Controls.Add(playButton);
             }
             else
             {
-                MyGuiControlImageButton myGuiControlImageButton3 = new MyGuiControlImageButton();
-                myGuiControlImageButton3.ApplyStyle("DecoratedPanel_Button");
-                myGuiControlImageButton3.Text = MyTexts.GetString(MyCommonTexts.ScreenMenuButtonSave);
-                myGuiControlImageButton3.LayoutStyle = MyGuiControlLayoutStyle.Fixed;
-                myGuiControlImageButton3.Size = new Vector2(200f, 60f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
-                myGuiControlImageButton3.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_BOTTOM;
-                myGuiControlImageButton3.Position = new Vector2(-0.25f * (m_panel.Size.X - m_panel.Padding.HorizontalSum), 0.5f * m_panel.Size.Y - 0.5f * m_panel.Padding.Bottom);
-                myGuiControlImageButton3.ButtonClicked += HandleSaveSettingsClicked;
-                base.Controls.Add(myGuiControlImageButton3);
-                MyGuiControlImageButton myGuiControlImageButton4 = new MyGuiControlImageButton();
-                myGuiControlImageButton4.ApplyStyle("DecoratedPanel_Button");
-                myGuiControlImageButton4.Text = MyTexts.GetString(MyCommonTexts.Cancel);
-                myGuiControlImageButton4.LayoutStyle = MyGuiControlLayoutStyle.Fixed;
-                myGuiControlImageButton4.Size = new Vector2(200f, 60f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
-                myGuiControlImageButton4.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_BOTTOM;
-                myGuiControlImageButton4.Position = new Vector2(0.25f * (m_panel.Size.X - m_panel.Padding.HorizontalSum), 0.5f * m_panel.Size.Y - 0.5f * m_panel.Padding.Bottom);
-                myGuiControlImageButton4.ButtonClicked += HandleCancelClicked;
-                base.Controls.Add(myGuiControlImageButton4);
+                MyGuiControlImageButton saveButton = new MyGuiControlImageButton();
+                saveButton.ApplyStyle("DecoratedPanel_Button");
+                saveButton.Text = MyTexts.GetString(MyCommonTexts.ScreenMenuButtonSave);
+                saveButton.LayoutStyle = MyGuiControlLayoutStyle.Fixed;
+                saveButton.Size = new Vector2(200f, 60f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
+                saveButton.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_BOTTOM;
+                saveButton.Position = new Vector2(-0.25f * (m_panel.Size.X - m_panel.Padding.HorizontalSum), 0.5f * m_panel.Size.Y - 0.5f * m_panel.Padding.Bottom);
+                saveButton.ButtonClicked += HandleSaveSettingsClicked;
+                base.Controls.Add(saveButton);
+                MyGuiControlImageButton cancelButton = new MyGuiControlImageButton();
+                cancelButton.ApplyStyle("DecoratedPanel_Button");
+                cancelButton.Text = MyTexts.GetString(MyCommonTexts.Cancel);
+                cancelButton.LayoutStyle = MyGuiControlLayoutStyle.Fixed;
+                cancelButton.Size = new Vector2(200f, 60f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
+                cancelButton.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_BOTTOM;
+                cancelButton.Position = new Vector2(0.25f * (m_panel.Size.X - m_panel.Padding.HorizontalSum), 0.5f * m_panel.Size.Y - 0.5f * m_panel.Padding.Bottom);
+                cancelButton.ButtonClicked += HandleCancelClicked;
+                base.Controls.Add(cancelButton);
             }
             // The scenario list and preview exist only in preset mode. m_scenarioList and the
             // preview labels stay null for checkpoints, which is why OnShow checks m_scenarioList.
             if (m_checkpoint == null)
             {
-                MyGuiControlParent myGuiControlParent = new MyGuiControlParent();
-                myGuiControlParent.LayoutStyle = MyGuiControlLayoutStyle.Vertical;
-                myGuiControlParent.Layout = new MyVerticalLayoutBehavior(MyHorizontalAlignment.CENTER, null, vector.Y);
-                myGuiControlParent.Size = new Vector2(530f, 0f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
-                m_panel.Controls.Insert(m_panel.DecorationLayer, myGuiControlParent);
-                MyLabelledControl myLabelledControl2 = new MyLabelledControl(fillHorizontalSpace: true);
-                myLabelledControl2.Label = MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_MyLabelledControl_Preview);
-                myLabelledControl2.LayoutStyle = MyGuiControlLayoutStyle.Horizontal;
-                myLabelledControl2.Size = new Vector2(0f, 400f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
-                MyGuiControlParent myGuiControlParent2 = new MyGuiControlParent();
-                myGuiControlParent2.LayoutStyle = MyGuiControlLayoutStyle.Dynamic;
-                myGuiControlParent2.Layout = new MyVerticalLayoutBehavior(MyHorizontalAlignment.CENTER, new MyGuiBorderThickness(5f / MyGuiConstants.GUI_OPTIMAL_SIZE.X, 0f), 5f / MyGuiConstants.GUI_OPTIMAL_SIZE.Y);
-                myLabelledControl2.Child = myGuiControlParent2;
+                MyGuiControlParent scenarioColumn = new MyGuiControlParent();
+                scenarioColumn.LayoutStyle = MyGuiControlLayoutStyle.Vertical;
+                scenarioColumn.Layout = new MyVerticalLayoutBehavior(MyHorizontalAlignment.CENTER, null, spacing.Y);
+                scenarioColumn.Size = new Vector2(530f, 0f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
+                m_panel.Controls.Insert(m_panel.DecorationLayer, scenarioColumn);
+                MyLabelledControl previewControl = new MyLabelledControl(fillHorizontalSpace: true);
+                previewControl.Label = MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_MyLabelledControl_Preview);
+                previewControl.LayoutStyle = MyGuiControlLayoutStyle.Horizontal;
+                previewControl.Size = new Vector2(0f, 400f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
+                MyGuiControlParent previewContainer = new MyGuiControlParent();
+                previewContainer.LayoutStyle = MyGuiControlLayoutStyle.Dynamic;
+                previewContainer.Layout = new MyVerticalLayoutBehavior(MyHorizontalAlignment.CENTER, new MyGuiBorderThickness(5f / MyGuiConstants.GUI_OPTIMAL_SIZE.X, 0f), 5f / MyGuiConstants.GUI_OPTIMAL_SIZE.Y);
+                previewControl.Child = previewContainer;
                 m_selectedScenarioName = new MyGuiControlLabel();
                 m_selectedScenarioName.ApplyStyle("MainMenuLabel");
                 m_selectedScenarioName.Text = MyTexts.GetString(MyStringId.GetOrCompute("DisplayName_ArenaStart"));
-                myGuiControlParent2.Controls.Add(m_selectedScenarioName);
+                previewContainer.Controls.Add(m_selectedScenarioName);
                 m_selectedScenarioImage = new MyGuiControlImage();
                 m_selectedScenarioImage.SetTexture("Scenarios\\Planet\\Thumbnails\\Quickstart.png");
                 m_selectedScenarioImage.AspectRatio = 0.75f;
                 m_selectedScenarioImage.LayoutStyle = MyGuiControlLayoutStyle.Horizontal;
-                myGuiControlParent2.Controls.Add(m_selectedScenarioImage);
+                previewContainer.Controls.Add(m_selectedScenarioImage);
                 m_selectedScenarioDescription = new MyGuiControlLabel();
                 m_selectedScenarioDescription.ApplyStyle("ContextMenuSliderLabel");
                 m_selectedScenarioDescription.LayoutStyle = MyGuiControlLayoutStyle.Dynamic;
@@ -542,94 +542,94 @@ namespace Medieval.GUI.MainMenu
                 {
                     ((MyGuiControlLabel)control).Wordwrap(size.X);
                 };
-                myGuiControlParent2.Controls.Add(m_selectedScenarioDescription);
-                MyLabelledControl myLabelledControl3 = new MyLabelledControl(fillHorizontalSpace: true);
-                myLabelledControl3.Label = MyTexts.GetString(MyMedievalTexts.ScreenCustomWorld_ScenarioLabel);
-                myLabelledControl3.LayoutStyle = MyGuiControlLayoutStyle.Dynamic;
-                myGuiControlParent.Controls.Add(myLabelledControl3);
+                previewContainer.Controls.Add(m_selectedScenarioDescription);
+                MyLabelledControl scenarioListControl = new MyLabelledControl(fillHorizontalSpace: true);
+                scenarioListControl.Label = MyTexts.GetString(MyMedievalTexts.ScreenCustomWorld_ScenarioLabel);
+                scenarioListControl.LayoutStyle = MyGuiControlLayoutStyle.Dynamic;
+                scenarioColumn.Controls.Add(scenarioListControl);
                 m_scenarioList = new MyList();
                 m_scenarioList.LayoutStyle = MyGuiControlLayoutStyle.Dynamic;
                 m_scenarioList.Datasource = this;
                 m_scenarioList.Padding = 8f / MyGuiConstants.GUI_OPTIMAL_SIZE.Y;
                 m_scenarioList.OnItemSelected += HandleScenarioSelected;
-                myLabelledControl3.Child = m_scenarioList;
+                scenarioListControl.Child = m_scenarioList;
             }
-            myLabelledControl = new MyLabelledControl(fillHorizontalSpace: true);
-            myLabelledControl.Label = MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_MyLabelledControl_BasicSettings);
-            myLabelledControl.LayoutStyle = MyGuiControlLayoutStyle.Dynamic;
-            m_panel.Controls.Insert(m_panel.DecorationLayer, myLabelledControl);
-            MyGuiControlParent myGuiControlParent3 = new MyGuiControlParent();
-            myGuiControlParent3.LayoutStyle = MyGuiControlLayoutStyle.Dynamic;
-            myGuiControlParent3.Layout = new MyVerticalLayoutBehavior(MyHorizontalAlignment.LEFT, new MyGuiBorderThickness(vector.X, vector.Y), 5f / MyGuiConstants.GUI_OPTIMAL_SIZE.Y);
-            CreateLabel(myGuiControlParent3, MyTexts.GetString(MyCommonTexts.WorldSettings_GameMode), isTitle: true);
-            CreateLabel(myGuiControlParent3, MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_GameModeDescription), isTitle: false);
-            MyRadioButtonGroup<MyGameModeEnum> myRadioButtonGroup = new MyRadioButtonGroup<MyGameModeEnum>(MyStringId.GetOrCompute("CustomizePreset_ValueLabel"), MyStringId.GetOrCompute("ThinButton"));
-            myRadioButtonGroup.AddOption(MyGameModeEnum.Creative, MyTexts.GetString(MyCommonTexts.WorldSettings_GameModeCreative), MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_CreativeTooltip));
-            myRadioButtonGroup.AddOption(MyGameModeEnum.Survival, MyTexts.GetString(MyCommonTexts.WorldSettings_GameModeSurvival), MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_SurvivalTooltip));
-            myRadioButtonGroup.LayoutStyle = MyGuiControlLayoutStyle.Horizontal;
-            myRadioButtonGroup.Size = new Vector2(myGuiControlParent3.Size.X, 50f / MyGuiConstants.GUI_OPTIMAL_SIZE.Y);
-            myRadioButtonGroup.SelectedValue = Settings.GameMode;
-            myRadioButtonGroup.OnSelectedValueChanged += delegate(MyRadioButtonGroup<MyGameModeEnum> group, MyGameModeEnum value)
+            basicSettingsControl = new MyLabelledControl(fillHorizontalSpace: true);
+            basicSettingsControl.Label = MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_MyLabelledControl_BasicSettings);
+            basicSettingsControl.LayoutStyle = MyGuiControlLayoutStyle.Dynamic;
+            m_panel.Controls.Insert(m_panel.DecorationLayer, basicSettingsControl);
+            MyGuiControlParent basicSettingsContainer = new MyGuiControlParent();
+            basicSettingsContainer.LayoutStyle = MyGuiControlLayoutStyle.Dynamic;
+            basicSettingsContainer.Layout = new MyVerticalLayoutBehavior(MyHorizontalAlignment.LEFT, new MyGuiBorderThickness(spacing.X, spacing.Y), 5f / MyGuiConstants.GUI_OPTIMAL_SIZE.Y);
+            CreateLabel(basicSettingsContainer, MyTexts.GetString(MyCommonTexts.WorldSettings_GameMode), isTitle: true);
+            CreateLabel(basicSettingsContainer, MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_GameModeDescription), isTitle: false);
+            MyRadioButtonGroup<MyGameModeEnum> gameModeGroup = new MyRadioButtonGroup<MyGameModeEnum>(MyStringId.GetOrCompute("CustomizePreset_ValueLabel"), MyStringId.GetOrCompute("ThinButton"));
+            gameModeGroup.AddOption(MyGameModeEnum.Creative, MyTexts.GetString(MyCommonTexts.WorldSettings_GameModeCreative), MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_CreativeTooltip));
+            gameModeGroup.AddOption(MyGameModeEnum.Survival, MyTexts.GetString(MyCommonTexts.WorldSettings_GameModeSurvival), MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_SurvivalTooltip));
+            gameModeGroup.LayoutStyle = MyGuiControlLayoutStyle.Horizontal;
+            gameModeGroup.Size = new Vector2(basicSettingsContainer.Size.X, 50f / MyGuiConstants.GUI_OPTIMAL_SIZE.Y);
+            gameModeGroup.SelectedValue = Settings.GameMode;
+            gameModeGroup.OnSelectedValueChanged += delegate(MyRadioButtonGroup<MyGameModeEnum> group, MyGameModeEnum value)
             {
                 Settings.GameMode = value;
             };
-            myGuiControlParent3.Controls.Add(myRadioButtonGroup);
-            CreateVerticalSpacing(myGuiControlParent3);
-            CreateLabel(myGuiControlParent3, MyTexts.GetString(MyCommonTexts.WorldSettings_AutoSave), isTitle: true);
-            CreateLabel(myGuiControlParent3, MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_AutoSaveDescription), isTitle: false);
-            MyRadioButtonGroup<uint> myRadioButtonGroup2 = new MyRadioButtonGroup<uint>(MyStringId.GetOrCompute("CustomizePreset_ValueLabel"), MyStringId.GetOrCompute("ThinButton"));
-            myRadioButtonGroup2.AddOption(0u, MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_Off), MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_AutoSaveDisableTooltip));
-            myRadioButtonGroup2.AddOption(5u, "05", string.Format(MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_AutoSaveEveryXTooltip), "5"));
-            myRadioButtonGroup2.AddOption(15u, "15", string.Format(MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_AutoSaveEveryXTooltip), "15"));
-            myRadioButtonGroup2.AddOption(30u, "30", string.Format(MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_AutoSaveEveryXTooltip), "30"));
-            myRadioButtonGroup2.AddOption(60u, "60", MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_AutoSaveHourlyTooltip));
-            myRadioButtonGroup2.Label = MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_Minutes);
-            myRadioButtonGroup2.LayoutStyle = MyGuiControlLayoutStyle.Horizontal;
-            myRadioButtonGroup2.Size = new Vector2(myGuiControlParent3.Size.X, 50f / MyGuiConstants.GUI_OPTIMAL_SIZE.Y);
-            myRadioButtonGroup2.SelectedValue = Settings.AutoSaveInMinutes;
-            myRadioButtonGroup2.OnSelectedValueChanged += delegate(MyRadioButtonGroup<uint> group, uint value)
+            basicSettingsContainer.Controls.Add(gameModeGroup);
+            CreateVerticalSpacing(basicSettingsContainer);
+            CreateLabel(basicSettingsContainer, MyTexts.GetString(MyCommonTexts.WorldSettings_AutoSave), isTitle: true);
+            CreateLabel(basicSettingsContainer, MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_AutoSaveDescription), isTitle: false);
+            MyRadioButtonGroup<uint> autoSaveGroup = new MyRadioButtonGroup<uint>(MyStringId.GetOrCompute("CustomizePreset_ValueLabel"), MyStringId.GetOrCompute("ThinButton"));
+            autoSaveGroup.AddOption(0u, MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_Off), MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_AutoSaveDisableTooltip));
+            autoSaveGroup.AddOption(5u, "05", string.Format(MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_AutoSaveEveryXTooltip), "5"));
+            autoSaveGroup.AddOption(15u, "15", string.Format(MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_AutoSaveEveryXTooltip), "15"));
+            autoSaveGroup.AddOption(30u, "30", string.Format(MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_AutoSaveEveryXTooltip), "30"));
+            autoSaveGroup.AddOption(60u, "60", MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_AutoSaveHourlyTooltip));
+            autoSaveGroup.Label = MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_Minutes);
+            autoSaveGroup.LayoutStyle = MyGuiControlLayoutStyle.Horizontal;
+            autoSaveGroup.Size = new Vector2(basicSettingsContainer.Size.X, 50f / MyGuiConstants.GUI_OPTIMAL_SIZE.Y);
+            autoSaveGroup.SelectedValue = Settings.AutoSaveInMinutes;
+            autoSaveGroup.OnSelectedValueChanged += delegate(MyRadioButtonGroup<uint> group, uint value)
             {
                 Settings.AutoSaveInMinutes = value;
             };
-            myGuiControlParent3.Controls.Add(myRadioButtonGroup2);
-            CreateVerticalSpacing(myGuiControlParent3);
-            CreateLabel(myGuiControlParent3, MyTexts.GetString(MyCommonTexts.WorldSettings_OnlineMode), isTitle: true);
-            CreateLabel(myGuiControlParent3, MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_OnlineModeDescription), isTitle: false);
-            MyRadioButtonGroup<MyOnlineModeEnum> myRadioButtonGroup3 = new MyRadioButtonGroup<MyOnlineModeEnum>(MyStringId.GetOrCompute("CustomizePreset_ValueLabel"), MyStringId.GetOrCompute("ThinButton"));
-            myRadioButtonGroup3.AddOption(MyOnlineModeEnum.OFFLINE, MyTexts.GetString(MyCommonTexts.WorldSettings_OnlineModeOffline), MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_OfflineTooltip));
-            myRadioButtonGroup3.AddOption(MyOnlineModeEnum.PRIVATE, MyTexts.GetString(MyCommonTexts.WorldSettings_OnlineModePrivate), MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_PrivateTooltip));
-            myRadioButtonGroup3.AddOption(MyOnlineModeEnum.FRIENDS, MyTexts.GetString(MyCommonTexts.WorldSettings_OnlineModeFriends), MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_FriendsTooltip));
-            myRadioButtonGroup3.AddOption(MyOnlineModeEnum.PUBLIC, MyTexts.GetString(MyCommonTexts.WorldSettings_OnlineModePublic), MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_PublicTooltip));
-            myRadioButtonGroup3.LayoutStyle = MyGuiControlLayoutStyle.Horizontal;
-            myRadioButtonGroup3.Size = new Vector2(myGuiControlParent3.Size.X, 50f / MyGuiConstants.GUI_OPTIMAL_SIZE.Y);
-            myRadioButtonGroup3.SelectedValue = Settings.OnlineMode;
-            myRadioButtonGroup3.OnSelectedValueChanged += delegate(MyRadioButtonGroup<MyOnlineModeEnum> group, MyOnlineModeEnum value)
+            basicSettingsContainer.Controls.Add(autoSaveGroup);
+            CreateVerticalSpacing(basicSettingsContainer);
+            CreateLabel(basicSettingsContainer, MyTexts.GetString(MyCommonTexts.WorldSettings_OnlineMode), isTitle: true);
+            CreateLabel(basicSettingsContainer, MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_OnlineModeDescription), isTitle: false);
+            MyRadioButtonGroup<MyOnlineModeEnum> onlineModeGroup = new MyRadioButtonGroup<MyOnlineModeEnum>(MyStringId.GetOrCompute("CustomizePreset_ValueLabel"), MyStringId.GetOrCompute("ThinButton"));
+            onlineModeGroup.AddOption(MyOnlineModeEnum.OFFLINE, MyTexts.GetString(MyCommonTexts.WorldSettings_OnlineModeOffline), MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_OfflineTooltip));
+            onlineModeGroup.AddOption(MyOnlineModeEnum.PRIVATE, MyTexts.GetString(MyCommonTexts.WorldSettings_OnlineModePrivate), MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_PrivateTooltip));
+            onlineModeGroup.AddOption(MyOnlineModeEnum.FRIENDS, MyTexts.GetString(MyCommonTexts.WorldSettings_OnlineModeFriends), MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_FriendsTooltip));
+            onlineModeGroup.AddOption(MyOnlineModeEnum.PUBLIC, MyTexts.GetString(MyCommonTexts.WorldSettings_OnlineModePublic), MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_PublicTooltip));
+            onlineModeGroup.LayoutStyle = MyGuiControlLayoutStyle.Horizontal;
+            onlineModeGroup.Size = new Vector2(basicSettingsContainer.Size.X, 50f / MyGuiConstants.GUI_OPTIMAL_SIZE.Y);
+            onlineModeGroup.SelectedValue = Settings.OnlineMode;
+            onlineModeGroup.OnSelectedValueChanged += delegate(MyRadioButtonGroup<MyOnlineModeEnum> group, MyOnlineModeEnum value)
             {
                 Settings.OnlineMode = value;
             };
-            myGuiControlParent3.Controls.Add(myRadioButtonGroup3);
-            CreateVerticalSpacing(myGuiControlParent3);
-            CreateLabel(myGuiControlParent3, MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_MyLabelledControl_ManageMods), isTitle: true);
-            CreateLabel(myGuiControlParent3, MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_ModsDescription), isTitle: false);
-            MyGuiControlImageButton myGuiControlImageButton5 = new MyGuiControlImageButton();
-            myGuiControlImageButton5.ApplyStyle("DecoratedPanel_Button");
-            myGuiControlImageButton5.Text = MyTexts.GetString(MyCommonTexts.WorldSettings_Mods);
-            myGuiControlImageButton5.Size = new Vector2(300f, 50f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
-            myGuiControlImageButton5.ButtonClicked += ManageModsClicked;
-            myGuiControlParent3.Controls.Add(myGuiControlImageButton5);
-            CreateVerticalSpacing(myGuiControlParent3);
-            CreateLabel(myGuiControlParent3, MyTexts.GetString(MyMedievalTexts.NewWorld_SetupAdvancedSettings), isTitle: true);
-            CreateLabel(myGuiControlParent3, MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_AdvamcedSettingsDescription), isTitle: false);
-            MyGuiControlImageButton myGuiControlImageButton6 = new MyGuiControlImageButton();
-            myGuiControlImageButton6.ApplyStyle("DecoratedPanel_Button");
-            myGuiControlImageButton6.Text = MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_Button_Advanced);
-            myGuiControlImageButton6.Size = new Vector2(300f, 50f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
-            myGuiControlImageButton6.ButtonClicked += ManageAdvancedSettingsClicked;
-            myGuiControlParent3.Controls.Add(myGuiControlImageButton6);
-            myLabelledControl.Child = myGuiControlParent3;
+            basicSettingsContainer.Controls.Add(onlineModeGroup);
+            CreateVerticalSpacing(basicSettingsContainer);
+            CreateLabel(basicSettingsContainer, MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_MyLabelledControl_ManageMods), isTitle: true);
+            CreateLabel(basicSettingsContainer, MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_ModsDescription), isTitle: false);
+            MyGuiControlImageButton modsButton = new MyGuiControlImageButton();
+            modsButton.ApplyStyle("DecoratedPanel_Button");
+            modsButton.Text = MyTexts.GetString(MyCommonTexts.WorldSettings_Mods);
+            modsButton.Size = new Vector2(300f, 50f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
+            modsButton.ButtonClicked += ManageModsClicked;
+            basicSettingsContainer.Controls.Add(modsButton);
+            CreateVerticalSpacing(basicSettingsContainer);
+            CreateLabel(basicSettingsContainer, MyTexts.GetString(MyMedievalTexts.NewWorld_SetupAdvancedSettings), isTitle: true);
+            CreateLabel(basicSettingsContainer, MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_AdvamcedSettingsDescription), isTitle: false);
+            MyGuiControlImageButton advancedSettingsButton = new MyGuiControlImageButton();
+            advancedSettingsButton.ApplyStyle("DecoratedPanel_Button");
+            advancedSettingsButton.Text = MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_Button_Advanced);
+            advancedSettingsButton.Size = new Vector2(300f, 50f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
+            advancedSettingsButton.ButtonClicked += ManageAdvancedSettingsClicked;
+            basicSettingsContainer.Controls.Add(advancedSettingsButton);
+            basicSettingsControl.Child = basicSettingsContainer;
             // Runs the layout once now, so the SizeChanged handlers added by CreateLabel wrap the
             // labels to the container's real width.
-            myGuiControlParent3.Layout.RefreshLayout();
+            basicSettingsContainer.Layout.RefreshLayout();
         }
 
         protected override void OnShow()
@@ -716,12 +716,12 @@ namespace Medieval.GUI.MainMenu
             }
             // Without preset settings, the session starts with fresh Medieval settings in Survival
             // mode and FRIENDS online mode.
-            MyObjectBuilder_SessionSettings myObjectBuilder_SessionSettings = preset.Settings;
-            if (myObjectBuilder_SessionSettings == null)
+            MyObjectBuilder_SessionSettings sessionSettings = preset.Settings;
+            if (sessionSettings == null)
             {
-                myObjectBuilder_SessionSettings = MyObjectBuilderSerializer.CreateNewObject<MyObjectBuilder_MedievalSessionSettings>();
-                myObjectBuilder_SessionSettings.GameMode = MyGameModeEnum.Survival;
-                myObjectBuilder_SessionSettings.OnlineMode = MyOnlineModeEnum.FRIENDS;
+                sessionSettings = MyObjectBuilderSerializer.CreateNewObject<MyObjectBuilder_MedievalSessionSettings>();
+                sessionSettings.GameMode = MyGameModeEnum.Survival;
+                sessionSettings.OnlineMode = MyOnlineModeEnum.FRIENDS;
             }
             MyModSetup myModSetup = preset.Mods;
             if (myModSetup == null)
@@ -736,7 +736,7 @@ namespace Medieval.GUI.MainMenu
             }
             // Local mods are checked against the online mode. They are allowed only when the
             // session is offline.
-            if (!MyWorkshop.CheckLocalModsAllowed(myModSetup, myObjectBuilder_SessionSettings.OnlineMode == MyOnlineModeEnum.OFFLINE))
+            if (!MyWorkshop.CheckLocalModsAllowed(myModSetup, sessionSettings.OnlineMode == MyOnlineModeEnum.OFFLINE))
             {
                 MyMessageBox.Show(MyCommonTexts.DialogTextLocalModsDisabledInMultiplayer, MyCommonTexts.MessageBoxCaptionError, MyMessageBoxButtons.OK, MyMessageBoxIcon.Error, MyMessageBoxDefaultButton.Button1, null);
             }
@@ -747,7 +747,7 @@ namespace Medieval.GUI.MainMenu
                     // The session continues if downloading succeeded, or if it is offline and the
                     // mods can run without downloading. Otherwise the callback does nothing and no
                     // message is shown.
-                    if (result.Success || (myObjectBuilder_SessionSettings.OnlineMode == MyOnlineModeEnum.OFFLINE && MyWorkshop.CanRunOffline(myModSetup)))
+                    if (result.Success || (sessionSettings.OnlineMode == MyOnlineModeEnum.OFFLINE && MyWorkshop.CanRunOffline(myModSetup)))
                     {
                         MySessionLoadingHelper.CheckMismatchmods(result.MismatchMods, delegate(ResultEnum val)
                         {
@@ -759,7 +759,7 @@ namespace Medieval.GUI.MainMenu
                             }
                             else
                             {
-                                StartSession(preset, loadingScreenImage, myObjectBuilder_SessionSettings, myModSetup, result.Mods);
+                                StartSession(preset, loadingScreenImage, sessionSettings, myModSetup, result.Mods);
                             }
                         });
                     }
@@ -848,39 +848,39 @@ namespace Medieval.GUI.MainMenu
         /// </summary>
         private void UpdateSelectedItem(MyScenarioListElement item)
         {
-            MyScenarioDefinition myScenarioDefinition = item.UserData as MyScenarioDefinition;
-            if (myScenarioDefinition != null)
+            MyScenarioDefinition selectedScenario = item.UserData as MyScenarioDefinition;
+            if (selectedScenario != null)
             {
-                m_preset.BaseScenario = myScenarioDefinition.Id;
+                m_preset.BaseScenario = selectedScenario.Id;
                 // A workshop planet stays attached only while the scenario can host modded
                 // planets.
-                if (!myScenarioDefinition.SupportsModdedPlanets)
+                if (!selectedScenario.SupportsModdedPlanets)
                 {
                     m_preset.ModId = null;
                 }
                 m_preset.ModType = MyObjectBuilder_ScenarioPreset.ModTypes.None;
-                m_selectedScenarioName.Text = myScenarioDefinition.DisplayNameText;
+                m_selectedScenarioName.Text = selectedScenario.DisplayNameText;
                 // Assumes the scenario defines at least one icon.
-                m_selectedScenarioImage.SetTexture(myScenarioDefinition.Icons[0]);
-                m_selectedScenarioDescription.Text = myScenarioDefinition.DescriptionText;
+                m_selectedScenarioImage.SetTexture(selectedScenario.Icons[0]);
+                m_selectedScenarioDescription.Text = selectedScenario.DescriptionText;
                 m_selectedScenarioDescription.Wordwrap(item.Size.X);
-                m_preset.DisplayName = myScenarioDefinition.DisplayNameText;
+                m_preset.DisplayName = selectedScenario.DisplayNameText;
             }
             else
             {
-                MyWorkshopItem myWorkshopItem = item.UserData as MyWorkshopItem;
-                if (myWorkshopItem != null)
+                MyWorkshopItem selectedWorkshopItem = item.UserData as MyWorkshopItem;
+                if (selectedWorkshopItem != null)
                 {
                     // Every workshop entry is played on the shared custom-planet scenario, with
                     // the item recorded as the mod to load.
                     m_preset.BaseScenario = m_customPlanetScenario.Id;
-                    m_preset.ModId = myWorkshopItem.Id;
+                    m_preset.ModId = selectedWorkshopItem.Id;
                     m_preset.ModType = ((m_selectedEntry.EntryType == ScenarioEntry.EntryTypes.World) ? MyObjectBuilder_ScenarioPreset.ModTypes.World : MyObjectBuilder_ScenarioPreset.ModTypes.None);
-                    m_selectedScenarioName.Text = myWorkshopItem.Title;
-                    m_selectedScenarioImage.SetTexture(myWorkshopItem.Thumbnail);
-                    m_selectedScenarioDescription.Text = myWorkshopItem.Description;
+                    m_selectedScenarioName.Text = selectedWorkshopItem.Title;
+                    m_selectedScenarioImage.SetTexture(selectedWorkshopItem.Thumbnail);
+                    m_selectedScenarioDescription.Text = selectedWorkshopItem.Description;
                     m_selectedScenarioDescription.Wordwrap(item.Size.X);
-                    m_preset.DisplayName = myWorkshopItem.Title;
+                    m_preset.DisplayName = selectedWorkshopItem.Title;
                 }
             }
         }
@@ -902,10 +902,10 @@ namespace Medieval.GUI.MainMenu
 
         private void CreateVerticalSpacing(MyGuiControlParent settingsContainer)
         {
-            MyGuiControlParent myGuiControlParent = new MyGuiControlParent();
-            myGuiControlParent.Size = new Vector2(0f, 30f / MyGuiConstants.GUI_OPTIMAL_SIZE.Y);
-            myGuiControlParent.LayoutStyle = MyGuiControlLayoutStyle.Horizontal;
-            settingsContainer.Controls.Add(myGuiControlParent);
+            MyGuiControlParent spacer = new MyGuiControlParent();
+            spacer.Size = new Vector2(0f, 30f / MyGuiConstants.GUI_OPTIMAL_SIZE.Y);
+            spacer.LayoutStyle = MyGuiControlLayoutStyle.Horizontal;
+            settingsContainer.Controls.Add(spacer);
         }
 
         private void HandleCloseClicked(MyDecoratedPanel obj)
@@ -928,15 +928,15 @@ namespace Medieval.GUI.MainMenu
 
         private void ManageAdvancedSettingsClicked(MyGuiControlImageButton obj)
         {
-            MyAdvancedWorldSettingsScreen myAdvancedWorldSettingsScreen = new MyAdvancedWorldSettingsScreen();
+            MyAdvancedWorldSettingsScreen advancedScreen = new MyAdvancedWorldSettingsScreen();
             // The advanced screen reads and writes the same settings object. Values are copied
             // back only when the user presses OK.
-            myAdvancedWorldSettingsScreen.SetSettingsToControls(Settings as MyObjectBuilder_MedievalSessionSettings);
-            myAdvancedWorldSettingsScreen.OnOkButtonClicked += delegate
+            advancedScreen.SetSettingsToControls(Settings as MyObjectBuilder_MedievalSessionSettings);
+            advancedScreen.OnOkButtonClicked += delegate
             {
-                myAdvancedWorldSettingsScreen.GetSettingsFromControls(Settings as MyObjectBuilder_MedievalSessionSettings);
+                advancedScreen.GetSettingsFromControls(Settings as MyObjectBuilder_MedievalSessionSettings);
             };
-            MyGuiSandbox.AddScreen(myAdvancedWorldSettingsScreen);
+            MyGuiSandbox.AddScreen(advancedScreen);
         }
 
         private void ManageModsClicked(MyGuiControlImageButton obj)
@@ -983,26 +983,26 @@ namespace Medieval.GUI.MainMenu
                 }
                 return;
             }
-            MyScenarioPreset myScenarioPreset = new MyScenarioPreset();
-            myScenarioPreset.Init(m_preset, m_preset.Package);
-            string loadingScreenBackgroundScenario = MySessionLoadingHelper.GetLoadingScreenBackgroundScenario(myScenarioPreset.BaseScenario);
+            MyScenarioPreset scenarioPreset = new MyScenarioPreset();
+            scenarioPreset.Init(m_preset, m_preset.Package);
+            string loadingScreenBackgroundScenario = MySessionLoadingHelper.GetLoadingScreenBackgroundScenario(scenarioPreset.BaseScenario);
             if (string.IsNullOrWhiteSpace(loadingScreenBackgroundScenario))
             {
                 // When the scenario has no loading image, one is chosen at random from the
                 // inclusive index range. The upper bound gets +1 because GetRandomInt excludes its
                 // maximum. The index is padded to three digits, so 7 becomes "007".
-                int randomInt = MyUtils.GetRandomInt(MyPerGameSettings.GUI.LoadingScreenIndexRange.X, MyPerGameSettings.GUI.LoadingScreenIndexRange.Y + 1);
-                string arg = randomInt.ToString().PadLeft(3, '0');
-                loadingScreenBackgroundScenario = "Textures\\GUI\\Screens\\loading_background_" + arg + ".dds";
+                int backgroundIndex = MyUtils.GetRandomInt(MyPerGameSettings.GUI.LoadingScreenIndexRange.X, MyPerGameSettings.GUI.LoadingScreenIndexRange.Y + 1);
+                string paddedIndex = backgroundIndex.ToString().PadLeft(3, '0');
+                loadingScreenBackgroundScenario = "Textures\\GUI\\Screens\\loading_background_" + paddedIndex + ".dds";
             }
-            MyGuiScreenBlank myGuiScreenBlank = MyGuiSandbox.CreateScreen<MyGuiScreenBlank>(loadingScreenBackgroundScenario);
+            MyGuiScreenBlank loadingBackdrop = MyGuiSandbox.CreateScreen<MyGuiScreenBlank>(loadingScreenBackgroundScenario);
             // The session starts only after the blank backdrop is visible, so the loading image
             // shows during mod resolution.
-            myGuiScreenBlank.OnShown += delegate
+            loadingBackdrop.OnShown += delegate
             {
-                StartSession(myScenarioPreset, loadingScreenBackgroundScenario);
+                StartSession(scenarioPreset, loadingScreenBackgroundScenario);
             };
-            MyGuiSandbox.AddScreen(myGuiScreenBlank);
+            MyGuiSandbox.AddScreen(loadingBackdrop);
         }
 
         /// <summary>
@@ -1022,49 +1022,48 @@ namespace Medieval.GUI.MainMenu
             {
                 if (index == m_scenarioEntries.Count && m_activeQuery != null)
                 {
-                    MyGuiControlParent myGuiControlParent = new MyGuiControlParent
+                    MyGuiControlParent spinnerRow = new MyGuiControlParent
                     {
                         Size = size
                     };
-                    MyGuiControlRotatingWheel parent = new MyGuiControlRotatingWheel(null, null, 0.36f, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, "Textures\\GUI\\screens\\screen_loading_wheel.dds")
+                    MyGuiControlRotatingWheel loadingWheel = new MyGuiControlRotatingWheel(null, null, 0.36f, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, "Textures\\GUI\\screens\\screen_loading_wheel.dds")
                     {
                         OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER
                     };
-                    myGuiControlParent.Controls.Add(parent);
-                    return myGuiControlParent;
+                    spinnerRow.Controls.Add(loadingWheel);
+                    return spinnerRow;
                 }
                 return null;
             }
             ScenarioEntry scenarioEntry = m_scenarioEntries[index];
-            MyScenarioListElement myScenarioListElement = null;
+            MyScenarioListElement element = null;
             if (scenarioEntry.m_workshopItem != null)
             {
-                myScenarioListElement = new MyScenarioListElement(scenarioEntry.m_workshopItem);
-                MyScenarioListElement myScenarioListElement2 = myScenarioListElement;
+                element = new MyScenarioListElement(scenarioEntry.m_workshopItem);
                 ulong? modId = m_preset.ModId;
                 // A workshop row counts as selected when its id equals the preset's ModId. A null
                 // ModId is compared as 0, so it matches only an item whose id is 0.
-                myScenarioListElement2.Selected = (modId.HasValue ? modId.GetValueOrDefault() : 0uL) == scenarioEntry.m_workshopItem.Id;
+                element.Selected = (modId.HasValue ? modId.GetValueOrDefault() : 0uL) == scenarioEntry.m_workshopItem.Id;
             }
             else if (scenarioEntry.m_scenarioDefinition != null)
             {
-                myScenarioListElement = new MyScenarioListElement(scenarioEntry.m_scenarioDefinition);
-                myScenarioListElement.Selected = (m_preset.BaseScenario == scenarioEntry.m_scenarioDefinition.Id) && !m_preset.ModId.HasValue;
+                element = new MyScenarioListElement(scenarioEntry.m_scenarioDefinition);
+                element.Selected = (m_preset.BaseScenario == scenarioEntry.m_scenarioDefinition.Id) && !m_preset.ModId.HasValue;
             }
             // If an entry has neither a workshop item nor a scenario definition, the element is
             // still null at this point. ScenarioEntry's constructor accepts both as null.
-            myScenarioListElement.Size = size;
+            element.Size = size;
             // Building the row for the already-chosen scenario also makes it the current
             // selection. This is how the preview panel shows the preset's scenario before the user
             // clicks anything. Since rows are built whenever the list refreshes, each refresh runs
             // this again.
-            if (myScenarioListElement.Selected)
+            if (element.Selected)
             {
-                m_selectedListItem = myScenarioListElement;
+                m_selectedListItem = element;
                 m_selectedEntry = scenarioEntry;
                 UpdateSelectedItem(m_selectedListItem);
             }
-            return myScenarioListElement;
+            return element;
         }
     }
 }
