@@ -212,10 +212,10 @@ namespace Medieval.GUI.MainMenu.WorldOptions
 						{
 							// This is a copy, so removing matched ids leaves the caller's set
 							// untouched.
-							HashSet<ulong> hashSet = new HashSet<ulong>(worldModIds);
+							HashSet<ulong> unsubscribedIds = new HashSet<ulong>(worldModIds);
 							foreach (MyWorkshopItem subscribedMod in SubscribedMods)
 							{
-								if (hashSet.Remove(subscribedMod.Id))
+								if (unsubscribedIds.Remove(subscribedMod.Id))
 								{
 									WorldMods.Add(subscribedMod);
 								}
@@ -223,9 +223,9 @@ namespace Medieval.GUI.MainMenu.WorldOptions
 							// Only world mods that are missing from the subscriptions reach this
 							// fetch. When every world mod is subscribed, the extra request is
 							// skipped.
-							if (hashSet.Count > 0)
+							if (unsubscribedIds.Count > 0)
 							{
-								MyWorkshop.GetItemsBlocking(hashSet, WorldMods);
+								MyWorkshop.GetItemsBlocking(unsubscribedIds, WorldMods);
 							}
 						}
 					}
@@ -357,36 +357,36 @@ namespace Medieval.GUI.MainMenu.WorldOptions
 			m_mainPanel.Size = new Vector2(0.95f, 0.95f);
 			m_mainPanel.OnTopRightButtonClicked += HandleCloseScreen;
 			base.Controls.Add(m_mainPanel);
-			MyGuiControlParent myGuiControlParent = new MyGuiControlParent();
-			myGuiControlParent.LayoutStyle = MyGuiControlLayoutStyle.Score;
-			myGuiControlParent.Layout = new MyHorizontalLayoutBehavior(MyVerticalAlignment.Center);
-			m_mainPanel.Insert(myGuiControlParent);
-			MyGuiControlParent myGuiControlParent2 = new MyGuiControlParent();
-			myGuiControlParent2.LayoutStyle = MyGuiControlLayoutStyle.Score;
-			myGuiControlParent2.Layout = new MyVerticalLayoutBehavior(MyHorizontalAlignment.Left, null, 5f / MyGuiConstants.GUI_OPTIMAL_SIZE.Y);
-			myGuiControlParent.Controls.Add(myGuiControlParent2);
-			MyGuiControlParent myGuiControlParent3 = new MyGuiControlParent();
-			myGuiControlParent3.LayoutStyle = MyGuiControlLayoutStyle.Button;
-			myGuiControlParent3.Size = new Vector2(64f, 100f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
-			myGuiControlParent.Controls.Add(myGuiControlParent3);
-			MyGuiControlParent myGuiControlParent4 = new MyGuiControlParent();
-			myGuiControlParent4.LayoutStyle = MyGuiControlLayoutStyle.Score;
-			myGuiControlParent4.Layout = new MyVerticalLayoutBehavior(MyHorizontalAlignment.Left, null, 5f / MyGuiConstants.GUI_OPTIMAL_SIZE.Y);
-			myGuiControlParent.Controls.Add(myGuiControlParent4);
-			Vector2 position = new Vector2((0f - m_mainPanel.Size.X) / 2f + 0.0375f, (0f - m_mainPanel.Size.Y) / 2f + 0.1f);
-			Vector2 position2 = new Vector2(0.025f, (0f - m_mainPanel.Size.Y) / 2f + 0.1f);
-			MySearchBox mySearchBox = new MySearchBox(null, new Vector2(m_mainPanel.Size.X * 0.4375f, 0.04f));
-			mySearchBox.LayoutStyle = MyGuiControlLayoutStyle.Label;
-			mySearchBox.OnTextChanged += OnSearchTextChangedAvailable;
-			myGuiControlParent2.Controls.Add(mySearchBox);
-			MySeparatorControl mySeparatorControl = new MySeparatorControl();
-			mySeparatorControl.LayoutStyle = MyGuiControlLayoutStyle.Label;
-			mySeparatorControl.LineSize = 0.002f;
-			mySeparatorControl.Margin = 0.02f;
-			mySeparatorControl.Size = new Vector2(0.1f, 0.01f);
-			mySeparatorControl.ColorMask = new Color(62, 30, 0);
-			myGuiControlParent2.Controls.Add(mySeparatorControl);
-			myGuiControlParent2.Controls.Add(MakeLabel(position, MyCommonTexts.ScreenMods_AvailableMods, MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP));
+			MyGuiControlParent columnsContainer = new MyGuiControlParent();
+			columnsContainer.LayoutStyle = MyGuiControlLayoutStyle.Score;
+			columnsContainer.Layout = new MyHorizontalLayoutBehavior(MyVerticalAlignment.Center);
+			m_mainPanel.Insert(columnsContainer);
+			MyGuiControlParent availableColumn = new MyGuiControlParent();
+			availableColumn.LayoutStyle = MyGuiControlLayoutStyle.Score;
+			availableColumn.Layout = new MyVerticalLayoutBehavior(MyHorizontalAlignment.Left, null, 5f / MyGuiConstants.GUI_OPTIMAL_SIZE.Y);
+			columnsContainer.Controls.Add(availableColumn);
+			MyGuiControlParent arrowColumnGap = new MyGuiControlParent();
+			arrowColumnGap.LayoutStyle = MyGuiControlLayoutStyle.Button;
+			arrowColumnGap.Size = new Vector2(64f, 100f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
+			columnsContainer.Controls.Add(arrowColumnGap);
+			MyGuiControlParent activeColumn = new MyGuiControlParent();
+			activeColumn.LayoutStyle = MyGuiControlLayoutStyle.Score;
+			activeColumn.Layout = new MyVerticalLayoutBehavior(MyHorizontalAlignment.Left, null, 5f / MyGuiConstants.GUI_OPTIMAL_SIZE.Y);
+			columnsContainer.Controls.Add(activeColumn);
+			Vector2 availableLabelPosition = new Vector2((0f - m_mainPanel.Size.X) / 2f + 0.0375f, (0f - m_mainPanel.Size.Y) / 2f + 0.1f);
+			Vector2 activeLabelPosition = new Vector2(0.025f, (0f - m_mainPanel.Size.Y) / 2f + 0.1f);
+			MySearchBox searchBox = new MySearchBox(null, new Vector2(m_mainPanel.Size.X * 0.4375f, 0.04f));
+			searchBox.LayoutStyle = MyGuiControlLayoutStyle.Label;
+			searchBox.OnTextChanged += OnSearchTextChangedAvailable;
+			availableColumn.Controls.Add(searchBox);
+			MySeparatorControl availableSeparator = new MySeparatorControl();
+			availableSeparator.LayoutStyle = MyGuiControlLayoutStyle.Label;
+			availableSeparator.LineSize = 0.002f;
+			availableSeparator.Margin = 0.02f;
+			availableSeparator.Size = new Vector2(0.1f, 0.01f);
+			availableSeparator.ColorMask = new Color(62, 30, 0);
+			availableColumn.Controls.Add(availableSeparator);
+			availableColumn.Controls.Add(MakeLabel(availableLabelPosition, MyCommonTexts.ScreenMods_AvailableMods, MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP));
 			m_modsTableDisabled = new MyGuiControlTable();
 			m_modsTableDisabled.ApplyStyle(m_tableStyle);
 			m_modsTableDisabled.ColorMask = new Color(89, 63, 38, 255);
@@ -401,64 +401,64 @@ namespace Medieval.GUI.MainMenu.WorldOptions
 			m_modsTableDisabled.SetColumnComparison(1, SortMods);
 			m_modsTableDisabled.SetColumnName(1, MyTexts.Get(MyCommonTexts.Name));
 			m_modsTableDisabled.SetColumnAlign(2, MyGuiDrawAlignEnum.HORISONTAL_RIGHT_AND_VERTICAL_CENTER);
-			myGuiControlParent2.Controls.Add(m_modsTableDisabled);
-			MyHorizontalAnchoredControlParent myHorizontalAnchoredControlParent = new MyHorizontalAnchoredControlParent();
-			myHorizontalAnchoredControlParent.LayoutStyle = MyGuiControlLayoutStyle.Label;
+			availableColumn.Controls.Add(m_modsTableDisabled);
+			MyHorizontalAnchoredControlParent availableButtonsRow = new MyHorizontalAnchoredControlParent();
+			availableButtonsRow.LayoutStyle = MyGuiControlLayoutStyle.Label;
 			m_browsePublishButton = new MyGuiControlImageButton();
 			m_browsePublishButton.ApplyStyle("DecoratedPanel_Button");
 			m_browsePublishButton.ButtonClicked += OnBrowseWorkshopClick;
 			m_browsePublishButton.ShowTooltipWhenDisabled = true;
 			m_browsePublishButton.Text = MyTexts.GetString(MyCommonTexts.ScreenLoadSubscribedWorldBrowseWorkshop);
 			m_browsePublishButton.SetToolTip(MyCommonTexts.ToolTipWorkshopBrowseWorkshop);
-			myHorizontalAnchoredControlParent.LeftControl = m_browsePublishButton;
-			MyGuiControlImageButton myGuiControlImageButton = new MyGuiControlImageButton();
-			myGuiControlImageButton.ApplyStyle("DecoratedPanel_Button");
-			myGuiControlImageButton.ButtonClicked += OnRefreshClick;
-			myGuiControlImageButton.ShowTooltipWhenDisabled = true;
-			myGuiControlImageButton.Text = MyTexts.GetString(MyCommonTexts.Refresh);
-			myGuiControlImageButton.SetToolTip(MyCommonTexts.ToolTipWorkshopRefreshMod);
-			myHorizontalAnchoredControlParent.RightControl = myGuiControlImageButton;
-			MyGuiControlParent myGuiControlParent5 = new MyGuiControlParent();
-			myGuiControlParent5.Size = new Vector2(10f, 22f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
-			myGuiControlParent2.Controls.Add(myGuiControlParent5);
-			myHorizontalAnchoredControlParent.Size = new Vector2(0.2f, myGuiControlImageButton.Size.Y);
-			myGuiControlParent2.Controls.Add(myHorizontalAnchoredControlParent);
-			MyHorizontalAnchoredControlParent myHorizontalAnchoredControlParent2 = new MyHorizontalAnchoredControlParent();
-			myHorizontalAnchoredControlParent2.LayoutStyle = MyGuiControlLayoutStyle.Label;
-			myHorizontalAnchoredControlParent2.Size = new Vector2(0.2f, mySearchBox.Size.Y);
-			myGuiControlParent4.Controls.Add(myHorizontalAnchoredControlParent2);
-			MyGuiControlParent myGuiControlParent6 = new MyGuiControlParent();
-			myGuiControlParent6.LayoutStyle = MyGuiControlLayoutStyle.Score;
-			myGuiControlParent6.Layout = new MyHorizontalLayoutBehavior(MyVerticalAlignment.Center, null, 5f / MyGuiConstants.GUI_OPTIMAL_SIZE.X);
-			myHorizontalAnchoredControlParent2.LeftControl = myGuiControlParent6;
-			MyGuiControlCheckbox myGuiControlCheckbox = new MyGuiControlCheckbox();
-			myGuiControlCheckbox.ApplyStyle(MyGuiSkinManager.Skin.DefaultCheckbox);
+			availableButtonsRow.LeftControl = m_browsePublishButton;
+			MyGuiControlImageButton refreshButton = new MyGuiControlImageButton();
+			refreshButton.ApplyStyle("DecoratedPanel_Button");
+			refreshButton.ButtonClicked += OnRefreshClick;
+			refreshButton.ShowTooltipWhenDisabled = true;
+			refreshButton.Text = MyTexts.GetString(MyCommonTexts.Refresh);
+			refreshButton.SetToolTip(MyCommonTexts.ToolTipWorkshopRefreshMod);
+			availableButtonsRow.RightControl = refreshButton;
+			MyGuiControlParent availableButtonsSpacer = new MyGuiControlParent();
+			availableButtonsSpacer.Size = new Vector2(10f, 22f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
+			availableColumn.Controls.Add(availableButtonsSpacer);
+			availableButtonsRow.Size = new Vector2(0.2f, refreshButton.Size.Y);
+			availableColumn.Controls.Add(availableButtonsRow);
+			MyHorizontalAnchoredControlParent filterRow = new MyHorizontalAnchoredControlParent();
+			filterRow.LayoutStyle = MyGuiControlLayoutStyle.Label;
+			filterRow.Size = new Vector2(0.2f, searchBox.Size.Y);
+			activeColumn.Controls.Add(filterRow);
+			MyGuiControlParent showIncompatibleParent = new MyGuiControlParent();
+			showIncompatibleParent.LayoutStyle = MyGuiControlLayoutStyle.Score;
+			showIncompatibleParent.Layout = new MyHorizontalLayoutBehavior(MyVerticalAlignment.Center, null, 5f / MyGuiConstants.GUI_OPTIMAL_SIZE.X);
+			filterRow.LeftControl = showIncompatibleParent;
+			MyGuiControlCheckbox showIncompatibleCheckbox = new MyGuiControlCheckbox();
+			showIncompatibleCheckbox.ApplyStyle(MyGuiSkinManager.Skin.DefaultCheckbox);
 			// The height divided by 1.333 gives the checkbox a 3:4 width-to-height shape.
-			myGuiControlCheckbox.Size = new Vector2(mySearchBox.Size.Y / 1.33333337f, mySearchBox.Size.Y);
-			myGuiControlCheckbox.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP;
-			myGuiControlCheckbox.IsChecked = m_showIncompatibleMods;
-			myGuiControlCheckbox.OnCheckedChanged += OnShowCompatibleChanged;
-			myGuiControlParent6.Controls.Add(myGuiControlCheckbox);
-			MyGuiControlLabel myGuiControlLabel = new MyGuiControlLabel();
-			myGuiControlLabel.ApplyStyle(MyGuiSkinManager.Skin.DefaultLabel);
-			myGuiControlLabel.Text = MyTexts.GetString(MyMedievalTexts.ScreenMods_ShowIncompatibleMods);
-			myGuiControlParent6.Controls.Add(myGuiControlLabel);
-			MyGuiControlImageButton myGuiControlImageButton2 = new MyGuiControlImageButton();
-			myGuiControlImageButton2.ApplyStyle("DecoratedPanel_Button");
-			myGuiControlImageButton2.Size = new Vector2(myGuiControlImageButton2.Size.X, mySearchBox.Size.Y);
-			myGuiControlImageButton2.ButtonClicked += OnFiltersClicked;
-			myGuiControlImageButton2.ShowTooltipWhenDisabled = true;
-			myGuiControlImageButton2.Text = MyTexts.GetString(MyMedievalTexts.NewWorld_Filters);
-			myGuiControlImageButton2.SetToolTip(MyMedievalTexts.NewWorld_Filters);
-			myHorizontalAnchoredControlParent2.RightControl = myGuiControlImageButton2;
-			MySeparatorControl mySeparatorControl2 = new MySeparatorControl();
-			mySeparatorControl2.LayoutStyle = MyGuiControlLayoutStyle.Label;
-			mySeparatorControl2.LineSize = 0.002f;
-			mySeparatorControl2.Margin = 0.02f;
-			mySeparatorControl2.Size = new Vector2(0.1f, 0.01f);
-			mySeparatorControl2.ColorMask = new Color(62, 30, 0);
-			myGuiControlParent4.Controls.Add(mySeparatorControl2);
-			myGuiControlParent4.Controls.Add(MakeLabel(position2, MyCommonTexts.ScreenMods_ActiveMods, MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP));
+			showIncompatibleCheckbox.Size = new Vector2(searchBox.Size.Y / 1.33333337f, searchBox.Size.Y);
+			showIncompatibleCheckbox.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP;
+			showIncompatibleCheckbox.IsChecked = m_showIncompatibleMods;
+			showIncompatibleCheckbox.OnCheckedChanged += OnShowCompatibleChanged;
+			showIncompatibleParent.Controls.Add(showIncompatibleCheckbox);
+			MyGuiControlLabel showIncompatibleLabel = new MyGuiControlLabel();
+			showIncompatibleLabel.ApplyStyle(MyGuiSkinManager.Skin.DefaultLabel);
+			showIncompatibleLabel.Text = MyTexts.GetString(MyMedievalTexts.ScreenMods_ShowIncompatibleMods);
+			showIncompatibleParent.Controls.Add(showIncompatibleLabel);
+			MyGuiControlImageButton filtersButton = new MyGuiControlImageButton();
+			filtersButton.ApplyStyle("DecoratedPanel_Button");
+			filtersButton.Size = new Vector2(filtersButton.Size.X, searchBox.Size.Y);
+			filtersButton.ButtonClicked += OnFiltersClicked;
+			filtersButton.ShowTooltipWhenDisabled = true;
+			filtersButton.Text = MyTexts.GetString(MyMedievalTexts.NewWorld_Filters);
+			filtersButton.SetToolTip(MyMedievalTexts.NewWorld_Filters);
+			filterRow.RightControl = filtersButton;
+			MySeparatorControl activeSeparator = new MySeparatorControl();
+			activeSeparator.LayoutStyle = MyGuiControlLayoutStyle.Label;
+			activeSeparator.LineSize = 0.002f;
+			activeSeparator.Margin = 0.02f;
+			activeSeparator.Size = new Vector2(0.1f, 0.01f);
+			activeSeparator.ColorMask = new Color(62, 30, 0);
+			activeColumn.Controls.Add(activeSeparator);
+			activeColumn.Controls.Add(MakeLabel(activeLabelPosition, MyCommonTexts.ScreenMods_ActiveMods, MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP));
 			m_modsTableEnabled = new MyGuiControlTable();
 			m_modsTableEnabled.ApplyStyle(m_tableStyle);
 			m_modsTableEnabled.ColorMask = new Color(241, 241, 233, 220);
@@ -473,49 +473,49 @@ namespace Medieval.GUI.MainMenu.WorldOptions
 			m_modsTableEnabled.SetColumnComparison(1, SortMods);
 			m_modsTableEnabled.SetColumnName(1, MyTexts.Get(MyCommonTexts.Name));
 			m_modsTableEnabled.SetColumnAlign(2, MyGuiDrawAlignEnum.HORISONTAL_RIGHT_AND_VERTICAL_CENTER);
-			myGuiControlParent4.Controls.Add(m_modsTableEnabled);
-			MyGuiControlParent myGuiControlParent7 = new MyGuiControlParent();
-			myGuiControlParent7.Size = new Vector2(10f, 22f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
-			myGuiControlParent4.Controls.Add(myGuiControlParent7);
-			MyHorizontalAnchoredControlParent myHorizontalAnchoredControlParent3 = new MyHorizontalAnchoredControlParent();
-			myHorizontalAnchoredControlParent3.LayoutStyle = MyGuiControlLayoutStyle.Label;
-			MyGuiControlImageButton myGuiControlImageButton3 = new MyGuiControlImageButton();
-			myGuiControlImageButton3.ApplyStyle("DecoratedPanel_Button");
-			myGuiControlImageButton3.ButtonClicked += OnOkClick;
-			myGuiControlImageButton3.ShowTooltipWhenDisabled = true;
-			myGuiControlImageButton3.Text = MyTexts.GetString(MyCommonTexts.Ok);
-			myHorizontalAnchoredControlParent3.LeftControl = myGuiControlImageButton3;
-			MyGuiControlImageButton myGuiControlImageButton4 = new MyGuiControlImageButton();
-			myGuiControlImageButton4.ApplyStyle("DecoratedPanel_Button");
-			myGuiControlImageButton4.ButtonClicked += OnCancelClick;
-			myGuiControlImageButton4.ShowTooltipWhenDisabled = true;
-			myGuiControlImageButton4.Text = MyTexts.GetString(MyCommonTexts.Cancel);
-			myHorizontalAnchoredControlParent3.RightControl = myGuiControlImageButton4;
-			myHorizontalAnchoredControlParent3.Size = new Vector2(0.2f, myGuiControlImageButton3.Size.Y);
-			myGuiControlParent4.Controls.Add(myHorizontalAnchoredControlParent3);
-			float x = m_modsTableEnabled.Position.X - (m_modsTableDisabled.Position.X + m_modsTableDisabled.Size.X);
+			activeColumn.Controls.Add(m_modsTableEnabled);
+			MyGuiControlParent activeButtonsSpacer = new MyGuiControlParent();
+			activeButtonsSpacer.Size = new Vector2(10f, 22f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
+			activeColumn.Controls.Add(activeButtonsSpacer);
+			MyHorizontalAnchoredControlParent okCancelRow = new MyHorizontalAnchoredControlParent();
+			okCancelRow.LayoutStyle = MyGuiControlLayoutStyle.Label;
+			MyGuiControlImageButton okButton = new MyGuiControlImageButton();
+			okButton.ApplyStyle("DecoratedPanel_Button");
+			okButton.ButtonClicked += OnOkClick;
+			okButton.ShowTooltipWhenDisabled = true;
+			okButton.Text = MyTexts.GetString(MyCommonTexts.Ok);
+			okCancelRow.LeftControl = okButton;
+			MyGuiControlImageButton cancelButton = new MyGuiControlImageButton();
+			cancelButton.ApplyStyle("DecoratedPanel_Button");
+			cancelButton.ButtonClicked += OnCancelClick;
+			cancelButton.ShowTooltipWhenDisabled = true;
+			cancelButton.Text = MyTexts.GetString(MyCommonTexts.Cancel);
+			okCancelRow.RightControl = cancelButton;
+			okCancelRow.Size = new Vector2(0.2f, okButton.Size.Y);
+			activeColumn.Controls.Add(okCancelRow);
+			float tableGap = m_modsTableEnabled.Position.X - (m_modsTableDisabled.Position.X + m_modsTableDisabled.Size.X);
 			// The arrow column is centred in the gap between the two tables. It starts 4.75 button
 			// steps above the tables' vertical middle.
-			Vector2 vector = new Vector2(m_modsTableDisabled.Position.X + m_modsTableDisabled.Size.X + x / 2f, m_modsTableDisabled.Position.Y + m_modsTableDisabled.Size.Y / 2f - 4.75f * MyGuiConstants.MENU_BUTTONS_POSITION_DELTA.Y);
-			base.Controls.Add(m_moveUpButton = MakeButtonTiny(vector + 0f * MyGuiConstants.MENU_BUTTONS_POSITION_DELTA, MyCommonTexts.ToolTipScreenMods_MoveUp, MyStringId.GetOrCompute("ArrowSingleUp"), OnMoveUpClick));
-			base.Controls.Add(m_moveTopButton = MakeButtonTiny(vector + 1f * MyGuiConstants.MENU_BUTTONS_POSITION_DELTA, MyCommonTexts.ToolTipScreenMods_MoveTop, MyStringId.GetOrCompute("ArrowDoubleUp"), OnMoveTopClick));
-			base.Controls.Add(m_moveBottomButton = MakeButtonTiny(vector + 2f * MyGuiConstants.MENU_BUTTONS_POSITION_DELTA, MyCommonTexts.ToolTipScreenMods_MoveBottom, MyStringId.GetOrCompute("ArrowDoubleDown"), OnMoveBottomClick));
-			base.Controls.Add(m_moveDownButton = MakeButtonTiny(vector + 3f * MyGuiConstants.MENU_BUTTONS_POSITION_DELTA, MyCommonTexts.ToolTipScreenMods_MoveDown, MyStringId.GetOrCompute("ArrowSingleDown"), OnMoveDownClick));
-			base.Controls.Add(m_moveLeftButton = MakeButtonTiny(vector + 5f * MyGuiConstants.MENU_BUTTONS_POSITION_DELTA, MyCommonTexts.ToolTipScreenMods_MoveLeft, MyStringId.GetOrCompute("ArrowSingleLeft"), OnMoveLeftClick));
-			base.Controls.Add(m_moveLeftAllButton = MakeButtonTiny(vector + 6f * MyGuiConstants.MENU_BUTTONS_POSITION_DELTA, MyCommonTexts.ToolTipScreenMods_MoveLeftAll, MyStringId.GetOrCompute("ArrowDoubleLeft"), OnMoveLeftAllClick));
-			base.Controls.Add(m_moveRightAllButton = MakeButtonTiny(vector + 7f * MyGuiConstants.MENU_BUTTONS_POSITION_DELTA, MyCommonTexts.ToolTipScreenMods_MoveRightAll, MyStringId.GetOrCompute("ArrowDoubleRight"), OnMoveRightAllClick));
-			base.Controls.Add(m_moveRightButton = MakeButtonTiny(vector + 8f * MyGuiConstants.MENU_BUTTONS_POSITION_DELTA, MyCommonTexts.ToolTipScreenMods_MoveRight, MyStringId.GetOrCompute("ArrowSingleRight"), OnMoveRightClick));
+			Vector2 arrowColumnTop = new Vector2(m_modsTableDisabled.Position.X + m_modsTableDisabled.Size.X + tableGap / 2f, m_modsTableDisabled.Position.Y + m_modsTableDisabled.Size.Y / 2f - 4.75f * MyGuiConstants.MENU_BUTTONS_POSITION_DELTA.Y);
+			base.Controls.Add(m_moveUpButton = MakeButtonTiny(arrowColumnTop + 0f * MyGuiConstants.MENU_BUTTONS_POSITION_DELTA, MyCommonTexts.ToolTipScreenMods_MoveUp, MyStringId.GetOrCompute("ArrowSingleUp"), OnMoveUpClick));
+			base.Controls.Add(m_moveTopButton = MakeButtonTiny(arrowColumnTop + 1f * MyGuiConstants.MENU_BUTTONS_POSITION_DELTA, MyCommonTexts.ToolTipScreenMods_MoveTop, MyStringId.GetOrCompute("ArrowDoubleUp"), OnMoveTopClick));
+			base.Controls.Add(m_moveBottomButton = MakeButtonTiny(arrowColumnTop + 2f * MyGuiConstants.MENU_BUTTONS_POSITION_DELTA, MyCommonTexts.ToolTipScreenMods_MoveBottom, MyStringId.GetOrCompute("ArrowDoubleDown"), OnMoveBottomClick));
+			base.Controls.Add(m_moveDownButton = MakeButtonTiny(arrowColumnTop + 3f * MyGuiConstants.MENU_BUTTONS_POSITION_DELTA, MyCommonTexts.ToolTipScreenMods_MoveDown, MyStringId.GetOrCompute("ArrowSingleDown"), OnMoveDownClick));
+			base.Controls.Add(m_moveLeftButton = MakeButtonTiny(arrowColumnTop + 5f * MyGuiConstants.MENU_BUTTONS_POSITION_DELTA, MyCommonTexts.ToolTipScreenMods_MoveLeft, MyStringId.GetOrCompute("ArrowSingleLeft"), OnMoveLeftClick));
+			base.Controls.Add(m_moveLeftAllButton = MakeButtonTiny(arrowColumnTop + 6f * MyGuiConstants.MENU_BUTTONS_POSITION_DELTA, MyCommonTexts.ToolTipScreenMods_MoveLeftAll, MyStringId.GetOrCompute("ArrowDoubleLeft"), OnMoveLeftAllClick));
+			base.Controls.Add(m_moveRightAllButton = MakeButtonTiny(arrowColumnTop + 7f * MyGuiConstants.MENU_BUTTONS_POSITION_DELTA, MyCommonTexts.ToolTipScreenMods_MoveRightAll, MyStringId.GetOrCompute("ArrowDoubleRight"), OnMoveRightAllClick));
+			base.Controls.Add(m_moveRightButton = MakeButtonTiny(arrowColumnTop + 8f * MyGuiConstants.MENU_BUTTONS_POSITION_DELTA, MyCommonTexts.ToolTipScreenMods_MoveRight, MyStringId.GetOrCompute("ArrowSingleRight"), OnMoveRightClick));
 			// Step 4 is left empty to split the reorder buttons from the transfer buttons, and the
 			// whole column is then shifted down by 0.05.
-			Vector2 vector2 = new Vector2(0f, 0.05f);
-			m_moveUpButton.Position += vector2;
-			m_moveTopButton.Position += vector2;
-			m_moveBottomButton.Position += vector2;
-			m_moveDownButton.Position += vector2;
-			m_moveLeftButton.Position += vector2;
-			m_moveLeftAllButton.Position += vector2;
-			m_moveRightAllButton.Position += vector2;
-			m_moveRightButton.Position += vector2;
+			Vector2 arrowColumnShift = new Vector2(0f, 0.05f);
+			m_moveUpButton.Position += arrowColumnShift;
+			m_moveTopButton.Position += arrowColumnShift;
+			m_moveBottomButton.Position += arrowColumnShift;
+			m_moveDownButton.Position += arrowColumnShift;
+			m_moveLeftButton.Position += arrowColumnShift;
+			m_moveLeftAllButton.Position += arrowColumnShift;
+			m_moveRightAllButton.Position += arrowColumnShift;
+			m_moveRightButton.Position += arrowColumnShift;
 		}
 
 		private void HandleCloseScreen(MyDecoratedPanel obj)
@@ -543,15 +543,15 @@ namespace Medieval.GUI.MainMenu.WorldOptions
 
 		private MyGuiControlImageButton MakeButtonTiny(Vector2 position, MyStringId toolTip, MyStringId? icon, Action<MyGuiControlImageButton> onClick, Vector2? size = null)
 		{
-			MyGuiControlImageButton myGuiControlImageButton = new MyGuiControlImageButton("Button", position, size ?? (new Vector2(70f, 70f) * 0.75f / MyGuiConstants.GUI_OPTIMAL_SIZE), null, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, MyTexts.GetString(toolTip), null, 1f, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, MyGuiControlHighlightType.WHEN_CURSOR_OVER, onClick, GuiSounds.MouseClick, null, false, null, m_smallButtonStyle);
-			myGuiControlImageButton.DisabledColor = new Color(MyGuiConstants.DISABLED_CONTROL_COLOR_MASK_MULTIPLIER, 0.4f);
+			MyGuiControlImageButton button = new MyGuiControlImageButton("Button", position, size ?? (new Vector2(70f, 70f) * 0.75f / MyGuiConstants.GUI_OPTIMAL_SIZE), null, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, MyTexts.GetString(toolTip), null, 1f, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, MyGuiControlHighlightType.WHEN_CURSOR_OVER, onClick, GuiSounds.MouseClick, null, false, null, m_smallButtonStyle);
+			button.DisabledColor = new Color(MyGuiConstants.DISABLED_CONTROL_COLOR_MASK_MULTIPLIER, 0.4f);
 			if (icon.HasValue)
 			{
 				MyGuiSkinDefinition.IconStyleDefinition value = null;
 				MyGuiSkinManager.Skin.IconStyles.TryGetValue(icon.Value, out value);
-				myGuiControlImageButton.Icon = (MyGuiControlImageButton.ButtonIcon)value;
+				button.Icon = (MyGuiControlImageButton.ButtonIcon)value;
 			}
-			return myGuiControlImageButton;
+			return button;
 		}
 
 		/// <summary>
@@ -565,13 +565,13 @@ namespace Medieval.GUI.MainMenu.WorldOptions
 			{
 				// This relies on a selected row. The callers check SelectedRow or enable the
 				// buttons only when a row is selected.
-				ModItem modItem = m_modsTableDisabled.SelectedRow.UserData as ModItem;
-				m_cachedActiveMods.Add(modItem);
+				ModItem addedItem = m_modsTableDisabled.SelectedRow.UserData as ModItem;
+				m_cachedActiveMods.Add(addedItem);
 			}
 			else if (from == m_modsTableEnabled && to == m_modsTableDisabled)
 			{
-				ModItem modItem2 = m_modsTableEnabled.SelectedRow.UserData as ModItem;
-				m_cachedActiveMods.Remove(modItem2);
+				ModItem removedItem = m_modsTableEnabled.SelectedRow.UserData as ModItem;
+				m_cachedActiveMods.Remove(removedItem);
 			}
 			// Local mods sort before workshop mods, and each group is sorted by name with the
 			// current culture's comparison.
@@ -933,15 +933,15 @@ namespace Medieval.GUI.MainMenu.WorldOptions
 		/// </summary>
 		public override bool Update(bool hasFocus)
 		{
-			bool flag = m_selectedRow != null;
-			bool canMoveUp = flag && m_selectedTable.SelectedRowIndex > 0;
+			bool hasSelection = m_selectedRow != null;
+			bool canMoveUp = hasSelection && m_selectedTable.SelectedRowIndex > 0;
 			m_moveTopButton.Enabled = canMoveUp;
 			m_moveUpButton.Enabled = canMoveUp;
-			bool canMoveDown = flag && m_selectedTable.SelectedRowIndex < m_selectedTable.RowsCount - 1;
+			bool canMoveDown = hasSelection && m_selectedTable.SelectedRowIndex < m_selectedTable.RowsCount - 1;
 			m_moveBottomButton.Enabled = canMoveDown;
 			m_moveDownButton.Enabled = canMoveDown;
-			m_moveLeftButton.Enabled = (flag && m_selectedTable == m_modsTableEnabled);
-			m_moveRightButton.Enabled = (flag && m_selectedTable == m_modsTableDisabled);
+			m_moveLeftButton.Enabled = (hasSelection && m_selectedTable == m_modsTableEnabled);
+			m_moveRightButton.Enabled = (hasSelection && m_selectedTable == m_modsTableDisabled);
 			m_moveLeftAllButton.Enabled = (m_modsTableEnabled.RowsCount > 0);
 			m_moveRightAllButton.Enabled = (m_modsTableDisabled.RowsCount > 0);
 			return base.Update(hasFocus);
@@ -980,9 +980,9 @@ namespace Medieval.GUI.MainMenu.WorldOptions
 			{
 				CloseScreen();
 			};
-			MyProgressScreen myProgressScreen = MyProgressScreen.Create(MyTexts.GetString(MyCommonTexts.LoadingPleaseWait), cancelToken);
-			myProgressScreen.HookTask(StartAsyncDownload, FinishAsyncDownload);
-			MyGuiSandbox.AddScreen(myProgressScreen);
+			MyProgressScreen progressScreen = MyProgressScreen.Create(MyTexts.GetString(MyCommonTexts.LoadingPleaseWait), cancelToken);
+			progressScreen.HookTask(StartAsyncDownload, FinishAsyncDownload);
+			MyGuiSandbox.AddScreen(progressScreen);
 		}
 
 		/// <summary>
@@ -991,15 +991,15 @@ namespace Medieval.GUI.MainMenu.WorldOptions
 		/// </summary>
 		private IMyAsyncResult StartAsyncDownload()
 		{
-			HashSet<ulong> hashSet = new HashSet<ulong>();
+			HashSet<ulong> activeModIds = new HashSet<ulong>();
 			foreach (ModItem cachedActiveMod in m_cachedActiveMods)
 			{
 				if (cachedActiveMod.WorkshopId.HasValue)
 				{
-					hashSet.Add(cachedActiveMod.WorkshopId.Value);
+					activeModIds.Add(cachedActiveMod.WorkshopId.Value);
 				}
 			}
-			return new LoadListResult(hashSet);
+			return new LoadListResult(activeModIds);
 		}
 
 		/// <summary>
@@ -1049,8 +1049,8 @@ namespace Medieval.GUI.MainMenu.WorldOptions
 				foreach (ModItem cachedAvailableMod in m_cachedAvailableMods)
 				{
 					ulong? workshopId = cachedAvailableMod.WorkshopId;
-					ulong? num = publishedFileId;
-					if ((workshopId.GetValueOrDefault() == num.GetValueOrDefault()) & (workshopId.HasValue == num.HasValue) && !cachedAvailableMod.IsLocal)
+					ulong? searchedId = publishedFileId;
+					if ((workshopId.GetValueOrDefault() == searchedId.GetValueOrDefault()) & (workshopId.HasValue == searchedId.HasValue) && !cachedAvailableMod.IsLocal)
 					{
 						return cachedAvailableMod.SubscribedItem;
 					}
@@ -1060,9 +1060,9 @@ namespace Medieval.GUI.MainMenu.WorldOptions
 			{
 				foreach (ModItem cachedActiveMod in m_cachedActiveMods)
 				{
-					ulong? workshopId2 = cachedActiveMod.WorkshopId;
-					ulong? num = publishedFileId;
-					if ((workshopId2.GetValueOrDefault() == num.GetValueOrDefault()) & (workshopId2.HasValue == num.HasValue) && !cachedActiveMod.IsLocal)
+					ulong? activeWorkshopId = cachedActiveMod.WorkshopId;
+					ulong? searchedId = publishedFileId;
+					if ((activeWorkshopId.GetValueOrDefault() == searchedId.GetValueOrDefault()) & (activeWorkshopId.HasValue == searchedId.HasValue) && !cachedActiveMod.IsLocal)
 					{
 						return cachedActiveMod.SubscribedItem;
 					}
@@ -1117,10 +1117,10 @@ namespace Medieval.GUI.MainMenu.WorldOptions
 				if (!item.IsLocal)
 				{
 					ulong? workshopId = item.WorkshopId;
-					ulong? workshopId2 = cachedActiveMod.WorkshopId;
+					ulong? activeWorkshopId = cachedActiveMod.WorkshopId;
 					// Nullable equality written out: both ids must be absent, or both present and
 					// equal.
-					if ((workshopId.GetValueOrDefault() == workshopId2.GetValueOrDefault()) & (workshopId.HasValue == workshopId2.HasValue) && !cachedActiveMod.IsLocal)
+					if ((workshopId.GetValueOrDefault() == activeWorkshopId.GetValueOrDefault()) & (workshopId.HasValue == activeWorkshopId.HasValue) && !cachedActiveMod.IsLocal)
 					{
 						return true;
 					}
@@ -1154,16 +1154,16 @@ namespace Medieval.GUI.MainMenu.WorldOptions
 					// categories. This is an OR over categories, not an AND.
 					if (cachedAvailableMod.SubscribedItem != null && m_selectedCategories.Count > 0)
 					{
-						bool flag = false;
-						foreach (string value in cachedAvailableMod.SubscribedItem.Tags)
+						bool hasSelectedCategory = false;
+						foreach (string tag in cachedAvailableMod.SubscribedItem.Tags)
 						{
-							if (m_selectedCategories.Contains(value))
+							if (m_selectedCategories.Contains(tag))
 							{
-								flag = true;
+								hasSelectedCategory = true;
 								break;
 							}
 						}
-						if (!flag)
+						if (!hasSelectedCategory)
 						{
 							continue;
 						}
@@ -1171,10 +1171,9 @@ namespace Medieval.GUI.MainMenu.WorldOptions
 					MyTooltip modTooltip = GetModTooltip(cachedAvailableMod.ModPath, cachedAvailableMod.SubscribedItem);
 					MyGuiHighlightTexture? icon = (cachedAvailableMod.IsLocal ? MyGuiConstants.TEXTURE_ICON_MODS_LOCAL : MyGuiConstants.TEXTURE_ICON_MODS_WORKSHOP);
 					Color? colorMask = GetCompatibilityColor(modCompatibility);
-					string text = "  ";
 					MyGuiControlTable.Row row = new MyGuiControlTable.Row(cachedAvailableMod);
 					row.AddCell(new MyGuiControlTable.Cell(string.Empty, modTooltip, null, icon));
-					row.AddCell(new MyGuiControlTable.Cell(text + cachedAvailableMod.Name, modTooltip, colorMask));
+					row.AddCell(new MyGuiControlTable.Cell("  " + cachedAvailableMod.Name, modTooltip, colorMask));
 					row.AddCell(new MyGuiControlTable.Cell(cachedAvailableMod.VersionString, modTooltip, colorMask));
 					m_modsTableDisabled.Add(row);
 				}
@@ -1223,10 +1222,10 @@ namespace Medieval.GUI.MainMenu.WorldOptions
 		private bool CheckSearchAvailable(string name)
 		{
 			bool result = true;
-			string text = name.ToLower();
+			string lowerName = name.ToLower();
 			foreach (string searchAvailableMod in m_searchAvailableMods)
 			{
-				if (!text.Contains(searchAvailableMod.ToLower()))
+				if (!lowerName.Contains(searchAvailableMod.ToLower()))
 				{
 					result = false;
 					break;
@@ -1241,10 +1240,10 @@ namespace Medieval.GUI.MainMenu.WorldOptions
 		private bool CheckSearchActive(string name)
 		{
 			bool result = true;
-			string text = name.ToLower();
+			string lowerName = name.ToLower();
 			foreach (string searchActiveMod in m_searchActiveMods)
 			{
-				if (!text.Contains(searchActiveMod.ToLower()))
+				if (!lowerName.Contains(searchActiveMod.ToLower()))
 				{
 					result = false;
 					break;
@@ -1291,14 +1290,14 @@ namespace Medieval.GUI.MainMenu.WorldOptions
 				myTooltip.AddTitle(mod.Title);
 				if (!string.IsNullOrEmpty(mod.Description))
 				{
-					string text = mod.Description;
+					string description = mod.Description;
 					// Descriptions are cut to 128 characters plus an ellipsis to keep the tooltip
 					// small.
-					if (text.Length > 128)
+					if (description.Length > 128)
 					{
-						text = text.Substring(0, 128) + "…";
+						description = description.Substring(0, 128) + "…";
 					}
-					myTooltip.AddLine(text, m_tooltipBodyStyle);
+					myTooltip.AddLine(description, m_tooltipBodyStyle);
 				}
 			}
 			// Compatibility prefers the local path when one is given. With neither a path nor an
