@@ -127,26 +127,26 @@ namespace Medieval.GUI.MainMenu.Options
                     m_mouseAxesChanged.Remove(MyMouseAxes.OffsetX);
                     m_mouseAxesChanged.Remove(MyMouseAxes.OffsetY);
                     m_mouseAxesChanged.Remove(MyMouseAxes.Wheel);
-                    MyMouseAxes myMouseAxes = (MyMouseAxes)0;
+                    MyMouseAxes bestMouseAxis = (MyMouseAxes)0;
                     // Starting threshold: an axis must read above 12 in absolute value to be
                     // bound, and among several the one with the largest reading wins. With
                     // readings 5 and 20 only the second is taken.
-                    float num = 12f;
-                    foreach (MyMouseAxes item in m_mouseAxesChanged)
+                    float largestMouseReading = 12f;
+                    foreach (MyMouseAxes mouseAxis in m_mouseAxesChanged)
                     {
-                        float num2 = Math.Abs(MyInput.Static.GetInputAnalogValue(new VRage.Input.Input.MyInputValue(item)));
-                        if (num2 > num)
+                        float mouseReading = Math.Abs(MyInput.Static.GetInputAnalogValue(new VRage.Input.Input.MyInputValue(mouseAxis)));
+                        if (mouseReading > largestMouseReading)
                         {
-                            myMouseAxes = item;
-                            num = num2;
+                            bestMouseAxis = mouseAxis;
+                            largestMouseReading = mouseReading;
                         }
                     }
                     // The value 0 marks that no axis passed the threshold, so nothing is bound
                     // this frame.
-                    if (myMouseAxes != 0)
+                    if (bestMouseAxis != 0)
                     {
                         m_currentShortcut.Input.Source = VRage.Input.Input.MyInputSource.MouseAxis;
-                        m_currentShortcut.Input.KeyCode = (byte)myMouseAxes;
+                        m_currentShortcut.Input.KeyCode = (byte)bestMouseAxis;
                         if (SetShortcut())
                         {
                             return;
@@ -169,23 +169,23 @@ namespace Medieval.GUI.MainMenu.Options
                 MyInput.Static.GetJoystickAxesChanged(m_joystickAxesChanged);
                 if (m_joystickAxesChanged.Count > 0)
                 {
-                    MyJoystickAxes myJoystickAxes = (MyJoystickAxes)0;
+                    MyJoystickAxes bestJoystickAxis = MyJoystickAxes.None;
                     // Joystick axes need more than 0.1 in absolute value, which keeps a resting
                     // stick from being bound; the largest deflection above it is chosen.
-                    float num3 = 0.1f;
-                    foreach (MyJoystickAxes item2 in m_joystickAxesChanged)
+                    float largestJoystickReading = 0.1f;
+                    foreach (MyJoystickAxes joystickAxis in m_joystickAxesChanged)
                     {
-                        float num4 = Math.Abs(MyInput.Static.GetInputAnalogValue(new VRage.Input.Input.MyInputValue(item2)));
-                        if (num4 > num3)
+                        float joystickReading = Math.Abs(MyInput.Static.GetInputAnalogValue(new VRage.Input.Input.MyInputValue(joystickAxis)));
+                        if (joystickReading > largestJoystickReading)
                         {
-                            myJoystickAxes = item2;
-                            num3 = num4;
+                            bestJoystickAxis = joystickAxis;
+                            largestJoystickReading = joystickReading;
                         }
                     }
-                    if (myJoystickAxes != 0)
+                    if (bestJoystickAxis != 0)
                     {
                         m_currentShortcut.Input.Source = VRage.Input.Input.MyInputSource.JoystickAxis;
-                        m_currentShortcut.Input.KeyCode = (byte)myJoystickAxes;
+                        m_currentShortcut.Input.KeyCode = (byte)bestJoystickAxis;
                         if (SetShortcut())
                         {
                             return;
@@ -242,10 +242,10 @@ namespace Medieval.GUI.MainMenu.Options
             {
                 // Shows the combination captured so far, such as held modifiers, and falls back to
                 // the prompt while nothing is held.
-                string text = MyKeysToString.ToLocalizedString(m_currentShortcut);
-                if (!string.IsNullOrWhiteSpace(text))
+                string shortcutText = MyKeysToString.ToLocalizedString(m_currentShortcut);
+                if (!string.IsNullOrWhiteSpace(shortcutText))
                 {
-                    Text = text;
+                    Text = shortcutText;
                 }
                 else
                 {
@@ -392,44 +392,44 @@ namespace Medieval.GUI.MainMenu.Options
         public override void RecreateControls(bool constructor)
         {
             base.RecreateControls(constructor);
-            MyGuiCompositeTexture texture;
-            if (!MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarThumb"), out texture))
+            MyGuiCompositeTexture thumbTexture;
+            if (!MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarThumb"), out thumbTexture))
             {
-                texture = MyGuiConstants.TEXTURE_SCROLLBAR_V_THUMB;
+                thumbTexture = MyGuiConstants.TEXTURE_SCROLLBAR_V_THUMB;
             }
-            MyGuiCompositeTexture texture2;
-            if (!MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarThumbHighlight"), out texture2))
+            MyGuiCompositeTexture thumbHighlightTexture;
+            if (!MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarThumbHighlight"), out thumbHighlightTexture))
             {
-                texture2 = MyGuiConstants.TEXTURE_SCROLLBAR_V_THUMB_HIGHLIGHT;
+                thumbHighlightTexture = MyGuiConstants.TEXTURE_SCROLLBAR_V_THUMB_HIGHLIGHT;
             }
-            MyGuiCompositeTexture texture3;
-            if (!MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarBackground"), out texture3))
+            MyGuiCompositeTexture scrollbarBackgroundTexture;
+            if (!MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarBackground"), out scrollbarBackgroundTexture))
             {
-                texture3 = MyGuiConstants.TEXTURE_SCROLLBAR_V_BACKGROUND;
+                scrollbarBackgroundTexture = MyGuiConstants.TEXTURE_SCROLLBAR_V_BACKGROUND;
             }
-            MyDecoratedPanel myDecoratedPanel = new MyDecoratedPanel(MyDecoratedPanel.PanelStyle.Shadows);
-            myDecoratedPanel.Size = new Vector2(1f, 0.98f);
-            myDecoratedPanel.Title = MyTexts.GetString(MyMedievalTexts.ScreenBindings_Caption);
-            myDecoratedPanel.OnTopRightButtonClicked += HandleCloseScreen;
-            base.Controls.Add(myDecoratedPanel);
-            Vector2 value = new Vector2(-0.25f, -0.4f);
-            Vector2 value2 = new Vector2(0.02f, 0f);
-            m_tabManager = new MyTabManager(value, new Vector2(0.7f, 0.85f), Vector4.One)
+            MyDecoratedPanel panel = new MyDecoratedPanel(MyDecoratedPanel.PanelStyle.Shadows);
+            panel.Size = new Vector2(1f, 0.98f);
+            panel.Title = MyTexts.GetString(MyMedievalTexts.ScreenBindings_Caption);
+            panel.OnTopRightButtonClicked += HandleCloseScreen;
+            base.Controls.Add(panel);
+            Vector2 tabsPosition = new Vector2(-0.25f, -0.4f);
+            Vector2 tabListOffset = new Vector2(0.02f, 0f);
+            m_tabManager = new MyTabManager(tabsPosition, new Vector2(0.7f, 0.85f), Vector4.One)
             {
                 OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP
             };
-            m_tabController = new MyListbox(value - value2, new Vector2(0.2f, m_tabManager.Size.Y - MyGuiConstants.BACK_BUTTON_SIZE.Y * 2f), m_listboxStyle)
+            m_tabController = new MyListbox(tabsPosition - tabListOffset, new Vector2(0.2f, m_tabManager.Size.Y - MyGuiConstants.BACK_BUTTON_SIZE.Y * 2f), m_listboxStyle)
             {
                 OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_RIGHT_AND_VERTICAL_TOP
             };
             m_tabController.ApplyStyle(MyStringId.GetOrCompute("BindingsListBox"));
             m_tabController.Style.IconSize = new Vector2(32f, 32f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
             m_tabController.ItemsSelected += OnTabSelected;
-            m_tabController.ApplyScrollbarStyle(texture, texture2, texture3, new Color(255, 225, 178));
-            MyGuiControlLabel myGuiControlLabel = new MyGuiControlLabel(m_tabController.Position - new Vector2(m_tabController.Size.X, 0.01f), null, MyTexts.GetString(MyMedievalTexts.BindingOptionsScreen_Label_Categories));
-            myGuiControlLabel.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_BOTTOM;
-            myGuiControlLabel.ApplyStyle(MyGuiSkinManager.Skin.DefaultLabel);
-            myDecoratedPanel.Controls.Add(myGuiControlLabel);
+            m_tabController.ApplyScrollbarStyle(thumbTexture, thumbHighlightTexture, scrollbarBackgroundTexture, new Color(255, 225, 178));
+            MyGuiControlLabel categoriesLabel = new MyGuiControlLabel(m_tabController.Position - new Vector2(m_tabController.Size.X, 0.01f), null, MyTexts.GetString(MyMedievalTexts.BindingOptionsScreen_Label_Categories));
+            categoriesLabel.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_BOTTOM;
+            categoriesLabel.ApplyStyle(MyGuiSkinManager.Skin.DefaultLabel);
+            panel.Controls.Add(categoriesLabel);
             RefreshShortcuts();
             // Select the first category so a tab is visible right away; tabs exist only if
             // RefreshShortcuts found public categories.
@@ -440,13 +440,13 @@ namespace Medieval.GUI.MainMenu.Options
                     true
                 });
             }
-            Vector2 value3 = new Vector2(m_tabController.PositionX, m_tabManager.PositionY + m_tabManager.Size.Y);
-            Vector2 value4 = new Vector2(0.2f, MyGuiConstants.BACK_BUTTON_SIZE.Y);
-            MyGuiControlImageButton myGuiControlImageButton = new MyGuiControlImageButton("Button", value3, value4, null, MyGuiDrawAlignEnum.HORISONTAL_RIGHT_AND_VERTICAL_BOTTOM, null, MyTexts.Get(MyCommonTexts.Revert), 1f, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, MyGuiControlHighlightType.WHEN_ACTIVE, OnResetClicked);
-            myGuiControlImageButton.ApplyStyle(MyStringId.GetOrCompute("DecoratedPanel_Button"));
-            myDecoratedPanel.Controls.Add(m_tabManager);
-            myDecoratedPanel.Controls.Add(m_tabController);
-            myDecoratedPanel.Controls.Add(myGuiControlImageButton);
+            Vector2 revertButtonPosition = new Vector2(m_tabController.PositionX, m_tabManager.PositionY + m_tabManager.Size.Y);
+            Vector2 revertButtonSize = new Vector2(0.2f, MyGuiConstants.BACK_BUTTON_SIZE.Y);
+            MyGuiControlImageButton revertButton = new MyGuiControlImageButton("Button", revertButtonPosition, revertButtonSize, null, MyGuiDrawAlignEnum.HORISONTAL_RIGHT_AND_VERTICAL_BOTTOM, null, MyTexts.Get(MyCommonTexts.Revert), 1f, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, MyGuiControlHighlightType.WHEN_ACTIVE, OnResetClicked);
+            revertButton.ApplyStyle(MyStringId.GetOrCompute("DecoratedPanel_Button"));
+            panel.Controls.Add(m_tabManager);
+            panel.Controls.Add(m_tabController);
+            panel.Controls.Add(revertButton);
         }
 
         private void HandleCloseScreen(MyDecoratedPanel obj)
@@ -483,15 +483,15 @@ namespace Medieval.GUI.MainMenu.Options
                 controlTab.Value.Controls.Clear(true);
             }
             m_controlTabs.Clear();
-            IEnumerable<MyControlCategoryDefinition> ofType = MyDefinitionManager.GetOfType<MyControlCategoryDefinition>();
-            if (ofType == null)
+            IEnumerable<MyControlCategoryDefinition> categoryDefinitions = MyDefinitionManager.GetOfType<MyControlCategoryDefinition>();
+            if (categoryDefinitions == null)
             {
                 return;
             }
             // Counts only public categories, so tab indexes have no gaps where hidden categories
             // are skipped.
-            int num = 0;
-            foreach (MyControlCategoryDefinition item in ofType)
+            int tabIndex = 0;
+            foreach (MyControlCategoryDefinition item in categoryDefinitions)
             {
                 if (!item.Public)
                 {
@@ -501,115 +501,115 @@ namespace Medieval.GUI.MainMenu.Options
                 myTooltip.AddTitle(item.DisplayNameText);
                 myTooltip.AddLine(string.Empty);
                 myTooltip.AddLine(item.DescriptionText);
-                m_tabController.Add(new MyListbox.Item(item.DisplayNameText, myTooltip, item.Icons, num, null));
-                MyTab orCreateTab = m_tabManager.GetOrCreateTab(num);
-                orCreateTab.Caption = new StringBuilder(item.DisplayNameText);
-                orCreateTab.Border = new MyBorderStyle(true, 2, m_labelStyle != null ? (Color)m_labelStyle.TextColor : new Color(60, 32, 0));
-                m_controlTabs[item.Id.SubtypeId] = orCreateTab;
-                MyGridLayoutPanel myGridLayoutPanel = new MyGridLayoutPanel(orCreateTab.Position, orCreateTab.Size)
+                m_tabController.Add(new MyListbox.Item(item.DisplayNameText, myTooltip, item.Icons, tabIndex, null));
+                MyTab tab = m_tabManager.GetOrCreateTab(tabIndex);
+                tab.Caption = new StringBuilder(item.DisplayNameText);
+                tab.Border = new MyBorderStyle(true, 2, m_labelStyle != null ? (Color)m_labelStyle.TextColor : new Color(60, 32, 0));
+                m_controlTabs[item.Id.SubtypeId] = tab;
+                MyGridLayoutPanel grid = new MyGridLayoutPanel(tab.Position, tab.Size)
                 {
-                    OriginAlign = orCreateTab.OriginAlign
+                    OriginAlign = tab.OriginAlign
                 };
                 // Three columns, name and two binding slots, each a third of the tab width; the
                 // three title labels added below fill the first row.
-                myGridLayoutPanel.ItemSize = new Vector2(orCreateTab.Size.X / 3f, 0.05f);
-                myGridLayoutPanel.ForceItemResize = true;
-                myGridLayoutPanel.ConstraintType = MyGridLayoutPanel.Constraint.ColumnCount;
-                myGridLayoutPanel.ConstraintValue = 3u;
-                MyScrollablePanel myScrollablePanel = new MyScrollablePanel(myGridLayoutPanel);
-                myScrollablePanel.Position = orCreateTab.Position;
-                myScrollablePanel.Size = orCreateTab.Size;
-                myScrollablePanel.OriginAlign = orCreateTab.OriginAlign;
-                MyGuiCompositeTexture texture;
-                if (!MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarThumb"), out texture))
+                grid.ItemSize = new Vector2(tab.Size.X / 3f, 0.05f);
+                grid.ForceItemResize = true;
+                grid.ConstraintType = MyGridLayoutPanel.Constraint.ColumnCount;
+                grid.ConstraintValue = 3u;
+                MyScrollablePanel scrollPanel = new MyScrollablePanel(grid);
+                scrollPanel.Position = tab.Position;
+                scrollPanel.Size = tab.Size;
+                scrollPanel.OriginAlign = tab.OriginAlign;
+                MyGuiCompositeTexture thumbTexture;
+                if (!MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarThumb"), out thumbTexture))
                 {
-                    texture = MyGuiConstants.TEXTURE_SCROLLBAR_V_THUMB;
+                    thumbTexture = MyGuiConstants.TEXTURE_SCROLLBAR_V_THUMB;
                 }
-                MyGuiCompositeTexture texture2;
-                if (!MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarThumbHighlight"), out texture2))
+                MyGuiCompositeTexture thumbHighlightTexture;
+                if (!MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarThumbHighlight"), out thumbHighlightTexture))
                 {
-                    texture2 = MyGuiConstants.TEXTURE_SCROLLBAR_V_THUMB_HIGHLIGHT;
+                    thumbHighlightTexture = MyGuiConstants.TEXTURE_SCROLLBAR_V_THUMB_HIGHLIGHT;
                 }
-                MyGuiCompositeTexture texture3;
-                if (!MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarBackground"), out texture3))
+                MyGuiCompositeTexture scrollbarBackgroundTexture;
+                if (!MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarBackground"), out scrollbarBackgroundTexture))
                 {
-                    texture3 = MyGuiConstants.TEXTURE_SCROLLBAR_V_BACKGROUND;
+                    scrollbarBackgroundTexture = MyGuiConstants.TEXTURE_SCROLLBAR_V_BACKGROUND;
                 }
-                MyVScrollbar myVScrollbar = new MyVScrollbar(myScrollablePanel);
-                myVScrollbar.ScrollBarScale = 1f;
-                myScrollablePanel.VerticalScrollbar = myVScrollbar;
-                myScrollablePanel.ApplyScrollbarStyle(texture, texture2, texture3, new Color(255, 225, 178));
-                myScrollablePanel.ScrollbarOffset = new Vector2(0.01f, 0f);
-                myScrollablePanel.RefreshInternals();
-                MyGuiControlLabel myGuiControlLabel = new MyGuiControlLabel(null, null, MyTexts.GetString(MyMedievalTexts.ScreenBindings_ControlName));
-                myGuiControlLabel.TextVerticalAlignment = MyGuiControlLabel.MyTextVerticalAlignment.ControlsCenter;
-                myGuiControlLabel.ApplyStyle(m_titleLabelStyle);
-                MyGuiControlLabel myGuiControlLabel2 = new MyGuiControlLabel(null, null, MyTexts.GetString(MyMedievalTexts.ScreenBindings_Shortcut1));
-                myGuiControlLabel2.TextVerticalAlignment = MyGuiControlLabel.MyTextVerticalAlignment.ControlsCenter;
-                myGuiControlLabel2.ApplyStyle(m_titleLabelStyle);
-                MyGuiControlLabel myGuiControlLabel3 = new MyGuiControlLabel(null, null, MyTexts.GetString(MyMedievalTexts.ScreenBindings_Shortcut2));
-                myGuiControlLabel3.TextVerticalAlignment = MyGuiControlLabel.MyTextVerticalAlignment.ControlsCenter;
-                myGuiControlLabel3.ApplyStyle(m_titleLabelStyle);
-                orCreateTab.Controls.Add(myScrollablePanel);
-                myGridLayoutPanel.Controls.Add(myGuiControlLabel);
-                myGridLayoutPanel.Controls.Add(myGuiControlLabel2);
-                myGridLayoutPanel.Controls.Add(myGuiControlLabel3);
+                MyVScrollbar scrollbar = new MyVScrollbar(scrollPanel);
+                scrollbar.ScrollBarScale = 1f;
+                scrollPanel.VerticalScrollbar = scrollbar;
+                scrollPanel.ApplyScrollbarStyle(thumbTexture, thumbHighlightTexture, scrollbarBackgroundTexture, new Color(255, 225, 178));
+                scrollPanel.ScrollbarOffset = new Vector2(0.01f, 0f);
+                scrollPanel.RefreshInternals();
+                MyGuiControlLabel nameTitleLabel = new MyGuiControlLabel(null, null, MyTexts.GetString(MyMedievalTexts.ScreenBindings_ControlName));
+                nameTitleLabel.TextVerticalAlignment = MyGuiControlLabel.MyTextVerticalAlignment.ControlsCenter;
+                nameTitleLabel.ApplyStyle(m_titleLabelStyle);
+                MyGuiControlLabel firstShortcutTitleLabel = new MyGuiControlLabel(null, null, MyTexts.GetString(MyMedievalTexts.ScreenBindings_Shortcut1));
+                firstShortcutTitleLabel.TextVerticalAlignment = MyGuiControlLabel.MyTextVerticalAlignment.ControlsCenter;
+                firstShortcutTitleLabel.ApplyStyle(m_titleLabelStyle);
+                MyGuiControlLabel secondShortcutTitleLabel = new MyGuiControlLabel(null, null, MyTexts.GetString(MyMedievalTexts.ScreenBindings_Shortcut2));
+                secondShortcutTitleLabel.TextVerticalAlignment = MyGuiControlLabel.MyTextVerticalAlignment.ControlsCenter;
+                secondShortcutTitleLabel.ApplyStyle(m_titleLabelStyle);
+                tab.Controls.Add(scrollPanel);
+                grid.Controls.Add(nameTitleLabel);
+                grid.Controls.Add(firstShortcutTitleLabel);
+                grid.Controls.Add(secondShortcutTitleLabel);
                 // Grid is kept by category id so GetControlDefinitions can place controls;
                 // RefreshShortcuts clears this map once they are placed.
-                m_tmpLayouts[item.Id.SubtypeId] = myGridLayoutPanel;
-                num++;
+                m_tmpLayouts[item.Id.SubtypeId] = grid;
+                tabIndex++;
             }
         }
 
         private void GetControlDefinitions()
         {
-            IEnumerable<MyControlDefinition> ofType = MyDefinitionManager.GetOfType<MyControlDefinition>();
+            IEnumerable<MyControlDefinition> controlDefinitions = MyDefinitionManager.GetOfType<MyControlDefinition>();
             DictionaryReader<MyStringHash, MyShortcutStorage.ShortcutMapping> actionsToShortcuts = m_storage.ActionsToShortcuts;
-            if (ofType == null)
+            if (controlDefinitions == null)
             {
                 return;
             }
-            foreach (MyControlDefinition item in ofType)
+            foreach (MyControlDefinition item in controlDefinitions)
             {
                 // A control is shown only if it is public, has an entry in the storage and belongs
                 // to a public category that got a grid; anything else is left out silently.
-                if (item.Public && actionsToShortcuts.TryGetValue(item.Id.SubtypeId, out var value) && m_tmpLayouts.TryGetValue(item.CategoryId, out var value2))
+                if (item.Public && actionsToShortcuts.TryGetValue(item.Id.SubtypeId, out var mapping) && m_tmpLayouts.TryGetValue(item.CategoryId, out var categoryGrid))
                 {
-                    MyGuiControlLabel myGuiControlLabel = new MyGuiControlLabel(null, null, item.DisplayNameText);
-                    myGuiControlLabel.TextVerticalAlignment = MyGuiControlLabel.MyTextVerticalAlignment.ControlsCenter;
-                    myGuiControlLabel.SetToolTip(item.DescriptionText);
-                    myGuiControlLabel.ApplyStyle(m_labelStyle);
-                    MyGuiControlImageButton myGuiControlImageButton = new MyGuiControlImageButton("Button", null, null, null, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, null, null, 1f, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, MyGuiControlHighlightType.WHEN_ACTIVE, OnShortcutButtonClick, GuiSounds.MouseClick, null, false, null, m_buttonStyle)
+                    MyGuiControlLabel nameLabel = new MyGuiControlLabel(null, null, item.DisplayNameText);
+                    nameLabel.TextVerticalAlignment = MyGuiControlLabel.MyTextVerticalAlignment.ControlsCenter;
+                    nameLabel.SetToolTip(item.DescriptionText);
+                    nameLabel.ApplyStyle(m_labelStyle);
+                    MyGuiControlImageButton firstButton = new MyGuiControlImageButton("Button", null, null, null, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, null, null, 1f, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, MyGuiControlHighlightType.WHEN_ACTIVE, OnShortcutButtonClick, GuiSounds.MouseClick, null, false, null, m_buttonStyle)
                     {
-                        Text = value.First.IsValid() ? MyKeysToString.ToLocalizedString(value.First) : MyTexts.GetString(MyCommonTexts.UnknownControl_None),
+                        Text = mapping.First.IsValid() ? MyKeysToString.ToLocalizedString(mapping.First) : MyTexts.GetString(MyCommonTexts.UnknownControl_None),
                         UserData = new ShortcutInfo
                         {
                             Slot = 0,
                             Action = item.ActionId,
                             ActionName = item.DisplayNameText,
-                            Shortcut = value.First
+                            Shortcut = mapping.First
                         }
                     };
-                    myGuiControlImageButton.ButtonClickedSecondary += ClearShortcut;
-                    myGuiControlImageButton.ApplyStyle(MyStringId.GetOrCompute("DecoratedPanel_Button"));
-                    MyGuiControlImageButton myGuiControlImageButton2 = new MyGuiControlImageButton("Button", null, null, null, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, null, null, 1f, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, MyGuiControlHighlightType.WHEN_ACTIVE, OnShortcutButtonClick, GuiSounds.MouseClick, null, false, null, m_buttonStyle)
+                    firstButton.ButtonClickedSecondary += ClearShortcut;
+                    firstButton.ApplyStyle(MyStringId.GetOrCompute("DecoratedPanel_Button"));
+                    MyGuiControlImageButton secondButton = new MyGuiControlImageButton("Button", null, null, null, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, null, null, 1f, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, MyGuiControlHighlightType.WHEN_ACTIVE, OnShortcutButtonClick, GuiSounds.MouseClick, null, false, null, m_buttonStyle)
                     {
-                        Text = value.Second.IsValid() ? MyKeysToString.ToLocalizedString(value.Second) : MyTexts.GetString(MyCommonTexts.UnknownControl_None),
+                        Text = mapping.Second.IsValid() ? MyKeysToString.ToLocalizedString(mapping.Second) : MyTexts.GetString(MyCommonTexts.UnknownControl_None),
                         UserData = new ShortcutInfo
                         {
                             Slot = 1,
                             Action = item.ActionId,
                             ActionName = item.DisplayNameText,
-                            Shortcut = value.Second
+                            Shortcut = mapping.Second
                         }
                     };
-                    myGuiControlImageButton2.ButtonClickedSecondary += ClearShortcut;
-                    myGuiControlImageButton2.ApplyStyle(MyStringId.GetOrCompute("DecoratedPanel_Button"));
-                    value2.Controls.Add(myGuiControlLabel);
-                    value2.Controls.Add(myGuiControlImageButton);
-                    value2.Controls.Add(myGuiControlImageButton2);
-                    m_shortcutButtons.Add(myGuiControlImageButton);
-                    m_shortcutButtons.Add(myGuiControlImageButton2);
+                    secondButton.ButtonClickedSecondary += ClearShortcut;
+                    secondButton.ApplyStyle(MyStringId.GetOrCompute("DecoratedPanel_Button"));
+                    categoryGrid.Controls.Add(nameLabel);
+                    categoryGrid.Controls.Add(firstButton);
+                    categoryGrid.Controls.Add(secondButton);
+                    m_shortcutButtons.Add(firstButton);
+                    m_shortcutButtons.Add(secondButton);
                 }
             }
         }
