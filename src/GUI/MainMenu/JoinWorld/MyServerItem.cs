@@ -57,14 +57,14 @@ namespace Medieval.GUI.MainMenu.JoinWorld
     {
       get
       {
-        string str = "Unknown server";
+        string serverName = "Unknown server";
         if (Server != null)
-          str = Server.Name;
+          serverName = Server.Name;
         // When both are set, the lobby host name takes precedence over the server name.
         if (Lobby != null)
-          str = MyMultiplayerLobby.GetLobbyHostName(Lobby);
+          serverName = MyMultiplayerLobby.GetLobbyHostName(Lobby);
         // Strips "official" in three spellings only; mixed cases such as "OffIcial" remain.
-        return str.Replace("official", "").Replace("Official", "").Replace("OFFICIAL", "");
+        return serverName.Replace("official", "").Replace("Official", "").Replace("OFFICIAL", "");
       }
     }
     public string WorldName
@@ -142,7 +142,7 @@ namespace Medieval.GUI.MainMenu.JoinWorld
     {
       // Cleared first so IsLoaded reads false for empty or failed responses; it becomes true only
       // once rules are stored.
-      this.m_receivedRules = (Dictionary<string, string>) null;
+      this.m_receivedRules = null;
       this.m_isLoading = false;
       if (rules == null || rules.Count == 0)
       {
@@ -153,19 +153,19 @@ namespace Medieval.GUI.MainMenu.JoinWorld
         this.m_receivedRules = rules;
         try
         {
-          int result = 0;
+          int modCount = 0;
           // A missing "mods" key throws KeyNotFoundException and is reported as corrupted rules; a
-          // non-numeric value leaves result at 0, so the previous mod list stays.
-          int.TryParse(rules["mods"], out result);
-          if (result > 0)
+          // non-numeric value leaves modCount at 0, so the previous mod list stays.
+          int.TryParse(rules["mods"], out modCount);
+          if (modCount > 0)
           {
             m_mods.Clear();
-            for (int index = 0; index < result; ++index)
+            for (int index = 0; index < modCount; ++index)
             {
               // Mods are expected under "mod0" through "mod{n-1}"; any gap in that range fails the
               // whole load through the catch below.
-              string str = rules["mod" + index.ToString()];
-              m_mods.Add(str);
+              string modName = rules["mod" + index.ToString()];
+              m_mods.Add(modName);
             }
             // Sorted so the displayed list does not depend on the order the server sent them.
             m_mods.Sort();
@@ -182,7 +182,7 @@ namespace Medieval.GUI.MainMenu.JoinWorld
     private void OnServerRulesFailed()
     {
       MyLog.Default.WriteLine(string.Format("Failed to get server rules: Address = {0}, Name = '{1}'", Server.NetAdr, Server.Name));
-      this.m_receivedRules = (Dictionary<string, string>) null;
+      this.m_receivedRules = null;
       this.m_isLoading = false;
       this.OnServerItemLoaded(this, false);
     }
@@ -216,17 +216,17 @@ namespace Medieval.GUI.MainMenu.JoinWorld
         Version result = new Version(0, 0);
         if (this.Server != null)
         {
-          string gameTagByPrefix = Server.GetGameTagByPrefix("version");
+          string versionTag = Server.GetGameTagByPrefix("version");
           // A blank tag keeps 0.0; a failed TryParse sets result to null, so it is reset to 0.0
           // here.
-          if (!string.IsNullOrWhiteSpace(gameTagByPrefix) && !Version.TryParse(gameTagByPrefix, out result))
+          if (!string.IsNullOrWhiteSpace(versionTag) && !Version.TryParse(versionTag, out result))
             result = new Version(0, 0);
         }
         if (this.Lobby != null)
         {
           // When both a server and a lobby are set, the lobby version wins.
           result = MyMultiplayerLobby.GetLobbyAppVersion(Lobby);
-          if (result == (Version) null)
+          if (result == null)
             return new Version(0, 0);
         }
         return result;
@@ -238,41 +238,40 @@ namespace Medieval.GUI.MainMenu.JoinWorld
       {
         if (Server != null)
         {
-          string gameTagByPrefix = Server.GetGameTagByPrefix("version");
+          string versionTag = Server.GetGameTagByPrefix("version");
           int major, minor, build;
-          if (gameTagByPrefix.Length >= 7 && !gameTagByPrefix.Contains(".")
-              && int.TryParse(gameTagByPrefix.Substring(0, 1), out major)
-              && int.TryParse(gameTagByPrefix.Substring(1, 3), out minor)
-              && int.TryParse(gameTagByPrefix.Substring(4, 3), out build))
+          if (versionTag.Length >= 7 && !versionTag.Contains(".")
+              && int.TryParse(versionTag.Substring(0, 1), out major)
+              && int.TryParse(versionTag.Substring(1, 3), out minor)
+              && int.TryParse(versionTag.Substring(4, 3), out build))
           {
-            return string.Format("0.{0}.{1}.{2}", (object) major, (object) minor, (object) build);
+            return string.Format("0.{0}.{1}.{2}", major, minor, build);
           }
           Version result = new Version(0, 0);
-          return Version.TryParse(gameTagByPrefix, out result) ? string.Format("{0}.{1}.{2}.{3:X}", (object) result.Major, (object) result.Minor, (object) result.Build, (object) result.Revision) : gameTagByPrefix;
+          return Version.TryParse(versionTag, out result) ? string.Format("{0}.{1}.{2}.{3:X}", result.Major, result.Minor, result.Build, result.Revision) : versionTag;
         }
         if (Lobby == null)
           return "Unknown";
         Version appVersion = MyMultiplayerLobby.GetLobbyAppVersion(Lobby);
         // A null or 0.0 lobby version is shown as "Unknown" rather than as a number.
-        return appVersion == (Version) null || appVersion == new Version(0, 0) ? "Unknown" : string.Format("{0}.{1}.{2}.{3:X}", (object) appVersion.Major, (object) appVersion.Minor, (object) appVersion.Build, (object) appVersion.Revision);
+        return appVersion == null || appVersion == new Version(0, 0) ? "Unknown" : string.Format("{0}.{1}.{2}.{3:X}", appVersion.Major, appVersion.Minor, appVersion.Build, appVersion.Revision);
       }
     }
     public override string ToString()
     {
       // Assumes Server is set; a lobby-only item throws here.
-      string str1 = "[" + this.Server.SteamID + "] " + this.Server.Name + " [";
-      string str2 = str1 + this.IsLoaded.ToString();
+      string description = "[" + this.Server.SteamID + "] " + this.Server.Name + " [" + this.IsLoaded.ToString();
       if ((this.ServerType & MyServerFilter.ServerType.DedicatedServer) != MyServerFilter.ServerType.None)
-        str2 += ", DS";
+        description += ", DS";
       if ((this.ServerType & MyServerFilter.ServerType.ClientHosted) != MyServerFilter.ServerType.None)
-        str2 += ", CS";
+        description += ", CS";
       if ((this.ServerType & MyServerFilter.ServerType.Favourite) != MyServerFilter.ServerType.None)
-        str2 += ", FAV";
+        description += ", FAV";
       if ((this.ServerType & MyServerFilter.ServerType.History) != MyServerFilter.ServerType.None)
-        str2 += ", HIS";
+        description += ", HIS";
       if ((this.ServerType & MyServerFilter.ServerType.LAN) != MyServerFilter.ServerType.None)
-        str2 += ", LAN";
-      return str2 + "]";
+        description += ", LAN";
+      return description + "]";
     }
     public void AddToFavourites()
     {
