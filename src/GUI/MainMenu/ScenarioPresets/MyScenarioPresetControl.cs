@@ -68,8 +68,8 @@ public class MyScenarioPresetControl : MyDecoratedPanel
 				// Wraps at the minimum-width layout and then scales text, so line breaks stay the
 				// same at any card width; e.g. width 460 against 390 scales text by about 1.18.
 				m_description.Wordwrap(MinimumSize.X - Padding.HorizontalSum);
-				float num = base.Size.X / MinimumSize.X;
-				m_description.TextScale = m_descriptionTextScale * num;
+				float widthScale = base.Size.X / MinimumSize.X;
+				m_description.TextScale = m_descriptionTextScale * widthScale;
 			}
 		}
 	}
@@ -130,7 +130,7 @@ public class MyScenarioPresetControl : MyDecoratedPanel
 		SetTopLeftButtonTooltip(MyMedievalTexts.NewGameScreen_Preset_Configure);
 		SetTopRightButtonTooltip(MyMedievalTexts.NewGameScreen_Preset_Delete);
 		OnTopRightButtonClicked += HandleCloseClicked;
-		OnTopLeftButtonClicked += HandleHelpClicked;
+		OnTopLeftButtonClicked += HandleConfigureClicked;
 	}
 
 	protected override void ClearEvents()
@@ -145,28 +145,28 @@ public class MyScenarioPresetControl : MyDecoratedPanel
 	{
 		base.OnSizeChanged();
 		MyGuiBorderThickness padding = Padding;
-		float num = base.Size.X / MinimumSize.X;
-		float num2 = base.Size.X - padding.HorizontalSum;
-		float num3 = 0.75f;
+		float widthScale = base.Size.X / MinimumSize.X;
+		float innerWidth = base.Size.X - padding.HorizontalSum;
+		float thumbnailAspect = 0.75f;
 		// Thumbnail is 4:3, spanning the width inside padding.
-		m_thumbnailImage.Size = new Vector2(num2, num2 * num3);
+		m_thumbnailImage.Size = new Vector2(innerWidth, innerWidth * thumbnailAspect);
 		m_thumbnailImage.Position = new Vector2(0f, -0.5f * base.Size.Y + padding.Top);
-		m_description.Size = new Vector2(num2, num2 * num3);
+		m_description.Size = new Vector2(innerWidth, innerWidth * thumbnailAspect);
 		// Description sits 5 pixels under the thumbnail, shifted left by half its width because it
 		// aligns left while the thumbnail is centered.
 		m_description.Position = m_thumbnailImage.Position + new Vector2(-0.5f * m_description.Size.X, m_thumbnailImage.Size.Y + 5f / MyGuiConstants.GUI_OPTIMAL_SIZE.Y);
-		m_description.TextScale = m_descriptionTextScale * num;
-		m_startButton.Size = m_buttonSize * num;
+		m_description.TextScale = m_descriptionTextScale * widthScale;
+		m_startButton.Size = m_buttonSize * widthScale;
 		m_startButton.Position = new Vector2(0f, 0.5f * base.Size.Y - padding.Bottom);
-		m_startButton.TextScale = m_buttonTextScale * num;
-		base.TitleFixedWidth = 260f / MyGuiConstants.GUI_OPTIMAL_SIZE.X * num;
+		m_startButton.TextScale = m_buttonTextScale * widthScale;
+		base.TitleFixedWidth = 260f / MyGuiConstants.GUI_OPTIMAL_SIZE.X * widthScale;
 	}
 
 	public override void Draw(float transitionAlpha, float backgroundTransitionAlpha)
 	{
-		float num = base.Size.X / MinimumSize.X;
+		float widthScale = base.Size.X / MinimumSize.X;
 		// Text scale is reapplied each frame in case the style resets it.
-		m_startButton.TextScale = m_buttonTextScale * num;
+		m_startButton.TextScale = m_buttonTextScale * widthScale;
 		base.Draw(transitionAlpha, backgroundTransitionAlpha);
 	}
 
@@ -189,7 +189,7 @@ public class MyScenarioPresetControl : MyDecoratedPanel
 	/// <summary>
 	/// The top-left gear button opens customization.
 	/// </summary>
-	private void HandleHelpClicked(MyDecoratedPanel obj)
+	private void HandleConfigureClicked(MyDecoratedPanel obj)
 	{
 		if (!(base.Alpha < 1f))
 		{
