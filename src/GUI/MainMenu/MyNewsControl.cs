@@ -61,23 +61,23 @@ public class MyNewsControl : MyDecoratedPanel
 	private void CreateControls()
 	{
 		MyGuiControlLabel.StyleDefinition defaultLabel = null;
-		MyGuiCompositeTexture value = null;
-		MyGuiCompositeTexture value2 = null;
-		MyGuiCompositeTexture value3 = null;
+		MyGuiCompositeTexture thumbTexture = null;
+		MyGuiCompositeTexture thumbHighlightTexture = null;
+		MyGuiCompositeTexture scrollbarBackgroundTexture = null;
 		if (MyGuiSkinManager.Skin != null)
 		{
 			defaultLabel = MyGuiSkinManager.Skin.DefaultLabel;
-			if (!MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarThumb"), out value))
+			if (!MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarThumb"), out thumbTexture))
 			{
-				value = MyGuiConstants.TEXTURE_SCROLLBAR_V_THUMB;
+				thumbTexture = MyGuiConstants.TEXTURE_SCROLLBAR_V_THUMB;
 			}
-			if (!MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarThumbHighlight"), out value2))
+			if (!MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarThumbHighlight"), out thumbHighlightTexture))
 			{
-				value2 = MyGuiConstants.TEXTURE_SCROLLBAR_V_THUMB_HIGHLIGHT;
+				thumbHighlightTexture = MyGuiConstants.TEXTURE_SCROLLBAR_V_THUMB_HIGHLIGHT;
 			}
-			if (!MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarBackground"), out value3))
+			if (!MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarBackground"), out scrollbarBackgroundTexture))
 			{
-				value3 = MyGuiConstants.TEXTURE_SCROLLBAR_V_BACKGROUND;
+				scrollbarBackgroundTexture = MyGuiConstants.TEXTURE_SCROLLBAR_V_BACKGROUND;
 			}
 		}
 		m_labelTitle = new MyGuiControlLabel();
@@ -106,7 +106,7 @@ public class MyNewsControl : MyDecoratedPanel
 		m_textNewsEntry = new MyGuiControlMultilineText(null, null, null, null, null, 0.85f, MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP, null, selectable: true, MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP);
 		m_textNewsEntry.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP;
 		m_textNewsEntry.OnLinkClicked += OnLinkClicked;
-		m_textNewsEntry.ApplyScrollbarStyle(value, value2, value3, new Color(255, 225, 178));
+		m_textNewsEntry.ApplyScrollbarStyle(thumbTexture, thumbHighlightTexture, scrollbarBackgroundTexture, new Color(255, 225, 178));
 		m_textNewsEntry.ScrollbarPositionOffset = new Vector2(0.01f, 0f);
 		base.Controls.Add(m_textNewsEntry);
 		m_labelPages = new MyGuiControlLabel();
@@ -148,7 +148,7 @@ public class MyNewsControl : MyDecoratedPanel
 		ApplyErrorStyle(MyStringId.GetOrCompute("NewsTitle"));
 	}
 
-	private void UpdateCurrentEntryIndex(int v)
+	private void UpdateCurrentEntryIndex(int delta)
 	{
 		// With no entries the index is pinned to 0 and UpdateText is skipped, since indexing an
 		// empty entry list would throw.
@@ -159,7 +159,7 @@ public class MyNewsControl : MyDecoratedPanel
 		}
 		// The index is clamped to [0, NumberOfEntries - 1], so extra clicks at either end just
 		// redisplay the same entry.
-		m_currentIndex += v;
+		m_currentIndex += delta;
 		if (m_currentIndex < 0)
 		{
 			m_currentIndex = 0;
@@ -180,13 +180,13 @@ public class MyNewsControl : MyDecoratedPanel
 	/// </summary>
 	private void UpdateText()
 	{
-		MyNewsEntry myNewsEntry = MyNewsManager.Static.News.Entries[m_currentIndex];
-		m_labelTitle.Text = myNewsEntry.Title;
-		m_labelDate.Text = myNewsEntry.Date;
+		MyNewsEntry newsEntry = MyNewsManager.Static.News.Entries[m_currentIndex];
+		m_labelTitle.Text = newsEntry.Title;
+		m_labelDate.Text = newsEntry.Date;
 		// Clear before parsing, because the parser appends to the control and would otherwise add
 		// to the previous entry's text.
 		m_textNewsEntry.Clear();
-		MyWikiMarkupParser.ParseText(myNewsEntry.Text, ref m_textNewsEntry);
+		MyWikiMarkupParser.ParseText(newsEntry.Text, ref m_textNewsEntry);
 		// Paging would otherwise keep the previous entry's scroll position.
 		m_textNewsEntry.ScrollToTop();
 		// The format string is set here because the initial "0/0" has no placeholders; for
@@ -203,23 +203,23 @@ public class MyNewsControl : MyDecoratedPanel
 	protected override void OnSizeChanged()
 	{
 		base.OnSizeChanged();
-		Vector2 vector = base.Size * 0.5f;
+		Vector2 halfSize = base.Size * 0.5f;
 		// Layout is computed around the panel centre: the top-left corner is (-Size/2) pushed
 		// inward by the padding, so title, date and text all start just inside the border.
-		float num = (0f - vector.Y + Padding.Top);
-		float num2 = (0f - vector.X + Padding.Left);
-		float num3 = vector.X - Padding.Right;
-		m_labelTitle.Position = new Vector2(num2, num);
-		m_labelDate.Position = new Vector2(num3, num);
-		num += m_labelTitle.Size.Y;
-		m_separator.Position = new Vector2(0f, num);
+		float rowY = (0f - halfSize.Y + Padding.Top);
+		float leftX = (0f - halfSize.X + Padding.Left);
+		float rightX = halfSize.X - Padding.Right;
+		m_labelTitle.Position = new Vector2(leftX, rowY);
+		m_labelDate.Position = new Vector2(rightX, rowY);
+		rowY += m_labelTitle.Size.Y;
+		m_separator.Position = new Vector2(0f, rowY);
 		m_separator.Size = new Vector2(base.Size.X, 0.002f);
-		num += m_separator.Size.Y;
+		rowY += m_separator.Size.Y;
 		// The text area takes whatever height is left after padding, title row, separator and one
 		// button row; if the title label grows, the text shrinks rather than overlapping the
 		// buttons.
 		m_textNewsEntry.Size = new Vector2(base.Size.X - Padding.HorizontalSum, base.Size.Y - Padding.VerticalSum - m_labelTitle.Size.Y - m_separator.Size.Y - m_buttonNext.Size.Y);
-		m_textNewsEntry.Position = new Vector2(num2, num);
+		m_textNewsEntry.Position = new Vector2(leftX, rowY);
 		// Next sits at the bottom-right inner corner, lowered by half the bottom padding; Prev and
 		// the page counter copy its Y so all three stay on one row.
 		m_buttonNext.Position = 0.5f * (base.Size - Padding.SizeChange) + new Vector2(0f, 0.5f * Padding.Bottom);
@@ -286,15 +286,15 @@ public class MyNewsControl : MyDecoratedPanel
 		}
 		// The "NewsText" font style is looked up whatever id is passed in; only the empty-id check
 		// depends on the argument.
-		if (!MyGuiSkinManager.Skin.FontStyles.TryGetValue(MyStringId.GetOrCompute("NewsText"), out var value))
+		if (!MyGuiSkinManager.Skin.FontStyles.TryGetValue(MyStringId.GetOrCompute("NewsText"), out var fontStyle))
 		{
-			value = MyGuiSkinManager.Skin.DefaultFontStyle;
+			fontStyle = MyGuiSkinManager.Skin.DefaultFontStyle;
 		}
-		if (value != null && m_textNewsEntry != null)
+		if (fontStyle != null && m_textNewsEntry != null)
 		{
-			m_textNewsEntry.Font = value.Font;
-			m_textNewsEntry.TextColor = value.Color;
-			m_textNewsEntry.TextScale = value.Size;
+			m_textNewsEntry.Font = fontStyle.Font;
+			m_textNewsEntry.TextColor = fontStyle.Color;
+			m_textNewsEntry.TextScale = fontStyle.Size;
 		}
 	}
 
@@ -306,17 +306,17 @@ public class MyNewsControl : MyDecoratedPanel
 		}
 		// The error text uses the same "NewsText" font as the entry text, falling back to the
 		// skin's default font style.
-		if (!MyGuiSkinManager.Skin.FontStyles.TryGetValue(MyStringId.GetOrCompute("NewsText"), out var value))
+		if (!MyGuiSkinManager.Skin.FontStyles.TryGetValue(MyStringId.GetOrCompute("NewsText"), out var fontStyle))
 		{
-			value = MyGuiSkinManager.Skin.DefaultFontStyle;
+			fontStyle = MyGuiSkinManager.Skin.DefaultFontStyle;
 		}
 		// The guard checks m_textNewsEntry, not m_textError; both are created in CreateControls
 		// before any style is applied.
-		if (value != null && m_textNewsEntry != null)
+		if (fontStyle != null && m_textNewsEntry != null)
 		{
-			m_textError.Font = value.Font;
-			m_textError.TextColor = value.Color;
-			m_textError.TextScale = value.Size;
+			m_textError.Font = fontStyle.Font;
+			m_textError.TextColor = fontStyle.Color;
+			m_textError.TextScale = fontStyle.Size;
 		}
 	}
 }
