@@ -113,27 +113,27 @@ namespace Medieval.GUI.MainMenu
         public void RecreateControls()
         {
             Vector2 settingsHintPosition = -Vector2.UnitY * 0.42f;
-            MyGuiCompositeTexture texture = null;
+            MyGuiCompositeTexture thumbTexture = null;
 
             // Each scrollbar texture falls back to the built-in default when the current skin does
             // not define the book-style variant.
-            if (MyGuiSkinManager.Skin == null || !MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarThumb"), out texture))
+            if (MyGuiSkinManager.Skin == null || !MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarThumb"), out thumbTexture))
             {
-                texture = MyGuiConstants.TEXTURE_SCROLLBAR_V_THUMB;
+                thumbTexture = MyGuiConstants.TEXTURE_SCROLLBAR_V_THUMB;
             }
 
-            MyGuiCompositeTexture texture2 = null;
+            MyGuiCompositeTexture thumbHighlightTexture = null;
 
-            if (MyGuiSkinManager.Skin == null || !MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarThumbHighlight"), out texture2))
+            if (MyGuiSkinManager.Skin == null || !MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarThumbHighlight"), out thumbHighlightTexture))
             {
-                texture2 = MyGuiConstants.TEXTURE_SCROLLBAR_V_THUMB_HIGHLIGHT;
+                thumbHighlightTexture = MyGuiConstants.TEXTURE_SCROLLBAR_V_THUMB_HIGHLIGHT;
             }
 
-            MyGuiCompositeTexture texture3 = null;
+            MyGuiCompositeTexture scrollbarBackgroundTexture = null;
 
-            if (MyGuiSkinManager.Skin == null || !MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarBackground"), out texture3))
+            if (MyGuiSkinManager.Skin == null || !MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarBackground"), out scrollbarBackgroundTexture))
             {
-                texture3 = MyGuiConstants.TEXTURE_SCROLLBAR_V_BACKGROUND;
+                scrollbarBackgroundTexture = MyGuiConstants.TEXTURE_SCROLLBAR_V_BACKGROUND;
             }
 
             // Styles stay null when no skin is loaded; AddLabel, AddCheckbox and AddSlider then
@@ -169,12 +169,12 @@ namespace Medieval.GUI.MainMenu
             m_okButton.ApplyStyle("DecoratedPanel_Button");
             // OK and Cancel are overlaid at a quarter of the panel width left and right of centre,
             // sitting in the bottom padding rather than in the scrolled table.
-            m_okButton.Position = new Vector2(-0.25f * m_mainPanel.Size.X, 0.5f * (float)m_mainPanel.Size.Y - 0.5f * (float)m_mainPanel.Padding.Bottom - 0.5f * (float)m_okButton.Size.Y);
+            m_okButton.Position = new Vector2(-0.25f * m_mainPanel.Size.X, 0.5f * m_mainPanel.Size.Y - 0.5f * m_mainPanel.Padding.Bottom - 0.5f * m_okButton.Size.Y);
             m_okButton.LayoutStyle = MyGuiControlLayoutStyle.Overlay;
 
             m_cancelButton = new MyGuiControlImageButton("Button", size: null, colorMask: null, onButtonClick: OnCancelButtonClick, textureVariant: MyGuiControlHighlightType.ACTIVE, toolTip: null, text: MyTexts.Get(MyCommonTexts.Cancel), textScale: 1f, textAlignment: MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER);
             m_cancelButton.ApplyStyle("DecoratedPanel_Button");
-            m_cancelButton.Position = new Vector2(0.25f * m_mainPanel.Size.X, 0.5f * (float)m_mainPanel.Size.Y - 0.5f * (float)m_mainPanel.Padding.Bottom - 0.5f * (float)m_cancelButton.Size.Y);
+            m_cancelButton.Position = new Vector2(0.25f * m_mainPanel.Size.X, 0.5f * m_mainPanel.Size.Y - 0.5f * m_mainPanel.Padding.Bottom - 0.5f * m_cancelButton.Size.Y);
             m_cancelButton.LayoutStyle = MyGuiControlLayoutStyle.Overlay;
 
             m_sliderHintLabel = AddLabel(MyMedievalTexts.WorldSettings_SliderHint);
@@ -182,11 +182,11 @@ namespace Medieval.GUI.MainMenu
             m_sliderHintLabel.TextScale = 0.75f;
             m_sliderHintLabel.Position = settingsHintPosition;
 
-            MyGuiControlLabel label3 = AddLabel(MyMedievalTexts.WorldSettings_General, m_titleLabelStyle);
-            MyGuiControlLabel label4 = AddLabel(MyStringId.GetOrCompute(" "), m_titleLabelStyle);
+            MyGuiControlLabel generalTitleLabel = AddLabel(MyMedievalTexts.WorldSettings_General, m_titleLabelStyle);
+            MyGuiControlLabel generalTitleFiller = AddLabel(MyStringId.GetOrCompute(" "), m_titleLabelStyle);
             // The blank title label is widened so each section title row spans both table columns.
-            label4.Size = new Vector2(0.2f, label3.Size.Y);
-            table.CreateNewRowWithControls(label3, label4);
+            generalTitleFiller.Size = new Vector2(0.2f, generalTitleLabel.Size.Y);
+            table.CreateNewRowWithControls(generalTitleLabel, generalTitleFiller);
 
             m_inventoryMultiplierLabel = AddLabel(MyMedievalTexts.WorldSettings_InventoryMultiplier);
             // Inventory multiplier is restricted to whole values from 1 to 10.
@@ -216,10 +216,10 @@ namespace Medieval.GUI.MainMenu
 
             table.CreateNewRowWithControls(new MyGuiControlPanel(null, SpacerSize, null, null, null, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER));
 
-            MyGuiControlLabel label5 = AddLabel(MyMedievalTexts.WorldSettings_Sun, m_titleLabelStyle);
-            MyGuiControlLabel label6 = AddLabel(MyStringId.GetOrCompute(" "), m_titleLabelStyle);
-            label6.Size = new Vector2(0.2f, label6.Size.Y);
-            table.CreateNewRowWithControls(label5, label6);
+            MyGuiControlLabel sunTitleLabel = AddLabel(MyMedievalTexts.WorldSettings_Sun, m_titleLabelStyle);
+            MyGuiControlLabel sunTitleFiller = AddLabel(MyStringId.GetOrCompute(" "), m_titleLabelStyle);
+            sunTitleFiller.Size = new Vector2(0.2f, sunTitleFiller.Size.Y);
+            table.CreateNewRowWithControls(sunTitleLabel, sunTitleFiller);
 
             m_dayDurationLabel = AddLabel(MyMedievalTexts.WorldSettings_DayDuration);
             m_dayDurationSlider = AddSlider(tooltipId: MyMedievalTexts.ToolTipWorldSettingsDayDuration, minValue: 0, maxValue: 1440 * 2, defaultValue: (int)GameSettings.SunRotationIntervalMinutes, labelText: new StringBuilder("{0}").ToString());
@@ -236,7 +236,7 @@ namespace Medieval.GUI.MainMenu
                 },
                 RatioFilter = (float x) => x,
                 RatioToValue = (float x) => (int)(x * 1440 * 2f),
-                ValueToRatio = (float x) => (float)x / (1440 * 2f)
+                ValueToRatio = (float x) => x / (1440 * 2f)
             };
 
             m_seasonDurationLabel = AddLabel(MyMedievalTexts.WorldSettings_SeasonDuration);
@@ -262,15 +262,15 @@ namespace Medieval.GUI.MainMenu
                 },
                 RatioFilter = (float x) => x,
                 RatioToValue = (float x) => (int)(x * m_solarAltitudeSlider.MaxValue + 0.5f),
-                ValueToRatio = (float x) => (float)x / m_solarAltitudeSlider.MaxValue
+                ValueToRatio = (float x) => x / m_solarAltitudeSlider.MaxValue
             };
 
             table.CreateNewRowWithControls(new MyGuiControlPanel(null, SpacerSize, null, null, null, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER));
 
-            MyGuiControlLabel label7 = AddLabel(MyMedievalTexts.WorldSettings_Destruction, m_titleLabelStyle);
-            MyGuiControlLabel label8 = AddLabel(MyStringId.GetOrCompute(" "), m_titleLabelStyle);
-            label8.Size = new Vector2(0.2f, label8.Size.Y);
-            table.CreateNewRowWithControls(label7, label8);
+            MyGuiControlLabel destructionTitleLabel = AddLabel(MyMedievalTexts.WorldSettings_Destruction, m_titleLabelStyle);
+            MyGuiControlLabel destructionTitleFiller = AddLabel(MyStringId.GetOrCompute(" "), m_titleLabelStyle);
+            destructionTitleFiller.Size = new Vector2(0.2f, destructionTitleFiller.Size.Y);
+            table.CreateNewRowWithControls(destructionTitleLabel, destructionTitleFiller);
 
             m_maxFloatingObjectsLabel = AddLabel(MyMedievalTexts.WorldSettings_MaxFloatingObjects);
             m_maxFloatingObjectsLabel.SetToolTip(MyMedievalTexts.WorldSettings_MaxFloatingObjects_Tooltip);
@@ -285,7 +285,7 @@ namespace Medieval.GUI.MainMenu
                 },
                 RatioFilter = (float x) => x,
                 RatioToValue = (float x) => (int)(x * m_maxFloatingObjectsSlider.MaxValue),
-                ValueToRatio = (float x) => (float)x / m_maxFloatingObjectsSlider.MaxValue
+                ValueToRatio = (float x) => x / m_maxFloatingObjectsSlider.MaxValue
             };
             table.CreateNewRowWithControls(m_maxFloatingObjectsLabel, m_maxFloatingObjectsSlider);
 
@@ -303,10 +303,10 @@ namespace Medieval.GUI.MainMenu
 
             table.CreateNewRowWithControls(new MyGuiControlPanel(null, SpacerSize, null, null, null, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER));
 
-            MyGuiControlLabel label9 = AddLabel(MyMedievalTexts.WorldSettings_NPCs, m_titleLabelStyle);
-            MyGuiControlLabel label10 = AddLabel(MyStringId.GetOrCompute(" "), m_titleLabelStyle);
-            label10.Size = new Vector2(0.2f, label10.Size.Y);
-            table.CreateNewRowWithControls(label9, label10);
+            MyGuiControlLabel npcsTitleLabel = AddLabel(MyMedievalTexts.WorldSettings_NPCs, m_titleLabelStyle);
+            MyGuiControlLabel npcsTitleFiller = AddLabel(MyStringId.GetOrCompute(" "), m_titleLabelStyle);
+            npcsTitleFiller.Size = new Vector2(0.2f, npcsTitleFiller.Size.Y);
+            table.CreateNewRowWithControls(npcsTitleLabel, npcsTitleFiller);
 
             m_maxBotsLabel = AddLabel(MyMedievalTexts.WorldSettings_MaxBots);
             m_maxBotsSlider = AddSlider(MyMedievalTexts.WorldSettings_MaxBots_Tooltip, 1, 30, (int)GameSettings.MaximumBots, labelText: new StringBuilder("{0}x").ToString());
@@ -318,10 +318,10 @@ namespace Medieval.GUI.MainMenu
 
             table.CreateNewRowWithControls(new MyGuiControlPanel(null, SpacerSize, null, null, null, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER));
 
-            MyGuiControlLabel label11 = AddLabel(MyMedievalTexts.WorldSettings_FastTravel, m_titleLabelStyle);
-            MyGuiControlLabel label12 = AddLabel(MyStringId.GetOrCompute(" "), m_titleLabelStyle);
-            label12.Size = new Vector2(0.2f, label12.Size.Y);
-            table.CreateNewRowWithControls(label11, label12);
+            MyGuiControlLabel fastTravelTitleLabel = AddLabel(MyMedievalTexts.WorldSettings_FastTravel, m_titleLabelStyle);
+            MyGuiControlLabel fastTravelTitleFiller = AddLabel(MyStringId.GetOrCompute(" "), m_titleLabelStyle);
+            fastTravelTitleFiller.Size = new Vector2(0.2f, fastTravelTitleFiller.Size.Y);
+            table.CreateNewRowWithControls(fastTravelTitleLabel, fastTravelTitleFiller);
 
             m_enableFastTravelLabel = AddLabel(MyMedievalTexts.WorldSettings_EnableFastTravel);
             m_enableFastTravelCheckbox = AddCheckbox(MyMedievalTexts.ToolTipWorldSettings_FastTravel);
@@ -355,7 +355,7 @@ namespace Medieval.GUI.MainMenu
             m_scrollPanel = new MyGuiControlScrollablePanel(m_parent);
             m_scrollPanel.ScrollbarVEnabled = true;
             m_scrollPanel.LayoutStyle = MyGuiControlLayoutStyle.Stack;
-            m_scrollPanel.ApplyScrollbarStyleVertical(texture, texture2, texture3, new Color(0xFF, 0xE1, 0xB2));
+            m_scrollPanel.ApplyScrollbarStyleVertical(thumbTexture, thumbHighlightTexture, scrollbarBackgroundTexture, new Color(0xFF, 0xE1, 0xB2));
 
             content.Child = m_scrollPanel;
 
