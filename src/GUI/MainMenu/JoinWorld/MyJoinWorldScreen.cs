@@ -658,9 +658,9 @@ namespace Medieval.GUI.MainMenu.JoinWorld
             UpdateToggleServerFavoriteButton(m_selectedServer);
         }
 
-        private void serverList_ItemDoubleClicked(MyGuiControlTable arg1, MyGuiControlTable.EventArgs arg2)
+        private void serverList_ItemDoubleClicked(MyGuiControlTable table, MyGuiControlTable.EventArgs eventArgs)
         {
-            var row = arg1.GetRow(arg2.RowIndex);
+            var row = table.GetRow(eventArgs.RowIndex);
 
             if (row == null)
             {
@@ -674,9 +674,9 @@ namespace Medieval.GUI.MainMenu.JoinWorld
             JoinServer(m_selectedServer);
         }
 
-        private void serverList_ItemSelected(MyGuiControlTable arg1, MyGuiControlTable.EventArgs arg2)
+        private void serverList_ItemSelected(MyGuiControlTable table, MyGuiControlTable.EventArgs eventArgs)
         {
-            var row = arg1.GetRow(arg2.RowIndex);
+            var row = table.GetRow(eventArgs.RowIndex);
 
             if (row == null)
             {
@@ -776,9 +776,9 @@ namespace Medieval.GUI.MainMenu.JoinWorld
             BeginGetLobbies();
         }
 
-        private void OnDedicatedServerListResponded(object sender, int server)
+        private void OnDedicatedServerListResponded(object sender, int serverIndex)
         {
-            var gameServerItem = MyGameService.GetDedicatedServerDetails(server);
+            var gameServerItem = MyGameService.GetDedicatedServerDetails(serverIndex);
             MyServerItem myServerItem;
 
             // One server can be reported by several lists, such as both internet and favourites.
@@ -801,9 +801,9 @@ namespace Medieval.GUI.MainMenu.JoinWorld
             m_serverList.Sort(false);
         }
 
-        private void OnFavoritesServerListResponded(object sender, int server)
+        private void OnFavoritesServerListResponded(object sender, int serverIndex)
         {
-            var gameServerItem = MyGameService.GetFavoritesServerDetails(server);
+            var gameServerItem = MyGameService.GetFavoritesServerDetails(serverIndex);
             MyServerItem myServerItem;
 
             if (m_serversCache.TryGetValue(gameServerItem.SteamID, out myServerItem))
@@ -818,9 +818,9 @@ namespace Medieval.GUI.MainMenu.JoinWorld
             m_serverList.Sort(false);
         }
 
-        private void OnFriendsServerListResponded(object sender, int server)
+        private void OnFriendsServerListResponded(object sender, int serverIndex)
         {
-            var gameServerItem = MyGameService.GetFriendsServerDetails(server);
+            var gameServerItem = MyGameService.GetFriendsServerDetails(serverIndex);
             MyServerItem myServerItem;
 
             if (m_serversCache.TryGetValue(gameServerItem.SteamID, out myServerItem))
@@ -835,9 +835,9 @@ namespace Medieval.GUI.MainMenu.JoinWorld
             m_serverList.Sort(false);
         }
 
-        private void OnHistoryServerListResponded(object sender, int server)
+        private void OnHistoryServerListResponded(object sender, int serverIndex)
         {
-            var gameServerItem = MyGameService.GetHistoryServerDetails(server);
+            var gameServerItem = MyGameService.GetHistoryServerDetails(serverIndex);
             MyServerItem myServerItem;
 
             if (m_serversCache.TryGetValue(gameServerItem.SteamID, out myServerItem))
@@ -852,9 +852,9 @@ namespace Medieval.GUI.MainMenu.JoinWorld
             m_serverList.Sort(false);
         }
 
-        private void OnLANServerListResponded(object sender, int server)
+        private void OnLANServerListResponded(object sender, int serverIndex)
         {
-            var gameServerItem = MyGameService.GetLANServerDetails(server);
+            var gameServerItem = MyGameService.GetLANServerDetails(serverIndex);
             MyServerItem myServerItem;
 
             if (m_serversCache.TryGetValue(gameServerItem.SteamID, out myServerItem))
