@@ -432,7 +432,7 @@ namespace Medieval.GUI.MainMenu
 
             // The fader advances every frame, even when nothing changed, so that fade-outs finish
             // after the pointer leaves.
-            m_fader.Update((float)MySandboxGame.SecondsSinceLastFrame);
+            m_fader.Update(MySandboxGame.SecondsSinceLastFrame);
 
             // The full-screen picture is drawn straight from Update and not as a control, so it is
             // only drawn while the fader has some alpha left.
