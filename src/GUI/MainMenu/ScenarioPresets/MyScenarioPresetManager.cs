@@ -81,12 +81,12 @@ public class MyScenarioPresetManager
 				{
 					return;
 				}
-				MyScenarioPreset myScenarioPreset = new MyScenarioPreset();
-				myScenarioPreset.Init(deserialized, MyModContext.BaseGame);
+				MyScenarioPreset loadedPreset = new MyScenarioPreset();
+				loadedPreset.Init(deserialized, MyModContext.BaseGame);
 				lock (m_userPresets)
 				{
 					// Two files with the same subtype id keep whichever finished last.
-					m_userPresets[myScenarioPreset.Id.SubtypeId] = myScenarioPreset;
+					m_userPresets[loadedPreset.Id.SubtypeId] = loadedPreset;
 				}
 			}).ExecuteOrWait();
 		}
@@ -107,9 +107,9 @@ public class MyScenarioPresetManager
 			{
 				yield return scenarioPreset;
 			}
-			foreach (MyScenarioPreset value in m_userPresets.Values)
+			foreach (MyScenarioPreset userPreset in m_userPresets.Values)
 			{
-				yield return value;
+				yield return userPreset;
 			}
 		}
 	}
@@ -122,14 +122,14 @@ public class MyScenarioPresetManager
 		{
 			preset.Id = new SerializableDefinitionId(MyObjectBuilderType.Parse("MyObjectBuilder_ScenarioPreset"), preset.DisplayName);
 		}
-		MyScenarioPreset myScenarioPreset = new MyScenarioPreset();
-		myScenarioPreset.Init(preset, MyModContext.BaseGame);
+		MyScenarioPreset savedPreset = new MyScenarioPreset();
+		savedPreset.Init(preset, MyModContext.BaseGame);
 		// The dictionary and listeners are updated only when the write succeeds; an existing
 		// preset with the same id is overwritten.
 		if (MyObjectBuilderSerializer.SerializeXML(Path.Combine(PresetsFolder, preset.Id.SubtypeId + ".sbp"), compress: false, preset))
 		{
-			m_userPresets[myScenarioPreset.Id.SubtypeId] = myScenarioPreset;
-			this.OnPresetAdded?.Invoke(myScenarioPreset);
+			m_userPresets[savedPreset.Id.SubtypeId] = savedPreset;
+			this.OnPresetAdded?.Invoke(savedPreset);
 		}
 	}
 
@@ -161,11 +161,11 @@ public class MyScenarioPresetManager
 	/// </summary>
 	public MyScenarioPreset GetUserPreset(MyDefinitionId id)
 	{
-		foreach (MyScenarioPreset value in m_userPresets.Values)
+		foreach (MyScenarioPreset userPreset in m_userPresets.Values)
 		{
-			if (value.Id == id)
+			if (userPreset.Id == id)
 			{
-				return value;
+				return userPreset;
 			}
 		}
 		return null;
