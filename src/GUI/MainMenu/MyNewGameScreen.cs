@@ -346,7 +346,7 @@ namespace Medieval.GUI.MainMenu
                 {
                     m_velocity = MathHelper.Lerp(m_velocity, m_accumulator, 0.2f);
                 }
-                m_lerp += m_velocity * 2 * 0.016666668f;
+                m_lerp += m_velocity * 2 * MyEngineConstants.UPDATE_STEP_SIZE_IN_SECONDS;
 
                 if (Math.Abs(m_accumulator - m_lerp) < 0.5f)
                 {
