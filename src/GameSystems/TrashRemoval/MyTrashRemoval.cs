@@ -185,9 +185,9 @@ namespace Medieval.GameSystems.TrashRemoval
 			m_grids.Clear();
 		}
 
-		private void OnEntityDeactivated(MyEntity obj)
+		private void OnEntityDeactivated(MyEntity deactivatedEntity)
 		{
-			MyGridDataComponent myGridDataComponent = obj.Get<MyGridDataComponent>();
+			MyGridDataComponent myGridDataComponent = deactivatedEntity.Get<MyGridDataComponent>();
 			if (myGridDataComponent != null)
 			{
 				// Only removed from the list; the queue entry drops out once the entity is closed.
@@ -195,9 +195,9 @@ namespace Medieval.GameSystems.TrashRemoval
 			}
 		}
 
-		private void OnEntityActivated(MyEntity obj)
+		private void OnEntityActivated(MyEntity activatedEntity)
 		{
-			MyGridDataComponent myGridDataComponent = obj.Get<MyGridDataComponent>();
+			MyGridDataComponent myGridDataComponent = activatedEntity.Get<MyGridDataComponent>();
 			if (myGridDataComponent != null)
 			{
 				// A deactivated grid keeps its queue entry, so it is enqueued only when not
@@ -238,15 +238,15 @@ namespace Medieval.GameSystems.TrashRemoval
 			// off.
 			MyTrashRemovalSettings settings = PreviewSettings;
 			settings.Flags |= MyTrashRemovalFlags.Enabled;
-			int num = 0;
+			int trashCount = 0;
 			foreach (MyGridDataComponent item in m_gridQueue)
 			{
 				if (item != null && item.Entity != null && !item.Entity.MarkedForClose && GetTrashState(item, ref settings, checkGroup: true) == MyTrashRemovalFlags.None)
 				{
-					num++;
+					trashCount++;
 				}
 			}
-			return num;
+			return trashCount;
 		}
 
 		public void ApplyOperation(MyEntity entity, MyTrashRemovalOperation operation)
@@ -308,15 +308,15 @@ namespace Medieval.GameSystems.TrashRemoval
 			}
 			// Generated blocks are not counted, e.g. 10 blocks of which 3 are generated count as
 			// 7.
-			int num = 0;
+			int blockCount = 0;
 			foreach (MyBlock block in gridData.Blocks)
 			{
 				if (!(block is MyGeneratedBlock))
 				{
-					num++;
+					blockCount++;
 				}
 			}
-			if (settings.HasFlag(MyTrashRemovalFlags.WithBlockCount) && num >= settings.BlockCountThreshold)
+			if (settings.HasFlag(MyTrashRemovalFlags.WithBlockCount) && blockCount >= settings.BlockCountThreshold)
 			{
 				return MyTrashRemovalFlags.WithBlockCount;
 			}
@@ -350,16 +350,16 @@ namespace Medieval.GameSystems.TrashRemoval
 			{
 				// Connected grids are checked with a copy; with Large set, Small is cleared so
 				// attached grids of either size are not kept by the Small rule.
-				MyTrashRemovalSettings settings2 = settings;
-				if (settings2.HasFlag(MyTrashRemovalFlags.Large))
+				MyTrashRemovalSettings groupSettings = settings;
+				if (groupSettings.HasFlag(MyTrashRemovalFlags.Large))
 				{
-					settings2.Flags &= ~MyTrashRemovalFlags.Small;
+					groupSettings.Flags &= ~MyTrashRemovalFlags.Small;
 				}
 				foreach (MyGridDataComponent connectedGrid in GetConnectedGrids(gridData))
 				{
 					// checkGroup is false here so the recursion stops one level deep; any
 					// connected grid that is kept also keeps this grid.
-					MyTrashRemovalFlags trashState = GetTrashState(connectedGrid, ref settings2, checkGroup: false);
+					MyTrashRemovalFlags trashState = GetTrashState(connectedGrid, ref groupSettings, checkGroup: false);
 					if (trashState != 0)
 					{
 						return trashState;
@@ -394,18 +394,18 @@ namespace Medieval.GameSystems.TrashRemoval
 		{
 			Vector3D position = entity.PositionComp.GetPosition();
 			// Squared distances avoid a square root, e.g. a threshold of 50 compares against 2500.
-			float num = distanceThreshold * distanceThreshold;
+			float distanceThresholdSquared = distanceThreshold * distanceThreshold;
 			foreach (KeyValuePair<MyPlayer.PlayerId, MyPlayer> player in MyPlayers.Static.GetAllPlayers())
 			{
 				MyIdentity playerIdentity = MyPlayers.Static.GetIdentity(player.Value);
 				MyEntity controlledEntity = playerIdentity.ControlledEntity;
-				if (controlledEntity != null && Vector3D.DistanceSquared(controlledEntity.WorldMatrix.Translation, position) < (double)num)
+				if (controlledEntity != null && Vector3D.DistanceSquared(controlledEntity.WorldMatrix.Translation, position) < (double)distanceThresholdSquared)
 				{
 					return !invertCheck;
 				}
 			}
 			// The active camera counts as a viewer too, so a spectating admin keeps nearby grids.
-			if (MySector.ActiveCamera != null && Vector3D.DistanceSquared(MySector.ActiveCamera.GetPosition(), position) < (double)num)
+			if (MySector.ActiveCamera != null && Vector3D.DistanceSquared(MySector.ActiveCamera.GetPosition(), position) < (double)distanceThresholdSquared)
 			{
 				return !invertCheck;
 			}
@@ -446,19 +446,19 @@ namespace Medieval.GameSystems.TrashRemoval
 				string name = GetName(trashState);
 				if (trashState == MyTrashRemovalFlags.WithBlockCount)
 				{
-					int num = 0;
+					int blockCount = 0;
 					foreach (MyBlock block in gridData.Blocks)
 					{
 						if (!(block is MyGeneratedBlock))
 						{
-							num++;
+							blockCount++;
 						}
 					}
 					// The label text is a format string that takes the threshold as its argument.
 					name = string.Format(name, PreviewSettings.BlockCountThreshold);
 					// Shown green when a connected grid, not this one, exceeded the threshold,
 					// since the count here is for this grid.
-					if (num < PreviewSettings.BlockCountThreshold)
+					if (blockCount < PreviewSettings.BlockCountThreshold)
 					{
 						color = Color.Green;
 					}
