@@ -88,7 +88,7 @@ namespace Medieval.GameSystems.DynamicEnvironment
             public void Update(float value, float interpolationTime)
             {
                 MyDynamicPropertyDefinitionBase definition = ActiveDefinition;
-                MyKeyedData value2 = Default;
+                MyKeyedData blendedData = Default;
 
                 if (OldDefinition != null)
                 {
@@ -96,52 +96,52 @@ namespace Medieval.GameSystems.DynamicEnvironment
                     TimeSpan transitionStartAt = TransitionStartAt;
                     // Transitions always take 5 seconds of game time; for example 2.5 s after
                     // StartTransition this gives 0.5.
-                    float num = (float)((elapsedGameTime - transitionStartAt).TotalSeconds / 5d);
-                    num = MathHelper.Clamp(num, 0f, 1f);
+                    float transitionProgress = (float)((elapsedGameTime - transitionStartAt).TotalSeconds / 5d);
+                    transitionProgress = MathHelper.Clamp(transitionProgress, 0f, 1f);
 
                     if (CurrentDefinition != null)
                     {
                         definition = CurrentDefinition.Item2;
-                        MyKeyedData value3 = OldDefinition.Item2.GetValue(value);
-                        MyKeyedData value4 = CurrentDefinition.Item2.GetValue(value);
+                        MyKeyedData oldData = OldDefinition.Item2.GetValue(value);
+                        MyKeyedData newData = CurrentDefinition.Item2.GetValue(value);
                         // The Lerp of the old definition blends between the two definitions, and
                         // both are sampled at the same key (solar elevation or time of day).
-                        value2 = OldDefinition.Item2.Lerp(value3, value4, num);
+                        blendedData = OldDefinition.Item2.Lerp(oldData, newData, transitionProgress);
                     }
                     else
                     {
                         definition = OldDefinition.Item2;
-                        MyKeyedData value5 = OldDefinition.Item2.GetValue(value);
+                        MyKeyedData fadingData = OldDefinition.Item2.GetValue(value);
                         // With no new winner, the old settings fade towards the built-in Default
                         // rather than cutting to it.
-                        value2 = OldDefinition.Item2.Lerp(value5, Default, num);
+                        blendedData = OldDefinition.Item2.Lerp(fadingData, Default, transitionProgress);
                     }
 
                     // Once the blend has finished, the old definition is dropped, so later frames
                     // take the steady-state branch below.
-                    if (num >= 1f) OldDefinition = null;
+                    if (transitionProgress >= 1f) OldDefinition = null;
                 }
                 else if (CurrentDefinition != null)
                 {
                     definition = CurrentDefinition.Item2;
-                    TimeSpan elapsedGameTime2 = MySession.Static.ElapsedGameTime;
-                    TimeSpan transitionStartAt2 = TransitionStartAt;
-                    float num2 = (float)((elapsedGameTime2 - transitionStartAt2).TotalSeconds / 5d);
-                    num2 = MathHelper.Clamp(num2, 0f, 1f);
-                    MyKeyedData value6 = CurrentDefinition.Item2.GetValue(value);
+                    TimeSpan elapsedGameTime = MySession.Static.ElapsedGameTime;
+                    TimeSpan transitionStartAt = TransitionStartAt;
+                    float transitionProgress = (float)((elapsedGameTime - transitionStartAt).TotalSeconds / 5d);
+                    transitionProgress = MathHelper.Clamp(transitionProgress, 0f, 1f);
+                    MyKeyedData newData = CurrentDefinition.Item2.GetValue(value);
                     // This covers a first definition with no predecessor: it fades in from Default
                     // over the same 5 seconds.
-                    value2 = CurrentDefinition.Item2.Lerp(value2, value6, num2);
+                    blendedData = CurrentDefinition.Item2.Lerp(blendedData, newData, transitionProgress);
                 }
 
                 // The second blend smooths from the data captured at the last rule update.
                 // interpolationTime runs 0..1 over one observation interval, so values don't jump
                 // each time the key changes between observations.
                 if (m_lastData != null && definition != null)
-                    value2 = definition.Lerp(m_lastData, value2, interpolationTime);
+                    blendedData = definition.Lerp(m_lastData, blendedData, interpolationTime);
 
-                Applicator(value2);
-                m_recentData = value2;
+                Applicator(blendedData);
+                m_recentData = blendedData;
             }
 
             public void UpdateLastData()
@@ -178,25 +178,25 @@ namespace Medieval.GameSystems.DynamicEnvironment
 
             // Keys are builder type ids. Rule results whose type isn't registered here are skipped
             // in HandleValidRulesUpdated.
-            MyObjectBuilderType key = MyObjectBuilderType.Parse("MyObjectBuilder_DynamicFogDefinition");
+            MyObjectBuilderType fogKey = MyObjectBuilderType.Parse("MyObjectBuilder_DynamicFogDefinition");
             // Fog alone is keyed by time of day; the other properties are keyed by solar
             // elevation.
-            m_data[key] = new DynamicPropertyData(true, MyDynamicFogDefinition.FogData.Default, MyDynamicFogDefinition.Apply);
+            m_data[fogKey] = new DynamicPropertyData(true, MyDynamicFogDefinition.FogData.Default, MyDynamicFogDefinition.Apply);
 
-            MyObjectBuilderType key2 = MyObjectBuilderType.Parse("MyObjectBuilder_DynamicSunDefinition");
-            m_data[key2] = new DynamicPropertyData(false, MyDynamicSunDefinition.SunData.Default, MyDynamicSunDefinition.Apply);
+            MyObjectBuilderType sunKey = MyObjectBuilderType.Parse("MyObjectBuilder_DynamicSunDefinition");
+            m_data[sunKey] = new DynamicPropertyData(false, MyDynamicSunDefinition.SunData.Default, MyDynamicSunDefinition.Apply);
 
-            MyObjectBuilderType key3 = MyObjectBuilderType.Parse("MyObjectBuilder_DynamicBloomDefinition");
-            m_data[key3] = new DynamicPropertyData(false, MyDynamicBloomDefinition.BloomData.Default, MyDynamicBloomDefinition.Apply);
+            MyObjectBuilderType bloomKey = MyObjectBuilderType.Parse("MyObjectBuilder_DynamicBloomDefinition");
+            m_data[bloomKey] = new DynamicPropertyData(false, MyDynamicBloomDefinition.BloomData.Default, MyDynamicBloomDefinition.Apply);
 
-            MyObjectBuilderType key4 = MyObjectBuilderType.Parse("MyObjectBuilder_DynamicTonemappingDefinition");
-            m_data[key4] = new DynamicPropertyData(false, MyDynamicTonemappingDefinition.TonemapData.Default, MyDynamicTonemappingDefinition.Apply);
+            MyObjectBuilderType tonemappingKey = MyObjectBuilderType.Parse("MyObjectBuilder_DynamicTonemappingDefinition");
+            m_data[tonemappingKey] = new DynamicPropertyData(false, MyDynamicTonemappingDefinition.TonemapData.Default, MyDynamicTonemappingDefinition.Apply);
 
-            MyObjectBuilderType key5 = MyObjectBuilderType.Parse("MyObjectBuilder_DynamicSepiaDefinition");
-            m_data[key5] = new DynamicPropertyData(false, MyDynamicSepiaDefinition.SepiaData.Default, MyDynamicSepiaDefinition.Apply);
+            MyObjectBuilderType sepiaKey = MyObjectBuilderType.Parse("MyObjectBuilder_DynamicSepiaDefinition");
+            m_data[sepiaKey] = new DynamicPropertyData(false, MyDynamicSepiaDefinition.SepiaData.Default, MyDynamicSepiaDefinition.Apply);
 
-            MyObjectBuilderType key6 = MyObjectBuilderType.Parse("MyObjectBuilder_DynamicAtmosphereDefinition");
-            m_data[key6] = new DynamicPropertyData(false, MyDynamicAtmosphereDefinition.AtmosphereData.Default, MyDynamicAtmosphereDefinition.Apply);
+            MyObjectBuilderType atmosphereKey = MyObjectBuilderType.Parse("MyObjectBuilder_DynamicAtmosphereDefinition");
+            m_data[atmosphereKey] = new DynamicPropertyData(false, MyDynamicAtmosphereDefinition.AtmosphereData.Default, MyDynamicAtmosphereDefinition.Apply);
         }
 
         protected override void OnUnload()
@@ -220,38 +220,38 @@ namespace Medieval.GameSystems.DynamicEnvironment
             {
                 foreach (MyEnvironmentRuleDefinition.Result result in validRule.Results)
                 {
-                    DynamicPropertyData value;
+                    DynamicPropertyData propertyData;
 
-                    if (!m_data.TryGetValue(result.Id.TypeId, out value))
+                    if (!m_data.TryGetValue(result.Id.TypeId, out propertyData))
                     {
                         continue;
                     }
 
-                    Tuple<int, MyDynamicPropertyDefinitionBase> value2 = null;
+                    Tuple<int, MyDynamicPropertyDefinitionBase> decidedDefinition = null;
 
                     // Get Currently decided one, or null
-                    if (!newDefinitions.TryGetValue(result.Id.TypeId, out value2))
+                    if (!newDefinitions.TryGetValue(result.Id.TypeId, out decidedDefinition))
                     {
-                        value2 = null;
+                        decidedDefinition = null;
                     }
 
-                    bool flag = false;
+                    bool isSameAsCurrent = false;
                     // This is true when the chosen candidate has the same urgency and the same
                     // definition that is already active. The active tuple is kept so no transition
                     // starts.
-                    if (value2 != null && value.CurrentDefinition != null && result.Urgency == value2.Item1 && value.CurrentDefinition != null && result.Id == value.CurrentDefinition.Item2.Id)
+                    if (decidedDefinition != null && propertyData.CurrentDefinition != null && result.Urgency == decidedDefinition.Item1 && propertyData.CurrentDefinition != null && result.Id == propertyData.CurrentDefinition.Item2.Id)
                     {
-                        flag = true;
+                        isSameAsCurrent = true;
                     }
 
                     // If we have no decided definition, or current result has higher urgency, try to update
                     // We do the same if urgency is the same but the decided type is the current type
-                    if (value2 == null || result.Urgency > value2.Item1 || flag)
+                    if (decidedDefinition == null || result.Urgency > decidedDefinition.Item1 || isSameAsCurrent)
                     {
                         // If same type just select the better definition, this skips reloading a definition
-                        if (flag)
+                        if (isSameAsCurrent)
                         {
-                            value2 = value.CurrentDefinition;
+                            decidedDefinition = propertyData.CurrentDefinition;
                             continue;
                         }
 
@@ -262,30 +262,30 @@ namespace Medieval.GameSystems.DynamicEnvironment
                         // candidate stands.
                         if (def != null)
                         {
-                            value2 = new Tuple<int, MyDynamicPropertyDefinitionBase>(result.Urgency, def);
+                            decidedDefinition = new Tuple<int, MyDynamicPropertyDefinitionBase>(result.Urgency, def);
                         }
                     }
 
                     // Update decided definition if not null
-                    if (value2 != null)
+                    if (decidedDefinition != null)
                     {
-                        newDefinitions[result.Id.TypeId] = value2;
+                        newDefinitions[result.Id.TypeId] = decidedDefinition;
                     }
                 }
             }
 
             foreach (KeyValuePair<MyObjectBuilderType, DynamicPropertyData> item in m_data)
             {
-                Tuple<int, MyDynamicPropertyDefinitionBase> value3;
+                Tuple<int, MyDynamicPropertyDefinitionBase> newDefinition;
 
-                if (!newDefinitions.TryGetValue(item.Key, out value3))
+                if (!newDefinitions.TryGetValue(item.Key, out newDefinition))
                 {
-                    value3 = null;
+                    newDefinition = null;
                 }
 
                 // Reference comparison: a transition starts only when the winning definition
                 // object changes, and that includes changing to or from null.
-                if (item.Value.CurrentDefinition?.Item2 != value3?.Item2) item.Value.StartTransition(value3);
+                if (item.Value.CurrentDefinition?.Item2 != newDefinition?.Item2) item.Value.StartTransition(newDefinition);
                 // This runs for every property, even unchanged ones, so the second blend in Update
                 // restarts from the present value.
                 item.Value.UpdateLastData();
