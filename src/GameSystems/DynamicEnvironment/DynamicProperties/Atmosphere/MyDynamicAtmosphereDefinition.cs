@@ -38,19 +38,19 @@ namespace Medieval.GameSystems.DynamicEnvironment.DynamicProperties.Atmosphere
 		protected override void Init(MyObjectBuilder_DefinitionBase builder)
 		{
 			base.Init(builder);
-			MyObjectBuilder_DynamicAtmosphereDefinition myObjectBuilder_DynamicAtmosphereDefinition = builder as MyObjectBuilder_DynamicAtmosphereDefinition;
+			MyObjectBuilder_DynamicAtmosphereDefinition definitionBuilder = builder as MyObjectBuilder_DynamicAtmosphereDefinition;
 			// Cleared first so a re-init does not append to keys from an earlier load.
 			m_data.Clear();
 			// With no Atmosphere elements the list stays empty and the base class falls back to
 			// Default.
-			if (myObjectBuilder_DynamicAtmosphereDefinition.Data != null)
+			if (definitionBuilder.Data != null)
 			{
-				MyObjectBuilder_DynamicAtmosphereDefinition.AtmosphereData[] data = myObjectBuilder_DynamicAtmosphereDefinition.Data;
-				foreach (MyObjectBuilder_DynamicAtmosphereDefinition.AtmosphereData atmosphereData in data)
+				MyObjectBuilder_DynamicAtmosphereDefinition.AtmosphereData[] data = definitionBuilder.Data;
+				foreach (MyObjectBuilder_DynamicAtmosphereDefinition.AtmosphereData entryBuilder in data)
 				{
-					AtmosphereData atmosphereData2 = new AtmosphereData();
-					atmosphereData2.Init(atmosphereData);
-					m_data.Add(atmosphereData2);
+					AtmosphereData entry = new AtmosphereData();
+					entry.Init(entryBuilder);
+					m_data.Add(entry);
 				}
 			}
 			// Entries are sorted after loading so the XML may list elevations in any order;
@@ -64,30 +64,30 @@ namespace Medieval.GameSystems.DynamicEnvironment.DynamicProperties.Atmosphere
 		/// </summary>
 		public override MyKeyedData Lerp(MyKeyedData value1, MyKeyedData value2, float value)
 		{
-			AtmosphereData atmosphereData = value1 as AtmosphereData;
-			AtmosphereData atmosphereData2 = value2 as AtmosphereData;
+			AtmosphereData fromData = value1 as AtmosphereData;
+			AtmosphereData toData = value2 as AtmosphereData;
 			// If either side is not atmosphere data the other is returned unblended, or null when
 			// both are missing.
-			if (atmosphereData == null || atmosphereData2 == null)
+			if (fromData == null || toData == null)
 			{
-				return atmosphereData ?? atmosphereData2;
+				return fromData ?? toData;
 			}
 			// A new instance is returned so the stored keys are never changed by blending.
 			return new AtmosphereData
 			{
-				RayleighScattering = Vector3.Lerp(atmosphereData.RayleighScattering, atmosphereData2.RayleighScattering, value),
-				RayleighHeight = MathHelper.Lerp(atmosphereData.RayleighHeight, atmosphereData2.RayleighHeight, value),
-				RayleighHeightSpace = MathHelper.Lerp(atmosphereData.RayleighHeightSpace, atmosphereData2.RayleighHeightSpace, value),
-				RayleighTransitionModifier = MathHelper.Lerp(atmosphereData.RayleighTransitionModifier, atmosphereData2.RayleighTransitionModifier, value),
-				MieScattering = MathHelper.Lerp(atmosphereData.MieScattering, atmosphereData2.MieScattering, value),
-				MieColorScattering = Vector3.Lerp(atmosphereData.MieColorScattering, atmosphereData2.MieColorScattering, value),
-				MieHeight = MathHelper.Lerp(atmosphereData.MieHeight, atmosphereData2.MieHeight, value),
-				MieG = MathHelper.Lerp(atmosphereData.MieG, atmosphereData2.MieG, value),
-				Intensity = MathHelper.Lerp(atmosphereData.Intensity, atmosphereData2.Intensity, value),
-				FogIntensity = MathHelper.Lerp(atmosphereData.FogIntensity, atmosphereData2.FogIntensity, value),
-				SeaLevelModifier = MathHelper.Lerp(atmosphereData.SeaLevelModifier, atmosphereData2.SeaLevelModifier, value),
-				AtmosphereTopModifier = MathHelper.Lerp(atmosphereData.AtmosphereTopModifier, atmosphereData2.AtmosphereTopModifier, value),
-				Scale = MathHelper.Lerp(atmosphereData.Scale, atmosphereData2.Scale, value)
+				RayleighScattering = Vector3.Lerp(fromData.RayleighScattering, toData.RayleighScattering, value),
+				RayleighHeight = MathHelper.Lerp(fromData.RayleighHeight, toData.RayleighHeight, value),
+				RayleighHeightSpace = MathHelper.Lerp(fromData.RayleighHeightSpace, toData.RayleighHeightSpace, value),
+				RayleighTransitionModifier = MathHelper.Lerp(fromData.RayleighTransitionModifier, toData.RayleighTransitionModifier, value),
+				MieScattering = MathHelper.Lerp(fromData.MieScattering, toData.MieScattering, value),
+				MieColorScattering = Vector3.Lerp(fromData.MieColorScattering, toData.MieColorScattering, value),
+				MieHeight = MathHelper.Lerp(fromData.MieHeight, toData.MieHeight, value),
+				MieG = MathHelper.Lerp(fromData.MieG, toData.MieG, value),
+				Intensity = MathHelper.Lerp(fromData.Intensity, toData.Intensity, value),
+				FogIntensity = MathHelper.Lerp(fromData.FogIntensity, toData.FogIntensity, value),
+				SeaLevelModifier = MathHelper.Lerp(fromData.SeaLevelModifier, toData.SeaLevelModifier, value),
+				AtmosphereTopModifier = MathHelper.Lerp(fromData.AtmosphereTopModifier, toData.AtmosphereTopModifier, value),
+				Scale = MathHelper.Lerp(fromData.Scale, toData.Scale, value)
 			};
 		}
 

@@ -36,36 +36,36 @@ namespace Medieval.GameSystems.DynamicEnvironment.DynamicProperties.Base
 			{
 				key = MathHelper.Clamp(key, 0f, 1f);
 			}
-			float value = 0f;
-			MyKeyedData myKeyedData = m_data[0];
-			MyKeyedData myKeyedData2 = m_data[m_data.Count - 1];
+			float weight = 0f;
+			MyKeyedData firstData = m_data[0];
+			MyKeyedData lastData = m_data[m_data.Count - 1];
 			// The span across the seam equals the gap after the last key plus the gap before the
 			// first. For example, with keys 0.2 and 0.8 the span is 0.4. A query of 0.1 gives a
 			// weight of (0.2+0.1)/0.4 = 0.75, and a query of 0.9 gives 0.1/0.4 = 0.25.
-			if (key < myKeyedData.Key || key > myKeyedData2.Key)
+			if (key < firstData.Key || key > lastData.Key)
 			{
-				float key2 = myKeyedData.Key;
-				float num = 1f - myKeyedData2.Key;
-				float num2 = key2 + num;
-				if (key < myKeyedData.Key)
+				float firstKey = firstData.Key;
+				float gapAfterLast = 1f - lastData.Key;
+				float seamSpan = firstKey + gapAfterLast;
+				if (key < firstData.Key)
 				{
-					value = (num + key) / num2;
+					weight = (gapAfterLast + key) / seamSpan;
 				}
 				else
 				{
-					value = (key - myKeyedData2.Key) / num2;
+					weight = (key - lastData.Key) / seamSpan;
 				}
 				// The last key is the starting point and the first key is the end point, because
 				// the blend runs forward through the seam.
-				return Lerp(myKeyedData2, myKeyedData, value);
+				return Lerp(lastData, firstData, weight);
 			}
 			// The index is never 0 or -1 here, because the key lies strictly inside the first and
 			// last keys and exact matches have already been returned.
-			int num3 = m_data.FindIndex((MyKeyedData x) => x.Key > key);
-			MyKeyedData value1 = m_data[num3 - 1];
-			MyKeyedData value2 = m_data[num3];
-			value = (key - value1.Key) / (value2.Key - value1.Key);
-			return Lerp(value1, value2, value);
+			int nextIndex = m_data.FindIndex((MyKeyedData x) => x.Key > key);
+			MyKeyedData value1 = m_data[nextIndex - 1];
+			MyKeyedData value2 = m_data[nextIndex];
+			weight = (key - value1.Key) / (value2.Key - value1.Key);
+			return Lerp(value1, value2, weight);
 		}
 	}
 }

@@ -41,24 +41,24 @@ namespace Medieval.GameSystems.DynamicEnvironment.DynamicProperties.Base
 					return datum;
 				}
 			}
-			MyKeyedData myKeyedData = m_data[0];
-			MyKeyedData myKeyedData2 = m_data[m_data.Count - 1];
-			if (key < myKeyedData.Key)
+			MyKeyedData firstData = m_data[0];
+			MyKeyedData lastData = m_data[m_data.Count - 1];
+			if (key < firstData.Key)
 			{
-				return myKeyedData;
+				return firstData;
 			}
-			if (key > myKeyedData2.Key)
+			if (key > lastData.Key)
 			{
-				return myKeyedData2;
+				return lastData;
 			}
 			// The index is never 0 or -1, because the key lies strictly between the first and last
 			// keys.
-			int num = m_data.FindIndex((MyKeyedData x) => x.Key > key);
-			MyKeyedData myKeyedData3 = m_data[num - 1];
-			MyKeyedData myKeyedData4 = m_data[num];
+			int nextIndex = m_data.FindIndex((MyKeyedData x) => x.Key > key);
+			MyKeyedData lowerData = m_data[nextIndex - 1];
+			MyKeyedData upperData = m_data[nextIndex];
 			// This produces the weight along the segment. For example, with keys 0.2 and 0.6, a
 			// query of 0.5 gives a weight of 0.75.
-			return Lerp(myKeyedData3, myKeyedData4, (key - myKeyedData3.Key) / (myKeyedData4.Key - myKeyedData3.Key));
+			return Lerp(lowerData, upperData, (key - lowerData.Key) / (upperData.Key - lowerData.Key));
 		}
 	}
 }

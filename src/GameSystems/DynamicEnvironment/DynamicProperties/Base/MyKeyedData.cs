@@ -14,9 +14,9 @@ namespace Medieval.GameSystems.DynamicEnvironment.DynamicProperties.Base
 		{
 			// Comparing against anything that is not keyed data reports equality, which leaves
 			// that item's position undefined.
-			if (obj is MyKeyedData myKeyedData)
+			if (obj is MyKeyedData other)
 			{
-				return Key.CompareTo(myKeyedData.Key);
+				return Key.CompareTo(other.Key);
 			}
 			return 0;
 		}

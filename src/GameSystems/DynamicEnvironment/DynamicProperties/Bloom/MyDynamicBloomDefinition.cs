@@ -113,17 +113,17 @@ namespace Medieval.GameSystems.DynamicEnvironment.DynamicProperties.Bloom
 		protected override void Init(MyObjectBuilder_DefinitionBase builder)
 		{
 			base.Init(builder);
-			MyObjectBuilder_DynamicBloomDefinition myObjectBuilder_DynamicBloomDefinition = builder as MyObjectBuilder_DynamicBloomDefinition;
+			MyObjectBuilder_DynamicBloomDefinition definitionBuilder = builder as MyObjectBuilder_DynamicBloomDefinition;
 			m_data.Clear();
 			// A definition with no Bloom elements ends up with an empty list, and GetValue then
 			// returns null.
-			if (myObjectBuilder_DynamicBloomDefinition.Data != null)
+			if (definitionBuilder.Data != null)
 			{
-				MyObjectBuilder_DynamicBloomDefinition.BloomData[] data = myObjectBuilder_DynamicBloomDefinition.Data;
-				foreach (MyObjectBuilder_DynamicBloomDefinition.BloomData builder2 in data)
+				MyObjectBuilder_DynamicBloomDefinition.BloomData[] data = definitionBuilder.Data;
+				foreach (MyObjectBuilder_DynamicBloomDefinition.BloomData entryBuilder in data)
 				{
 					BloomData bloomData = new BloomData();
-					bloomData.Init(builder2);
+					bloomData.Init(entryBuilder);
 					m_data.Add(bloomData);
 				}
 			}
@@ -139,21 +139,21 @@ namespace Medieval.GameSystems.DynamicEnvironment.DynamicProperties.Bloom
 		/// </summary>
 		public override MyKeyedData Lerp(MyKeyedData value1, MyKeyedData value2, float value)
 		{
-			BloomData bloomData = value1 as BloomData;
-			BloomData bloomData2 = value2 as BloomData;
-			if (bloomData == null || bloomData2 == null)
+			BloomData fromData = value1 as BloomData;
+			BloomData toData = value2 as BloomData;
+			if (fromData == null || toData == null)
 			{
-				return bloomData ?? bloomData2;
+				return fromData ?? toData;
 			}
 			return new BloomData
 			{
-				Size = MathHelper.Lerp(bloomData.Size, bloomData2.Size, value),
-				Exposure = MathHelper.Lerp(bloomData.Exposure, bloomData2.Exposure, value),
-				LumaThreshold = MathHelper.Lerp(bloomData.LumaThreshold, bloomData2.LumaThreshold, value),
-				Emissiveness = MathHelper.Lerp(bloomData.Emissiveness, bloomData2.Emissiveness, value),
-				DepthSlope = MathHelper.Lerp(bloomData.DepthSlope, bloomData2.DepthSlope, value),
-				DepthStrength = MathHelper.Lerp(bloomData.DepthStrength, bloomData2.DepthStrength, value),
-				Multiplier = MathHelper.Lerp(bloomData.Multiplier, bloomData2.Multiplier, value)
+				Size = MathHelper.Lerp(fromData.Size, toData.Size, value),
+				Exposure = MathHelper.Lerp(fromData.Exposure, toData.Exposure, value),
+				LumaThreshold = MathHelper.Lerp(fromData.LumaThreshold, toData.LumaThreshold, value),
+				Emissiveness = MathHelper.Lerp(fromData.Emissiveness, toData.Emissiveness, value),
+				DepthSlope = MathHelper.Lerp(fromData.DepthSlope, toData.DepthSlope, value),
+				DepthStrength = MathHelper.Lerp(fromData.DepthStrength, toData.DepthStrength, value),
+				Multiplier = MathHelper.Lerp(fromData.Multiplier, toData.Multiplier, value)
 			};
 		}
 

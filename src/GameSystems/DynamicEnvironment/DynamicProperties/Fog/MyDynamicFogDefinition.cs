@@ -76,27 +76,27 @@ namespace Medieval.GameSystems.DynamicEnvironment.DynamicProperties.Fog
 		protected override void Init(MyObjectBuilder_DefinitionBase builder)
 		{
 			base.Init(builder);
-			MyObjectBuilder_DynamicFogDefinition myObjectBuilder_DynamicFogDefinition = builder as MyObjectBuilder_DynamicFogDefinition;
+			MyObjectBuilder_DynamicFogDefinition definitionBuilder = builder as MyObjectBuilder_DynamicFogDefinition;
 			m_data.Clear();
-			if (myObjectBuilder_DynamicFogDefinition.Data != null)
+			if (definitionBuilder.Data != null)
 			{
-				MyObjectBuilder_DynamicFogDefinition.FogData[] data = myObjectBuilder_DynamicFogDefinition.Data;
-				foreach (MyObjectBuilder_DynamicFogDefinition.FogData fogData in data)
+				MyObjectBuilder_DynamicFogDefinition.FogData[] data = definitionBuilder.Data;
+				foreach (MyObjectBuilder_DynamicFogDefinition.FogData entryBuilder in data)
 				{
 					// Entries outside the range 0 to 1 are dropped, because the wraparound lookup
 					// assumes every key lies in that range.
-					if (!(fogData.TimeOfDay < 0f) && !(fogData.TimeOfDay > 1f))
+					if (!(entryBuilder.TimeOfDay < 0f) && !(entryBuilder.TimeOfDay > 1f))
 					{
-						FogData fogData2 = new FogData();
-						fogData2.Init(fogData);
-						m_data.Add(fogData2);
+						FogData entry = new FogData();
+						entry.Init(entryBuilder);
+						m_data.Add(entry);
 					}
 				}
 				// Fewer keys than XML entries means at least one entry was dropped. A warning is
 				// logged once for the whole definition, not once per entry.
-				if (m_data.Count != myObjectBuilder_DynamicFogDefinition.Data.Length)
+				if (m_data.Count != definitionBuilder.Data.Length)
 				{
-					FormattableString message = $"Dynamic Fog definition with invalid time of day values (< 0, or > 1): {myObjectBuilder_DynamicFogDefinition.Id}";
+					FormattableString message = $"Dynamic Fog definition with invalid time of day values (< 0, or > 1): {definitionBuilder.Id}";
 					MyDefinitionBase.Log.Warning(message);
 				}
 			}
@@ -110,18 +110,18 @@ namespace Medieval.GameSystems.DynamicEnvironment.DynamicProperties.Fog
 		/// </summary>
 		public override MyKeyedData Lerp(MyKeyedData value1, MyKeyedData value2, float value)
 		{
-			FogData fogData = value1 as FogData;
-			FogData fogData2 = value2 as FogData;
-			if (fogData == null || fogData2 == null)
+			FogData fromData = value1 as FogData;
+			FogData toData = value2 as FogData;
+			if (fromData == null || toData == null)
 			{
-				return fogData ?? fogData2;
+				return fromData ?? toData;
 			}
 			return new FogData
 			{
 				Key = value,
-				Multiplier = MathHelper.Lerp(fogData.Multiplier, fogData2.Multiplier, value),
-				Density = MathHelper.Lerp(fogData.Density, fogData2.Density, value),
-				FogColor = Color.Lerp(fogData.FogColor, fogData2.FogColor, value)
+				Multiplier = MathHelper.Lerp(fromData.Multiplier, toData.Multiplier, value),
+				Density = MathHelper.Lerp(fromData.Density, toData.Density, value),
+				FogColor = Color.Lerp(fromData.FogColor, toData.FogColor, value)
 			};
 		}
 

@@ -28,16 +28,16 @@ namespace Medieval.GameSystems.DynamicEnvironment.DynamicProperties.Sepia
 		protected override void Init(MyObjectBuilder_DefinitionBase builder)
 		{
 			base.Init(builder);
-			MyObjectBuilder_DynamicSepiaDefinition myObjectBuilder_DynamicSepiaDefinition = builder as MyObjectBuilder_DynamicSepiaDefinition;
+			MyObjectBuilder_DynamicSepiaDefinition definitionBuilder = builder as MyObjectBuilder_DynamicSepiaDefinition;
 			m_data.Clear();
-			if (myObjectBuilder_DynamicSepiaDefinition.Data != null)
+			if (definitionBuilder.Data != null)
 			{
-				MyObjectBuilder_DynamicSepiaDefinition.SepiaData[] data = myObjectBuilder_DynamicSepiaDefinition.Data;
-				foreach (MyObjectBuilder_DynamicSepiaDefinition.SepiaData sepiaData in data)
+				MyObjectBuilder_DynamicSepiaDefinition.SepiaData[] data = definitionBuilder.Data;
+				foreach (MyObjectBuilder_DynamicSepiaDefinition.SepiaData entryBuilder in data)
 				{
-					SepiaData sepiaData2 = new SepiaData();
-					sepiaData2.Init(sepiaData);
-					m_data.Add(sepiaData2);
+					SepiaData entry = new SepiaData();
+					entry.Init(entryBuilder);
+					m_data.Add(entry);
 				}
 			}
 			m_data.Sort();
@@ -49,17 +49,17 @@ namespace Medieval.GameSystems.DynamicEnvironment.DynamicProperties.Sepia
 		/// </summary>
 		public override MyKeyedData Lerp(MyKeyedData value1, MyKeyedData value2, float value)
 		{
-			SepiaData sepiaData = value1 as SepiaData;
-			SepiaData sepiaData2 = value2 as SepiaData;
-			if (sepiaData == null || sepiaData2 == null)
+			SepiaData fromData = value1 as SepiaData;
+			SepiaData toData = value2 as SepiaData;
+			if (fromData == null || toData == null)
 			{
-				return sepiaData ?? sepiaData2;
+				return fromData ?? toData;
 			}
 			return new SepiaData
 			{
-				Strength = MathHelper.Lerp(sepiaData.Strength, sepiaData2.Strength, value),
-				LightColor = Color.Lerp(sepiaData.LightColor, sepiaData2.LightColor, value),
-				DarkColor = Color.Lerp(sepiaData.DarkColor, sepiaData2.DarkColor, value)
+				Strength = MathHelper.Lerp(fromData.Strength, toData.Strength, value),
+				LightColor = Color.Lerp(fromData.LightColor, toData.LightColor, value),
+				DarkColor = Color.Lerp(fromData.DarkColor, toData.DarkColor, value)
 			};
 		}
 

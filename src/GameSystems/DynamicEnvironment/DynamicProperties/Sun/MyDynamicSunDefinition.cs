@@ -126,17 +126,17 @@ namespace Medieval.GameSystems.DynamicEnvironment.DynamicProperties.Sun
         protected override void Init(MyObjectBuilder_DefinitionBase builder)
         {
             base.Init(builder);
-            MyObjectBuilder_DynamicSunDefinition myObjectBuilder_DynamicSunDefinition = builder as MyObjectBuilder_DynamicSunDefinition;
+            MyObjectBuilder_DynamicSunDefinition definitionBuilder = builder as MyObjectBuilder_DynamicSunDefinition;
             m_data.Clear();
 
-            if (myObjectBuilder_DynamicSunDefinition.Data != null)
+            if (definitionBuilder.Data != null)
             {
-                MyObjectBuilder_DynamicSunDefinition.SunData[] data = myObjectBuilder_DynamicSunDefinition.Data;
+                MyObjectBuilder_DynamicSunDefinition.SunData[] data = definitionBuilder.Data;
 
-                foreach (MyObjectBuilder_DynamicSunDefinition.SunData builder2 in data)
+                foreach (MyObjectBuilder_DynamicSunDefinition.SunData entryBuilder in data)
                 {
                     SunData sunData = new SunData();
-                    sunData.Init(builder2);
+                    sunData.Init(entryBuilder);
                     m_data.Add(sunData);
                 }
             }
@@ -178,27 +178,27 @@ namespace Medieval.GameSystems.DynamicEnvironment.DynamicProperties.Sun
         /// </summary>
         public override MyKeyedData Lerp(MyKeyedData value1, MyKeyedData value2, float value)
         {
-            SunData sunData = value1 as SunData;
-            SunData sunData2 = value2 as SunData;
+            SunData fromData = value1 as SunData;
+            SunData toData = value2 as SunData;
             // If both inputs are null, the result is null.
-            if (sunData == null || sunData2 == null) return sunData ?? sunData2;
+            if (fromData == null || toData == null) return fromData ?? toData;
 
             return new SunData
             {
-                MainBrightness = MathHelper.Lerp(sunData.MainBrightness, sunData2.MainBrightness, value),
+                MainBrightness = MathHelper.Lerp(fromData.MainBrightness, toData.MainBrightness, value),
 
-                MainSkyboxBrightness = MathHelper.Lerp(sunData.MainSkyboxBrightness, sunData2.MainSkyboxBrightness, value),
-                MainShadowFadeout = MathHelper.Lerp(sunData.MainShadowFadeout, sunData2.MainShadowFadeout, value),
-                EnvironmentBrightness = MathHelper.Lerp(sunData.EnvironmentBrightness, sunData2.EnvironmentBrightness, value),
-                EnvironmentSkyboxBrightness = MathHelper.Lerp(sunData.EnvironmentSkyboxBrightness, sunData2.EnvironmentSkyboxBrightness, value),
-                EnvironmentShadowFadeout = MathHelper.Lerp(sunData.EnvironmentShadowFadeout, sunData2.EnvironmentShadowFadeout, value),
-                LightDiffuse = MathHelper.Lerp(sunData.LightDiffuse, sunData2.LightDiffuse, value),
-                LightGloss = MathHelper.Lerp(sunData.LightGloss, sunData2.LightGloss, value),
-                LightColor = Color.Lerp(sunData.LightColor, sunData2.LightColor, value),
-                AmbientForward = MathHelper.Lerp(sunData.AmbientForward, sunData2.AmbientForward, value),
-                AmbientDiffuse = MathHelper.Lerp(sunData.AmbientDiffuse, sunData2.AmbientDiffuse, value),
-                AmbientSpecular = MathHelper.Lerp(sunData.AmbientSpecular, sunData2.AmbientSpecular, value),
-                AmbientGlass = MathHelper.Lerp(sunData.AmbientGlass, sunData2.AmbientGlass, value)
+                MainSkyboxBrightness = MathHelper.Lerp(fromData.MainSkyboxBrightness, toData.MainSkyboxBrightness, value),
+                MainShadowFadeout = MathHelper.Lerp(fromData.MainShadowFadeout, toData.MainShadowFadeout, value),
+                EnvironmentBrightness = MathHelper.Lerp(fromData.EnvironmentBrightness, toData.EnvironmentBrightness, value),
+                EnvironmentSkyboxBrightness = MathHelper.Lerp(fromData.EnvironmentSkyboxBrightness, toData.EnvironmentSkyboxBrightness, value),
+                EnvironmentShadowFadeout = MathHelper.Lerp(fromData.EnvironmentShadowFadeout, toData.EnvironmentShadowFadeout, value),
+                LightDiffuse = MathHelper.Lerp(fromData.LightDiffuse, toData.LightDiffuse, value),
+                LightGloss = MathHelper.Lerp(fromData.LightGloss, toData.LightGloss, value),
+                LightColor = Color.Lerp(fromData.LightColor, toData.LightColor, value),
+                AmbientForward = MathHelper.Lerp(fromData.AmbientForward, toData.AmbientForward, value),
+                AmbientDiffuse = MathHelper.Lerp(fromData.AmbientDiffuse, toData.AmbientDiffuse, value),
+                AmbientSpecular = MathHelper.Lerp(fromData.AmbientSpecular, toData.AmbientSpecular, value),
+                AmbientGlass = MathHelper.Lerp(fromData.AmbientGlass, toData.AmbientGlass, value)
             };
         }
     }

@@ -107,15 +107,15 @@ namespace Medieval.GameSystems.DynamicEnvironment.DynamicProperties.Tonemapping
 		protected override void Init(MyObjectBuilder_DefinitionBase builder)
 		{
 			base.Init(builder);
-			MyObjectBuilder_DynamicTonemappingDefinition myObjectBuilder_DynamicTonemappingDefinition = builder as MyObjectBuilder_DynamicTonemappingDefinition;
+			MyObjectBuilder_DynamicTonemappingDefinition definitionBuilder = builder as MyObjectBuilder_DynamicTonemappingDefinition;
 			m_data.Clear();
-			if (myObjectBuilder_DynamicTonemappingDefinition.Data != null)
+			if (definitionBuilder.Data != null)
 			{
-				MyObjectBuilder_DynamicTonemappingDefinition.TonemappingData[] data = myObjectBuilder_DynamicTonemappingDefinition.Data;
-				foreach (MyObjectBuilder_DynamicTonemappingDefinition.TonemappingData builder2 in data)
+				MyObjectBuilder_DynamicTonemappingDefinition.TonemappingData[] data = definitionBuilder.Data;
+				foreach (MyObjectBuilder_DynamicTonemappingDefinition.TonemappingData entryBuilder in data)
 				{
 					TonemapData tonemapData = new TonemapData();
-					tonemapData.Init(builder2);
+					tonemapData.Init(entryBuilder);
 					m_data.Add(tonemapData);
 				}
 			}
@@ -128,22 +128,22 @@ namespace Medieval.GameSystems.DynamicEnvironment.DynamicProperties.Tonemapping
 		/// </summary>
 		public override MyKeyedData Lerp(MyKeyedData value1, MyKeyedData value2, float value)
 		{
-			TonemapData tonemapData = value1 as TonemapData;
-			TonemapData tonemapData2 = value2 as TonemapData;
-			if (tonemapData == null || tonemapData2 == null)
+			TonemapData fromData = value1 as TonemapData;
+			TonemapData toData = value2 as TonemapData;
+			if (fromData == null || toData == null)
 			{
-				return tonemapData ?? tonemapData2;
+				return fromData ?? toData;
 			}
 			return new TonemapData
 			{
-				LuminanceConstant = MathHelper.Lerp(tonemapData.LuminanceConstant, tonemapData2.LuminanceConstant, value),
-				LuminanceExposure = MathHelper.Lerp(tonemapData.LuminanceExposure, tonemapData2.LuminanceExposure, value),
-				BrightnessMultiplier = MathHelper.Lerp(tonemapData.BrightnessMultiplier, tonemapData2.BrightnessMultiplier, value),
-				BrightnessFactor = Color.Lerp(tonemapData.BrightnessFactor, tonemapData2.BrightnessFactor, value),
-				WhitePoint = MathHelper.Lerp(tonemapData.WhitePoint, tonemapData2.WhitePoint, value),
-				Saturation = MathHelper.Lerp(tonemapData.Saturation, tonemapData2.Saturation, value),
-				Contrast = MathHelper.Lerp(tonemapData.Contrast, tonemapData2.Contrast, value),
-				Vibrance = MathHelper.Lerp(tonemapData.Vibrance, tonemapData2.Vibrance, value)
+				LuminanceConstant = MathHelper.Lerp(fromData.LuminanceConstant, toData.LuminanceConstant, value),
+				LuminanceExposure = MathHelper.Lerp(fromData.LuminanceExposure, toData.LuminanceExposure, value),
+				BrightnessMultiplier = MathHelper.Lerp(fromData.BrightnessMultiplier, toData.BrightnessMultiplier, value),
+				BrightnessFactor = Color.Lerp(fromData.BrightnessFactor, toData.BrightnessFactor, value),
+				WhitePoint = MathHelper.Lerp(fromData.WhitePoint, toData.WhitePoint, value),
+				Saturation = MathHelper.Lerp(fromData.Saturation, toData.Saturation, value),
+				Contrast = MathHelper.Lerp(fromData.Contrast, toData.Contrast, value),
+				Vibrance = MathHelper.Lerp(fromData.Vibrance, toData.Vibrance, value)
 			};
 		}
 
@@ -159,11 +159,11 @@ namespace Medieval.GameSystems.DynamicEnvironment.DynamicProperties.Tonemapping
 			MyPostprocessSettingsWrapper.Settings.Data.LuminanceExposure = tonemapData.LuminanceExposure;
 			// The colour is turned into a Vector3 that drives the three per-channel brightness
 			// factors, and its alpha is not used.
-			Vector3 vector = tonemapData.BrightnessFactor.ToVector3();
+			Vector3 brightnessFactor = tonemapData.BrightnessFactor.ToVector3();
 			MyPostprocessSettingsWrapper.Settings.Data.Brightness = tonemapData.BrightnessMultiplier;
-			MyPostprocessSettingsWrapper.Settings.Data.BrightnessFactorR = vector.X;
-			MyPostprocessSettingsWrapper.Settings.Data.BrightnessFactorG = vector.Y;
-			MyPostprocessSettingsWrapper.Settings.Data.BrightnessFactorB = vector.Z;
+			MyPostprocessSettingsWrapper.Settings.Data.BrightnessFactorR = brightnessFactor.X;
+			MyPostprocessSettingsWrapper.Settings.Data.BrightnessFactorG = brightnessFactor.Y;
+			MyPostprocessSettingsWrapper.Settings.Data.BrightnessFactorB = brightnessFactor.Z;
 			MyPostprocessSettingsWrapper.Settings.Data.WhitePoint = tonemapData.WhitePoint;
 			MyPostprocessSettingsWrapper.Settings.Data.Saturation = tonemapData.Saturation;
 			MyPostprocessSettingsWrapper.Settings.Data.Contrast = tonemapData.Contrast;
