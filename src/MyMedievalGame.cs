@@ -165,7 +165,7 @@ namespace Medieval
             MyPerGameSettings.BasicGameInfo.GameAcronym = "ME";
             MyPerGameSettings.BasicGameInfo.MinimumRequirementsWeb = @"http://www.castle-builder.example/system-requirements.html";
             MyPerGameSettings.BasicGameInfo.GameType = typeof(MyMedievalGame);
-            string text = @"..\Content\Textures\Splashscreens\splashscreen_01.png";
+            string splashScreenPath = @"..\Content\Textures\Splashscreens\splashscreen_01.png";
             try
             {
                 // The path is relative to the working directory. GetFiles throws if the folder is
@@ -177,14 +177,14 @@ namespace Medieval
                 {
                     // Next(n) returns a value from 0 to n-1, so any file in the folder can be
                     // chosen and the index is always valid.
-                    text = files[MyRandom.Instance.Next(files.Length)];
+                    splashScreenPath = files[MyRandom.Instance.Next(files.Length)];
                 }
             }
             catch
             {
             }
             // This is always set, either to a random PNG from the folder or to the default file.
-            MyPerGameSettings.BasicGameInfo.SplashScreenImage = text;
+            MyPerGameSettings.BasicGameInfo.SplashScreenImage = splashScreenPath;
         }
 
         /// <summary>
@@ -549,12 +549,12 @@ namespace Medieval
 
             if (m_quicklaunch)
             {
-                MyObjectBuilder_SessionSettings mySessionSettings = (MyObjectBuilder_SessionSettings)MyObjectBuilderSerializer.CreateNewObject<MyObjectBuilder_MedievalSessionSettings>();
-                mySessionSettings.GameMode = MyGameModeEnum.Survival;
-                mySessionSettings.EnableSpectator = true;
+                MyObjectBuilder_SessionSettings sessionSettings = (MyObjectBuilder_SessionSettings)MyObjectBuilderSerializer.CreateNewObject<MyObjectBuilder_MedievalSessionSettings>();
+                sessionSettings.GameMode = MyGameModeEnum.Survival;
+                sessionSettings.EnableSpectator = true;
                 MyWorldGenerator.Args worldArgs = default(MyWorldGenerator.Args);
                 worldArgs.Scenario = MyScenarioDefinition.Default;
-                MySession.Start("Quick Launch", "", "", mySessionSettings, null, null, worldArgs);
+                MySession.Start("Quick Launch", "", "", sessionSettings, null, null, worldArgs);
                 MyAnalyticsHelper.ReportEvent("first_launch_into_game", null);
             }
             else
@@ -574,21 +574,21 @@ namespace Medieval
         private static void CheckResetSettings()
         {
 
-            bool flag = false;
+            bool resetNeeded = false;
             // A first run has a fresh config, so there is nothing stale to reset. Only an existing
             // config is checked against the version.
             if (!Config.FirstTimeRun)
             {
                 // A config saved without a version is treated as old enough to need a reset.
-                flag = string.IsNullOrEmpty(Config.GameVersion);
-                if (!flag)
+                resetNeeded = string.IsNullOrEmpty(Config.GameVersion);
+                if (!resetNeeded)
                 {
                     // The System.Version constructor throws on a malformed version string. Only
                     // versions strictly older than the compat threshold trigger the reset.
-                    flag = new System.Version(Config.GameVersion) < MyMedievalSessionCompatHelper.MechanicalBlocksAndPlayerSaving;
+                    resetNeeded = new System.Version(Config.GameVersion) < MyMedievalSessionCompatHelper.MechanicalBlocksAndPlayerSaving;
                 }
             }
-            if (!flag)
+            if (!resetNeeded)
             {
                 return;
             }
@@ -635,18 +635,18 @@ namespace Medieval
         private static MyCreditsDepartment AddSimpleDepartment(string departmentName, params string[] persons)
         {
             // An unnamed subdepartment lists the people directly under the department heading.
-            MyCreditsSubDepartment myCreditsSubDepartment = new MyCreditsSubDepartment(string.Empty);
-            myCreditsSubDepartment.Persons = new System.Collections.Generic.List<MyCreditsPerson>();
+            MyCreditsSubDepartment subDepartment = new MyCreditsSubDepartment(string.Empty);
+            subDepartment.Persons = new System.Collections.Generic.List<MyCreditsPerson>();
             foreach (string name in persons)
             {
-                myCreditsSubDepartment.Persons.Add(new MyCreditsPerson(name));
+                subDepartment.Persons.Add(new MyCreditsPerson(name));
             }
-            MyCreditsDepartment item = new MyCreditsDepartment(departmentName);
-            item.SubDepartments.Add(myCreditsSubDepartment);
+            MyCreditsDepartment creditsDepartment = new MyCreditsDepartment(departmentName);
+            creditsDepartment.SubDepartments.Add(subDepartment);
             // The department is added to the global credits as well as returned, so callers need
             // not add it themselves.
-            MyPerGameSettings.Credits.Departments.Add(item);
-            return item;
+            MyPerGameSettings.Credits.Departments.Add(creditsDepartment);
+            return creditsDepartment;
         }
 
         /// <summary>
@@ -659,14 +659,14 @@ namespace Medieval
         {
             // The params array is copied into a new list, so later changes to the caller's array
             // do not affect the credits.
-            System.Collections.Generic.List<MyCreditsSubDepartment> list = new System.Collections.Generic.List<MyCreditsSubDepartment>();
-            foreach (MyCreditsSubDepartment item2 in subDepartments)
+            System.Collections.Generic.List<MyCreditsSubDepartment> subDepartmentList = new System.Collections.Generic.List<MyCreditsSubDepartment>();
+            foreach (MyCreditsSubDepartment subDepartment in subDepartments)
             {
-                list.Add(item2);
+                subDepartmentList.Add(subDepartment);
             }
-            MyCreditsDepartment item = new MyCreditsDepartment(departmentName, list);
-            MyPerGameSettings.Credits.Departments.Add(item);
-            return item;
+            MyCreditsDepartment creditsDepartment = new MyCreditsDepartment(departmentName, subDepartmentList);
+            MyPerGameSettings.Credits.Departments.Add(creditsDepartment);
+            return creditsDepartment;
         }
 
         /// <summary>
@@ -678,13 +678,13 @@ namespace Medieval
         private static MyCreditsSubDepartment NewSubDepartment(string subDepartmentName = "", params string[] persons)
         {
             // An empty default name makes the subdepartment render without a heading.
-            MyCreditsSubDepartment myCreditsSubDepartment = new MyCreditsSubDepartment(subDepartmentName);
-            myCreditsSubDepartment.Persons = new System.Collections.Generic.List<MyCreditsPerson>();
+            MyCreditsSubDepartment subDepartment = new MyCreditsSubDepartment(subDepartmentName);
+            subDepartment.Persons = new System.Collections.Generic.List<MyCreditsPerson>();
             foreach (string name in persons)
             {
-                myCreditsSubDepartment.Persons.Add(new MyCreditsPerson(name));
+                subDepartment.Persons.Add(new MyCreditsPerson(name));
             }
-            return myCreditsSubDepartment;
+            return subDepartment;
         }
 
         /// <summary>
@@ -712,23 +712,23 @@ namespace Medieval
             AddFullDepartment(MyTexts.GetString(MyMedievalTexts.Credits_CommunityLocalizations), NewSubDepartment(MyTexts.GetString(MyMedievalTexts.Language_German), "MarkoStein", "ValdorKeep", "ashforge", "Tilbo"));
             AddSimpleDepartment(MyTexts.GetString(MyMedievalTexts.Credits_ExternalLibraries), "Pathfinding provided by: Recast & Detour", "Direct X Wrapper by: SharpDX");
             AddSimpleDepartment(MyTexts.GetString(MyMedievalTexts.Credits_MoreInformation), "www.castle-builder.example", "Like us on Facebook: www.facebook.com/MedievalEngineers", "Follow us on Twitter: twitter.com/MedievalEng");
-            MyCreditsNotice myCreditsNotice = new MyCreditsNotice();
+            MyCreditsNotice engineNotice = new MyCreditsNotice();
             // Each notice pairs a logo with its lines. Notices are shown in the order they are
             // added.
-            myCreditsNotice.LogoTexture = "Textures\\Logo\\vrage_logo_2_0_white.dds";
-            myCreditsNotice.LogoScale = 0.8f;
-            myCreditsNotice.CreditNoticeLines.Add(new StringBuilder("Powered by VRAGE 2"));
-            myCreditsNotice.CreditNoticeLines.Add(new StringBuilder("Copyright © 2013-2018 KEEN LORMEZA LTD."));
-            myCreditsNotice.CreditNoticeLines.Add(new StringBuilder("Medieval Engineers® and VRAGE™ are trademarks of KEEN LORMEZA LTD."));
-            myCreditsNotice.CreditNoticeLines.Add(new StringBuilder("www.melnozo.com"));
-            MyPerGameSettings.Credits.CreditNotices.Add(myCreditsNotice);
-            MyCreditsNotice myCreditsNotice2 = new MyCreditsNotice();
-            myCreditsNotice2.LogoTexture = "Textures\\Logo\\havok.dds";
-            myCreditsNotice2.LogoScale = 0.65f;
-            myCreditsNotice2.CreditNoticeLines.Add(new StringBuilder("“Medieval Engineers” uses Havok®."));
-            myCreditsNotice2.CreditNoticeLines.Add(new StringBuilder("©Copyright 1999-2008 Havok.com, Inc (and its Licensors). All Rights Reserved."));
-            myCreditsNotice2.CreditNoticeLines.Add(new StringBuilder("See www.havok.com for details."));
-            MyPerGameSettings.Credits.CreditNotices.Add(myCreditsNotice2);
+            engineNotice.LogoTexture = "Textures\\Logo\\vrage_logo_2_0_white.dds";
+            engineNotice.LogoScale = 0.8f;
+            engineNotice.CreditNoticeLines.Add(new StringBuilder("Powered by VRAGE 2"));
+            engineNotice.CreditNoticeLines.Add(new StringBuilder("Copyright © 2013-2018 KEEN LORMEZA LTD."));
+            engineNotice.CreditNoticeLines.Add(new StringBuilder("Medieval Engineers® and VRAGE™ are trademarks of KEEN LORMEZA LTD."));
+            engineNotice.CreditNoticeLines.Add(new StringBuilder("www.melnozo.com"));
+            MyPerGameSettings.Credits.CreditNotices.Add(engineNotice);
+            MyCreditsNotice physicsNotice = new MyCreditsNotice();
+            physicsNotice.LogoTexture = "Textures\\Logo\\havok.dds";
+            physicsNotice.LogoScale = 0.65f;
+            physicsNotice.CreditNoticeLines.Add(new StringBuilder("“Medieval Engineers” uses Havok®."));
+            physicsNotice.CreditNoticeLines.Add(new StringBuilder("©Copyright 1999-2008 Havok.com, Inc (and its Licensors). All Rights Reserved."));
+            physicsNotice.CreditNoticeLines.Add(new StringBuilder("See www.havok.com for details."));
+            MyPerGameSettings.Credits.CreditNotices.Add(physicsNotice);
         }
 
         /// <summary>
@@ -813,9 +813,9 @@ namespace Medieval
         /// <returns>Instance of the created message box.</returns>
         public MyMessageBox Show(string text, string caption, MyMessageBoxButtons buttons, MyMessageBoxIcon icon, MyMessageBoxDefaultButton defaultButton, ResultDelegate resultCallback)
         {
-            MyMedievalMessageBox myMedievalMessageBox = new MyMedievalMessageBox(text, caption, buttons, icon, defaultButton, resultCallback);
-            MyGuiSandbox.AddScreen(myMedievalMessageBox);
-            return myMedievalMessageBox;
+            MyMedievalMessageBox messageBox = new MyMedievalMessageBox(text, caption, buttons, icon, defaultButton, resultCallback);
+            MyGuiSandbox.AddScreen(messageBox);
+            return messageBox;
         }
     }
 }
