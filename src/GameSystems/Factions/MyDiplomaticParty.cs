@@ -50,14 +50,14 @@ namespace Medieval.GameSystems.Factions
 
 		public override bool Equals(object obj)
 		{
-			MyDiplomaticParty myDiplomaticParty = obj as MyDiplomaticParty;
+			MyDiplomaticParty otherParty = obj as MyDiplomaticParty;
 			// Anything that is not a party falls back to reference equality, so it never equals
 			// this party.
-			if (myDiplomaticParty == null)
+			if (otherParty == null)
 			{
 				return base.Equals(obj);
 			}
-			return myDiplomaticParty.Type == this.Type && myDiplomaticParty.Identity == this.Identity;
+			return otherParty.Type == this.Type && otherParty.Identity == this.Identity;
 		}
 
 		public override string ToString()
@@ -87,17 +87,17 @@ namespace Medieval.GameSystems.Factions
 		/// </summary>
 		public int CompareTo(object obj)
 		{
-			MyDiplomaticParty myDiplomaticParty = obj as MyDiplomaticParty;
-			if (myDiplomaticParty == null)
+			MyDiplomaticParty otherParty = obj as MyDiplomaticParty;
+			if (otherParty == null)
 			{
 				return -1;
 			}
-			int num = this.Type.CompareTo(myDiplomaticParty.Type);
-			if (num != 0)
+			int typeComparison = this.Type.CompareTo(otherParty.Type);
+			if (typeComparison != 0)
 			{
-				return num;
+				return typeComparison;
 			}
-			return this.Identity.CompareTo(myDiplomaticParty.Identity);
+			return this.Identity.CompareTo(otherParty.Identity);
 		}
 
 		public static bool operator ==(MyDiplomaticParty a, MyDiplomaticParty b)

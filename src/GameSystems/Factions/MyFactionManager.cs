@@ -132,11 +132,11 @@ namespace Medieval.GameSystems.Factions
 
 		public static MyFactionDefinition GetFactionDefinitionByTag(string tag)
 		{
-			foreach (MyFactionDefinition ofType in MyDefinitionManager.GetOfType<MyFactionDefinition>())
+			foreach (MyFactionDefinition factionDefinition in MyDefinitionManager.GetOfType<MyFactionDefinition>())
 			{
-				if (ofType.Tag.ToLower() == tag.ToLower())
+				if (factionDefinition.Tag.ToLower() == tag.ToLower())
 				{
-					return ofType;
+					return factionDefinition;
 				}
 			}
 			return null;
@@ -167,8 +167,8 @@ namespace Medieval.GameSystems.Factions
 		protected override void Deserialize(MyObjectBuilder_SessionComponent objectBuilder)
 		{
 			base.Deserialize(objectBuilder);
-			MyObjectBuilder_FactionManager myObjectBuilder_FactionManager = (MyObjectBuilder_FactionManager)objectBuilder;
-			foreach (MyObjectBuilder_FactionManager.Faction faction in myObjectBuilder_FactionManager.Factions)
+			MyObjectBuilder_FactionManager managerBuilder = (MyObjectBuilder_FactionManager)objectBuilder;
+			foreach (MyObjectBuilder_FactionManager.Faction faction in managerBuilder.Factions)
 			{
 				MyFaction myFaction = MyFaction.CreateFactionFromOB(faction);
 				if (myFaction != null)
@@ -184,15 +184,15 @@ namespace Medieval.GameSystems.Factions
 
 		protected override MyObjectBuilder_SessionComponent Serialize()
 		{
-			MyObjectBuilder_SessionComponent myObjectBuilder_SessionComponent = base.Serialize();
-			MyObjectBuilder_FactionManager myObjectBuilder_FactionManager = (MyObjectBuilder_FactionManager)myObjectBuilder_SessionComponent;
-			myObjectBuilder_FactionManager.Factions = new List<MyObjectBuilder_FactionManager.Faction>();
+			MyObjectBuilder_SessionComponent sessionComponentBuilder = base.Serialize();
+			MyObjectBuilder_FactionManager managerBuilder = (MyObjectBuilder_FactionManager)sessionComponentBuilder;
+			managerBuilder.Factions = new List<MyObjectBuilder_FactionManager.Faction>();
 			foreach (KeyValuePair<long, MyFaction> faction in m_factions)
 			{
 				MyObjectBuilder_FactionManager.Faction objectBuilder = faction.Value.GetObjectBuilder();
-				myObjectBuilder_FactionManager.Factions.Add(objectBuilder);
+				managerBuilder.Factions.Add(objectBuilder);
 			}
-			return myObjectBuilder_SessionComponent;
+			return sessionComponentBuilder;
 		}
 
 		protected override void OnSessionReady()
@@ -203,52 +203,52 @@ namespace Medieval.GameSystems.Factions
 				return;
 			}
 			DictionaryReader<long, MyIdentity> allIdentities = MyIdentities.Static.GetAllIdentities();
-			foreach (MyFactionDefinition ofType in MyDefinitionManager.GetOfType<MyFactionDefinition>())
+			foreach (MyFactionDefinition factionDefinition in MyDefinitionManager.GetOfType<MyFactionDefinition>())
 			{
-				if (GetFactionByTag(ofType.Tag) != null)
+				if (GetFactionByTag(factionDefinition.Tag) != null)
 				{
 					continue;
 				}
-				MyIdentity myIdentity = null;
+				MyIdentity founder = null;
 				foreach (KeyValuePair<long, MyIdentity> item in allIdentities)
 				{
-					if (item.Value.DisplayName == ofType.Founder)
+					if (item.Value.DisplayName == factionDefinition.Founder)
 					{
-						myIdentity = item.Value;
+						founder = item.Value;
 						break;
 					}
 				}
-				if (myIdentity == null)
+				if (founder == null)
 				{
-					myIdentity = MyIdentities.Static.CreateIdentity(ofType.Founder);
+					founder = MyIdentities.Static.CreateIdentity(factionDefinition.Founder);
 				}
-				long id = myIdentity.Id;
-				if (RequestCreateFaction(id, ofType.Tag, ofType.DisplayNameText) != 0)
+				long id = founder.Id;
+				if (RequestCreateFaction(id, factionDefinition.Tag, factionDefinition.DisplayNameText) != 0)
 				{
 					continue;
 				}
-				MyFaction factionByTag = GetFactionByTag(ofType.Tag);
-				factionByTag.SetPublicInformation(id, ofType.DescriptionText);
-				factionByTag.SetAcceptsMembers(id, ofType.AcceptMembers);
-				factionByTag.SetAutoAcceptMembers(id, ofType.AutoAcceptMember);
-				factionByTag.DefaultRelationship = ofType.DefaultRelationship;
-				if (ofType.DefaultRanks != null)
+				MyFaction factionByTag = GetFactionByTag(factionDefinition.Tag);
+				factionByTag.SetPublicInformation(id, factionDefinition.DescriptionText);
+				factionByTag.SetAcceptsMembers(id, factionDefinition.AcceptMembers);
+				factionByTag.SetAutoAcceptMembers(id, factionDefinition.AutoAcceptMember);
+				factionByTag.DefaultRelationship = factionDefinition.DefaultRelationship;
+				if (factionDefinition.DefaultRanks != null)
 				{
-					int num = Math.Min(ofType.DefaultRanks.Count, 3);
-					for (int i = 0; i < num; i++)
+					int rankCount = Math.Min(factionDefinition.DefaultRanks.Count, 3);
+					for (int i = 0; i < rankCount; i++)
 					{
-						factionByTag.EditRank(id, i, ofType.DefaultRanks[i], factionByTag.Ranks[i].Permissions);
+						factionByTag.EditRank(id, i, factionDefinition.DefaultRanks[i], factionByTag.Ranks[i].Permissions);
 					}
 				}
-				if (ofType.DefaultBanner != null)
+				if (factionDefinition.DefaultBanner != null)
 				{
 					MyBannerComponent myBannerComponent = MySession.Static.Components.Get<MyBannerComponent>();
-					MyBannerComponent.Banner banner = myBannerComponent.TryGetOrCreateBanner(id);
-					ofType.DefaultBanner.BannerId = banner.GetBannerBuilder().BannerId;
-					banner.Init(ofType.DefaultBanner);
-					MyBannerComponent.Banner banner2 = myBannerComponent.TryGetOrCreateBanner(factionByTag.FactionId);
-					ofType.DefaultBanner.BannerId = banner2.GetBannerBuilder().BannerId;
-					banner2.Init(ofType.DefaultBanner);
+					MyBannerComponent.Banner founderBanner = myBannerComponent.TryGetOrCreateBanner(id);
+					factionDefinition.DefaultBanner.BannerId = founderBanner.GetBannerBuilder().BannerId;
+					founderBanner.Init(factionDefinition.DefaultBanner);
+					MyBannerComponent.Banner factionBanner = myBannerComponent.TryGetOrCreateBanner(factionByTag.FactionId);
+					factionDefinition.DefaultBanner.BannerId = factionBanner.GetBannerBuilder().BannerId;
+					factionBanner.Init(factionDefinition.DefaultBanner);
 				}
 			}
 		}
@@ -261,23 +261,23 @@ namespace Medieval.GameSystems.Factions
 			}
 			if (legacyCollection.Factions != null)
 			{
-				IEnumerable<MyFactionDefinition> ofType = MyDefinitionManager.GetOfType<MyFactionDefinition>();
+				IEnumerable<MyFactionDefinition> factionDefinitions = MyDefinitionManager.GetOfType<MyFactionDefinition>();
 				foreach (MyObjectBuilder_Faction faction in legacyCollection.Factions)
 				{
 					if (GetFactionByTag(faction.Tag) != null)
 					{
 						continue;
 					}
-					bool flag = false;
-					foreach (MyFactionDefinition item in ofType)
+					bool isDefinedFaction = false;
+					foreach (MyFactionDefinition item in factionDefinitions)
 					{
 						if (item.Tag.ToLower() == faction.Tag.ToLower())
 						{
-							flag = true;
+							isDefinedFaction = true;
 							break;
 						}
 					}
-					if (!flag)
+					if (!isDefinedFaction)
 					{
 						MyFaction myFaction = MyFaction.CreateFactionFromLegacyOB(faction);
 						if (myFaction != null)
@@ -351,8 +351,8 @@ namespace Medieval.GameSystems.Factions
 					faction.Value.CancelApplication(creatingPlayerId);
 				}
 			}
-			long num = m_nextFactionId++;
-			factionForPlayer = new MyFaction(num, creatingPlayerId, factionTag, factionName);
+			long newFactionId = m_nextFactionId++;
+			factionForPlayer = new MyFaction(newFactionId, creatingPlayerId, factionTag, factionName);
 			m_factions.Add(factionForPlayer.FactionId, factionForPlayer);
 			MyMultiplayer.RaiseStaticEvent((IMyEventOwner x) => FactionCreationSucceeded, factionForPlayer.FactionId, creatingPlayerId, factionTag, factionName);
 			if (MyFactionManager.OnFactionCreated != null)
@@ -537,25 +537,25 @@ namespace Medieval.GameSystems.Factions
 				MyChatSystem.Static.SendMessageToClient(sender, MyChatSystem.SystemChannel, 0uL, VRage.MyTexts.GetString(MyMedievalTexts.ScreenFaction_Ranks_KickNoPermission_Dialog));
 				return true;
 			}
-			string text = (message.Length >= 7 ? message.Substring(7) : string.Empty).Trim();
-			MyIdentity myIdentity = null;
+			string targetName = (message.Length >= 7 ? message.Substring(7) : string.Empty).Trim();
+			MyIdentity kickedIdentity = null;
 			DictionaryReader<long, MyIdentity> allIdentities = MyIdentities.Static.GetAllIdentities();
 			foreach (KeyValuePair<long, MyIdentity> item in allIdentities)
 			{
-				if (text.StartsWith(item.Value.DisplayName, StringComparison.InvariantCultureIgnoreCase) && (myIdentity == null || myIdentity.DisplayName.Length < item.Value.DisplayName.Length))
+				if (targetName.StartsWith(item.Value.DisplayName, StringComparison.InvariantCultureIgnoreCase) && (kickedIdentity == null || kickedIdentity.DisplayName.Length < item.Value.DisplayName.Length))
 				{
-					myIdentity = item.Value;
+					kickedIdentity = item.Value;
 				}
 			}
-			if (myIdentity == null)
+			if (kickedIdentity == null)
 			{
-				MyChatSystem.Static.SendMessageToClient(sender, MyChatSystem.SystemChannel, 0uL, VRage.MyTexts.GetString(MyMedievalTexts.House_ChatCommand_Kick_PlayerNotFound, text));
+				MyChatSystem.Static.SendMessageToClient(sender, MyChatSystem.SystemChannel, 0uL, VRage.MyTexts.GetString(MyMedievalTexts.House_ChatCommand_Kick_PlayerNotFound, targetName));
 				return true;
 			}
-			switch (factionForPlayer.KickMember(player.Identity.Id, myIdentity.Id))
+			switch (factionForPlayer.KickMember(player.Identity.Id, kickedIdentity.Id))
 			{
 			case MyFaction.KickMemberResult.Ok:
-				MyChatSystem.Static.SendMessageToClient(sender, MyChatSystem.SystemChannel, 0uL, VRage.MyTexts.GetString(MyMedievalTexts.House_ChatCommand_Kick_PlayerKicked, text));
+				MyChatSystem.Static.SendMessageToClient(sender, MyChatSystem.SystemChannel, 0uL, VRage.MyTexts.GetString(MyMedievalTexts.House_ChatCommand_Kick_PlayerKicked, targetName));
 				break;
 			case MyFaction.KickMemberResult.NoPermission:
 				MyChatSystem.Static.SendMessageToClient(sender, MyChatSystem.SystemChannel, 0uL, VRage.MyTexts.GetString(MyMedievalTexts.ScreenFaction_Ranks_KickNoPermission_Dialog));
