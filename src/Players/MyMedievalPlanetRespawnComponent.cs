@@ -464,8 +464,8 @@ namespace Medieval.Players
 				var planetCenter = planet.PositionComp.WorldVolume.Center;
 
 				MySectorWeatherComponent weather = MySession.Static.Components.Get<MySectorWeatherComponent>();
-				int num = 15;
-				for (int i = 0; i < num; i++)
+				int maxAttempts = 15;
+				for (int i = 0; i < maxAttempts; i++)
 				{
 					if (weather != null)
 					{
@@ -514,10 +514,10 @@ namespace Medieval.Players
 
 				// The final random point is nudged to a free 0.5 m spot, searching up to 20
 				// attempts. If none is found the surface point is kept.
-				Vector3D? position2 = MyEntities.FindFreePlace(position, 0.5f, 20, 3);
-				if (position2.HasValue)
+				Vector3D? freePosition = MyEntities.FindFreePlace(position, 0.5f, 20, 3);
+				if (freePosition.HasValue)
 				{
-					position = position2.Value;
+					position = freePosition.Value;
 				}
 
 				up = position - planet.PositionComp.GetPosition();
@@ -619,26 +619,26 @@ namespace Medieval.Players
 
 			MyLogExtensions.Info(MyLog.Default, "Player {0} ({1}) requesting to spawn, has {2} respawn locations available.", new object[]{player.Id.SteamId, player.Identity.DisplayName, respawnLocations.Count});
 			MyLog.Default.IncreaseIndent();
-			int num = 0;
-			foreach (KeyValuePair<UniformRespawnLocationId, MyRespawnLocation> keyValuePair in respawnLocations)
+			int locationIndex = 0;
+			foreach (KeyValuePair<UniformRespawnLocationId, MyRespawnLocation> locationEntry in respawnLocations)
 			{
-				MyLogExtensions.Info(MyLog.Default, "({0}) {1}:{2}", new object[]{num++, keyValuePair.Key, keyValuePair.Value.Name});
+				MyLogExtensions.Info(MyLog.Default, "({0}) {1}:{2}", new object[]{locationIndex++, locationEntry.Key, locationEntry.Value.Name});
 			} MyLog.Default.DecreaseIndent();
 			// In case client is ready, else lets respawn at random safezone
-			Sync.Clients.TryGetClient(player, out MyNetworkClient myNetworkClient);
+			Sync.Clients.TryGetClient(player, out MyNetworkClient networkClient);
 			// When there are several choices the player is asked to pick one, and nothing spawns
 			// here. The answer comes back through RespawnInSelectedLocation_Server.
 			if (respawnLocations.Count > 1)
 			{
 				// With no network client, for example the local player in a solo game, the screen
 				// is shown directly instead of raising a client event.
-				if (myNetworkClient == null)
+				if (networkClient == null)
 				{
 					ShowRespawnScreen_Implementation( respawnLocations, lastRespawnEntityId);
 					return;
 				}
 
-				MyMultiplayer.RaiseStaticEvent((IMyEventOwner s) => ShowRespawnScreen_Implementation, respawnLocations, lastRespawnEntityId, myNetworkClient.Endpoint);
+				MyMultiplayer.RaiseStaticEvent((IMyEventOwner s) => ShowRespawnScreen_Implementation, respawnLocations, lastRespawnEntityId, networkClient.Endpoint);
 				return;
 			}
 			else
