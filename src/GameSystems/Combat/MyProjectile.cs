@@ -168,7 +168,7 @@ namespace Medieval.GameSystems.Combat
 				return false;
 			}
 			Vector3D previousPosition = m_position;
-			m_position += m_velocity * 0.01666666753590107 * 1.0;
+			m_position += m_velocity * MyEngineConstants.UPDATE_STEP_SIZE_IN_SECONDS * 1.0;
 			double speedSquared = m_velocity.LengthSquared();
 			float airDensity = 0.001225f;
 			double dragArea = 0.1570796350201586;
@@ -199,7 +199,7 @@ namespace Medieval.GameSystems.Combat
 			{
 				// The ray reaches ten updates of travel ahead of the previous position, so it
 				// overlaps the next test five updates later. At a speed of 60 it is 10 units long.
-				Vector3D rayEnd = previousPosition + 10.0 * (m_velocity * 0.01666666753590107 * 1.0);
+				Vector3D rayEnd = previousPosition + 10.0 * (m_velocity * MyEngineConstants.UPDATE_STEP_SIZE_IN_SECONDS * 1.0);
 				LineD line = new LineD(m_positionChecked ? previousPosition : m_origin, rayEnd);
 				m_positionChecked = true;
 				GetHitEntityAndPosition(line, out MyEntity entity, out MyHitInfo hitInfoRet, out object customdata);
@@ -432,12 +432,12 @@ namespace Medieval.GameSystems.Combat
 				});
 				if (m_projectileAmmoDefinition.AppliedEffects.Count > 0)
 				{
-					MyEntityStatComponent statComponent2 = damagedEntity.Components.Get<MyEntityStatComponent>();
-					if (statComponent2 != null)
+					MyEntityStatComponent statComponent = damagedEntity.Components.Get<MyEntityStatComponent>();
+					if (statComponent != null)
 					{
-						foreach (MyEffectOperation appliedEffect2 in m_projectileAmmoDefinition.AppliedEffects)
+						foreach (MyEffectOperation appliedEffect in m_projectileAmmoDefinition.AppliedEffects)
 						{
-							statComponent2.AddOperation(appliedEffect2, OwnerEntity.EntityId);
+							statComponent.AddOperation(appliedEffect, OwnerEntity.EntityId);
 						}
 					}
 				}
@@ -448,12 +448,12 @@ namespace Medieval.GameSystems.Combat
 				{
 					return;
 				}
-				MyEntityStatComponent statComponent3 = damagedEntity.Components.Get<MyEntityStatComponent>();
-				if (statComponent3 != null)
+				MyEntityStatComponent statComponent = damagedEntity.Components.Get<MyEntityStatComponent>();
+				if (statComponent != null)
 				{
-					foreach (MyEffectOperation appliedEffect3 in m_projectileAmmoDefinition.AppliedEffects)
+					foreach (MyEffectOperation appliedEffect in m_projectileAmmoDefinition.AppliedEffects)
 					{
-						statComponent3.AddOperation(appliedEffect3, OwnerEntity.EntityId);
+						statComponent.AddOperation(appliedEffect, OwnerEntity.EntityId);
 					}
 				}
 			}
@@ -524,7 +524,7 @@ namespace Medieval.GameSystems.Combat
 			}
 			if (m_positionChecked)
 			{
-				Vector3D from = m_position - m_directionNormalized * 120.0 * 0.01666666753590107;
+				Vector3D from = m_position - m_directionNormalized * 120.0 * MyEngineConstants.UPDATE_STEP_SIZE_IN_SECONDS;
 				Vector3D unitSpeed = Vector3D.Normalize(m_position - from);
 				// The trail is clamped to the distance flown so it never reaches behind the start
 				// point. Scale 5 after 2 units of travel gives 2.
