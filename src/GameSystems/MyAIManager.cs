@@ -105,7 +105,7 @@ namespace Medieval.GameSystems
 				// The AABB is stretched toward where the entity will be in five frames at 60 Hz,
 				// e.g. 10 m/s gives 10 * 0.0167 * 5 ≈ 0.83 m, so fast bots stay inside their proxy
 				// between updates.
-				Vector3D projectedPosition = matrix.Translation + entity.Physics.LinearVelocity * 0.016666668f * 5.0f;
+				Vector3D projectedPosition = matrix.Translation + entity.Physics.LinearVelocity * MyEngineConstants.UPDATE_STEP_SIZE_IN_SECONDS * 5.0f;
 				aabb = aabb.Include(ref projectedPosition);
 			}
 			return aabb;
