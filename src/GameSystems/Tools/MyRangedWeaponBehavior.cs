@@ -240,19 +240,19 @@ namespace Medieval.GameSystems.Tools
                 VRageMath.Vector3D position = startPos;
                 MyPlanet closestPlanet = MyGamePruningStructureSandbox.GetClosestPlanet(position);
                 VRageMath.Vector3D gravity = closestPlanet != null ? closestPlanet.GetPosition() : Vector3D.Zero;
-                VRageMath.Vector3D direction2 = direction * shootVelocity;
-                VRageMath.Vector3D velocity2 = direction2 + direction * startVelocity;
+                VRageMath.Vector3D shotVelocity = direction * shootVelocity;
+                VRageMath.Vector3D projectileVelocity = shotVelocity + direction * startVelocity;
 
                 for (float i = 0; i < 15f; i += deltaTime)
                 {
                     VRageMath.Vector3D oldPos = position;
-                    position += velocity2 * deltaTime;
-                    velocity2 *= velocityMutliplier;
+                    position += projectileVelocity * deltaTime;
+                    projectileVelocity *= velocityMutliplier;
 
                     if (ammoDefinition.Ammo.GravityMultiplier != 0f)
                     {
                         VRageMath.Vector3 newVelocity = MyGravityProviderSystem.CalculateTotalGravityInPoint(position);
-                        velocity2 += newVelocity * ammoDefinition.Ammo.GravityMultiplier;
+                        projectileVelocity += newVelocity * ammoDefinition.Ammo.GravityMultiplier;
                     }
 
                     MyRenderProxy.DebugDrawLine3D(oldPos, position, Color.Red, Color.Red, depthRead: true);
@@ -492,17 +492,17 @@ namespace Medieval.GameSystems.Tools
             for (int i = 0; i < effects.Count; i++)
             {
                 MyEntityEffect effect = effects[i];
-                MyCompositeEntityEffect effect2 = effect as MyCompositeEntityEffect;
-                if (effect2 != null)
+                MyCompositeEntityEffect compositeEffect = effect as MyCompositeEntityEffect;
+                if (compositeEffect != null)
                 {
-                    foreach (MyEntityEffect child in effect2.Children)
+                    foreach (MyEntityEffect child in compositeEffect.Children)
                         effects.Add(child);
                 }
                 else
                 {
-                    IMyRangedWeaponMultiplier effect3 = effect as IMyRangedWeaponMultiplier;
-                    if (effect3 != null)
-                        effect3.UpdateReloadSpeed(ref reloadMultiplier);
+                    IMyRangedWeaponMultiplier weaponMultiplier = effect as IMyRangedWeaponMultiplier;
+                    if (weaponMultiplier != null)
+                        weaponMultiplier.UpdateReloadSpeed(ref reloadMultiplier);
                 }
             }
 
@@ -519,17 +519,17 @@ namespace Medieval.GameSystems.Tools
             for (int i = 0; i < effects.Count; i++)
             {
                 MyEntityEffect effect = effects[i];
-                MyCompositeEntityEffect effect2 = effect as MyCompositeEntityEffect;
-                if (effect2 != null)
+                MyCompositeEntityEffect compositeEffect = effect as MyCompositeEntityEffect;
+                if (compositeEffect != null)
                 {
-                    foreach (MyEntityEffect child in effect2.Children)
+                    foreach (MyEntityEffect child in compositeEffect.Children)
                         effects.Add(child);
                 }
                 else
                 {
-                    IMyRangedWeaponMultiplier effect3 = effect as IMyRangedWeaponMultiplier;
-                    if (effect3 != null)
-                        effect3.UpdateAccuracy(ref accuracyMultiplier);
+                    IMyRangedWeaponMultiplier weaponMultiplier = effect as IMyRangedWeaponMultiplier;
+                    if (weaponMultiplier != null)
+                        weaponMultiplier.UpdateAccuracy(ref accuracyMultiplier);
                 }
             }
 
@@ -929,9 +929,9 @@ namespace Medieval.GameSystems.Tools
         {
         }
 
-        private void PositionComp_OnPositionChanged(VRage.Game.Components.MyPositionComponentBase obj)
+        private void PositionComp_OnPositionChanged(VRage.Game.Components.MyPositionComponentBase positionComp)
         {
-            var currentPosition = obj.GetPosition();
+            var currentPosition = positionComp.GetPosition();
             if ((currentPosition - m_lastPos).Length() > 0.02f)
             {
                 m_lastMovement = MySession.Static.ElapsedGameTime;
