@@ -606,18 +606,18 @@ namespace Medieval.GameSystems.Tools
 		private static bool CutOutVoxels(MyVoxelBase target, Vector3 localPos, float radius, Plane? plane, int[] amounts)
 		{
 			ProfilerShort.Begin("Digger::Cut");
-			Vector3I voxelCoord = new Vector3I(localPos - radius - 1f);
-			Vector3I voxelCoord2 = new Vector3I(localPos + radius + 1f);
+			Vector3I rangeMin = new Vector3I(localPos - radius - 1f);
+			Vector3I rangeMax = new Vector3I(localPos + radius + 1f);
 			Vector3I size = target.Storage.Size - 1;
-			Vector3I.Clamp(ref voxelCoord, ref Vector3I.Zero, ref size, out voxelCoord);
-			Vector3I.Clamp(ref voxelCoord2, ref Vector3I.Zero, ref size, out voxelCoord2);
-			StorageData.Resize(voxelCoord, voxelCoord2);
+			Vector3I.Clamp(ref rangeMin, ref Vector3I.Zero, ref size, out rangeMin);
+			Vector3I.Clamp(ref rangeMax, ref Vector3I.Zero, ref size, out rangeMax);
+			StorageData.Resize(rangeMin, rangeMax);
 			MyVoxelRequestFlags flags = MyVoxelRequestFlags.AdviseCache;
-			target.Storage.ReadRange(StorageData, MyStorageDataTypeFlags.Content | MyStorageDataTypeFlags.Material, 0, ref voxelCoord, ref voxelCoord2, ref flags);
-			bool changed = (plane.HasValue ? CutSphereCapped(StorageData, localPos - voxelCoord, new Plane(plane.Value.Normal * (0f - plane.Value.D) + target.SizeInMetresHalf - voxelCoord - 0.5f, plane.Value.Normal), radius, amounts) : CutSphere(StorageData, localPos - voxelCoord, radius, amounts));
+			target.Storage.ReadRange(StorageData, MyStorageDataTypeFlags.Content | MyStorageDataTypeFlags.Material, 0, ref rangeMin, ref rangeMax, ref flags);
+			bool changed = (plane.HasValue ? CutSphereCapped(StorageData, localPos - rangeMin, new Plane(plane.Value.Normal * (0f - plane.Value.D) + target.SizeInMetresHalf - rangeMin - 0.5f, plane.Value.Normal), radius, amounts) : CutSphere(StorageData, localPos - rangeMin, radius, amounts));
 			if (changed)
 			{
-				target.Storage.WriteRange(StorageData, MyStorageDataTypeFlags.Content, ref voxelCoord, ref voxelCoord2);
+				target.Storage.WriteRange(StorageData, MyStorageDataTypeFlags.Content, ref rangeMin, ref rangeMax);
 			}
 			ProfilerShort.End();
 			return changed;
@@ -822,18 +822,18 @@ namespace Medieval.GameSystems.Tools
 		private static bool FillVoxels(Func<uint, bool> validator, MyVoxelBase target, Vector3 localPos, float radius, Plane? plane, byte material)
 		{
 			ProfilerShort.Begin("Digger::Fill");
-			Vector3I voxelCoord = new Vector3I(localPos - radius - 1f);
-			Vector3I voxelCoord2 = new Vector3I(localPos + radius + 1f);
+			Vector3I rangeMin = new Vector3I(localPos - radius - 1f);
+			Vector3I rangeMax = new Vector3I(localPos + radius + 1f);
 			Vector3I size = target.Storage.Size - 1;
-			Vector3I.Clamp(ref voxelCoord, ref Vector3I.Zero, ref size, out voxelCoord);
-			Vector3I.Clamp(ref voxelCoord2, ref Vector3I.Zero, ref size, out voxelCoord2);
-			StorageData.Resize(voxelCoord, voxelCoord2);
+			Vector3I.Clamp(ref rangeMin, ref Vector3I.Zero, ref size, out rangeMin);
+			Vector3I.Clamp(ref rangeMax, ref Vector3I.Zero, ref size, out rangeMax);
+			StorageData.Resize(rangeMin, rangeMax);
 			MyVoxelRequestFlags flags = MyVoxelRequestFlags.AdviseCache;
-			target.Storage.ReadRange(StorageData, MyStorageDataTypeFlags.Content | MyStorageDataTypeFlags.Material, 0, ref voxelCoord, ref voxelCoord2, ref flags);
-			uint filled = (plane.HasValue ? FillSphereCapped(StorageData, material, localPos - voxelCoord, new Plane(plane.Value.Normal * (0f - plane.Value.D) + target.SizeInMetresHalf - voxelCoord - 0.5f, plane.Value.Normal), radius) : FillSphere(StorageData, material, localPos - voxelCoord, radius));
+			target.Storage.ReadRange(StorageData, MyStorageDataTypeFlags.Content | MyStorageDataTypeFlags.Material, 0, ref rangeMin, ref rangeMax, ref flags);
+			uint filled = (plane.HasValue ? FillSphereCapped(StorageData, material, localPos - rangeMin, new Plane(plane.Value.Normal * (0f - plane.Value.D) + target.SizeInMetresHalf - rangeMin - 0.5f, plane.Value.Normal), radius) : FillSphere(StorageData, material, localPos - rangeMin, radius));
 			if (validator == null || validator(filled))
 			{
-				target.Storage.WriteRange(StorageData, MyStorageDataTypeFlags.Content | MyStorageDataTypeFlags.Material, ref voxelCoord, ref voxelCoord2);
+				target.Storage.WriteRange(StorageData, MyStorageDataTypeFlags.Content | MyStorageDataTypeFlags.Material, ref rangeMin, ref rangeMax);
 				ProfilerShort.End();
 				return true;
 			}
