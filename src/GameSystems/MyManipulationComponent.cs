@@ -364,12 +364,12 @@ namespace Medieval.GameSystems {
                 }
             }
 
-            private void StopDraggingSyncedPhys(MyPhysicsComponentBase obj) {
-                StopDraggingSynced(obj.Entity);
+            private void StopDraggingSyncedPhys(MyPhysicsComponentBase physicsComponent) {
+                StopDraggingSynced(physicsComponent.Entity);
             }
 
-            private void StopDraggingImmediatePhys(MyPhysicsComponentBase obj) {
-                StopDraggingImmediate(obj.Entity);
+            private void StopDraggingImmediatePhys(MyPhysicsComponentBase physicsComponent) {
+                StopDraggingImmediate(physicsComponent.Entity);
             }
 
             private void StopDraggingSynced(MyEntity unused) {
@@ -679,15 +679,15 @@ namespace Medieval.GameSystems {
                 playerInfo.SerialId = info.Key.SerialId;
                 playerInfo.ManipulationInfos = new List<MyObjectBuilder_ManipulationComponent.ManipulationInfo>();
                 foreach(var item in info.Value.Objects) {
-                    MyObjectBuilder_ManipulationComponent.ManipulationInfo ob2;
-                    ob2 = new MyObjectBuilder_ManipulationComponent.ManipulationInfo();
-                    ob2.EntityId = item.EntityId.Value;
-                    ob2.Forward = item.ManipulationMatrix.Forward;
-                    ob2.Up = item.ManipulationMatrix.Up;
-                    ob2.Translation = item.ManipulationMatrix.Translation;
-                    ob2.HoldPoint = item.HoldPoint;
-                    ob2.Holding = item.Holding;
-                    playerInfo.ManipulationInfos.Add(ob2);
+                    MyObjectBuilder_ManipulationComponent.ManipulationInfo infoBuilder;
+                    infoBuilder = new MyObjectBuilder_ManipulationComponent.ManipulationInfo();
+                    infoBuilder.EntityId = item.EntityId.Value;
+                    infoBuilder.Forward = item.ManipulationMatrix.Forward;
+                    infoBuilder.Up = item.ManipulationMatrix.Up;
+                    infoBuilder.Translation = item.ManipulationMatrix.Translation;
+                    infoBuilder.HoldPoint = item.HoldPoint;
+                    infoBuilder.Holding = item.Holding;
+                    playerInfo.ManipulationInfos.Add(infoBuilder);
                 }
                 ob.PlayerManipulationInfos.Add(playerInfo);
             }
@@ -704,14 +704,14 @@ namespace Medieval.GameSystems {
                 if(MyPlayers.Static.GetPlayer(playerId) == null)
                     continue;
 
-                var list = PoolManager.Get<List<ManipulationInfo>>();
+                var pooledInfos = PoolManager.Get<List<ManipulationInfo>>();
                 for(int i = 0; i < playerInfo.ManipulationInfos.Count; i++) {
                     var info = playerInfo.ManipulationInfos[i];
-                    list.Add(new ManipulationInfo(in info));
+                    pooledInfos.Add(new ManipulationInfo(in info));
                 }
 
-                StartManipulationInternal_Implementation(playerId, new List<ManipulationInfo>(list), playerInfo.Ropes);
-                PoolManager.Return(ref list);
+                StartManipulationInternal_Implementation(playerId, new List<ManipulationInfo>(pooledInfos), playerInfo.Ropes);
+                PoolManager.Return(ref pooledInfos);
             }
 
             m_savedOB = null;
