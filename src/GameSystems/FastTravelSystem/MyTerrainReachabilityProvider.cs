@@ -175,8 +175,8 @@ namespace Medieval.GameSystems.FastTravelSystem
             MyHeightmapFace f = m_cubemap[heightmapFace];
             ushort[] data = f.Data;
 
-            ushort min2 = 65535;
-            ushort max2 = 0;
+            ushort minHeight = 65535;
+            ushort maxHeight = 0;
             // Despite the names, the rise threshold becomes thresholdHigh and the height threshold
             // thresholdLow; 0.1 gives 6553.
             ushort thresholdHigh = (ushort)(m_riseThreshold * 65535f);
@@ -186,16 +186,16 @@ namespace Medieval.GameSystems.FastTravelSystem
             for (int y = min.Y; y < max.Y; y++) {
                 for (int  x = min.X; x < max.X; x++) {
                     ushort value = data[pos];
-                    if (value > max2)
-                        max2 = value;
-                    if (value < min2)
-                        min2 = value;
+                    if (value > maxHeight)
+                        maxHeight = value;
+                    if (value < minHeight)
+                        minHeight = value;
 
                     // Returns as soon as one test fails, so cost depends on how early a steep or
                     // high texel appears.
-                    if (max2 - min2 > thresholdHigh)
+                    if (maxHeight - minHeight > thresholdHigh)
                         return true;
-                    else if (max2 > thresholdLow)
+                    else if (maxHeight > thresholdLow)
                         return true;
                     pos++;
                 }
