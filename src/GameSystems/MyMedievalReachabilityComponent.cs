@@ -100,7 +100,7 @@ namespace Medieval.GameSystems
 			// the radius, spans AreaCount areas, so an area is about (pi/2 times the radius) /
 			// AreaCount long.
 			int size = (int)(DebugDrawRange / planet.AverageRadius * Math.PI / 2 * areasComponent.AreaCount); // in areas;
-			Vector2I max = new Vector2I(areasComponent.AreaCount - 1);
+			Vector2I lastArea = new Vector2I(areasComponent.AreaCount - 1);
 
 			long areaId = areasComponent.GetArea(localPosition);
 			m_reachability.CalculateReachability(MySession.Static.LocalCharacter, areaId);
@@ -111,12 +111,12 @@ namespace Medieval.GameSystems
 
 			// The ranges are clamped to the face grid from 0 to AreaCount - 1, so the loop never
 			// indexes outside the face.
-			Vector2I min = Vector2I.Clamp(center2D + size, Vector2I.Zero, max);
-			Vector2I max2 = Vector2I.Clamp(center2D - size, Vector2I.Zero, max);
+			Vector2I rangeEnd = Vector2I.Clamp(center2D + size, Vector2I.Zero, lastArea);
+			Vector2I rangeStart = Vector2I.Clamp(center2D - size, Vector2I.Zero, lastArea);
 
-			for (int x = max2.X; x <= min.X; x++)
+			for (int x = rangeStart.X; x <= rangeEnd.X; x++)
 			{
-				for (int y = max2.Y; y <= min.Y; y++)
+				for (int y = rangeStart.Y; y <= rangeEnd.Y; y++)
 				{
 					Vector3D[] verticies = areasComponent.CalculateBounds(MyPlanetAreasComponent.PackAreaId(x, y, direction));
 					// The grid for each face is stored row-major, so the index is y * AreaCount +
