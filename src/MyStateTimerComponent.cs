@@ -64,29 +64,29 @@ namespace Medieval
         public override void Deserialize(MyObjectBuilder_EntityComponent builder)
         {
             base.Deserialize(builder);
-            MyObjectBuilder_StateTimerComponent builder2 = builder as MyObjectBuilder_StateTimerComponent;
+            MyObjectBuilder_StateTimerComponent timerBuilder = builder as MyObjectBuilder_StateTimerComponent;
             // IF a trigger was stored
-            if (string.IsNullOrWhiteSpace(builder2.TargetState))
+            if (string.IsNullOrWhiteSpace(timerBuilder.TargetState))
                 return;
             // Estimate the new triggerAt time in case the info is old
-            m_triggerAt = MySession.Static.ElapsedGameTime + TimeSpan.FromTicks(builder2.RemainingTime);
+            m_triggerAt = MySession.Static.ElapsedGameTime + TimeSpan.FromTicks(timerBuilder.RemainingTime);
             // Store the target state
-            m_targetState = VRage.Utils.MyStringHash.GetOrCompute(builder2.TargetState);
+            m_targetState = VRage.Utils.MyStringHash.GetOrCompute(timerBuilder.TargetState);
         }
 
         // Save current state
         public override MyObjectBuilder_EntityComponent Serialize(bool copy = false)
         {
             MyObjectBuilder_EntityComponent builder = base.Serialize(copy);
-            MyObjectBuilder_StateTimerComponent builder2 = builder as MyObjectBuilder_StateTimerComponent;
+            MyObjectBuilder_StateTimerComponent timerBuilder = builder as MyObjectBuilder_StateTimerComponent;
             // IF a trigger has been scheduled
             if (m_targetState != VRage.Utils.MyStringHash.NullOrEmpty)
             {
                 // Saved as time left rather than as the absolute trigger time, so it can be
                 // rebased on the clock at load. Example: a trigger at 100 s with the clock at 90 s
                 // saves 10 s, in ticks.
-                builder2.RemainingTime = (m_triggerAt - MySession.Static.ElapsedGameTime).Ticks;
-                builder2.TargetState = m_targetState.String;
+                timerBuilder.RemainingTime = (m_triggerAt - MySession.Static.ElapsedGameTime).Ticks;
+                timerBuilder.TargetState = m_targetState.String;
             }
             return builder;
         }
