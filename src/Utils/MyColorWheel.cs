@@ -130,15 +130,15 @@ namespace Medieval.Utils
 
                     //  Find a second base colour for complement, is should be 
                     //  different from first base colour otherwise you won't get 4 colours
-                    var baseIndex2 = m_randomGenerator.Next(colourWheel.Length);
-                    // This only excludes the first base. If baseIndex2 lands on the first
+                    var secondBaseIndex = m_randomGenerator.Next(colourWheel.Length);
+                    // This only excludes the first base. If secondBaseIndex lands on the first
                     // complement, the result is the same two colours twice.
-                    while (baseIndex2 == baseIndex)
+                    while (secondBaseIndex == baseIndex)
                     {
-                        baseIndex2 = m_randomGenerator.Next(colourWheel.Length);
+                        secondBaseIndex = m_randomGenerator.Next(colourWheel.Length);
                     }
-                    colourSet[2] = colourWheel[baseIndex2];
-                    colourSet[3] = colourWheel[(baseIndex2 + m_complementaryStride) % colourWheel.Length];
+                    colourSet[2] = colourWheel[secondBaseIndex];
+                    colourSet[3] = colourWheel[(secondBaseIndex + m_complementaryStride) % colourWheel.Length];
                     break;
                 }
             }
