@@ -37,47 +37,47 @@ namespace Medieval.GameSystems.EnvironmentRules
 		protected override void Init(MyObjectBuilder_DefinitionBase builder)
 		{
 			base.Init(builder);
-			MyObjectBuilder_AudioFxDefinition myObjectBuilder_AudioFxDefinition = builder as MyObjectBuilder_AudioFxDefinition;
+			MyObjectBuilder_AudioFxDefinition audioFxBuilder = builder as MyObjectBuilder_AudioFxDefinition;
 			m_filters.Clear();
-			if (myObjectBuilder_AudioFxDefinition.Filters != null)
+			if (audioFxBuilder.Filters != null)
 			{
-				MyObjectBuilder_AudioFxDefinition.FilterData[] filters = myObjectBuilder_AudioFxDefinition.Filters;
+				MyObjectBuilder_AudioFxDefinition.FilterData[] filters = audioFxBuilder.Filters;
 				for (int i = 0; i < filters.Length; i++)
 				{
 					MyObjectBuilder_AudioFxDefinition.FilterData filterData = filters[i];
-					FilterData value = default(FilterData);
-					value.Type = filterData.Type;
-					value.Frequency = filterData.Frequency;
-					value.OneOverQ = filterData.OneOverQ;
+					FilterData filter = default(FilterData);
+					filter.Type = filterData.Type;
+					filter.Frequency = filterData.Frequency;
+					filter.OneOverQ = filterData.OneOverQ;
 					// Frequency must lie in 0..8000; anything outside is reset to 8000.
-					if (value.Frequency < 0f || value.Frequency > 8000f)
+					if (filter.Frequency < 0f || filter.Frequency > 8000f)
 					{
-						MyDefinitionBase.Log.Error($"Invalid frequency for filter, value is {value.Frequency}, cannot be lower than 0 or higher than 8000. Definition: {myObjectBuilder_AudioFxDefinition.Id.ToString()}");
-						value.Frequency = 8000f;
+						MyDefinitionBase.Log.Error($"Invalid frequency for filter, value is {filter.Frequency}, cannot be lower than 0 or higher than 8000. Definition: {audioFxBuilder.Id.ToString()}");
+						filter.Frequency = 8000f;
 					}
 					// OneOverQ must be in (0, 1.5]; zero, negative or larger values are reset to
 					// 1.
-					if (value.OneOverQ <= 0f || value.OneOverQ > 1.5f)
+					if (filter.OneOverQ <= 0f || filter.OneOverQ > 1.5f)
 					{
-						MyDefinitionBase.Log.Error($"Invalid OneOverQ for filter, value is {value.OneOverQ}, must be larger than 0, and equal to or smaller than 1.5f. Definition: {myObjectBuilder_AudioFxDefinition.Id.ToString()}");
-						value.OneOverQ = 1f;
+						MyDefinitionBase.Log.Error($"Invalid OneOverQ for filter, value is {filter.OneOverQ}, must be larger than 0, and equal to or smaller than 1.5f. Definition: {audioFxBuilder.Id.ToString()}");
+						filter.OneOverQ = 1f;
 					}
 					// Indexed assignment, so a repeated Target keeps the last entry.
-					m_filters[filterData.Target] = value;
+					m_filters[filterData.Target] = filter;
 				}
 			}
 			// Reset so a re-init without Reverb leaves no old value.
 			Reverb = null;
-			if (myObjectBuilder_AudioFxDefinition.Reverb.HasValue)
+			if (audioFxBuilder.Reverb.HasValue)
 			{
-				ReverbData value2 = default(ReverbData);
-				value2.Enabled = myObjectBuilder_AudioFxDefinition.Reverb.Value.Enabled;
+				ReverbData reverb = default(ReverbData);
+				reverb.Enabled = audioFxBuilder.Reverb.Value.Enabled;
 				// Missing parameters get a new default MyReverbParameters instead of null.
-				value2.Parameters = myObjectBuilder_AudioFxDefinition.Reverb.Value.Parameters ?? new MyReverbParameters();
-				Reverb = value2;
+				reverb.Parameters = audioFxBuilder.Reverb.Value.Parameters ?? new MyReverbParameters();
+				Reverb = reverb;
 			}
 			// An absent multiplier means 1, leaving ambience volume unchanged.
-			AmbienceVolumeMultiplier = myObjectBuilder_AudioFxDefinition.AmbienceVolumeMultiplier ?? 1f;
+			AmbienceVolumeMultiplier = audioFxBuilder.AmbienceVolumeMultiplier ?? 1f;
 		}
 	}
 
