@@ -193,7 +193,7 @@ namespace Medieval.AI
             HumanoidTarget.StartPerformingAction();
         }
 
-        private void combat_OnBlocked(Medieval.Entities.Components.Combat.MyCombatComponent combat, MyCombatComponent.BlockResponseEnum arg2)
+        private void combat_OnBlocked(Medieval.Entities.Components.Combat.MyCombatComponent combat, MyCombatComponent.BlockResponseEnum blockResponse)
         {
             // A block lengthens the current action by BlockDelayWindow and changes direction at
             // once, so the next swing comes from a new side.

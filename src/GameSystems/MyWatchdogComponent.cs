@@ -127,13 +127,13 @@ namespace Medieval.GameSystems
 			}
 		}
 
-		private void HandleSaveException(Exception obj)
+		private void HandleSaveException(Exception exception)
 		{
 			if (MySession.Static.IsDedicated)
 			{
 				// The full exception goes only to the console. Chat players receive the generic
 				// message, through sender 0 on the system channel.
-				Console.WriteLine(obj.ToString());
+				Console.WriteLine(exception.ToString());
 				Console.WriteLine("Saving failed. Contact an administrator if this issue persists.");
 				MyChatSystem.Static?.BroadcastMessage(MyChatSystem.SystemChannel, 0L, "Saving failed. Contact an administrator if this issue persists.");
 			}
@@ -217,8 +217,8 @@ namespace Medieval.GameSystems
 		/// Handler function for when a player leaves.
 		/// </summary>
 		/// <param name="steamId">The player's steam ID.</param>
-		/// <param name="arg2">Info on why the player left. (Currently unused)</param>
-		private void Multiplayer_PlayerLeft(ulong steamId, MyChatMemberStateChangeEnum arg2)
+		/// <param name="stateChange">Info on why the player left. (Currently unused)</param>
+		private void Multiplayer_PlayerLeft(ulong steamId, MyChatMemberStateChangeEnum stateChange)
 		{
 			// If the player left, clean them up from the monitor.
 			this.Unmonitor(steamId);
