@@ -217,18 +217,18 @@ namespace Medieval.GameSystems.StructuralIntegrity
                     {
                         foreach (var constraintData in rBodyData.Constraints)
                         {
-                            MyRigidBodyData rBodyData2;
+                            MyRigidBodyData neighbourBodyData;
                             if (constraintData.Constraint.RigidBodyA != rBodyData.RigidBody)
                             {
-                                rBodyData2 = m_rigidBodyToRbData[constraintData.Constraint.RigidBodyA];
+                                neighbourBodyData = m_rigidBodyToRbData[constraintData.Constraint.RigidBodyA];
                             }
                             else
                             {
-                                rBodyData2 = m_rigidBodyToRbData[constraintData.Constraint.RigidBodyB];
+                                neighbourBodyData = m_rigidBodyToRbData[constraintData.Constraint.RigidBodyB];
                             }
 
-                            if (!parentSIComponents.Contains(rBodyData2.ParentSIComponent))
-                                parentSIComponents.Add(rBodyData2.ParentSIComponent);
+                            if (!parentSIComponents.Contains(neighbourBodyData.ParentSIComponent))
+                                parentSIComponents.Add(neighbourBodyData.ParentSIComponent);
                         }
                     }
                 }
