@@ -377,7 +377,7 @@ namespace Medieval.GameSystems.Combat
 			_ = MySession.Static.ControlledEntity;
 			// Counts only damage dealt by the locally controlled entity to an entity that is
 			// itself a damage receiver. The uint cast drops fractions.
-			if (OwnerEntityAbsolute != null && OwnerEntityAbsolute.Equals(MySession.Static.ControlledEntity) && ((object)damagedEntity as IMyDamageReceiver != null))
+			if (OwnerEntityAbsolute != null && OwnerEntityAbsolute.Equals(MySession.Static.ControlledEntity) && (damagedEntity as IMyDamageReceiver != null))
 			{
 				MySession.Static.TotalDamageDealt+=((uint)damage);
 			}
