@@ -18,7 +18,7 @@ namespace Medieval.GameSystems.Factions
 					return null;
 				}
 				MyFactionManager instance = MyFactionManager.Instance;
-				if ((object)instance == null)
+				if (instance == null)
 				{
 					return null;
 				}
