@@ -384,7 +384,7 @@ namespace Medieval.GameSystems.DecaySystem
       {
         var color = compInSect.Enabled ? Color.Yellow : Color.Red;
         // Whole seconds until decay; negative once the entry is overdue.
-        int timeS = (int)((compInSect.DecayTime - m_localTime) / 1000);
+        int timeS = (compInSect.DecayTime - m_localTime) / 1000;
         MyRenderProxy.DebugDrawText3D(compInSect.Entity.PositionComp.WorldAABB.Center, string.Format("{0} decay in: {1}", compInSect.Entity.DisplayName, timeS), color, 0.8f, false);
       }
 
