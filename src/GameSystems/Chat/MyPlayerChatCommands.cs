@@ -128,15 +128,15 @@ namespace Medieval.GameSystems.Chat
 
 		private bool ReplyToLastPrivateMessage(ulong sender, string message, MyChatCommandType handledAsType)
 		{
-			string[] array = message.Split(' ');
+			string[] words = message.Split(' ');
 			// A bare "/r" or "/reply" with no text is treated as handled and sends nothing.
-			if (array == null || array.Length < 2)
+			if (words == null || words.Length < 2)
 			{
 				return true;
 			}
 			// Drops the command word and the following space, e.g. "/r hello there" becomes "hello
 			// there".
-			message = message.Substring(array[0].Length + 1).Trim();
+			message = message.Substring(words[0].Length + 1).Trim();
 			MyGuiScreenHudMedieval.Static.ChatQuickReply(message);
 			return true;
 		}
