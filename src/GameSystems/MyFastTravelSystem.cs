@@ -94,9 +94,9 @@ namespace Medieval.GameSystems
         {
             var ob = base.GetObjectBuilder() as MyObjectBuilder_FastTravelSystem;
             ob.Cooldowns = new List<MyObjectBuilder_FastTravelSystem.CooldownInfo>();
-            foreach (var keyValuePair in m_cooldowns)
+            foreach (var cooldownEntry in m_cooldowns)
             {
-                ob.Cooldowns.Add(new MyObjectBuilder_FastTravelSystem.CooldownInfo() { Id = keyValuePair.Key, Cooldown = keyValuePair.Value });
+                ob.Cooldowns.Add(new MyObjectBuilder_FastTravelSystem.CooldownInfo() { Id = cooldownEntry.Key, Cooldown = cooldownEntry.Value });
             }
             return ob;
         }
@@ -104,11 +104,11 @@ namespace Medieval.GameSystems
         public override void UpdateAfterSimulation()
         {
             // updating cooldowns
-            foreach (var keyValuePair in m_cooldowns)
+            foreach (var cooldownEntry in m_cooldowns)
             {
-                if (keyValuePair.Value <= MySession.Static.ElapsedGameTime.Ticks)
+                if (cooldownEntry.Value <= MySession.Static.ElapsedGameTime.Ticks)
                 {
-                    m_toBeRemoved.Add(keyValuePair.Key);
+                    m_toBeRemoved.Add(cooldownEntry.Key);
                 }
             }
             // Expired ids are collected first and removed in a second pass because a Dictionary
@@ -210,18 +210,18 @@ namespace Medieval.GameSystems
             var entityCenter = Vector3D.TransformNormal(entity.PositionComp.LocalAABB.Center, entity.PositionComp.WorldMatrix);
             // Searches around the surface point for room for a sphere of the entity radius. If
             // nothing is found, travel fails before anything is moved or charged.
-            var vector = MyEntities.FindFreePlace(surfacePoint + entityCenter, radius, 20, 3, 1f);
-            if (!vector.HasValue)
+            var freePlace = MyEntities.FindFreePlace(surfacePoint + entityCenter, radius, 20, 3, 1f);
+            if (!freePlace.HasValue)
             {
                 return false;
             }
             // calculate destination point matrix
-            var normal = vector.Value - planet.WorldMatrix.Translation;
+            var normal = freePlace.Value - planet.WorldMatrix.Translation;
             normal.Normalize();
             var perpendicular = Vector3D.CalculatePerpendicularVector(normal);
             // Subtracting the center offset places the entity origin so that its bounding-box
             // center lands on the free spot.
-            MatrixD worldMatrix = MatrixD.CreateWorld(vector.Value - entityCenter, perpendicular, normal);
+            MatrixD worldMatrix = MatrixD.CreateWorld(freePlace.Value - entityCenter, perpendicular, normal);
             // deactivate physics while moving
             entity.Physics.Deactivate();
             // move the character to the destination
