@@ -82,10 +82,10 @@ namespace Medieval.GameSystems
         /// <summary>
         /// Hook the debug draw function updates when needed.
         /// </summary>
-        /// <param name="obj">The current state of the debug draw.</param>
-        private void MyDebugDrawSettings_OnDebugDrawChanged(bool obj)
+        /// <param name="isEnabled">The current state of the debug draw.</param>
+        private void MyDebugDrawSettings_OnDebugDrawChanged(bool isEnabled)
         {
-            if (obj)
+            if (isEnabled)
             {
                 this.AddFixedUpdate(this.DebugDraw);
             }
