@@ -242,19 +242,19 @@ namespace Medieval.GameSystems.Tools
 			var areaComponent = planet.Components.Get<MyPlanetAreasComponent>();
 			if(areaComponent != null)
 			{
-				Vector3I myAreaPosition = default(Vector3I);
+				Vector3I holderAreaPosition = default(Vector3I);
 				// The X component of the unpacked area id is compared as the kingdom; a different
 				// kingdom gets only its name and no distance or direction.
-				MyPlanetAreasComponent.UnpackAreaId(areaComponent.GetArea(holderPosition - planet.PositionComp.GetPosition()), out myAreaPosition.X, out myAreaPosition.Y, out myAreaPosition.Z);
+				MyPlanetAreasComponent.UnpackAreaId(areaComponent.GetArea(holderPosition - planet.PositionComp.GetPosition()), out holderAreaPosition.X, out holderAreaPosition.Y, out holderAreaPosition.Z);
 				long targetArea = areaComponent.GetArea(position - planet.PositionComp.GetPosition());
 				Vector3I targetAreaPosition = default(Vector3I);
 				MyPlanetAreasComponent.UnpackAreaId(targetArea, out targetAreaPosition.X, out targetAreaPosition.Y, out targetAreaPosition.Z);
-				if(myAreaPosition.X != targetAreaPosition.X)
+				if(holderAreaPosition.X != targetAreaPosition.X)
 				{
 					string[] targetKingdom = new string[3];
 					MyPlanetAreasComponent.UnpackAreaId(targetArea, out targetKingdom[0], out targetKingdom[1], out targetKingdom[2]);
-					string text = MyTexts.GetString(MyStringId.GetOrCompute("Notifications_TreasureMap_AnotherKingdom"));
-					ShowMessage(string.Format(text, targetKingdom[0]));
+					string messageFormat = MyTexts.GetString(MyStringId.GetOrCompute("Notifications_TreasureMap_AnotherKingdom"));
+					ShowMessage(string.Format(messageFormat, targetKingdom[0]));
 					return;
 				}
 			}
