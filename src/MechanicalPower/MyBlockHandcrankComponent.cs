@@ -61,7 +61,7 @@ namespace Medieval.MechanicalPower
             CalculatePowerOutput();
         }
 
-        void OnPosChanged(MyPositionComponentBase obj)
+        void OnPosChanged(MyPositionComponentBase positionComp)
         {
             CalculatePowerOutput();
         }
@@ -106,14 +106,14 @@ namespace Medieval.MechanicalPower
         public MyActionDescription GetActionInfo(string dummyName, UseActionEnum actionEnum)
         {
             var localizedShortcut = MyKeysToString.GetLocalizedShortcut(MyGameInput.Static, MyStringHash.GetOrCompute("CharacterUse"), false);
-            var myActionDescription = new MyActionDescription();
-            myActionDescription.Text = MyMedievalTexts.CraftingScreen_PowerProvider_Manual_Continuous;
-            myActionDescription.FormatParams = new object[] { localizedShortcut };
-            myActionDescription.IsTextControlHint = false;
-            myActionDescription.IsPrimary = false;
-            myActionDescription.Icon = string.Empty;
+            var actionDescription = new MyActionDescription();
+            actionDescription.Text = MyMedievalTexts.CraftingScreen_PowerProvider_Manual_Continuous;
+            actionDescription.FormatParams = new object[] { localizedShortcut };
+            actionDescription.IsTextControlHint = false;
+            actionDescription.IsPrimary = false;
+            actionDescription.Icon = string.Empty;
 
-            return myActionDescription;
+            return actionDescription;
         }
 
         public void Use(string dummyName, UseActionEnum actionEnum, MyEntity user)
