@@ -80,22 +80,22 @@ namespace Medieval.GameSystems.Chat
 			{
 				return false;
 			}
-			MyCombatComponent myCombatComponent = MySession.Static.LocalCharacter.Get<MyCombatComponent>();
+			MyCombatComponent combatComponent = MySession.Static.LocalCharacter.Get<MyCombatComponent>();
 			// Emotes are refused while the character wants combat mode.
-			if (myCombatComponent != null && myCombatComponent.WantsCombatMode)
+			if (combatComponent != null && combatComponent.WantsCombatMode)
 			{
 				return false;
 			}
-			MyCharacterHandItemsComponent myCharacterHandItemsComponent = MySession.Static.LocalCharacter.Get<MyCharacterHandItemsComponent>();
-			if (myCharacterHandItemsComponent != null)
+			MyCharacterHandItemsComponent handItems = MySession.Static.LocalCharacter.Get<MyCharacterHandItemsComponent>();
+			if (handItems != null)
 			{
 				// Either hand holding an item whose definition forbids emotes blocks the
 				// animation.
-				if (myCharacterHandItemsComponent.MainHand != null && !myCharacterHandItemsComponent.MainHand.GetDefinition().AllowEmotes)
+				if (handItems.MainHand != null && !handItems.MainHand.GetDefinition().AllowEmotes)
 				{
 					return false;
 				}
-				if (myCharacterHandItemsComponent.OffHand != null && !myCharacterHandItemsComponent.OffHand.GetDefinition().AllowEmotes)
+				if (handItems.OffHand != null && !handItems.OffHand.GetDefinition().AllowEmotes)
 				{
 					return false;
 				}
@@ -113,12 +113,12 @@ namespace Medieval.GameSystems.Chat
 						// starts.
 						MyChatSystem.Static.SendMessage("/me " + animation.EmoteMessage);
 					}
-					MyAnimationControllerComponent myAnimationControllerComponent = MySession.Static.LocalCharacter.Components.Get<MyAnimationControllerComponent>();
-					if (myAnimationControllerComponent != null)
+					MyAnimationControllerComponent animationController = MySession.Static.LocalCharacter.Components.Get<MyAnimationControllerComponent>();
+					if (animationController != null)
 					{
 						// The synced trigger makes other clients see the animation, not only the
 						// local one.
-						MyAnimationControllerExt.TriggerActionSynced(myAnimationControllerComponent, animation.AnimationTrigger);
+						MyAnimationControllerExt.TriggerActionSynced(animationController, animation.AnimationTrigger);
 						return true;
 					}
 				}
