@@ -62,18 +62,18 @@ namespace Medieval.GameSystems.DeathNotifications
 			// Generic message used when there is no damage component or no definition matches the
 			// last damage type.
 			string message = MyTexts.GetString(MyMedievalTexts.DeathMessage_General, new object[1] { controllingPlayer.Identity.DisplayName });
-			MyCharacterDamageComponent myCharacterDamageComponent = entity.Get<MyCharacterDamageComponent>();
-			if (myCharacterDamageComponent != null)
+			MyCharacterDamageComponent damageComponent = entity.Get<MyCharacterDamageComponent>();
+			if (damageComponent != null)
 			{
 				string attackerName = string.Empty;
-				if (myCharacterDamageComponent.LastDamage.Attacker != null)
+				if (damageComponent.LastDamage.Attacker != null)
 				{
-					MyPlayer attackingPlayer = MyPlayers.Static.GetControllingPlayer(myCharacterDamageComponent.LastDamage.Attacker);
+					MyPlayer attackingPlayer = MyPlayers.Static.GetControllingPlayer(damageComponent.LastDamage.Attacker);
 					// An attacker that is not a player may be a bot; any other attacker leaves the
 					// name empty and the unattributed message is used.
 					if (attackingPlayer == null)
 					{
-						MyAgentBot attackingBot = MyAIComponent.Static.Bots.GetBotFromEntity<MyAgentBot>(myCharacterDamageComponent.LastDamage.Attacker);
+						MyAgentBot attackingBot = MyAIComponent.Static.Bots.GetBotFromEntity<MyAgentBot>(damageComponent.LastDamage.Attacker);
 						if (attackingBot != null)
 						{
 							attackerName = attackingBot.AgentDefinition.DisplayNameText;
@@ -88,7 +88,7 @@ namespace Medieval.GameSystems.DeathNotifications
 				// definitions depend on definition order.
 				foreach (MyDeathMessageDefinition definition in MyDefinitionManager.GetOfType<MyDeathMessageDefinition>())
 				{
-					if (definition.MatchesDamageType(myCharacterDamageComponent.LastDamage.Type))
+					if (definition.MatchesDamageType(damageComponent.LastDamage.Type))
 					{
 						// An attacker name is required for the attributed text, whose format takes
 						// victim then attacker.
