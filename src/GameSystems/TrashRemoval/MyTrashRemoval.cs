@@ -187,26 +187,26 @@ namespace Medieval.GameSystems.TrashRemoval
 
 		private void OnEntityDeactivated(MyEntity deactivatedEntity)
 		{
-			MyGridDataComponent myGridDataComponent = deactivatedEntity.Get<MyGridDataComponent>();
-			if (myGridDataComponent != null)
+			MyGridDataComponent gridDataComponent = deactivatedEntity.Get<MyGridDataComponent>();
+			if (gridDataComponent != null)
 			{
 				// Only removed from the list; the queue entry drops out once the entity is closed.
-				m_grids.Remove(myGridDataComponent);
+				m_grids.Remove(gridDataComponent);
 			}
 		}
 
 		private void OnEntityActivated(MyEntity activatedEntity)
 		{
-			MyGridDataComponent myGridDataComponent = activatedEntity.Get<MyGridDataComponent>();
-			if (myGridDataComponent != null)
+			MyGridDataComponent gridDataComponent = activatedEntity.Get<MyGridDataComponent>();
+			if (gridDataComponent != null)
 			{
 				// A deactivated grid keeps its queue entry, so it is enqueued only when not
 				// already queued.
-				if (!m_gridQueue.Contains(myGridDataComponent))
+				if (!m_gridQueue.Contains(gridDataComponent))
 				{
-					m_gridQueue.Enqueue(myGridDataComponent);
+					m_gridQueue.Enqueue(gridDataComponent);
 				}
-				m_grids.Add(myGridDataComponent);
+				m_grids.Add(gridDataComponent);
 			}
 		}
 
@@ -224,8 +224,8 @@ namespace Medieval.GameSystems.TrashRemoval
 		{
 			foreach (MyEntity entity in MyEntities.GetEntities())
 			{
-				MyGridDataComponent myGridDataComponent = entity.Get<MyGridDataComponent>();
-				if (myGridDataComponent != null && GetTrashState(myGridDataComponent, ref settings, checkGroup: true) == MyTrashRemovalFlags.None)
+				MyGridDataComponent gridDataComponent = entity.Get<MyGridDataComponent>();
+				if (gridDataComponent != null && GetTrashState(gridDataComponent, ref settings, checkGroup: true) == MyTrashRemovalFlags.None)
 				{
 					ApplyOperation(entity, operation);
 				}
@@ -371,20 +371,20 @@ namespace Medieval.GameSystems.TrashRemoval
 
 		private IEnumerable<MyGridDataComponent> GetConnectedGrids(MyGridDataComponent parentGrid)
 		{
-			MyConstraintAttachmentComponent myConstraintAttachmentComponent = parentGrid.Entity.Get<MyConstraintAttachmentComponent>();
-			if (myConstraintAttachmentComponent == null)
+			MyConstraintAttachmentComponent constraintAttachment = parentGrid.Entity.Get<MyConstraintAttachmentComponent>();
+			if (constraintAttachment == null)
 			{
 				yield break;
 			}
 			// Every grid in the same physics constraint group except the parent itself.
-			foreach (MyEntity entity in myConstraintAttachmentComponent.GetGroup<MyPhysicsConstraintGroup>().Entities)
+			foreach (MyEntity entity in constraintAttachment.GetGroup<MyPhysicsConstraintGroup>().Entities)
 			{
 				if (entity != parentGrid.Entity)
 				{
-					MyGridDataComponent myGridDataComponent = entity.Get<MyGridDataComponent>();
-					if (myGridDataComponent != null)
+					MyGridDataComponent gridDataComponent = entity.Get<MyGridDataComponent>();
+					if (gridDataComponent != null)
 					{
-						yield return myGridDataComponent;
+						yield return gridDataComponent;
 					}
 				}
 			}
