@@ -23,28 +23,28 @@ namespace Medieval.GameSystems.EnvironmentRules
 		protected override void Init(MyObjectBuilder_DefinitionBase builder)
 		{
 			base.Init(builder);
-			MyObjectBuilder_EnvironmentRulesSystemDefinition myObjectBuilder_EnvironmentRulesSystemDefinition = builder as MyObjectBuilder_EnvironmentRulesSystemDefinition;
+			MyObjectBuilder_EnvironmentRulesSystemDefinition rulesSystemBuilder = builder as MyObjectBuilder_EnvironmentRulesSystemDefinition;
 			// Defaults: observe every 1 s, combat range 50, combat timeout 15 s, minimum crossfade
 			// 3 s.
 			ObservationInterval = new TimeSpan(0, 0, 1);
-			if (myObjectBuilder_EnvironmentRulesSystemDefinition.ObservationInterval.HasValue)
+			if (rulesSystemBuilder.ObservationInterval.HasValue)
 			{
-				ObservationInterval = (TimeSpan)myObjectBuilder_EnvironmentRulesSystemDefinition.ObservationInterval.Value;
+				ObservationInterval = (TimeSpan)rulesSystemBuilder.ObservationInterval.Value;
 			}
 			CombatRange = 50.0;
-			if (myObjectBuilder_EnvironmentRulesSystemDefinition.CombatRange.HasValue)
+			if (rulesSystemBuilder.CombatRange.HasValue)
 			{
-				CombatRange = myObjectBuilder_EnvironmentRulesSystemDefinition.CombatRange.Value;
+				CombatRange = rulesSystemBuilder.CombatRange.Value;
 			}
 			CombatTimeout = new TimeSpan(0, 0, 15);
-			if (myObjectBuilder_EnvironmentRulesSystemDefinition.CombatTimeout.HasValue)
+			if (rulesSystemBuilder.CombatTimeout.HasValue)
 			{
-				CombatTimeout = (TimeSpan)myObjectBuilder_EnvironmentRulesSystemDefinition.CombatTimeout.Value;
+				CombatTimeout = (TimeSpan)rulesSystemBuilder.CombatTimeout.Value;
 			}
 			MinimumCrossfadeDuration = new TimeSpan(0, 0, 3);
-			if (myObjectBuilder_EnvironmentRulesSystemDefinition.MinimumCrossfadeDuration.HasValue)
+			if (rulesSystemBuilder.MinimumCrossfadeDuration.HasValue)
 			{
-				MinimumCrossfadeDuration = (TimeSpan)myObjectBuilder_EnvironmentRulesSystemDefinition.MinimumCrossfadeDuration.Value;
+				MinimumCrossfadeDuration = (TimeSpan)rulesSystemBuilder.MinimumCrossfadeDuration.Value;
 			}
 		}
 	}
