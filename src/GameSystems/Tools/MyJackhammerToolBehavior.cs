@@ -60,25 +60,25 @@ namespace Medieval.GameSystems.Tools
 				return;
 			}
 			MyEntity topMostParent = Target.Entity.GetTopMostParent();
-			MyGridBlockFracturingComponent myGridBlockFracturingComponent = topMostParent.Get<MyGridBlockFracturingComponent>();
-			if (myGridBlockFracturingComponent == null)
+			MyGridBlockFracturingComponent fracturingComponent = topMostParent.Get<MyGridBlockFracturingComponent>();
+			if (fracturingComponent == null)
 			{
 				return;
 			}
 			// The block must be fractured before its collision shape holds per-piece keys to cast
 			// against.
-			myGridBlockFracturingComponent.ConvertToFracturedBlock(Target.Block);
-			MyGridDataComponent myGridDataComponent = topMostParent.Get<MyGridDataComponent>();
-			MatrixD value = myGridDataComponent.GetBlockWorldMatrix(block, ignoreAtmosphereScaling: false);
+			fracturingComponent.ConvertToFracturedBlock(Target.Block);
+			MyGridDataComponent gridData = topMostParent.Get<MyGridDataComponent>();
+			MatrixD blockWorldMatrix = gridData.GetBlockWorldMatrix(block, ignoreAtmosphereScaling: false);
 			// The ray is moved into block-local space because the block's collision shape is cast
 			// in that frame.
-			MatrixD matrixD = MatrixD.Invert(value);
+			MatrixD worldToBlock = MatrixD.Invert(blockWorldMatrix);
 			MyTransformD aimTransform = TargetingComponent.AimTransform;
 			Vector3D position = aimTransform.Position;
 			// Cast reach is 8 units along the aim direction.
 			Vector3D to = position + aimTransform.Rotation.Forward * 8f;
-			Vector3 rayFrom = (Vector3)Vector3D.Transform(position, ref matrixD);
-			Vector3 rayTo = (Vector3)Vector3D.Transform(to, ref matrixD);
+			Vector3 rayFrom = (Vector3)Vector3D.Transform(position, ref worldToBlock);
+			Vector3 rayTo = (Vector3)Vector3D.Transform(to, ref worldToBlock);
 			HkShape.ShapeHitInfo hitInfo = default(HkShape.ShapeHitInfo);
 			if (Target.Block.GetCollisionShapeSafe().CastRay(rayFrom, rayTo, 0u, ref hitInfo))
 			{
@@ -89,22 +89,22 @@ namespace Medieval.GameSystems.Tools
 				{
 					if (MyInput.Static.IsAnyCtrlKeyDown())
 					{
-						myGridBlockFracturingComponent.ChipOffFracturedPieces(Target.Block, null, storeAsJetpackTool: false, out var _, null);
+						fracturingComponent.ChipOffFracturedPieces(Target.Block, null, storeAsJetpackTool: false, out var _, null);
 					}
 					else
 					{
-						myGridBlockFracturingComponent.ChipOffFracturedPiece(Target.Block, shapeKey, storeAsJetpackTool: false, out var _);
+						fracturingComponent.ChipOffFracturedPiece(Target.Block, shapeKey, storeAsJetpackTool: false, out var _);
 					}
 				}
 				else
 				{
-					myGridBlockFracturingComponent.RemoveFracturedPiece(Target.Block, shapeKey);
+					fracturingComponent.RemoveFracturedPiece(Target.Block, shapeKey);
 				}
 				// Grid connections are pruned only if the block is still present in the grid and
 				// remains a fractured compound after the piece is removed.
-				if (myGridDataComponent.GetBlock(Target.Block.Id) == Target.Block && Target.Block.Model is MyFracturedCompoundModel)
+				if (gridData.GetBlock(Target.Block.Id) == Target.Block && Target.Block.Model is MyFracturedCompoundModel)
 				{
-					myGridBlockFracturingComponent.RemoveInvalidGridConnections(Target.Block);
+					fracturingComponent.RemoveInvalidGridConnections(Target.Block);
 				}
 			}
 		}
