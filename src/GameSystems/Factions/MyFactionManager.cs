@@ -242,11 +242,11 @@ namespace Medieval.GameSystems.Factions
 				}
 				if (factionDefinition.DefaultBanner != null)
 				{
-					MyBannerComponent myBannerComponent = MySession.Static.Components.Get<MyBannerComponent>();
-					MyBannerComponent.Banner founderBanner = myBannerComponent.TryGetOrCreateBanner(id);
+					MyBannerComponent bannerComponent = MySession.Static.Components.Get<MyBannerComponent>();
+					MyBannerComponent.Banner founderBanner = bannerComponent.TryGetOrCreateBanner(id);
 					factionDefinition.DefaultBanner.BannerId = founderBanner.GetBannerBuilder().BannerId;
 					founderBanner.Init(factionDefinition.DefaultBanner);
-					MyBannerComponent.Banner factionBanner = myBannerComponent.TryGetOrCreateBanner(factionByTag.FactionId);
+					MyBannerComponent.Banner factionBanner = bannerComponent.TryGetOrCreateBanner(factionByTag.FactionId);
 					factionDefinition.DefaultBanner.BannerId = factionBanner.GetBannerBuilder().BannerId;
 					factionBanner.Init(factionDefinition.DefaultBanner);
 				}
