@@ -80,22 +80,22 @@ namespace Medieval.GameSystems.Chat
 			{
 				return false;
 			}
-			MyCombatComponent myCombatComponent = MySession.Static.LocalCharacter.Get<MyCombatComponent>();
+			MyCombatComponent combatComponent = MySession.Static.LocalCharacter.Get<MyCombatComponent>();
 			// Emotes are refused while the character wants combat mode.
-			if (myCombatComponent != null && myCombatComponent.WantsCombatMode)
+			if (combatComponent != null && combatComponent.WantsCombatMode)
 			{
 				return false;
 			}
-			MyCharacterHandItemsComponent myCharacterHandItemsComponent = MySession.Static.LocalCharacter.Get<MyCharacterHandItemsComponent>();
-			if (myCharacterHandItemsComponent != null)
+			MyCharacterHandItemsComponent handItems = MySession.Static.LocalCharacter.Get<MyCharacterHandItemsComponent>();
+			if (handItems != null)
 			{
 				// Either hand holding an item whose definition forbids emotes blocks the
 				// animation.
-				if (myCharacterHandItemsComponent.MainHand != null && !myCharacterHandItemsComponent.MainHand.GetDefinition().AllowEmotes)
+				if (handItems.MainHand != null && !handItems.MainHand.GetDefinition().AllowEmotes)
 				{
 					return false;
 				}
-				if (myCharacterHandItemsComponent.OffHand != null && !myCharacterHandItemsComponent.OffHand.GetDefinition().AllowEmotes)
+				if (handItems.OffHand != null && !handItems.OffHand.GetDefinition().AllowEmotes)
 				{
 					return false;
 				}
@@ -113,12 +113,12 @@ namespace Medieval.GameSystems.Chat
 						// starts.
 						MyChatSystem.Static.SendMessage("/me " + animation.EmoteMessage);
 					}
-					MyAnimationControllerComponent myAnimationControllerComponent = MySession.Static.LocalCharacter.Components.Get<MyAnimationControllerComponent>();
-					if (myAnimationControllerComponent != null)
+					MyAnimationControllerComponent animationController = MySession.Static.LocalCharacter.Components.Get<MyAnimationControllerComponent>();
+					if (animationController != null)
 					{
 						// The synced trigger makes other clients see the animation, not only the
 						// local one.
-						MyAnimationControllerExt.TriggerActionSynced(myAnimationControllerComponent, animation.AnimationTrigger);
+						MyAnimationControllerExt.TriggerActionSynced(animationController, animation.AnimationTrigger);
 						return true;
 					}
 				}
@@ -128,15 +128,15 @@ namespace Medieval.GameSystems.Chat
 
 		private bool ReplyToLastPrivateMessage(ulong sender, string message, MyChatCommandType handledAsType)
 		{
-			string[] array = message.Split(' ');
+			string[] words = message.Split(' ');
 			// A bare "/r" or "/reply" with no text is treated as handled and sends nothing.
-			if (array == null || array.Length < 2)
+			if (words == null || words.Length < 2)
 			{
 				return true;
 			}
 			// Drops the command word and the following space, e.g. "/r hello there" becomes "hello
 			// there".
-			message = message.Substring(array[0].Length + 1).Trim();
+			message = message.Substring(words[0].Length + 1).Trim();
 			MyGuiScreenHudMedieval.Static.ChatQuickReply(message);
 			return true;
 		}
