@@ -38,7 +38,7 @@ namespace Medieval.Entities.Components.Grid
     [MyDependency(typeof(MyGridDataComponent))]
     [MyDependency(typeof(MyGridRigidBodyComponent))]
     [MyForwardDependency(typeof(MyGridConnectivityComponent))]
-    public class MyGridSIComponent : MyEntityComponent, IComponentDebugDraw, IUpdatableComponent, IComponent, IStructurallntegrityComponent
+    public class MyGridSIComponent : MyEntityComponent, IComponentDebugDraw, IUpdatableComponent, IComponent, IStructuralIntegrityComponent
     {
         public static bool DebugShowMaterial = false;
         public static bool DebugShowStress = false;

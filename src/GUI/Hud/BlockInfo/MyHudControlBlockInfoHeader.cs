@@ -140,7 +140,7 @@ namespace Medieval.GUI.Hud.BlockInfo
 			m_grid = grid;
 			m_blockId = blockId;
 			m_blockImage.SetTextures(block.Definition.Icons);
-			IStructurallntegrityComponent structurallntegrityComponent = grid.Get<IStructurallntegrityComponent>();
+			IStructuralIntegrityComponent structurallntegrityComponent = grid.Get<IStructuralIntegrityComponent>();
 			if (structurallntegrityComponent != null)
 			{
 				float normalizedLoadForBlock = structurallntegrityComponent.GetNormalizedLoadForBlock(blockId);

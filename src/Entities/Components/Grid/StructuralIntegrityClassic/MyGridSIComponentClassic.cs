@@ -18,7 +18,7 @@ namespace Medieval.Entities.Components.Grid.StructuralIntegrityClassic
   [MyComponent(typeof(MyObjectBuilder_GridSIComponentClassic))]
   [MyDependency(typeof(MyGridVoxelSupportComponent))]
   [MyDependency(typeof(MyGridDataComponent))]
-  public class MyGridSIComponentClassic : MyEntityComponent, IComponentDebugDraw, IUpdatableComponent, IComponent, IStructurallntegrityComponent
+  public class MyGridSIComponentClassic : MyEntityComponent, IComponentDebugDraw, IUpdatableComponent, IComponent, IStructuralIntegrityComponent
   {
     MyGridSIComponentClassicDefinition m_definition;
 

@@ -3,10 +3,9 @@ using VRage.Entity.Block;
 namespace Medieval.Entities.Components.Grid
 {
     /// <summary>
-    /// The interface name spells "lntegrity" with a lowercase L. References must use it exactly as
-    /// written.
+    /// A grid's structural integrity: the load that its blocks carry.
     /// </summary>
-    public interface IStructurallntegrityComponent
+    public interface IStructuralIntegrityComponent
     {
         /// <summary>
         /// Returns the block's load as a normalized value.
