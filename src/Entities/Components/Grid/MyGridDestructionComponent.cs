@@ -190,10 +190,10 @@ namespace Medieval.Entities.Components.Grid
             {
                 return;
             }
-            int num = (int)di.Amount;
+            int damageBudget = (int)di.Amount;
             MyDestructionMsg msg = new MyDestructionMsg(in di);
-            List<MyGeneratedBlock> list = PoolManager.Get<List<MyGeneratedBlock>>();
-            Dictionary<BlockId, DestructionInfo> dictionary = PoolManager.Get<Dictionary<BlockId, DestructionInfo>>();
+            List<MyGeneratedBlock> generatedChildren = PoolManager.Get<List<MyGeneratedBlock>>();
+            Dictionary<BlockId, DestructionInfo> damagedBlocks = PoolManager.Get<Dictionary<BlockId, DestructionInfo>>();
             // Split detection and extra block generation are suspended while many blocks change.
             // They are resumed only at the end, so the grid is re-split and regenerated once per
             // hit.
@@ -203,7 +203,7 @@ namespace Medieval.Entities.Components.Grid
             // Fracture nodes are consumed nearest-first until the damage budget runs out or the
             // propagation distance is exceeded. Generated blocks are skipped here because they are
             // handled through their parent block.
-            while (num > 0 && fq.TryGetNextFracture(out MyGridDestructionFractureQueue.FracturedPieceNode node))
+            while (damageBudget > 0 && fq.TryGetNextFracture(out MyGridDestructionFractureQueue.FracturedPieceNode node))
             {
                 if (node.DistanceFromImpact > m_definition.DamagePropagationDistance)
                 {
@@ -222,19 +222,19 @@ namespace Medieval.Entities.Components.Grid
                 // Each block gets its one-time setup once per hit: critical-level damage,
                 // conversion of its generated children and of itself into fractured form. Later
                 // nodes of the same block only chip pieces.
-                if (!dictionary.ContainsKey(id))
+                if (!damagedBlocks.ContainsKey(id))
                 {
-                    dictionary.Add(id, new DestructionInfo
+                    damagedBlocks.Add(id, new DestructionInfo
                     {
                         BlockId = id,
                         Block = node.Block,
                         Definition = node.Block.Definition,
                         BlockWorldMatrix = m_gridDataComp.GetBlockWorldMatrix(node.Block)
                     });
-                    TryDamageBlockToCriticalLevel(node.Block, myBlockStructuralState, node.DistanceFromImpact, ref num);
+                    TryDamageBlockToCriticalLevel(node.Block, myBlockStructuralState, node.DistanceFromImpact, ref damageBudget);
                     // The budget can run out on the critical-level pass alone, and then no piece
                     // of this block is chipped.
-                    if (num <= 0)
+                    if (damageBudget <= 0)
                     {
                         break;
                     }
@@ -242,15 +242,15 @@ namespace Medieval.Entities.Components.Grid
                     // Generated blocks owned by this block are collected first and converted
                     // afterwards, because conversion and removal change the adjacency being
                     // enumerated.
-                    list.Clear();
+                    generatedChildren.Clear();
                     foreach (MyGridConnectivityComponent.BlockAdjacencyConnection connection in blockAdjacency.Connections)
                     {
                         if (connection.Adjacency.Self is MyGeneratedBlock myGeneratedBlock && myGeneratedBlock.ParentBlock == id)
                         {
-                            list.Add(myGeneratedBlock);
+                            generatedChildren.Add(myGeneratedBlock);
                         }
                     }
-                    foreach (MyGeneratedBlock item in list)
+                    foreach (MyGeneratedBlock item in generatedChildren)
                     {
                         m_gridBlockFracturingComp.ConvertToFracturedBlock(item);
                         this.OnBlockDestroyed?.Invoke(node.Block);
@@ -273,13 +273,13 @@ namespace Medieval.Entities.Components.Grid
                     }
                     m_gridBlockFracturingComp.ConvertToFracturedBlock(node.Block);
                 }
-                TryDamageBlockChipOffPiece(node, myBlockStructuralState, ref num, in di, msg);
+                TryDamageBlockChipOffPiece(node, myBlockStructuralState, ref damageBudget, in di, msg);
             }
             // After all chipping, a damaged block whose remaining pieces are not split into two or
             // more groups has its grid connections rechecked.
-            foreach (KeyValuePair<BlockId, DestructionInfo> item2 in dictionary)
+            foreach (KeyValuePair<BlockId, DestructionInfo> damagedEntry in damagedBlocks)
             {
-                if (!(m_gridDataComp.GetBlock(item2.Key) is MyBlock myBlock) || !(myBlock.Model is MyFracturedCompoundModel myFracturedCompoundModel))
+                if (!(m_gridDataComp.GetBlock(damagedEntry.Key) is MyBlock myBlock) || !(myBlock.Model is MyFracturedCompoundModel myFracturedCompoundModel))
                 {
                     continue;
                 }
@@ -289,15 +289,15 @@ namespace Medieval.Entities.Components.Grid
                     m_gridBlockFracturingComp.RemoveInvalidGridConnections(myBlock);
                 }
             }
-            MyDestructionHelper.HandleDestructionEffects(m_gridDataComp, dictionary);
+            MyDestructionHelper.HandleDestructionEffects(m_gridDataComp, damagedBlocks);
             if (myAdditionalBlocksGeneratorComponent != null)
             {
                 myAdditionalBlocksGeneratorComponent.ResumeGeneration();
                 myAdditionalBlocksGeneratorComponent.Regenerate();
             }
             m_gridConnectivityComponent.ResumeSplitDetection();
-            PoolManager.Return<Dictionary<BlockId, DestructionInfo>>(ref dictionary);
-            PoolManager.Return<List<MyGeneratedBlock>>(ref list);
+            PoolManager.Return<Dictionary<BlockId, DestructionInfo>>(ref damagedBlocks);
+            PoolManager.Return<List<MyGeneratedBlock>>(ref generatedChildren);
             // Clients replay the chip-off and destroy sets that were recorded.
             MyMultiplayer.RaiseEvent(this, x => x.ProcessDestructionClient, msg, default(EndpointId));
         }
@@ -312,25 +312,25 @@ namespace Medieval.Entities.Components.Grid
             // This is the integrity above the critical threshold. Example: actual 900, ratio 0.5,
             // max 1000 gives 400. At or below the threshold the block is left for piece-by-piece
             // chipping.
-            int num = (int)((float)blockState.ActualIntegrity - myBuildableBlockDefinition.CriticalIntegrityRatio * (float)myBuildableBlockDefinition.MaxIntegrity);
-            if (num <= 0)
+            int integrityAboveCritical = (int)((float)blockState.ActualIntegrity - myBuildableBlockDefinition.CriticalIntegrityRatio * (float)myBuildableBlockDefinition.MaxIntegrity);
+            if (integrityAboveCritical <= 0)
             {
                 return;
             }
             // The budget is reduced by the amount before distance scaling, so far blocks use up as
             // much budget as near ones even though they take less damage.
-            int num2 = Math.Min(num, remainingDamage);
-            remainingDamage -= num2;
-            num2 = m_definition.GetModifiedDamageAtDistance(num2, distanceFromImpact);
-            uint num3 = blockState.ActualIntegrity - (uint)num2;
-            m_gridBuildingComp.SetActualIntegrity(block.Id, num3);
+            int criticalDamage = Math.Min(integrityAboveCritical, remainingDamage);
+            remainingDamage -= criticalDamage;
+            criticalDamage = m_definition.GetModifiedDamageAtDistance(criticalDamage, distanceFromImpact);
+            uint reducedIntegrity = blockState.ActualIntegrity - (uint)criticalDamage;
+            m_gridBuildingComp.SetActualIntegrity(block.Id, reducedIntegrity);
         }
 
         private void TryDamageBlockChipOffPiece(MyGridDestructionFractureQueue.FracturedPieceNode fpNode, MyBlockStructuralState blockState, ref int remainingDamage, in MyDamageInformation di, MyDestructionMsg destructionMsg)
         {
             MyBlock block = fpNode.Block;
             BlockId blockId = block.Id;
-            uint num = blockState.ActualIntegrity;
+            uint newIntegrity = blockState.ActualIntegrity;
             if (block.Model is MyFracturedCompoundModel myFracturedCompoundModel)
             {
                 int fpIntegrity;
@@ -352,17 +352,17 @@ namespace Medieval.Entities.Components.Grid
                 {
                     fpIntegrity = (int)(blockState.ActualIntegrity / enabledModelPartsCount);
                 }
-                int num2 = Math.Min(remainingDamage, fpIntegrity);
-                remainingDamage -= num2;
+                int pieceDamage = Math.Min(remainingDamage, fpIntegrity);
+                remainingDamage -= pieceDamage;
                 // The distance falloff is applied to the whole remaining budget, not just this
                 // piece's share, and the result is then capped at fpIntegrity. The budget was
                 // already reduced by the unscaled share on the line before.
-                num2 = Math.Min(m_definition.GetModifiedDamageAtDistance(remainingDamage + num2, fpNode.DistanceFromImpact), fpIntegrity);
-                num = blockState.ActualIntegrity - (uint)num2;
+                pieceDamage = Math.Min(m_definition.GetModifiedDamageAtDistance(remainingDamage + pieceDamage, fpNode.DistanceFromImpact), fpIntegrity);
+                newIntegrity = blockState.ActualIntegrity - (uint)pieceDamage;
                 // Chip off the piece when the scaled hit covers its full share, or when the
                 // remaining integrity has fallen to what the other enabled pieces hold. Example:
                 // fpIntegrity 100 with 4 enabled pieces chips once integrity is at or below 300.
-                if (num2 >= fpIntegrity || (long)num <= (long)fpIntegrity * (long)(enabledModelPartsCount - 1))
+                if (pieceDamage >= fpIntegrity || (long)newIntegrity <= (long)fpIntegrity * (long)(enabledModelPartsCount - 1))
                 {
                     bool wasRemoved;
                     if (MyDestructionHelper.ShouldSpawnFp(includeFixed: false, m_definition.FPCountSoftLimit, tryNoCollide: true))
@@ -388,14 +388,14 @@ namespace Medieval.Entities.Components.Grid
             }
             else
             {
-                int num3 = Math.Min(remainingDamage, (int)blockState.ActualIntegrity);
-                remainingDamage -= num3;
-                num = blockState.ActualIntegrity - (uint)num3;
+                int blockDamage = Math.Min(remainingDamage, (int)blockState.ActualIntegrity);
+                remainingDamage -= blockDamage;
+                newIntegrity = blockState.ActualIntegrity - (uint)blockDamage;
             }
             // Non-fractured blocks lose integrity directly. A block that reaches zero is removed
             // only if it still exists, because chipping the last piece may already have removed
             // it.
-            if (num <= 0)
+            if (newIntegrity <= 0)
             {
                 if (m_gridDataComp.GetBlock(blockId) != null)
                 {
@@ -404,9 +404,9 @@ namespace Medieval.Entities.Components.Grid
                     m_gridDataComp.RemoveBlock(fpNode.Block);
                 }
             }
-            else if (num < blockState.ActualIntegrity && m_gridDataComp.GetBlock(blockId) != null)
+            else if (newIntegrity < blockState.ActualIntegrity && m_gridDataComp.GetBlock(blockId) != null)
             {
-                m_gridBuildingComp.SetActualIntegrity(block.Id, num);
+                m_gridBuildingComp.SetActualIntegrity(block.Id, newIntegrity);
             }
         }
 
@@ -419,41 +419,41 @@ namespace Medieval.Entities.Components.Grid
             BoundingBox boundingBox = fracturedPiece.Model.BoundingBox;
             Vector3D source = (Vector3D)boundingBox.Center;
             MatrixD worldMatrix = fracturedPiece.PositionComp.WorldMatrix;
-            Vector3D vector3D = Vector3D.Transform(ref source, ref worldMatrix);
-            Vector3D vector3D2 = vector3D - dmgPosition;
-            float num = (float)vector3D2.Length();
-            Vector3 dmgVelocity2 = dmgVelocity;
-            Vector3 vector2;
-            Vector3 vector = dmgVelocity;
-            if (num > 1E-10f && vector.LengthSquared() > 1E-10f)
+            Vector3D pieceCenter = Vector3D.Transform(ref source, ref worldMatrix);
+            Vector3D hitToPiece = pieceCenter - dmgPosition;
+            float hitDistance = (float)hitToPiece.Length();
+            Vector3 weightedVelocity = dmgVelocity;
+            Vector3 impulseVelocity;
+            Vector3 hitVelocity = dmgVelocity;
+            if (hitDistance > 1E-10f && hitVelocity.LengthSquared() > 1E-10f)
             {
-                Vector3 vector3 = dmgVelocity;
-                Vector3 vector4 = (Vector3)(vector3D2 / (double)num);
-                float num2 = vector3.Normalize();
-                float damage = m_definition.GetModifiedDamageAtDistance(num2, num);
-                float num3 = MathHelper.Clamp(vector3.Dot(in vector4), 0f, 1f);
+                Vector3 hitDirection = dmgVelocity;
+                Vector3 pieceDirection = (Vector3)(hitToPiece / (double)hitDistance);
+                float speed = hitDirection.Normalize();
+                float damage = m_definition.GetModifiedDamageAtDistance(speed, hitDistance);
+                float weight = MathHelper.Clamp(hitDirection.Dot(in pieceDirection), 0f, 1f);
                 // Weight curve 3x - 3x²: it is zero when the hit is head-on or perpendicular and
                 // peaks at 0.75 at x = 0.5, so pieces knocked straight ahead get no directional
                 // push.
-                num3 = 3f * num3 - 3f * num3 * num3;
-                vector2 = damage * num3 * vector4;
-                dmgVelocity2 = dmgVelocity * num3;
+                weight = 3f * weight - 3f * weight * weight;
+                impulseVelocity = damage * weight * pieceDirection;
+                weightedVelocity = dmgVelocity * weight;
             }
             else
             {
                 // When the piece center coincides with the hit point or there is no velocity, no
                 // direction can be derived, so a quarter of the hit velocity is used.
-                vector2 = dmgVelocity * 0.25f;
+                impulseVelocity = dmgVelocity * 0.25f;
             }
-            Vector3 linearImpulse = vector2 * fracturedPiece.Physics.Mass * 0.3f;
-            Vector3D dmgPosition2 = dmgPosition;
+            Vector3 linearImpulse = impulseVelocity * fracturedPiece.Physics.Mass * 0.3f;
+            Vector3D impulsePosition = dmgPosition;
             // The spin comes from the hit offset from the center of mass crossed with the
             // momentum, scaled by 10.
-            Vector3 angularImpulse = Vector3.Cross((Vector3)(dmgPosition - MyPhysicsComponentHelper.GetCenterOfMassWorld(fracturedPiece.Physics)), dmgVelocity2 * fracturedPiece.Physics.Mass) * 10f;
+            Vector3 angularImpulse = Vector3.Cross((Vector3)(dmgPosition - MyPhysicsComponentHelper.GetCenterOfMassWorld(fracturedPiece.Physics)), weightedVelocity * fracturedPiece.Physics.Mass) * 10f;
             linearImpulse *= m_definition.LinearImpulseMulti;
             angularImpulse *= m_definition.AngularImpulseMulti;
             _ = fracturedPiece.PositionComp.WorldAABB;
-            fracturedPiece.Physics.AddForce(MyPhysicsForceType.APPLY_WORLD_IMPULSE_AND_WORLD_ANGULAR_IMPULSE, linearImpulse, (Vector3D?)dmgPosition2, (Vector3?)angularImpulse);
+            fracturedPiece.Physics.AddForce(MyPhysicsForceType.APPLY_WORLD_IMPULSE_AND_WORLD_ANGULAR_IMPULSE, linearImpulse, (Vector3D?)impulsePosition, (Vector3?)angularImpulse);
             fracturedPiece.Physics.RigidBody.Restitution = 0.5f;
         }
 
@@ -476,12 +476,12 @@ namespace Medieval.Entities.Components.Grid
                     continue;
                 }
                 m_gridBlockFracturingComp.ConvertToFracturedBlock(block);
-                foreach (byte item2 in item.Value)
+                foreach (byte pieceIndex in item.Value)
                 {
                     bool wasRemoved;
                     if (MyDestructionHelper.ShouldSpawnFp(includeFixed: false, m_definition.FPCountSoftLimit, tryNoCollide: true))
                     {
-                        MyEntity myEntity = m_gridBlockFracturingComp.ChipOffFracturedPiece(block, item2, tryNoCollide: true, out wasRemoved);
+                        MyEntity myEntity = m_gridBlockFracturingComp.ChipOffFracturedPiece(block, pieceIndex, tryNoCollide: true, out wasRemoved);
                         // A chip that spawned no entity is skipped, so its wasRemoved result is
                         // not applied.
                         if (myEntity == null)
@@ -495,7 +495,7 @@ namespace Medieval.Entities.Components.Grid
                     }
                     else
                     {
-                        wasRemoved = m_gridBlockFracturingComp.RemoveFracturedPiece(block, item2, tryNoCollide: true);
+                        wasRemoved = m_gridBlockFracturingComp.RemoveFracturedPiece(block, pieceIndex, tryNoCollide: true);
                     }
                     if (wasRemoved)
                     {
@@ -505,19 +505,19 @@ namespace Medieval.Entities.Components.Grid
             }
             // Destroyed blocks are broken into pieces when under the soft limit, otherwise removed
             // directly.
-            foreach (BlockId item3 in msg.DestroySet)
+            foreach (BlockId destroyedId in msg.DestroySet)
             {
-                MyBlock block2 = m_gridDataComp.GetBlock(item3);
-                if (block2 != null)
+                MyBlock destroyedBlock = m_gridDataComp.GetBlock(destroyedId);
+                if (destroyedBlock != null)
                 {
                     if (MyDestructionHelper.ShouldSpawnFp(includeFixed: true, m_definition.FPCountSoftLimit, m_definition.IncludeGenBlocksInFPLimit))
                     {
-                        m_gridBlockFracturingComp.ConvertToFracturedBlock(block2);
-                        m_gridBlockFracturingComp.ChipOffFracturedPieces(block2, null, tryNoCollide: false, out bool _);
+                        m_gridBlockFracturingComp.ConvertToFracturedBlock(destroyedBlock);
+                        m_gridBlockFracturingComp.ChipOffFracturedPieces(destroyedBlock, null, tryNoCollide: false, out bool _);
                     }
                     else
                     {
-                        m_gridDataComp.RemoveBlock(block2);
+                        m_gridDataComp.RemoveBlock(destroyedBlock);
                     }
                 }
             }
