@@ -94,7 +94,7 @@ namespace Medieval.Entities.Components.Trees
 		/// </summary>
 		public void Cut(Vector3D cutWorldPos, Vector3 worldCutNormal, Vector3D cutterWorldPos)
 		{
-			Vector3 vector = (Vector3)Vector3D.Transform(cutWorldPos, base.Entity.PositionComp.WorldMatrixInvScaled);
+			Vector3 localCutPos = (Vector3)Vector3D.Transform(cutWorldPos, base.Entity.PositionComp.WorldMatrixInvScaled);
 			// Without a fractured model or cutting groups nothing is split, but the model change
 			// is still raised and the body woken.
 			if (!(m_modelComponent.Model is MyFracturedCompoundModel myFracturedCompoundModel) || CuttingDefinition == null || CuttingDefinition.CuttingGroups == null)
@@ -103,12 +103,12 @@ namespace Medieval.Entities.Components.Trees
 				base.Entity.Physics?.RigidBody?.Activate();
 				return;
 			}
-			int closestGroupedFracturePiece = GetClosestGroupedFracturePiece(myFracturedCompoundModel, vector);
+			int closestGroupedFracturePiece = GetClosestGroupedFracturePiece(myFracturedCompoundModel, localCutPos);
 			// No grouped piece means the cut has no effect, not even a wake-up.
 			if (closestGroupedFracturePiece != -1)
 			{
 				MyCuttingDefinition.MyCuttingGroup fp = m_breakablePieceGroups[closestGroupedFracturePiece];
-				MyCuttingDefinition.MyCuttingGroup closestNeighborGroup = GetClosestNeighborGroup(myFracturedCompoundModel, vector, fp);
+				MyCuttingDefinition.MyCuttingGroup closestNeighborGroup = GetClosestNeighborGroup(myFracturedCompoundModel, localCutPos, fp);
 				// A neighbor linked to the hit group means the tree splits between them; otherwise
 				// the hit group is the last piece on its side and is removed.
 				if (closestNeighborGroup != null)
@@ -135,16 +135,16 @@ namespace Medieval.Entities.Components.Trees
 			}
 			// A fresh fracture of the original model is built so indices cover every part,
 			// including ones already removed from the current model; it is disposed at the end.
-			if (!(MyFracturedModelFactory.Static.Create(this, myFracturedCompoundModel.OriginalModel, false) is MyFracturedCompoundModel myFracturedCompoundModel2))
+			if (!(MyFracturedModelFactory.Static.Create(this, myFracturedCompoundModel.OriginalModel, false) is MyFracturedCompoundModel freshFracturedModel))
 			{
 				return;
 			}
-			for (int num = 0; num < myFracturedCompoundModel2.ModelPartsList.Count; num++)
+			for (int partIndex = 0; partIndex < freshFracturedModel.ModelPartsList.Count; partIndex++)
 			{
-				MyModelPart myModelPart = myFracturedCompoundModel2.ModelPartsList[num];
+				MyModelPart myModelPart = freshFracturedModel.ModelPartsList[partIndex];
 				if (myModelPart.Model != null)
 				{
-					m_breakablePieceIndices[myModelPart.Model.AssetName] = num;
+					m_breakablePieceIndices[myModelPart.Model.AssetName] = partIndex;
 				}
 			}
 			foreach (MyCuttingDefinition.MyCuttingGroup cuttingGroup in CuttingDefinition.CuttingGroups)
@@ -159,12 +159,12 @@ namespace Medieval.Entities.Components.Trees
 				}
 			}
 			// Only this temporary model is disposed; the entity's own model is left untouched.
-			myFracturedCompoundModel2.Dispose(this);
+			freshFracturedModel.Dispose(this);
 		}
 		private int GetClosestGroupedFracturePiece(MyFracturedCompoundModel fracturedModel, Vector3 cutLocalPos)
 		{
 			int result = -1;
-			float num = float.MaxValue;
+			float bestScore = float.MaxValue;
 			for (int i = 0; i < fracturedModel.ModelPartsList.Count; i++)
 			{
 				if (m_breakablePieceGroups.TryGetValue(i, out var value))
@@ -176,11 +176,11 @@ namespace Medieval.Entities.Components.Trees
 						// Distance is squared, so priority is squared too: a box 2 units away with
 						// BoostPriority 1 scores 4 - 1 = 3 and beats an unboosted box at 1.8
 						// (3.24). Scores can go negative.
-						float num2 = boundingBox.DistanceSquared(cutLocalPos) - value.BoostPriority * value.BoostPriority;
-						if (num2 < num)
+						float score = boundingBox.DistanceSquared(cutLocalPos) - value.BoostPriority * value.BoostPriority;
+						if (score < bestScore)
 						{
 							result = i;
-							num = num2;
+							bestScore = score;
 						}
 					}
 				}
@@ -190,7 +190,7 @@ namespace Medieval.Entities.Components.Trees
 		private MyCuttingDefinition.MyCuttingGroup GetClosestNeighborGroup(MyFracturedCompoundModel fracturedModel, Vector3 cutLocalPos, MyCuttingDefinition.MyCuttingGroup g)
 		{
 			MyCuttingDefinition.MyCuttingGroup result = null;
-			float num = float.MaxValue;
+			float bestNeighborScore = float.MaxValue;
 			for (int i = 0; i < fracturedModel.ModelPartsList.Count; i++)
 			{
 				MyModelPart myModelPart = fracturedModel.ModelPartsList[i];
@@ -199,7 +199,7 @@ namespace Medieval.Entities.Components.Trees
 				{
 					continue;
 				}
-				bool flag = false;
+				bool linksBackToG = false;
 				float boostPriority = 0f;
 				var neighborGroups = value.NeighborGroups;
 				// Only links from the candidate back to g count, and that link's own BoostPriority
@@ -209,18 +209,18 @@ namespace Medieval.Entities.Components.Trees
 					if (myCuttingGroupLink.Link == g)
 					{
 						boostPriority = myCuttingGroupLink.BoostPriority;
-						flag = true;
+						linksBackToG = true;
 						break;
 					}
 				}
-				if (flag)
+				if (linksBackToG)
 				{
 					BoundingBox boundingBox = myModelPart.Model.BoundingBox.Transform(ref myModelPart.Matrix);
-					float num2 = boundingBox.DistanceSquared(cutLocalPos) - boostPriority * boostPriority;
-					if (num2 < num)
+					float neighborScore = boundingBox.DistanceSquared(cutLocalPos) - boostPriority * boostPriority;
+					if (neighborScore < bestNeighborScore)
 					{
 						result = value;
-						num = num2;
+						bestNeighborScore = neighborScore;
 					}
 				}
 			}
@@ -258,7 +258,7 @@ namespace Medieval.Entities.Components.Trees
 			// Starts invalid so the first Include sets it; with no live parts it stays invalid and
 			// items spawn at its center.
 			BoundingBox groupLocalBoundingBox = BoundingBox.CreateInvalid();
-			List<uint> list = PoolManager.Get<List<uint>>();
+			List<uint> removedPieces = PoolManager.Get<List<uint>>();
 			foreach (KeyValuePair<int, MyCuttingDefinition.MyCuttingGroup> breakablePieceGroup in m_breakablePieceGroups)
 			{
 				if (breakablePieceGroup.Value == closestFpGroup)
@@ -266,14 +266,14 @@ namespace Medieval.Entities.Components.Trees
 					MyModelPart myModelPart = fracturedModel.ModelPartsList[breakablePieceGroup.Key];
 					if (myModelPart.Model != null)
 					{
-						list.Add((uint)breakablePieceGroup.Key);
+						removedPieces.Add((uint)breakablePieceGroup.Key);
 						BoundingBox boundingBox = myModelPart.Model.BoundingBox.Transform(ref myModelPart.Matrix);
 						groupLocalBoundingBox.Include(ref boundingBox);
 					}
 				}
 			}
-			m_fracturingComponent.RemoveFracturedPiecesSync(list);
-			PoolManager.Return(ref list);
+			m_fracturingComponent.RemoveFracturedPiecesSync(removedPieces);
+			PoolManager.Return(ref removedPieces);
 			SpawnGroupItems(base.Entity, closestFpGroup, groupLocalBoundingBox);
 			// Removing a root group also fires the cut action on the environment item the tree
 			// came from.
@@ -299,22 +299,22 @@ namespace Medieval.Entities.Components.Trees
 		private void SplitGroups(MyFracturedCompoundModel fracturedModel, MyCuttingDefinition.MyCuttingGroup g1, MyCuttingDefinition.MyCuttingGroup g2, Vector3D cutWorldPosition, Vector3 cutNormal, Vector3D cutterPosition)
 		{
 			PoolManager.Get<Stack<MyCuttingDefinition.MyCuttingGroup>>(out var returnStack);
-			PoolManager.Get<HashSet<MyCuttingDefinition.MyCuttingGroup>>(out var hashSet);
+			PoolManager.Get<HashSet<MyCuttingDefinition.MyCuttingGroup>>(out var splitSide);
 			PoolManager.Get<List<uint>>(out var returnList);
-			PoolManager.Get<HashSet<MyCuttingDefinition.MyCuttingGroup>>(out var hashSet2);
+			PoolManager.Get<HashSet<MyCuttingDefinition.MyCuttingGroup>>(out var liveSplitSide);
 			PoolManager.Get<HashSet<MyCuttingDefinition.MyCuttingGroup>>(out var other);
 			// Records whether the tree was whole before the cut; only the first split pins roots
 			// and applies the push.
-			bool flag = fracturedModel.EnabledModelPartsCount == fracturedModel.ModelPartCount;
+			bool wasWhole = fracturedModel.EnabledModelPartsCount == fracturedModel.ModelPartCount;
 			// Flood fill from g1 over neighbor links, never crossing into g2, to collect the side
 			// that splits off.
 			returnStack.Push(g1);
 			while (returnStack.Count > 0)
 			{
 				MyCuttingDefinition.MyCuttingGroup myCuttingGroup = returnStack.Pop();
-				if (!hashSet.Contains(myCuttingGroup))
+				if (!splitSide.Contains(myCuttingGroup))
 				{
-					hashSet.Add(myCuttingGroup);
+					splitSide.Add(myCuttingGroup);
 					var neighborGroups = myCuttingGroup.NeighborGroups;
 					foreach (MyCuttingDefinition.MyCuttingGroupLink myCuttingGroupLink in neighborGroups)
 					{
@@ -331,39 +331,39 @@ namespace Medieval.Entities.Components.Trees
 				{
 					continue;
 				}
-				if (!hashSet.Contains(value))
+				if (!splitSide.Contains(value))
 				{
 					other.Add(value);
 				}
 				else
 				{
 					returnList.Add((uint)j);
-					hashSet2.Add(value);
+					liveSplitSide.Add(value);
 				}
 			}
 			// No live parts on g1's side means nothing can be split.
-			if (hashSet2.Count == 0)
+			if (liveSplitSide.Count == 0)
 			{
 				return;
 			}
-			bool flag2 = true;
+			bool doSplit = true;
 			// A lone group whose prefabs never spawn on a split is destroyed instead of becoming
 			// its own entity; if that happens on either side, no split entity is made.
-			if (hashSet2.Count == 1 && g1.SpawnCondition == MyObjectBuilder_CuttingDefinition.MyCuttingPrefabSpawnCondition.Never)
+			if (liveSplitSide.Count == 1 && g1.SpawnCondition == MyObjectBuilder_CuttingDefinition.MyCuttingPrefabSpawnCondition.Never)
 			{
 				DestroyGroup(fracturedModel, g1);
-				flag2 = false;
+				doSplit = false;
 			}
 			if (other.Count == 1 && g2.SpawnCondition == MyObjectBuilder_CuttingDefinition.MyCuttingPrefabSpawnCondition.Never)
 			{
 				DestroyGroup(fracturedModel, g2);
-				flag2 = false;
+				doSplit = false;
 			}
-			if (flag2)
+			if (doSplit)
 			{
 				MyEntity entity = null;
 				m_fracturingComponent.SplitByShapeKeysSync(returnList, ref entity);
-				if (flag && entity != null)
+				if (wasWhole && entity != null)
 				{
 					// Prefers pinning whichever piece still holds a root group; if neither does,
 					// the lower piece is pinned.
@@ -385,14 +385,14 @@ namespace Medieval.Entities.Components.Trees
 					}
 					// Static pieces are freed only when not touching voxels, so a stump in terrain
 					// stays pinned.
-					bool flag3 = CheckInVoxel(entity.ModelComp);
-					if (entity.Physics.IsStatic && !flag3)
+					bool splitPieceInVoxel = CheckInVoxel(entity.ModelComp);
+					if (entity.Physics.IsStatic && !splitPieceInVoxel)
 					{
 						entity.Physics.ConvertToDynamic();
 					}
 				}
 			}
-			else if (flag)
+			else if (wasWhole)
 			{
 				MakeRootsStatic(base.Entity);
 			}
@@ -402,17 +402,17 @@ namespace Medieval.Entities.Components.Trees
 				{
 					base.Entity.Physics.RigidBody.ContactSoundCallbackEnabled = true;
 				}
-				bool flag4 = CheckInVoxel(base.Entity.ModelComp);
-				if (base.Entity.Physics.IsStatic && !flag4)
+				bool treeInVoxel = CheckInVoxel(base.Entity.ModelComp);
+				if (base.Entity.Physics.IsStatic && !treeInVoxel)
 				{
 					base.Entity.Physics.ConvertToDynamic();
 				}
 			}
 			// other is never returned to the pool here, and the early return above skips returning
 			// all five collections.
-			PoolManager.Return(ref hashSet2);
+			PoolManager.Return(ref liveSplitSide);
 			PoolManager.Return(ref returnList);
-			PoolManager.Return(ref hashSet);
+			PoolManager.Return(ref splitSide);
 			PoolManager.Return(ref returnStack);
 		}
 		private bool CheckInVoxel(MyModelComponent model)
@@ -422,37 +422,37 @@ namespace Medieval.Entities.Components.Trees
 			BoundingBoxD boundingBox = orientedBoundingBoxD.GetAABB();
 			List<MyVoxelBase> result = new List<MyVoxelBase>();
 			MyGamePruningStructureSandbox.GetAllVoxelMapsInBox(ref boundingBox, result);
-			bool flag = false;
+			bool inVoxel = false;
 			foreach (MyVoxelBase item in result)
 			{
 				MatrixD transform = orientedBoundingBoxD.GetTransform();
 				// First a cheap check of box corners inside each voxel map, then a shape
 				// penetration query only if that fails.
-				flag = item.IsAnyAabbCornerInside(ref transform, new BoundingBoxD(-orientedBoundingBoxD.HalfExtent, orientedBoundingBoxD.HalfExtent));
-				if (flag)
+				inVoxel = item.IsAnyAabbCornerInside(ref transform, new BoundingBoxD(-orientedBoundingBoxD.HalfExtent, orientedBoundingBoxD.HalfExtent));
+				if (inVoxel)
 				{
 					break;
 				}
 			}
-			if (!flag)
+			if (!inVoxel)
 			{
 				MatrixD matrix = model.Entity.PositionComp.LocalMatrix * model.Entity.PositionComp.WorldMatrix;
 				Vector3D position = matrix.Translation;
 				Quaternion orientation = Quaternion.CreateFromRotationMatrix(matrix.GetOrientation());
-				List<HkBodyCollision> list = PoolManager.Get<List<HkBodyCollision>>();
+				List<HkBodyCollision> penetrations = PoolManager.Get<List<HkBodyCollision>>();
 				// Collision filter layer 14 is passed as given.
-				MyPhysics.GetPenetrationsShape(collisionShape, ref position, ref orientation, list, 14);
-				foreach (HkBodyCollision item2 in list)
+				MyPhysics.GetPenetrationsShape(collisionShape, ref position, ref orientation, penetrations, 14);
+				foreach (HkBodyCollision bodyCollision in penetrations)
 				{
-					flag = item2.GetCollisionEntity() is MyVoxelBase;
-					if (flag)
+					inVoxel = bodyCollision.GetCollisionEntity() is MyVoxelBase;
+					if (inVoxel)
 					{
 						break;
 					}
 				}
-				PoolManager.Return(ref list);
+				PoolManager.Return(ref penetrations);
 			}
-			return flag;
+			return inVoxel;
 		}
 		public void SetOrigin(EntityId originSectorId, int originEnvironmentItemId)
 		{
@@ -498,36 +498,36 @@ namespace Medieval.Entities.Components.Trees
 		{
 			if (e1.Model.BoundingBox.Center.Y > e2.Model.BoundingBox.Center.Y)
 			{
-				if (e1.Physics is MyPhysicsBody myPhysicsBody)
+				if (e1.Physics is MyPhysicsBody e1Body)
 				{
-					Vector3D vector3D = cutWorldPosition - cutterPosition;
-					if (!Vector3D.IsZero(vector3D))
+					Vector3D e1PushDirection = cutWorldPosition - cutterPosition;
+					if (!Vector3D.IsZero(e1PushDirection))
 					{
-						vector3D.Normalize();
+						e1PushDirection.Normalize();
 					}
 					else
 					{
-						vector3D = cutNormal;
+						e1PushDirection = cutNormal;
 					}
 					// Impulse is three times the mass along the cutter-to-cut direction, about 3
 					// m/s change; the cut normal is used when cutter and cut coincide.
-					Vector3 value = (Vector3)(vector3D * (double)myPhysicsBody.Mass * 3.0);
-					myPhysicsBody.ApplyImpulse(value, e1.PositionComp.WorldAABB.Center);
+					Vector3 e1Impulse = (Vector3)(e1PushDirection * (double)e1Body.Mass * 3.0);
+					e1Body.ApplyImpulse(e1Impulse, e1.PositionComp.WorldAABB.Center);
 				}
 			}
-			else if (e2.Physics is MyPhysicsBody myPhysicsBody2)
+			else if (e2.Physics is MyPhysicsBody e2Body)
 			{
-				Vector3D vector3D2 = cutWorldPosition - cutterPosition;
-				if (!Vector3D.IsZero(vector3D2))
+				Vector3D e2PushDirection = cutWorldPosition - cutterPosition;
+				if (!Vector3D.IsZero(e2PushDirection))
 				{
-					vector3D2.Normalize();
+					e2PushDirection.Normalize();
 				}
 				else
 				{
-					vector3D2 = cutNormal;
+					e2PushDirection = cutNormal;
 				}
-				Vector3 value2 = (Vector3)(vector3D2 * (double)myPhysicsBody2.Mass * 3.0);
-				myPhysicsBody2.ApplyImpulse(value2, e2.PositionComp.WorldAABB.Center);
+				Vector3 e2Impulse = (Vector3)(e2PushDirection * (double)e2Body.Mass * 3.0);
+				e2Body.ApplyImpulse(e2Impulse, e2.PositionComp.WorldAABB.Center);
 			}
 		}
 		private void RegisterFallingTreeCpCallback()
@@ -550,10 +550,10 @@ namespace Medieval.Entities.Components.Trees
 			{
 				return;
 			}
-			float num = 1f;
+			float minAngularSpeedSquared = 1f;
 			// Plays the fall sound only for a voxel contact while spinning at 1 rad/s or more,
 			// then unhooks so it plays once.
-			if (!(base.Entity.Physics.AngularVelocity.LengthSquared() < num))
+			if (!(base.Entity.Physics.AngularVelocity.LengthSquared() < minAngularSpeedSquared))
 			{
 				if (!TreeDefinition.FallSound.IsNull)
 				{
