@@ -201,16 +201,16 @@ namespace Medieval.Entities.Components.Crafting
                 // inventory, this filter is skipped and the recipe stays.
                 if (recipe.HiddenWithoutPrereqs && localInventory != null)
                 {
-                    bool flag = false;
+                    bool holdsAnyPrerequisite = false;
                     foreach (MyCraftingRecipeDefinition.Item prerequisite in recipe.Prerequisites)
                     {
                         if (localInventory.FindItemFuzzy(prerequisite.Id) != null)
                         {
-                            flag = true;
+                            holdsAnyPrerequisite = true;
                             break;
                         }
                     }
-                    if (!flag)
+                    if (!holdsAnyPrerequisite)
                     {
                         continue;
                     }
@@ -269,16 +269,16 @@ namespace Medieval.Entities.Components.Crafting
                     }
                     if (recipe.HiddenWithoutPrereqs && localInventory != null)
                     {
-                        bool flag = false;
+                        bool holdsAnyLegacyPrerequisite = false;
                         foreach (MyCraftingRecipeDefinition.Item prerequisite in recipe.Prerequisites)
                         {
                             if (localInventory.FindItemFuzzy(prerequisite.Id) != null)
                             {
-                                flag = true;
+                                holdsAnyLegacyPrerequisite = true;
                                 break;
                             }
                         }
-                        if (!flag)
+                        if (!holdsAnyLegacyPrerequisite)
                         {
                             continue;
                         }
@@ -483,17 +483,17 @@ namespace Medieval.Entities.Components.Crafting
                 }
                 if (m_legacyCraftingComponent != null)
                 {
-                    int num = 0;
+                    int legacyItemCount = 0;
                     if (m_legacyCraftingComponent.OutputInventory != null)
                     {
-                        num += m_legacyCraftingComponent.OutputInventory.ItemCount;
+                        legacyItemCount += m_legacyCraftingComponent.OutputInventory.ItemCount;
                     }
-                    num += (m_legacyCraftingComponent.IsCrafting ? 1 : 0);
+                    legacyItemCount += (m_legacyCraftingComponent.IsCrafting ? 1 : 0);
                     if (m_legacyCraftingComponent is MyCraftingComponentQueued myCraftingComponentQueued)
                     {
-                        num += myCraftingComponentQueued.ProductionQueue.Count;
+                        legacyItemCount += myCraftingComponentQueued.ProductionQueue.Count;
                     }
-                    return num;
+                    return legacyItemCount;
                 }
                 return 0;
             }
@@ -516,10 +516,10 @@ namespace Medieval.Entities.Components.Crafting
                 // Items is only enumerated here, not indexed.
                 if (index < m_craftingComponent.NumberOfItems)
                 {
-                    int num = 0;
+                    int itemIndex = 0;
                     foreach (MyCraftingQueueItem item in m_craftingComponent.Items)
                     {
-                        if (num == index)
+                        if (itemIndex == index)
                         {
                             // A started item's remaining time is the full duration at the current
                             // speed, minus the game time since it started. Example: a 60 s recipe
@@ -536,7 +536,7 @@ namespace Medieval.Entities.Components.Crafting
                                 Inventory = item.Inventory
                             };
                         }
-                        num++;
+                        itemIndex++;
                     }
                 }
                 else
@@ -652,22 +652,22 @@ namespace Medieval.Entities.Components.Crafting
             {
                 if (m_scheduler != null)
                 {
-                    int num = 0;
+                    int additionalInventoryCount = 0;
                     foreach (IRecipeProvider recipeProvider in m_scheduler.RecipeProviders)
                     {
                         foreach (VRage.Game.Entity.MyInventoryBase additionalInventory in recipeProvider.AdditionalInventories)
                         {
-                            num++;
+                            additionalInventoryCount++;
                         }
                     }
                     foreach (Medieval.Entities.Components.Crafting.Power.IPowerProvider powerProvider in m_craftingComponent.PowerProviders)
                     {
-                        foreach (VRage.Game.Entity.MyInventoryBase additionalInventory2 in powerProvider.AdditionalInventories)
+                        foreach (VRage.Game.Entity.MyInventoryBase providerInventory in powerProvider.AdditionalInventories)
                         {
-                            num++;
+                            additionalInventoryCount++;
                         }
                     }
-                    return num;
+                    return additionalInventoryCount;
                 }
                 if (m_legacyCraftingComponent != null && m_legacyCraftingComponent is MyCraftingComponentAutonomous)
                 {
@@ -745,7 +745,7 @@ namespace Medieval.Entities.Components.Crafting
                     // front. Stations without one queue the recipe without taking anything.
                     if (m_legacyCraftingComponent.InputInventory != null)
                     {
-                        bool flag = true;
+                        bool hasAllPrerequisites = true;
                         // Every prerequisite is checked before any transfer, so a shortfall is
                         // reported without moving items. Unlike HasResources, this check reads
                         // only the local inventory, not the station output.
@@ -753,11 +753,11 @@ namespace Medieval.Entities.Components.Crafting
                         {
                             if (LocalInventory.GetItemAmountFuzzy(prerequisite.Id) < prerequisite.Amount)
                             {
-                                flag = false;
+                                hasAllPrerequisites = false;
                                 break;
                             }
                         }
-                        if (!flag)
+                        if (!hasAllPrerequisites)
                         {
                             if (OnCraftError != null)
                             {
@@ -842,7 +842,7 @@ namespace Medieval.Entities.Components.Crafting
             {
                 // The stacks are gathered first and moved afterwards. Moving a stack changes
                 // ItemCount and shifts the indexes that GetItemAtIndex would read during the loop.
-                List<CraftingQueueItem> list = new List<CraftingQueueItem>();
+                List<CraftingQueueItem> outputStacks = new List<CraftingQueueItem>();
                 int numberOfQueueItems = NumberOfQueueItems;
                 for (int i = 0; i < numberOfQueueItems; i++)
                 {
@@ -851,10 +851,10 @@ namespace Medieval.Entities.Components.Crafting
                     // progress and queued recipes have no Item and are skipped.
                     if (itemAtIndex.HasValue && itemAtIndex.Value.Item != null)
                     {
-                        list.Add(itemAtIndex.Value);
+                        outputStacks.Add(itemAtIndex.Value);
                     }
                 }
-                foreach (CraftingQueueItem item in list)
+                foreach (CraftingQueueItem item in outputStacks)
                 {
                     TakeItem(item.Inventory, item.Item);
                 }
@@ -888,12 +888,12 @@ namespace Medieval.Entities.Components.Crafting
         {
             if (m_craftingComponent != null)
             {
-                int num = m_craftingComponent.NumberOfItems - 1;
-                if (index == num)
+                int lastItemIndex = m_craftingComponent.NumberOfItems - 1;
+                if (index == lastItemIndex)
                 {
                     m_craftingComponent.CancelCraft(MySession.Static.LocalCharacter);
                 }
-                else if (index > num)
+                else if (index > lastItemIndex)
                 {
                     // The scheduled index is the display index minus the held items. For example,
                     // with 3 held items, index 4 unschedules entry 1.
