@@ -409,9 +409,9 @@ namespace Medieval.Entities.Inventory
 					if ( MyEntities.TryGetEntityById( entity, out entityById ) )
 					{
 						MyInventoryItem item = entityById.Item;
-						uint num = item.ItemId = ( uint )entityById.EntityId;
+						uint uintId = item.ItemId = ( uint )entityById.EntityId;
 						items.Add( item );
-						m_map[ num ] = entityById.EntityId;
+						m_map[ uintId ] = entityById.EntityId;
 					}
 				}
 			}
@@ -481,12 +481,12 @@ namespace Medieval.Entities.Inventory
 			get
 			{
 				CheckUpdate();
-				int num = 0;
+				int totalCount = 0;
 				foreach ( KeyValuePair<MyDefinitionId, ItemBaseInfo> itemInfo in m_itemInfos )
 				{
-					num += itemInfo.Value.InventoryCount;
+					totalCount += itemInfo.Value.InventoryCount;
 				}
-				return num;
+				return totalCount;
 			}
 		}
 
@@ -567,8 +567,8 @@ namespace Medieval.Entities.Inventory
 		private void Update( Vector3D position )
 		{
 			m_itemInfos.Clear();
-			List<MyItemsCollector.CollectibleInfo> list = MyItemsCollector.FindCollectiblesInRadius( position, m_definition.Radius, false );
-			foreach ( MyItemsCollector.CollectibleInfo item in list )
+			List<MyItemsCollector.CollectibleInfo> collectibles = MyItemsCollector.FindCollectiblesInRadius( position, m_definition.Radius, false );
+			foreach ( MyItemsCollector.CollectibleInfo item in collectibles )
 			{
 				if ( !m_itemInfos.TryGetValue( item.DefinitionId, out ItemBaseInfo value ) )
 				{
@@ -586,7 +586,7 @@ namespace Medieval.Entities.Inventory
 				m_currentMass += itemInfo.Value.Mass;
 				m_currentVolume += itemInfo.Value.Volume;
 			}
-			list.Clear();
+			collectibles.Clear();
 		}
 
 		public override bool CanAddItems( MyDefinitionId defId, int amount )
@@ -624,14 +624,14 @@ namespace Medieval.Entities.Inventory
 		{
 			long? selectedEntityId = null;
 			MyDefinitionId definitionId = item.DefinitionId;
-			int num = amount ?? item.Amount;
+			int amountToRemove = amount ?? item.Amount;
 			m_itemInfos.TryGetValue( definitionId, out ItemBaseInfo value );
 			if ( value is FloatingObjInfo floatingObjInfo )
 			{
 				selectedEntityId = floatingObjInfo.GetEntityIdForUintId( item.ItemId );
 			}
-			int num2 = RemoveItemsOfTypeInternal( definitionId, num, selectedEntityId );
-			if ( num2 != amount.GetValueOrDefault() )
+			int removedAmount = RemoveItemsOfTypeInternal( definitionId, amountToRemove, selectedEntityId );
+			if ( removedAmount != amount.GetValueOrDefault() )
 			{
 				return false;
 			}
@@ -668,24 +668,24 @@ namespace Medieval.Entities.Inventory
 			{
 				return 0;
 			}
-			int num = amount;
-			if ( num == 0 )
+			int leftToRemove = amount;
+			if ( leftToRemove == 0 )
 			{
 				return 0;
 			}
 			do
 			{
-				if ( !value.RemoveAmount( num, out num, out SpawnRemainingData spawnData, entityId ) )
+				if ( !value.RemoveAmount( leftToRemove, out leftToRemove, out SpawnRemainingData spawnData, entityId ) )
 				{
 					break;
 				}
-				if ( num < 0 && value.SpawnRemainingMaterial( ref spawnData, -num ) )
+				if ( leftToRemove < 0 && value.SpawnRemainingMaterial( ref spawnData, -leftToRemove ) )
 				{
-					num = 0;
+					leftToRemove = 0;
 				}
 			}
-			while ( num > 0 );
-			return amount - num;
+			while ( leftToRemove > 0 );
+			return amount - leftToRemove;
 		}
 
 		public override void CountItems( Dictionary<MyDefinitionId, int> itemCounts )
@@ -713,15 +713,15 @@ namespace Medieval.Entities.Inventory
 		{
 			Quaternion q = Quaternion.CreateFromRotationMatrix( transform );
 			Vector3 halfExtents = box.HalfExtents;
-			List<HkBodyCollision> list = new List<HkBodyCollision>();
-			int num = 11;
-			for ( int i = 0; i < num; i++ )
+			List<HkBodyCollision> penetrations = new List<HkBodyCollision>();
+			int stepCount = 11;
+			for ( int i = 0; i < stepCount; i++ )
 			{
-				float num2 = 0.3f * ( float )i;
-				Vector3D translation = transform.Translation + Vector3D.UnitY * num2;
-				list.Clear();
-				MyPhysicsSandbox.GetPenetrationsBox( ref halfExtents, ref translation, ref q, list, 15 );
-				if ( list.Count == 0 )
+				float heightOffset = 0.3f * ( float )i;
+				Vector3D translation = transform.Translation + Vector3D.UnitY * heightOffset;
+				penetrations.Clear();
+				MyPhysicsSandbox.GetPenetrationsBox( ref halfExtents, ref translation, ref q, penetrations, 15 );
+				if ( penetrations.Count == 0 )
 				{
 					transform.Translation = translation;
 					return true;
@@ -753,14 +753,14 @@ namespace Medieval.Entities.Inventory
 			{
 				return false;
 			}
-			MyInventoryItem item2 = ( amount < item.Amount ) ? item.Clone( amount ) : item;
+			MyInventoryItem transferredItem = ( amount < item.Amount ) ? item.Clone( amount ) : item;
 			if ( CanAddItems( item.DefinitionId, amount ) || this == sourceInventory )
 			{
 				if ( Sync.IsServer )
 				{
 					if ( this != sourceInventory )
 					{
-						if ( Add( item2 ) )
+						if ( Add( transferredItem ) )
 						{
 							if ( sourceInventory.Remove( item, amount ) )
 							{
@@ -769,7 +769,7 @@ namespace Medieval.Entities.Inventory
 							Remove( item, amount );
 						}
 					}
-					else if ( sourceInventory.Remove( item, amount ) && Add( item2 ) )
+					else if ( sourceInventory.Remove( item, amount ) && Add( transferredItem ) )
 					{
 						return true;
 					}
