@@ -311,28 +311,28 @@ namespace Medieval.Entities.Components.AI
 		/// </summary>
 		protected virtual bool CanSee(MyEntity otherEntity)
 		{
-			float num = AIDefinition.SightRange;
+			float effectiveSightRange = AIDefinition.SightRange;
 			Vector3D worldPosition = base.Entity.PositionComp.WorldAABB.Center;
-			Vector3D worldPosition2 = otherEntity.PositionComp.WorldAABB.Center;
-			double num2 = Vector3D.DistanceSquared(worldPosition, worldPosition2);
-			if (num2 > (double)(AIDefinition.SightRange * AIDefinition.SightRange))
+			Vector3D seenPosition = otherEntity.PositionComp.WorldAABB.Center;
+			double seenDistanceSq = Vector3D.DistanceSquared(worldPosition, seenPosition);
+			if (seenDistanceSq > (double)(AIDefinition.SightRange * AIDefinition.SightRange))
 			{
 				return false;
 			}
-			if (Vector3D.Dot(Vector3D.Normalize(worldPosition2 - worldPosition), base.Entity.PositionComp.WorldMatrix.Forward) < (double)AIDefinition.VisionCone)
+			if (Vector3D.Dot(Vector3D.Normalize(seenPosition - worldPosition), base.Entity.PositionComp.WorldMatrix.Forward) < (double)AIDefinition.VisionCone)
 			{
 				return false;
 			}
 			if (otherEntity.Get<MyCharacterMovementComponent>() is MyCharacterMovementComponent myCharacterMovementComponent && myCharacterMovementComponent.IsCrouching)
 			{
-				num = Math.Min(num, AIDefinition.SightRange * 0.1f);
+				effectiveSightRange = Math.Min(effectiveSightRange, AIDefinition.SightRange * 0.1f);
 			}
-			if (num2 > (double)(num * num))
+			if (seenDistanceSq > (double)(effectiveSightRange * effectiveSightRange))
 			{
 				return false;
 			}
 			// Any hit other than the target blocks sight; no hit at all counts as a clear line.
-			MyPhysicsSandbox.HitInfo? hitInfo = MyPhysicsSandbox.CastRay(worldPosition, worldPosition2, 0);
+			MyPhysicsSandbox.HitInfo? hitInfo = MyPhysicsSandbox.CastRay(worldPosition, seenPosition, 0);
 			if (hitInfo.HasValue && hitInfo.Value.HkHitInfo.GetHitEntity() != otherEntity)
 			{
 				return false;
@@ -348,9 +348,9 @@ namespace Medieval.Entities.Components.AI
 		public virtual bool CanHear(MyEntity otherEntity)
 		{
 			Vector3D worldPosition = base.Entity.PositionComp.WorldAABB.Center;
-			Vector3D worldPosition2 = otherEntity.PositionComp.WorldAABB.Center;
-			double num = Vector3D.DistanceSquared(worldPosition, worldPosition2);
-			if (num > (double)(AIDefinition.HearingRange * AIDefinition.HearingRange))
+			Vector3D heardPosition = otherEntity.PositionComp.WorldAABB.Center;
+			double heardDistanceSq = Vector3D.DistanceSquared(worldPosition, heardPosition);
+			if (heardDistanceSq > (double)(AIDefinition.HearingRange * AIDefinition.HearingRange))
 			{
 				return false;
 			}
@@ -363,24 +363,24 @@ namespace Medieval.Entities.Components.AI
 			{
 				return false;
 			}
-			float num2 = 0f;
+			float gaitHearingRange = 0f;
 			if (myCharacterMovementComponent.IsCrouching)
 			{
-				num2 = 0f;
+				gaitHearingRange = 0f;
 			}
 			else if (myCharacterMovementComponent.IsWalking)
 			{
-				num2 = AIDefinition.HearingRange * 0.5f;
+				gaitHearingRange = AIDefinition.HearingRange * 0.5f;
 			}
 			else if (myCharacterMovementComponent.IsRunning)
 			{
-				num2 = AIDefinition.HearingRange;
+				gaitHearingRange = AIDefinition.HearingRange;
 			}
 			else
 			{
-				num2 = AIDefinition.HearingRange * 2f;
+				gaitHearingRange = AIDefinition.HearingRange * 2f;
 			}
-			if (num > (double)(num2 * num2))
+			if (heardDistanceSq > (double)(gaitHearingRange * gaitHearingRange))
 			{
 				return false;
 			}
@@ -400,13 +400,13 @@ namespace Medieval.Entities.Components.AI
 			return false;
 		}
 
-		private void OnMarkedForClose(MyEntity obj)
+		private void OnMarkedForClose(MyEntity closingEntity)
 		{
 			// The identity is deleted only when the creature closes dead; despawns with health
 			// left keep it.
 			if (Health <= 0f)
 			{
-				MyIdentity identityFromEntity = MyIdentities.Static.GetIdentityFromEntity(obj);
+				MyIdentity identityFromEntity = MyIdentities.Static.GetIdentityFromEntity(closingEntity);
 				if (identityFromEntity != null)
 				{
 					MyIdentities.Static.SetControlledEntity(identityFromEntity, null);
@@ -480,7 +480,7 @@ namespace Medieval.Entities.Components.AI
 		{
 			Vector3D worldPosition = base.Entity.PositionComp.WorldAABB.Center;
 			MyEntity result = null;
-			double num = double.MaxValue;
+			double nearestDistanceSq = double.MaxValue;
 			if (findPlayers)
 			{
 				// Players with no controlled entity, such as dead or spectating ones, are skipped.
@@ -491,32 +491,32 @@ namespace Medieval.Entities.Components.AI
 					{
 						continue;
 					}
-					Vector3D worldPosition2 = controlledEntity.PositionComp.WorldAABB.Center;
-					double num2 = Vector3D.DistanceSquared(worldPosition, worldPosition2);
-					if (!(num2 > num) && GetAlignment(controlledEntity) == AIAlignment.Hostile && IsAwareOf(controlledEntity))
+					Vector3D playerPosition = controlledEntity.PositionComp.WorldAABB.Center;
+					double playerDistanceSq = Vector3D.DistanceSquared(worldPosition, playerPosition);
+					if (!(playerDistanceSq > nearestDistanceSq) && GetAlignment(controlledEntity) == AIAlignment.Hostile && IsAwareOf(controlledEntity))
 					{
 						result = controlledEntity;
-						num = num2;
+						nearestDistanceSq = playerDistanceSq;
 					}
 				}
 			}
 			if (findAI)
 			{
 				// The pooled list must be returned before leaving, or the pool loses it.
-				List<MyEntity> list = PoolManager.Get<List<MyEntity>>();
+				List<MyEntity> nearbyEntities = PoolManager.Get<List<MyEntity>>();
 				BoundingSphereD boundingSphere = new BoundingSphereD(worldPosition, AIDefinition.DetectionRange);
-				MyAIManager.Instance.GetAllEntitiesInSphere(ref boundingSphere, list);
-				foreach (MyEntity item in list)
+				MyAIManager.Instance.GetAllEntitiesInSphere(ref boundingSphere, nearbyEntities);
+				foreach (MyEntity item in nearbyEntities)
 				{
-					Vector3D worldPosition3 = item.PositionComp.WorldAABB.Center;
-					double num3 = Vector3D.DistanceSquared(worldPosition, worldPosition3);
-					if (!(num3 > num) && GetAlignment(item) == AIAlignment.Hostile && IsAwareOf(item))
+					Vector3D entityPosition = item.PositionComp.WorldAABB.Center;
+					double entityDistanceSq = Vector3D.DistanceSquared(worldPosition, entityPosition);
+					if (!(entityDistanceSq > nearestDistanceSq) && GetAlignment(item) == AIAlignment.Hostile && IsAwareOf(item))
 					{
 						result = item;
-						num = num3;
+						nearestDistanceSq = entityDistanceSq;
 					}
 				}
-				PoolManager.Return(ref list);
+				PoolManager.Return(ref nearbyEntities);
 			}
 			return result;
 		}
@@ -526,10 +526,10 @@ namespace Medieval.Entities.Components.AI
 		/// </summary>
 		protected virtual void LookAt(Vector3D targetPos, bool alignToSurface = true)
 		{
-			Vector3D vector3D = base.Entity.PositionComp.WorldAABB.Center;
-			Vector3D up = targetPos - vector3D;
-			up.Normalize();
-			Vector3D vector3D2 = base.Entity.PositionComp.WorldMatrix.Up;
+			Vector3D ownCenter = base.Entity.PositionComp.WorldAABB.Center;
+			Vector3D targetDirection = targetPos - ownCenter;
+			targetDirection.Normalize();
+			Vector3D surfaceUp = base.Entity.PositionComp.WorldMatrix.Up;
 			// Up follows the ground normal when terrain info is available, else the current up.
 			// Without surface alignment it is opposite gravity.
 			if (alignToSurface)
@@ -537,15 +537,15 @@ namespace Medieval.Entities.Components.AI
 				MyEntityTerrainProviderComponent.HitCache? terrainHitInfo = m_terrainProviderComponent?.GetTerrainHitInfo(0, Vector3.Zero);
 				if (terrainHitInfo.HasValue)
 				{
-					vector3D2 = terrainHitInfo.Value.LastTerrainNormal;
+					surfaceUp = terrainHitInfo.Value.LastTerrainNormal;
 				}
 			}
 			else
 			{
-				vector3D2 = -Vector3.Normalize(MyGravityProviderSystem.CalculateTotalGravityInPoint(vector3D));
+				surfaceUp = -Vector3.Normalize(MyGravityProviderSystem.CalculateTotalGravityInPoint(ownCenter));
 			}
 			QuaternionD a = QuaternionD.CreateFromRotationMatrix(base.Entity.PositionComp.WorldMatrix);
-			QuaternionD b = QuaternionD.CreateFromForwardUp(up, vector3D2);
+			QuaternionD b = QuaternionD.CreateFromForwardUp(targetDirection, surfaceUp);
 			MatrixD matrixD = MatrixD.CreateFromQuaternion(QuaternionD.Slerp(a, b, 1.0 / 10.0));
 			matrixD.Translation = base.Entity.PositionComp.WorldMatrix.Translation;
 			m_desiredForward = (Vector3)matrixD.Forward;
@@ -686,11 +686,11 @@ namespace Medieval.Entities.Components.AI
 		/// </summary>
 		protected IEnumerator Wander(float range = 30f, bool alignToSurface = true)
 		{
-			Vector3D vector3D = base.Entity.PositionComp.GetPosition();
-			Vector3D vector3D2 = MyGravityProviderSystem.CalculateTotalGravityInPoint(vector3D);
-			vector3D2.Normalize();
-			Vector3D randomPerpendicularVector = MyUtils.GetRandomPerpendicularVector(ref vector3D2);
-			Vector3D target = vector3D + randomPerpendicularVector * range;
+			Vector3D startPosition = base.Entity.PositionComp.GetPosition();
+			Vector3D gravityDirection = MyGravityProviderSystem.CalculateTotalGravityInPoint(startPosition);
+			gravityDirection.Normalize();
+			Vector3D randomPerpendicularVector = MyUtils.GetRandomPerpendicularVector(ref gravityDirection);
+			Vector3D target = startPosition + randomPerpendicularVector * range;
 			target = PathFindingLayer.GetNearestPointOnNavmesh(target);
 			NavigationResult result = new NavigationResult();
 			yield return new MyCoroutine(ComputePath(target, result));
