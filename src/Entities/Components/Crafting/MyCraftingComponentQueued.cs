@@ -52,12 +52,12 @@ namespace Medieval.Entities.Components.Crafting
 			{
 				get
 				{
-					int num = 0;
+					int totalAmount = 0;
 					foreach (RecipeEntryRequest request in Requests)
 					{
-						num += request.Amount;
+						totalAmount += request.Amount;
 					}
-					return num;
+					return totalAmount;
 				}
 			}
 
@@ -103,22 +103,22 @@ namespace Medieval.Entities.Components.Crafting
 				{
 					return 0;
 				}
-				int num = 0;
+				int removedAmount = 0;
 				while (amount > 0 && Requests.Count > 0)
 				{
 					RecipeEntryRequest recipeEntryRequest = Requests[0];
 					if (recipeEntryRequest.Amount > amount)
 					{
 						recipeEntryRequest.Amount -= amount;
-						num += amount;
+						removedAmount += amount;
 						amount = 0;
 						break;
 					}
 					Requests.Remove(recipeEntryRequest);
-					num += recipeEntryRequest.Amount;
+					removedAmount += recipeEntryRequest.Amount;
 					amount -= recipeEntryRequest.Amount;
 				}
-				return num;
+				return removedAmount;
 			}
 		}
 
@@ -181,17 +181,17 @@ namespace Medieval.Entities.Components.Crafting
 			myObjectBuilder_CraftingComponentQueued.ProductionQueue = new List<MyObjectBuilder_CraftingComponentQueued.ProductionQueueEntry>();
 			foreach (RecipeEntry recipeEntry in ProductionQueue)
 			{
-				MyObjectBuilder_CraftingComponentQueued.ProductionQueueEntry item = default(MyObjectBuilder_CraftingComponentQueued.ProductionQueueEntry);
-				item.Recipe = recipeEntry.Recipe.Id;
-				item.Requests = new List<MyObjectBuilder_CraftingComponentQueued.ProductionQueueEntry.ProductionQueueRequest>();
+				MyObjectBuilder_CraftingComponentQueued.ProductionQueueEntry queueEntry = default(MyObjectBuilder_CraftingComponentQueued.ProductionQueueEntry);
+				queueEntry.Recipe = recipeEntry.Recipe.Id;
+				queueEntry.Requests = new List<MyObjectBuilder_CraftingComponentQueued.ProductionQueueEntry.ProductionQueueRequest>();
 				foreach (RecipeEntry.RecipeEntryRequest request in recipeEntry.Requests)
 				{
 					MyObjectBuilder_CraftingComponentQueued.ProductionQueueEntry.ProductionQueueRequest queueRequest = default(MyObjectBuilder_CraftingComponentQueued.ProductionQueueEntry.ProductionQueueRequest);
 					queueRequest.CrafterId = request.CrafterId;
 					queueRequest.Amount = request.Amount;
-					item.Requests.Add(queueRequest);
+					queueEntry.Requests.Add(queueRequest);
 				}
-				myObjectBuilder_CraftingComponentQueued.ProductionQueue.Add(item);
+				myObjectBuilder_CraftingComponentQueued.ProductionQueue.Add(queueEntry);
 			}
 			return myObjectBuilder_CraftingComponentQueued;
 		}
@@ -259,9 +259,9 @@ namespace Medieval.Entities.Components.Crafting
 			}
 			else
 			{
-				RecipeEntry item = new RecipeEntry(recipe);
-				item.AddEntry(crafterId, amount);
-				m_productionQueue.Add(item);
+				RecipeEntry newEntry = new RecipeEntry(recipe);
+				newEntry.AddEntry(crafterId, amount);
+				m_productionQueue.Add(newEntry);
 			}
 			if (this.ProductionQueueChanged != null)
 			{
@@ -297,9 +297,9 @@ namespace Medieval.Entities.Components.Crafting
 				if (m_timeAtCraftCompletion.Ticks != 0)
 				{
 					MyUpdateComponent.Static.RemoveFromUpdate(Update);
-					double num = (m_timeAtCraftCompletion - MySession.Static.ElapsedGameTime).TotalMilliseconds;
-					num = Math.Max(num, 0.0);
-					MyUpdateComponent.Static.Schedule(Update, (long)num);
+					double millisecondsLeft = (m_timeAtCraftCompletion - MySession.Static.ElapsedGameTime).TotalMilliseconds;
+					millisecondsLeft = Math.Max(millisecondsLeft, 0.0);
+					MyUpdateComponent.Static.Schedule(Update, (long)millisecondsLeft);
 				}
 			}
 			else
