@@ -130,17 +130,17 @@ namespace Medieval.Entities.Components.Planet
 			}
 			m_tmpEntities.Clear();
 			MyGamePruningStructure.GetTopMostEntitiesInSphere(ref insideSphere, m_tmpEntities, MyEntityQueryType.Static);
-			foreach (MyEntity item2 in m_tmpEntities)
+			foreach (MyEntity staticEntity in m_tmpEntities)
 			{
 				// Only static entities that are grids are removed; other static objects are left
 				// in place.
-				if (!m_blacklist.Overlaps(item2.Tags) && item2.Get<MyGridDataComponent>() != null)
+				if (!m_blacklist.Overlaps(staticEntity.Tags) && staticEntity.Get<MyGridDataComponent>() != null)
 				{
-					MatrixD worldMatrix2 = item2.PositionComp.WorldMatrix;
-					if (m_planet.AreAllAabbCornersInside(ref worldMatrix2, item2.PositionComp.LocalAABB))
+					MatrixD staticWorldMatrix = staticEntity.PositionComp.WorldMatrix;
+					if (m_planet.AreAllAabbCornersInside(ref staticWorldMatrix, staticEntity.PositionComp.LocalAABB))
 					{
-						OnEntityKilled?.Invoke(item2, item2.PositionComp.GetPosition());
-						item2.Close();
+						OnEntityKilled?.Invoke(staticEntity, staticEntity.PositionComp.GetPosition());
+						staticEntity.Close();
 					}
 				}
 			}
@@ -186,21 +186,21 @@ namespace Medieval.Entities.Components.Planet
 		{
 			Vector3D position = entity.PositionComp.GetPosition();
 			Vector3D pos = m_planet.GetClosestSurfacePointGlobal(ref position);
-			Vector3D vector3D = pos - m_planet.PositionComp.GetPosition();
-			vector3D.Normalize();
-			Vector3D v = MyUtils.GetRandomPerpendicularVector(ref vector3D);
-			float num = entity.PositionComp.LocalAABB.Extents.Length();
-			Vector3D v2 = Vector3D.TransformNormal(entity.PositionComp.LocalAABB.Center, entity.PositionComp.WorldMatrix);
+			Vector3D surfaceNormal = pos - m_planet.PositionComp.GetPosition();
+			surfaceNormal.Normalize();
+			Vector3D sidewaysDirection = MyUtils.GetRandomPerpendicularVector(ref surfaceNormal);
+			float boxExtent = entity.PositionComp.LocalAABB.Extents.Length();
+			Vector3D centerOffset = Vector3D.TransformNormal(entity.PositionComp.LocalAABB.Center, entity.PositionComp.WorldMatrix);
 			// Lifts the entity along the surface normal by its bounding half-diagonal, offsets it
 			// 2 m sideways, and adds its centre offset so the box clears the ground.
-			pos += vector3D * (double)num + v * 2.0;
-			pos += v2;
-			Vector3D? freePlace = MyEntities.FindFreePlace(pos, num / 2f, 20, 3, 1f, true);
+			pos += surfaceNormal * (double)boxExtent + sidewaysDirection * 2.0;
+			pos += centerOffset;
+			Vector3D? freePlace = MyEntities.FindFreePlace(pos, boxExtent / 2f, 20, 3, 1f, true);
 			if (freePlace.HasValue)
 			{
 				// The sideways offset is taken back off the free spot that was found; if none is
 				// found the computed point is used as is.
-				pos = freePlace.Value - v;
+				pos = freePlace.Value - sidewaysDirection;
 			}
 			entity.PositionComp.SetPosition(pos);
 			// Velocities are cleared so the entity does not keep falling back into the terrain.
