@@ -129,10 +129,10 @@ namespace Medieval.Entities.Components.Grid
         public CollisionType IsColliding()
         {
             var worldOBB = Container.Get<MyGridDataComponent>().WorldBoundingBox;
-            Vector3 vector3 = (Vector3)worldOBB.HalfExtent;
+            Vector3 halfExtent = (Vector3)worldOBB.HalfExtent;
             List<HkBodyCollision> results = new List<HkBodyCollision>();
             // The last argument is the collision filter layer passed to the physics query.
-            MyPhysicsSandbox.GetPenetrationsBox(ref vector3, ref worldOBB.Center, ref worldOBB.Orientation, results, 9);
+            MyPhysicsSandbox.GetPenetrationsBox(ref halfExtent, ref worldOBB.Center, ref worldOBB.Orientation, results, 9);
 
             if (results.Count > 0)
             {
