@@ -64,7 +64,7 @@ namespace Medieval.Entities.Components.Mechanical
             if (Left == null || Right == null)
                 return 0;
 
-            float f;
+            float angleCos;
             
             var attachmentA = (MyTransformD) Left.GetAttachmentTransform(Right);
             var worldMatrixA = Left.Entity.PositionComp.WorldMatrix;
@@ -79,10 +79,10 @@ namespace Medieval.Entities.Components.Mechanical
             var quaternionOfA = attachA.Rotation;
             var quaternionOfB = attachB.Rotation;
 
-            float num4 = -quaternionOfA.Up.Dot(quaternionOfB.Right);
-            f = quaternionOfA.Right.Dot(quaternionOfB.Right);
+            float angleSin = -quaternionOfA.Up.Dot(quaternionOfB.Right);
+            angleCos = quaternionOfA.Right.Dot(quaternionOfB.Right);
             
-            return (float)Math.Atan2(num4, (double)f);
+            return (float)Math.Atan2(angleSin, (double)angleCos);
         }
 
         protected override void OnActivate(MyPhysicsComponentBase left, MyPhysicsComponentBase right)
