@@ -84,14 +84,14 @@ namespace Medieval.Entities.Components.Crafting
         this.RemoveScheduledUpdate(new MyTimedUpdate(this.Update));
         // Remaining time in milliseconds, floored at 0 so an overdue craft updates at once; e.g.
         // completion at 10 s and now 12 s gives 0.
-        double num = (this.m_timeAtCraftCompletion - MySession.Static.ElapsedGameTime).TotalMilliseconds;
-        if (num < 0.0)
-          num = 0.0;
-        this.AddScheduledUpdate(new MyTimedUpdate(this.Update), (long) num);
+        double millisecondsLeft = (this.m_timeAtCraftCompletion - MySession.Static.ElapsedGameTime).TotalMilliseconds;
+        if (millisecondsLeft < 0.0)
+          millisecondsLeft = 0.0;
+        this.AddScheduledUpdate(new MyTimedUpdate(this.Update), (long) millisecondsLeft);
       }
       else
       {
-        MyCraftingRecipeDefinition craftingRecipeDefinition1 = (MyCraftingRecipeDefinition)null;
+        MyCraftingRecipeDefinition readyRecipe = null;
         // The break leaves only the inner loop, so a later category with a usable recipe overrides
         // an earlier one.
         foreach (MyCraftingCategoryDefinition craftingCategory in this.m_craftingCategories)
@@ -102,7 +102,7 @@ namespace Medieval.Entities.Components.Crafting
             {
               if (this.HasResources(recipe, 1))
               {
-                craftingRecipeDefinition1 = recipe;
+                readyRecipe = recipe;
                 break;
               }
             }
@@ -110,11 +110,11 @@ namespace Medieval.Entities.Components.Crafting
         }
         // m_currentProduction is checked again because starting power providers may have started a
         // craft.
-        if (craftingRecipeDefinition1 == null || !this.TryStartPowerProviders() || this.m_currentProduction != null)
+        if (readyRecipe == null || !this.TryStartPowerProviders() || this.m_currentProduction != null)
           return;
         // Clients are notified before the server starts the craft.
         MyMultiplayer.RaiseEvent<MyCraftingComponentAutonomous>(this, (Func<MyCraftingComponentAutonomous, Action>) (x => new Action(x.TryStartCrafting_Notify)));
-        this.StartCraft_Server(craftingRecipeDefinition1, 0L);
+        this.StartCraft_Server(readyRecipe, 0L);
       }
     }
 
