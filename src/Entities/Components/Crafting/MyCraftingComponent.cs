@@ -911,8 +911,8 @@ namespace Medieval.Entities.Components.Crafting
             if (inventory == null)
                 return;
 
-            var list = new List<MyInventoryItem>(m_outputInventory.Items);
-            foreach (MyInventoryItem item in list)
+            var outputItems = new List<MyInventoryItem>(m_outputInventory.Items);
+            foreach (MyInventoryItem item in outputItems)
             {
                 inventory.TransferItemsFrom(m_outputInventory, item, item.Amount);
             }
@@ -1045,12 +1045,12 @@ namespace Medieval.Entities.Components.Crafting
         {
             get
             {
-                int num = 0;
+                int itemCount = 0;
                 if (m_outputInventory != null && m_definition.ShowOutput)
-                    num += m_outputInventory.ItemCount;
+                    itemCount += m_outputInventory.ItemCount;
                 if (m_activeRecipe != null)
-                    ++num;
-                return num;
+                    ++itemCount;
+                return itemCount;
             }
         }
 
