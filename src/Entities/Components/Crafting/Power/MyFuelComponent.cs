@@ -162,24 +162,24 @@ namespace Medieval.Entities.Components.Crafting.Power {
       MyObjectBuilder_FuelComponent objectBuilderFuelComponent = base.Serialize(copy) as MyObjectBuilder_FuelComponent;
       // While burning, the live remainder is the depletion time minus game time, not the stored
       // field. The stored field is zeroed when burning starts.
-      TimeSpan timeSpan = this.m_remainingFuelTime;
+      TimeSpan remainingTime = this.m_remainingFuelTime;
       if (this.Enabled)
-        timeSpan = this.m_timeAtFuelDepletion - MySession.Static.ElapsedGameTime;
+        remainingTime = this.m_timeAtFuelDepletion - MySession.Static.ElapsedGameTime;
       // Clamp to zero so a save taken after the depletion moment never stores negative time.
-      if (timeSpan < MyFuelComponent.ZeroTime)
-        timeSpan = MyFuelComponent.ZeroTime;
+      if (remainingTime < MyFuelComponent.ZeroTime)
+        remainingTime = MyFuelComponent.ZeroTime;
       objectBuilderFuelComponent.Enabled = this.Enabled;
-      MyObjectBuilder_FuelComponent builderFuelComponent1 = objectBuilderFuelComponent;
+      MyObjectBuilder_FuelComponent sameBuilder = objectBuilderFuelComponent;
       VRage.Game.MyDefinitionId? currentFuel = this.CurrentFuel;
-      SerializableDefinitionId? nullable;
+      SerializableDefinitionId? savedFuelId;
       if (!currentFuel.HasValue) {
-        SerializableDefinitionId? nullable1;
-        nullable = nullable1 = new SerializableDefinitionId?();
+        SerializableDefinitionId? noFuelId;
+        savedFuelId = noFuelId = new SerializableDefinitionId?();
       } else
-        nullable = new SerializableDefinitionId?((SerializableDefinitionId) currentFuel.GetValueOrDefault());
-      builderFuelComponent1.CurrentFuelId = nullable;
+        savedFuelId = new SerializableDefinitionId?((SerializableDefinitionId) currentFuel.GetValueOrDefault());
+      sameBuilder.CurrentFuelId = savedFuelId;
       objectBuilderFuelComponent.MaxFuelTime = this.m_maxFuelTime.Ticks;
-      objectBuilderFuelComponent.RemainingFuelTime = timeSpan.Ticks;
+      objectBuilderFuelComponent.RemainingFuelTime = remainingTime.Ticks;
       objectBuilderFuelComponent.RequestedPower = this.m_requestedPower.Ticks;
       return (MyObjectBuilder_EntityComponent) objectBuilderFuelComponent;
     }
@@ -188,16 +188,16 @@ namespace Medieval.Entities.Components.Crafting.Power {
       base.Deserialize(builder);
       MyObjectBuilder_FuelComponent builderFuelComponent = builder as MyObjectBuilder_FuelComponent;
       SerializableDefinitionId? currentFuelId = builderFuelComponent.CurrentFuelId;
-      VRage.Game.MyDefinitionId? nullable1;
+      VRage.Game.MyDefinitionId? loadedFuel;
       if (!currentFuelId.HasValue) {
-        VRage.Game.MyDefinitionId? nullable2;
-        nullable1 = nullable2 = new VRage.Game.MyDefinitionId?();
+        VRage.Game.MyDefinitionId? noFuel;
+        loadedFuel = noFuel = new VRage.Game.MyDefinitionId?();
       } else
-        nullable1 = new VRage.Game.MyDefinitionId?((VRage.Game.MyDefinitionId) currentFuelId.GetValueOrDefault());
-      this.CurrentFuel = nullable1;
-      this.m_maxFuelTime = TimeSpan.FromTicks((long) builderFuelComponent.MaxFuelTime);
-      this.m_remainingFuelTime = TimeSpan.FromTicks((long) builderFuelComponent.RemainingFuelTime);
-      this.m_requestedPower = TimeSpan.FromTicks((long) builderFuelComponent.RequestedPower);
+        loadedFuel = new VRage.Game.MyDefinitionId?((VRage.Game.MyDefinitionId) currentFuelId.GetValueOrDefault());
+      this.CurrentFuel = loadedFuel;
+      this.m_maxFuelTime = TimeSpan.FromTicks(builderFuelComponent.MaxFuelTime);
+      this.m_remainingFuelTime = TimeSpan.FromTicks(builderFuelComponent.RemainingFuelTime);
+      this.m_requestedPower = TimeSpan.FromTicks(builderFuelComponent.RequestedPower);
       // Enabled is not applied here. Startup is deferred until the entity is in the scene, where
       // scheduled callbacks can be added.
       this.m_scheduleDelayedStartup = builderFuelComponent.Enabled;
@@ -289,16 +289,16 @@ namespace Medieval.Entities.Components.Crafting.Power {
     public TimeSpan GetFuelTime(VRage.Game.MyDefinitionId id) {
       if (this.m_definition == null || this.m_definition.FuelTimes.Count == 0)
         return MyFuelComponent.ZeroTime;
-      TimeSpan timeSpan;
+      TimeSpan foundTime;
       // An exact item match wins over tag matches. Among tags, the first tag in the item's list
       // that has an entry decides.
-      if (this.m_definition.FuelTimes.TryGetValue(id, out timeSpan))
-        return timeSpan;
+      if (this.m_definition.FuelTimes.TryGetValue(id, out foundTime))
+        return foundTime;
       MyInventoryItemDefinition definition = MyDefinitionManager.Get<MyInventoryItemDefinition>(id);
       if (definition != null && definition.Tags != null && definition.Tags.Count != 0) {
         foreach (MyStringHash tag in definition.Tags) {
-          if (this.m_definition.FuelTimes.TryGetValue(new VRage.Game.MyDefinitionId(typeof (MyObjectBuilder_ItemTagDefinition), tag), out timeSpan))
-            return timeSpan;
+          if (this.m_definition.FuelTimes.TryGetValue(new VRage.Game.MyDefinitionId(typeof (MyObjectBuilder_ItemTagDefinition), tag), out foundTime))
+            return foundTime;
         }
       }
       return MyFuelComponent.ZeroTime;
@@ -348,14 +348,14 @@ namespace Medieval.Entities.Components.Crafting.Power {
     [Reliable]
     [Broadcast]
     private void TurnOff_Notify(SerializableDefinitionId? remainingFuel) {
-      SerializableDefinitionId? serializableDefinitionId1 = remainingFuel;
-      VRage.Game.MyDefinitionId? nullable1;
-      if (!serializableDefinitionId1.HasValue) {
-        VRage.Game.MyDefinitionId? nullable2;
-        nullable1 = nullable2 = new VRage.Game.MyDefinitionId?();
+      SerializableDefinitionId? notifiedFuelId = remainingFuel;
+      VRage.Game.MyDefinitionId? turnedOffFuel;
+      if (!notifiedFuelId.HasValue) {
+        VRage.Game.MyDefinitionId? noTurnedOffFuel;
+        turnedOffFuel = noTurnedOffFuel = new VRage.Game.MyDefinitionId?();
       } else
-        nullable1 = new VRage.Game.MyDefinitionId?((VRage.Game.MyDefinitionId) serializableDefinitionId1.GetValueOrDefault());
-      this.CurrentFuel = nullable1;
+        turnedOffFuel = new VRage.Game.MyDefinitionId?((VRage.Game.MyDefinitionId) notifiedFuelId.GetValueOrDefault());
+      this.CurrentFuel = turnedOffFuel;
       // Keep the unfinished part of the unit so a later start resumes it.
       this.m_remainingFuelTime = TimeSpan.FromMilliseconds((double) this.FuelProgress * this.m_maxFuelTime.TotalMilliseconds);
       if (this.m_remainingFuelTime < MyFuelComponent.ZeroTime) {
@@ -503,8 +503,8 @@ namespace Medieval.Entities.Components.Crafting.Power {
         return true;
       }
       this.m_requestedPower += amount;
-      bool flag = this.TryConsumeFuel();
-      if (flag) {
+      bool consumed = this.TryConsumeFuel();
+      if (consumed) {
         this.m_requestedPower -= this.m_maxFuelTime;
         if (this.m_requestedPower < MyFuelComponent.ZeroTime)
           this.m_requestedPower = MyFuelComponent.ZeroTime;
@@ -518,7 +518,7 @@ namespace Medieval.Entities.Components.Crafting.Power {
         this.m_eventBus?.Invoke(MyFuelComponent.TURN_ON_EVENT, false);
         MyMultiplayer.RaiseEvent<MyFuelComponent>(this, (Func<MyFuelComponent, Action>) (x => new Action(x.TurnOn_Succeeded)));
       }
-      return flag;
+      return consumed;
     }
 
     /// <summary>
@@ -537,64 +537,64 @@ namespace Medieval.Entities.Components.Crafting.Power {
     /// included.
     /// </summary>
     public TimeSpan ComputePotentialPower(TimeSpan startTime, TimeSpan endTime) {
-      TimeSpan timeSpan = MyFuelComponent.ZeroTime;
+      TimeSpan potentialTime = MyFuelComponent.ZeroTime;
       foreach (MyInventoryItem myInventoryItem in this.m_fuelInventory.Items) {
         TimeSpan fuelTime = this.GetFuelTime(myInventoryItem.DefinitionId);
-        timeSpan += TimeSpan.FromMilliseconds(fuelTime.TotalMilliseconds * (double) myInventoryItem.Amount);
+        potentialTime += TimeSpan.FromMilliseconds(fuelTime.TotalMilliseconds * (double) myInventoryItem.Amount);
       }
       TimeSpan requestedTime = endTime - startTime;
-      return timeSpan < requestedTime ? timeSpan : requestedTime;
+      return potentialTime < requestedTime ? potentialTime : requestedTime;
     }
 
     public TimeSpan ConsumePotentialPower(TimeSpan consumedTime) {
       // The pending depletion callback is dropped before fuel is recounted, so a stale callback
       // cannot turn the station off with the old timing.
       this.RemoveScheduledUpdate(new MyTimedUpdate(this.Update));
-      Dictionary<VRage.Game.MyDefinitionId, int> myDefinitionIdIntDictionary = PoolManager.Get<Dictionary<VRage.Game.MyDefinitionId, int>>();
+      Dictionary<VRage.Game.MyDefinitionId, int> unitsToRemove = PoolManager.Get<Dictionary<VRage.Game.MyDefinitionId, int>>();
       // Start from the requested time minus the burn already banked. Example: 90 s requested with
       // 30 s banked leaves 60 s to cover from stacked items.
-      TimeSpan timeSpan1 = consumedTime - this.m_remainingFuelTime;
-      this.m_remainingFuelTime = timeSpan1 < MyFuelComponent.ZeroTime ? TimeSpan.FromTicks(-timeSpan1.Ticks) : MyFuelComponent.ZeroTime;
+      TimeSpan uncoveredTime = consumedTime - this.m_remainingFuelTime;
+      this.m_remainingFuelTime = uncoveredTime < MyFuelComponent.ZeroTime ? TimeSpan.FromTicks(-uncoveredTime.Ticks) : MyFuelComponent.ZeroTime;
       foreach (MyInventoryItem myInventoryItem in this.m_fuelInventory.Items) {
-        if (timeSpan1.Ticks <= 0L)
+        if (uncoveredTime.Ticks <= 0L)
           break;
         TimeSpan fuelTime = this.GetFuelTime(myInventoryItem.DefinitionId);
         for (int index = 0; index < myInventoryItem.Amount; ++index) {
-          if (!myDefinitionIdIntDictionary.ContainsKey(myInventoryItem.DefinitionId))
-            myDefinitionIdIntDictionary[myInventoryItem.DefinitionId] = 1;
+          if (!unitsToRemove.ContainsKey(myInventoryItem.DefinitionId))
+            unitsToRemove[myInventoryItem.DefinitionId] = 1;
           else
-            ++myDefinitionIdIntDictionary[myInventoryItem.DefinitionId];
-          timeSpan1 -= fuelTime;
-          if (timeSpan1 < MyFuelComponent.ZeroTime) {
+            ++unitsToRemove[myInventoryItem.DefinitionId];
+          uncoveredTime -= fuelTime;
+          if (uncoveredTime < MyFuelComponent.ZeroTime) {
             // A negative balance means the last unit outlasts the request. Its surplus becomes the
             // new remaining burn. Example: -20 s leaves 20 s of burn from that unit.
-            TimeSpan dueTime = new TimeSpan(Math.Abs(timeSpan1.Ticks));
+            TimeSpan dueTime = new TimeSpan(Math.Abs(uncoveredTime.Ticks));
             this.CurrentFuel = new VRage.Game.MyDefinitionId?(myInventoryItem.DefinitionId);
             this.m_maxFuelTime = fuelTime;
-            this.m_remainingFuelTime = TimeSpan.FromTicks(Math.Abs(timeSpan1.Ticks));
+            this.m_remainingFuelTime = TimeSpan.FromTicks(Math.Abs(uncoveredTime.Ticks));
             this.m_timeAtFuelDepletion = MySession.Static.ElapsedGameTime + dueTime;
             this.Enabled = true;
             this.m_eventBus?.Invoke(MyFuelComponent.TURN_ON_EVENT, false);
             this.AddScheduledCallback(new MyTimedUpdate(this.Update), (long) dueTime.TotalMilliseconds);
             break;
           }
-          if (timeSpan1.Ticks == 0L)
+          if (uncoveredTime.Ticks == 0L)
             break;
         }
-        if (timeSpan1.Ticks <= 0L)
+        if (uncoveredTime.Ticks <= 0L)
           break;
       }
       // Items are removed only after the walk, because removing inside the loop would change the
       // collection being enumerated. Every counted unit is removed, including the one that left a
       // surplus.
-      foreach (KeyValuePair<VRage.Game.MyDefinitionId, int> keyValuePair in myDefinitionIdIntDictionary)
+      foreach (KeyValuePair<VRage.Game.MyDefinitionId, int> keyValuePair in unitsToRemove)
         this.m_fuelInventory.RemoveItems(keyValuePair.Key, keyValuePair.Value);
-      PoolManager.Return<Dictionary<VRage.Game.MyDefinitionId, int>>(ref myDefinitionIdIntDictionary);
+      PoolManager.Return<Dictionary<VRage.Game.MyDefinitionId, int>>(ref unitsToRemove);
       // A positive result is time the stacked fuel could not cover. Zero or a surplus is reported
       // as zero.
-      if (timeSpan1 < MyFuelComponent.ZeroTime)
-        timeSpan1 = MyFuelComponent.ZeroTime;
-      return timeSpan1;
+      if (uncoveredTime < MyFuelComponent.ZeroTime)
+        uncoveredTime = MyFuelComponent.ZeroTime;
+      return uncoveredTime;
     }
 
     public enum FuelChangeStatus {
