@@ -90,8 +90,8 @@ namespace Medieval.Entities.Components.Quests.Conditions.PlayerInput
         }
         else
         {
-          Func<IMyEventOwner, Action> action1 = (Func<IMyEventOwner, Action>)(x => new Action(OnInputHandled));
-          MyMultiplayer.RaiseStaticEvent(action1, default(EndpointId));
+          Func<IMyEventOwner, Action> inputHandledEvent = (Func<IMyEventOwner, Action>)(x => new Action(OnInputHandled));
+          MyMultiplayer.RaiseStaticEvent(inputHandledEvent, default(EndpointId));
         }
       }
       action.Captured = false;
@@ -126,8 +126,8 @@ namespace Medieval.Entities.Components.Quests.Conditions.PlayerInput
 
     private static long ConvertSteamIdToPlayerIdentity(ulong steamId)
     {
-      ulong steamId1 = MyEventContext.Current.Sender.Value;
-      MyPlayer.PlayerId playerId = new MyPlayer.PlayerId(steamId1);
+      ulong senderId = MyEventContext.Current.Sender.Value;
+      MyPlayer.PlayerId playerId = new MyPlayer.PlayerId(senderId);
       MyIdentity myIdentity = MyPlayers.Static.GetIdentity(playerId);
       return myIdentity != null ? myIdentity.Id : 0L;
     }
