@@ -132,15 +132,15 @@ namespace Medieval.Entities.Cube
     /// </summary>
     public override void Use(UseActionEnum actionEnum, MyEntity entity)
     {
-      MyEntityComponent obj = SwitchBlock as MyEntityComponent;
+      MyEntityComponent switchComponent = SwitchBlock as MyEntityComponent;
       long ownerID = 0;
-      if (obj != null)
-        ownerID = obj.Entity.EntityId;
+      if (switchComponent != null)
+        ownerID = switchComponent.Entity.EntityId;
       else
       {
-        MyEntity entity1 = SwitchBlock as MyEntity;
-        if (entity1 != null && entity1.Get<MyBlockComponent>() != null)
-          ownerID = entity1.EntityId;
+        MyEntity switchEntity = SwitchBlock as MyEntity;
+        if (switchEntity != null && switchEntity.Get<MyBlockComponent>() != null)
+          ownerID = switchEntity.EntityId;
       }
       // Zero means no switchable target, or an entity target without a block component, and
       // nothing is sent.

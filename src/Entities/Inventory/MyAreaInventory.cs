@@ -200,11 +200,11 @@ namespace Medieval.Entities.Inventory
 			for (int i = inventories.Count - 1; i >= 0; i--)
 			{
 				MyInventoryBase to = inventories[i];
-				Vector3D vector3d2 = to.Entity.GetPosition();
+				Vector3D inventoryPosition = to.Entity.GetPosition();
 
 				// CastRay fills hits, which is cleared after each target so results never carry
 				// over.
-				MyPhysicsSandbox.CastRay(from, vector3d2, hits, VRage.Physics.MyPhysics.CollisionLayers.DefaultCollisionLayer);
+				MyPhysicsSandbox.CastRay(from, inventoryPosition, hits, VRage.Physics.MyPhysics.CollisionLayers.DefaultCollisionLayer);
 				foreach (HitInfo hit in hits)
 				{
 					MyEntity hitEntity = hit.HkHitInfo.GetHitEntity();
