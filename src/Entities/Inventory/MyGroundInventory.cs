@@ -801,7 +801,7 @@ namespace Medieval.Entities.Inventory
 				return;
 			}
 			MyInventoryBase inventory = MyEntities.GetEntityById( eventParams.SourceOwnerId ).GetInventory( eventParams.SourceInventoryId );
-			MyInventoryBase inventory2 = MyEntities.GetEntityById( eventParams.DestinationOwnerId ).GetInventory( eventParams.DestinationInventoryId );
+			MyInventoryBase destinationInventory = MyEntities.GetEntityById( eventParams.DestinationOwnerId ).GetInventory( eventParams.DestinationInventoryId );
 			ListReader<MyInventoryItem> items = inventory.Items;
 			MyInventoryItem myInventoryItem = null;
 			foreach ( MyInventoryItem item in items )
@@ -813,7 +813,7 @@ namespace Medieval.Entities.Inventory
 			}
 			if ( myInventoryItem != null )
 			{
-				inventory2.TransferItemsFrom( inventory, myInventoryItem, eventParams.Amount );
+				destinationInventory.TransferItemsFrom( inventory, myInventoryItem, eventParams.Amount );
 			}
 		}
 
