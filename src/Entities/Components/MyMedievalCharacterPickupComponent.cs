@@ -525,15 +525,15 @@ namespace Medieval.Entities.Components
 				return;
 			}
 			
-			Vector3D? vector = null;
+			Vector3D? detectorHitPosition = null;
 			if (detectorComponent != null)
 			{
-				vector = new Vector3D?(detectorComponent.HitPosition);
+				detectorHitPosition = new Vector3D?(detectorComponent.HitPosition);
 			}
 			if (m_inventory != null)
 			{
 				MyDefinitionId id;
-				if (m_inventory.TestEntityForPickup(m_pickingEntity, vector, out id, true, true, false) != null)
+				if (m_inventory.TestEntityForPickup(m_pickingEntity, detectorHitPosition, out id, true, true, false) != null)
 				{
 					// The handler removes itself when fired, so each successful test subscribes it
 					// exactly once for this pickup.
