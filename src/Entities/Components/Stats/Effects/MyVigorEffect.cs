@@ -271,7 +271,7 @@ namespace Medieval.Entities.Components.Stats.Effects
 		private void OnVigorChanged(MyEntityStat stat, float oldValue, float newValue)
 		{
 			// Adjust the stats relative to the initial value
-			float statDiff = (float)newValue;
+			float statDiff = newValue;
 			if (m_vigorStat.Definition.Initial != null)
 			{
 				statDiff -= (float)m_vigorStat.Definition.Initial;
