@@ -77,18 +77,18 @@ namespace Medieval.GUI.Hud
 				// called to remove the handlers and let the control be released.
 				trackedStat.Value.OnValueChanged += UpdateBar;
 			}
-			MyGuiCompositeTexture texture = null;
-			MyGuiCompositeTexture texture2 = null;
+			MyGuiCompositeTexture panelTexture = null;
+			MyGuiCompositeTexture barTexture = null;
 			if (MyGuiSkinManager.Skin != null)
 			{
-				MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("SimplePanel"), out texture);
-				MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute(barStyle), out texture2);
+				MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("SimplePanel"), out panelTexture);
+				MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute(barStyle), out barTexture);
 				MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("OutlineShadow"), out m_outline);
 			}
 			// Starting size only. UpdateBar resizes the background from the stat values.
-			Vector2 vector = new Vector2(12f, 12f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
-			m_barBackground = new MyGuiControlPanel(Vector2.Zero, vector, null, null, null, MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP);
-			m_barBackground.BackgroundTexture = texture;
+			Vector2 initialSize = new Vector2(12f, 12f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
+			m_barBackground = new MyGuiControlPanel(Vector2.Zero, initialSize, null, null, null, MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP);
+			m_barBackground.BackgroundTexture = panelTexture;
 			Controls.Add(m_barBackground);
 			m_barShadow = new MyGuiControlImage();
 			m_barShadow.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP;
@@ -98,7 +98,7 @@ namespace Medieval.GUI.Hud
 			m_barForeground.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP;
 			m_barForeground.ColorMask = Definition.MainStat.ForegroundColor;
 			m_barForeground.SetTextures(new string[2] { "Textures/HUD/StatsAndEffects/StatBars/Bar_Shadow_Multiply.png", "Textures/HUD/StatsAndEffects/StatBars/Bar_Shadow_Normal.png" });
-			m_barForeground.BackgroundTexture = texture2;
+			m_barForeground.BackgroundTexture = barTexture;
 			Controls.Add(m_barForeground);
 			m_gainLayer = new MyGuiControlImage();
 			// Right-aligned at the inner right edge of the background, so the gain segment grows
@@ -106,7 +106,7 @@ namespace Medieval.GUI.Hud
 			m_gainLayer.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_RIGHT_AND_VERTICAL_TOP;
 			m_gainLayer.ColorMask = Color.White;
 			m_gainLayer.SetTextures(new string[2] { "Textures/HUD/StatsAndEffects/StatBars/Bar_Shadow_Multiply.png", "Textures/HUD/StatsAndEffects/StatBars/Bar_Shadow_Normal.png" });
-			m_gainLayer.BackgroundTexture = texture2;
+			m_gainLayer.BackgroundTexture = barTexture;
 			Controls.Add(m_gainLayer);
 			m_notchBar = new MyNotchBar();
 			m_notchBar.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP;
@@ -153,10 +153,10 @@ namespace Medieval.GUI.Hud
 			m_criticalIndicator.Visible = Definition.MainStat.CriticalRatio.HasValue || Definition.MainStat.CriticalValue.HasValue;
 			// Init requires the main stat id to be among the tracked stats. Otherwise the indexer
 			// throws.
-			MyEntityStat myEntityStat = m_trackedStats[Definition.MainStat.StatId];
+			MyEntityStat mainStat = m_trackedStats[Definition.MainStat.StatId];
 			// Draws the bar once straight away instead of waiting for the first change. UpdateBar
 			// ignores its arguments and reads the tracked stats directly.
-			UpdateBar(myEntityStat, myEntityStat.Current, myEntityStat.Current);
+			UpdateBar(mainStat, mainStat.Current, mainStat.Current);
 		}
 
 		public void Unregister()
@@ -172,80 +172,80 @@ namespace Medieval.GUI.Hud
 
 		private void UpdateBar(MyEntityStat stat, float oldValue, float newValue)
 		{
-			MyEntityStat myEntityStat = m_trackedStats[Definition.MainStat.StatId];
-			MyEntityStat myEntityStat2 = m_trackedStats[Definition.MainStat.ClampedStatId];
+			MyEntityStat mainStat = m_trackedStats[Definition.MainStat.StatId];
+			MyEntityStat clampedMainStat = m_trackedStats[Definition.MainStat.ClampedStatId];
 			// The capacity shown is the larger of the clamped max and the current value, so an
 			// overfilled stat still fits on the bar.
-			float num = MathHelper.Max((float)myEntityStat2.Max, myEntityStat.Current);
-			float num2 = num;
-			bool flag = true;
+			float barCapacity = MathHelper.Max((float)clampedMainStat.Max, mainStat.Current);
+			float totalCapacity = barCapacity;
+			bool widthFollowsCapacity = true;
 			// If the displayed capacity is larger than RelativeAtValue, the bar width is fixed at
 			// that value. The foreground then fills the whole width instead of growing past it.
-			if (Definition.Notches != null && Definition.Notches.RelativeAtValue.HasValue && num > Definition.Notches.RelativeAtValue.Value)
+			if (Definition.Notches != null && Definition.Notches.RelativeAtValue.HasValue && barCapacity > Definition.Notches.RelativeAtValue.Value)
 			{
-				num = Definition.Notches.RelativeAtValue.Value;
-				flag = false;
+				barCapacity = Definition.Notches.RelativeAtValue.Value;
+				widthFollowsCapacity = false;
 			}
 			// Stat units times Scale give pixels. Dividing by the optimal GUI width turns them
 			// into normalized GUI units.
-			float num3 = num * Definition.Scale / MyGuiConstants.GUI_OPTIMAL_SIZE.X;
-			float num4 = myEntityStat.Current * Definition.Scale / MyGuiConstants.GUI_OPTIMAL_SIZE.X;
-			if (!flag)
+			float barWidth = barCapacity * Definition.Scale / MyGuiConstants.GUI_OPTIMAL_SIZE.X;
+			float foregroundWidth = mainStat.Current * Definition.Scale / MyGuiConstants.GUI_OPTIMAL_SIZE.X;
+			if (!widthFollowsCapacity)
 			{
-				num4 = num3;
+				foregroundWidth = barWidth;
 			}
-			float num5 = 0f;
+			float gainWidth = 0f;
 			if (Definition.GainStat != null)
 			{
-				MyEntityStat myEntityStat3 = m_trackedStats[Definition.GainStat.StatId];
-				MyEntityStat myEntityStat4 = m_trackedStats[Definition.GainStat.ClampedStatId];
-				num2 += (float)myEntityStat3.Max;
-				float current = myEntityStat3.Current;
+				MyEntityStat gainStat = m_trackedStats[Definition.GainStat.StatId];
+				MyEntityStat clampedGainStat = m_trackedStats[Definition.GainStat.ClampedStatId];
+				totalCapacity += (float)gainStat.Max;
+				float current = gainStat.Current;
 				// The gain is clamped so that main max plus gain never exceeds the clamped gain
 				// max. With a main max of 100, a gain of 30 and a clamped max of 120, the gain
 				// becomes 20.
-				if ((float)myEntityStat.Max + current > (float)myEntityStat4.Max)
+				if ((float)mainStat.Max + current > (float)clampedGainStat.Max)
 				{
-					current = (float)myEntityStat4.Max - (float)myEntityStat.Max;
+					current = (float)clampedGainStat.Max - (float)mainStat.Max;
 				}
 				// A current value above max uses up part of the gain segment. With current 110,
 				// max 100 and gain 20, the segment shrinks to 10. It never goes below 0.
-				if (myEntityStat.Current > (float)myEntityStat.Max)
+				if (mainStat.Current > (float)mainStat.Max)
 				{
-					current = MathHelper.Max(0f, current - (myEntityStat.Current - (float)myEntityStat.Max));
+					current = MathHelper.Max(0f, current - (mainStat.Current - (float)mainStat.Max));
 				}
-				num5 = current * Definition.Scale / MyGuiConstants.GUI_OPTIMAL_SIZE.X;
+				gainWidth = current * Definition.Scale / MyGuiConstants.GUI_OPTIMAL_SIZE.X;
 			}
 			float x = m_barBackground.BackgroundTexture.LeftCenter.SizeGui.X;
 			float x2 = m_barBackground.BackgroundTexture.RightCenter.SizeGui.X;
 			// The control is the bar background plus 27 pixels, and as tall as the metal part.
 			// Setting SizePx triggers OnSizeChanged, which moves the children.
-			base.SizePx = new Vector2I(27 + (int)((x + num3 + num5 + x2) * MyGuiConstants.GUI_OPTIMAL_SIZE.X), m_mainPart.SizePx.Y);
-			m_barBackground.SizePx = new Vector2I((int)((x + num3 + num5 + x2) * MyGuiConstants.GUI_OPTIMAL_SIZE.X), 20);
-			Vector2I vector2I = m_barBackground.SizePx - (Vector2I)m_barBackground.BackgroundTexture.LeftTop.SizePx - (Vector2I)m_barBackground.BackgroundTexture.RightBottom.SizePx;
-			m_barForeground.SizePx = new Vector2I((int)(num4 * MyGuiConstants.GUI_OPTIMAL_SIZE.X), m_barBackground.SizePx.Y - (int)m_barBackground.BackgroundTexture.CenterTop.SizePx.Y - (int)m_barBackground.BackgroundTexture.CenterBottom.SizePx.Y);
-			m_barShadow.SizePx = new Vector2I(vector2I.X, m_barForeground.SizePx.Y);
+			base.SizePx = new Vector2I(27 + (int)((x + barWidth + gainWidth + x2) * MyGuiConstants.GUI_OPTIMAL_SIZE.X), m_mainPart.SizePx.Y);
+			m_barBackground.SizePx = new Vector2I((int)((x + barWidth + gainWidth + x2) * MyGuiConstants.GUI_OPTIMAL_SIZE.X), 20);
+			Vector2I innerSize = m_barBackground.SizePx - (Vector2I)m_barBackground.BackgroundTexture.LeftTop.SizePx - (Vector2I)m_barBackground.BackgroundTexture.RightBottom.SizePx;
+			m_barForeground.SizePx = new Vector2I((int)(foregroundWidth * MyGuiConstants.GUI_OPTIMAL_SIZE.X), m_barBackground.SizePx.Y - (int)m_barBackground.BackgroundTexture.CenterTop.SizePx.Y - (int)m_barBackground.BackgroundTexture.CenterBottom.SizePx.Y);
+			m_barShadow.SizePx = new Vector2I(innerSize.X, m_barForeground.SizePx.Y);
 			m_notchBar.Position = m_barShadow.Position;
 			m_notchBar.SizePx = m_barShadow.SizePx;
 			m_notchBar.Interval = MyGuiManager.GetNormalizedSizeFromScreenSize(new Vector2(25f * Definition.Scale, 0f)).X;
 			// When the width is fixed, the notch spacing is rescaled so notches still mark every
 			// 25 units of the full capacity. For example, 200 total units gives 200 / 25 = 8
 			// intervals across the fixed width.
-			if (!flag)
+			if (!widthFollowsCapacity)
 			{
-				m_notchBar.Interval = m_notchBar.Size.X / (num2 / 25f);
+				m_notchBar.Interval = m_notchBar.Size.X / (totalCapacity / 25f);
 			}
 			m_gainLayer.Position = new Vector2(m_barBackground.Position.X + m_barBackground.Size.X - x2, m_barForeground.Position.Y);
-			m_gainLayer.SizePx = new Vector2I((int)(num5 * MyGuiConstants.GUI_OPTIMAL_SIZE.X), m_barForeground.SizePx.Y);
+			m_gainLayer.SizePx = new Vector2I((int)(gainWidth * MyGuiConstants.GUI_OPTIMAL_SIZE.X), m_barForeground.SizePx.Y);
 			// The slider sits at the clamped max, measured from the inner left border and centred
 			// vertically on the background.
-			m_maxIndicator.PositionPx = m_barBackground.PositionPx + new Vector2I((int)m_barBackground.BackgroundTexture.LeftCenter.SizePx.X + (int)Math.Round((float)myEntityStat2.Max * Definition.Scale), (int)Math.Round((float)(int)m_barBackground.SizePx.Y / 2f));
+			m_maxIndicator.PositionPx = m_barBackground.PositionPx + new Vector2I((int)m_barBackground.BackgroundTexture.LeftCenter.SizePx.X + (int)Math.Round((float)clampedMainStat.Max * Definition.Scale), (int)Math.Round((float)m_barBackground.SizePx.Y / 2f));
 			if (m_criticalIndicator.Visible)
 			{
 				// CriticalValue takes precedence over CriticalRatio. The ratio is applied to the
 				// main stat's max.
-				float num6 = ((!Definition.MainStat.CriticalValue.HasValue) ? ((float)myEntityStat.Max * Definition.MainStat.CriticalRatio.Value) : Definition.MainStat.CriticalValue.Value);
-				m_criticalIndicator.PositionPx = m_barBackground.PositionPx + (Vector2I)m_barBackground.BackgroundTexture.LeftTop.SizePx + new Vector2I((int)Math.Round(num6 * Definition.Scale), m_barBackground.SizePx.Y - (int)m_barBackground.BackgroundTexture.LeftTop.SizePx.Y - (int)m_barBackground.BackgroundTexture.RightBottom.SizePx.Y);
+				float criticalValue = ((!Definition.MainStat.CriticalValue.HasValue) ? ((float)mainStat.Max * Definition.MainStat.CriticalRatio.Value) : Definition.MainStat.CriticalValue.Value);
+				m_criticalIndicator.PositionPx = m_barBackground.PositionPx + (Vector2I)m_barBackground.BackgroundTexture.LeftTop.SizePx + new Vector2I((int)Math.Round(criticalValue * Definition.Scale), m_barBackground.SizePx.Y - (int)m_barBackground.BackgroundTexture.LeftTop.SizePx.Y - (int)m_barBackground.BackgroundTexture.RightBottom.SizePx.Y);
 			}
 		}
 
@@ -254,11 +254,11 @@ namespace Medieval.GUI.Hud
 			base.OnSizeChanged();
 			// Children are positioned from the control's centre. This offset is the top-left
 			// corner in pixels.
-			int num = (int)Math.Round((float)(-0.5f * (float)base.SizePx.X));
-			int num2 = (int)Math.Round((float)(-0.5f * (float)base.SizePx.Y));
+			int leftPx = (int)Math.Round(-0.5f * (float)base.SizePx.X);
+			int topPx = (int)Math.Round(-0.5f * (float)base.SizePx.Y);
 			if (m_barBackground != null)
 			{
-				m_barBackground.PositionPx = new Vector2I(num + 26, num2 + 9);
+				m_barBackground.PositionPx = new Vector2I(leftPx + 26, topPx + 9);
 			}
 			if (m_barShadow != null)
 			{
@@ -276,11 +276,11 @@ namespace Medieval.GUI.Hud
 			}
 			if (m_mainPart != null)
 			{
-				m_mainPart.PositionPx = new Vector2I(num, 0);
+				m_mainPart.PositionPx = new Vector2I(leftPx, 0);
 			}
 			if (m_iconBackground != null)
 			{
-				m_iconBackground.PositionPx = new Vector2I(num + 17, -1);
+				m_iconBackground.PositionPx = new Vector2I(leftPx + 17, -1);
 			}
 			if (m_statIcon != null)
 			{
@@ -297,10 +297,10 @@ namespace Medieval.GUI.Hud
 			if (m_outline != null)
 			{
 				Vector2 positionAbsoluteTopLeft = m_barBackground.GetPositionAbsoluteTopLeft();
-				Vector2 vector = new Vector2(4f, 4f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
+				Vector2 outlineMargin = new Vector2(4f, 4f) / MyGuiConstants.GUI_OPTIMAL_SIZE;
 				// The outline is drawn before the children so that it sits behind the bar. It
 				// extends 4 optimal-size pixels past each edge.
-				m_outline.Draw(positionAbsoluteTopLeft - vector, m_barBackground.Size + 2f * vector, Color.White, 1f);
+				m_outline.Draw(positionAbsoluteTopLeft - outlineMargin, m_barBackground.Size + 2f * outlineMargin, Color.White, 1f);
 			}
 			if (Definition.Arrows != null)
 			{
@@ -313,57 +313,57 @@ namespace Medieval.GUI.Hud
 
 		private void UpdateArrows(float scale)
 		{
-			if (!m_lastValue.TryGetValue(Definition.MainStat.StatId, out var value))
+			if (!m_lastValue.TryGetValue(Definition.MainStat.StatId, out var previousValue))
 			{
-				value = 0f;
+				previousValue = 0f;
 			}
-			List<float> value2 = null;
-			if (!m_trackedDeltas.TryGetValue(Definition.MainStat.StatId, out value2))
+			List<float> deltaHistory = null;
+			if (!m_trackedDeltas.TryGetValue(Definition.MainStat.StatId, out deltaHistory))
 			{
-				value2 = (m_trackedDeltas[Definition.MainStat.StatId] = new List<float>());
+				deltaHistory = (m_trackedDeltas[Definition.MainStat.StatId] = new List<float>());
 			}
-			MyEntityStat myEntityStat = m_trackedStats[Definition.MainStat.StatId];
+			MyEntityStat mainStat = m_trackedStats[Definition.MainStat.StatId];
 			// Change since the previous draw of this stat. The history is kept in static
 			// dictionaries keyed by stat id, so every control showing the same stat shares one
 			// history and one last value.
-			float num = myEntityStat - value;
-			m_lastValue[Definition.MainStat.StatId] = myEntityStat;
-			value2.Add(num);
+			float frameDelta = mainStat - previousValue;
+			m_lastValue[Definition.MainStat.StatId] = mainStat;
+			deltaHistory.Add(frameDelta);
 			// Keeps a sliding window of the last TRACKED_FRAMES deltas, one added per Draw call.
 			// The arrows therefore follow the average change per drawn frame, not per second.
-			if (value2.Count > TRACKED_FRAMES)
+			if (deltaHistory.Count > TRACKED_FRAMES)
 			{
-				value2.RemoveAt(0);
+				deltaHistory.RemoveAt(0);
 			}
-			float num2 = 0f;
-			if (value2.Count > 0)
+			float averageDelta = 0f;
+			if (deltaHistory.Count > 0)
 			{
-				foreach (float item in value2)
+				foreach (float item in deltaHistory)
 				{
-					num2 += item;
+					averageDelta += item;
 				}
-				num2 /= (float)value2.Count;
+				averageDelta /= (float)deltaHistory.Count;
 			}
-			int num3 = 0;
+			int litArrowCount = 0;
 			// A zero average lights no arrows. Any non-zero average lights at least one. With
 			// scale 0.5 and an average of -1.2, 1 + 2 = 3 down arrows light up. The loop stops at
 			// m_effectArrow.Length, so at most five can light.
-			if (num2 != 0f)
+			if (averageDelta != 0f)
 			{
-				num3 = 1 + (int)(Math.Abs(num2) / scale);
+				litArrowCount = 1 + (int)(Math.Abs(averageDelta) / scale);
 			}
-			int num4 = (int)Math.Round((float)(-0.5f * (float)base.SizePx.X));
-			int num5 = (int)Math.Round((float)(-0.5f * (float)base.SizePx.Y));
-			// num3 is never negative here. The direction comes only from the sign of num2.
-			num3 = Math.Abs(num3);
+			int leftPx = (int)Math.Round(-0.5f * (float)base.SizePx.X);
+			int topPx = (int)Math.Round(-0.5f * (float)base.SizePx.Y);
+			// litArrowCount is never negative here. The direction comes only from the sign of averageDelta.
+			litArrowCount = Math.Abs(litArrowCount);
 			for (int i = 0; i < m_effectArrow.Length; i++)
 			{
-				m_effectArrow[i].PositionPx = new Vector2I(num4 + 33 + (int)((float)m_effectArrow[i].SizePx.X / 2f) + i * (m_effectArrow[i].SizePx.X + 1), num5 + 2 + (int)((float)m_effectArrow[i].SizePx.Y / 2f));
+				m_effectArrow[i].PositionPx = new Vector2I(leftPx + 33 + (int)((float)m_effectArrow[i].SizePx.X / 2f) + i * (m_effectArrow[i].SizePx.X + 1), topPx + 2 + (int)((float)m_effectArrow[i].SizePx.Y / 2f));
 				// An average of exactly zero falls into this branch, so the unlit arrows show as
 				// up arrows.
-				if (num2 >= 0f)
+				if (averageDelta >= 0f)
 				{
-					if (i < num3)
+					if (i < litArrowCount)
 					{
 						m_effectArrow[i].BackgroundTexture = m_arrowUpActive;
 					}
@@ -372,7 +372,7 @@ namespace Medieval.GUI.Hud
 						m_effectArrow[i].BackgroundTexture = m_arrowUp;
 					}
 				}
-				else if (i < num3)
+				else if (i < litArrowCount)
 				{
 					m_effectArrow[i].BackgroundTexture = m_arrowDownActive;
 				}
