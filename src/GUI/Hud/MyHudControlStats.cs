@@ -71,14 +71,14 @@ namespace Medieval.GUI.Hud
             base.Update();
             if (m_nameLabel != null)
             {
-                Vector2 vector2 = -0.5f * Size;
-                m_nameLabel.Position = vector2 - new Vector2(0.0f, 0.01f);
+                Vector2 topLeft = -0.5f * Size;
+                m_nameLabel.Position = topLeft - new Vector2(0.0f, 0.01f);
             }
             // Flag whether the debug draw setting has changed since the last frame. A change
             // alters which effects are shown, so the panel must rebuild.
-            bool flag = m_debugEnabled != MyDebugDrawSettings.ENABLE_DEBUG_DRAW;
+            bool debugDrawChanged = m_debugEnabled != MyDebugDrawSettings.ENABLE_DEBUG_DRAW;
             m_debugEnabled = MyDebugDrawSettings.ENABLE_DEBUG_DRAW;
-            if (!AllowOtherTargets && m_trackedStatComponent?.Entity != MySession.Static.LocalCharacter || flag)
+            if (!AllowOtherTargets && m_trackedStatComponent?.Entity != MySession.Static.LocalCharacter || debugDrawChanged)
             {
                 // A null target or a wrong target is replaced by the local character. When only
                 // the debug setting changed, the same component is set to null and then back
@@ -111,8 +111,8 @@ namespace Medieval.GUI.Hud
                     {
                         // Remaining fraction of the duration. For example, 3s elapsed of a 12s
                         // duration gives 0.75. The clamp keeps overdue effects at 0.
-                        float num = 1f - (float)(userData.TimeSinceActivation.TotalSeconds / userData.Definition.Duration.Value.TotalSeconds);
-                        control.Ratio = MathHelper.Clamp(num, 0.0f, 1f);
+                        float remainingRatio = 1f - (float)(userData.TimeSinceActivation.TotalSeconds / userData.Definition.Duration.Value.TotalSeconds);
+                        control.Ratio = MathHelper.Clamp(remainingRatio, 0.0f, 1f);
                     }
                 }
             }
@@ -126,13 +126,13 @@ namespace Medieval.GUI.Hud
         protected override void OnSizeChanged()
         {
             base.OnSizeChanged();
-            Vector2 vector2_1 = -0.5f * Size;
+            Vector2 barPosition = -0.5f * Size;
             foreach (MyHudControlStat trackedStat in m_trackedStats)
             {
-                trackedStat.Position = vector2_1;
+                trackedStat.Position = barPosition;
                 // Stack the bars vertically with a gap of 0.001 between them, the same gap used
                 // when they are first created.
-                vector2_1.Y += trackedStat.Size.Y + 1f / 1000f;
+                barPosition.Y += trackedStat.Size.Y + 1f / 1000f;
             }
             GetEnvelopingSize();
             // Use the same ordering as RecreateBuffs so the icons keep their order after a resize.
@@ -142,14 +142,14 @@ namespace Medieval.GUI.Hud
                 MyEntityEffect userData2 = e2.UserData as MyEntityEffect;
                 return CompareEffects(userData1, userData2);
             });
-            int num = 0;
+            int effectIndex = 0;
             // Effect icons begin at the bottom-left corner and run rightward, one icon width
             // apart.
-            Vector2 vector2_2 = new Vector2(-0.5f * Size.X, 0.5f * Size.Y);
+            Vector2 effectRowStart = new Vector2(-0.5f * Size.X, 0.5f * Size.Y);
             foreach (MyGuiControlBase effect in m_effects)
             {
-                Vector2 vector2_3 = vector2_2 + new Vector2(effect.Size.X * num++, 0.0f);
-                effect.Position = vector2_3;
+                Vector2 effectPosition = effectRowStart + new Vector2(effect.Size.X * effectIndex++, 0.0f);
+                effect.Position = effectPosition;
             }
         }
 
@@ -169,8 +169,8 @@ namespace Medieval.GUI.Hud
             Controls.Clear();
             if (m_trackedStatComponent == null)
                 return;
-            Vector2 vector2_1 = -0.5f * Size;
-            string[] strArray = new string[3]
+            Vector2 barPosition = -0.5f * Size;
+            string[] barStyles = new string[3]
             {
         "StatBar_1",
         "StatBar_2",
@@ -179,7 +179,7 @@ namespace Medieval.GUI.Hud
             m_nameLabel = new MyGuiControlLabel();
             m_nameLabel.ApplyStyle(MyStringId.GetOrCompute("QuestInformationName"));
             m_nameLabel.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_BOTTOM;
-            m_nameLabel.Position = vector2_1 - new Vector2(0.0f, 0.01f);
+            m_nameLabel.Position = barPosition - new Vector2(0.0f, 0.01f);
             // DisplayName takes precedence. The fallback is used only when DisplayName is null.
             // Blank text then falls through to the unknown-target string.
             m_nameLabel.Text = m_trackedStatComponent.Entity.DisplayName ?? m_trackedStatComponent.Entity.DisplayNameText;
@@ -189,45 +189,45 @@ namespace Medieval.GUI.Hud
             // always the local character.
             m_nameLabel.Visible = AllowOtherTargets;
             Controls.Add(m_nameLabel);
-            foreach (MyHudStatDefinition ofType in MyDefinitionManager.GetOfType<MyHudStatDefinition>())
+            foreach (MyHudStatDefinition statDefinition in MyDefinitionManager.GetOfType<MyHudStatDefinition>())
             {
                 Dictionary<MyStringHash, MyEntityStat> stats = new Dictionary<MyStringHash, MyEntityStat>(MyStringHash.Comparer);
                 MyEntityStat stat = null;
                 // If any required stat is missing, the whole definition is skipped and it gets no
                 // bar.
-                if (ofType.MainStat != null)
+                if (statDefinition.MainStat != null)
                 {
-                    if (!m_trackedStatComponent.TryGetStat(ofType.MainStat.StatId, out stat))
+                    if (!m_trackedStatComponent.TryGetStat(statDefinition.MainStat.StatId, out stat))
                         continue;
-                    stats[ofType.MainStat.StatId] = stat;
-                    if (!m_trackedStatComponent.TryGetStat(ofType.MainStat.ClampedStatId, out stat))
+                    stats[statDefinition.MainStat.StatId] = stat;
+                    if (!m_trackedStatComponent.TryGetStat(statDefinition.MainStat.ClampedStatId, out stat))
                         continue;
-                    stats[ofType.MainStat.ClampedStatId] = stat;
+                    stats[statDefinition.MainStat.ClampedStatId] = stat;
                 }
-                if (ofType.GainStat != null)
+                if (statDefinition.GainStat != null)
                 {
-                    if (!m_trackedStatComponent.TryGetStat(ofType.GainStat.StatId, out stat))
+                    if (!m_trackedStatComponent.TryGetStat(statDefinition.GainStat.StatId, out stat))
                         continue;
-                    stats[ofType.GainStat.StatId] = stat;
-                    if (!m_trackedStatComponent.TryGetStat(ofType.GainStat.ClampedStatId, out stat))
+                    stats[statDefinition.GainStat.StatId] = stat;
+                    if (!m_trackedStatComponent.TryGetStat(statDefinition.GainStat.ClampedStatId, out stat))
                         continue;
-                    stats[ofType.GainStat.ClampedStatId] = stat;
+                    stats[statDefinition.GainStat.ClampedStatId] = stat;
                 }
-                MyHudControlStat myHudControlStat = new MyHudControlStat();
-                myHudControlStat.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP;
-                myHudControlStat.Position = vector2_1;
-                myHudControlStat.Size = new Vector2(0.1f, 0.02f);
-                myHudControlStat.SizeChanged += statControl_SizeChanged;
+                MyHudControlStat barControl = new MyHudControlStat();
+                barControl.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP;
+                barControl.Position = barPosition;
+                barControl.Size = new Vector2(0.1f, 0.02f);
+                barControl.SizeChanged += statControl_SizeChanged;
                 // Bar styles cycle through the three names by index. For example, the fourth bar
                 // reuses StatBar_1.
-                myHudControlStat.Init(ofType, stats, strArray[m_trackedStats.Count % strArray.Length]);
-                MyTooltip myTooltip = new MyTooltip();
-                myTooltip.AddTitle(ofType.DisplayNameText);
-                myTooltip.AddLine(ofType.DescriptionText);
-                myHudControlStat.SetToolTip(myTooltip);
-                m_trackedStats.Add(myHudControlStat);
-                Controls.Add(myHudControlStat);
-                vector2_1.Y += myHudControlStat.Size.Y + 1f / 1000f;
+                barControl.Init(statDefinition, stats, barStyles[m_trackedStats.Count % barStyles.Length]);
+                MyTooltip barTooltip = new MyTooltip();
+                barTooltip.AddTitle(statDefinition.DisplayNameText);
+                barTooltip.AddLine(statDefinition.DescriptionText);
+                barControl.SetToolTip(barTooltip);
+                m_trackedStats.Add(barControl);
+                Controls.Add(barControl);
+                barPosition.Y += barControl.Size.Y + 1f / 1000f;
             }
             RecreateBuffs();
             Vector2 envelopingSize = GetEnvelopingSize();
@@ -268,21 +268,21 @@ namespace Medieval.GUI.Hud
             foreach (MyEffectControl effect in m_effects)
                 Controls.Remove(effect);
             m_effects.Clear();
-            int num = 0;
-            float x = 0.0325f;
+            int iconIndex = 0;
+            float iconHeight = 0.0325f;
             // Icons are 0.0325 tall and 0.0325 / 1.3333 ≈ 0.0244 wide, giving a width-to-height
             // ratio of 3:4.
-            Vector2 vector2_1 = new Vector2(x / 1.33333337306976f, x);
-            Vector2 vector2_2 = new Vector2(-0.5f * Size.X, 0.5f * Size.Y);
-            List<MyEntityEffect> myEntityEffectList = new List<MyEntityEffect>(m_effectCache.Values);
-            myEntityEffectList.Sort(new Comparison<MyEntityEffect>(CompareEffects));
-            foreach (MyEntityEffect effect in myEntityEffectList)
+            Vector2 iconSize = new Vector2(iconHeight / 1.33333337306976f, iconHeight);
+            Vector2 rowStart = new Vector2(-0.5f * Size.X, 0.5f * Size.Y);
+            List<MyEntityEffect> sortedEffects = new List<MyEntityEffect>(m_effectCache.Values);
+            sortedEffects.Sort(new Comparison<MyEntityEffect>(CompareEffects));
+            foreach (MyEntityEffect effect in sortedEffects)
             {
                 // Hidden effects appear only while debug draw is on. Inactive ones are skipped,
                 // and so leave no gap in the row.
                 if ((effect.Definition.Public || MyDebugDrawSettings.ENABLE_DEBUG_DRAW) && effect.IsActive)
                 {
-                    Vector2 vector2_3 = vector2_2 + new Vector2(vector2_1.X * num++, 0.0f);
+                    Vector2 iconPosition = rowStart + new Vector2(iconSize.X * iconIndex++, 0.0f);
                     string[] icons = effect.Definition.Icons;
                     // Effects without icons fall back to a generic center icon.
                     if (icons == null)
@@ -290,27 +290,27 @@ namespace Medieval.GUI.Hud
                         {
               "Textures\\HUD\\StatsAndEffects\\Stats_Center.png"
                         };
-                    MyEffectControl myEffectControl = new MyEffectControl(icons, effect.Definition.EffectType);
-                    myEffectControl.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_BOTTOM;
-                    myEffectControl.Position = vector2_3;
-                    myEffectControl.Size = vector2_1;
-                    myEffectControl.UserData = effect;
-                    string text = effect.Definition.DisplayNameText;
+                    MyEffectControl effectControl = new MyEffectControl(icons, effect.Definition.EffectType);
+                    effectControl.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_BOTTOM;
+                    effectControl.Position = iconPosition;
+                    effectControl.Size = iconSize;
+                    effectControl.UserData = effect;
+                    string tooltipTitle = effect.Definition.DisplayNameText;
                     // A blank display name falls back to the definition id, so every tooltip has a
                     // title.
-                    if (string.IsNullOrWhiteSpace(text))
-                        text = effect.Definition.Id.ToString();
-                    MyTooltip myTooltip = new MyTooltip();
-                    myTooltip.AddTitle(text);
-                    myTooltip.AddLine(effect.Definition.DescriptionText);
-                    myEffectControl.SetToolTip(myTooltip);
+                    if (string.IsNullOrWhiteSpace(tooltipTitle))
+                        tooltipTitle = effect.Definition.Id.ToString();
+                    MyTooltip effectTooltip = new MyTooltip();
+                    effectTooltip.AddTitle(tooltipTitle);
+                    effectTooltip.AddLine(effect.Definition.DescriptionText);
+                    effectControl.SetToolTip(effectTooltip);
                     if (effect.Definition.Duration.HasValue)
                     {
-                        float num2 = 1f - (float)(effect.TimeSinceActivation.TotalSeconds / effect.Definition.Duration.Value.TotalSeconds);
-                        myEffectControl.Ratio = MathHelper.Clamp(num2, 0.0f, 1f);
+                        float remainingRatio = 1f - (float)(effect.TimeSinceActivation.TotalSeconds / effect.Definition.Duration.Value.TotalSeconds);
+                        effectControl.Ratio = MathHelper.Clamp(remainingRatio, 0.0f, 1f);
                     }
-                    Controls.Add(myEffectControl);
-                    m_effects.Add(myEffectControl);
+                    Controls.Add(effectControl);
+                    m_effects.Add(effectControl);
                 }
             }
         }
@@ -321,12 +321,12 @@ namespace Medieval.GUI.Hud
         /// </summary>
         private int CompareEffects(MyEntityEffect effect1, MyEntityEffect effect2)
         {
-            int num1 = effect1.Definition.EffectType.CompareTo(effect2.Definition.EffectType);
-            if (num1 != 0)
-                return num1;
-            double num2 = effect1.Definition.Duration.HasValue ? effect1.Definition.Duration.Value.TotalSeconds : double.MaxValue;
-            double num3 = effect2.Definition.Duration.HasValue ? effect2.Definition.Duration.Value.TotalSeconds : double.MaxValue;
-            return num2.CompareTo(num3);
+            int typeOrder = effect1.Definition.EffectType.CompareTo(effect2.Definition.EffectType);
+            if (typeOrder != 0)
+                return typeOrder;
+            double duration1 = effect1.Definition.Duration.HasValue ? effect1.Definition.Duration.Value.TotalSeconds : double.MaxValue;
+            double duration2 = effect2.Definition.Duration.HasValue ? effect2.Definition.Duration.Value.TotalSeconds : double.MaxValue;
+            return duration1.CompareTo(duration2);
         }
 
         private void m_statComponent_OnEffectRemoved(
