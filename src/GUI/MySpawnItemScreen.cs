@@ -97,16 +97,16 @@ namespace Medieval.GUI
 				}
 				m_comboboxStyle = MyGuiSkinManager.Skin.DefaultCombobox;
 				m_listboxStyle = (MyListboxStyle)MyGuiSkinManager.Skin.DefaultListbox;
-				MyGuiControlListbox.StyleDefinition value;
-				if (MyGuiSkinManager.Skin.ListboxStyles.TryGetValue(MyStringId.GetOrCompute("BindingsListBox"), out value))
+				MyGuiControlListbox.StyleDefinition bindingsListboxStyle;
+				if (MyGuiSkinManager.Skin.ListboxStyles.TryGetValue(MyStringId.GetOrCompute("BindingsListBox"), out bindingsListboxStyle))
 				{
-					m_listboxStyle = (MyListboxStyle)value;
+					m_listboxStyle = (MyListboxStyle)bindingsListboxStyle;
 				}
 			}
 			base.Size = new Vector2(600f, MyGuiConstants.GUI_OPTIMAL_SIZE.Y) / MyGuiConstants.GUI_OPTIMAL_SIZE;
 			m_position = new Vector2(MyGuiManager.GetMaxMouseCoord().X - 0.18f, 0.5f);
 			base.BackgroundColor = MyGuiConstants.SCREEN_BACKGROUND_COLOR;
-			MyResearchComponent myResearchComponent = MySession.Static.LocalCharacter.Get<MyResearchComponent>();
+			MyResearchComponent researchComponent = MySession.Static.LocalCharacter.Get<MyResearchComponent>();
 			foreach (MyInventoryItemDefinition item in MyDefinitionManager.GetOfType<MyInventoryItemDefinition>())
 			{
 				if (!item.Public && !MyFakes.ENABLE_NON_PUBLIC_BLOCKS)
@@ -117,10 +117,10 @@ namespace Medieval.GUI
 				{
 					continue;
 				}
-				MyBlockDefinition myBlockDefinition = MyDefinitionManager.Get<MyBlockDefinition>(item.Id);
+				MyBlockDefinition blockDefinition = MyDefinitionManager.Get<MyBlockDefinition>(item.Id);
 				// Hidden blocks are listed only when research allows the local character to use
 				// them; with no research component they are always left out.
-				if (myBlockDefinition != null && !myBlockDefinition.Visible && (myResearchComponent == null || !myResearchComponent.CanUse(item.Id)))
+				if (blockDefinition != null && !blockDefinition.Visible && (researchComponent == null || !researchComponent.CanUse(item.Id)))
 				{
 					continue;
 				}
@@ -147,13 +147,13 @@ namespace Medieval.GUI
 				{
 					key = ItemCategories.Generic;
 				}
-				List<MyInventoryItemDefinition> value2 = null;
-				if (!m_definitions.TryGetValue(key, out value2))
+				List<MyInventoryItemDefinition> categoryItems = null;
+				if (!m_definitions.TryGetValue(key, out categoryItems))
 				{
-					value2 = new List<MyInventoryItemDefinition>();
-					m_definitions[key] = value2;
+					categoryItems = new List<MyInventoryItemDefinition>();
+					m_definitions[key] = categoryItems;
 				}
-				value2.Add(item);
+				categoryItems.Add(item);
 			}
 			foreach (KeyValuePair<ItemCategories, List<MyInventoryItemDefinition>> definition in m_definitions)
 			{
@@ -164,26 +164,26 @@ namespace Medieval.GUI
 			RecreateControls(true);
 			// The selection is copied first because selecting a category below clears
 			// m_selectedItems through OnCategorySelected.
-			List<int> list = new List<int>(m_selectedItems);
-			int num = 0;
+			List<int> savedSelection = new List<int>(m_selectedItems);
+			int categoryIndex = 0;
 			// Falls back to the first category if the remembered one is out of range for the
 			// combobox.
 			if (m_categoryCombo.GetItemsCount() > (int)m_selectedCategory)
 			{
-				num = (int)m_selectedCategory;
+				categoryIndex = (int)m_selectedCategory;
 			}
-			m_categoryCombo.SelectItemByIndex(num);
+			m_categoryCombo.SelectItemByIndex(categoryIndex);
 			base.CanHideOthers = false;
-			if (list.Count > 0)
+			if (savedSelection.Count > 0)
 			{
 				m_itemList.SelectedItems.Clear();
-				foreach (int item2 in list)
+				foreach (int itemIndex in savedSelection)
 				{
 					// Stored indexes are only meaningful for the list as filled now; indexes past
 					// its end are dropped rather than throwing.
-					if (item2 >= 0 && item2 < m_itemList.Items.Count)
+					if (itemIndex >= 0 && itemIndex < m_itemList.Items.Count)
 					{
-						m_itemList.SelectedItems.Add(m_itemList.Items[item2]);
+						m_itemList.SelectedItems.Add(m_itemList.Items[itemIndex]);
 					}
 				}
 			}
@@ -193,43 +193,43 @@ namespace Medieval.GUI
 		public override void RecreateControls(bool constructor)
 		{
 			base.RecreateControls(constructor);
-			MyGuiCompositeTexture texture = null;
-			if (!MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarThumb"), out texture))
+			MyGuiCompositeTexture thumbTexture = null;
+			if (!MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarThumb"), out thumbTexture))
 			{
-				texture = MyGuiConstants.TEXTURE_SCROLLBAR_V_THUMB;
+				thumbTexture = MyGuiConstants.TEXTURE_SCROLLBAR_V_THUMB;
 			}
-			MyGuiCompositeTexture texture2 = null;
-			if (!MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarThumbHighlight"), out texture2))
+			MyGuiCompositeTexture thumbHighlightTexture = null;
+			if (!MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarThumbHighlight"), out thumbHighlightTexture))
 			{
-				texture2 = MyGuiConstants.TEXTURE_SCROLLBAR_V_THUMB_HIGHLIGHT;
+				thumbHighlightTexture = MyGuiConstants.TEXTURE_SCROLLBAR_V_THUMB_HIGHLIGHT;
 			}
-			MyGuiCompositeTexture texture3 = null;
-			if (!MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarBackground"), out texture3))
+			MyGuiCompositeTexture scrollbarBackgroundTexture = null;
+			if (!MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("BookVScrollbarBackground"), out scrollbarBackgroundTexture))
 			{
-				texture3 = MyGuiConstants.TEXTURE_SCROLLBAR_V_BACKGROUND;
+				scrollbarBackgroundTexture = MyGuiConstants.TEXTURE_SCROLLBAR_V_BACKGROUND;
 			}
-			MyLayoutVertical myLayoutVertical = new MyLayoutVertical(this, 35f);
-			myLayoutVertical.Advance(20f);
-			myLayoutVertical.Advance(20f);
-			MyGuiControlLabel myGuiControlLabel2 = new MyGuiControlLabel(null, null, MyTexts.GetString(MyMedievalTexts.ScreenSpawn_Items), null, 1f, null, MyStringId.GetOrCompute("TitleLabel"));
-			myGuiControlLabel2.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_CENTER;
-			myLayoutVertical.Add(myGuiControlLabel2, MyAlignH.Center);
-			myLayoutVertical.Advance(12f);
-			myGuiControlLabel2 = new MyGuiControlLabel(null, null, MyTexts.GetString(MyMedievalTexts.ScreenSpawn_ItemAmount));
-			myGuiControlLabel2.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_CENTER;
-			myGuiControlLabel2.ApplyStyle(m_labelStyle);
-			myLayoutVertical.Add(myGuiControlLabel2, MyAlignH.Left);
+			MyLayoutVertical layout = new MyLayoutVertical(this, 35f);
+			layout.Advance(20f);
+			layout.Advance(20f);
+			MyGuiControlLabel captionLabel = new MyGuiControlLabel(null, null, MyTexts.GetString(MyMedievalTexts.ScreenSpawn_Items), null, 1f, null, MyStringId.GetOrCompute("TitleLabel"));
+			captionLabel.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_CENTER;
+			layout.Add(captionLabel, MyAlignH.Center);
+			layout.Advance(12f);
+			captionLabel = new MyGuiControlLabel(null, null, MyTexts.GetString(MyMedievalTexts.ScreenSpawn_ItemAmount));
+			captionLabel.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_CENTER;
+			captionLabel.ApplyStyle(m_labelStyle);
+			layout.Add(captionLabel, MyAlignH.Left);
 			// The textbox takes at most 4 digits, so typed values stay below 10000 before
 			// clamping.
-			MyGuiControlTextbox item = (m_amountTextbox = new MyGuiControlTextbox(null, m_amount.ToString(), 4, null, 1f, MyGuiControlTextboxType.DigitsOnly));
-			myLayoutVertical.Add(item, MyAlignH.Center);
+			MyGuiControlTextbox amountTextbox = (m_amountTextbox = new MyGuiControlTextbox(null, m_amount.ToString(), 4, null, 1f, MyGuiControlTextboxType.DigitsOnly));
+			layout.Add(amountTextbox, MyAlignH.Center);
 			m_amountTextbox.SetToolTip(string.Format(MyTexts.GetString(MyMedievalTexts.ScreenSpawn_ItemAmountTooltip), 1, 1000));
-			myLayoutVertical.Advance(20f);
+			layout.Advance(20f);
 			m_amountTextbox.TextChanged += OnAmountTextChanged;
-			myGuiControlLabel2 = new MyGuiControlLabel(null, null, MyTexts.GetString(MyMedievalTexts.ScreenSpawn_ItemType));
-			myGuiControlLabel2.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_CENTER;
-			myGuiControlLabel2.ApplyStyle(m_labelStyle);
-			myLayoutVertical.Add(myGuiControlLabel2, MyAlignH.Left);
+			captionLabel = new MyGuiControlLabel(null, null, MyTexts.GetString(MyMedievalTexts.ScreenSpawn_ItemType));
+			captionLabel.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_CENTER;
+			captionLabel.ApplyStyle(m_labelStyle);
+			layout.Add(captionLabel, MyAlignH.Left);
 			m_categoryCombo = new MyGuiControlCombobox();
 			m_categoryCombo.Size = new Vector2(m_amountTextbox.Size.X, m_categoryCombo.Size.Y);
 			m_categoryCombo.ApplyStyle(m_comboboxStyle);
@@ -239,15 +239,15 @@ namespace Medieval.GUI
 			Array values = Enum.GetValues(typeof(ItemCategories));
 			for (int i = 0; i < values.Length; i++)
 			{
-				ItemCategories itemCategories = (ItemCategories)i;
-				m_categoryCombo.AddItem(i, itemCategories.ToString());
+				ItemCategories itemCategory = (ItemCategories)i;
+				m_categoryCombo.AddItem(i, itemCategory.ToString());
 			}
-			myLayoutVertical.Add(m_categoryCombo, MyAlignH.Center);
-			myLayoutVertical.Advance(20f);
-			myGuiControlLabel2 = new MyGuiControlLabel(null, null, MyTexts.GetString(MyMedievalTexts.ScreenSpawn_Items));
-			myGuiControlLabel2.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_CENTER;
-			myGuiControlLabel2.ApplyStyle(m_labelStyle);
-			myLayoutVertical.Add(myGuiControlLabel2, MyAlignH.Left);
+			layout.Add(m_categoryCombo, MyAlignH.Center);
+			layout.Advance(20f);
+			captionLabel = new MyGuiControlLabel(null, null, MyTexts.GetString(MyMedievalTexts.ScreenSpawn_Items));
+			captionLabel.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_CENTER;
+			captionLabel.ApplyStyle(m_labelStyle);
+			layout.Add(captionLabel, MyAlignH.Left);
 			m_itemList = new MyListbox(null, new Vector2(m_amountTextbox.Size.X, 0.64f), m_listboxStyle)
 			{
 				AdditiveSelect = false,
@@ -255,26 +255,26 @@ namespace Medieval.GUI
 			};
 			m_itemList.ItemsSelected += m_itemList_ItemsSelected;
 			m_itemList.ItemDoubleClicked += m_itemList_ItemDoubleClicked;
-			m_itemList.ApplyScrollbarStyle(texture, texture2, texture3, new Color(255, 225, 178));
+			m_itemList.ApplyScrollbarStyle(thumbTexture, thumbHighlightTexture, scrollbarBackgroundTexture, new Color(255, 225, 178));
 			m_itemList.ScrollbarOffset = new Vector2(-0.01f, 0.015f);
 			m_itemList.ScrollbarSizeAdjustment = -0.03f;
-			myLayoutVertical.Add(m_itemList, MyAlignH.Center);
-			myLayoutVertical.Advance(20f);
-			Vector2 bACK_BUTTON_SIZE = MyGuiConstants.BACK_BUTTON_SIZE;
-			m_spawnButton = new MyGuiControlImageButton("Button", null, bACK_BUTTON_SIZE, null, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, null, MyTexts.Get(MyMedievalTexts.ScreenSpawn_Spawn), 1f, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, MyGuiControlHighlightType.WHEN_ACTIVE, delegate
+			layout.Add(m_itemList, MyAlignH.Center);
+			layout.Advance(20f);
+			Vector2 buttonSize = MyGuiConstants.BACK_BUTTON_SIZE;
+			m_spawnButton = new MyGuiControlImageButton("Button", null, buttonSize, null, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, null, MyTexts.Get(MyMedievalTexts.ScreenSpawn_Spawn), 1f, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, MyGuiControlHighlightType.WHEN_ACTIVE, delegate
 			{
 				OnSpawnClicked(null);
 			}, GuiSounds.None, null, false, null, m_buttonStyle);
-			m_addButton = new MyGuiControlImageButton("Button", null, bACK_BUTTON_SIZE, null, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, null, MyTexts.Get(MyMedievalTexts.ScreenSpawn_AddToInventory), 1f, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, MyGuiControlHighlightType.WHEN_ACTIVE, delegate
+			m_addButton = new MyGuiControlImageButton("Button", null, buttonSize, null, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, null, MyTexts.Get(MyMedievalTexts.ScreenSpawn_AddToInventory), 1f, MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, MyGuiControlHighlightType.WHEN_ACTIVE, delegate
 			{
 				OnAddClicked(null);
 			}, GuiSounds.None, null, false, null, m_buttonStyle);
-			myLayoutVertical.Add(m_spawnButton, m_addButton);
-			MyGuiControlLabel myGuiControlLabel3 = (m_errorLabel = new MyGuiControlLabel(null, null, MyTexts.GetString(MyMedievalTexts.ScreenSpawn_ItemInvalidAmount)));
-			myGuiControlLabel3.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_CENTER;
-			myLayoutVertical.Add(myGuiControlLabel3, MyAlignH.Left);
-			myGuiControlLabel3.ApplyStyle(m_labelStyle);
-			myGuiControlLabel3.Visible = false;
+			layout.Add(m_spawnButton, m_addButton);
+			MyGuiControlLabel errorLabel = (m_errorLabel = new MyGuiControlLabel(null, null, MyTexts.GetString(MyMedievalTexts.ScreenSpawn_ItemInvalidAmount)));
+			errorLabel.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_CENTER;
+			layout.Add(errorLabel, MyAlignH.Left);
+			errorLabel.ApplyStyle(m_labelStyle);
+			errorLabel.Visible = false;
 		}
 
 		private void m_itemList_ItemDoubleClicked(MyListbox obj)
@@ -282,15 +282,15 @@ namespace Medieval.GUI
 			OnAddClicked(null);
 		}
 
-		private void m_itemList_ItemsSelected(MyListbox obj)
+		private void m_itemList_ItemsSelected(MyListbox listbox)
 		{
 			// Selection is stored as list indexes, not items, so it can be restored after the list
 			// is rebuilt.
 			m_selectedItems.Clear();
-			foreach (MyListbox.Item selectedItem in obj.SelectedItems)
+			foreach (MyListbox.Item selectedItem in listbox.SelectedItems)
 			{
-				int item = obj.Items.IndexOf(selectedItem);
-				m_selectedItems.Add(item);
+				int index = listbox.Items.IndexOf(selectedItem);
+				m_selectedItems.Add(index);
 			}
 		}
 
@@ -303,7 +303,7 @@ namespace Medieval.GUI
 			});
 		}
 
-		private void OnAddClicked(MyGuiControlImageButton obj)
+		private void OnAddClicked(MyGuiControlImageButton button)
 		{
 			if (m_itemList.SelectedItems.Count != 0 && IsValidAmount())
 			{
@@ -326,7 +326,7 @@ namespace Medieval.GUI
 		[Trusted]
 		private static void RequestAddItem(SerializableDefinitionId itemId, int amount)
 		{
-			MyEntity myEntity = null;
+			MyEntity targetEntity = null;
 			// Remote requests add to whatever the sending player controls, never to the server's
 			// own local character; a sender with no client entry or no player fails validation.
 			if (!MyEventContext.Current.IsLocallyInvoked)
@@ -343,20 +343,20 @@ namespace Medieval.GUI
 					MyEventContext.ValidationFailed();
 					return;
 				}
-				myEntity = player.ControlledEntity;
+				targetEntity = player.ControlledEntity;
 			}
 			else
 			{
 				// When raised on the host itself there is no remote sender, so the local character
 				// is the target.
-				myEntity = MySession.Static.LocalCharacter;
+				targetEntity = MySession.Static.LocalCharacter;
 			}
-			if (myEntity == null)
+			if (targetEntity == null)
 			{
 				MyEventContext.ValidationFailed();
 				return;
 			}
-			MyInventory inventory = myEntity.GetInventory();
+			MyInventory inventory = targetEntity.GetInventory();
 			if (inventory == null)
 			{
 				MyEventContext.ValidationFailed();
@@ -371,7 +371,7 @@ namespace Medieval.GUI
 			}
 		}
 
-		private void OnSpawnClicked(MyGuiControlImageButton obj)
+		private void OnSpawnClicked(MyGuiControlImageButton button)
 		{
 			if (m_itemList.SelectedItems.Count != 0)
 			{
@@ -383,12 +383,12 @@ namespace Medieval.GUI
 					return;
 				}
 				// Only the first selected item is spawned as a preview, whatever else is selected.
-				MyInventoryItemDefinition myInventoryItemDefinition = m_itemList.SelectedItems.First().UserData as MyInventoryItemDefinition;
-				if (myInventoryItemDefinition != null)
+				MyInventoryItemDefinition itemDefinition = m_itemList.SelectedItems.First().UserData as MyInventoryItemDefinition;
+				if (itemDefinition != null)
 				{
 					// The screen closes before the clipboard preview is activated.
 					CloseScreenNow();
-					SpawnFloatingObjectPreview(myInventoryItemDefinition);
+					SpawnFloatingObjectPreview(itemDefinition);
 				}
 			}
 		}
@@ -399,21 +399,21 @@ namespace Medieval.GUI
 			m_selectedCategory = (ItemCategories)selectedItemKey;
 			m_itemList.ClearItems();
 			// Categories with no items leave the list empty.
-			if (!m_definitions.TryGetValue(m_selectedCategory, out var value))
+			if (!m_definitions.TryGetValue(m_selectedCategory, out var categoryItems))
 			{
 				m_itemList.ScrollToolbarToTop();
 				return;
 			}
-			foreach (MyInventoryItemDefinition item in value)
+			foreach (MyInventoryItemDefinition item in categoryItems)
 			{
-				MyTooltip myTooltip = new MyTooltip();
-				myTooltip.AddLine(item.DisplayNameText, 0.9f);
+				MyTooltip tooltip = new MyTooltip();
+				tooltip.AddLine(item.DisplayNameText, 0.9f);
 				if (!string.IsNullOrEmpty(item.DescriptionText))
 				{
-					myTooltip.AddLine(item.DescriptionText);
+					tooltip.AddLine(item.DescriptionText);
 				}
-				MyTooltipHelper.AddDebugTooltipLines(myTooltip, item.Id);
-				m_itemList.Add(new MyListbox.Item(item.DisplayNameText, myTooltip, item.Icons, item));
+				MyTooltipHelper.AddDebugTooltipLines(tooltip, item.Id);
+				m_itemList.Add(new MyListbox.Item(item.DisplayNameText, tooltip, item.Icons, item));
 			}
 			m_itemList.ScrollToolbarToTop();
 		}
@@ -442,17 +442,17 @@ namespace Medieval.GUI
 		private void SpawnFloatingObjectPreview(MyInventoryItemDefinition definition)
 		{
 			// The preview stack gets the same 1 to 1000 clamp as inventory adds.
-			int num = (int)MathHelper.Clamp(m_amount, 1f, 1000f);
-			MyObjectBuilder_FloatingObject myObjectBuilder_FloatingObject = MyObjectBuilderSerializer.CreateNewObject<MyObjectBuilder_FloatingObject>();
-			myObjectBuilder_FloatingObject.PositionAndOrientation = MyPositionAndOrientation.Default;
-			MyInventoryItem myInventoryItem = MyInventoryItem.Create(definition.Id, num);
+			int stackAmount = (int)MathHelper.Clamp(m_amount, 1f, 1000f);
+			MyObjectBuilder_FloatingObject floatingObjectBuilder = MyObjectBuilderSerializer.CreateNewObject<MyObjectBuilder_FloatingObject>();
+			floatingObjectBuilder.PositionAndOrientation = MyPositionAndOrientation.Default;
+			MyInventoryItem inventoryItem = MyInventoryItem.Create(definition.Id, stackAmount);
 			// If no item can be created for the definition, the floating object builder is used
 			// without an item.
-			if (myInventoryItem != null)
+			if (inventoryItem != null)
 			{
-				myObjectBuilder_FloatingObject.Item = myInventoryItem.Serialize();
+				floatingObjectBuilder.Item = inventoryItem.Serialize();
 			}
-			MyClipboardComponent.Static.ActivateFloatingObjectClipboard(myObjectBuilder_FloatingObject, Vector3.Zero, 1f);
+			MyClipboardComponent.Static.ActivateFloatingObjectClipboard(floatingObjectBuilder, Vector3.Zero, 1f);
 		}
 	}
 }
