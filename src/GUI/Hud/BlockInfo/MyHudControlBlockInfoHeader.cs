@@ -42,12 +42,12 @@ namespace Medieval.GUI.Hud.BlockInfo
 		public MyHudControlBlockInfoHeader()
 		{
 			base.LayoutStyle = MyGuiControlLayoutStyle.Stack;
-			MyGuiCompositeTexture myGuiCompositeTexture = null;
+			MyGuiCompositeTexture barTexture = null;
 			// If the skin has no "DecoratedPanel_Button_Normal" texture, the progress bar is built
 			// with a null texture. A missing skin leaves it null too.
-			if (MyGuiSkinManager.Skin != null && !MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("DecoratedPanel_Button_Normal"), out myGuiCompositeTexture))
+			if (MyGuiSkinManager.Skin != null && !MyGuiSkinManager.Skin.Textures.TryGetValue(MyStringId.GetOrCompute("DecoratedPanel_Button_Normal"), out barTexture))
 			{
-				myGuiCompositeTexture = null;
+				barTexture = null;
 			}
 			m_blockImage = new MyGuiControlImage();
 			// Width follows height at 4:3. OnSizeChanged sets only the height and leaves width at
@@ -83,7 +83,7 @@ namespace Medieval.GUI.Hud.BlockInfo
 			m_hundredLabel.TextScale = 0.7f;
 			m_hundredLabel.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_RIGHT_AND_VERTICAL_BOTTOM;
 			base.Controls.Add(m_hundredLabel);
-			m_buildProgressBar = new MyGuiControlProgressBar(null, null, new Color(0, 0, 0, 125), MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, myGuiCompositeTexture);
+			m_buildProgressBar = new MyGuiControlProgressBar(null, null, new Color(0, 0, 0, 125), MyGuiDrawAlignEnum.HORISONTAL_CENTER_AND_VERTICAL_CENTER, barTexture);
 			m_buildProgressBar.OriginAlign = MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_BOTTOM;
 			m_buildProgressBar.ColorMask = new Color(Color.SaddleBrown, 0.8f);
 			base.Controls.Add(m_buildProgressBar);
@@ -98,16 +98,16 @@ namespace Medieval.GUI.Hud.BlockInfo
 			m_blockImage.Position = new Vector2(-0.5f * base.Size.X, 0f);
 			// Bar width is the panel width minus the image and a 0.01 gap, so the bar ends at the
 			// right edge.
-			float x = base.Size.X - m_blockImage.Size.X - 0.01f;
-			float num = -0.5f * base.Size.X + m_blockImage.Size.X + 0.01f;
-			m_structuralLoadLabel.Position = new Vector2(num, -0.5f * base.Size.Y);
+			float barWidth = base.Size.X - m_blockImage.Size.X - 0.01f;
+			float contentLeft = -0.5f * base.Size.X + m_blockImage.Size.X + 0.01f;
+			m_structuralLoadLabel.Position = new Vector2(contentLeft, -0.5f * base.Size.Y);
 			// Value label sits right after the caption, so it depends on the caption's measured
 			// width.
 			m_structuralLoadValueLabel.Position = m_structuralLoadLabel.Position + new Vector2(m_structuralLoadLabel.Size.X, 0f);
 			m_hitpointsLabel.Position = m_structuralLoadLabel.Position + new Vector2(0f, m_structuralLoadLabel.Size.Y);
-			m_buildProgressBar.Position = new Vector2(num, 0.5f * base.Size.Y);
+			m_buildProgressBar.Position = new Vector2(contentLeft, 0.5f * base.Size.Y);
 			// 25 pixels at optimal GUI height, converted to normalized units.
-			m_buildProgressBar.Size = new Vector2(x, 25f / MyGuiConstants.GUI_OPTIMAL_SIZE.Y);
+			m_buildProgressBar.Size = new Vector2(barWidth, 25f / MyGuiConstants.GUI_OPTIMAL_SIZE.Y);
 			// Percent labels sit 0.005 above the bar's top edge. The bar is bottom-anchored, so
 			// its top is Position.Y minus its height.
 			m_zeroLabel.Position = m_buildProgressBar.Position - new Vector2(0f, m_buildProgressBar.Size.Y + 0.005f);
@@ -124,19 +124,19 @@ namespace Medieval.GUI.Hud.BlockInfo
 			{
 				return;
 			}
-			MyGridDataComponent myGridDataComponent = grid.Get<MyGridDataComponent>();
-			if (myGridDataComponent == null)
+			MyGridDataComponent gridData = grid.Get<MyGridDataComponent>();
+			if (gridData == null)
 			{
 				return;
 			}
-			MyBlock block = myGridDataComponent.GetBlock(blockId);
+			MyBlock block = gridData.GetBlock(blockId);
 			if (block == null)
 			{
 				return;
 			}
 			// True when a different block is shown. It is passed to SetValue so the bar jumps or
 			// animates accordingly, rather than easing between unrelated blocks.
-			bool flag = grid != m_grid || blockId.Value != m_blockId.Value;
+			bool blockChanged = grid != m_grid || blockId.Value != m_blockId.Value;
 			m_grid = grid;
 			m_blockId = blockId;
 			m_blockImage.SetTextures(block.Definition.Icons);
@@ -174,27 +174,27 @@ namespace Medieval.GUI.Hud.BlockInfo
 				m_structuralLoadLabel.Visible = false;
 				m_structuralLoadValueLabel.Visible = false;
 			}
-			MyGridBuildingComponent myGridBuildingComponent = grid.Get<MyGridBuildingComponent>();
-			if (myGridBuildingComponent != null)
+			MyGridBuildingComponent buildingComponent = grid.Get<MyGridBuildingComponent>();
+			if (buildingComponent != null)
 			{
-				MyBlockStructuralState blockState = myGridBuildingComponent.GetBlockState(blockId);
+				MyBlockStructuralState blockState = buildingComponent.GetBlockState(blockId);
 				if (blockState != null)
 				{
 					m_hitpointsLabel.Text = MyTexts.GetString(MyMedievalTexts.HudBlockInfo_Hitpoints, blockState.ActualIntegrity, blockState.MaxIntegrity);
 					// Progress is capped by current integrity, so a damaged block shows no more
 					// than its health. For example, build 80, actual 50 and max 100 give 0.5. A
 					// MaxIntegrity of zero would divide by zero.
-					float value = (float)Math.Min(blockState.BuildIntegrity, blockState.ActualIntegrity) / (float)blockState.MaxIntegrity;
-					m_buildProgressBar.SetValue(value, flag);
+					float buildProgress = (float)Math.Min(blockState.BuildIntegrity, blockState.ActualIntegrity) / (float)blockState.MaxIntegrity;
+					m_buildProgressBar.SetValue(buildProgress, blockChanged);
 					return;
 				}
 				// With no structural state, the block is treated as fully built and only the
 				// definition's max integrity is shown.
-				MyBuildableBlockDefinition myBuildableBlockDefinition = block.Definition as MyBuildableBlockDefinition;
-				if (myBuildableBlockDefinition != null)
+				MyBuildableBlockDefinition buildableDefinition = block.Definition as MyBuildableBlockDefinition;
+				if (buildableDefinition != null)
 				{
-					m_hitpointsLabel.Text = MyTexts.GetString(MyMedievalTexts.HudBlockInfo_Hitpoints_OnlyMax, myBuildableBlockDefinition.MaxIntegrity);
-					m_buildProgressBar.SetValue(1f, flag);
+					m_hitpointsLabel.Text = MyTexts.GetString(MyMedievalTexts.HudBlockInfo_Hitpoints_OnlyMax, buildableDefinition.MaxIntegrity);
+					m_buildProgressBar.SetValue(1f, blockChanged);
 				}
 			}
 		}

@@ -62,9 +62,9 @@ namespace Medieval.GUI.Hud.BlockInfo
 			m_componentImage.Size = new Vector2(0f, base.Size.Y);
 			m_componentImage.Position = new Vector2(-0.5f * base.Size.X, 0f);
 			m_amountLabel.Position = new Vector2(-0.5f * base.Size.X, 0.5f * base.Size.Y);
-			float num = -0.5f * base.Size.X + m_componentImage.Size.X + 0.01f;
-			m_nameLabel.Position = new Vector2(num, -0.5f * base.Size.Y);
-			m_availableLabel.Position = new Vector2(num, 0.5f * base.Size.Y);
+			float textLeft = -0.5f * base.Size.X + m_componentImage.Size.X + 0.01f;
+			m_nameLabel.Position = new Vector2(textLeft, -0.5f * base.Size.Y);
+			m_availableLabel.Position = new Vector2(textLeft, 0.5f * base.Size.Y);
 			// Missing count is centered 0.04 in from the right edge.
 			m_missingLabel.Position = new Vector2(0.5f * base.Size.X - 0.04f, -0.5f * base.Size.Y);
 		}
@@ -89,20 +89,20 @@ namespace Medieval.GUI.Hud.BlockInfo
 			else
 			{
 				m_availableLabel.Visible = true;
-				string str = MyTexts.GetString(MyMedievalTexts.HudBlockInfo_Component_Available);
+				string availableText = MyTexts.GetString(MyMedievalTexts.HudBlockInfo_Component_Available);
 				if (playerInventory > 0)
 				{
-					str += MyTexts.GetString(MyMedievalTexts.HudBlockInfo_Component_PlayerInventory, playerInventory);
+					availableText += MyTexts.GetString(MyMedievalTexts.HudBlockInfo_Component_PlayerInventory, playerInventory);
 				}
 				if (areaInventory > 0)
 				{
 					if (playerInventory > 0)
 					{
-						str += ", ";
+						availableText += ", ";
 					}
-					str += MyTexts.GetString(MyMedievalTexts.HudBlockInfo_Component_AreaInventory, areaInventory);
+					availableText += MyTexts.GetString(MyMedievalTexts.HudBlockInfo_Component_AreaInventory, areaInventory);
 				}
-				m_availableLabel.Text = str;
+				m_availableLabel.Text = availableText;
 			}
 			m_missingLabel.Text = missing.ToString();
 			// The text is set even when hidden, so a zero or negative missing count is never
