@@ -60,9 +60,9 @@ namespace Medieval.GUI.DebugScreens
         /// </summary>
         public Vector2 GetScreenLeftTopPosition()
         {
-            var fromScreenCoordinate_FULLSCREEN = MyGuiManager.GetSafeFullscreenRectangle();
-            float num1 = 25f * MyGuiManager.GetSafeScreenScale();
-            var screenCoordinateFullscreen = new Vector2(num1);
+            var safeArea = MyGuiManager.GetSafeFullscreenRectangle();
+            float insetPx = 25f * MyGuiManager.GetSafeScreenScale();
+            var screenCoordinateFullscreen = new Vector2(insetPx);
             return MyGuiManager.GetNormalizedCoordinateFromScreenCoordinate_FULLSCREEN(screenCoordinateFullscreen);
         }
 
@@ -72,9 +72,9 @@ namespace Medieval.GUI.DebugScreens
         /// </summary>
         public Vector2 GetScreenRightTopPosition()
         {
-            var fromScreenCoordinate_FULLSCREEN = MyGuiManager.GetSafeFullscreenRectangle();
-            float num1 = 25f * MyGuiManager.GetSafeScreenScale();
-            var screenCoordinateFullscreen = new Vector2(fromScreenCoordinate_FULLSCREEN.Width - num1, num1);
+            var safeArea = MyGuiManager.GetSafeFullscreenRectangle();
+            float insetPx = 25f * MyGuiManager.GetSafeScreenScale();
+            var screenCoordinateFullscreen = new Vector2(safeArea.Width - insetPx, insetPx);
             return MyGuiManager.GetNormalizedCoordinateFromScreenCoordinate_FULLSCREEN(screenCoordinateFullscreen);
         }
 

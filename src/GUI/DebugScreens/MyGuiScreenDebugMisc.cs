@@ -92,8 +92,8 @@ namespace Medieval.GUI.DebugScreens
 
             public int CompareTo(object obj)
             {
-                ExportEntry obj2 = (ExportEntry)obj;
-                return Compare(this, obj2);
+                ExportEntry other = (ExportEntry)obj;
+                return Compare(this, other);
             }
 
             public int Compare(object x, object y)
