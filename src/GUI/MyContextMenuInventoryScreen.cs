@@ -84,22 +84,22 @@ namespace Medieval.GUI
 			{
 				return;
 			}
-			MyInventoryAggregate myInventoryAggregate = inventory as MyInventoryAggregate;
-			if (myInventoryAggregate == null)
+			MyInventoryAggregate inventoryAggregate = inventory as MyInventoryAggregate;
+			if (inventoryAggregate == null)
 			{
 				// A non-aggregate that is not a MyInventory adds null here, so a second such
 				// inventory is skipped by the check above.
 				this.m_inventories.Add(inventory as MyInventory);
-				MyContextMenu myContextMenu = MyContextMenuFactory.CreateContextMenu((MyEntity)inventory.Entity, this.m_menuSubtype, new object[]
+				MyContextMenu inventoryMenu = MyContextMenuFactory.CreateContextMenu(inventory.Entity, this.m_menuSubtype, new object[]
 				{
 					inventory
 				});
-				base.Controls.Add(myContextMenu);
-				base.m_menus.Add(myContextMenu);
+				base.Controls.Add(inventoryMenu);
+				base.m_menus.Add(inventoryMenu);
 			}
 			else
 			{
-				myInventoryAggregate.GetComponentsFlattened<MyEntityComponent>(this.m_tmpComponents);
+				inventoryAggregate.GetComponentsFlattened<MyEntityComponent>(this.m_tmpComponents);
 				foreach (MyEntityComponent current in this.m_tmpComponents)
 				{
 					// Flattening can yield the same inventory reached through the player's
@@ -110,12 +110,12 @@ namespace Medieval.GUI
 						this.m_inventories.Add(current as MyInventory);
 						// Menus for inner inventories are still created on the aggregate's entity,
 						// not the component's own.
-						MyContextMenu myContextMenu2 = MyContextMenuFactory.CreateContextMenu((MyEntity)inventory.Entity, this.m_menuSubtype, new object[]
+						MyContextMenu componentMenu = MyContextMenuFactory.CreateContextMenu(inventory.Entity, this.m_menuSubtype, new object[]
 						{
 							current
 						});
-						base.Controls.Add(myContextMenu2);
-						base.m_menus.Add(myContextMenu2);
+						base.Controls.Add(componentMenu);
+						base.m_menus.Add(componentMenu);
 					}
 				}
 			}
