@@ -36,9 +36,9 @@ namespace Medieval.GUI.Helpers
 			base.RecreateControls(constructor);
 			// Logo offset 54,54 from the top-left corner of the full screen, sized 660x256 pixels
 			// at optimal GUI size.
-			MyGuiControlImage myGuiControlImage = new MyGuiControlImage(MyGuiManager.ComputeFullscreenGuiCoordinate(MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP, 54, 54), new Vector2(660f, 256f) / MyGuiConstants.GUI_OPTIMAL_SIZE, null, null, null, null, MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP);
-			myGuiControlImage.SetTexture("Textures\\GUI\\GameLogoLarge.png");
-			base.Controls.Add(myGuiControlImage);
+			MyGuiControlImage logoImage = new MyGuiControlImage(MyGuiManager.ComputeFullscreenGuiCoordinate(MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP, 54, 54), new Vector2(660f, 256f) / MyGuiConstants.GUI_OPTIMAL_SIZE, null, null, null, null, MyGuiDrawAlignEnum.HORISONTAL_LEFT_AND_VERTICAL_TOP);
+			logoImage.SetTexture("Textures\\GUI\\GameLogoLarge.png");
+			base.Controls.Add(logoImage);
 		}
 
 		protected override void OnShow()

@@ -515,23 +515,23 @@ namespace Medieval.GUI.Hud
                         continue;
                     }
 
-                    MyGuiControlImageButton.StyleDefinition button = channelButtonStyle.Clone();
-                    button.Normal.Font = button.Normal.Font.Clone(null, null, channelDefinition.DefaultColor, null);
-                    button.Active.Font = button.Normal.Font.Clone(null, null, channelDefinition.DefaultColor, null);
-                    button.ActiveHighlight.Font = button.Normal.Font.Clone(null, null, channelDefinition.DefaultColor, null);
+                    MyGuiControlImageButton.StyleDefinition channelStyle = channelButtonStyle.Clone();
+                    channelStyle.Normal.Font = channelStyle.Normal.Font.Clone(null, null, channelDefinition.DefaultColor, null);
+                    channelStyle.Active.Font = channelStyle.Normal.Font.Clone(null, null, channelDefinition.DefaultColor, null);
+                    channelStyle.ActiveHighlight.Font = channelStyle.Normal.Font.Clone(null, null, channelDefinition.DefaultColor, null);
 
-                    MyGuiControlImageButton myButton = new MyGuiControlImageButton();
-                    myButton.ApplyStyle(button);
-                    myButton.OriginAlign = VRage.Utils.MyGuiDrawAlignEnum.TOP;
-                    myButton.AutoFitSizes = false;
-                    myButton.Size = new Vector2(0.09f, 3 * 0.01f);
-                    myButton.Text = channelDefinition.DisplayNameText;
-                    myButton.SetToolTip(MyKeysToString.ProcessString(channelDefinition.DescriptionText));
-                    myButton.Position = channelPosition;
-                    myButton.UserData = channelDefinition;
-                    myButton.ButtonClicked += channelButton_ButtonClicked;
+                    MyGuiControlImageButton channelButton = new MyGuiControlImageButton();
+                    channelButton.ApplyStyle(channelStyle);
+                    channelButton.OriginAlign = VRage.Utils.MyGuiDrawAlignEnum.TOP;
+                    channelButton.AutoFitSizes = false;
+                    channelButton.Size = new Vector2(0.09f, 3 * 0.01f);
+                    channelButton.Text = channelDefinition.DisplayNameText;
+                    channelButton.SetToolTip(MyKeysToString.ProcessString(channelDefinition.DescriptionText));
+                    channelButton.Position = channelPosition;
+                    channelButton.UserData = channelDefinition;
+                    channelButton.ButtonClicked += channelButton_ButtonClicked;
 
-                    m_channelSelectorPanel.Controls.Add(myButton);
+                    m_channelSelectorPanel.Controls.Add(channelButton);
                     channelPosition += new Vector2(0f, 3 * 0.01f);
                 }
 
