@@ -34,14 +34,14 @@ public class MyTagItemRenderer : MyGridItemRendererBase
 
 	public override void Draw(Item item, GridItemState state, RectangleF itemRect, Color colormask, MyStateBase style, float transitionAlpha)
 	{
-		if (!(item is MyTagItem myTagItem))
+		if (!(item is MyTagItem tagItem))
 		{
 			base.Draw(item, state, itemRect, colormask, style, transitionAlpha);
 			return;
 		}
 		// With fewer than two sets there is nothing to cycle, so the item is drawn as is, without
 		// the overlay.
-		if (myTagItem.IconSet == null || myTagItem.IconSet.Count < 2)
+		if (tagItem.IconSet == null || tagItem.IconSet.Count < 2)
 		{
 			base.Draw(item, state, itemRect, colormask, style, transitionAlpha);
 			return;
@@ -52,9 +52,9 @@ public class MyTagItemRenderer : MyGridItemRendererBase
 			m_index++;
 		}
 		// Modulo keeps the shared counter inside this item's own set count.
-		int index = m_index % myTagItem.IconSet.Count;
+		int index = m_index % tagItem.IconSet.Count;
 		// Overwrites the item's icons so the base draw shows the current set.
-		item.Icons = myTagItem.IconSet[index];
+		item.Icons = tagItem.IconSet[index];
 		base.Draw(item, state, itemRect, colormask, style, transitionAlpha);
 		Vector2 position = itemRect.Position;
 		Vector2 size = itemRect.Size;

@@ -11,14 +11,14 @@ public static class MyTagRendererExtensions
 	/// </summary>
 	public static List<string[]> GetIconSet(this MyItemTagDefinition tag)
 	{
-		List<string[]> list = new List<string[]>();
+		List<string[]> iconSet = new List<string[]>();
 		foreach (MyInventoryItemDefinition item in tag.Items)
 		{
 			if (item.Icons != null)
 			{
-				list.Add(item.Icons);
+				iconSet.Add(item.Icons);
 			}
 		}
-		return list;
+		return iconSet;
 	}
 }

@@ -286,9 +286,9 @@ namespace Medieval.GUI.Screens
 					scrollBarBackground = MyGuiConstants.TEXTURE_SCROLLBAR_V_BACKGROUND;
 				}
 
-				MyVScrollbar myVScrollbar = new MyVScrollbar(scrollablePanel);
-				myVScrollbar.ScrollBarScale = 1;
-				scrollablePanel.VerticalScrollbar = myVScrollbar;
+				MyVScrollbar verticalScrollbar = new MyVScrollbar(scrollablePanel);
+				verticalScrollbar.ScrollBarScale = 1;
+				scrollablePanel.VerticalScrollbar = verticalScrollbar;
 				scrollablePanel.ApplyScrollbarStyle(scrollBarThumbStyle, scrollBarThumbHighlightStyle, scrollBarBackground, new Color(255, 225, 178));
 				scrollablePanel.ScrollbarOffset = new Vector2(0.01f, 0.0f);
 				// Applies the scrollbar settings above to the panel.
