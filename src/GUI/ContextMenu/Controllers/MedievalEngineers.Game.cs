@@ -88,7 +88,7 @@ namespace Medieval.GUI.ContextMenu.Controllers
       {
         this.DataSource.GetItems(MyListboxController.m_tmpItems);
         foreach (MyTuple<MyStringId, string> tmpItem in MyListboxController.m_tmpItems)
-          this.AddItem(tmpItem.Item2, (string) null, new MyStringId?(tmpItem.Item1));
+          this.AddItem(tmpItem.Item2, null, new MyStringId?(tmpItem.Item1));
         this.DataSource.GetItemSelection(MyListboxController.m_tmpSelection);
         this.m_listboxControl.ChangeSelection(MyListboxController.m_tmpSelection);
         // The scratch lists are cleared here so that the next controller, or the next Update,
@@ -98,7 +98,7 @@ namespace Medieval.GUI.ContextMenu.Controllers
       }
       if (definition.Listbox.ItemSelectionAction != null)
       {
-        this.m_listboxAction = MyContextMenuFactory.CreateContextMenuAction((MyContextMenuController) this, definition.Listbox.ItemSelectionAction);
+        this.m_listboxAction = MyContextMenuFactory.CreateContextMenuAction(this, definition.Listbox.ItemSelectionAction);
         // With AutoCommit, every selection change is written to the data source before the
         // configured action runs, so the action sees the new selection.
         if (definition.Listbox.AutoCommit)
@@ -118,13 +118,13 @@ namespace Medieval.GUI.ContextMenu.Controllers
       this.m_listboxControl.VisibleRowsCount = Math.Max(definition.Listbox.MinSize, Math.Min(this.m_listboxControl.Items.Count, definition.Listbox.MaxSize));
       if (definition.HasButtons)
       {
-        this.m_buttons = new MyContextMenuButtonsHelper((MyContextMenuController) this);
+        this.m_buttons = new MyContextMenuButtonsHelper(this);
         // Row width is every button width plus a gap between neighbours. Example: 3 buttons of
         // width 0.1 with a margin of 0.01 give 0.3 + 0.02 = 0.32.
         Vector2 buttonsSize = new Vector2(definition.ButtonSizeGui.X * definition.Buttons.Length + marginGui.X * (definition.Buttons.Length - 1), definition.ButtonSizeGui.Y);
         MyGuiControlParent buttonsParent = new MyGuiControlParent();
         buttonsParent.Size = buttonsSize;
-        MyLayoutHorizontal horizontalLayout = new MyLayoutHorizontal((IMyGuiControlsParent) buttonsParent, margin.Y);
+        MyLayoutHorizontal horizontalLayout = new MyLayoutHorizontal(buttonsParent, margin.Y);
         for (int index = 0; index < definition.Buttons.Length; ++index)
         {
           MyGuiControlImageButton button = this.m_buttons.CreateButton(definition.Buttons[index], definition.ButtonSizeGui, Vector2.Zero, null);
@@ -139,7 +139,7 @@ namespace Medieval.GUI.ContextMenu.Controllers
           size.X = buttonsSize.X;
         size.Y += buttonsSize.Y + marginGui.Y;
         parent.Size = size;
-        MyLayoutVertical verticalLayout = new MyLayoutVertical((IMyGuiControlsParent) parent, margin.X);
+        MyLayoutVertical verticalLayout = new MyLayoutVertical(parent, margin.X);
         verticalLayout.Add(this.m_listboxControl, MyAlignH.Center, true);
         verticalLayout.Advance(margin.Y);
         verticalLayout.Add(buttonsParent, MyAlignH.Center, true);
@@ -200,9 +200,9 @@ namespace Medieval.GUI.ContextMenu.Controllers
     private void AddItem(string text, string tooltipText = null, MyStringId? itemType = null)
     {
       MyListboxControllerDefinition definition = this.m_definition as MyListboxControllerDefinition;
-      string icon = itemType.HasValue ? definition.GetItemIcon(itemType.Value) : (string) null;
-      MyGuiControlListbox.Item obj = new MyGuiControlListbox.Item(new StringBuilder(text), tooltipText, icon, (object) null, new MyStringHash?());
-      this.m_listboxControl.Add(obj, new int?());
+      string icon = itemType.HasValue ? definition.GetItemIcon(itemType.Value) : null;
+      MyGuiControlListbox.Item listItem = new MyGuiControlListbox.Item(new StringBuilder(text), tooltipText, icon, null, new MyStringHash?());
+      this.m_listboxControl.Add(listItem, new int?());
     }
   }
 }
@@ -230,13 +230,13 @@ namespace Medieval.GUI.ContextMenu.Contexts
       this.m_colorData = new MySignpostColorDataSource(component);
       // The indexer is used instead of Add, so calling Init again replaces the existing entries
       // rather than throwing.
-      this.m_dataSources[MyStringId.GetOrCompute("FontColor")] = (IMyContextMenuDataSource) this.m_colorData;
+      this.m_dataSources[MyStringId.GetOrCompute("FontColor")] = this.m_colorData;
       this.m_textData = new MySignpostTextDataSource(component);
-      this.m_dataSources[MyStringId.GetOrCompute("Text")] = (IMyContextMenuDataSource) this.m_textData;
+      this.m_dataSources[MyStringId.GetOrCompute("Text")] = this.m_textData;
       this.m_sizeData = new MySignpostSizeDataSource(component);
-      this.m_dataSources[MyStringId.GetOrCompute("FontSize")] = (IMyContextMenuDataSource) this.m_sizeData;
+      this.m_dataSources[MyStringId.GetOrCompute("FontSize")] = this.m_sizeData;
       this.m_iconData = new MySignpostIconDataSource(component);
-      this.m_dataSources[MyStringId.GetOrCompute("Icons")] = (IMyContextMenuDataSource) this.m_iconData;
+      this.m_dataSources[MyStringId.GetOrCompute("Icons")] = this.m_iconData;
     }
 
     public void ResetColor()
@@ -276,18 +276,18 @@ namespace Medieval.GUI.ContextMenu.Contexts
       if (this.m_layerIndex > 0 && this.m_layerIndex <= MyBannerComponent.LAYER_NUMBER)
       {
         this.m_patternData = new MyPatternDataSource(this.m_bannerComponent, this.m_bannerId, this.m_layerIndex);
-        this.m_dataSources.Add(MyStringId.GetOrCompute("Patterns"), (IMyContextMenuDataSource) this.m_patternData);
+        this.m_dataSources.Add(MyStringId.GetOrCompute("Patterns"), this.m_patternData);
       }
       else if (this.m_layerIndex == MyBannerComponent.LAYER_NUMBER + 1)
       {
         this.m_bonusPatternData = new MyBonusPatternDataSource(this.m_bannerComponent, this.m_bannerId);
-        this.m_dataSources.Add(MyStringId.GetOrCompute("BonusPatterns"), (IMyContextMenuDataSource) this.m_bonusPatternData);
+        this.m_dataSources.Add(MyStringId.GetOrCompute("BonusPatterns"), this.m_bonusPatternData);
       }
       // Layers beyond the regular range, including the bonus layer, have no colour mask.
       if (this.m_layerIndex > MyBannerComponent.LAYER_NUMBER)
         return;
       this.m_colorData = new MyPatternColorDataSource(this.m_bannerComponent, this.m_bannerId, this.m_layerIndex);
-      this.m_dataSources.Add(MyStringId.GetOrCompute("ColorMask"), (IMyContextMenuDataSource) this.m_colorData);
+      this.m_dataSources.Add(MyStringId.GetOrCompute("ColorMask"), this.m_colorData);
     }
 
     public void PreviousPattern()
@@ -322,7 +322,7 @@ namespace Medieval.GUI.ContextMenu.Contexts
     public override void Init(object[] contextParams)
     {
       MyInventory characterInventory = contextParams[0] as MyInventory;
-      this.m_dataSources.Add(MyStringId.GetOrCompute("CharacterInventory"), (IMyContextMenuDataSource) new MyInventoryDataSource(characterInventory, (Func<MyInventoryItem, bool>) (item => true)));
+      this.m_dataSources.Add(MyStringId.GetOrCompute("CharacterInventory"), new MyInventoryDataSource(characterInventory, (Func<MyInventoryItem, bool>) (item => true)));
     }
   }
 
@@ -529,7 +529,7 @@ namespace Medieval.GUI.ContextMenu.Contexts
       this.m_user = contextParams[0] as MyEntity;
       this.m_interactedBlock = contextParams[1] as MyEntity;
       this.m_ropeRelease = new MyRopeReleaseContext.MyRopeReleaseDataSource(this.m_interactedBlock);
-      this.m_dataSources[MyStringId.GetOrCompute("RopeRelease")] = (IMyContextMenuDataSource) this.m_ropeRelease;
+      this.m_dataSources[MyStringId.GetOrCompute("RopeRelease")] = this.m_ropeRelease;
     }
 
     public void Pickup()
