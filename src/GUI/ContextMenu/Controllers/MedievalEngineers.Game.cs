@@ -421,7 +421,7 @@ namespace Medieval.GUI.ContextMenu.Contexts
 
       private string FormatTime(TimeSpan time)
       {
-        return string.Format(MyTexts.GetString(MyMedievalTexts.ContextMenu_TaxPaymentTimeFormat), (object) time.Days, (object) time.Hours, (object) time.Minutes, (object) time.Seconds);
+        return string.Format(MyTexts.GetString(MyMedievalTexts.ContextMenu_TaxPaymentTimeFormat), time.Days, time.Hours, time.Minutes, time.Seconds);
       }
 
       public void SetData(string value)
@@ -496,8 +496,8 @@ namespace Medieval.GUI.ContextMenu.Contexts
             // ownership stays unchanged.
             if (identity == null)
               break;
-            string str = identity.DisplayName ?? MyTexts.GetString(MyMedievalTexts.ClaimBlockInteraction_UnknownOwner);
-            MyMessageBox.Show(MyTexts.GetString(MyMedievalTexts.ContextMenu_ChangeOwnerMessageBox_Text, (object) str), MyTexts.GetString(MyMedievalTexts.ContextMenu_ChangeOwnerMessageBox_Caption), MyMessageBoxButtons.YesNo, MyMessageBoxIcon.Question, MyMessageBoxDefaultButton.Button1, (ResultDelegate) (result =>
+            string newOwnerName = identity.DisplayName ?? MyTexts.GetString(MyMedievalTexts.ClaimBlockInteraction_UnknownOwner);
+            MyMessageBox.Show(MyTexts.GetString(MyMedievalTexts.ContextMenu_ChangeOwnerMessageBox_Text, newOwnerName), MyTexts.GetString(MyMedievalTexts.ContextMenu_ChangeOwnerMessageBox_Caption), MyMessageBoxButtons.YesNo, MyMessageBoxIcon.Question, MyMessageBoxDefaultButton.Button1, (ResultDelegate) (result =>
             {
               if (result != MyDialogResult.Yes)
                 return;
