@@ -245,13 +245,13 @@ namespace Medieval.GUI.Hud
         /// </summary>
         private Vector2 GetEnvelopingSize()
         {
-            Vector2 zero = Vector2.Zero;
+            Vector2 size = Vector2.Zero;
             foreach (MyHudControlStat trackedStat in m_trackedStats)
             {
-                zero.X = Math.Max(trackedStat.Size.X, zero.X);
-                zero.Y += trackedStat.Size.Y + 1f / 1000f;
+                size.X = Math.Max(trackedStat.Size.X, size.X);
+                size.Y += trackedStat.Size.Y + 1f / 1000f;
             }
-            return zero;
+            return size;
         }
 
         private void statControl_SizeChanged(IMyGuiControlsOwner resizedControl, Vector2 newSize)
