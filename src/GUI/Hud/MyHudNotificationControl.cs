@@ -56,7 +56,7 @@ namespace Medieval.GUI.Hud
             var ownership = MyGuiScreenHudMedieval.Ownership;
             int threshold = sys.NotifyThreshold;
             // Game time in milliseconds, the unit used for the expiration times and the threshold.
-            long currentTime = (long)(MySession.Static.ElapsedGameTime.Ticks / TimeSpan.TicksPerMillisecond);
+            long currentTime = MySession.Static.ElapsedGameTime.Ticks / TimeSpan.TicksPerMillisecond;
             if (upkeep != null && ownership != null)
             {
                 foreach (long area in ownership.GetAreas(MyObjectBuilder_PlanetAreaOwnershipComponent.AreaState.Claimed))
