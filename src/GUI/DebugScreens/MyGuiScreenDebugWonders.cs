@@ -89,9 +89,9 @@ namespace Medieval.GUI.DebugScreens
         [Event, Reliable, Server]
         private static void RequestClose_Server(long entityId)
         {
-            if (MyEntities.TryGetEntityById((EntityId)entityId, out MyEntity MyEntity))
+            if (MyEntities.TryGetEntityById((EntityId)entityId, out MyEntity entity))
             {
-                MyEntity.Close();
+                entity.Close();
             }
         }
 

@@ -220,17 +220,17 @@ namespace Medieval.GUI.ContextMenu.Controllers
 				controlsParent.Size = sizeCache;
 			}
 			
-			MyLayoutVertical layout_ = new MyLayoutVertical(parent: controlsParent, margin: MarginPx.X);
+			MyLayoutVertical slidersLayout = new MyLayoutVertical(parent: controlsParent, margin: MarginPx.X);
 			
 			foreach(MyGuiControlParent p in m_labeledSliders)
 			{
-				layout_.Add(p, align: MyAlignH.Center, advanceAfter: true);
+				slidersLayout.Add(p, align: MyAlignH.Center, advanceAfter: true);
 				// The gap after each slider is two vertical margins, matching the 2 * Margin.Y
 				// added to the height above.
-				layout_.Advance(MarginPx.Y*2);
+				slidersLayout.Advance(MarginPx.Y*2);
 			}
 
-			layout_.Add(buttonsParent, align: MyAlignH.Center, advanceAfter: true);
+			slidersLayout.Add(buttonsParent, align: MyAlignH.Center, advanceAfter: true);
 			
 			m_init = false;
 
