@@ -140,10 +140,10 @@ namespace Medieval.GUI.Hud.BlockInfo
 			m_grid = grid;
 			m_blockId = blockId;
 			m_blockImage.SetTextures(block.Definition.Icons);
-			IStructuralIntegrityComponent structurallntegrityComponent = grid.Get<IStructuralIntegrityComponent>();
-			if (structurallntegrityComponent != null)
+			IStructuralIntegrityComponent integrityComponent = grid.Get<IStructuralIntegrityComponent>();
+			if (integrityComponent != null)
 			{
-				float normalizedLoadForBlock = structurallntegrityComponent.GetNormalizedLoadForBlock(blockId);
+				float normalizedLoadForBlock = integrityComponent.GetNormalizedLoadForBlock(blockId);
 				// Bands: up to 0.33 light, up to 0.66 heavy, up to 1 critical (warning style),
 				// above 1 exceeded. A NaN load matches no branch and keeps the previous text.
 				if (normalizedLoadForBlock <= 0.33f)
