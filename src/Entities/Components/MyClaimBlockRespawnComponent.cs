@@ -8,6 +8,8 @@ using VRage.Game.Components;
 using VRage.Network;
 using VRage.Replication;
 using Medieval.Entities.Components.Planet;
+using Sandbox.Game.Multiplayer;
+using Sandbox.Game.Players;
 
 #endregion
 
@@ -75,19 +77,51 @@ namespace Medieval.Entities.Components
 			int index,
 			bool active)
 		{
+			if (!IsSenderAllowed())
+			{
+				MyEventContext.ValidationFailed();
+				return;
+			}
+
 			Location.Helper.ChangeKeychainStatus(index, active);
 		}
 
 		[VRage.Network.Event, VRage.Network.Reliable, VRage.Network.Server, VRage.Network.Broadcast]
 		private void ChangeSpawnFactionSharing_Implementation(bool newFactionSharing)
 		{
+			if (!IsSenderAllowed())
+			{
+				MyEventContext.ValidationFailed();
+				return;
+			}
+
 			Location.Helper.FactionSharing = newFactionSharing;
 		}
 
 		[VRage.Network.Event, VRage.Network.Reliable, VRage.Network.Server, VRage.Network.Broadcast]
 		private void ChangeSpawnIndividualAccess_Implementation(List<long> newIndividualList)
 		{
+			if (!IsSenderAllowed())
+			{
+				MyEventContext.ValidationFailed();
+				return;
+			}
+
 			Location.Helper.ChangeIndividualAccess(newIndividualList);
+		}
+
+		/// <summary>
+		/// The sender needs what opens the claim block's menu that raises these: the permission of
+		/// the area the block stands in (its owner, whom it is shared with, an admin).
+		/// </summary>
+		private bool IsSenderAllowed()
+		{
+			if (!Sync.IsServer || MyEventContext.Current.IsLocallyInvoked)
+				return true;
+
+			long identityId = MyPlayers.Static.GetPlayer(MyEventContext.Current.Sender)?.Identity?.Id ?? 0;
+			var areaPermissions = VRage.Session.MySession.Static.Components.Get<MyAreaOwnershipSystem>()?.GetAreaPermissions(Entity.GetPosition());
+			return areaPermissions.HasValue && areaPermissions.Value.HasPermission(identityId);
 		}
 	}
 }
