@@ -89,8 +89,18 @@ namespace Medieval.GUI.DebugScreens
         [Event, Reliable, Server]
         private static void RequestClose_Server(long entityId)
         {
+            if (!MyEventContext.Current.IsLocallyInvoked && !MySession.Static.HasPlayerAdminRights(MyEventContext.Current.Sender.Value))
+            {
+                MyEventContext.ValidationFailed();
+                return;
+            }
             if (MyEntities.TryGetEntityById((EntityId)entityId, out MyEntity entity))
             {
+                if (entity.Components.Get<MyWonderMarkerComponent>() == null)
+                {
+                    MyEventContext.ValidationFailed();
+                    return;
+                }
                 entity.Close();
             }
         }
