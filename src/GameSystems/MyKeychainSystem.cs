@@ -3,6 +3,8 @@ using ObjectBuilders.GameSystems;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Sandbox.Game.Multiplayer;
+using Sandbox.Game.Players;
 using VRage.Game;
 using VRage.Game.Components;
 using VRage.Game.Components.Session;
@@ -181,6 +183,12 @@ namespace Medieval.GameSystems
 		[Event, Reliable, Server, Broadcast]
 		public static void ModifyKeychain_Implementation(long owner, int index, long other, bool add)
 		{
+			if (!IsSenderAllowed(owner, index))
+			{
+				MyEventContext.ValidationFailed();
+				return;
+			}
+
 			var key = new KeyId(owner, index);
 			var ownerList = Static.GetOrCreateKeychain(owner, index);
 			bool modified = false;
@@ -198,6 +206,12 @@ namespace Medieval.GameSystems
 		[Event, Reliable, Server, Broadcast]
 		public static void UpdateKeychain_Implementation(long owner, int index, long[] entries)
 		{
+			if (entries == null || !IsSenderAllowed(owner, index))
+			{
+				MyEventContext.ValidationFailed();
+				return;
+			}
+
 			var key = new KeyId(owner, index);
 			HashSet<long> ownerList;
 			if (!Static.m_keychains.TryGetValue(key, out ownerList))
@@ -214,6 +228,20 @@ namespace Medieval.GameSystems
 			}
 			Static.m_keychains[key] = ownerList;
 			Static.KeychainChanged?.Invoke(key);
+		}
+
+		/// <summary>
+		/// Only the owner changes a keychain (the character menu raises these with the local
+		/// identity), and only one of the lists a player has.
+		/// </summary>
+		private static bool IsSenderAllowed(long owner, int index)
+		{
+			if (index < 0 || index >= Static.ListsPerPlayer)
+				return false;
+			if (!Sync.IsServer || MyEventContext.Current.IsLocallyInvoked)
+				return true;
+
+			return MyPlayers.Static.GetPlayer(MyEventContext.Current.Sender)?.Identity?.Id == owner;
 		}
 
 		public HashSet<long> GetPlayersForKey(long owner, int index)
