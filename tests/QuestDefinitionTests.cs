@@ -11,7 +11,7 @@ namespace Medieval.Game.Tests
 {
     public class QuestDefinitionTests
     {
-        // Conditions and actions below a definition's root are read by their xsi:type, and the vigor, signpost and
+        // Conditions and actions below a definition's root are read by their xsi:type (an action with its weight), and the vigor, signpost and
         // dynamic constraint builders are readable; an entry of an abstract
         // definition class is dropped with an error.
         [Fact]
@@ -27,7 +27,7 @@ namespace Medieval.Game.Tests
             var quest = MyDefinitionManager.Get<MyQuestDefinition>("Second");
             Assert.NotNull(quest);
             Assert.IsType<MyQuestConditionQuestCompletedDefinition>(quest.SuccessCondition);
-            Assert.IsType<MyQuestActionShowNotificationDefinition>(Assert.Single(quest.SuccessActions));
+            Assert.Equal(2f, Assert.IsType<MyQuestActionShowNotificationDefinition>(Assert.Single(quest.SuccessActions)).Weight);
             Assert.Equal("Vigor", MyDefinitionManager.Get<Medieval.Definitions.Stats.MyVigorEffectDefinition>("Rest").Stat.String);
             Assert.NotNull(MyDefinitionManager.Get<Medieval.Definitions.Components.MySignpostComponentDefinition>("Sign"));
             Assert.NotNull(MyDefinitionManager.Get<Medieval.Inventory.MyDynamicItemConstraint>("Any"));

@@ -16,6 +16,7 @@ namespace Medieval.Definitions.Quests.Actions
 
         public override void Init(MyObjectBuilder_QuestActionBaseDefinition builder)
         {
+            base.Init(builder);
             var ob = builder as MyObjectBuilder_QuestActionCompleteQuestDefinition;
             this.QuestSubtypeId = MyStringHash.GetOrCompute(ob.QuestSubtypeId);
         }

@@ -12,6 +12,7 @@ namespace Medieval.Definitions.Quests.Actions
     {
         public override void Init(MyObjectBuilder_QuestActionBaseDefinition builder)
         {
+            base.Init(builder);
         }
 
         /// <summary>

@@ -17,6 +17,7 @@ namespace Medieval.Definitions.Quests.Actions
 
         public override void Init(MyObjectBuilder_QuestActionBaseDefinition builder)
         {
+            base.Init(builder);
             var ob = builder as MyObjectBuilder_QuestActionSetFailConditionEnabledDefinition;
             this.QuestSubtypeId = MyStringHash.GetOrCompute(ob.QuestSubtypeId);
             this.Enabled = ob.Enabled;

@@ -15,11 +15,9 @@ namespace Medieval.Definitions.Quests.Actions
         public MyStringHash QuestSubtypeId { get; private set; }
         public bool Enabled { get; private set; }
 
-        /// <summary>
-        /// Does not call base.Init, so Weight stays at its default for this action type.
-        /// </summary>
         public override void Init(MyObjectBuilder_QuestActionBaseDefinition builder)
         {
+            base.Init(builder);
             var actionBuilder = builder as MyObjectBuilder_QuestActionSetSuccessConditionEnabledDefinition;
             QuestSubtypeId = MyStringHash.GetOrCompute(actionBuilder.QuestSubtypeId);
             Enabled = actionBuilder.Enabled;

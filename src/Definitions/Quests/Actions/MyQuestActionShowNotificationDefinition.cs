@@ -16,11 +16,9 @@ namespace Medieval.Definitions.Quests.Actions
         public MyCueId SoundCue { get; private set; }
         public long SoundDelay { get; private set; }
 
-        /// <summary>
-        /// Does not call base.Init, so Weight is never read from the builder here.
-        /// </summary>
         public override void Init(MyObjectBuilder_QuestActionBaseDefinition builder)
         {
+            base.Init(builder);
             var actionBuilder = builder as MyObjectBuilder_QuestActionShowNotificationDefinition;
             // GetOrCompute registers the text id if it is unknown, so an unknown key still yields
             // an id and no failure.

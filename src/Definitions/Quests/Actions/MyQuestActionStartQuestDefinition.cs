@@ -14,11 +14,9 @@ namespace Medieval.Definitions.Quests.Actions
     {
         public MyStringHash QuestSubtypeId { get; private set; }
 
-        /// <summary>
-        /// Does not call base.Init, so Weight stays at its default.
-        /// </summary>
         public override void Init(MyObjectBuilder_QuestActionBaseDefinition builder)
         {
+            base.Init(builder);
             var actionBuilder = builder as MyObjectBuilder_QuestActionStartQuestDefinition;
             QuestSubtypeId = MyStringHash.GetOrCompute(actionBuilder.QuestSubtypeId);
         }

@@ -15,11 +15,9 @@ namespace Medieval.Definitions.Quests.Actions
     {
         public MyDefinitionId? ResearchDefinitionId { get; private set; }
 
-        /// <summary>
-        /// Does not call base.Init; Weight stays at its default.
-        /// </summary>
         public override void Init(MyObjectBuilder_QuestActionBaseDefinition builder)
         {
+            base.Init(builder);
             var actionBuilder = builder as MyObjectBuilder_QuestActionUnlockResearchDefinition;
             // An empty builder leaves ResearchDefinitionId null, which GetResearchDefinition maps
             // to a null result.
