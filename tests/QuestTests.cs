@@ -96,6 +96,23 @@ namespace Medieval.Game.Tests
                 VRage.MyTexts.GetString(MyMedievalTexts.QuestCondition_UnspecifiedQuest)), shown.SelectMany(t => t.Split('\n')));
         }
 
+        // A log picked up from the ground meets the first step; the world saved and loaded back from the in-game menu (and saved as
+        // another and continued) keeps the second step's count at the one log held: the quest still asks for two logs.
+        [Fact]
+        public void AGatherStepKeepsItsCountWhenTheWorldIsLoaded()
+        {
+            using var run = GameRun.Start(new[] { "Pickup.xml", "Quest.xml" }, "-quicklaunch");
+            run.Frames(3);
+            PickupTests.PickUpBeforeCharacter(run, new MyDefinitionId(typeof(MyObjectBuilder_InventoryItem), "Log"), 1);
+            Assert.Contains("Gather two logs", HudTexts());
+            SaveLoadTests.SaveLoadAndContinue(run, () =>
+            {
+                var quest = Assert.Single(MySession.Static.LocalCharacter.Components.Get<MyQuestEntityComponent>().ActiveQuests);
+                Assert.Equal(1, quest.CurrentStepIndex);
+                Assert.Contains("Gather two logs", HudTexts());
+            });
+        }
+
         private static string[] HudTexts() => Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyGuiScreenHudMedieval>())
             .OfType<MyGuiControlLabel>().Where(l => l.Visible).Select(l => l.Text).ToArray();
     }

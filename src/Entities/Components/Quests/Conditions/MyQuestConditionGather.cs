@@ -71,14 +71,16 @@ namespace Medieval.Entities.Components.Quests.Conditions
                 return;
             }
 
+            // Counted afresh from what the inventories hold, as each contents change recounts; a
+            // restored count would count the same items twice.
+            m_amountGathered = 0;
+
             if (definition.AreaInventory != MyQuestConditionGatherDefinition.AreaInventoryMode.Excluded)
             {
                 MyAreaInventory areaInv = Owner.Container.Get<MyAreaInventory>();
 
                 if (areaInv != null)
                 {
-                    // Added to any restored count; the full recount on the first contents change
-                    // replaces this sum.
                     m_amountGathered += areaInv.GetItemAmountFuzzy(definition.ItemOrTagDefinition.Value);
 
                     areaInv.ContentsChanged += OnInventoryContentsChanged;
