@@ -70,7 +70,7 @@ namespace Medieval.GameSystems.FastTravelSystem
                 m_cache[i] = new bool[m_areaCount * m_areaCount];
 
                 bool loaded = false;
-                if (Definition.Overrides[i] != null) {
+                if (Definition != null && Definition.Overrides[i] != null) {
                     string path = Path.Combine(MyFileSystem.ContentPath, Definition.Overrides[i]);
                     try {
                         Bitmap bmp = new Bitmap(MyFileSystem.OpenRead(path));
