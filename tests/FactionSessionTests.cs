@@ -94,6 +94,41 @@ namespace Medieval.Game.Tests
             Assert.Equal("Hostile", MyDiplomacyManager.GetDiplomaticRelationshipBetweenParties(new MyDiplomaticParty(oak), new MyDiplomaticParty(elm)).Status.String);
         }
 
+        // A world whose diplomacy holds a stranger's house hostile to the player (who has no house): saved, that relation written
+        // into its file and loaded from Load World, the house's diplomacy page (H, its row, Diplomacy) shows it hostile.
+        [Fact]
+        public void AHouseHostileToThePlayerInTheLoadedWorldIsShownHostile()
+        {
+            using var run = GameRun.Start(null, "-quicklaunch");
+            run.Frames(3);
+            var me = MySession.Static.LocalIdentityId;
+            var stranger = MyPlayers.Static.CreatePlayer(new MyPlayer.PlayerId(1002), MyIdentities.Static.CreateIdentity("Stranger")).Identity.Id;
+            MyFactionManager.Instance.RequestCreateFaction(stranger, "ELM", "House of Elm");
+            var elmId = MyFactionManager.Instance.GetFactionByTag("ELM").FactionId;
+            SaveLoadTests.PressMenuButton(run, MyCommonTexts.ScreenMenuButtonSave);
+            Press(MyScreenManager.GetScreenWithFocus(), MyTexts.GetString(MyCommonTexts.Yes));
+            var saved = MySession.Static.CurrentPath;
+            var file = Path.Combine(saved, "Sandbox.sbc");
+            File.WriteAllText(file, File.ReadAllText(file).Replace("<Relations />",
+                $"<Relations><DiplomaticRelation><Type1>1</Type1><Id1>{elmId}</Id1><Type2>0</Type2><Id2>{me}</Id2><Status>Hostile</Status></DiplomaticRelation></Relations>"));
+
+            SaveLoadTests.PressMenuButton(run, MyCommonTexts.LoadScreenButtonLoad);
+            var load = MyScreenManager.GetFirstScreenOfType<Sandbox.Game.Screens.MyLoadWorldScreen>();
+            var saves = load.Controls.OfType<MyGuiControlListbox>().Single();
+            ClickRow(saves, saves.Items.FindIndex(i => (string)i.UserData == saved));
+            Click(load.Controls.OfType<MyGuiControlButton>().Single());
+            run.Frames(3);
+            Assert.Equal(me, MySession.Static.LocalIdentityId);
+
+            Tap(run, MyKeys.H);
+            var handbook = MyScreenManager.GetFirstScreenOfType<MyHandbookScreen>();
+            var table = Descendants(Descendants(handbook).OfType<MyHouseListPage>().Single()).OfType<MyGuiControlTable>().Single();
+            ClickRow(table, table.FindIndex(r => ((MyFaction)r.UserData).FactionTag == "ELM"));
+            Click(Descendants(handbook).OfType<MyGuiControlImageButton>().Single(b => b.UserData is MyBookmark m && m.BookmarkIdentifier.String == "HouseDiplomacy"));
+            var diplomacy = Descendants(handbook).OfType<MyHouseDiplomacyPage>().Single();
+            Assert.Contains("Hostile", Descendants(diplomacy).OfType<MyGuiControlLabel>().Select(l => l.Text));
+        }
+
         // As an admin (admin mode ticked), on a house's members and ranks page: a member's row clicked, Promote lists the
         // house's ranks; the officers' row clicked and OK give the member that rank.
         [Fact]

@@ -99,20 +99,15 @@ namespace Medieval.GameSystems.Factions
             if (party1.Type == DiplomaticPartyType.Player)
             {
                 MyFaction faction = factionManager.GetFactionForPlayer(party1.Identity);
-                // A player without a faction has no faction-level override to look up, so only the
-                // other side's default decides the result. The relationship still names the
-                // original player party.
-                if (faction == null) return new MyDiplomaticRelationship(party1, party2, GetDefaultRelationship(party2));
-                // From here the player is replaced by their faction, so stored overrides are only
-                // looked up between factions.
-                party1 = new MyDiplomaticParty(faction);
+                // A player without a faction stays a player party, so an override stored for that
+                // player is found below; a player in a faction is replaced by it.
+                if (faction != null) party1 = new MyDiplomaticParty(faction);
             }
 
             if (party2.Type == DiplomaticPartyType.Player)
             {
                 MyFaction faction = factionManager.GetFactionForPlayer(party2.Identity);
-                if (faction == null) return new MyDiplomaticRelationship(party1, party2, GetDefaultRelationship(party1));
-                party2 = new MyDiplomaticParty(faction);
+                if (faction != null) party2 = new MyDiplomaticParty(faction);
             }
 
             // Two players in the same faction, or a player and their own faction, meet here once
@@ -223,9 +218,9 @@ namespace Medieval.GameSystems.Factions
             }
             MyDiplomaticRelationship relation = new MyDiplomaticRelationship(party1, party2, status);
 
-            // This stores the parties as given, not resolved to factions, while lookups for
-            // players always go through their faction. An override keyed by a player party is
-            // therefore never read back.
+            // This stores the parties as given, not resolved to factions. Lookups keep a player
+            // without a faction as a player party, so an override keyed by that player is read
+            // back while the player has no faction.
             m_relations[relationId] = relation;
 
             // Fire event
