@@ -189,6 +189,25 @@ namespace Medieval.Game.Tests
             Assert.Equal(2, output.GetItemAmount(Item("Board")));
         }
 
+        // A legacy splitter whose output bin holds one stack: its recipe, double-clicked, takes the log, but its plank and board
+        // (each of which would fit alone) do not both fit, so nothing is put into the bin.
+        [Fact]
+        public void ALegacyStationPutsNoPartOfResultsThatDoNotFitTogether()
+        {
+            using var run = GameRun.Start(new[] { "CraftingStation.xml" }, "-quicklaunch");
+            run.Frames(3);
+            var bin = Inventory(InSight("OldSplitter", @"Models\OldStation.mwm", "inventory"), "Bin");
+            MySession.Static.LocalCharacter.GetInventory().AddItems(Item("Log"), 1);
+
+            Gui.InGameScreensTests.Tap(run, MyKeys.E);
+            var screen = MyScreenManager.GetFirstScreenOfType<MyCraftingScreen>();
+            run.Frames(1);
+            Gui.InGameScreensTests.DoubleClick(Gui.InGameScreensTests.Descendants(screen).OfType<MyList>().First().Items.Single());
+            Assert.Equal(0, MySession.Static.LocalCharacter.GetInventory().GetItemAmount(Item("Log")));
+            run.Frames(3 * 60);
+            Assert.Equal(0, bin.ItemCount);
+        }
+
         // A legacy autonomous saw holding its blade: Use opens the inventory screen with its inventories, and a log dragged into
         // its input is sawn into boards by itself.
         [Fact]

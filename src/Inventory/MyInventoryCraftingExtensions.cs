@@ -168,6 +168,8 @@ namespace Medieval.Inventory
         /// <param name="amount">How many times should it be added</param>
         public static bool CanAddResult(this Sandbox.Game.MyInventory inventory, MyCraftingRecipeDefinition recipe, int amount = 1)
         {
+            // The results share the free slots: each takes the new stacks it starts from what the ones before it left
+            int freeSlots = inventory.MaxItemCount - inventory.ItemCount;
             foreach (MyCraftingRecipeDefinition.Item givenItem in recipe.Results)
             {
                 // Items first
@@ -179,6 +181,10 @@ namespace Medieval.Inventory
                     // Seek for how much can be fit
                     int requiredAmount = givenItem.Amount * amount;
                     if (freeAmount < requiredAmount)
+                        return false;
+
+                    freeSlots -= NewStacks(inventory, givenItem.Id, requiredAmount);
+                    if (freeSlots < 0)
                         return false;
                 }
             }
@@ -201,10 +207,29 @@ namespace Medieval.Inventory
                 int freeAmount = inventory.ComputeAmountThatFits(tag.Items[0].Id);
                 if (requiredAmount > freeAmount)
                     return false;
+
+                freeSlots -= NewStacks(inventory, tag.Items[0].Id, requiredAmount);
+                if (freeSlots < 0)
+                    return false;
             }
 
             // Passed if it is empty
             return true;
+        }
+
+        /// <summary>
+        /// Stacks that adding the amount starts, once it has filled the item's stacks that have room
+        /// </summary>
+        static int NewStacks(Sandbox.Game.MyInventory inventory, MyDefinitionId id, int amount)
+        {
+            int stackSize = Math.Max(1, MyInventoryItem.GetDefinition(id)?.MaxStackAmount ?? 1);
+            foreach (MyInventoryItem item in inventory.Items)
+            {
+                if (item.DefinitionId == id)
+                    amount -= Math.Max(0, stackSize - item.Amount);
+            }
+
+            return amount <= 0 ? 0 : (amount + stackSize - 1) / stackSize;
         }
     }
 }
