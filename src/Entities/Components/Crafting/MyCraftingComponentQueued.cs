@@ -361,7 +361,7 @@ namespace Medieval.Entities.Components.Crafting
 		{
 			if (!Sync.IsServer)
 			{
-				this.RaiseEvent<MyCraftingComponentQueued, int>((MyCraftingComponentQueued x) => x.RemoveFromProduction_Server, index);
+				this.RaiseEvent<MyCraftingComponentQueued, int, int?>((MyCraftingComponentQueued x) => x.RemoveFromProduction_Server, index, amount);
 				return;
 			}
 			if (!RemoveFromProduction_Internal(index, ref amount))
@@ -433,9 +433,9 @@ namespace Medieval.Entities.Components.Crafting
 		[Event(null, 486)]
 		[Reliable]
 		[Server]
-		private void RemoveFromProduction_Server(int index = 0)
+		private void RemoveFromProduction_Server(int index = 0, int? amount = null)
 		{
-			RemoveFromProduction(index);
+			RemoveFromProduction(index, amount);
 		}
 
 		[Event(null, 492)]
