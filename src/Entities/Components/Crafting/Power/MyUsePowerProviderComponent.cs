@@ -121,7 +121,9 @@ namespace Medieval.Entities.Components.Crafting.Power
 			if (m_isDown)
 			{
 				m_remainingTime += delta;
-				if (m_remainingTime < m_definition.WindUpTime)
+				// Once at full power, holding keeps it there: the counter then holds the wind-down
+				// time, which may be shorter than the wind-up.
+				if (m_powerEfficiency < 1 && m_remainingTime < m_definition.WindUpTime)
 				{
 					// Ease-in curve. With a 2 s wind-up, 1 s held gives (0.5)² = 0.25 efficiency.
 					double time = m_remainingTime.TotalSeconds / m_definition.WindUpTime.TotalSeconds;
