@@ -228,6 +228,29 @@ namespace Medieval.Game.Tests
             Assert.Equal(2, Inventory(saw, "Output").GetItemAmount(Item("Board")));
         }
 
+        // A legacy autonomous hewer: an adze dragged from the character's inventory onto its toolhead slot at its inventory screen,
+        // the crafting screen opened by the panel's gear button lists the adze's recipe, but not its recipe that makes nothing.
+        [Fact]
+        public void AnAdzeGivenToALegacyHewerListsOnlyItsRecipesThatMakeSomething()
+        {
+            using var run = GameRun.Start(new[] { "CraftingStation.xml" }, "-quicklaunch");
+            run.Frames(3);
+            var hewer = InSight("OldHewer", @"Models\OldStation.mwm", "inventory");
+            var inventory = MySession.Static.LocalCharacter.GetInventory();
+            inventory.Clear();
+            inventory.AddItems(new MyDefinitionId(typeof(MyObjectBuilder_ToolheadItem), "Adze"), 1);
+
+            Gui.InGameScreensTests.Tap(run, MyKeys.E);
+            var inventoryScreen = MyScreenManager.GetFirstScreenOfType<MyInventoryScreen>();
+            var grids = Gui.InGameScreensTests.Descendants(inventoryScreen).OfType<MyInventoryControl>().ToArray();
+            Gui.InGameScreensTests.DragSlot(grids.Single(c => c.Inventory == inventory).InventoryGrid, 0, grids.Single(c => c.Inventory == Inventory(hewer, "Toolhead")).InventoryGrid);
+            Gui.InGameScreensTests.Click(Gui.InGameScreensTests.Descendants(inventoryScreen).OfType<MyGuiControlImageButton>()
+                .Single(b => b.Visible && b.ToolTip?.ToolTips[0].Text == VRage.MyTexts.GetString(MyMedievalTexts.InventoryScreen_OpenCrafting)));
+            run.Frames(1);
+            var recipes = Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyCraftingScreen>()).OfType<MyList>().First();
+            Assert.Equal(new[] { "Hew" }, recipes.Items.Select(r => ((MyCraftingRecipeDefinition)r.UserData).Id.SubtypeName));
+        }
+
         // On the planet's ground (its blocks not along the world's axes, so their world-aligned boxes swell), the spinning wheel 3 m
         // away stands behind the corner of a workbench on its left: its treadle, looked at past that corner and Use held, is trodden.
         [Fact]

@@ -452,10 +452,41 @@ namespace Medieval.Entities.Components.Crafting
         private void HandleLegacyRecipesChanged(VRage.Game.Entity.MyInventoryBase obj)
         {
             m_recipes.Clear();
+            // The list is rebuilt with the constructor's filters, so a changed toolhead lists no
+            // recipe that opening the station leaves out.
+            MyResearchComponent myResearchComponent =
+                MySession.Static.LocalCharacter?.Get<MyResearchComponent>();
+            MyInventoryBase localInventory = LocalInventory;
             foreach (MyCraftingCategoryDefinition craftingCategory in m_legacyCraftingComponent.CraftingCategories)
             {
                 foreach (MyCraftingRecipeDefinition recipe in craftingCategory.Recipes)
                 {
+                    if ((MyMedievalGame.InterfaceSettings.Search.ShowAvailableOnly &&
+                         MySession.Static.Settings.PlayersNeedResearch) &&
+                        (myResearchComponent != null && !myResearchComponent.CanUse(recipe.Id)))
+                    {
+                        continue;
+                    }
+                    if (recipe.Results.Count == 0 || recipe.Prerequisites.Count == 0)
+                    {
+                        continue;
+                    }
+                    if (recipe.HiddenWithoutPrereqs && localInventory != null)
+                    {
+                        bool holdsAnyLegacyPrerequisite = false;
+                        foreach (MyCraftingRecipeDefinition.Item prerequisite in recipe.Prerequisites)
+                        {
+                            if (localInventory.FindItemFuzzy(prerequisite.Id) != null)
+                            {
+                                holdsAnyLegacyPrerequisite = true;
+                                break;
+                            }
+                        }
+                        if (!holdsAnyLegacyPrerequisite)
+                        {
+                            continue;
+                        }
+                    }
                     m_recipes.Add(recipe);
                 }
             }
