@@ -189,6 +189,25 @@ namespace Medieval.Game.Tests
             Assert.Equal(2, output.GetItemAmount(Item("Board")));
         }
 
+        // A legacy splitter whose output bin holds one stack: its recipe, double-clicked, takes the log, but its plank and board
+        // (each of which would fit alone) do not both fit, so nothing is put into the bin.
+        [Fact]
+        public void ALegacyStationPutsNoPartOfResultsThatDoNotFitTogether()
+        {
+            using var run = GameRun.Start(new[] { "CraftingStation.xml" }, "-quicklaunch");
+            run.Frames(3);
+            var bin = Inventory(InSight("OldSplitter", @"Models\OldStation.mwm", "inventory"), "Bin");
+            MySession.Static.LocalCharacter.GetInventory().AddItems(Item("Log"), 1);
+
+            Gui.InGameScreensTests.Tap(run, MyKeys.E);
+            var screen = MyScreenManager.GetFirstScreenOfType<MyCraftingScreen>();
+            run.Frames(1);
+            Gui.InGameScreensTests.DoubleClick(Gui.InGameScreensTests.Descendants(screen).OfType<MyList>().First().Items.Single());
+            Assert.Equal(0, MySession.Static.LocalCharacter.GetInventory().GetItemAmount(Item("Log")));
+            run.Frames(3 * 60);
+            Assert.Equal(0, bin.ItemCount);
+        }
+
         // A legacy autonomous saw holding its blade: Use opens the inventory screen with its inventories, and a log dragged into
         // its input is sawn into boards by itself.
         [Fact]
@@ -207,6 +226,29 @@ namespace Medieval.Game.Tests
             Gui.InGameScreensTests.DragSlot(grids.Single(c => c.Inventory == inventory).InventoryGrid, 0, grids.Single(c => c.Inventory == Inventory(saw, "Input")).InventoryGrid);
             run.Frames(2 * 60 + 10);
             Assert.Equal(2, Inventory(saw, "Output").GetItemAmount(Item("Board")));
+        }
+
+        // A legacy autonomous hewer: an adze dragged from the character's inventory onto its toolhead slot at its inventory screen,
+        // the crafting screen opened by the panel's gear button lists the adze's recipe, but not its recipe that makes nothing.
+        [Fact]
+        public void AnAdzeGivenToALegacyHewerListsOnlyItsRecipesThatMakeSomething()
+        {
+            using var run = GameRun.Start(new[] { "CraftingStation.xml" }, "-quicklaunch");
+            run.Frames(3);
+            var hewer = InSight("OldHewer", @"Models\OldStation.mwm", "inventory");
+            var inventory = MySession.Static.LocalCharacter.GetInventory();
+            inventory.Clear();
+            inventory.AddItems(new MyDefinitionId(typeof(MyObjectBuilder_ToolheadItem), "Adze"), 1);
+
+            Gui.InGameScreensTests.Tap(run, MyKeys.E);
+            var inventoryScreen = MyScreenManager.GetFirstScreenOfType<MyInventoryScreen>();
+            var grids = Gui.InGameScreensTests.Descendants(inventoryScreen).OfType<MyInventoryControl>().ToArray();
+            Gui.InGameScreensTests.DragSlot(grids.Single(c => c.Inventory == inventory).InventoryGrid, 0, grids.Single(c => c.Inventory == Inventory(hewer, "Toolhead")).InventoryGrid);
+            Gui.InGameScreensTests.Click(Gui.InGameScreensTests.Descendants(inventoryScreen).OfType<MyGuiControlImageButton>()
+                .Single(b => b.Visible && b.ToolTip?.ToolTips[0].Text == VRage.MyTexts.GetString(MyMedievalTexts.InventoryScreen_OpenCrafting)));
+            run.Frames(1);
+            var recipes = Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyCraftingScreen>()).OfType<MyList>().First();
+            Assert.Equal(new[] { "Hew" }, recipes.Items.Select(r => ((MyCraftingRecipeDefinition)r.UserData).Id.SubtypeName));
         }
 
         // On the planet's ground (its blocks not along the world's axes, so their world-aligned boxes swell), the spinning wheel 3 m
