@@ -32,8 +32,7 @@ namespace Medieval.GUI.ContextMenu
 		public Vector2 Margin { get; private set; }
 
 		/// <summary>
-		/// m_definition may be null for the margins, but CloseOnEsc still dereferences the
-		/// definition.
+		/// m_definition may be null: the margins then keep their defaults and CloseOnEsc is off.
 		/// </summary>
 		public virtual void Init(MyContextMenuControllerDefinition controllerDefinition)
 		{
@@ -45,7 +44,7 @@ namespace Medieval.GUI.ContextMenu
 				Margin = MarginPx / MyGuiConstants.GUI_OPTIMAL_SIZE;
 			}
 
-			m_closeOnEsc = controllerDefinition.CloseOnEsc;
+			m_closeOnEsc = m_definition != null && m_definition.CloseOnEsc;
 		}
 
 		public virtual void Update() { }
