@@ -151,10 +151,10 @@ namespace Medieval.GUI.ContextMenu
 			if (!addToTop)
 			{
 				// Adding at an explicit index first pops every panel at or above it; the new panel
-				// takes that index.
+				// takes that index, so popping the last one does not close the menu.
 				while (position < m_controllerStack.Count)
 				{
-					PopController();
+					PopController(false);
 				}
 			}
 
@@ -506,7 +506,7 @@ namespace Medieval.GUI.ContextMenu
 			}
 		}
 
-		public void PopController()
+		public void PopController(bool closeWhenEmpty = true)
 		{
 			// Throws when the stack is empty; callers must ensure at least one controller.
 			MyContextMenuController topMenu = TopController;
@@ -533,7 +533,7 @@ namespace Medieval.GUI.ContextMenu
 				SetTitle(TopController.Title);
 				TopController.OnBecameTopController();
 			}
-			else
+			else if (closeWhenEmpty)
 				MyContextMenuScreen.CloseMenu();
 		}
 
