@@ -84,8 +84,8 @@ namespace Medieval.Game.Tests
             Assert.True(MySession.Static.LocalCharacter.Components.Get<MyResearchComponent>().IsUnlocked(carpentry));
 
             // The handbook set to show what is not researched too (its help button, settings bookmark and check box): the Palisades
-            // variants, all locked, put on the toolbar from it and taken up by the slot key; the next-variant key (R) finds none
-            // to step to, and the game goes on (the slot key puts them away). A stack overflow fails here, not killing the run.
+            // variants, all locked, put on the toolbar from it; the slot key starts no placer with a locked block, the next-variant
+            // key (R) and the slot key again leave the game going. A stack overflow fails here, not killing the run.
             Gui.InGameScreensTests.Tap(run, MyKeys.G);
             var book = MyScreenManager.GetFirstScreenOfType<MyHandbookScreen>();
             Gui.InGameScreensTests.Click(Gui.InGameScreensTests.Descendants(book).OfType<MyGuiControlImageButton>().Single(b => b.ToolTip?.ToolTips.FirstOrDefault()?.Text.ToString() == "Inventory_ContextualHelp_Tooltip"));
@@ -93,6 +93,7 @@ namespace Medieval.Game.Tests
             Gui.InGameScreensTests.Click(Gui.InGameScreensTests.Descendants(book).OfType<MyGuiControlCheckbox>().Single(c => c.ToolTip?.ToolTips.FirstOrDefault()?.Text.ToString() == "ScreenSearch_Settings_OnlyShowAvailable_Tooltip"));
             Gui.InGameScreensTests.Tap(run, MyKeys.Escape);
             ToolsTests.SelectBlock(run, "palisades");
+            Assert.False(MySession.Static.Components.Get<Medieval.GameSystems.Building.MyGridPlacer>().IsActive);
             Assert.Null(Record.Exception(() => Gui.InGameScreensTests.Tap(run, MyKeys.R)));
             Gui.InGameScreensTests.Tap(run, MyKeys.D1);
         }

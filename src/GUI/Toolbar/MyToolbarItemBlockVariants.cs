@@ -75,6 +75,20 @@ namespace Medieval.GUI.Toolbar
             // scroll actions may land on.
             UpdateAvailableBlockDefinitions();
 
+            // A selection not available (the first variant before its research) moves to the first
+            // variant that is; with none, the item is not activated.
+            if (!m_availableBlockDefinitions.Contains(m_selectedBlockVariant))
+            {
+                var firstAvailable = m_blockVariantsDef.Blocks.Find(m_availableBlockDefinitions.Contains);
+                if (firstAvailable == null)
+                {
+                    return false;
+                }
+
+                m_selectedBlockVariant = firstAvailable;
+                m_selectedBlockVariantIdx = m_blockVariantsDef.Blocks.IndexOf(firstAvailable);
+            }
+
             var entity = OwningToolbar?.Entity as MyEntity;
 
             if (entity != null
