@@ -33,6 +33,32 @@ namespace Medieval.Game.Tests
             Assert.Equal(5f, settings.InventorySizeMultiplier);
         }
 
+        // A preset needing a workshop mod, played online (Friends) from Customize: the mod can't be downloaded, so an error is
+        // shown over Customize, no world starts and no blank loading backdrop is left behind.
+        [Fact]
+        public void APresetWhoseModsFailToDownloadSaysSoAndGoesBackToCustomize()
+        {
+            using var run = GameRun.Start(new[] { "ModPreset.xml" });
+            run.Frames(1);
+            Gui.InGameScreensTests.AnswerStartQuestions();
+            Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), MyTexts.GetString(MyCommonTexts.ScreenMenuButtonNewWorld));
+            run.Frames(1);
+            Gui.InGameScreensTests.Click(Assert.IsType<MyGuiControlImageButton>(MyScreenManager.GetFirstScreenOfType<MyNewGameScreen>().FocusedControl));
+            run.Frames(1);
+            var customize = MyScreenManager.GetFirstScreenOfType<MyCustomizeSettingsScreen>();
+            Gui.InGameScreensTests.Press(customize, MyTexts.GetString(MyCommonTexts.WorldSettings_OnlineModeFriends));
+            Gui.InGameScreensTests.Press(customize, MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_Button_Play));
+            run.Frames(3);
+
+            Assert.False(MySession.Static?.Ready ?? false);
+            Assert.Null(MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Helpers.MyGuiScreenBlank>());
+            var error = Assert.IsAssignableFrom<MyMessageBox>(MyScreenManager.GetScreenWithFocus());
+            Assert.Equal(MyTexts.GetString(VRage.Utils.MyStringId.GetOrCompute("DialogTextDownloadModsFailed")), error.Text);
+            Gui.InGameScreensTests.Press(error, MyTexts.GetString(MyCommonTexts.Ok));
+            run.Frames(1);
+            Assert.Same(customize, MyScreenManager.GetScreenWithFocus());
+        }
+
         // Customize (Creative) → Save Preset: an empty name is refused; saved under a name, the
         // preset is listed in New game and its Play starts a world with its settings.
         [Fact]

@@ -745,8 +745,8 @@ namespace Medieval.GUI.MainMenu
                 MyWorkshop.ResolveAndDownloadModSetupAsync(myModSetup, delegate(MyWorkshop.ResultData result)
                 {
                     // The session continues if downloading succeeded, or if it is offline and the
-                    // mods can run without downloading. Otherwise the callback does nothing and no
-                    // message is shown.
+                    // mods can run without downloading. Otherwise the error is shown and the blank
+                    // loading backdrop closed, back to this screen.
                     if (result.Success || (sessionSettings.OnlineMode == MyOnlineModeEnum.OFFLINE && MyWorkshop.CanRunOffline(myModSetup)))
                     {
                         MySessionLoadingHelper.CheckMismatchmods(result.MismatchMods, delegate(ResultEnum val)
@@ -762,6 +762,11 @@ namespace Medieval.GUI.MainMenu
                                 StartSession(preset, loadingScreenImage, sessionSettings, myModSetup, result.Mods);
                             }
                         });
+                    }
+                    else
+                    {
+                        MyScreenManager.GetFirstScreenOfType<MyGuiScreenBlank>()?.CloseScreen();
+                        MyMessageBox.Show(MyStringId.GetOrCompute("DialogTextDownloadModsFailed"), MyCommonTexts.MessageBoxCaptionError, MyMessageBoxButtons.OK, MyMessageBoxIcon.Error, MyMessageBoxDefaultButton.Button1, null);
                     }
                 }, null);
             }
