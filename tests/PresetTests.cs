@@ -33,8 +33,9 @@ namespace Medieval.Game.Tests
             Assert.Equal(5f, settings.InventorySizeMultiplier);
         }
 
-        // A preset needing a workshop mod, played online (Friends) from Customize: the mod can't be downloaded, so an error is
-        // shown over Customize, no world starts and no blank loading backdrop is left behind.
+        // A preset needing a workshop mod, played online (Friends) from Customize (its card's gear, tooltip Configure): the
+        // mod can't be downloaded, so an error is shown over Customize, no world starts and no blank loading backdrop is left
+        // behind.
         [Fact]
         public void APresetWhoseModsFailToDownloadSaysSoAndGoesBackToCustomize()
         {
@@ -43,7 +44,8 @@ namespace Medieval.Game.Tests
             Gui.InGameScreensTests.AnswerStartQuestions();
             Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), MyTexts.GetString(MyCommonTexts.ScreenMenuButtonNewWorld));
             run.Frames(1);
-            Gui.InGameScreensTests.Click(Assert.IsType<MyGuiControlImageButton>(MyScreenManager.GetFirstScreenOfType<MyNewGameScreen>().FocusedControl));
+            var card = Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyNewGameScreen>()).OfType<MyScenarioPresetControl>().Single(c => c.Visible && c.Title == "Woods with a workshop mod");
+            Gui.InGameScreensTests.Click(Gui.InGameScreensTests.Descendants(card).OfType<MyGuiControlImageButton>().Single(b => b.ToolTip?.ToolTips[0].Text == MyTexts.GetString(MyMedievalTexts.NewGameScreen_Preset_Configure)));
             run.Frames(1);
             var customize = MyScreenManager.GetFirstScreenOfType<MyCustomizeSettingsScreen>();
             Gui.InGameScreensTests.Press(customize, MyTexts.GetString(MyCommonTexts.WorldSettings_OnlineModeFriends));
@@ -57,6 +59,30 @@ namespace Medieval.Game.Tests
             Gui.InGameScreensTests.Press(error, MyTexts.GetString(MyCommonTexts.Ok));
             run.Frames(1);
             Assert.Same(customize, MyScreenManager.GetScreenWithFocus());
+        }
+
+        // The same preset played from its card's Play in New game: the error is shown over New game, with no world and no
+        // blank loading screen behind it.
+        [Fact]
+        public void APresetWhoseModsFailToDownloadSaysSoFromItsCard()
+        {
+            using var run = GameRun.Start(new[] { "ModPreset.xml" });
+            run.Frames(1);
+            Gui.InGameScreensTests.AnswerStartQuestions();
+            Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), MyTexts.GetString(MyCommonTexts.ScreenMenuButtonNewWorld));
+            run.Frames(1);
+            var newGame = MyScreenManager.GetFirstScreenOfType<MyNewGameScreen>();
+            var card = Gui.InGameScreensTests.Descendants(newGame).OfType<MyScenarioPresetControl>().Single(c => c.Visible && c.Title == "Woods with a workshop mod");
+            Gui.InGameScreensTests.Click(card.StartButton);
+            run.Frames(3);
+
+            Assert.False(MySession.Static?.Ready ?? false);
+            Assert.Null(MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Helpers.MyGuiScreenBlank>());
+            var error = Assert.IsAssignableFrom<MyMessageBox>(MyScreenManager.GetScreenWithFocus());
+            Assert.Equal(MyTexts.GetString(VRage.Utils.MyStringId.GetOrCompute("DialogTextDownloadModsFailed")), error.Text);
+            Gui.InGameScreensTests.Press(error, MyTexts.GetString(MyCommonTexts.Ok));
+            run.Frames(1);
+            Assert.Same(newGame, MyScreenManager.GetScreenWithFocus());
         }
 
         // Customize (Creative) → Save Preset: an empty name is refused; saved under a name, the

@@ -843,8 +843,9 @@ namespace Medieval.GUI.MainMenu
             MyWorkshop.ResolveAndDownloadModSetupAsync(mods, delegate(MyWorkshop.ResultData result)
             {
                 // Starts the session if the download succeeded, or if it failed but the game is
-                // offline and the mods can run offline. Otherwise nothing happens. Declining the
-                // mismatched-mods prompt exits to the menu.
+                // offline and the mods can run offline. Otherwise the error is shown and the blank
+                // loading screen closed, back to this screen. Declining the mismatched-mods prompt
+                // exits to the menu.
                 if (result.Success || (settings.OnlineMode == MyOnlineModeEnum.OFFLINE && MyWorkshop.CanRunOffline(mods)))
                 {
                     MySessionLoadingHelper.CheckMismatchmods(result.MismatchMods, delegate(ResultEnum val)
@@ -856,6 +857,11 @@ namespace Medieval.GUI.MainMenu
                         }
                         StartSession(preset, loadingScreenImage, settings, mods, result.Mods);
                     });
+                }
+                else
+                {
+                    MyScreenManager.GetFirstScreenOfType<Helpers.MyGuiScreenBlank>()?.CloseScreen();
+                    MyMessageBox.Show(MyStringId.GetOrCompute("DialogTextDownloadModsFailed"), MyCommonTexts.MessageBoxCaptionError);
                 }
 
                 return;
