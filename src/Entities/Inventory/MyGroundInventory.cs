@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using Havok;
+using Medieval.Constants;
 using Medieval.Definitions.Inventory;
+using Medieval.GameSystems;
 using Medieval.ObjectBuilders.Inventory;
 using Sandbox;
 using Sandbox.Definitions;
@@ -11,6 +13,7 @@ using Sandbox.Game;
 using Sandbox.Game.Entities;
 using Sandbox.Game.Entities.Inventory;
 using Sandbox.Game.Multiplayer;
+using Sandbox.Game.Players;
 using Sandbox.Game.World;
 using VRage;
 using VRage.Collections;
@@ -800,6 +803,11 @@ namespace Medieval.Entities.Inventory
 			{
 				return;
 			}
+			if ( !IsSenderAllowed( MyEntities.GetEntityById( eventParams.SourceOwnerId ) ) || !IsSenderAllowed( MyEntities.GetEntityById( eventParams.DestinationOwnerId ) ) )
+			{
+				MyEventContext.ValidationFailed();
+				return;
+			}
 			MyInventoryBase inventory = MyEntities.GetEntityById( eventParams.SourceOwnerId ).GetInventory( eventParams.SourceInventoryId );
 			MyInventoryBase destinationInventory = MyEntities.GetEntityById( eventParams.DestinationOwnerId ).GetInventory( eventParams.DestinationInventoryId );
 			ListReader<MyInventoryItem> items = inventory.Items;
@@ -815,6 +823,36 @@ namespace Medieval.Entities.Inventory
 			{
 				destinationInventory.TransferItemsFrom( inventory, myInventoryItem, eventParams.Amount );
 			}
+		}
+
+		/// <summary>
+		/// Whether the sender of the server event being handled may use the entity's inventories: a
+		/// remote sender its own character's, or those of an entity that no other player controls
+		/// where it has the area's interaction permission, as the inventory use object requires
+		/// before it opens the screens that raise such events.
+		/// </summary>
+		internal static bool IsSenderAllowed( MyEntity entity )
+		{
+			if ( MyEventContext.Current.IsLocallyInvoked )
+			{
+				return true;
+			}
+			MyPlayer player = MyPlayers.Static.GetPlayer( MyEventContext.Current.Sender );
+			MyEntity character = player?.ControlledEntity;
+			if ( character == null )
+			{
+				return false;
+			}
+			if ( entity == character )
+			{
+				return true;
+			}
+			if ( MyPlayers.Static.GetControllingPlayer( entity ) != null )
+			{
+				return false;
+			}
+			MyAreaPermissionSystem permissions = MySession.Static.Components.Get<MyAreaPermissionSystem>();
+			return permissions == null || permissions.HasPermission( player.Identity.Id, entity, MyPermissionsConstants.Interaction );
 		}
 
 		public override MyInventoryItem FindItem( uint itemId )
