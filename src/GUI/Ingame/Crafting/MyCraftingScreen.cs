@@ -1382,6 +1382,12 @@ namespace Medieval.GUI.Ingame.Crafting
       if (!MySession.Static.Scene.TryGetEntity((EntityId)dstEntity, out MyEntity dstObj))
         return;
 
+      if (!MyGroundInventory.IsSenderAllowed(srcObj) || !MyGroundInventory.IsSenderAllowed(dstObj))
+      {
+        MyEventContext.ValidationFailed();
+        return;
+      }
+
       MyInventory sourceInventory = srcObj.GetInventory(srcInventory) as MyInventory;
       MyInventory targetInventory = dstObj.GetInventory(dstInventory) as MyInventory;
       
