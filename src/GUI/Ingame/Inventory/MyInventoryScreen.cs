@@ -942,6 +942,11 @@ namespace Medieval.GUI.Ingame.Inventory
             {
                 return;
             }
+            if (!MyGroundInventory.IsSenderAllowed(sourceEntity) || !MyGroundInventory.IsSenderAllowed(destinationEntity))
+            {
+                MyEventContext.ValidationFailed();
+                return;
+            }
 
             MyInventory sourceInventory = sourceEntity.GetInventory(srcInventory) as MyInventory;
             MyInventory destinationInventory = destinationEntity.GetInventory(dstInventory) as MyInventory;
