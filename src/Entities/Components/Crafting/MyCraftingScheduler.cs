@@ -489,6 +489,12 @@ namespace Medieval.Entities.Components.Crafting
 		{
 			Sandbox.Game.Players.MyPlayer.PlayerId playerId = new Sandbox.Game.Players.MyPlayer.PlayerId(MyEventContext.Current.Sender.Value);
 			Sandbox.Game.Players.MyPlayer player = Sandbox.Game.Players.MyPlayers.Static?.GetPlayer(playerId);
+			if (!Medieval.Entities.Inventory.MyGroundInventory.IsSenderAllowed(Entity))
+			{
+				MyEventContext.ValidationFailed();
+				return;
+			}
+
 			Unschedule(player?.ControlledEntity, index);
 		}
 
