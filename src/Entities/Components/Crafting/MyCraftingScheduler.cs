@@ -405,6 +405,12 @@ namespace Medieval.Entities.Components.Crafting
 				return;
 			}
 
+			if (!Medieval.Entities.Inventory.MyGroundInventory.IsSenderAllowed(Entity))
+			{
+				MyEventContext.ValidationFailed();
+				return;
+			}
+
 			MyEntity requester;
 			if (!MySession.Static.Scene.TryGetEntity(requesterEntityId, out requester))
 			{
