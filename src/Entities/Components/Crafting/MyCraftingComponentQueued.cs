@@ -423,6 +423,11 @@ namespace Medieval.Entities.Components.Crafting
 		[Server]
 		private void AddToProduction_Server(SerializableDefinitionId id, long crafterId, int amount)
 		{
+			if (!Medieval.Entities.Inventory.MyGroundInventory.IsSenderAllowed(Entity))
+			{
+				MyEventContext.ValidationFailed();
+				return;
+			}
 			MyCraftingRecipeDefinition myCraftingRecipeDefinition = MyDefinitionManager.Get<MyCraftingRecipeDefinition>(id);
 			if (amount > 0 && myCraftingRecipeDefinition != null && CanCraft(myCraftingRecipeDefinition))
 			{
@@ -435,6 +440,11 @@ namespace Medieval.Entities.Components.Crafting
 		[Server]
 		private void RemoveFromProduction_Server(int index = 0, int? amount = null)
 		{
+			if (!Medieval.Entities.Inventory.MyGroundInventory.IsSenderAllowed(Entity))
+			{
+				MyEventContext.ValidationFailed();
+				return;
+			}
 			RemoveFromProduction(index, amount);
 		}
 
