@@ -33,38 +33,11 @@ namespace Medieval.Game.Tests
             Assert.Equal(5f, settings.InventorySizeMultiplier);
         }
 
-        // A preset needing a workshop mod, played online (Friends) from Customize (its card's gear, tooltip Configure): the
-        // mod can't be downloaded, so an error is shown over Customize, no world starts and no blank loading backdrop is left
-        // behind.
+        // A preset needing a workshop mod can't have it downloaded. Played from its card's Play in New game, and online
+        // (Friends) from Customize (its card's gear, tooltip Configure), an error is shown over the screen it was played
+        // from: no world starts and no blank loading screen is left behind.
         [Fact]
-        public void APresetWhoseModsFailToDownloadSaysSoAndGoesBackToCustomize()
-        {
-            using var run = GameRun.Start(new[] { "ModPreset.xml" });
-            run.Frames(1);
-            Gui.InGameScreensTests.AnswerStartQuestions();
-            Gui.InGameScreensTests.Press(MyScreenManager.GetFirstScreenOfType<MyMainMenuScreen>(), MyTexts.GetString(MyCommonTexts.ScreenMenuButtonNewWorld));
-            run.Frames(1);
-            var card = Gui.InGameScreensTests.Descendants(MyScreenManager.GetFirstScreenOfType<MyNewGameScreen>()).OfType<MyScenarioPresetControl>().Single(c => c.Visible && c.Title == "Woods with a workshop mod");
-            Gui.InGameScreensTests.Click(Gui.InGameScreensTests.Descendants(card).OfType<MyGuiControlImageButton>().Single(b => b.ToolTip?.ToolTips[0].Text == MyTexts.GetString(MyMedievalTexts.NewGameScreen_Preset_Configure)));
-            run.Frames(1);
-            var customize = MyScreenManager.GetFirstScreenOfType<MyCustomizeSettingsScreen>();
-            Gui.InGameScreensTests.Press(customize, MyTexts.GetString(MyCommonTexts.WorldSettings_OnlineModeFriends));
-            Gui.InGameScreensTests.Press(customize, MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_Button_Play));
-            run.Frames(3);
-
-            Assert.False(MySession.Static?.Ready ?? false);
-            Assert.Null(MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Helpers.MyGuiScreenBlank>());
-            var error = Assert.IsAssignableFrom<MyMessageBox>(MyScreenManager.GetScreenWithFocus());
-            Assert.Equal(MyTexts.GetString(VRage.Utils.MyStringId.GetOrCompute("DialogTextDownloadModsFailed")), error.Text);
-            Gui.InGameScreensTests.Press(error, MyTexts.GetString(MyCommonTexts.Ok));
-            run.Frames(1);
-            Assert.Same(customize, MyScreenManager.GetScreenWithFocus());
-        }
-
-        // The same preset played from its card's Play in New game: the error is shown over New game, with no world and no
-        // blank loading screen behind it.
-        [Fact]
-        public void APresetWhoseModsFailToDownloadSaysSoFromItsCard()
+        public void APresetWhoseModsFailToDownloadSaysSoAndGoesBack()
         {
             using var run = GameRun.Start(new[] { "ModPreset.xml" });
             run.Frames(1);
@@ -73,16 +46,27 @@ namespace Medieval.Game.Tests
             run.Frames(1);
             var newGame = MyScreenManager.GetFirstScreenOfType<MyNewGameScreen>();
             var card = Gui.InGameScreensTests.Descendants(newGame).OfType<MyScenarioPresetControl>().Single(c => c.Visible && c.Title == "Woods with a workshop mod");
-            Gui.InGameScreensTests.Click(card.StartButton);
-            run.Frames(3);
+            void PlayFails(MyGuiScreenBase playedFrom)
+            {
+                run.Frames(3);
+                Assert.False(MySession.Static?.Ready ?? false);
+                Assert.Null(MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Helpers.MyGuiScreenBlank>());
+                var error = Assert.IsAssignableFrom<MyMessageBox>(MyScreenManager.GetScreenWithFocus());
+                Assert.Equal(MyTexts.GetString(VRage.Utils.MyStringId.GetOrCompute("DialogTextDownloadModsFailed")), error.Text);
+                Gui.InGameScreensTests.Press(error, MyTexts.GetString(MyCommonTexts.Ok));
+                run.Frames(1);
+                Assert.Same(playedFrom, MyScreenManager.GetScreenWithFocus());
+            }
 
-            Assert.False(MySession.Static?.Ready ?? false);
-            Assert.Null(MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Helpers.MyGuiScreenBlank>());
-            var error = Assert.IsAssignableFrom<MyMessageBox>(MyScreenManager.GetScreenWithFocus());
-            Assert.Equal(MyTexts.GetString(VRage.Utils.MyStringId.GetOrCompute("DialogTextDownloadModsFailed")), error.Text);
-            Gui.InGameScreensTests.Press(error, MyTexts.GetString(MyCommonTexts.Ok));
+            Gui.InGameScreensTests.Click(card.StartButton);
+            PlayFails(newGame);
+
+            Gui.InGameScreensTests.Click(Gui.InGameScreensTests.Descendants(card).OfType<MyGuiControlImageButton>().Single(b => b.ToolTip?.ToolTips[0].Text == MyTexts.GetString(MyMedievalTexts.NewGameScreen_Preset_Configure)));
             run.Frames(1);
-            Assert.Same(newGame, MyScreenManager.GetScreenWithFocus());
+            var customize = MyScreenManager.GetFirstScreenOfType<MyCustomizeSettingsScreen>();
+            Gui.InGameScreensTests.Press(customize, MyTexts.GetString(MyCommonTexts.WorldSettings_OnlineModeFriends));
+            Gui.InGameScreensTests.Press(customize, MyTexts.GetString(MyMedievalTexts.CustomizePresetScreen_Button_Play));
+            PlayFails(customize);
         }
 
         // Customize (Creative) → Save Preset: an empty name is refused; saved under a name, the
