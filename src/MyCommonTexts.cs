@@ -17,6 +17,7 @@ namespace Medieval
     public static readonly MyStringId Description = MyStringId.GetOrCompute("Description");
     public static readonly MyStringId DialogAmount_AddAmountCaption = MyStringId.GetOrCompute("DialogAmount_AddAmountCaption");
     public static readonly MyStringId DialogAmount_SetValueCaption = MyStringId.GetOrCompute("DialogAmount_SetValueCaption");
+    public static readonly MyStringId DialogTextDownloadModsFailed = MyStringId.GetOrCompute("DialogTextDownloadModsFailed");
     public static readonly MyStringId DialogTextLocalModsDisabledInMultiplayer = MyStringId.GetOrCompute("DialogTextLocalModsDisabledInMultiplayer");
     public static readonly MyStringId Disabled = MyStringId.GetOrCompute("Disabled");
     public static readonly MyStringId DoYouWantToKeepTheseSettingsXSecondsRemaining = MyStringId.GetOrCompute("DoYouWantToKeepTheseSettingsXSecondsRemaining");

@@ -52,7 +52,7 @@ namespace Medieval.Game.Tests
                 Assert.False(MySession.Static?.Ready ?? false);
                 Assert.Null(MyScreenManager.GetFirstScreenOfType<Medieval.GUI.Helpers.MyGuiScreenBlank>());
                 var error = Assert.IsAssignableFrom<MyMessageBox>(MyScreenManager.GetScreenWithFocus());
-                Assert.Equal(MyTexts.GetString(VRage.Utils.MyStringId.GetOrCompute("DialogTextDownloadModsFailed")), error.Text);
+                Assert.Equal(MyTexts.GetString(MyCommonTexts.DialogTextDownloadModsFailed), error.Text);
                 Gui.InGameScreensTests.Press(error, MyTexts.GetString(MyCommonTexts.Ok));
                 run.Frames(1);
                 Assert.Same(playedFrom, MyScreenManager.GetScreenWithFocus());

@@ -766,7 +766,7 @@ namespace Medieval.GUI.MainMenu
                     else
                     {
                         MyScreenManager.GetFirstScreenOfType<MyGuiScreenBlank>()?.CloseScreen();
-                        MyMessageBox.Show(MyStringId.GetOrCompute("DialogTextDownloadModsFailed"), MyCommonTexts.MessageBoxCaptionError, MyMessageBoxButtons.OK, MyMessageBoxIcon.Error, MyMessageBoxDefaultButton.Button1, null);
+                        MyMessageBox.Show(MyCommonTexts.DialogTextDownloadModsFailed, MyCommonTexts.MessageBoxCaptionError, MyMessageBoxButtons.OK, MyMessageBoxIcon.Error, MyMessageBoxDefaultButton.Button1, null);
                     }
                 }, null);
             }

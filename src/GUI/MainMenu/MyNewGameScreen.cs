@@ -861,7 +861,7 @@ namespace Medieval.GUI.MainMenu
                 else
                 {
                     MyScreenManager.GetFirstScreenOfType<Helpers.MyGuiScreenBlank>()?.CloseScreen();
-                    MyMessageBox.Show(MyStringId.GetOrCompute("DialogTextDownloadModsFailed"), MyCommonTexts.MessageBoxCaptionError);
+                    MyMessageBox.Show(MyCommonTexts.DialogTextDownloadModsFailed, MyCommonTexts.MessageBoxCaptionError);
                 }
 
                 return;
