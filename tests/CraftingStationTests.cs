@@ -265,9 +265,14 @@ namespace Medieval.Game.Tests
             GameRun.Spawn("Workbench").PositionComp.SetWorldMatrix(MatrixD.CreateWorld((eye + at.Translation) / 2 - at.Up * 0.5 + at.Right * 0.75, at.Forward, at.Up));
             run.Frames(1);
 
+            // Held for 300 ms with frames at the game's pace: unpaced, a fast run's frames pass the 10 s burst and the
+            // next use lands it in a later burst's wind-down.
             MyInput.Static.SetKey(MyKeys.E, true);
             for (var held = System.Diagnostics.Stopwatch.StartNew(); held.ElapsedMilliseconds < 300;)
+            {
                 run.Frames(1);
+                System.Threading.Thread.Sleep(Sandbox.MySandboxGame.FrameTime);
+            }
             MyInput.Static.SetKey(MyKeys.E, false);
             run.Frames(1);
             Assert.Equal(1, wheel.Components.Get<MyUsePowerProviderComponent>().PowerEfficiency);
